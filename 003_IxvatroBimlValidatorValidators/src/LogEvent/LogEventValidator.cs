@@ -1,0 +1,10 @@
+namespace Ixvatro.Biml.Validator.Validators.LogEvent
+{
+    public class LogEventValidator
+    {
+        public void ValidateThatLogEventsHaveLogProviders()
+        {
+
+        }
+    }
+}

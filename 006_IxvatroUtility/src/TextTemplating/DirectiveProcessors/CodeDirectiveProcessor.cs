@@ -1,0 +1,105 @@
+using System.Collections.Generic;
+using System.Reflection;
+
+using Ixvatro.Utility.Files;
+using Ixvatro.Utility.TextTemplating.Engine;
+using Ixvatro.Utility.TextTemplating.Engine.Parsed;
+using Ixvatro.Utility.TextTemplating.Hosts;
+using Ixvatro.Utility.Extensions;
+
+namespace Ixvatro.Utility.TextTemplating.DirectiveProcessors
+{
+/// <summary>
+/// Records a linked code file. The file argument is required, and several code directives may
+/// appear.
+/// </summary>
+public class CodeDirectiveProcessor : DirectiveProcessor
+{
+	public const string DirectiveName = "code";
+	public const string FileNameArgumentName = "file";
+
+	DirectiveProcessorValidator _directiveProcessorValidator;
+	ITextTemplatingEngineHost _host;
+
+	/// <summary>
+	/// Overwritten by each valid directive, so it holds the path from the last one.
+	/// </summary>
+	public string FilePath { get; private set; }
+
+	public override void Initialize (ITextTemplatingEngineHost host)
+	{
+		_host = host;
+	}
+
+	public override void StartProcessingRun ()
+	{
+		base.StartProcessingRun ();
+
+		_directiveProcessorValidator = new DirectiveProcessorValidator (_host, typeof (ParameterizedTemplateHost))
+		{
+			MultipleAllowed = true
+		};
+		_directiveProcessorValidator.RequiredArgumentNames.Add( FileNameArgumentName );
+	}
+
+	public override bool IsDirectiveSupported (string directiveName)
+	{
+		return string.Compare( directiveName, DirectiveName, System.StringComparison.OrdinalIgnoreCase ) == 0;
+	}
+
+	public override void ProcessDirective (Directive directive)
+	{
+		if (IsDirectiveSupported( directive.Name ) &&
+			ValidateAttributes( directive.Attributes ))
+		{
+			FilePath = GetFilePath( directive.Attributes[ FileNameArgumentName ] );
+		}
+	}
+
+	public override IEnumerable<string> GetReferencedDotNetCodeFilesForProcessingRun(Directive directive)
+	{
+		if (directive.Attributes.ContainsKey(FileNameArgumentName) && !directive.Attributes[FileNameArgumentName].IsNullOrWhiteSpace())
+		{
+			// Unlike the dependency processor, this returns the resolved path rather than the name
+			// as written. Returns null when the argument is missing or blank.
+			return new HashSet<string> { GetFilePath(directive.Attributes[FileNameArgumentName]) };
+		}
+
+		return null;
+	}
+
+	/// <summary>
+	/// Both checks always run, so one directive can log a validation error and an unresolved-file
+	/// error together.
+	/// </summary>
+	bool ValidateAttributes(IDictionary<string, string> arguments)
+	{
+		bool hasErrors = false;
+
+		if (!_directiveProcessorValidator.ValidateAttributes (DirectiveName, arguments))
+		{
+			hasErrors = true;
+		}
+
+		string fileName = arguments[ FileNameArgumentName ];
+
+		if (string.IsNullOrEmpty( GetFilePath( fileName ) ))
+		{
+			_directiveProcessorValidator.LogError ("Could not resolve referenced code file '{0}'.", fileName);
+			hasErrors = true;
+		}
+
+		return !hasErrors;
+	}
+
+	string GetFilePath(string fileName)
+	{
+		// The host must be a DefaultTemplateHost, or the cast throws.
+		var host = (DefaultTemplateHost)_host;
+
+		// Resolution uses the template directory, the executing assembly and the parent bundle
+		// file. A null or empty result means the file was not found.
+		return PathResolver.GetAmbiguousFilePath ("Code Directive Processor", host.TemplateDirectory, Assembly.GetExecutingAssembly (), host.ParentBundleFile, fileName, _directiveProcessorValidator);
+	}
+}
+}

@@ -1,0 +1,45 @@
+using System;
+using System.ComponentModel;
+using Ixvatro.Utility.Csg;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Utility.Common;
+
+namespace Ixvatro.Flow.FlowFramework.Dataflow
+{
+    /// <summary>
+    /// Marks the start of a container in the dataflow graph. It accepts no dropped items, and
+    /// auto-layout does not move its anchors.
+    /// </summary>
+    public class ContainerPrologueDataflowAstNode : IDataflowItem
+    {
+        public IDataflowItem ContainerDataflowAstNode { get; private set; }
+
+        public ContainerPrologueDataflowAstNode(IDataflowItem containerDataflowAstNode)
+        {
+            // Keeps the container this prologue opens.
+            this.ContainerDataflowAstNode = containerDataflowAstNode;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public bool CanDropItemOfType(Type draggedItemType)
+        {
+            return false;
+        }
+
+        [Browsable(false)]
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public bool CanAutoLayoutMoveSinkAnchors
+        {
+            get { return false; }
+        }
+
+        [Browsable(false)]
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public bool CanAutoLayoutMoveSourceAnchors
+        {
+            get { return false; }
+        }
+    }
+}

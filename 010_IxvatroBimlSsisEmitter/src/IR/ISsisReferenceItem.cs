@@ -1,0 +1,10 @@
+namespace Ixvatro.Biml.SsisEmitter.IR
+{
+	/// <summary>
+	/// Exposes RefId, the identifier by which this item is referenced.
+	/// </summary>
+	public interface ISsisReferenceItem
+	{
+		string RefId { get; }
+	}
+}

@@ -1,0 +1,89 @@
+using System.Xml.Linq;
+using Ixvatro.Biml.SsisEmitter.IR;
+using Ixvatro.Biml.SsisEmitter.Model.Base;
+using Ixvatro.Biml.SsisEmitter.Model.Interfaces;
+using Ixvatro.Biml.SsisEmitter.Model.Interfaces.ControlFlow;
+using Ixvatro.Biml.SsisEmitter.Translator.PlugIns;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Languages;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Utility;
+using Ixvatro.Utility.Logging;
+using Ixvatro.Utility.LicenseKeys;
+using Ixvatro.Utility.Xml;
+
+namespace Ixvatro.Biml.SsisEmitter.Translator.Tasks
+{
+	/// <summary>
+	/// Translates Hadoop Hive task nodes into SSIS executables whose object data is a
+	/// HadoopHiveTask element.
+	/// </summary>
+	internal static class HadoopHiveTranslator
+	{
+		[AstToSsisTranslator(typeof(AstHadoopHiveTaskNode))]
+		public static IAstNode Translate(AstNode node, IFrameworkItem parentItem, Context context)
+		{
+			// The license check comes before the type check, so an unlicensed build throws for any
+			// node routed here.
+			if (!LicensedFeatureManager.GetInstance().EnableThirdPartySsisTasksAndComponents)
+			{
+				throw new UnlicensedFeatureAccessException("HadoopHive", "Use CustomTask syntax or acquire an upgraded license key.");
+			}
+
+			if (node is AstHadoopHiveTaskNode hadoopHiveTaskNode)
+			{
+				return HadoopHiveTranslator.TranslateHadoopHiveTask(hadoopHiveTaskNode, parentItem, context);
+			}
+			return null;
+		}
+
+		private static IExecutable TranslateHadoopHiveTask(AstHadoopHiveTaskNode node, IFrameworkItem parentItem, Context context)
+		{
+			// If logging start throws, le stays null and the finally block's LogEnd call fails on
+			// it.
+			LogEvent le = null;
+			try
+			{
+				le = LoggingManager.TryDefaultLogStart(false, "Emit SSIS Task", new string[]
+				{
+					"AstHadoopHiveTaskNode",
+					node.ScopedName
+				});
+				IExecutable executable = ExecutableTranslator.TranslateTaskNode(node, "HadoopHiveTask", "Hadoop Hive Task; (C) Microsoft Corporation; All Rights Reserved", parentItem, context);
+				executable.ExecutableType = "HadoopHiveTask";
+				XElement xelement = new XElement("HadoopHiveTask");
+				xelement.Add(new XAttribute("HadoopConnectionId", Utility.LookupConnection(context, parentItem, node.Connection.Name)));
+
+				// A source of neither type emits no SourceType, script or path attributes; only
+				// the connection and timeout are written.
+				var scriptResourceNode = node.Source as AstDirectResourceNode;
+				var scriptFileNode = node.Source as AstHadoopScriptResourceNode;
+
+				if (scriptResourceNode != null)
+				{
+					xelement.Add(new XAttribute("SourceType", "DirectInput"));
+					xelement.Add(new XAttribute("InlineScript", scriptResourceNode.Body));
+				}
+
+				if (scriptFileNode != null)
+				{
+					xelement.Add(new XAttribute("SourceType", "ScriptFile"));
+					xelement.Add(new XAttribute("ScriptFilePath", scriptFileNode.FilePath));
+				}
+
+				// The timeout is written in minutes as given, with no range check.
+				xelement.Add(new XAttribute("TimeoutInMinutes", node.TimeoutInMinutes));
+
+				executable.ObjectData = new UnencodedXml(xelement);
+				return executable;
+			}
+			finally
+			{
+				le.LogEnd();
+			}
+		}
+	}
+}

@@ -1,0 +1,88 @@
+using System.Xml.Linq;
+using Ixvatro.Biml.SsisEmitter.Model.Interfaces;
+using Ixvatro.Biml.SsisEmitter.Model.Interfaces.ControlFlow;
+using Ixvatro.Biml.SsisEmitter.Translator.PlugIns;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Utility.Logging;
+using Ixvatro.Utility.Xml;
+
+namespace Ixvatro.Biml.SsisEmitter.Translator.Tasks
+{
+    /// <summary>
+    /// Builds the settings element for a transfer-error-messages task. Package formats below 4 get
+    /// every attribute. From format 4 on, values equal to their defaults are left out.
+    /// </summary>
+    internal static class TransferErrorMessagesTranslator
+    {
+        [AstToSsisTranslator(typeof(AstTransferErrorMessagesTaskNode))]
+        public static IAstNode Translate(AstNode node, Flow.FlowFramework.Model.IFrameworkItem parentItem, IR.Context context)
+        {
+            // Any other node type gets null back.
+            if (node is AstTransferErrorMessagesTaskNode retryIndividual)
+            {
+                return TranslateTransferErrorMessagesTask(retryIndividual, parentItem, context);
+            }
+
+            return null;
+        }
+
+        public static IExecutable TranslateTransferErrorMessagesTask(AstTransferErrorMessagesTaskNode node, Flow.FlowFramework.Model.IFrameworkItem parentItem, IR.Context context)
+        {
+            LogEvent eventInfo = null;
+            try
+            {
+                eventInfo = LoggingManager.TryDefaultLogStart(false, "Emit SSIS Task", nameof(AstTransferErrorMessagesTaskNode), node.ScopedName);
+                IExecutable exe = ExecutableTranslator.TranslateTaskNode(node, parentItem, context);
+
+                XElement objectData = new XElement("TransferErrorMessagesTaskData");
+
+                // An empty message list means every error message is transferred. From format 4
+                // the flag is written only in that true case.
+                bool taskAllErrorMessages = node.ErrorMessages.Count == 0;
+                if ((int)context.SsisVersion < 4 || taskAllErrorMessages)
+                {
+                    // From format 4 the flag is written via bool.ToString as "True"/"False". Older
+                    // formats pass the bool to XAttribute, which writes lowercase "true"/"false".
+                    objectData.Add(((int)context.SsisVersion >= 4)
+                        ? new XAttribute("TransferAllErrorMessages", taskAllErrorMessages.ToString())
+                        : new XAttribute("TransferAllErrorMessages", taskAllErrorMessages)
+                    );
+                }
+
+                string errorMessagesList = Utility.CreateSafeArrayFormat(node.ErrorMessages);
+                // From format 4, a list that formats as "0" is treated as the default and left
+                // out.
+                if ((int)context.SsisVersion < 4 || errorMessagesList != "0")
+                {
+                    objectData.Add(new XAttribute("ErrorMessagesList", errorMessagesList));
+                }
+
+                string errorMessageLanguagesList = Utility.CreateSafeArrayFormat(node.ErrorMessageLanguages);
+                if ((int)context.SsisVersion < 4 || errorMessageLanguagesList != "0")
+                {
+                    objectData.Add(new XAttribute("ErrorMessageLanguagesList", errorMessageLanguagesList));
+                }
+
+                // Fail is the default and is written only for older formats.
+                if ((int)context.SsisVersion < 4 || node.IfObjectExists != TransferTaskObjectExistsOption.Fail)
+                {
+                    objectData.Add(new XAttribute("IfObjectExists", node.IfObjectExists));
+                }
+
+                // Both connections are written in every format, resolved through
+                // Utility.LookupConnection.
+                objectData.Add(new XAttribute("SourceConnection", Utility.LookupConnection(context, parentItem, node.SourceConnection.Name)));
+                objectData.Add(new XAttribute("DestinationConnection", Utility.LookupConnection(context, parentItem, node.DestinationConnection.Name)));
+
+                exe.ObjectData = new UnencodedXml(objectData);
+
+                return exe;
+            }
+            finally
+            {
+                eventInfo.LogEnd();
+            }
+        }
+    }
+}
