@@ -68,6 +68,28 @@ namespace Ixvatro.Utility.Collections
             OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, (IList)removedItems));
         }
 
+        /// <summary>
+        /// Adds each item not yet present, raising one Add per item.
+        /// </summary>
+        public void UnionWith(IEnumerable<T> other)
+        {
+            foreach (var item in other.ToList())
+            {
+                Add(item);
+            }
+        }
+
+        /// <summary>
+        /// Removes each item present, raising one Remove per item.
+        /// </summary>
+        public void ExceptWith(IEnumerable<T> other)
+        {
+            foreach (var item in other.ToList())
+            {
+                Remove(item);
+            }
+        }
+
         public bool Contains(T item)
         {
             return _items.Contains(item);

@@ -334,7 +334,7 @@ namespace Ixvatro.Utility.Database
         /// </returns>
         /// <remarks>This method allows you to convert a System.Object to a value type when you do not know
         /// in advance whether value can be converted.</remarks>
-        public static bool SafeConvertBoolean(object value)
+        public static bool SafeConvertBoolean(this object value)
         {
             try
             {
@@ -357,7 +357,7 @@ namespace Ixvatro.Utility.Database
         /// </returns>
         /// <remarks>This method allows you to convert a System.Object to a value type when you do not know
         /// in advance whether value can be converted.</remarks>
-        public static int SafeConvertInt32(object value)
+        public static int SafeConvertInt32(this object value)
         {
             try
             {

@@ -13,7 +13,7 @@ namespace Ixvatro.Utility.Extensions
 		/// Numeric strings also parse, even undefined values. A non-enum T throws
 		/// ArgumentException.
 		/// </summary>
-		public static bool TryParse<T>(string value, bool ignoreCase, out T result) where T : struct
+		public static bool TryParse<T>(this string value, bool ignoreCase, out T result) where T : struct
 		{
 			if (!Enum.TryParse(value, ignoreCase, out result))
 			{

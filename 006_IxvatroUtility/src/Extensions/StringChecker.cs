@@ -7,7 +7,7 @@ namespace Ixvatro.Utility.Extensions
 		/// <summary>
 		/// Same result as string.IsNullOrWhiteSpace: null, empty or all-whitespace give true.
 		/// </summary>
-		public static bool IsNullOrWhiteSpace(string value)
+		public static bool IsNullOrWhiteSpace(this string value)
 		{
 			if (value == null)
 			{
