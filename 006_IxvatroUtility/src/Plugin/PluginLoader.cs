@@ -43,7 +43,7 @@ namespace Ixvatro.Utility.Plugin
             _assemblyBlacklist = new HashSet<string>(assemblyBlacklist ?? Enumerable.Empty<string>(), StringComparer.OrdinalIgnoreCase);
             MinAttributeCount = minAttributeCount;
             MaxAttributeCount = maxAttributeCount;
-            PluginFolder = AppDomain.CurrentDomain.BaseDirectory;
+            PluginFolder = System.AppDomain.CurrentDomain.BaseDirectory;
 
             PluginTypesByAttribute = new Dictionary<TPluginAttribute, Type>();
             PluginTypesByAttributeString = new Dictionary<string, Type>();

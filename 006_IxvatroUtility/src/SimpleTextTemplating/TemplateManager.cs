@@ -33,7 +33,7 @@ namespace Ixvatro.Utility.SimpleTextTemplating
         {
             _templates = new Dictionary<string, Template>();
 
-            var assembly = AppDomain.CurrentDomain.GetAssemblies()
+            var assembly = System.AppDomain.CurrentDomain.GetAssemblies()
                 .FirstOrDefault(item => !item.IsDynamic && item.GetManifestResourceNames().Contains(resourceName));
             if (assembly == null)
             {
