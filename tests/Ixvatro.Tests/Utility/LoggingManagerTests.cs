@@ -1,0 +1,48 @@
+using System.Data;
+using System.Data.SqlClient;
+using System.Linq;
+using Ixvatro.Utility.Logging;
+using Xunit;
+
+namespace Ixvatro.Tests.Utility
+{
+    public class LoggingManagerTests
+    {
+        [Fact]
+        public void LogToListPairsEndWithItsStart()
+        {
+            var loggingManager = new LoggingManager(LoggingMode.List) { IsEnabled = true };
+
+            var start = loggingManager.LogStart(false, "Build", "project.mst");
+            loggingManager.Log("Build", "compiling");
+            start.LogEnd();
+
+            Assert.Equal(new[] { LogType.Start, LogType.None, LogType.End }, loggingManager.LogEvents.Select(logEvent => logEvent.LogType).ToArray());
+            Assert.Equal(start.Guid, loggingManager.LogEvents[2].Guid);
+            Assert.NotNull(loggingManager.LogEvents[2].ElapsedTime);
+        }
+
+        [Fact]
+        public void LogStartForACommandMasksThePassword()
+        {
+            var loggingManager = new LoggingManager(LoggingMode.List) { IsEnabled = true };
+            var command = new SqlCommand("SELECT 1", new SqlConnection("Data Source=db;User ID=u;Password=secret"));
+
+            var start = loggingManager.LogStart(command, CommandBehavior.SchemaOnly);
+
+            Assert.Equal("Query Schema", start.Category);
+            Assert.DoesNotContain("secret", start.Messages[0]);
+            Assert.Equal("SELECT 1", start.Messages[1]);
+        }
+
+        [Fact]
+        public void NothingIsLoggedUntilEnabled()
+        {
+            var loggingManager = new LoggingManager(LoggingMode.List);
+
+            loggingManager.Log("Build", "compiling");
+
+            Assert.Empty(loggingManager.LogEvents);
+        }
+    }
+}
