@@ -33,7 +33,7 @@ namespace Ixvatro.Utility.RemoteExecution
                     if (_instance == null)
                     {
                         _instance =
-                            AppDomain.CurrentDomain.GetData("BimlOnlineUserLocalContext") as
+                            System.AppDomain.CurrentDomain.GetData("BimlOnlineUserLocalContext") as
                                 RemoteExecutionContext;
                     }
 

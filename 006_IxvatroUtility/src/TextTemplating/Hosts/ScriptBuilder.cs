@@ -299,7 +299,7 @@ namespace Ixvatro.Utility.TextTemplating.Hosts
             return GenerateAssembly(parentBundleFile, templatingResults, templateSettings.CodeDomProvider, compilerParameters, new CodeCompileUnit[] { codeCompileUnit }, referencedDotNetCodeFileNames, dynamicLanguageObjectCodeFiles);
         }
 
-        public static Assembly GenerateAssembly(IEnumerable<string> filePaths, IBundleFile parentBundleFile, TemplateSettings templateSettings, TemplatingResults templatingResults, CodeCompileUnit[] codeCompileUnits, ICollection<string> referencedDotNetCodeFileNames, ICollection<string> dynamicLanguageObjectCodeFiles)
+        public static Assembly GenerateAssembly(IEnumerable<string> filePaths, IBundleFile parentBundleFile, TemplateSettings templateSettings, TemplatingResults templatingResults, CodeCompileUnit[] codeCompileUnits, ICollection<string> referencedDotNetCodeFileNames, ICollection<string> dynamicLanguageObjectCodeFiles = null)
         {
             CompilerParameters compilerParameters = new CompilerParameters() { GenerateExecutable = false };
             ProcessCompilerParameters(templateSettings, compilerParameters);

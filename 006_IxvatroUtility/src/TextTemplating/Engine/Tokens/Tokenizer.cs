@@ -29,7 +29,7 @@ namespace Ixvatro.Utility.TextTemplating.Engine.Tokens
 			Location = _nextStateTagStartLocation = _nextStateLocation = new Location(fileName, 1, 1);
 
 			var fileLocation = new Location(fileName, 1, 1);
-            ContentStartLocation = fileLocation;
+            ContentStartLocation = _nextStateContentStartLocation = fileLocation;
         }
 
         /// <summary>
