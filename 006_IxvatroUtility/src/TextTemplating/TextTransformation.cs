@@ -1,6 +1,5 @@
 using System;
 using System.CodeDom.Compiler;
-using System.Dynamic;
 using System.Text;
 
 namespace Ixvatro.Utility.TextTemplating
@@ -21,11 +20,6 @@ namespace Ixvatro.Utility.TextTemplating
         private int _countedLength;
         private int _outputLine = 1;
         private int _outputColumn = 1;
-
-        protected TextTransformation()
-        {
-            this.CustomOutput = new ExpandoObject();
-        }
 
         public ITextTemplatingEngineHost Host { get; set; }
 
@@ -54,7 +48,8 @@ namespace Ixvatro.Utility.TextTemplating
         }
 
         /// <summary>
-        /// Any values the template wants to hand back to its caller besides the text.
+        /// Any value the template wants to hand back to its caller besides the text. It is null
+        /// until the template sets it; CompiledTemplate.Run then hands back an empty ExpandoObject.
         /// </summary>
         public dynamic CustomOutput { get; set; }
 
