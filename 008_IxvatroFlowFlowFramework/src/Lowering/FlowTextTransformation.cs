@@ -11,11 +11,8 @@ using Ixvatro.Flow.FlowFramework.Engine.Kernel;
 using Ixvatro.Flow.FlowFramework.Files;
 using Ixvatro.Flow.FlowFramework.Model;
 using Ixvatro.Utility;
-using Ixvatro.Utility.BundleFiles;
 using Ixvatro.Utility.Files;
-using Ixvatro.Utility.Resources;
 using Ixvatro.Utility.TextTemplating;
-using Ixvatro.Utility.TextTemplating.Exceptions;
 
 namespace Ixvatro.Flow.FlowFramework.Lowering
 {

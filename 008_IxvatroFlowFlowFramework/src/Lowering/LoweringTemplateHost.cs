@@ -277,9 +277,9 @@ namespace Ixvatro.Flow.FlowFramework.Lowering
             string targetItemPropertyName,
             ValidationReporter validationReporter,
             IBundleFile parentBundleFile,
-            BspcapRoot bspcapRoot,
-            IEnumerable<BimlFile> bimlFiles,
-            bool shouldAddDynamicObjectCodeFiles)
+            BspcapRoot bspcapRoot = null,
+            IEnumerable<BimlFile> bimlFiles = null,
+            bool shouldAddDynamicObjectCodeFiles = false)
             : this()
         {
             IsCallBimlScript = isCallBimlScript;
