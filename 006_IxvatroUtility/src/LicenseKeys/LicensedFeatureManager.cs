@@ -2,11 +2,11 @@ namespace Ixvatro.Utility.LicenseKeys
 {
     /// <summary>
     /// Holds the product's licence key and tells which licensed features it switches on. A switch
-    /// is on only while the key is valid and carries that feature, so with no key, or a key that
-    /// is not valid, every switch reads false: isolation, full build on open and aggressive cleanup
-    /// stay off, metadata models and third-party SSIS tasks and components are refused, resource
-    /// restrictions stay in force and incremental XML emission stays on (its callers treat
-    /// "disabled" as something a licence grants, not as a restriction).
+    /// is on only while the key is valid and carries the feature, so without a valid key every
+    /// switch reads false. For the two "Disable..." switches that keeps resource restrictions in
+    /// force and incremental XML emission on: their callers treat them as something a licence
+    /// grants ("disabled by license"), not as a restriction. AppDomain isolation is likewise named
+    /// as something a licence enables, so templates of an unlicensed run execute in process.
     /// </summary>
     public class LicensedFeatureManager
     {
