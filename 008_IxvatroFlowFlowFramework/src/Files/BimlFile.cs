@@ -25,7 +25,7 @@ using Ixvatro.Utility.TextTemplating.Engine;
 using XSharp.Serialization.IO.CheckSum;
 
 namespace Ixvatro.Flow.FlowFramework.Files {
-    public class BimlFile : FileBase, IFlowFileChanged {
+    public class BimlFile : FileBase, IFlowFileChanged, IFlowFile {
         /// <summary>
         /// The greedy (.*) cannot cross a newline, so each directive must sit on one line. The
         /// capture runs to the last "#&gt;" on that line.
@@ -688,7 +688,7 @@ namespace Ixvatro.Flow.FlowFramework.Files {
                             }
                             if (!_isInLoadForEditChange) {
                                 VulcanOnPropertyChanged("Text", oldValue, _text);
-                                OnTextChanged(_documentChanging ? BimlFileTextChangedSource.Document : BimlFileTextChangedSource.Editor);
+                                OnTextChanged(_documentChanging ? BimlFileTextChangedSource.XDocument : BimlFileTextChangedSource.RawText);
                             }
                         }
                     }
