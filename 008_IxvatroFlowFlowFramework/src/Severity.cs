@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Linq.Expressions;
 using Ixvatro.Flow.FlowFramework.Engine;
-using Ixvatro.Flow.FlowFramework.Engine.Dataflow;
 using Ixvatro.Flow.FlowFramework.Markup;
 using Ixvatro.Flow.FlowFramework.Providers;
 using Ixvatro.Flow.FlowFramework.Validation;

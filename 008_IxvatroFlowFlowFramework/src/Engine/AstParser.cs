@@ -10,7 +10,6 @@ namespace Ixvatro.Flow.FlowFramework.Engine
     using Ixvatro.Flow.FlowFramework.Engine.Binding;
     using Ixvatro.Flow.FlowFramework.Files;
     using Ixvatro.Utility.Xml;
-    using Ixvatro.Flow.FlowFramework.Engine.AST.Compiler;
     using System.Xml.Schema;
     using Ixvatro.Flow.FlowFramework.Validation;
 

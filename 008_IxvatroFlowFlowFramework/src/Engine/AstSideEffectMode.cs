@@ -1,6 +1,5 @@
 using Ixvatro.Flow.FlowFramework.Model;
 using System;
-using Ixvatro.Utility.Collections.Immutable;
 using Int64 = System.Int64;
 namespace Ixvatro.Flow.FlowFramework.Engine
 {

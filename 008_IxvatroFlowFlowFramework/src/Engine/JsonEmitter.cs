@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Ixvatro.Flow.FlowFramework.Framework;
 using Ixvatro.Flow.FlowFramework.Model;
 
 namespace Ixvatro.Flow.FlowFramework.Engine

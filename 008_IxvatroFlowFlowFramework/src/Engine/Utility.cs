@@ -192,5 +192,25 @@ namespace Ixvatro.Flow.FlowFramework.Engine
 
             return nameValueMapping.Value == null ? "null" : JsonConvert.ToString(nameValueMapping.Value);
         }
+
+        /// <summary>
+        /// Finds the language model assemblies that extend the framework: the loaded assemblies
+        /// that declare framework transformers, namespace mappings or schema fragments for it.
+        /// </summary>
+        public static class ModelPluginLoader
+        {
+            public static IEnumerable<Assembly> PluginAssemblies
+            {
+                get
+                {
+                    return AppDomain.CurrentDomain.GetAssemblies()
+                        .Where(assembly => !assembly.IsDynamic
+                            && (assembly.IsDefined(typeof(FlowLanguageExtensionFrameworkTransformerAttribute), false)
+                                || assembly.IsDefined(typeof(FlowLanguageExtensionNamespaceMappingAttribute), false)
+                                || assembly.IsDefined(typeof(FlowLanguageExtensionSchemaFragmentMappingAttribute), false)))
+                        .ToList();
+                }
+            }
+        }
     }
 }

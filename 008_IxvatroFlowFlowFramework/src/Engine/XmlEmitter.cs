@@ -4,9 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Xml.Linq;
-using Ixvatro.Flow.FlowFramework.Delegates.Engine.ActionInterfaces;
 using Ixvatro.Flow.FlowFramework.Engine.Actions;
-using Ixvatro.Flow.FlowFramework.Exceptions;
 using Ixvatro.Flow.FlowFramework.Files;
 using Ixvatro.Flow.FlowFramework.Model;
 using Ixvatro.Flow.FlowFramework.Utility;
@@ -15,7 +13,6 @@ using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Utility.Xml;
 using Ixvatro.Flow.FlowFramework.Markup;
-using Ixvatro.Utility.Xml.Xsd.XmlMappings;
 
 namespace Ixvatro.Flow.FlowFramework.Engine
 {

@@ -9,20 +9,13 @@ using System.Security.Permissions;
 using System.Text;
 using System.Text.RegularExpressions;
 
-using Ixvatro.External.ThirdParty.Microsoft.Win32;
 
-using Ixvatro.Flow.FlowFramework.CLR.Menus;
 using Ixvatro.Flow.FlowFramework.Model;
-using Ixvatro.Flow.FlowFramework.Model.Files;
-using Ixvatro.Flow.FlowFramework.Utilities;
 using Ixvatro.Flow.FlowFramework.Validation;
-using Ixvatro.Flow.FlowFramework.Utilities.Attributes;
-using Ixvatro.Tools.VulcanService.Shared.DataTransferObjects;
 using Ixvatro.Utility.Extensions;
 using Ixvatro.Utility.Files;
 using Ixvatro.Utility.ComponentModel;
 using Ixvatro.Utility.TextTemplating.Engine;
-using XSharp.Serialization.IO.CheckSum;
 
 namespace Ixvatro.Flow.FlowFramework.Files {
     public class BimlFile : FileBase, IFlowFileChanged, IFlowFile {
@@ -128,6 +121,8 @@ namespace Ixvatro.Flow.FlowFramework.Files {
 
         [EnvironmentPermission(SecurityAction.LinkDemand, Unrestricted = true)]
         public BimlFile(XmlIRDocumentType type) : this(type, null) { }
+
+        public BimlFile() : this(XmlIRDocumentType.Source) { }
 
         /// <summary>
         /// Hashes the UTF-8 bytes of Text. If Text cannot be produced or is null, GetBytes throws

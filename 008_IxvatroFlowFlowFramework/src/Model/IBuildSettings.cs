@@ -3,7 +3,6 @@ using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Files;
 using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Properties;
-using Ixvatro.Flow.FlowFramework.Engine.Sql;
 namespace Ixvatro.Flow.FlowFramework.Model
 {
     /// <summary>

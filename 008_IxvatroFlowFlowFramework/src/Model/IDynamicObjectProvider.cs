@@ -2,7 +2,6 @@ using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Markup;
 using Ixvatro.Utility.Xml;
 using Ixvatro.Flow.FlowFramework.Validation;
-using Ixvatro.Flow.FlowFramework.Engine.Biml;
 using System.CodeDom.Compiler;
 using CSharp = Microsoft.CSharp;
 namespace Ixvatro.Flow.FlowFramework.Model

@@ -1,4 +1,3 @@
-using Ixvatro.Flow.FlowFramework.Compile;
 using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Markup;

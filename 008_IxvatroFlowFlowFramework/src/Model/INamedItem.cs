@@ -1,4 +1,3 @@
-using Ixvatro.Flow.FlowFramework.Engine.Collections;
 namespace Ixvatro.Flow.FlowFramework.Model
 {
     public interface INamedItem

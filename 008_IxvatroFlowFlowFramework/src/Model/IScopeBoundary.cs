@@ -2,7 +2,6 @@ using Ixvatro.Flow.FlowFramework.Markup;
 using Ixvatro.Utility;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Extensions;
-using Ixvatro.Utility.Globalization;
 using Ixvatro.Utility.Xml;
 namespace Ixvatro.Flow.FlowFramework.Model
 {

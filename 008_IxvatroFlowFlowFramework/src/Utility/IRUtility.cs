@@ -1,10 +1,6 @@
 using System.Collections.ObjectModel;
 
 using Ixvatro.Flow.FlowFramework.Engine.IR;
-using Ixvatro.Flow.FlowFramework.Engine.IR.Biml;
-using Ixvatro.Flow.FlowFramework.Engine.IR.BimlCustom;
-using Ixvatro.Flow.FlowFramework.Engine.IR.Database;
-using Ixvatro.Flow.FlowFramework.Engine.IR.Task;
 using Ixvatro.Flow.FlowFramework.Engine.Kernel;
 using Ixvatro.Flow.FlowFramework.Model;
 using Ixvatro.Flow.FlowFramework.Validation;

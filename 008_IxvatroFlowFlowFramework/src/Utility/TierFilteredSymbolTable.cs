@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
-using Ixvatro.Flow.FlowFramework.Engine.IR.Biml;
 using Ixvatro.Flow.FlowFramework.Model;
 
 namespace Ixvatro.Flow.FlowFramework.Utility

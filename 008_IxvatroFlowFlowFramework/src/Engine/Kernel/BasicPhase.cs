@@ -4,12 +4,8 @@ using System.Collections.ObjectModel;
 using System.Linq;
 
 using Ixvatro.Flow.FlowFramework.Engine.IR;
-using Ixvatro.Flow.FlowFramework.Models;
-using Ixvatro.Flow.FlowFramework.Project;
-using Ixvatro.Flow.FlowFramework.Services;
 using Ixvatro.Flow.FlowFramework.Utility;
 using Ixvatro.Flow.FlowFramework.Validation;
-using Ixvatro.Utility.Threading;
 
 namespace Ixvatro.Flow.FlowFramework.Engine.Kernel
 {

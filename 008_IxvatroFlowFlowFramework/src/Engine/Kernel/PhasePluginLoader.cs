@@ -26,7 +26,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine.Kernel
         {
             _runnableContext = runnableContext;
             _pluginLoader = new PluginLoader<IPhase, PhaseFriendlyNameAttribute>
-                (runnableContext, null, _assemblyBlackList);
+                (runnableContext, null, _assemblyBlackList, null, 0, 1);
             // Plug-ins load here, so lookups work as soon as the constructor returns.
             _pluginLoader.LoadPlugins();
         }
@@ -35,7 +35,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine.Kernel
         {
             _runnableContext = runnableContext;
             _pluginLoader = new PluginLoader<IPhase, PhaseFriendlyNameAttribute>
-                (runnableContext, assemblyWhitelist, _assemblyBlackList);
+                (runnableContext, assemblyWhitelist, _assemblyBlackList, null, 0, 1);
             _pluginLoader.LoadPlugins();
         }
 
