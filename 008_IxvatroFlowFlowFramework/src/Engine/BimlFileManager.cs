@@ -1132,8 +1132,8 @@ namespace Ixvatro.Flow.FlowFramework.Engine
     private void ConstructRootListXElement(XElement rootElement, string rootCollectionName, IReferenceableItem astNamedNode)
     {
       XElement listElement = new XElement(XName.Get(rootCollectionName, this.DefaultXmlNamespace));
-      XText leftPadding1 = rootElement.GetLeftPadding(1);
-      XText leftPadding2 = rootElement.GetLeftPadding();
+      XText leftPadding1 = XmlEmitter.GetLeftPadding(rootElement, 1, true);
+      XText leftPadding2 = XmlEmitter.GetLeftPadding(rootElement, 0, true);
       if (leftPadding1 != null && leftPadding2 != null)
       {
         rootElement.Add((object)leftPadding1, listElement, leftPadding2);
@@ -1146,8 +1146,8 @@ namespace Ixvatro.Flow.FlowFramework.Engine
       CulturedStringBuilder builder = new CulturedStringBuilder();
       astNamedNode.GetBimlFragment(builder, 2, true);
       XElement astElement = XElement.Parse(builder.ToString());
-      XText leftPadding = listElement.GetLeftPadding(1);
-      XText rightPadding = listElement.GetLeftPadding();
+      XText leftPadding = XmlEmitter.GetLeftPadding(listElement, 1, true);
+      XText rightPadding = XmlEmitter.GetLeftPadding(listElement, 0, true);
       if (leftPadding != null && rightPadding != null)
       {
         listElement.Add(leftPadding, astElement, rightPadding);
@@ -2178,7 +2178,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine
         LoweringTemplateHost templateHost = Transformer.GetLoweringTemplateHost(false, true, this.BimlFiles, bimlFile.ParentBundleFile,
           bspcapRootRoot, tierFilteredRootItem, tierFilteredRootItem,
           tierFilteredRootItem.GetType(), bimlFile.TemplateExpansionValidationReporter,
-          this._standardAssemblyReferences, this._standardImports);
+          this._standardAssemblyReferences, this._standardImports, null);
         templatingResults = bspcapRootRoot.GetTemplatingResults(templateHost, bimlFile, true);
         if (templatingResults != null)
         {
@@ -2215,7 +2215,8 @@ namespace Ixvatro.Flow.FlowFramework.Engine
             tierFilteredRootItem,
             tierFilteredRootItem,
             this._standardAssemblyReferences,
-            this._standardImports);
+            this._standardImports,
+            null);
           bimlFile.TemplateExpansionValidationReporter.Report(bimlFile, templatingResults.Errors);
 
           if (bimlFile.IsInBundle)

@@ -135,7 +135,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine
                 host.TemplateFile = templatePath;
                 inputFilePaths.Add(templatePath);
 
-                Transformer.AddStandardAssembliesAndImports(host, _standardAssemblyReferences, _standardImports, _rootItemType);
+                Transformer.AddStandardAssembliesAndImports(host, _standardAssemblyReferences, _standardImports, _rootItemType, null);
                 host.PreprocessTemplate(templateText, templatePath);
 
                 // This fills the target type cache, which GetTargetTypeForFrameworkSettingsEngine
@@ -275,7 +275,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine
                                                     validationReporter,
                                                     pathResolver.ParentBundleFile);
 
-                Transformer.AddStandardAssembliesAndImports(host, _standardAssemblyReferences, _standardImports, _rootItemType);
+                Transformer.AddStandardAssembliesAndImports(host, _standardAssemblyReferences, _standardImports, _rootItemType, cachedTargetType);
             
                 string templatePath = GetTemplatePath(pathResolver, transformerBimlScript);
                 string templateText = GetTemplateText(pathResolver, transformerBimlScript);

@@ -47,7 +47,7 @@ namespace Ixvatro.Flow.FlowFramework.Model
 
         bool IsAstNodeReadOnly { get; }
 
-        bool IsInBrokenLiveBimlScript { get; }
+        bool IsInBrokenLiveBimlScript { get; set; }
 
         int TreeDepth { get; }
 
