@@ -1295,7 +1295,7 @@ namespace Ixvatro.Flow.FlowFramework.BimlScriptPrecompiledAssemblyPackages {
             builder.Append(indentCount, "<{0}", childName);
             this.GetBimlAttributeFragment(builder);
             if ((includeDefaultNamespace != false)) {
-                builder.Append(" xmlns=\"http://schemas.bimlvendor.example/Bspcap.xsd\"");
+                builder.Append(" xmlns=\"http://schemas.ixvatro.com/Bspcap.xsd\"");
             }
 
             if ((this.HasAnyBimlChildNodes() == false)) {

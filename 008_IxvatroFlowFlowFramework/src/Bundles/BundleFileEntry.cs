@@ -1739,7 +1739,7 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
             GetBimlAttributeFragment(builder);
             if (includeDefaultNamespace)
             {
-                builder.Append(" xmlns=\"http://schemas.example/Settings.xsd\"");
+                builder.Append(" xmlns=\"http://schemas.ixvatro.com/Settings.xsd\"");
             }
 
             if (!HasAnyBimlChildNodes())

@@ -947,7 +947,7 @@ namespace Ixvatro.Flow.FlowFramework.Bundles {
             // property name.
             builder.Append(indentCount, "<{0}", xmlName);
             GetBimlAttributeFragment(builder);
-            if (includeDefaultNamespace) builder.Append(" xmlns=\"http://schemas.example/Settings.xsd\"");
+            if (includeDefaultNamespace) builder.Append(" xmlns=\"http://schemas.ixvatro.com/Settings.xsd\"");
 
             // The element is self-closed when there are no child nodes, and written with a closing
             // tag at the same indent otherwise.

@@ -401,7 +401,7 @@ namespace Ixvatro.Flow.FlowFramework.Settings
 
         public XName GetXObjectName()
         {
-            return XName.Get(this.GetSchemaLocalName(), "http://schemas.example/biml.xsd");
+            return XName.Get(this.GetSchemaLocalName(), "http://schemas.ixvatro.com/biml.xsd");
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -1257,7 +1257,7 @@ namespace Ixvatro.Flow.FlowFramework.Settings
 
             if (includeDefaultNamespace)
             {
-                builder.Append(" xmlns=\"http://schemas.example/Settings.xsd\"");
+                builder.Append(" xmlns=\"http://schemas.ixvatro.com/Settings.xsd\"");
             }
 
             if (!HasAnyBimlChildNodes())

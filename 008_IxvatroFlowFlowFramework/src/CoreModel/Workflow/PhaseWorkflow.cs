@@ -567,7 +567,7 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel.Workflow
             // The namespace attribute follows the other attributes. Only the outermost call passes
             // true, and children are always written with false.
             if (includeDefaultNamespace)
-                builder.Append(" xmlns=\"http://schemas.modeling.example/FlowModel.xsd\"");
+                builder.Append(" xmlns=\"http://schemas.ixvatro.com/FlowModel.xsd\"");
 			// With no child nodes at all, the element closes itself as <PhaseWorkflow ... />.
 			if (!HasAnyBimlChildNodes())
 			{
