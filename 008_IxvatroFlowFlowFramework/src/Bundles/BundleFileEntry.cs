@@ -33,7 +33,16 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
     public enum BundleFileEntryVisibility
     {
         Public,
-        Internal
+        Internal,
+        /// <summary>
+        /// Listed in the bundle's file category collections.
+        /// </summary>
+        Visible,
+        /// <summary>
+        /// Built with the bundle but not listed.
+        /// </summary>
+        BuildOnly,
+        Hidden
     }
     /// <summary>
     /// Live is the zero value, which is what an entry without a BuildAction attribute holds, and
@@ -45,7 +54,11 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
         Live,
         Frozen,
         FrozenMatchParent,
-        Inherit
+        Inherit,
+        /// <summary>
+        /// The file is loaded with the Reference build action.
+        /// </summary>
+        Reference
     }
     /// <example>
     /// <Snippet>

@@ -30,6 +30,11 @@ namespace Ixvatro.Flow.FlowFramework.Dataflow
         /// </summary>
         private readonly Dictionary<GraphNode<IDataflowItem>, GraphNodePair> _sourceNodeToPair;
 
+        /// <summary>
+        /// The graph this one was flattened from.
+        /// </summary>
+        public DataflowGraph SourceGraph { get; private set; }
+
         public FlattenedDataflowGraph(DataflowGraph dataflowGraph)
             : base(new Ixvatro.Utility.Graph.DefaultManagement.DefaultGraphManager<IDataflowItem>())
         {
@@ -39,6 +44,7 @@ namespace Ixvatro.Flow.FlowFramework.Dataflow
             this._containerToPair = new Dictionary<IDataflowItem, GraphNodePair>();
             this._sourceNodeToPair = new Dictionary<GraphNode<IDataflowItem>, GraphNodePair>();
             this._dataflowGraphs = new List<DataflowGraph>();
+            this.SourceGraph = dataflowGraph;
             
             // The top-level graph gets a null prefix and suffix, so its own roots and leaves are
             // not wired to anything.

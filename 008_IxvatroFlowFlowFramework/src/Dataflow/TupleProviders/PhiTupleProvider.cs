@@ -51,6 +51,17 @@ namespace Ixvatro.Flow.FlowFramework.Dataflow.TupleProviders
         }
 
         #endregion
+        #region TupleProvider Members
+
+        /// <summary>
+        /// The phi tuples of this node, held in its inline sequence.
+        /// </summary>
+        public override TupleSequence Tuple
+        {
+            get { return InlineTupleSequence; }
+        }
+
+        #endregion
         #region Event Handling
 
         private void DominanceFrontierOfCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)

@@ -10,7 +10,7 @@ namespace Ixvatro.Flow.FlowFramework.Dataflow.TupleProviders
     /// <summary>
     /// Implementations need a public constructor taking their mapped item type.
     /// </summary>
-    public abstract class TupleProvider
+    public abstract partial class TupleProvider
 	{
 		/// <summary>
 		/// Returns the tuple.

@@ -5,7 +5,7 @@ namespace Ixvatro.Flow.FlowFramework.Dataflow.TupleProviders
     /// <summary>
     /// Abstract base class that TupleDataflowGraphNodes interface with regarding their implicit and explicit tuples.
     /// </summary>
-    public abstract class TupleProvider
+    public abstract partial class TupleProvider
     {
         #region Implicit/Explicit TupleSequences
 

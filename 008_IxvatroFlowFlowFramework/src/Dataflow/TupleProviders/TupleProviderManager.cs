@@ -4,7 +4,6 @@ namespace Ixvatro.Flow.FlowFramework.Dataflow.TupleProviders
 
 	using System;
 	using System.Collections.Generic;
-	using Ixvatro.Flow.FlowFramework.Dataflow.TupleDataflowsGettersSetters;
 	using Ixvatro.Flow.FlowFramework.Dataflow.Tuples;
 	using Ixvatro.Utility.Plugin;
 
