@@ -18,7 +18,6 @@ namespace Ixvatro.Flow.FlowFramework.BimlScriptPrecompiledAssemblyPackages {
     using Ixvatro.Utility.Collections;
     using Ixvatro.Utility.Common;
     using Ixvatro.Utility.ComponentModel;
-    using Ixvatro.Utility.Expressions;
     using Ixvatro.Utility.TextTemplating;
     using Ixvatro.Utility.TextTemplating.Engine;
     using Ixvatro.Utility.TextTemplating.Hosts;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Ixvatro.Flow.FlowFramework.Markup;
-using Ixvatro.Flow.FlowFramework.Expressions;
 using Ixvatro.Flow.FlowFramework.Model;
 using System.ComponentModel;
 using Ixvatro.Utility.Online;
@@ -18,7 +17,6 @@ using Ixvatro.Utility.Files;
 using Ixvatro.Utility.Xml;
 using Ixvatro.Utility.ComponentModel;
 using Ixvatro.Utility.Tuples;
-using Ixvatro.Utility.Metadata;
 
 namespace Ixvatro.Flow.FlowFramework.Bundles
 {

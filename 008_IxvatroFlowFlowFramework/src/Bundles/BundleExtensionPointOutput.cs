@@ -1,15 +1,10 @@
 #pragma warning disable 0169
-using Ixvatro.Flow.FlowFramework.Common;
 using Ixvatro.Utility.ComponentModel;
 using Ixvatro.Flow.FlowFramework.Markup;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Model;
 using Ixvatro.Flow.FlowFramework.Engine.Actions;
-using Ixvatro.Flow.FlowFramework.Engine.Interactions;
-using Ixvatro.Flow.FlowFramework.Engine.Validation;
-using Ixvatro.Flow.FlowFramework.Engine.Deployment;
-using Ixvatro.Languages.Biml;
 using Ixvatro.Utility.Json;
 using Ixvatro.Utility.Online;
 using System.Collections.Generic;
@@ -18,12 +13,9 @@ using Ixvatro.Flow.FlowFramework;
 using Ixvatro.Flow.FlowFramework.Validation;
 using System;
 using System.Text;
-using Ixvatro.Flow.FlowFramework.Language;
 using System.Xml.Linq;
 using System.ComponentModel;
 using System.Reflection;
-using Ixvatro.Languages.Biml.Credential;
-using Ixvatro.Languages.Biml.Fabric;
 
 namespace Ixvatro.Flow.FlowFramework.Bundles
 {

@@ -8,18 +8,15 @@ using System.Xml.Linq;
 using System.Xml;
 using Ixvatro.Flow.FlowFramework.Engine.Actions;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
-using Ixvatro.Flow.FlowFramework.Engine.Visitor;
 using Ixvatro.Flow.FlowFramework.Model;
 using Ixvatro.Utility.ComponentModel;
 using Ixvatro.Utility.Common;
-using Ixvatro.Utility.Exceptions;
 using Ixvatro.Utility.Extensions;
 using Ixvatro.Utility.Online;
 using Ixvatro.Utility.Tuples;
 using System.Collections;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Utility.Xml;
-using Ixvatro.Flow.FlowFramework.Engine.Binding.Optimization;
 using Ixvatro.Flow.FlowFramework.Markup;
 
 namespace Ixvatro.Flow.FlowFramework.Bundles

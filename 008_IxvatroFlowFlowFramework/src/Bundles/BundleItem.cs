@@ -13,9 +13,7 @@ using Ixvatro.Flow.FlowFramework.Engine.Actions;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.EventManager;
 using Ixvatro.Flow.FlowFramework.Files;
-using Ixvatro.Flow.FlowFramework.Interception;
 using Ixvatro.Flow.FlowFramework.Model;
-using Ixvatro.Flow.FlowFramework.Util;
 using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.ComponentModel;
@@ -26,8 +24,6 @@ using Ixvatro.Utility.Files;
 using Ixvatro.Flow.FlowFramework.Bundles;
 
 using Ixvatro.Flow.FlowFramework.Markup;
-using Ixvatro.Flow.FlowFramework.Processing;
-using Ixvatro.Flow.FlowFramework.Visitor;
 
 namespace Ixvatro.Flow.FlowFramework.Bundles
 {

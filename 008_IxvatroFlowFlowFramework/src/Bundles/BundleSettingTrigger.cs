@@ -11,30 +11,20 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
     using System.Xml;
     using System.Xml.Linq;
     using Ixvatro.Flow.FlowFramework.Engine.Actions;
-    using Ixvatro.Flow.FlowFramework.Exceptions;
-    using Ixvatro.Flow.FlowFramework.Design;
     using Ixvatro.Flow.FlowFramework.Model;
     using Ixvatro.Flow.FlowFramework.Engine;
-    using Ixvatro.Flow.FlowFramework.Engine.Decompiler.PackagesDecompiler;
     using Ixvatro.Flow.FlowFramework.Validation;
     using Ixvatro.Flow.FlowFramework.Engine.Binding;
     using Ixvatro.Flow.FlowFramework.Markup;
     using System.Linq;
     using Parser = Ixvatro.Flow.FlowFramework.Engine.BimlParser;
     using Ixvatro.Utility;
-    using Ixvatro.Utility.Base;
     using Ixvatro.Utility.Collections;
     using Ixvatro.Utility.Common;
-    using Ixvatro.Utility.Api;
     using Ixvatro.Utility.ComponentModel;
-    using Ixvatro.Utility.Strings;
-    using Ixvatro.Utility.Security;
     using Ixvatro.Utility.Xml;
-    using Ixvatro.Utility.Resolution;
     using Ixvatro.Utility.Web;
-    using Ixvatro.Utility.Conversion;
     using Ixvatro.Utility.Online;
-    using Ixvatro.Utility.Io;
     using Ixvatro.Utility.Tuples;
 
     public class BundleSettingTrigger : BundleItem

@@ -13,7 +13,6 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
     using Ixvatro.Utility;
     using Ixvatro.Utility.ComponentModel;
     using Ixvatro.Utility.Xml;
-    using Ixvatro.Utility.Common.Svg;
     using System.Text;
     using Ixvatro.Utility.Common;
     using Ixvatro.Utility.EventListener;
@@ -29,16 +28,9 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
     using Ixvatro.Flow.FlowFramework.Model;
     using Ixvatro.Flow.FlowFramework.Validation;
     using Ixvatro.Flow.FlowFramework.EventManager;
-    using Ixvatro.Flow.FlowFramework.Win32;
     using System.Resources;
     using System.Security;
     using Ixvatro.Flow.FlowFramework.Bundles;
-    using Ixvatro.Flow.FlowFramework.Expressions;
-    using Ixvatro.Flow.FlowFramework.Bound.Properties;
-    using Ixvatro.Flow.FlowFramework.Bound;
-    using Ixvatro.Flow.FlowFramework.Modularity;
-    using Ixvatro.Flow.FlowFramework.Modularity.Dependencies;
-    using Ixvatro.Flow.FlowFramework.Modularity.Versioning;
     using System.Xml.Serialization;
 
     /// <summary>

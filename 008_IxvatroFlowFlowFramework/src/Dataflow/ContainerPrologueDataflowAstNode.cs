@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using Ixvatro.Utility.Csg;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Markup;
 using Ixvatro.Flow.FlowFramework.Model;

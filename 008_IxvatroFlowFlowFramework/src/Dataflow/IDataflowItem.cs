@@ -2,7 +2,6 @@ using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Markup;
 using Ixvatro.Flow.FlowFramework.Model;
 using Ixvatro.Utility;
-using Ixvatro.Utility.Attributes;
 using Ixvatro.Utility.Extensions;
 using System;
 namespace Ixvatro.Flow.FlowFramework.Dataflow

@@ -9,7 +9,6 @@ namespace Ixvatro.Flow.FlowFramework.Documentation
     using Ixvatro.Flow.FlowFramework.Engine.Binding;
     using Ixvatro.Flow.FlowFramework.Model;
     using Ixvatro.Utility.Common;
-    using Ixvatro.Utility.Common.Logging;
 
     #endregion
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Ixvatro.Flow.FlowFramework.Engine.Utility;
 using System.Reflection;
 
 namespace Ixvatro.Flow.FlowFramework.Documentation

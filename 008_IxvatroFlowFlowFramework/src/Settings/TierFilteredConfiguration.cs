@@ -1,14 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using Ixvatro.Flow.FlowFramework.Model;
-using Ixvatro.Flow.FlowFramework.Programmability;
-using Ixvatro.Flow.FlowLanguage;
-using Ixvatro.Flow.FlowLanguage.Xml.Serialization;
 using Ixvatro.Utility.Common;
-using Ixvatro.Utility.Common.Attributes;
-using Ixvatro.Utility.Common.AstNode;
 using Ixvatro.Utility.Logging;
-using Ixvatro.Utility.Mapping;
 using Ixvatro.Utility.Validation;
 
 namespace Ixvatro.Flow.FlowFramework.Settings

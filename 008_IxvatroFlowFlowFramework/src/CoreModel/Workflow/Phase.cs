@@ -10,10 +10,6 @@ using System.Text;
 using System.Xml.Linq;
 using System.Xml.Schema;
 using System.Xml.Serialization;
-using Ixvatro.Flow.FlowFramework.Base;
-using Ixvatro.Flow.FlowFramework.Binding;
-using Ixvatro.Flow.FlowFramework.Core;
-using Ixvatro.Flow.FlowFramework.Customization;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Actions;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
@@ -21,12 +17,8 @@ using Ixvatro.Flow.FlowFramework.Markup;
 using Ixvatro.Flow.FlowFramework.Model;
 using Ixvatro.Utility.Common;
 using Ixvatro.Utility.ComponentModel;
-using Ixvatro.Utility.Enterprise;
-using Ixvatro.Utility.Liquid;
 using Ixvatro.Utility.Online;
 using Ixvatro.Utility.Xml;
-using Ixvatro.Utility.Xml.Validation;
-using Ixvatro.Utility.Xml.Emission;
 using Ixvatro.Flow.FlowFramework.CoreModel.Workflow;
 
 namespace Ixvatro.Flow.FlowFramework.CoreModel.Workflow {

@@ -1,6 +1,4 @@
 using System.Diagnostics.CodeAnalysis;
-using Ixvatro.Flow.FlowFramework.Engine.Biml;
-using Ixvatro.Flow.FlowFramework.Engine.Vtr.Expressions;
 using Ixvatro.Flow.FlowFramework.Model;
 namespace Ixvatro.Flow.FlowFramework.Dataflow.Tuples
 {
