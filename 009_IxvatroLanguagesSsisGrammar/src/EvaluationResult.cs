@@ -21,7 +21,7 @@ namespace Ixvatro.Languages.SsisGrammar
         {
         }
 
-        public EvaluationResult(object value, int precision, int length, int scale, int codePage)
+        public EvaluationResult(object value, int precision, int length, int scale = 0, int codePage = 0)
             : this(value, SsisDataType.Unknown, precision, length, scale, codePage)
         {
         }
@@ -30,7 +30,7 @@ namespace Ixvatro.Languages.SsisGrammar
         /// Rejects a nested EvaluationResult and throws. Pass its Value instead. An Unknown type is
         /// inferred from the value using the length and scale given here.
         /// </summary>
-        public EvaluationResult(object value, SsisDataType ssisDataType, int precision, int length, int scale, int codePage)
+        public EvaluationResult(object value, SsisDataType ssisDataType, int precision = 0, int length = 0, int scale = 0, int codePage = 0)
             : this()
         {
             if (value is EvaluationResult)

@@ -1,0 +1,9 @@
+namespace Ixvatro.Languages.SsisGrammar
+{
+    public enum LogicalOperator
+    {
+        LogicalAnd,
+        LogicalOr,
+        LogicalNot
+    }
+}
