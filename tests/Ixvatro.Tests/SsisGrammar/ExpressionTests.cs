@@ -57,6 +57,17 @@ namespace Ixvatro.Tests.SsisGrammar
             Assert.Equal("#{12} * 2", rewritten);
         }
 
+        [Theory]
+        [InlineData("[Lookup].[Id]", "Lookup", "Id")]
+        [InlineData("Id", null, "Id")]
+        public void IdentifierStringGivesComponentAndName(string text, string component, string name)
+        {
+            var column = Expression.ParseIdentifierString(text);
+
+            Assert.Equal(component, column.Component);
+            Assert.Equal(name, column.Name);
+        }
+
         [Fact]
         public void TruncatingCastThrows()
         {
