@@ -1,0 +1,15 @@
+using System;
+
+namespace Ixvatro.Languages.Biml
+{
+    public enum AnnotationType
+    {
+        Description,
+        Documentation,
+        Inner,
+        Note,
+        Remark,
+        ToolTip,
+        Tag
+    }
+}

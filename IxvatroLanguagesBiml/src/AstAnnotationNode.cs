@@ -1,0 +1,136 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml
+{
+    public partial class AstAnnotationNode : AstNode
+    {
+        private AnnotationType _annotationType = AnnotationType.Description;
+        private int _annotationTypeSetCount;
+        private string _tag;
+        private int _tagSetCount;
+        private string _text;
+        private int _textSetCount;
+
+        public AstAnnotationNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("AnnotationType", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public AnnotationType AnnotationType
+        {
+            get { return _annotationType; }
+            set { SetValue(ref _annotationType, value, "AnnotationType", ref _annotationTypeSetCount); }
+        }
+
+        [AstXNameBinding("Tag", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Tag
+        {
+            get { return _tag; }
+            set { SetValue(ref _tag, value, "Tag", ref _tagSetCount); }
+        }
+
+        [AstXNameBinding("__self", PropertyRole.Definition, SchemaType.Self, false)]
+        public string Text
+        {
+            get { return _text; }
+            set { SetValue(ref _text, value, "Text", ref _textSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstAnnotationNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "Annotation";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "AnnotationType")
+            {
+                AnnotationType value;
+                if (TryParseValue(attribute, out value))
+                {
+                    AnnotationType = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("AnnotationType");
+                return;
+            }
+
+            if (attribute.Name == "Tag")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Tag = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Tag");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseSelf(XElement selfElement, ParserContext context)
+        {
+            Text = GetElementText(selfElement);
+            selfElement.AddAnnotation(this);
+            selfElement.AddAnnotation("Text");
+            base.ParseSelf(selfElement, context);
+        }
+
+        protected override string GetBimlText()
+        {
+            return Text;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Text != null || base.HasAnyBimlChildNodes();
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "AnnotationType", AnnotationType, AnnotationType.Description);
+            EmitAttribute(builder, "Tag", Tag, null);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstAnnotationNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(AnnotationType, node.AnnotationType)
+                && Equals(Tag, node.Tag)
+                && Equals(Text, node.Text);
+        }
+    }
+}

@@ -1,0 +1,628 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using System.Globalization;
+using System.Linq;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Utility.ComponentModel;
+using Ixvatro.Utility.Xml;
+
+namespace Ixvatro.Languages.Biml
+{
+    /// <summary>
+    /// Base of every Biml node. The framework node beneath it supplies the parent chain, scope
+    /// boundaries, validation counts and the parse/emit entry points; this level adds the Biml
+    /// namespace, the annotations every Biml element may carry and the shared helpers the
+    /// generated node types use to parse, bind and emit their properties.
+    /// </summary>
+    [AstDoNotEmitXmlSchemaType]
+    public abstract class AstNode : Ixvatro.Flow.FlowFramework.Settings.AstNode
+    {
+        /// <summary>
+        /// The default XML namespace of Biml documents.
+        /// </summary>
+        public const string BimlXmlNamespace = "http://schemas.ixvatro.com/biml.xsd";
+
+        private VulcanCollection<AstAnnotationNode> _annotations;
+
+        protected AstNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+            // Annotations look up by tag, so node.Annotations["Tag"] finds the tagged annotation.
+            _annotations = new VulcanCollection<AstAnnotationNode> { ParentItem = this, PropertyName = "Annotations", IndexerPropertyName = "Tag" };
+        }
+
+        [AstXNameBinding("Annotation", PropertyRole.Definition, SchemaType.Child, true)]
+        public VulcanCollection<AstAnnotationNode> Annotations
+        {
+            get { return _annotations; }
+        }
+
+        /// <summary>
+        /// Joins the text of every annotation of the given type, one per line, in document order.
+        /// Returns an empty string when there is none.
+        /// </summary>
+        public string CombineAnnotations(AnnotationType annotationType)
+        {
+            return String.Join(Environment.NewLine, Annotations.Where(a => a.AnnotationType == annotationType).Select(a => a.Text));
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstNode"; }
+        }
+
+        [Browsable(false)]
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override string FriendlyTypeName
+        {
+            get { return GetType().Name; }
+        }
+
+        public new XName GetXObjectName()
+        {
+            return XName.Get(this.GetSchemaLocalName(), BimlXmlNamespace);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetBimlFragment(CulturedStringBuilder builder, int indentCount, bool includeDefaultNamespace)
+        {
+            string elementName = this.GetSchemaLocalName();
+
+            builder.Append(indentCount, "<{0}", elementName);
+
+            GetBimlAttributeFragment(builder);
+
+            if (includeDefaultNamespace)
+            {
+                builder.Append(" xmlns=\"" + BimlXmlNamespace + "\"");
+            }
+
+            // A node whose own text is its value keeps the text inline, as in
+            // <Variable Name="A">1</Variable>, so the text reads back unchanged.
+            string text = GetBimlText();
+            if (text != null)
+            {
+                builder.Append(">" + UnencodedXml.EscapeXml(text));
+                var childBuilder = new CulturedStringBuilder();
+                if (GetBimlChildFragment(childBuilder, indentCount + 1))
+                {
+                    builder.AppendLine();
+                    builder.Append(childBuilder.ToString());
+                    builder.Append(indentCount, String.Empty);
+                }
+
+                builder.AppendLine("</{0}>", elementName);
+                return;
+            }
+
+            // A node without child content closes itself.
+            if (!HasAnyBimlChildNodes())
+            {
+                builder.AppendLine(" />");
+            }
+            else
+            {
+                builder.AppendLine(">");
+
+                GetBimlChildFragment(builder, indentCount + 1);
+
+                builder.AppendLine(indentCount, "</{0}>", elementName);
+            }
+        }
+
+        /// <summary>
+        /// The whole subtree as a Biml element that declares the Biml namespace.
+        /// </summary>
+        public string GetBiml()
+        {
+            var builder = new CulturedStringBuilder();
+            GetBimlFragment(builder, 0, true);
+            return builder.ToString().TrimEnd();
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            return EmitCollection(builder, indentCount, "Annotations", Annotations) || hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Annotations.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Annotations", context))
+            {
+                ParseCollection(child, Annotations, context, elementName => elementName == "Annotation" ? new AstAnnotationNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            var list = base.DefinedAstNodes();
+            foreach (AstAnnotationNode item in Annotations)
+            {
+                list.Add(item);
+            }
+
+            return list;
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstNode;
+            return node != null && node.GetType() == GetType() && base.StructureEquals(value) && CollectionStructureEquals(Annotations, node.Annotations);
+        }
+
+        /// <summary>
+        /// Every collection of a Biml node raises its changes here. Definitions that enter a
+        /// collection take its property name and are entered into the symbol table; definitions
+        /// that leave it are taken out again.
+        /// </summary>
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void NotifyCollectionPropertyChanged(object sender, string propertyName, NotifyCollectionChangedEventArgs e)
+        {
+            if (e.Action == NotifyCollectionChangedAction.Remove || e.Action == NotifyCollectionChangedAction.Replace)
+            {
+                foreach (IReferenceableItem removedItem in e.OldItems.OfType<IReferenceableItem>())
+                {
+                    removedItem.Undefine();
+                }
+            }
+
+            if (e.Action == NotifyCollectionChangedAction.Add || e.Action == NotifyCollectionChangedAction.Replace)
+            {
+                foreach (IFrameworkItem newItem in e.NewItems.OfType<IFrameworkItem>())
+                {
+                    newItem.XmlMapping.PropertyName = propertyName;
+                    newItem.ParentItem = this;
+
+                    var referenceableItem = newItem as IReferenceableItem;
+                    if (referenceableItem != null)
+                    {
+                        referenceableItem.DefineSymbol();
+                    }
+                }
+            }
+
+            VulcanOnCollectionPropertyChanged(propertyName, e);
+
+            if (PropertyChangeNotificationTarget != null)
+            {
+                PropertyChangeNotificationTarget.NotifyCollectionPropertyChanged(this, propertyName, e);
+            }
+
+            base.NotifyCollectionPropertyChanged(sender, propertyName, e);
+        }
+
+        #region Helpers for the generated node types
+
+        /// <summary>
+        /// The node's own text content, for node types whose value is the element text; null for
+        /// all others.
+        /// </summary>
+        protected virtual string GetBimlText()
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// The element's direct text, CDATA included. Child elements do not contribute; when
+        /// there are any, the whitespace that lays them out is trimmed from the text.
+        /// </summary>
+        protected static string GetElementText(XElement element)
+        {
+            string text = String.Concat(element.Nodes().OfType<XText>().Select(t => t.Value));
+            return element.HasElements ? text.Trim() : text;
+        }
+
+        protected static bool EmitTextElement(CulturedStringBuilder builder, int indentCount, string elementName, string text)
+        {
+            if (text == null)
+            {
+                return false;
+            }
+
+            builder.AppendLine(indentCount, "<" + elementName + ">" + UnencodedXml.EscapeXml(text) + "</" + elementName + ">");
+            return true;
+        }
+
+        protected VulcanCollection<T> CreateCollection<T>(string propertyName)
+        {
+            return new VulcanCollection<T> { ParentItem = this, PropertyName = propertyName };
+        }
+
+        /// <summary>
+        /// Stores a value property. Writes to a read-only node are dropped unless the global
+        /// override is set; a real change raises the property change and tells the notification
+        /// target. Every permitted write counts as supplied for the required-property check.
+        /// </summary>
+        protected void SetValue<T>(ref T field, T value, string propertyName, ref int setCount)
+        {
+            if (!VulcanNotifyPropertyChanged.OverrideReadOnlyFrameworkItems && IsAstNodeReadOnly)
+            {
+                return;
+            }
+
+            setCount++;
+
+            if (VulcanNotifyPropertyChanged.DisableAllChangedEventInfrastructure)
+            {
+                field = value;
+                return;
+            }
+
+            if (!EqualityComparer<T>.Default.Equals(field, value))
+            {
+                T oldValue = field;
+                field = value;
+                VulcanOnPropertyChanged(propertyName, oldValue, field);
+                OnNotificationTargetPropertyChanged(propertyName);
+            }
+        }
+
+        /// <summary>
+        /// Stores a reference property, moving the reference record from the old target to the
+        /// new one.
+        /// </summary>
+        protected void SetReference<T>(ref T field, T value, string propertyName, ref int setCount) where T : class, IReferenceableItem
+        {
+            if (!VulcanNotifyPropertyChanged.OverrideReadOnlyFrameworkItems && IsAstNodeReadOnly)
+            {
+                return;
+            }
+
+            setCount++;
+
+            if (field == value)
+            {
+                return;
+            }
+
+            T oldValue = field;
+            if (oldValue != null)
+            {
+                oldValue.Unreference(this, propertyName);
+            }
+
+            field = value;
+
+            if (field != null)
+            {
+                field.Reference(this, propertyName);
+            }
+
+            if (!VulcanNotifyPropertyChanged.DisableAllChangedEventInfrastructure)
+            {
+                VulcanOnPropertyChanged(propertyName, oldValue, field);
+                OnNotificationTargetPropertyChanged(propertyName);
+            }
+        }
+
+        /// <summary>
+        /// Stores a child definition: the child is parented here, and a named child is entered
+        /// into the symbol table in place of the old one.
+        /// </summary>
+        protected void SetChild<T>(ref T field, T value, string propertyName, ref int setCount) where T : AstNode
+        {
+            if (!VulcanNotifyPropertyChanged.OverrideReadOnlyFrameworkItems && IsAstNodeReadOnly)
+            {
+                return;
+            }
+
+            setCount++;
+
+            if (field == value)
+            {
+                return;
+            }
+
+            T oldValue = field;
+            var oldReferenceable = oldValue as IReferenceableItem;
+            if (oldReferenceable != null)
+            {
+                oldReferenceable.Undefine();
+            }
+
+            field = value;
+
+            if (field != null)
+            {
+                field.ParentItem = this;
+                field.XmlMapping.PropertyName = propertyName;
+                var referenceable = field as IReferenceableItem;
+                if (referenceable != null)
+                {
+                    referenceable.DefineSymbol();
+                }
+            }
+
+            if (!VulcanNotifyPropertyChanged.DisableAllChangedEventInfrastructure)
+            {
+                VulcanOnPropertyChanged(propertyName, oldValue, field);
+                OnNotificationTargetPropertyChanged(propertyName);
+            }
+        }
+
+        protected static bool IsElement(XElement element, string localName, ParserContext context)
+        {
+            return element.Name == XName.Get(localName, context.LanguageSettings.DefaultXmlNamespace);
+        }
+
+        /// <summary>
+        /// Parses the items of a collection wrapper element. The factory gives the node for an
+        /// element name, or null for an element this collection does not hold; those are
+        /// skipped and take no index.
+        /// </summary>
+        protected void ParseCollection<T>(XElement listElement, VulcanCollection<T> collection, ParserContext context, Func<string, T> factory) where T : AstNode
+        {
+            int index = 0;
+
+            foreach (XElement element in listElement.Elements())
+            {
+                if (element.Name.NamespaceName != context.LanguageSettings.DefaultXmlNamespace)
+                {
+                    continue;
+                }
+
+                T item = factory(element.Name.LocalName);
+                if (item == null)
+                {
+                    continue;
+                }
+
+                item.BimlFile = context.BimlFile;
+                item.XmlMapping.Index = index++;
+                item.XmlMapping.PropertyName = collection.PropertyName;
+                item.XmlMapping.FlowFile = context.BimlFile;
+                item.ForceDisableIncrementalChangeTracking = context.LanguageSettings.ForceDisableIncrementalChangeTracking;
+                item.ParseInto(context.CreateSubContext(element, item));
+                collection.Add(item);
+            }
+        }
+
+        /// <summary>
+        /// Parses a single child element into a new node, or returns null when the factory knows
+        /// no node for the element.
+        /// </summary>
+        protected T ParseSingleton<T>(XElement element, string propertyName, ParserContext context, Func<string, T> factory) where T : AstNode
+        {
+            T item = factory(element.Name.LocalName);
+            if (item == null)
+            {
+                return null;
+            }
+
+            item.BimlFile = context.BimlFile;
+            item.XmlMapping.PropertyName = propertyName;
+            item.XmlMapping.FlowFile = context.BimlFile;
+            item.ForceDisableIncrementalChangeTracking = context.LanguageSettings.ForceDisableIncrementalChangeTracking;
+            item.ParseInto(context.CreateSubContext(element, item));
+            return item;
+        }
+
+        /// <summary>
+        /// Queues a reference for the binder: the name in the attribute is resolved after the
+        /// whole document is parsed, through BindReference.
+        /// </summary>
+        protected void AddUnboundReference(string propertyName, XAttribute attribute, ParserContext context)
+        {
+            var bindingItem = new BindingItem(propertyName, FriendlyTypeName, context.LanguageSettings.AddToHeadOfCollectionByDefault, context.DisableXObjectRebinding, attribute, this, context.BimlFile, 0, -1);
+            context.UnboundReferences.Add(bindingItem);
+            attribute.AddAnnotation(this);
+            attribute.AddAnnotation(propertyName);
+        }
+
+        protected T LookupReference<T>(SymbolTable symbolTable, string value) where T : class
+        {
+            return symbolTable.ScopedSearch(value, this, typeof(T), false) as T;
+        }
+
+        /// <summary>
+        /// Reads an attribute into a value of the property's type. Enumerations accept any of
+        /// their member names; a text that does not convert leaves the property unset.
+        /// </summary>
+        protected static bool TryParseValue<T>(XAttribute attribute, out T value)
+        {
+            object parsed;
+            if (TryParseValue(typeof(T), attribute.Value, out parsed))
+            {
+                value = (T)parsed;
+                return true;
+            }
+
+            value = default(T);
+            return false;
+        }
+
+        private static bool TryParseValue(Type type, string text, out object value)
+        {
+            value = null;
+            Type underlyingType = Nullable.GetUnderlyingType(type);
+            if (underlyingType != null)
+            {
+                if (String.IsNullOrEmpty(text))
+                {
+                    return true;
+                }
+
+                type = underlyingType;
+            }
+
+            try
+            {
+                if (type == typeof(string))
+                {
+                    value = text;
+                }
+                else if (type.IsEnum)
+                {
+                    value = Enum.Parse(type, text.Replace(' ', ','), true);
+                }
+                else if (type == typeof(Guid))
+                {
+                    value = new Guid(text);
+                }
+                else if (type == typeof(TimeSpan))
+                {
+                    value = TimeSpan.Parse(text, CultureInfo.InvariantCulture);
+                }
+                else
+                {
+                    value = Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+                }
+
+                return true;
+            }
+            catch (FormatException)
+            {
+                return false;
+            }
+            catch (ArgumentException)
+            {
+                return false;
+            }
+            catch (OverflowException)
+            {
+                return false;
+            }
+            catch (InvalidCastException)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Writes an attribute unless the value is null or equals the property's default.
+        /// </summary>
+        protected static void EmitAttribute<T>(CulturedStringBuilder builder, string attributeName, T value, T defaultValue)
+        {
+            if (value == null || EqualityComparer<T>.Default.Equals(value, defaultValue))
+            {
+                return;
+            }
+
+            builder.Append(" " + attributeName + "=\"" + UnencodedXml.EscapeXmlAttribute(FormatValue(value)) + "\"");
+        }
+
+        protected static void EmitReferenceAttribute(CulturedStringBuilder builder, string attributeName, IReferenceableItem value)
+        {
+            if (value != null)
+            {
+                builder.Append(" " + attributeName + "=\"" + UnencodedXml.EscapeXmlAttribute(value.ScopedName ?? String.Empty) + "\"");
+            }
+        }
+
+        private static string FormatValue(object value)
+        {
+            if (value is bool)
+            {
+                return ((bool)value) ? "true" : "false";
+            }
+
+            if (value is Enum)
+            {
+                // Flag combinations are written space-separated, as the parser reads them.
+                return value.ToString().Replace(", ", " ");
+            }
+
+            return Convert.ToString(value, CultureInfo.InvariantCulture);
+        }
+
+        protected static bool EmitChild(CulturedStringBuilder builder, int indentCount, AstNode child)
+        {
+            if (child == null)
+            {
+                return false;
+            }
+
+            child.GetBimlFragment(builder, indentCount, false);
+            return true;
+        }
+
+        /// <summary>
+        /// Writes a non-empty collection inside its wrapper element.
+        /// </summary>
+        protected static bool EmitCollection<T>(CulturedStringBuilder builder, int indentCount, string wrapperName, VulcanCollection<T> collection) where T : AstNode
+        {
+            if (collection.Count == 0)
+            {
+                return false;
+            }
+
+            builder.AppendLine(indentCount, "<" + wrapperName + ">");
+            foreach (T item in collection)
+            {
+                item.GetBimlFragment(builder, indentCount + 1, false);
+            }
+
+            builder.AppendLine(indentCount, "</" + wrapperName + ">");
+            return true;
+        }
+
+        protected void ReportRequired(ValidationReporter validationReporter, string propertyName)
+        {
+            validationReporter.Report(
+                this,
+                propertyName,
+                Severity.Error,
+                ValidationCode.ErrorRequiredPropertyNotSpecified,
+                "Required property '" + propertyName + "' was not supplied for '" + this.ItemLabel + "'.",
+                "Supply a value for '" + propertyName + "'.");
+        }
+
+        protected static bool ReferenceStructureEquals(IReferenceableItem left, IReferenceableItem right)
+        {
+            if (left == null || right == null)
+            {
+                return left == right;
+            }
+
+            return left.ScopedName == right.ScopedName;
+        }
+
+        protected static bool ChildStructureEquals(AstNode left, AstNode right)
+        {
+            if (left == null || right == null)
+            {
+                return left == right;
+            }
+
+            return left.StructureEquals(right);
+        }
+
+        protected static bool CollectionStructureEquals<T>(IList<T> left, IList<T> right) where T : AstNode
+        {
+            if (left.Count != right.Count)
+            {
+                return false;
+            }
+
+            for (int i = 0; i < left.Count; i++)
+            {
+                if (!ChildStructureEquals(left[i], right[i]))
+                {
+                    return false;
+                }
+            }
+
+            return true;
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,136 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml
+{
+    public partial class AstPropertyExpressionNode : AstNamedNode
+    {
+        private string _externalProperty;
+        private int _externalPropertySetCount;
+        private string _property;
+        private int _propertySetCount;
+        private string _expression;
+        private int _expressionSetCount;
+
+        public AstPropertyExpressionNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("ExternalProperty", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ExternalProperty
+        {
+            get { return _externalProperty; }
+            set { SetValue(ref _externalProperty, value, "ExternalProperty", ref _externalPropertySetCount); }
+        }
+
+        [AstXNameBinding("Property", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Property
+        {
+            get { return _property; }
+            set { SetValue(ref _property, value, "Property", ref _propertySetCount); }
+        }
+
+        [AstXNameBinding("__self", PropertyRole.Definition, SchemaType.Self, false)]
+        public string Expression
+        {
+            get { return _expression; }
+            set { SetValue(ref _expression, value, "Expression", ref _expressionSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstPropertyExpressionNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "Expression";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "ExternalProperty")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ExternalProperty = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ExternalProperty");
+                return;
+            }
+
+            if (attribute.Name == "Property")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Property = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Property");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseSelf(XElement selfElement, ParserContext context)
+        {
+            Expression = GetElementText(selfElement);
+            selfElement.AddAnnotation(this);
+            selfElement.AddAnnotation("Expression");
+            base.ParseSelf(selfElement, context);
+        }
+
+        protected override string GetBimlText()
+        {
+            return Expression;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Expression != null || base.HasAnyBimlChildNodes();
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "ExternalProperty", ExternalProperty, null);
+            EmitAttribute(builder, "Property", Property, null);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstPropertyExpressionNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(ExternalProperty, node.ExternalProperty)
+                && Equals(Property, node.Property)
+                && Equals(Expression, node.Expression);
+        }
+    }
+}

@@ -1,0 +1,256 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml
+{
+    public partial class AstRootNode : AstNode
+    {
+        private VulcanCollection<AstConnectionBaseNode> _connections;
+        private VulcanCollection<AstDatabaseNode> _databases;
+        private VulcanCollection<AstSchemaNode> _schemas;
+        private VulcanCollection<AstTableNode> _tables;
+        private VulcanCollection<AstFileFormatBaseNode> _fileFormats;
+        private VulcanCollection<AstPackageNode> _packages;
+        private VulcanCollection<AstProjectBaseNode> _projects;
+
+        public AstRootNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+            InitializeRoot();
+            _connections = CreateCollection<AstConnectionBaseNode>("Connections");
+            _databases = CreateCollection<AstDatabaseNode>("Databases");
+            _schemas = CreateCollection<AstSchemaNode>("Schemas");
+            _tables = CreateCollection<AstTableNode>("Tables");
+            _fileFormats = CreateCollection<AstFileFormatBaseNode>("FileFormats");
+            _packages = CreateCollection<AstPackageNode>("Packages");
+            _projects = CreateCollection<AstProjectBaseNode>("Projects");
+        }
+
+        [AstXNameBinding("OleDbConnection", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstOleDbConnectionNode))]
+        [AstXNameBinding("AdoNetConnection", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAdoNetConnectionNode))]
+        [AstXNameBinding("OdbcConnection", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstOdbcConnectionNode))]
+        [AstXNameBinding("OracleConnection", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstOracleConnectionNode))]
+        [AstXNameBinding("TeradataConnection", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTeradataConnectionNode))]
+        [AstXNameBinding("ExcelConnection", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExcelOleDbConnectionNode))]
+        [AstXNameBinding("SqlServerPdwConnection", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstSqlServerPdwConnectionNode))]
+        [AstXNameBinding("TheobaldXtractSapConnection", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTheobaldXtractSapConnectionNode))]
+        [AstXNameBinding("AnalysisServicesConnection", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAnalysisServicesConnectionNode))]
+        [AstXNameBinding("FileConnection", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileConnectionNode))]
+        [AstXNameBinding("FlatFileConnection", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileConnectionNode))]
+        public VulcanCollection<AstConnectionBaseNode> Connections
+        {
+            get { return _connections; }
+        }
+
+        [AstXNameBinding("Database", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstDatabaseNode> Databases
+        {
+            get { return _databases; }
+        }
+
+        [AstXNameBinding("Schema", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstSchemaNode> Schemas
+        {
+            get { return _schemas; }
+        }
+
+        [AstXNameBinding("Table", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstTableNode> Tables
+        {
+            get { return _tables; }
+        }
+
+        [AstXNameBinding("FlatFileFormat", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstFileFormatBaseNode> FileFormats
+        {
+            get { return _fileFormats; }
+        }
+
+        [AstXNameBinding("Package", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstPackageNode> Packages
+        {
+            get { return _packages; }
+        }
+
+        [AstXNameBinding("PackageProject", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstProjectBaseNode> Projects
+        {
+            get { return _projects; }
+        }
+
+        partial void InitializeRoot();
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstRootNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "Biml";
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Connections", context))
+            {
+                ParseCollection(child, Connections, context, CreateAstConnectionBaseNodeItem);
+                return;
+            }
+
+            if (IsElement(child, "Databases", context))
+            {
+                ParseCollection(child, Databases, context, elementName => elementName == "Database" ? new AstDatabaseNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "Schemas", context))
+            {
+                ParseCollection(child, Schemas, context, elementName => elementName == "Schema" ? new AstSchemaNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "Tables", context))
+            {
+                ParseCollection(child, Tables, context, elementName => elementName == "Table" ? new AstTableNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "FileFormats", context))
+            {
+                ParseCollection(child, FileFormats, context, elementName => elementName == "FlatFileFormat" ? new AstFlatFileFormatNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "Packages", context))
+            {
+                ParseCollection(child, Packages, context, elementName => elementName == "Package" ? new AstPackageNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "Projects", context))
+            {
+                ParseCollection(child, Projects, context, elementName => elementName == "PackageProject" ? new AstPackageProjectNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        private AstConnectionBaseNode CreateAstConnectionBaseNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "OleDbConnection":
+                    return new AstOleDbConnectionNode(this);
+                case "AdoNetConnection":
+                    return new AstAdoNetConnectionNode(this);
+                case "OdbcConnection":
+                    return new AstOdbcConnectionNode(this);
+                case "OracleConnection":
+                    return new AstOracleConnectionNode(this);
+                case "TeradataConnection":
+                    return new AstTeradataConnectionNode(this);
+                case "ExcelConnection":
+                    return new AstExcelOleDbConnectionNode(this);
+                case "SqlServerPdwConnection":
+                    return new AstSqlServerPdwConnectionNode(this);
+                case "TheobaldXtractSapConnection":
+                    return new AstTheobaldXtractSapConnectionNode(this);
+                case "AnalysisServicesConnection":
+                    return new AstAnalysisServicesConnectionNode(this);
+                case "FileConnection":
+                    return new AstFileConnectionNode(this);
+                case "FlatFileConnection":
+                    return new AstFlatFileConnectionNode(this);
+                default:
+                    return null;
+            }
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Connections", Connections) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Databases", Databases) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Schemas", Schemas) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Tables", Tables) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "FileFormats", FileFormats) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Packages", Packages) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Projects", Projects) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Connections.Count > 0 || Databases.Count > 0 || Schemas.Count > 0 || Tables.Count > 0 || FileFormats.Count > 0 || Packages.Count > 0 || Projects.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            foreach (AstConnectionBaseNode item in Connections)
+            {
+                list.Add(item);
+            }
+            foreach (AstDatabaseNode item in Databases)
+            {
+                list.Add(item);
+            }
+            foreach (AstSchemaNode item in Schemas)
+            {
+                list.Add(item);
+            }
+            foreach (AstTableNode item in Tables)
+            {
+                list.Add(item);
+            }
+            foreach (AstFileFormatBaseNode item in FileFormats)
+            {
+                list.Add(item);
+            }
+            foreach (AstPackageNode item in Packages)
+            {
+                list.Add(item);
+            }
+            foreach (AstProjectBaseNode item in Projects)
+            {
+                list.Add(item);
+            }
+            return list;
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstRootNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return CollectionStructureEquals(Connections, node.Connections)
+                && CollectionStructureEquals(Databases, node.Databases)
+                && CollectionStructureEquals(Schemas, node.Schemas)
+                && CollectionStructureEquals(Tables, node.Tables)
+                && CollectionStructureEquals(FileFormats, node.FileFormats)
+                && CollectionStructureEquals(Packages, node.Packages)
+                && CollectionStructureEquals(Projects, node.Projects);
+        }
+    }
+}

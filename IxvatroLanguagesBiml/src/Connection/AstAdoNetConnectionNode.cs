@@ -1,0 +1,84 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Connection
+{
+    public partial class AstAdoNetConnectionNode : AstDbConnectionNode
+    {
+        private string _provider;
+        private int _providerSetCount;
+
+        public AstAdoNetConnectionNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("Provider", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Provider
+        {
+            get { return _provider; }
+            set { SetValue(ref _provider, value, "Provider", ref _providerSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstAdoNetConnectionNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "AdoNetConnection";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "Provider")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Provider = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Provider");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "Provider", Provider, null);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstAdoNetConnectionNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(Provider, node.Provider);
+        }
+    }
+}

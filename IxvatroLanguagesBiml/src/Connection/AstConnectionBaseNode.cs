@@ -1,0 +1,145 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Connection
+{
+    public abstract partial class AstConnectionBaseNode : AstNamedNode
+    {
+        private bool _createInProject;
+        private int _createInProjectSetCount;
+        private bool _delayValidation;
+        private int _delayValidationSetCount;
+        private VulcanCollection<AstPropertyExpressionNode> _expressions;
+
+        protected AstConnectionBaseNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+            _expressions = CreateCollection<AstPropertyExpressionNode>("Expressions");
+        }
+
+        [AstXNameBinding("CreateInProject", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool CreateInProject
+        {
+            get { return _createInProject; }
+            set { SetValue(ref _createInProject, value, "CreateInProject", ref _createInProjectSetCount); }
+        }
+
+        [AstXNameBinding("DelayValidation", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool DelayValidation
+        {
+            get { return _delayValidation; }
+            set { SetValue(ref _delayValidation, value, "DelayValidation", ref _delayValidationSetCount); }
+        }
+
+        [AstXNameBinding("Expression", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstPropertyExpressionNode> Expressions
+        {
+            get { return _expressions; }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstConnectionBaseNode"; }
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "CreateInProject")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CreateInProject = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CreateInProject");
+                return;
+            }
+
+            if (attribute.Name == "DelayValidation")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    DelayValidation = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("DelayValidation");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Expressions", context))
+            {
+                ParseCollection(child, Expressions, context, elementName => elementName == "Expression" ? new AstPropertyExpressionNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "CreateInProject", CreateInProject, default(bool));
+            EmitAttribute(builder, "DelayValidation", DelayValidation, default(bool));
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Expressions", Expressions) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Expressions.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            foreach (AstPropertyExpressionNode item in Expressions)
+            {
+                list.Add(item);
+            }
+            return list;
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstConnectionBaseNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(CreateInProject, node.CreateInProject)
+                && Equals(DelayValidation, node.DelayValidation)
+                && CollectionStructureEquals(Expressions, node.Expressions);
+        }
+    }
+}

@@ -1,0 +1,113 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Connection
+{
+    public abstract partial class AstDbConnectionNode : AstConnectionBaseNode
+    {
+        private string _connectionString;
+        private int _connectionStringSetCount;
+        private bool _retainSameConnection;
+        private int _retainSameConnectionSetCount;
+
+        protected AstDbConnectionNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("ConnectionString", PropertyRole.Definition, SchemaType.Attribute, true)]
+        public string ConnectionString
+        {
+            get { return _connectionString; }
+            set { SetValue(ref _connectionString, value, "ConnectionString", ref _connectionStringSetCount); }
+        }
+
+        [AstXNameBinding("RetainSameConnection", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool RetainSameConnection
+        {
+            get { return _retainSameConnection; }
+            set { SetValue(ref _retainSameConnection, value, "RetainSameConnection", ref _retainSameConnectionSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstDbConnectionNode"; }
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "ConnectionString")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ConnectionString = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ConnectionString");
+                return;
+            }
+
+            if (attribute.Name == "RetainSameConnection")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    RetainSameConnection = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("RetainSameConnection");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "ConnectionString", ConnectionString, null);
+            EmitAttribute(builder, "RetainSameConnection", RetainSameConnection, default(bool));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (_connectionStringSetCount < 1)
+            {
+                ReportRequired(validationReporter, "ConnectionString");
+            }
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstDbConnectionNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(ConnectionString, node.ConnectionString)
+                && Equals(RetainSameConnection, node.RetainSameConnection);
+        }
+    }
+}

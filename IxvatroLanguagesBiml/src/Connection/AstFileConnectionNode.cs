@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Connection
+{
+    public partial class AstFileConnectionNode : AstConnectionBaseNode
+    {
+        private string _filePath;
+        private int _filePathSetCount;
+        private FileUsageType _fileUsageType = FileUsageType.ExistingFile;
+        private int _fileUsageTypeSetCount;
+        private bool _hasMultipleFiles;
+        private int _hasMultipleFilesSetCount;
+
+        public AstFileConnectionNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("FilePath", PropertyRole.Definition, SchemaType.Attribute, true)]
+        public string FilePath
+        {
+            get { return _filePath; }
+            set { SetValue(ref _filePath, value, "FilePath", ref _filePathSetCount); }
+        }
+
+        [AstXNameBinding("FileUsageType", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public FileUsageType FileUsageType
+        {
+            get { return _fileUsageType; }
+            set { SetValue(ref _fileUsageType, value, "FileUsageType", ref _fileUsageTypeSetCount); }
+        }
+
+        [AstXNameBinding("HasMultipleFiles", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool HasMultipleFiles
+        {
+            get { return _hasMultipleFiles; }
+            set { SetValue(ref _hasMultipleFiles, value, "HasMultipleFiles", ref _hasMultipleFilesSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstFileConnectionNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "FileConnection";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "FilePath")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    FilePath = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("FilePath");
+                return;
+            }
+
+            if (attribute.Name == "FileUsageType")
+            {
+                FileUsageType value;
+                if (TryParseValue(attribute, out value))
+                {
+                    FileUsageType = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("FileUsageType");
+                return;
+            }
+
+            if (attribute.Name == "HasMultipleFiles")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    HasMultipleFiles = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("HasMultipleFiles");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "FilePath", FilePath, null);
+            EmitAttribute(builder, "FileUsageType", FileUsageType, FileUsageType.ExistingFile);
+            EmitAttribute(builder, "HasMultipleFiles", HasMultipleFiles, default(bool));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (_filePathSetCount < 1)
+            {
+                ReportRequired(validationReporter, "FilePath");
+            }
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstFileConnectionNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(FilePath, node.FilePath)
+                && Equals(FileUsageType, node.FileUsageType)
+                && Equals(HasMultipleFiles, node.HasMultipleFiles);
+        }
+    }
+}

@@ -1,0 +1,171 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Connection
+{
+    public partial class AstFlatFileConnectionNode : AstConnectionBaseNode
+    {
+        private string _filePath;
+        private int _filePathSetCount;
+        private AstFlatFileFormatNode _fileFormat;
+        private int _fileFormatSetCount;
+        private bool _hasMultipleFiles;
+        private int _hasMultipleFilesSetCount;
+
+        public AstFlatFileConnectionNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("FilePath", PropertyRole.Definition, SchemaType.Attribute, true)]
+        public string FilePath
+        {
+            get { return _filePath; }
+            set { SetValue(ref _filePath, value, "FilePath", ref _filePathSetCount); }
+        }
+
+        [AstXNameBinding("FileFormatName", PropertyRole.Reference, SchemaType.Attribute, true)]
+        public AstFlatFileFormatNode FileFormat
+        {
+            get { return _fileFormat; }
+            set
+            {
+                SetReference(ref _fileFormat, value, "FileFormat", ref _fileFormatSetCount);
+                OnFileFormatChanged();
+            }
+        }
+
+        partial void OnFileFormatChanged();
+
+        [AstXNameBinding("HasMultipleFiles", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool HasMultipleFiles
+        {
+            get { return _hasMultipleFiles; }
+            set { SetValue(ref _hasMultipleFiles, value, "HasMultipleFiles", ref _hasMultipleFilesSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstFlatFileConnectionNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "FlatFileConnection";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "FilePath")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    FilePath = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("FilePath");
+                return;
+            }
+
+            if (attribute.Name == "FileFormatName")
+            {
+                AddUnboundReference("FileFormat", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "HasMultipleFiles")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    HasMultipleFiles = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("HasMultipleFiles");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "FileFormat")
+            {
+                AstFlatFileFormatNode referenceValue = LookupReference<AstFlatFileFormatNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    FileFormat = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "FileFormat")
+            {
+                FileFormat = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "FilePath", FilePath, null);
+            EmitReferenceAttribute(builder, "FileFormatName", FileFormat);
+            EmitAttribute(builder, "HasMultipleFiles", HasMultipleFiles, default(bool));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (_filePathSetCount < 1)
+            {
+                ReportRequired(validationReporter, "FilePath");
+            }
+            if (FileFormat == null)
+            {
+                ReportRequired(validationReporter, "FileFormat");
+            }
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstFlatFileConnectionNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(FilePath, node.FilePath)
+                && ReferenceStructureEquals(FileFormat, node.FileFormat)
+                && Equals(HasMultipleFiles, node.HasMultipleFiles);
+        }
+    }
+}

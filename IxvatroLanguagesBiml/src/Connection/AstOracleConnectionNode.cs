@@ -1,0 +1,84 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Connection
+{
+    public partial class AstOracleConnectionNode : AstDbConnectionNode
+    {
+        private AutomaticBoolean _isDatabaseCharSetUnicode = AutomaticBoolean.Default;
+        private int _isDatabaseCharSetUnicodeSetCount;
+
+        public AstOracleConnectionNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("IsDatabaseCharSetUnicode", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public AutomaticBoolean IsDatabaseCharSetUnicode
+        {
+            get { return _isDatabaseCharSetUnicode; }
+            set { SetValue(ref _isDatabaseCharSetUnicode, value, "IsDatabaseCharSetUnicode", ref _isDatabaseCharSetUnicodeSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstOracleConnectionNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "OracleConnection";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "IsDatabaseCharSetUnicode")
+            {
+                AutomaticBoolean value;
+                if (TryParseValue(attribute, out value))
+                {
+                    IsDatabaseCharSetUnicode = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("IsDatabaseCharSetUnicode");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "IsDatabaseCharSetUnicode", IsDatabaseCharSetUnicode, AutomaticBoolean.Default);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstOracleConnectionNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(IsDatabaseCharSetUnicode, node.IsDatabaseCharSetUnicode);
+        }
+    }
+}

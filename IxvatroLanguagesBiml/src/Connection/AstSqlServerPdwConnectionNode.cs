@@ -1,0 +1,228 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Connection
+{
+    public partial class AstSqlServerPdwConnectionNode : AstDbConnectionNode
+    {
+        private string _qualifier;
+        private int _qualifierSetCount;
+        private string _stagingDatabase;
+        private int _stagingDatabaseSetCount;
+        private int _loaderPort;
+        private int _loaderPortSetCount;
+        private bool _encryptData;
+        private int _encryptDataSetCount;
+        private string _hostNameInCertificate;
+        private int _hostNameInCertificateSetCount;
+        private bool _useSystemCertificateStore;
+        private int _useSystemCertificateStoreSetCount;
+        private bool _verifyServerCertificate;
+        private int _verifyServerCertificateSetCount;
+
+        public AstSqlServerPdwConnectionNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("Qualifier", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Qualifier
+        {
+            get { return _qualifier; }
+            set { SetValue(ref _qualifier, value, "Qualifier", ref _qualifierSetCount); }
+        }
+
+        [AstXNameBinding("StagingDatabase", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string StagingDatabase
+        {
+            get { return _stagingDatabase; }
+            set { SetValue(ref _stagingDatabase, value, "StagingDatabase", ref _stagingDatabaseSetCount); }
+        }
+
+        [AstXNameBinding("LoaderPort", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int LoaderPort
+        {
+            get { return _loaderPort; }
+            set { SetValue(ref _loaderPort, value, "LoaderPort", ref _loaderPortSetCount); }
+        }
+
+        [AstXNameBinding("EncryptData", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool EncryptData
+        {
+            get { return _encryptData; }
+            set { SetValue(ref _encryptData, value, "EncryptData", ref _encryptDataSetCount); }
+        }
+
+        [AstXNameBinding("HostNameInCertificate", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string HostNameInCertificate
+        {
+            get { return _hostNameInCertificate; }
+            set { SetValue(ref _hostNameInCertificate, value, "HostNameInCertificate", ref _hostNameInCertificateSetCount); }
+        }
+
+        [AstXNameBinding("UseSystemCertificateStore", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool UseSystemCertificateStore
+        {
+            get { return _useSystemCertificateStore; }
+            set { SetValue(ref _useSystemCertificateStore, value, "UseSystemCertificateStore", ref _useSystemCertificateStoreSetCount); }
+        }
+
+        [AstXNameBinding("VerifyServerCertificate", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool VerifyServerCertificate
+        {
+            get { return _verifyServerCertificate; }
+            set { SetValue(ref _verifyServerCertificate, value, "VerifyServerCertificate", ref _verifyServerCertificateSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstSqlServerPdwConnectionNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "SqlServerPdwConnection";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "Qualifier")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Qualifier = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Qualifier");
+                return;
+            }
+
+            if (attribute.Name == "StagingDatabase")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    StagingDatabase = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("StagingDatabase");
+                return;
+            }
+
+            if (attribute.Name == "LoaderPort")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    LoaderPort = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("LoaderPort");
+                return;
+            }
+
+            if (attribute.Name == "EncryptData")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    EncryptData = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("EncryptData");
+                return;
+            }
+
+            if (attribute.Name == "HostNameInCertificate")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    HostNameInCertificate = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("HostNameInCertificate");
+                return;
+            }
+
+            if (attribute.Name == "UseSystemCertificateStore")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    UseSystemCertificateStore = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("UseSystemCertificateStore");
+                return;
+            }
+
+            if (attribute.Name == "VerifyServerCertificate")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    VerifyServerCertificate = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("VerifyServerCertificate");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "Qualifier", Qualifier, null);
+            EmitAttribute(builder, "StagingDatabase", StagingDatabase, null);
+            EmitAttribute(builder, "LoaderPort", LoaderPort, default(int));
+            EmitAttribute(builder, "EncryptData", EncryptData, default(bool));
+            EmitAttribute(builder, "HostNameInCertificate", HostNameInCertificate, null);
+            EmitAttribute(builder, "UseSystemCertificateStore", UseSystemCertificateStore, default(bool));
+            EmitAttribute(builder, "VerifyServerCertificate", VerifyServerCertificate, default(bool));
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstSqlServerPdwConnectionNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(Qualifier, node.Qualifier)
+                && Equals(StagingDatabase, node.StagingDatabase)
+                && Equals(LoaderPort, node.LoaderPort)
+                && Equals(EncryptData, node.EncryptData)
+                && Equals(HostNameInCertificate, node.HostNameInCertificate)
+                && Equals(UseSystemCertificateStore, node.UseSystemCertificateStore)
+                && Equals(VerifyServerCertificate, node.VerifyServerCertificate);
+        }
+    }
+}

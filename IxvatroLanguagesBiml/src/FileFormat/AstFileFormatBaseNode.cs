@@ -1,0 +1,34 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.FileFormat
+{
+    public abstract partial class AstFileFormatBaseNode : AstNamedNode
+    {
+        protected AstFileFormatBaseNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstFileFormatBaseNode"; }
+        }
+    }
+}

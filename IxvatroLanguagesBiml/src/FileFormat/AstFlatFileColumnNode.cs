@@ -1,0 +1,277 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+using DbType = System.Data.DbType;
+
+namespace Ixvatro.Languages.Biml.FileFormat
+{
+    public partial class AstFlatFileColumnNode : AstNamedNode
+    {
+        private DbType _dataType = String;
+        private int _dataTypeSetCount;
+        private int _length;
+        private int _lengthSetCount;
+        private int _precision;
+        private int _precisionSetCount;
+        private int _scale;
+        private int _scaleSetCount;
+        private string _delimiter;
+        private int _delimiterSetCount;
+        private FlatFileColumnType _columnType = FlatFileColumnType.Delimited;
+        private int _columnTypeSetCount;
+        private int _inputLength;
+        private int _inputLengthSetCount;
+        private int _maximumWidth;
+        private int _maximumWidthSetCount;
+        private bool _textQualified = true;
+        private int _textQualifiedSetCount;
+
+        public AstFlatFileColumnNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("DataType", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public DbType DataType
+        {
+            get { return _dataType; }
+            set { SetValue(ref _dataType, value, "DataType", ref _dataTypeSetCount); }
+        }
+
+        [AstXNameBinding("Length", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int Length
+        {
+            get { return _length; }
+            set { SetValue(ref _length, value, "Length", ref _lengthSetCount); }
+        }
+
+        [AstXNameBinding("Precision", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int Precision
+        {
+            get { return _precision; }
+            set { SetValue(ref _precision, value, "Precision", ref _precisionSetCount); }
+        }
+
+        [AstXNameBinding("Scale", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int Scale
+        {
+            get { return _scale; }
+            set { SetValue(ref _scale, value, "Scale", ref _scaleSetCount); }
+        }
+
+        [AstXNameBinding("Delimiter", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Delimiter
+        {
+            get { return _delimiter; }
+            set { SetValue(ref _delimiter, value, "Delimiter", ref _delimiterSetCount); }
+        }
+
+        [AstXNameBinding("ColumnType", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public FlatFileColumnType ColumnType
+        {
+            get { return _columnType; }
+            set { SetValue(ref _columnType, value, "ColumnType", ref _columnTypeSetCount); }
+        }
+
+        [AstXNameBinding("InputLength", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int InputLength
+        {
+            get { return _inputLength; }
+            set { SetValue(ref _inputLength, value, "InputLength", ref _inputLengthSetCount); }
+        }
+
+        [AstXNameBinding("MaximumWidth", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int MaximumWidth
+        {
+            get { return _maximumWidth; }
+            set { SetValue(ref _maximumWidth, value, "MaximumWidth", ref _maximumWidthSetCount); }
+        }
+
+        [AstXNameBinding("TextQualified", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool TextQualified
+        {
+            get { return _textQualified; }
+            set { SetValue(ref _textQualified, value, "TextQualified", ref _textQualifiedSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstFlatFileColumnNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "Column";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "DataType")
+            {
+                DbType value;
+                if (TryParseValue(attribute, out value))
+                {
+                    DataType = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("DataType");
+                return;
+            }
+
+            if (attribute.Name == "Length")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Length = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Length");
+                return;
+            }
+
+            if (attribute.Name == "Precision")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Precision = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Precision");
+                return;
+            }
+
+            if (attribute.Name == "Scale")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Scale = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Scale");
+                return;
+            }
+
+            if (attribute.Name == "Delimiter")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Delimiter = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Delimiter");
+                return;
+            }
+
+            if (attribute.Name == "ColumnType")
+            {
+                FlatFileColumnType value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ColumnType = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ColumnType");
+                return;
+            }
+
+            if (attribute.Name == "InputLength")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    InputLength = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("InputLength");
+                return;
+            }
+
+            if (attribute.Name == "MaximumWidth")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    MaximumWidth = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("MaximumWidth");
+                return;
+            }
+
+            if (attribute.Name == "TextQualified")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    TextQualified = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("TextQualified");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "DataType", DataType, String);
+            EmitAttribute(builder, "Length", Length, default(int));
+            EmitAttribute(builder, "Precision", Precision, default(int));
+            EmitAttribute(builder, "Scale", Scale, default(int));
+            EmitAttribute(builder, "Delimiter", Delimiter, null);
+            EmitAttribute(builder, "ColumnType", ColumnType, FlatFileColumnType.Delimited);
+            EmitAttribute(builder, "InputLength", InputLength, default(int));
+            EmitAttribute(builder, "MaximumWidth", MaximumWidth, default(int));
+            EmitAttribute(builder, "TextQualified", TextQualified, true);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstFlatFileColumnNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(DataType, node.DataType)
+                && Equals(Length, node.Length)
+                && Equals(Precision, node.Precision)
+                && Equals(Scale, node.Scale)
+                && Equals(Delimiter, node.Delimiter)
+                && Equals(ColumnType, node.ColumnType)
+                && Equals(InputLength, node.InputLength)
+                && Equals(MaximumWidth, node.MaximumWidth)
+                && Equals(TextQualified, node.TextQualified);
+        }
+    }
+}

@@ -1,0 +1,351 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.FileFormat
+{
+    public partial class AstFlatFileFormatNode : AstFileFormatBaseNode, IScopeBoundary
+    {
+        private int _codePage = 1252;
+        private int _codePageSetCount;
+        private bool _isUnicode;
+        private int _isUnicodeSetCount;
+        private FlatFileType _flatFileType = FlatFileType.Delimited;
+        private int _flatFileTypeSetCount;
+        private string _textQualifier;
+        private int _textQualifierSetCount;
+        private bool _columnNamesInFirstDataRow;
+        private int _columnNamesInFirstDataRowSetCount;
+        private int _headerRowsToSkip;
+        private int _headerRowsToSkipSetCount;
+        private int _dataRowsToSkip;
+        private int _dataRowsToSkipSetCount;
+        private Delimiter _rowDelimiter = Delimiter.CrLf;
+        private int _rowDelimiterSetCount;
+        private Delimiter _headerRowDelimiter = Delimiter.CrLf;
+        private int _headerRowDelimiterSetCount;
+        private string _locale;
+        private int _localeSetCount;
+        private VulcanCollection<AstFlatFileColumnNode> _columns;
+
+        public AstFlatFileFormatNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+            _columns = CreateCollection<AstFlatFileColumnNode>("Columns");
+        }
+
+        [AstXNameBinding("CodePage", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int CodePage
+        {
+            get { return _codePage; }
+            set { SetValue(ref _codePage, value, "CodePage", ref _codePageSetCount); }
+        }
+
+        [AstXNameBinding("IsUnicode", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool IsUnicode
+        {
+            get { return _isUnicode; }
+            set { SetValue(ref _isUnicode, value, "IsUnicode", ref _isUnicodeSetCount); }
+        }
+
+        [AstXNameBinding("FlatFileType", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public FlatFileType FlatFileType
+        {
+            get { return _flatFileType; }
+            set { SetValue(ref _flatFileType, value, "FlatFileType", ref _flatFileTypeSetCount); }
+        }
+
+        [AstXNameBinding("TextQualifier", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string TextQualifier
+        {
+            get { return _textQualifier; }
+            set { SetValue(ref _textQualifier, value, "TextQualifier", ref _textQualifierSetCount); }
+        }
+
+        [AstXNameBinding("ColumnNamesInFirstDataRow", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool ColumnNamesInFirstDataRow
+        {
+            get { return _columnNamesInFirstDataRow; }
+            set { SetValue(ref _columnNamesInFirstDataRow, value, "ColumnNamesInFirstDataRow", ref _columnNamesInFirstDataRowSetCount); }
+        }
+
+        [AstXNameBinding("HeaderRowsToSkip", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int HeaderRowsToSkip
+        {
+            get { return _headerRowsToSkip; }
+            set { SetValue(ref _headerRowsToSkip, value, "HeaderRowsToSkip", ref _headerRowsToSkipSetCount); }
+        }
+
+        [AstXNameBinding("DataRowsToSkip", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int DataRowsToSkip
+        {
+            get { return _dataRowsToSkip; }
+            set { SetValue(ref _dataRowsToSkip, value, "DataRowsToSkip", ref _dataRowsToSkipSetCount); }
+        }
+
+        [AstXNameBinding("RowDelimiter", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public Delimiter RowDelimiter
+        {
+            get { return _rowDelimiter; }
+            set { SetValue(ref _rowDelimiter, value, "RowDelimiter", ref _rowDelimiterSetCount); }
+        }
+
+        [AstXNameBinding("HeaderRowDelimiter", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public Delimiter HeaderRowDelimiter
+        {
+            get { return _headerRowDelimiter; }
+            set { SetValue(ref _headerRowDelimiter, value, "HeaderRowDelimiter", ref _headerRowDelimiterSetCount); }
+        }
+
+        [AstXNameBinding("Locale", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Locale
+        {
+            get { return _locale; }
+            set { SetValue(ref _locale, value, "Locale", ref _localeSetCount); }
+        }
+
+        [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstFlatFileColumnNode> Columns
+        {
+            get { return _columns; }
+        }
+
+        [Browsable(false)]
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public VulcanCollection<IReferenceableItem> ImportedScopeChildren
+        {
+            get { return _importedScopeChildren; }
+        }
+
+        private readonly VulcanCollection<IReferenceableItem> _importedScopeChildren = new VulcanCollection<IReferenceableItem>();
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstFlatFileFormatNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "FlatFileFormat";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "CodePage")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CodePage = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CodePage");
+                return;
+            }
+
+            if (attribute.Name == "IsUnicode")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    IsUnicode = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("IsUnicode");
+                return;
+            }
+
+            if (attribute.Name == "FlatFileType")
+            {
+                FlatFileType value;
+                if (TryParseValue(attribute, out value))
+                {
+                    FlatFileType = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("FlatFileType");
+                return;
+            }
+
+            if (attribute.Name == "TextQualifier")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    TextQualifier = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("TextQualifier");
+                return;
+            }
+
+            if (attribute.Name == "ColumnNamesInFirstDataRow")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ColumnNamesInFirstDataRow = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ColumnNamesInFirstDataRow");
+                return;
+            }
+
+            if (attribute.Name == "HeaderRowsToSkip")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    HeaderRowsToSkip = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("HeaderRowsToSkip");
+                return;
+            }
+
+            if (attribute.Name == "DataRowsToSkip")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    DataRowsToSkip = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("DataRowsToSkip");
+                return;
+            }
+
+            if (attribute.Name == "RowDelimiter")
+            {
+                Delimiter value;
+                if (TryParseValue(attribute, out value))
+                {
+                    RowDelimiter = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("RowDelimiter");
+                return;
+            }
+
+            if (attribute.Name == "HeaderRowDelimiter")
+            {
+                Delimiter value;
+                if (TryParseValue(attribute, out value))
+                {
+                    HeaderRowDelimiter = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("HeaderRowDelimiter");
+                return;
+            }
+
+            if (attribute.Name == "Locale")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Locale = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Locale");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Columns", context))
+            {
+                ParseCollection(child, Columns, context, elementName => elementName == "Column" ? new AstFlatFileColumnNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "CodePage", CodePage, 1252);
+            EmitAttribute(builder, "IsUnicode", IsUnicode, default(bool));
+            EmitAttribute(builder, "FlatFileType", FlatFileType, FlatFileType.Delimited);
+            EmitAttribute(builder, "TextQualifier", TextQualifier, null);
+            EmitAttribute(builder, "ColumnNamesInFirstDataRow", ColumnNamesInFirstDataRow, default(bool));
+            EmitAttribute(builder, "HeaderRowsToSkip", HeaderRowsToSkip, default(int));
+            EmitAttribute(builder, "DataRowsToSkip", DataRowsToSkip, default(int));
+            EmitAttribute(builder, "RowDelimiter", RowDelimiter, Delimiter.CrLf);
+            EmitAttribute(builder, "HeaderRowDelimiter", HeaderRowDelimiter, Delimiter.CrLf);
+            EmitAttribute(builder, "Locale", Locale, null);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Columns", Columns) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Columns.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            foreach (AstFlatFileColumnNode item in Columns)
+            {
+                list.Add(item);
+            }
+            return list;
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstFlatFileFormatNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(CodePage, node.CodePage)
+                && Equals(IsUnicode, node.IsUnicode)
+                && Equals(FlatFileType, node.FlatFileType)
+                && Equals(TextQualifier, node.TextQualifier)
+                && Equals(ColumnNamesInFirstDataRow, node.ColumnNamesInFirstDataRow)
+                && Equals(HeaderRowsToSkip, node.HeaderRowsToSkip)
+                && Equals(DataRowsToSkip, node.DataRowsToSkip)
+                && Equals(RowDelimiter, node.RowDelimiter)
+                && Equals(HeaderRowDelimiter, node.HeaderRowDelimiter)
+                && Equals(Locale, node.Locale)
+                && CollectionStructureEquals(Columns, node.Columns);
+        }
+    }
+}

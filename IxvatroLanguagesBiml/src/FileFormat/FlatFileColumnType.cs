@@ -1,0 +1,10 @@
+using System;
+
+namespace Ixvatro.Languages.Biml.FileFormat
+{
+    public enum FlatFileColumnType
+    {
+        Delimited,
+        Fixed
+    }
+}

@@ -1,0 +1,170 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Project
+{
+    public partial class AstPackageProjectNode : AstProjectBaseNode
+    {
+        private ProtectionLevel _protectionLevel = ProtectionLevel.EncryptSensitiveWithUserKey;
+        private int _protectionLevelSetCount;
+        private string _projectFileName;
+        private int _projectFileNameSetCount;
+        private VulcanCollection<AstPackageProjectPackageNode> _packages;
+        private VulcanCollection<AstConnectionReferenceNode> _connections;
+
+        public AstPackageProjectNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+            _packages = CreateCollection<AstPackageProjectPackageNode>("Packages");
+            _connections = CreateCollection<AstConnectionReferenceNode>("Connections");
+        }
+
+        [AstXNameBinding("ProtectionLevel", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public ProtectionLevel ProtectionLevel
+        {
+            get { return _protectionLevel; }
+            set { SetValue(ref _protectionLevel, value, "ProtectionLevel", ref _protectionLevelSetCount); }
+        }
+
+        [AstXNameBinding("ProjectFileName", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ProjectFileName
+        {
+            get { return _projectFileName; }
+            set { SetValue(ref _projectFileName, value, "ProjectFileName", ref _projectFileNameSetCount); }
+        }
+
+        [AstXNameBinding("Package", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstPackageProjectPackageNode> Packages
+        {
+            get { return _packages; }
+        }
+
+        [AstXNameBinding("Connection", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstConnectionReferenceNode> Connections
+        {
+            get { return _connections; }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstPackageProjectNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "PackageProject";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "ProtectionLevel")
+            {
+                ProtectionLevel value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ProtectionLevel = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ProtectionLevel");
+                return;
+            }
+
+            if (attribute.Name == "ProjectFileName")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ProjectFileName = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ProjectFileName");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Packages", context))
+            {
+                ParseCollection(child, Packages, context, elementName => elementName == "Package" ? new AstPackageProjectPackageNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "Connections", context))
+            {
+                ParseCollection(child, Connections, context, elementName => elementName == "Connection" ? new AstConnectionReferenceNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "ProtectionLevel", ProtectionLevel, ProtectionLevel.EncryptSensitiveWithUserKey);
+            EmitAttribute(builder, "ProjectFileName", ProjectFileName, null);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Packages", Packages) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Connections", Connections) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Packages.Count > 0 || Connections.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            foreach (AstPackageProjectPackageNode item in Packages)
+            {
+                list.Add(item);
+            }
+            foreach (AstConnectionReferenceNode item in Connections)
+            {
+                list.Add(item);
+            }
+            return list;
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstPackageProjectNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(ProtectionLevel, node.ProtectionLevel)
+                && Equals(ProjectFileName, node.ProjectFileName)
+                && CollectionStructureEquals(Packages, node.Packages)
+                && CollectionStructureEquals(Connections, node.Connections);
+        }
+    }
+}

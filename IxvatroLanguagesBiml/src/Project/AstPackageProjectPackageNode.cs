@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Project
+{
+    public partial class AstPackageProjectPackageNode : AstNode
+    {
+        private AstPackageNode _package;
+        private int _packageSetCount;
+
+        public AstPackageProjectPackageNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("PackageName", PropertyRole.Reference, SchemaType.Attribute, true)]
+        public AstPackageNode Package
+        {
+            get { return _package; }
+            set
+            {
+                SetReference(ref _package, value, "Package", ref _packageSetCount);
+                OnPackageChanged();
+            }
+        }
+
+        partial void OnPackageChanged();
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstPackageProjectPackageNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "Package";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "PackageName")
+            {
+                AddUnboundReference("Package", attribute, context);
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "Package")
+            {
+                AstPackageNode referenceValue = LookupReference<AstPackageNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    Package = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "Package")
+            {
+                Package = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitReferenceAttribute(builder, "PackageName", Package);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (Package == null)
+            {
+                ReportRequired(validationReporter, "Package");
+            }
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstPackageProjectPackageNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return ReferenceStructureEquals(Package, node.Package);
+        }
+    }
+}

@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Table
+{
+    public abstract partial class AstTableColumnTableReferenceBaseNode : AstTableColumnBaseNode
+    {
+        private ForeignKeyConstraintMode _foreignKeyConstraintMode = ForeignKeyConstraintMode.CreateAndCheck;
+        private int _foreignKeyConstraintModeSetCount;
+        private string _foreignKeyNameOverride;
+        private int _foreignKeyNameOverrideSetCount;
+
+        protected AstTableColumnTableReferenceBaseNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("ForeignKeyConstraintMode", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public ForeignKeyConstraintMode ForeignKeyConstraintMode
+        {
+            get { return _foreignKeyConstraintMode; }
+            set { SetValue(ref _foreignKeyConstraintMode, value, "ForeignKeyConstraintMode", ref _foreignKeyConstraintModeSetCount); }
+        }
+
+        [AstXNameBinding("ForeignKeyNameOverride", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ForeignKeyNameOverride
+        {
+            get { return _foreignKeyNameOverride; }
+            set { SetValue(ref _foreignKeyNameOverride, value, "ForeignKeyNameOverride", ref _foreignKeyNameOverrideSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstTableColumnTableReferenceBaseNode"; }
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "ForeignKeyConstraintMode")
+            {
+                ForeignKeyConstraintMode value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ForeignKeyConstraintMode = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ForeignKeyConstraintMode");
+                return;
+            }
+
+            if (attribute.Name == "ForeignKeyNameOverride")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ForeignKeyNameOverride = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ForeignKeyNameOverride");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "ForeignKeyConstraintMode", ForeignKeyConstraintMode, ForeignKeyConstraintMode.CreateAndCheck);
+            EmitAttribute(builder, "ForeignKeyNameOverride", ForeignKeyNameOverride, null);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstTableColumnTableReferenceBaseNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(ForeignKeyConstraintMode, node.ForeignKeyConstraintMode)
+                && Equals(ForeignKeyNameOverride, node.ForeignKeyNameOverride);
+        }
+    }
+}

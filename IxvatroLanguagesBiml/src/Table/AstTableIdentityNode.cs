@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Table
+{
+    public partial class AstTableIdentityNode : AstTableKeyBaseNode
+    {
+        private int _seed = 1;
+        private int _seedSetCount;
+        private int _increment = 1;
+        private int _incrementSetCount;
+
+        public AstTableIdentityNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("Seed", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int Seed
+        {
+            get { return _seed; }
+            set { SetValue(ref _seed, value, "Seed", ref _seedSetCount); }
+        }
+
+        [AstXNameBinding("Increment", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int Increment
+        {
+            get { return _increment; }
+            set { SetValue(ref _increment, value, "Increment", ref _incrementSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstTableIdentityNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "Identity";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "Seed")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Seed = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Seed");
+                return;
+            }
+
+            if (attribute.Name == "Increment")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Increment = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Increment");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "Seed", Seed, 1);
+            EmitAttribute(builder, "Increment", Increment, 1);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstTableIdentityNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(Seed, node.Seed)
+                && Equals(Increment, node.Increment);
+        }
+    }
+}

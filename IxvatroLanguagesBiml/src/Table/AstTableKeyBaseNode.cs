@@ -1,0 +1,121 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Table
+{
+    public abstract partial class AstTableKeyBaseNode : AstNamedNode
+    {
+        private bool _clustered;
+        private int _clusteredSetCount;
+        private VulcanCollection<AstTableKeyColumnNode> _columns;
+
+        protected AstTableKeyBaseNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+            _columns = CreateCollection<AstTableKeyColumnNode>("Columns");
+        }
+
+        [AstXNameBinding("Clustered", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool Clustered
+        {
+            get { return _clustered; }
+            set { SetValue(ref _clustered, value, "Clustered", ref _clusteredSetCount); }
+        }
+
+        [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstTableKeyColumnNode> Columns
+        {
+            get { return _columns; }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstTableKeyBaseNode"; }
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "Clustered")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Clustered = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Clustered");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Columns", context))
+            {
+                ParseCollection(child, Columns, context, elementName => elementName == "Column" ? new AstTableKeyColumnNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "Clustered", Clustered, default(bool));
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Columns", Columns) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Columns.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            foreach (AstTableKeyColumnNode item in Columns)
+            {
+                list.Add(item);
+            }
+            return list;
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstTableKeyBaseNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(Clustered, node.Clustered)
+                && CollectionStructureEquals(Columns, node.Columns);
+        }
+    }
+}

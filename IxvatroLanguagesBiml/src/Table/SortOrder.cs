@@ -1,0 +1,11 @@
+using System;
+
+namespace Ixvatro.Languages.Biml.Table
+{
+    public enum SortOrder
+    {
+        Asc,
+        Desc,
+        None
+    }
+}

@@ -1,0 +1,293 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Task
+{
+    public partial class AstDataflowTaskNode : AstTaskNode
+    {
+        private int _defaultBufferMaxRows = 10000;
+        private int _defaultBufferMaxRowsSetCount;
+        private int _defaultBufferSize = 10485760;
+        private int _defaultBufferSizeSetCount;
+        private int _engineThreads = 10;
+        private int _engineThreadsSetCount;
+        private bool _autoAdjustBufferSize;
+        private int _autoAdjustBufferSizeSetCount;
+        private bool _runInOptimizedMode = true;
+        private int _runInOptimizedModeSetCount;
+        private string _blobTempStoragePath;
+        private int _blobTempStoragePathSetCount;
+        private string _bufferTempStoragePath;
+        private int _bufferTempStoragePathSetCount;
+        private VulcanCollection<AstTransformationNode> _transformations;
+
+        public AstDataflowTaskNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+            _transformations = CreateCollection<AstTransformationNode>("Transformations");
+        }
+
+        [AstXNameBinding("DefaultBufferMaxRows", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int DefaultBufferMaxRows
+        {
+            get { return _defaultBufferMaxRows; }
+            set { SetValue(ref _defaultBufferMaxRows, value, "DefaultBufferMaxRows", ref _defaultBufferMaxRowsSetCount); }
+        }
+
+        [AstXNameBinding("DefaultBufferSize", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int DefaultBufferSize
+        {
+            get { return _defaultBufferSize; }
+            set { SetValue(ref _defaultBufferSize, value, "DefaultBufferSize", ref _defaultBufferSizeSetCount); }
+        }
+
+        [AstXNameBinding("EngineThreads", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int EngineThreads
+        {
+            get { return _engineThreads; }
+            set { SetValue(ref _engineThreads, value, "EngineThreads", ref _engineThreadsSetCount); }
+        }
+
+        [AstXNameBinding("AutoAdjustBufferSize", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool AutoAdjustBufferSize
+        {
+            get { return _autoAdjustBufferSize; }
+            set { SetValue(ref _autoAdjustBufferSize, value, "AutoAdjustBufferSize", ref _autoAdjustBufferSizeSetCount); }
+        }
+
+        [AstXNameBinding("RunInOptimizedMode", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool RunInOptimizedMode
+        {
+            get { return _runInOptimizedMode; }
+            set { SetValue(ref _runInOptimizedMode, value, "RunInOptimizedMode", ref _runInOptimizedModeSetCount); }
+        }
+
+        [AstXNameBinding("BlobTempStoragePath", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string BlobTempStoragePath
+        {
+            get { return _blobTempStoragePath; }
+            set { SetValue(ref _blobTempStoragePath, value, "BlobTempStoragePath", ref _blobTempStoragePathSetCount); }
+        }
+
+        [AstXNameBinding("BufferTempStoragePath", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string BufferTempStoragePath
+        {
+            get { return _bufferTempStoragePath; }
+            set { SetValue(ref _bufferTempStoragePath, value, "BufferTempStoragePath", ref _bufferTempStoragePathSetCount); }
+        }
+
+        [AstXNameBinding("OleDbSource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstOleDbSourceNode))]
+        [AstXNameBinding("CharacterMap", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstCharacterMapNode))]
+        [AstXNameBinding("UnionAll", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnionAllNode))]
+        [AstXNameBinding("FlatFileDestination", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileDestinationNode))]
+        [AstXNameBinding("AdoNetDestination", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAdoNetDestinationNode))]
+        public VulcanCollection<AstTransformationNode> Transformations
+        {
+            get { return _transformations; }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstDataflowTaskNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "Dataflow";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "DefaultBufferMaxRows")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    DefaultBufferMaxRows = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("DefaultBufferMaxRows");
+                return;
+            }
+
+            if (attribute.Name == "DefaultBufferSize")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    DefaultBufferSize = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("DefaultBufferSize");
+                return;
+            }
+
+            if (attribute.Name == "EngineThreads")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    EngineThreads = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("EngineThreads");
+                return;
+            }
+
+            if (attribute.Name == "AutoAdjustBufferSize")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    AutoAdjustBufferSize = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("AutoAdjustBufferSize");
+                return;
+            }
+
+            if (attribute.Name == "RunInOptimizedMode")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    RunInOptimizedMode = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("RunInOptimizedMode");
+                return;
+            }
+
+            if (attribute.Name == "BlobTempStoragePath")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    BlobTempStoragePath = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("BlobTempStoragePath");
+                return;
+            }
+
+            if (attribute.Name == "BufferTempStoragePath")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    BufferTempStoragePath = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("BufferTempStoragePath");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Transformations", context))
+            {
+                ParseCollection(child, Transformations, context, CreateAstTransformationNodeItem);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        private AstTransformationNode CreateAstTransformationNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "OleDbSource":
+                    return new AstOleDbSourceNode(this);
+                case "CharacterMap":
+                    return new AstCharacterMapNode(this);
+                case "UnionAll":
+                    return new AstUnionAllNode(this);
+                case "FlatFileDestination":
+                    return new AstFlatFileDestinationNode(this);
+                case "AdoNetDestination":
+                    return new AstAdoNetDestinationNode(this);
+                default:
+                    return null;
+            }
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "DefaultBufferMaxRows", DefaultBufferMaxRows, 10000);
+            EmitAttribute(builder, "DefaultBufferSize", DefaultBufferSize, 10485760);
+            EmitAttribute(builder, "EngineThreads", EngineThreads, 10);
+            EmitAttribute(builder, "AutoAdjustBufferSize", AutoAdjustBufferSize, default(bool));
+            EmitAttribute(builder, "RunInOptimizedMode", RunInOptimizedMode, true);
+            EmitAttribute(builder, "BlobTempStoragePath", BlobTempStoragePath, null);
+            EmitAttribute(builder, "BufferTempStoragePath", BufferTempStoragePath, null);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Transformations", Transformations) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Transformations.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            foreach (AstTransformationNode item in Transformations)
+            {
+                list.Add(item);
+            }
+            return list;
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstDataflowTaskNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(DefaultBufferMaxRows, node.DefaultBufferMaxRows)
+                && Equals(DefaultBufferSize, node.DefaultBufferSize)
+                && Equals(EngineThreads, node.EngineThreads)
+                && Equals(AutoAdjustBufferSize, node.AutoAdjustBufferSize)
+                && Equals(RunInOptimizedMode, node.RunInOptimizedMode)
+                && Equals(BlobTempStoragePath, node.BlobTempStoragePath)
+                && Equals(BufferTempStoragePath, node.BufferTempStoragePath)
+                && CollectionStructureEquals(Transformations, node.Transformations);
+        }
+    }
+}

@@ -1,0 +1,587 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Task
+{
+    public partial class AstPackageNode : AstContainerTaskBaseNode
+    {
+        private ProtectionLevel _protectionLevel = ProtectionLevel.EncryptSensitiveWithUserKey;
+        private int _protectionLevelSetCount;
+        private string _packagePassword;
+        private int _packagePasswordSetCount;
+        private int _versionMajor;
+        private int _versionMajorSetCount;
+        private int _versionMinor;
+        private int _versionMinorSetCount;
+        private int _versionBuild;
+        private int _versionBuildSetCount;
+        private Guid _versionGuid;
+        private int _versionGuidSetCount;
+        private string _creatorName;
+        private int _creatorNameSetCount;
+        private string _creatorComputerName;
+        private int _creatorComputerNameSetCount;
+        private DateTime _creationDate;
+        private int _creationDateSetCount;
+        private int _maxConcurrentExecutables = -1;
+        private int _maxConcurrentExecutablesSetCount;
+        private PackagePriorityClass _priorityClass = PackagePriorityClass.Default;
+        private int _priorityClassSetCount;
+        private CheckpointUsage _checkpointUsage = CheckpointUsage.Never;
+        private int _checkpointUsageSetCount;
+        private bool _saveCheckpoints;
+        private int _saveCheckpointsSetCount;
+        private string _checkpointFileName;
+        private int _checkpointFileNameSetCount;
+        private bool _disablePackageConfigurations;
+        private int _disablePackageConfigurationsSetCount;
+        private bool _suppressConfigurationWarnings;
+        private int _suppressConfigurationWarningsSetCount;
+        private string _ssisPackageType;
+        private int _ssisPackageTypeSetCount;
+        private string _ssisVersionComments;
+        private int _ssisVersionCommentsSetCount;
+        private string _packageFileName;
+        private int _packageFileNameSetCount;
+        private string _projectFileName;
+        private int _projectFileNameSetCount;
+        private VulcanCollection<AstConnectionReferenceNode> _connections;
+
+        public AstPackageNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+            _connections = CreateCollection<AstConnectionReferenceNode>("Connections");
+        }
+
+        [AstXNameBinding("ProtectionLevel", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public ProtectionLevel ProtectionLevel
+        {
+            get { return _protectionLevel; }
+            set { SetValue(ref _protectionLevel, value, "ProtectionLevel", ref _protectionLevelSetCount); }
+        }
+
+        [AstXNameBinding("PackagePassword", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string PackagePassword
+        {
+            get { return _packagePassword; }
+            set { SetValue(ref _packagePassword, value, "PackagePassword", ref _packagePasswordSetCount); }
+        }
+
+        [AstXNameBinding("VersionMajor", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int VersionMajor
+        {
+            get { return _versionMajor; }
+            set { SetValue(ref _versionMajor, value, "VersionMajor", ref _versionMajorSetCount); }
+        }
+
+        [AstXNameBinding("VersionMinor", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int VersionMinor
+        {
+            get { return _versionMinor; }
+            set { SetValue(ref _versionMinor, value, "VersionMinor", ref _versionMinorSetCount); }
+        }
+
+        [AstXNameBinding("VersionBuild", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int VersionBuild
+        {
+            get { return _versionBuild; }
+            set { SetValue(ref _versionBuild, value, "VersionBuild", ref _versionBuildSetCount); }
+        }
+
+        [AstXNameBinding("VersionGuid", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public Guid VersionGuid
+        {
+            get { return _versionGuid; }
+            set { SetValue(ref _versionGuid, value, "VersionGuid", ref _versionGuidSetCount); }
+        }
+
+        public static Guid VersionGuidDefaultValue
+        {
+            get { return default(Guid); }
+        }
+
+        [AstXNameBinding("CreatorName", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string CreatorName
+        {
+            get { return _creatorName; }
+            set { SetValue(ref _creatorName, value, "CreatorName", ref _creatorNameSetCount); }
+        }
+
+        [AstXNameBinding("CreatorComputerName", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string CreatorComputerName
+        {
+            get { return _creatorComputerName; }
+            set { SetValue(ref _creatorComputerName, value, "CreatorComputerName", ref _creatorComputerNameSetCount); }
+        }
+
+        [AstXNameBinding("CreationDate", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public DateTime CreationDate
+        {
+            get { return _creationDate; }
+            set { SetValue(ref _creationDate, value, "CreationDate", ref _creationDateSetCount); }
+        }
+
+        [AstXNameBinding("MaxConcurrentExecutables", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int MaxConcurrentExecutables
+        {
+            get { return _maxConcurrentExecutables; }
+            set { SetValue(ref _maxConcurrentExecutables, value, "MaxConcurrentExecutables", ref _maxConcurrentExecutablesSetCount); }
+        }
+
+        [AstXNameBinding("PriorityClass", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public PackagePriorityClass PriorityClass
+        {
+            get { return _priorityClass; }
+            set { SetValue(ref _priorityClass, value, "PriorityClass", ref _priorityClassSetCount); }
+        }
+
+        [AstXNameBinding("CheckpointUsage", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public CheckpointUsage CheckpointUsage
+        {
+            get { return _checkpointUsage; }
+            set { SetValue(ref _checkpointUsage, value, "CheckpointUsage", ref _checkpointUsageSetCount); }
+        }
+
+        [AstXNameBinding("SaveCheckpoints", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool SaveCheckpoints
+        {
+            get { return _saveCheckpoints; }
+            set { SetValue(ref _saveCheckpoints, value, "SaveCheckpoints", ref _saveCheckpointsSetCount); }
+        }
+
+        [AstXNameBinding("CheckpointFileName", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string CheckpointFileName
+        {
+            get { return _checkpointFileName; }
+            set { SetValue(ref _checkpointFileName, value, "CheckpointFileName", ref _checkpointFileNameSetCount); }
+        }
+
+        [AstXNameBinding("DisablePackageConfigurations", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool DisablePackageConfigurations
+        {
+            get { return _disablePackageConfigurations; }
+            set { SetValue(ref _disablePackageConfigurations, value, "DisablePackageConfigurations", ref _disablePackageConfigurationsSetCount); }
+        }
+
+        [AstXNameBinding("SuppressConfigurationWarnings", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool SuppressConfigurationWarnings
+        {
+            get { return _suppressConfigurationWarnings; }
+            set { SetValue(ref _suppressConfigurationWarnings, value, "SuppressConfigurationWarnings", ref _suppressConfigurationWarningsSetCount); }
+        }
+
+        [AstXNameBinding("SsisPackageType", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string SsisPackageType
+        {
+            get { return _ssisPackageType; }
+            set { SetValue(ref _ssisPackageType, value, "SsisPackageType", ref _ssisPackageTypeSetCount); }
+        }
+
+        [AstXNameBinding("SsisVersionComments", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string SsisVersionComments
+        {
+            get { return _ssisVersionComments; }
+            set { SetValue(ref _ssisVersionComments, value, "SsisVersionComments", ref _ssisVersionCommentsSetCount); }
+        }
+
+        [AstXNameBinding("PackageFileName", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string PackageFileName
+        {
+            get { return _packageFileName; }
+            set { SetValue(ref _packageFileName, value, "PackageFileName", ref _packageFileNameSetCount); }
+        }
+
+        [AstXNameBinding("ProjectFileName", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ProjectFileName
+        {
+            get { return _projectFileName; }
+            set { SetValue(ref _projectFileName, value, "ProjectFileName", ref _projectFileNameSetCount); }
+        }
+
+        [AstXNameBinding("Connection", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstConnectionReferenceNode> Connections
+        {
+            get { return _connections; }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstPackageNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "Package";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "ProtectionLevel")
+            {
+                ProtectionLevel value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ProtectionLevel = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ProtectionLevel");
+                return;
+            }
+
+            if (attribute.Name == "PackagePassword")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    PackagePassword = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("PackagePassword");
+                return;
+            }
+
+            if (attribute.Name == "VersionMajor")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    VersionMajor = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("VersionMajor");
+                return;
+            }
+
+            if (attribute.Name == "VersionMinor")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    VersionMinor = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("VersionMinor");
+                return;
+            }
+
+            if (attribute.Name == "VersionBuild")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    VersionBuild = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("VersionBuild");
+                return;
+            }
+
+            if (attribute.Name == "VersionGuid")
+            {
+                Guid value;
+                if (TryParseValue(attribute, out value))
+                {
+                    VersionGuid = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("VersionGuid");
+                return;
+            }
+
+            if (attribute.Name == "CreatorName")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CreatorName = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CreatorName");
+                return;
+            }
+
+            if (attribute.Name == "CreatorComputerName")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CreatorComputerName = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CreatorComputerName");
+                return;
+            }
+
+            if (attribute.Name == "CreationDate")
+            {
+                DateTime value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CreationDate = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CreationDate");
+                return;
+            }
+
+            if (attribute.Name == "MaxConcurrentExecutables")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    MaxConcurrentExecutables = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("MaxConcurrentExecutables");
+                return;
+            }
+
+            if (attribute.Name == "PriorityClass")
+            {
+                PackagePriorityClass value;
+                if (TryParseValue(attribute, out value))
+                {
+                    PriorityClass = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("PriorityClass");
+                return;
+            }
+
+            if (attribute.Name == "CheckpointUsage")
+            {
+                CheckpointUsage value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CheckpointUsage = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CheckpointUsage");
+                return;
+            }
+
+            if (attribute.Name == "SaveCheckpoints")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SaveCheckpoints = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SaveCheckpoints");
+                return;
+            }
+
+            if (attribute.Name == "CheckpointFileName")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CheckpointFileName = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CheckpointFileName");
+                return;
+            }
+
+            if (attribute.Name == "DisablePackageConfigurations")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    DisablePackageConfigurations = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("DisablePackageConfigurations");
+                return;
+            }
+
+            if (attribute.Name == "SuppressConfigurationWarnings")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SuppressConfigurationWarnings = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SuppressConfigurationWarnings");
+                return;
+            }
+
+            if (attribute.Name == "SsisPackageType")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SsisPackageType = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SsisPackageType");
+                return;
+            }
+
+            if (attribute.Name == "SsisVersionComments")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SsisVersionComments = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SsisVersionComments");
+                return;
+            }
+
+            if (attribute.Name == "PackageFileName")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    PackageFileName = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("PackageFileName");
+                return;
+            }
+
+            if (attribute.Name == "ProjectFileName")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ProjectFileName = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ProjectFileName");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Connections", context))
+            {
+                ParseCollection(child, Connections, context, elementName => elementName == "Connection" ? new AstConnectionReferenceNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "ProtectionLevel", ProtectionLevel, ProtectionLevel.EncryptSensitiveWithUserKey);
+            EmitAttribute(builder, "PackagePassword", PackagePassword, null);
+            EmitAttribute(builder, "VersionMajor", VersionMajor, default(int));
+            EmitAttribute(builder, "VersionMinor", VersionMinor, default(int));
+            EmitAttribute(builder, "VersionBuild", VersionBuild, default(int));
+            EmitAttribute(builder, "VersionGuid", VersionGuid, default(Guid));
+            EmitAttribute(builder, "CreatorName", CreatorName, null);
+            EmitAttribute(builder, "CreatorComputerName", CreatorComputerName, null);
+            EmitAttribute(builder, "CreationDate", CreationDate, default(DateTime));
+            EmitAttribute(builder, "MaxConcurrentExecutables", MaxConcurrentExecutables, -1);
+            EmitAttribute(builder, "PriorityClass", PriorityClass, PackagePriorityClass.Default);
+            EmitAttribute(builder, "CheckpointUsage", CheckpointUsage, CheckpointUsage.Never);
+            EmitAttribute(builder, "SaveCheckpoints", SaveCheckpoints, default(bool));
+            EmitAttribute(builder, "CheckpointFileName", CheckpointFileName, null);
+            EmitAttribute(builder, "DisablePackageConfigurations", DisablePackageConfigurations, default(bool));
+            EmitAttribute(builder, "SuppressConfigurationWarnings", SuppressConfigurationWarnings, default(bool));
+            EmitAttribute(builder, "SsisPackageType", SsisPackageType, null);
+            EmitAttribute(builder, "SsisVersionComments", SsisVersionComments, null);
+            EmitAttribute(builder, "PackageFileName", PackageFileName, null);
+            EmitAttribute(builder, "ProjectFileName", ProjectFileName, null);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Connections", Connections) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Connections.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            foreach (AstConnectionReferenceNode item in Connections)
+            {
+                list.Add(item);
+            }
+            return list;
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstPackageNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(ProtectionLevel, node.ProtectionLevel)
+                && Equals(PackagePassword, node.PackagePassword)
+                && Equals(VersionMajor, node.VersionMajor)
+                && Equals(VersionMinor, node.VersionMinor)
+                && Equals(VersionBuild, node.VersionBuild)
+                && Equals(VersionGuid, node.VersionGuid)
+                && Equals(CreatorName, node.CreatorName)
+                && Equals(CreatorComputerName, node.CreatorComputerName)
+                && Equals(CreationDate, node.CreationDate)
+                && Equals(MaxConcurrentExecutables, node.MaxConcurrentExecutables)
+                && Equals(PriorityClass, node.PriorityClass)
+                && Equals(CheckpointUsage, node.CheckpointUsage)
+                && Equals(SaveCheckpoints, node.SaveCheckpoints)
+                && Equals(CheckpointFileName, node.CheckpointFileName)
+                && Equals(DisablePackageConfigurations, node.DisablePackageConfigurations)
+                && Equals(SuppressConfigurationWarnings, node.SuppressConfigurationWarnings)
+                && Equals(SsisPackageType, node.SsisPackageType)
+                && Equals(SsisVersionComments, node.SsisVersionComments)
+                && Equals(PackageFileName, node.PackageFileName)
+                && Equals(ProjectFileName, node.ProjectFileName)
+                && CollectionStructureEquals(Connections, node.Connections);
+        }
+    }
+}

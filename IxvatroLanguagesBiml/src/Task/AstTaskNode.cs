@@ -1,0 +1,219 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Task
+{
+    public abstract partial class AstTaskNode : AstNamedNode, IScopeBoundary
+    {
+        private bool _delayValidation;
+        private int _delayValidationSetCount;
+        private bool _disabled;
+        private int _disabledSetCount;
+        private LoggingMode _loggingMode = LoggingMode.UseParentSetting;
+        private int _loggingModeSetCount;
+        private VulcanCollection<AstVariableNode> _variables;
+        private VulcanCollection<AstPropertyExpressionNode> _expressions;
+        private AstTaskflowPrecedenceConstraintsNode _precedenceConstraints;
+        private int _precedenceConstraintsSetCount;
+
+        protected AstTaskNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+            _variables = CreateCollection<AstVariableNode>("Variables");
+            _expressions = CreateCollection<AstPropertyExpressionNode>("Expressions");
+        }
+
+        [AstXNameBinding("DelayValidation", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool DelayValidation
+        {
+            get { return _delayValidation; }
+            set { SetValue(ref _delayValidation, value, "DelayValidation", ref _delayValidationSetCount); }
+        }
+
+        [AstXNameBinding("Disabled", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool Disabled
+        {
+            get { return _disabled; }
+            set { SetValue(ref _disabled, value, "Disabled", ref _disabledSetCount); }
+        }
+
+        [AstXNameBinding("LoggingMode", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public LoggingMode LoggingMode
+        {
+            get { return _loggingMode; }
+            set { SetValue(ref _loggingMode, value, "LoggingMode", ref _loggingModeSetCount); }
+        }
+
+        [AstXNameBinding("Variable", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstVariableNode> Variables
+        {
+            get { return _variables; }
+        }
+
+        [AstXNameBinding("Expression", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstPropertyExpressionNode> Expressions
+        {
+            get { return _expressions; }
+        }
+
+        [AstXNameBinding("PrecedenceConstraints", PropertyRole.Definition, SchemaType.Child, false)]
+        public AstTaskflowPrecedenceConstraintsNode PrecedenceConstraints
+        {
+            get { return _precedenceConstraints; }
+            set { SetChild(ref _precedenceConstraints, value, "PrecedenceConstraints", ref _precedenceConstraintsSetCount); }
+        }
+
+        [Browsable(false)]
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public VulcanCollection<IReferenceableItem> ImportedScopeChildren
+        {
+            get { return _importedScopeChildren; }
+        }
+
+        private readonly VulcanCollection<IReferenceableItem> _importedScopeChildren = new VulcanCollection<IReferenceableItem>();
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstTaskNode"; }
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "DelayValidation")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    DelayValidation = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("DelayValidation");
+                return;
+            }
+
+            if (attribute.Name == "Disabled")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Disabled = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Disabled");
+                return;
+            }
+
+            if (attribute.Name == "LoggingMode")
+            {
+                LoggingMode value;
+                if (TryParseValue(attribute, out value))
+                {
+                    LoggingMode = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("LoggingMode");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Variables", context))
+            {
+                ParseCollection(child, Variables, context, elementName => elementName == "Variable" ? new AstVariableNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "Expressions", context))
+            {
+                ParseCollection(child, Expressions, context, elementName => elementName == "Expression" ? new AstPropertyExpressionNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "PrecedenceConstraints", context))
+            {
+                PrecedenceConstraints = ParseSingleton(child, "PrecedenceConstraints", context, elementName => new AstTaskflowPrecedenceConstraintsNode(this));
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "DelayValidation", DelayValidation, default(bool));
+            EmitAttribute(builder, "Disabled", Disabled, default(bool));
+            EmitAttribute(builder, "LoggingMode", LoggingMode, LoggingMode.UseParentSetting);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Variables", Variables) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Expressions", Expressions) || hasChildren;
+            hasChildren = EmitChild(builder, indentCount, PrecedenceConstraints) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Variables.Count > 0 || Expressions.Count > 0 || PrecedenceConstraints != null || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            foreach (AstVariableNode item in Variables)
+            {
+                list.Add(item);
+            }
+            foreach (AstPropertyExpressionNode item in Expressions)
+            {
+                list.Add(item);
+            }
+            if (PrecedenceConstraints != null)
+            {
+                list.Add(PrecedenceConstraints);
+            }
+            return list;
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstTaskNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(DelayValidation, node.DelayValidation)
+                && Equals(Disabled, node.Disabled)
+                && Equals(LoggingMode, node.LoggingMode)
+                && CollectionStructureEquals(Variables, node.Variables)
+                && CollectionStructureEquals(Expressions, node.Expressions)
+                && ChildStructureEquals(PrecedenceConstraints, node.PrecedenceConstraints);
+        }
+    }
+}

@@ -1,0 +1,215 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Task
+{
+    public partial class AstTaskflowInputPathNode : AstNode
+    {
+        private AstTaskflowOutputPathNode _outputPath;
+        private int _outputPathSetCount;
+        private TaskEvaluationOperationType _evaluationOperation = TaskEvaluationOperationType.Constraint;
+        private int _evaluationOperationSetCount;
+        private TaskEvaluationOperationValue _evaluationValue = TaskEvaluationOperationValue.Success;
+        private int _evaluationValueSetCount;
+        private string _expression;
+        private int _expressionSetCount;
+        private string _ssisObjectName;
+        private int _ssisObjectNameSetCount;
+
+        public AstTaskflowInputPathNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("OutputPathName", PropertyRole.Reference, SchemaType.Attribute, true)]
+        public AstTaskflowOutputPathNode OutputPath
+        {
+            get { return _outputPath; }
+            set
+            {
+                SetReference(ref _outputPath, value, "OutputPath", ref _outputPathSetCount);
+                OnOutputPathChanged();
+            }
+        }
+
+        partial void OnOutputPathChanged();
+
+        [AstXNameBinding("EvaluationOperation", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public TaskEvaluationOperationType EvaluationOperation
+        {
+            get { return _evaluationOperation; }
+            set { SetValue(ref _evaluationOperation, value, "EvaluationOperation", ref _evaluationOperationSetCount); }
+        }
+
+        [AstXNameBinding("EvaluationValue", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public TaskEvaluationOperationValue EvaluationValue
+        {
+            get { return _evaluationValue; }
+            set { SetValue(ref _evaluationValue, value, "EvaluationValue", ref _evaluationValueSetCount); }
+        }
+
+        [AstXNameBinding("Expression", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Expression
+        {
+            get { return _expression; }
+            set { SetValue(ref _expression, value, "Expression", ref _expressionSetCount); }
+        }
+
+        [AstXNameBinding("SsisObjectName", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string SsisObjectName
+        {
+            get { return _ssisObjectName; }
+            set { SetValue(ref _ssisObjectName, value, "SsisObjectName", ref _ssisObjectNameSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstTaskflowInputPathNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "Input";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "OutputPathName")
+            {
+                AddUnboundReference("OutputPath", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "EvaluationOperation")
+            {
+                TaskEvaluationOperationType value;
+                if (TryParseValue(attribute, out value))
+                {
+                    EvaluationOperation = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("EvaluationOperation");
+                return;
+            }
+
+            if (attribute.Name == "EvaluationValue")
+            {
+                TaskEvaluationOperationValue value;
+                if (TryParseValue(attribute, out value))
+                {
+                    EvaluationValue = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("EvaluationValue");
+                return;
+            }
+
+            if (attribute.Name == "Expression")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Expression = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Expression");
+                return;
+            }
+
+            if (attribute.Name == "SsisObjectName")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SsisObjectName = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SsisObjectName");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "OutputPath")
+            {
+                AstTaskflowOutputPathNode referenceValue = LookupReference<AstTaskflowOutputPathNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    OutputPath = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "OutputPath")
+            {
+                OutputPath = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitReferenceAttribute(builder, "OutputPathName", OutputPath);
+            EmitAttribute(builder, "EvaluationOperation", EvaluationOperation, TaskEvaluationOperationType.Constraint);
+            EmitAttribute(builder, "EvaluationValue", EvaluationValue, TaskEvaluationOperationValue.Success);
+            EmitAttribute(builder, "Expression", Expression, null);
+            EmitAttribute(builder, "SsisObjectName", SsisObjectName, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (OutputPath == null)
+            {
+                ReportRequired(validationReporter, "OutputPath");
+            }
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstTaskflowInputPathNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return ReferenceStructureEquals(OutputPath, node.OutputPath)
+                && Equals(EvaluationOperation, node.EvaluationOperation)
+                && Equals(EvaluationValue, node.EvaluationValue)
+                && Equals(Expression, node.Expression)
+                && Equals(SsisObjectName, node.SsisObjectName);
+        }
+    }
+}

@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Task
+{
+    public partial class AstTaskflowPrecedenceConstraintsNode : AstNode
+    {
+        private LogicalOperationType _logicalType = LogicalOperationType.And;
+        private int _logicalTypeSetCount;
+        private VulcanCollection<AstTaskflowInputPathNode> _inputs;
+
+        public AstTaskflowPrecedenceConstraintsNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+            _inputs = CreateCollection<AstTaskflowInputPathNode>("Inputs");
+        }
+
+        [AstXNameBinding("LogicalType", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public LogicalOperationType LogicalType
+        {
+            get { return _logicalType; }
+            set { SetValue(ref _logicalType, value, "LogicalType", ref _logicalTypeSetCount); }
+        }
+
+        [AstXNameBinding("Input", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstTaskflowInputPathNode> Inputs
+        {
+            get { return _inputs; }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstTaskflowPrecedenceConstraintsNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "PrecedenceConstraints";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "LogicalType")
+            {
+                LogicalOperationType value;
+                if (TryParseValue(attribute, out value))
+                {
+                    LogicalType = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("LogicalType");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Inputs", context))
+            {
+                ParseCollection(child, Inputs, context, elementName => elementName == "Input" ? new AstTaskflowInputPathNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "LogicalType", LogicalType, LogicalOperationType.And);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Inputs", Inputs) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Inputs.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            foreach (AstTaskflowInputPathNode item in Inputs)
+            {
+                list.Add(item);
+            }
+            return list;
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstTaskflowPrecedenceConstraintsNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(LogicalType, node.LogicalType)
+                && CollectionStructureEquals(Inputs, node.Inputs);
+        }
+    }
+}

@@ -1,0 +1,304 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Task
+{
+    public partial class AstVariableNode : AstNamedNode
+    {
+        private TypeCode _dataType = String;
+        private int _dataTypeSetCount;
+        private string _namespace;
+        private int _namespaceSetCount;
+        private string _value;
+        private int _valueSetCount;
+        private bool _evaluateAsExpression;
+        private int _evaluateAsExpressionSetCount;
+        private bool _readOnly;
+        private int _readOnlySetCount;
+        private bool _raiseChangedEvent;
+        private int _raiseChangedEventSetCount;
+        private IncludeInDebugDump _includeInDebugDump = IncludeInDebugDump.Default;
+        private int _includeInDebugDumpSetCount;
+        private string _inheritFromPackageParentConfigurationString;
+        private int _inheritFromPackageParentConfigurationStringSetCount;
+        private Guid _id;
+        private int _idSetCount;
+        private bool _isSystemVariable;
+        private int _isSystemVariableSetCount;
+
+        public AstVariableNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("DataType", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public TypeCode DataType
+        {
+            get { return _dataType; }
+            set { SetValue(ref _dataType, value, "DataType", ref _dataTypeSetCount); }
+        }
+
+        [AstXNameBinding("Namespace", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Namespace
+        {
+            get { return _namespace; }
+            set { SetValue(ref _namespace, value, "Namespace", ref _namespaceSetCount); }
+        }
+
+        [AstXNameBinding("__self", PropertyRole.Definition, SchemaType.Self, false)]
+        public string Value
+        {
+            get { return _value; }
+            set { SetValue(ref _value, value, "Value", ref _valueSetCount); }
+        }
+
+        [AstXNameBinding("EvaluateAsExpression", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool EvaluateAsExpression
+        {
+            get { return _evaluateAsExpression; }
+            set { SetValue(ref _evaluateAsExpression, value, "EvaluateAsExpression", ref _evaluateAsExpressionSetCount); }
+        }
+
+        [AstXNameBinding("ReadOnly", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool ReadOnly
+        {
+            get { return _readOnly; }
+            set { SetValue(ref _readOnly, value, "ReadOnly", ref _readOnlySetCount); }
+        }
+
+        [AstXNameBinding("RaiseChangedEvent", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool RaiseChangedEvent
+        {
+            get { return _raiseChangedEvent; }
+            set { SetValue(ref _raiseChangedEvent, value, "RaiseChangedEvent", ref _raiseChangedEventSetCount); }
+        }
+
+        [AstXNameBinding("IncludeInDebugDump", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public IncludeInDebugDump IncludeInDebugDump
+        {
+            get { return _includeInDebugDump; }
+            set { SetValue(ref _includeInDebugDump, value, "IncludeInDebugDump", ref _includeInDebugDumpSetCount); }
+        }
+
+        [AstXNameBinding("InheritFromPackageParentConfigurationString", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string InheritFromPackageParentConfigurationString
+        {
+            get { return _inheritFromPackageParentConfigurationString; }
+            set { SetValue(ref _inheritFromPackageParentConfigurationString, value, "InheritFromPackageParentConfigurationString", ref _inheritFromPackageParentConfigurationStringSetCount); }
+        }
+
+        [AstXNameBinding("Id", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public Guid Id
+        {
+            get { return _id; }
+            set { SetValue(ref _id, value, "Id", ref _idSetCount); }
+        }
+
+        [AstXNameBinding("IsSystemVariable", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool IsSystemVariable
+        {
+            get { return _isSystemVariable; }
+            set { SetValue(ref _isSystemVariable, value, "IsSystemVariable", ref _isSystemVariableSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstVariableNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "Variable";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "DataType")
+            {
+                TypeCode value;
+                if (TryParseValue(attribute, out value))
+                {
+                    DataType = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("DataType");
+                return;
+            }
+
+            if (attribute.Name == "Namespace")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Namespace = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Namespace");
+                return;
+            }
+
+            if (attribute.Name == "EvaluateAsExpression")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    EvaluateAsExpression = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("EvaluateAsExpression");
+                return;
+            }
+
+            if (attribute.Name == "ReadOnly")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ReadOnly = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ReadOnly");
+                return;
+            }
+
+            if (attribute.Name == "RaiseChangedEvent")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    RaiseChangedEvent = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("RaiseChangedEvent");
+                return;
+            }
+
+            if (attribute.Name == "IncludeInDebugDump")
+            {
+                IncludeInDebugDump value;
+                if (TryParseValue(attribute, out value))
+                {
+                    IncludeInDebugDump = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("IncludeInDebugDump");
+                return;
+            }
+
+            if (attribute.Name == "InheritFromPackageParentConfigurationString")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    InheritFromPackageParentConfigurationString = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("InheritFromPackageParentConfigurationString");
+                return;
+            }
+
+            if (attribute.Name == "Id")
+            {
+                Guid value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Id = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Id");
+                return;
+            }
+
+            if (attribute.Name == "IsSystemVariable")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    IsSystemVariable = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("IsSystemVariable");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseSelf(XElement selfElement, ParserContext context)
+        {
+            Value = GetElementText(selfElement);
+            selfElement.AddAnnotation(this);
+            selfElement.AddAnnotation("Value");
+            base.ParseSelf(selfElement, context);
+        }
+
+        protected override string GetBimlText()
+        {
+            return Value;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Value != null || base.HasAnyBimlChildNodes();
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "DataType", DataType, String);
+            EmitAttribute(builder, "Namespace", Namespace, null);
+            EmitAttribute(builder, "EvaluateAsExpression", EvaluateAsExpression, default(bool));
+            EmitAttribute(builder, "ReadOnly", ReadOnly, default(bool));
+            EmitAttribute(builder, "RaiseChangedEvent", RaiseChangedEvent, default(bool));
+            EmitAttribute(builder, "IncludeInDebugDump", IncludeInDebugDump, IncludeInDebugDump.Default);
+            EmitAttribute(builder, "InheritFromPackageParentConfigurationString", InheritFromPackageParentConfigurationString, null);
+            EmitAttribute(builder, "Id", Id, default(Guid));
+            EmitAttribute(builder, "IsSystemVariable", IsSystemVariable, default(bool));
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstVariableNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(DataType, node.DataType)
+                && Equals(Namespace, node.Namespace)
+                && Equals(Value, node.Value)
+                && Equals(EvaluateAsExpression, node.EvaluateAsExpression)
+                && Equals(ReadOnly, node.ReadOnly)
+                && Equals(RaiseChangedEvent, node.RaiseChangedEvent)
+                && Equals(IncludeInDebugDump, node.IncludeInDebugDump)
+                && Equals(InheritFromPackageParentConfigurationString, node.InheritFromPackageParentConfigurationString)
+                && Equals(Id, node.Id)
+                && Equals(IsSystemVariable, node.IsSystemVariable);
+        }
+    }
+}

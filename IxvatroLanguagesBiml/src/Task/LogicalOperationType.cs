@@ -1,0 +1,10 @@
+using System;
+
+namespace Ixvatro.Languages.Biml.Task
+{
+    public enum LogicalOperationType
+    {
+        And,
+        Or
+    }
+}

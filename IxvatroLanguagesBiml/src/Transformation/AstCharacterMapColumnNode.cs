@@ -1,0 +1,132 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Transformation
+{
+    public partial class AstCharacterMapColumnNode : AstNode
+    {
+        private string _sourceColumn;
+        private int _sourceColumnSetCount;
+        private string _targetColumn;
+        private int _targetColumnSetCount;
+        private CharacterMappingOptions _operation = CharacterMappingOptions.None;
+        private int _operationSetCount;
+
+        public AstCharacterMapColumnNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("SourceColumn", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string SourceColumn
+        {
+            get { return _sourceColumn; }
+            set { SetValue(ref _sourceColumn, value, "SourceColumn", ref _sourceColumnSetCount); }
+        }
+
+        [AstXNameBinding("TargetColumn", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string TargetColumn
+        {
+            get { return _targetColumn; }
+            set { SetValue(ref _targetColumn, value, "TargetColumn", ref _targetColumnSetCount); }
+        }
+
+        [AstXNameBinding("Operation", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public CharacterMappingOptions Operation
+        {
+            get { return _operation; }
+            set { SetValue(ref _operation, value, "Operation", ref _operationSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstCharacterMapColumnNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "Column";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "SourceColumn")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SourceColumn = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SourceColumn");
+                return;
+            }
+
+            if (attribute.Name == "TargetColumn")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    TargetColumn = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("TargetColumn");
+                return;
+            }
+
+            if (attribute.Name == "Operation")
+            {
+                CharacterMappingOptions value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Operation = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Operation");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "SourceColumn", SourceColumn, null);
+            EmitAttribute(builder, "TargetColumn", TargetColumn, null);
+            EmitAttribute(builder, "Operation", Operation, CharacterMappingOptions.None);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstCharacterMapColumnNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(SourceColumn, node.SourceColumn)
+                && Equals(TargetColumn, node.TargetColumn)
+                && Equals(Operation, node.Operation);
+        }
+    }
+}

@@ -1,0 +1,116 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Transformation
+{
+    public partial class AstCharacterMapNode : AstSingleInTransformationNode
+    {
+        private AstDataflowOutputPathNode _outputPath;
+        private int _outputPathSetCount;
+        private AstDataflowOutputPathNode _errorPath;
+        private int _errorPathSetCount;
+        private VulcanCollection<AstCharacterMapColumnNode> _columns;
+
+        public AstCharacterMapNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+            _columns = CreateCollection<AstCharacterMapColumnNode>("Columns");
+            OutputPath = new AstDataflowOutputPathNode(this) { Name = "Output" };
+            ErrorPath = new AstDataflowOutputPathNode(this) { Name = "Error" };
+        }
+
+        [AstXNameBinding("OutputPath", PropertyRole.Definition, SchemaType.Child, false)]
+        public AstDataflowOutputPathNode OutputPath
+        {
+            get { return _outputPath; }
+            set { SetChild(ref _outputPath, value, "OutputPath", ref _outputPathSetCount); }
+        }
+
+        [AstXNameBinding("ErrorPath", PropertyRole.Definition, SchemaType.Child, false)]
+        public AstDataflowOutputPathNode ErrorPath
+        {
+            get { return _errorPath; }
+            set { SetChild(ref _errorPath, value, "ErrorPath", ref _errorPathSetCount); }
+        }
+
+        [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstCharacterMapColumnNode> Columns
+        {
+            get { return _columns; }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstCharacterMapNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "CharacterMap";
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Columns", context))
+            {
+                ParseCollection(child, Columns, context, elementName => elementName == "Column" ? new AstCharacterMapColumnNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Columns", Columns) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Columns.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            foreach (AstCharacterMapColumnNode item in Columns)
+            {
+                list.Add(item);
+            }
+            list.Add(OutputPath);
+            list.Add(ErrorPath);
+            return list;
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstCharacterMapNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return ChildStructureEquals(OutputPath, node.OutputPath)
+                && ChildStructureEquals(ErrorPath, node.ErrorPath)
+                && CollectionStructureEquals(Columns, node.Columns);
+        }
+    }
+}

@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Transformation
+{
+    public partial class AstComponentErrorHandlingNode : AstNode
+    {
+        private ErrorRowDisposition _errorRowDisposition = ErrorRowDisposition.FailComponent;
+        private int _errorRowDispositionSetCount;
+        private TruncationRowDisposition _truncationRowDisposition = TruncationRowDisposition.FailComponent;
+        private int _truncationRowDispositionSetCount;
+
+        public AstComponentErrorHandlingNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("ErrorRowDisposition", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public ErrorRowDisposition ErrorRowDisposition
+        {
+            get { return _errorRowDisposition; }
+            set { SetValue(ref _errorRowDisposition, value, "ErrorRowDisposition", ref _errorRowDispositionSetCount); }
+        }
+
+        [AstXNameBinding("TruncationRowDisposition", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public TruncationRowDisposition TruncationRowDisposition
+        {
+            get { return _truncationRowDisposition; }
+            set { SetValue(ref _truncationRowDisposition, value, "TruncationRowDisposition", ref _truncationRowDispositionSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstComponentErrorHandlingNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "ErrorHandling";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "ErrorRowDisposition")
+            {
+                ErrorRowDisposition value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ErrorRowDisposition = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ErrorRowDisposition");
+                return;
+            }
+
+            if (attribute.Name == "TruncationRowDisposition")
+            {
+                TruncationRowDisposition value;
+                if (TryParseValue(attribute, out value))
+                {
+                    TruncationRowDisposition = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("TruncationRowDisposition");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "ErrorRowDisposition", ErrorRowDisposition, ErrorRowDisposition.FailComponent);
+            EmitAttribute(builder, "TruncationRowDisposition", TruncationRowDisposition, TruncationRowDisposition.FailComponent);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstComponentErrorHandlingNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(ErrorRowDisposition, node.ErrorRowDisposition)
+                && Equals(TruncationRowDisposition, node.TruncationRowDisposition);
+        }
+    }
+}

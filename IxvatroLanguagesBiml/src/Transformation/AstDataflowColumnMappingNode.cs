@@ -1,0 +1,166 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Transformation
+{
+    public partial class AstDataflowColumnMappingNode : AstNode
+    {
+        private string _sourceColumn;
+        private int _sourceColumnSetCount;
+        private string _targetColumn;
+        private int _targetColumnSetCount;
+        private bool _isUsed = true;
+        private int _isUsedSetCount;
+        private int _sortKeyPosition;
+        private int _sortKeyPositionSetCount;
+
+        public AstDataflowColumnMappingNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("SourceColumn", PropertyRole.Definition, SchemaType.Attribute, true)]
+        public string SourceColumn
+        {
+            get { return _sourceColumn; }
+            set { SetValue(ref _sourceColumn, value, "SourceColumn", ref _sourceColumnSetCount); }
+        }
+
+        [AstXNameBinding("TargetColumn", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string TargetColumn
+        {
+            get { return _targetColumn; }
+            set { SetValue(ref _targetColumn, value, "TargetColumn", ref _targetColumnSetCount); }
+        }
+
+        [AstXNameBinding("IsUsed", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool IsUsed
+        {
+            get { return _isUsed; }
+            set { SetValue(ref _isUsed, value, "IsUsed", ref _isUsedSetCount); }
+        }
+
+        [AstXNameBinding("SortKeyPosition", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int SortKeyPosition
+        {
+            get { return _sortKeyPosition; }
+            set { SetValue(ref _sortKeyPosition, value, "SortKeyPosition", ref _sortKeyPositionSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstDataflowColumnMappingNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "Column";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "SourceColumn")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SourceColumn = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SourceColumn");
+                return;
+            }
+
+            if (attribute.Name == "TargetColumn")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    TargetColumn = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("TargetColumn");
+                return;
+            }
+
+            if (attribute.Name == "IsUsed")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    IsUsed = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("IsUsed");
+                return;
+            }
+
+            if (attribute.Name == "SortKeyPosition")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SortKeyPosition = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SortKeyPosition");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "SourceColumn", SourceColumn, null);
+            EmitAttribute(builder, "TargetColumn", TargetColumn, null);
+            EmitAttribute(builder, "IsUsed", IsUsed, true);
+            EmitAttribute(builder, "SortKeyPosition", SortKeyPosition, default(int));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (_sourceColumnSetCount < 1)
+            {
+                ReportRequired(validationReporter, "SourceColumn");
+            }
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstDataflowColumnMappingNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(SourceColumn, node.SourceColumn)
+                && Equals(TargetColumn, node.TargetColumn)
+                && Equals(IsUsed, node.IsUsed)
+                && Equals(SortKeyPosition, node.SortKeyPosition);
+        }
+    }
+}

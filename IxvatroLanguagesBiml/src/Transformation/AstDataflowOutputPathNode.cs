@@ -1,0 +1,84 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Transformation
+{
+    public partial class AstDataflowOutputPathNode : AstNamedNode
+    {
+        private bool _isErrorOutput;
+        private int _isErrorOutputSetCount;
+
+        public AstDataflowOutputPathNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("IsErrorOutput", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool IsErrorOutput
+        {
+            get { return _isErrorOutput; }
+            set { SetValue(ref _isErrorOutput, value, "IsErrorOutput", ref _isErrorOutputSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstDataflowOutputPathNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "OutputPath";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "IsErrorOutput")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    IsErrorOutput = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("IsErrorOutput");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "IsErrorOutput", IsErrorOutput, default(bool));
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstDataflowOutputPathNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(IsErrorOutput, node.IsErrorOutput);
+        }
+    }
+}

@@ -1,0 +1,52 @@
+using System.Linq;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Utility.Collections;
+
+namespace Ixvatro.Languages.Biml.Transformation
+{
+    /// <summary>
+    /// The dataflow paths of a component, gathered from the nodes it defines.
+    /// </summary>
+    public abstract partial class AstTransformationNode
+    {
+        /// <summary>
+        /// Stands for an input that is not written out and so follows the previous component's
+        /// default output. It belongs to no component and never has an output path.
+        /// </summary>
+        public static readonly AstDataflowInputPathNode ImplicitInputPath = new AstDataflowInputPathNode(null);
+
+        /// <summary>
+        /// The component's inputs, in the order its definition holds them.
+        /// </summary>
+        public VulcanCollection<AstDataflowInputPathNode> DataflowInputs
+        {
+            get
+            {
+                var list = new VulcanCollection<AstDataflowInputPathNode>();
+                foreach (AstDataflowInputPathNode inputPath in DefinedAstNodes().OfType<AstDataflowInputPathNode>())
+                {
+                    list.Add(inputPath);
+                }
+
+                return list;
+            }
+        }
+
+        /// <summary>
+        /// The component's outputs, the error outputs included.
+        /// </summary>
+        public VulcanCollection<AstDataflowOutputPathNode> DataflowOutputs
+        {
+            get
+            {
+                var list = new VulcanCollection<AstDataflowOutputPathNode>();
+                foreach (AstDataflowOutputPathNode outputPath in DefinedAstNodes().OfType<AstDataflowOutputPathNode>())
+                {
+                    list.Add(outputPath);
+                }
+
+                return list;
+            }
+        }
+    }
+}

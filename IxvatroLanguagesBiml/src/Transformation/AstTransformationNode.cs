@@ -1,0 +1,155 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Transformation
+{
+    public abstract partial class AstTransformationNode : AstNamedNode, IScopeBoundary
+    {
+        private int _localeId = -1;
+        private int _localeIdSetCount;
+        private bool _validateExternalMetadata = true;
+        private int _validateExternalMetadataSetCount;
+        private AstComponentErrorHandlingNode _errorHandling;
+        private int _errorHandlingSetCount;
+
+        protected AstTransformationNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("LocaleId", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int LocaleId
+        {
+            get { return _localeId; }
+            set { SetValue(ref _localeId, value, "LocaleId", ref _localeIdSetCount); }
+        }
+
+        [AstXNameBinding("ValidateExternalMetadata", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool ValidateExternalMetadata
+        {
+            get { return _validateExternalMetadata; }
+            set { SetValue(ref _validateExternalMetadata, value, "ValidateExternalMetadata", ref _validateExternalMetadataSetCount); }
+        }
+
+        [AstXNameBinding("ErrorHandling", PropertyRole.Definition, SchemaType.Child, false)]
+        public AstComponentErrorHandlingNode ErrorHandling
+        {
+            get { return _errorHandling; }
+            set { SetChild(ref _errorHandling, value, "ErrorHandling", ref _errorHandlingSetCount); }
+        }
+
+        [Browsable(false)]
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public VulcanCollection<IReferenceableItem> ImportedScopeChildren
+        {
+            get { return _importedScopeChildren; }
+        }
+
+        private readonly VulcanCollection<IReferenceableItem> _importedScopeChildren = new VulcanCollection<IReferenceableItem>();
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstTransformationNode"; }
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "LocaleId")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    LocaleId = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("LocaleId");
+                return;
+            }
+
+            if (attribute.Name == "ValidateExternalMetadata")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ValidateExternalMetadata = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ValidateExternalMetadata");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "ErrorHandling", context))
+            {
+                ErrorHandling = ParseSingleton(child, "ErrorHandling", context, elementName => new AstComponentErrorHandlingNode(this));
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "LocaleId", LocaleId, -1);
+            EmitAttribute(builder, "ValidateExternalMetadata", ValidateExternalMetadata, true);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitChild(builder, indentCount, ErrorHandling) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return ErrorHandling != null || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (ErrorHandling != null)
+            {
+                list.Add(ErrorHandling);
+            }
+            return list;
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstTransformationNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(LocaleId, node.LocaleId)
+                && Equals(ValidateExternalMetadata, node.ValidateExternalMetadata)
+                && ChildStructureEquals(ErrorHandling, node.ErrorHandling);
+        }
+    }
+}

@@ -1,0 +1,104 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Transformation
+{
+    public partial class AstUnionAllNode : AstTransformationNode
+    {
+        private AstDataflowOutputPathNode _outputPath;
+        private int _outputPathSetCount;
+        private VulcanCollection<AstDataflowInputPathNode> _inputPaths;
+
+        public AstUnionAllNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+            _inputPaths = CreateCollection<AstDataflowInputPathNode>("InputPaths");
+            OutputPath = new AstDataflowOutputPathNode(this) { Name = "Output" };
+        }
+
+        [AstXNameBinding("OutputPath", PropertyRole.Definition, SchemaType.Child, false)]
+        public AstDataflowOutputPathNode OutputPath
+        {
+            get { return _outputPath; }
+            set { SetChild(ref _outputPath, value, "OutputPath", ref _outputPathSetCount); }
+        }
+
+        [AstXNameBinding("InputPath", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstDataflowInputPathNode> InputPaths
+        {
+            get { return _inputPaths; }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstUnionAllNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "UnionAll";
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "InputPaths", context))
+            {
+                ParseCollection(child, InputPaths, context, elementName => elementName == "InputPath" ? new AstDataflowInputPathNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "InputPaths", InputPaths) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return InputPaths.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            foreach (AstDataflowInputPathNode item in InputPaths)
+            {
+                list.Add(item);
+            }
+            list.Add(OutputPath);
+            return list;
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstUnionAllNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return ChildStructureEquals(OutputPath, node.OutputPath)
+                && CollectionStructureEquals(InputPaths, node.InputPaths);
+        }
+    }
+}

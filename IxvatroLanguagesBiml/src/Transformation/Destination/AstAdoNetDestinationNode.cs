@@ -1,0 +1,254 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+
+namespace Ixvatro.Languages.Biml.Transformation.Destination
+{
+    public partial class AstAdoNetDestinationNode : AstSingleInTransformationNode
+    {
+        private AstAdoNetConnectionNode _connection;
+        private int _connectionSetCount;
+        private AstTableResourceNode _destination;
+        private int _destinationSetCount;
+        private int _batchSize;
+        private int _batchSizeSetCount;
+        private int _timeout = 30;
+        private int _timeoutSetCount;
+        private bool _useFastLoadIfAvailable = true;
+        private int _useFastLoadIfAvailableSetCount;
+        private VulcanCollection<AstDataflowColumnMappingNode> _columns;
+
+        public AstAdoNetDestinationNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+            _columns = CreateCollection<AstDataflowColumnMappingNode>("Columns");
+        }
+
+        [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, true)]
+        public AstAdoNetConnectionNode Connection
+        {
+            get { return _connection; }
+            set
+            {
+                SetReference(ref _connection, value, "Connection", ref _connectionSetCount);
+                OnConnectionChanged();
+            }
+        }
+
+        partial void OnConnectionChanged();
+
+        [AstXNameBinding("Destination", PropertyRole.Definition, SchemaType.Child, false)]
+        public AstTableResourceNode Destination
+        {
+            get { return _destination; }
+            set { SetChild(ref _destination, value, "Destination", ref _destinationSetCount); }
+        }
+
+        [AstXNameBinding("BatchSize", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int BatchSize
+        {
+            get { return _batchSize; }
+            set { SetValue(ref _batchSize, value, "BatchSize", ref _batchSizeSetCount); }
+        }
+
+        [AstXNameBinding("Timeout", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int Timeout
+        {
+            get { return _timeout; }
+            set { SetValue(ref _timeout, value, "Timeout", ref _timeoutSetCount); }
+        }
+
+        [AstXNameBinding("UseFastLoadIfAvailable", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool UseFastLoadIfAvailable
+        {
+            get { return _useFastLoadIfAvailable; }
+            set { SetValue(ref _useFastLoadIfAvailable, value, "UseFastLoadIfAvailable", ref _useFastLoadIfAvailableSetCount); }
+        }
+
+        [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstDataflowColumnMappingNode> Columns
+        {
+            get { return _columns; }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstAdoNetDestinationNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "AdoNetDestination";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "ConnectionName")
+            {
+                AddUnboundReference("Connection", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "BatchSize")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    BatchSize = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("BatchSize");
+                return;
+            }
+
+            if (attribute.Name == "Timeout")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Timeout = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Timeout");
+                return;
+            }
+
+            if (attribute.Name == "UseFastLoadIfAvailable")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    UseFastLoadIfAvailable = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("UseFastLoadIfAvailable");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "TableResource", context))
+            {
+                Destination = ParseSingleton(child, "Destination", context, elementName => new AstTableResourceNode(this));
+                return;
+            }
+
+            if (IsElement(child, "Columns", context))
+            {
+                ParseCollection(child, Columns, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "Connection")
+            {
+                AstAdoNetConnectionNode referenceValue = LookupReference<AstAdoNetConnectionNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    Connection = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "Connection")
+            {
+                Connection = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitReferenceAttribute(builder, "ConnectionName", Connection);
+            EmitAttribute(builder, "BatchSize", BatchSize, default(int));
+            EmitAttribute(builder, "Timeout", Timeout, 30);
+            EmitAttribute(builder, "UseFastLoadIfAvailable", UseFastLoadIfAvailable, true);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitChild(builder, indentCount, Destination) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Columns", Columns) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Destination != null || Columns.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (Destination != null)
+            {
+                list.Add(Destination);
+            }
+            foreach (AstDataflowColumnMappingNode item in Columns)
+            {
+                list.Add(item);
+            }
+            return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (Connection == null)
+            {
+                ReportRequired(validationReporter, "Connection");
+            }
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstAdoNetDestinationNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return ReferenceStructureEquals(Connection, node.Connection)
+                && ChildStructureEquals(Destination, node.Destination)
+                && Equals(BatchSize, node.BatchSize)
+                && Equals(Timeout, node.Timeout)
+                && Equals(UseFastLoadIfAvailable, node.UseFastLoadIfAvailable)
+                && CollectionStructureEquals(Columns, node.Columns);
+        }
+    }
+}

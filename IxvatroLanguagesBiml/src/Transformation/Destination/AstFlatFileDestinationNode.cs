@@ -1,0 +1,209 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+
+namespace Ixvatro.Languages.Biml.Transformation.Destination
+{
+    public partial class AstFlatFileDestinationNode : AstSingleInTransformationNode
+    {
+        private AstFlatFileConnectionNode _connection;
+        private int _connectionSetCount;
+        private bool _overwrite = true;
+        private int _overwriteSetCount;
+        private string _header;
+        private int _headerSetCount;
+        private VulcanCollection<AstDataflowColumnMappingNode> _columns;
+
+        public AstFlatFileDestinationNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+            _columns = CreateCollection<AstDataflowColumnMappingNode>("Columns");
+        }
+
+        [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, true)]
+        public AstFlatFileConnectionNode Connection
+        {
+            get { return _connection; }
+            set
+            {
+                SetReference(ref _connection, value, "Connection", ref _connectionSetCount);
+                OnConnectionChanged();
+            }
+        }
+
+        partial void OnConnectionChanged();
+
+        [AstXNameBinding("Overwrite", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool Overwrite
+        {
+            get { return _overwrite; }
+            set { SetValue(ref _overwrite, value, "Overwrite", ref _overwriteSetCount); }
+        }
+
+        [AstXNameBinding("Header", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Header
+        {
+            get { return _header; }
+            set { SetValue(ref _header, value, "Header", ref _headerSetCount); }
+        }
+
+        [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstDataflowColumnMappingNode> Columns
+        {
+            get { return _columns; }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstFlatFileDestinationNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "FlatFileDestination";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "ConnectionName")
+            {
+                AddUnboundReference("Connection", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "Overwrite")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Overwrite = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Overwrite");
+                return;
+            }
+
+            if (attribute.Name == "Header")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Header = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Header");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Columns", context))
+            {
+                ParseCollection(child, Columns, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "Connection")
+            {
+                AstFlatFileConnectionNode referenceValue = LookupReference<AstFlatFileConnectionNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    Connection = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "Connection")
+            {
+                Connection = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitReferenceAttribute(builder, "ConnectionName", Connection);
+            EmitAttribute(builder, "Overwrite", Overwrite, true);
+            EmitAttribute(builder, "Header", Header, null);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Columns", Columns) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Columns.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            foreach (AstDataflowColumnMappingNode item in Columns)
+            {
+                list.Add(item);
+            }
+            return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (Connection == null)
+            {
+                ReportRequired(validationReporter, "Connection");
+            }
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstFlatFileDestinationNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return ReferenceStructureEquals(Connection, node.Connection)
+                && Equals(Overwrite, node.Overwrite)
+                && Equals(Header, node.Header)
+                && CollectionStructureEquals(Columns, node.Columns);
+        }
+    }
+}
