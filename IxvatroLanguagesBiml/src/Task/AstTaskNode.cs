@@ -21,6 +21,8 @@ namespace Ixvatro.Languages.Biml.Task
 {
     public abstract partial class AstTaskNode : AstNamedNode, IScopeBoundary
     {
+        private AstTaskflowOutputPathNode _outputPath;
+        private int _outputPathSetCount;
         private bool _delayValidation;
         private int _delayValidationSetCount;
         private bool _disabled;
@@ -37,6 +39,14 @@ namespace Ixvatro.Languages.Biml.Task
         {
             _variables = CreateCollection<AstVariableNode>("Variables");
             _expressions = CreateCollection<AstPropertyExpressionNode>("Expressions");
+            OutputPath = new AstTaskflowOutputPathNode(this) { Name = "Output" };
+        }
+
+        [AstXNameBinding("OutputPath", PropertyRole.Definition, SchemaType.Child, false)]
+        public AstTaskflowOutputPathNode OutputPath
+        {
+            get { return _outputPath; }
+            set { SetChild(ref _outputPath, value, "OutputPath", ref _outputPathSetCount); }
         }
 
         [AstXNameBinding("DelayValidation", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -197,6 +207,7 @@ namespace Ixvatro.Languages.Biml.Task
             {
                 list.Add(PrecedenceConstraints);
             }
+            list.Add(OutputPath);
             return list;
         }
 
@@ -208,7 +219,8 @@ namespace Ixvatro.Languages.Biml.Task
                 return false;
             }
 
-            return Equals(DelayValidation, node.DelayValidation)
+            return ChildStructureEquals(OutputPath, node.OutputPath)
+                && Equals(DelayValidation, node.DelayValidation)
                 && Equals(Disabled, node.Disabled)
                 && Equals(LoggingMode, node.LoggingMode)
                 && CollectionStructureEquals(Variables, node.Variables)
