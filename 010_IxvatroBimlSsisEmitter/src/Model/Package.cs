@@ -228,7 +228,7 @@ namespace Ixvatro.Biml.SsisEmitter.Model
         public static void PopulateDefaultValues(IPackage package, SsisVersion ssisVersion)
         {
             package.DefaultValues.Add("VersionComments", string.Empty);
-            package.DefaultValues.Add("ProtectionLevel", ((int)(SsisDTSProtectionLevel.EncryptSensitiveWithUserKey)).ToString(CultureInfo.InvariantCulture));
+            package.DefaultValues.Add("ProtectionLevel", ((int)(SsisProtectionLevel.EncryptSensitiveWithUserKey)).ToString(CultureInfo.InvariantCulture));
             package.DefaultValues.Add("MaxConcurrentExecutables", "-1");
             package.DefaultValues.Add("PackagePriorityClass", 0.ToString(CultureInfo.InvariantCulture));
             package.DefaultValues.Add("VersionMajor", "1");
@@ -237,7 +237,7 @@ namespace Ixvatro.Biml.SsisEmitter.Model
             package.DefaultValues.Add("PackageType", "0");
             package.DefaultValues.Add("CheckpointFileName", string.Empty);
             package.DefaultValues.Add("SaveCheckpoints", Utility.ConvertValue(false, ssisVersion));
-            package.DefaultValues.Add("CheckpointUsage", ((int)SsisDTSCheckpointUsage.Never).ToString(CultureInfo.InvariantCulture));
+            package.DefaultValues.Add("CheckpointUsage", ((int)SsisCheckpointUsage.Never).ToString(CultureInfo.InvariantCulture));
             package.DefaultValues.Add("SuppressConfigurationWarnings", Utility.ConvertValue(false, ssisVersion));
         }
 		[AstXNameBinding("{www.microsoft.com/SqlServer/Dts}LogProvider", PropertyRole.Subordinate, SchemaType.Tag, alwaysEmit: true)]

@@ -40,7 +40,7 @@ namespace Ixvatro.Biml.SsisEmitter.Model
     /// <summary>
 	///  Package represents an SSIS package
 	/// </summary>
-    public class Package2012 : Container2012, IPackage, IFrameworkItem, INotifyPropertyChanged, IDataErrorInfo, IVulcanCollectionParent, IVulcanNotifyPropertyChanged, IPropertyChangeNotificationTarget, IRootItem, ISymbolTableProvider {
+    public partial class Package2012 : Container2012, IPackage, IFrameworkItem, INotifyPropertyChanged, IDataErrorInfo, IVulcanCollectionParent, IVulcanNotifyPropertyChanged, IPropertyChangeNotificationTarget, IRootItem, ISymbolTableProvider {
         # region Constants and Fields
 
         /// <summary>Underlying field of property ConnectionManagers.</summary>
