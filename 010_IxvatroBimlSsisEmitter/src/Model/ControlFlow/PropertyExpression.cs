@@ -5,7 +5,7 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow {
         /// <summary>
     /// Represents an evaluated property assignment on an Executable.
     /// </summary>
-    public class PropertyExpression : Ixvatro.Biml.SsisEmitter.Model.ControlFlow.AstNode {
+    public class PropertyExpression : Ixvatro.Biml.SsisEmitter.Model.AstNode {
         private string _name;
         /// <summary>
         /// Set on the first accepted assignment, so even a first assignment that leaves Name
