@@ -18,7 +18,6 @@ namespace Ixvatro.Flow.FlowFramework.BimlScriptPrecompiledAssemblyPackages {
     using Ixvatro.Utility.Collections;
     using Ixvatro.Utility.Common;
     using Ixvatro.Utility.ComponentModel;
-    using Ixvatro.Utility.Expressions;
     using Ixvatro.Utility.TextTemplating;
     using Ixvatro.Utility.TextTemplating.Engine;
     using Ixvatro.Utility.TextTemplating.Hosts;
@@ -1295,7 +1294,7 @@ namespace Ixvatro.Flow.FlowFramework.BimlScriptPrecompiledAssemblyPackages {
             builder.Append(indentCount, "<{0}", childName);
             this.GetBimlAttributeFragment(builder);
             if ((includeDefaultNamespace != false)) {
-                builder.Append(" xmlns=\"http://schemas.bimlvendor.example/Bspcap.xsd\"");
+                builder.Append(" xmlns=\"http://schemas.ixvatro.com/Bspcap.xsd\"");
             }
 
             if ((this.HasAnyBimlChildNodes() == false)) {
