@@ -1,484 +1,64 @@
-// Namespaces that files in other parts name in using directives but take nothing from.
-// Each empty class gives its namespace at least one type, so those using directives compile;
-// C# rejects a using for a namespace that declares no types. The classes are internal and have
-// no members (the NamespaceFixer pattern of the project's Hadron extensions).
-
-namespace Ixvatro.Utility.Api
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Attributes
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Base
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Buildables
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.BundleFiles
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Collections.Attributes
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Collections.Immutable
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Collections.Specialized
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Common.AstNode
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Common.Attributes
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Common.Collections
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Common.Extensions
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Common.Logging
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Common.Svg
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.ComponentModel.BuildServices
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Conversion
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Core.Biml
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Csg
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Data.Query.Linq
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.DataStructures
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Database.Attributes
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Diagnostics
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Documentation
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Encryption
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Enterprise
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Evaluation
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Exceptions
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Exceptions.Framework
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Expressions
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Globalization
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.IO
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.IR.Annotation
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Io
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Language.Tokens
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Linq
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Liquid
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Locking.Singletons
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Logging.LogElements
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Mapping
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Metadata
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Misc
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Output
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Parsing
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Parsing.MSBuild
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Resolution
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Resources
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Runtime
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Scripting
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Security
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Serialization
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Strings
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Threading
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Tokenization
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Tools
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.User
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Xml.Emission
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Xml.Schemas
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Xml.Support
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Xml.Validation
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
-
-namespace Ixvatro.Utility.Xml.Xsd.XmlMappings
-{
-    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Advanced)]
-    class NamespaceFixer
-    {
-    }
-}
+// Namespaces that files in other parts name in using directives but take nothing from. Each
+// empty internal class gives its namespace one type, so those using directives compile: C#
+// rejects a using for a namespace that declares no types (the NamespaceFixer pattern of the
+// project's Hadron extensions).
+namespace Ixvatro.Utility.Api { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Attributes { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Base { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Buildables { class NamespaceFixer { } }
+namespace Ixvatro.Utility.BundleFiles { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Collections.Attributes { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Collections.Immutable { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Collections.Specialized { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Common.AstNode { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Common.Attributes { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Common.Collections { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Common.Extensions { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Common.Logging { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Common.Svg { class NamespaceFixer { } }
+namespace Ixvatro.Utility.ComponentModel.BuildServices { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Conversion { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Core.Biml { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Csg { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Data.Query.Linq { class NamespaceFixer { } }
+namespace Ixvatro.Utility.DataStructures { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Database.Attributes { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Diagnostics { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Documentation { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Encryption { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Enterprise { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Evaluation { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Exceptions { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Exceptions.Framework { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Expressions { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Globalization { class NamespaceFixer { } }
+namespace Ixvatro.Utility.IO { class NamespaceFixer { } }
+namespace Ixvatro.Utility.IR.Annotation { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Io { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Language.Tokens { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Linq { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Liquid { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Locking.Singletons { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Logging.LogElements { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Mapping { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Metadata { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Misc { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Output { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Parsing { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Parsing.MSBuild { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Resolution { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Resources { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Runtime { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Scripting { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Security { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Serialization { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Strings { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Threading { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Tokenization { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Tools { class NamespaceFixer { } }
+namespace Ixvatro.Utility.User { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Xml.Emission { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Xml.Schemas { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Xml.Support { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Xml.Validation { class NamespaceFixer { } }
+namespace Ixvatro.Utility.Xml.Xsd.XmlMappings { class NamespaceFixer { } }
