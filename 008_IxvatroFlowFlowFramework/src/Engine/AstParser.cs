@@ -87,6 +87,22 @@ namespace Ixvatro.Flow.FlowFramework.Engine
             return rootItem;
         }
 
+        public static IRootItem Parse(IEnumerable<string> inputs, string defaultNamespace, Type rootType)
+        {
+            var unboundReferences = new UnboundReferences();
+            var rootItem = Parse(inputs, defaultNamespace, rootType, unboundReferences, false, null, null);
+            // As for a single input: all inputs are parsed before binding, and anything left
+            // unresolved fails the parse.
+            unboundReferences.ResolveAll(rootItem.SymbolTable);
+
+            if (unboundReferences.Count > 0)
+            {
+                throw new InvalidOperationException("Unresolved references parsing xelement");
+            }
+
+            return rootItem;
+        }
+
         public static IRootItem Parse(IEnumerable<string> inputs, string defaultNamespace, Type rootType, UnboundReferences unboundReferences, bool forceDisableIncrementalChangeTracking, XmlSchemaSet schemaSet, ValidationReporter validationReporter)
         {
             // One root is shared by every input, so all inputs parse into the same model. An empty

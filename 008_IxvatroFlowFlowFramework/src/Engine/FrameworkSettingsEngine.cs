@@ -70,7 +70,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine
 
         public static void ApplyTemplates(PathResolver pathResolver, FrameworkSettings frameworkSettingsConfiguration,
             IRootItem rootItem, BulkTransformer bulkTransformer, ValidationReporter validationReporter,
-            string defaultXmlNamespace, Type rootItemType, bool forceDisableIncrementalChangeTracking, UnboundReferences unboundReferences, bool isInteractive)
+            string defaultXmlNamespace, Type rootItemType, bool forceDisableIncrementalChangeTracking, UnboundReferences unboundReferences, bool isInteractive = false)
         {
             // This is used only to label error messages. It is not reset between scripts.
             IFrameworkItem mostRecentTarget = null;

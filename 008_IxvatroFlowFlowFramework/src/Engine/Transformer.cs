@@ -768,7 +768,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine
             {
                 IFrameworkItem newItem = Utility.CreateFrameworkItemInstance(parentItem, parentItem.BimlFile, targetType, forceDisableIncrementalChangeTracking);
                 var languageSettings = new LanguageSettings(defaultNamespace, rootType);
-                AstParser.ParseElement(partialRoot, newItem, parentItem.BimlFile, unboundReferences, languageSettings, skipOverFirstElement: true);
+                AstParser.ParseElement(partialRoot, newItem, parentItem.BimlFile, unboundReferences, languageSettings, false);
                 parsedItems.Add(newItem);
             }
             else
@@ -778,7 +778,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine
                     targetType = GetTargetType(parentItem, targetPropertyName, element.Name.LocalName, out isCollection);
                     IFrameworkItem newItem = Utility.CreateFrameworkItemInstance(parentItem, parentItem.BimlFile, targetType, forceDisableIncrementalChangeTracking);
                     var languageSettings = new LanguageSettings(defaultNamespace, rootType);
-                    AstParser.ParseElement(element, newItem, parentItem.BimlFile, unboundReferences, languageSettings, skipOverFirstElement: true);
+                    AstParser.ParseElement(element, newItem, parentItem.BimlFile, unboundReferences, languageSettings, false);
                     parsedItems.Add(newItem);
                 }
             }
@@ -887,7 +887,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine
                                 AstXNameBindingAttribute xNameBindingAttribute = xNameBindingAttributes.FirstOrDefault();
                                 if (xNameBindingAttribute != null)
                                 {
-                                    if (xNameBindingAttribute.Name == partialRoot.Name.LocalName && xNameBindingAttribute.PropertyRole == AstXNamePropertyRole.Child && xNameBindingAttribute.SchemaType != SchemaType.None && xNameBindingAttribute.SchemaType != SchemaType.None)
+                                    if (xNameBindingAttribute.Name == partialRoot.Name.LocalName && xNameBindingAttribute.PropertyRole == PropertyRole.Child && xNameBindingAttribute.SchemaType != SchemaType.None && xNameBindingAttribute.SchemaType != SchemaType.None)
                                     {
                                         typeToCheck = GetTargetType(targetItem.ParentItem, propertyInfo.Name, partialRoot.Name.LocalName, out isCollection);
                                         targetItem = ChangeNodeType(targetItem, typeToCheck, unboundReferences, forceDisableIncrementalChangeTracking, propertyInfo.Name, bimlFileManager);
@@ -916,7 +916,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine
 
                 // skipOverFirstElement means the root element's children and attributes go into
                 // targetItem, not into a new child.
-                AstParser.ParseElement(partialRoot, targetItem, bimlFile, unboundReferences, languageSettings, skipOverFirstElement: true);
+                AstParser.ParseElement(partialRoot, targetItem, bimlFile, unboundReferences, languageSettings, false);
             }
 
             SideEffectManager.SideEffectMode = AstSideEffectMode.ConsistencySideEffects;

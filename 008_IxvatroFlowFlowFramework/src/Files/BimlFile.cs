@@ -18,7 +18,7 @@ using Ixvatro.Utility.ComponentModel;
 using Ixvatro.Utility.TextTemplating.Engine;
 
 namespace Ixvatro.Flow.FlowFramework.Files {
-    public class BimlFile : FileBase, IFlowFileChanged, IFlowFile {
+    public class BimlFile : FileBase, IFlowFileChanged, IFlowFile, ITextFile {
         /// <summary>
         /// The greedy (.*) cannot cross a newline, so each directive must sit on one line. The
         /// capture runs to the last "#&gt;" on that line.

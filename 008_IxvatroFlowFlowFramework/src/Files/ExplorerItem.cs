@@ -11,7 +11,7 @@ namespace Ixvatro.Flow.FlowFramework.Files
         private string _logicalDisplayFolder;
         private bool _isReadOnly;
 
-        public abstract string Name { get; }
+        public abstract string Name { get; set; }
 
         public string LogicalDisplayFolder
         {

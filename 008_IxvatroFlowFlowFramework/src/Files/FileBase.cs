@@ -11,6 +11,7 @@ namespace Ixvatro.Flow.FlowFramework.Files
     public abstract class FileBase : ExplorerItem, IDisposable
     {
         private string _filePath;
+        private string _name;
         private byte[] _sha1Hash;
         private FileSystemWatcher _fileSystemWatcher;
 
@@ -28,6 +29,12 @@ namespace Ixvatro.Flow.FlowFramework.Files
         /// </summary>
         public event EventHandler<FileSystemEventArgs> FileChangedOnDisk;
 
+        /// <summary>
+        /// Set while the program writes the file itself, so the watcher does not report that write
+        /// as an outside change. The watcher clears it when the write arrives.
+        /// </summary>
+        public bool IsSaving { get; set; }
+
         public string FilePath
         {
             get { return _filePath; }
@@ -44,11 +51,17 @@ namespace Ixvatro.Flow.FlowFramework.Files
         }
 
         /// <summary>
-        /// The file name part of FilePath.
+        /// The name given to the file, or else the file name part of FilePath.
         /// </summary>
         public override string Name
         {
-            get { return string.IsNullOrEmpty(FilePath) ? FilePath : Path.GetFileName(FilePath); }
+            get { return _name ?? (string.IsNullOrEmpty(FilePath) ? FilePath : Path.GetFileName(FilePath)); }
+            set
+            {
+                string oldValue = Name;
+                _name = value;
+                VulcanOnPropertyChanged("Name", oldValue, Name);
+            }
         }
 
         /// <summary>
@@ -62,9 +75,9 @@ namespace Ixvatro.Flow.FlowFramework.Files
         /// <summary>
         /// Sha1Hash as lowercase hexadecimal text.
         /// </summary>
-        public string Checksum
+        public string GetChecksum()
         {
-            get { return BitConverter.ToString(Sha1Hash).Replace("-", string.Empty).ToLowerInvariant(); }
+            return BitConverter.ToString(Sha1Hash).Replace("-", string.Empty).ToLowerInvariant();
         }
 
         public virtual void OnFilePathChanged()
@@ -152,6 +165,12 @@ namespace Ixvatro.Flow.FlowFramework.Files
 
         private void OnFileSystemWatcherEvent(object sender, FileSystemEventArgs e)
         {
+            if (IsSaving && e.ChangeType == WatcherChangeTypes.Changed)
+            {
+                IsSaving = false;
+                return;
+            }
+
             FileChangedOnDisk?.Invoke(this, e);
         }
 

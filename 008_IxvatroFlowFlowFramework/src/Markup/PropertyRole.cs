@@ -16,6 +16,28 @@ namespace Ixvatro.Flow.FlowFramework.Markup
         /// <summary>
         /// Value is derived from an external element.
         /// </summary>
-        Reference
+        Reference,
+
+        // Further roles the language models name in their bindings.
+        Child,
+        ChildCollection,
+        ChildProperty,
+        Collection,
+        AlwaysCollectionElement,
+        Attribute,
+        XmlAttribute,
+        BindingXNameAttributeValue,
+        NameBinding,
+        Value,
+        Default,
+        Standard,
+        Normal,
+        Natural,
+        Optional,
+        Owned,
+        Pivot,
+        Indexer,
+        Subordinate,
+        None
     }
 }

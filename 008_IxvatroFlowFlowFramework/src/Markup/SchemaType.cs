@@ -24,6 +24,39 @@ namespace Ixvatro.Flow.FlowFramework.Markup
         /// <summary>
         /// Value is not serialized inside of the XML of the AST.
         /// </summary>
-        None
+        None,
+
+        // Further representations the language models name in their bindings.
+        Element,
+        AttributeOrElement,
+        Value,
+        Text,
+        CData,
+        Xml,
+        XmlBlob,
+        XObject,
+        DOM,
+        Linq,
+        String,
+        Biml,
+        Xsd,
+        Xsi,
+        xs_any,
+        xs_string,
+        Tag,
+        Dts,
+        Component2012,
+        BasicType,
+        Complex,
+        ComplexType,
+        Collection,
+        List,
+        Singleton,
+        LocalName,
+        ExpandedName,
+        Mixed,
+        Missing,
+        Auto,
+        Default
     }
 }

@@ -128,14 +128,14 @@ namespace Ixvatro.Flow.FlowFramework.Phases
                 {
                     if (_frameworkSettingsResourceAssembly != null)
                     {
-                        frameworkSettingsScript = PathResolver.GetResourceText(WorkflowUniqueName, _frameworkSettingsResourceAssembly, templateSettingsPath);
+                        frameworkSettingsScript = PathResolver.GetResourceText(WorkflowUniqueName, _frameworkSettingsResourceAssembly, templateSettingsPath, null);
                     }
 
                     // File lookup is the fallback when there is no resource assembly or the
                     // resource text is blank.
                     if (frameworkSettingsScript.IsNullOrWhiteSpace())
                     {
-                        frameworkSettingsScript = PathResolver.GetAmbiguousFilePathText(WorkflowUniqueName, null, Assembly.GetExecutingAssembly(), null, templateSettingsPath);
+                        frameworkSettingsScript = PathResolver.GetAmbiguousFilePathText(WorkflowUniqueName, null, Assembly.GetExecutingAssembly(), null, templateSettingsPath, null);
                         // Only the directory is kept, so paths in the settings resolve relative to
                         // the settings file.
                         _frameworkSettingsFilePath = Path.GetDirectoryName(templateSettingsPath);

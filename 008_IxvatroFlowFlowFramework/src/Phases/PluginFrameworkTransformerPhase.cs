@@ -56,10 +56,10 @@ namespace Ixvatro.Flow.FlowFramework.Phases
             // Load failures go to the validation reporter. When no assembly is found,
             // _rootItemType stays null and is passed on as null to every transformer.
             _languageAssembly = PathResolver.GetAssembly(WorkflowUniqueName, Assembly.GetExecutingAssembly(),
-                languageAssemblyName, validationReporter: RunnableContext.ValidationReporter);
+                languageAssemblyName, null, RunnableContext.ValidationReporter);
 
             if (_languageAssembly != null)
-                _rootItemType = PathResolver.LoadType(WorkflowUniqueName, _languageAssembly, rootItemTypeName, validationReporter: RunnableContext.ValidationReporter);
+                _rootItemType = PathResolver.LoadType(WorkflowUniqueName, _languageAssembly, rootItemTypeName, reporter: RunnableContext.ValidationReporter);
 
             // The literal text "null" means no list, and the field then stays null. Entries are
             // separated by ';' and empty ones are dropped: "A.dll;;B.dll" gives ["A.dll",
@@ -90,12 +90,12 @@ namespace Ixvatro.Flow.FlowFramework.Phases
                 // receives the same _astIr, so it sees the changes made by the ones before it.
                 foreach (Assembly assembly in ModelPluginLoader.PluginAssemblies)
                 {
-                    IEnumerable<Attribute> plugins = CustomAttributeProvider.Global.GetAttribute<FlowLanguageExtensionFrameworkTransformerAttribute>(assembly);
+                    IEnumerable<Attribute> plugins = CustomAttributeProvider.Global.GetAttribute<FlowLanguageExtensionFrameworkTransformerAttribute>(assembly, false);
 
                     foreach (FlowLanguageExtensionFrameworkTransformerAttribute attribute in plugins)
                     {
                         Assembly pluginAssembly = assembly;
-                        string resourceStream = PathResolver.GetResourceText(WorkflowUniqueName, pluginAssembly, attribute.ResourceName, validationReporter: RunnableContext.ValidationReporter);
+                        string resourceStream = PathResolver.GetResourceText(WorkflowUniqueName, pluginAssembly, attribute.ResourceName, reporter: RunnableContext.ValidationReporter);
 
                         // Settings are parsed separately for each attribute from that plugin's
                         // embedded resource, and they supply the root and target item names passed

@@ -130,7 +130,7 @@ namespace Ixvatro.Flow.FlowFramework.Validation
         
         public void Report(string phaseName, Severity severity, string message, params object[] parameters)
         {
-            Report(phaseName, null, severity, message, parameters);
+            Report(phaseName, (IFrameworkItem)null, severity, message, parameters);
         }
 
         public void Report(string phaseName, IFrameworkItem invalidItem, Severity severity, string message, params object[] parameters)
@@ -149,7 +149,7 @@ namespace Ixvatro.Flow.FlowFramework.Validation
 
         public void Report(Severity severity, string message, params object[] parameters)
         {
-            Report(null, null, severity, message, parameters);
+            Report(null, (IFrameworkItem)null, severity, message, parameters);
         }
         
         public void Report(IFrameworkItem invalidItem, Severity severity, string message, params object[] parameters)

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.Linq;
 using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Naming;
 using Ixvatro.Flow.FlowFramework.Model;
 
 namespace Ixvatro.Windows.Controls.Naming
