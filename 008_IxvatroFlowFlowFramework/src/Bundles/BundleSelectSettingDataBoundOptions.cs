@@ -9,16 +9,11 @@ using Ixvatro.Flow.FlowFramework;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Actions;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
-using Ixvatro.Flow.FlowFramework.Metadata;
 using Ixvatro.Flow.FlowFramework.Model;
-using Ixvatro.Flow.FlowFramework.Serialization;
 using Ixvatro.Utility;
 using Ixvatro.Utility.Common;
 using Ixvatro.Utility.ComponentModel;
 using Ixvatro.Utility.Online;
-using Ixvatro.Utility.Parsing;
-using Ixvatro.Utility.Parsing.MSBuild;
-using Ixvatro.Utility.Serialization;
 using Ixvatro.Utility.Tuples;
 using Ixvatro.Utility.Xml;
 using Ixvatro.Flow.FlowFramework.Markup;
@@ -947,7 +942,7 @@ namespace Ixvatro.Flow.FlowFramework.Bundles {
             // property name.
             builder.Append(indentCount, "<{0}", xmlName);
             GetBimlAttributeFragment(builder);
-            if (includeDefaultNamespace) builder.Append(" xmlns=\"http://schemas.example/Settings.xsd\"");
+            if (includeDefaultNamespace) builder.Append(" xmlns=\"http://schemas.ixvatro.com/Settings.xsd\"");
 
             // The element is self-closed when there are no child nodes, and written with a closing
             // tag at the same indent otherwise.
