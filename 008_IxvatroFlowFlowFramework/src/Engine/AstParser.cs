@@ -112,7 +112,8 @@ namespace Ixvatro.Flow.FlowFramework.Engine
             {
                 var bimlFile = new BimlFile(XmlIRDocumentType.Source, "Unknown", false, false, true, true)
                 {
-                    IsInMemoryOnly = true
+                    IsInMemoryOnly = true,
+                    StaticText = input
                 };
                 Parse(rootItem, bimlFile, input, defaultNamespace, rootType, unboundReferences, forceDisableIncrementalChangeTracking, schemaSet, validationReporter);
             }
@@ -124,9 +125,12 @@ namespace Ixvatro.Flow.FlowFramework.Engine
         {
             if(bimlFile == null)
             { 
+                // The in-memory file holds the input as its text, so the parsed items can find
+                // their markup without reading a file.
                 bimlFile = new BimlFile(XmlIRDocumentType.Source, "Unknown", false, false, true, true) 
                 {
-                    IsInMemoryOnly = true
+                    IsInMemoryOnly = true,
+                    StaticText = input
                 };
             }
 
