@@ -45,6 +45,7 @@ namespace Ixvatro.Flow.FlowFramework.BimlScriptPrecompiledAssemblyPackages
 		, IXObjectMappingProvider
 		, IFrameworkItem
 		, IPropertyChangeNotificationTarget
+		, IVulcanCollectionParent
 		, IGetJsonProvider
 	{
 		#region Private Fields
@@ -83,7 +84,7 @@ namespace Ixvatro.Flow.FlowFramework.BimlScriptPrecompiledAssemblyPackages
 			InitializeAstNode();
 
 			// Setup the GetBiml method for error reporting and BimlFile.
-			XmlMapping = new XmlMapping(this);
+			XmlMapping = new XmlMapping(this, null, -1);
 
 			// Set the parent leaf
 			ParentItem = parentItem;
@@ -1150,7 +1151,7 @@ namespace Ixvatro.Flow.FlowFramework.BimlScriptPrecompiledAssemblyPackages
 			{
 				var pItem = p as TAstNode;
 
-				if (pItem != null && (attributeType == null || pItem.GetType().HasProperty(attributeType)))
+				if (pItem != null && (attributeType == null || CommonUtility.HasProperty(pItem.GetType(), attributeType)))
 					return pItem;
 			}
 

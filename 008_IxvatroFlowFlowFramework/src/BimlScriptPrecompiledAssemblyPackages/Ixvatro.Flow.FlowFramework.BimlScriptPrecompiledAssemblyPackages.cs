@@ -357,7 +357,7 @@ namespace Ixvatro.Flow.FlowFramework.BimlScriptPrecompiledAssemblyPackages
             // through the setter passes.
             if ((this._countSetName < 1))
             {
-                validationReporter.Report(this, "Name", Ixvatro.Flow.FlowFramework.Validation.Severity.Error, Ixvatro.Flow.FlowFramework.Validation.ValidationCode.ErrorRequiredPropertyNotSpecified, ("Required property \'Name\' was not supplied for \'" 
+                validationReporter.Report(this, "Name", Ixvatro.Flow.FlowFramework.Severity.Error, Ixvatro.Flow.FlowFramework.Validation.ValidationCode.ErrorRequiredPropertyNotSpecified, ("Required property \'Name\' was not supplied for \'" 
                                 + (this.ItemLabel + "\'.")), "Supply a value for \'Name\'.");
             }
         }

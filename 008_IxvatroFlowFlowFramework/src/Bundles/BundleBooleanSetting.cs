@@ -212,7 +212,7 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
 		private void Value_EmitSingletonXml()
 		{
 			// Only an XElement mapping receives the text. Any other container is skipped.
-			XContainer parentElement = XmlMapping.GetXObject();
+			XContainer parentElement = XmlMapping.GetXObject() as XContainer;
 			if (parentElement is XElement parentXElement)
 			{
 				// A value never changed from its default is not written, so untouched settings

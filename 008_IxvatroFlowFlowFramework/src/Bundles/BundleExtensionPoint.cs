@@ -2259,13 +2259,13 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
             // Type
             if(Type != BundleExtensionPointType.BimlScript)
             {
-                builder.Append(" Type=\"{0}\"", new object[] { this.Type.ToString().EscapeXmlAttribute() });
+                builder.Append(" Type=\"{0}\"", new object[] { UnencodedXml.EscapeXmlAttribute(this.Type.ToString()) });
             }
             
             // Logical display folder
             if(this.LogicalDisplayFolder != null)
             {
-                builder.Append(" LogicalDisplayFolder=\"{0}\"", new object[] { (this.LogicalDisplayFolder == null ? String.Empty : this.LogicalDisplayFolder.ToString()).EscapeXmlAttribute() });
+                builder.Append(" LogicalDisplayFolder=\"{0}\"", new object[] { UnencodedXml.EscapeXmlAttribute((this.LogicalDisplayFolder == null ? String.Empty : this.LogicalDisplayFolder.ToString())) });
             }
             
             // Display creation button
@@ -2277,7 +2277,7 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
             // Icon path 16
             if(this.IconPath16 != null)
             {
-                builder.Append(" IconPath16=\"{0}\"", new object[] { (this.IconPath16 == null ? String.Empty : this.IconPath16.ToString()).EscapeXmlAttribute() });
+                builder.Append(" IconPath16=\"{0}\"", new object[] { UnencodedXml.EscapeXmlAttribute((this.IconPath16 == null ? String.Empty : this.IconPath16.ToString())) });
             }
         }
         
@@ -2320,7 +2320,7 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
             {
                 // The template is escaped as XML text and written on the same line as its tags. An
                 // empty string produces an empty element, and null produces no element.
-                builder.AppendLine(indentCount, "<NewFileTemplate>{0}</NewFileTemplate>", new object[] {(this.NewFileTemplate == null ? String.Empty : this.NewFileTemplate.ToString()).EscapeXmlText() });
+                builder.AppendLine(indentCount, "<NewFileTemplate>{0}</NewFileTemplate>", new object[] {UnencodedXml.EscapeXmlText((this.NewFileTemplate == null ? String.Empty : this.NewFileTemplate.ToString())) });
             }
             
             return foundChildren;

@@ -8,7 +8,6 @@ using Ixvatro.Flow.FlowFramework.Engine.Actions;
 using Ixvatro.Utility.Json;
 using Ixvatro.Utility.Online;
 using System.Collections.Generic;
-using Ixvatro.Languages;
 using Ixvatro.Flow.FlowFramework;
 using Ixvatro.Flow.FlowFramework.Validation;
 using System;

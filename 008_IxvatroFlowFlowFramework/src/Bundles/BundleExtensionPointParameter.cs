@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Xml.Linq;
 using System.Reflection;
 using System.Linq;
-using Ixvatro.Hadron;
-using Ixvatro.Hadron.CoreLowerer.SchemaManagement;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Actions;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;

@@ -1422,9 +1422,9 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
         /// This returns all of the potential references based on property name, index and value as well as the list of items having these references.
         /// </summary>
         /// <returns>A collection of items with the references that we need to check in order to continue walking the defined model.</returns>
-        public override IEnumerable<Tuple<IFrameworkItem, string, IReferenceableItem>> GetAllItemsReferencedByDefinedSuccessors()
+        public override IEnumerable<Ixvatro.Utility.Tuples.Tuple<IFrameworkItem, string, IReferenceableItem>> GetAllItemsReferencedByDefinedSuccessors()
         {
-            var allReferencedByThis = new List<Tuple<IFrameworkItem, string, IReferenceableItem>>();
+            var allReferencedByThis = new List<Ixvatro.Utility.Tuples.Tuple<IFrameworkItem, string, IReferenceableItem>>();
             
             allReferencedByThis.AddRange(base.GetAllItemsReferencedByDefinedSuccessors());
 
@@ -1776,41 +1776,41 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
             // still gives the same value, because the fields start at those values.
             if (FileEntryVisibility != default(BundleFileEntryVisibility))
             {
-                builder.Append(" FileEntryVisibility=\"{0}\"", FileEntryVisibility.ToString().EscapeXmlAttribute());
+                builder.Append(" FileEntryVisibility=\"{0}\"", UnencodedXml.EscapeXmlAttribute(FileEntryVisibility.ToString()));
             }
 
             if (BuildAction != default(BundleFileEntryBuildAction))
             {
-                builder.Append(" BuildAction=\"{0}\"", BuildAction.ToString().EscapeXmlAttribute());
+                builder.Append(" BuildAction=\"{0}\"", UnencodedXml.EscapeXmlAttribute(BuildAction.ToString()));
             }
 
             if (InheritBuildActionFrom != null)
             {
                 // ScopedName is what BindReference searches for when this XML is read back.
-                builder.Append(" IndirectBuildActionTarget=\"{0}\"", (InheritBuildActionFrom == null ? string.Empty : InheritBuildActionFrom.ScopedName).EscapeXmlAttribute());
+                builder.Append(" IndirectBuildActionTarget=\"{0}\"", UnencodedXml.EscapeXmlAttribute((InheritBuildActionFrom == null ? string.Empty : InheritBuildActionFrom.ScopedName)));
             }
 
             if (IsBuildActionEditable != default(bool))
             {
-                builder.Append(" IsBuildActionEditable=\"{0}\"", IsBuildActionEditable.ToString().ToLowerInvariant().EscapeXmlAttribute());
+                builder.Append(" IsBuildActionEditable=\"{0}\"", UnencodedXml.EscapeXmlAttribute(IsBuildActionEditable.ToString().ToLowerInvariant()));
             }
             // Null strings are left out; empty strings are written as empty attributes.
             if (LogicalDisplayFolder != null)
             {
-                builder.Append(" LogicalDisplayFolder=\"{0}\"", (LogicalDisplayFolder == null ? string.Empty : LogicalDisplayFolder.ToString()).EscapeXmlAttribute());
+                builder.Append(" LogicalDisplayFolder=\"{0}\"", UnencodedXml.EscapeXmlAttribute((LogicalDisplayFolder == null ? string.Empty : LogicalDisplayFolder.ToString())));
             }
 
             if (IsExecutable != default(bool))
             {
-                builder.Append(" IsExecutable=\"{0}\"", IsExecutable.ToString().ToLowerInvariant().EscapeXmlAttribute());
+                builder.Append(" IsExecutable=\"{0}\"", UnencodedXml.EscapeXmlAttribute(IsExecutable.ToString().ToLowerInvariant()));
             }
             if (ExecutableOutputFileBaseName != null)
             {
-                builder.Append(" ExecutableOutputFileBaseName=\"{0}\"", (ExecutableOutputFileBaseName == null ? string.Empty : ExecutableOutputFileBaseName.ToString()).EscapeXmlAttribute());
+                builder.Append(" ExecutableOutputFileBaseName=\"{0}\"", UnencodedXml.EscapeXmlAttribute((ExecutableOutputFileBaseName == null ? string.Empty : ExecutableOutputFileBaseName.ToString())));
             }
             if (ExecutableOutputFileExtension != null)
             {
-                builder.Append(" ExecutableOutputFileExtension=\"{0}\"", (ExecutableOutputFileExtension == null ? string.Empty : ExecutableOutputFileExtension.ToString()).EscapeXmlAttribute());
+                builder.Append(" ExecutableOutputFileExtension=\"{0}\"", UnencodedXml.EscapeXmlAttribute((ExecutableOutputFileExtension == null ? string.Empty : ExecutableOutputFileExtension.ToString())));
             }
         }        
         #endregion

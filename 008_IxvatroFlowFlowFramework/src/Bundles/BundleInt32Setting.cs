@@ -175,7 +175,7 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
 
 		private void Value_EmitSingletonXml()
 		{
-			XContainer parentElement = XmlMapping.GetXObject();
+			XContainer parentElement = XmlMapping.GetXObject() as XContainer;
 			if (parentElement is XElement parentXElement)
 			{
 				// Only a value changed from its default is written, and only into an XElement.

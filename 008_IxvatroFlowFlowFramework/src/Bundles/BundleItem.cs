@@ -1459,7 +1459,7 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
                             break;
                         case XmlIRDocumentType.Include:
                         case XmlIRDocumentType.Exclude:
-                        case XmlIRDocumentType.Excluded:
+                        case XmlIRDocumentType.Exclude + 1:
                             emittable.Emit = false;
                             break;
                         default:

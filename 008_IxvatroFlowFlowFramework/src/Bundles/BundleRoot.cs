@@ -2921,35 +2921,35 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
 			// Attributes are written only when they differ from their defaults.
 			if (Guid != default(System.Guid))
 			{
-				builder.Append(" Guid=\"{0}\"", Guid.ToString().EscapeXmlAttribute());
+				builder.Append(" Guid=\"{0}\"", UnencodedXml.EscapeXmlAttribute(Guid.ToString()));
 			}
 			if (MetadataModelName != null)
 			{
-				builder.Append(" MetadataModelName=\"{0}\"", (MetadataModelName == null ? string.Empty : MetadataModelName.ToString()).EscapeXmlAttribute());
+				builder.Append(" MetadataModelName=\"{0}\"", UnencodedXml.EscapeXmlAttribute((MetadataModelName == null ? string.Empty : MetadataModelName.ToString())));
 			}
 			if (MetadataInstanceName != null)
 			{
-				builder.Append(" MetadataInstanceName=\"{0}\"", (MetadataInstanceName == null ? string.Empty : MetadataInstanceName.ToString()).EscapeXmlAttribute());
+				builder.Append(" MetadataInstanceName=\"{0}\"", UnencodedXml.EscapeXmlAttribute((MetadataInstanceName == null ? string.Empty : MetadataInstanceName.ToString())));
 			}
 			if (MainLogo != null)
 			{
-				builder.Append(" MainLogo=\"{0}\"", (MainLogo == null ? string.Empty : MainLogo.ToString()).EscapeXmlAttribute());
+				builder.Append(" MainLogo=\"{0}\"", UnencodedXml.EscapeXmlAttribute((MainLogo == null ? string.Empty : MainLogo.ToString())));
 			}
 			if (VersionMajor != 5)
 			{
-				builder.Append(" VersionMajor=\"{0}\"", VersionMajor.ToString(CultureInfo.InvariantCulture).EscapeXmlAttribute());
+				builder.Append(" VersionMajor=\"{0}\"", UnencodedXml.EscapeXmlAttribute(VersionMajor.ToString(CultureInfo.InvariantCulture)));
 			}
 			if (VersionMinor != 0)
 			{
-				builder.Append(" VersionMinor=\"{0}\"", VersionMinor.ToString(CultureInfo.InvariantCulture).EscapeXmlAttribute());
+				builder.Append(" VersionMinor=\"{0}\"", UnencodedXml.EscapeXmlAttribute(VersionMinor.ToString(CultureInfo.InvariantCulture)));
 			}
 			if (VersionBuild != 0)
 			{
-				builder.Append(" VersionBuild=\"{0}\"", VersionBuild.ToString(CultureInfo.InvariantCulture).EscapeXmlAttribute());
+				builder.Append(" VersionBuild=\"{0}\"", UnencodedXml.EscapeXmlAttribute(VersionBuild.ToString(CultureInfo.InvariantCulture)));
 			}
 			if (VersionRevision != 0)
 			{
-				builder.Append(" VersionRevision=\"{0}\"", VersionRevision.ToString(CultureInfo.InvariantCulture).EscapeXmlAttribute());
+				builder.Append(" VersionRevision=\"{0}\"", UnencodedXml.EscapeXmlAttribute(VersionRevision.ToString(CultureInfo.InvariantCulture)));
 			}
 		}  
 		/// <summary>

@@ -961,12 +961,12 @@ namespace Ixvatro.Flow.FlowFramework.Bundles {
         /// </summary>
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder) {
             base.GetBimlAttributeFragment(builder);
-            if (OptionsSupplierTypeName != null) builder.Append(" OptionsSupplierTypeName=\"{0}\"", (OptionsSupplierTypeName == null) ? String.Empty : OptionsSupplierTypeName.ToString().EscapeXmlAttribute());
-            if (OptionsSupplierScopedName != null) builder.Append(" OptionsSupplierScopedName=\"{0}\"", (OptionsSupplierScopedName == null) ? String.Empty : OptionsSupplierScopedName.ToString().EscapeXmlAttribute());
-            if (OptionsPropertyPath != null) builder.Append(" OptionsPropertyPath=\"{0}\"", (OptionsPropertyPath == null) ? String.Empty : OptionsPropertyPath.ToString().EscapeXmlAttribute());
-            if (OptionsFilterPath != null) builder.Append(" OptionsFilterPath=\"{0}\"", (OptionsFilterPath == null) ? String.Empty : OptionsFilterPath.ToString().EscapeXmlAttribute());
-            if (OptionsFilterValue != null) builder.Append(" OptionsFilterValue=\"{0}\"", (OptionsFilterValue == null) ? String.Empty : OptionsFilterValue.ToString().EscapeXmlAttribute());
-            if (OptionsFilterSetting != null) builder.Append(" OptionsFilterSettingName=\"{0}\"", (OptionsFilterSetting == null) ? String.Empty : OptionsFilterSetting.ScopedName.EscapeXmlAttribute());
+            if (OptionsSupplierTypeName != null) builder.Append(" OptionsSupplierTypeName=\"{0}\"", (OptionsSupplierTypeName == null) ? String.Empty : UnencodedXml.EscapeXmlAttribute(OptionsSupplierTypeName.ToString()));
+            if (OptionsSupplierScopedName != null) builder.Append(" OptionsSupplierScopedName=\"{0}\"", (OptionsSupplierScopedName == null) ? String.Empty : UnencodedXml.EscapeXmlAttribute(OptionsSupplierScopedName.ToString()));
+            if (OptionsPropertyPath != null) builder.Append(" OptionsPropertyPath=\"{0}\"", (OptionsPropertyPath == null) ? String.Empty : UnencodedXml.EscapeXmlAttribute(OptionsPropertyPath.ToString()));
+            if (OptionsFilterPath != null) builder.Append(" OptionsFilterPath=\"{0}\"", (OptionsFilterPath == null) ? String.Empty : UnencodedXml.EscapeXmlAttribute(OptionsFilterPath.ToString()));
+            if (OptionsFilterValue != null) builder.Append(" OptionsFilterValue=\"{0}\"", (OptionsFilterValue == null) ? String.Empty : UnencodedXml.EscapeXmlAttribute(OptionsFilterValue.ToString()));
+            if (OptionsFilterSetting != null) builder.Append(" OptionsFilterSettingName=\"{0}\"", (OptionsFilterSetting == null) ? String.Empty : UnencodedXml.EscapeXmlAttribute(OptionsFilterSetting.ScopedName));
         }
     
         #endregion

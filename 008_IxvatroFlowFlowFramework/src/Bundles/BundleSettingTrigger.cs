@@ -17,7 +17,6 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
     using Ixvatro.Flow.FlowFramework.Engine.Binding;
     using Ixvatro.Flow.FlowFramework.Markup;
     using System.Linq;
-    using Parser = Ixvatro.Flow.FlowFramework.Engine.BimlParser;
     using Ixvatro.Utility;
     using Ixvatro.Utility.Collections;
     using Ixvatro.Utility.Common;
@@ -286,7 +285,7 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
         }
         private void Setters_EmitCollectionAddXml(int index, XElement listElement)
         {
-            var targetElement = XmlEmitter.GetTargetCollectionXElement(listElement, index);
+            var targetElement = XmlEmitter.GetTargetCollectionXElement(listElement, index, false);
             var item = this.Setters[index];
             var elementName = XName.Get("Setter", "http://schemas.ixvatro.com/Settings.xsd");
             var leftIndentCount = 0;

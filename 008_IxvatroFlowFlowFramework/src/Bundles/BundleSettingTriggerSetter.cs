@@ -820,7 +820,7 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
 			// once the symbol table can look up the name.
 			if (attribute.Name == (XName)"FileName")
 			{
-				var bindingItem = new BindingItem("File", FriendlyTypeName, context.LanguageSettings.AddToHeadOfCollectionByDefault, context.DisableXObjectRebinding, attribute, this, context.BimlFile);
+				var bindingItem = new BindingItem("File", FriendlyTypeName, context.LanguageSettings.AddToHeadOfCollectionByDefault, context.DisableXObjectRebinding, attribute, this, context.BimlFile, 0);
 				context.UnboundReferences.Add(bindingItem);
 
 			}
@@ -983,9 +983,9 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
 
 			// Unlike the singleton emitters, this always writes all three attributes and uses an
 			// empty string for null. For example, a null Value gives Value="".
-			builder.Append(" FileName=\"{0}\"", File == null ? string.Empty : File.ScopedName.EscapeXmlAttribute());
-			builder.Append(" Property=\"{0}\"", Property == null ? string.Empty : Property.ToString().EscapeXmlAttribute());
-			builder.Append(" Value=\"{0}\"", Value == null ? string.Empty : Value.ToString().EscapeXmlAttribute());
+			builder.Append(" FileName=\"{0}\"", File == null ? string.Empty : UnencodedXml.EscapeXmlAttribute(File.ScopedName));
+			builder.Append(" Property=\"{0}\"", Property == null ? string.Empty : UnencodedXml.EscapeXmlAttribute(Property.ToString()));
+			builder.Append(" Value=\"{0}\"", Value == null ? string.Empty : UnencodedXml.EscapeXmlAttribute(Value.ToString()));
 		}
 
 		#endregion

@@ -366,7 +366,7 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel
 
                 if (foundNode != null)
                 {
-                    if (attributeType == null || foundNode.GetType().HasProperty(attributeType))
+                    if (attributeType == null || CommonUtility.HasProperty(foundNode.GetType(), attributeType))
                     {
                         return foundNode;
                     }

@@ -2,6 +2,7 @@ using System.Globalization;
 using System.Reflection;
 using System.Security;
 using Ixvatro.Flow.FlowFramework.Engine;
+using static Ixvatro.Flow.FlowFramework.Engine.Utility;
 using Ixvatro.Flow.FlowFramework.Markup;
 using Ixvatro.Flow.FlowFramework.Model;
 using Ixvatro.Utility.Common;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using static Ixvatro.Flow.FlowFramework.Engine.Utility;
 using System.Reflection;
 
 namespace Ixvatro.Flow.FlowFramework.Documentation

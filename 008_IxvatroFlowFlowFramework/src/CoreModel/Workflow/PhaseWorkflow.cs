@@ -469,9 +469,9 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel.Workflow
         [Browsable(false), EditorBrowsable(EditorBrowsableState.Advanced)]
         public override string FriendlyTypeName { get { return FriendlyTypeNameStatic; } }
 
-        public override IEnumerable<Tuple<IFrameworkItem, string, IReferenceableItem>> GetAllItemsReferencedByDefinedSuccessors()
+        public override IEnumerable<Ixvatro.Utility.Tuples.Tuple<IFrameworkItem, string, IReferenceableItem>> GetAllItemsReferencedByDefinedSuccessors()
         {
-            List<Tuple<IFrameworkItem, string, IReferenceableItem>> returnItems = new List<Tuple<IFrameworkItem, string, IReferenceableItem>>();
+            List<Ixvatro.Utility.Tuples.Tuple<IFrameworkItem, string, IReferenceableItem>> returnItems = new List<Ixvatro.Utility.Tuples.Tuple<IFrameworkItem, string, IReferenceableItem>>();
             returnItems.AddRange(base.GetAllItemsReferencedByDefinedSuccessors());
 				foreach (Phase set in Phases)
 				{
