@@ -1432,7 +1432,7 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
             // name and the target.
             if (this.InheritBuildActionFrom != null)
             {
-                allReferencedByThis.Add(new Tuple<IFrameworkItem, string, IReferenceableItem>(this, "InheritBuildActionFrom", InheritBuildActionFrom));
+                allReferencedByThis.Add(new Ixvatro.Utility.Tuples.Tuple<IFrameworkItem, string, IReferenceableItem>(this, "InheritBuildActionFrom", InheritBuildActionFrom));
             }
             return allReferencedByThis;
         }

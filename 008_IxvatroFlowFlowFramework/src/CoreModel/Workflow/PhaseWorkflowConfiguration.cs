@@ -648,7 +648,7 @@ InitializeAstNode();
 
 			// The name is written least-qualified relative to this node and escaped for use inside
 			// an attribute value.
-			if (DefaultPhaseWorkflow != null) builder.Append(@" DefaultPhaseWorkflowName=""{0}""", DefaultPhaseWorkflow == null ? String.Empty : UnencodedXml.EscapeXmlAttribute(DefaultPhaseWorkflow.GetLeastQualifiedName(this)));			
+			if (DefaultPhaseWorkflow != null) builder.Append(@" DefaultPhaseWorkflowName=""{0}""", DefaultPhaseWorkflow == null ? String.Empty : UnencodedXml.EscapeXmlAttribute(XmlEmitter.GetLeastQualifiedName(DefaultPhaseWorkflow, this)));			
 		}
 
 		protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)

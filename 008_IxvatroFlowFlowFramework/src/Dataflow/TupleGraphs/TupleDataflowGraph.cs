@@ -59,7 +59,7 @@ namespace Ixvatro.Flow.FlowFramework.Dataflow.TupleGraphs
 
             foreach (GraphEdge<IDataflowItem> astEdge in astDataflowGraph.Edges)
             {
-                AddEdge(_astNodeToTupleNode[astEdge.Source], _astNodeToTupleNode[astEdge.Sink]);
+                AddEdge(_astNodeToTupleNode[astEdge.Source], _astNodeToTupleNode[astEdge.Sink], null, null, null);
             }
         }
 
