@@ -294,10 +294,12 @@ namespace Ixvatro.Biml.SsisEmitter.Model
 	}
 
 	/// <summary>
-	/// 3 is unused; FailComponent is 4.
+	/// 3 is unused; FailComponent is 4. NotSet (-1) marks a disposition that error handling leaves
+	/// alone.
 	/// </summary>
 	public enum SsisRowDisposition
 	{
+		NotSet = -1,
 		FailComponent = 4,
 		IgnoreFailure = 1,
 		NotUsed = 0,
