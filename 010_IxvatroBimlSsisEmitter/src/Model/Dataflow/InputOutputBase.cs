@@ -13,14 +13,14 @@ namespace Ixvatro.Biml.SsisEmitter.Model.Dataflow
     {
         protected InputOutputBase(IFrameworkItem parentItem, Context context) : base(parentItem, context)
         {
-            ExternalMetadataColumns = new ExternalMetadataColumns(this, context);
+            ExternalMetadataColumns = new ExternalMetadataColumns(this, context) { XmlMapping = { PropertyName = "ExternalMetadataColumns" } };
             ErrorRowDisposition = SsisRowDisposition.NotUsed;
             TruncationRowDisposition = SsisRowDisposition.NotUsed;
         }
 
         protected InputOutputBase(IFrameworkItem parentItem) : base(parentItem)
         {
-            ExternalMetadataColumns = new ExternalMetadataColumns(this);
+            ExternalMetadataColumns = new ExternalMetadataColumns(this) { XmlMapping = { PropertyName = "ExternalMetadataColumns" } };
             ErrorRowDisposition = SsisRowDisposition.NotUsed;
             TruncationRowDisposition = SsisRowDisposition.NotUsed;
         }
