@@ -74,12 +74,12 @@ namespace Ixvatro.Biml.SsisEmitter
         /// <summary>
         /// Creates an empty DTS property bound to one event, used for the per-event logging filters.
         /// </summary>
-        public static DtsProperty CreatePropertyWithEventName(Context context, IFrameworkItem parentItem, string name, EventType eventType)
+        public static DtsProperty CreatePropertyWithEventName(Context context, IFrameworkItem parentItem, string name, string eventName)
         {
             return new DtsProperty(parentItem)
             {
                 Name = name,
-                EventName = eventType.ToString(),
+                EventName = eventName,
             };
         }
 
@@ -138,8 +138,9 @@ namespace Ixvatro.Biml.SsisEmitter
         }
 
         /// <summary>
-        /// Writes a list of names as the task data arrays expect them: the count, then each entry,
-        /// separated by commas. An empty or missing list gives "0".
+        /// Writes a list of names in the safe-array text form of task data: the count, then the
+        /// length and text of each entry, all separated by commas. For example Sales and HR give
+        /// "2,5,Sales,2,HR"; an empty or missing list gives "0".
         /// </summary>
         public static string CreateSafeArrayFormat(IEnumerable items)
         {
@@ -155,7 +156,7 @@ namespace Ixvatro.Biml.SsisEmitter
             var builder = new StringBuilder(names.Count.ToString(CultureInfo.InvariantCulture));
             foreach (string name in names)
             {
-                builder.Append(',').Append(name);
+                builder.Append(',').Append((name ?? string.Empty).Length.ToString(CultureInfo.InvariantCulture)).Append(',').Append(name);
             }
 
             return builder.ToString();
