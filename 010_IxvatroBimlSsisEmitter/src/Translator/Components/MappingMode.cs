@@ -19,10 +19,13 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components;
 
 /// <summary>
 /// AutoMap is 0, so a MappingMode field left unset means AutoMap; MapOnlySpecific has to be chosen
-/// explicitly.
+/// explicitly. ExplicitInclude passes every column like AutoMap, ExplicitCreate only mapped ones
+/// like MapOnlySpecific.
 /// </summary>
 internal enum MappingMode
 {
     AutoMap,
-    MapOnlySpecific
+    MapOnlySpecific,
+    ExplicitInclude,
+    ExplicitCreate
 }
