@@ -11,23 +11,44 @@ namespace Ixvatro.Biml.SsisEmitter.Model.Dataflow
     /// </summary>
     public abstract class InputOutputBase : PipelinePropertyProvider
     {
+        private ExternalMetadataColumns _externalMetadataColumns;
+
         protected InputOutputBase(IFrameworkItem parentItem, Context context) : base(parentItem, context)
         {
-            ExternalMetadataColumns = new ExternalMetadataColumns(this, context) { XmlMapping = { PropertyName = "ExternalMetadataColumns" } };
+            ExternalMetadataColumns = new ExternalMetadataColumns(this, context);
             ErrorRowDisposition = SsisRowDisposition.NotUsed;
             TruncationRowDisposition = SsisRowDisposition.NotUsed;
         }
 
         protected InputOutputBase(IFrameworkItem parentItem) : base(parentItem)
         {
-            ExternalMetadataColumns = new ExternalMetadataColumns(this) { XmlMapping = { PropertyName = "ExternalMetadataColumns" } };
+            ExternalMetadataColumns = new ExternalMetadataColumns(this);
             ErrorRowDisposition = SsisRowDisposition.NotUsed;
             TruncationRowDisposition = SsisRowDisposition.NotUsed;
         }
 
         #region Properties
 
-        public ExternalMetadataColumns ExternalMetadataColumns { get; set; }
+        /// <summary>
+        /// The node assigned here is tagged with this property name, which makes it write itself as
+        /// the externalMetadataColumns element.
+        /// </summary>
+        public ExternalMetadataColumns ExternalMetadataColumns
+        {
+            get
+            {
+                return _externalMetadataColumns;
+            }
+
+            set
+            {
+                _externalMetadataColumns = value;
+                if (value != null)
+                {
+                    value.XmlMapping.PropertyName = "ExternalMetadataColumns";
+                }
+            }
+        }
 
         public bool HasSideEffects { get; set; }
 
