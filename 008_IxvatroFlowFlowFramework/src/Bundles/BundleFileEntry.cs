@@ -8,18 +8,15 @@ using System.Xml.Linq;
 using System.Xml;
 using Ixvatro.Flow.FlowFramework.Engine.Actions;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
-using Ixvatro.Flow.FlowFramework.Engine.Visitor;
 using Ixvatro.Flow.FlowFramework.Model;
 using Ixvatro.Utility.ComponentModel;
 using Ixvatro.Utility.Common;
-using Ixvatro.Utility.Exceptions;
 using Ixvatro.Utility.Extensions;
 using Ixvatro.Utility.Online;
 using Ixvatro.Utility.Tuples;
 using System.Collections;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Utility.Xml;
-using Ixvatro.Flow.FlowFramework.Engine.Binding.Optimization;
 using Ixvatro.Flow.FlowFramework.Markup;
 
 namespace Ixvatro.Flow.FlowFramework.Bundles
@@ -33,7 +30,16 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
     public enum BundleFileEntryVisibility
     {
         Public,
-        Internal
+        Internal,
+        /// <summary>
+        /// Listed in the bundle's file category collections.
+        /// </summary>
+        Visible,
+        /// <summary>
+        /// Built with the bundle but not listed.
+        /// </summary>
+        BuildOnly,
+        Hidden
     }
     /// <summary>
     /// Live is the zero value, which is what an entry without a BuildAction attribute holds, and
@@ -45,7 +51,11 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
         Live,
         Frozen,
         FrozenMatchParent,
-        Inherit
+        Inherit,
+        /// <summary>
+        /// The file is loaded with the Reference build action.
+        /// </summary>
+        Reference
     }
     /// <example>
     /// <Snippet>
@@ -1739,7 +1749,7 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
             GetBimlAttributeFragment(builder);
             if (includeDefaultNamespace)
             {
-                builder.Append(" xmlns=\"http://schemas.example/Settings.xsd\"");
+                builder.Append(" xmlns=\"http://schemas.ixvatro.com/Settings.xsd\"");
             }
 
             if (!HasAnyBimlChildNodes())
