@@ -1,5 +1,4 @@
 using System.Windows;
-using Ixvatro.Windows.Controls.DataGrid;
 
 namespace Ixvatro.Windows.Controls.AttachedProperties
 {
