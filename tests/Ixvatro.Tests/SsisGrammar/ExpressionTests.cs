@@ -1,3 +1,5 @@
+using System;
+using System.Globalization;
 using System.Linq;
 using Ixvatro.Languages.SsisGrammar;
 using Ixvatro.Utility.DataType;
@@ -27,6 +29,18 @@ namespace Ixvatro.Tests.SsisGrammar
             var result = new Expression(text).Evaluate();
 
             Assert.Equal(expected, result.ToString());
+            Assert.Equal(expectedType, result.SsisDataType);
+        }
+
+        [Theory]
+        [InlineData("1 + 1.5", "2.5", SsisDataType.DT_NUMERIC)]
+        [InlineData("2 * 3L", "6", SsisDataType.DT_I8)]
+        [InlineData("(DT_UI1)200 + 100", "300", SsisDataType.DT_I4)]
+        public void MixedNumericOperandsArePromoted(string text, string expected, SsisDataType expectedType)
+        {
+            var result = new Expression(text).Evaluate();
+
+            Assert.Equal(expected, Convert.ToString(result.Value, CultureInfo.InvariantCulture));
             Assert.Equal(expectedType, result.SsisDataType);
         }
 
