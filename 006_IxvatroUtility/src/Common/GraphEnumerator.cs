@@ -6,7 +6,8 @@ namespace Ixvatro.Utility.Common
 {
     /// <summary>
     /// Walks an object graph from a root, following each node's children as given by the children
-    /// projector, and yields the nodes that are TReturn. Each node is visited once, so cycles end.
+    /// projector, and yields the nodes that are TReturn. Each node instance is visited once, so
+    /// cycles end.
     /// </summary>
     public class GraphEnumerator<TFollow, TReturn> : MarshalByRefObject, IEnumerator<TReturn> where TReturn : TFollow
     {
@@ -89,7 +90,7 @@ namespace Ixvatro.Utility.Common
         public void Reset()
         {
             _pending = new LinkedList<TFollow>();
-            _visited = new HashSet<object>();
+            _visited = new HashSet<object>(ReferenceComparer.Instance);
             _current = default(TReturn);
             if (_root != null)
             {
@@ -100,6 +101,24 @@ namespace Ixvatro.Utility.Common
 
         public void Dispose()
         {
+        }
+
+        /// <summary>
+        /// Compares by reference, so nodes that override Equals are still told apart.
+        /// </summary>
+        private sealed class ReferenceComparer : IEqualityComparer<object>
+        {
+            public static readonly ReferenceComparer Instance = new ReferenceComparer();
+
+            bool IEqualityComparer<object>.Equals(object x, object y)
+            {
+                return ReferenceEquals(x, y);
+            }
+
+            public int GetHashCode(object obj)
+            {
+                return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(obj);
+            }
         }
     }
 }
