@@ -61,9 +61,15 @@ namespace Ixvatro.Windows.Controls
         /// Returns whether the visual under the mouse inside <paramref name="element"/> is, or lies within, a
         /// <typeparamref name="T"/>.
         /// </summary>
-        public static bool IsMouseOverVisual<T>(this UIElement element) where T : DependencyObject
+        public static bool IsMouseOverVisual<T>(this Visual element) where T : DependencyObject
         {
-            HitTestResult hit = VisualTreeHelper.HitTest(element, Mouse.GetPosition(element));
+            var inputElement = element as IInputElement;
+            if (inputElement == null)
+            {
+                return false;
+            }
+
+            HitTestResult hit = VisualTreeHelper.HitTest(element, Mouse.GetPosition(inputElement));
             return hit != null && GetVisualTreeAncestor<T>(hit.VisualHit) != null;
         }
 

@@ -452,12 +452,12 @@ namespace Ixvatro.Windows.Controls.AstFramework
                     {
                         // XmlException carries a position, so the message points at the offending
                         // line and column.
-                        validationReporter.Report("Unknown", "Unknown", xe.LineNumber, xe.LinePosition, Severity.ERROR,
+                        validationReporter.Report("Unknown", "Unknown", xe.LineNumber, xe.LinePosition, Severity.Error,
                                         xe, xe.Message, string.Empty);
                     }
                     catch (Exception e)
                     {
-                        validationReporter.Report("Unknown", "Unknown", 1, 1, Severity.ERROR, e, e.Message, string.Empty);
+                        validationReporter.Report("Unknown", "Unknown", 1, 1, Severity.Error, e, e.Message, string.Empty);
                     }
 
                     // Cleared before publishing; IsProcessing still stays true if another change

@@ -258,7 +258,7 @@ namespace Ixvatro.Windows.Controls.AttachedProperties
 
             if (rowContainer != null)
             {
-                System.Windows.Controls.Primitives.DataGridCellsPresenter presenter = Ixvatro.Windows.Controls.AttachedProperties.WpfHelper.GetVisualChild<System.Windows.Controls.Primitives.DataGridCellsPresenter>(rowContainer);
+                System.Windows.Controls.Primitives.DataGridCellsPresenter presenter = WpfHelper.GetVisualChild<System.Windows.Controls.Primitives.DataGridCellsPresenter>(rowContainer);
 
                 if (presenter != null)
                 {

@@ -1,9 +1,13 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Media;
+using Ixvatro.Windows.Controls.DragAndDrop;
 using Ixvatro.Flow.FlowFramework.Model;
 using Ixvatro.Utility.ComponentModel;
 
@@ -18,8 +22,9 @@ namespace Ixvatro.Windows.Controls.ViewModel
     {
         #region Private fields
 
-        private readonly List<Action> _weakEventListenerRemovals = new List<Action>();
+        private readonly List<WeakEventListener> _weakEventListeners = new List<WeakEventListener>();
         private bool _isSelected;
+        private bool _isExpanded;
 
         #endregion
 
@@ -109,6 +114,64 @@ namespace Ixvatro.Windows.Controls.ViewModel
         }
 
         /// <summary>
+        /// Gets or sets whether the item is expanded in a tree.
+        /// </summary>
+        [Browsable(false)]
+        public bool IsExpanded
+        {
+            get
+            {
+                return this._isExpanded;
+            }
+            set
+            {
+                if (this._isExpanded != value)
+                {
+                    this._isExpanded = value;
+                    this.OnPropertyChanged("IsExpanded");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets the key of the application resource holding the item's context menu.
+        /// </summary>
+        [Browsable(false)]
+        public string ContextMenuName { get; set; }
+
+        /// <summary>
+        /// Gets the item's context menu: the application resource named by ContextMenuName, or null.
+        /// </summary>
+        [Browsable(false)]
+        public virtual ContextMenu ContextMenu
+        {
+            get
+            {
+                if (string.IsNullOrEmpty(this.ContextMenuName) || Application.Current == null)
+                {
+                    return null;
+                }
+
+                return Application.Current.TryFindResource(this.ContextMenuName) as ContextMenu;
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets the logical display folder group the item is shown in.
+        /// </summary>
+        [Browsable(false)]
+        public LogicalDisplayFolderGroupViewModel LogicalDisplayFolderGroupViewModel { get; set; }
+
+        /// <summary>
+        /// Gets the logical display folder path of the item ("A/B"), or null for none.
+        /// </summary>
+        [Browsable(false)]
+        public virtual string LogicalDisplayFolder
+        {
+            get { return null; }
+        }
+
+        /// <summary>
         /// Gets or sets the tri-state check state. Setting it updates the children and the parent.
         /// </summary>
         [Browsable(false)]
@@ -169,17 +232,78 @@ namespace Ixvatro.Windows.Controls.ViewModel
         }
 
         /// <summary>
+        /// Returns whether the item may be deleted.
+        /// </summary>
+        public virtual bool CanDelete()
+        {
+            return true;
+        }
+
+        /// <summary>
         /// Deletes the item. The base class stops listening to the objects it was listening to.
         /// </summary>
         /// <param name="confirm">Whether the user is asked first.</param>
         public virtual void Delete(bool confirm)
         {
-            foreach (Action removal in this._weakEventListenerRemovals)
+            foreach (WeakEventListener listener in this._weakEventListeners)
             {
-                removal();
+                listener.Remove();
             }
 
-            this._weakEventListenerRemovals.Clear();
+            this._weakEventListeners.Clear();
+        }
+
+        /// <summary>
+        /// Deletes every view model in <paramref name="items"/> that can be deleted; other items are skipped.
+        /// </summary>
+        public static void DeleteItemList(IEnumerable items)
+        {
+            foreach (ViewModelBase viewModel in items.OfType<ViewModelBase>().ToList())
+            {
+                if (viewModel.CanDelete())
+                {
+                    viewModel.Delete(true);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Removes the selected items of a grid: deletes those that are view models.
+        /// </summary>
+        public static void OnRemoveAll(IList selectedItems)
+        {
+            DeleteItemList(selectedItems);
+        }
+
+        /// <summary>
+        /// Handles data dropped on the item. The base class accepts nothing.
+        /// </summary>
+        /// <param name="dataObject">The dropped data.</param>
+        /// <param name="parentItem">The item the drop lands in, or null for this item.</param>
+        /// <param name="performDrop">False to only ask which effect a drop would have.</param>
+        public virtual DragDropEffects DropDataObject(IDataObject dataObject, object parentItem, bool performDrop)
+        {
+            return DragDropEffects.None;
+        }
+
+        /// <summary>
+        /// Returns the dragged object of type <typeparamref name="T"/> carried by a drag started with
+        /// ViewModelDragAndDropHelper, or null.
+        /// </summary>
+        protected static T GetDraggedObject<T>(IDataObject dataObject) where T : class
+        {
+            if (dataObject == null || !dataObject.GetDataPresent(typeof(DraggedDataWrapper)))
+            {
+                return null;
+            }
+
+            var wrapper = dataObject.GetData(typeof(DraggedDataWrapper)) as DraggedDataWrapper;
+            if (wrapper == null)
+            {
+                return null;
+            }
+
+            return wrapper.Data as T ?? (wrapper.Data as IEnumerable)?.OfType<T>().FirstOrDefault();
         }
 
         /// <summary>
@@ -221,8 +345,17 @@ namespace Ixvatro.Windows.Controls.ViewModel
                 return;
             }
 
-            PropertyChangedEventManager.AddHandler(source, handler, string.Empty);
-            this._weakEventListenerRemovals.Add(() => PropertyChangedEventManager.RemoveHandler(source, handler, string.Empty));
+            var eventHandler = new EventHandler<PropertyChangedEventArgs>(handler);
+            PropertyChangedEventManager.AddHandler(source, eventHandler, string.Empty);
+            this._weakEventListeners.Add(new WeakEventListener(source, handler, () => PropertyChangedEventManager.RemoveHandler(source, eventHandler, string.Empty)));
+        }
+
+        /// <summary>
+        /// Stops listening to property changes of <paramref name="source"/> through <paramref name="handler"/>.
+        /// </summary>
+        protected void RemoveWeakEventListener(INotifyPropertyChanged source, PropertyChangedEventHandler handler)
+        {
+            this.RemoveListener(source, handler);
         }
 
         /// <summary>
@@ -235,8 +368,46 @@ namespace Ixvatro.Windows.Controls.ViewModel
                 return;
             }
 
-            CollectionChangedEventManager.AddHandler(source, handler);
-            this._weakEventListenerRemovals.Add(() => CollectionChangedEventManager.RemoveHandler(source, handler));
+            var eventHandler = new EventHandler<NotifyCollectionChangedEventArgs>(handler);
+            CollectionChangedEventManager.AddHandler(source, eventHandler);
+            this._weakEventListeners.Add(new WeakEventListener(source, handler, () => CollectionChangedEventManager.RemoveHandler(source, eventHandler)));
+        }
+
+        /// <summary>
+        /// Stops listening to collection changes of <paramref name="source"/> through <paramref name="handler"/>.
+        /// </summary>
+        protected void RemoveWeakEventListener(INotifyCollectionChanged source, NotifyCollectionChangedEventHandler handler)
+        {
+            this.RemoveListener(source, handler);
+        }
+
+        private void RemoveListener(object source, Delegate handler)
+        {
+            WeakEventListener listener = this._weakEventListeners.FirstOrDefault(item => ReferenceEquals(item.Source, source) && Equals(item.Handler, handler));
+            if (listener != null)
+            {
+                listener.Remove();
+                this._weakEventListeners.Remove(listener);
+            }
+        }
+
+        /// <summary>
+        /// One registration made by AddWeakEventListener.
+        /// </summary>
+        private sealed class WeakEventListener
+        {
+            public WeakEventListener(object source, Delegate handler, Action remove)
+            {
+                this.Source = source;
+                this.Handler = handler;
+                this.Remove = remove;
+            }
+
+            public object Source { get; private set; }
+
+            public Delegate Handler { get; private set; }
+
+            public Action Remove { get; private set; }
         }
     }
 }

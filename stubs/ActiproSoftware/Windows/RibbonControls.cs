@@ -40,6 +40,11 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls
             remove { RemoveHandler(ClickEvent, value); }
         }
 
+        /// <summary>
+        /// Gets or sets the element the button's command is executed on; null for the focused element.
+        /// </summary>
+        public IInputElement CommandTarget { get; set; }
+
         public string Label
         {
             get { return (string)GetValue(LabelProperty); }

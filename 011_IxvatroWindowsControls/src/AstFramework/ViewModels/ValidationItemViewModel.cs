@@ -133,7 +133,7 @@ namespace Ixvatro.Windows.Controls.AstFramework.ViewModels
         {
             get
             {
-                if (Severity == Severity.ERROR || Severity == Severity.FATAL_ERROR)
+                if (Severity == Severity.Error || Severity == Severity.Fatal)
                 {
                     // Each icon is looked up once and cached in a static field shared by all
                     // instances. The lookup needs Application.Current, and FindResource throws
@@ -141,12 +141,12 @@ namespace Ixvatro.Windows.Controls.AstFramework.ViewModels
                     return _icon16_Error ?? (_icon16_Error = Application.Current.FindResource("icon16_Error") as ImageSource);
                 }
                 
-                if (Severity == Severity.WARNING)
+                if (Severity == Severity.Warning)
                 {
                     return _icon16_Warning ?? (_icon16_Warning = Application.Current.FindResource("icon16_Warning") as ImageSource);
                 }
 
-                if (Severity == Severity.MESSAGE)
+                if (Severity == Severity.Message)
                 {
                     return _icon16_Message ?? (_icon16_Message = Application.Current.FindResource("icon16_Message") as ImageSource);
                 }
@@ -164,17 +164,17 @@ namespace Ixvatro.Windows.Controls.AstFramework.ViewModels
         {
             get
             {
-                if (Severity == Severity.ERROR || Severity == Severity.FATAL_ERROR)
+                if (Severity == Severity.Error || Severity == Severity.Fatal)
                 {
                     return Color.FromRgb(234, 47, 54);
                 }
 
-                if (Severity == Severity.WARNING)
+                if (Severity == Severity.Warning)
                 {
                     return Color.FromRgb(255, 192, 0);
                 }
 
-                if (Severity == Severity.MESSAGE)
+                if (Severity == Severity.Message)
                 {
                     return Color.FromRgb(22, 54, 81);
                 }
@@ -202,7 +202,7 @@ namespace Ixvatro.Windows.Controls.AstFramework.ViewModels
             // The -1 defaults make Line and Offset null until real values are copied in.
             Message = string.Empty;
             Recommendation = string.Empty;
-            Severity = Severity.ERROR;
+            Severity = Severity.Error;
             FileName = string.Empty;
             FilePath = string.Empty;
             LineNumber = -1;
@@ -254,17 +254,17 @@ namespace Ixvatro.Windows.Controls.AstFramework.ViewModels
         {
             // True means hide the item. An unchecked box hides its severity, and any severity not
             // matched below is always shown.
-            if (Severity == Severity.ERROR)
+            if (Severity == Severity.Error)
             {
                 return !errorChecked;
             }
 
-            if (Severity == Severity.WARNING)
+            if (Severity == Severity.Warning)
             {
                 return !warningChecked;
             }
 
-            if (Severity == Severity.MESSAGE)
+            if (Severity == Severity.Message)
             {
                 return !messageChecked;
             }
