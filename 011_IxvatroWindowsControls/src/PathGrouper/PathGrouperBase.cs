@@ -21,7 +21,7 @@ namespace Ixvatro.Windows.Controls.PathGrouper
             "PathsSource",
             typeof(IEnumerable),
             typeof(PathGrouperBase),
-            new FrameworkPropertyMetadata(OnPathsSourceChanged));
+            new PropertyMetadata(OnPathsSourceChanged));
 
         /// <summary>
         /// Creates the root node in the tree.

@@ -26,6 +26,10 @@ namespace Ixvatro.Windows.Controls.ViewModel
         private bool _isSelected;
         private bool _isExpanded;
 
+        // Typed object so that loading this class does not load the group class and the presentation assemblies its
+        // fields need (Mono, where the tests run, has no PresentationFramework).
+        private object _logicalDisplayFolderGroupViewModel;
+
         #endregion
 
         /// <summary>
@@ -160,7 +164,11 @@ namespace Ixvatro.Windows.Controls.ViewModel
         /// Gets or sets the logical display folder group the item is shown in.
         /// </summary>
         [Browsable(false)]
-        public LogicalDisplayFolderGroupViewModel LogicalDisplayFolderGroupViewModel { get; set; }
+        public LogicalDisplayFolderGroupViewModel LogicalDisplayFolderGroupViewModel
+        {
+            get { return (LogicalDisplayFolderGroupViewModel)this._logicalDisplayFolderGroupViewModel; }
+            set { this._logicalDisplayFolderGroupViewModel = value; }
+        }
 
         /// <summary>
         /// Gets the logical display folder path of the item ("A/B"), or null for none.
