@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Linq;
@@ -40,6 +42,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine.Kernel
                     { "workflowUniqueName", workflowUniqueName },
                     { "runnableContext", runnableContext }
                 };
+                AddPhaseParameters(phase, phaseParameters);
 
                 // A phase that cannot be created is reported by the loader and left out.
                 IPhase runnablePhase = phasePluginLoader.RetrievePhase(phase.Name, phaseParameters);
@@ -154,6 +157,39 @@ namespace Ixvatro.Flow.FlowFramework.Engine.Kernel
             }
 
             return order;
+        }
+
+        /// <summary>
+        /// Adds the phase's parameters, each converted from its text to the type it names (string
+        /// when it names none), so they match the phase constructor's parameters.
+        /// </summary>
+        private void AddPhaseParameters(Phase phase, Dictionary<string, object> phaseParameters)
+        {
+            foreach (PhaseParameter parameter in phase.DefinedAstNodes().OfType<PhaseParameter>())
+            {
+                if (phaseParameters.ContainsKey(parameter.Name))
+                {
+                    Report(Resources.ErrorDuplicatePhaseParameterSpecified, phase.Name, parameter.Name);
+                    continue;
+                }
+
+                Type parameterType = string.IsNullOrEmpty(parameter.TypeName) ? typeof(string) : Type.GetType(parameter.TypeName);
+                TypeConverter converter = parameterType == null ? null : TypeDescriptor.GetConverter(parameterType);
+                if (converter == null || !converter.CanConvertFrom(typeof(string)))
+                {
+                    Report(Resources.ErrorRequiredTypeConverterDoesNotExist, parameter.Name, parameter.TypeName, phase.Name);
+                    continue;
+                }
+
+                try
+                {
+                    phaseParameters.Add(parameter.Name, converter.ConvertFromInvariantString(parameter.Value));
+                }
+                catch (Exception)
+                {
+                    Report(Resources.ErrorInvalidPhaseParameterType, phase.Name, parameter.Value);
+                }
+            }
         }
 
         private void Report(string format, params object[] parameters)
