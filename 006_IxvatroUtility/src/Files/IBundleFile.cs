@@ -11,6 +11,8 @@ namespace Ixvatro.Utility.Files
     {
         string FilePath { get; }
 
+        string Name { get; }
+
         VulcanCollection<ITextFile> Files { get; }
 
         Assembly BspcapAssembly { get; }
