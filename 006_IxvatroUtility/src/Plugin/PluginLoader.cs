@@ -80,7 +80,7 @@ namespace Ixvatro.Utility.Plugin
 
                 foreach (var type in GetLoadableTypes(assembly))
                 {
-                    if (type.IsClass && !type.IsAbstract && typeof(TPlugin).IsAssignableFrom(type) && !PluginTypesByFullName.ContainsKey(type.FullName))
+                    if (type.IsClass && !type.IsAbstract && IsPluginType(type) && !PluginTypesByFullName.ContainsKey(type.FullName))
                     {
                         PluginTypesByFullName.Add(type.FullName, type);
                         PopulatePluginTypesLists(type.GetCustomAttributes(typeof(TPluginAttribute), false), type);
@@ -99,6 +99,21 @@ namespace Ixvatro.Utility.Plugin
             {
                 PluginTypesByAttribute[attribute] = type;
                 PluginTypesByAttributeString[attribute.ToString()] = type;
+            }
+        }
+
+        /// <summary>
+        /// A type whose members refer to assemblies that are not there cannot be a plug-in.
+        /// </summary>
+        private static bool IsPluginType(Type type)
+        {
+            try
+            {
+                return typeof(TPlugin).IsAssignableFrom(type);
+            }
+            catch (TypeLoadException)
+            {
+                return false;
             }
         }
 
