@@ -26,6 +26,19 @@ namespace Ixvatro.Flow.FlowFramework
         [Description("message")]
         Message,
         [Description("debug")]
-        Debug
+        Debug,
+
+        // Levels other parts name in their reports. They are distinct values, so they count in
+        // none of the error, warning or message totals.
+        [Description("info")]
+        Info,
+        [Description("information")]
+        Information,
+        [Description("minor")]
+        Minor,
+        [Description("medium")]
+        Medium,
+        [Description("high")]
+        High
     }
 }
