@@ -123,6 +123,19 @@ namespace Ixvatro.Utility.Graph
             return AddEdge(new GraphEdge<T>(sourceNode, sinkNode, label, sourceData, sinkData));
         }
 
+        public GraphEdge<T> AddEdge(GraphNode<T> sourceNode, GraphNode<T> sinkNode)
+        {
+            return AddEdge(sourceNode, sinkNode, null, null, null);
+        }
+
+        /// <summary>
+        /// The first edge from sourceNode to sinkNode, or null.
+        /// </summary>
+        public GraphEdge<T> FindEdge(GraphNode<T> sourceNode, GraphNode<T> sinkNode)
+        {
+            return Edges.FirstOrDefault(edge => edge.Source == sourceNode && edge.Sink == sinkNode);
+        }
+
         public GraphEdge<T> AddEdge(T sourceItem, T sinkItem)
         {
             return AddEdge(sourceItem, sinkItem, null, null, null, -1);
