@@ -387,8 +387,8 @@ namespace Ixvatro.Languages.Biml
             // the set cannot break the enumeration. Incoming references are redirected before
             // outgoing ones held by successors are dropped and before the symbol table entry is
             // removed.
-            foreach (Engine.Binding.FrameworkItemReference frameworkItemReference in
-                     new List<Engine.Binding.FrameworkItemReference>(this.References))
+            foreach (FrameworkItemReference frameworkItemReference in
+                     new List<FrameworkItemReference>(this.References))
             {
                 frameworkItemReference.RedirectReference(null);
             }

@@ -9,10 +9,19 @@ using Ixvatro.Flow.FlowFramework.Model;
 using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
@@ -28,6 +37,7 @@ namespace Ixvatro.Languages.Biml
         private VulcanCollection<AstFileFormatBaseNode> _fileFormats;
         private VulcanCollection<AstPackageNode> _packages;
         private VulcanCollection<AstProjectBaseNode> _projects;
+        private VulcanCollection<AstTabularModelNode> _tabularModels;
 
         public AstRootNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -40,6 +50,7 @@ namespace Ixvatro.Languages.Biml
             _fileFormats = CreateCollection<AstFileFormatBaseNode>("FileFormats");
             _packages = CreateCollection<AstPackageNode>("Packages");
             _projects = CreateCollection<AstProjectBaseNode>("Projects");
+            _tabularModels = CreateCollection<AstTabularModelNode>("TabularModels");
         }
 
         [AstXNameBinding("OleDbConnection", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstOleDbConnectionNode))]
@@ -53,6 +64,16 @@ namespace Ixvatro.Languages.Biml
         [AstXNameBinding("AnalysisServicesConnection", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAnalysisServicesConnectionNode))]
         [AstXNameBinding("FileConnection", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileConnectionNode))]
         [AstXNameBinding("FlatFileConnection", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileConnectionNode))]
+        [AstXNameBinding("AzureDataLakeStoreConnection", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAzureDataLakeStoreConnectionNode))]
+        [AstXNameBinding("AzureResourceManagerConnection", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAzureResourceManagerConnectionNode))]
+        [AstXNameBinding("AzureStorageConnection", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAzureStorageConnectionNode))]
+        [AstXNameBinding("CacheConnection", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstCacheConnectionNode))]
+        [AstXNameBinding("CustomSsisConnection", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstCustomSsisConnectionNode))]
+        [AstXNameBinding("HDInsightConnection", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHDInsightConnectionNode))]
+        [AstXNameBinding("HadoopConnection", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopConnectionNode))]
+        [AstXNameBinding("ODataConnection", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstODataConnectionNode))]
+        [AstXNameBinding("SqlServerDqsConnection", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstSqlServerDqsConnectionNode))]
+        [AstXNameBinding("SqlServerManagementConnection", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstSqlServerManagementConnectionNode))]
         public VulcanCollection<AstConnectionBaseNode> Connections
         {
             get { return _connections; }
@@ -92,6 +113,12 @@ namespace Ixvatro.Languages.Biml
         public VulcanCollection<AstProjectBaseNode> Projects
         {
             get { return _projects; }
+        }
+
+        [AstXNameBinding("TabularModel", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstTabularModelNode> TabularModels
+        {
+            get { return _tabularModels; }
         }
 
         partial void InitializeRoot();
@@ -150,6 +177,12 @@ namespace Ixvatro.Languages.Biml
                 return;
             }
 
+            if (IsElement(child, "TabularModels", context))
+            {
+                ParseCollection(child, TabularModels, context, elementName => elementName == "TabularModel" ? new AstTabularModelNode(this) : null);
+                return;
+            }
+
             base.ParseChild(child, context);
         }
 
@@ -179,6 +212,26 @@ namespace Ixvatro.Languages.Biml
                     return new AstFileConnectionNode(this);
                 case "FlatFileConnection":
                     return new AstFlatFileConnectionNode(this);
+                case "AzureDataLakeStoreConnection":
+                    return new AstAzureDataLakeStoreConnectionNode(this);
+                case "AzureResourceManagerConnection":
+                    return new AstAzureResourceManagerConnectionNode(this);
+                case "AzureStorageConnection":
+                    return new AstAzureStorageConnectionNode(this);
+                case "CacheConnection":
+                    return new AstCacheConnectionNode(this);
+                case "CustomSsisConnection":
+                    return new AstCustomSsisConnectionNode(this);
+                case "HDInsightConnection":
+                    return new AstHDInsightConnectionNode(this);
+                case "HadoopConnection":
+                    return new AstHadoopConnectionNode(this);
+                case "ODataConnection":
+                    return new AstODataConnectionNode(this);
+                case "SqlServerDqsConnection":
+                    return new AstSqlServerDqsConnectionNode(this);
+                case "SqlServerManagementConnection":
+                    return new AstSqlServerManagementConnectionNode(this);
                 default:
                     return null;
             }
@@ -194,12 +247,13 @@ namespace Ixvatro.Languages.Biml
             hasChildren = EmitCollection(builder, indentCount, "FileFormats", FileFormats) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "Packages", Packages) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "Projects", Projects) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "TabularModels", TabularModels) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return Connections.Count > 0 || Databases.Count > 0 || Schemas.Count > 0 || Tables.Count > 0 || FileFormats.Count > 0 || Packages.Count > 0 || Projects.Count > 0 || base.HasAnyBimlChildNodes();
+            return Connections.Count > 0 || Databases.Count > 0 || Schemas.Count > 0 || Tables.Count > 0 || FileFormats.Count > 0 || Packages.Count > 0 || Projects.Count > 0 || TabularModels.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
@@ -233,6 +287,10 @@ namespace Ixvatro.Languages.Biml
             {
                 list.Add(item);
             }
+            foreach (AstTabularModelNode item in TabularModels)
+            {
+                list.Add(item);
+            }
             return list;
         }
 
@@ -250,7 +308,8 @@ namespace Ixvatro.Languages.Biml
                 && CollectionStructureEquals(Tables, node.Tables)
                 && CollectionStructureEquals(FileFormats, node.FileFormats)
                 && CollectionStructureEquals(Packages, node.Packages)
-                && CollectionStructureEquals(Projects, node.Projects);
+                && CollectionStructureEquals(Projects, node.Projects)
+                && CollectionStructureEquals(TabularModels, node.TabularModels);
         }
     }
 }

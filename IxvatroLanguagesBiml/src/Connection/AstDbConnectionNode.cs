@@ -10,9 +10,18 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
@@ -25,6 +34,8 @@ namespace Ixvatro.Languages.Biml.Connection
         private int _connectionStringSetCount;
         private bool _retainSameConnection;
         private int _retainSameConnectionSetCount;
+        private string _analysisMetadata;
+        private int _analysisMetadataSetCount;
 
         protected AstDbConnectionNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -43,6 +54,13 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             get { return _retainSameConnection; }
             set { SetValue(ref _retainSameConnection, value, "RetainSameConnection", ref _retainSameConnectionSetCount); }
+        }
+
+        [AstXNameBinding("AnalysisMetadata", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string AnalysisMetadata
+        {
+            get { return _analysisMetadata; }
+            set { SetValue(ref _analysisMetadata, value, "AnalysisMetadata", ref _analysisMetadataSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -78,6 +96,19 @@ namespace Ixvatro.Languages.Biml.Connection
                 return;
             }
 
+            if (attribute.Name == "AnalysisMetadata")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    AnalysisMetadata = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("AnalysisMetadata");
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
         }
 
@@ -86,6 +117,7 @@ namespace Ixvatro.Languages.Biml.Connection
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "ConnectionString", ConnectionString, null);
             EmitAttribute(builder, "RetainSameConnection", RetainSameConnection, default(bool));
+            EmitAttribute(builder, "AnalysisMetadata", AnalysisMetadata, null);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -107,7 +139,8 @@ namespace Ixvatro.Languages.Biml.Connection
             }
 
             return Equals(ConnectionString, node.ConnectionString)
-                && Equals(RetainSameConnection, node.RetainSameConnection);
+                && Equals(RetainSameConnection, node.RetainSameConnection)
+                && Equals(AnalysisMetadata, node.AnalysisMetadata);
         }
     }
 }

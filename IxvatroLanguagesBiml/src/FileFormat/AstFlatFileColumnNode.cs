@@ -10,9 +10,18 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
@@ -22,7 +31,7 @@ namespace Ixvatro.Languages.Biml.FileFormat
 {
     public partial class AstFlatFileColumnNode : AstNamedNode
     {
-        private DbType _dataType = String;
+        private DbType _dataType = DbType.String;
         private int _dataTypeSetCount;
         private int _length;
         private int _lengthSetCount;
@@ -244,7 +253,7 @@ namespace Ixvatro.Languages.Biml.FileFormat
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "DataType", DataType, String);
+            EmitAttribute(builder, "DataType", DataType, DbType.String);
             EmitAttribute(builder, "Length", Length, default(int));
             EmitAttribute(builder, "Precision", Precision, default(int));
             EmitAttribute(builder, "Scale", Scale, default(int));

@@ -10,9 +10,18 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
@@ -27,12 +36,14 @@ namespace Ixvatro.Languages.Biml.Project
         private int _projectFileNameSetCount;
         private VulcanCollection<AstPackageProjectPackageNode> _packages;
         private VulcanCollection<AstConnectionReferenceNode> _connections;
+        private VulcanCollection<AstParameterNode> _parameters;
 
         public AstPackageProjectNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
             _packages = CreateCollection<AstPackageProjectPackageNode>("Packages");
             _connections = CreateCollection<AstConnectionReferenceNode>("Connections");
+            _parameters = CreateCollection<AstParameterNode>("Parameters");
         }
 
         [AstXNameBinding("ProtectionLevel", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -59,6 +70,12 @@ namespace Ixvatro.Languages.Biml.Project
         public VulcanCollection<AstConnectionReferenceNode> Connections
         {
             get { return _connections; }
+        }
+
+        [AstXNameBinding("Parameter", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstParameterNode> Parameters
+        {
+            get { return _parameters; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -116,6 +133,12 @@ namespace Ixvatro.Languages.Biml.Project
                 return;
             }
 
+            if (IsElement(child, "Parameters", context))
+            {
+                ParseCollection(child, Parameters, context, elementName => elementName == "Parameter" ? new AstParameterNode(this) : null);
+                return;
+            }
+
             base.ParseChild(child, context);
         }
 
@@ -131,12 +154,13 @@ namespace Ixvatro.Languages.Biml.Project
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
             hasChildren = EmitCollection(builder, indentCount, "Packages", Packages) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "Connections", Connections) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Parameters", Parameters) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return Packages.Count > 0 || Connections.Count > 0 || base.HasAnyBimlChildNodes();
+            return Packages.Count > 0 || Connections.Count > 0 || Parameters.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
@@ -147,6 +171,10 @@ namespace Ixvatro.Languages.Biml.Project
                 list.Add(item);
             }
             foreach (AstConnectionReferenceNode item in Connections)
+            {
+                list.Add(item);
+            }
+            foreach (AstParameterNode item in Parameters)
             {
                 list.Add(item);
             }
@@ -164,7 +192,8 @@ namespace Ixvatro.Languages.Biml.Project
             return Equals(ProtectionLevel, node.ProtectionLevel)
                 && Equals(ProjectFileName, node.ProjectFileName)
                 && CollectionStructureEquals(Packages, node.Packages)
-                && CollectionStructureEquals(Connections, node.Connections);
+                && CollectionStructureEquals(Connections, node.Connections)
+                && CollectionStructureEquals(Parameters, node.Parameters);
         }
     }
 }

@@ -10,9 +10,18 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
@@ -23,10 +32,14 @@ namespace Ixvatro.Languages.Biml.Table
     {
         private AstDbConnectionNode _connection;
         private int _connectionSetCount;
+        private VulcanCollection<AstPartitionFunctionNode> _partitionFunctions;
+        private VulcanCollection<AstPartitionSchemeNode> _partitionSchemes;
 
         public AstDatabaseNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _partitionFunctions = CreateCollection<AstPartitionFunctionNode>("PartitionFunctions");
+            _partitionSchemes = CreateCollection<AstPartitionSchemeNode>("PartitionSchemes");
         }
 
         [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
@@ -41,6 +54,18 @@ namespace Ixvatro.Languages.Biml.Table
         }
 
         partial void OnConnectionChanged();
+
+        [AstXNameBinding("PartitionFunction", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstPartitionFunctionNode> PartitionFunctions
+        {
+            get { return _partitionFunctions; }
+        }
+
+        [AstXNameBinding("PartitionScheme", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstPartitionSchemeNode> PartitionSchemes
+        {
+            get { return _partitionSchemes; }
+        }
 
         public static new string FriendlyTypeNameStatic
         {
@@ -61,6 +86,23 @@ namespace Ixvatro.Languages.Biml.Table
             }
 
             base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "PartitionFunctions", context))
+            {
+                ParseCollection(child, PartitionFunctions, context, elementName => elementName == "PartitionFunction" ? new AstPartitionFunctionNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "PartitionSchemes", context))
+            {
+                ParseCollection(child, PartitionSchemes, context, elementName => elementName == "PartitionScheme" ? new AstPartitionSchemeNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
         }
 
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
@@ -95,6 +137,33 @@ namespace Ixvatro.Languages.Biml.Table
             EmitReferenceAttribute(builder, "ConnectionName", Connection);
         }
 
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "PartitionFunctions", PartitionFunctions) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "PartitionSchemes", PartitionSchemes) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return PartitionFunctions.Count > 0 || PartitionSchemes.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            foreach (AstPartitionFunctionNode item in PartitionFunctions)
+            {
+                list.Add(item);
+            }
+            foreach (AstPartitionSchemeNode item in PartitionSchemes)
+            {
+                list.Add(item);
+            }
+            return list;
+        }
+
         public override bool StructureEquals(object value)
         {
             var node = value as AstDatabaseNode;
@@ -103,7 +172,9 @@ namespace Ixvatro.Languages.Biml.Table
                 return false;
             }
 
-            return ReferenceStructureEquals(Connection, node.Connection);
+            return ReferenceStructureEquals(Connection, node.Connection)
+                && CollectionStructureEquals(PartitionFunctions, node.PartitionFunctions)
+                && CollectionStructureEquals(PartitionSchemes, node.PartitionSchemes);
         }
     }
 }

@@ -10,9 +10,18 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
@@ -23,6 +32,8 @@ namespace Ixvatro.Languages.Biml.Table
     {
         private AstTableNode _table;
         private int _tableSetCount;
+        private bool _checkConstraint;
+        private int _checkConstraintSetCount;
 
         public AstTableColumnTableReferenceNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -42,6 +53,13 @@ namespace Ixvatro.Languages.Biml.Table
 
         partial void OnTableChanged();
 
+        [AstXNameBinding("CheckConstraint", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool CheckConstraint
+        {
+            get { return _checkConstraint; }
+            set { SetValue(ref _checkConstraint, value, "CheckConstraint", ref _checkConstraintSetCount); }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstTableColumnTableReferenceNode"; }
@@ -57,6 +75,19 @@ namespace Ixvatro.Languages.Biml.Table
             if (attribute.Name == "TableName")
             {
                 AddUnboundReference("Table", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "CheckConstraint")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CheckConstraint = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CheckConstraint");
                 return;
             }
 
@@ -93,6 +124,7 @@ namespace Ixvatro.Languages.Biml.Table
         {
             base.GetBimlAttributeFragment(builder);
             EmitReferenceAttribute(builder, "TableName", Table);
+            EmitAttribute(builder, "CheckConstraint", CheckConstraint, default(bool));
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -113,7 +145,8 @@ namespace Ixvatro.Languages.Biml.Table
                 return false;
             }
 
-            return ReferenceStructureEquals(Table, node.Table);
+            return ReferenceStructureEquals(Table, node.Table)
+                && Equals(CheckConstraint, node.CheckConstraint);
         }
     }
 }

@@ -10,9 +10,18 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
@@ -28,6 +37,21 @@ namespace Ixvatro.Languages.Biml.Table
         private VulcanCollection<AstTableColumnBaseNode> _columns;
         private VulcanCollection<AstTableKeyBaseNode> _keys;
         private VulcanCollection<AstTableIndexNode> _indexes;
+        private VulcanCollection<AstTableIndexNode> _allMergedIndexes;
+        private VulcanCollection<AstTableKeyBaseNode> _allMergedKeys;
+        private VulcanCollection<AstTableColumnBaseNode> _allRelationalColumns;
+        private string _compressionType;
+        private int _compressionTypeSetCount;
+        private AstConnectionBaseNode _connection;
+        private int _connectionSetCount;
+        private string _externalPartitionScheme;
+        private int _externalPartitionSchemeSetCount;
+        private string _fileGroup;
+        private int _fileGroupSetCount;
+        private string _preferredKey;
+        private int _preferredKeySetCount;
+        private string _view;
+        private int _viewSetCount;
 
         public AstTableNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -35,6 +59,9 @@ namespace Ixvatro.Languages.Biml.Table
             _columns = CreateCollection<AstTableColumnBaseNode>("Columns");
             _keys = CreateCollection<AstTableKeyBaseNode>("Keys");
             _indexes = CreateCollection<AstTableIndexNode>("Indexes");
+            _allMergedIndexes = CreateCollection<AstTableIndexNode>("AllMergedIndexes");
+            _allMergedKeys = CreateCollection<AstTableKeyBaseNode>("AllMergedKeys");
+            _allRelationalColumns = CreateCollection<AstTableColumnBaseNode>("AllRelationalColumns");
         }
 
         [AstXNameBinding("SchemaName", PropertyRole.Reference, SchemaType.Attribute, true)]
@@ -78,6 +105,75 @@ namespace Ixvatro.Languages.Biml.Table
             get { return _indexes; }
         }
 
+        [AstXNameBinding("Index", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstTableIndexNode> AllMergedIndexes
+        {
+            get { return _allMergedIndexes; }
+        }
+
+        [AstXNameBinding("PrimaryKey", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTablePrimaryKeyNode))]
+        [AstXNameBinding("UniqueKey", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableUniqueKeyNode))]
+        [AstXNameBinding("Identity", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableIdentityNode))]
+        public VulcanCollection<AstTableKeyBaseNode> AllMergedKeys
+        {
+            get { return _allMergedKeys; }
+        }
+
+        [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableColumnNode))]
+        [AstXNameBinding("TableReference", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableColumnTableReferenceNode))]
+        public VulcanCollection<AstTableColumnBaseNode> AllRelationalColumns
+        {
+            get { return _allRelationalColumns; }
+        }
+
+        [AstXNameBinding("CompressionType", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string CompressionType
+        {
+            get { return _compressionType; }
+            set { SetValue(ref _compressionType, value, "CompressionType", ref _compressionTypeSetCount); }
+        }
+
+        [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstConnectionBaseNode Connection
+        {
+            get { return _connection; }
+            set
+            {
+                SetReference(ref _connection, value, "Connection", ref _connectionSetCount);
+                OnConnectionChanged();
+            }
+        }
+
+        partial void OnConnectionChanged();
+
+        [AstXNameBinding("ExternalPartitionScheme", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ExternalPartitionScheme
+        {
+            get { return _externalPartitionScheme; }
+            set { SetValue(ref _externalPartitionScheme, value, "ExternalPartitionScheme", ref _externalPartitionSchemeSetCount); }
+        }
+
+        [AstXNameBinding("FileGroup", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string FileGroup
+        {
+            get { return _fileGroup; }
+            set { SetValue(ref _fileGroup, value, "FileGroup", ref _fileGroupSetCount); }
+        }
+
+        [AstXNameBinding("PreferredKey", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string PreferredKey
+        {
+            get { return _preferredKey; }
+            set { SetValue(ref _preferredKey, value, "PreferredKey", ref _preferredKeySetCount); }
+        }
+
+        [AstXNameBinding("View", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string View
+        {
+            get { return _view; }
+            set { SetValue(ref _view, value, "View", ref _viewSetCount); }
+        }
+
         [Browsable(false)]
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         public VulcanCollection<IReferenceableItem> ImportedScopeChildren
@@ -118,6 +214,77 @@ namespace Ixvatro.Languages.Biml.Table
                 return;
             }
 
+            if (attribute.Name == "CompressionType")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CompressionType = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CompressionType");
+                return;
+            }
+
+            if (attribute.Name == "ConnectionName")
+            {
+                AddUnboundReference("Connection", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "ExternalPartitionScheme")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ExternalPartitionScheme = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ExternalPartitionScheme");
+                return;
+            }
+
+            if (attribute.Name == "FileGroup")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    FileGroup = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("FileGroup");
+                return;
+            }
+
+            if (attribute.Name == "PreferredKey")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    PreferredKey = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("PreferredKey");
+                return;
+            }
+
+            if (attribute.Name == "View")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    View = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("View");
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
         }
 
@@ -138,6 +305,24 @@ namespace Ixvatro.Languages.Biml.Table
             if (IsElement(child, "Indexes", context))
             {
                 ParseCollection(child, Indexes, context, elementName => elementName == "Index" ? new AstTableIndexNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "AllMergedIndexes", context))
+            {
+                ParseCollection(child, AllMergedIndexes, context, elementName => elementName == "Index" ? new AstTableIndexNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "AllMergedKeys", context))
+            {
+                ParseCollection(child, AllMergedKeys, context, CreateAstTableKeyBaseNodeItem);
+                return;
+            }
+
+            if (IsElement(child, "AllRelationalColumns", context))
+            {
+                ParseCollection(child, AllRelationalColumns, context, CreateAstTableColumnBaseNodeItem);
                 return;
             }
 
@@ -184,6 +369,16 @@ namespace Ixvatro.Languages.Biml.Table
                 }
             }
 
+            if (propertyName == "Connection")
+            {
+                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    Connection = referenceValue;
+                    return true;
+                }
+            }
+
             return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
         }
 
@@ -195,6 +390,11 @@ namespace Ixvatro.Languages.Biml.Table
                 Schema = null;
             }
 
+            if (propertyName == "Connection")
+            {
+                Connection = null;
+            }
+
             base.ForceNull(propertyName, collectionIndex);
         }
 
@@ -203,6 +403,12 @@ namespace Ixvatro.Languages.Biml.Table
             base.GetBimlAttributeFragment(builder);
             EmitReferenceAttribute(builder, "SchemaName", Schema);
             EmitAttribute(builder, "FriendlyName", FriendlyName, null);
+            EmitAttribute(builder, "CompressionType", CompressionType, null);
+            EmitReferenceAttribute(builder, "ConnectionName", Connection);
+            EmitAttribute(builder, "ExternalPartitionScheme", ExternalPartitionScheme, null);
+            EmitAttribute(builder, "FileGroup", FileGroup, null);
+            EmitAttribute(builder, "PreferredKey", PreferredKey, null);
+            EmitAttribute(builder, "View", View, null);
         }
 
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
@@ -211,12 +417,15 @@ namespace Ixvatro.Languages.Biml.Table
             hasChildren = EmitCollection(builder, indentCount, "Columns", Columns) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "Keys", Keys) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "Indexes", Indexes) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "AllMergedIndexes", AllMergedIndexes) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "AllMergedKeys", AllMergedKeys) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "AllRelationalColumns", AllRelationalColumns) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return Columns.Count > 0 || Keys.Count > 0 || Indexes.Count > 0 || base.HasAnyBimlChildNodes();
+            return Columns.Count > 0 || Keys.Count > 0 || Indexes.Count > 0 || AllMergedIndexes.Count > 0 || AllMergedKeys.Count > 0 || AllRelationalColumns.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
@@ -231,6 +440,18 @@ namespace Ixvatro.Languages.Biml.Table
                 list.Add(item);
             }
             foreach (AstTableIndexNode item in Indexes)
+            {
+                list.Add(item);
+            }
+            foreach (AstTableIndexNode item in AllMergedIndexes)
+            {
+                list.Add(item);
+            }
+            foreach (AstTableKeyBaseNode item in AllMergedKeys)
+            {
+                list.Add(item);
+            }
+            foreach (AstTableColumnBaseNode item in AllRelationalColumns)
             {
                 list.Add(item);
             }
@@ -259,7 +480,16 @@ namespace Ixvatro.Languages.Biml.Table
                 && Equals(FriendlyName, node.FriendlyName)
                 && CollectionStructureEquals(Columns, node.Columns)
                 && CollectionStructureEquals(Keys, node.Keys)
-                && CollectionStructureEquals(Indexes, node.Indexes);
+                && CollectionStructureEquals(Indexes, node.Indexes)
+                && CollectionStructureEquals(AllMergedIndexes, node.AllMergedIndexes)
+                && CollectionStructureEquals(AllMergedKeys, node.AllMergedKeys)
+                && CollectionStructureEquals(AllRelationalColumns, node.AllRelationalColumns)
+                && Equals(CompressionType, node.CompressionType)
+                && ReferenceStructureEquals(Connection, node.Connection)
+                && Equals(ExternalPartitionScheme, node.ExternalPartitionScheme)
+                && Equals(FileGroup, node.FileGroup)
+                && Equals(PreferredKey, node.PreferredKey)
+                && Equals(View, node.View);
         }
     }
 }

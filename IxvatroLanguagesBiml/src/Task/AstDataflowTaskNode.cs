@@ -10,10 +10,19 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
 
@@ -97,6 +106,28 @@ namespace Ixvatro.Languages.Biml.Task
         [AstXNameBinding("UnionAll", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnionAllNode))]
         [AstXNameBinding("FlatFileDestination", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileDestinationNode))]
         [AstXNameBinding("AdoNetDestination", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAdoNetDestinationNode))]
+        [AstXNameBinding("AzureBlobDestination", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAzureBlobDestinationNode))]
+        [AstXNameBinding("BalancedDataDistributor", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstBalancedDataDistributorNode))]
+        [AstXNameBinding("CacheTransform", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstCacheTransformNode))]
+        [AstXNameBinding("CustomComponent", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstCustomComponentNode))]
+        [AstXNameBinding("CustomComponentSource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstCustomComponentSourceNode))]
+        [AstXNameBinding("DqsCleansing", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDqsCleansingNode))]
+        [AstXNameBinding("ExcelDestination", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExcelDestinationNode))]
+        [AstXNameBinding("ExcelSource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExcelSourceNode))]
+        [AstXNameBinding("FlexibleFileDestination", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlexibleFileDestinationNode))]
+        [AstXNameBinding("FuzzyGrouping", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFuzzyGroupingNode))]
+        [AstXNameBinding("FuzzyLookup", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFuzzyLookupNode))]
+        [AstXNameBinding("OdbcDestination", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstOdbcDestinationNode))]
+        [AstXNameBinding("OdbcSource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstOdbcSourceNode))]
+        [AstXNameBinding("RawFileDestination", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstRawFileDestinationNode))]
+        [AstXNameBinding("RawFileSource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstRawFileSourceNode))]
+        [AstXNameBinding("ScriptComponentDestination", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstScriptComponentDestinationNode))]
+        [AstXNameBinding("ScriptComponentSource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstScriptComponentSourceNode))]
+        [AstXNameBinding("ScriptComponentTransformation", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstScriptComponentTransformationNode))]
+        [AstXNameBinding("TeradataDestination", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTeradataDestinationNode))]
+        [AstXNameBinding("TeradataSource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTeradataSourceNode))]
+        [AstXNameBinding("Unpivot", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnpivotNode))]
+        [AstXNameBinding("XmlSource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstXmlSourceNode))]
         public VulcanCollection<AstTransformationNode> Transformations
         {
             get { return _transformations; }
@@ -233,6 +264,50 @@ namespace Ixvatro.Languages.Biml.Task
                     return new AstFlatFileDestinationNode(this);
                 case "AdoNetDestination":
                     return new AstAdoNetDestinationNode(this);
+                case "AzureBlobDestination":
+                    return new AstAzureBlobDestinationNode(this);
+                case "BalancedDataDistributor":
+                    return new AstBalancedDataDistributorNode(this);
+                case "CacheTransform":
+                    return new AstCacheTransformNode(this);
+                case "CustomComponent":
+                    return new AstCustomComponentNode(this);
+                case "CustomComponentSource":
+                    return new AstCustomComponentSourceNode(this);
+                case "DqsCleansing":
+                    return new AstDqsCleansingNode(this);
+                case "ExcelDestination":
+                    return new AstExcelDestinationNode(this);
+                case "ExcelSource":
+                    return new AstExcelSourceNode(this);
+                case "FlexibleFileDestination":
+                    return new AstFlexibleFileDestinationNode(this);
+                case "FuzzyGrouping":
+                    return new AstFuzzyGroupingNode(this);
+                case "FuzzyLookup":
+                    return new AstFuzzyLookupNode(this);
+                case "OdbcDestination":
+                    return new AstOdbcDestinationNode(this);
+                case "OdbcSource":
+                    return new AstOdbcSourceNode(this);
+                case "RawFileDestination":
+                    return new AstRawFileDestinationNode(this);
+                case "RawFileSource":
+                    return new AstRawFileSourceNode(this);
+                case "ScriptComponentDestination":
+                    return new AstScriptComponentDestinationNode(this);
+                case "ScriptComponentSource":
+                    return new AstScriptComponentSourceNode(this);
+                case "ScriptComponentTransformation":
+                    return new AstScriptComponentTransformationNode(this);
+                case "TeradataDestination":
+                    return new AstTeradataDestinationNode(this);
+                case "TeradataSource":
+                    return new AstTeradataSourceNode(this);
+                case "Unpivot":
+                    return new AstUnpivotNode(this);
+                case "XmlSource":
+                    return new AstXmlSourceNode(this);
                 default:
                     return null;
             }

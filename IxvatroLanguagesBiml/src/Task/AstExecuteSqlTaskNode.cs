@@ -10,10 +10,19 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
 
@@ -25,6 +34,8 @@ namespace Ixvatro.Languages.Biml.Task
         private int _connectionSetCount;
         private string _directInput;
         private int _directInputSetCount;
+        private string _sqlCommand;
+        private int _sqlCommandSetCount;
 
         public AstExecuteSqlTaskNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -49,6 +60,13 @@ namespace Ixvatro.Languages.Biml.Task
         {
             get { return _directInput; }
             set { SetValue(ref _directInput, value, "DirectInput", ref _directInputSetCount); }
+        }
+
+        [AstXNameBinding("SqlCommand", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string SqlCommand
+        {
+            get { return _sqlCommand; }
+            set { SetValue(ref _sqlCommand, value, "SqlCommand", ref _sqlCommandSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -79,6 +97,19 @@ namespace Ixvatro.Languages.Biml.Task
 
                 attribute.AddAnnotation(this);
                 attribute.AddAnnotation("DirectInput");
+                return;
+            }
+
+            if (attribute.Name == "SqlCommand")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SqlCommand = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SqlCommand");
                 return;
             }
 
@@ -116,6 +147,7 @@ namespace Ixvatro.Languages.Biml.Task
             base.GetBimlAttributeFragment(builder);
             EmitReferenceAttribute(builder, "ConnectionName", Connection);
             EmitAttribute(builder, "DirectInput", DirectInput, null);
+            EmitAttribute(builder, "SqlCommand", SqlCommand, null);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -137,7 +169,8 @@ namespace Ixvatro.Languages.Biml.Task
             }
 
             return ReferenceStructureEquals(Connection, node.Connection)
-                && Equals(DirectInput, node.DirectInput);
+                && Equals(DirectInput, node.DirectInput)
+                && Equals(SqlCommand, node.SqlCommand);
         }
     }
 }

@@ -10,10 +10,19 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
 
@@ -62,11 +71,15 @@ namespace Ixvatro.Languages.Biml.Task
         private string _projectFileName;
         private int _projectFileNameSetCount;
         private VulcanCollection<AstConnectionReferenceNode> _connections;
+        private VulcanCollection<AstPackageConfigurationNode> _packageConfigurations;
+        private VulcanCollection<AstAttachedFileNode> _relatedFiles;
 
         public AstPackageNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
             _connections = CreateCollection<AstConnectionReferenceNode>("Connections");
+            _packageConfigurations = CreateCollection<AstPackageConfigurationNode>("PackageConfigurations");
+            _relatedFiles = CreateCollection<AstAttachedFileNode>("RelatedFiles");
         }
 
         [AstXNameBinding("ProtectionLevel", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -218,6 +231,18 @@ namespace Ixvatro.Languages.Biml.Task
         public VulcanCollection<AstConnectionReferenceNode> Connections
         {
             get { return _connections; }
+        }
+
+        [AstXNameBinding("PackageConfiguration", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstPackageConfigurationNode> PackageConfigurations
+        {
+            get { return _packageConfigurations; }
+        }
+
+        [AstXNameBinding("AttachedFile", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstAttachedFileNode> RelatedFiles
+        {
+            get { return _relatedFiles; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -503,6 +528,18 @@ namespace Ixvatro.Languages.Biml.Task
                 return;
             }
 
+            if (IsElement(child, "PackageConfigurations", context))
+            {
+                ParseCollection(child, PackageConfigurations, context, elementName => elementName == "PackageConfiguration" ? new AstPackageConfigurationNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "RelatedFiles", context))
+            {
+                ParseCollection(child, RelatedFiles, context, elementName => elementName == "AttachedFile" ? new AstAttachedFileNode(this) : null);
+                return;
+            }
+
             base.ParseChild(child, context);
         }
 
@@ -535,18 +572,28 @@ namespace Ixvatro.Languages.Biml.Task
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
             hasChildren = EmitCollection(builder, indentCount, "Connections", Connections) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "PackageConfigurations", PackageConfigurations) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "RelatedFiles", RelatedFiles) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return Connections.Count > 0 || base.HasAnyBimlChildNodes();
+            return Connections.Count > 0 || PackageConfigurations.Count > 0 || RelatedFiles.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
             foreach (AstConnectionReferenceNode item in Connections)
+            {
+                list.Add(item);
+            }
+            foreach (AstPackageConfigurationNode item in PackageConfigurations)
+            {
+                list.Add(item);
+            }
+            foreach (AstAttachedFileNode item in RelatedFiles)
             {
                 list.Add(item);
             }
@@ -581,7 +628,9 @@ namespace Ixvatro.Languages.Biml.Task
                 && Equals(SsisVersionComments, node.SsisVersionComments)
                 && Equals(PackageFileName, node.PackageFileName)
                 && Equals(ProjectFileName, node.ProjectFileName)
-                && CollectionStructureEquals(Connections, node.Connections);
+                && CollectionStructureEquals(Connections, node.Connections)
+                && CollectionStructureEquals(PackageConfigurations, node.PackageConfigurations)
+                && CollectionStructureEquals(RelatedFiles, node.RelatedFiles);
         }
     }
 }

@@ -10,16 +10,25 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Task
 {
-    public partial class AstTableResourceNode : AstNode
+    public partial class AstTableResourceNode : AstTaskResourceNode
     {
         private AstTableNode _table;
         private int _tableSetCount;

@@ -10,10 +10,19 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
 
@@ -33,12 +42,14 @@ namespace Ixvatro.Languages.Biml.Task
         private VulcanCollection<AstPropertyExpressionNode> _expressions;
         private AstTaskflowPrecedenceConstraintsNode _precedenceConstraints;
         private int _precedenceConstraintsSetCount;
+        private VulcanCollection<AstTaskEventHandlerNode> _events;
 
         protected AstTaskNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
             _variables = CreateCollection<AstVariableNode>("Variables");
             _expressions = CreateCollection<AstPropertyExpressionNode>("Expressions");
+            _events = CreateCollection<AstTaskEventHandlerNode>("Events");
             OutputPath = new AstTaskflowOutputPathNode(this) { Name = "Output" };
         }
 
@@ -87,6 +98,12 @@ namespace Ixvatro.Languages.Biml.Task
         {
             get { return _precedenceConstraints; }
             set { SetChild(ref _precedenceConstraints, value, "PrecedenceConstraints", ref _precedenceConstraintsSetCount); }
+        }
+
+        [AstXNameBinding("TaskEventHandler", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstTaskEventHandlerNode> Events
+        {
+            get { return _events; }
         }
 
         [Browsable(false)]
@@ -167,6 +184,12 @@ namespace Ixvatro.Languages.Biml.Task
                 return;
             }
 
+            if (IsElement(child, "Events", context))
+            {
+                ParseCollection(child, Events, context, elementName => elementName == "TaskEventHandler" ? new AstTaskEventHandlerNode(this) : null);
+                return;
+            }
+
             base.ParseChild(child, context);
         }
 
@@ -184,12 +207,13 @@ namespace Ixvatro.Languages.Biml.Task
             hasChildren = EmitCollection(builder, indentCount, "Variables", Variables) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "Expressions", Expressions) || hasChildren;
             hasChildren = EmitChild(builder, indentCount, PrecedenceConstraints) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Events", Events) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return Variables.Count > 0 || Expressions.Count > 0 || PrecedenceConstraints != null || base.HasAnyBimlChildNodes();
+            return Variables.Count > 0 || Expressions.Count > 0 || PrecedenceConstraints != null || Events.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
@@ -206,6 +230,10 @@ namespace Ixvatro.Languages.Biml.Task
             if (PrecedenceConstraints != null)
             {
                 list.Add(PrecedenceConstraints);
+            }
+            foreach (AstTaskEventHandlerNode item in Events)
+            {
+                list.Add(item);
             }
             list.Add(OutputPath);
             return list;
@@ -225,7 +253,8 @@ namespace Ixvatro.Languages.Biml.Task
                 && Equals(LoggingMode, node.LoggingMode)
                 && CollectionStructureEquals(Variables, node.Variables)
                 && CollectionStructureEquals(Expressions, node.Expressions)
-                && ChildStructureEquals(PrecedenceConstraints, node.PrecedenceConstraints);
+                && ChildStructureEquals(PrecedenceConstraints, node.PrecedenceConstraints)
+                && CollectionStructureEquals(Events, node.Events);
         }
     }
 }

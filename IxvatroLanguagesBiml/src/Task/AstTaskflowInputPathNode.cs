@@ -10,10 +10,19 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
 
@@ -31,6 +40,10 @@ namespace Ixvatro.Languages.Biml.Task
         private int _expressionSetCount;
         private string _ssisObjectName;
         private int _ssisObjectNameSetCount;
+        private string _pathAnnotation;
+        private int _pathAnnotationSetCount;
+        private string _pipelinePathRefId;
+        private int _pipelinePathRefIdSetCount;
 
         public AstTaskflowInputPathNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -76,6 +89,20 @@ namespace Ixvatro.Languages.Biml.Task
         {
             get { return _ssisObjectName; }
             set { SetValue(ref _ssisObjectName, value, "SsisObjectName", ref _ssisObjectNameSetCount); }
+        }
+
+        [AstXNameBinding("PathAnnotation", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string PathAnnotation
+        {
+            get { return _pathAnnotation; }
+            set { SetValue(ref _pathAnnotation, value, "PathAnnotation", ref _pathAnnotationSetCount); }
+        }
+
+        [AstXNameBinding("PipelinePathRefId", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string PipelinePathRefId
+        {
+            get { return _pipelinePathRefId; }
+            set { SetValue(ref _pipelinePathRefId, value, "PipelinePathRefId", ref _pipelinePathRefIdSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -148,6 +175,32 @@ namespace Ixvatro.Languages.Biml.Task
                 return;
             }
 
+            if (attribute.Name == "PathAnnotation")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    PathAnnotation = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("PathAnnotation");
+                return;
+            }
+
+            if (attribute.Name == "PipelinePathRefId")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    PipelinePathRefId = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("PipelinePathRefId");
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
         }
 
@@ -185,6 +238,8 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "EvaluationValue", EvaluationValue, TaskEvaluationOperationValue.Success);
             EmitAttribute(builder, "Expression", Expression, null);
             EmitAttribute(builder, "SsisObjectName", SsisObjectName, null);
+            EmitAttribute(builder, "PathAnnotation", PathAnnotation, null);
+            EmitAttribute(builder, "PipelinePathRefId", PipelinePathRefId, null);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -209,7 +264,9 @@ namespace Ixvatro.Languages.Biml.Task
                 && Equals(EvaluationOperation, node.EvaluationOperation)
                 && Equals(EvaluationValue, node.EvaluationValue)
                 && Equals(Expression, node.Expression)
-                && Equals(SsisObjectName, node.SsisObjectName);
+                && Equals(SsisObjectName, node.SsisObjectName)
+                && Equals(PathAnnotation, node.PathAnnotation)
+                && Equals(PipelinePathRefId, node.PipelinePathRefId);
         }
     }
 }

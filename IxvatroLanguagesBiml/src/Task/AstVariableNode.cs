@@ -10,10 +10,19 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
 
@@ -21,7 +30,7 @@ namespace Ixvatro.Languages.Biml.Task
 {
     public partial class AstVariableNode : AstNamedNode
     {
-        private TypeCode _dataType = String;
+        private TypeCode _dataType = TypeCode.String;
         private int _dataTypeSetCount;
         private string _namespace;
         private int _namespaceSetCount;
@@ -41,6 +50,8 @@ namespace Ixvatro.Languages.Biml.Task
         private int _idSetCount;
         private bool _isSystemVariable;
         private int _isSystemVariableSetCount;
+        private string _variableValue;
+        private int _variableValueSetCount;
 
         public AstVariableNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -115,6 +126,13 @@ namespace Ixvatro.Languages.Biml.Task
         {
             get { return _isSystemVariable; }
             set { SetValue(ref _isSystemVariable, value, "IsSystemVariable", ref _isSystemVariableSetCount); }
+        }
+
+        [AstXNameBinding("VariableValue", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string VariableValue
+        {
+            get { return _variableValue; }
+            set { SetValue(ref _variableValue, value, "VariableValue", ref _variableValueSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -246,6 +264,19 @@ namespace Ixvatro.Languages.Biml.Task
                 return;
             }
 
+            if (attribute.Name == "VariableValue")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    VariableValue = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("VariableValue");
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
         }
 
@@ -270,7 +301,7 @@ namespace Ixvatro.Languages.Biml.Task
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "DataType", DataType, String);
+            EmitAttribute(builder, "DataType", DataType, TypeCode.String);
             EmitAttribute(builder, "Namespace", Namespace, null);
             EmitAttribute(builder, "EvaluateAsExpression", EvaluateAsExpression, default(bool));
             EmitAttribute(builder, "ReadOnly", ReadOnly, default(bool));
@@ -279,6 +310,7 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "InheritFromPackageParentConfigurationString", InheritFromPackageParentConfigurationString, null);
             EmitAttribute(builder, "Id", Id, default(Guid));
             EmitAttribute(builder, "IsSystemVariable", IsSystemVariable, default(bool));
+            EmitAttribute(builder, "VariableValue", VariableValue, null);
         }
 
         public override bool StructureEquals(object value)
@@ -298,7 +330,8 @@ namespace Ixvatro.Languages.Biml.Task
                 && Equals(IncludeInDebugDump, node.IncludeInDebugDump)
                 && Equals(InheritFromPackageParentConfigurationString, node.InheritFromPackageParentConfigurationString)
                 && Equals(Id, node.Id)
-                && Equals(IsSystemVariable, node.IsSystemVariable);
+                && Equals(IsSystemVariable, node.IsSystemVariable)
+                && Equals(VariableValue, node.VariableValue);
         }
     }
 }

@@ -10,10 +10,19 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation.Destination;
 
@@ -27,6 +36,10 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _targetColumnSetCount;
         private CharacterMappingOptions _operation = CharacterMappingOptions.None;
         private int _operationSetCount;
+        private string _mappingType;
+        private int _mappingTypeSetCount;
+        private bool _replaceExisting;
+        private int _replaceExistingSetCount;
 
         public AstCharacterMapColumnNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -52,6 +65,20 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             get { return _operation; }
             set { SetValue(ref _operation, value, "Operation", ref _operationSetCount); }
+        }
+
+        [AstXNameBinding("MappingType", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string MappingType
+        {
+            get { return _mappingType; }
+            set { SetValue(ref _mappingType, value, "MappingType", ref _mappingTypeSetCount); }
+        }
+
+        [AstXNameBinding("ReplaceExisting", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool ReplaceExisting
+        {
+            get { return _replaceExisting; }
+            set { SetValue(ref _replaceExisting, value, "ReplaceExisting", ref _replaceExistingSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -105,6 +132,32 @@ namespace Ixvatro.Languages.Biml.Transformation
                 return;
             }
 
+            if (attribute.Name == "MappingType")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    MappingType = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("MappingType");
+                return;
+            }
+
+            if (attribute.Name == "ReplaceExisting")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ReplaceExisting = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ReplaceExisting");
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
         }
 
@@ -114,6 +167,8 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "SourceColumn", SourceColumn, null);
             EmitAttribute(builder, "TargetColumn", TargetColumn, null);
             EmitAttribute(builder, "Operation", Operation, CharacterMappingOptions.None);
+            EmitAttribute(builder, "MappingType", MappingType, null);
+            EmitAttribute(builder, "ReplaceExisting", ReplaceExisting, default(bool));
         }
 
         public override bool StructureEquals(object value)
@@ -126,7 +181,9 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             return Equals(SourceColumn, node.SourceColumn)
                 && Equals(TargetColumn, node.TargetColumn)
-                && Equals(Operation, node.Operation);
+                && Equals(Operation, node.Operation)
+                && Equals(MappingType, node.MappingType)
+                && Equals(ReplaceExisting, node.ReplaceExisting);
         }
     }
 }

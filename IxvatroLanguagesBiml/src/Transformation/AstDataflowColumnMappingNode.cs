@@ -10,10 +10,19 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation.Destination;
 
@@ -29,6 +38,10 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _isUsedSetCount;
         private int _sortKeyPosition;
         private int _sortKeyPositionSetCount;
+        private string _mapping;
+        private int _mappingSetCount;
+        private string _target;
+        private int _targetSetCount;
 
         public AstDataflowColumnMappingNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -61,6 +74,20 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             get { return _sortKeyPosition; }
             set { SetValue(ref _sortKeyPosition, value, "SortKeyPosition", ref _sortKeyPositionSetCount); }
+        }
+
+        [AstXNameBinding("Mapping", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Mapping
+        {
+            get { return _mapping; }
+            set { SetValue(ref _mapping, value, "Mapping", ref _mappingSetCount); }
+        }
+
+        [AstXNameBinding("Target", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Target
+        {
+            get { return _target; }
+            set { SetValue(ref _target, value, "Target", ref _targetSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -127,6 +154,32 @@ namespace Ixvatro.Languages.Biml.Transformation
                 return;
             }
 
+            if (attribute.Name == "Mapping")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Mapping = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Mapping");
+                return;
+            }
+
+            if (attribute.Name == "Target")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Target = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Target");
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
         }
 
@@ -137,6 +190,8 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "TargetColumn", TargetColumn, null);
             EmitAttribute(builder, "IsUsed", IsUsed, true);
             EmitAttribute(builder, "SortKeyPosition", SortKeyPosition, default(int));
+            EmitAttribute(builder, "Mapping", Mapping, null);
+            EmitAttribute(builder, "Target", Target, null);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -160,7 +215,9 @@ namespace Ixvatro.Languages.Biml.Transformation
             return Equals(SourceColumn, node.SourceColumn)
                 && Equals(TargetColumn, node.TargetColumn)
                 && Equals(IsUsed, node.IsUsed)
-                && Equals(SortKeyPosition, node.SortKeyPosition);
+                && Equals(SortKeyPosition, node.SortKeyPosition)
+                && Equals(Mapping, node.Mapping)
+                && Equals(Target, node.Target);
         }
     }
 }

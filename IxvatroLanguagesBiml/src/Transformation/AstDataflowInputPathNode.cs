@@ -10,10 +10,19 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation.Destination;
 
@@ -23,6 +32,10 @@ namespace Ixvatro.Languages.Biml.Transformation
     {
         private AstDataflowOutputPathNode _outputPath;
         private int _outputPathSetCount;
+        private string _pathAnnotation;
+        private int _pathAnnotationSetCount;
+        private string _pipelinePathRefId;
+        private int _pipelinePathRefIdSetCount;
 
         public AstDataflowInputPathNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -42,6 +55,20 @@ namespace Ixvatro.Languages.Biml.Transformation
 
         partial void OnOutputPathChanged();
 
+        [AstXNameBinding("PathAnnotation", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string PathAnnotation
+        {
+            get { return _pathAnnotation; }
+            set { SetValue(ref _pathAnnotation, value, "PathAnnotation", ref _pathAnnotationSetCount); }
+        }
+
+        [AstXNameBinding("PipelinePathRefId", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string PipelinePathRefId
+        {
+            get { return _pipelinePathRefId; }
+            set { SetValue(ref _pipelinePathRefId, value, "PipelinePathRefId", ref _pipelinePathRefIdSetCount); }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstDataflowInputPathNode"; }
@@ -57,6 +84,32 @@ namespace Ixvatro.Languages.Biml.Transformation
             if (attribute.Name == "OutputPathName")
             {
                 AddUnboundReference("OutputPath", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "PathAnnotation")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    PathAnnotation = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("PathAnnotation");
+                return;
+            }
+
+            if (attribute.Name == "PipelinePathRefId")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    PipelinePathRefId = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("PipelinePathRefId");
                 return;
             }
 
@@ -93,6 +146,8 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             base.GetBimlAttributeFragment(builder);
             EmitReferenceAttribute(builder, "OutputPathName", OutputPath);
+            EmitAttribute(builder, "PathAnnotation", PathAnnotation, null);
+            EmitAttribute(builder, "PipelinePathRefId", PipelinePathRefId, null);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -113,7 +168,9 @@ namespace Ixvatro.Languages.Biml.Transformation
                 return false;
             }
 
-            return ReferenceStructureEquals(OutputPath, node.OutputPath);
+            return ReferenceStructureEquals(OutputPath, node.OutputPath)
+                && Equals(PathAnnotation, node.PathAnnotation)
+                && Equals(PipelinePathRefId, node.PipelinePathRefId);
         }
     }
 }

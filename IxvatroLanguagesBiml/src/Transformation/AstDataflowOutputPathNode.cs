@@ -10,10 +10,19 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation.Destination;
 
@@ -23,6 +32,8 @@ namespace Ixvatro.Languages.Biml.Transformation
     {
         private bool _isErrorOutput;
         private int _isErrorOutputSetCount;
+        private string _pipelinePathRefId;
+        private int _pipelinePathRefIdSetCount;
 
         public AstDataflowOutputPathNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -34,6 +45,13 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             get { return _isErrorOutput; }
             set { SetValue(ref _isErrorOutput, value, "IsErrorOutput", ref _isErrorOutputSetCount); }
+        }
+
+        [AstXNameBinding("PipelinePathRefId", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string PipelinePathRefId
+        {
+            get { return _pipelinePathRefId; }
+            set { SetValue(ref _pipelinePathRefId, value, "PipelinePathRefId", ref _pipelinePathRefIdSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -61,6 +79,19 @@ namespace Ixvatro.Languages.Biml.Transformation
                 return;
             }
 
+            if (attribute.Name == "PipelinePathRefId")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    PipelinePathRefId = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("PipelinePathRefId");
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
         }
 
@@ -68,6 +99,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "IsErrorOutput", IsErrorOutput, default(bool));
+            EmitAttribute(builder, "PipelinePathRefId", PipelinePathRefId, null);
         }
 
         public override bool StructureEquals(object value)
@@ -78,7 +110,8 @@ namespace Ixvatro.Languages.Biml.Transformation
                 return false;
             }
 
-            return Equals(IsErrorOutput, node.IsErrorOutput);
+            return Equals(IsErrorOutput, node.IsErrorOutput)
+                && Equals(PipelinePathRefId, node.PipelinePathRefId);
         }
     }
 }

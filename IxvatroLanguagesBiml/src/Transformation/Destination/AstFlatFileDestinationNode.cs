@@ -10,10 +10,19 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation;
 
@@ -28,6 +37,8 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         private string _header;
         private int _headerSetCount;
         private VulcanCollection<AstDataflowColumnMappingNode> _columns;
+        private string _escapeQualifier;
+        private int _escapeQualifierSetCount;
 
         public AstFlatFileDestinationNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -66,6 +77,13 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         public VulcanCollection<AstDataflowColumnMappingNode> Columns
         {
             get { return _columns; }
+        }
+
+        [AstXNameBinding("EscapeQualifier", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string EscapeQualifier
+        {
+            get { return _escapeQualifier; }
+            set { SetValue(ref _escapeQualifier, value, "EscapeQualifier", ref _escapeQualifierSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -109,6 +127,19 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
                 attribute.AddAnnotation(this);
                 attribute.AddAnnotation("Header");
+                return;
+            }
+
+            if (attribute.Name == "EscapeQualifier")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    EscapeQualifier = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("EscapeQualifier");
                 return;
             }
 
@@ -158,6 +189,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             EmitReferenceAttribute(builder, "ConnectionName", Connection);
             EmitAttribute(builder, "Overwrite", Overwrite, true);
             EmitAttribute(builder, "Header", Header, null);
+            EmitAttribute(builder, "EscapeQualifier", EscapeQualifier, null);
         }
 
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
@@ -203,7 +235,8 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             return ReferenceStructureEquals(Connection, node.Connection)
                 && Equals(Overwrite, node.Overwrite)
                 && Equals(Header, node.Header)
-                && CollectionStructureEquals(Columns, node.Columns);
+                && CollectionStructureEquals(Columns, node.Columns)
+                && Equals(EscapeQualifier, node.EscapeQualifier);
         }
     }
 }

@@ -1,0 +1,213 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Connection
+{
+    public partial class AstAzureDataLakeStoreConnectionNode : AstConnectionBaseNode
+    {
+        private AzureDataLakeStoreAuthentication _authentication;
+        private int _authenticationSetCount;
+        private string _host;
+        private int _hostSetCount;
+        private string _password;
+        private int _passwordSetCount;
+        private string _secretKey;
+        private int _secretKeySetCount;
+        private string _tenant;
+        private int _tenantSetCount;
+        private string _username;
+        private int _usernameSetCount;
+
+        public AstAzureDataLakeStoreConnectionNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("Authentication", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public AzureDataLakeStoreAuthentication Authentication
+        {
+            get { return _authentication; }
+            set { SetValue(ref _authentication, value, "Authentication", ref _authenticationSetCount); }
+        }
+
+        [AstXNameBinding("Host", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Host
+        {
+            get { return _host; }
+            set { SetValue(ref _host, value, "Host", ref _hostSetCount); }
+        }
+
+        [AstXNameBinding("Password", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Password
+        {
+            get { return _password; }
+            set { SetValue(ref _password, value, "Password", ref _passwordSetCount); }
+        }
+
+        [AstXNameBinding("SecretKey", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string SecretKey
+        {
+            get { return _secretKey; }
+            set { SetValue(ref _secretKey, value, "SecretKey", ref _secretKeySetCount); }
+        }
+
+        [AstXNameBinding("Tenant", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Tenant
+        {
+            get { return _tenant; }
+            set { SetValue(ref _tenant, value, "Tenant", ref _tenantSetCount); }
+        }
+
+        [AstXNameBinding("Username", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Username
+        {
+            get { return _username; }
+            set { SetValue(ref _username, value, "Username", ref _usernameSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstAzureDataLakeStoreConnectionNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "AzureDataLakeStoreConnection";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "Authentication")
+            {
+                AzureDataLakeStoreAuthentication value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Authentication = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Authentication");
+                return;
+            }
+
+            if (attribute.Name == "Host")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Host = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Host");
+                return;
+            }
+
+            if (attribute.Name == "Password")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Password = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Password");
+                return;
+            }
+
+            if (attribute.Name == "SecretKey")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SecretKey = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SecretKey");
+                return;
+            }
+
+            if (attribute.Name == "Tenant")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Tenant = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Tenant");
+                return;
+            }
+
+            if (attribute.Name == "Username")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Username = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Username");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "Authentication", Authentication, default(AzureDataLakeStoreAuthentication));
+            EmitAttribute(builder, "Host", Host, null);
+            EmitAttribute(builder, "Password", Password, null);
+            EmitAttribute(builder, "SecretKey", SecretKey, null);
+            EmitAttribute(builder, "Tenant", Tenant, null);
+            EmitAttribute(builder, "Username", Username, null);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstAzureDataLakeStoreConnectionNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(Authentication, node.Authentication)
+                && Equals(Host, node.Host)
+                && Equals(Password, node.Password)
+                && Equals(SecretKey, node.SecretKey)
+                && Equals(Tenant, node.Tenant)
+                && Equals(Username, node.Username);
+        }
+    }
+}

@@ -1,0 +1,165 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Connection
+{
+    public partial class AstAzureResourceManagerConnectionNode : AstConnectionBaseNode
+    {
+        private string _applicationId;
+        private int _applicationIdSetCount;
+        private string _applicationKey;
+        private int _applicationKeySetCount;
+        private string _environment;
+        private int _environmentSetCount;
+        private string _tenantId;
+        private int _tenantIdSetCount;
+
+        public AstAzureResourceManagerConnectionNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("ApplicationId", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ApplicationId
+        {
+            get { return _applicationId; }
+            set { SetValue(ref _applicationId, value, "ApplicationId", ref _applicationIdSetCount); }
+        }
+
+        [AstXNameBinding("ApplicationKey", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ApplicationKey
+        {
+            get { return _applicationKey; }
+            set { SetValue(ref _applicationKey, value, "ApplicationKey", ref _applicationKeySetCount); }
+        }
+
+        [AstXNameBinding("Environment", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Environment
+        {
+            get { return _environment; }
+            set { SetValue(ref _environment, value, "Environment", ref _environmentSetCount); }
+        }
+
+        [AstXNameBinding("TenantId", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string TenantId
+        {
+            get { return _tenantId; }
+            set { SetValue(ref _tenantId, value, "TenantId", ref _tenantIdSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstAzureResourceManagerConnectionNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "AzureResourceManagerConnection";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "ApplicationId")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ApplicationId = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ApplicationId");
+                return;
+            }
+
+            if (attribute.Name == "ApplicationKey")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ApplicationKey = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ApplicationKey");
+                return;
+            }
+
+            if (attribute.Name == "Environment")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Environment = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Environment");
+                return;
+            }
+
+            if (attribute.Name == "TenantId")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    TenantId = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("TenantId");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "ApplicationId", ApplicationId, null);
+            EmitAttribute(builder, "ApplicationKey", ApplicationKey, null);
+            EmitAttribute(builder, "Environment", Environment, null);
+            EmitAttribute(builder, "TenantId", TenantId, null);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstAzureResourceManagerConnectionNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(ApplicationId, node.ApplicationId)
+                && Equals(ApplicationKey, node.ApplicationKey)
+                && Equals(Environment, node.Environment)
+                && Equals(TenantId, node.TenantId);
+        }
+    }
+}

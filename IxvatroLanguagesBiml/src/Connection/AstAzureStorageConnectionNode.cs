@@ -1,0 +1,165 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Connection
+{
+    public partial class AstAzureStorageConnectionNode : AstConnectionBaseNode
+    {
+        private string _account;
+        private int _accountSetCount;
+        private string _accountKey;
+        private int _accountKeySetCount;
+        private bool _useDeveloperStorage;
+        private int _useDeveloperStorageSetCount;
+        private bool _useHttps;
+        private int _useHttpsSetCount;
+
+        public AstAzureStorageConnectionNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("Account", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Account
+        {
+            get { return _account; }
+            set { SetValue(ref _account, value, "Account", ref _accountSetCount); }
+        }
+
+        [AstXNameBinding("AccountKey", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string AccountKey
+        {
+            get { return _accountKey; }
+            set { SetValue(ref _accountKey, value, "AccountKey", ref _accountKeySetCount); }
+        }
+
+        [AstXNameBinding("UseDeveloperStorage", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool UseDeveloperStorage
+        {
+            get { return _useDeveloperStorage; }
+            set { SetValue(ref _useDeveloperStorage, value, "UseDeveloperStorage", ref _useDeveloperStorageSetCount); }
+        }
+
+        [AstXNameBinding("UseHttps", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool UseHttps
+        {
+            get { return _useHttps; }
+            set { SetValue(ref _useHttps, value, "UseHttps", ref _useHttpsSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstAzureStorageConnectionNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "AzureStorageConnection";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "Account")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Account = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Account");
+                return;
+            }
+
+            if (attribute.Name == "AccountKey")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    AccountKey = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("AccountKey");
+                return;
+            }
+
+            if (attribute.Name == "UseDeveloperStorage")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    UseDeveloperStorage = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("UseDeveloperStorage");
+                return;
+            }
+
+            if (attribute.Name == "UseHttps")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    UseHttps = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("UseHttps");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "Account", Account, null);
+            EmitAttribute(builder, "AccountKey", AccountKey, null);
+            EmitAttribute(builder, "UseDeveloperStorage", UseDeveloperStorage, default(bool));
+            EmitAttribute(builder, "UseHttps", UseHttps, default(bool));
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstAzureStorageConnectionNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(Account, node.Account)
+                && Equals(AccountKey, node.AccountKey)
+                && Equals(UseDeveloperStorage, node.UseDeveloperStorage)
+                && Equals(UseHttps, node.UseHttps);
+        }
+    }
+}

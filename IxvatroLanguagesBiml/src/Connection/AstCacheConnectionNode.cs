@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Connection
+{
+    public partial class AstCacheConnectionNode : AstConnectionBaseNode
+    {
+        private bool _persistFileConnection;
+        private int _persistFileConnectionSetCount;
+        private AstFlatFileFormatNode _rawFileFormat;
+        private int _rawFileFormatSetCount;
+
+        public AstCacheConnectionNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("PersistFileConnection", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool PersistFileConnection
+        {
+            get { return _persistFileConnection; }
+            set { SetValue(ref _persistFileConnection, value, "PersistFileConnection", ref _persistFileConnectionSetCount); }
+        }
+
+        [AstXNameBinding("RawFileFormatName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstFlatFileFormatNode RawFileFormat
+        {
+            get { return _rawFileFormat; }
+            set
+            {
+                SetReference(ref _rawFileFormat, value, "RawFileFormat", ref _rawFileFormatSetCount);
+                OnRawFileFormatChanged();
+            }
+        }
+
+        partial void OnRawFileFormatChanged();
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstCacheConnectionNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "CacheConnection";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "PersistFileConnection")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    PersistFileConnection = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("PersistFileConnection");
+                return;
+            }
+
+            if (attribute.Name == "RawFileFormatName")
+            {
+                AddUnboundReference("RawFileFormat", attribute, context);
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "RawFileFormat")
+            {
+                AstFlatFileFormatNode referenceValue = LookupReference<AstFlatFileFormatNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    RawFileFormat = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "RawFileFormat")
+            {
+                RawFileFormat = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "PersistFileConnection", PersistFileConnection, default(bool));
+            EmitReferenceAttribute(builder, "RawFileFormatName", RawFileFormat);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstCacheConnectionNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(PersistFileConnection, node.PersistFileConnection)
+                && ReferenceStructureEquals(RawFileFormat, node.RawFileFormat);
+        }
+    }
+}

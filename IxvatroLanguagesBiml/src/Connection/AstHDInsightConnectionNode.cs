@@ -1,0 +1,141 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Connection
+{
+    public partial class AstHDInsightConnectionNode : AstConnectionBaseNode
+    {
+        private string _cluster;
+        private int _clusterSetCount;
+        private string _password;
+        private int _passwordSetCount;
+        private string _username;
+        private int _usernameSetCount;
+
+        public AstHDInsightConnectionNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("Cluster", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Cluster
+        {
+            get { return _cluster; }
+            set { SetValue(ref _cluster, value, "Cluster", ref _clusterSetCount); }
+        }
+
+        [AstXNameBinding("Password", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Password
+        {
+            get { return _password; }
+            set { SetValue(ref _password, value, "Password", ref _passwordSetCount); }
+        }
+
+        [AstXNameBinding("Username", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Username
+        {
+            get { return _username; }
+            set { SetValue(ref _username, value, "Username", ref _usernameSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstHDInsightConnectionNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "HDInsightConnection";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "Cluster")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Cluster = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Cluster");
+                return;
+            }
+
+            if (attribute.Name == "Password")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Password = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Password");
+                return;
+            }
+
+            if (attribute.Name == "Username")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Username = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Username");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "Cluster", Cluster, null);
+            EmitAttribute(builder, "Password", Password, null);
+            EmitAttribute(builder, "Username", Username, null);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstHDInsightConnectionNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(Cluster, node.Cluster)
+                && Equals(Password, node.Password)
+                && Equals(Username, node.Username);
+        }
+    }
+}

@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Connection
+{
+    public partial class AstHadoopConnectionNode : AstConnectionBaseNode
+    {
+        private string _webHCat;
+        private int _webHCatSetCount;
+        private string _webHDFS;
+        private int _webHDFSSetCount;
+
+        public AstHadoopConnectionNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("WebHCat", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string WebHCat
+        {
+            get { return _webHCat; }
+            set { SetValue(ref _webHCat, value, "WebHCat", ref _webHCatSetCount); }
+        }
+
+        [AstXNameBinding("WebHDFS", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string WebHDFS
+        {
+            get { return _webHDFS; }
+            set { SetValue(ref _webHDFS, value, "WebHDFS", ref _webHDFSSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstHadoopConnectionNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "HadoopConnection";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "WebHCat")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    WebHCat = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("WebHCat");
+                return;
+            }
+
+            if (attribute.Name == "WebHDFS")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    WebHDFS = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("WebHDFS");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "WebHCat", WebHCat, null);
+            EmitAttribute(builder, "WebHDFS", WebHDFS, null);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstHadoopConnectionNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(WebHCat, node.WebHCat)
+                && Equals(WebHDFS, node.WebHDFS);
+        }
+    }
+}

@@ -1,0 +1,165 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Connection
+{
+    public partial class AstODataConnectionNode : AstConnectionBaseNode
+    {
+        private ODataAuthentication _authentication;
+        private int _authenticationSetCount;
+        private string _documentLocation;
+        private int _documentLocationSetCount;
+        private string _password;
+        private int _passwordSetCount;
+        private string _username;
+        private int _usernameSetCount;
+
+        public AstODataConnectionNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("Authentication", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public ODataAuthentication Authentication
+        {
+            get { return _authentication; }
+            set { SetValue(ref _authentication, value, "Authentication", ref _authenticationSetCount); }
+        }
+
+        [AstXNameBinding("DocumentLocation", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string DocumentLocation
+        {
+            get { return _documentLocation; }
+            set { SetValue(ref _documentLocation, value, "DocumentLocation", ref _documentLocationSetCount); }
+        }
+
+        [AstXNameBinding("Password", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Password
+        {
+            get { return _password; }
+            set { SetValue(ref _password, value, "Password", ref _passwordSetCount); }
+        }
+
+        [AstXNameBinding("Username", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Username
+        {
+            get { return _username; }
+            set { SetValue(ref _username, value, "Username", ref _usernameSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstODataConnectionNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "ODataConnection";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "Authentication")
+            {
+                ODataAuthentication value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Authentication = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Authentication");
+                return;
+            }
+
+            if (attribute.Name == "DocumentLocation")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    DocumentLocation = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("DocumentLocation");
+                return;
+            }
+
+            if (attribute.Name == "Password")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Password = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Password");
+                return;
+            }
+
+            if (attribute.Name == "Username")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Username = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Username");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "Authentication", Authentication, default(ODataAuthentication));
+            EmitAttribute(builder, "DocumentLocation", DocumentLocation, null);
+            EmitAttribute(builder, "Password", Password, null);
+            EmitAttribute(builder, "Username", Username, null);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstODataConnectionNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(Authentication, node.Authentication)
+                && Equals(DocumentLocation, node.DocumentLocation)
+                && Equals(Password, node.Password)
+                && Equals(Username, node.Username);
+        }
+    }
+}

@@ -1,0 +1,141 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Connection
+{
+    public partial class AstSqlServerDqsConnectionNode : AstConnectionBaseNode
+    {
+        private string _qualifier;
+        private int _qualifierSetCount;
+        private string _server;
+        private int _serverSetCount;
+        private string _targetServerVersion;
+        private int _targetServerVersionSetCount;
+
+        public AstSqlServerDqsConnectionNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("Qualifier", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Qualifier
+        {
+            get { return _qualifier; }
+            set { SetValue(ref _qualifier, value, "Qualifier", ref _qualifierSetCount); }
+        }
+
+        [AstXNameBinding("Server", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Server
+        {
+            get { return _server; }
+            set { SetValue(ref _server, value, "Server", ref _serverSetCount); }
+        }
+
+        [AstXNameBinding("TargetServerVersion", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string TargetServerVersion
+        {
+            get { return _targetServerVersion; }
+            set { SetValue(ref _targetServerVersion, value, "TargetServerVersion", ref _targetServerVersionSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstSqlServerDqsConnectionNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "SqlServerDqsConnection";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "Qualifier")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Qualifier = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Qualifier");
+                return;
+            }
+
+            if (attribute.Name == "Server")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Server = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Server");
+                return;
+            }
+
+            if (attribute.Name == "TargetServerVersion")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    TargetServerVersion = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("TargetServerVersion");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "Qualifier", Qualifier, null);
+            EmitAttribute(builder, "Server", Server, null);
+            EmitAttribute(builder, "TargetServerVersion", TargetServerVersion, null);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstSqlServerDqsConnectionNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(Qualifier, node.Qualifier)
+                && Equals(Server, node.Server)
+                && Equals(TargetServerVersion, node.TargetServerVersion);
+        }
+    }
+}

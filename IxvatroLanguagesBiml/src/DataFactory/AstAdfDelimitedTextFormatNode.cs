@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.DataFactory
+{
+    public partial class AstAdfDelimitedTextFormatNode : AstNode
+    {
+        private string _columnDelimiter;
+        private int _columnDelimiterSetCount;
+        private string _firstRowAsHeader;
+        private int _firstRowAsHeaderSetCount;
+
+        public AstAdfDelimitedTextFormatNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("ColumnDelimiter", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ColumnDelimiter
+        {
+            get { return _columnDelimiter; }
+            set { SetValue(ref _columnDelimiter, value, "ColumnDelimiter", ref _columnDelimiterSetCount); }
+        }
+
+        [AstXNameBinding("FirstRowAsHeader", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string FirstRowAsHeader
+        {
+            get { return _firstRowAsHeader; }
+            set { SetValue(ref _firstRowAsHeader, value, "FirstRowAsHeader", ref _firstRowAsHeaderSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstAdfDelimitedTextFormatNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "AdfDelimitedTextFormat";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "ColumnDelimiter")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ColumnDelimiter = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ColumnDelimiter");
+                return;
+            }
+
+            if (attribute.Name == "FirstRowAsHeader")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    FirstRowAsHeader = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("FirstRowAsHeader");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "ColumnDelimiter", ColumnDelimiter, null);
+            EmitAttribute(builder, "FirstRowAsHeader", FirstRowAsHeader, null);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstAdfDelimitedTextFormatNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(ColumnDelimiter, node.ColumnDelimiter)
+                && Equals(FirstRowAsHeader, node.FirstRowAsHeader);
+        }
+    }
+}

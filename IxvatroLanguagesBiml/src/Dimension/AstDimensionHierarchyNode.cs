@@ -1,0 +1,135 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Dimension
+{
+    public partial class AstDimensionHierarchyNode : AstNamedNode
+    {
+        private bool _isNaturalHierarchy;
+        private int _isNaturalHierarchySetCount;
+        private VulcanCollection<AstDimensionHierarchyLevelNode> _levels;
+
+        public AstDimensionHierarchyNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+            _levels = CreateCollection<AstDimensionHierarchyLevelNode>("Levels");
+        }
+
+        [AstXNameBinding("IsNaturalHierarchy", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool IsNaturalHierarchy
+        {
+            get { return _isNaturalHierarchy; }
+            set { SetValue(ref _isNaturalHierarchy, value, "IsNaturalHierarchy", ref _isNaturalHierarchySetCount); }
+        }
+
+        [AstXNameBinding("DimensionHierarchyLevel", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstDimensionHierarchyLevelNode> Levels
+        {
+            get { return _levels; }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstDimensionHierarchyNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "DimensionHierarchy";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "IsNaturalHierarchy")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    IsNaturalHierarchy = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("IsNaturalHierarchy");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Levels", context))
+            {
+                ParseCollection(child, Levels, context, elementName => elementName == "DimensionHierarchyLevel" ? new AstDimensionHierarchyLevelNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "IsNaturalHierarchy", IsNaturalHierarchy, default(bool));
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Levels", Levels) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Levels.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            foreach (AstDimensionHierarchyLevelNode item in Levels)
+            {
+                list.Add(item);
+            }
+            return list;
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstDimensionHierarchyNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(IsNaturalHierarchy, node.IsNaturalHierarchy)
+                && CollectionStructureEquals(Levels, node.Levels);
+        }
+    }
+}

@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Fact
+{
+    public partial class AstActionNode : AstNamedNode
+    {
+        private string _target;
+        private int _targetSetCount;
+        private string _targetType;
+        private int _targetTypeSetCount;
+
+        public AstActionNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("Target", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Target
+        {
+            get { return _target; }
+            set { SetValue(ref _target, value, "Target", ref _targetSetCount); }
+        }
+
+        [AstXNameBinding("TargetType", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string TargetType
+        {
+            get { return _targetType; }
+            set { SetValue(ref _targetType, value, "TargetType", ref _targetTypeSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstActionNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "Action";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "Target")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Target = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Target");
+                return;
+            }
+
+            if (attribute.Name == "TargetType")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    TargetType = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("TargetType");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "Target", Target, null);
+            EmitAttribute(builder, "TargetType", TargetType, null);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstActionNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(Target, node.Target)
+                && Equals(TargetType, node.TargetType);
+        }
+    }
+}

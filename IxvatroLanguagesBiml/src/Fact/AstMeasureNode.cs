@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Fact
+{
+    public partial class AstMeasureNode : AstNode
+    {
+        private SsasNullProcessing _nullProcessing;
+        private int _nullProcessingSetCount;
+
+        public AstMeasureNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("NullProcessing", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public SsasNullProcessing NullProcessing
+        {
+            get { return _nullProcessing; }
+            set { SetValue(ref _nullProcessing, value, "NullProcessing", ref _nullProcessingSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstMeasureNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "Measure";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "NullProcessing")
+            {
+                SsasNullProcessing value;
+                if (TryParseValue(attribute, out value))
+                {
+                    NullProcessing = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("NullProcessing");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "NullProcessing", NullProcessing, default(SsasNullProcessing));
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstMeasureNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(NullProcessing, node.NullProcessing);
+        }
+    }
+}

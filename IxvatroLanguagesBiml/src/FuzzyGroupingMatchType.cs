@@ -1,0 +1,11 @@
+using System;
+
+namespace Ixvatro.Languages.Biml
+{
+    public enum FuzzyGroupingMatchType
+    {
+        ExactMatch,
+        FuzzyMatch,
+        PassThrough
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace Ixvatro.Languages.Biml
+{
+    public enum FuzzyLookupTransformMatchIndexOption
+    {
+        GenerateAndStore,
+        GenerateAndStoreAndMaintain
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Ixvatro.Languages.Biml
+{
+    public enum MergeColumnUsage
+    {
+        Ignore
+    }
+}

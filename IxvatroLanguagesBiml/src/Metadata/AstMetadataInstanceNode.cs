@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Metadata
+{
+    public partial class AstMetadataInstanceNode : AstNode
+    {
+        private string _metadataModel;
+        private int _metadataModelSetCount;
+
+        public AstMetadataInstanceNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("MetadataModel", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string MetadataModel
+        {
+            get { return _metadataModel; }
+            set { SetValue(ref _metadataModel, value, "MetadataModel", ref _metadataModelSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstMetadataInstanceNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "MetadataInstance";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "MetadataModel")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    MetadataModel = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("MetadataModel");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "MetadataModel", MetadataModel, null);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstMetadataInstanceNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(MetadataModel, node.MetadataModel);
+        }
+    }
+}

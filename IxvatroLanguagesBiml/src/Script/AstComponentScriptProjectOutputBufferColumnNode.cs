@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Script
+{
+    public partial class AstComponentScriptProjectOutputBufferColumnNode : AstNode
+    {
+        private string _scriptColumnName;
+        private int _scriptColumnNameSetCount;
+
+        public AstComponentScriptProjectOutputBufferColumnNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("ScriptColumnName", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ScriptColumnName
+        {
+            get { return _scriptColumnName; }
+            set { SetValue(ref _scriptColumnName, value, "ScriptColumnName", ref _scriptColumnNameSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstComponentScriptProjectOutputBufferColumnNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "ComponentScriptProjectOutputBufferColumn";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "ScriptColumnName")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ScriptColumnName = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ScriptColumnName");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "ScriptColumnName", ScriptColumnName, null);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstComponentScriptProjectOutputBufferColumnNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(ScriptColumnName, node.ScriptColumnName);
+        }
+    }
+}

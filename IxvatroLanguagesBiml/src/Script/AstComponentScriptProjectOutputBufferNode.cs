@@ -1,0 +1,135 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Script
+{
+    public partial class AstComponentScriptProjectOutputBufferNode : AstNamedNode
+    {
+        private VulcanCollection<AstComponentScriptProjectOutputBufferColumnNode> _columns;
+        private string _scriptName;
+        private int _scriptNameSetCount;
+
+        public AstComponentScriptProjectOutputBufferNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+            _columns = CreateCollection<AstComponentScriptProjectOutputBufferColumnNode>("Columns");
+        }
+
+        [AstXNameBinding("ComponentScriptProjectOutputBufferColumn", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstComponentScriptProjectOutputBufferColumnNode> Columns
+        {
+            get { return _columns; }
+        }
+
+        [AstXNameBinding("ScriptName", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ScriptName
+        {
+            get { return _scriptName; }
+            set { SetValue(ref _scriptName, value, "ScriptName", ref _scriptNameSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstComponentScriptProjectOutputBufferNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "ComponentScriptProjectOutputBuffer";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "ScriptName")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ScriptName = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ScriptName");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Columns", context))
+            {
+                ParseCollection(child, Columns, context, elementName => elementName == "ComponentScriptProjectOutputBufferColumn" ? new AstComponentScriptProjectOutputBufferColumnNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "ScriptName", ScriptName, null);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Columns", Columns) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Columns.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            foreach (AstComponentScriptProjectOutputBufferColumnNode item in Columns)
+            {
+                list.Add(item);
+            }
+            return list;
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstComponentScriptProjectOutputBufferNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return CollectionStructureEquals(Columns, node.Columns)
+                && Equals(ScriptName, node.ScriptName);
+        }
+    }
+}

@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Script
+{
+    public abstract partial class AstScriptProjectFileBaseNode : AstNode
+    {
+        private string _path;
+        private int _pathSetCount;
+        private string _text;
+        private int _textSetCount;
+
+        protected AstScriptProjectFileBaseNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("Path", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Path
+        {
+            get { return _path; }
+            set { SetValue(ref _path, value, "Path", ref _pathSetCount); }
+        }
+
+        [AstXNameBinding("Text", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Text
+        {
+            get { return _text; }
+            set { SetValue(ref _text, value, "Text", ref _textSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstScriptProjectFileBaseNode"; }
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "Path")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Path = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Path");
+                return;
+            }
+
+            if (attribute.Name == "Text")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Text = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Text");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "Path", Path, null);
+            EmitAttribute(builder, "Text", Text, null);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstScriptProjectFileBaseNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(Path, node.Path)
+                && Equals(Text, node.Text);
+        }
+    }
+}

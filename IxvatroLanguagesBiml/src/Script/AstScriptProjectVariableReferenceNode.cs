@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Script
+{
+    public partial class AstScriptProjectVariableReferenceNode : AstNode
+    {
+        private string _namespace;
+        private int _namespaceSetCount;
+        private string _variableName;
+        private int _variableNameSetCount;
+
+        public AstScriptProjectVariableReferenceNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("Namespace", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Namespace
+        {
+            get { return _namespace; }
+            set { SetValue(ref _namespace, value, "Namespace", ref _namespaceSetCount); }
+        }
+
+        [AstXNameBinding("VariableName", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string VariableName
+        {
+            get { return _variableName; }
+            set { SetValue(ref _variableName, value, "VariableName", ref _variableNameSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstScriptProjectVariableReferenceNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "ScriptProjectVariableReference";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "Namespace")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Namespace = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Namespace");
+                return;
+            }
+
+            if (attribute.Name == "VariableName")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    VariableName = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("VariableName");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "Namespace", Namespace, null);
+            EmitAttribute(builder, "VariableName", VariableName, null);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstScriptProjectVariableReferenceNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(Namespace, node.Namespace)
+                && Equals(VariableName, node.VariableName);
+        }
+    }
+}

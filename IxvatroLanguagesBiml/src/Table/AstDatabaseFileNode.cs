@@ -1,0 +1,165 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Table
+{
+    public partial class AstDatabaseFileNode : AstNamedNode
+    {
+        private bool _fileGrowth;
+        private int _fileGrowthSetCount;
+        private string _filePath;
+        private int _filePathSetCount;
+        private bool _maximumSize;
+        private int _maximumSizeSetCount;
+        private bool _size;
+        private int _sizeSetCount;
+
+        public AstDatabaseFileNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("FileGrowth", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool FileGrowth
+        {
+            get { return _fileGrowth; }
+            set { SetValue(ref _fileGrowth, value, "FileGrowth", ref _fileGrowthSetCount); }
+        }
+
+        [AstXNameBinding("FilePath", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string FilePath
+        {
+            get { return _filePath; }
+            set { SetValue(ref _filePath, value, "FilePath", ref _filePathSetCount); }
+        }
+
+        [AstXNameBinding("MaximumSize", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool MaximumSize
+        {
+            get { return _maximumSize; }
+            set { SetValue(ref _maximumSize, value, "MaximumSize", ref _maximumSizeSetCount); }
+        }
+
+        [AstXNameBinding("Size", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool Size
+        {
+            get { return _size; }
+            set { SetValue(ref _size, value, "Size", ref _sizeSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstDatabaseFileNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "DatabaseFile";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "FileGrowth")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    FileGrowth = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("FileGrowth");
+                return;
+            }
+
+            if (attribute.Name == "FilePath")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    FilePath = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("FilePath");
+                return;
+            }
+
+            if (attribute.Name == "MaximumSize")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    MaximumSize = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("MaximumSize");
+                return;
+            }
+
+            if (attribute.Name == "Size")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Size = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Size");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "FileGrowth", FileGrowth, default(bool));
+            EmitAttribute(builder, "FilePath", FilePath, null);
+            EmitAttribute(builder, "MaximumSize", MaximumSize, default(bool));
+            EmitAttribute(builder, "Size", Size, default(bool));
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstDatabaseFileNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(FileGrowth, node.FileGrowth)
+                && Equals(FilePath, node.FilePath)
+                && Equals(MaximumSize, node.MaximumSize)
+                && Equals(Size, node.Size);
+        }
+    }
+}

@@ -1,0 +1,189 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Table
+{
+    public partial class AstPartitionFunctionNode : AstNamedNode
+    {
+        private string _boundarySide;
+        private int _boundarySideSetCount;
+        private string _dataType;
+        private int _dataTypeSetCount;
+        private int _length;
+        private int _lengthSetCount;
+        private int _precision;
+        private int _precisionSetCount;
+        private int _scale;
+        private int _scaleSetCount;
+
+        public AstPartitionFunctionNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("BoundarySide", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string BoundarySide
+        {
+            get { return _boundarySide; }
+            set { SetValue(ref _boundarySide, value, "BoundarySide", ref _boundarySideSetCount); }
+        }
+
+        [AstXNameBinding("DataType", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string DataType
+        {
+            get { return _dataType; }
+            set { SetValue(ref _dataType, value, "DataType", ref _dataTypeSetCount); }
+        }
+
+        [AstXNameBinding("Length", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int Length
+        {
+            get { return _length; }
+            set { SetValue(ref _length, value, "Length", ref _lengthSetCount); }
+        }
+
+        [AstXNameBinding("Precision", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int Precision
+        {
+            get { return _precision; }
+            set { SetValue(ref _precision, value, "Precision", ref _precisionSetCount); }
+        }
+
+        [AstXNameBinding("Scale", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int Scale
+        {
+            get { return _scale; }
+            set { SetValue(ref _scale, value, "Scale", ref _scaleSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstPartitionFunctionNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "PartitionFunction";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "BoundarySide")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    BoundarySide = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("BoundarySide");
+                return;
+            }
+
+            if (attribute.Name == "DataType")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    DataType = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("DataType");
+                return;
+            }
+
+            if (attribute.Name == "Length")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Length = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Length");
+                return;
+            }
+
+            if (attribute.Name == "Precision")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Precision = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Precision");
+                return;
+            }
+
+            if (attribute.Name == "Scale")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Scale = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Scale");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "BoundarySide", BoundarySide, null);
+            EmitAttribute(builder, "DataType", DataType, null);
+            EmitAttribute(builder, "Length", Length, default(int));
+            EmitAttribute(builder, "Precision", Precision, default(int));
+            EmitAttribute(builder, "Scale", Scale, default(int));
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstPartitionFunctionNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(BoundarySide, node.BoundarySide)
+                && Equals(DataType, node.DataType)
+                && Equals(Length, node.Length)
+                && Equals(Precision, node.Precision)
+                && Equals(Scale, node.Scale);
+        }
+    }
+}

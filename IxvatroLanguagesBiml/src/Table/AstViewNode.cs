@@ -1,0 +1,189 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Table
+{
+    public partial class AstViewNode : AstNode
+    {
+        private bool _enableCheckOption;
+        private int _enableCheckOptionSetCount;
+        private bool _enableEncryption;
+        private int _enableEncryptionSetCount;
+        private bool _enableSchemaBinding;
+        private int _enableSchemaBindingSetCount;
+        private bool _enableViewMetadata;
+        private int _enableViewMetadataSetCount;
+        private string _selectSql;
+        private int _selectSqlSetCount;
+
+        public AstViewNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("EnableCheckOption", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool EnableCheckOption
+        {
+            get { return _enableCheckOption; }
+            set { SetValue(ref _enableCheckOption, value, "EnableCheckOption", ref _enableCheckOptionSetCount); }
+        }
+
+        [AstXNameBinding("EnableEncryption", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool EnableEncryption
+        {
+            get { return _enableEncryption; }
+            set { SetValue(ref _enableEncryption, value, "EnableEncryption", ref _enableEncryptionSetCount); }
+        }
+
+        [AstXNameBinding("EnableSchemaBinding", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool EnableSchemaBinding
+        {
+            get { return _enableSchemaBinding; }
+            set { SetValue(ref _enableSchemaBinding, value, "EnableSchemaBinding", ref _enableSchemaBindingSetCount); }
+        }
+
+        [AstXNameBinding("EnableViewMetadata", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool EnableViewMetadata
+        {
+            get { return _enableViewMetadata; }
+            set { SetValue(ref _enableViewMetadata, value, "EnableViewMetadata", ref _enableViewMetadataSetCount); }
+        }
+
+        [AstXNameBinding("SelectSql", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string SelectSql
+        {
+            get { return _selectSql; }
+            set { SetValue(ref _selectSql, value, "SelectSql", ref _selectSqlSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstViewNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "View";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "EnableCheckOption")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    EnableCheckOption = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("EnableCheckOption");
+                return;
+            }
+
+            if (attribute.Name == "EnableEncryption")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    EnableEncryption = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("EnableEncryption");
+                return;
+            }
+
+            if (attribute.Name == "EnableSchemaBinding")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    EnableSchemaBinding = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("EnableSchemaBinding");
+                return;
+            }
+
+            if (attribute.Name == "EnableViewMetadata")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    EnableViewMetadata = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("EnableViewMetadata");
+                return;
+            }
+
+            if (attribute.Name == "SelectSql")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SelectSql = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SelectSql");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "EnableCheckOption", EnableCheckOption, default(bool));
+            EmitAttribute(builder, "EnableEncryption", EnableEncryption, default(bool));
+            EmitAttribute(builder, "EnableSchemaBinding", EnableSchemaBinding, default(bool));
+            EmitAttribute(builder, "EnableViewMetadata", EnableViewMetadata, default(bool));
+            EmitAttribute(builder, "SelectSql", SelectSql, null);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstViewNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(EnableCheckOption, node.EnableCheckOption)
+                && Equals(EnableEncryption, node.EnableEncryption)
+                && Equals(EnableSchemaBinding, node.EnableSchemaBinding)
+                && Equals(EnableViewMetadata, node.EnableViewMetadata)
+                && Equals(SelectSql, node.SelectSql);
+        }
+    }
+}

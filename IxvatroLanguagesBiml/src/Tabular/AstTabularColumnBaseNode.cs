@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Tabular
+{
+    public partial class AstTabularColumnBaseNode : AstNamedNode
+    {
+        private VulcanCollection<AstTabularSourcedRelationshipNode> _relationships;
+
+        public AstTabularColumnBaseNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+            _relationships = CreateCollection<AstTabularSourcedRelationshipNode>("Relationships");
+        }
+
+        [AstXNameBinding("TabularSourcedRelationship", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstTabularSourcedRelationshipNode> Relationships
+        {
+            get { return _relationships; }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstTabularColumnBaseNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "TabularColumnBase";
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Relationships", context))
+            {
+                ParseCollection(child, Relationships, context, elementName => elementName == "TabularSourcedRelationship" ? new AstTabularSourcedRelationshipNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Relationships", Relationships) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Relationships.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            foreach (AstTabularSourcedRelationshipNode item in Relationships)
+            {
+                list.Add(item);
+            }
+            return list;
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstTabularColumnBaseNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return CollectionStructureEquals(Relationships, node.Relationships);
+        }
+    }
+}

@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Tabular
+{
+    public partial class AstTabularPerspectiveNode : AstNode
+    {
+        private VulcanCollection<AstTabularPerspectiveTableReferenceNode> _tables;
+
+        public AstTabularPerspectiveNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+            _tables = CreateCollection<AstTabularPerspectiveTableReferenceNode>("Tables");
+        }
+
+        [AstXNameBinding("TabularPerspectiveTableReference", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstTabularPerspectiveTableReferenceNode> Tables
+        {
+            get { return _tables; }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstTabularPerspectiveNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "TabularPerspective";
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Tables", context))
+            {
+                ParseCollection(child, Tables, context, elementName => elementName == "TabularPerspectiveTableReference" ? new AstTabularPerspectiveTableReferenceNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Tables", Tables) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Tables.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            foreach (AstTabularPerspectiveTableReferenceNode item in Tables)
+            {
+                list.Add(item);
+            }
+            return list;
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstTabularPerspectiveNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return CollectionStructureEquals(Tables, node.Tables);
+        }
+    }
+}

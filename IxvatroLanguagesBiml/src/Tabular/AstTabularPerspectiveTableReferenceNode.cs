@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Tabular
+{
+    public partial class AstTabularPerspectiveTableReferenceNode : AstNode
+    {
+        private bool _includeAllColumns;
+        private int _includeAllColumnsSetCount;
+        private AstTableNode _tabularTable;
+        private int _tabularTableSetCount;
+
+        public AstTabularPerspectiveTableReferenceNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("IncludeAllColumns", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool IncludeAllColumns
+        {
+            get { return _includeAllColumns; }
+            set { SetValue(ref _includeAllColumns, value, "IncludeAllColumns", ref _includeAllColumnsSetCount); }
+        }
+
+        [AstXNameBinding("TabularTableName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstTableNode TabularTable
+        {
+            get { return _tabularTable; }
+            set
+            {
+                SetReference(ref _tabularTable, value, "TabularTable", ref _tabularTableSetCount);
+                OnTabularTableChanged();
+            }
+        }
+
+        partial void OnTabularTableChanged();
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstTabularPerspectiveTableReferenceNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "TabularPerspectiveTableReference";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "IncludeAllColumns")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    IncludeAllColumns = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("IncludeAllColumns");
+                return;
+            }
+
+            if (attribute.Name == "TabularTableName")
+            {
+                AddUnboundReference("TabularTable", attribute, context);
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "TabularTable")
+            {
+                AstTableNode referenceValue = LookupReference<AstTableNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    TabularTable = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "TabularTable")
+            {
+                TabularTable = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "IncludeAllColumns", IncludeAllColumns, default(bool));
+            EmitReferenceAttribute(builder, "TabularTableName", TabularTable);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstTabularPerspectiveTableReferenceNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(IncludeAllColumns, node.IncludeAllColumns)
+                && ReferenceStructureEquals(TabularTable, node.TabularTable);
+        }
+    }
+}

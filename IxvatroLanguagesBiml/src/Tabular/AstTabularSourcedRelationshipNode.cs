@@ -1,0 +1,141 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Tabular
+{
+    public partial class AstTabularSourcedRelationshipNode : AstNode
+    {
+        private TabularRelationshipCardinality _cardinality;
+        private int _cardinalitySetCount;
+        private TabularRelationshipFilterDirection _filterDirection;
+        private int _filterDirectionSetCount;
+        private bool _rowLevelSecurity;
+        private int _rowLevelSecuritySetCount;
+
+        public AstTabularSourcedRelationshipNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("Cardinality", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public TabularRelationshipCardinality Cardinality
+        {
+            get { return _cardinality; }
+            set { SetValue(ref _cardinality, value, "Cardinality", ref _cardinalitySetCount); }
+        }
+
+        [AstXNameBinding("FilterDirection", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public TabularRelationshipFilterDirection FilterDirection
+        {
+            get { return _filterDirection; }
+            set { SetValue(ref _filterDirection, value, "FilterDirection", ref _filterDirectionSetCount); }
+        }
+
+        [AstXNameBinding("RowLevelSecurity", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool RowLevelSecurity
+        {
+            get { return _rowLevelSecurity; }
+            set { SetValue(ref _rowLevelSecurity, value, "RowLevelSecurity", ref _rowLevelSecuritySetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstTabularSourcedRelationshipNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "TabularSourcedRelationship";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "Cardinality")
+            {
+                TabularRelationshipCardinality value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Cardinality = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Cardinality");
+                return;
+            }
+
+            if (attribute.Name == "FilterDirection")
+            {
+                TabularRelationshipFilterDirection value;
+                if (TryParseValue(attribute, out value))
+                {
+                    FilterDirection = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("FilterDirection");
+                return;
+            }
+
+            if (attribute.Name == "RowLevelSecurity")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    RowLevelSecurity = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("RowLevelSecurity");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "Cardinality", Cardinality, default(TabularRelationshipCardinality));
+            EmitAttribute(builder, "FilterDirection", FilterDirection, default(TabularRelationshipFilterDirection));
+            EmitAttribute(builder, "RowLevelSecurity", RowLevelSecurity, default(bool));
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstTabularSourcedRelationshipNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(Cardinality, node.Cardinality)
+                && Equals(FilterDirection, node.FilterDirection)
+                && Equals(RowLevelSecurity, node.RowLevelSecurity);
+        }
+    }
+}

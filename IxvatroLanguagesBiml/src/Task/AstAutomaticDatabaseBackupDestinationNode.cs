@@ -1,0 +1,141 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Task
+{
+    public partial class AstAutomaticDatabaseBackupDestinationNode : AstNode
+    {
+        private string _backupFileExtension;
+        private int _backupFileExtensionSetCount;
+        private bool _createSubfolder;
+        private int _createSubfolderSetCount;
+        private string _folder;
+        private int _folderSetCount;
+
+        public AstAutomaticDatabaseBackupDestinationNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("BackupFileExtension", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string BackupFileExtension
+        {
+            get { return _backupFileExtension; }
+            set { SetValue(ref _backupFileExtension, value, "BackupFileExtension", ref _backupFileExtensionSetCount); }
+        }
+
+        [AstXNameBinding("CreateSubfolder", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool CreateSubfolder
+        {
+            get { return _createSubfolder; }
+            set { SetValue(ref _createSubfolder, value, "CreateSubfolder", ref _createSubfolderSetCount); }
+        }
+
+        [AstXNameBinding("Folder", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Folder
+        {
+            get { return _folder; }
+            set { SetValue(ref _folder, value, "Folder", ref _folderSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstAutomaticDatabaseBackupDestinationNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "AutomaticDatabaseBackupDestination";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "BackupFileExtension")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    BackupFileExtension = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("BackupFileExtension");
+                return;
+            }
+
+            if (attribute.Name == "CreateSubfolder")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CreateSubfolder = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CreateSubfolder");
+                return;
+            }
+
+            if (attribute.Name == "Folder")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Folder = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Folder");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "BackupFileExtension", BackupFileExtension, null);
+            EmitAttribute(builder, "CreateSubfolder", CreateSubfolder, default(bool));
+            EmitAttribute(builder, "Folder", Folder, null);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstAutomaticDatabaseBackupDestinationNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(BackupFileExtension, node.BackupFileExtension)
+                && Equals(CreateSubfolder, node.CreateSubfolder)
+                && Equals(Folder, node.Folder);
+        }
+    }
+}

@@ -1,0 +1,262 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Task
+{
+    public partial class AstAzureBlobDownloadTaskNode : AstTaskNode
+    {
+        private string _blobContainer;
+        private int _blobContainerSetCount;
+        private string _blobDirectory;
+        private int _blobDirectorySetCount;
+        private AstConnectionBaseNode _connection;
+        private int _connectionSetCount;
+        private string _endTimeRange;
+        private int _endTimeRangeSetCount;
+        private string _fileFilter;
+        private int _fileFilterSetCount;
+        private string _localDirectory;
+        private int _localDirectorySetCount;
+        private string _startTimeRange;
+        private int _startTimeRangeSetCount;
+
+        public AstAzureBlobDownloadTaskNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("BlobContainer", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string BlobContainer
+        {
+            get { return _blobContainer; }
+            set { SetValue(ref _blobContainer, value, "BlobContainer", ref _blobContainerSetCount); }
+        }
+
+        [AstXNameBinding("BlobDirectory", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string BlobDirectory
+        {
+            get { return _blobDirectory; }
+            set { SetValue(ref _blobDirectory, value, "BlobDirectory", ref _blobDirectorySetCount); }
+        }
+
+        [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstConnectionBaseNode Connection
+        {
+            get { return _connection; }
+            set
+            {
+                SetReference(ref _connection, value, "Connection", ref _connectionSetCount);
+                OnConnectionChanged();
+            }
+        }
+
+        partial void OnConnectionChanged();
+
+        [AstXNameBinding("EndTimeRange", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string EndTimeRange
+        {
+            get { return _endTimeRange; }
+            set { SetValue(ref _endTimeRange, value, "EndTimeRange", ref _endTimeRangeSetCount); }
+        }
+
+        [AstXNameBinding("FileFilter", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string FileFilter
+        {
+            get { return _fileFilter; }
+            set { SetValue(ref _fileFilter, value, "FileFilter", ref _fileFilterSetCount); }
+        }
+
+        [AstXNameBinding("LocalDirectory", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string LocalDirectory
+        {
+            get { return _localDirectory; }
+            set { SetValue(ref _localDirectory, value, "LocalDirectory", ref _localDirectorySetCount); }
+        }
+
+        [AstXNameBinding("StartTimeRange", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string StartTimeRange
+        {
+            get { return _startTimeRange; }
+            set { SetValue(ref _startTimeRange, value, "StartTimeRange", ref _startTimeRangeSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstAzureBlobDownloadTaskNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "AzureBlobDownloadTask";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "BlobContainer")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    BlobContainer = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("BlobContainer");
+                return;
+            }
+
+            if (attribute.Name == "BlobDirectory")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    BlobDirectory = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("BlobDirectory");
+                return;
+            }
+
+            if (attribute.Name == "ConnectionName")
+            {
+                AddUnboundReference("Connection", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "EndTimeRange")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    EndTimeRange = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("EndTimeRange");
+                return;
+            }
+
+            if (attribute.Name == "FileFilter")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    FileFilter = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("FileFilter");
+                return;
+            }
+
+            if (attribute.Name == "LocalDirectory")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    LocalDirectory = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("LocalDirectory");
+                return;
+            }
+
+            if (attribute.Name == "StartTimeRange")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    StartTimeRange = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("StartTimeRange");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "Connection")
+            {
+                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    Connection = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "Connection")
+            {
+                Connection = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "BlobContainer", BlobContainer, null);
+            EmitAttribute(builder, "BlobDirectory", BlobDirectory, null);
+            EmitReferenceAttribute(builder, "ConnectionName", Connection);
+            EmitAttribute(builder, "EndTimeRange", EndTimeRange, null);
+            EmitAttribute(builder, "FileFilter", FileFilter, null);
+            EmitAttribute(builder, "LocalDirectory", LocalDirectory, null);
+            EmitAttribute(builder, "StartTimeRange", StartTimeRange, null);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstAzureBlobDownloadTaskNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(BlobContainer, node.BlobContainer)
+                && Equals(BlobDirectory, node.BlobDirectory)
+                && ReferenceStructureEquals(Connection, node.Connection)
+                && Equals(EndTimeRange, node.EndTimeRange)
+                && Equals(FileFilter, node.FileFilter)
+                && Equals(LocalDirectory, node.LocalDirectory)
+                && Equals(StartTimeRange, node.StartTimeRange);
+        }
+    }
+}

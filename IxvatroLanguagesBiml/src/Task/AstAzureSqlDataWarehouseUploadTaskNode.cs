@@ -1,0 +1,540 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Task
+{
+    public partial class AstAzureSqlDataWarehouseUploadTaskNode : AstTaskNode
+    {
+        private string _blobContainer;
+        private int _blobContainerSetCount;
+        private string _blobDirectory;
+        private int _blobDirectorySetCount;
+        private string _columnDelimiter;
+        private int _columnDelimiterSetCount;
+        private bool _compressionLevel;
+        private int _compressionLevelSetCount;
+        private string _compressionType;
+        private int _compressionTypeSetCount;
+        private AstConnectionBaseNode _dataWarehouseConnection;
+        private int _dataWarehouseConnectionSetCount;
+        private string _fileFilter;
+        private int _fileFilterSetCount;
+        private string _firstRowAsHeader;
+        private int _firstRowAsHeaderSetCount;
+        private bool _hashColumn;
+        private int _hashColumnSetCount;
+        private bool _isNewTable;
+        private int _isNewTableSetCount;
+        private bool _isRecursive;
+        private int _isRecursiveSetCount;
+        private string _localDirectory;
+        private int _localDirectorySetCount;
+        private bool _retainFiles;
+        private int _retainFilesSetCount;
+        private string _rowDelimiter;
+        private int _rowDelimiterSetCount;
+        private string _sQL;
+        private int _sQLSetCount;
+        private AstConnectionBaseNode _storageConnection;
+        private int _storageConnectionSetCount;
+        private string _table;
+        private int _tableSetCount;
+        private AzureSqlDataWarehouseUploadTableDistribution _tableDistribution;
+        private int _tableDistributionSetCount;
+
+        public AstAzureSqlDataWarehouseUploadTaskNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("BlobContainer", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string BlobContainer
+        {
+            get { return _blobContainer; }
+            set { SetValue(ref _blobContainer, value, "BlobContainer", ref _blobContainerSetCount); }
+        }
+
+        [AstXNameBinding("BlobDirectory", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string BlobDirectory
+        {
+            get { return _blobDirectory; }
+            set { SetValue(ref _blobDirectory, value, "BlobDirectory", ref _blobDirectorySetCount); }
+        }
+
+        [AstXNameBinding("ColumnDelimiter", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ColumnDelimiter
+        {
+            get { return _columnDelimiter; }
+            set { SetValue(ref _columnDelimiter, value, "ColumnDelimiter", ref _columnDelimiterSetCount); }
+        }
+
+        [AstXNameBinding("CompressionLevel", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool CompressionLevel
+        {
+            get { return _compressionLevel; }
+            set { SetValue(ref _compressionLevel, value, "CompressionLevel", ref _compressionLevelSetCount); }
+        }
+
+        [AstXNameBinding("CompressionType", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string CompressionType
+        {
+            get { return _compressionType; }
+            set { SetValue(ref _compressionType, value, "CompressionType", ref _compressionTypeSetCount); }
+        }
+
+        [AstXNameBinding("DataWarehouseConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstConnectionBaseNode DataWarehouseConnection
+        {
+            get { return _dataWarehouseConnection; }
+            set
+            {
+                SetReference(ref _dataWarehouseConnection, value, "DataWarehouseConnection", ref _dataWarehouseConnectionSetCount);
+                OnDataWarehouseConnectionChanged();
+            }
+        }
+
+        partial void OnDataWarehouseConnectionChanged();
+
+        [AstXNameBinding("FileFilter", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string FileFilter
+        {
+            get { return _fileFilter; }
+            set { SetValue(ref _fileFilter, value, "FileFilter", ref _fileFilterSetCount); }
+        }
+
+        [AstXNameBinding("FirstRowAsHeader", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string FirstRowAsHeader
+        {
+            get { return _firstRowAsHeader; }
+            set { SetValue(ref _firstRowAsHeader, value, "FirstRowAsHeader", ref _firstRowAsHeaderSetCount); }
+        }
+
+        [AstXNameBinding("HashColumn", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool HashColumn
+        {
+            get { return _hashColumn; }
+            set { SetValue(ref _hashColumn, value, "HashColumn", ref _hashColumnSetCount); }
+        }
+
+        [AstXNameBinding("IsNewTable", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool IsNewTable
+        {
+            get { return _isNewTable; }
+            set { SetValue(ref _isNewTable, value, "IsNewTable", ref _isNewTableSetCount); }
+        }
+
+        [AstXNameBinding("IsRecursive", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool IsRecursive
+        {
+            get { return _isRecursive; }
+            set { SetValue(ref _isRecursive, value, "IsRecursive", ref _isRecursiveSetCount); }
+        }
+
+        [AstXNameBinding("LocalDirectory", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string LocalDirectory
+        {
+            get { return _localDirectory; }
+            set { SetValue(ref _localDirectory, value, "LocalDirectory", ref _localDirectorySetCount); }
+        }
+
+        [AstXNameBinding("RetainFiles", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool RetainFiles
+        {
+            get { return _retainFiles; }
+            set { SetValue(ref _retainFiles, value, "RetainFiles", ref _retainFilesSetCount); }
+        }
+
+        [AstXNameBinding("RowDelimiter", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string RowDelimiter
+        {
+            get { return _rowDelimiter; }
+            set { SetValue(ref _rowDelimiter, value, "RowDelimiter", ref _rowDelimiterSetCount); }
+        }
+
+        [AstXNameBinding("SQL", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string SQL
+        {
+            get { return _sQL; }
+            set { SetValue(ref _sQL, value, "SQL", ref _sQLSetCount); }
+        }
+
+        [AstXNameBinding("StorageConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstConnectionBaseNode StorageConnection
+        {
+            get { return _storageConnection; }
+            set
+            {
+                SetReference(ref _storageConnection, value, "StorageConnection", ref _storageConnectionSetCount);
+                OnStorageConnectionChanged();
+            }
+        }
+
+        partial void OnStorageConnectionChanged();
+
+        [AstXNameBinding("Table", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Table
+        {
+            get { return _table; }
+            set { SetValue(ref _table, value, "Table", ref _tableSetCount); }
+        }
+
+        [AstXNameBinding("TableDistribution", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public AzureSqlDataWarehouseUploadTableDistribution TableDistribution
+        {
+            get { return _tableDistribution; }
+            set { SetValue(ref _tableDistribution, value, "TableDistribution", ref _tableDistributionSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstAzureSqlDataWarehouseUploadTaskNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "AzureSqlDataWarehouseUploadTask";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "BlobContainer")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    BlobContainer = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("BlobContainer");
+                return;
+            }
+
+            if (attribute.Name == "BlobDirectory")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    BlobDirectory = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("BlobDirectory");
+                return;
+            }
+
+            if (attribute.Name == "ColumnDelimiter")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ColumnDelimiter = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ColumnDelimiter");
+                return;
+            }
+
+            if (attribute.Name == "CompressionLevel")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CompressionLevel = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CompressionLevel");
+                return;
+            }
+
+            if (attribute.Name == "CompressionType")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CompressionType = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CompressionType");
+                return;
+            }
+
+            if (attribute.Name == "DataWarehouseConnectionName")
+            {
+                AddUnboundReference("DataWarehouseConnection", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "FileFilter")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    FileFilter = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("FileFilter");
+                return;
+            }
+
+            if (attribute.Name == "FirstRowAsHeader")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    FirstRowAsHeader = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("FirstRowAsHeader");
+                return;
+            }
+
+            if (attribute.Name == "HashColumn")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    HashColumn = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("HashColumn");
+                return;
+            }
+
+            if (attribute.Name == "IsNewTable")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    IsNewTable = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("IsNewTable");
+                return;
+            }
+
+            if (attribute.Name == "IsRecursive")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    IsRecursive = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("IsRecursive");
+                return;
+            }
+
+            if (attribute.Name == "LocalDirectory")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    LocalDirectory = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("LocalDirectory");
+                return;
+            }
+
+            if (attribute.Name == "RetainFiles")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    RetainFiles = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("RetainFiles");
+                return;
+            }
+
+            if (attribute.Name == "RowDelimiter")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    RowDelimiter = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("RowDelimiter");
+                return;
+            }
+
+            if (attribute.Name == "SQL")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SQL = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SQL");
+                return;
+            }
+
+            if (attribute.Name == "StorageConnectionName")
+            {
+                AddUnboundReference("StorageConnection", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "Table")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Table = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Table");
+                return;
+            }
+
+            if (attribute.Name == "TableDistribution")
+            {
+                AzureSqlDataWarehouseUploadTableDistribution value;
+                if (TryParseValue(attribute, out value))
+                {
+                    TableDistribution = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("TableDistribution");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "DataWarehouseConnection")
+            {
+                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    DataWarehouseConnection = referenceValue;
+                    return true;
+                }
+            }
+
+            if (propertyName == "StorageConnection")
+            {
+                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    StorageConnection = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "DataWarehouseConnection")
+            {
+                DataWarehouseConnection = null;
+            }
+
+            if (propertyName == "StorageConnection")
+            {
+                StorageConnection = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "BlobContainer", BlobContainer, null);
+            EmitAttribute(builder, "BlobDirectory", BlobDirectory, null);
+            EmitAttribute(builder, "ColumnDelimiter", ColumnDelimiter, null);
+            EmitAttribute(builder, "CompressionLevel", CompressionLevel, default(bool));
+            EmitAttribute(builder, "CompressionType", CompressionType, null);
+            EmitReferenceAttribute(builder, "DataWarehouseConnectionName", DataWarehouseConnection);
+            EmitAttribute(builder, "FileFilter", FileFilter, null);
+            EmitAttribute(builder, "FirstRowAsHeader", FirstRowAsHeader, null);
+            EmitAttribute(builder, "HashColumn", HashColumn, default(bool));
+            EmitAttribute(builder, "IsNewTable", IsNewTable, default(bool));
+            EmitAttribute(builder, "IsRecursive", IsRecursive, default(bool));
+            EmitAttribute(builder, "LocalDirectory", LocalDirectory, null);
+            EmitAttribute(builder, "RetainFiles", RetainFiles, default(bool));
+            EmitAttribute(builder, "RowDelimiter", RowDelimiter, null);
+            EmitAttribute(builder, "SQL", SQL, null);
+            EmitReferenceAttribute(builder, "StorageConnectionName", StorageConnection);
+            EmitAttribute(builder, "Table", Table, null);
+            EmitAttribute(builder, "TableDistribution", TableDistribution, default(AzureSqlDataWarehouseUploadTableDistribution));
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstAzureSqlDataWarehouseUploadTaskNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(BlobContainer, node.BlobContainer)
+                && Equals(BlobDirectory, node.BlobDirectory)
+                && Equals(ColumnDelimiter, node.ColumnDelimiter)
+                && Equals(CompressionLevel, node.CompressionLevel)
+                && Equals(CompressionType, node.CompressionType)
+                && ReferenceStructureEquals(DataWarehouseConnection, node.DataWarehouseConnection)
+                && Equals(FileFilter, node.FileFilter)
+                && Equals(FirstRowAsHeader, node.FirstRowAsHeader)
+                && Equals(HashColumn, node.HashColumn)
+                && Equals(IsNewTable, node.IsNewTable)
+                && Equals(IsRecursive, node.IsRecursive)
+                && Equals(LocalDirectory, node.LocalDirectory)
+                && Equals(RetainFiles, node.RetainFiles)
+                && Equals(RowDelimiter, node.RowDelimiter)
+                && Equals(SQL, node.SQL)
+                && ReferenceStructureEquals(StorageConnection, node.StorageConnection)
+                && Equals(Table, node.Table)
+                && Equals(TableDistribution, node.TableDistribution);
+        }
+    }
+}

@@ -1,0 +1,430 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Task
+{
+    public partial class AstBackupDatabaseTaskNode : AstTaskNode
+    {
+        private BackupDatabaseTaskBackupAction _backupAction;
+        private int _backupActionSetCount;
+        private string _backupCompressionOption;
+        private int _backupCompressionOptionSetCount;
+        private string _backupDestination;
+        private int _backupDestinationSetCount;
+        private BackupDatabaseTaskDevice _backupDeviceType;
+        private int _backupDeviceTypeSetCount;
+        private string _backupTailLog;
+        private int _backupTailLogSetCount;
+        private AstConnectionBaseNode _connection;
+        private int _connectionSetCount;
+        private bool _copyOnlyBackup;
+        private int _copyOnlyBackupSetCount;
+        private MaintenancePlanDatabaseSelectionMode _databaseSelectionMode;
+        private int _databaseSelectionModeSetCount;
+        private string _expireDate;
+        private int _expireDateSetCount;
+        private bool _ignoreDatabasesInNotOnlineState;
+        private int _ignoreDatabasesInNotOnlineStateSetCount;
+        private string _ignoreReplicaType;
+        private int _ignoreReplicaTypeSetCount;
+        private int _retainDays;
+        private int _retainDaysSetCount;
+        private int _serverVersion;
+        private int _serverVersionSetCount;
+        private bool _verifyIntegrity;
+        private int _verifyIntegritySetCount;
+
+        public AstBackupDatabaseTaskNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("BackupAction", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public BackupDatabaseTaskBackupAction BackupAction
+        {
+            get { return _backupAction; }
+            set { SetValue(ref _backupAction, value, "BackupAction", ref _backupActionSetCount); }
+        }
+
+        [AstXNameBinding("BackupCompressionOption", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string BackupCompressionOption
+        {
+            get { return _backupCompressionOption; }
+            set { SetValue(ref _backupCompressionOption, value, "BackupCompressionOption", ref _backupCompressionOptionSetCount); }
+        }
+
+        [AstXNameBinding("BackupDestination", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string BackupDestination
+        {
+            get { return _backupDestination; }
+            set { SetValue(ref _backupDestination, value, "BackupDestination", ref _backupDestinationSetCount); }
+        }
+
+        [AstXNameBinding("BackupDeviceType", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public BackupDatabaseTaskDevice BackupDeviceType
+        {
+            get { return _backupDeviceType; }
+            set { SetValue(ref _backupDeviceType, value, "BackupDeviceType", ref _backupDeviceTypeSetCount); }
+        }
+
+        [AstXNameBinding("BackupTailLog", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string BackupTailLog
+        {
+            get { return _backupTailLog; }
+            set { SetValue(ref _backupTailLog, value, "BackupTailLog", ref _backupTailLogSetCount); }
+        }
+
+        [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstConnectionBaseNode Connection
+        {
+            get { return _connection; }
+            set
+            {
+                SetReference(ref _connection, value, "Connection", ref _connectionSetCount);
+                OnConnectionChanged();
+            }
+        }
+
+        partial void OnConnectionChanged();
+
+        [AstXNameBinding("CopyOnlyBackup", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool CopyOnlyBackup
+        {
+            get { return _copyOnlyBackup; }
+            set { SetValue(ref _copyOnlyBackup, value, "CopyOnlyBackup", ref _copyOnlyBackupSetCount); }
+        }
+
+        [AstXNameBinding("DatabaseSelectionMode", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public MaintenancePlanDatabaseSelectionMode DatabaseSelectionMode
+        {
+            get { return _databaseSelectionMode; }
+            set { SetValue(ref _databaseSelectionMode, value, "DatabaseSelectionMode", ref _databaseSelectionModeSetCount); }
+        }
+
+        [AstXNameBinding("ExpireDate", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ExpireDate
+        {
+            get { return _expireDate; }
+            set { SetValue(ref _expireDate, value, "ExpireDate", ref _expireDateSetCount); }
+        }
+
+        [AstXNameBinding("IgnoreDatabasesInNotOnlineState", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool IgnoreDatabasesInNotOnlineState
+        {
+            get { return _ignoreDatabasesInNotOnlineState; }
+            set { SetValue(ref _ignoreDatabasesInNotOnlineState, value, "IgnoreDatabasesInNotOnlineState", ref _ignoreDatabasesInNotOnlineStateSetCount); }
+        }
+
+        [AstXNameBinding("IgnoreReplicaType", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string IgnoreReplicaType
+        {
+            get { return _ignoreReplicaType; }
+            set { SetValue(ref _ignoreReplicaType, value, "IgnoreReplicaType", ref _ignoreReplicaTypeSetCount); }
+        }
+
+        [AstXNameBinding("RetainDays", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int RetainDays
+        {
+            get { return _retainDays; }
+            set { SetValue(ref _retainDays, value, "RetainDays", ref _retainDaysSetCount); }
+        }
+
+        [AstXNameBinding("ServerVersion", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int ServerVersion
+        {
+            get { return _serverVersion; }
+            set { SetValue(ref _serverVersion, value, "ServerVersion", ref _serverVersionSetCount); }
+        }
+
+        [AstXNameBinding("VerifyIntegrity", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool VerifyIntegrity
+        {
+            get { return _verifyIntegrity; }
+            set { SetValue(ref _verifyIntegrity, value, "VerifyIntegrity", ref _verifyIntegritySetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstBackupDatabaseTaskNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "BackupDatabaseTask";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "BackupAction")
+            {
+                BackupDatabaseTaskBackupAction value;
+                if (TryParseValue(attribute, out value))
+                {
+                    BackupAction = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("BackupAction");
+                return;
+            }
+
+            if (attribute.Name == "BackupCompressionOption")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    BackupCompressionOption = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("BackupCompressionOption");
+                return;
+            }
+
+            if (attribute.Name == "BackupDestination")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    BackupDestination = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("BackupDestination");
+                return;
+            }
+
+            if (attribute.Name == "BackupDeviceType")
+            {
+                BackupDatabaseTaskDevice value;
+                if (TryParseValue(attribute, out value))
+                {
+                    BackupDeviceType = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("BackupDeviceType");
+                return;
+            }
+
+            if (attribute.Name == "BackupTailLog")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    BackupTailLog = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("BackupTailLog");
+                return;
+            }
+
+            if (attribute.Name == "ConnectionName")
+            {
+                AddUnboundReference("Connection", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "CopyOnlyBackup")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CopyOnlyBackup = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CopyOnlyBackup");
+                return;
+            }
+
+            if (attribute.Name == "DatabaseSelectionMode")
+            {
+                MaintenancePlanDatabaseSelectionMode value;
+                if (TryParseValue(attribute, out value))
+                {
+                    DatabaseSelectionMode = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("DatabaseSelectionMode");
+                return;
+            }
+
+            if (attribute.Name == "ExpireDate")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ExpireDate = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ExpireDate");
+                return;
+            }
+
+            if (attribute.Name == "IgnoreDatabasesInNotOnlineState")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    IgnoreDatabasesInNotOnlineState = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("IgnoreDatabasesInNotOnlineState");
+                return;
+            }
+
+            if (attribute.Name == "IgnoreReplicaType")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    IgnoreReplicaType = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("IgnoreReplicaType");
+                return;
+            }
+
+            if (attribute.Name == "RetainDays")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    RetainDays = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("RetainDays");
+                return;
+            }
+
+            if (attribute.Name == "ServerVersion")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ServerVersion = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ServerVersion");
+                return;
+            }
+
+            if (attribute.Name == "VerifyIntegrity")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    VerifyIntegrity = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("VerifyIntegrity");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "Connection")
+            {
+                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    Connection = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "Connection")
+            {
+                Connection = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "BackupAction", BackupAction, default(BackupDatabaseTaskBackupAction));
+            EmitAttribute(builder, "BackupCompressionOption", BackupCompressionOption, null);
+            EmitAttribute(builder, "BackupDestination", BackupDestination, null);
+            EmitAttribute(builder, "BackupDeviceType", BackupDeviceType, default(BackupDatabaseTaskDevice));
+            EmitAttribute(builder, "BackupTailLog", BackupTailLog, null);
+            EmitReferenceAttribute(builder, "ConnectionName", Connection);
+            EmitAttribute(builder, "CopyOnlyBackup", CopyOnlyBackup, default(bool));
+            EmitAttribute(builder, "DatabaseSelectionMode", DatabaseSelectionMode, default(MaintenancePlanDatabaseSelectionMode));
+            EmitAttribute(builder, "ExpireDate", ExpireDate, null);
+            EmitAttribute(builder, "IgnoreDatabasesInNotOnlineState", IgnoreDatabasesInNotOnlineState, default(bool));
+            EmitAttribute(builder, "IgnoreReplicaType", IgnoreReplicaType, null);
+            EmitAttribute(builder, "RetainDays", RetainDays, default(int));
+            EmitAttribute(builder, "ServerVersion", ServerVersion, default(int));
+            EmitAttribute(builder, "VerifyIntegrity", VerifyIntegrity, default(bool));
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstBackupDatabaseTaskNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(BackupAction, node.BackupAction)
+                && Equals(BackupCompressionOption, node.BackupCompressionOption)
+                && Equals(BackupDestination, node.BackupDestination)
+                && Equals(BackupDeviceType, node.BackupDeviceType)
+                && Equals(BackupTailLog, node.BackupTailLog)
+                && ReferenceStructureEquals(Connection, node.Connection)
+                && Equals(CopyOnlyBackup, node.CopyOnlyBackup)
+                && Equals(DatabaseSelectionMode, node.DatabaseSelectionMode)
+                && Equals(ExpireDate, node.ExpireDate)
+                && Equals(IgnoreDatabasesInNotOnlineState, node.IgnoreDatabasesInNotOnlineState)
+                && Equals(IgnoreReplicaType, node.IgnoreReplicaType)
+                && Equals(RetainDays, node.RetainDays)
+                && Equals(ServerVersion, node.ServerVersion)
+                && Equals(VerifyIntegrity, node.VerifyIntegrity);
+        }
+    }
+}

@@ -1,0 +1,502 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Task
+{
+    public partial class AstBulkInsertTaskNode : AstTaskNode
+    {
+        private int _batchSize;
+        private int _batchSizeSetCount;
+        private bool _checkConstraints;
+        private int _checkConstraintsSetCount;
+        private int _codePage;
+        private int _codePageSetCount;
+        private AstConnectionBaseNode _connection;
+        private int _connectionSetCount;
+        private string _dataFileType;
+        private int _dataFileTypeSetCount;
+        private string _destination;
+        private int _destinationSetCount;
+        private string _fieldTerminator;
+        private int _fieldTerminatorSetCount;
+        private bool _fireTriggers;
+        private int _fireTriggersSetCount;
+        private int _firstRow;
+        private int _firstRowSetCount;
+        private string _formatFile;
+        private int _formatFileSetCount;
+        private bool _keepIdentity;
+        private int _keepIdentitySetCount;
+        private bool _keepNulls;
+        private int _keepNullsSetCount;
+        private int _lastRow;
+        private int _lastRowSetCount;
+        private string _rowTerminator;
+        private int _rowTerminatorSetCount;
+        private bool _sortedData;
+        private int _sortedDataSetCount;
+        private string _source;
+        private int _sourceSetCount;
+        private string _tableLock;
+        private int _tableLockSetCount;
+
+        public AstBulkInsertTaskNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("BatchSize", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int BatchSize
+        {
+            get { return _batchSize; }
+            set { SetValue(ref _batchSize, value, "BatchSize", ref _batchSizeSetCount); }
+        }
+
+        [AstXNameBinding("CheckConstraints", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool CheckConstraints
+        {
+            get { return _checkConstraints; }
+            set { SetValue(ref _checkConstraints, value, "CheckConstraints", ref _checkConstraintsSetCount); }
+        }
+
+        [AstXNameBinding("CodePage", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int CodePage
+        {
+            get { return _codePage; }
+            set { SetValue(ref _codePage, value, "CodePage", ref _codePageSetCount); }
+        }
+
+        [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstConnectionBaseNode Connection
+        {
+            get { return _connection; }
+            set
+            {
+                SetReference(ref _connection, value, "Connection", ref _connectionSetCount);
+                OnConnectionChanged();
+            }
+        }
+
+        partial void OnConnectionChanged();
+
+        [AstXNameBinding("DataFileType", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string DataFileType
+        {
+            get { return _dataFileType; }
+            set { SetValue(ref _dataFileType, value, "DataFileType", ref _dataFileTypeSetCount); }
+        }
+
+        [AstXNameBinding("Destination", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Destination
+        {
+            get { return _destination; }
+            set { SetValue(ref _destination, value, "Destination", ref _destinationSetCount); }
+        }
+
+        [AstXNameBinding("FieldTerminator", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string FieldTerminator
+        {
+            get { return _fieldTerminator; }
+            set { SetValue(ref _fieldTerminator, value, "FieldTerminator", ref _fieldTerminatorSetCount); }
+        }
+
+        [AstXNameBinding("FireTriggers", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool FireTriggers
+        {
+            get { return _fireTriggers; }
+            set { SetValue(ref _fireTriggers, value, "FireTriggers", ref _fireTriggersSetCount); }
+        }
+
+        [AstXNameBinding("FirstRow", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int FirstRow
+        {
+            get { return _firstRow; }
+            set { SetValue(ref _firstRow, value, "FirstRow", ref _firstRowSetCount); }
+        }
+
+        [AstXNameBinding("FormatFile", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string FormatFile
+        {
+            get { return _formatFile; }
+            set { SetValue(ref _formatFile, value, "FormatFile", ref _formatFileSetCount); }
+        }
+
+        [AstXNameBinding("KeepIdentity", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool KeepIdentity
+        {
+            get { return _keepIdentity; }
+            set { SetValue(ref _keepIdentity, value, "KeepIdentity", ref _keepIdentitySetCount); }
+        }
+
+        [AstXNameBinding("KeepNulls", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool KeepNulls
+        {
+            get { return _keepNulls; }
+            set { SetValue(ref _keepNulls, value, "KeepNulls", ref _keepNullsSetCount); }
+        }
+
+        [AstXNameBinding("LastRow", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int LastRow
+        {
+            get { return _lastRow; }
+            set { SetValue(ref _lastRow, value, "LastRow", ref _lastRowSetCount); }
+        }
+
+        [AstXNameBinding("RowTerminator", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string RowTerminator
+        {
+            get { return _rowTerminator; }
+            set { SetValue(ref _rowTerminator, value, "RowTerminator", ref _rowTerminatorSetCount); }
+        }
+
+        [AstXNameBinding("SortedData", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool SortedData
+        {
+            get { return _sortedData; }
+            set { SetValue(ref _sortedData, value, "SortedData", ref _sortedDataSetCount); }
+        }
+
+        [AstXNameBinding("Source", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Source
+        {
+            get { return _source; }
+            set { SetValue(ref _source, value, "Source", ref _sourceSetCount); }
+        }
+
+        [AstXNameBinding("TableLock", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string TableLock
+        {
+            get { return _tableLock; }
+            set { SetValue(ref _tableLock, value, "TableLock", ref _tableLockSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstBulkInsertTaskNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "BulkInsertTask";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "BatchSize")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    BatchSize = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("BatchSize");
+                return;
+            }
+
+            if (attribute.Name == "CheckConstraints")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CheckConstraints = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CheckConstraints");
+                return;
+            }
+
+            if (attribute.Name == "CodePage")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CodePage = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CodePage");
+                return;
+            }
+
+            if (attribute.Name == "ConnectionName")
+            {
+                AddUnboundReference("Connection", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "DataFileType")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    DataFileType = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("DataFileType");
+                return;
+            }
+
+            if (attribute.Name == "Destination")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Destination = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Destination");
+                return;
+            }
+
+            if (attribute.Name == "FieldTerminator")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    FieldTerminator = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("FieldTerminator");
+                return;
+            }
+
+            if (attribute.Name == "FireTriggers")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    FireTriggers = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("FireTriggers");
+                return;
+            }
+
+            if (attribute.Name == "FirstRow")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    FirstRow = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("FirstRow");
+                return;
+            }
+
+            if (attribute.Name == "FormatFile")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    FormatFile = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("FormatFile");
+                return;
+            }
+
+            if (attribute.Name == "KeepIdentity")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    KeepIdentity = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("KeepIdentity");
+                return;
+            }
+
+            if (attribute.Name == "KeepNulls")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    KeepNulls = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("KeepNulls");
+                return;
+            }
+
+            if (attribute.Name == "LastRow")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    LastRow = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("LastRow");
+                return;
+            }
+
+            if (attribute.Name == "RowTerminator")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    RowTerminator = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("RowTerminator");
+                return;
+            }
+
+            if (attribute.Name == "SortedData")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SortedData = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SortedData");
+                return;
+            }
+
+            if (attribute.Name == "Source")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Source = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Source");
+                return;
+            }
+
+            if (attribute.Name == "TableLock")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    TableLock = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("TableLock");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "Connection")
+            {
+                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    Connection = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "Connection")
+            {
+                Connection = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "BatchSize", BatchSize, default(int));
+            EmitAttribute(builder, "CheckConstraints", CheckConstraints, default(bool));
+            EmitAttribute(builder, "CodePage", CodePage, default(int));
+            EmitReferenceAttribute(builder, "ConnectionName", Connection);
+            EmitAttribute(builder, "DataFileType", DataFileType, null);
+            EmitAttribute(builder, "Destination", Destination, null);
+            EmitAttribute(builder, "FieldTerminator", FieldTerminator, null);
+            EmitAttribute(builder, "FireTriggers", FireTriggers, default(bool));
+            EmitAttribute(builder, "FirstRow", FirstRow, default(int));
+            EmitAttribute(builder, "FormatFile", FormatFile, null);
+            EmitAttribute(builder, "KeepIdentity", KeepIdentity, default(bool));
+            EmitAttribute(builder, "KeepNulls", KeepNulls, default(bool));
+            EmitAttribute(builder, "LastRow", LastRow, default(int));
+            EmitAttribute(builder, "RowTerminator", RowTerminator, null);
+            EmitAttribute(builder, "SortedData", SortedData, default(bool));
+            EmitAttribute(builder, "Source", Source, null);
+            EmitAttribute(builder, "TableLock", TableLock, null);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstBulkInsertTaskNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(BatchSize, node.BatchSize)
+                && Equals(CheckConstraints, node.CheckConstraints)
+                && Equals(CodePage, node.CodePage)
+                && ReferenceStructureEquals(Connection, node.Connection)
+                && Equals(DataFileType, node.DataFileType)
+                && Equals(Destination, node.Destination)
+                && Equals(FieldTerminator, node.FieldTerminator)
+                && Equals(FireTriggers, node.FireTriggers)
+                && Equals(FirstRow, node.FirstRow)
+                && Equals(FormatFile, node.FormatFile)
+                && Equals(KeepIdentity, node.KeepIdentity)
+                && Equals(KeepNulls, node.KeepNulls)
+                && Equals(LastRow, node.LastRow)
+                && Equals(RowTerminator, node.RowTerminator)
+                && Equals(SortedData, node.SortedData)
+                && Equals(Source, node.Source)
+                && Equals(TableLock, node.TableLock);
+        }
+    }
+}

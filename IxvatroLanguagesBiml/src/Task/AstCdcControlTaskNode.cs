@@ -1,0 +1,400 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Task
+{
+    public partial class AstCdcControlTaskNode : AstTaskNode
+    {
+        private bool _automaticStatePersistence;
+        private int _automaticStatePersistenceSetCount;
+        private string _cdcStartLsn;
+        private int _cdcStartLsnSetCount;
+        private int _changeDetectionRetryInterval;
+        private int _changeDetectionRetryIntervalSetCount;
+        private int _changeDetectionTimeout;
+        private int _changeDetectionTimeoutSetCount;
+        private AstConnectionBaseNode _connection;
+        private int _connectionSetCount;
+        private string _controlOperation;
+        private int _controlOperationSetCount;
+        private AstConnectionBaseNode _stateConnection;
+        private int _stateConnectionSetCount;
+        private string _stateName;
+        private int _stateNameSetCount;
+        private AstTableNode _stateTable;
+        private int _stateTableSetCount;
+        private AstVariableNode _stateVariable;
+        private int _stateVariableSetCount;
+        private int _timeout;
+        private int _timeoutSetCount;
+
+        public AstCdcControlTaskNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("AutomaticStatePersistence", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool AutomaticStatePersistence
+        {
+            get { return _automaticStatePersistence; }
+            set { SetValue(ref _automaticStatePersistence, value, "AutomaticStatePersistence", ref _automaticStatePersistenceSetCount); }
+        }
+
+        [AstXNameBinding("CdcStartLsn", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string CdcStartLsn
+        {
+            get { return _cdcStartLsn; }
+            set { SetValue(ref _cdcStartLsn, value, "CdcStartLsn", ref _cdcStartLsnSetCount); }
+        }
+
+        [AstXNameBinding("ChangeDetectionRetryInterval", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int ChangeDetectionRetryInterval
+        {
+            get { return _changeDetectionRetryInterval; }
+            set { SetValue(ref _changeDetectionRetryInterval, value, "ChangeDetectionRetryInterval", ref _changeDetectionRetryIntervalSetCount); }
+        }
+
+        [AstXNameBinding("ChangeDetectionTimeout", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int ChangeDetectionTimeout
+        {
+            get { return _changeDetectionTimeout; }
+            set { SetValue(ref _changeDetectionTimeout, value, "ChangeDetectionTimeout", ref _changeDetectionTimeoutSetCount); }
+        }
+
+        [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstConnectionBaseNode Connection
+        {
+            get { return _connection; }
+            set
+            {
+                SetReference(ref _connection, value, "Connection", ref _connectionSetCount);
+                OnConnectionChanged();
+            }
+        }
+
+        partial void OnConnectionChanged();
+
+        [AstXNameBinding("ControlOperation", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ControlOperation
+        {
+            get { return _controlOperation; }
+            set { SetValue(ref _controlOperation, value, "ControlOperation", ref _controlOperationSetCount); }
+        }
+
+        [AstXNameBinding("StateConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstConnectionBaseNode StateConnection
+        {
+            get { return _stateConnection; }
+            set
+            {
+                SetReference(ref _stateConnection, value, "StateConnection", ref _stateConnectionSetCount);
+                OnStateConnectionChanged();
+            }
+        }
+
+        partial void OnStateConnectionChanged();
+
+        [AstXNameBinding("StateName", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string StateName
+        {
+            get { return _stateName; }
+            set { SetValue(ref _stateName, value, "StateName", ref _stateNameSetCount); }
+        }
+
+        [AstXNameBinding("StateTableName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstTableNode StateTable
+        {
+            get { return _stateTable; }
+            set
+            {
+                SetReference(ref _stateTable, value, "StateTable", ref _stateTableSetCount);
+                OnStateTableChanged();
+            }
+        }
+
+        partial void OnStateTableChanged();
+
+        [AstXNameBinding("StateVariableName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstVariableNode StateVariable
+        {
+            get { return _stateVariable; }
+            set
+            {
+                SetReference(ref _stateVariable, value, "StateVariable", ref _stateVariableSetCount);
+                OnStateVariableChanged();
+            }
+        }
+
+        partial void OnStateVariableChanged();
+
+        [AstXNameBinding("Timeout", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int Timeout
+        {
+            get { return _timeout; }
+            set { SetValue(ref _timeout, value, "Timeout", ref _timeoutSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstCdcControlTaskNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "CdcControlTask";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "AutomaticStatePersistence")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    AutomaticStatePersistence = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("AutomaticStatePersistence");
+                return;
+            }
+
+            if (attribute.Name == "CdcStartLsn")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CdcStartLsn = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CdcStartLsn");
+                return;
+            }
+
+            if (attribute.Name == "ChangeDetectionRetryInterval")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ChangeDetectionRetryInterval = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ChangeDetectionRetryInterval");
+                return;
+            }
+
+            if (attribute.Name == "ChangeDetectionTimeout")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ChangeDetectionTimeout = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ChangeDetectionTimeout");
+                return;
+            }
+
+            if (attribute.Name == "ConnectionName")
+            {
+                AddUnboundReference("Connection", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "ControlOperation")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ControlOperation = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ControlOperation");
+                return;
+            }
+
+            if (attribute.Name == "StateConnectionName")
+            {
+                AddUnboundReference("StateConnection", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "StateName")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    StateName = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("StateName");
+                return;
+            }
+
+            if (attribute.Name == "StateTableName")
+            {
+                AddUnboundReference("StateTable", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "StateVariableName")
+            {
+                AddUnboundReference("StateVariable", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "Timeout")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Timeout = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Timeout");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "Connection")
+            {
+                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    Connection = referenceValue;
+                    return true;
+                }
+            }
+
+            if (propertyName == "StateConnection")
+            {
+                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    StateConnection = referenceValue;
+                    return true;
+                }
+            }
+
+            if (propertyName == "StateTable")
+            {
+                AstTableNode referenceValue = LookupReference<AstTableNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    StateTable = referenceValue;
+                    return true;
+                }
+            }
+
+            if (propertyName == "StateVariable")
+            {
+                AstVariableNode referenceValue = LookupReference<AstVariableNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    StateVariable = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "Connection")
+            {
+                Connection = null;
+            }
+
+            if (propertyName == "StateConnection")
+            {
+                StateConnection = null;
+            }
+
+            if (propertyName == "StateTable")
+            {
+                StateTable = null;
+            }
+
+            if (propertyName == "StateVariable")
+            {
+                StateVariable = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "AutomaticStatePersistence", AutomaticStatePersistence, default(bool));
+            EmitAttribute(builder, "CdcStartLsn", CdcStartLsn, null);
+            EmitAttribute(builder, "ChangeDetectionRetryInterval", ChangeDetectionRetryInterval, default(int));
+            EmitAttribute(builder, "ChangeDetectionTimeout", ChangeDetectionTimeout, default(int));
+            EmitReferenceAttribute(builder, "ConnectionName", Connection);
+            EmitAttribute(builder, "ControlOperation", ControlOperation, null);
+            EmitReferenceAttribute(builder, "StateConnectionName", StateConnection);
+            EmitAttribute(builder, "StateName", StateName, null);
+            EmitReferenceAttribute(builder, "StateTableName", StateTable);
+            EmitReferenceAttribute(builder, "StateVariableName", StateVariable);
+            EmitAttribute(builder, "Timeout", Timeout, default(int));
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstCdcControlTaskNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(AutomaticStatePersistence, node.AutomaticStatePersistence)
+                && Equals(CdcStartLsn, node.CdcStartLsn)
+                && Equals(ChangeDetectionRetryInterval, node.ChangeDetectionRetryInterval)
+                && Equals(ChangeDetectionTimeout, node.ChangeDetectionTimeout)
+                && ReferenceStructureEquals(Connection, node.Connection)
+                && Equals(ControlOperation, node.ControlOperation)
+                && ReferenceStructureEquals(StateConnection, node.StateConnection)
+                && Equals(StateName, node.StateName)
+                && ReferenceStructureEquals(StateTable, node.StateTable)
+                && ReferenceStructureEquals(StateVariable, node.StateVariable)
+                && Equals(Timeout, node.Timeout);
+        }
+    }
+}

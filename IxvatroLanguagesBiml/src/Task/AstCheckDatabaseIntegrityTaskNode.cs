@@ -1,0 +1,214 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Task
+{
+    public partial class AstCheckDatabaseIntegrityTaskNode : AstTaskNode
+    {
+        private AstConnectionBaseNode _connection;
+        private int _connectionSetCount;
+        private MaintenancePlanDatabaseSelectionMode _databaseSelectionMode;
+        private int _databaseSelectionModeSetCount;
+        private bool _ignoreDatabasesInNotOnlineState;
+        private int _ignoreDatabasesInNotOnlineStateSetCount;
+        private bool _includeIndexes;
+        private int _includeIndexesSetCount;
+        private int _serverVersion;
+        private int _serverVersionSetCount;
+
+        public AstCheckDatabaseIntegrityTaskNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstConnectionBaseNode Connection
+        {
+            get { return _connection; }
+            set
+            {
+                SetReference(ref _connection, value, "Connection", ref _connectionSetCount);
+                OnConnectionChanged();
+            }
+        }
+
+        partial void OnConnectionChanged();
+
+        [AstXNameBinding("DatabaseSelectionMode", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public MaintenancePlanDatabaseSelectionMode DatabaseSelectionMode
+        {
+            get { return _databaseSelectionMode; }
+            set { SetValue(ref _databaseSelectionMode, value, "DatabaseSelectionMode", ref _databaseSelectionModeSetCount); }
+        }
+
+        [AstXNameBinding("IgnoreDatabasesInNotOnlineState", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool IgnoreDatabasesInNotOnlineState
+        {
+            get { return _ignoreDatabasesInNotOnlineState; }
+            set { SetValue(ref _ignoreDatabasesInNotOnlineState, value, "IgnoreDatabasesInNotOnlineState", ref _ignoreDatabasesInNotOnlineStateSetCount); }
+        }
+
+        [AstXNameBinding("IncludeIndexes", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool IncludeIndexes
+        {
+            get { return _includeIndexes; }
+            set { SetValue(ref _includeIndexes, value, "IncludeIndexes", ref _includeIndexesSetCount); }
+        }
+
+        [AstXNameBinding("ServerVersion", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int ServerVersion
+        {
+            get { return _serverVersion; }
+            set { SetValue(ref _serverVersion, value, "ServerVersion", ref _serverVersionSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstCheckDatabaseIntegrityTaskNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "CheckDatabaseIntegrityTask";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "ConnectionName")
+            {
+                AddUnboundReference("Connection", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "DatabaseSelectionMode")
+            {
+                MaintenancePlanDatabaseSelectionMode value;
+                if (TryParseValue(attribute, out value))
+                {
+                    DatabaseSelectionMode = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("DatabaseSelectionMode");
+                return;
+            }
+
+            if (attribute.Name == "IgnoreDatabasesInNotOnlineState")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    IgnoreDatabasesInNotOnlineState = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("IgnoreDatabasesInNotOnlineState");
+                return;
+            }
+
+            if (attribute.Name == "IncludeIndexes")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    IncludeIndexes = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("IncludeIndexes");
+                return;
+            }
+
+            if (attribute.Name == "ServerVersion")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ServerVersion = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ServerVersion");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "Connection")
+            {
+                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    Connection = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "Connection")
+            {
+                Connection = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitReferenceAttribute(builder, "ConnectionName", Connection);
+            EmitAttribute(builder, "DatabaseSelectionMode", DatabaseSelectionMode, default(MaintenancePlanDatabaseSelectionMode));
+            EmitAttribute(builder, "IgnoreDatabasesInNotOnlineState", IgnoreDatabasesInNotOnlineState, default(bool));
+            EmitAttribute(builder, "IncludeIndexes", IncludeIndexes, default(bool));
+            EmitAttribute(builder, "ServerVersion", ServerVersion, default(int));
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstCheckDatabaseIntegrityTaskNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return ReferenceStructureEquals(Connection, node.Connection)
+                && Equals(DatabaseSelectionMode, node.DatabaseSelectionMode)
+                && Equals(IgnoreDatabasesInNotOnlineState, node.IgnoreDatabasesInNotOnlineState)
+                && Equals(IncludeIndexes, node.IncludeIndexes)
+                && Equals(ServerVersion, node.ServerVersion);
+        }
+    }
+}

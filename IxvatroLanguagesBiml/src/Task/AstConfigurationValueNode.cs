@@ -1,0 +1,141 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Task
+{
+    public partial class AstConfigurationValueNode : AstNode
+    {
+        private string _dataType;
+        private int _dataTypeSetCount;
+        private string _propertyPath;
+        private int _propertyPathSetCount;
+        private string _value;
+        private int _valueSetCount;
+
+        public AstConfigurationValueNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("DataType", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string DataType
+        {
+            get { return _dataType; }
+            set { SetValue(ref _dataType, value, "DataType", ref _dataTypeSetCount); }
+        }
+
+        [AstXNameBinding("PropertyPath", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string PropertyPath
+        {
+            get { return _propertyPath; }
+            set { SetValue(ref _propertyPath, value, "PropertyPath", ref _propertyPathSetCount); }
+        }
+
+        [AstXNameBinding("Value", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Value
+        {
+            get { return _value; }
+            set { SetValue(ref _value, value, "Value", ref _valueSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstConfigurationValueNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "ConfigurationValue";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "DataType")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    DataType = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("DataType");
+                return;
+            }
+
+            if (attribute.Name == "PropertyPath")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    PropertyPath = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("PropertyPath");
+                return;
+            }
+
+            if (attribute.Name == "Value")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Value = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Value");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "DataType", DataType, null);
+            EmitAttribute(builder, "PropertyPath", PropertyPath, null);
+            EmitAttribute(builder, "Value", Value, null);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstConfigurationValueNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(DataType, node.DataType)
+                && Equals(PropertyPath, node.PropertyPath)
+                && Equals(Value, node.Value);
+        }
+    }
+}

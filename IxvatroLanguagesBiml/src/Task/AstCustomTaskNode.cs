@@ -1,0 +1,141 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Task
+{
+    public partial class AstCustomTaskNode : AstTaskNode
+    {
+        private string _creationName;
+        private int _creationNameSetCount;
+        private string _objectData;
+        private int _objectDataSetCount;
+        private string _taskContact;
+        private int _taskContactSetCount;
+
+        public AstCustomTaskNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("CreationName", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string CreationName
+        {
+            get { return _creationName; }
+            set { SetValue(ref _creationName, value, "CreationName", ref _creationNameSetCount); }
+        }
+
+        [AstXNameBinding("ObjectData", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ObjectData
+        {
+            get { return _objectData; }
+            set { SetValue(ref _objectData, value, "ObjectData", ref _objectDataSetCount); }
+        }
+
+        [AstXNameBinding("TaskContact", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string TaskContact
+        {
+            get { return _taskContact; }
+            set { SetValue(ref _taskContact, value, "TaskContact", ref _taskContactSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstCustomTaskNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "CustomTask";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "CreationName")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CreationName = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CreationName");
+                return;
+            }
+
+            if (attribute.Name == "ObjectData")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ObjectData = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ObjectData");
+                return;
+            }
+
+            if (attribute.Name == "TaskContact")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    TaskContact = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("TaskContact");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "CreationName", CreationName, null);
+            EmitAttribute(builder, "ObjectData", ObjectData, null);
+            EmitAttribute(builder, "TaskContact", TaskContact, null);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstCustomTaskNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(CreationName, node.CreationName)
+                && Equals(ObjectData, node.ObjectData)
+                && Equals(TaskContact, node.TaskContact);
+        }
+    }
+}

@@ -1,0 +1,190 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Task
+{
+    public partial class AstExecuteTSqlStatementTaskNode : AstTaskNode
+    {
+        private AstConnectionBaseNode _connection;
+        private int _connectionSetCount;
+        private int _serverVersion;
+        private int _serverVersionSetCount;
+        private string _sqlStatement;
+        private int _sqlStatementSetCount;
+        private int _timeout;
+        private int _timeoutSetCount;
+
+        public AstExecuteTSqlStatementTaskNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstConnectionBaseNode Connection
+        {
+            get { return _connection; }
+            set
+            {
+                SetReference(ref _connection, value, "Connection", ref _connectionSetCount);
+                OnConnectionChanged();
+            }
+        }
+
+        partial void OnConnectionChanged();
+
+        [AstXNameBinding("ServerVersion", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int ServerVersion
+        {
+            get { return _serverVersion; }
+            set { SetValue(ref _serverVersion, value, "ServerVersion", ref _serverVersionSetCount); }
+        }
+
+        [AstXNameBinding("SqlStatement", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string SqlStatement
+        {
+            get { return _sqlStatement; }
+            set { SetValue(ref _sqlStatement, value, "SqlStatement", ref _sqlStatementSetCount); }
+        }
+
+        [AstXNameBinding("Timeout", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int Timeout
+        {
+            get { return _timeout; }
+            set { SetValue(ref _timeout, value, "Timeout", ref _timeoutSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstExecuteTSqlStatementTaskNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "ExecuteTSqlStatementTask";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "ConnectionName")
+            {
+                AddUnboundReference("Connection", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "ServerVersion")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ServerVersion = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ServerVersion");
+                return;
+            }
+
+            if (attribute.Name == "SqlStatement")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SqlStatement = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SqlStatement");
+                return;
+            }
+
+            if (attribute.Name == "Timeout")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Timeout = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Timeout");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "Connection")
+            {
+                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    Connection = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "Connection")
+            {
+                Connection = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitReferenceAttribute(builder, "ConnectionName", Connection);
+            EmitAttribute(builder, "ServerVersion", ServerVersion, default(int));
+            EmitAttribute(builder, "SqlStatement", SqlStatement, null);
+            EmitAttribute(builder, "Timeout", Timeout, default(int));
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstExecuteTSqlStatementTaskNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return ReferenceStructureEquals(Connection, node.Connection)
+                && Equals(ServerVersion, node.ServerVersion)
+                && Equals(SqlStatement, node.SqlStatement)
+                && Equals(Timeout, node.Timeout);
+        }
+    }
+}

@@ -1,0 +1,190 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Task
+{
+    public partial class AstForEachAdlsLoopNode : AstContainerTaskBaseNode
+    {
+        private AstConnectionBaseNode _connection;
+        private int _connectionSetCount;
+        private string _fileNamePattern;
+        private int _fileNamePatternSetCount;
+        private string _folderPath;
+        private int _folderPathSetCount;
+        private bool _searchRecursively;
+        private int _searchRecursivelySetCount;
+
+        public AstForEachAdlsLoopNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstConnectionBaseNode Connection
+        {
+            get { return _connection; }
+            set
+            {
+                SetReference(ref _connection, value, "Connection", ref _connectionSetCount);
+                OnConnectionChanged();
+            }
+        }
+
+        partial void OnConnectionChanged();
+
+        [AstXNameBinding("FileNamePattern", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string FileNamePattern
+        {
+            get { return _fileNamePattern; }
+            set { SetValue(ref _fileNamePattern, value, "FileNamePattern", ref _fileNamePatternSetCount); }
+        }
+
+        [AstXNameBinding("FolderPath", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string FolderPath
+        {
+            get { return _folderPath; }
+            set { SetValue(ref _folderPath, value, "FolderPath", ref _folderPathSetCount); }
+        }
+
+        [AstXNameBinding("SearchRecursively", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool SearchRecursively
+        {
+            get { return _searchRecursively; }
+            set { SetValue(ref _searchRecursively, value, "SearchRecursively", ref _searchRecursivelySetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstForEachAdlsLoopNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "ForEachAdlsLoop";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "ConnectionName")
+            {
+                AddUnboundReference("Connection", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "FileNamePattern")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    FileNamePattern = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("FileNamePattern");
+                return;
+            }
+
+            if (attribute.Name == "FolderPath")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    FolderPath = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("FolderPath");
+                return;
+            }
+
+            if (attribute.Name == "SearchRecursively")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SearchRecursively = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SearchRecursively");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "Connection")
+            {
+                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    Connection = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "Connection")
+            {
+                Connection = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitReferenceAttribute(builder, "ConnectionName", Connection);
+            EmitAttribute(builder, "FileNamePattern", FileNamePattern, null);
+            EmitAttribute(builder, "FolderPath", FolderPath, null);
+            EmitAttribute(builder, "SearchRecursively", SearchRecursively, default(bool));
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstForEachAdlsLoopNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return ReferenceStructureEquals(Connection, node.Connection)
+                && Equals(FileNamePattern, node.FileNamePattern)
+                && Equals(FolderPath, node.FolderPath)
+                && Equals(SearchRecursively, node.SearchRecursively);
+        }
+    }
+}

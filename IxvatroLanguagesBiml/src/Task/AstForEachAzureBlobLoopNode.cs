@@ -1,0 +1,272 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Task
+{
+    public partial class AstForEachAzureBlobLoopNode : AstContainerTaskBaseNode
+    {
+        private string _blobPath;
+        private int _blobPathSetCount;
+        private AstConnectionBaseNode _connection;
+        private int _connectionSetCount;
+        private string _container;
+        private int _containerSetCount;
+        private string _fileNamePattern;
+        private int _fileNamePatternSetCount;
+        private bool _searchRecursively;
+        private int _searchRecursivelySetCount;
+        private string _timeRangeFrom;
+        private int _timeRangeFromSetCount;
+        private string _timeRangeTo;
+        private int _timeRangeToSetCount;
+
+        public AstForEachAzureBlobLoopNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("BlobPath", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string BlobPath
+        {
+            get { return _blobPath; }
+            set { SetValue(ref _blobPath, value, "BlobPath", ref _blobPathSetCount); }
+        }
+
+        [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstConnectionBaseNode Connection
+        {
+            get { return _connection; }
+            set
+            {
+                SetReference(ref _connection, value, "Connection", ref _connectionSetCount);
+                OnConnectionChanged();
+            }
+        }
+
+        partial void OnConnectionChanged();
+
+        [AstXNameBinding("Container", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Container
+        {
+            get { return _container; }
+            set { SetValue(ref _container, value, "Container", ref _containerSetCount); }
+        }
+
+        [AstXNameBinding("FileNamePattern", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string FileNamePattern
+        {
+            get { return _fileNamePattern; }
+            set { SetValue(ref _fileNamePattern, value, "FileNamePattern", ref _fileNamePatternSetCount); }
+        }
+
+        [AstXNameBinding("SearchRecursively", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool SearchRecursively
+        {
+            get { return _searchRecursively; }
+            set { SetValue(ref _searchRecursively, value, "SearchRecursively", ref _searchRecursivelySetCount); }
+        }
+
+        [AstXNameBinding("TimeRangeFrom", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string TimeRangeFrom
+        {
+            get { return _timeRangeFrom; }
+            set { SetValue(ref _timeRangeFrom, value, "TimeRangeFrom", ref _timeRangeFromSetCount); }
+        }
+
+        public static string TimeRangeFromDefaultValue
+        {
+            get { return null; }
+        }
+
+        [AstXNameBinding("TimeRangeTo", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string TimeRangeTo
+        {
+            get { return _timeRangeTo; }
+            set { SetValue(ref _timeRangeTo, value, "TimeRangeTo", ref _timeRangeToSetCount); }
+        }
+
+        public static string TimeRangeToDefaultValue
+        {
+            get { return null; }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstForEachAzureBlobLoopNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "ForEachAzureBlobLoop";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "BlobPath")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    BlobPath = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("BlobPath");
+                return;
+            }
+
+            if (attribute.Name == "ConnectionName")
+            {
+                AddUnboundReference("Connection", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "Container")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Container = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Container");
+                return;
+            }
+
+            if (attribute.Name == "FileNamePattern")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    FileNamePattern = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("FileNamePattern");
+                return;
+            }
+
+            if (attribute.Name == "SearchRecursively")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SearchRecursively = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SearchRecursively");
+                return;
+            }
+
+            if (attribute.Name == "TimeRangeFrom")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    TimeRangeFrom = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("TimeRangeFrom");
+                return;
+            }
+
+            if (attribute.Name == "TimeRangeTo")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    TimeRangeTo = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("TimeRangeTo");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "Connection")
+            {
+                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    Connection = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "Connection")
+            {
+                Connection = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "BlobPath", BlobPath, null);
+            EmitReferenceAttribute(builder, "ConnectionName", Connection);
+            EmitAttribute(builder, "Container", Container, null);
+            EmitAttribute(builder, "FileNamePattern", FileNamePattern, null);
+            EmitAttribute(builder, "SearchRecursively", SearchRecursively, default(bool));
+            EmitAttribute(builder, "TimeRangeFrom", TimeRangeFrom, null);
+            EmitAttribute(builder, "TimeRangeTo", TimeRangeTo, null);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstForEachAzureBlobLoopNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(BlobPath, node.BlobPath)
+                && ReferenceStructureEquals(Connection, node.Connection)
+                && Equals(Container, node.Container)
+                && Equals(FileNamePattern, node.FileNamePattern)
+                && Equals(SearchRecursively, node.SearchRecursively)
+                && Equals(TimeRangeFrom, node.TimeRangeFrom)
+                && Equals(TimeRangeTo, node.TimeRangeTo);
+        }
+    }
+}

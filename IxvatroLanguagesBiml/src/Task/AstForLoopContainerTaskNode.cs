@@ -1,0 +1,141 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Task
+{
+    public partial class AstForLoopContainerTaskNode : AstContainerTaskBaseNode
+    {
+        private string _countingExpression;
+        private int _countingExpressionSetCount;
+        private string _initializerExpression;
+        private int _initializerExpressionSetCount;
+        private string _loopTestExpression;
+        private int _loopTestExpressionSetCount;
+
+        public AstForLoopContainerTaskNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("CountingExpression", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string CountingExpression
+        {
+            get { return _countingExpression; }
+            set { SetValue(ref _countingExpression, value, "CountingExpression", ref _countingExpressionSetCount); }
+        }
+
+        [AstXNameBinding("InitializerExpression", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string InitializerExpression
+        {
+            get { return _initializerExpression; }
+            set { SetValue(ref _initializerExpression, value, "InitializerExpression", ref _initializerExpressionSetCount); }
+        }
+
+        [AstXNameBinding("LoopTestExpression", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string LoopTestExpression
+        {
+            get { return _loopTestExpression; }
+            set { SetValue(ref _loopTestExpression, value, "LoopTestExpression", ref _loopTestExpressionSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstForLoopContainerTaskNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "ForLoopContainerTask";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "CountingExpression")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CountingExpression = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CountingExpression");
+                return;
+            }
+
+            if (attribute.Name == "InitializerExpression")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    InitializerExpression = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("InitializerExpression");
+                return;
+            }
+
+            if (attribute.Name == "LoopTestExpression")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    LoopTestExpression = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("LoopTestExpression");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "CountingExpression", CountingExpression, null);
+            EmitAttribute(builder, "InitializerExpression", InitializerExpression, null);
+            EmitAttribute(builder, "LoopTestExpression", LoopTestExpression, null);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstForLoopContainerTaskNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(CountingExpression, node.CountingExpression)
+                && Equals(InitializerExpression, node.InitializerExpression)
+                && Equals(LoopTestExpression, node.LoopTestExpression);
+        }
+    }
+}

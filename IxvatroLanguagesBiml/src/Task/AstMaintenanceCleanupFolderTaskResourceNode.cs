@@ -1,0 +1,141 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Task
+{
+    public partial class AstMaintenanceCleanupFolderTaskResourceNode : AstTaskResourceNode
+    {
+        private string _fileExtension;
+        private int _fileExtensionSetCount;
+        private string _folder;
+        private int _folderSetCount;
+        private bool _includeFirstLevelSubfolders;
+        private int _includeFirstLevelSubfoldersSetCount;
+
+        public AstMaintenanceCleanupFolderTaskResourceNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("FileExtension", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string FileExtension
+        {
+            get { return _fileExtension; }
+            set { SetValue(ref _fileExtension, value, "FileExtension", ref _fileExtensionSetCount); }
+        }
+
+        [AstXNameBinding("Folder", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Folder
+        {
+            get { return _folder; }
+            set { SetValue(ref _folder, value, "Folder", ref _folderSetCount); }
+        }
+
+        [AstXNameBinding("IncludeFirstLevelSubfolders", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool IncludeFirstLevelSubfolders
+        {
+            get { return _includeFirstLevelSubfolders; }
+            set { SetValue(ref _includeFirstLevelSubfolders, value, "IncludeFirstLevelSubfolders", ref _includeFirstLevelSubfoldersSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstMaintenanceCleanupFolderTaskResourceNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "MaintenanceCleanupFolderTaskResource";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "FileExtension")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    FileExtension = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("FileExtension");
+                return;
+            }
+
+            if (attribute.Name == "Folder")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Folder = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Folder");
+                return;
+            }
+
+            if (attribute.Name == "IncludeFirstLevelSubfolders")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    IncludeFirstLevelSubfolders = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("IncludeFirstLevelSubfolders");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "FileExtension", FileExtension, null);
+            EmitAttribute(builder, "Folder", Folder, null);
+            EmitAttribute(builder, "IncludeFirstLevelSubfolders", IncludeFirstLevelSubfolders, default(bool));
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstMaintenanceCleanupFolderTaskResourceNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(FileExtension, node.FileExtension)
+                && Equals(Folder, node.Folder)
+                && Equals(IncludeFirstLevelSubfolders, node.IncludeFirstLevelSubfolders);
+        }
+    }
+}

@@ -1,0 +1,286 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Task
+{
+    public partial class AstMaintenanceCleanupTaskNode : AstTaskNode
+    {
+        private bool _ageBased;
+        private int _ageBasedSetCount;
+        private AstConnectionBaseNode _connection;
+        private int _connectionSetCount;
+        private bool _deleteFromAllBricks;
+        private int _deleteFromAllBricksSetCount;
+        private string _fileResource;
+        private int _fileResourceSetCount;
+        private string _fileTypeSelected;
+        private int _fileTypeSelectedSetCount;
+        private string _olderThanTimeUnitType;
+        private int _olderThanTimeUnitTypeSetCount;
+        private int _olderThanTimeUnits;
+        private int _olderThanTimeUnitsSetCount;
+        private int _serverVersion;
+        private int _serverVersionSetCount;
+
+        public AstMaintenanceCleanupTaskNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("AgeBased", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool AgeBased
+        {
+            get { return _ageBased; }
+            set { SetValue(ref _ageBased, value, "AgeBased", ref _ageBasedSetCount); }
+        }
+
+        [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstConnectionBaseNode Connection
+        {
+            get { return _connection; }
+            set
+            {
+                SetReference(ref _connection, value, "Connection", ref _connectionSetCount);
+                OnConnectionChanged();
+            }
+        }
+
+        partial void OnConnectionChanged();
+
+        [AstXNameBinding("DeleteFromAllBricks", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool DeleteFromAllBricks
+        {
+            get { return _deleteFromAllBricks; }
+            set { SetValue(ref _deleteFromAllBricks, value, "DeleteFromAllBricks", ref _deleteFromAllBricksSetCount); }
+        }
+
+        [AstXNameBinding("FileResource", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string FileResource
+        {
+            get { return _fileResource; }
+            set { SetValue(ref _fileResource, value, "FileResource", ref _fileResourceSetCount); }
+        }
+
+        [AstXNameBinding("FileTypeSelected", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string FileTypeSelected
+        {
+            get { return _fileTypeSelected; }
+            set { SetValue(ref _fileTypeSelected, value, "FileTypeSelected", ref _fileTypeSelectedSetCount); }
+        }
+
+        [AstXNameBinding("OlderThanTimeUnitType", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string OlderThanTimeUnitType
+        {
+            get { return _olderThanTimeUnitType; }
+            set { SetValue(ref _olderThanTimeUnitType, value, "OlderThanTimeUnitType", ref _olderThanTimeUnitTypeSetCount); }
+        }
+
+        [AstXNameBinding("OlderThanTimeUnits", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int OlderThanTimeUnits
+        {
+            get { return _olderThanTimeUnits; }
+            set { SetValue(ref _olderThanTimeUnits, value, "OlderThanTimeUnits", ref _olderThanTimeUnitsSetCount); }
+        }
+
+        [AstXNameBinding("ServerVersion", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int ServerVersion
+        {
+            get { return _serverVersion; }
+            set { SetValue(ref _serverVersion, value, "ServerVersion", ref _serverVersionSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstMaintenanceCleanupTaskNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "MaintenanceCleanupTask";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "AgeBased")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    AgeBased = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("AgeBased");
+                return;
+            }
+
+            if (attribute.Name == "ConnectionName")
+            {
+                AddUnboundReference("Connection", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "DeleteFromAllBricks")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    DeleteFromAllBricks = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("DeleteFromAllBricks");
+                return;
+            }
+
+            if (attribute.Name == "FileResource")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    FileResource = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("FileResource");
+                return;
+            }
+
+            if (attribute.Name == "FileTypeSelected")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    FileTypeSelected = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("FileTypeSelected");
+                return;
+            }
+
+            if (attribute.Name == "OlderThanTimeUnitType")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    OlderThanTimeUnitType = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("OlderThanTimeUnitType");
+                return;
+            }
+
+            if (attribute.Name == "OlderThanTimeUnits")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    OlderThanTimeUnits = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("OlderThanTimeUnits");
+                return;
+            }
+
+            if (attribute.Name == "ServerVersion")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ServerVersion = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ServerVersion");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "Connection")
+            {
+                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    Connection = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "Connection")
+            {
+                Connection = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "AgeBased", AgeBased, default(bool));
+            EmitReferenceAttribute(builder, "ConnectionName", Connection);
+            EmitAttribute(builder, "DeleteFromAllBricks", DeleteFromAllBricks, default(bool));
+            EmitAttribute(builder, "FileResource", FileResource, null);
+            EmitAttribute(builder, "FileTypeSelected", FileTypeSelected, null);
+            EmitAttribute(builder, "OlderThanTimeUnitType", OlderThanTimeUnitType, null);
+            EmitAttribute(builder, "OlderThanTimeUnits", OlderThanTimeUnits, default(int));
+            EmitAttribute(builder, "ServerVersion", ServerVersion, default(int));
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstMaintenanceCleanupTaskNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(AgeBased, node.AgeBased)
+                && ReferenceStructureEquals(Connection, node.Connection)
+                && Equals(DeleteFromAllBricks, node.DeleteFromAllBricks)
+                && Equals(FileResource, node.FileResource)
+                && Equals(FileTypeSelected, node.FileTypeSelected)
+                && Equals(OlderThanTimeUnitType, node.OlderThanTimeUnitType)
+                && Equals(OlderThanTimeUnits, node.OlderThanTimeUnits)
+                && Equals(ServerVersion, node.ServerVersion);
+        }
+    }
+}

@@ -1,0 +1,406 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Task
+{
+    public partial class AstMessageQueueTaskNode : AstTaskNode
+    {
+        private bool _dataFileOverWritable;
+        private int _dataFileOverWritableSetCount;
+        private MessageQueueTaskEncryptionAlgorithm _encryptionAlgorithm;
+        private int _encryptionAlgorithmSetCount;
+        private bool _errorIfMessageTimeout;
+        private int _errorIfMessageTimeoutSetCount;
+        private AstConnectionBaseNode _msmqConnection;
+        private int _msmqConnectionSetCount;
+        private bool _receiveMessage;
+        private int _receiveMessageSetCount;
+        private string _receiveMessageFromPackageFilter;
+        private int _receiveMessageFromPackageFilterSetCount;
+        private int _receiveMessageTimeout;
+        private int _receiveMessageTimeoutSetCount;
+        private bool _removeFromQueue;
+        private int _removeFromQueueSetCount;
+        private bool _sendMessage;
+        private int _sendMessageSetCount;
+        private MessageQueueTaskStringCompareType _stringCompareType;
+        private int _stringCompareTypeSetCount;
+        private string _stringCompareValue;
+        private int _stringCompareValueSetCount;
+        private bool _use2000Format;
+        private int _use2000FormatSetCount;
+        private bool _useEncryption;
+        private int _useEncryptionSetCount;
+
+        public AstMessageQueueTaskNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("DataFileOverWritable", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool DataFileOverWritable
+        {
+            get { return _dataFileOverWritable; }
+            set { SetValue(ref _dataFileOverWritable, value, "DataFileOverWritable", ref _dataFileOverWritableSetCount); }
+        }
+
+        [AstXNameBinding("EncryptionAlgorithm", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public MessageQueueTaskEncryptionAlgorithm EncryptionAlgorithm
+        {
+            get { return _encryptionAlgorithm; }
+            set { SetValue(ref _encryptionAlgorithm, value, "EncryptionAlgorithm", ref _encryptionAlgorithmSetCount); }
+        }
+
+        [AstXNameBinding("ErrorIfMessageTimeout", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool ErrorIfMessageTimeout
+        {
+            get { return _errorIfMessageTimeout; }
+            set { SetValue(ref _errorIfMessageTimeout, value, "ErrorIfMessageTimeout", ref _errorIfMessageTimeoutSetCount); }
+        }
+
+        [AstXNameBinding("MsmqConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstConnectionBaseNode MsmqConnection
+        {
+            get { return _msmqConnection; }
+            set
+            {
+                SetReference(ref _msmqConnection, value, "MsmqConnection", ref _msmqConnectionSetCount);
+                OnMsmqConnectionChanged();
+            }
+        }
+
+        partial void OnMsmqConnectionChanged();
+
+        [AstXNameBinding("ReceiveMessage", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool ReceiveMessage
+        {
+            get { return _receiveMessage; }
+            set { SetValue(ref _receiveMessage, value, "ReceiveMessage", ref _receiveMessageSetCount); }
+        }
+
+        [AstXNameBinding("ReceiveMessageFromPackageFilter", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ReceiveMessageFromPackageFilter
+        {
+            get { return _receiveMessageFromPackageFilter; }
+            set { SetValue(ref _receiveMessageFromPackageFilter, value, "ReceiveMessageFromPackageFilter", ref _receiveMessageFromPackageFilterSetCount); }
+        }
+
+        [AstXNameBinding("ReceiveMessageTimeout", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int ReceiveMessageTimeout
+        {
+            get { return _receiveMessageTimeout; }
+            set { SetValue(ref _receiveMessageTimeout, value, "ReceiveMessageTimeout", ref _receiveMessageTimeoutSetCount); }
+        }
+
+        [AstXNameBinding("RemoveFromQueue", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool RemoveFromQueue
+        {
+            get { return _removeFromQueue; }
+            set { SetValue(ref _removeFromQueue, value, "RemoveFromQueue", ref _removeFromQueueSetCount); }
+        }
+
+        [AstXNameBinding("SendMessage", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool SendMessage
+        {
+            get { return _sendMessage; }
+            set { SetValue(ref _sendMessage, value, "SendMessage", ref _sendMessageSetCount); }
+        }
+
+        [AstXNameBinding("StringCompareType", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public MessageQueueTaskStringCompareType StringCompareType
+        {
+            get { return _stringCompareType; }
+            set { SetValue(ref _stringCompareType, value, "StringCompareType", ref _stringCompareTypeSetCount); }
+        }
+
+        [AstXNameBinding("StringCompareValue", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string StringCompareValue
+        {
+            get { return _stringCompareValue; }
+            set { SetValue(ref _stringCompareValue, value, "StringCompareValue", ref _stringCompareValueSetCount); }
+        }
+
+        [AstXNameBinding("Use2000Format", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool Use2000Format
+        {
+            get { return _use2000Format; }
+            set { SetValue(ref _use2000Format, value, "Use2000Format", ref _use2000FormatSetCount); }
+        }
+
+        [AstXNameBinding("UseEncryption", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool UseEncryption
+        {
+            get { return _useEncryption; }
+            set { SetValue(ref _useEncryption, value, "UseEncryption", ref _useEncryptionSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstMessageQueueTaskNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "MessageQueueTask";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "DataFileOverWritable")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    DataFileOverWritable = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("DataFileOverWritable");
+                return;
+            }
+
+            if (attribute.Name == "EncryptionAlgorithm")
+            {
+                MessageQueueTaskEncryptionAlgorithm value;
+                if (TryParseValue(attribute, out value))
+                {
+                    EncryptionAlgorithm = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("EncryptionAlgorithm");
+                return;
+            }
+
+            if (attribute.Name == "ErrorIfMessageTimeout")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ErrorIfMessageTimeout = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ErrorIfMessageTimeout");
+                return;
+            }
+
+            if (attribute.Name == "MsmqConnectionName")
+            {
+                AddUnboundReference("MsmqConnection", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "ReceiveMessage")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ReceiveMessage = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ReceiveMessage");
+                return;
+            }
+
+            if (attribute.Name == "ReceiveMessageFromPackageFilter")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ReceiveMessageFromPackageFilter = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ReceiveMessageFromPackageFilter");
+                return;
+            }
+
+            if (attribute.Name == "ReceiveMessageTimeout")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ReceiveMessageTimeout = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ReceiveMessageTimeout");
+                return;
+            }
+
+            if (attribute.Name == "RemoveFromQueue")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    RemoveFromQueue = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("RemoveFromQueue");
+                return;
+            }
+
+            if (attribute.Name == "SendMessage")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SendMessage = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SendMessage");
+                return;
+            }
+
+            if (attribute.Name == "StringCompareType")
+            {
+                MessageQueueTaskStringCompareType value;
+                if (TryParseValue(attribute, out value))
+                {
+                    StringCompareType = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("StringCompareType");
+                return;
+            }
+
+            if (attribute.Name == "StringCompareValue")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    StringCompareValue = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("StringCompareValue");
+                return;
+            }
+
+            if (attribute.Name == "Use2000Format")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Use2000Format = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Use2000Format");
+                return;
+            }
+
+            if (attribute.Name == "UseEncryption")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    UseEncryption = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("UseEncryption");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "MsmqConnection")
+            {
+                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    MsmqConnection = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "MsmqConnection")
+            {
+                MsmqConnection = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "DataFileOverWritable", DataFileOverWritable, default(bool));
+            EmitAttribute(builder, "EncryptionAlgorithm", EncryptionAlgorithm, default(MessageQueueTaskEncryptionAlgorithm));
+            EmitAttribute(builder, "ErrorIfMessageTimeout", ErrorIfMessageTimeout, default(bool));
+            EmitReferenceAttribute(builder, "MsmqConnectionName", MsmqConnection);
+            EmitAttribute(builder, "ReceiveMessage", ReceiveMessage, default(bool));
+            EmitAttribute(builder, "ReceiveMessageFromPackageFilter", ReceiveMessageFromPackageFilter, null);
+            EmitAttribute(builder, "ReceiveMessageTimeout", ReceiveMessageTimeout, default(int));
+            EmitAttribute(builder, "RemoveFromQueue", RemoveFromQueue, default(bool));
+            EmitAttribute(builder, "SendMessage", SendMessage, default(bool));
+            EmitAttribute(builder, "StringCompareType", StringCompareType, default(MessageQueueTaskStringCompareType));
+            EmitAttribute(builder, "StringCompareValue", StringCompareValue, null);
+            EmitAttribute(builder, "Use2000Format", Use2000Format, default(bool));
+            EmitAttribute(builder, "UseEncryption", UseEncryption, default(bool));
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstMessageQueueTaskNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(DataFileOverWritable, node.DataFileOverWritable)
+                && Equals(EncryptionAlgorithm, node.EncryptionAlgorithm)
+                && Equals(ErrorIfMessageTimeout, node.ErrorIfMessageTimeout)
+                && ReferenceStructureEquals(MsmqConnection, node.MsmqConnection)
+                && Equals(ReceiveMessage, node.ReceiveMessage)
+                && Equals(ReceiveMessageFromPackageFilter, node.ReceiveMessageFromPackageFilter)
+                && Equals(ReceiveMessageTimeout, node.ReceiveMessageTimeout)
+                && Equals(RemoveFromQueue, node.RemoveFromQueue)
+                && Equals(SendMessage, node.SendMessage)
+                && Equals(StringCompareType, node.StringCompareType)
+                && Equals(StringCompareValue, node.StringCompareValue)
+                && Equals(Use2000Format, node.Use2000Format)
+                && Equals(UseEncryption, node.UseEncryption);
+        }
+    }
+}

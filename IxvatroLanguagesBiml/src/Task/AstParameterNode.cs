@@ -1,0 +1,165 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Task
+{
+    public partial class AstParameterNode : AstNamedNode
+    {
+        private TypeCode _dataType;
+        private int _dataTypeSetCount;
+        private bool _isRequired;
+        private int _isRequiredSetCount;
+        private bool _isSensitive;
+        private int _isSensitiveSetCount;
+        private string _value;
+        private int _valueSetCount;
+
+        public AstParameterNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("DataType", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public TypeCode DataType
+        {
+            get { return _dataType; }
+            set { SetValue(ref _dataType, value, "DataType", ref _dataTypeSetCount); }
+        }
+
+        [AstXNameBinding("IsRequired", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool IsRequired
+        {
+            get { return _isRequired; }
+            set { SetValue(ref _isRequired, value, "IsRequired", ref _isRequiredSetCount); }
+        }
+
+        [AstXNameBinding("IsSensitive", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool IsSensitive
+        {
+            get { return _isSensitive; }
+            set { SetValue(ref _isSensitive, value, "IsSensitive", ref _isSensitiveSetCount); }
+        }
+
+        [AstXNameBinding("Value", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Value
+        {
+            get { return _value; }
+            set { SetValue(ref _value, value, "Value", ref _valueSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstParameterNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "Parameter";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "DataType")
+            {
+                TypeCode value;
+                if (TryParseValue(attribute, out value))
+                {
+                    DataType = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("DataType");
+                return;
+            }
+
+            if (attribute.Name == "IsRequired")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    IsRequired = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("IsRequired");
+                return;
+            }
+
+            if (attribute.Name == "IsSensitive")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    IsSensitive = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("IsSensitive");
+                return;
+            }
+
+            if (attribute.Name == "Value")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Value = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Value");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "DataType", DataType, default(TypeCode));
+            EmitAttribute(builder, "IsRequired", IsRequired, default(bool));
+            EmitAttribute(builder, "IsSensitive", IsSensitive, default(bool));
+            EmitAttribute(builder, "Value", Value, null);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstParameterNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(DataType, node.DataType)
+                && Equals(IsRequired, node.IsRequired)
+                && Equals(IsSensitive, node.IsSensitive)
+                && Equals(Value, node.Value);
+        }
+    }
+}

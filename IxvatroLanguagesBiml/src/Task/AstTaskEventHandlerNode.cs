@@ -1,0 +1,141 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Task
+{
+    public partial class AstTaskEventHandlerNode : AstNode
+    {
+        private bool _disableEventHandlers;
+        private int _disableEventHandlersSetCount;
+        private string _eventType;
+        private int _eventTypeSetCount;
+        private TaskScriptLanguageType _language;
+        private int _languageSetCount;
+
+        public AstTaskEventHandlerNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("DisableEventHandlers", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool DisableEventHandlers
+        {
+            get { return _disableEventHandlers; }
+            set { SetValue(ref _disableEventHandlers, value, "DisableEventHandlers", ref _disableEventHandlersSetCount); }
+        }
+
+        [AstXNameBinding("EventType", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string EventType
+        {
+            get { return _eventType; }
+            set { SetValue(ref _eventType, value, "EventType", ref _eventTypeSetCount); }
+        }
+
+        [AstXNameBinding("Language", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public TaskScriptLanguageType Language
+        {
+            get { return _language; }
+            set { SetValue(ref _language, value, "Language", ref _languageSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstTaskEventHandlerNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "TaskEventHandler";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "DisableEventHandlers")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    DisableEventHandlers = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("DisableEventHandlers");
+                return;
+            }
+
+            if (attribute.Name == "EventType")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    EventType = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("EventType");
+                return;
+            }
+
+            if (attribute.Name == "Language")
+            {
+                TaskScriptLanguageType value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Language = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Language");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "DisableEventHandlers", DisableEventHandlers, default(bool));
+            EmitAttribute(builder, "EventType", EventType, null);
+            EmitAttribute(builder, "Language", Language, default(TaskScriptLanguageType));
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstTaskEventHandlerNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(DisableEventHandlers, node.DisableEventHandlers)
+                && Equals(EventType, node.EventType)
+                && Equals(Language, node.Language);
+        }
+    }
+}

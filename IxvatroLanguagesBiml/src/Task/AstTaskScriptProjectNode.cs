@@ -1,0 +1,278 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Task
+{
+    public partial class AstTaskScriptProjectNode : AstNamedNode
+    {
+        private string _entryPoint;
+        private int _entryPointSetCount;
+        private VulcanCollection<AstScriptProjectFileBaseNode> _files;
+        private bool _readOnlyVariables;
+        private int _readOnlyVariablesSetCount;
+        private bool _readWriteVariables;
+        private int _readWriteVariablesSetCount;
+        private ScriptProjectLanguage _scriptLanguage;
+        private int _scriptLanguageSetCount;
+        private int _targetFrameworkVersion;
+        private int _targetFrameworkVersionSetCount;
+        private int _vstaMajorVersion;
+        private int _vstaMajorVersionSetCount;
+        private int _vstaMinorVersion;
+        private int _vstaMinorVersionSetCount;
+
+        public AstTaskScriptProjectNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+            _files = CreateCollection<AstScriptProjectFileBaseNode>("Files");
+        }
+
+        [AstXNameBinding("EntryPoint", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string EntryPoint
+        {
+            get { return _entryPoint; }
+            set { SetValue(ref _entryPoint, value, "EntryPoint", ref _entryPointSetCount); }
+        }
+
+        public VulcanCollection<AstScriptProjectFileBaseNode> Files
+        {
+            get { return _files; }
+        }
+
+        [AstXNameBinding("ReadOnlyVariables", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool ReadOnlyVariables
+        {
+            get { return _readOnlyVariables; }
+            set { SetValue(ref _readOnlyVariables, value, "ReadOnlyVariables", ref _readOnlyVariablesSetCount); }
+        }
+
+        [AstXNameBinding("ReadWriteVariables", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool ReadWriteVariables
+        {
+            get { return _readWriteVariables; }
+            set { SetValue(ref _readWriteVariables, value, "ReadWriteVariables", ref _readWriteVariablesSetCount); }
+        }
+
+        [AstXNameBinding("ScriptLanguage", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public ScriptProjectLanguage ScriptLanguage
+        {
+            get { return _scriptLanguage; }
+            set { SetValue(ref _scriptLanguage, value, "ScriptLanguage", ref _scriptLanguageSetCount); }
+        }
+
+        [AstXNameBinding("TargetFrameworkVersion", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int TargetFrameworkVersion
+        {
+            get { return _targetFrameworkVersion; }
+            set { SetValue(ref _targetFrameworkVersion, value, "TargetFrameworkVersion", ref _targetFrameworkVersionSetCount); }
+        }
+
+        [AstXNameBinding("VstaMajorVersion", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int VstaMajorVersion
+        {
+            get { return _vstaMajorVersion; }
+            set { SetValue(ref _vstaMajorVersion, value, "VstaMajorVersion", ref _vstaMajorVersionSetCount); }
+        }
+
+        [AstXNameBinding("VstaMinorVersion", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int VstaMinorVersion
+        {
+            get { return _vstaMinorVersion; }
+            set { SetValue(ref _vstaMinorVersion, value, "VstaMinorVersion", ref _vstaMinorVersionSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstTaskScriptProjectNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "TaskScriptProject";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "EntryPoint")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    EntryPoint = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("EntryPoint");
+                return;
+            }
+
+            if (attribute.Name == "ReadOnlyVariables")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ReadOnlyVariables = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ReadOnlyVariables");
+                return;
+            }
+
+            if (attribute.Name == "ReadWriteVariables")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ReadWriteVariables = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ReadWriteVariables");
+                return;
+            }
+
+            if (attribute.Name == "ScriptLanguage")
+            {
+                ScriptProjectLanguage value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ScriptLanguage = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ScriptLanguage");
+                return;
+            }
+
+            if (attribute.Name == "TargetFrameworkVersion")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    TargetFrameworkVersion = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("TargetFrameworkVersion");
+                return;
+            }
+
+            if (attribute.Name == "VstaMajorVersion")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    VstaMajorVersion = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("VstaMajorVersion");
+                return;
+            }
+
+            if (attribute.Name == "VstaMinorVersion")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    VstaMinorVersion = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("VstaMinorVersion");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Files", context))
+            {
+                ParseCollection(child, Files, context, elementName => null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "EntryPoint", EntryPoint, null);
+            EmitAttribute(builder, "ReadOnlyVariables", ReadOnlyVariables, default(bool));
+            EmitAttribute(builder, "ReadWriteVariables", ReadWriteVariables, default(bool));
+            EmitAttribute(builder, "ScriptLanguage", ScriptLanguage, default(ScriptProjectLanguage));
+            EmitAttribute(builder, "TargetFrameworkVersion", TargetFrameworkVersion, default(int));
+            EmitAttribute(builder, "VstaMajorVersion", VstaMajorVersion, default(int));
+            EmitAttribute(builder, "VstaMinorVersion", VstaMinorVersion, default(int));
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Files", Files) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Files.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            foreach (AstScriptProjectFileBaseNode item in Files)
+            {
+                list.Add(item);
+            }
+            return list;
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstTaskScriptProjectNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(EntryPoint, node.EntryPoint)
+                && CollectionStructureEquals(Files, node.Files)
+                && Equals(ReadOnlyVariables, node.ReadOnlyVariables)
+                && Equals(ReadWriteVariables, node.ReadWriteVariables)
+                && Equals(ScriptLanguage, node.ScriptLanguage)
+                && Equals(TargetFrameworkVersion, node.TargetFrameworkVersion)
+                && Equals(VstaMajorVersion, node.VstaMajorVersion)
+                && Equals(VstaMinorVersion, node.VstaMinorVersion);
+        }
+    }
+}

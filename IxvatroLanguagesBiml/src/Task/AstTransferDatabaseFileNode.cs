@@ -1,0 +1,141 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Task
+{
+    public partial class AstTransferDatabaseFileNode : AstNode
+    {
+        private string _file;
+        private int _fileSetCount;
+        private string _folder;
+        private int _folderSetCount;
+        private string _networkShare;
+        private int _networkShareSetCount;
+
+        public AstTransferDatabaseFileNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("File", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string File
+        {
+            get { return _file; }
+            set { SetValue(ref _file, value, "File", ref _fileSetCount); }
+        }
+
+        [AstXNameBinding("Folder", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Folder
+        {
+            get { return _folder; }
+            set { SetValue(ref _folder, value, "Folder", ref _folderSetCount); }
+        }
+
+        [AstXNameBinding("NetworkShare", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string NetworkShare
+        {
+            get { return _networkShare; }
+            set { SetValue(ref _networkShare, value, "NetworkShare", ref _networkShareSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstTransferDatabaseFileNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "TransferDatabaseFile";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "File")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    File = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("File");
+                return;
+            }
+
+            if (attribute.Name == "Folder")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Folder = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Folder");
+                return;
+            }
+
+            if (attribute.Name == "NetworkShare")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    NetworkShare = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("NetworkShare");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "File", File, null);
+            EmitAttribute(builder, "Folder", Folder, null);
+            EmitAttribute(builder, "NetworkShare", NetworkShare, null);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstTransferDatabaseFileNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(File, node.File)
+                && Equals(Folder, node.Folder)
+                && Equals(NetworkShare, node.NetworkShare);
+        }
+    }
+}

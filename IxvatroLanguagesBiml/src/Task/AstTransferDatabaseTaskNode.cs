@@ -1,0 +1,300 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Task
+{
+    public partial class AstTransferDatabaseTaskNode : AstTaskNode
+    {
+        private string _action;
+        private int _actionSetCount;
+        private AstConnectionBaseNode _destinationConnection;
+        private int _destinationConnectionSetCount;
+        private string _destinationDatabaseName;
+        private int _destinationDatabaseNameSetCount;
+        private string _destinationOverwrite;
+        private int _destinationOverwriteSetCount;
+        private bool _reattachSourceDatabase;
+        private int _reattachSourceDatabaseSetCount;
+        private AstConnectionBaseNode _sourceConnection;
+        private int _sourceConnectionSetCount;
+        private string _sourceDatabaseName;
+        private int _sourceDatabaseNameSetCount;
+        private bool _takeDatabaseOffline;
+        private int _takeDatabaseOfflineSetCount;
+
+        public AstTransferDatabaseTaskNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("Action", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Action
+        {
+            get { return _action; }
+            set { SetValue(ref _action, value, "Action", ref _actionSetCount); }
+        }
+
+        [AstXNameBinding("DestinationConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstConnectionBaseNode DestinationConnection
+        {
+            get { return _destinationConnection; }
+            set
+            {
+                SetReference(ref _destinationConnection, value, "DestinationConnection", ref _destinationConnectionSetCount);
+                OnDestinationConnectionChanged();
+            }
+        }
+
+        partial void OnDestinationConnectionChanged();
+
+        [AstXNameBinding("DestinationDatabaseName", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string DestinationDatabaseName
+        {
+            get { return _destinationDatabaseName; }
+            set { SetValue(ref _destinationDatabaseName, value, "DestinationDatabaseName", ref _destinationDatabaseNameSetCount); }
+        }
+
+        [AstXNameBinding("DestinationOverwrite", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string DestinationOverwrite
+        {
+            get { return _destinationOverwrite; }
+            set { SetValue(ref _destinationOverwrite, value, "DestinationOverwrite", ref _destinationOverwriteSetCount); }
+        }
+
+        [AstXNameBinding("ReattachSourceDatabase", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool ReattachSourceDatabase
+        {
+            get { return _reattachSourceDatabase; }
+            set { SetValue(ref _reattachSourceDatabase, value, "ReattachSourceDatabase", ref _reattachSourceDatabaseSetCount); }
+        }
+
+        [AstXNameBinding("SourceConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstConnectionBaseNode SourceConnection
+        {
+            get { return _sourceConnection; }
+            set
+            {
+                SetReference(ref _sourceConnection, value, "SourceConnection", ref _sourceConnectionSetCount);
+                OnSourceConnectionChanged();
+            }
+        }
+
+        partial void OnSourceConnectionChanged();
+
+        [AstXNameBinding("SourceDatabaseName", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string SourceDatabaseName
+        {
+            get { return _sourceDatabaseName; }
+            set { SetValue(ref _sourceDatabaseName, value, "SourceDatabaseName", ref _sourceDatabaseNameSetCount); }
+        }
+
+        [AstXNameBinding("TakeDatabaseOffline", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool TakeDatabaseOffline
+        {
+            get { return _takeDatabaseOffline; }
+            set { SetValue(ref _takeDatabaseOffline, value, "TakeDatabaseOffline", ref _takeDatabaseOfflineSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstTransferDatabaseTaskNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "TransferDatabaseTask";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "Action")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Action = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Action");
+                return;
+            }
+
+            if (attribute.Name == "DestinationConnectionName")
+            {
+                AddUnboundReference("DestinationConnection", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "DestinationDatabaseName")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    DestinationDatabaseName = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("DestinationDatabaseName");
+                return;
+            }
+
+            if (attribute.Name == "DestinationOverwrite")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    DestinationOverwrite = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("DestinationOverwrite");
+                return;
+            }
+
+            if (attribute.Name == "ReattachSourceDatabase")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ReattachSourceDatabase = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ReattachSourceDatabase");
+                return;
+            }
+
+            if (attribute.Name == "SourceConnectionName")
+            {
+                AddUnboundReference("SourceConnection", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "SourceDatabaseName")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SourceDatabaseName = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SourceDatabaseName");
+                return;
+            }
+
+            if (attribute.Name == "TakeDatabaseOffline")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    TakeDatabaseOffline = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("TakeDatabaseOffline");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "DestinationConnection")
+            {
+                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    DestinationConnection = referenceValue;
+                    return true;
+                }
+            }
+
+            if (propertyName == "SourceConnection")
+            {
+                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    SourceConnection = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "DestinationConnection")
+            {
+                DestinationConnection = null;
+            }
+
+            if (propertyName == "SourceConnection")
+            {
+                SourceConnection = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "Action", Action, null);
+            EmitReferenceAttribute(builder, "DestinationConnectionName", DestinationConnection);
+            EmitAttribute(builder, "DestinationDatabaseName", DestinationDatabaseName, null);
+            EmitAttribute(builder, "DestinationOverwrite", DestinationOverwrite, null);
+            EmitAttribute(builder, "ReattachSourceDatabase", ReattachSourceDatabase, default(bool));
+            EmitReferenceAttribute(builder, "SourceConnectionName", SourceConnection);
+            EmitAttribute(builder, "SourceDatabaseName", SourceDatabaseName, null);
+            EmitAttribute(builder, "TakeDatabaseOffline", TakeDatabaseOffline, default(bool));
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstTransferDatabaseTaskNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(Action, node.Action)
+                && ReferenceStructureEquals(DestinationConnection, node.DestinationConnection)
+                && Equals(DestinationDatabaseName, node.DestinationDatabaseName)
+                && Equals(DestinationOverwrite, node.DestinationOverwrite)
+                && Equals(ReattachSourceDatabase, node.ReattachSourceDatabase)
+                && ReferenceStructureEquals(SourceConnection, node.SourceConnection)
+                && Equals(SourceDatabaseName, node.SourceDatabaseName)
+                && Equals(TakeDatabaseOffline, node.TakeDatabaseOffline);
+        }
+    }
+}

@@ -1,0 +1,1192 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Task
+{
+    public partial class AstTransferSqlServerObjectsTaskNode : AstTaskNode
+    {
+        private bool _copyAllDefaults;
+        private int _copyAllDefaultsSetCount;
+        private bool _copyAllDriObjects;
+        private int _copyAllDriObjectsSetCount;
+        private bool _copyAllObjects;
+        private int _copyAllObjectsSetCount;
+        private bool _copyAllPartitionFunctions;
+        private int _copyAllPartitionFunctionsSetCount;
+        private bool _copyAllPartitionSchemes;
+        private int _copyAllPartitionSchemesSetCount;
+        private bool _copyAllRules;
+        private int _copyAllRulesSetCount;
+        private bool _copyAllSchemas;
+        private int _copyAllSchemasSetCount;
+        private bool _copyAllSqlAssemblies;
+        private int _copyAllSqlAssembliesSetCount;
+        private bool _copyAllStoredProcedures;
+        private int _copyAllStoredProceduresSetCount;
+        private bool _copyAllTables;
+        private int _copyAllTablesSetCount;
+        private bool _copyAllUserDefinedAggregates;
+        private int _copyAllUserDefinedAggregatesSetCount;
+        private bool _copyAllUserDefinedDataTypes;
+        private int _copyAllUserDefinedDataTypesSetCount;
+        private bool _copyAllUserDefinedFunctions;
+        private int _copyAllUserDefinedFunctionsSetCount;
+        private bool _copyAllUserDefinedTypes;
+        private int _copyAllUserDefinedTypesSetCount;
+        private bool _copyAllViews;
+        private int _copyAllViewsSetCount;
+        private bool _copyAllXmlSchemaCollections;
+        private int _copyAllXmlSchemaCollectionsSetCount;
+        private bool _copyData;
+        private int _copyDataSetCount;
+        private bool _copyDatabaseRoles;
+        private int _copyDatabaseRolesSetCount;
+        private bool _copyDatabaseUsers;
+        private int _copyDatabaseUsersSetCount;
+        private bool _copyForeignKeys;
+        private int _copyForeignKeysSetCount;
+        private bool _copyFullTextIndexes;
+        private int _copyFullTextIndexesSetCount;
+        private bool _copyIndexes;
+        private int _copyIndexesSetCount;
+        private bool _copyObjectLevelPermissions;
+        private int _copyObjectLevelPermissionsSetCount;
+        private bool _copyPrimaryKeys;
+        private int _copyPrimaryKeysSetCount;
+        private bool _copySchema;
+        private int _copySchemaSetCount;
+        private bool _copySqlServerLogins;
+        private int _copySqlServerLoginsSetCount;
+        private bool _copyTriggers;
+        private int _copyTriggersSetCount;
+        private AstConnectionBaseNode _destinationConnection;
+        private int _destinationConnectionSetCount;
+        private AstDatabaseNode _destinationDatabase;
+        private int _destinationDatabaseSetCount;
+        private string _destinationTranslateChar;
+        private int _destinationTranslateCharSetCount;
+        private bool _dropObjectsFirst;
+        private int _dropObjectsFirstSetCount;
+        private string _existingData;
+        private int _existingDataSetCount;
+        private bool _generateScriptsInUnicode;
+        private int _generateScriptsInUnicodeSetCount;
+        private bool _includeDependentObjects;
+        private int _includeDependentObjectsSetCount;
+        private bool _includeExtendedProperties;
+        private int _includeExtendedPropertiesSetCount;
+        private AstConnectionBaseNode _sourceConnection;
+        private int _sourceConnectionSetCount;
+        private AstDatabaseNode _sourceDatabase;
+        private int _sourceDatabaseSetCount;
+        private string _sourceTranslateChar;
+        private int _sourceTranslateCharSetCount;
+        private bool _useCollation;
+        private int _useCollationSetCount;
+        private bool _userDefinedAggregates;
+        private int _userDefinedAggregatesSetCount;
+        private bool _userDefinedDataTypes;
+        private int _userDefinedDataTypesSetCount;
+        private bool _userDefinedFunctions;
+        private int _userDefinedFunctionsSetCount;
+        private bool _userDefinedTypes;
+        private int _userDefinedTypesSetCount;
+        private bool _users;
+        private int _usersSetCount;
+
+        public AstTransferSqlServerObjectsTaskNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("CopyAllDefaults", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool CopyAllDefaults
+        {
+            get { return _copyAllDefaults; }
+            set { SetValue(ref _copyAllDefaults, value, "CopyAllDefaults", ref _copyAllDefaultsSetCount); }
+        }
+
+        [AstXNameBinding("CopyAllDriObjects", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool CopyAllDriObjects
+        {
+            get { return _copyAllDriObjects; }
+            set { SetValue(ref _copyAllDriObjects, value, "CopyAllDriObjects", ref _copyAllDriObjectsSetCount); }
+        }
+
+        [AstXNameBinding("CopyAllObjects", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool CopyAllObjects
+        {
+            get { return _copyAllObjects; }
+            set { SetValue(ref _copyAllObjects, value, "CopyAllObjects", ref _copyAllObjectsSetCount); }
+        }
+
+        [AstXNameBinding("CopyAllPartitionFunctions", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool CopyAllPartitionFunctions
+        {
+            get { return _copyAllPartitionFunctions; }
+            set { SetValue(ref _copyAllPartitionFunctions, value, "CopyAllPartitionFunctions", ref _copyAllPartitionFunctionsSetCount); }
+        }
+
+        [AstXNameBinding("CopyAllPartitionSchemes", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool CopyAllPartitionSchemes
+        {
+            get { return _copyAllPartitionSchemes; }
+            set { SetValue(ref _copyAllPartitionSchemes, value, "CopyAllPartitionSchemes", ref _copyAllPartitionSchemesSetCount); }
+        }
+
+        [AstXNameBinding("CopyAllRules", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool CopyAllRules
+        {
+            get { return _copyAllRules; }
+            set { SetValue(ref _copyAllRules, value, "CopyAllRules", ref _copyAllRulesSetCount); }
+        }
+
+        [AstXNameBinding("CopyAllSchemas", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool CopyAllSchemas
+        {
+            get { return _copyAllSchemas; }
+            set { SetValue(ref _copyAllSchemas, value, "CopyAllSchemas", ref _copyAllSchemasSetCount); }
+        }
+
+        [AstXNameBinding("CopyAllSqlAssemblies", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool CopyAllSqlAssemblies
+        {
+            get { return _copyAllSqlAssemblies; }
+            set { SetValue(ref _copyAllSqlAssemblies, value, "CopyAllSqlAssemblies", ref _copyAllSqlAssembliesSetCount); }
+        }
+
+        [AstXNameBinding("CopyAllStoredProcedures", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool CopyAllStoredProcedures
+        {
+            get { return _copyAllStoredProcedures; }
+            set { SetValue(ref _copyAllStoredProcedures, value, "CopyAllStoredProcedures", ref _copyAllStoredProceduresSetCount); }
+        }
+
+        [AstXNameBinding("CopyAllTables", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool CopyAllTables
+        {
+            get { return _copyAllTables; }
+            set { SetValue(ref _copyAllTables, value, "CopyAllTables", ref _copyAllTablesSetCount); }
+        }
+
+        [AstXNameBinding("CopyAllUserDefinedAggregates", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool CopyAllUserDefinedAggregates
+        {
+            get { return _copyAllUserDefinedAggregates; }
+            set { SetValue(ref _copyAllUserDefinedAggregates, value, "CopyAllUserDefinedAggregates", ref _copyAllUserDefinedAggregatesSetCount); }
+        }
+
+        [AstXNameBinding("CopyAllUserDefinedDataTypes", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool CopyAllUserDefinedDataTypes
+        {
+            get { return _copyAllUserDefinedDataTypes; }
+            set { SetValue(ref _copyAllUserDefinedDataTypes, value, "CopyAllUserDefinedDataTypes", ref _copyAllUserDefinedDataTypesSetCount); }
+        }
+
+        [AstXNameBinding("CopyAllUserDefinedFunctions", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool CopyAllUserDefinedFunctions
+        {
+            get { return _copyAllUserDefinedFunctions; }
+            set { SetValue(ref _copyAllUserDefinedFunctions, value, "CopyAllUserDefinedFunctions", ref _copyAllUserDefinedFunctionsSetCount); }
+        }
+
+        [AstXNameBinding("CopyAllUserDefinedTypes", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool CopyAllUserDefinedTypes
+        {
+            get { return _copyAllUserDefinedTypes; }
+            set { SetValue(ref _copyAllUserDefinedTypes, value, "CopyAllUserDefinedTypes", ref _copyAllUserDefinedTypesSetCount); }
+        }
+
+        [AstXNameBinding("CopyAllViews", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool CopyAllViews
+        {
+            get { return _copyAllViews; }
+            set { SetValue(ref _copyAllViews, value, "CopyAllViews", ref _copyAllViewsSetCount); }
+        }
+
+        [AstXNameBinding("CopyAllXmlSchemaCollections", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool CopyAllXmlSchemaCollections
+        {
+            get { return _copyAllXmlSchemaCollections; }
+            set { SetValue(ref _copyAllXmlSchemaCollections, value, "CopyAllXmlSchemaCollections", ref _copyAllXmlSchemaCollectionsSetCount); }
+        }
+
+        [AstXNameBinding("CopyData", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool CopyData
+        {
+            get { return _copyData; }
+            set { SetValue(ref _copyData, value, "CopyData", ref _copyDataSetCount); }
+        }
+
+        [AstXNameBinding("CopyDatabaseRoles", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool CopyDatabaseRoles
+        {
+            get { return _copyDatabaseRoles; }
+            set { SetValue(ref _copyDatabaseRoles, value, "CopyDatabaseRoles", ref _copyDatabaseRolesSetCount); }
+        }
+
+        [AstXNameBinding("CopyDatabaseUsers", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool CopyDatabaseUsers
+        {
+            get { return _copyDatabaseUsers; }
+            set { SetValue(ref _copyDatabaseUsers, value, "CopyDatabaseUsers", ref _copyDatabaseUsersSetCount); }
+        }
+
+        [AstXNameBinding("CopyForeignKeys", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool CopyForeignKeys
+        {
+            get { return _copyForeignKeys; }
+            set { SetValue(ref _copyForeignKeys, value, "CopyForeignKeys", ref _copyForeignKeysSetCount); }
+        }
+
+        [AstXNameBinding("CopyFullTextIndexes", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool CopyFullTextIndexes
+        {
+            get { return _copyFullTextIndexes; }
+            set { SetValue(ref _copyFullTextIndexes, value, "CopyFullTextIndexes", ref _copyFullTextIndexesSetCount); }
+        }
+
+        [AstXNameBinding("CopyIndexes", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool CopyIndexes
+        {
+            get { return _copyIndexes; }
+            set { SetValue(ref _copyIndexes, value, "CopyIndexes", ref _copyIndexesSetCount); }
+        }
+
+        [AstXNameBinding("CopyObjectLevelPermissions", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool CopyObjectLevelPermissions
+        {
+            get { return _copyObjectLevelPermissions; }
+            set { SetValue(ref _copyObjectLevelPermissions, value, "CopyObjectLevelPermissions", ref _copyObjectLevelPermissionsSetCount); }
+        }
+
+        [AstXNameBinding("CopyPrimaryKeys", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool CopyPrimaryKeys
+        {
+            get { return _copyPrimaryKeys; }
+            set { SetValue(ref _copyPrimaryKeys, value, "CopyPrimaryKeys", ref _copyPrimaryKeysSetCount); }
+        }
+
+        [AstXNameBinding("CopySchema", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool CopySchema
+        {
+            get { return _copySchema; }
+            set { SetValue(ref _copySchema, value, "CopySchema", ref _copySchemaSetCount); }
+        }
+
+        [AstXNameBinding("CopySqlServerLogins", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool CopySqlServerLogins
+        {
+            get { return _copySqlServerLogins; }
+            set { SetValue(ref _copySqlServerLogins, value, "CopySqlServerLogins", ref _copySqlServerLoginsSetCount); }
+        }
+
+        [AstXNameBinding("CopyTriggers", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool CopyTriggers
+        {
+            get { return _copyTriggers; }
+            set { SetValue(ref _copyTriggers, value, "CopyTriggers", ref _copyTriggersSetCount); }
+        }
+
+        [AstXNameBinding("DestinationConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstConnectionBaseNode DestinationConnection
+        {
+            get { return _destinationConnection; }
+            set
+            {
+                SetReference(ref _destinationConnection, value, "DestinationConnection", ref _destinationConnectionSetCount);
+                OnDestinationConnectionChanged();
+            }
+        }
+
+        partial void OnDestinationConnectionChanged();
+
+        [AstXNameBinding("DestinationDatabaseName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstDatabaseNode DestinationDatabase
+        {
+            get { return _destinationDatabase; }
+            set
+            {
+                SetReference(ref _destinationDatabase, value, "DestinationDatabase", ref _destinationDatabaseSetCount);
+                OnDestinationDatabaseChanged();
+            }
+        }
+
+        partial void OnDestinationDatabaseChanged();
+
+        [AstXNameBinding("DestinationTranslateChar", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string DestinationTranslateChar
+        {
+            get { return _destinationTranslateChar; }
+            set { SetValue(ref _destinationTranslateChar, value, "DestinationTranslateChar", ref _destinationTranslateCharSetCount); }
+        }
+
+        [AstXNameBinding("DropObjectsFirst", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool DropObjectsFirst
+        {
+            get { return _dropObjectsFirst; }
+            set { SetValue(ref _dropObjectsFirst, value, "DropObjectsFirst", ref _dropObjectsFirstSetCount); }
+        }
+
+        [AstXNameBinding("ExistingData", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ExistingData
+        {
+            get { return _existingData; }
+            set { SetValue(ref _existingData, value, "ExistingData", ref _existingDataSetCount); }
+        }
+
+        [AstXNameBinding("GenerateScriptsInUnicode", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool GenerateScriptsInUnicode
+        {
+            get { return _generateScriptsInUnicode; }
+            set { SetValue(ref _generateScriptsInUnicode, value, "GenerateScriptsInUnicode", ref _generateScriptsInUnicodeSetCount); }
+        }
+
+        [AstXNameBinding("IncludeDependentObjects", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool IncludeDependentObjects
+        {
+            get { return _includeDependentObjects; }
+            set { SetValue(ref _includeDependentObjects, value, "IncludeDependentObjects", ref _includeDependentObjectsSetCount); }
+        }
+
+        [AstXNameBinding("IncludeExtendedProperties", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool IncludeExtendedProperties
+        {
+            get { return _includeExtendedProperties; }
+            set { SetValue(ref _includeExtendedProperties, value, "IncludeExtendedProperties", ref _includeExtendedPropertiesSetCount); }
+        }
+
+        [AstXNameBinding("SourceConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstConnectionBaseNode SourceConnection
+        {
+            get { return _sourceConnection; }
+            set
+            {
+                SetReference(ref _sourceConnection, value, "SourceConnection", ref _sourceConnectionSetCount);
+                OnSourceConnectionChanged();
+            }
+        }
+
+        partial void OnSourceConnectionChanged();
+
+        [AstXNameBinding("SourceDatabaseName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstDatabaseNode SourceDatabase
+        {
+            get { return _sourceDatabase; }
+            set
+            {
+                SetReference(ref _sourceDatabase, value, "SourceDatabase", ref _sourceDatabaseSetCount);
+                OnSourceDatabaseChanged();
+            }
+        }
+
+        partial void OnSourceDatabaseChanged();
+
+        [AstXNameBinding("SourceTranslateChar", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string SourceTranslateChar
+        {
+            get { return _sourceTranslateChar; }
+            set { SetValue(ref _sourceTranslateChar, value, "SourceTranslateChar", ref _sourceTranslateCharSetCount); }
+        }
+
+        [AstXNameBinding("UseCollation", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool UseCollation
+        {
+            get { return _useCollation; }
+            set { SetValue(ref _useCollation, value, "UseCollation", ref _useCollationSetCount); }
+        }
+
+        [AstXNameBinding("UserDefinedAggregates", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool UserDefinedAggregates
+        {
+            get { return _userDefinedAggregates; }
+            set { SetValue(ref _userDefinedAggregates, value, "UserDefinedAggregates", ref _userDefinedAggregatesSetCount); }
+        }
+
+        [AstXNameBinding("UserDefinedDataTypes", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool UserDefinedDataTypes
+        {
+            get { return _userDefinedDataTypes; }
+            set { SetValue(ref _userDefinedDataTypes, value, "UserDefinedDataTypes", ref _userDefinedDataTypesSetCount); }
+        }
+
+        [AstXNameBinding("UserDefinedFunctions", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool UserDefinedFunctions
+        {
+            get { return _userDefinedFunctions; }
+            set { SetValue(ref _userDefinedFunctions, value, "UserDefinedFunctions", ref _userDefinedFunctionsSetCount); }
+        }
+
+        [AstXNameBinding("UserDefinedTypes", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool UserDefinedTypes
+        {
+            get { return _userDefinedTypes; }
+            set { SetValue(ref _userDefinedTypes, value, "UserDefinedTypes", ref _userDefinedTypesSetCount); }
+        }
+
+        [AstXNameBinding("Users", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool Users
+        {
+            get { return _users; }
+            set { SetValue(ref _users, value, "Users", ref _usersSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstTransferSqlServerObjectsTaskNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "TransferSqlServerObjectsTask";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "CopyAllDefaults")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CopyAllDefaults = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CopyAllDefaults");
+                return;
+            }
+
+            if (attribute.Name == "CopyAllDriObjects")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CopyAllDriObjects = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CopyAllDriObjects");
+                return;
+            }
+
+            if (attribute.Name == "CopyAllObjects")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CopyAllObjects = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CopyAllObjects");
+                return;
+            }
+
+            if (attribute.Name == "CopyAllPartitionFunctions")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CopyAllPartitionFunctions = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CopyAllPartitionFunctions");
+                return;
+            }
+
+            if (attribute.Name == "CopyAllPartitionSchemes")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CopyAllPartitionSchemes = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CopyAllPartitionSchemes");
+                return;
+            }
+
+            if (attribute.Name == "CopyAllRules")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CopyAllRules = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CopyAllRules");
+                return;
+            }
+
+            if (attribute.Name == "CopyAllSchemas")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CopyAllSchemas = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CopyAllSchemas");
+                return;
+            }
+
+            if (attribute.Name == "CopyAllSqlAssemblies")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CopyAllSqlAssemblies = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CopyAllSqlAssemblies");
+                return;
+            }
+
+            if (attribute.Name == "CopyAllStoredProcedures")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CopyAllStoredProcedures = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CopyAllStoredProcedures");
+                return;
+            }
+
+            if (attribute.Name == "CopyAllTables")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CopyAllTables = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CopyAllTables");
+                return;
+            }
+
+            if (attribute.Name == "CopyAllUserDefinedAggregates")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CopyAllUserDefinedAggregates = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CopyAllUserDefinedAggregates");
+                return;
+            }
+
+            if (attribute.Name == "CopyAllUserDefinedDataTypes")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CopyAllUserDefinedDataTypes = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CopyAllUserDefinedDataTypes");
+                return;
+            }
+
+            if (attribute.Name == "CopyAllUserDefinedFunctions")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CopyAllUserDefinedFunctions = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CopyAllUserDefinedFunctions");
+                return;
+            }
+
+            if (attribute.Name == "CopyAllUserDefinedTypes")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CopyAllUserDefinedTypes = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CopyAllUserDefinedTypes");
+                return;
+            }
+
+            if (attribute.Name == "CopyAllViews")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CopyAllViews = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CopyAllViews");
+                return;
+            }
+
+            if (attribute.Name == "CopyAllXmlSchemaCollections")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CopyAllXmlSchemaCollections = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CopyAllXmlSchemaCollections");
+                return;
+            }
+
+            if (attribute.Name == "CopyData")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CopyData = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CopyData");
+                return;
+            }
+
+            if (attribute.Name == "CopyDatabaseRoles")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CopyDatabaseRoles = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CopyDatabaseRoles");
+                return;
+            }
+
+            if (attribute.Name == "CopyDatabaseUsers")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CopyDatabaseUsers = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CopyDatabaseUsers");
+                return;
+            }
+
+            if (attribute.Name == "CopyForeignKeys")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CopyForeignKeys = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CopyForeignKeys");
+                return;
+            }
+
+            if (attribute.Name == "CopyFullTextIndexes")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CopyFullTextIndexes = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CopyFullTextIndexes");
+                return;
+            }
+
+            if (attribute.Name == "CopyIndexes")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CopyIndexes = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CopyIndexes");
+                return;
+            }
+
+            if (attribute.Name == "CopyObjectLevelPermissions")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CopyObjectLevelPermissions = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CopyObjectLevelPermissions");
+                return;
+            }
+
+            if (attribute.Name == "CopyPrimaryKeys")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CopyPrimaryKeys = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CopyPrimaryKeys");
+                return;
+            }
+
+            if (attribute.Name == "CopySchema")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CopySchema = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CopySchema");
+                return;
+            }
+
+            if (attribute.Name == "CopySqlServerLogins")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CopySqlServerLogins = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CopySqlServerLogins");
+                return;
+            }
+
+            if (attribute.Name == "CopyTriggers")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CopyTriggers = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CopyTriggers");
+                return;
+            }
+
+            if (attribute.Name == "DestinationConnectionName")
+            {
+                AddUnboundReference("DestinationConnection", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "DestinationDatabaseName")
+            {
+                AddUnboundReference("DestinationDatabase", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "DestinationTranslateChar")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    DestinationTranslateChar = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("DestinationTranslateChar");
+                return;
+            }
+
+            if (attribute.Name == "DropObjectsFirst")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    DropObjectsFirst = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("DropObjectsFirst");
+                return;
+            }
+
+            if (attribute.Name == "ExistingData")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ExistingData = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ExistingData");
+                return;
+            }
+
+            if (attribute.Name == "GenerateScriptsInUnicode")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    GenerateScriptsInUnicode = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("GenerateScriptsInUnicode");
+                return;
+            }
+
+            if (attribute.Name == "IncludeDependentObjects")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    IncludeDependentObjects = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("IncludeDependentObjects");
+                return;
+            }
+
+            if (attribute.Name == "IncludeExtendedProperties")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    IncludeExtendedProperties = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("IncludeExtendedProperties");
+                return;
+            }
+
+            if (attribute.Name == "SourceConnectionName")
+            {
+                AddUnboundReference("SourceConnection", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "SourceDatabaseName")
+            {
+                AddUnboundReference("SourceDatabase", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "SourceTranslateChar")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SourceTranslateChar = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SourceTranslateChar");
+                return;
+            }
+
+            if (attribute.Name == "UseCollation")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    UseCollation = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("UseCollation");
+                return;
+            }
+
+            if (attribute.Name == "UserDefinedAggregates")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    UserDefinedAggregates = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("UserDefinedAggregates");
+                return;
+            }
+
+            if (attribute.Name == "UserDefinedDataTypes")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    UserDefinedDataTypes = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("UserDefinedDataTypes");
+                return;
+            }
+
+            if (attribute.Name == "UserDefinedFunctions")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    UserDefinedFunctions = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("UserDefinedFunctions");
+                return;
+            }
+
+            if (attribute.Name == "UserDefinedTypes")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    UserDefinedTypes = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("UserDefinedTypes");
+                return;
+            }
+
+            if (attribute.Name == "Users")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Users = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Users");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "DestinationConnection")
+            {
+                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    DestinationConnection = referenceValue;
+                    return true;
+                }
+            }
+
+            if (propertyName == "DestinationDatabase")
+            {
+                AstDatabaseNode referenceValue = LookupReference<AstDatabaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    DestinationDatabase = referenceValue;
+                    return true;
+                }
+            }
+
+            if (propertyName == "SourceConnection")
+            {
+                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    SourceConnection = referenceValue;
+                    return true;
+                }
+            }
+
+            if (propertyName == "SourceDatabase")
+            {
+                AstDatabaseNode referenceValue = LookupReference<AstDatabaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    SourceDatabase = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "DestinationConnection")
+            {
+                DestinationConnection = null;
+            }
+
+            if (propertyName == "DestinationDatabase")
+            {
+                DestinationDatabase = null;
+            }
+
+            if (propertyName == "SourceConnection")
+            {
+                SourceConnection = null;
+            }
+
+            if (propertyName == "SourceDatabase")
+            {
+                SourceDatabase = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "CopyAllDefaults", CopyAllDefaults, default(bool));
+            EmitAttribute(builder, "CopyAllDriObjects", CopyAllDriObjects, default(bool));
+            EmitAttribute(builder, "CopyAllObjects", CopyAllObjects, default(bool));
+            EmitAttribute(builder, "CopyAllPartitionFunctions", CopyAllPartitionFunctions, default(bool));
+            EmitAttribute(builder, "CopyAllPartitionSchemes", CopyAllPartitionSchemes, default(bool));
+            EmitAttribute(builder, "CopyAllRules", CopyAllRules, default(bool));
+            EmitAttribute(builder, "CopyAllSchemas", CopyAllSchemas, default(bool));
+            EmitAttribute(builder, "CopyAllSqlAssemblies", CopyAllSqlAssemblies, default(bool));
+            EmitAttribute(builder, "CopyAllStoredProcedures", CopyAllStoredProcedures, default(bool));
+            EmitAttribute(builder, "CopyAllTables", CopyAllTables, default(bool));
+            EmitAttribute(builder, "CopyAllUserDefinedAggregates", CopyAllUserDefinedAggregates, default(bool));
+            EmitAttribute(builder, "CopyAllUserDefinedDataTypes", CopyAllUserDefinedDataTypes, default(bool));
+            EmitAttribute(builder, "CopyAllUserDefinedFunctions", CopyAllUserDefinedFunctions, default(bool));
+            EmitAttribute(builder, "CopyAllUserDefinedTypes", CopyAllUserDefinedTypes, default(bool));
+            EmitAttribute(builder, "CopyAllViews", CopyAllViews, default(bool));
+            EmitAttribute(builder, "CopyAllXmlSchemaCollections", CopyAllXmlSchemaCollections, default(bool));
+            EmitAttribute(builder, "CopyData", CopyData, default(bool));
+            EmitAttribute(builder, "CopyDatabaseRoles", CopyDatabaseRoles, default(bool));
+            EmitAttribute(builder, "CopyDatabaseUsers", CopyDatabaseUsers, default(bool));
+            EmitAttribute(builder, "CopyForeignKeys", CopyForeignKeys, default(bool));
+            EmitAttribute(builder, "CopyFullTextIndexes", CopyFullTextIndexes, default(bool));
+            EmitAttribute(builder, "CopyIndexes", CopyIndexes, default(bool));
+            EmitAttribute(builder, "CopyObjectLevelPermissions", CopyObjectLevelPermissions, default(bool));
+            EmitAttribute(builder, "CopyPrimaryKeys", CopyPrimaryKeys, default(bool));
+            EmitAttribute(builder, "CopySchema", CopySchema, default(bool));
+            EmitAttribute(builder, "CopySqlServerLogins", CopySqlServerLogins, default(bool));
+            EmitAttribute(builder, "CopyTriggers", CopyTriggers, default(bool));
+            EmitReferenceAttribute(builder, "DestinationConnectionName", DestinationConnection);
+            EmitReferenceAttribute(builder, "DestinationDatabaseName", DestinationDatabase);
+            EmitAttribute(builder, "DestinationTranslateChar", DestinationTranslateChar, null);
+            EmitAttribute(builder, "DropObjectsFirst", DropObjectsFirst, default(bool));
+            EmitAttribute(builder, "ExistingData", ExistingData, null);
+            EmitAttribute(builder, "GenerateScriptsInUnicode", GenerateScriptsInUnicode, default(bool));
+            EmitAttribute(builder, "IncludeDependentObjects", IncludeDependentObjects, default(bool));
+            EmitAttribute(builder, "IncludeExtendedProperties", IncludeExtendedProperties, default(bool));
+            EmitReferenceAttribute(builder, "SourceConnectionName", SourceConnection);
+            EmitReferenceAttribute(builder, "SourceDatabaseName", SourceDatabase);
+            EmitAttribute(builder, "SourceTranslateChar", SourceTranslateChar, null);
+            EmitAttribute(builder, "UseCollation", UseCollation, default(bool));
+            EmitAttribute(builder, "UserDefinedAggregates", UserDefinedAggregates, default(bool));
+            EmitAttribute(builder, "UserDefinedDataTypes", UserDefinedDataTypes, default(bool));
+            EmitAttribute(builder, "UserDefinedFunctions", UserDefinedFunctions, default(bool));
+            EmitAttribute(builder, "UserDefinedTypes", UserDefinedTypes, default(bool));
+            EmitAttribute(builder, "Users", Users, default(bool));
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstTransferSqlServerObjectsTaskNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(CopyAllDefaults, node.CopyAllDefaults)
+                && Equals(CopyAllDriObjects, node.CopyAllDriObjects)
+                && Equals(CopyAllObjects, node.CopyAllObjects)
+                && Equals(CopyAllPartitionFunctions, node.CopyAllPartitionFunctions)
+                && Equals(CopyAllPartitionSchemes, node.CopyAllPartitionSchemes)
+                && Equals(CopyAllRules, node.CopyAllRules)
+                && Equals(CopyAllSchemas, node.CopyAllSchemas)
+                && Equals(CopyAllSqlAssemblies, node.CopyAllSqlAssemblies)
+                && Equals(CopyAllStoredProcedures, node.CopyAllStoredProcedures)
+                && Equals(CopyAllTables, node.CopyAllTables)
+                && Equals(CopyAllUserDefinedAggregates, node.CopyAllUserDefinedAggregates)
+                && Equals(CopyAllUserDefinedDataTypes, node.CopyAllUserDefinedDataTypes)
+                && Equals(CopyAllUserDefinedFunctions, node.CopyAllUserDefinedFunctions)
+                && Equals(CopyAllUserDefinedTypes, node.CopyAllUserDefinedTypes)
+                && Equals(CopyAllViews, node.CopyAllViews)
+                && Equals(CopyAllXmlSchemaCollections, node.CopyAllXmlSchemaCollections)
+                && Equals(CopyData, node.CopyData)
+                && Equals(CopyDatabaseRoles, node.CopyDatabaseRoles)
+                && Equals(CopyDatabaseUsers, node.CopyDatabaseUsers)
+                && Equals(CopyForeignKeys, node.CopyForeignKeys)
+                && Equals(CopyFullTextIndexes, node.CopyFullTextIndexes)
+                && Equals(CopyIndexes, node.CopyIndexes)
+                && Equals(CopyObjectLevelPermissions, node.CopyObjectLevelPermissions)
+                && Equals(CopyPrimaryKeys, node.CopyPrimaryKeys)
+                && Equals(CopySchema, node.CopySchema)
+                && Equals(CopySqlServerLogins, node.CopySqlServerLogins)
+                && Equals(CopyTriggers, node.CopyTriggers)
+                && ReferenceStructureEquals(DestinationConnection, node.DestinationConnection)
+                && ReferenceStructureEquals(DestinationDatabase, node.DestinationDatabase)
+                && Equals(DestinationTranslateChar, node.DestinationTranslateChar)
+                && Equals(DropObjectsFirst, node.DropObjectsFirst)
+                && Equals(ExistingData, node.ExistingData)
+                && Equals(GenerateScriptsInUnicode, node.GenerateScriptsInUnicode)
+                && Equals(IncludeDependentObjects, node.IncludeDependentObjects)
+                && Equals(IncludeExtendedProperties, node.IncludeExtendedProperties)
+                && ReferenceStructureEquals(SourceConnection, node.SourceConnection)
+                && ReferenceStructureEquals(SourceDatabase, node.SourceDatabase)
+                && Equals(SourceTranslateChar, node.SourceTranslateChar)
+                && Equals(UseCollation, node.UseCollation)
+                && Equals(UserDefinedAggregates, node.UserDefinedAggregates)
+                && Equals(UserDefinedDataTypes, node.UserDefinedDataTypes)
+                && Equals(UserDefinedFunctions, node.UserDefinedFunctions)
+                && Equals(UserDefinedTypes, node.UserDefinedTypes)
+                && Equals(Users, node.Users);
+        }
+    }
+}

@@ -1,0 +1,160 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Transformation
+{
+    public partial class AstCacheTransformNode : AstSingleInTransformationNode
+    {
+        private AstDataflowOutputPathNode _outputPath;
+        private int _outputPathSetCount;
+        private AstConnectionBaseNode _connection;
+        private int _connectionSetCount;
+        private bool _treatDuplicateKeysAsError;
+        private int _treatDuplicateKeysAsErrorSetCount;
+
+        public AstCacheTransformNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+            OutputPath = new AstDataflowOutputPathNode(this) { Name = "Output" };
+        }
+
+        [AstXNameBinding("OutputPath", PropertyRole.Definition, SchemaType.Child, false)]
+        public AstDataflowOutputPathNode OutputPath
+        {
+            get { return _outputPath; }
+            set { SetChild(ref _outputPath, value, "OutputPath", ref _outputPathSetCount); }
+        }
+
+        [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstConnectionBaseNode Connection
+        {
+            get { return _connection; }
+            set
+            {
+                SetReference(ref _connection, value, "Connection", ref _connectionSetCount);
+                OnConnectionChanged();
+            }
+        }
+
+        partial void OnConnectionChanged();
+
+        [AstXNameBinding("TreatDuplicateKeysAsError", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool TreatDuplicateKeysAsError
+        {
+            get { return _treatDuplicateKeysAsError; }
+            set { SetValue(ref _treatDuplicateKeysAsError, value, "TreatDuplicateKeysAsError", ref _treatDuplicateKeysAsErrorSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstCacheTransformNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "CacheTransform";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "ConnectionName")
+            {
+                AddUnboundReference("Connection", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "TreatDuplicateKeysAsError")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    TreatDuplicateKeysAsError = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("TreatDuplicateKeysAsError");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            list.Add(OutputPath);
+            return list;
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "Connection")
+            {
+                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    Connection = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "Connection")
+            {
+                Connection = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitReferenceAttribute(builder, "ConnectionName", Connection);
+            EmitAttribute(builder, "TreatDuplicateKeysAsError", TreatDuplicateKeysAsError, default(bool));
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstCacheTransformNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return ChildStructureEquals(OutputPath, node.OutputPath)
+                && ReferenceStructureEquals(Connection, node.Connection)
+                && Equals(TreatDuplicateKeysAsError, node.TreatDuplicateKeysAsError);
+        }
+    }
+}

@@ -1,0 +1,231 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Transformation
+{
+    public partial class AstComponentInputPathNode : AstNamedNode
+    {
+        private string _errorOrTruncationOperation;
+        private int _errorOrTruncationOperationSetCount;
+        private ErrorRowDisposition _errorRowDisposition;
+        private int _errorRowDispositionSetCount;
+        private bool _hasSideEffects;
+        private int _hasSideEffectsSetCount;
+        private string _identifier;
+        private int _identifierSetCount;
+        private VulcanCollection<AstComponentInputColumnNode> _inputColumns;
+        private TruncationRowDisposition _truncationRowDisposition;
+        private int _truncationRowDispositionSetCount;
+
+        public AstComponentInputPathNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+            _inputColumns = CreateCollection<AstComponentInputColumnNode>("InputColumns");
+        }
+
+        [AstXNameBinding("ErrorOrTruncationOperation", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ErrorOrTruncationOperation
+        {
+            get { return _errorOrTruncationOperation; }
+            set { SetValue(ref _errorOrTruncationOperation, value, "ErrorOrTruncationOperation", ref _errorOrTruncationOperationSetCount); }
+        }
+
+        [AstXNameBinding("ErrorRowDisposition", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public ErrorRowDisposition ErrorRowDisposition
+        {
+            get { return _errorRowDisposition; }
+            set { SetValue(ref _errorRowDisposition, value, "ErrorRowDisposition", ref _errorRowDispositionSetCount); }
+        }
+
+        [AstXNameBinding("HasSideEffects", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool HasSideEffects
+        {
+            get { return _hasSideEffects; }
+            set { SetValue(ref _hasSideEffects, value, "HasSideEffects", ref _hasSideEffectsSetCount); }
+        }
+
+        [AstXNameBinding("Identifier", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Identifier
+        {
+            get { return _identifier; }
+            set { SetValue(ref _identifier, value, "Identifier", ref _identifierSetCount); }
+        }
+
+        [AstXNameBinding("ComponentInputColumn", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstComponentInputColumnNode> InputColumns
+        {
+            get { return _inputColumns; }
+        }
+
+        [AstXNameBinding("TruncationRowDisposition", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public TruncationRowDisposition TruncationRowDisposition
+        {
+            get { return _truncationRowDisposition; }
+            set { SetValue(ref _truncationRowDisposition, value, "TruncationRowDisposition", ref _truncationRowDispositionSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstComponentInputPathNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "ComponentInputPath";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "ErrorOrTruncationOperation")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ErrorOrTruncationOperation = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ErrorOrTruncationOperation");
+                return;
+            }
+
+            if (attribute.Name == "ErrorRowDisposition")
+            {
+                ErrorRowDisposition value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ErrorRowDisposition = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ErrorRowDisposition");
+                return;
+            }
+
+            if (attribute.Name == "HasSideEffects")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    HasSideEffects = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("HasSideEffects");
+                return;
+            }
+
+            if (attribute.Name == "Identifier")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Identifier = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Identifier");
+                return;
+            }
+
+            if (attribute.Name == "TruncationRowDisposition")
+            {
+                TruncationRowDisposition value;
+                if (TryParseValue(attribute, out value))
+                {
+                    TruncationRowDisposition = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("TruncationRowDisposition");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "InputColumns", context))
+            {
+                ParseCollection(child, InputColumns, context, elementName => elementName == "ComponentInputColumn" ? new AstComponentInputColumnNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "ErrorOrTruncationOperation", ErrorOrTruncationOperation, null);
+            EmitAttribute(builder, "ErrorRowDisposition", ErrorRowDisposition, default(ErrorRowDisposition));
+            EmitAttribute(builder, "HasSideEffects", HasSideEffects, default(bool));
+            EmitAttribute(builder, "Identifier", Identifier, null);
+            EmitAttribute(builder, "TruncationRowDisposition", TruncationRowDisposition, default(TruncationRowDisposition));
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "InputColumns", InputColumns) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return InputColumns.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            foreach (AstComponentInputColumnNode item in InputColumns)
+            {
+                list.Add(item);
+            }
+            return list;
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstComponentInputPathNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(ErrorOrTruncationOperation, node.ErrorOrTruncationOperation)
+                && Equals(ErrorRowDisposition, node.ErrorRowDisposition)
+                && Equals(HasSideEffects, node.HasSideEffects)
+                && Equals(Identifier, node.Identifier)
+                && CollectionStructureEquals(InputColumns, node.InputColumns)
+                && Equals(TruncationRowDisposition, node.TruncationRowDisposition);
+        }
+    }
+}

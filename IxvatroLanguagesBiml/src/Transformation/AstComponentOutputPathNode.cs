@@ -1,0 +1,255 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Transformation
+{
+    public partial class AstComponentOutputPathNode : AstNode
+    {
+        private string _errorOrTruncationOperation;
+        private int _errorOrTruncationOperationSetCount;
+        private ErrorRowDisposition _errorRowDisposition;
+        private int _errorRowDispositionSetCount;
+        private string _exclusionGroup;
+        private int _exclusionGroupSetCount;
+        private bool _isErrorOutput;
+        private int _isErrorOutputSetCount;
+        private VulcanCollection<AstDataflowOutputColumnNode> _outputColumns;
+        private bool _synchronousInput;
+        private int _synchronousInputSetCount;
+        private TruncationRowDisposition _truncationRowDisposition;
+        private int _truncationRowDispositionSetCount;
+
+        public AstComponentOutputPathNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+            _outputColumns = CreateCollection<AstDataflowOutputColumnNode>("OutputColumns");
+        }
+
+        [AstXNameBinding("ErrorOrTruncationOperation", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ErrorOrTruncationOperation
+        {
+            get { return _errorOrTruncationOperation; }
+            set { SetValue(ref _errorOrTruncationOperation, value, "ErrorOrTruncationOperation", ref _errorOrTruncationOperationSetCount); }
+        }
+
+        [AstXNameBinding("ErrorRowDisposition", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public ErrorRowDisposition ErrorRowDisposition
+        {
+            get { return _errorRowDisposition; }
+            set { SetValue(ref _errorRowDisposition, value, "ErrorRowDisposition", ref _errorRowDispositionSetCount); }
+        }
+
+        [AstXNameBinding("ExclusionGroup", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ExclusionGroup
+        {
+            get { return _exclusionGroup; }
+            set { SetValue(ref _exclusionGroup, value, "ExclusionGroup", ref _exclusionGroupSetCount); }
+        }
+
+        [AstXNameBinding("IsErrorOutput", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool IsErrorOutput
+        {
+            get { return _isErrorOutput; }
+            set { SetValue(ref _isErrorOutput, value, "IsErrorOutput", ref _isErrorOutputSetCount); }
+        }
+
+        [AstXNameBinding("DataflowOutputColumn", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstDataflowOutputColumnNode> OutputColumns
+        {
+            get { return _outputColumns; }
+        }
+
+        [AstXNameBinding("SynchronousInput", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool SynchronousInput
+        {
+            get { return _synchronousInput; }
+            set { SetValue(ref _synchronousInput, value, "SynchronousInput", ref _synchronousInputSetCount); }
+        }
+
+        [AstXNameBinding("TruncationRowDisposition", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public TruncationRowDisposition TruncationRowDisposition
+        {
+            get { return _truncationRowDisposition; }
+            set { SetValue(ref _truncationRowDisposition, value, "TruncationRowDisposition", ref _truncationRowDispositionSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstComponentOutputPathNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "ComponentOutputPath";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "ErrorOrTruncationOperation")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ErrorOrTruncationOperation = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ErrorOrTruncationOperation");
+                return;
+            }
+
+            if (attribute.Name == "ErrorRowDisposition")
+            {
+                ErrorRowDisposition value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ErrorRowDisposition = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ErrorRowDisposition");
+                return;
+            }
+
+            if (attribute.Name == "ExclusionGroup")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ExclusionGroup = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ExclusionGroup");
+                return;
+            }
+
+            if (attribute.Name == "IsErrorOutput")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    IsErrorOutput = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("IsErrorOutput");
+                return;
+            }
+
+            if (attribute.Name == "SynchronousInput")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SynchronousInput = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SynchronousInput");
+                return;
+            }
+
+            if (attribute.Name == "TruncationRowDisposition")
+            {
+                TruncationRowDisposition value;
+                if (TryParseValue(attribute, out value))
+                {
+                    TruncationRowDisposition = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("TruncationRowDisposition");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "OutputColumns", context))
+            {
+                ParseCollection(child, OutputColumns, context, elementName => elementName == "DataflowOutputColumn" ? new AstDataflowOutputColumnNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "ErrorOrTruncationOperation", ErrorOrTruncationOperation, null);
+            EmitAttribute(builder, "ErrorRowDisposition", ErrorRowDisposition, default(ErrorRowDisposition));
+            EmitAttribute(builder, "ExclusionGroup", ExclusionGroup, null);
+            EmitAttribute(builder, "IsErrorOutput", IsErrorOutput, default(bool));
+            EmitAttribute(builder, "SynchronousInput", SynchronousInput, default(bool));
+            EmitAttribute(builder, "TruncationRowDisposition", TruncationRowDisposition, default(TruncationRowDisposition));
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "OutputColumns", OutputColumns) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return OutputColumns.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            foreach (AstDataflowOutputColumnNode item in OutputColumns)
+            {
+                list.Add(item);
+            }
+            return list;
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstComponentOutputPathNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(ErrorOrTruncationOperation, node.ErrorOrTruncationOperation)
+                && Equals(ErrorRowDisposition, node.ErrorRowDisposition)
+                && Equals(ExclusionGroup, node.ExclusionGroup)
+                && Equals(IsErrorOutput, node.IsErrorOutput)
+                && CollectionStructureEquals(OutputColumns, node.OutputColumns)
+                && Equals(SynchronousInput, node.SynchronousInput)
+                && Equals(TruncationRowDisposition, node.TruncationRowDisposition);
+        }
+    }
+}

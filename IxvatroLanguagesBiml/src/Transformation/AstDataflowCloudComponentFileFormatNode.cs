@@ -1,0 +1,381 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Transformation
+{
+    public partial class AstDataflowCloudComponentFileFormatNode : AstNode
+    {
+        private string _columnDelimiter;
+        private int _columnDelimiterSetCount;
+        private bool _compressionCodec;
+        private int _compressionCodecSetCount;
+        private bool _compressionLevel;
+        private int _compressionLevelSetCount;
+        private string _encoding;
+        private int _encodingSetCount;
+        private string _escapeChar;
+        private int _escapeCharSetCount;
+        private string _fileType;
+        private int _fileTypeSetCount;
+        private string _firstRowAsHeader;
+        private int _firstRowAsHeaderSetCount;
+        private string _nullValue;
+        private int _nullValueSetCount;
+        private string _quoteChar;
+        private int _quoteCharSetCount;
+        private string _rowDelimiter;
+        private int _rowDelimiterSetCount;
+        private bool _skipLineCount;
+        private int _skipLineCountSetCount;
+        private bool _treatEmptyAsNull;
+        private int _treatEmptyAsNullSetCount;
+        private bool _useCompression;
+        private int _useCompressionSetCount;
+
+        public AstDataflowCloudComponentFileFormatNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("ColumnDelimiter", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ColumnDelimiter
+        {
+            get { return _columnDelimiter; }
+            set { SetValue(ref _columnDelimiter, value, "ColumnDelimiter", ref _columnDelimiterSetCount); }
+        }
+
+        [AstXNameBinding("CompressionCodec", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool CompressionCodec
+        {
+            get { return _compressionCodec; }
+            set { SetValue(ref _compressionCodec, value, "CompressionCodec", ref _compressionCodecSetCount); }
+        }
+
+        [AstXNameBinding("CompressionLevel", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool CompressionLevel
+        {
+            get { return _compressionLevel; }
+            set { SetValue(ref _compressionLevel, value, "CompressionLevel", ref _compressionLevelSetCount); }
+        }
+
+        [AstXNameBinding("Encoding", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Encoding
+        {
+            get { return _encoding; }
+            set { SetValue(ref _encoding, value, "Encoding", ref _encodingSetCount); }
+        }
+
+        [AstXNameBinding("EscapeChar", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string EscapeChar
+        {
+            get { return _escapeChar; }
+            set { SetValue(ref _escapeChar, value, "EscapeChar", ref _escapeCharSetCount); }
+        }
+
+        [AstXNameBinding("FileType", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string FileType
+        {
+            get { return _fileType; }
+            set { SetValue(ref _fileType, value, "FileType", ref _fileTypeSetCount); }
+        }
+
+        [AstXNameBinding("FirstRowAsHeader", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string FirstRowAsHeader
+        {
+            get { return _firstRowAsHeader; }
+            set { SetValue(ref _firstRowAsHeader, value, "FirstRowAsHeader", ref _firstRowAsHeaderSetCount); }
+        }
+
+        [AstXNameBinding("NullValue", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string NullValue
+        {
+            get { return _nullValue; }
+            set { SetValue(ref _nullValue, value, "NullValue", ref _nullValueSetCount); }
+        }
+
+        [AstXNameBinding("QuoteChar", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string QuoteChar
+        {
+            get { return _quoteChar; }
+            set { SetValue(ref _quoteChar, value, "QuoteChar", ref _quoteCharSetCount); }
+        }
+
+        [AstXNameBinding("RowDelimiter", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string RowDelimiter
+        {
+            get { return _rowDelimiter; }
+            set { SetValue(ref _rowDelimiter, value, "RowDelimiter", ref _rowDelimiterSetCount); }
+        }
+
+        [AstXNameBinding("SkipLineCount", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool SkipLineCount
+        {
+            get { return _skipLineCount; }
+            set { SetValue(ref _skipLineCount, value, "SkipLineCount", ref _skipLineCountSetCount); }
+        }
+
+        [AstXNameBinding("TreatEmptyAsNull", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool TreatEmptyAsNull
+        {
+            get { return _treatEmptyAsNull; }
+            set { SetValue(ref _treatEmptyAsNull, value, "TreatEmptyAsNull", ref _treatEmptyAsNullSetCount); }
+        }
+
+        [AstXNameBinding("UseCompression", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool UseCompression
+        {
+            get { return _useCompression; }
+            set { SetValue(ref _useCompression, value, "UseCompression", ref _useCompressionSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstDataflowCloudComponentFileFormatNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "DataflowCloudComponentFileFormat";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "ColumnDelimiter")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ColumnDelimiter = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ColumnDelimiter");
+                return;
+            }
+
+            if (attribute.Name == "CompressionCodec")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CompressionCodec = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CompressionCodec");
+                return;
+            }
+
+            if (attribute.Name == "CompressionLevel")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CompressionLevel = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CompressionLevel");
+                return;
+            }
+
+            if (attribute.Name == "Encoding")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Encoding = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Encoding");
+                return;
+            }
+
+            if (attribute.Name == "EscapeChar")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    EscapeChar = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("EscapeChar");
+                return;
+            }
+
+            if (attribute.Name == "FileType")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    FileType = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("FileType");
+                return;
+            }
+
+            if (attribute.Name == "FirstRowAsHeader")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    FirstRowAsHeader = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("FirstRowAsHeader");
+                return;
+            }
+
+            if (attribute.Name == "NullValue")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    NullValue = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("NullValue");
+                return;
+            }
+
+            if (attribute.Name == "QuoteChar")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    QuoteChar = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("QuoteChar");
+                return;
+            }
+
+            if (attribute.Name == "RowDelimiter")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    RowDelimiter = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("RowDelimiter");
+                return;
+            }
+
+            if (attribute.Name == "SkipLineCount")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SkipLineCount = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SkipLineCount");
+                return;
+            }
+
+            if (attribute.Name == "TreatEmptyAsNull")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    TreatEmptyAsNull = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("TreatEmptyAsNull");
+                return;
+            }
+
+            if (attribute.Name == "UseCompression")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    UseCompression = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("UseCompression");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "ColumnDelimiter", ColumnDelimiter, null);
+            EmitAttribute(builder, "CompressionCodec", CompressionCodec, default(bool));
+            EmitAttribute(builder, "CompressionLevel", CompressionLevel, default(bool));
+            EmitAttribute(builder, "Encoding", Encoding, null);
+            EmitAttribute(builder, "EscapeChar", EscapeChar, null);
+            EmitAttribute(builder, "FileType", FileType, null);
+            EmitAttribute(builder, "FirstRowAsHeader", FirstRowAsHeader, null);
+            EmitAttribute(builder, "NullValue", NullValue, null);
+            EmitAttribute(builder, "QuoteChar", QuoteChar, null);
+            EmitAttribute(builder, "RowDelimiter", RowDelimiter, null);
+            EmitAttribute(builder, "SkipLineCount", SkipLineCount, default(bool));
+            EmitAttribute(builder, "TreatEmptyAsNull", TreatEmptyAsNull, default(bool));
+            EmitAttribute(builder, "UseCompression", UseCompression, default(bool));
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstDataflowCloudComponentFileFormatNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(ColumnDelimiter, node.ColumnDelimiter)
+                && Equals(CompressionCodec, node.CompressionCodec)
+                && Equals(CompressionLevel, node.CompressionLevel)
+                && Equals(Encoding, node.Encoding)
+                && Equals(EscapeChar, node.EscapeChar)
+                && Equals(FileType, node.FileType)
+                && Equals(FirstRowAsHeader, node.FirstRowAsHeader)
+                && Equals(NullValue, node.NullValue)
+                && Equals(QuoteChar, node.QuoteChar)
+                && Equals(RowDelimiter, node.RowDelimiter)
+                && Equals(SkipLineCount, node.SkipLineCount)
+                && Equals(TreatEmptyAsNull, node.TreatEmptyAsNull)
+                && Equals(UseCompression, node.UseCompression);
+        }
+    }
+}

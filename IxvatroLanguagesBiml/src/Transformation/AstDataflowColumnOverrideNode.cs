@@ -1,0 +1,405 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Transformation
+{
+    public partial class AstDataflowColumnOverrideNode : AstNode
+    {
+        private int _codePage;
+        private int _codePageSetCount;
+        private int _comparisonFlags;
+        private int _comparisonFlagsSetCount;
+        private string _description;
+        private int _descriptionSetCount;
+        private bool _errorOrTruncationOperation;
+        private int _errorOrTruncationOperationSetCount;
+        private ErrorRowDisposition _errorRowDisposition;
+        private int _errorRowDispositionSetCount;
+        private bool _isErrorRowDispositionExplicitlySet;
+        private int _isErrorRowDispositionExplicitlySetSetCount;
+        private bool _isTruncationRowDispositionExplicitlySet;
+        private int _isTruncationRowDispositionExplicitlySetSetCount;
+        private int _length;
+        private int _lengthSetCount;
+        private bool _outputAlias;
+        private int _outputAliasSetCount;
+        private int _precision;
+        private int _precisionSetCount;
+        private int _scale;
+        private int _scaleSetCount;
+        private int _sortKeyPosition;
+        private int _sortKeyPositionSetCount;
+        private int _specialFlags;
+        private int _specialFlagsSetCount;
+        private TruncationRowDisposition _truncationRowDisposition;
+        private int _truncationRowDispositionSetCount;
+
+        public AstDataflowColumnOverrideNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("CodePage", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int CodePage
+        {
+            get { return _codePage; }
+            set { SetValue(ref _codePage, value, "CodePage", ref _codePageSetCount); }
+        }
+
+        [AstXNameBinding("ComparisonFlags", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int ComparisonFlags
+        {
+            get { return _comparisonFlags; }
+            set { SetValue(ref _comparisonFlags, value, "ComparisonFlags", ref _comparisonFlagsSetCount); }
+        }
+
+        [AstXNameBinding("Description", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Description
+        {
+            get { return _description; }
+            set { SetValue(ref _description, value, "Description", ref _descriptionSetCount); }
+        }
+
+        [AstXNameBinding("ErrorOrTruncationOperation", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool ErrorOrTruncationOperation
+        {
+            get { return _errorOrTruncationOperation; }
+            set { SetValue(ref _errorOrTruncationOperation, value, "ErrorOrTruncationOperation", ref _errorOrTruncationOperationSetCount); }
+        }
+
+        [AstXNameBinding("ErrorRowDisposition", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public ErrorRowDisposition ErrorRowDisposition
+        {
+            get { return _errorRowDisposition; }
+            set { SetValue(ref _errorRowDisposition, value, "ErrorRowDisposition", ref _errorRowDispositionSetCount); }
+        }
+
+        [AstXNameBinding("IsErrorRowDispositionExplicitlySet", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool IsErrorRowDispositionExplicitlySet
+        {
+            get { return _isErrorRowDispositionExplicitlySet; }
+            set { SetValue(ref _isErrorRowDispositionExplicitlySet, value, "IsErrorRowDispositionExplicitlySet", ref _isErrorRowDispositionExplicitlySetSetCount); }
+        }
+
+        [AstXNameBinding("IsTruncationRowDispositionExplicitlySet", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool IsTruncationRowDispositionExplicitlySet
+        {
+            get { return _isTruncationRowDispositionExplicitlySet; }
+            set { SetValue(ref _isTruncationRowDispositionExplicitlySet, value, "IsTruncationRowDispositionExplicitlySet", ref _isTruncationRowDispositionExplicitlySetSetCount); }
+        }
+
+        [AstXNameBinding("Length", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int Length
+        {
+            get { return _length; }
+            set { SetValue(ref _length, value, "Length", ref _lengthSetCount); }
+        }
+
+        [AstXNameBinding("OutputAlias", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool OutputAlias
+        {
+            get { return _outputAlias; }
+            set { SetValue(ref _outputAlias, value, "OutputAlias", ref _outputAliasSetCount); }
+        }
+
+        [AstXNameBinding("Precision", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int Precision
+        {
+            get { return _precision; }
+            set { SetValue(ref _precision, value, "Precision", ref _precisionSetCount); }
+        }
+
+        [AstXNameBinding("Scale", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int Scale
+        {
+            get { return _scale; }
+            set { SetValue(ref _scale, value, "Scale", ref _scaleSetCount); }
+        }
+
+        [AstXNameBinding("SortKeyPosition", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int SortKeyPosition
+        {
+            get { return _sortKeyPosition; }
+            set { SetValue(ref _sortKeyPosition, value, "SortKeyPosition", ref _sortKeyPositionSetCount); }
+        }
+
+        [AstXNameBinding("SpecialFlags", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int SpecialFlags
+        {
+            get { return _specialFlags; }
+            set { SetValue(ref _specialFlags, value, "SpecialFlags", ref _specialFlagsSetCount); }
+        }
+
+        [AstXNameBinding("TruncationRowDisposition", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public TruncationRowDisposition TruncationRowDisposition
+        {
+            get { return _truncationRowDisposition; }
+            set { SetValue(ref _truncationRowDisposition, value, "TruncationRowDisposition", ref _truncationRowDispositionSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstDataflowColumnOverrideNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "DataflowColumnOverride";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "CodePage")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CodePage = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CodePage");
+                return;
+            }
+
+            if (attribute.Name == "ComparisonFlags")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ComparisonFlags = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ComparisonFlags");
+                return;
+            }
+
+            if (attribute.Name == "Description")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Description = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Description");
+                return;
+            }
+
+            if (attribute.Name == "ErrorOrTruncationOperation")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ErrorOrTruncationOperation = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ErrorOrTruncationOperation");
+                return;
+            }
+
+            if (attribute.Name == "ErrorRowDisposition")
+            {
+                ErrorRowDisposition value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ErrorRowDisposition = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ErrorRowDisposition");
+                return;
+            }
+
+            if (attribute.Name == "IsErrorRowDispositionExplicitlySet")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    IsErrorRowDispositionExplicitlySet = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("IsErrorRowDispositionExplicitlySet");
+                return;
+            }
+
+            if (attribute.Name == "IsTruncationRowDispositionExplicitlySet")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    IsTruncationRowDispositionExplicitlySet = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("IsTruncationRowDispositionExplicitlySet");
+                return;
+            }
+
+            if (attribute.Name == "Length")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Length = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Length");
+                return;
+            }
+
+            if (attribute.Name == "OutputAlias")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    OutputAlias = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("OutputAlias");
+                return;
+            }
+
+            if (attribute.Name == "Precision")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Precision = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Precision");
+                return;
+            }
+
+            if (attribute.Name == "Scale")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Scale = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Scale");
+                return;
+            }
+
+            if (attribute.Name == "SortKeyPosition")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SortKeyPosition = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SortKeyPosition");
+                return;
+            }
+
+            if (attribute.Name == "SpecialFlags")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SpecialFlags = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SpecialFlags");
+                return;
+            }
+
+            if (attribute.Name == "TruncationRowDisposition")
+            {
+                TruncationRowDisposition value;
+                if (TryParseValue(attribute, out value))
+                {
+                    TruncationRowDisposition = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("TruncationRowDisposition");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "CodePage", CodePage, default(int));
+            EmitAttribute(builder, "ComparisonFlags", ComparisonFlags, default(int));
+            EmitAttribute(builder, "Description", Description, null);
+            EmitAttribute(builder, "ErrorOrTruncationOperation", ErrorOrTruncationOperation, default(bool));
+            EmitAttribute(builder, "ErrorRowDisposition", ErrorRowDisposition, default(ErrorRowDisposition));
+            EmitAttribute(builder, "IsErrorRowDispositionExplicitlySet", IsErrorRowDispositionExplicitlySet, default(bool));
+            EmitAttribute(builder, "IsTruncationRowDispositionExplicitlySet", IsTruncationRowDispositionExplicitlySet, default(bool));
+            EmitAttribute(builder, "Length", Length, default(int));
+            EmitAttribute(builder, "OutputAlias", OutputAlias, default(bool));
+            EmitAttribute(builder, "Precision", Precision, default(int));
+            EmitAttribute(builder, "Scale", Scale, default(int));
+            EmitAttribute(builder, "SortKeyPosition", SortKeyPosition, default(int));
+            EmitAttribute(builder, "SpecialFlags", SpecialFlags, default(int));
+            EmitAttribute(builder, "TruncationRowDisposition", TruncationRowDisposition, default(TruncationRowDisposition));
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstDataflowColumnOverrideNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(CodePage, node.CodePage)
+                && Equals(ComparisonFlags, node.ComparisonFlags)
+                && Equals(Description, node.Description)
+                && Equals(ErrorOrTruncationOperation, node.ErrorOrTruncationOperation)
+                && Equals(ErrorRowDisposition, node.ErrorRowDisposition)
+                && Equals(IsErrorRowDispositionExplicitlySet, node.IsErrorRowDispositionExplicitlySet)
+                && Equals(IsTruncationRowDispositionExplicitlySet, node.IsTruncationRowDispositionExplicitlySet)
+                && Equals(Length, node.Length)
+                && Equals(OutputAlias, node.OutputAlias)
+                && Equals(Precision, node.Precision)
+                && Equals(Scale, node.Scale)
+                && Equals(SortKeyPosition, node.SortKeyPosition)
+                && Equals(SpecialFlags, node.SpecialFlags)
+                && Equals(TruncationRowDisposition, node.TruncationRowDisposition);
+        }
+    }
+}

@@ -1,0 +1,333 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Transformation
+{
+    public partial class AstDataflowOutputColumnNode : AstNamedNode
+    {
+        private int _codePage;
+        private int _codePageSetCount;
+        private string _dataType;
+        private int _dataTypeSetCount;
+        private string _errorOrTruncationOperation;
+        private int _errorOrTruncationOperationSetCount;
+        private string _errorRowDisposition;
+        private int _errorRowDispositionSetCount;
+        private int _length;
+        private int _lengthSetCount;
+        private int _precision;
+        private int _precisionSetCount;
+        private int _scale;
+        private int _scaleSetCount;
+        private string _sortOrder;
+        private int _sortOrderSetCount;
+        private int _sortPosition;
+        private int _sortPositionSetCount;
+        private string _ssisDataTypeOverride;
+        private int _ssisDataTypeOverrideSetCount;
+        private string _truncationRowDisposition;
+        private int _truncationRowDispositionSetCount;
+
+        public AstDataflowOutputColumnNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("CodePage", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int CodePage
+        {
+            get { return _codePage; }
+            set { SetValue(ref _codePage, value, "CodePage", ref _codePageSetCount); }
+        }
+
+        [AstXNameBinding("DataType", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string DataType
+        {
+            get { return _dataType; }
+            set { SetValue(ref _dataType, value, "DataType", ref _dataTypeSetCount); }
+        }
+
+        [AstXNameBinding("ErrorOrTruncationOperation", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ErrorOrTruncationOperation
+        {
+            get { return _errorOrTruncationOperation; }
+            set { SetValue(ref _errorOrTruncationOperation, value, "ErrorOrTruncationOperation", ref _errorOrTruncationOperationSetCount); }
+        }
+
+        [AstXNameBinding("ErrorRowDisposition", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ErrorRowDisposition
+        {
+            get { return _errorRowDisposition; }
+            set { SetValue(ref _errorRowDisposition, value, "ErrorRowDisposition", ref _errorRowDispositionSetCount); }
+        }
+
+        [AstXNameBinding("Length", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int Length
+        {
+            get { return _length; }
+            set { SetValue(ref _length, value, "Length", ref _lengthSetCount); }
+        }
+
+        [AstXNameBinding("Precision", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int Precision
+        {
+            get { return _precision; }
+            set { SetValue(ref _precision, value, "Precision", ref _precisionSetCount); }
+        }
+
+        [AstXNameBinding("Scale", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int Scale
+        {
+            get { return _scale; }
+            set { SetValue(ref _scale, value, "Scale", ref _scaleSetCount); }
+        }
+
+        [AstXNameBinding("SortOrder", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string SortOrder
+        {
+            get { return _sortOrder; }
+            set { SetValue(ref _sortOrder, value, "SortOrder", ref _sortOrderSetCount); }
+        }
+
+        [AstXNameBinding("SortPosition", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int SortPosition
+        {
+            get { return _sortPosition; }
+            set { SetValue(ref _sortPosition, value, "SortPosition", ref _sortPositionSetCount); }
+        }
+
+        [AstXNameBinding("SsisDataTypeOverride", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string SsisDataTypeOverride
+        {
+            get { return _ssisDataTypeOverride; }
+            set { SetValue(ref _ssisDataTypeOverride, value, "SsisDataTypeOverride", ref _ssisDataTypeOverrideSetCount); }
+        }
+
+        [AstXNameBinding("TruncationRowDisposition", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string TruncationRowDisposition
+        {
+            get { return _truncationRowDisposition; }
+            set { SetValue(ref _truncationRowDisposition, value, "TruncationRowDisposition", ref _truncationRowDispositionSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstDataflowOutputColumnNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "DataflowOutputColumn";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "CodePage")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CodePage = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CodePage");
+                return;
+            }
+
+            if (attribute.Name == "DataType")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    DataType = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("DataType");
+                return;
+            }
+
+            if (attribute.Name == "ErrorOrTruncationOperation")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ErrorOrTruncationOperation = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ErrorOrTruncationOperation");
+                return;
+            }
+
+            if (attribute.Name == "ErrorRowDisposition")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ErrorRowDisposition = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ErrorRowDisposition");
+                return;
+            }
+
+            if (attribute.Name == "Length")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Length = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Length");
+                return;
+            }
+
+            if (attribute.Name == "Precision")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Precision = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Precision");
+                return;
+            }
+
+            if (attribute.Name == "Scale")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Scale = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Scale");
+                return;
+            }
+
+            if (attribute.Name == "SortOrder")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SortOrder = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SortOrder");
+                return;
+            }
+
+            if (attribute.Name == "SortPosition")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SortPosition = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SortPosition");
+                return;
+            }
+
+            if (attribute.Name == "SsisDataTypeOverride")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SsisDataTypeOverride = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SsisDataTypeOverride");
+                return;
+            }
+
+            if (attribute.Name == "TruncationRowDisposition")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    TruncationRowDisposition = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("TruncationRowDisposition");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "CodePage", CodePage, default(int));
+            EmitAttribute(builder, "DataType", DataType, null);
+            EmitAttribute(builder, "ErrorOrTruncationOperation", ErrorOrTruncationOperation, null);
+            EmitAttribute(builder, "ErrorRowDisposition", ErrorRowDisposition, null);
+            EmitAttribute(builder, "Length", Length, default(int));
+            EmitAttribute(builder, "Precision", Precision, default(int));
+            EmitAttribute(builder, "Scale", Scale, default(int));
+            EmitAttribute(builder, "SortOrder", SortOrder, null);
+            EmitAttribute(builder, "SortPosition", SortPosition, default(int));
+            EmitAttribute(builder, "SsisDataTypeOverride", SsisDataTypeOverride, null);
+            EmitAttribute(builder, "TruncationRowDisposition", TruncationRowDisposition, null);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstDataflowOutputColumnNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(CodePage, node.CodePage)
+                && Equals(DataType, node.DataType)
+                && Equals(ErrorOrTruncationOperation, node.ErrorOrTruncationOperation)
+                && Equals(ErrorRowDisposition, node.ErrorRowDisposition)
+                && Equals(Length, node.Length)
+                && Equals(Precision, node.Precision)
+                && Equals(Scale, node.Scale)
+                && Equals(SortOrder, node.SortOrder)
+                && Equals(SortPosition, node.SortPosition)
+                && Equals(SsisDataTypeOverride, node.SsisDataTypeOverride)
+                && Equals(TruncationRowDisposition, node.TruncationRowDisposition);
+        }
+    }
+}

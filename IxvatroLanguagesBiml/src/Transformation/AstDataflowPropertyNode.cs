@@ -1,0 +1,309 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Transformation
+{
+    public partial class AstDataflowPropertyNode : AstNamedNode
+    {
+        private string _containsId;
+        private int _containsIdSetCount;
+        private string _dataType;
+        private int _dataTypeSetCount;
+        private string _description;
+        private int _descriptionSetCount;
+        private bool _isArray;
+        private int _isArraySetCount;
+        private bool _lineageIdListSeparator;
+        private int _lineageIdListSeparatorSetCount;
+        private string _supportsExpression;
+        private int _supportsExpressionSetCount;
+        private string _translateValueToLineageId;
+        private int _translateValueToLineageIdSetCount;
+        private string _typeConverter;
+        private int _typeConverterSetCount;
+        private string _uITypeEditor;
+        private int _uITypeEditorSetCount;
+        private string _value;
+        private int _valueSetCount;
+
+        public AstDataflowPropertyNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("ContainsId", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ContainsId
+        {
+            get { return _containsId; }
+            set { SetValue(ref _containsId, value, "ContainsId", ref _containsIdSetCount); }
+        }
+
+        [AstXNameBinding("DataType", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string DataType
+        {
+            get { return _dataType; }
+            set { SetValue(ref _dataType, value, "DataType", ref _dataTypeSetCount); }
+        }
+
+        [AstXNameBinding("Description", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Description
+        {
+            get { return _description; }
+            set { SetValue(ref _description, value, "Description", ref _descriptionSetCount); }
+        }
+
+        [AstXNameBinding("IsArray", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool IsArray
+        {
+            get { return _isArray; }
+            set { SetValue(ref _isArray, value, "IsArray", ref _isArraySetCount); }
+        }
+
+        [AstXNameBinding("LineageIdListSeparator", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool LineageIdListSeparator
+        {
+            get { return _lineageIdListSeparator; }
+            set { SetValue(ref _lineageIdListSeparator, value, "LineageIdListSeparator", ref _lineageIdListSeparatorSetCount); }
+        }
+
+        [AstXNameBinding("SupportsExpression", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string SupportsExpression
+        {
+            get { return _supportsExpression; }
+            set { SetValue(ref _supportsExpression, value, "SupportsExpression", ref _supportsExpressionSetCount); }
+        }
+
+        [AstXNameBinding("TranslateValueToLineageId", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string TranslateValueToLineageId
+        {
+            get { return _translateValueToLineageId; }
+            set { SetValue(ref _translateValueToLineageId, value, "TranslateValueToLineageId", ref _translateValueToLineageIdSetCount); }
+        }
+
+        [AstXNameBinding("TypeConverter", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string TypeConverter
+        {
+            get { return _typeConverter; }
+            set { SetValue(ref _typeConverter, value, "TypeConverter", ref _typeConverterSetCount); }
+        }
+
+        [AstXNameBinding("UITypeEditor", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string UITypeEditor
+        {
+            get { return _uITypeEditor; }
+            set { SetValue(ref _uITypeEditor, value, "UITypeEditor", ref _uITypeEditorSetCount); }
+        }
+
+        [AstXNameBinding("Value", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Value
+        {
+            get { return _value; }
+            set { SetValue(ref _value, value, "Value", ref _valueSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstDataflowPropertyNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "DataflowProperty";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "ContainsId")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ContainsId = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ContainsId");
+                return;
+            }
+
+            if (attribute.Name == "DataType")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    DataType = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("DataType");
+                return;
+            }
+
+            if (attribute.Name == "Description")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Description = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Description");
+                return;
+            }
+
+            if (attribute.Name == "IsArray")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    IsArray = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("IsArray");
+                return;
+            }
+
+            if (attribute.Name == "LineageIdListSeparator")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    LineageIdListSeparator = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("LineageIdListSeparator");
+                return;
+            }
+
+            if (attribute.Name == "SupportsExpression")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SupportsExpression = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SupportsExpression");
+                return;
+            }
+
+            if (attribute.Name == "TranslateValueToLineageId")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    TranslateValueToLineageId = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("TranslateValueToLineageId");
+                return;
+            }
+
+            if (attribute.Name == "TypeConverter")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    TypeConverter = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("TypeConverter");
+                return;
+            }
+
+            if (attribute.Name == "UITypeEditor")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    UITypeEditor = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("UITypeEditor");
+                return;
+            }
+
+            if (attribute.Name == "Value")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Value = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Value");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "ContainsId", ContainsId, null);
+            EmitAttribute(builder, "DataType", DataType, null);
+            EmitAttribute(builder, "Description", Description, null);
+            EmitAttribute(builder, "IsArray", IsArray, default(bool));
+            EmitAttribute(builder, "LineageIdListSeparator", LineageIdListSeparator, default(bool));
+            EmitAttribute(builder, "SupportsExpression", SupportsExpression, null);
+            EmitAttribute(builder, "TranslateValueToLineageId", TranslateValueToLineageId, null);
+            EmitAttribute(builder, "TypeConverter", TypeConverter, null);
+            EmitAttribute(builder, "UITypeEditor", UITypeEditor, null);
+            EmitAttribute(builder, "Value", Value, null);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstDataflowPropertyNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(ContainsId, node.ContainsId)
+                && Equals(DataType, node.DataType)
+                && Equals(Description, node.Description)
+                && Equals(IsArray, node.IsArray)
+                && Equals(LineageIdListSeparator, node.LineageIdListSeparator)
+                && Equals(SupportsExpression, node.SupportsExpression)
+                && Equals(TranslateValueToLineageId, node.TranslateValueToLineageId)
+                && Equals(TypeConverter, node.TypeConverter)
+                && Equals(UITypeEditor, node.UITypeEditor)
+                && Equals(Value, node.Value);
+        }
+    }
+}

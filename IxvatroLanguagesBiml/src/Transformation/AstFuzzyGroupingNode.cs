@@ -1,0 +1,280 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Transformation
+{
+    public partial class AstFuzzyGroupingNode : AstSingleInTransformationNode
+    {
+        private AstDataflowOutputPathNode _outputPath;
+        private int _outputPathSetCount;
+        private AstConnectionBaseNode _connection;
+        private int _connectionSetCount;
+        private string _exhaustive;
+        private int _exhaustiveSetCount;
+        private string _inputKeyColumnName;
+        private int _inputKeyColumnNameSetCount;
+        private int _maxMemoryUsage;
+        private int _maxMemoryUsageSetCount;
+        private string _minSimilarity;
+        private int _minSimilaritySetCount;
+        private string _outputKeyColumnName;
+        private int _outputKeyColumnNameSetCount;
+        private string _similarityScoreColumnName;
+        private int _similarityScoreColumnNameSetCount;
+
+        public AstFuzzyGroupingNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+            OutputPath = new AstDataflowOutputPathNode(this) { Name = "Output" };
+        }
+
+        [AstXNameBinding("OutputPath", PropertyRole.Definition, SchemaType.Child, false)]
+        public AstDataflowOutputPathNode OutputPath
+        {
+            get { return _outputPath; }
+            set { SetChild(ref _outputPath, value, "OutputPath", ref _outputPathSetCount); }
+        }
+
+        [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstConnectionBaseNode Connection
+        {
+            get { return _connection; }
+            set
+            {
+                SetReference(ref _connection, value, "Connection", ref _connectionSetCount);
+                OnConnectionChanged();
+            }
+        }
+
+        partial void OnConnectionChanged();
+
+        [AstXNameBinding("Exhaustive", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Exhaustive
+        {
+            get { return _exhaustive; }
+            set { SetValue(ref _exhaustive, value, "Exhaustive", ref _exhaustiveSetCount); }
+        }
+
+        [AstXNameBinding("InputKeyColumnName", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string InputKeyColumnName
+        {
+            get { return _inputKeyColumnName; }
+            set { SetValue(ref _inputKeyColumnName, value, "InputKeyColumnName", ref _inputKeyColumnNameSetCount); }
+        }
+
+        [AstXNameBinding("MaxMemoryUsage", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int MaxMemoryUsage
+        {
+            get { return _maxMemoryUsage; }
+            set { SetValue(ref _maxMemoryUsage, value, "MaxMemoryUsage", ref _maxMemoryUsageSetCount); }
+        }
+
+        [AstXNameBinding("MinSimilarity", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string MinSimilarity
+        {
+            get { return _minSimilarity; }
+            set { SetValue(ref _minSimilarity, value, "MinSimilarity", ref _minSimilaritySetCount); }
+        }
+
+        [AstXNameBinding("OutputKeyColumnName", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string OutputKeyColumnName
+        {
+            get { return _outputKeyColumnName; }
+            set { SetValue(ref _outputKeyColumnName, value, "OutputKeyColumnName", ref _outputKeyColumnNameSetCount); }
+        }
+
+        [AstXNameBinding("SimilarityScoreColumnName", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string SimilarityScoreColumnName
+        {
+            get { return _similarityScoreColumnName; }
+            set { SetValue(ref _similarityScoreColumnName, value, "SimilarityScoreColumnName", ref _similarityScoreColumnNameSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstFuzzyGroupingNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "FuzzyGrouping";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "ConnectionName")
+            {
+                AddUnboundReference("Connection", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "Exhaustive")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Exhaustive = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Exhaustive");
+                return;
+            }
+
+            if (attribute.Name == "InputKeyColumnName")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    InputKeyColumnName = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("InputKeyColumnName");
+                return;
+            }
+
+            if (attribute.Name == "MaxMemoryUsage")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    MaxMemoryUsage = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("MaxMemoryUsage");
+                return;
+            }
+
+            if (attribute.Name == "MinSimilarity")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    MinSimilarity = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("MinSimilarity");
+                return;
+            }
+
+            if (attribute.Name == "OutputKeyColumnName")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    OutputKeyColumnName = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("OutputKeyColumnName");
+                return;
+            }
+
+            if (attribute.Name == "SimilarityScoreColumnName")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SimilarityScoreColumnName = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SimilarityScoreColumnName");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            list.Add(OutputPath);
+            return list;
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "Connection")
+            {
+                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    Connection = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "Connection")
+            {
+                Connection = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitReferenceAttribute(builder, "ConnectionName", Connection);
+            EmitAttribute(builder, "Exhaustive", Exhaustive, null);
+            EmitAttribute(builder, "InputKeyColumnName", InputKeyColumnName, null);
+            EmitAttribute(builder, "MaxMemoryUsage", MaxMemoryUsage, default(int));
+            EmitAttribute(builder, "MinSimilarity", MinSimilarity, null);
+            EmitAttribute(builder, "OutputKeyColumnName", OutputKeyColumnName, null);
+            EmitAttribute(builder, "SimilarityScoreColumnName", SimilarityScoreColumnName, null);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstFuzzyGroupingNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return ChildStructureEquals(OutputPath, node.OutputPath)
+                && ReferenceStructureEquals(Connection, node.Connection)
+                && Equals(Exhaustive, node.Exhaustive)
+                && Equals(InputKeyColumnName, node.InputKeyColumnName)
+                && Equals(MaxMemoryUsage, node.MaxMemoryUsage)
+                && Equals(MinSimilarity, node.MinSimilarity)
+                && Equals(OutputKeyColumnName, node.OutputKeyColumnName)
+                && Equals(SimilarityScoreColumnName, node.SimilarityScoreColumnName);
+        }
+    }
+}

@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Transformation
+{
+    public partial class AstMergeJoinNode : AstNode
+    {
+        private MergeJoinTransformJoinType _joinType;
+        private int _joinTypeSetCount;
+
+        public AstMergeJoinNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("JoinType", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public MergeJoinTransformJoinType JoinType
+        {
+            get { return _joinType; }
+            set { SetValue(ref _joinType, value, "JoinType", ref _joinTypeSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstMergeJoinNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "MergeJoin";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "JoinType")
+            {
+                MergeJoinTransformJoinType value;
+                if (TryParseValue(attribute, out value))
+                {
+                    JoinType = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("JoinType");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "JoinType", JoinType, default(MergeJoinTransformJoinType));
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstMergeJoinNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(JoinType, node.JoinType);
+        }
+    }
+}

@@ -1,0 +1,436 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Transformation
+{
+    public partial class AstTeradataSourceNode : AstSourceTransformationNode
+    {
+        private AstDataflowOutputPathNode _errorPath;
+        private int _errorPathSetCount;
+        private AstDataflowOutputPathNode _outputPath;
+        private int _outputPathSetCount;
+        private int _blockSize;
+        private int _blockSizeSetCount;
+        private int _bufferMaxSize;
+        private int _bufferMaxSizeSetCount;
+        private TeradataBufferMode _bufferMode;
+        private int _bufferModeSetCount;
+        private AstConnectionBaseNode _connection;
+        private int _connectionSetCount;
+        private int _defaultCodePage;
+        private int _defaultCodePageSetCount;
+        private string _detailedTracingFile;
+        private int _detailedTracingFileSetCount;
+        private int _detailedTracingLevel;
+        private int _detailedTracingLevelSetCount;
+        private int _maximumSessionCount;
+        private int _maximumSessionCountSetCount;
+        private int _minimumSessionCount;
+        private int _minimumSessionCountSetCount;
+        private string _query;
+        private int _querySetCount;
+        private string _queryBandSessionInfo;
+        private int _queryBandSessionInfoSetCount;
+        private bool _useDataEncryption;
+        private int _useDataEncryptionSetCount;
+        private bool _useExtendedStringColumnsAllocation;
+        private int _useExtendedStringColumnsAllocationSetCount;
+
+        public AstTeradataSourceNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+            ErrorPath = new AstDataflowOutputPathNode(this) { Name = "Error" };
+            OutputPath = new AstDataflowOutputPathNode(this) { Name = "Output" };
+        }
+
+        [AstXNameBinding("ErrorPath", PropertyRole.Definition, SchemaType.Child, false)]
+        public AstDataflowOutputPathNode ErrorPath
+        {
+            get { return _errorPath; }
+            set { SetChild(ref _errorPath, value, "ErrorPath", ref _errorPathSetCount); }
+        }
+
+        [AstXNameBinding("OutputPath", PropertyRole.Definition, SchemaType.Child, false)]
+        public AstDataflowOutputPathNode OutputPath
+        {
+            get { return _outputPath; }
+            set { SetChild(ref _outputPath, value, "OutputPath", ref _outputPathSetCount); }
+        }
+
+        [AstXNameBinding("BlockSize", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int BlockSize
+        {
+            get { return _blockSize; }
+            set { SetValue(ref _blockSize, value, "BlockSize", ref _blockSizeSetCount); }
+        }
+
+        [AstXNameBinding("BufferMaxSize", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int BufferMaxSize
+        {
+            get { return _bufferMaxSize; }
+            set { SetValue(ref _bufferMaxSize, value, "BufferMaxSize", ref _bufferMaxSizeSetCount); }
+        }
+
+        [AstXNameBinding("BufferMode", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public TeradataBufferMode BufferMode
+        {
+            get { return _bufferMode; }
+            set { SetValue(ref _bufferMode, value, "BufferMode", ref _bufferModeSetCount); }
+        }
+
+        [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstConnectionBaseNode Connection
+        {
+            get { return _connection; }
+            set
+            {
+                SetReference(ref _connection, value, "Connection", ref _connectionSetCount);
+                OnConnectionChanged();
+            }
+        }
+
+        partial void OnConnectionChanged();
+
+        [AstXNameBinding("DefaultCodePage", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int DefaultCodePage
+        {
+            get { return _defaultCodePage; }
+            set { SetValue(ref _defaultCodePage, value, "DefaultCodePage", ref _defaultCodePageSetCount); }
+        }
+
+        [AstXNameBinding("DetailedTracingFile", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string DetailedTracingFile
+        {
+            get { return _detailedTracingFile; }
+            set { SetValue(ref _detailedTracingFile, value, "DetailedTracingFile", ref _detailedTracingFileSetCount); }
+        }
+
+        [AstXNameBinding("DetailedTracingLevel", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int DetailedTracingLevel
+        {
+            get { return _detailedTracingLevel; }
+            set { SetValue(ref _detailedTracingLevel, value, "DetailedTracingLevel", ref _detailedTracingLevelSetCount); }
+        }
+
+        [AstXNameBinding("MaximumSessionCount", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int MaximumSessionCount
+        {
+            get { return _maximumSessionCount; }
+            set { SetValue(ref _maximumSessionCount, value, "MaximumSessionCount", ref _maximumSessionCountSetCount); }
+        }
+
+        [AstXNameBinding("MinimumSessionCount", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int MinimumSessionCount
+        {
+            get { return _minimumSessionCount; }
+            set { SetValue(ref _minimumSessionCount, value, "MinimumSessionCount", ref _minimumSessionCountSetCount); }
+        }
+
+        [AstXNameBinding("Query", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Query
+        {
+            get { return _query; }
+            set { SetValue(ref _query, value, "Query", ref _querySetCount); }
+        }
+
+        [AstXNameBinding("QueryBandSessionInfo", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string QueryBandSessionInfo
+        {
+            get { return _queryBandSessionInfo; }
+            set { SetValue(ref _queryBandSessionInfo, value, "QueryBandSessionInfo", ref _queryBandSessionInfoSetCount); }
+        }
+
+        [AstXNameBinding("UseDataEncryption", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool UseDataEncryption
+        {
+            get { return _useDataEncryption; }
+            set { SetValue(ref _useDataEncryption, value, "UseDataEncryption", ref _useDataEncryptionSetCount); }
+        }
+
+        [AstXNameBinding("UseExtendedStringColumnsAllocation", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool UseExtendedStringColumnsAllocation
+        {
+            get { return _useExtendedStringColumnsAllocation; }
+            set { SetValue(ref _useExtendedStringColumnsAllocation, value, "UseExtendedStringColumnsAllocation", ref _useExtendedStringColumnsAllocationSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstTeradataSourceNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "TeradataSource";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "BlockSize")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    BlockSize = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("BlockSize");
+                return;
+            }
+
+            if (attribute.Name == "BufferMaxSize")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    BufferMaxSize = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("BufferMaxSize");
+                return;
+            }
+
+            if (attribute.Name == "BufferMode")
+            {
+                TeradataBufferMode value;
+                if (TryParseValue(attribute, out value))
+                {
+                    BufferMode = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("BufferMode");
+                return;
+            }
+
+            if (attribute.Name == "ConnectionName")
+            {
+                AddUnboundReference("Connection", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "DefaultCodePage")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    DefaultCodePage = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("DefaultCodePage");
+                return;
+            }
+
+            if (attribute.Name == "DetailedTracingFile")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    DetailedTracingFile = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("DetailedTracingFile");
+                return;
+            }
+
+            if (attribute.Name == "DetailedTracingLevel")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    DetailedTracingLevel = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("DetailedTracingLevel");
+                return;
+            }
+
+            if (attribute.Name == "MaximumSessionCount")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    MaximumSessionCount = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("MaximumSessionCount");
+                return;
+            }
+
+            if (attribute.Name == "MinimumSessionCount")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    MinimumSessionCount = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("MinimumSessionCount");
+                return;
+            }
+
+            if (attribute.Name == "Query")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Query = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Query");
+                return;
+            }
+
+            if (attribute.Name == "QueryBandSessionInfo")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    QueryBandSessionInfo = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("QueryBandSessionInfo");
+                return;
+            }
+
+            if (attribute.Name == "UseDataEncryption")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    UseDataEncryption = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("UseDataEncryption");
+                return;
+            }
+
+            if (attribute.Name == "UseExtendedStringColumnsAllocation")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    UseExtendedStringColumnsAllocation = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("UseExtendedStringColumnsAllocation");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            list.Add(ErrorPath);
+            list.Add(OutputPath);
+            return list;
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "Connection")
+            {
+                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    Connection = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "Connection")
+            {
+                Connection = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "BlockSize", BlockSize, default(int));
+            EmitAttribute(builder, "BufferMaxSize", BufferMaxSize, default(int));
+            EmitAttribute(builder, "BufferMode", BufferMode, default(TeradataBufferMode));
+            EmitReferenceAttribute(builder, "ConnectionName", Connection);
+            EmitAttribute(builder, "DefaultCodePage", DefaultCodePage, default(int));
+            EmitAttribute(builder, "DetailedTracingFile", DetailedTracingFile, null);
+            EmitAttribute(builder, "DetailedTracingLevel", DetailedTracingLevel, default(int));
+            EmitAttribute(builder, "MaximumSessionCount", MaximumSessionCount, default(int));
+            EmitAttribute(builder, "MinimumSessionCount", MinimumSessionCount, default(int));
+            EmitAttribute(builder, "Query", Query, null);
+            EmitAttribute(builder, "QueryBandSessionInfo", QueryBandSessionInfo, null);
+            EmitAttribute(builder, "UseDataEncryption", UseDataEncryption, default(bool));
+            EmitAttribute(builder, "UseExtendedStringColumnsAllocation", UseExtendedStringColumnsAllocation, default(bool));
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstTeradataSourceNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return ChildStructureEquals(ErrorPath, node.ErrorPath)
+                && ChildStructureEquals(OutputPath, node.OutputPath)
+                && Equals(BlockSize, node.BlockSize)
+                && Equals(BufferMaxSize, node.BufferMaxSize)
+                && Equals(BufferMode, node.BufferMode)
+                && ReferenceStructureEquals(Connection, node.Connection)
+                && Equals(DefaultCodePage, node.DefaultCodePage)
+                && Equals(DetailedTracingFile, node.DetailedTracingFile)
+                && Equals(DetailedTracingLevel, node.DetailedTracingLevel)
+                && Equals(MaximumSessionCount, node.MaximumSessionCount)
+                && Equals(MinimumSessionCount, node.MinimumSessionCount)
+                && Equals(Query, node.Query)
+                && Equals(QueryBandSessionInfo, node.QueryBandSessionInfo)
+                && Equals(UseDataEncryption, node.UseDataEncryption)
+                && Equals(UseExtendedStringColumnsAllocation, node.UseExtendedStringColumnsAllocation);
+        }
+    }
+}

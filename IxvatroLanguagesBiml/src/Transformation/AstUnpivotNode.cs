@@ -1,0 +1,255 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Transformation
+{
+    public partial class AstUnpivotNode : AstSingleInTransformationNode
+    {
+        private AstDataflowOutputPathNode _outputPath;
+        private int _outputPathSetCount;
+        private bool _autoPassThrough;
+        private int _autoPassThroughSetCount;
+        private int _pivotKeyValueColumnCodePage;
+        private int _pivotKeyValueColumnCodePageSetCount;
+        private string _pivotKeyValueColumnDataType;
+        private int _pivotKeyValueColumnDataTypeSetCount;
+        private int _pivotKeyValueColumnLength;
+        private int _pivotKeyValueColumnLengthSetCount;
+        private string _pivotKeyValueColumnName;
+        private int _pivotKeyValueColumnNameSetCount;
+        private int _pivotKeyValueColumnPrecision;
+        private int _pivotKeyValueColumnPrecisionSetCount;
+        private int _pivotKeyValueColumnScale;
+        private int _pivotKeyValueColumnScaleSetCount;
+
+        public AstUnpivotNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+            OutputPath = new AstDataflowOutputPathNode(this) { Name = "Output" };
+        }
+
+        [AstXNameBinding("OutputPath", PropertyRole.Definition, SchemaType.Child, false)]
+        public AstDataflowOutputPathNode OutputPath
+        {
+            get { return _outputPath; }
+            set { SetChild(ref _outputPath, value, "OutputPath", ref _outputPathSetCount); }
+        }
+
+        [AstXNameBinding("AutoPassThrough", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool AutoPassThrough
+        {
+            get { return _autoPassThrough; }
+            set { SetValue(ref _autoPassThrough, value, "AutoPassThrough", ref _autoPassThroughSetCount); }
+        }
+
+        [AstXNameBinding("PivotKeyValueColumnCodePage", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int PivotKeyValueColumnCodePage
+        {
+            get { return _pivotKeyValueColumnCodePage; }
+            set { SetValue(ref _pivotKeyValueColumnCodePage, value, "PivotKeyValueColumnCodePage", ref _pivotKeyValueColumnCodePageSetCount); }
+        }
+
+        [AstXNameBinding("PivotKeyValueColumnDataType", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string PivotKeyValueColumnDataType
+        {
+            get { return _pivotKeyValueColumnDataType; }
+            set { SetValue(ref _pivotKeyValueColumnDataType, value, "PivotKeyValueColumnDataType", ref _pivotKeyValueColumnDataTypeSetCount); }
+        }
+
+        [AstXNameBinding("PivotKeyValueColumnLength", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int PivotKeyValueColumnLength
+        {
+            get { return _pivotKeyValueColumnLength; }
+            set { SetValue(ref _pivotKeyValueColumnLength, value, "PivotKeyValueColumnLength", ref _pivotKeyValueColumnLengthSetCount); }
+        }
+
+        [AstXNameBinding("PivotKeyValueColumnName", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string PivotKeyValueColumnName
+        {
+            get { return _pivotKeyValueColumnName; }
+            set { SetValue(ref _pivotKeyValueColumnName, value, "PivotKeyValueColumnName", ref _pivotKeyValueColumnNameSetCount); }
+        }
+
+        [AstXNameBinding("PivotKeyValueColumnPrecision", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int PivotKeyValueColumnPrecision
+        {
+            get { return _pivotKeyValueColumnPrecision; }
+            set { SetValue(ref _pivotKeyValueColumnPrecision, value, "PivotKeyValueColumnPrecision", ref _pivotKeyValueColumnPrecisionSetCount); }
+        }
+
+        [AstXNameBinding("PivotKeyValueColumnScale", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int PivotKeyValueColumnScale
+        {
+            get { return _pivotKeyValueColumnScale; }
+            set { SetValue(ref _pivotKeyValueColumnScale, value, "PivotKeyValueColumnScale", ref _pivotKeyValueColumnScaleSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstUnpivotNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "Unpivot";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "AutoPassThrough")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    AutoPassThrough = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("AutoPassThrough");
+                return;
+            }
+
+            if (attribute.Name == "PivotKeyValueColumnCodePage")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    PivotKeyValueColumnCodePage = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("PivotKeyValueColumnCodePage");
+                return;
+            }
+
+            if (attribute.Name == "PivotKeyValueColumnDataType")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    PivotKeyValueColumnDataType = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("PivotKeyValueColumnDataType");
+                return;
+            }
+
+            if (attribute.Name == "PivotKeyValueColumnLength")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    PivotKeyValueColumnLength = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("PivotKeyValueColumnLength");
+                return;
+            }
+
+            if (attribute.Name == "PivotKeyValueColumnName")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    PivotKeyValueColumnName = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("PivotKeyValueColumnName");
+                return;
+            }
+
+            if (attribute.Name == "PivotKeyValueColumnPrecision")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    PivotKeyValueColumnPrecision = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("PivotKeyValueColumnPrecision");
+                return;
+            }
+
+            if (attribute.Name == "PivotKeyValueColumnScale")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    PivotKeyValueColumnScale = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("PivotKeyValueColumnScale");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            list.Add(OutputPath);
+            return list;
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "AutoPassThrough", AutoPassThrough, default(bool));
+            EmitAttribute(builder, "PivotKeyValueColumnCodePage", PivotKeyValueColumnCodePage, default(int));
+            EmitAttribute(builder, "PivotKeyValueColumnDataType", PivotKeyValueColumnDataType, null);
+            EmitAttribute(builder, "PivotKeyValueColumnLength", PivotKeyValueColumnLength, default(int));
+            EmitAttribute(builder, "PivotKeyValueColumnName", PivotKeyValueColumnName, null);
+            EmitAttribute(builder, "PivotKeyValueColumnPrecision", PivotKeyValueColumnPrecision, default(int));
+            EmitAttribute(builder, "PivotKeyValueColumnScale", PivotKeyValueColumnScale, default(int));
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstUnpivotNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return ChildStructureEquals(OutputPath, node.OutputPath)
+                && Equals(AutoPassThrough, node.AutoPassThrough)
+                && Equals(PivotKeyValueColumnCodePage, node.PivotKeyValueColumnCodePage)
+                && Equals(PivotKeyValueColumnDataType, node.PivotKeyValueColumnDataType)
+                && Equals(PivotKeyValueColumnLength, node.PivotKeyValueColumnLength)
+                && Equals(PivotKeyValueColumnName, node.PivotKeyValueColumnName)
+                && Equals(PivotKeyValueColumnPrecision, node.PivotKeyValueColumnPrecision)
+                && Equals(PivotKeyValueColumnScale, node.PivotKeyValueColumnScale);
+        }
+    }
+}

@@ -1,0 +1,238 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+
+namespace Ixvatro.Languages.Biml.Transformation.Destination
+{
+    public partial class AstAzureBlobDestinationNode : AstSingleInTransformationNode
+    {
+        private string _blob;
+        private int _blobSetCount;
+        private string _blobContainer;
+        private int _blobContainerSetCount;
+        private string _compressFile;
+        private int _compressFileSetCount;
+        private bool _compression;
+        private int _compressionSetCount;
+        private AstConnectionBaseNode _connection;
+        private int _connectionSetCount;
+        private string _format;
+        private int _formatSetCount;
+
+        public AstAzureBlobDestinationNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("Blob", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Blob
+        {
+            get { return _blob; }
+            set { SetValue(ref _blob, value, "Blob", ref _blobSetCount); }
+        }
+
+        [AstXNameBinding("BlobContainer", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string BlobContainer
+        {
+            get { return _blobContainer; }
+            set { SetValue(ref _blobContainer, value, "BlobContainer", ref _blobContainerSetCount); }
+        }
+
+        [AstXNameBinding("CompressFile", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string CompressFile
+        {
+            get { return _compressFile; }
+            set { SetValue(ref _compressFile, value, "CompressFile", ref _compressFileSetCount); }
+        }
+
+        [AstXNameBinding("Compression", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool Compression
+        {
+            get { return _compression; }
+            set { SetValue(ref _compression, value, "Compression", ref _compressionSetCount); }
+        }
+
+        [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstConnectionBaseNode Connection
+        {
+            get { return _connection; }
+            set
+            {
+                SetReference(ref _connection, value, "Connection", ref _connectionSetCount);
+                OnConnectionChanged();
+            }
+        }
+
+        partial void OnConnectionChanged();
+
+        [AstXNameBinding("Format", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Format
+        {
+            get { return _format; }
+            set { SetValue(ref _format, value, "Format", ref _formatSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstAzureBlobDestinationNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "AzureBlobDestination";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "Blob")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Blob = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Blob");
+                return;
+            }
+
+            if (attribute.Name == "BlobContainer")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    BlobContainer = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("BlobContainer");
+                return;
+            }
+
+            if (attribute.Name == "CompressFile")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CompressFile = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CompressFile");
+                return;
+            }
+
+            if (attribute.Name == "Compression")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Compression = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Compression");
+                return;
+            }
+
+            if (attribute.Name == "ConnectionName")
+            {
+                AddUnboundReference("Connection", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "Format")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Format = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Format");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "Connection")
+            {
+                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    Connection = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "Connection")
+            {
+                Connection = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "Blob", Blob, null);
+            EmitAttribute(builder, "BlobContainer", BlobContainer, null);
+            EmitAttribute(builder, "CompressFile", CompressFile, null);
+            EmitAttribute(builder, "Compression", Compression, default(bool));
+            EmitReferenceAttribute(builder, "ConnectionName", Connection);
+            EmitAttribute(builder, "Format", Format, null);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstAzureBlobDestinationNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(Blob, node.Blob)
+                && Equals(BlobContainer, node.BlobContainer)
+                && Equals(CompressFile, node.CompressFile)
+                && Equals(Compression, node.Compression)
+                && ReferenceStructureEquals(Connection, node.Connection)
+                && Equals(Format, node.Format);
+        }
+    }
+}

@@ -1,0 +1,204 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+
+namespace Ixvatro.Languages.Biml.Transformation.Destination
+{
+    public partial class AstFlexibleFileDestinationNode : AstSingleInTransformationNode
+    {
+        private AstConnectionBaseNode _connection;
+        private int _connectionSetCount;
+        private string _file;
+        private int _fileSetCount;
+        private AstFlatFileFormatNode _fileFormat;
+        private int _fileFormatSetCount;
+        private string _folderPath;
+        private int _folderPathSetCount;
+
+        public AstFlexibleFileDestinationNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstConnectionBaseNode Connection
+        {
+            get { return _connection; }
+            set
+            {
+                SetReference(ref _connection, value, "Connection", ref _connectionSetCount);
+                OnConnectionChanged();
+            }
+        }
+
+        partial void OnConnectionChanged();
+
+        [AstXNameBinding("File", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string File
+        {
+            get { return _file; }
+            set { SetValue(ref _file, value, "File", ref _fileSetCount); }
+        }
+
+        [AstXNameBinding("FileFormatName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstFlatFileFormatNode FileFormat
+        {
+            get { return _fileFormat; }
+            set
+            {
+                SetReference(ref _fileFormat, value, "FileFormat", ref _fileFormatSetCount);
+                OnFileFormatChanged();
+            }
+        }
+
+        partial void OnFileFormatChanged();
+
+        [AstXNameBinding("FolderPath", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string FolderPath
+        {
+            get { return _folderPath; }
+            set { SetValue(ref _folderPath, value, "FolderPath", ref _folderPathSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstFlexibleFileDestinationNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "FlexibleFileDestination";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "ConnectionName")
+            {
+                AddUnboundReference("Connection", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "File")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    File = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("File");
+                return;
+            }
+
+            if (attribute.Name == "FileFormatName")
+            {
+                AddUnboundReference("FileFormat", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "FolderPath")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    FolderPath = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("FolderPath");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "Connection")
+            {
+                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    Connection = referenceValue;
+                    return true;
+                }
+            }
+
+            if (propertyName == "FileFormat")
+            {
+                AstFlatFileFormatNode referenceValue = LookupReference<AstFlatFileFormatNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    FileFormat = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "Connection")
+            {
+                Connection = null;
+            }
+
+            if (propertyName == "FileFormat")
+            {
+                FileFormat = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitReferenceAttribute(builder, "ConnectionName", Connection);
+            EmitAttribute(builder, "File", File, null);
+            EmitReferenceAttribute(builder, "FileFormatName", FileFormat);
+            EmitAttribute(builder, "FolderPath", FolderPath, null);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstFlexibleFileDestinationNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return ReferenceStructureEquals(Connection, node.Connection)
+                && Equals(File, node.File)
+                && ReferenceStructureEquals(FileFormat, node.FileFormat)
+                && Equals(FolderPath, node.FolderPath);
+        }
+    }
+}

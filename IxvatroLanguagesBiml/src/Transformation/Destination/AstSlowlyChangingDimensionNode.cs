@@ -1,0 +1,404 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+
+namespace Ixvatro.Languages.Biml.Transformation.Destination
+{
+    public partial class AstSlowlyChangingDimensionNode : AstNamedNode
+    {
+        private string _changingAttributePath;
+        private int _changingAttributePathSetCount;
+        private VulcanCollection<AstCharacterMapColumnNode> _columns;
+        private AstConnectionBaseNode _connection;
+        private int _connectionSetCount;
+        private string _currentRowWhere;
+        private int _currentRowWhereSetCount;
+        private bool _enableInferredMember;
+        private int _enableInferredMemberSetCount;
+        private string _fixedAttributePath;
+        private int _fixedAttributePathSetCount;
+        private string _historicalAttributePath;
+        private int _historicalAttributePathSetCount;
+        private string _inferredMemberPath;
+        private int _inferredMemberPathSetCount;
+        private AstFlatFileFormatNode _rawFileFormat;
+        private int _rawFileFormatSetCount;
+        private AstVariableNode _variable;
+        private int _variableSetCount;
+        private RawFileDestinationWriteOption _writeOption;
+        private int _writeOptionSetCount;
+
+        public AstSlowlyChangingDimensionNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+            _columns = CreateCollection<AstCharacterMapColumnNode>("Columns");
+        }
+
+        [AstXNameBinding("ChangingAttributePath", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ChangingAttributePath
+        {
+            get { return _changingAttributePath; }
+            set { SetValue(ref _changingAttributePath, value, "ChangingAttributePath", ref _changingAttributePathSetCount); }
+        }
+
+        [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstCharacterMapColumnNode> Columns
+        {
+            get { return _columns; }
+        }
+
+        [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstConnectionBaseNode Connection
+        {
+            get { return _connection; }
+            set
+            {
+                SetReference(ref _connection, value, "Connection", ref _connectionSetCount);
+                OnConnectionChanged();
+            }
+        }
+
+        partial void OnConnectionChanged();
+
+        [AstXNameBinding("CurrentRowWhere", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string CurrentRowWhere
+        {
+            get { return _currentRowWhere; }
+            set { SetValue(ref _currentRowWhere, value, "CurrentRowWhere", ref _currentRowWhereSetCount); }
+        }
+
+        [AstXNameBinding("EnableInferredMember", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool EnableInferredMember
+        {
+            get { return _enableInferredMember; }
+            set { SetValue(ref _enableInferredMember, value, "EnableInferredMember", ref _enableInferredMemberSetCount); }
+        }
+
+        [AstXNameBinding("FixedAttributePath", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string FixedAttributePath
+        {
+            get { return _fixedAttributePath; }
+            set { SetValue(ref _fixedAttributePath, value, "FixedAttributePath", ref _fixedAttributePathSetCount); }
+        }
+
+        [AstXNameBinding("HistoricalAttributePath", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string HistoricalAttributePath
+        {
+            get { return _historicalAttributePath; }
+            set { SetValue(ref _historicalAttributePath, value, "HistoricalAttributePath", ref _historicalAttributePathSetCount); }
+        }
+
+        [AstXNameBinding("InferredMemberPath", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string InferredMemberPath
+        {
+            get { return _inferredMemberPath; }
+            set { SetValue(ref _inferredMemberPath, value, "InferredMemberPath", ref _inferredMemberPathSetCount); }
+        }
+
+        [AstXNameBinding("RawFileFormatName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstFlatFileFormatNode RawFileFormat
+        {
+            get { return _rawFileFormat; }
+            set
+            {
+                SetReference(ref _rawFileFormat, value, "RawFileFormat", ref _rawFileFormatSetCount);
+                OnRawFileFormatChanged();
+            }
+        }
+
+        partial void OnRawFileFormatChanged();
+
+        [AstXNameBinding("VariableName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstVariableNode Variable
+        {
+            get { return _variable; }
+            set
+            {
+                SetReference(ref _variable, value, "Variable", ref _variableSetCount);
+                OnVariableChanged();
+            }
+        }
+
+        partial void OnVariableChanged();
+
+        [AstXNameBinding("WriteOption", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public RawFileDestinationWriteOption WriteOption
+        {
+            get { return _writeOption; }
+            set { SetValue(ref _writeOption, value, "WriteOption", ref _writeOptionSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstSlowlyChangingDimensionNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "SlowlyChangingDimension";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "ChangingAttributePath")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ChangingAttributePath = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ChangingAttributePath");
+                return;
+            }
+
+            if (attribute.Name == "ConnectionName")
+            {
+                AddUnboundReference("Connection", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "CurrentRowWhere")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CurrentRowWhere = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CurrentRowWhere");
+                return;
+            }
+
+            if (attribute.Name == "EnableInferredMember")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    EnableInferredMember = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("EnableInferredMember");
+                return;
+            }
+
+            if (attribute.Name == "FixedAttributePath")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    FixedAttributePath = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("FixedAttributePath");
+                return;
+            }
+
+            if (attribute.Name == "HistoricalAttributePath")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    HistoricalAttributePath = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("HistoricalAttributePath");
+                return;
+            }
+
+            if (attribute.Name == "InferredMemberPath")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    InferredMemberPath = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("InferredMemberPath");
+                return;
+            }
+
+            if (attribute.Name == "RawFileFormatName")
+            {
+                AddUnboundReference("RawFileFormat", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "VariableName")
+            {
+                AddUnboundReference("Variable", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "WriteOption")
+            {
+                RawFileDestinationWriteOption value;
+                if (TryParseValue(attribute, out value))
+                {
+                    WriteOption = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("WriteOption");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Columns", context))
+            {
+                ParseCollection(child, Columns, context, elementName => elementName == "Column" ? new AstCharacterMapColumnNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "Connection")
+            {
+                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    Connection = referenceValue;
+                    return true;
+                }
+            }
+
+            if (propertyName == "RawFileFormat")
+            {
+                AstFlatFileFormatNode referenceValue = LookupReference<AstFlatFileFormatNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    RawFileFormat = referenceValue;
+                    return true;
+                }
+            }
+
+            if (propertyName == "Variable")
+            {
+                AstVariableNode referenceValue = LookupReference<AstVariableNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    Variable = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "Connection")
+            {
+                Connection = null;
+            }
+
+            if (propertyName == "RawFileFormat")
+            {
+                RawFileFormat = null;
+            }
+
+            if (propertyName == "Variable")
+            {
+                Variable = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "ChangingAttributePath", ChangingAttributePath, null);
+            EmitReferenceAttribute(builder, "ConnectionName", Connection);
+            EmitAttribute(builder, "CurrentRowWhere", CurrentRowWhere, null);
+            EmitAttribute(builder, "EnableInferredMember", EnableInferredMember, default(bool));
+            EmitAttribute(builder, "FixedAttributePath", FixedAttributePath, null);
+            EmitAttribute(builder, "HistoricalAttributePath", HistoricalAttributePath, null);
+            EmitAttribute(builder, "InferredMemberPath", InferredMemberPath, null);
+            EmitReferenceAttribute(builder, "RawFileFormatName", RawFileFormat);
+            EmitReferenceAttribute(builder, "VariableName", Variable);
+            EmitAttribute(builder, "WriteOption", WriteOption, default(RawFileDestinationWriteOption));
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Columns", Columns) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Columns.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            foreach (AstCharacterMapColumnNode item in Columns)
+            {
+                list.Add(item);
+            }
+            return list;
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstSlowlyChangingDimensionNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(ChangingAttributePath, node.ChangingAttributePath)
+                && CollectionStructureEquals(Columns, node.Columns)
+                && ReferenceStructureEquals(Connection, node.Connection)
+                && Equals(CurrentRowWhere, node.CurrentRowWhere)
+                && Equals(EnableInferredMember, node.EnableInferredMember)
+                && Equals(FixedAttributePath, node.FixedAttributePath)
+                && Equals(HistoricalAttributePath, node.HistoricalAttributePath)
+                && Equals(InferredMemberPath, node.InferredMemberPath)
+                && ReferenceStructureEquals(RawFileFormat, node.RawFileFormat)
+                && ReferenceStructureEquals(Variable, node.Variable)
+                && Equals(WriteOption, node.WriteOption);
+        }
+    }
+}

@@ -1,0 +1,660 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+
+namespace Ixvatro.Languages.Biml.Transformation.Destination
+{
+    public partial class AstTeradataDestinationNode : AstSingleInTransformationNode
+    {
+        private bool _alwaysDropErrorTable;
+        private int _alwaysDropErrorTableSetCount;
+        private string _arraySupport;
+        private int _arraySupportSetCount;
+        private int _blockSize;
+        private int _blockSizeSetCount;
+        private int _bufferCount;
+        private int _bufferCountSetCount;
+        private int _bufferMaxSize;
+        private int _bufferMaxSizeSetCount;
+        private TeradataBufferMode _bufferMode;
+        private int _bufferModeSetCount;
+        private int _bufferSize;
+        private int _bufferSizeSetCount;
+        private AstConnectionBaseNode _connection;
+        private int _connectionSetCount;
+        private int _defaultCodePage;
+        private int _defaultCodePageSetCount;
+        private string _destination;
+        private int _destinationSetCount;
+        private string _detailedTracingFile;
+        private int _detailedTracingFileSetCount;
+        private int _detailedTracingLevel;
+        private int _detailedTracingLevelSetCount;
+        private string _errorOutput;
+        private int _errorOutputSetCount;
+        private AstTableNode _errorTable;
+        private int _errorTableSetCount;
+        private int _maximumErrorCount;
+        private int _maximumErrorCountSetCount;
+        private int _maximumSessionCount;
+        private int _maximumSessionCountSetCount;
+        private int _minimumSessionCount;
+        private int _minimumSessionCountSetCount;
+        private string _queryBandSessionInfo;
+        private int _queryBandSessionInfoSetCount;
+        private string _replicationOverride;
+        private int _replicationOverrideSetCount;
+        private bool _useDataEncryption;
+        private int _useDataEncryptionSetCount;
+        private bool _useExtendedStringColumnsAllocation;
+        private int _useExtendedStringColumnsAllocationSetCount;
+        private bool _useFastLoadIfAvailable;
+        private int _useFastLoadIfAvailableSetCount;
+        private bool _useRobustRestart;
+        private int _useRobustRestartSetCount;
+
+        public AstTeradataDestinationNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("AlwaysDropErrorTable", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool AlwaysDropErrorTable
+        {
+            get { return _alwaysDropErrorTable; }
+            set { SetValue(ref _alwaysDropErrorTable, value, "AlwaysDropErrorTable", ref _alwaysDropErrorTableSetCount); }
+        }
+
+        [AstXNameBinding("ArraySupport", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ArraySupport
+        {
+            get { return _arraySupport; }
+            set { SetValue(ref _arraySupport, value, "ArraySupport", ref _arraySupportSetCount); }
+        }
+
+        [AstXNameBinding("BlockSize", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int BlockSize
+        {
+            get { return _blockSize; }
+            set { SetValue(ref _blockSize, value, "BlockSize", ref _blockSizeSetCount); }
+        }
+
+        [AstXNameBinding("BufferCount", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int BufferCount
+        {
+            get { return _bufferCount; }
+            set { SetValue(ref _bufferCount, value, "BufferCount", ref _bufferCountSetCount); }
+        }
+
+        [AstXNameBinding("BufferMaxSize", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int BufferMaxSize
+        {
+            get { return _bufferMaxSize; }
+            set { SetValue(ref _bufferMaxSize, value, "BufferMaxSize", ref _bufferMaxSizeSetCount); }
+        }
+
+        [AstXNameBinding("BufferMode", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public TeradataBufferMode BufferMode
+        {
+            get { return _bufferMode; }
+            set { SetValue(ref _bufferMode, value, "BufferMode", ref _bufferModeSetCount); }
+        }
+
+        [AstXNameBinding("BufferSize", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int BufferSize
+        {
+            get { return _bufferSize; }
+            set { SetValue(ref _bufferSize, value, "BufferSize", ref _bufferSizeSetCount); }
+        }
+
+        [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstConnectionBaseNode Connection
+        {
+            get { return _connection; }
+            set
+            {
+                SetReference(ref _connection, value, "Connection", ref _connectionSetCount);
+                OnConnectionChanged();
+            }
+        }
+
+        partial void OnConnectionChanged();
+
+        [AstXNameBinding("DefaultCodePage", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int DefaultCodePage
+        {
+            get { return _defaultCodePage; }
+            set { SetValue(ref _defaultCodePage, value, "DefaultCodePage", ref _defaultCodePageSetCount); }
+        }
+
+        [AstXNameBinding("Destination", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Destination
+        {
+            get { return _destination; }
+            set { SetValue(ref _destination, value, "Destination", ref _destinationSetCount); }
+        }
+
+        [AstXNameBinding("DetailedTracingFile", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string DetailedTracingFile
+        {
+            get { return _detailedTracingFile; }
+            set { SetValue(ref _detailedTracingFile, value, "DetailedTracingFile", ref _detailedTracingFileSetCount); }
+        }
+
+        [AstXNameBinding("DetailedTracingLevel", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int DetailedTracingLevel
+        {
+            get { return _detailedTracingLevel; }
+            set { SetValue(ref _detailedTracingLevel, value, "DetailedTracingLevel", ref _detailedTracingLevelSetCount); }
+        }
+
+        [AstXNameBinding("ErrorOutput", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ErrorOutput
+        {
+            get { return _errorOutput; }
+            set { SetValue(ref _errorOutput, value, "ErrorOutput", ref _errorOutputSetCount); }
+        }
+
+        [AstXNameBinding("ErrorTableName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstTableNode ErrorTable
+        {
+            get { return _errorTable; }
+            set
+            {
+                SetReference(ref _errorTable, value, "ErrorTable", ref _errorTableSetCount);
+                OnErrorTableChanged();
+            }
+        }
+
+        partial void OnErrorTableChanged();
+
+        [AstXNameBinding("MaximumErrorCount", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int MaximumErrorCount
+        {
+            get { return _maximumErrorCount; }
+            set { SetValue(ref _maximumErrorCount, value, "MaximumErrorCount", ref _maximumErrorCountSetCount); }
+        }
+
+        [AstXNameBinding("MaximumSessionCount", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int MaximumSessionCount
+        {
+            get { return _maximumSessionCount; }
+            set { SetValue(ref _maximumSessionCount, value, "MaximumSessionCount", ref _maximumSessionCountSetCount); }
+        }
+
+        [AstXNameBinding("MinimumSessionCount", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int MinimumSessionCount
+        {
+            get { return _minimumSessionCount; }
+            set { SetValue(ref _minimumSessionCount, value, "MinimumSessionCount", ref _minimumSessionCountSetCount); }
+        }
+
+        [AstXNameBinding("QueryBandSessionInfo", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string QueryBandSessionInfo
+        {
+            get { return _queryBandSessionInfo; }
+            set { SetValue(ref _queryBandSessionInfo, value, "QueryBandSessionInfo", ref _queryBandSessionInfoSetCount); }
+        }
+
+        [AstXNameBinding("ReplicationOverride", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ReplicationOverride
+        {
+            get { return _replicationOverride; }
+            set { SetValue(ref _replicationOverride, value, "ReplicationOverride", ref _replicationOverrideSetCount); }
+        }
+
+        [AstXNameBinding("UseDataEncryption", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool UseDataEncryption
+        {
+            get { return _useDataEncryption; }
+            set { SetValue(ref _useDataEncryption, value, "UseDataEncryption", ref _useDataEncryptionSetCount); }
+        }
+
+        [AstXNameBinding("UseExtendedStringColumnsAllocation", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool UseExtendedStringColumnsAllocation
+        {
+            get { return _useExtendedStringColumnsAllocation; }
+            set { SetValue(ref _useExtendedStringColumnsAllocation, value, "UseExtendedStringColumnsAllocation", ref _useExtendedStringColumnsAllocationSetCount); }
+        }
+
+        [AstXNameBinding("UseFastLoadIfAvailable", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool UseFastLoadIfAvailable
+        {
+            get { return _useFastLoadIfAvailable; }
+            set { SetValue(ref _useFastLoadIfAvailable, value, "UseFastLoadIfAvailable", ref _useFastLoadIfAvailableSetCount); }
+        }
+
+        [AstXNameBinding("UseRobustRestart", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool UseRobustRestart
+        {
+            get { return _useRobustRestart; }
+            set { SetValue(ref _useRobustRestart, value, "UseRobustRestart", ref _useRobustRestartSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstTeradataDestinationNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "TeradataDestination";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "AlwaysDropErrorTable")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    AlwaysDropErrorTable = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("AlwaysDropErrorTable");
+                return;
+            }
+
+            if (attribute.Name == "ArraySupport")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ArraySupport = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ArraySupport");
+                return;
+            }
+
+            if (attribute.Name == "BlockSize")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    BlockSize = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("BlockSize");
+                return;
+            }
+
+            if (attribute.Name == "BufferCount")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    BufferCount = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("BufferCount");
+                return;
+            }
+
+            if (attribute.Name == "BufferMaxSize")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    BufferMaxSize = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("BufferMaxSize");
+                return;
+            }
+
+            if (attribute.Name == "BufferMode")
+            {
+                TeradataBufferMode value;
+                if (TryParseValue(attribute, out value))
+                {
+                    BufferMode = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("BufferMode");
+                return;
+            }
+
+            if (attribute.Name == "BufferSize")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    BufferSize = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("BufferSize");
+                return;
+            }
+
+            if (attribute.Name == "ConnectionName")
+            {
+                AddUnboundReference("Connection", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "DefaultCodePage")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    DefaultCodePage = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("DefaultCodePage");
+                return;
+            }
+
+            if (attribute.Name == "Destination")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Destination = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Destination");
+                return;
+            }
+
+            if (attribute.Name == "DetailedTracingFile")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    DetailedTracingFile = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("DetailedTracingFile");
+                return;
+            }
+
+            if (attribute.Name == "DetailedTracingLevel")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    DetailedTracingLevel = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("DetailedTracingLevel");
+                return;
+            }
+
+            if (attribute.Name == "ErrorOutput")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ErrorOutput = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ErrorOutput");
+                return;
+            }
+
+            if (attribute.Name == "ErrorTableName")
+            {
+                AddUnboundReference("ErrorTable", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "MaximumErrorCount")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    MaximumErrorCount = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("MaximumErrorCount");
+                return;
+            }
+
+            if (attribute.Name == "MaximumSessionCount")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    MaximumSessionCount = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("MaximumSessionCount");
+                return;
+            }
+
+            if (attribute.Name == "MinimumSessionCount")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    MinimumSessionCount = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("MinimumSessionCount");
+                return;
+            }
+
+            if (attribute.Name == "QueryBandSessionInfo")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    QueryBandSessionInfo = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("QueryBandSessionInfo");
+                return;
+            }
+
+            if (attribute.Name == "ReplicationOverride")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ReplicationOverride = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ReplicationOverride");
+                return;
+            }
+
+            if (attribute.Name == "UseDataEncryption")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    UseDataEncryption = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("UseDataEncryption");
+                return;
+            }
+
+            if (attribute.Name == "UseExtendedStringColumnsAllocation")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    UseExtendedStringColumnsAllocation = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("UseExtendedStringColumnsAllocation");
+                return;
+            }
+
+            if (attribute.Name == "UseFastLoadIfAvailable")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    UseFastLoadIfAvailable = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("UseFastLoadIfAvailable");
+                return;
+            }
+
+            if (attribute.Name == "UseRobustRestart")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    UseRobustRestart = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("UseRobustRestart");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "Connection")
+            {
+                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    Connection = referenceValue;
+                    return true;
+                }
+            }
+
+            if (propertyName == "ErrorTable")
+            {
+                AstTableNode referenceValue = LookupReference<AstTableNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    ErrorTable = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "Connection")
+            {
+                Connection = null;
+            }
+
+            if (propertyName == "ErrorTable")
+            {
+                ErrorTable = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "AlwaysDropErrorTable", AlwaysDropErrorTable, default(bool));
+            EmitAttribute(builder, "ArraySupport", ArraySupport, null);
+            EmitAttribute(builder, "BlockSize", BlockSize, default(int));
+            EmitAttribute(builder, "BufferCount", BufferCount, default(int));
+            EmitAttribute(builder, "BufferMaxSize", BufferMaxSize, default(int));
+            EmitAttribute(builder, "BufferMode", BufferMode, default(TeradataBufferMode));
+            EmitAttribute(builder, "BufferSize", BufferSize, default(int));
+            EmitReferenceAttribute(builder, "ConnectionName", Connection);
+            EmitAttribute(builder, "DefaultCodePage", DefaultCodePage, default(int));
+            EmitAttribute(builder, "Destination", Destination, null);
+            EmitAttribute(builder, "DetailedTracingFile", DetailedTracingFile, null);
+            EmitAttribute(builder, "DetailedTracingLevel", DetailedTracingLevel, default(int));
+            EmitAttribute(builder, "ErrorOutput", ErrorOutput, null);
+            EmitReferenceAttribute(builder, "ErrorTableName", ErrorTable);
+            EmitAttribute(builder, "MaximumErrorCount", MaximumErrorCount, default(int));
+            EmitAttribute(builder, "MaximumSessionCount", MaximumSessionCount, default(int));
+            EmitAttribute(builder, "MinimumSessionCount", MinimumSessionCount, default(int));
+            EmitAttribute(builder, "QueryBandSessionInfo", QueryBandSessionInfo, null);
+            EmitAttribute(builder, "ReplicationOverride", ReplicationOverride, null);
+            EmitAttribute(builder, "UseDataEncryption", UseDataEncryption, default(bool));
+            EmitAttribute(builder, "UseExtendedStringColumnsAllocation", UseExtendedStringColumnsAllocation, default(bool));
+            EmitAttribute(builder, "UseFastLoadIfAvailable", UseFastLoadIfAvailable, default(bool));
+            EmitAttribute(builder, "UseRobustRestart", UseRobustRestart, default(bool));
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstTeradataDestinationNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(AlwaysDropErrorTable, node.AlwaysDropErrorTable)
+                && Equals(ArraySupport, node.ArraySupport)
+                && Equals(BlockSize, node.BlockSize)
+                && Equals(BufferCount, node.BufferCount)
+                && Equals(BufferMaxSize, node.BufferMaxSize)
+                && Equals(BufferMode, node.BufferMode)
+                && Equals(BufferSize, node.BufferSize)
+                && ReferenceStructureEquals(Connection, node.Connection)
+                && Equals(DefaultCodePage, node.DefaultCodePage)
+                && Equals(Destination, node.Destination)
+                && Equals(DetailedTracingFile, node.DetailedTracingFile)
+                && Equals(DetailedTracingLevel, node.DetailedTracingLevel)
+                && Equals(ErrorOutput, node.ErrorOutput)
+                && ReferenceStructureEquals(ErrorTable, node.ErrorTable)
+                && Equals(MaximumErrorCount, node.MaximumErrorCount)
+                && Equals(MaximumSessionCount, node.MaximumSessionCount)
+                && Equals(MinimumSessionCount, node.MinimumSessionCount)
+                && Equals(QueryBandSessionInfo, node.QueryBandSessionInfo)
+                && Equals(ReplicationOverride, node.ReplicationOverride)
+                && Equals(UseDataEncryption, node.UseDataEncryption)
+                && Equals(UseExtendedStringColumnsAllocation, node.UseExtendedStringColumnsAllocation)
+                && Equals(UseFastLoadIfAvailable, node.UseFastLoadIfAvailable)
+                && Equals(UseRobustRestart, node.UseRobustRestart);
+        }
+    }
+}
