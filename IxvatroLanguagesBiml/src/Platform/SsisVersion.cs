@@ -1,0 +1,42 @@
+using System;
+
+namespace Ixvatro.Languages.Biml.Platform
+{
+    public enum SsisVersion
+    {
+        Ssis2005 = 0,
+        SQL2005 = Ssis2005,
+        V2005 = Ssis2005,
+        Ssis2008 = 1,
+        SQL2008 = Ssis2008,
+        SqlServer2008 = Ssis2008,
+        Ssis10 = Ssis2008,
+        Ssis2008R2 = 2,
+        Ssis2012 = 3,
+        SQL2012 = Ssis2012,
+        Sql2012 = Ssis2012,
+        SSIS2012 = Ssis2012,
+        SqlServer2012 = Ssis2012,
+        Denali = Ssis2012,
+        V2012 = Ssis2012,
+        Version11 = Ssis2012,
+        Version2012 = Ssis2012,
+        Ssis2010 = Ssis2012,
+        Version4 = Ssis2012,
+        Ssis2014 = 4,
+        SQL2014 = Ssis2014,
+        Version12 = Ssis2014,
+        Ssis2016 = 5,
+        V2016 = Ssis2016,
+        Version13 = Ssis2016,
+        Version6 = Ssis2016,
+        Ssis2017 = 6,
+        SQL2017 = Ssis2017,
+        SQL17 = Ssis2017,
+        Version14 = Ssis2017,
+        SQLv14X = Ssis2017,
+        Ssis2019 = 7,
+        Version15 = Ssis2019,
+        SQLNext = 8
+    }
+}
