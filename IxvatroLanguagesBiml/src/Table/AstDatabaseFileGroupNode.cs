@@ -30,6 +30,8 @@ namespace Ixvatro.Languages.Biml.Table
 {
     public partial class AstDatabaseFileGroupNode : AstNamedNode
     {
+        private bool _isDefault;
+        private int _isDefaultSetCount;
         private VulcanCollection<AstDatabaseFileNode> _files;
 
         public AstDatabaseFileGroupNode(IFrameworkItem parentItem)
@@ -38,7 +40,14 @@ namespace Ixvatro.Languages.Biml.Table
             _files = CreateCollection<AstDatabaseFileNode>("Files");
         }
 
-        [AstXNameBinding("DatabaseFile", PropertyRole.Definition, SchemaType.Child, false)]
+        [AstXNameBinding("IsDefault", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool IsDefault
+        {
+            get { return _isDefault; }
+            set { SetValue(ref _isDefault, value, "IsDefault", ref _isDefaultSetCount); }
+        }
+
+        [AstXNameBinding("File", PropertyRole.Definition, SchemaType.Child, false)]
         public VulcanCollection<AstDatabaseFileNode> Files
         {
             get { return _files; }
@@ -51,18 +60,42 @@ namespace Ixvatro.Languages.Biml.Table
 
         public override string GetSchemaLocalName()
         {
-            return "DatabaseFileGroup";
+            return "FileGroup";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "IsDefault")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    IsDefault = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("IsDefault");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
         }
 
         protected override void ParseChild(XElement child, ParserContext context)
         {
             if (IsElement(child, "Files", context))
             {
-                ParseCollection(child, Files, context, elementName => elementName == "DatabaseFile" ? new AstDatabaseFileNode(this) : null);
+                ParseCollection(child, Files, context, elementName => elementName == "File" ? new AstDatabaseFileNode(this) : null);
                 return;
             }
 
             base.ParseChild(child, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "IsDefault", IsDefault, default(bool));
         }
 
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
@@ -95,7 +128,8 @@ namespace Ixvatro.Languages.Biml.Table
                 return false;
             }
 
-            return CollectionStructureEquals(Files, node.Files);
+            return Equals(IsDefault, node.IsDefault)
+                && CollectionStructureEquals(Files, node.Files);
         }
     }
 }

@@ -30,25 +30,18 @@ namespace Ixvatro.Languages.Biml.Table
 {
     public partial class AstDatabaseFileNode : AstNamedNode
     {
-        private bool _fileGrowth;
-        private int _fileGrowthSetCount;
         private string _filePath;
         private int _filePathSetCount;
-        private bool _maximumSize;
-        private int _maximumSizeSetCount;
-        private bool _size;
+        private string _size;
         private int _sizeSetCount;
+        private string _maximumSize;
+        private int _maximumSizeSetCount;
+        private string _fileGrowth;
+        private int _fileGrowthSetCount;
 
         public AstDatabaseFileNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
-        }
-
-        [AstXNameBinding("FileGrowth", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool FileGrowth
-        {
-            get { return _fileGrowth; }
-            set { SetValue(ref _fileGrowth, value, "FileGrowth", ref _fileGrowthSetCount); }
         }
 
         [AstXNameBinding("FilePath", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -58,18 +51,25 @@ namespace Ixvatro.Languages.Biml.Table
             set { SetValue(ref _filePath, value, "FilePath", ref _filePathSetCount); }
         }
 
+        [AstXNameBinding("Size", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Size
+        {
+            get { return _size; }
+            set { SetValue(ref _size, value, "Size", ref _sizeSetCount); }
+        }
+
         [AstXNameBinding("MaximumSize", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool MaximumSize
+        public string MaximumSize
         {
             get { return _maximumSize; }
             set { SetValue(ref _maximumSize, value, "MaximumSize", ref _maximumSizeSetCount); }
         }
 
-        [AstXNameBinding("Size", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool Size
+        [AstXNameBinding("FileGrowth", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string FileGrowth
         {
-            get { return _size; }
-            set { SetValue(ref _size, value, "Size", ref _sizeSetCount); }
+            get { return _fileGrowth; }
+            set { SetValue(ref _fileGrowth, value, "FileGrowth", ref _fileGrowthSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -79,24 +79,11 @@ namespace Ixvatro.Languages.Biml.Table
 
         public override string GetSchemaLocalName()
         {
-            return "DatabaseFile";
+            return "File";
         }
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            if (attribute.Name == "FileGrowth")
-            {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FileGrowth = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FileGrowth");
-                return;
-            }
-
             if (attribute.Name == "FilePath")
             {
                 string value;
@@ -110,22 +97,9 @@ namespace Ixvatro.Languages.Biml.Table
                 return;
             }
 
-            if (attribute.Name == "MaximumSize")
-            {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MaximumSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MaximumSize");
-                return;
-            }
-
             if (attribute.Name == "Size")
             {
-                bool value;
+                string value;
                 if (TryParseValue(attribute, out value))
                 {
                     Size = value;
@@ -136,16 +110,42 @@ namespace Ixvatro.Languages.Biml.Table
                 return;
             }
 
+            if (attribute.Name == "MaximumSize")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    MaximumSize = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("MaximumSize");
+                return;
+            }
+
+            if (attribute.Name == "FileGrowth")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    FileGrowth = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("FileGrowth");
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
         }
 
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "FileGrowth", FileGrowth, default(bool));
             EmitAttribute(builder, "FilePath", FilePath, null);
-            EmitAttribute(builder, "MaximumSize", MaximumSize, default(bool));
-            EmitAttribute(builder, "Size", Size, default(bool));
+            EmitAttribute(builder, "Size", Size, null);
+            EmitAttribute(builder, "MaximumSize", MaximumSize, null);
+            EmitAttribute(builder, "FileGrowth", FileGrowth, null);
         }
 
         public override bool StructureEquals(object value)
@@ -156,10 +156,10 @@ namespace Ixvatro.Languages.Biml.Table
                 return false;
             }
 
-            return Equals(FileGrowth, node.FileGrowth)
-                && Equals(FilePath, node.FilePath)
+            return Equals(FilePath, node.FilePath)
+                && Equals(Size, node.Size)
                 && Equals(MaximumSize, node.MaximumSize)
-                && Equals(Size, node.Size);
+                && Equals(FileGrowth, node.FileGrowth);
         }
     }
 }

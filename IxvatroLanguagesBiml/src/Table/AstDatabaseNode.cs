@@ -32,12 +32,14 @@ namespace Ixvatro.Languages.Biml.Table
     {
         private AstDbConnectionNode _connection;
         private int _connectionSetCount;
+        private VulcanCollection<AstDatabaseFileGroupNode> _fileGroups;
         private VulcanCollection<AstPartitionFunctionNode> _partitionFunctions;
         private VulcanCollection<AstPartitionSchemeNode> _partitionSchemes;
 
         public AstDatabaseNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _fileGroups = CreateCollection<AstDatabaseFileGroupNode>("FileGroups");
             _partitionFunctions = CreateCollection<AstPartitionFunctionNode>("PartitionFunctions");
             _partitionSchemes = CreateCollection<AstPartitionSchemeNode>("PartitionSchemes");
         }
@@ -54,6 +56,12 @@ namespace Ixvatro.Languages.Biml.Table
         }
 
         partial void OnConnectionChanged();
+
+        [AstXNameBinding("FileGroup", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstDatabaseFileGroupNode> FileGroups
+        {
+            get { return _fileGroups; }
+        }
 
         [AstXNameBinding("PartitionFunction", PropertyRole.Definition, SchemaType.Child, false)]
         public VulcanCollection<AstPartitionFunctionNode> PartitionFunctions
@@ -90,6 +98,12 @@ namespace Ixvatro.Languages.Biml.Table
 
         protected override void ParseChild(XElement child, ParserContext context)
         {
+            if (IsElement(child, "FileGroups", context))
+            {
+                ParseCollection(child, FileGroups, context, elementName => elementName == "FileGroup" ? new AstDatabaseFileGroupNode(this) : null);
+                return;
+            }
+
             if (IsElement(child, "PartitionFunctions", context))
             {
                 ParseCollection(child, PartitionFunctions, context, elementName => elementName == "PartitionFunction" ? new AstPartitionFunctionNode(this) : null);
@@ -140,6 +154,7 @@ namespace Ixvatro.Languages.Biml.Table
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "FileGroups", FileGroups) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "PartitionFunctions", PartitionFunctions) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "PartitionSchemes", PartitionSchemes) || hasChildren;
             return hasChildren;
@@ -147,12 +162,16 @@ namespace Ixvatro.Languages.Biml.Table
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return PartitionFunctions.Count > 0 || PartitionSchemes.Count > 0 || base.HasAnyBimlChildNodes();
+            return FileGroups.Count > 0 || PartitionFunctions.Count > 0 || PartitionSchemes.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            foreach (AstDatabaseFileGroupNode item in FileGroups)
+            {
+                list.Add(item);
+            }
             foreach (AstPartitionFunctionNode item in PartitionFunctions)
             {
                 list.Add(item);
@@ -173,6 +192,7 @@ namespace Ixvatro.Languages.Biml.Table
             }
 
             return ReferenceStructureEquals(Connection, node.Connection)
+                && CollectionStructureEquals(FileGroups, node.FileGroups)
                 && CollectionStructureEquals(PartitionFunctions, node.PartitionFunctions)
                 && CollectionStructureEquals(PartitionSchemes, node.PartitionSchemes);
         }

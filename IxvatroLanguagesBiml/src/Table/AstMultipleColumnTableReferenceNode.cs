@@ -28,8 +28,10 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Table
 {
-    public partial class AstMultipleColumnTableReferenceNode : AstNode
+    public partial class AstMultipleColumnTableReferenceNode : AstTableColumnTableReferenceBaseNode
     {
+        private AstTableColumnBaseNode _foreignColumn;
+        private int _foreignColumnSetCount;
         private string _multipleColumnTableReferenceGroupName;
         private int _multipleColumnTableReferenceGroupNameSetCount;
 
@@ -37,6 +39,19 @@ namespace Ixvatro.Languages.Biml.Table
             : base(parentItem)
         {
         }
+
+        [AstXNameBinding("ForeignColumnName", PropertyRole.Reference, SchemaType.Attribute, true)]
+        public AstTableColumnBaseNode ForeignColumn
+        {
+            get { return _foreignColumn; }
+            set
+            {
+                SetReference(ref _foreignColumn, value, "ForeignColumn", ref _foreignColumnSetCount);
+                OnForeignColumnChanged();
+            }
+        }
+
+        partial void OnForeignColumnChanged();
 
         [AstXNameBinding("MultipleColumnTableReferenceGroupName", PropertyRole.Definition, SchemaType.Attribute, false)]
         public string MultipleColumnTableReferenceGroupName
@@ -57,6 +72,12 @@ namespace Ixvatro.Languages.Biml.Table
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
+            if (attribute.Name == "ForeignColumnName")
+            {
+                AddUnboundReference("ForeignColumn", attribute, context);
+                return;
+            }
+
             if (attribute.Name == "MultipleColumnTableReferenceGroupName")
             {
                 string value;
@@ -73,10 +94,47 @@ namespace Ixvatro.Languages.Biml.Table
             base.ParseAttribute(attribute, context);
         }
 
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "ForeignColumn")
+            {
+                AstTableColumnBaseNode referenceValue = LookupReference<AstTableColumnBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    ForeignColumn = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "ForeignColumn")
+            {
+                ForeignColumn = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
+            EmitReferenceAttribute(builder, "ForeignColumnName", ForeignColumn);
             EmitAttribute(builder, "MultipleColumnTableReferenceGroupName", MultipleColumnTableReferenceGroupName, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (ForeignColumn == null)
+            {
+                ReportRequired(validationReporter, "ForeignColumn");
+            }
         }
 
         public override bool StructureEquals(object value)
@@ -87,7 +145,8 @@ namespace Ixvatro.Languages.Biml.Table
                 return false;
             }
 
-            return Equals(MultipleColumnTableReferenceGroupName, node.MultipleColumnTableReferenceGroupName);
+            return ReferenceStructureEquals(ForeignColumn, node.ForeignColumn)
+                && Equals(MultipleColumnTableReferenceGroupName, node.MultipleColumnTableReferenceGroupName);
         }
     }
 }

@@ -25,36 +25,32 @@ using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
+using DbType = System.Data.DbType;
 
 namespace Ixvatro.Languages.Biml.Table
 {
     public partial class AstPartitionFunctionNode : AstNamedNode
     {
-        private string _boundarySide;
-        private int _boundarySideSetCount;
-        private string _dataType;
+        private DbType _dataType = DbType.Int32;
         private int _dataTypeSetCount;
         private int _length;
         private int _lengthSetCount;
-        private int _precision;
+        private int _precision = -1;
         private int _precisionSetCount;
-        private int _scale;
+        private int _scale = -1;
         private int _scaleSetCount;
+        private BoundarySide _boundarySide = BoundarySide.Left;
+        private int _boundarySideSetCount;
+        private VulcanCollection<AstPartitionFunctionBoundaryValueNode> _boundaryValues;
 
         public AstPartitionFunctionNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
-        }
-
-        [AstXNameBinding("BoundarySide", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string BoundarySide
-        {
-            get { return _boundarySide; }
-            set { SetValue(ref _boundarySide, value, "BoundarySide", ref _boundarySideSetCount); }
+            _boundaryValues = CreateCollection<AstPartitionFunctionBoundaryValueNode>("BoundaryValues");
         }
 
         [AstXNameBinding("DataType", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string DataType
+        public DbType DataType
         {
             get { return _dataType; }
             set { SetValue(ref _dataType, value, "DataType", ref _dataTypeSetCount); }
@@ -81,6 +77,19 @@ namespace Ixvatro.Languages.Biml.Table
             set { SetValue(ref _scale, value, "Scale", ref _scaleSetCount); }
         }
 
+        [AstXNameBinding("BoundarySide", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public BoundarySide BoundarySide
+        {
+            get { return _boundarySide; }
+            set { SetValue(ref _boundarySide, value, "BoundarySide", ref _boundarySideSetCount); }
+        }
+
+        [AstXNameBinding("BoundaryValue", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstPartitionFunctionBoundaryValueNode> BoundaryValues
+        {
+            get { return _boundaryValues; }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstPartitionFunctionNode"; }
@@ -93,22 +102,9 @@ namespace Ixvatro.Languages.Biml.Table
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            if (attribute.Name == "BoundarySide")
-            {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BoundarySide = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BoundarySide");
-                return;
-            }
-
             if (attribute.Name == "DataType")
             {
-                string value;
+                DbType value;
                 if (TryParseValue(attribute, out value))
                 {
                     DataType = value;
@@ -158,17 +154,63 @@ namespace Ixvatro.Languages.Biml.Table
                 return;
             }
 
+            if (attribute.Name == "BoundarySide")
+            {
+                BoundarySide value;
+                if (TryParseValue(attribute, out value))
+                {
+                    BoundarySide = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("BoundarySide");
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "BoundaryValues", context))
+            {
+                ParseCollection(child, BoundaryValues, context, elementName => elementName == "BoundaryValue" ? new AstPartitionFunctionBoundaryValueNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
         }
 
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "BoundarySide", BoundarySide, null);
-            EmitAttribute(builder, "DataType", DataType, null);
+            EmitAttribute(builder, "DataType", DataType, DbType.Int32);
             EmitAttribute(builder, "Length", Length, default(int));
-            EmitAttribute(builder, "Precision", Precision, default(int));
-            EmitAttribute(builder, "Scale", Scale, default(int));
+            EmitAttribute(builder, "Precision", Precision, -1);
+            EmitAttribute(builder, "Scale", Scale, -1);
+            EmitAttribute(builder, "BoundarySide", BoundarySide, BoundarySide.Left);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "BoundaryValues", BoundaryValues) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return BoundaryValues.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            foreach (AstPartitionFunctionBoundaryValueNode item in BoundaryValues)
+            {
+                list.Add(item);
+            }
+            return list;
         }
 
         public override bool StructureEquals(object value)
@@ -179,11 +221,12 @@ namespace Ixvatro.Languages.Biml.Table
                 return false;
             }
 
-            return Equals(BoundarySide, node.BoundarySide)
-                && Equals(DataType, node.DataType)
+            return Equals(DataType, node.DataType)
                 && Equals(Length, node.Length)
                 && Equals(Precision, node.Precision)
-                && Equals(Scale, node.Scale);
+                && Equals(Scale, node.Scale)
+                && Equals(BoundarySide, node.BoundarySide)
+                && CollectionStructureEquals(BoundaryValues, node.BoundaryValues);
         }
     }
 }

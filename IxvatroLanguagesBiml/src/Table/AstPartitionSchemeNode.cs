@@ -30,19 +30,42 @@ namespace Ixvatro.Languages.Biml.Table
 {
     public partial class AstPartitionSchemeNode : AstNamedNode
     {
-        private string _singleFilegroup;
+        private AstPartitionFunctionNode _partitionFunction;
+        private int _partitionFunctionSetCount;
+        private bool _singleFilegroup;
         private int _singleFilegroupSetCount;
+        private VulcanCollection<AstPartitionSchemeFileGroupNode> _filegroups;
 
         public AstPartitionSchemeNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _filegroups = CreateCollection<AstPartitionSchemeFileGroupNode>("Filegroups");
         }
 
+        [AstXNameBinding("PartitionFunctionName", PropertyRole.Reference, SchemaType.Attribute, true)]
+        public AstPartitionFunctionNode PartitionFunction
+        {
+            get { return _partitionFunction; }
+            set
+            {
+                SetReference(ref _partitionFunction, value, "PartitionFunction", ref _partitionFunctionSetCount);
+                OnPartitionFunctionChanged();
+            }
+        }
+
+        partial void OnPartitionFunctionChanged();
+
         [AstXNameBinding("SingleFilegroup", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string SingleFilegroup
+        public bool SingleFilegroup
         {
             get { return _singleFilegroup; }
             set { SetValue(ref _singleFilegroup, value, "SingleFilegroup", ref _singleFilegroupSetCount); }
+        }
+
+        [AstXNameBinding("FileGroup", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstPartitionSchemeFileGroupNode> Filegroups
+        {
+            get { return _filegroups; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -57,9 +80,15 @@ namespace Ixvatro.Languages.Biml.Table
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
+            if (attribute.Name == "PartitionFunctionName")
+            {
+                AddUnboundReference("PartitionFunction", attribute, context);
+                return;
+            }
+
             if (attribute.Name == "SingleFilegroup")
             {
-                string value;
+                bool value;
                 if (TryParseValue(attribute, out value))
                 {
                     SingleFilegroup = value;
@@ -73,10 +102,80 @@ namespace Ixvatro.Languages.Biml.Table
             base.ParseAttribute(attribute, context);
         }
 
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Filegroups", context))
+            {
+                ParseCollection(child, Filegroups, context, elementName => elementName == "FileGroup" ? new AstPartitionSchemeFileGroupNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "PartitionFunction")
+            {
+                AstPartitionFunctionNode referenceValue = LookupReference<AstPartitionFunctionNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    PartitionFunction = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "PartitionFunction")
+            {
+                PartitionFunction = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "SingleFilegroup", SingleFilegroup, null);
+            EmitReferenceAttribute(builder, "PartitionFunctionName", PartitionFunction);
+            EmitAttribute(builder, "SingleFilegroup", SingleFilegroup, default(bool));
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Filegroups", Filegroups) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Filegroups.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            foreach (AstPartitionSchemeFileGroupNode item in Filegroups)
+            {
+                list.Add(item);
+            }
+            return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (PartitionFunction == null)
+            {
+                ReportRequired(validationReporter, "PartitionFunction");
+            }
         }
 
         public override bool StructureEquals(object value)
@@ -87,7 +186,9 @@ namespace Ixvatro.Languages.Biml.Table
                 return false;
             }
 
-            return Equals(SingleFilegroup, node.SingleFilegroup);
+            return ReferenceStructureEquals(PartitionFunction, node.PartitionFunction)
+                && Equals(SingleFilegroup, node.SingleFilegroup)
+                && CollectionStructureEquals(Filegroups, node.Filegroups);
         }
     }
 }

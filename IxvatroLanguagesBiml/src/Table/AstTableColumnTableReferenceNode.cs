@@ -32,8 +32,6 @@ namespace Ixvatro.Languages.Biml.Table
     {
         private AstTableNode _table;
         private int _tableSetCount;
-        private bool _checkConstraint;
-        private int _checkConstraintSetCount;
 
         public AstTableColumnTableReferenceNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -53,13 +51,6 @@ namespace Ixvatro.Languages.Biml.Table
 
         partial void OnTableChanged();
 
-        [AstXNameBinding("CheckConstraint", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool CheckConstraint
-        {
-            get { return _checkConstraint; }
-            set { SetValue(ref _checkConstraint, value, "CheckConstraint", ref _checkConstraintSetCount); }
-        }
-
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstTableColumnTableReferenceNode"; }
@@ -75,19 +66,6 @@ namespace Ixvatro.Languages.Biml.Table
             if (attribute.Name == "TableName")
             {
                 AddUnboundReference("Table", attribute, context);
-                return;
-            }
-
-            if (attribute.Name == "CheckConstraint")
-            {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CheckConstraint = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CheckConstraint");
                 return;
             }
 
@@ -124,7 +102,6 @@ namespace Ixvatro.Languages.Biml.Table
         {
             base.GetBimlAttributeFragment(builder);
             EmitReferenceAttribute(builder, "TableName", Table);
-            EmitAttribute(builder, "CheckConstraint", CheckConstraint, default(bool));
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -145,8 +122,7 @@ namespace Ixvatro.Languages.Biml.Table
                 return false;
             }
 
-            return ReferenceStructureEquals(Table, node.Table)
-                && Equals(CheckConstraint, node.CheckConstraint);
+            return ReferenceStructureEquals(Table, node.Table);
         }
     }
 }

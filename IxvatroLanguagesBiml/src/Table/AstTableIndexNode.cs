@@ -34,12 +34,20 @@ namespace Ixvatro.Languages.Biml.Table
         private int _clusteredSetCount;
         private bool _unique;
         private int _uniqueSetCount;
+        private bool _ignoreDupKey;
+        private int _ignoreDupKeySetCount;
+        private int _fillFactor;
+        private int _fillFactorSetCount;
+        private string _filterPredicate;
+        private int _filterPredicateSetCount;
         private VulcanCollection<AstTableIndexColumnNode> _columns;
+        private VulcanCollection<AstTableIndexLeafNode> _includes;
 
         public AstTableIndexNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
             _columns = CreateCollection<AstTableIndexColumnNode>("Columns");
+            _includes = CreateCollection<AstTableIndexLeafNode>("Includes");
         }
 
         [AstXNameBinding("Clustered", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -56,10 +64,37 @@ namespace Ixvatro.Languages.Biml.Table
             set { SetValue(ref _unique, value, "Unique", ref _uniqueSetCount); }
         }
 
+        [AstXNameBinding("IgnoreDupKey", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool IgnoreDupKey
+        {
+            get { return _ignoreDupKey; }
+            set { SetValue(ref _ignoreDupKey, value, "IgnoreDupKey", ref _ignoreDupKeySetCount); }
+        }
+
+        [AstXNameBinding("FillFactor", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int FillFactor
+        {
+            get { return _fillFactor; }
+            set { SetValue(ref _fillFactor, value, "FillFactor", ref _fillFactorSetCount); }
+        }
+
+        [AstXNameBinding("FilterPredicate", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string FilterPredicate
+        {
+            get { return _filterPredicate; }
+            set { SetValue(ref _filterPredicate, value, "FilterPredicate", ref _filterPredicateSetCount); }
+        }
+
         [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false)]
         public VulcanCollection<AstTableIndexColumnNode> Columns
         {
             get { return _columns; }
+        }
+
+        [AstXNameBinding("Include", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstTableIndexLeafNode> Includes
+        {
+            get { return _includes; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -100,6 +135,45 @@ namespace Ixvatro.Languages.Biml.Table
                 return;
             }
 
+            if (attribute.Name == "IgnoreDupKey")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    IgnoreDupKey = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("IgnoreDupKey");
+                return;
+            }
+
+            if (attribute.Name == "FillFactor")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    FillFactor = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("FillFactor");
+                return;
+            }
+
+            if (attribute.Name == "FilterPredicate")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    FilterPredicate = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("FilterPredicate");
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
         }
 
@@ -111,6 +185,12 @@ namespace Ixvatro.Languages.Biml.Table
                 return;
             }
 
+            if (IsElement(child, "Includes", context))
+            {
+                ParseCollection(child, Includes, context, elementName => elementName == "Include" ? new AstTableIndexLeafNode(this) : null);
+                return;
+            }
+
             base.ParseChild(child, context);
         }
 
@@ -119,24 +199,32 @@ namespace Ixvatro.Languages.Biml.Table
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "Clustered", Clustered, default(bool));
             EmitAttribute(builder, "Unique", Unique, default(bool));
+            EmitAttribute(builder, "IgnoreDupKey", IgnoreDupKey, default(bool));
+            EmitAttribute(builder, "FillFactor", FillFactor, default(int));
+            EmitAttribute(builder, "FilterPredicate", FilterPredicate, null);
         }
 
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
             hasChildren = EmitCollection(builder, indentCount, "Columns", Columns) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Includes", Includes) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return Columns.Count > 0 || base.HasAnyBimlChildNodes();
+            return Columns.Count > 0 || Includes.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
             foreach (AstTableIndexColumnNode item in Columns)
+            {
+                list.Add(item);
+            }
+            foreach (AstTableIndexLeafNode item in Includes)
             {
                 list.Add(item);
             }
@@ -153,7 +241,11 @@ namespace Ixvatro.Languages.Biml.Table
 
             return Equals(Clustered, node.Clustered)
                 && Equals(Unique, node.Unique)
-                && CollectionStructureEquals(Columns, node.Columns);
+                && Equals(IgnoreDupKey, node.IgnoreDupKey)
+                && Equals(FillFactor, node.FillFactor)
+                && Equals(FilterPredicate, node.FilterPredicate)
+                && CollectionStructureEquals(Columns, node.Columns)
+                && CollectionStructureEquals(Includes, node.Includes);
         }
     }
 }

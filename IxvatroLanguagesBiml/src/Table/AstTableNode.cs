@@ -25,6 +25,7 @@ using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
+using TableCompressionType = Ixvatro.Utility.Database.Specification.TableCompressionType;
 
 namespace Ixvatro.Languages.Biml.Table
 {
@@ -34,24 +35,23 @@ namespace Ixvatro.Languages.Biml.Table
         private int _schemaSetCount;
         private string _friendlyName;
         private int _friendlyNameSetCount;
+        private TableCompressionType _compressionType = TableCompressionType.None;
+        private int _compressionTypeSetCount;
+        private string _externalPartitionScheme;
+        private int _externalPartitionSchemeSetCount;
+        private AstPartitionSchemeNode _partitionScheme;
+        private int _partitionSchemeSetCount;
+        private AstTableColumnBaseNode _partitionColumn;
+        private int _partitionColumnSetCount;
+        private AstTableFileGroupBaseNode _fileGroup;
+        private int _fileGroupSetCount;
+        private AstViewNode _view;
+        private int _viewSetCount;
         private VulcanCollection<AstTableColumnBaseNode> _columns;
         private VulcanCollection<AstTableKeyBaseNode> _keys;
         private VulcanCollection<AstTableIndexNode> _indexes;
-        private VulcanCollection<AstTableIndexNode> _allMergedIndexes;
-        private VulcanCollection<AstTableKeyBaseNode> _allMergedKeys;
-        private VulcanCollection<AstTableColumnBaseNode> _allRelationalColumns;
-        private string _compressionType;
-        private int _compressionTypeSetCount;
-        private AstConnectionBaseNode _connection;
-        private int _connectionSetCount;
-        private string _externalPartitionScheme;
-        private int _externalPartitionSchemeSetCount;
-        private string _fileGroup;
-        private int _fileGroupSetCount;
-        private string _preferredKey;
-        private int _preferredKeySetCount;
-        private string _view;
-        private int _viewSetCount;
+        private VulcanCollection<AstCheckConstraintNode> _checkConstraints;
+        private VulcanCollection<AstTableStaticSourceNode> _staticSources;
 
         public AstTableNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -59,9 +59,8 @@ namespace Ixvatro.Languages.Biml.Table
             _columns = CreateCollection<AstTableColumnBaseNode>("Columns");
             _keys = CreateCollection<AstTableKeyBaseNode>("Keys");
             _indexes = CreateCollection<AstTableIndexNode>("Indexes");
-            _allMergedIndexes = CreateCollection<AstTableIndexNode>("AllMergedIndexes");
-            _allMergedKeys = CreateCollection<AstTableKeyBaseNode>("AllMergedKeys");
-            _allRelationalColumns = CreateCollection<AstTableColumnBaseNode>("AllRelationalColumns");
+            _checkConstraints = CreateCollection<AstCheckConstraintNode>("CheckConstraints");
+            _staticSources = CreateCollection<AstTableStaticSourceNode>("StaticSources");
         }
 
         [AstXNameBinding("SchemaName", PropertyRole.Reference, SchemaType.Attribute, true)]
@@ -84,8 +83,65 @@ namespace Ixvatro.Languages.Biml.Table
             set { SetValue(ref _friendlyName, value, "FriendlyName", ref _friendlyNameSetCount); }
         }
 
+        [AstXNameBinding("CompressionType", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public TableCompressionType CompressionType
+        {
+            get { return _compressionType; }
+            set { SetValue(ref _compressionType, value, "CompressionType", ref _compressionTypeSetCount); }
+        }
+
+        [AstXNameBinding("ExternalPartitionScheme", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ExternalPartitionScheme
+        {
+            get { return _externalPartitionScheme; }
+            set { SetValue(ref _externalPartitionScheme, value, "ExternalPartitionScheme", ref _externalPartitionSchemeSetCount); }
+        }
+
+        [AstXNameBinding("PartitionSchemeName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstPartitionSchemeNode PartitionScheme
+        {
+            get { return _partitionScheme; }
+            set
+            {
+                SetReference(ref _partitionScheme, value, "PartitionScheme", ref _partitionSchemeSetCount);
+                OnPartitionSchemeChanged();
+            }
+        }
+
+        partial void OnPartitionSchemeChanged();
+
+        [AstXNameBinding("PartitionColumnName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstTableColumnBaseNode PartitionColumn
+        {
+            get { return _partitionColumn; }
+            set
+            {
+                SetReference(ref _partitionColumn, value, "PartitionColumn", ref _partitionColumnSetCount);
+                OnPartitionColumnChanged();
+            }
+        }
+
+        partial void OnPartitionColumnChanged();
+
+        [AstXNameBinding("DatabaseFileGroup", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDatabaseFileGroupResourceNode))]
+        [AstXNameBinding("ExternalFileGroup", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExternalDatabaseFileGroupResourceNode))]
+        public AstTableFileGroupBaseNode FileGroup
+        {
+            get { return _fileGroup; }
+            set { SetChild(ref _fileGroup, value, "FileGroup", ref _fileGroupSetCount); }
+        }
+
+        [AstXNameBinding("View", PropertyRole.Definition, SchemaType.Child, false)]
+        public AstViewNode View
+        {
+            get { return _view; }
+            set { SetChild(ref _view, value, "View", ref _viewSetCount); }
+        }
+
         [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableColumnNode))]
         [AstXNameBinding("TableReference", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableColumnTableReferenceNode))]
+        [AstXNameBinding("MultipleColumnTableReference", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMultipleColumnTableReferenceNode))]
+        [AstXNameBinding("HashedKey", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableHashedKeyColumnNode))]
         public VulcanCollection<AstTableColumnBaseNode> Columns
         {
             get { return _columns; }
@@ -105,73 +161,16 @@ namespace Ixvatro.Languages.Biml.Table
             get { return _indexes; }
         }
 
-        [AstXNameBinding("Index", PropertyRole.Definition, SchemaType.Child, false)]
-        public VulcanCollection<AstTableIndexNode> AllMergedIndexes
+        [AstXNameBinding("CheckConstraint", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstCheckConstraintNode> CheckConstraints
         {
-            get { return _allMergedIndexes; }
+            get { return _checkConstraints; }
         }
 
-        [AstXNameBinding("PrimaryKey", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTablePrimaryKeyNode))]
-        [AstXNameBinding("UniqueKey", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableUniqueKeyNode))]
-        [AstXNameBinding("Identity", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableIdentityNode))]
-        public VulcanCollection<AstTableKeyBaseNode> AllMergedKeys
+        [AstXNameBinding("StaticSource", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstTableStaticSourceNode> StaticSources
         {
-            get { return _allMergedKeys; }
-        }
-
-        [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableColumnNode))]
-        [AstXNameBinding("TableReference", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableColumnTableReferenceNode))]
-        public VulcanCollection<AstTableColumnBaseNode> AllRelationalColumns
-        {
-            get { return _allRelationalColumns; }
-        }
-
-        [AstXNameBinding("CompressionType", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string CompressionType
-        {
-            get { return _compressionType; }
-            set { SetValue(ref _compressionType, value, "CompressionType", ref _compressionTypeSetCount); }
-        }
-
-        [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
-        public AstConnectionBaseNode Connection
-        {
-            get { return _connection; }
-            set
-            {
-                SetReference(ref _connection, value, "Connection", ref _connectionSetCount);
-                OnConnectionChanged();
-            }
-        }
-
-        partial void OnConnectionChanged();
-
-        [AstXNameBinding("ExternalPartitionScheme", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string ExternalPartitionScheme
-        {
-            get { return _externalPartitionScheme; }
-            set { SetValue(ref _externalPartitionScheme, value, "ExternalPartitionScheme", ref _externalPartitionSchemeSetCount); }
-        }
-
-        [AstXNameBinding("FileGroup", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string FileGroup
-        {
-            get { return _fileGroup; }
-            set { SetValue(ref _fileGroup, value, "FileGroup", ref _fileGroupSetCount); }
-        }
-
-        [AstXNameBinding("PreferredKey", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string PreferredKey
-        {
-            get { return _preferredKey; }
-            set { SetValue(ref _preferredKey, value, "PreferredKey", ref _preferredKeySetCount); }
-        }
-
-        [AstXNameBinding("View", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string View
-        {
-            get { return _view; }
-            set { SetValue(ref _view, value, "View", ref _viewSetCount); }
+            get { return _staticSources; }
         }
 
         [Browsable(false)]
@@ -216,7 +215,7 @@ namespace Ixvatro.Languages.Biml.Table
 
             if (attribute.Name == "CompressionType")
             {
-                string value;
+                TableCompressionType value;
                 if (TryParseValue(attribute, out value))
                 {
                     CompressionType = value;
@@ -224,12 +223,6 @@ namespace Ixvatro.Languages.Biml.Table
 
                 attribute.AddAnnotation(this);
                 attribute.AddAnnotation("CompressionType");
-                return;
-            }
-
-            if (attribute.Name == "ConnectionName")
-            {
-                AddUnboundReference("Connection", attribute, context);
                 return;
             }
 
@@ -246,42 +239,15 @@ namespace Ixvatro.Languages.Biml.Table
                 return;
             }
 
-            if (attribute.Name == "FileGroup")
+            if (attribute.Name == "PartitionSchemeName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FileGroup = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FileGroup");
+                AddUnboundReference("PartitionScheme", attribute, context);
                 return;
             }
 
-            if (attribute.Name == "PreferredKey")
+            if (attribute.Name == "PartitionColumnName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PreferredKey = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PreferredKey");
-                return;
-            }
-
-            if (attribute.Name == "View")
-            {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    View = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("View");
+                AddUnboundReference("PartitionColumn", attribute, context);
                 return;
             }
 
@@ -290,6 +256,18 @@ namespace Ixvatro.Languages.Biml.Table
 
         protected override void ParseChild(XElement child, ParserContext context)
         {
+            if (IsElement(child, "DatabaseFileGroup", context) || IsElement(child, "ExternalFileGroup", context))
+            {
+                FileGroup = ParseSingleton(child, "FileGroup", context, CreateAstTableFileGroupBaseNodeItem);
+                return;
+            }
+
+            if (IsElement(child, "View", context))
+            {
+                View = ParseSingleton(child, "View", context, elementName => new AstViewNode(this));
+                return;
+            }
+
             if (IsElement(child, "Columns", context))
             {
                 ParseCollection(child, Columns, context, CreateAstTableColumnBaseNodeItem);
@@ -308,25 +286,32 @@ namespace Ixvatro.Languages.Biml.Table
                 return;
             }
 
-            if (IsElement(child, "AllMergedIndexes", context))
+            if (IsElement(child, "CheckConstraints", context))
             {
-                ParseCollection(child, AllMergedIndexes, context, elementName => elementName == "Index" ? new AstTableIndexNode(this) : null);
+                ParseCollection(child, CheckConstraints, context, elementName => elementName == "CheckConstraint" ? new AstCheckConstraintNode(this) : null);
                 return;
             }
 
-            if (IsElement(child, "AllMergedKeys", context))
+            if (IsElement(child, "StaticSources", context))
             {
-                ParseCollection(child, AllMergedKeys, context, CreateAstTableKeyBaseNodeItem);
-                return;
-            }
-
-            if (IsElement(child, "AllRelationalColumns", context))
-            {
-                ParseCollection(child, AllRelationalColumns, context, CreateAstTableColumnBaseNodeItem);
+                ParseCollection(child, StaticSources, context, elementName => elementName == "StaticSource" ? new AstTableStaticSourceNode(this) : null);
                 return;
             }
 
             base.ParseChild(child, context);
+        }
+
+        private AstTableFileGroupBaseNode CreateAstTableFileGroupBaseNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "DatabaseFileGroup":
+                    return new AstDatabaseFileGroupResourceNode(this);
+                case "ExternalFileGroup":
+                    return new AstExternalDatabaseFileGroupResourceNode(this);
+                default:
+                    return null;
+            }
         }
 
         private AstTableColumnBaseNode CreateAstTableColumnBaseNodeItem(string elementName)
@@ -337,6 +322,10 @@ namespace Ixvatro.Languages.Biml.Table
                     return new AstTableColumnNode(this);
                 case "TableReference":
                     return new AstTableColumnTableReferenceNode(this);
+                case "MultipleColumnTableReference":
+                    return new AstMultipleColumnTableReferenceNode(this);
+                case "HashedKey":
+                    return new AstTableHashedKeyColumnNode(this);
                 default:
                     return null;
             }
@@ -369,12 +358,22 @@ namespace Ixvatro.Languages.Biml.Table
                 }
             }
 
-            if (propertyName == "Connection")
+            if (propertyName == "PartitionScheme")
             {
-                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                AstPartitionSchemeNode referenceValue = LookupReference<AstPartitionSchemeNode>(symbolTable, value);
                 if (referenceValue != null)
                 {
-                    Connection = referenceValue;
+                    PartitionScheme = referenceValue;
+                    return true;
+                }
+            }
+
+            if (propertyName == "PartitionColumn")
+            {
+                AstTableColumnBaseNode referenceValue = LookupReference<AstTableColumnBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    PartitionColumn = referenceValue;
                     return true;
                 }
             }
@@ -390,9 +389,14 @@ namespace Ixvatro.Languages.Biml.Table
                 Schema = null;
             }
 
-            if (propertyName == "Connection")
+            if (propertyName == "PartitionScheme")
             {
-                Connection = null;
+                PartitionScheme = null;
+            }
+
+            if (propertyName == "PartitionColumn")
+            {
+                PartitionColumn = null;
             }
 
             base.ForceNull(propertyName, collectionIndex);
@@ -403,34 +407,41 @@ namespace Ixvatro.Languages.Biml.Table
             base.GetBimlAttributeFragment(builder);
             EmitReferenceAttribute(builder, "SchemaName", Schema);
             EmitAttribute(builder, "FriendlyName", FriendlyName, null);
-            EmitAttribute(builder, "CompressionType", CompressionType, null);
-            EmitReferenceAttribute(builder, "ConnectionName", Connection);
+            EmitAttribute(builder, "CompressionType", CompressionType, TableCompressionType.None);
             EmitAttribute(builder, "ExternalPartitionScheme", ExternalPartitionScheme, null);
-            EmitAttribute(builder, "FileGroup", FileGroup, null);
-            EmitAttribute(builder, "PreferredKey", PreferredKey, null);
-            EmitAttribute(builder, "View", View, null);
+            EmitReferenceAttribute(builder, "PartitionSchemeName", PartitionScheme);
+            EmitReferenceAttribute(builder, "PartitionColumnName", PartitionColumn);
         }
 
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitChild(builder, indentCount, FileGroup) || hasChildren;
+            hasChildren = EmitChild(builder, indentCount, View) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "Columns", Columns) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "Keys", Keys) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "Indexes", Indexes) || hasChildren;
-            hasChildren = EmitCollection(builder, indentCount, "AllMergedIndexes", AllMergedIndexes) || hasChildren;
-            hasChildren = EmitCollection(builder, indentCount, "AllMergedKeys", AllMergedKeys) || hasChildren;
-            hasChildren = EmitCollection(builder, indentCount, "AllRelationalColumns", AllRelationalColumns) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "CheckConstraints", CheckConstraints) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "StaticSources", StaticSources) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return Columns.Count > 0 || Keys.Count > 0 || Indexes.Count > 0 || AllMergedIndexes.Count > 0 || AllMergedKeys.Count > 0 || AllRelationalColumns.Count > 0 || base.HasAnyBimlChildNodes();
+            return FileGroup != null || View != null || Columns.Count > 0 || Keys.Count > 0 || Indexes.Count > 0 || CheckConstraints.Count > 0 || StaticSources.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (FileGroup != null)
+            {
+                list.Add(FileGroup);
+            }
+            if (View != null)
+            {
+                list.Add(View);
+            }
             foreach (AstTableColumnBaseNode item in Columns)
             {
                 list.Add(item);
@@ -443,15 +454,11 @@ namespace Ixvatro.Languages.Biml.Table
             {
                 list.Add(item);
             }
-            foreach (AstTableIndexNode item in AllMergedIndexes)
+            foreach (AstCheckConstraintNode item in CheckConstraints)
             {
                 list.Add(item);
             }
-            foreach (AstTableKeyBaseNode item in AllMergedKeys)
-            {
-                list.Add(item);
-            }
-            foreach (AstTableColumnBaseNode item in AllRelationalColumns)
+            foreach (AstTableStaticSourceNode item in StaticSources)
             {
                 list.Add(item);
             }
@@ -478,18 +485,17 @@ namespace Ixvatro.Languages.Biml.Table
 
             return ReferenceStructureEquals(Schema, node.Schema)
                 && Equals(FriendlyName, node.FriendlyName)
+                && Equals(CompressionType, node.CompressionType)
+                && Equals(ExternalPartitionScheme, node.ExternalPartitionScheme)
+                && ReferenceStructureEquals(PartitionScheme, node.PartitionScheme)
+                && ReferenceStructureEquals(PartitionColumn, node.PartitionColumn)
+                && ChildStructureEquals(FileGroup, node.FileGroup)
+                && ChildStructureEquals(View, node.View)
                 && CollectionStructureEquals(Columns, node.Columns)
                 && CollectionStructureEquals(Keys, node.Keys)
                 && CollectionStructureEquals(Indexes, node.Indexes)
-                && CollectionStructureEquals(AllMergedIndexes, node.AllMergedIndexes)
-                && CollectionStructureEquals(AllMergedKeys, node.AllMergedKeys)
-                && CollectionStructureEquals(AllRelationalColumns, node.AllRelationalColumns)
-                && Equals(CompressionType, node.CompressionType)
-                && ReferenceStructureEquals(Connection, node.Connection)
-                && Equals(ExternalPartitionScheme, node.ExternalPartitionScheme)
-                && Equals(FileGroup, node.FileGroup)
-                && Equals(PreferredKey, node.PreferredKey)
-                && Equals(View, node.View);
+                && CollectionStructureEquals(CheckConstraints, node.CheckConstraints)
+                && CollectionStructureEquals(StaticSources, node.StaticSources);
         }
     }
 }

@@ -28,8 +28,12 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Table
 {
-    public partial class AstViewNode : AstNode
+    public partial class AstViewNode : AstNamedNode
     {
+        private string _selectSql;
+        private int _selectSqlSetCount;
+        private ViewType _viewType = ViewType.Regular;
+        private int _viewTypeSetCount;
         private bool _enableCheckOption;
         private int _enableCheckOptionSetCount;
         private bool _enableEncryption;
@@ -38,12 +42,24 @@ namespace Ixvatro.Languages.Biml.Table
         private int _enableSchemaBindingSetCount;
         private bool _enableViewMetadata;
         private int _enableViewMetadataSetCount;
-        private string _selectSql;
-        private int _selectSqlSetCount;
 
         public AstViewNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+        }
+
+        [AstXNameBinding("SelectSql", PropertyRole.Definition, SchemaType.Child, false)]
+        public string SelectSql
+        {
+            get { return _selectSql; }
+            set { SetValue(ref _selectSql, value, "SelectSql", ref _selectSqlSetCount); }
+        }
+
+        [AstXNameBinding("ViewType", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public ViewType ViewType
+        {
+            get { return _viewType; }
+            set { SetValue(ref _viewType, value, "ViewType", ref _viewTypeSetCount); }
         }
 
         [AstXNameBinding("EnableCheckOption", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -74,13 +90,6 @@ namespace Ixvatro.Languages.Biml.Table
             set { SetValue(ref _enableViewMetadata, value, "EnableViewMetadata", ref _enableViewMetadataSetCount); }
         }
 
-        [AstXNameBinding("SelectSql", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string SelectSql
-        {
-            get { return _selectSql; }
-            set { SetValue(ref _selectSql, value, "SelectSql", ref _selectSqlSetCount); }
-        }
-
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstViewNode"; }
@@ -93,6 +102,19 @@ namespace Ixvatro.Languages.Biml.Table
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
+            if (attribute.Name == "ViewType")
+            {
+                ViewType value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ViewType = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ViewType");
+                return;
+            }
+
             if (attribute.Name == "EnableCheckOption")
             {
                 bool value;
@@ -145,30 +167,48 @@ namespace Ixvatro.Languages.Biml.Table
                 return;
             }
 
-            if (attribute.Name == "SelectSql")
-            {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SelectSql = value;
-                }
+            base.ParseAttribute(attribute, context);
+        }
 
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SelectSql");
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "SelectSql", context))
+            {
+                SelectSql = GetElementText(child);
+                child.AddAnnotation(this);
+                child.AddAnnotation("SelectSql");
                 return;
             }
 
-            base.ParseAttribute(attribute, context);
+            base.ParseChild(child, context);
         }
 
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "ViewType", ViewType, ViewType.Regular);
             EmitAttribute(builder, "EnableCheckOption", EnableCheckOption, default(bool));
             EmitAttribute(builder, "EnableEncryption", EnableEncryption, default(bool));
             EmitAttribute(builder, "EnableSchemaBinding", EnableSchemaBinding, default(bool));
             EmitAttribute(builder, "EnableViewMetadata", EnableViewMetadata, default(bool));
-            EmitAttribute(builder, "SelectSql", SelectSql, null);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitTextElement(builder, indentCount, "SelectSql", SelectSql) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return SelectSql != null || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            return list;
         }
 
         public override bool StructureEquals(object value)
@@ -179,11 +219,12 @@ namespace Ixvatro.Languages.Biml.Table
                 return false;
             }
 
-            return Equals(EnableCheckOption, node.EnableCheckOption)
+            return Equals(SelectSql, node.SelectSql)
+                && Equals(ViewType, node.ViewType)
+                && Equals(EnableCheckOption, node.EnableCheckOption)
                 && Equals(EnableEncryption, node.EnableEncryption)
                 && Equals(EnableSchemaBinding, node.EnableSchemaBinding)
-                && Equals(EnableViewMetadata, node.EnableViewMetadata)
-                && Equals(SelectSql, node.SelectSql);
+                && Equals(EnableViewMetadata, node.EnableViewMetadata);
         }
     }
 }

@@ -32,7 +32,7 @@ namespace Ixvatro.Languages.Biml.Task
     {
         private string _content;
         private int _contentSetCount;
-        private AstConnectionBaseNode _fileConnection;
+        private AstFileConnectionNode _fileConnection;
         private int _fileConnectionSetCount;
 
         public AstAttachedFileNode(IFrameworkItem parentItem)
@@ -48,7 +48,7 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [AstXNameBinding("FileConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
-        public AstConnectionBaseNode FileConnection
+        public AstFileConnectionNode FileConnection
         {
             get { return _fileConnection; }
             set
@@ -98,7 +98,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (propertyName == "FileConnection")
             {
-                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                AstFileConnectionNode referenceValue = LookupReference<AstFileConnectionNode>(symbolTable, value);
                 if (referenceValue != null)
                 {
                     FileConnection = referenceValue;

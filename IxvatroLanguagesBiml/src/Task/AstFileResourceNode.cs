@@ -30,7 +30,7 @@ namespace Ixvatro.Languages.Biml.Task
 {
     public partial class AstFileResourceNode : AstTaskResourceNode
     {
-        private AstConnectionBaseNode _fileConnection;
+        private AstFileConnectionNode _fileConnection;
         private int _fileConnectionSetCount;
 
         public AstFileResourceNode(IFrameworkItem parentItem)
@@ -39,7 +39,7 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [AstXNameBinding("FileConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
-        public AstConnectionBaseNode FileConnection
+        public AstFileConnectionNode FileConnection
         {
             get { return _fileConnection; }
             set
@@ -76,7 +76,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (propertyName == "FileConnection")
             {
-                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                AstFileConnectionNode referenceValue = LookupReference<AstFileConnectionNode>(symbolTable, value);
                 if (referenceValue != null)
                 {
                     FileConnection = referenceValue;

@@ -34,7 +34,7 @@ namespace Ixvatro.Languages.Biml.Task
         private int _destinationFilePathSetCount;
         private string _destinationHadoopFileType;
         private int _destinationHadoopFileTypeSetCount;
-        private AstConnectionBaseNode _fileConnection;
+        private AstFileConnectionNode _fileConnection;
         private int _fileConnectionSetCount;
         private AstConnectionBaseNode _hadoopConnection;
         private int _hadoopConnectionSetCount;
@@ -71,7 +71,7 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [AstXNameBinding("FileConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
-        public AstConnectionBaseNode FileConnection
+        public AstFileConnectionNode FileConnection
         {
             get { return _fileConnection; }
             set
@@ -278,7 +278,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (propertyName == "FileConnection")
             {
-                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                AstFileConnectionNode referenceValue = LookupReference<AstFileConnectionNode>(symbolTable, value);
                 if (referenceValue != null)
                 {
                     FileConnection = referenceValue;

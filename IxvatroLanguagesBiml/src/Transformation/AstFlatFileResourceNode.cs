@@ -30,7 +30,7 @@ namespace Ixvatro.Languages.Biml.Transformation
 {
     public partial class AstFlatFileResourceNode : AstTaskResourceNode
     {
-        private AstConnectionBaseNode _flatFileConnection;
+        private AstFlatFileConnectionNode _flatFileConnection;
         private int _flatFileConnectionSetCount;
 
         public AstFlatFileResourceNode(IFrameworkItem parentItem)
@@ -39,7 +39,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [AstXNameBinding("FlatFileConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
-        public AstConnectionBaseNode FlatFileConnection
+        public AstFlatFileConnectionNode FlatFileConnection
         {
             get { return _flatFileConnection; }
             set
@@ -76,7 +76,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (propertyName == "FlatFileConnection")
             {
-                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                AstFlatFileConnectionNode referenceValue = LookupReference<AstFlatFileConnectionNode>(symbolTable, value);
                 if (referenceValue != null)
                 {
                     FlatFileConnection = referenceValue;

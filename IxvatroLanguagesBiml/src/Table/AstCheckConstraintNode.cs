@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Table
+{
+    public partial class AstCheckConstraintNode : AstNamedNode
+    {
+        private string _expression;
+        private int _expressionSetCount;
+
+        public AstCheckConstraintNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("__self", PropertyRole.Definition, SchemaType.Self, false)]
+        public string Expression
+        {
+            get { return _expression; }
+            set { SetValue(ref _expression, value, "Expression", ref _expressionSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstCheckConstraintNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "CheckConstraint";
+        }
+
+        protected override void ParseSelf(XElement selfElement, ParserContext context)
+        {
+            Expression = GetElementText(selfElement);
+            selfElement.AddAnnotation(this);
+            selfElement.AddAnnotation("Expression");
+            base.ParseSelf(selfElement, context);
+        }
+
+        protected override string GetBimlText()
+        {
+            return Expression;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Expression != null || base.HasAnyBimlChildNodes();
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstCheckConstraintNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(Expression, node.Expression);
+        }
+    }
+}

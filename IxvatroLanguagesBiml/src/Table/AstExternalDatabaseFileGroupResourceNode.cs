@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Table
+{
+    public partial class AstExternalDatabaseFileGroupResourceNode : AstTableFileGroupBaseNode
+    {
+        private string _fileGroup;
+        private int _fileGroupSetCount;
+
+        public AstExternalDatabaseFileGroupResourceNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("FileGroup", PropertyRole.Definition, SchemaType.Attribute, true)]
+        public string FileGroup
+        {
+            get { return _fileGroup; }
+            set { SetValue(ref _fileGroup, value, "FileGroup", ref _fileGroupSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstExternalDatabaseFileGroupResourceNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "ExternalFileGroup";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "FileGroup")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    FileGroup = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("FileGroup");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "FileGroup", FileGroup, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (_fileGroupSetCount < 1)
+            {
+                ReportRequired(validationReporter, "FileGroup");
+            }
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstExternalDatabaseFileGroupResourceNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(FileGroup, node.FileGroup);
+        }
+    }
+}

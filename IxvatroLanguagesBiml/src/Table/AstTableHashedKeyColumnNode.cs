@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Table
+{
+    public partial class AstTableHashedKeyColumnNode : AstTableColumnBaseNode
+    {
+        private AstTableKeyBaseNode _constraint;
+        private int _constraintSetCount;
+
+        public AstTableHashedKeyColumnNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("ConstraintName", PropertyRole.Reference, SchemaType.Attribute, true)]
+        public AstTableKeyBaseNode Constraint
+        {
+            get { return _constraint; }
+            set
+            {
+                SetReference(ref _constraint, value, "Constraint", ref _constraintSetCount);
+                OnConstraintChanged();
+            }
+        }
+
+        partial void OnConstraintChanged();
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstTableHashedKeyColumnNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "HashedKey";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "ConstraintName")
+            {
+                AddUnboundReference("Constraint", attribute, context);
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "Constraint")
+            {
+                AstTableKeyBaseNode referenceValue = LookupReference<AstTableKeyBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    Constraint = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "Constraint")
+            {
+                Constraint = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitReferenceAttribute(builder, "ConstraintName", Constraint);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (Constraint == null)
+            {
+                ReportRequired(validationReporter, "Constraint");
+            }
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstTableHashedKeyColumnNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return ReferenceStructureEquals(Constraint, node.Constraint);
+        }
+    }
+}

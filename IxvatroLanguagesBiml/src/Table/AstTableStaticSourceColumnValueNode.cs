@@ -1,0 +1,152 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Table
+{
+    public partial class AstTableStaticSourceColumnValueNode : AstNode
+    {
+        private AstTableColumnBaseNode _column;
+        private int _columnSetCount;
+        private string _value;
+        private int _valueSetCount;
+
+        public AstTableStaticSourceColumnValueNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("ColumnName", PropertyRole.Reference, SchemaType.Attribute, true)]
+        public AstTableColumnBaseNode Column
+        {
+            get { return _column; }
+            set
+            {
+                SetReference(ref _column, value, "Column", ref _columnSetCount);
+                OnColumnChanged();
+            }
+        }
+
+        partial void OnColumnChanged();
+
+        [AstXNameBinding("Value", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Value
+        {
+            get { return _value; }
+            set { SetValue(ref _value, value, "Value", ref _valueSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstTableStaticSourceColumnValueNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "ColumnValue";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "ColumnName")
+            {
+                AddUnboundReference("Column", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "Value")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Value = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Value");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "Column")
+            {
+                AstTableColumnBaseNode referenceValue = LookupReference<AstTableColumnBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    Column = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "Column")
+            {
+                Column = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitReferenceAttribute(builder, "ColumnName", Column);
+            EmitAttribute(builder, "Value", Value, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (Column == null)
+            {
+                ReportRequired(validationReporter, "Column");
+            }
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstTableStaticSourceColumnValueNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return ReferenceStructureEquals(Column, node.Column)
+                && Equals(Value, node.Value);
+        }
+    }
+}

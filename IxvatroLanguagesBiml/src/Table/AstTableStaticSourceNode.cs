@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Table
+{
+    public partial class AstTableStaticSourceNode : AstNamedNode
+    {
+        private VulcanCollection<AstTableStaticSourceRowNode> _rows;
+
+        public AstTableStaticSourceNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+            _rows = CreateCollection<AstTableStaticSourceRowNode>("Rows");
+        }
+
+        [AstXNameBinding("Row", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstTableStaticSourceRowNode> Rows
+        {
+            get { return _rows; }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstTableStaticSourceNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "StaticSource";
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Rows", context))
+            {
+                ParseCollection(child, Rows, context, elementName => elementName == "Row" ? new AstTableStaticSourceRowNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Rows", Rows) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Rows.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            foreach (AstTableStaticSourceRowNode item in Rows)
+            {
+                list.Add(item);
+            }
+            return list;
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstTableStaticSourceNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return CollectionStructureEquals(Rows, node.Rows);
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Ixvatro.Languages.Biml.Table
+{
+    public enum ScdType
+    {
+        Update,
+        Historical,
+        Other
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace Ixvatro.Languages.Biml.Table
+{
+    public enum ViewType
+    {
+        Regular,
+        Indexed
+    }
+}
