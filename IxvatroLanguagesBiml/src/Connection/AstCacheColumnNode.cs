@@ -25,6 +25,8 @@ using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
+using DbType = System.Data.DbType;
+using SsisDataType = Ixvatro.Utility.DataType.SsisDataType;
 
 namespace Ixvatro.Languages.Biml.Connection
 {
@@ -32,7 +34,7 @@ namespace Ixvatro.Languages.Biml.Connection
     {
         private int _codePage;
         private int _codePageSetCount;
-        private string _dataType;
+        private DbType _dataType = DbType.Int32;
         private int _dataTypeSetCount;
         private int _indexPosition;
         private int _indexPositionSetCount;
@@ -42,6 +44,8 @@ namespace Ixvatro.Languages.Biml.Connection
         private int _precisionSetCount;
         private int _scale;
         private int _scaleSetCount;
+        private SsisDataType _ssisDataTypeOverride;
+        private int _ssisDataTypeOverrideSetCount;
 
         public AstCacheColumnNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -56,7 +60,7 @@ namespace Ixvatro.Languages.Biml.Connection
         }
 
         [AstXNameBinding("DataType", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string DataType
+        public DbType DataType
         {
             get { return _dataType; }
             set { SetValue(ref _dataType, value, "DataType", ref _dataTypeSetCount); }
@@ -90,6 +94,13 @@ namespace Ixvatro.Languages.Biml.Connection
             set { SetValue(ref _scale, value, "Scale", ref _scaleSetCount); }
         }
 
+        [AstXNameBinding("SsisDataTypeOverride", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public SsisDataType SsisDataTypeOverride
+        {
+            get { return _ssisDataTypeOverride; }
+            set { SetValue(ref _ssisDataTypeOverride, value, "SsisDataTypeOverride", ref _ssisDataTypeOverrideSetCount); }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstCacheColumnNode"; }
@@ -117,7 +128,7 @@ namespace Ixvatro.Languages.Biml.Connection
 
             if (attribute.Name == "DataType")
             {
-                string value;
+                DbType value;
                 if (TryParseValue(attribute, out value))
                 {
                     DataType = value;
@@ -180,6 +191,19 @@ namespace Ixvatro.Languages.Biml.Connection
                 return;
             }
 
+            if (attribute.Name == "SsisDataTypeOverride")
+            {
+                SsisDataType value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SsisDataTypeOverride = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SsisDataTypeOverride");
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
         }
 
@@ -187,11 +211,12 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "CodePage", CodePage, default(int));
-            EmitAttribute(builder, "DataType", DataType, null);
+            EmitAttribute(builder, "DataType", DataType, DbType.Int32);
             EmitAttribute(builder, "IndexPosition", IndexPosition, default(int));
             EmitAttribute(builder, "Length", Length, default(int));
             EmitAttribute(builder, "Precision", Precision, default(int));
             EmitAttribute(builder, "Scale", Scale, default(int));
+            EmitAttribute(builder, "SsisDataTypeOverride", SsisDataTypeOverride, default(SsisDataType));
         }
 
         public override bool StructureEquals(object value)
@@ -207,7 +232,8 @@ namespace Ixvatro.Languages.Biml.Connection
                 && Equals(IndexPosition, node.IndexPosition)
                 && Equals(Length, node.Length)
                 && Equals(Precision, node.Precision)
-                && Equals(Scale, node.Scale);
+                && Equals(Scale, node.Scale)
+                && Equals(SsisDataTypeOverride, node.SsisDataTypeOverride);
         }
     }
 }

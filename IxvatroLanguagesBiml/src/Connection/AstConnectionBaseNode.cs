@@ -30,6 +30,8 @@ namespace Ixvatro.Languages.Biml.Connection
 {
     public abstract partial class AstConnectionBaseNode : AstNamedNode
     {
+        private string _connectionString;
+        private int _connectionStringSetCount;
         private bool _createInProject;
         private int _createInProjectSetCount;
         private bool _delayValidation;
@@ -40,6 +42,13 @@ namespace Ixvatro.Languages.Biml.Connection
             : base(parentItem)
         {
             _expressions = CreateCollection<AstPropertyExpressionNode>("Expressions");
+        }
+
+        [AstXNameBinding("ConnectionString", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ConnectionString
+        {
+            get { return _connectionString; }
+            set { SetValue(ref _connectionString, value, "ConnectionString", ref _connectionStringSetCount); }
         }
 
         [AstXNameBinding("CreateInProject", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -69,6 +78,19 @@ namespace Ixvatro.Languages.Biml.Connection
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
+            if (attribute.Name == "ConnectionString")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ConnectionString = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ConnectionString");
+                return;
+            }
+
             if (attribute.Name == "CreateInProject")
             {
                 bool value;
@@ -112,6 +134,7 @@ namespace Ixvatro.Languages.Biml.Connection
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "ConnectionString", ConnectionString, null);
             EmitAttribute(builder, "CreateInProject", CreateInProject, default(bool));
             EmitAttribute(builder, "DelayValidation", DelayValidation, default(bool));
         }
@@ -146,7 +169,8 @@ namespace Ixvatro.Languages.Biml.Connection
                 return false;
             }
 
-            return Equals(CreateInProject, node.CreateInProject)
+            return Equals(ConnectionString, node.ConnectionString)
+                && Equals(CreateInProject, node.CreateInProject)
                 && Equals(DelayValidation, node.DelayValidation)
                 && CollectionStructureEquals(Expressions, node.Expressions);
         }

@@ -30,9 +30,19 @@ namespace Ixvatro.Languages.Biml.Connection
 {
     public partial class AstConnectionReferenceNode : AstConnectionReferenceBaseNode
     {
+        private bool _retainSameConnection;
+        private int _retainSameConnectionSetCount;
+
         public AstConnectionReferenceNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+        }
+
+        [AstXNameBinding("RetainSameConnection", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool RetainSameConnection
+        {
+            get { return _retainSameConnection; }
+            set { SetValue(ref _retainSameConnection, value, "RetainSameConnection", ref _retainSameConnectionSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -43,6 +53,41 @@ namespace Ixvatro.Languages.Biml.Connection
         public override string GetSchemaLocalName()
         {
             return "Connection";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "RetainSameConnection")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    RetainSameConnection = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("RetainSameConnection");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "RetainSameConnection", RetainSameConnection, default(bool));
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstConnectionReferenceNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(RetainSameConnection, node.RetainSameConnection);
         }
     }
 }

@@ -30,8 +30,6 @@ namespace Ixvatro.Languages.Biml.Connection
 {
     public abstract partial class AstDbConnectionNode : AstConnectionBaseNode
     {
-        private string _connectionString;
-        private int _connectionStringSetCount;
         private bool _retainSameConnection;
         private int _retainSameConnectionSetCount;
         private string _analysisMetadata;
@@ -40,13 +38,6 @@ namespace Ixvatro.Languages.Biml.Connection
         protected AstDbConnectionNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
-        }
-
-        [AstXNameBinding("ConnectionString", PropertyRole.Definition, SchemaType.Attribute, true)]
-        public string ConnectionString
-        {
-            get { return _connectionString; }
-            set { SetValue(ref _connectionString, value, "ConnectionString", ref _connectionStringSetCount); }
         }
 
         [AstXNameBinding("RetainSameConnection", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -70,19 +61,6 @@ namespace Ixvatro.Languages.Biml.Connection
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            if (attribute.Name == "ConnectionString")
-            {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ConnectionString = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ConnectionString");
-                return;
-            }
-
             if (attribute.Name == "RetainSameConnection")
             {
                 bool value;
@@ -115,19 +93,8 @@ namespace Ixvatro.Languages.Biml.Connection
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "ConnectionString", ConnectionString, null);
             EmitAttribute(builder, "RetainSameConnection", RetainSameConnection, default(bool));
             EmitAttribute(builder, "AnalysisMetadata", AnalysisMetadata, null);
-        }
-
-        [EditorBrowsable(EditorBrowsableState.Advanced)]
-        public override void Validate(ValidationReporter validationReporter)
-        {
-            base.Validate(validationReporter);
-            if (_connectionStringSetCount < 1)
-            {
-                ReportRequired(validationReporter, "ConnectionString");
-            }
         }
 
         public override bool StructureEquals(object value)
@@ -138,8 +105,7 @@ namespace Ixvatro.Languages.Biml.Connection
                 return false;
             }
 
-            return Equals(ConnectionString, node.ConnectionString)
-                && Equals(RetainSameConnection, node.RetainSameConnection)
+            return Equals(RetainSameConnection, node.RetainSameConnection)
                 && Equals(AnalysisMetadata, node.AnalysisMetadata);
         }
     }

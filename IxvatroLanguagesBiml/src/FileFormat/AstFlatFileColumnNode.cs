@@ -26,6 +26,7 @@ using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
 using DbType = System.Data.DbType;
+using SsisDataType = Ixvatro.Utility.DataType.SsisDataType;
 
 namespace Ixvatro.Languages.Biml.FileFormat
 {
@@ -49,6 +50,8 @@ namespace Ixvatro.Languages.Biml.FileFormat
         private int _maximumWidthSetCount;
         private bool _textQualified = true;
         private int _textQualifiedSetCount;
+        private SsisDataType _ssisDataTypeOverride;
+        private int _ssisDataTypeOverrideSetCount;
 
         public AstFlatFileColumnNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -116,6 +119,13 @@ namespace Ixvatro.Languages.Biml.FileFormat
         {
             get { return _textQualified; }
             set { SetValue(ref _textQualified, value, "TextQualified", ref _textQualifiedSetCount); }
+        }
+
+        [AstXNameBinding("SsisDataTypeOverride", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public SsisDataType SsisDataTypeOverride
+        {
+            get { return _ssisDataTypeOverride; }
+            set { SetValue(ref _ssisDataTypeOverride, value, "SsisDataTypeOverride", ref _ssisDataTypeOverrideSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -247,6 +257,19 @@ namespace Ixvatro.Languages.Biml.FileFormat
                 return;
             }
 
+            if (attribute.Name == "SsisDataTypeOverride")
+            {
+                SsisDataType value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SsisDataTypeOverride = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SsisDataTypeOverride");
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
         }
 
@@ -262,6 +285,7 @@ namespace Ixvatro.Languages.Biml.FileFormat
             EmitAttribute(builder, "InputLength", InputLength, default(int));
             EmitAttribute(builder, "MaximumWidth", MaximumWidth, default(int));
             EmitAttribute(builder, "TextQualified", TextQualified, true);
+            EmitAttribute(builder, "SsisDataTypeOverride", SsisDataTypeOverride, default(SsisDataType));
         }
 
         public override bool StructureEquals(object value)
@@ -280,7 +304,8 @@ namespace Ixvatro.Languages.Biml.FileFormat
                 && Equals(ColumnType, node.ColumnType)
                 && Equals(InputLength, node.InputLength)
                 && Equals(MaximumWidth, node.MaximumWidth)
-                && Equals(TextQualified, node.TextQualified);
+                && Equals(TextQualified, node.TextQualified)
+                && Equals(SsisDataTypeOverride, node.SsisDataTypeOverride);
         }
     }
 }

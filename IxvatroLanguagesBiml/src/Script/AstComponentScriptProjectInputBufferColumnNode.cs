@@ -25,6 +25,7 @@ using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
+using DbType = System.Data.DbType;
 
 namespace Ixvatro.Languages.Biml.Script
 {
@@ -32,7 +33,7 @@ namespace Ixvatro.Languages.Biml.Script
     {
         private int _codePage;
         private int _codePageSetCount;
-        private string _dataType;
+        private DbType _dataType = DbType.Int32;
         private int _dataTypeSetCount;
         private int _length;
         private int _lengthSetCount;
@@ -54,7 +55,7 @@ namespace Ixvatro.Languages.Biml.Script
         }
 
         [AstXNameBinding("DataType", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string DataType
+        public DbType DataType
         {
             get { return _dataType; }
             set { SetValue(ref _dataType, value, "DataType", ref _dataTypeSetCount); }
@@ -108,7 +109,7 @@ namespace Ixvatro.Languages.Biml.Script
 
             if (attribute.Name == "DataType")
             {
-                string value;
+                DbType value;
                 if (TryParseValue(attribute, out value))
                 {
                     DataType = value;
@@ -165,7 +166,7 @@ namespace Ixvatro.Languages.Biml.Script
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "CodePage", CodePage, default(int));
-            EmitAttribute(builder, "DataType", DataType, null);
+            EmitAttribute(builder, "DataType", DataType, DbType.Int32);
             EmitAttribute(builder, "Length", Length, default(int));
             EmitAttribute(builder, "Precision", Precision, default(int));
             EmitAttribute(builder, "Scale", Scale, default(int));

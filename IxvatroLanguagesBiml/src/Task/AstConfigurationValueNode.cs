@@ -30,7 +30,7 @@ namespace Ixvatro.Languages.Biml.Task
 {
     public partial class AstConfigurationValueNode : AstNode
     {
-        private string _dataType;
+        private TypeCode _dataType = TypeCode.String;
         private int _dataTypeSetCount;
         private string _propertyPath;
         private int _propertyPathSetCount;
@@ -43,7 +43,7 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [AstXNameBinding("DataType", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string DataType
+        public TypeCode DataType
         {
             get { return _dataType; }
             set { SetValue(ref _dataType, value, "DataType", ref _dataTypeSetCount); }
@@ -77,7 +77,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "DataType")
             {
-                string value;
+                TypeCode value;
                 if (TryParseValue(attribute, out value))
                 {
                     DataType = value;
@@ -120,7 +120,7 @@ namespace Ixvatro.Languages.Biml.Task
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "DataType", DataType, null);
+            EmitAttribute(builder, "DataType", DataType, TypeCode.String);
             EmitAttribute(builder, "PropertyPath", PropertyPath, null);
             EmitAttribute(builder, "Value", Value, null);
         }

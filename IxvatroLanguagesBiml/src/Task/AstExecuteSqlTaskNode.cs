@@ -34,12 +34,14 @@ namespace Ixvatro.Languages.Biml.Task
         private int _connectionSetCount;
         private string _directInput;
         private int _directInputSetCount;
+        private VulcanCollection<AstExecuteSqlParameterNode> _parameters;
         private string _sqlCommand;
         private int _sqlCommandSetCount;
 
         public AstExecuteSqlTaskNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _parameters = CreateCollection<AstExecuteSqlParameterNode>("Parameters");
         }
 
         [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, true)]
@@ -55,11 +57,17 @@ namespace Ixvatro.Languages.Biml.Task
 
         partial void OnConnectionChanged();
 
-        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Attribute, false)]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false)]
         public string DirectInput
         {
             get { return _directInput; }
             set { SetValue(ref _directInput, value, "DirectInput", ref _directInputSetCount); }
+        }
+
+        [AstXNameBinding("Parameter", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstExecuteSqlParameterNode> Parameters
+        {
+            get { return _parameters; }
         }
 
         [AstXNameBinding("SqlCommand", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -87,19 +95,6 @@ namespace Ixvatro.Languages.Biml.Task
                 return;
             }
 
-            if (attribute.Name == "DirectInput")
-            {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DirectInput = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DirectInput");
-                return;
-            }
-
             if (attribute.Name == "SqlCommand")
             {
                 string value;
@@ -114,6 +109,25 @@ namespace Ixvatro.Languages.Biml.Task
             }
 
             base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "DirectInput", context))
+            {
+                DirectInput = GetElementText(child);
+                child.AddAnnotation(this);
+                child.AddAnnotation("DirectInput");
+                return;
+            }
+
+            if (IsElement(child, "Parameters", context))
+            {
+                ParseCollection(child, Parameters, context, elementName => elementName == "Parameter" ? new AstExecuteSqlParameterNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
         }
 
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
@@ -146,8 +160,30 @@ namespace Ixvatro.Languages.Biml.Task
         {
             base.GetBimlAttributeFragment(builder);
             EmitReferenceAttribute(builder, "ConnectionName", Connection);
-            EmitAttribute(builder, "DirectInput", DirectInput, null);
             EmitAttribute(builder, "SqlCommand", SqlCommand, null);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitTextElement(builder, indentCount, "DirectInput", DirectInput) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Parameters", Parameters) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return DirectInput != null || Parameters.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            foreach (AstExecuteSqlParameterNode item in Parameters)
+            {
+                list.Add(item);
+            }
+            return list;
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -170,6 +206,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             return ReferenceStructureEquals(Connection, node.Connection)
                 && Equals(DirectInput, node.DirectInput)
+                && CollectionStructureEquals(Parameters, node.Parameters)
                 && Equals(SqlCommand, node.SqlCommand);
         }
     }

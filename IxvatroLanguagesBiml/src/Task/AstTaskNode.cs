@@ -32,6 +32,7 @@ namespace Ixvatro.Languages.Biml.Task
     {
         private AstTaskflowOutputPathNode _outputPath;
         private int _outputPathSetCount;
+        private VulcanCollection<AstLogEventNode> _logEvents;
         private bool _delayValidation;
         private int _delayValidationSetCount;
         private bool _disabled;
@@ -47,6 +48,7 @@ namespace Ixvatro.Languages.Biml.Task
         protected AstTaskNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _logEvents = CreateCollection<AstLogEventNode>("LogEvents");
             _variables = CreateCollection<AstVariableNode>("Variables");
             _expressions = CreateCollection<AstPropertyExpressionNode>("Expressions");
             _events = CreateCollection<AstTaskEventHandlerNode>("Events");
@@ -58,6 +60,12 @@ namespace Ixvatro.Languages.Biml.Task
         {
             get { return _outputPath; }
             set { SetChild(ref _outputPath, value, "OutputPath", ref _outputPathSetCount); }
+        }
+
+        [AstXNameBinding("LogEvent", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstLogEventNode> LogEvents
+        {
+            get { return _logEvents; }
         }
 
         [AstXNameBinding("DelayValidation", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -166,6 +174,12 @@ namespace Ixvatro.Languages.Biml.Task
 
         protected override void ParseChild(XElement child, ParserContext context)
         {
+            if (IsElement(child, "LogEvents", context))
+            {
+                ParseCollection(child, LogEvents, context, elementName => elementName == "LogEvent" ? new AstLogEventNode(this) : null);
+                return;
+            }
+
             if (IsElement(child, "Variables", context))
             {
                 ParseCollection(child, Variables, context, elementName => elementName == "Variable" ? new AstVariableNode(this) : null);
@@ -204,6 +218,7 @@ namespace Ixvatro.Languages.Biml.Task
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "LogEvents", LogEvents) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "Variables", Variables) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "Expressions", Expressions) || hasChildren;
             hasChildren = EmitChild(builder, indentCount, PrecedenceConstraints) || hasChildren;
@@ -213,12 +228,16 @@ namespace Ixvatro.Languages.Biml.Task
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return Variables.Count > 0 || Expressions.Count > 0 || PrecedenceConstraints != null || Events.Count > 0 || base.HasAnyBimlChildNodes();
+            return LogEvents.Count > 0 || Variables.Count > 0 || Expressions.Count > 0 || PrecedenceConstraints != null || Events.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            foreach (AstLogEventNode item in LogEvents)
+            {
+                list.Add(item);
+            }
             foreach (AstVariableNode item in Variables)
             {
                 list.Add(item);
@@ -248,6 +267,7 @@ namespace Ixvatro.Languages.Biml.Task
             }
 
             return ChildStructureEquals(OutputPath, node.OutputPath)
+                && CollectionStructureEquals(LogEvents, node.LogEvents)
                 && Equals(DelayValidation, node.DelayValidation)
                 && Equals(Disabled, node.Disabled)
                 && Equals(LoggingMode, node.LoggingMode)

@@ -25,6 +25,7 @@ using Ixvatro.Languages.Biml.Table;
 using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation.Destination;
+using DbType = System.Data.DbType;
 
 namespace Ixvatro.Languages.Biml.Transformation
 {
@@ -32,7 +33,7 @@ namespace Ixvatro.Languages.Biml.Transformation
     {
         private int _codePage;
         private int _codePageSetCount;
-        private string _dataType;
+        private DbType _dataType = DbType.Int32;
         private int _dataTypeSetCount;
         private int _length;
         private int _lengthSetCount;
@@ -54,7 +55,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [AstXNameBinding("DataType", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string DataType
+        public DbType DataType
         {
             get { return _dataType; }
             set { SetValue(ref _dataType, value, "DataType", ref _dataTypeSetCount); }
@@ -103,7 +104,7 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "DataType")
             {
-                string value;
+                DbType value;
                 if (TryParseValue(attribute, out value))
                 {
                     DataType = value;
@@ -160,7 +161,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "CodePage", CodePage, default(int));
-            EmitAttribute(builder, "DataType", DataType, null);
+            EmitAttribute(builder, "DataType", DataType, DbType.Int32);
             EmitAttribute(builder, "Length", Length, default(int));
             EmitAttribute(builder, "Precision", Precision, default(int));
             EmitAttribute(builder, "Scale", Scale, default(int));

@@ -25,6 +25,7 @@ using Ixvatro.Languages.Biml.Table;
 using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation.Destination;
+using SsisDataType = Ixvatro.Utility.DataType.SsisDataType;
 
 namespace Ixvatro.Languages.Biml.Transformation
 {
@@ -58,6 +59,8 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _specialFlagsSetCount;
         private TruncationRowDisposition _truncationRowDisposition;
         private int _truncationRowDispositionSetCount;
+        private SsisDataType _ssisDataTypeOverride;
+        private int _ssisDataTypeOverrideSetCount;
 
         public AstDataflowColumnOverrideNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -160,6 +163,13 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             get { return _truncationRowDisposition; }
             set { SetValue(ref _truncationRowDisposition, value, "TruncationRowDisposition", ref _truncationRowDispositionSetCount); }
+        }
+
+        [AstXNameBinding("SsisDataTypeOverride", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public SsisDataType SsisDataTypeOverride
+        {
+            get { return _ssisDataTypeOverride; }
+            set { SetValue(ref _ssisDataTypeOverride, value, "SsisDataTypeOverride", ref _ssisDataTypeOverrideSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -356,6 +366,19 @@ namespace Ixvatro.Languages.Biml.Transformation
                 return;
             }
 
+            if (attribute.Name == "SsisDataTypeOverride")
+            {
+                SsisDataType value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SsisDataTypeOverride = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SsisDataTypeOverride");
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
         }
 
@@ -376,6 +399,7 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "SortKeyPosition", SortKeyPosition, default(int));
             EmitAttribute(builder, "SpecialFlags", SpecialFlags, default(int));
             EmitAttribute(builder, "TruncationRowDisposition", TruncationRowDisposition, default(TruncationRowDisposition));
+            EmitAttribute(builder, "SsisDataTypeOverride", SsisDataTypeOverride, default(SsisDataType));
         }
 
         public override bool StructureEquals(object value)
@@ -399,7 +423,8 @@ namespace Ixvatro.Languages.Biml.Transformation
                 && Equals(Scale, node.Scale)
                 && Equals(SortKeyPosition, node.SortKeyPosition)
                 && Equals(SpecialFlags, node.SpecialFlags)
-                && Equals(TruncationRowDisposition, node.TruncationRowDisposition);
+                && Equals(TruncationRowDisposition, node.TruncationRowDisposition)
+                && Equals(SsisDataTypeOverride, node.SsisDataTypeOverride);
         }
     }
 }

@@ -25,6 +25,8 @@ using Ixvatro.Languages.Biml.Table;
 using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation.Destination;
+using DbType = System.Data.DbType;
+using SsisDataType = Ixvatro.Utility.DataType.SsisDataType;
 
 namespace Ixvatro.Languages.Biml.Transformation
 {
@@ -32,7 +34,7 @@ namespace Ixvatro.Languages.Biml.Transformation
     {
         private int _codePage;
         private int _codePageSetCount;
-        private string _dataType;
+        private DbType _dataType = DbType.Int32;
         private int _dataTypeSetCount;
         private int _length;
         private int _lengthSetCount;
@@ -40,6 +42,8 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _precisionSetCount;
         private int _scale;
         private int _scaleSetCount;
+        private SsisDataType _ssisDataTypeOverride;
+        private int _ssisDataTypeOverrideSetCount;
 
         public AstDataflowExternalColumnNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -54,7 +58,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [AstXNameBinding("DataType", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string DataType
+        public DbType DataType
         {
             get { return _dataType; }
             set { SetValue(ref _dataType, value, "DataType", ref _dataTypeSetCount); }
@@ -79,6 +83,13 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             get { return _scale; }
             set { SetValue(ref _scale, value, "Scale", ref _scaleSetCount); }
+        }
+
+        [AstXNameBinding("SsisDataTypeOverride", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public SsisDataType SsisDataTypeOverride
+        {
+            get { return _ssisDataTypeOverride; }
+            set { SetValue(ref _ssisDataTypeOverride, value, "SsisDataTypeOverride", ref _ssisDataTypeOverrideSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -108,7 +119,7 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "DataType")
             {
-                string value;
+                DbType value;
                 if (TryParseValue(attribute, out value))
                 {
                     DataType = value;
@@ -158,6 +169,19 @@ namespace Ixvatro.Languages.Biml.Transformation
                 return;
             }
 
+            if (attribute.Name == "SsisDataTypeOverride")
+            {
+                SsisDataType value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SsisDataTypeOverride = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SsisDataTypeOverride");
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
         }
 
@@ -165,10 +189,11 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "CodePage", CodePage, default(int));
-            EmitAttribute(builder, "DataType", DataType, null);
+            EmitAttribute(builder, "DataType", DataType, DbType.Int32);
             EmitAttribute(builder, "Length", Length, default(int));
             EmitAttribute(builder, "Precision", Precision, default(int));
             EmitAttribute(builder, "Scale", Scale, default(int));
+            EmitAttribute(builder, "SsisDataTypeOverride", SsisDataTypeOverride, default(SsisDataType));
         }
 
         public override bool StructureEquals(object value)
@@ -183,7 +208,8 @@ namespace Ixvatro.Languages.Biml.Transformation
                 && Equals(DataType, node.DataType)
                 && Equals(Length, node.Length)
                 && Equals(Precision, node.Precision)
-                && Equals(Scale, node.Scale);
+                && Equals(Scale, node.Scale)
+                && Equals(SsisDataTypeOverride, node.SsisDataTypeOverride);
         }
     }
 }

@@ -28,7 +28,7 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Transformation
 {
-    public partial class AstDataflowInputPathNode : AstNode
+    public partial class AstDataflowInputPathNode : AstNamedNode
     {
         private AstDataflowOutputPathNode _outputPath;
         private int _outputPathSetCount;

@@ -25,6 +25,8 @@ using Ixvatro.Languages.Biml.Table;
 using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation.Destination;
+using DbType = System.Data.DbType;
+using SsisDataType = Ixvatro.Utility.DataType.SsisDataType;
 
 namespace Ixvatro.Languages.Biml.Transformation
 {
@@ -32,11 +34,11 @@ namespace Ixvatro.Languages.Biml.Transformation
     {
         private int _codePage;
         private int _codePageSetCount;
-        private string _dataType;
+        private DbType _dataType = DbType.Int32;
         private int _dataTypeSetCount;
         private string _errorOrTruncationOperation;
         private int _errorOrTruncationOperationSetCount;
-        private string _errorRowDisposition;
+        private ErrorRowDisposition _errorRowDisposition = ErrorRowDisposition.FailComponent;
         private int _errorRowDispositionSetCount;
         private int _length;
         private int _lengthSetCount;
@@ -44,13 +46,13 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _precisionSetCount;
         private int _scale;
         private int _scaleSetCount;
-        private string _sortOrder;
+        private SortOrder _sortOrder = SortOrder.None;
         private int _sortOrderSetCount;
         private int _sortPosition;
         private int _sortPositionSetCount;
-        private string _ssisDataTypeOverride;
+        private SsisDataType _ssisDataTypeOverride;
         private int _ssisDataTypeOverrideSetCount;
-        private string _truncationRowDisposition;
+        private TruncationRowDisposition _truncationRowDisposition = TruncationRowDisposition.FailComponent;
         private int _truncationRowDispositionSetCount;
 
         public AstDataflowOutputColumnNode(IFrameworkItem parentItem)
@@ -66,7 +68,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [AstXNameBinding("DataType", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string DataType
+        public DbType DataType
         {
             get { return _dataType; }
             set { SetValue(ref _dataType, value, "DataType", ref _dataTypeSetCount); }
@@ -80,7 +82,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [AstXNameBinding("ErrorRowDisposition", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string ErrorRowDisposition
+        public ErrorRowDisposition ErrorRowDisposition
         {
             get { return _errorRowDisposition; }
             set { SetValue(ref _errorRowDisposition, value, "ErrorRowDisposition", ref _errorRowDispositionSetCount); }
@@ -108,7 +110,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [AstXNameBinding("SortOrder", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string SortOrder
+        public SortOrder SortOrder
         {
             get { return _sortOrder; }
             set { SetValue(ref _sortOrder, value, "SortOrder", ref _sortOrderSetCount); }
@@ -122,14 +124,14 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [AstXNameBinding("SsisDataTypeOverride", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string SsisDataTypeOverride
+        public SsisDataType SsisDataTypeOverride
         {
             get { return _ssisDataTypeOverride; }
             set { SetValue(ref _ssisDataTypeOverride, value, "SsisDataTypeOverride", ref _ssisDataTypeOverrideSetCount); }
         }
 
         [AstXNameBinding("TruncationRowDisposition", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string TruncationRowDisposition
+        public TruncationRowDisposition TruncationRowDisposition
         {
             get { return _truncationRowDisposition; }
             set { SetValue(ref _truncationRowDisposition, value, "TruncationRowDisposition", ref _truncationRowDispositionSetCount); }
@@ -162,7 +164,7 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "DataType")
             {
-                string value;
+                DbType value;
                 if (TryParseValue(attribute, out value))
                 {
                     DataType = value;
@@ -188,7 +190,7 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "ErrorRowDisposition")
             {
-                string value;
+                ErrorRowDisposition value;
                 if (TryParseValue(attribute, out value))
                 {
                     ErrorRowDisposition = value;
@@ -240,7 +242,7 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "SortOrder")
             {
-                string value;
+                SortOrder value;
                 if (TryParseValue(attribute, out value))
                 {
                     SortOrder = value;
@@ -266,7 +268,7 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "SsisDataTypeOverride")
             {
-                string value;
+                SsisDataType value;
                 if (TryParseValue(attribute, out value))
                 {
                     SsisDataTypeOverride = value;
@@ -279,7 +281,7 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "TruncationRowDisposition")
             {
-                string value;
+                TruncationRowDisposition value;
                 if (TryParseValue(attribute, out value))
                 {
                     TruncationRowDisposition = value;
@@ -297,16 +299,16 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "CodePage", CodePage, default(int));
-            EmitAttribute(builder, "DataType", DataType, null);
+            EmitAttribute(builder, "DataType", DataType, DbType.Int32);
             EmitAttribute(builder, "ErrorOrTruncationOperation", ErrorOrTruncationOperation, null);
-            EmitAttribute(builder, "ErrorRowDisposition", ErrorRowDisposition, null);
+            EmitAttribute(builder, "ErrorRowDisposition", ErrorRowDisposition, ErrorRowDisposition.FailComponent);
             EmitAttribute(builder, "Length", Length, default(int));
             EmitAttribute(builder, "Precision", Precision, default(int));
             EmitAttribute(builder, "Scale", Scale, default(int));
-            EmitAttribute(builder, "SortOrder", SortOrder, null);
+            EmitAttribute(builder, "SortOrder", SortOrder, SortOrder.None);
             EmitAttribute(builder, "SortPosition", SortPosition, default(int));
-            EmitAttribute(builder, "SsisDataTypeOverride", SsisDataTypeOverride, null);
-            EmitAttribute(builder, "TruncationRowDisposition", TruncationRowDisposition, null);
+            EmitAttribute(builder, "SsisDataTypeOverride", SsisDataTypeOverride, default(SsisDataType));
+            EmitAttribute(builder, "TruncationRowDisposition", TruncationRowDisposition, TruncationRowDisposition.FailComponent);
         }
 
         public override bool StructureEquals(object value)

@@ -25,6 +25,7 @@ using Ixvatro.Languages.Biml.Table;
 using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation.Destination;
+using DbType = System.Data.DbType;
 
 namespace Ixvatro.Languages.Biml.Transformation
 {
@@ -32,7 +33,7 @@ namespace Ixvatro.Languages.Biml.Transformation
     {
         private string _containsId;
         private int _containsIdSetCount;
-        private string _dataType;
+        private DbType _dataType = DbType.Int32;
         private int _dataTypeSetCount;
         private string _description;
         private int _descriptionSetCount;
@@ -64,7 +65,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [AstXNameBinding("DataType", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string DataType
+        public DbType DataType
         {
             get { return _dataType; }
             set { SetValue(ref _dataType, value, "DataType", ref _dataTypeSetCount); }
@@ -153,7 +154,7 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "DataType")
             {
-                string value;
+                DbType value;
                 if (TryParseValue(attribute, out value))
                 {
                     DataType = value;
@@ -275,7 +276,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "ContainsId", ContainsId, null);
-            EmitAttribute(builder, "DataType", DataType, null);
+            EmitAttribute(builder, "DataType", DataType, DbType.Int32);
             EmitAttribute(builder, "Description", Description, null);
             EmitAttribute(builder, "IsArray", IsArray, default(bool));
             EmitAttribute(builder, "LineageIdListSeparator", LineageIdListSeparator, default(bool));

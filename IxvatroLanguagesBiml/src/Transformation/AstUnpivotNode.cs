@@ -25,6 +25,8 @@ using Ixvatro.Languages.Biml.Table;
 using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation.Destination;
+using DbType = System.Data.DbType;
+using SsisDataType = Ixvatro.Utility.DataType.SsisDataType;
 
 namespace Ixvatro.Languages.Biml.Transformation
 {
@@ -36,7 +38,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _autoPassThroughSetCount;
         private int _pivotKeyValueColumnCodePage;
         private int _pivotKeyValueColumnCodePageSetCount;
-        private string _pivotKeyValueColumnDataType;
+        private DbType _pivotKeyValueColumnDataType = DbType.String;
         private int _pivotKeyValueColumnDataTypeSetCount;
         private int _pivotKeyValueColumnLength;
         private int _pivotKeyValueColumnLengthSetCount;
@@ -46,6 +48,8 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _pivotKeyValueColumnPrecisionSetCount;
         private int _pivotKeyValueColumnScale;
         private int _pivotKeyValueColumnScaleSetCount;
+        private SsisDataType _pivotKeyValueColumnSsisDataTypeOverride;
+        private int _pivotKeyValueColumnSsisDataTypeOverrideSetCount;
 
         public AstUnpivotNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -75,7 +79,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [AstXNameBinding("PivotKeyValueColumnDataType", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string PivotKeyValueColumnDataType
+        public DbType PivotKeyValueColumnDataType
         {
             get { return _pivotKeyValueColumnDataType; }
             set { SetValue(ref _pivotKeyValueColumnDataType, value, "PivotKeyValueColumnDataType", ref _pivotKeyValueColumnDataTypeSetCount); }
@@ -107,6 +111,13 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             get { return _pivotKeyValueColumnScale; }
             set { SetValue(ref _pivotKeyValueColumnScale, value, "PivotKeyValueColumnScale", ref _pivotKeyValueColumnScaleSetCount); }
+        }
+
+        [AstXNameBinding("PivotKeyValueColumnSsisDataTypeOverride", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public SsisDataType PivotKeyValueColumnSsisDataTypeOverride
+        {
+            get { return _pivotKeyValueColumnSsisDataTypeOverride; }
+            set { SetValue(ref _pivotKeyValueColumnSsisDataTypeOverride, value, "PivotKeyValueColumnSsisDataTypeOverride", ref _pivotKeyValueColumnSsisDataTypeOverrideSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -149,7 +160,7 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "PivotKeyValueColumnDataType")
             {
-                string value;
+                DbType value;
                 if (TryParseValue(attribute, out value))
                 {
                     PivotKeyValueColumnDataType = value;
@@ -212,6 +223,19 @@ namespace Ixvatro.Languages.Biml.Transformation
                 return;
             }
 
+            if (attribute.Name == "PivotKeyValueColumnSsisDataTypeOverride")
+            {
+                SsisDataType value;
+                if (TryParseValue(attribute, out value))
+                {
+                    PivotKeyValueColumnSsisDataTypeOverride = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("PivotKeyValueColumnSsisDataTypeOverride");
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
         }
 
@@ -227,11 +251,12 @@ namespace Ixvatro.Languages.Biml.Transformation
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "AutoPassThrough", AutoPassThrough, default(bool));
             EmitAttribute(builder, "PivotKeyValueColumnCodePage", PivotKeyValueColumnCodePage, default(int));
-            EmitAttribute(builder, "PivotKeyValueColumnDataType", PivotKeyValueColumnDataType, null);
+            EmitAttribute(builder, "PivotKeyValueColumnDataType", PivotKeyValueColumnDataType, DbType.String);
             EmitAttribute(builder, "PivotKeyValueColumnLength", PivotKeyValueColumnLength, default(int));
             EmitAttribute(builder, "PivotKeyValueColumnName", PivotKeyValueColumnName, null);
             EmitAttribute(builder, "PivotKeyValueColumnPrecision", PivotKeyValueColumnPrecision, default(int));
             EmitAttribute(builder, "PivotKeyValueColumnScale", PivotKeyValueColumnScale, default(int));
+            EmitAttribute(builder, "PivotKeyValueColumnSsisDataTypeOverride", PivotKeyValueColumnSsisDataTypeOverride, default(SsisDataType));
         }
 
         public override bool StructureEquals(object value)
@@ -249,7 +274,8 @@ namespace Ixvatro.Languages.Biml.Transformation
                 && Equals(PivotKeyValueColumnLength, node.PivotKeyValueColumnLength)
                 && Equals(PivotKeyValueColumnName, node.PivotKeyValueColumnName)
                 && Equals(PivotKeyValueColumnPrecision, node.PivotKeyValueColumnPrecision)
-                && Equals(PivotKeyValueColumnScale, node.PivotKeyValueColumnScale);
+                && Equals(PivotKeyValueColumnScale, node.PivotKeyValueColumnScale)
+                && Equals(PivotKeyValueColumnSsisDataTypeOverride, node.PivotKeyValueColumnSsisDataTypeOverride);
         }
     }
 }

@@ -1,0 +1,166 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+using DbType = System.Data.DbType;
+
+namespace Ixvatro.Languages.Biml.Task
+{
+    public partial class AstExecuteSqlParameterNode : AstNamedNode
+    {
+        private string _variableName;
+        private int _variableNameSetCount;
+        private ParameterDirection _direction = ParameterDirection.Input;
+        private int _directionSetCount;
+        private DbType _dataType = DbType.Int32;
+        private int _dataTypeSetCount;
+        private int _length = -1;
+        private int _lengthSetCount;
+
+        public AstExecuteSqlParameterNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("VariableName", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string VariableName
+        {
+            get { return _variableName; }
+            set { SetValue(ref _variableName, value, "VariableName", ref _variableNameSetCount); }
+        }
+
+        [AstXNameBinding("Direction", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public ParameterDirection Direction
+        {
+            get { return _direction; }
+            set { SetValue(ref _direction, value, "Direction", ref _directionSetCount); }
+        }
+
+        [AstXNameBinding("DataType", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public DbType DataType
+        {
+            get { return _dataType; }
+            set { SetValue(ref _dataType, value, "DataType", ref _dataTypeSetCount); }
+        }
+
+        [AstXNameBinding("Length", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int Length
+        {
+            get { return _length; }
+            set { SetValue(ref _length, value, "Length", ref _lengthSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstExecuteSqlParameterNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "Parameter";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "VariableName")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    VariableName = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("VariableName");
+                return;
+            }
+
+            if (attribute.Name == "Direction")
+            {
+                ParameterDirection value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Direction = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Direction");
+                return;
+            }
+
+            if (attribute.Name == "DataType")
+            {
+                DbType value;
+                if (TryParseValue(attribute, out value))
+                {
+                    DataType = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("DataType");
+                return;
+            }
+
+            if (attribute.Name == "Length")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Length = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Length");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "VariableName", VariableName, null);
+            EmitAttribute(builder, "Direction", Direction, ParameterDirection.Input);
+            EmitAttribute(builder, "DataType", DataType, DbType.Int32);
+            EmitAttribute(builder, "Length", Length, -1);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstExecuteSqlParameterNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(VariableName, node.VariableName)
+                && Equals(Direction, node.Direction)
+                && Equals(DataType, node.DataType)
+                && Equals(Length, node.Length);
+        }
+    }
+}
