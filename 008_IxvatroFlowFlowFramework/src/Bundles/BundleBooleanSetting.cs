@@ -5,7 +5,6 @@ using System.Reflection;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Actions;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
-using Ixvatro.Flow.FlowFramework.Engine.Persistance;
 using Ixvatro.Flow.FlowFramework.Markup;
 using Ixvatro.Flow.FlowFramework.Model;
 using Ixvatro.Utility;
@@ -213,7 +212,7 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
 		private void Value_EmitSingletonXml()
 		{
 			// Only an XElement mapping receives the text. Any other container is skipped.
-			XContainer parentElement = XmlMapping.GetXObject();
+			XContainer parentElement = XmlMapping.GetXObject() as XContainer;
 			if (parentElement is XElement parentXElement)
 			{
 				// A value never changed from its default is not written, so untouched settings

@@ -5,7 +5,6 @@ using System.Reflection;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Actions;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
-using Ixvatro.Flow.FlowFramework.Engine.Persistance;
 using Ixvatro.Flow.FlowFramework.Markup;
 using Ixvatro.Flow.FlowFramework.Model;
 using Ixvatro.Utility;
@@ -176,7 +175,7 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
 
 		private void Value_EmitSingletonXml()
 		{
-			XContainer parentElement = XmlMapping.GetXObject();
+			XContainer parentElement = XmlMapping.GetXObject() as XContainer;
 			if (parentElement is XElement parentXElement)
 			{
 				// Only a value changed from its default is written, and only into an XElement.

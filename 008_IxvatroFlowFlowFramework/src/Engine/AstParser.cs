@@ -10,7 +10,6 @@ namespace Ixvatro.Flow.FlowFramework.Engine
     using Ixvatro.Flow.FlowFramework.Engine.Binding;
     using Ixvatro.Flow.FlowFramework.Files;
     using Ixvatro.Utility.Xml;
-    using Ixvatro.Flow.FlowFramework.Engine.AST.Compiler;
     using System.Xml.Schema;
     using Ixvatro.Flow.FlowFramework.Validation;
 
@@ -88,6 +87,22 @@ namespace Ixvatro.Flow.FlowFramework.Engine
             return rootItem;
         }
 
+        public static IRootItem Parse(IEnumerable<string> inputs, string defaultNamespace, Type rootType)
+        {
+            var unboundReferences = new UnboundReferences();
+            var rootItem = Parse(inputs, defaultNamespace, rootType, unboundReferences, false, null, null);
+            // As for a single input: all inputs are parsed before binding, and anything left
+            // unresolved fails the parse.
+            unboundReferences.ResolveAll(rootItem.SymbolTable);
+
+            if (unboundReferences.Count > 0)
+            {
+                throw new InvalidOperationException("Unresolved references parsing xelement");
+            }
+
+            return rootItem;
+        }
+
         public static IRootItem Parse(IEnumerable<string> inputs, string defaultNamespace, Type rootType, UnboundReferences unboundReferences, bool forceDisableIncrementalChangeTracking, XmlSchemaSet schemaSet, ValidationReporter validationReporter)
         {
             // One root is shared by every input, so all inputs parse into the same model. An empty
@@ -97,7 +112,8 @@ namespace Ixvatro.Flow.FlowFramework.Engine
             {
                 var bimlFile = new BimlFile(XmlIRDocumentType.Source, "Unknown", false, false, true, true)
                 {
-                    IsInMemoryOnly = true
+                    IsInMemoryOnly = true,
+                    StaticText = input
                 };
                 Parse(rootItem, bimlFile, input, defaultNamespace, rootType, unboundReferences, forceDisableIncrementalChangeTracking, schemaSet, validationReporter);
             }
@@ -109,9 +125,12 @@ namespace Ixvatro.Flow.FlowFramework.Engine
         {
             if(bimlFile == null)
             { 
+                // The in-memory file holds the input as its text, so the parsed items can find
+                // their markup without reading a file.
                 bimlFile = new BimlFile(XmlIRDocumentType.Source, "Unknown", false, false, true, true) 
                 {
-                    IsInMemoryOnly = true
+                    IsInMemoryOnly = true,
+                    StaticText = input
                 };
             }
 

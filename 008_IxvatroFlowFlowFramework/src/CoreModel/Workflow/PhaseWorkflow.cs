@@ -469,9 +469,9 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel.Workflow
         [Browsable(false), EditorBrowsable(EditorBrowsableState.Advanced)]
         public override string FriendlyTypeName { get { return FriendlyTypeNameStatic; } }
 
-        public override IEnumerable<Tuple<IFrameworkItem, string, IReferenceableItem>> GetAllItemsReferencedByDefinedSuccessors()
+        public override IEnumerable<Ixvatro.Utility.Tuples.Tuple<IFrameworkItem, string, IReferenceableItem>> GetAllItemsReferencedByDefinedSuccessors()
         {
-            List<Tuple<IFrameworkItem, string, IReferenceableItem>> returnItems = new List<Tuple<IFrameworkItem, string, IReferenceableItem>>();
+            List<Ixvatro.Utility.Tuples.Tuple<IFrameworkItem, string, IReferenceableItem>> returnItems = new List<Ixvatro.Utility.Tuples.Tuple<IFrameworkItem, string, IReferenceableItem>>();
             returnItems.AddRange(base.GetAllItemsReferencedByDefinedSuccessors());
 				foreach (Phase set in Phases)
 				{
@@ -567,7 +567,7 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel.Workflow
             // The namespace attribute follows the other attributes. Only the outermost call passes
             // true, and children are always written with false.
             if (includeDefaultNamespace)
-                builder.Append(" xmlns=\"http://schemas.modeling.example/FlowModel.xsd\"");
+                builder.Append(" xmlns=\"http://schemas.ixvatro.com/FlowModel.xsd\"");
 			// With no child nodes at all, the element closes itself as <PhaseWorkflow ... />.
 			if (!HasAnyBimlChildNodes())
 			{

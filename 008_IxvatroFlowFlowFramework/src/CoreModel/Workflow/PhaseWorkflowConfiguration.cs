@@ -10,7 +10,6 @@ using System.Xml.Linq;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Actions;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
-using Ixvatro.Flow.FlowFramework.Engine.Notifications;
 using Ixvatro.Flow.FlowFramework.Markup;
 using Ixvatro.Flow.FlowFramework.Model;
 using Ixvatro.Flow.FlowFramework.Validation;
@@ -649,7 +648,7 @@ InitializeAstNode();
 
 			// The name is written least-qualified relative to this node and escaped for use inside
 			// an attribute value.
-			if (DefaultPhaseWorkflow != null) builder.Append(@" DefaultPhaseWorkflowName=""{0}""", DefaultPhaseWorkflow == null ? String.Empty : UnencodedXml.EscapeXmlAttribute(DefaultPhaseWorkflow.GetLeastQualifiedName(this)));			
+			if (DefaultPhaseWorkflow != null) builder.Append(@" DefaultPhaseWorkflowName=""{0}""", DefaultPhaseWorkflow == null ? String.Empty : UnencodedXml.EscapeXmlAttribute(XmlEmitter.GetLeastQualifiedName(DefaultPhaseWorkflow, this)));			
 		}
 
 		protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
