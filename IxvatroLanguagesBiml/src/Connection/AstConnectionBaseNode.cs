@@ -10,9 +10,18 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
@@ -21,6 +30,8 @@ namespace Ixvatro.Languages.Biml.Connection
 {
     public abstract partial class AstConnectionBaseNode : AstNamedNode
     {
+        private string _connectionString;
+        private int _connectionStringSetCount;
         private bool _createInProject;
         private int _createInProjectSetCount;
         private bool _delayValidation;
@@ -31,6 +42,13 @@ namespace Ixvatro.Languages.Biml.Connection
             : base(parentItem)
         {
             _expressions = CreateCollection<AstPropertyExpressionNode>("Expressions");
+        }
+
+        [AstXNameBinding("ConnectionString", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ConnectionString
+        {
+            get { return _connectionString; }
+            set { SetValue(ref _connectionString, value, "ConnectionString", ref _connectionStringSetCount); }
         }
 
         [AstXNameBinding("CreateInProject", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -60,6 +78,19 @@ namespace Ixvatro.Languages.Biml.Connection
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
+            if (attribute.Name == "ConnectionString")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ConnectionString = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ConnectionString");
+                return;
+            }
+
             if (attribute.Name == "CreateInProject")
             {
                 bool value;
@@ -103,6 +134,7 @@ namespace Ixvatro.Languages.Biml.Connection
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "ConnectionString", ConnectionString, null);
             EmitAttribute(builder, "CreateInProject", CreateInProject, default(bool));
             EmitAttribute(builder, "DelayValidation", DelayValidation, default(bool));
         }
@@ -137,7 +169,8 @@ namespace Ixvatro.Languages.Biml.Connection
                 return false;
             }
 
-            return Equals(CreateInProject, node.CreateInProject)
+            return Equals(ConnectionString, node.ConnectionString)
+                && Equals(CreateInProject, node.CreateInProject)
                 && Equals(DelayValidation, node.DelayValidation)
                 && CollectionStructureEquals(Expressions, node.Expressions);
         }

@@ -10,9 +10,18 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
@@ -21,21 +30,14 @@ namespace Ixvatro.Languages.Biml.Connection
 {
     public abstract partial class AstDbConnectionNode : AstConnectionBaseNode
     {
-        private string _connectionString;
-        private int _connectionStringSetCount;
         private bool _retainSameConnection;
         private int _retainSameConnectionSetCount;
+        private string _analysisMetadata;
+        private int _analysisMetadataSetCount;
 
         protected AstDbConnectionNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
-        }
-
-        [AstXNameBinding("ConnectionString", PropertyRole.Definition, SchemaType.Attribute, true)]
-        public string ConnectionString
-        {
-            get { return _connectionString; }
-            set { SetValue(ref _connectionString, value, "ConnectionString", ref _connectionStringSetCount); }
         }
 
         [AstXNameBinding("RetainSameConnection", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -45,6 +47,13 @@ namespace Ixvatro.Languages.Biml.Connection
             set { SetValue(ref _retainSameConnection, value, "RetainSameConnection", ref _retainSameConnectionSetCount); }
         }
 
+        [AstXNameBinding("AnalysisMetadata", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string AnalysisMetadata
+        {
+            get { return _analysisMetadata; }
+            set { SetValue(ref _analysisMetadata, value, "AnalysisMetadata", ref _analysisMetadataSetCount); }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstDbConnectionNode"; }
@@ -52,19 +61,6 @@ namespace Ixvatro.Languages.Biml.Connection
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            if (attribute.Name == "ConnectionString")
-            {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ConnectionString = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ConnectionString");
-                return;
-            }
-
             if (attribute.Name == "RetainSameConnection")
             {
                 bool value;
@@ -78,24 +74,27 @@ namespace Ixvatro.Languages.Biml.Connection
                 return;
             }
 
+            if (attribute.Name == "AnalysisMetadata")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    AnalysisMetadata = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("AnalysisMetadata");
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
         }
 
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "ConnectionString", ConnectionString, null);
             EmitAttribute(builder, "RetainSameConnection", RetainSameConnection, default(bool));
-        }
-
-        [EditorBrowsable(EditorBrowsableState.Advanced)]
-        public override void Validate(ValidationReporter validationReporter)
-        {
-            base.Validate(validationReporter);
-            if (_connectionStringSetCount < 1)
-            {
-                ReportRequired(validationReporter, "ConnectionString");
-            }
+            EmitAttribute(builder, "AnalysisMetadata", AnalysisMetadata, null);
         }
 
         public override bool StructureEquals(object value)
@@ -106,8 +105,8 @@ namespace Ixvatro.Languages.Biml.Connection
                 return false;
             }
 
-            return Equals(ConnectionString, node.ConnectionString)
-                && Equals(RetainSameConnection, node.RetainSameConnection);
+            return Equals(RetainSameConnection, node.RetainSameConnection)
+                && Equals(AnalysisMetadata, node.AnalysisMetadata);
         }
     }
 }

@@ -10,19 +10,29 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
 using DbType = System.Data.DbType;
+using SsisDataType = Ixvatro.Utility.DataType.SsisDataType;
 
 namespace Ixvatro.Languages.Biml.FileFormat
 {
     public partial class AstFlatFileColumnNode : AstNamedNode
     {
-        private DbType _dataType = String;
+        private DbType _dataType = DbType.String;
         private int _dataTypeSetCount;
         private int _length;
         private int _lengthSetCount;
@@ -40,6 +50,8 @@ namespace Ixvatro.Languages.Biml.FileFormat
         private int _maximumWidthSetCount;
         private bool _textQualified = true;
         private int _textQualifiedSetCount;
+        private SsisDataType _ssisDataTypeOverride;
+        private int _ssisDataTypeOverrideSetCount;
 
         public AstFlatFileColumnNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -107,6 +119,13 @@ namespace Ixvatro.Languages.Biml.FileFormat
         {
             get { return _textQualified; }
             set { SetValue(ref _textQualified, value, "TextQualified", ref _textQualifiedSetCount); }
+        }
+
+        [AstXNameBinding("SsisDataTypeOverride", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public SsisDataType SsisDataTypeOverride
+        {
+            get { return _ssisDataTypeOverride; }
+            set { SetValue(ref _ssisDataTypeOverride, value, "SsisDataTypeOverride", ref _ssisDataTypeOverrideSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -238,13 +257,26 @@ namespace Ixvatro.Languages.Biml.FileFormat
                 return;
             }
 
+            if (attribute.Name == "SsisDataTypeOverride")
+            {
+                SsisDataType value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SsisDataTypeOverride = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SsisDataTypeOverride");
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
         }
 
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "DataType", DataType, String);
+            EmitAttribute(builder, "DataType", DataType, DbType.String);
             EmitAttribute(builder, "Length", Length, default(int));
             EmitAttribute(builder, "Precision", Precision, default(int));
             EmitAttribute(builder, "Scale", Scale, default(int));
@@ -253,6 +285,7 @@ namespace Ixvatro.Languages.Biml.FileFormat
             EmitAttribute(builder, "InputLength", InputLength, default(int));
             EmitAttribute(builder, "MaximumWidth", MaximumWidth, default(int));
             EmitAttribute(builder, "TextQualified", TextQualified, true);
+            EmitAttribute(builder, "SsisDataTypeOverride", SsisDataTypeOverride, default(SsisDataType));
         }
 
         public override bool StructureEquals(object value)
@@ -271,7 +304,8 @@ namespace Ixvatro.Languages.Biml.FileFormat
                 && Equals(ColumnType, node.ColumnType)
                 && Equals(InputLength, node.InputLength)
                 && Equals(MaximumWidth, node.MaximumWidth)
-                && Equals(TextQualified, node.TextQualified);
+                && Equals(TextQualified, node.TextQualified)
+                && Equals(SsisDataTypeOverride, node.SsisDataTypeOverride);
         }
     }
 }
