@@ -93,14 +93,6 @@ namespace Ixvatro.Biml.SsisEmitter.Translator
             {
                 executable.Properties.Add(Utility.CreateProperty(context, executable, "Disabled", taskNode.Disabled));
                 executable.Properties.Add(Utility.CreateProperty(context, executable, "DelayValidation", taskNode.DelayValidation));
-                executable.Properties.Add(Utility.CreateProperty(context, executable, "FailPackageOnFailure", taskNode.FailPackageOnFailure));
-                executable.Properties.Add(Utility.CreateProperty(context, executable, "FailParentOnFailure", taskNode.FailParentOnFailure));
-                executable.Properties.Add(Utility.CreateProperty(context, executable, "MaxErrorCount", taskNode.MaximumErrorCount));
-                executable.Properties.Add(Utility.CreateProperty(context, executable, "ISOLevel", (int)taskNode.IsolationLevel));
-                executable.Properties.Add(Utility.CreateProperty(context, executable, "TransactionOption", (int)taskNode.TransactionOption));
-                executable.Properties.Add(Utility.CreateProperty(context, executable, "ForceExecutionResult", (int)taskNode.ForceExecutionResult));
-                executable.Properties.Add(Utility.CreateProperty(context, executable, "DisableEventHandlers", taskNode.DisableEventHandlers));
-                executable.Properties.Add(Utility.CreateProperty(context, executable, "LocaleID", LanguageTranslator.ToEmitterModel(taskNode.LocaleId)));
 
                 // Variables declared in the System namespace are emitted only when they differ from
                 // their defaults (see VariableTranslator.ProcessCollection).
