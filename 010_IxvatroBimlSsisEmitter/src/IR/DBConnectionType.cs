@@ -1,4 +1,3 @@
-using Ixvatro.Biml.Core;
 using Ixvatro.Biml.Extensions;
 using Ixvatro.Biml.SsisEmitter.Translator.Components;
 using Ixvatro.Biml.SsisEmitter.Translator.Components.Destinations;

@@ -6,7 +6,6 @@ using Ixvatro.Biml.SsisEmitter.Model;
 using Ixvatro.Biml.SsisEmitter.Model.ControlFlow;
 using Ixvatro.Flow.FlowFramework;
 using Ixvatro.Flow.FlowFramework.Model;
-using Ixvatro.Patterns.Visitor;
 using Ixvatro.Utility.Extensions;
 using Ixvatro.Biml.Extensions;
 using Ixvatro.Languages.Biml;

@@ -5,8 +5,6 @@ using Ixvatro.Biml.SsisEmitter.Model;
 using Ixvatro.Flow.FlowFramework;
 using Ixvatro.Flow.FlowFramework.Model;
 using Ixvatro.Languages.Biml.Task;
-using Ixvatro.Patterns.Visitor;
-using Ixvatro.Shared.Parsing;
 using Ixvatro.Utility;
 using Ixvatro.Utility.Extensions;
 using Ixvatro.Languages.Biml;

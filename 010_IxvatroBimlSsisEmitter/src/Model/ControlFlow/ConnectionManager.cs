@@ -34,9 +34,6 @@ using Ixvatro.Utility.Files;
 using Ixvatro.Utility.Logging.LogElements;
 using Ixvatro.Utility.Tuples;
 using Ixvatro.Utility.Xml;
-using Ixvatro.Biml.SsisEmitter.IR.Structure;
-using Ixvatro.Biml.SsisEmitter.Model.Biml.Interfaces;
-using Ixvatro.Biml.SsisEmitter.Validation.Ssis;
 using Ixvatro.Languages.Biml.Transformation;
 
 using PerformanceMonitor = Ixvatro.Biml.SsisEmitter.Utilities.PerformanceMonitor;
@@ -541,7 +538,7 @@ private bool _isInBrokenLiveBimlScript;
         }
 
 		#region Validation
-		public override IEnumerable<Tuple<IFrameworkItem, string, IReferenceableItem>> GetAllItemsReferencedByDefinedSuccessors()
+		public override IEnumerable<Ixvatro.Utility.Tuples.Tuple<IFrameworkItem, string, IReferenceableItem>> GetAllItemsReferencedByDefinedSuccessors()
 		{
 		    var returnList = new List<Tuple<IFrameworkItem, string, IReferenceableItem>>();
             // Base references come first, then each expression's references in collection order.

@@ -2,6 +2,7 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
 {
     #region Namespaces
 
+    using IContainer = Ixvatro.Biml.SsisEmitter.Model.Interfaces.ControlFlow.IContainer;
     using System;
     using System.Collections.Specialized;
     using System.Linq;
@@ -9,7 +10,6 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
     using System.Reflection;
 
     using Ixvatro.Biml.Extensions;
-    using Ixvatro.Biml.SsisEmitter.Model.ControlFlow.Expressions;
     using Ixvatro.Biml.SsisEmitter.Model.Interfaces;
     using Ixvatro.Biml.SsisEmitter.Model.Interfaces.ControlFlow;
     using Ixvatro.Flow.FlowFramework.Engine;

@@ -1,11 +1,10 @@
+using IContainer = Ixvatro.Biml.SsisEmitter.Model.Interfaces.ControlFlow.IContainer;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Reflection;
 using Ixvatro.Biml.SsisEmitter.Model.Interfaces.ControlFlow;
-using Ixvatro.Biml.SsisEmitter.Model.Interfaces.Connections;
-using Ixvatro.Biml.SsisEmitter.Model.Interfaces.Dataset;
 using Ixvatro.Biml.SsisEmitter.Model.Interfaces;
 using Ixvatro.Languages.Biml;
 using Ixvatro.Utility.Collections;

@@ -1,3 +1,4 @@
+using IContainer = Ixvatro.Biml.SsisEmitter.Model.Interfaces.ControlFlow.IContainer;
 using Ixvatro.Biml.SsisEmitter.Model.Interfaces.ControlFlow;
 using Ixvatro.Flow.FlowFramework;
 using Ixvatro.Flow.FlowFramework.Engine;

@@ -21,7 +21,6 @@ using Ixvatro.Utility.DataStructures;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.DataType;
 
-using Ixvatro.Metadata.ClassModelFramework;
 
 namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
 {
@@ -652,7 +651,7 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
         /// <summary>
         /// This recurses through every nested entry, so references at any depth are gathered.
         /// </summary>
-        public override IEnumerable<Tuple<IFrameworkItem, string, IReferenceableItem> > GetAllItemsReferencedByDefinedSuccessors()
+        public override IEnumerable<Ixvatro.Utility.Tuples.Tuple<IFrameworkItem, string, IReferenceableItem> > GetAllItemsReferencedByDefinedSuccessors()
         {
             List<Tuple<IFrameworkItem, string, IReferenceableItem> > results = new List<Tuple<IFrameworkItem, string, IReferenceableItem> >();
             results.AddRange(base.GetAllItemsReferencedByDefinedSuccessors());

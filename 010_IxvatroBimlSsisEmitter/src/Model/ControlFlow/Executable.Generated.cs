@@ -1,4 +1,3 @@
-using Ixvatro.Biml.SsisEmitter.Translation.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;

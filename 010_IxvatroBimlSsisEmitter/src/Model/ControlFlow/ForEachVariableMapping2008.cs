@@ -5,14 +5,11 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
     using System.ComponentModel;
     using System.Linq;
     using System.Reflection;
-    using Biml.Model;
-    using Biml.Model.Interfaces;
     using Flow.FlowFramework.Engine.Binding;
     using Flow.FlowFramework.Engine.Validation;
     using Flow.FlowFramework.Markup;
     using Flow.FlowFramework.Model;
     using IR;
-    using IR.Enumerations;
     using Languages.Biml.Platform;
     using Languages.Biml.Semantics;
     using Model;

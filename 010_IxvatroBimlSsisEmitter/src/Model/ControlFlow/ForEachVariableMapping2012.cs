@@ -11,8 +11,6 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
     using Flow.FlowFramework.Engine.Validation;
     using Flow.FlowFramework.Markup;
     using Flow.FlowFramework.Model;
-    using Biml.Model;
-    using Biml.Model.Interfaces;
     using Languages.Biml.Platform;
     using Languages.Biml.Semantics;
     using Model;

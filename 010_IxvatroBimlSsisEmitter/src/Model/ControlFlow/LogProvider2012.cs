@@ -1,6 +1,5 @@
 namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
 {
-    using Enumerations;
     using IR;
     using Interfaces;
     using Interfaces.ControlFlow;

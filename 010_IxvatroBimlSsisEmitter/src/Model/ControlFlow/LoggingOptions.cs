@@ -8,7 +8,6 @@ using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
 
-using Ixvatro.Biml.CoreLowerer.Lowerers;
 using Ixvatro.Biml.SsisEmitter.IR;
 using Ixvatro.Flow.FlowFramework;
 using Ixvatro.Flow.FlowFramework.Engine;

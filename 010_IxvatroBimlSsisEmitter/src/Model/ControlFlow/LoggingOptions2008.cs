@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
-using Ixvatro.Biml.CoreLowerer.Lowerers;
 using Ixvatro.Biml.SsisEmitter.IR;
 using Ixvatro.Flow.FlowFramework;
 using Ixvatro.Flow.FlowFramework.Engine;

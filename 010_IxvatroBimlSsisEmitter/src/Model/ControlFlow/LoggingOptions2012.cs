@@ -18,20 +18,12 @@ using Ixvatro.Flow.FlowFramework.Model.XmlDescriptors;
 using Ixvatro.Flow.FlowFramework.Markup;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Engine.Binding.SchemaValidation;
-using Ixvatro.Languages.GenericHost.Ast;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Utility.Exceptions;
 using Ixvatro.Utility.Files;
 using Ixvatro.Utility.Tuples;
-using VulcanCommon.FlowFramework;
-using VulcanCommon.FlowFramework.Validation;
-using VulcanCommon.FlowFramework.DataFlow;
-using VulcanCommon.FlowFramework.Scheduler;
-using VulcanCommon.FlowFramework.ControlFlow;
-using VulcanCommon.FlowFramework.CrossLanguage;
 using Ixvatro.Flow.FlowFramework.Serialization;
 using Ixvatro.Utility.Common.Collections;
-using VulcanCommon.FlowFramework.Utility;
 
 namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
 {

@@ -6,9 +6,7 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
     using System.ComponentModel;
     using System.Xml.Linq;
     using Ixvatro.Biml;
-    using Ixvatro.Biml.CoreLowerer.EditorServices;
     using Ixvatro.Biml.SsisEmitter.Model;
-    using Ixvatro.Biml.SsisEmitter.Model.ControlFlow.MultipackageSca2016;
     using Ixvatro.Flow.FlowFramework.ComponentModel;
     using Ixvatro.Flow.FlowFramework.Engine;
     using Ixvatro.Flow.FlowFramework.Engine.Actions;

@@ -9,9 +9,7 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
     using Flow.FlowFramework.Engine.Binding;
     using Flow.FlowFramework.Engine.Validation;
     using Flow.FlowFramework.Model;
-    using Biml.Model.Interfaces;
     using IR;
-    using IR.Enumerations;
     using Languages.Biml.Platform;
     using Languages.Biml.Semantics;
     using Model;

@@ -278,7 +278,7 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
 
 		#region ReferenceResolution
 		/// <summary />
-		public override IEnumerable<Tuple<IFrameworkItem, string, IReferenceableItem>> GetAllItemsReferencedByDefinedSuccessors()
+		public override IEnumerable<Ixvatro.Utility.Tuples.Tuple<IFrameworkItem, string, IReferenceableItem>> GetAllItemsReferencedByDefinedSuccessors()
 		{
 			var priorReferences = new List<Tuple<IFrameworkItem, string, IReferenceableItem>>();
 

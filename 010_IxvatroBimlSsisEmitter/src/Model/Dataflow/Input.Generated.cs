@@ -12,7 +12,6 @@ using System.Xml.Linq;
 using Ixvatro.Biml;
 using Ixvatro.Biml.SsisEmitter.Model.Dataflow;
 using Ixvatro.Biml.SsisEmitter.IR;
-using Ixvatro.Biml.Visualization.AstDiagram;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Actions;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;

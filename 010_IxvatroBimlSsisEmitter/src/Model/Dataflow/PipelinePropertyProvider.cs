@@ -4,8 +4,6 @@ namespace Ixvatro.Biml.SsisEmitter.Model.Dataflow
 
     using Ixvatro.Biml.Extensions;
     using Ixvatro.Biml.SsisEmitter.IR;
-    using Ixvatro.Biml.Utility;
-    using Ixvatro.Biml.Xml;
     using Ixvatro.Flow.FlowFramework.Engine;
     using Ixvatro.Flow.FlowFramework.Engine.Actions;
     using Ixvatro.Flow.FlowFramework.Engine.Binding;

@@ -1,3 +1,4 @@
+using AstNode = Ixvatro.Languages.Biml.AstNode;
 using System.Collections.Generic;
 using System.Xml;
 using System.Text;

@@ -1,3 +1,4 @@
+using AstNode = Ixvatro.Languages.Biml.AstNode;
 using System;
 using System.Text;
 using System.Xml;

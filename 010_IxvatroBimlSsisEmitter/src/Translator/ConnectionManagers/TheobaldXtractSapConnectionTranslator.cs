@@ -1,13 +1,11 @@
 namespace Ixvatro.Biml.SsisEmitter.Translator.ConnectionManagers
 {
+    using AstNode = Ixvatro.Languages.Biml.AstNode;
     using Model.Interfaces;
     using Model.Interfaces.ControlFlow;
     using Ixvatro.Biml.SsisEmitter.IR;
     using Ixvatro.Biml.SsisEmitter.Model;
     using Ixvatro.Biml.SsisEmitter.Model.ControlFlow;
-    using Ixvatro.Biml.SsisEmitter.Model.DataFlow;
-    using Ixvatro.Biml.SsisEmitter.Model.DataFlow.ConnectionManagers;
-    using Ixvatro.Biml.SsisEmitter.Model.PrecedenceConstraints;
     using Ixvatro.Languages.Biml;
     using Ixvatro.Languages.Biml.Connection;
     using Ixvatro.Utility.Database;

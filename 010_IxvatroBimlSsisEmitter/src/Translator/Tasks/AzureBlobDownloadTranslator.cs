@@ -1,12 +1,12 @@
 namespace Ixvatro.Biml.SsisEmitter.Translator.Tasks
 {
+    using AstNode = Ixvatro.Languages.Biml.AstNode;
     using System;
     using System.Globalization;
     using System.Xml.Linq;
     using Ixvatro.Biml.SsisEmitter.Model;
     using Ixvatro.Biml.SsisEmitter.Model.Interfaces;
     using Ixvatro.Biml.SsisEmitter.Model.Interfaces.ControlFlow;
-    using Ixvatro.Biml.SsisEmitter.Model.Xml;
     using Ixvatro.Biml.SsisEmitter.Translator.PlugIns;
     using Ixvatro.Flow.FlowFramework.Model;
     using Ixvatro.Languages.Biml;

@@ -1,7 +1,7 @@
+using AstNode = Ixvatro.Languages.Biml.AstNode;
 using System;
 using System.Linq;
 using System.Xml.Linq;
-using Ixvatro.Biml.SsisEmitter.Enums;
 using Ixvatro.Biml.SsisEmitter.IR;
 using Ixvatro.Biml.SsisEmitter.Model;
 using Ixvatro.Biml.SsisEmitter.Model.ControlFlow;

@@ -1,3 +1,4 @@
+using AstNode = Ixvatro.Languages.Biml.AstNode;
 using System;
 using Ixvatro.Biml.SsisEmitter.IR;
 using Ixvatro.Biml.SsisEmitter.Model;

@@ -3,7 +3,6 @@ using System.Text;
 using Ixvatro.Biml.SsisEmitter.IR;
 using Ixvatro.Biml.SsisEmitter.Model.Interfaces;
 using Ixvatro.Biml.SsisEmitter.Model.Interfaces.ControlFlow;
-using Ixvatro.Biml.SsisEmitter.Model.Xml;
 using Ixvatro.Biml.SsisEmitter.Translator.PlugIns;
 using Ixvatro.Flow.FlowFramework.Model;
 using Ixvatro.Languages.Biml;

@@ -1,6 +1,5 @@
 using System.Xml.Linq;
 using Ixvatro.Biml.SsisEmitter.IR;
-using Ixvatro.Biml.SsisEmitter.Model.Base;
 using Ixvatro.Biml.SsisEmitter.Model.Interfaces;
 using Ixvatro.Biml.SsisEmitter.Model.Interfaces.ControlFlow;
 using Ixvatro.Biml.SsisEmitter.Translator.PlugIns;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml.Linq;
 using Ixvatro.Biml.SsisEmitter.IR;
-using Ixvatro.Biml.SsisEmitter.Model.Base;
 using Ixvatro.Biml.SsisEmitter.Model.Interfaces;
 using Ixvatro.Biml.SsisEmitter.Model.Interfaces.ControlFlow;
 using Ixvatro.Biml.SsisEmitter.Translator.Components;

@@ -1,6 +1,6 @@
+using AstNode = Ixvatro.Languages.Biml.AstNode;
 using System.Linq;
 using System.Xml.Linq;
-using Ixvatro.Biml.Engine;
 using Ixvatro.Biml.SsisEmitter.Model;
 using Ixvatro.Biml.SsisEmitter.Model.Interfaces;
 using Ixvatro.Biml.SsisEmitter.IR;

@@ -4,7 +4,6 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Tasks
     using System.Collections.Generic;
     using System.Globalization;
     using System.Linq;
-    using Validation;
     using Ixvatro.Biml.DataflowEngine.DataflowGraphs;
     using Ixvatro.Biml.SsisEmitter.IR;
     using Ixvatro.Biml.SsisEmitter.Model.Dataflow;

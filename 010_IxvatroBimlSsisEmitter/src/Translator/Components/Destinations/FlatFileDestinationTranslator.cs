@@ -9,10 +9,8 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Destinations
     using Ixvatro.Biml.Extensions;
     using Ixvatro.Biml.SsisEmitter.IR;
     using Ixvatro.Biml.SsisEmitter.Model;
-    using Ixvatro.Biml.SsisEmitter.Model.Connection;
     using Ixvatro.Biml.SsisEmitter.Model.Dataflow;
     using Ixvatro.Biml.SsisEmitter.Translator.PlugIns;
-    using Ixvatro.Biml.SsisEmitter.Validation;
     using Ixvatro.Flow.FlowFramework.Model;
     using Ixvatro.Languages.Biml;
     using Ixvatro.Languages.Biml.Cube;

@@ -4,7 +4,6 @@ using System.Globalization;
 using Ixvatro.Biml.Extensions;
 using Ixvatro.Biml.SsisEmitter.IR;
 using Ixvatro.Biml.SsisEmitter.Model;
-using Ixvatro.Biml.SsisEmitter.Model.ConnectionManager;
 using Ixvatro.Biml.SsisEmitter.Model.Dataflow;
 using Ixvatro.Biml.SsisEmitter.Translator.PlugIns;
 using Ixvatro.Flow.FlowFramework.Model;
