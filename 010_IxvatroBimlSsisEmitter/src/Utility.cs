@@ -15,6 +15,7 @@ using Ixvatro.Biml.SsisEmitter.Model.ControlFlow;
 using Ixvatro.Biml.SsisEmitter.Model.Dataflow;
 using Ixvatro.Biml.SsisEmitter.Model.Interfaces;
 using Ixvatro.Flow.FlowFramework;
+using Ixvatro.Flow.FlowFramework.Model;
 using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Languages.Biml;
 using Ixvatro.Languages.Biml.Connection;

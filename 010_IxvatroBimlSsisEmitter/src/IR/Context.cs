@@ -9,7 +9,7 @@ namespace Ixvatro.Biml.SsisEmitter.IR
     using Model;
     using Model.Interfaces.ControlFlow;
     using Properties;
-    using Utility.Extensions;
+    using Ixvatro.Utility.Extensions;
 
     /// <summary>
     /// Settings for one generation run, plus the resource set chosen for the target SSIS version.

@@ -1,8 +1,8 @@
 namespace Ixvatro.Biml.SsisEmitter.IR
 {
     using Languages.Biml.Transformation;
-    using Utility.Database.Specification;
-    using Utility.DataType;
+    using Ixvatro.Utility.Database.Specification;
+    using Ixvatro.Utility.DataType;
 
     /// <summary>
     /// Pairs an external column node with the package data type it maps to and the type

@@ -4,7 +4,7 @@ namespace Ixvatro.Biml.SsisEmitter.IR
     using System.Linq;
     using Languages.Biml.Project;
     using Languages.Biml.Task;
-    using Utility.Files;
+    using Ixvatro.Utility.Files;
 
     /// <summary>
     /// Groups packages into projects, either explicit project nodes or implicit projects keyed by

@@ -2,7 +2,7 @@ namespace Ixvatro.Biml.SsisEmitter.IR
 {
     using System.Data;
     using System.Text;
-    using Utility.DataType;
+    using Ixvatro.Utility.DataType;
 
     /// <summary>
     /// A package data type with its length, code page, precision and scale. IsLong is true when a

@@ -36,7 +36,6 @@ using Ixvatro.Utility.Tuples;
 using Ixvatro.Utility.Xml;
 using Ixvatro.Languages.Biml.Transformation;
 
-using PerformanceMonitor = Ixvatro.Biml.SsisEmitter.Utilities.PerformanceMonitor;
 using Ixvatro.Utility.Xml;
 
 namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow

@@ -16,12 +16,12 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
     using Model;
     using Model.Interfaces;
     using Model.Interfaces.ControlFlow;
-    using Utility.Common;
-    using Utility.Collections;
-    using Utility.ComponentModel;
-    using Utility.Tuples;
-    using Utility.Xml;
-    using Xml = Utility.Xml;
+    using Ixvatro.Utility.Common;
+    using Ixvatro.Utility.Collections;
+    using Ixvatro.Utility.ComponentModel;
+    using Ixvatro.Utility.Tuples;
+    using Ixvatro.Utility.Xml;
+    using Xml = Ixvatro.Utility.Xml;
 
     /// <summary>
     /// Loop-variable mapping for the 2012 format. It owns a DtsProperty collection that is filled
@@ -359,7 +359,7 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
         /// check for those references to ensure that all of the items that need to be defined are there
         /// </summary>
         /// <returns>Tuple listing object, property name, and the reference item itself.</returns>
-        public override IEnumerable<Utility.Tuples.Tuple<IFrameworkItem, string, IReferenceableItem>> GetAllItemsReferencedByDefinedSuccessors()
+        public override IEnumerable<Ixvatro.Utility.Tuples.Tuple<IFrameworkItem, string, IReferenceableItem>> GetAllItemsReferencedByDefinedSuccessors()
         {
             var retVal = new List<Utility.Tuples.Tuple<IFrameworkItem, string, IReferenceableItem>>();
 

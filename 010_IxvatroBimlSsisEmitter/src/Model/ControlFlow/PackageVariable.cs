@@ -15,11 +15,11 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
     using Model;
     using SsisEmitter.Model.Interfaces;
     using SsisEmitter.Model.Interfaces.ControlFlow;
-    using Utility.Common;
-    using Utility.Collections;
-    using Utility.ComponentModel;
-    using Utility.Xml;
-    using Xml = Utility.Xml;
+    using Ixvatro.Utility.Common;
+    using Ixvatro.Utility.Collections;
+    using Ixvatro.Utility.ComponentModel;
+    using Ixvatro.Utility.Xml;
+    using Xml = Ixvatro.Utility.Xml;
 
     /// <summary>
     /// Abstract base for package variables. CreatePackageVariable picks the concrete type by target

@@ -27,7 +27,6 @@ using Ixvatro.Utility.Runtime;
 using Ixvatro.Utility.Xml;
 using Ixvatro.Utility.Xml.Support;
 using Ixvatro.Utility.Tuples;
-using Language=Ixvatro.Languages.BimlDataflowEngine.Language;
 namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
 {
     /// <summary>

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using Ixvatro.Biml.SsisEmitter.IR;
 using Ixvatro.Biml.SsisEmitter.Model;
-using Ixvatro.Flow.FlowFramework.Engine.Utility;
+using static Ixvatro.Flow.FlowFramework.Engine.Utility;
 using Ixvatro.Flow.FlowFramework.Model;
 using Ixvatro.Languages.Biml;
 using AstNode = Ixvatro.Languages.Biml.AstNode;

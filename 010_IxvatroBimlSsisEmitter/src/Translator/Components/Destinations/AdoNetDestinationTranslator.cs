@@ -23,7 +23,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Destinations
     using Ixvatro.Utility.Extensions;
     using Ixvatro.Utility.Logging;
 
-    using static Ixvatro.Biml.SsisEmitter.Translator.Utility;
+    using static Ixvatro.Biml.SsisEmitter.Utility;
     #endregion
 
     /// <summary>

@@ -15,7 +15,6 @@ using Ixvatro.Utility.DataType;
 using Ixvatro.Utility.Database.Providers;
 using Ixvatro.Utility.Logging;
 using Microsoft.Data.SqlClient;
-using OverrideType = Ixvatro.Biml.SsisEmitter.Model.Dataflow.OverrideType;
 
 namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Sources
 {
