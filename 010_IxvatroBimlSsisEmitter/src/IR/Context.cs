@@ -92,5 +92,13 @@ namespace Ixvatro.Biml.SsisEmitter.IR
         public string SsisEncryptionPassword { get; set; }
         public int? ExternalColumnsQueryTimeout { get; set; }
         public Dictionary<IConnectionManager, string> ConnectionParameters { get; private set; }
+
+        /// <summary>
+        /// Target releases by package version, as the maintenance task translators compare them.
+        /// </summary>
+        public static class PackageVersion
+        {
+            public const SsisVersion Ssis2014 = SsisVersion.Ssis2014;
+        }
     }
 }

@@ -166,7 +166,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Destinations
                     // on, the column is referenced by RefId; before that, by its numeric ID
                     // formatted with the invariant culture.
                     if (!externalMetadataColumns[processedMapping.ExternalMetadataColumn.Name].ColumnTypeSpecification.IsReadOnly)
-                    input.inputColumns.Add(ComponentTranslator.CreateReadOnlyInputColumn(input, string.Empty, processedMapping.Column.LineageId, context.SsisVersion >= 4 ? processedMapping.ExternalMetadataColumn.RefId:processedMapping.ExternalMetadataColumn.ID.ToString(CultureInfo.InvariantCulture), context));
+                    input.inputColumns.Add(ComponentTranslator.CreateReadOnlyInputColumn(input, string.Empty, processedMapping.Column.LineageId, (int)context.SsisVersion >= 4 ? processedMapping.ExternalMetadataColumn.RefId:processedMapping.ExternalMetadataColumn.ID.ToString(CultureInfo.InvariantCulture), context));
                 }
             }
         }

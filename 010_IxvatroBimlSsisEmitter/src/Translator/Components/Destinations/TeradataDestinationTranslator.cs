@@ -98,7 +98,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Destinations
 
                 // BufferMode and BufferMaxSize are emitted only when SsisVersion is 5 or higher.
                 // Older targets get neither property.
-                if (context.SsisVersion >= 5)
+                if ((int)context.SsisVersion >= 5)
                 {
                     // This is true only for TeradataBufferMode.Buffered; every other mode is
                     // written as false.
@@ -204,7 +204,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Destinations
                     // column is referenced by RefId; otherwise by the invariant-formatted numeric
                     // ID.
                     if (!externalMetadataColumns[processedMapping.ExternalMetadataColumn.Name].ColumnTypeSpecification.IsReadOnly)
-                    input.inputColumns.Add(ComponentTranslator.CreateReadOnlyInputColumn(input, string.Empty, processedMapping.Column.LineageId, context.SsisVersion >= 4 ? processedMapping.ExternalMetadataColumn.RefId:processedMapping.ExternalMetadataColumn.ID.ToString(CultureInfo.InvariantCulture), context));
+                    input.inputColumns.Add(ComponentTranslator.CreateReadOnlyInputColumn(input, string.Empty, processedMapping.Column.LineageId, (int)context.SsisVersion >= 4 ? processedMapping.ExternalMetadataColumn.RefId:processedMapping.ExternalMetadataColumn.ID.ToString(CultureInfo.InvariantCulture), context));
 
                 }
             }
