@@ -17,7 +17,6 @@ using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Actions;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
-using Ixvatro.Flow.FlowFramework.Model.DirectedGraph;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Tuples;
 using Ixvatro.Utility.ComponentModel;

@@ -18,7 +18,6 @@ using Ixvatro.Biml.Extensions.Model.ControlFlow;
 using Ixvatro.Languages.Biml.Connection;
 using System.Collections.Generic;
 using Ixvatro.Languages.Biml;
-using Ixvatro.Flow.Extensions;
 
 namespace Ixvatro.Biml.SsisEmitter.Translator
 {

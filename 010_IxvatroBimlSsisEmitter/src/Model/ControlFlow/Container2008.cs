@@ -13,7 +13,6 @@ using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Utility.Common;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Model;
-using Ixvatro.Flow.FlowFramework.Model.Common;
 using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Tuples;
 using Ixvatro.Utility.ComponentModel;

@@ -5,7 +5,6 @@ using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
 using Ixvatro.Flow.FlowFramework.Model;
-using Ixvatro.Flow.FlowFramework.Util;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;

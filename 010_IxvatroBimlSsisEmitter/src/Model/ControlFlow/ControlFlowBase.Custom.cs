@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using Ixvatro.Biml.SsisEmitter.Model.Interfaces.ControlFlow;
 using Ixvatro.Flow.FlowFramework;
-using Ixvatro.Flow.FlowFramework.Exceptions;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Markup;
 using Ixvatro.Flow.FlowFramework.Model;

@@ -6,7 +6,6 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
     using System.Linq;
     using System.Reflection;
     using Flow.FlowFramework.Engine.Binding;
-    using Flow.FlowFramework.Engine.Validation;
     using Flow.FlowFramework.Markup;
     using Flow.FlowFramework.Model;
     using IR;

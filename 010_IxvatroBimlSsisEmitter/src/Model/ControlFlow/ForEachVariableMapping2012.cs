@@ -8,7 +8,6 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
     using System.Reflection;
     using System.Xml.Linq;
     using Flow.FlowFramework.Engine.Binding;
-    using Flow.FlowFramework.Engine.Validation;
     using Flow.FlowFramework.Markup;
     using Flow.FlowFramework.Model;
     using Languages.Biml.Platform;

@@ -4,12 +4,9 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
     using Interfaces;
     using Interfaces.ControlFlow;
     using Ixvatro.Flow.FlowFramework;
-    using Ixvatro.Flow.FlowFramework.Binding;
     using Ixvatro.Flow.FlowFramework.Engine.Binding;
-    using Ixvatro.Flow.FlowFramework.Languages.CSharp;
     using Ixvatro.Flow.FlowFramework.Markup;
     using Ixvatro.Flow.FlowFramework.Model;
-    using Ixvatro.Flow.FlowFramework.Visitors;
     using Ixvatro.Utility.Collections;
     using Ixvatro.Utility.Common;
     using Ixvatro.Utility.ComponentModel;

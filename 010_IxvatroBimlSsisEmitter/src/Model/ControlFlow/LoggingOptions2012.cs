@@ -10,19 +10,14 @@ using Ixvatro.Utility.Xml;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Flow.FlowFramework.Engine;
-using Ixvatro.Flow.FlowFramework.Engine.Parser;
 using Ixvatro.Flow.FlowFramework.Utility;
 using Ixvatro.Flow.FlowFramework.Model;
-using Ixvatro.Flow.FlowFramework.Model.GraphLayout;
-using Ixvatro.Flow.FlowFramework.Model.XmlDescriptors;
 using Ixvatro.Flow.FlowFramework.Markup;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
-using Ixvatro.Flow.FlowFramework.Engine.Binding.SchemaValidation;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Utility.Exceptions;
 using Ixvatro.Utility.Files;
 using Ixvatro.Utility.Tuples;
-using Ixvatro.Flow.FlowFramework.Serialization;
 using Ixvatro.Utility.Common.Collections;
 
 namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow

@@ -7,7 +7,6 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
     using System.Xml.Linq;
     using Ixvatro.Biml;
     using Ixvatro.Biml.SsisEmitter.Model;
-    using Ixvatro.Flow.FlowFramework.ComponentModel;
     using Ixvatro.Flow.FlowFramework.Engine;
     using Ixvatro.Flow.FlowFramework.Engine.Actions;
     using Ixvatro.Flow.FlowFramework.Engine.Binding;

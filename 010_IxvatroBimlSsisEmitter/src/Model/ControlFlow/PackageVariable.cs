@@ -7,7 +7,6 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
     using System.Reflection;
     using System.Xml.Linq;
     using Flow.FlowFramework.Engine.Binding;
-    using Flow.FlowFramework.Engine.Validation;
     using Flow.FlowFramework.Model;
     using IR;
     using Languages.Biml.Platform;

@@ -15,7 +15,6 @@ using Ixvatro.Utility.Common;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Tuples;
 using System.Reflection;
-using Ixvatro.Flow.FlowFramework.Parser;
 
 namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
 {

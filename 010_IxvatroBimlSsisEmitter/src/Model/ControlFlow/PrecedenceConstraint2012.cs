@@ -1,3 +1,4 @@
+using SchemaType = Ixvatro.Flow.FlowFramework.Markup.SchemaType;
 using System;
 using System.Data;
 using System.Text;
@@ -15,9 +16,7 @@ using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Engine.Actions;
 using Ixvatro.Flow.FlowFramework.Markup;
-using Ixvatro.Flow.FlowFramework.ExtensionMethods;
 using Ixvatro.Flow.FlowFramework.Model;
-using Ixvatro.Flow.FlowFramework.Persistence;
 using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility;
 using Ixvatro.Utility.Collections;

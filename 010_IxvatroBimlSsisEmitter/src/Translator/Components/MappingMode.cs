@@ -5,7 +5,6 @@ using Ixvatro.Biml.SsisEmitter.Translator.Components.Sources;
 using Ixvatro.Biml.SsisEmitter.Translator.Components.Transforms;
 using Ixvatro.Biml.SsisEmitter.Translator.PlugIns;
 using Ixvatro.Flow.FlowFramework;
-using Ixvatro.Flow.FlowFramework.Annotations;
 using Ixvatro.Flow.FlowFramework.Model;
 using Ixvatro.Languages.Biml;
 using Ixvatro.Languages.Biml.Connection;

@@ -6,8 +6,6 @@ using Ixvatro.Biml.SsisEmitter.Model;
 using Ixvatro.Biml.SsisEmitter.Model.Dataflow;
 using Ixvatro.Biml.SsisEmitter.Translator.PlugIns;
 using Ixvatro.Flow.FlowFramework.Model;
-using Ixvatro.Flow.FlowFramework.UnitOfWork;
-using Ixvatro.Flow.FlowFramework.Util;
 using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Languages.Biml;
 using Ixvatro.Languages.Biml.Connection;
