@@ -36,7 +36,7 @@ namespace Ixvatro.Biml.SsisEmitter.Model
     /// AstNode is the base class for all elements in the Biml language.
     /// </summary>
     [AstDoNotEmitXmlSchemaType]
-    public abstract class AstNode : VulcanNotifyPropertyChanged, IBindableItem, IXObjectMappingProvider, IFrameworkItem, IValidationInfo, IAstNode
+    public abstract class AstNode : VulcanNotifyPropertyChanged, IBindableItem, IXObjectMappingProvider, IFrameworkItem, IValidationInfo, IAstNode, IVulcanCollectionParent
     {
         private BimlFile _bimlFile;
         private IFrameworkItem _parentItem;

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
@@ -5,7 +6,9 @@ using System.Reflection;
 using System.Xml.Linq;
 using Ixvatro.Biml.SsisEmitter.IR;
 using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Utility.ComponentModel;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Utility.Common;
 using Ixvatro.Utility.Xml;
@@ -15,11 +18,13 @@ namespace Ixvatro.Biml.SsisEmitter.Model
     /// <summary>
     /// Base of the pipeline (dataflow) nodes: an id, a name and a description, written as the id,
     /// name and description attributes. The numeric id is written only for the formats before 2012,
-    /// which identify pipeline objects by number; later formats use ref ids instead.
+    /// which identify pipeline objects by number; later formats use ref ids instead. Pipeline objects
+    /// are referenceable: the pipeline's symbol table holds them by scoped name.
     /// </summary>
-    public abstract class NamedItem : AstNode
+    public abstract class NamedItem : AstNode, IReferenceableItem
     {
         private readonly Dictionary<string, string> _defaultValues = new Dictionary<string, string>();
+        private readonly HashSet<FrameworkItemReference> _references = new HashSet<FrameworkItemReference>();
 
         /// <summary>
         /// The target version decides the id rule; from 2012 on an empty description is a default
@@ -66,6 +71,75 @@ namespace Ixvatro.Biml.SsisEmitter.Model
         /// Attribute values (keyed by property name) that are left out when the property holds them.
         /// </summary>
         public Dictionary<string, string> DefaultValues => _defaultValues;
+
+        #endregion
+
+        #region Symbols and references
+
+        /// <summary>
+        /// The name prefixed with the scoped name of the enclosing scope boundary, if any.
+        /// </summary>
+        public string ScopedName
+        {
+            get
+            {
+                IScopeBoundary scopeBoundary = ScopeBoundary;
+                return scopeBoundary == null ? Name : string.Format(CultureInfo.InvariantCulture, "{0}.{1}", scopeBoundary.ScopedName, Name);
+            }
+        }
+
+        public string ScopedNamePrefix => ScopeBoundary?.ScopedName;
+
+        public HashSet<FrameworkItemReference> References => _references;
+
+        public int ReferenceCount => _references.Count;
+
+        public event EventHandler<VulcanPropertyChangedEventArgs> ScopedNameChanged;
+
+        public event EventHandler<VulcanPropertyChangedEventArgs> ItemLabelChanged;
+
+        public event EventHandler<VulcanPropertyChangedEventArgs> NameChanging;
+
+        public event EventHandler<VulcanPropertyChangedEventArgs> NameChanged;
+
+        public bool Reference(IFrameworkItem frameworkItem, string propertyName)
+        {
+            _references.Add(new FrameworkItemReference(frameworkItem, propertyName, this));
+            return true;
+        }
+
+        public bool Unreference(IFrameworkItem frameworkItem, string propertyName)
+        {
+            return _references.RemoveWhere(item => item.ReferencingItem == frameworkItem && item.PropertyName == propertyName) > 0;
+        }
+
+        public bool Unreference(IFrameworkItem frameworkItem)
+        {
+            return _references.RemoveWhere(item => item.ReferencingItem == frameworkItem) > 0;
+        }
+
+        /// <summary>
+        /// Enters the item in the symbol table of the nearest symbol table provider (the pipeline).
+        /// False when there is none.
+        /// </summary>
+        public bool DefineSymbol()
+        {
+            if (SymbolTableProvider?.SymbolTable == null)
+            {
+                return false;
+            }
+
+            SymbolTableProvider.SymbolTable.Add(this);
+            return true;
+        }
+
+        /// <summary>
+        /// Removes the item from the symbol table it was entered in. False when there is none.
+        /// </summary>
+        public bool Undefine()
+        {
+            return SymbolTableProvider?.SymbolTable != null && SymbolTableProvider.SymbolTable.Remove(this);
+        }
 
         #endregion
 

@@ -39,7 +39,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator
             {
                 // Managers from this fallback path do not get DtsNamespace set here; only a
                 // lowered result does.
-                ccon = TranslateConnectionBase(connectionReferenceBaseNode, parentItem, context);
+                ccon = (ConnectionManager)TranslateConnectionBase(connectionReferenceBaseNode, parentItem, context);
             }
 
             return ccon;

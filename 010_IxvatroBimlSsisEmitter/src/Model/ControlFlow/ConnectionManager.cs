@@ -536,7 +536,7 @@ private bool _isInBrokenLiveBimlScript;
 		#region Validation
 		public override IEnumerable<Ixvatro.Utility.Tuples.Tuple<IFrameworkItem, string, IReferenceableItem>> GetAllItemsReferencedByDefinedSuccessors()
 		{
-		    var returnList = new List<Tuple<IFrameworkItem, string, IReferenceableItem>>();
+		    var returnList = new List<Ixvatro.Utility.Tuples.Tuple<IFrameworkItem, string, IReferenceableItem>>();
             // Base references come first, then each expression's references in collection order.
             returnList.AddRange(base.GetAllItemsReferencedByDefinedSuccessors());
 			foreach (var child in Expressions)

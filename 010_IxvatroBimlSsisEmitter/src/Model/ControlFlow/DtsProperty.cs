@@ -653,7 +653,7 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
         /// </summary>
         public override IEnumerable<Ixvatro.Utility.Tuples.Tuple<IFrameworkItem, string, IReferenceableItem> > GetAllItemsReferencedByDefinedSuccessors()
         {
-            List<Tuple<IFrameworkItem, string, IReferenceableItem> > results = new List<Tuple<IFrameworkItem, string, IReferenceableItem> >();
+            List<Ixvatro.Utility.Tuples.Tuple<IFrameworkItem, string, IReferenceableItem> > results = new List<Ixvatro.Utility.Tuples.Tuple<IFrameworkItem, string, IReferenceableItem> >();
             results.AddRange(base.GetAllItemsReferencedByDefinedSuccessors());
             
             foreach(DtsProperty item in Properties)

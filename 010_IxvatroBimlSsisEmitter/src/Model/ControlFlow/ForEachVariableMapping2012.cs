@@ -360,7 +360,7 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
         /// <returns>Tuple listing object, property name, and the reference item itself.</returns>
         public override IEnumerable<Ixvatro.Utility.Tuples.Tuple<IFrameworkItem, string, IReferenceableItem>> GetAllItemsReferencedByDefinedSuccessors()
         {
-            var retVal = new List<Utility.Tuples.Tuple<IFrameworkItem, string, IReferenceableItem>>();
+            var retVal = new List<Ixvatro.Utility.Tuples.Tuple<IFrameworkItem, string, IReferenceableItem>>();
 
             // Base references come first, then those of each property in collection order.
             retVal.AddRange(base.GetAllItemsReferencedByDefinedSuccessors());

@@ -73,8 +73,8 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow {
 		public static void PopulateDefaultValues(LoggingOptions loggingOptions, SsisVersion ssisVersion) {
 			// These defaults are the same for every ssisVersion. FilterKind is stored as the
 			// string "1", not as a number.
-			loggingOptions.DefaultValues.Add("EventFilter", (object) string.Empty);
-			loggingOptions.DefaultValues.Add("FilterKind", (object) "1");
+			loggingOptions.DefaultValues.Add("EventFilter", string.Empty);
+			loggingOptions.DefaultValues.Add("FilterKind", "1");
 		}
 		/// <summary>
 		/// Gets the SelectedLogProviders collection that contains data for the selected log providers for package scopes. [XObject]

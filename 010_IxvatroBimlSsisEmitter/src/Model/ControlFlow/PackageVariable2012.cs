@@ -279,7 +279,7 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
 		/// <summary />
 		public override IEnumerable<Ixvatro.Utility.Tuples.Tuple<IFrameworkItem, string, IReferenceableItem>> GetAllItemsReferencedByDefinedSuccessors()
 		{
-			var priorReferences = new List<Tuple<IFrameworkItem, string, IReferenceableItem>>();
+			var priorReferences = new List<Ixvatro.Utility.Tuples.Tuple<IFrameworkItem, string, IReferenceableItem>>();
 
 			// Base references come first, then each property's references in collection order.
 			priorReferences.AddRange(base.GetAllItemsReferencedByDefinedSuccessors());

@@ -421,7 +421,7 @@ namespace Ixvatro.Biml.SsisEmitter.Model.Dataflow
                     {
                         if ((this._expressionType != value))
                         {
-                            Ixvatro.Biml.SsisEmitter.Model.Dataflow.SsisCustomPropertyExpressionType oldValue = this._expressionType;
+                            Ixvatro.Biml.SsisEmitter.Model.SsisCustomPropertyExpressionType oldValue = this._expressionType;
                             this._expressionType = value;
                             this._isExpressionTypeExplicitlySet = true;
                             this.VulcanOnPropertyChanged("ExpressionType", oldValue, this._expressionType);

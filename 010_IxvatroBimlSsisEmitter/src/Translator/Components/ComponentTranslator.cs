@@ -733,6 +733,15 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components
             propertyProvider.properties.Add(CreatePropertyNode(propertyProvider, name, dataType, "default", false, value, description, string.Empty, string.Empty, containsId, expressionType, context));
         }
 
+        /// <summary>
+        /// Short form for plain properties: no id, no expression notification, and the type
+        /// converter and editor only when given.
+        /// </summary>
+        public static void AddPropertyNode(this PipelinePropertyProvider propertyProvider, string name, TypeCode dataType, bool isArray, object value, string description, string typeConverter = "", string editor = "", Ixvatro.Biml.SsisEmitter.IR.Context context = null)
+        {
+            AddPropertyNode(propertyProvider, name, dataType, isArray, value, description, typeConverter, editor, false, SsisCustomPropertyExpressionType.None, context);
+        }
+
         public static void AddPropertyNode(PipelinePropertyProvider propertyProvider, string name, TypeCode dataType, bool isArray, object value, string description, string typeConverter, string uiTypeEditor, bool containsId, SsisCustomPropertyExpressionType expressionType, Ixvatro.Biml.SsisEmitter.IR.Context context)
         {
             propertyProvider.properties.Add(CreatePropertyNode(propertyProvider, name, dataType, "default", isArray, value, description, typeConverter, uiTypeEditor, containsId, expressionType, context));
