@@ -8,22 +8,19 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
     using System.Reflection;
     using System.Xml.Linq;
     using Flow.FlowFramework.Engine.Binding;
-    using Flow.FlowFramework.Engine.Validation;
     using Flow.FlowFramework.Markup;
     using Flow.FlowFramework.Model;
-    using Biml.Model;
-    using Biml.Model.Interfaces;
     using Languages.Biml.Platform;
     using Languages.Biml.Semantics;
     using Model;
     using Model.Interfaces;
     using Model.Interfaces.ControlFlow;
-    using Utility.Common;
-    using Utility.Collections;
-    using Utility.ComponentModel;
-    using Utility.Tuples;
-    using Utility.Xml;
-    using Xml = Utility.Xml;
+    using Ixvatro.Utility.Common;
+    using Ixvatro.Utility.Collections;
+    using Ixvatro.Utility.ComponentModel;
+    using Ixvatro.Utility.Tuples;
+    using Ixvatro.Utility.Xml;
+    using Xml = Ixvatro.Utility.Xml;
 
     /// <summary>
     /// Loop-variable mapping for the 2012 format. It owns a DtsProperty collection that is filled
@@ -361,9 +358,9 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
         /// check for those references to ensure that all of the items that need to be defined are there
         /// </summary>
         /// <returns>Tuple listing object, property name, and the reference item itself.</returns>
-        public override IEnumerable<Utility.Tuples.Tuple<IFrameworkItem, string, IReferenceableItem>> GetAllItemsReferencedByDefinedSuccessors()
+        public override IEnumerable<Ixvatro.Utility.Tuples.Tuple<IFrameworkItem, string, IReferenceableItem>> GetAllItemsReferencedByDefinedSuccessors()
         {
-            var retVal = new List<Utility.Tuples.Tuple<IFrameworkItem, string, IReferenceableItem>>();
+            var retVal = new List<Ixvatro.Utility.Tuples.Tuple<IFrameworkItem, string, IReferenceableItem>>();
 
             // Base references come first, then those of each property in collection order.
             retVal.AddRange(base.GetAllItemsReferencedByDefinedSuccessors());

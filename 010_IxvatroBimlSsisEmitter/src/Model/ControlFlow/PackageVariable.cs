@@ -7,21 +7,18 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
     using System.Reflection;
     using System.Xml.Linq;
     using Flow.FlowFramework.Engine.Binding;
-    using Flow.FlowFramework.Engine.Validation;
     using Flow.FlowFramework.Model;
-    using Biml.Model.Interfaces;
     using IR;
-    using IR.Enumerations;
     using Languages.Biml.Platform;
     using Languages.Biml.Semantics;
     using Model;
     using SsisEmitter.Model.Interfaces;
     using SsisEmitter.Model.Interfaces.ControlFlow;
-    using Utility.Common;
-    using Utility.Collections;
-    using Utility.ComponentModel;
-    using Utility.Xml;
-    using Xml = Utility.Xml;
+    using Ixvatro.Utility.Common;
+    using Ixvatro.Utility.Collections;
+    using Ixvatro.Utility.ComponentModel;
+    using Ixvatro.Utility.Xml;
+    using Xml = Ixvatro.Utility.Xml;
 
     /// <summary>
     /// Abstract base for package variables. CreatePackageVariable picks the concrete type by target

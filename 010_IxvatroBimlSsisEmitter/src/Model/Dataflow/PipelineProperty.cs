@@ -12,7 +12,6 @@ namespace Ixvatro.Biml.SsisEmitter.Model.Dataflow
     using Ixvatro.Flow.FlowFramework.Engine;
     using Ixvatro.Flow.FlowFramework.Engine.Actions;
     using Ixvatro.Flow.FlowFramework.Engine.Binding;
-    using Ixvatro.Flow.FlowFramework.Infrastructure.Core;
     using Ixvatro.Flow.FlowFramework.Markup;
     using Ixvatro.Flow.FlowFramework.Model;
     using Ixvatro.Flow.FlowFramework.Validation;
@@ -422,7 +421,7 @@ namespace Ixvatro.Biml.SsisEmitter.Model.Dataflow
                     {
                         if ((this._expressionType != value))
                         {
-                            Ixvatro.Biml.SsisEmitter.Model.Dataflow.SsisCustomPropertyExpressionType oldValue = this._expressionType;
+                            Ixvatro.Biml.SsisEmitter.Model.SsisCustomPropertyExpressionType oldValue = this._expressionType;
                             this._expressionType = value;
                             this._isExpressionTypeExplicitlySet = true;
                             this.VulcanOnPropertyChanged("ExpressionType", oldValue, this._expressionType);

@@ -4,7 +4,6 @@ using System.Globalization;
 using Ixvatro.Biml.Extensions;
 using Ixvatro.Biml.SsisEmitter.IR;
 using Ixvatro.Biml.SsisEmitter.Model;
-using Ixvatro.Biml.SsisEmitter.Model.ConnectionManager;
 using Ixvatro.Biml.SsisEmitter.Model.Dataflow;
 using Ixvatro.Biml.SsisEmitter.Translator.PlugIns;
 using Ixvatro.Flow.FlowFramework.Model;
@@ -16,7 +15,6 @@ using Ixvatro.Utility.DataType;
 using Ixvatro.Utility.Database.Providers;
 using Ixvatro.Utility.Logging;
 using Microsoft.Data.SqlClient;
-using OverrideType = Ixvatro.Biml.SsisEmitter.Model.Dataflow.OverrideType;
 
 namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Sources
 {
