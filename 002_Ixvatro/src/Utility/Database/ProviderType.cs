@@ -15,6 +15,7 @@ namespace Ixvatro.Utility.Database
         OleDb,
         AdoNet,
         Odbc,
-        OracleClient
+        OracleClient,
+        Generic
     }
 }

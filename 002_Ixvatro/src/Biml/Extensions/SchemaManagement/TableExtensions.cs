@@ -10,7 +10,7 @@ namespace Ixvatro.Biml.Extensions.SchemaManagement
     using CoreLowerer.TSqlEmitter;
     using CoreLowerer.Capabilities;
     using Languages.Biml.Table;
-    using Utility.Extensions;
+    using Ixvatro.Utility.Extensions;
 
     /// <summary>
     /// Builds bracket-quoted SQL fragments and template statements from the relational columns of

@@ -187,6 +187,59 @@ namespace Ixvatro.Utility.Database.Providers
             }
         }
 
+        /// <summary>
+        /// OLE DB binds "?" by position: the schema value first, then the table value, as
+        /// GetColumnsDefaultsMappings adds them.
+        /// </summary>
+        protected override string PopulateColumnDefaultSql()
+        {
+            if (UseSysCatSchema)
+            {
+                return "SELECT COLNAME AS COLUMN_NAME, DEFAULT AS COLUMN_DEFAULT FROM SYSCAT.COLUMNS WHERE TABSCHEMA = ? AND TABNAME = ? ORDER BY COLNO FOR READ ONLY WITH CS";
+            }
+
+            return "SELECT NAME AS COLUMN_NAME, DEFAULT AS COLUMN_DEFAULT FROM SYSIBM.SYSCOLUMNS WHERE TBCREATOR = ? AND TBNAME = ? ORDER BY COLNO FOR READ ONLY WITH CS";
+        }
+
+        /// <summary>
+        /// The hidden schemas are left out. With a blank filter no placeholder is added, so no
+        /// parameter may be bound.
+        /// </summary>
+        protected override string GetSchemaListSql(string schemaFilter)
+        {
+            string schemaListSql = UseSysCatSchema
+                ? "SELECT DISTINCT TABSCHEMA AS TABLE_SCHEMA FROM SYSCAT.TABLES WHERE TABSCHEMA NOT IN ('" + string.Join("','", this.HiddenSchemaNames) + "')"
+                : "SELECT DISTINCT CREATOR AS TABLE_SCHEMA FROM SYSIBM.SYSTABLES WHERE CREATOR NOT IN ('" + string.Join("','", this.HiddenSchemaNames) + "')";
+
+            if (!string.IsNullOrWhiteSpace(schemaFilter))
+            {
+                schemaListSql += UseSysCatSchema ? " AND TABSCHEMA LIKE ?" : " AND CREATOR LIKE ?";
+            }
+
+            schemaListSql += " ORDER BY TABLE_SCHEMA FOR READ ONLY WITH CS";
+            return schemaListSql;
+        }
+
+        /// <summary>
+        /// The schema value is bound first and the table filter second, the filter only when it is
+        /// not blank. The TYPE filter follows GetDatabaseSummarySql.
+        /// </summary>
+        protected override string GetTableListSql(string schemaName, string tableFilter, bool excludeViews)
+        {
+            string tableListSql = UseSysCatSchema
+                ? "SELECT TABNAME AS TABLE_NAME FROM SYSCAT.TABLES WHERE TABSCHEMA = ?"
+                : "SELECT NAME AS TABLE_NAME FROM SYSIBM.SYSTABLES WHERE CREATOR = ?";
+
+            if (!string.IsNullOrWhiteSpace(tableFilter))
+            {
+                tableListSql += UseSysCatSchema ? " AND TABNAME LIKE ?" : " AND NAME LIKE ?";
+            }
+
+            tableListSql += excludeViews ? " AND TYPE IN ('T', 'U')" : " AND TYPE IN ('T', 'U', 'V', 'W')";
+            tableListSql += " ORDER BY TABLE_NAME FOR READ ONLY WITH CS";
+            return tableListSql;
+        }
+
         protected override string GetDatabaseSummarySql(bool excludeViews)
         {
             string summaryResultsSql;
@@ -759,7 +812,7 @@ namespace Ixvatro.Utility.Database.Providers
                         ssisDataType = SsisDataType.Date;
                         break;
                     case OleDbType.BSTR:
-                        ssisDataType = SsisDataType.String;
+                        ssisDataType = SsisDataType.WString;
                         break;
                     case OleDbType.Boolean:
                         ssisDataType = SsisDataType.Boolean;
@@ -798,7 +851,7 @@ namespace Ixvatro.Utility.Database.Providers
                         ssisDataType = SsisDataType.AnsiString;
                         break;
                     case OleDbType.WChar:
-                        ssisDataType = SsisDataType.String;
+                        ssisDataType = SsisDataType.WString;
                         break;
                     case OleDbType.Numeric:
                         ssisDataType = SsisDataType.Numeric;
@@ -824,7 +877,7 @@ namespace Ixvatro.Utility.Database.Providers
                     // Bounded wide-character types map to String, while the long wide-character
                     // type maps to Text.
                     case OleDbType.VarWChar:
-                        ssisDataType = SsisDataType.String;
+                        ssisDataType = SsisDataType.WString;
                         break;
                     case OleDbType.LongVarWChar:
                         ssisDataType = SsisDataType.Text;
@@ -872,7 +925,7 @@ namespace Ixvatro.Utility.Database.Providers
             switch (ssisDataType)
             {
                 case SsisDataType.AnsiString:
-                case SsisDataType.String:
+                case SsisDataType.WString:
                     precision = -1;
                     scale = -1;
                     break;
