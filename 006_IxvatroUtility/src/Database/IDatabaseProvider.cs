@@ -48,5 +48,7 @@ namespace Ixvatro.Utility.Database
         IEnumerable<ConstraintSpecification> RetrieveConstraintList(IEnumerable<string> includedSchemas, IEnumerable<string> includedTables, int? timeOut);
 
         DbType? GetColumnDbType(IColumnTypeSpecification columnTypeSpecification);
+
+        Ixvatro.Utility.DataType.SsisDataType ConvertToSsisDataType(IColumnTypeSpecification column, bool useRawDataTypeModifiers);
     }
 }

@@ -183,7 +183,7 @@ namespace Ixvatro.Biml.Extensions
          // The language settings make AstRootNode the root type that the parsed document builds.
          var languageSettings = new LanguageSettings("http://schemas.ixvatro.com/biml.xsd", typeof(AstRootNode));
          // The Biml content is supplied in memory through StaticText.
-         var bimlFile = new BimlFile(XmlIRDocumentType.Biml) { StaticText = biml };
+         var bimlFile = new BimlFile(XmlIRDocumentType.Source) { StaticText = biml };
          bimlFile.FilePath = "PLACEHOLDER";
 
          // Side effects stay disabled across both parsing and reference resolution and are

@@ -1446,7 +1446,7 @@ namespace Ixvatro.Utility.Database.Providers
         {
             if (Connection == null)
             {
-                throw new InvalidOperationException(string.Format(CultureInfo.InvariantCulture, Resources.SchemaProvider_CouldNotGetConnection, _adoNetProvider));
+                throw new InvalidOperationException(string.Format(CultureInfo.InvariantCulture, Ixvatro.Biml.Extensions.Properties.Resources.SchemaProvider_CouldNotGetConnection, _adoNetProvider));
             }
         }
 

@@ -18,6 +18,7 @@ namespace Ixvatro.Utility.Database.Providers
     {
         #region Constant Fields
         private const string InvariantName = "System.Data.OleDb";
+        private const string Qmark = "?";
         #endregion
 
         /// <summary>
