@@ -134,6 +134,9 @@ namespace Ixvatro.Utility.Database.Providers
             ret.AppendLine("END AS IsAutoIncrement");
             ret.AppendLine("FROM information_schema.columns c");
             ret.Append(GetWhereClause(includedSchemas, includedTables, "c.TABLE_SCHEMA", "c.TABLE_NAME"));
+            // GetTableColumns starts a new table whenever the schema or table name changes, so
+            // each table's rows must come together, in column order.
+            ret.Append(" ORDER BY c.TABLE_SCHEMA, c.TABLE_NAME, c.ORDINAL_POSITION");
             return ret.ToString();
 
         }
