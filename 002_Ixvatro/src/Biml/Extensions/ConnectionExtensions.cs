@@ -189,12 +189,12 @@ namespace Ixvatro.Biml.Extensions
          // Side effects stay disabled across both parsing and reference resolution and are
          // switched on only once both are done. The mode is set to Enabled afterwards no matter
          // what it was before the call.
-         SideEffectManager.SideEffectMode = AstSideEffectMode.Disabled;
+         SideEffectManager.SideEffectMode = AstSideEffectMode.NoSideEffects;
          AstParser.ParseDocument(bimlFile, rootNode, unboundReferences, languageSettings);
          // Resolution must follow parsing, because ParseDocument collects the unbound references
          // that ResolveAll then binds against the root's symbol table.
          unboundReferences.ResolveAll(rootNode.SymbolTable);
-         SideEffectManager.SideEffectMode = AstSideEffectMode.Enabled;
+         SideEffectManager.SideEffectMode = AstSideEffectMode.ConsistencySideEffects;
 
          return rootNode;
       }

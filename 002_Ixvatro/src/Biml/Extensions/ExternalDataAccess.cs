@@ -676,7 +676,7 @@ namespace Ixvatro.Biml.Extensions
             int? timeOut)
         {
 			// No target database node is supplied; the importer receives null.
-			return GetDatabaseSchema(connectionNode, null, includedSchemas, 
+			return GetDatabaseSchema(connectionNode, (AstDatabaseNode)null, includedSchemas, 
 				includedTables, importOptions, addColumnAnnotations, timeOut);
         }
 

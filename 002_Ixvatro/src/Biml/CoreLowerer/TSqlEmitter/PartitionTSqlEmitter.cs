@@ -33,7 +33,7 @@ namespace Ixvatro.Biml.CoreLowerer.TSqlEmitter
             template.Map("Range", partitionFunctionNode.BoundarySide.ToString().ToUpperInvariant());
             // Values are joined unquoted, so each must already be a T-SQL literal; 10 and 20
             // become "10,20".
-            template.Map("BoundaryValues", string.Join(",", partitionFunctionNode.BoundaryValues.ToArray()));
+            template.Map("BoundaryValues", string.Join(",", partitionFunctionNode.BoundaryValues.Select(item => item.Value).ToArray()));
 
             returnValue.AppendLine(template.Emit());
 
@@ -51,7 +51,7 @@ namespace Ixvatro.Biml.CoreLowerer.TSqlEmitter
             // ALL maps every partition to the one listed filegroup; otherwise an empty string
             // leaves one filegroup per partition.
             template.Map("All", partitionSchemeNode.SingleFilegroup ? "ALL" : string.Empty);
-            template.Map("Filegroups", string.Join(",", partitionSchemeNode.Filegroups.ToArray()));
+            template.Map("Filegroups", string.Join(",", partitionSchemeNode.Filegroups.Select(item => item.FileGroup).ToArray()));
 
             returnValue.AppendLine(template.Emit());
 
