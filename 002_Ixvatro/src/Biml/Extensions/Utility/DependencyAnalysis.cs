@@ -36,7 +36,7 @@ namespace Ixvatro.Biml.Extensions.Utility
                 TopologicalSortVisit(item, sortedList, visitedList, func);
             }
 
-            return sortedList.Reverse();
+            return sortedList;
         }
 
         /// <summary>
@@ -55,8 +55,7 @@ namespace Ixvatro.Biml.Extensions.Utility
                 TopologicalSortVisit(relationPropertyFunc(node), nodeList, visitedList, relationPropertyFunc);
 
                 // The processing to this point guarantees all the referenced nodes from the given node is already in the list.
-                // Appending the node itself at the end to guarantee it's placed after all other nodes it refers to, then ensuring the order of dependencies.
-                // Since we started from the visited master node and added all dependencies after it, we finally need to reverse the list to return a list with dependencies first.
+                // Appending the node itself at the end to guarantee it's placed after all other nodes it refers to, so the list already has dependencies first.
                 nodeList.AddLast(node);
             }
         }
@@ -80,7 +79,7 @@ namespace Ixvatro.Biml.Extensions.Utility
                 TopologicalSortVisit(item, sortedList, visitedList, func);
             }
 
-            return sortedList.Reverse();
+            return sortedList;
         }
 
         /// <summary>

@@ -41,8 +41,8 @@ namespace Ixvatro.Biml.Extensions.Database.Differencing
                 }
 
                 // An old and new column pair is compared only when both are the same concrete node
-                // type.
-                if (oldTable.Columns[currentIdx].GetType() == column.GetType())
+                // type. A column appended past the end of the old list has no pair.
+                if (currentIdx < oldTable.Columns.Count && oldTable.Columns[currentIdx].GetType() == column.GetType())
                 {
                     var alterColumnDifference = oldTable.Columns[currentIdx].Compare(column);
                     if (alterColumnDifference !=  null &&alterColumnDifference.HasDifferences)
