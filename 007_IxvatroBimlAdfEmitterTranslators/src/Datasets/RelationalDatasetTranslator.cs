@@ -5,7 +5,7 @@ namespace Ixvatro.Biml.AdfEmitter.Translators.Datasets
     using Ixvatro.Languages.Biml.DataFactory;
     using Model;
 
-    internal class RelationalDatasetTranslator
+    internal class RelationalDatasetBaseTranslator
     {
         internal static Dataset GetDataset(Context context, AstAdfRelationalDatasetBaseNode datasetNode, AstAdfLinkedServiceBaseNode linkedServiceNode)
         {
