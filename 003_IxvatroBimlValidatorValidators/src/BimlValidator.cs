@@ -31,8 +31,8 @@ using Ixvatro.Utility.Common;
 namespace Ixvatro.Biml.Validator
 {
     /// <summary>
-    /// Runs the node validators over a Biml tree: every node defined under the root is handed to
-    /// the validator of its type, and the checks that span the whole tree (annotations, the cubes'
+    /// Runs the node validators over a Biml tree: every node defined under the root checks itself
+    /// and is handed to the validators of its type, and the checks that span the whole tree (annotations, the cubes'
     /// database name) run once. As the program's IAstValidator it validates the tree of its
     /// AstEngine and keeps the items found for the engine to merge.
     /// </summary>
@@ -114,16 +114,18 @@ namespace Ixvatro.Biml.Validator
         }
 
         /// <summary>
-        /// Reports every problem the node validators find in the tree under the root.
+        /// Reports every problem found in the tree: each node's own checks (its Validate) and those
+        /// of the node validators for its type.
         /// </summary>
         public static void Validate(ValidationReporter validationReporter, AstRootNode rootNode)
         {
             AstAnnotationNodeValidator.Validate(validationReporter, rootNode.SymbolTable);
             AstCubeNodeValidator.Validate(validationReporter, rootNode.Cubes);
 
-            var nodes = new GraphEnumerable<IFrameworkItem, IFrameworkItem>(rootNode, GraphSearchAlgorithm.BreadthFirst, item => item.DefinedAstNodes(), false);
+            var nodes = new GraphEnumerable<IFrameworkItem, IFrameworkItem>(rootNode, GraphSearchAlgorithm.BreadthFirst, item => item.DefinedAstNodes(), true);
             foreach (IFrameworkItem node in nodes)
             {
+                node.Validate(validationReporter);
                 ValidateNode(validationReporter, node, rootNode);
             }
         }
