@@ -1,0 +1,122 @@
+using Ixvatro.Biml.Validator;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Engine.IR;
+using Ixvatro.Flow.FlowFramework.Engine.Kernel;
+using Ixvatro.Flow.FlowFramework.Files;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Languages.Biml;
+using Xunit;
+
+namespace Ixvatro.Tests.Validator
+{
+    public class BimlValidatorTests
+    {
+        private const string Tables = @"<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd"">
+  <Connections>
+    <OleDbConnection Name=""Src"" ConnectionString=""Provider=SQLNCLI11;Server=.;Database=Sales"" />
+  </Connections>
+  <Databases>
+    <Database Name=""Sales"" ConnectionName=""Src"" />
+  </Databases>
+  <Schemas>
+    <Schema Name=""dbo"" DatabaseName=""Sales"" />
+  </Schemas>
+  <Tables>
+    <Table Name=""Customer"" SchemaName=""Sales.dbo"">
+      <Columns>
+        <Column Name=""Id"" />
+        <Column Name=""Name"" DataType=""String"" Length=""50"" />
+      </Columns>
+      <Keys>
+        <PrimaryKey Name=""PK_Customer"">
+          <Columns>
+            <Column ColumnName=""Id"" />
+          </Columns>
+        </PrimaryKey>
+      </Keys>
+    </Table>
+  </Tables>
+  <Packages>
+    <Package Name=""Load"">
+      <Tasks>
+        <Dataflow Name=""Copy"">
+          <Transformations>
+            <OleDbSource Name=""Read"" ConnectionName=""Src"">
+              <DirectInput>SELECT Id, Name FROM dbo.Customer</DirectInput>
+            </OleDbSource>
+            <CharacterMap Name=""Upper"">
+              <InputPath OutputPathName=""Read.Output"" />
+              <Columns>
+                <Column SourceColumn=""Name"" TargetColumn=""UpperName"" Operation=""Uppercase"" />
+              </Columns>
+            </CharacterMap>
+          </Transformations>
+        </Dataflow>
+      </Tasks>
+    </Package>
+  </Packages>
+</Biml>";
+
+        /// <summary>
+        /// Parses, binds and validates the way the compiler does: the validation phase reports the
+        /// references the binder could not resolve and what the node validators find.
+        /// </summary>
+        private static ValidationReporter Validate(string biml)
+        {
+            var rootNode = new AstRootNode(null);
+            var unboundReferences = new UnboundReferences();
+            var bimlFile = new BimlFile(XmlIRDocumentType.Source) { StaticText = biml };
+            bimlFile.FilePath = "PLACEHOLDER";
+            AstParser.ParseDocument(bimlFile, rootNode, unboundReferences, new LanguageSettings(AstNode.BimlXmlNamespace, typeof(AstRootNode)));
+            unboundReferences.ResolveAll(rootNode.SymbolTable);
+
+            var runnableContext = new RunnableContext(new ValidationReporter());
+            var ir = new AstIR(new XmlIR(runnableContext, null), typeof(AstNode), typeof(AstRootNode), runnableContext, new string[0], new string[0])
+            {
+                RootItem = rootNode,
+                UnboundReferences = unboundReferences
+            };
+            new BimlValidatorPhase("Validate", runnableContext).Execute(ir);
+            return runnableContext.ValidationReporter;
+        }
+
+        [Fact]
+        public void ReportsNothingForAValidProject()
+        {
+            var reporter = Validate(Tables);
+
+            Assert.Empty(reporter.Errors);
+            Assert.Empty(reporter.Warnings);
+        }
+
+        [Fact]
+        public void ReportsAKeyWithNoColumns()
+        {
+            var reporter = Validate(Tables.Replace(@"<Column ColumnName=""Id"" />", string.Empty));
+
+            ValidationItem error = Assert.Single(reporter.Errors);
+            Assert.Equal(ValidationCode.ColumnMissing, error.ValidationCode);
+            Assert.Equal("Key PK_Customer on table Customer is specified with no columns", error.Message);
+        }
+
+        [Fact]
+        public void ReportsAKeyOnAMissingColumn()
+        {
+            var reporter = Validate(Tables.Replace(@"<Column ColumnName=""Id"" />", @"<Column ColumnName=""Nope"" />"));
+
+            ValidationItem error = Assert.Single(reporter.Errors);
+            Assert.Equal(ValidationCode.ErrorCouldNotResolveReference, error.ValidationCode);
+            Assert.Contains("'Nope'", error.Message);
+        }
+
+        [Fact]
+        public void RunsTheTransformCheckOfTheComponentType()
+        {
+            var reporter = Validate(Tables.Replace(@" TargetColumn=""UpperName""", string.Empty));
+
+            ValidationItem warning = Assert.Single(reporter.Warnings);
+            Assert.Equal(ValidationCode.BothInputAndOutputSpecified, warning.ValidationCode);
+            Assert.Contains("Character Map \"Upper\"", warning.Message);
+        }
+    }
+}
