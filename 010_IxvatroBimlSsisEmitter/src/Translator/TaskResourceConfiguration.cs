@@ -3,9 +3,7 @@ using Models = Ixvatro.Biml.SsisEmitter.Model;
 using Ixvatro.Biml.Extensions;
 using Ixvatro.Biml.SsisEmitter.Model;
 using Ixvatro.Biml.SsisEmitter.Model.Interfaces;
-using Ixvatro.Biml.SsisEmitter.Model.Collection;
 using Ixvatro.Biml.SsisEmitter.Model.Dataflow;
-using Ixvatro.Biml.SsisEmitter.Model.Interfaces.Dataflow;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Flow.FlowFramework;
@@ -13,7 +11,6 @@ using Ixvatro.Flow.FlowFramework.Model;
 using System;
 using Ixvatro.Biml.SsisEmitter.Model.Interfaces.ControlFlow;
 using System.Linq;
-using Ixvatro.Patterns.Visitor;
 using Ixvatro.Utility;
 using System.Globalization;
 using Ixvatro.Utility.Extensions;
@@ -21,7 +18,6 @@ using Ixvatro.Biml.Extensions.Model.ControlFlow;
 using Ixvatro.Languages.Biml.Connection;
 using System.Collections.Generic;
 using Ixvatro.Languages.Biml;
-using Ixvatro.Flow.Extensions;
 
 namespace Ixvatro.Biml.SsisEmitter.Translator
 {

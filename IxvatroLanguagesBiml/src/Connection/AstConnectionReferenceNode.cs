@@ -10,9 +10,18 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
@@ -21,9 +30,19 @@ namespace Ixvatro.Languages.Biml.Connection
 {
     public partial class AstConnectionReferenceNode : AstConnectionReferenceBaseNode
     {
+        private bool _retainSameConnection;
+        private int _retainSameConnectionSetCount;
+
         public AstConnectionReferenceNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+        }
+
+        [AstXNameBinding("RetainSameConnection", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool RetainSameConnection
+        {
+            get { return _retainSameConnection; }
+            set { SetValue(ref _retainSameConnection, value, "RetainSameConnection", ref _retainSameConnectionSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -34,6 +53,41 @@ namespace Ixvatro.Languages.Biml.Connection
         public override string GetSchemaLocalName()
         {
             return "Connection";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "RetainSameConnection")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    RetainSameConnection = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("RetainSameConnection");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "RetainSameConnection", RetainSameConnection, default(bool));
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstConnectionReferenceNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(RetainSameConnection, node.RetainSameConnection);
         }
     }
 }

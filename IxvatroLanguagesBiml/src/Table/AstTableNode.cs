@@ -10,12 +10,22 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
+using TableCompressionType = Ixvatro.Utility.Database.Specification.TableCompressionType;
 
 namespace Ixvatro.Languages.Biml.Table
 {
@@ -25,9 +35,23 @@ namespace Ixvatro.Languages.Biml.Table
         private int _schemaSetCount;
         private string _friendlyName;
         private int _friendlyNameSetCount;
+        private TableCompressionType _compressionType = TableCompressionType.None;
+        private int _compressionTypeSetCount;
+        private string _externalPartitionScheme;
+        private int _externalPartitionSchemeSetCount;
+        private AstPartitionSchemeNode _partitionScheme;
+        private int _partitionSchemeSetCount;
+        private AstTableColumnBaseNode _partitionColumn;
+        private int _partitionColumnSetCount;
+        private AstTableFileGroupBaseNode _fileGroup;
+        private int _fileGroupSetCount;
+        private AstViewNode _view;
+        private int _viewSetCount;
         private VulcanCollection<AstTableColumnBaseNode> _columns;
         private VulcanCollection<AstTableKeyBaseNode> _keys;
         private VulcanCollection<AstTableIndexNode> _indexes;
+        private VulcanCollection<AstCheckConstraintNode> _checkConstraints;
+        private VulcanCollection<AstTableStaticSourceNode> _staticSources;
 
         public AstTableNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -35,6 +59,8 @@ namespace Ixvatro.Languages.Biml.Table
             _columns = CreateCollection<AstTableColumnBaseNode>("Columns");
             _keys = CreateCollection<AstTableKeyBaseNode>("Keys");
             _indexes = CreateCollection<AstTableIndexNode>("Indexes");
+            _checkConstraints = CreateCollection<AstCheckConstraintNode>("CheckConstraints");
+            _staticSources = CreateCollection<AstTableStaticSourceNode>("StaticSources");
         }
 
         [AstXNameBinding("SchemaName", PropertyRole.Reference, SchemaType.Attribute, true)]
@@ -57,8 +83,65 @@ namespace Ixvatro.Languages.Biml.Table
             set { SetValue(ref _friendlyName, value, "FriendlyName", ref _friendlyNameSetCount); }
         }
 
+        [AstXNameBinding("CompressionType", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public TableCompressionType CompressionType
+        {
+            get { return _compressionType; }
+            set { SetValue(ref _compressionType, value, "CompressionType", ref _compressionTypeSetCount); }
+        }
+
+        [AstXNameBinding("ExternalPartitionScheme", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ExternalPartitionScheme
+        {
+            get { return _externalPartitionScheme; }
+            set { SetValue(ref _externalPartitionScheme, value, "ExternalPartitionScheme", ref _externalPartitionSchemeSetCount); }
+        }
+
+        [AstXNameBinding("PartitionSchemeName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstPartitionSchemeNode PartitionScheme
+        {
+            get { return _partitionScheme; }
+            set
+            {
+                SetReference(ref _partitionScheme, value, "PartitionScheme", ref _partitionSchemeSetCount);
+                OnPartitionSchemeChanged();
+            }
+        }
+
+        partial void OnPartitionSchemeChanged();
+
+        [AstXNameBinding("PartitionColumnName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstTableColumnBaseNode PartitionColumn
+        {
+            get { return _partitionColumn; }
+            set
+            {
+                SetReference(ref _partitionColumn, value, "PartitionColumn", ref _partitionColumnSetCount);
+                OnPartitionColumnChanged();
+            }
+        }
+
+        partial void OnPartitionColumnChanged();
+
+        [AstXNameBinding("DatabaseFileGroup", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDatabaseFileGroupResourceNode))]
+        [AstXNameBinding("ExternalFileGroup", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExternalDatabaseFileGroupResourceNode))]
+        public AstTableFileGroupBaseNode FileGroup
+        {
+            get { return _fileGroup; }
+            set { SetChild(ref _fileGroup, value, "FileGroup", ref _fileGroupSetCount); }
+        }
+
+        [AstXNameBinding("View", PropertyRole.Definition, SchemaType.Child, false)]
+        public AstViewNode View
+        {
+            get { return _view; }
+            set { SetChild(ref _view, value, "View", ref _viewSetCount); }
+        }
+
         [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableColumnNode))]
         [AstXNameBinding("TableReference", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableColumnTableReferenceNode))]
+        [AstXNameBinding("MultipleColumnTableReference", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMultipleColumnTableReferenceNode))]
+        [AstXNameBinding("HashedKey", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableHashedKeyColumnNode))]
         public VulcanCollection<AstTableColumnBaseNode> Columns
         {
             get { return _columns; }
@@ -76,6 +159,18 @@ namespace Ixvatro.Languages.Biml.Table
         public VulcanCollection<AstTableIndexNode> Indexes
         {
             get { return _indexes; }
+        }
+
+        [AstXNameBinding("CheckConstraint", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstCheckConstraintNode> CheckConstraints
+        {
+            get { return _checkConstraints; }
+        }
+
+        [AstXNameBinding("StaticSource", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstTableStaticSourceNode> StaticSources
+        {
+            get { return _staticSources; }
         }
 
         [Browsable(false)]
@@ -118,11 +213,61 @@ namespace Ixvatro.Languages.Biml.Table
                 return;
             }
 
+            if (attribute.Name == "CompressionType")
+            {
+                TableCompressionType value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CompressionType = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CompressionType");
+                return;
+            }
+
+            if (attribute.Name == "ExternalPartitionScheme")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ExternalPartitionScheme = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ExternalPartitionScheme");
+                return;
+            }
+
+            if (attribute.Name == "PartitionSchemeName")
+            {
+                AddUnboundReference("PartitionScheme", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "PartitionColumnName")
+            {
+                AddUnboundReference("PartitionColumn", attribute, context);
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
         }
 
         protected override void ParseChild(XElement child, ParserContext context)
         {
+            if (IsElement(child, "DatabaseFileGroup", context) || IsElement(child, "ExternalFileGroup", context))
+            {
+                FileGroup = ParseSingleton(child, "FileGroup", context, CreateAstTableFileGroupBaseNodeItem);
+                return;
+            }
+
+            if (IsElement(child, "View", context))
+            {
+                View = ParseSingleton(child, "View", context, elementName => new AstViewNode(this));
+                return;
+            }
+
             if (IsElement(child, "Columns", context))
             {
                 ParseCollection(child, Columns, context, CreateAstTableColumnBaseNodeItem);
@@ -141,7 +286,32 @@ namespace Ixvatro.Languages.Biml.Table
                 return;
             }
 
+            if (IsElement(child, "CheckConstraints", context))
+            {
+                ParseCollection(child, CheckConstraints, context, elementName => elementName == "CheckConstraint" ? new AstCheckConstraintNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "StaticSources", context))
+            {
+                ParseCollection(child, StaticSources, context, elementName => elementName == "StaticSource" ? new AstTableStaticSourceNode(this) : null);
+                return;
+            }
+
             base.ParseChild(child, context);
+        }
+
+        private AstTableFileGroupBaseNode CreateAstTableFileGroupBaseNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "DatabaseFileGroup":
+                    return new AstDatabaseFileGroupResourceNode(this);
+                case "ExternalFileGroup":
+                    return new AstExternalDatabaseFileGroupResourceNode(this);
+                default:
+                    return null;
+            }
         }
 
         private AstTableColumnBaseNode CreateAstTableColumnBaseNodeItem(string elementName)
@@ -152,6 +322,10 @@ namespace Ixvatro.Languages.Biml.Table
                     return new AstTableColumnNode(this);
                 case "TableReference":
                     return new AstTableColumnTableReferenceNode(this);
+                case "MultipleColumnTableReference":
+                    return new AstMultipleColumnTableReferenceNode(this);
+                case "HashedKey":
+                    return new AstTableHashedKeyColumnNode(this);
                 default:
                     return null;
             }
@@ -184,6 +358,26 @@ namespace Ixvatro.Languages.Biml.Table
                 }
             }
 
+            if (propertyName == "PartitionScheme")
+            {
+                AstPartitionSchemeNode referenceValue = LookupReference<AstPartitionSchemeNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    PartitionScheme = referenceValue;
+                    return true;
+                }
+            }
+
+            if (propertyName == "PartitionColumn")
+            {
+                AstTableColumnBaseNode referenceValue = LookupReference<AstTableColumnBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    PartitionColumn = referenceValue;
+                    return true;
+                }
+            }
+
             return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
         }
 
@@ -195,6 +389,16 @@ namespace Ixvatro.Languages.Biml.Table
                 Schema = null;
             }
 
+            if (propertyName == "PartitionScheme")
+            {
+                PartitionScheme = null;
+            }
+
+            if (propertyName == "PartitionColumn")
+            {
+                PartitionColumn = null;
+            }
+
             base.ForceNull(propertyName, collectionIndex);
         }
 
@@ -203,25 +407,41 @@ namespace Ixvatro.Languages.Biml.Table
             base.GetBimlAttributeFragment(builder);
             EmitReferenceAttribute(builder, "SchemaName", Schema);
             EmitAttribute(builder, "FriendlyName", FriendlyName, null);
+            EmitAttribute(builder, "CompressionType", CompressionType, TableCompressionType.None);
+            EmitAttribute(builder, "ExternalPartitionScheme", ExternalPartitionScheme, null);
+            EmitReferenceAttribute(builder, "PartitionSchemeName", PartitionScheme);
+            EmitReferenceAttribute(builder, "PartitionColumnName", PartitionColumn);
         }
 
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitChild(builder, indentCount, FileGroup) || hasChildren;
+            hasChildren = EmitChild(builder, indentCount, View) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "Columns", Columns) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "Keys", Keys) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "Indexes", Indexes) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "CheckConstraints", CheckConstraints) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "StaticSources", StaticSources) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return Columns.Count > 0 || Keys.Count > 0 || Indexes.Count > 0 || base.HasAnyBimlChildNodes();
+            return FileGroup != null || View != null || Columns.Count > 0 || Keys.Count > 0 || Indexes.Count > 0 || CheckConstraints.Count > 0 || StaticSources.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (FileGroup != null)
+            {
+                list.Add(FileGroup);
+            }
+            if (View != null)
+            {
+                list.Add(View);
+            }
             foreach (AstTableColumnBaseNode item in Columns)
             {
                 list.Add(item);
@@ -231,6 +451,14 @@ namespace Ixvatro.Languages.Biml.Table
                 list.Add(item);
             }
             foreach (AstTableIndexNode item in Indexes)
+            {
+                list.Add(item);
+            }
+            foreach (AstCheckConstraintNode item in CheckConstraints)
+            {
+                list.Add(item);
+            }
+            foreach (AstTableStaticSourceNode item in StaticSources)
             {
                 list.Add(item);
             }
@@ -257,9 +485,17 @@ namespace Ixvatro.Languages.Biml.Table
 
             return ReferenceStructureEquals(Schema, node.Schema)
                 && Equals(FriendlyName, node.FriendlyName)
+                && Equals(CompressionType, node.CompressionType)
+                && Equals(ExternalPartitionScheme, node.ExternalPartitionScheme)
+                && ReferenceStructureEquals(PartitionScheme, node.PartitionScheme)
+                && ReferenceStructureEquals(PartitionColumn, node.PartitionColumn)
+                && ChildStructureEquals(FileGroup, node.FileGroup)
+                && ChildStructureEquals(View, node.View)
                 && CollectionStructureEquals(Columns, node.Columns)
                 && CollectionStructureEquals(Keys, node.Keys)
-                && CollectionStructureEquals(Indexes, node.Indexes);
+                && CollectionStructureEquals(Indexes, node.Indexes)
+                && CollectionStructureEquals(CheckConstraints, node.CheckConstraints)
+                && CollectionStructureEquals(StaticSources, node.StaticSources);
         }
     }
 }

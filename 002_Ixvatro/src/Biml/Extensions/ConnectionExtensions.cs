@@ -183,18 +183,18 @@ namespace Ixvatro.Biml.Extensions
          // The language settings make AstRootNode the root type that the parsed document builds.
          var languageSettings = new LanguageSettings("http://schemas.ixvatro.com/biml.xsd", typeof(AstRootNode));
          // The Biml content is supplied in memory through StaticText.
-         var bimlFile = new BimlFile(XmlIRDocumentType.Biml) { StaticText = biml };
+         var bimlFile = new BimlFile(XmlIRDocumentType.Source) { StaticText = biml };
          bimlFile.FilePath = "PLACEHOLDER";
 
          // Side effects stay disabled across both parsing and reference resolution and are
          // switched on only once both are done. The mode is set to Enabled afterwards no matter
          // what it was before the call.
-         SideEffectManager.SideEffectMode = AstSideEffectMode.Disabled;
+         SideEffectManager.SideEffectMode = AstSideEffectMode.NoSideEffects;
          AstParser.ParseDocument(bimlFile, rootNode, unboundReferences, languageSettings);
          // Resolution must follow parsing, because ParseDocument collects the unbound references
          // that ResolveAll then binds against the root's symbol table.
          unboundReferences.ResolveAll(rootNode.SymbolTable);
-         SideEffectManager.SideEffectMode = AstSideEffectMode.Enabled;
+         SideEffectManager.SideEffectMode = AstSideEffectMode.ConsistencySideEffects;
 
          return rootNode;
       }

@@ -5,24 +5,20 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
     using System.ComponentModel;
     using System.Linq;
     using System.Reflection;
-    using Biml.Model;
-    using Biml.Model.Interfaces;
     using Flow.FlowFramework.Engine.Binding;
-    using Flow.FlowFramework.Engine.Validation;
     using Flow.FlowFramework.Markup;
     using Flow.FlowFramework.Model;
     using IR;
-    using IR.Enumerations;
     using Languages.Biml.Platform;
     using Languages.Biml.Semantics;
     using Model;
     using SsisEmitter.Model.Interfaces;
     using SsisEmitter.Model.Interfaces.ControlFlow;
-    using Utility.Common;
-    using Utility.Collections;
-    using Utility.ComponentModel;
-    using Utility.Xml;
-    using Xml = Utility.Xml;
+    using Ixvatro.Utility.Common;
+    using Ixvatro.Utility.Collections;
+    using Ixvatro.Utility.ComponentModel;
+    using Ixvatro.Utility.Xml;
+    using Xml = Ixvatro.Utility.Xml;
 
     /// <summary>
     /// Loop-variable mapping for the 2008 format. It declares no members of its own, so its

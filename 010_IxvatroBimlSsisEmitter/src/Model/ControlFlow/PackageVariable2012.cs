@@ -15,7 +15,6 @@ using Ixvatro.Utility.Common;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Tuples;
 using System.Reflection;
-using Ixvatro.Flow.FlowFramework.Parser;
 
 namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
 {
@@ -278,9 +277,9 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
 
 		#region ReferenceResolution
 		/// <summary />
-		public override IEnumerable<Tuple<IFrameworkItem, string, IReferenceableItem>> GetAllItemsReferencedByDefinedSuccessors()
+		public override IEnumerable<Ixvatro.Utility.Tuples.Tuple<IFrameworkItem, string, IReferenceableItem>> GetAllItemsReferencedByDefinedSuccessors()
 		{
-			var priorReferences = new List<Tuple<IFrameworkItem, string, IReferenceableItem>>();
+			var priorReferences = new List<Ixvatro.Utility.Tuples.Tuple<IFrameworkItem, string, IReferenceableItem>>();
 
 			// Base references come first, then each property's references in collection order.
 			priorReferences.AddRange(base.GetAllItemsReferencedByDefinedSuccessors());

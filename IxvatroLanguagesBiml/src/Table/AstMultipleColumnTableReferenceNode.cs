@@ -1,0 +1,152 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Table
+{
+    public partial class AstMultipleColumnTableReferenceNode : AstTableColumnTableReferenceBaseNode
+    {
+        private AstTableColumnBaseNode _foreignColumn;
+        private int _foreignColumnSetCount;
+        private string _multipleColumnTableReferenceGroupName;
+        private int _multipleColumnTableReferenceGroupNameSetCount;
+
+        public AstMultipleColumnTableReferenceNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("ForeignColumnName", PropertyRole.Reference, SchemaType.Attribute, true)]
+        public AstTableColumnBaseNode ForeignColumn
+        {
+            get { return _foreignColumn; }
+            set
+            {
+                SetReference(ref _foreignColumn, value, "ForeignColumn", ref _foreignColumnSetCount);
+                OnForeignColumnChanged();
+            }
+        }
+
+        partial void OnForeignColumnChanged();
+
+        [AstXNameBinding("MultipleColumnTableReferenceGroupName", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string MultipleColumnTableReferenceGroupName
+        {
+            get { return _multipleColumnTableReferenceGroupName; }
+            set { SetValue(ref _multipleColumnTableReferenceGroupName, value, "MultipleColumnTableReferenceGroupName", ref _multipleColumnTableReferenceGroupNameSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstMultipleColumnTableReferenceNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "MultipleColumnTableReference";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "ForeignColumnName")
+            {
+                AddUnboundReference("ForeignColumn", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "MultipleColumnTableReferenceGroupName")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    MultipleColumnTableReferenceGroupName = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("MultipleColumnTableReferenceGroupName");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "ForeignColumn")
+            {
+                AstTableColumnBaseNode referenceValue = LookupReference<AstTableColumnBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    ForeignColumn = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "ForeignColumn")
+            {
+                ForeignColumn = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitReferenceAttribute(builder, "ForeignColumnName", ForeignColumn);
+            EmitAttribute(builder, "MultipleColumnTableReferenceGroupName", MultipleColumnTableReferenceGroupName, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (ForeignColumn == null)
+            {
+                ReportRequired(validationReporter, "ForeignColumn");
+            }
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstMultipleColumnTableReferenceNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return ReferenceStructureEquals(ForeignColumn, node.ForeignColumn)
+                && Equals(MultipleColumnTableReferenceGroupName, node.MultipleColumnTableReferenceGroupName);
+        }
+    }
+}

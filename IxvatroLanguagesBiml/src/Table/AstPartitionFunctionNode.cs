@@ -1,0 +1,232 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+using DbType = System.Data.DbType;
+
+namespace Ixvatro.Languages.Biml.Table
+{
+    public partial class AstPartitionFunctionNode : AstNamedNode
+    {
+        private DbType _dataType = DbType.Int32;
+        private int _dataTypeSetCount;
+        private int _length;
+        private int _lengthSetCount;
+        private int _precision = -1;
+        private int _precisionSetCount;
+        private int _scale = -1;
+        private int _scaleSetCount;
+        private BoundarySide _boundarySide = BoundarySide.Left;
+        private int _boundarySideSetCount;
+        private VulcanCollection<AstPartitionFunctionBoundaryValueNode> _boundaryValues;
+
+        public AstPartitionFunctionNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+            _boundaryValues = CreateCollection<AstPartitionFunctionBoundaryValueNode>("BoundaryValues");
+        }
+
+        [AstXNameBinding("DataType", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public DbType DataType
+        {
+            get { return _dataType; }
+            set { SetValue(ref _dataType, value, "DataType", ref _dataTypeSetCount); }
+        }
+
+        [AstXNameBinding("Length", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int Length
+        {
+            get { return _length; }
+            set { SetValue(ref _length, value, "Length", ref _lengthSetCount); }
+        }
+
+        [AstXNameBinding("Precision", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int Precision
+        {
+            get { return _precision; }
+            set { SetValue(ref _precision, value, "Precision", ref _precisionSetCount); }
+        }
+
+        [AstXNameBinding("Scale", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int Scale
+        {
+            get { return _scale; }
+            set { SetValue(ref _scale, value, "Scale", ref _scaleSetCount); }
+        }
+
+        [AstXNameBinding("BoundarySide", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public BoundarySide BoundarySide
+        {
+            get { return _boundarySide; }
+            set { SetValue(ref _boundarySide, value, "BoundarySide", ref _boundarySideSetCount); }
+        }
+
+        [AstXNameBinding("BoundaryValue", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstPartitionFunctionBoundaryValueNode> BoundaryValues
+        {
+            get { return _boundaryValues; }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstPartitionFunctionNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "PartitionFunction";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "DataType")
+            {
+                DbType value;
+                if (TryParseValue(attribute, out value))
+                {
+                    DataType = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("DataType");
+                return;
+            }
+
+            if (attribute.Name == "Length")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Length = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Length");
+                return;
+            }
+
+            if (attribute.Name == "Precision")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Precision = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Precision");
+                return;
+            }
+
+            if (attribute.Name == "Scale")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Scale = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Scale");
+                return;
+            }
+
+            if (attribute.Name == "BoundarySide")
+            {
+                BoundarySide value;
+                if (TryParseValue(attribute, out value))
+                {
+                    BoundarySide = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("BoundarySide");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "BoundaryValues", context))
+            {
+                ParseCollection(child, BoundaryValues, context, elementName => elementName == "BoundaryValue" ? new AstPartitionFunctionBoundaryValueNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "DataType", DataType, DbType.Int32);
+            EmitAttribute(builder, "Length", Length, default(int));
+            EmitAttribute(builder, "Precision", Precision, -1);
+            EmitAttribute(builder, "Scale", Scale, -1);
+            EmitAttribute(builder, "BoundarySide", BoundarySide, BoundarySide.Left);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "BoundaryValues", BoundaryValues) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return BoundaryValues.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            foreach (AstPartitionFunctionBoundaryValueNode item in BoundaryValues)
+            {
+                list.Add(item);
+            }
+            return list;
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstPartitionFunctionNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(DataType, node.DataType)
+                && Equals(Length, node.Length)
+                && Equals(Precision, node.Precision)
+                && Equals(Scale, node.Scale)
+                && Equals(BoundarySide, node.BoundarySide)
+                && CollectionStructureEquals(BoundaryValues, node.BoundaryValues);
+        }
+    }
+}
