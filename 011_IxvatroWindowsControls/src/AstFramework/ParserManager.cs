@@ -404,8 +404,8 @@ namespace Ixvatro.Windows.Controls.AstFramework
 
                         // Dependency properties can only be read on the owning thread, so each
                         // read is marshalled synchronously to the dispatcher.
-                        Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() => phaseWorkflowPath = PhaseWorkflowPath));
-                        Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() => phaseWorkflowName = PhaseWorkflowName));
+                        Dispatcher.Invoke(new Action(() => phaseWorkflowPath = PhaseWorkflowPath));
+                        Dispatcher.Invoke(new Action(() => phaseWorkflowName = PhaseWorkflowName));
 
                         RunnableContext context = new RunnableContext(validationReporter);
                         PhaseWorkflow phaseWorkflow =
@@ -413,8 +413,8 @@ namespace Ixvatro.Windows.Controls.AstFramework
 
                         // The text is read after the workflow loads, so the parse uses the latest
                         // text available at this point.
-                        Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() => inputText = InputText));
-                        Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() => xsdPath = XsdPath));
+                        Dispatcher.Invoke(new Action(() => inputText = InputText));
+                        Dispatcher.Invoke(new Action(() => xsdPath = XsdPath));
 
                         XmlIR xmlIR = new XmlIR(context, xsdPath) { CacheDocuments = false };
                         xmlIR.AddXml(new BimlFile { StaticText = inputText });

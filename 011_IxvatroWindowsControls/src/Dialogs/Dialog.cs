@@ -31,6 +31,32 @@ namespace Ixvatro.Windows.Controls.Dialogs
 		
         #endregion // Constructor(s)
 
+        #region Dependency Properties
+
+        /// <summary>
+        /// The heading the dialog style shows above the content.
+        /// </summary>
+        public static readonly DependencyProperty HeaderTextProperty = DependencyProperty.Register("HeaderText", typeof(string), typeof(Dialog));
+
+        /// <summary>
+        /// The height the dialog style gives the button area at the bottom.
+        /// </summary>
+        public static readonly DependencyProperty ButtonAreaHeightProperty = DependencyProperty.Register("ButtonAreaHeight", typeof(double), typeof(Dialog), new PropertyMetadata(double.NaN));
+
+        public string HeaderText
+        {
+            get { return (string)GetValue(HeaderTextProperty); }
+            set { SetValue(HeaderTextProperty, value); }
+        }
+
+        public double ButtonAreaHeight
+        {
+            get { return (double)GetValue(ButtonAreaHeightProperty); }
+            set { SetValue(ButtonAreaHeightProperty, value); }
+        }
+
+        #endregion // Dependency Properties
+
         #region Methods
 
         protected void OnPropertyChanged(string propertyName)

@@ -2,11 +2,11 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media;
 using Ixvatro.Windows.Controls.DragAndDrop;
 using Ixvatro.Flow.FlowFramework.Model;
 using Ixvatro.Utility.ComponentModel;
@@ -59,24 +59,6 @@ namespace Ixvatro.Windows.Controls.ViewModel
         public virtual IFrameworkItem FrameworkItem
         {
             get { return null; }
-        }
-
-        /// <summary>
-        /// Gets the 16 pixel icon of the item.
-        /// </summary>
-        [Browsable(false)]
-        public virtual ImageSource Icon16
-        {
-            get { return null; }
-        }
-
-        /// <summary>
-        /// Gets the icon of the item.
-        /// </summary>
-        [Browsable(false)]
-        public virtual ImageSource Icon
-        {
-            get { return this.Icon16; }
         }
 
         /// <summary>
@@ -144,10 +126,12 @@ namespace Ixvatro.Windows.Controls.ViewModel
         public string ContextMenuName { get; set; }
 
         /// <summary>
-        /// Gets the item's context menu: the application resource named by ContextMenuName, or null.
+        /// Gets the item's context menu: the application resource named by ContextMenuName, or null. Not virtual, and
+        /// the class declares no virtual member of a presentation type, so that Mono (no PresentationFramework) can
+        /// set up derived classes.
         /// </summary>
         [Browsable(false)]
-        public virtual ContextMenu ContextMenu
+        public ContextMenu ContextMenu
         {
             get
             {
@@ -353,9 +337,11 @@ namespace Ixvatro.Windows.Controls.ViewModel
                 return;
             }
 
-            var eventHandler = new EventHandler<PropertyChangedEventArgs>(handler);
-            PropertyChangedEventManager.AddHandler(source, eventHandler, string.Empty);
-            this._weakEventListeners.Add(new WeakEventListener(source, handler, () => PropertyChangedEventManager.RemoveHandler(source, eventHandler, string.Empty)));
+            var listener = new WeakEventListener(source, handler);
+            PropertyChangedEventHandler forward = (sender, e) => listener.Deliver(sender, e);
+            listener.Remove = () => source.PropertyChanged -= forward;
+            source.PropertyChanged += forward;
+            this._weakEventListeners.Add(listener);
         }
 
         /// <summary>
@@ -376,9 +362,11 @@ namespace Ixvatro.Windows.Controls.ViewModel
                 return;
             }
 
-            var eventHandler = new EventHandler<NotifyCollectionChangedEventArgs>(handler);
-            CollectionChangedEventManager.AddHandler(source, eventHandler);
-            this._weakEventListeners.Add(new WeakEventListener(source, handler, () => CollectionChangedEventManager.RemoveHandler(source, eventHandler)));
+            var listener = new WeakEventListener(source, handler);
+            NotifyCollectionChangedEventHandler forward = (sender, e) => listener.Deliver(sender, e);
+            listener.Remove = () => source.CollectionChanged -= forward;
+            source.CollectionChanged += forward;
+            this._weakEventListeners.Add(listener);
         }
 
         /// <summary>
@@ -391,7 +379,7 @@ namespace Ixvatro.Windows.Controls.ViewModel
 
         private void RemoveListener(object source, Delegate handler)
         {
-            WeakEventListener listener = this._weakEventListeners.FirstOrDefault(item => ReferenceEquals(item.Source, source) && Equals(item.Handler, handler));
+            WeakEventListener listener = this._weakEventListeners.FirstOrDefault(item => item.Matches(source, handler));
             if (listener != null)
             {
                 listener.Remove();
@@ -400,22 +388,42 @@ namespace Ixvatro.Windows.Controls.ViewModel
         }
 
         /// <summary>
-        /// One registration made by AddWeakEventListener.
+        /// One registration made by AddWeakEventListener. The source's event holds this object, and this object holds the
+        /// handler's target only weakly, so the source does not keep the listening view model alive; once the target
+        /// is collected, the next event unsubscribes the registration.
         /// </summary>
         private sealed class WeakEventListener
         {
-            public WeakEventListener(object source, Delegate handler, Action remove)
+            private readonly WeakReference _target;
+            private readonly MethodInfo _method;
+
+            public WeakEventListener(object source, Delegate handler)
             {
                 this.Source = source;
-                this.Handler = handler;
-                this.Remove = remove;
+                this._target = handler.Target == null ? null : new WeakReference(handler.Target);
+                this._method = handler.Method;
             }
 
             public object Source { get; private set; }
 
-            public Delegate Handler { get; private set; }
+            public Action Remove { get; set; }
 
-            public Action Remove { get; private set; }
+            public bool Matches(object source, Delegate handler)
+            {
+                return ReferenceEquals(this.Source, source) && this._method == handler.Method && ReferenceEquals(this._target == null ? null : this._target.Target, handler.Target);
+            }
+
+            public void Deliver(object sender, EventArgs e)
+            {
+                object target = this._target == null ? null : this._target.Target;
+                if (this._target != null && target == null)
+                {
+                    this.Remove();
+                    return;
+                }
+
+                this._method.Invoke(target, new[] { sender, e });
+            }
         }
     }
 }

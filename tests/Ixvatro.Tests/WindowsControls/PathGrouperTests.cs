@@ -58,13 +58,13 @@ namespace Ixvatro.Tests.WindowsControls
         public void PathsBecomeSortedFolderGroupsWithTheirFilesUnderneath()
         {
             var grouper = new SimplePathGrouper();
-            grouper.PathsSource = new ObservableCollection<IPathProvider>
+            DependencyPropertyHelper.SetValue(grouper, PathGrouperBase.PathsSourceProperty, new ObservableCollection<IPathProvider>
             {
                 new FileItem(Path.Combine("src", "b.biml")),
                 new FileItem("top.biml"),
                 new FileItem(Path.Combine("src", "a.biml")),
                 new FileItem(Path.Combine("lib", "x", "c.biml"))
-            };
+            });
 
             var root = grouper.RootPathGroupViewModel;
             Assert.Equal(new[] { "lib", "src", "top.biml" }, Names(root));
@@ -78,7 +78,7 @@ namespace Ixvatro.Tests.WindowsControls
             var grouper = new SimplePathGrouper();
             var lonely = new FileItem(Path.Combine("lib", "x", "c.biml"));
             var source = new ObservableCollection<IPathProvider> { new FileItem("top.biml"), lonely };
-            grouper.PathsSource = source;
+            DependencyPropertyHelper.SetValue(grouper, PathGrouperBase.PathsSourceProperty, source);
 
             source.Remove(lonely);
 
@@ -91,7 +91,7 @@ namespace Ixvatro.Tests.WindowsControls
         {
             var grouper = new SimplePathGrouper();
             var item = new FileItem(Path.Combine("src", "a.biml"));
-            grouper.PathsSource = new ObservableCollection<IPathProvider> { item, new FileItem(Path.Combine("src", "b.biml")) };
+            DependencyPropertyHelper.SetValue(grouper, PathGrouperBase.PathsSourceProperty, new ObservableCollection<IPathProvider> { item, new FileItem(Path.Combine("src", "b.biml")) });
 
             item.Path = Path.Combine("old", "a.biml");
 
