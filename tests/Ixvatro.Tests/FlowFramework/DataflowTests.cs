@@ -1,0 +1,73 @@
+using System;
+using System.Linq;
+using Ixvatro.Flow.FlowFramework.Dataflow;
+using Ixvatro.Flow.FlowFramework.Dataflow.TupleGraphs;
+using Ixvatro.Flow.FlowFramework.Dataflow.TupleProviders;
+using Ixvatro.Flow.FlowFramework.Dataflow.Tuples;
+using Ixvatro.Utility.Graph.DefaultManagement;
+using Xunit;
+using Tuple = Ixvatro.Flow.FlowFramework.Dataflow.Tuples.Tuple;
+
+namespace Ixvatro.Tests.FlowFramework
+{
+    public class DataflowTests
+    {
+        public class Step : IDataflowItem
+        {
+            public string Input { get; set; }
+            public string Output { get; set; }
+            public bool CanDropItemOfType(Type draggedItemType) { return false; }
+            public bool CanAutoLayoutMoveSinkAnchors { get { return false; } }
+            public bool CanAutoLayoutMoveSourceAnchors { get { return false; } }
+        }
+
+        /// <summary>
+        /// One tuple per step: Output = AssignNew(Input). The output is visible outside the dataflow.
+        /// </summary>
+        [TupleProviderMapping(typeof(Step))]
+        public class StepTupleProvider : TupleProvider
+        {
+            public StepTupleProvider(Step step)
+            {
+                var tuple = new Tuple(Opcode.AssignNew, step);
+                if (step.Input != null)
+                {
+                    tuple.RightHandSide.Add(new Use(new Identifier(step.Input)));
+                }
+                tuple.LeftHandSide.Add(new Definition(new Identifier(step.Output)) { IsExternal = true });
+                InlineTupleSequence.Add(tuple);
+            }
+
+            public override TupleSequence Tuple { get { return InlineTupleSequence; } }
+        }
+
+        private class StepGraph : DataflowGraph
+        {
+            public StepGraph() : base(new DefaultGraphManager<IDataflowItem>()) { }
+        }
+
+        [Fact]
+        public void BuildsDefUseTuplesAcrossTheDataflow()
+        {
+            var source = new Step { Output = "x" };
+            var transform = new Step { Input = "x", Output = "y" };
+            var graph = new StepGraph();
+            graph.AddNode(source);
+            graph.AddNode(transform);
+            graph.AddEdge(source, transform);
+
+            var tupleGraph = new TupleDataflowGraph(new FlattenedDataflowGraph(graph), new TupleProviderManager());
+
+            // The transform's use of x is bound to the definition the source step made.
+            var use = tupleGraph.Nodes.SelectMany(n => n.Item).SelectMany(s => s).SelectMany(t => t.RightHandSide).Single();
+            Assert.Same(source, use.Definition.Tuple.OriginAstNode);
+            Assert.Equal(new[] { "x", "y" }, tupleGraph.ExternalDefinitions.Keys.Select(i => i.Name).OrderBy(i => i));
+
+            // Slicing on y reaches back through its use of x to the source step.
+            var slice = new DataflowSlice(tupleGraph);
+            slice.TargetIdentifierNames.Add("y");
+            Assert.Equal(2, slice.Nodes.Count);
+            Assert.Same(source, slice.Edges.Single().Source.Item);
+        }
+    }
+}
