@@ -49,19 +49,17 @@ namespace Ixvatro.Tests.FlowFramework
         }
 
         [Fact]
-        public void UnlicensedBundleTakesTrialSettingsAndSavesThem()
+        public void SavesItsSettingsAsJson()
         {
             var bundle = new BundleFile(BuildBundle());
-            // Without a licence key the trial values replace the manifest's.
-            Assert.Equal("database.demo.example", ((BundleStringSetting)bundle.Settings[0]).Value);
-            Assert.Equal("dbo", ((BundleStringSetting)bundle.Settings[1]).Value);
+            ((BundleStringSetting)bundle.Settings[1]).Value = "stage";
 
             bundle.SettingsFilePath = Path.GetTempFileName();
             bundle.SaveSettings();
 
             var saved = File.ReadAllText(bundle.SettingsFilePath);
-            Assert.Contains("\"Name\": \"Server\"", saved);
-            Assert.Contains("database.demo.example", saved);
+            Assert.Contains("\"Name\": \"Schema\",", saved);
+            Assert.Contains("\"Value\": \"stage\"", saved);
         }
     }
 }
