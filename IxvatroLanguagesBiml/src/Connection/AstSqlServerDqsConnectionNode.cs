@@ -34,7 +34,7 @@ namespace Ixvatro.Languages.Biml.Connection
         private int _qualifierSetCount;
         private string _server;
         private int _serverSetCount;
-        private string _targetServerVersion;
+        private SqlServerVersion _targetServerVersion;
         private int _targetServerVersionSetCount;
 
         public AstSqlServerDqsConnectionNode(IFrameworkItem parentItem)
@@ -57,7 +57,7 @@ namespace Ixvatro.Languages.Biml.Connection
         }
 
         [AstXNameBinding("TargetServerVersion", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string TargetServerVersion
+        public SqlServerVersion TargetServerVersion
         {
             get { return _targetServerVersion; }
             set { SetValue(ref _targetServerVersion, value, "TargetServerVersion", ref _targetServerVersionSetCount); }
@@ -103,7 +103,7 @@ namespace Ixvatro.Languages.Biml.Connection
 
             if (attribute.Name == "TargetServerVersion")
             {
-                string value;
+                SqlServerVersion value;
                 if (TryParseValue(attribute, out value))
                 {
                     TargetServerVersion = value;
@@ -122,7 +122,7 @@ namespace Ixvatro.Languages.Biml.Connection
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "Qualifier", Qualifier, null);
             EmitAttribute(builder, "Server", Server, null);
-            EmitAttribute(builder, "TargetServerVersion", TargetServerVersion, null);
+            EmitAttribute(builder, "TargetServerVersion", TargetServerVersion, default(SqlServerVersion));
         }
 
         public override bool StructureEquals(object value)

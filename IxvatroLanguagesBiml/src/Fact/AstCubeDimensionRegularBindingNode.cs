@@ -30,7 +30,7 @@ namespace Ixvatro.Languages.Biml.Fact
 {
     public partial class AstCubeDimensionRegularBindingNode : AstNode
     {
-        private string _granularityAttribute;
+        private AstAttributeNode _granularityAttribute;
         private int _granularityAttributeSetCount;
 
         public AstCubeDimensionRegularBindingNode(IFrameworkItem parentItem)
@@ -38,12 +38,18 @@ namespace Ixvatro.Languages.Biml.Fact
         {
         }
 
-        [AstXNameBinding("GranularityAttribute", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string GranularityAttribute
+        [AstXNameBinding("GranularityAttributeName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstAttributeNode GranularityAttribute
         {
             get { return _granularityAttribute; }
-            set { SetValue(ref _granularityAttribute, value, "GranularityAttribute", ref _granularityAttributeSetCount); }
+            set
+            {
+                SetReference(ref _granularityAttribute, value, "GranularityAttribute", ref _granularityAttributeSetCount);
+                OnGranularityAttributeChanged();
+            }
         }
+
+        partial void OnGranularityAttributeChanged();
 
         public static new string FriendlyTypeNameStatic
         {
@@ -57,26 +63,45 @@ namespace Ixvatro.Languages.Biml.Fact
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            if (attribute.Name == "GranularityAttribute")
+            if (attribute.Name == "GranularityAttributeName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    GranularityAttribute = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("GranularityAttribute");
+                AddUnboundReference("GranularityAttribute", attribute, context);
                 return;
             }
 
             base.ParseAttribute(attribute, context);
         }
 
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "GranularityAttribute")
+            {
+                AstAttributeNode referenceValue = LookupReference<AstAttributeNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    GranularityAttribute = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "GranularityAttribute")
+            {
+                GranularityAttribute = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "GranularityAttribute", GranularityAttribute, null);
+            EmitReferenceAttribute(builder, "GranularityAttributeName", GranularityAttribute);
         }
 
         public override bool StructureEquals(object value)
@@ -87,7 +112,7 @@ namespace Ixvatro.Languages.Biml.Fact
                 return false;
             }
 
-            return Equals(GranularityAttribute, node.GranularityAttribute);
+            return ReferenceStructureEquals(GranularityAttribute, node.GranularityAttribute);
         }
     }
 }

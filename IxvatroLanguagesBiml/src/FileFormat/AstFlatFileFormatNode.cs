@@ -44,9 +44,9 @@ namespace Ixvatro.Languages.Biml.FileFormat
         private int _headerRowsToSkipSetCount;
         private int _dataRowsToSkip;
         private int _dataRowsToSkipSetCount;
-        private Delimiter _rowDelimiter = Delimiter.CrLf;
+        private string _rowDelimiter;
         private int _rowDelimiterSetCount;
-        private Delimiter _headerRowDelimiter = Delimiter.CrLf;
+        private string _headerRowDelimiter;
         private int _headerRowDelimiterSetCount;
         private string _locale;
         private int _localeSetCount;
@@ -108,14 +108,14 @@ namespace Ixvatro.Languages.Biml.FileFormat
         }
 
         [AstXNameBinding("RowDelimiter", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public Delimiter RowDelimiter
+        public string RowDelimiter
         {
             get { return _rowDelimiter; }
             set { SetValue(ref _rowDelimiter, value, "RowDelimiter", ref _rowDelimiterSetCount); }
         }
 
         [AstXNameBinding("HeaderRowDelimiter", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public Delimiter HeaderRowDelimiter
+        public string HeaderRowDelimiter
         {
             get { return _headerRowDelimiter; }
             set { SetValue(ref _headerRowDelimiter, value, "HeaderRowDelimiter", ref _headerRowDelimiterSetCount); }
@@ -248,7 +248,7 @@ namespace Ixvatro.Languages.Biml.FileFormat
 
             if (attribute.Name == "RowDelimiter")
             {
-                Delimiter value;
+                string value;
                 if (TryParseValue(attribute, out value))
                 {
                     RowDelimiter = value;
@@ -261,7 +261,7 @@ namespace Ixvatro.Languages.Biml.FileFormat
 
             if (attribute.Name == "HeaderRowDelimiter")
             {
-                Delimiter value;
+                string value;
                 if (TryParseValue(attribute, out value))
                 {
                     HeaderRowDelimiter = value;
@@ -309,8 +309,8 @@ namespace Ixvatro.Languages.Biml.FileFormat
             EmitAttribute(builder, "ColumnNamesInFirstDataRow", ColumnNamesInFirstDataRow, default(bool));
             EmitAttribute(builder, "HeaderRowsToSkip", HeaderRowsToSkip, default(int));
             EmitAttribute(builder, "DataRowsToSkip", DataRowsToSkip, default(int));
-            EmitAttribute(builder, "RowDelimiter", RowDelimiter, Delimiter.CrLf);
-            EmitAttribute(builder, "HeaderRowDelimiter", HeaderRowDelimiter, Delimiter.CrLf);
+            EmitAttribute(builder, "RowDelimiter", RowDelimiter, null);
+            EmitAttribute(builder, "HeaderRowDelimiter", HeaderRowDelimiter, null);
             EmitAttribute(builder, "Locale", Locale, null);
         }
 

@@ -31,10 +31,8 @@ namespace Ixvatro.Languages.Biml.Script
     public partial class AstComponentScriptProjectNode : AstNamedNode
     {
         private VulcanCollection<AstComponentScriptProjectOutputBufferNode> _outputBuffers;
-        private bool _readOnlyVariables;
-        private int _readOnlyVariablesSetCount;
-        private bool _readWriteVariables;
-        private int _readWriteVariablesSetCount;
+        private VulcanCollection<AstScriptProjectVariableReferenceNode> _readOnlyVariables;
+        private VulcanCollection<AstScriptProjectVariableReferenceNode> _readWriteVariables;
         private ScriptProjectLanguage _scriptLanguage;
         private int _scriptLanguageSetCount;
         private int _targetFrameworkVersion;
@@ -44,6 +42,8 @@ namespace Ixvatro.Languages.Biml.Script
             : base(parentItem)
         {
             _outputBuffers = CreateCollection<AstComponentScriptProjectOutputBufferNode>("OutputBuffers");
+            _readOnlyVariables = CreateCollection<AstScriptProjectVariableReferenceNode>("ReadOnlyVariables");
+            _readWriteVariables = CreateCollection<AstScriptProjectVariableReferenceNode>("ReadWriteVariables");
         }
 
         [AstXNameBinding("ComponentScriptProjectOutputBuffer", PropertyRole.Definition, SchemaType.Child, false)]
@@ -52,18 +52,16 @@ namespace Ixvatro.Languages.Biml.Script
             get { return _outputBuffers; }
         }
 
-        [AstXNameBinding("ReadOnlyVariables", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool ReadOnlyVariables
+        [AstXNameBinding("ScriptProjectVariableReference", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstScriptProjectVariableReferenceNode> ReadOnlyVariables
         {
             get { return _readOnlyVariables; }
-            set { SetValue(ref _readOnlyVariables, value, "ReadOnlyVariables", ref _readOnlyVariablesSetCount); }
         }
 
-        [AstXNameBinding("ReadWriteVariables", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool ReadWriteVariables
+        [AstXNameBinding("ScriptProjectVariableReference", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstScriptProjectVariableReferenceNode> ReadWriteVariables
         {
             get { return _readWriteVariables; }
-            set { SetValue(ref _readWriteVariables, value, "ReadWriteVariables", ref _readWriteVariablesSetCount); }
         }
 
         [AstXNameBinding("ScriptLanguage", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -92,32 +90,6 @@ namespace Ixvatro.Languages.Biml.Script
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            if (attribute.Name == "ReadOnlyVariables")
-            {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ReadOnlyVariables = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ReadOnlyVariables");
-                return;
-            }
-
-            if (attribute.Name == "ReadWriteVariables")
-            {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ReadWriteVariables = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ReadWriteVariables");
-                return;
-            }
-
             if (attribute.Name == "ScriptLanguage")
             {
                 ScriptProjectLanguage value;
@@ -155,14 +127,24 @@ namespace Ixvatro.Languages.Biml.Script
                 return;
             }
 
+            if (IsElement(child, "ReadOnlyVariables", context))
+            {
+                ParseCollection(child, ReadOnlyVariables, context, elementName => elementName == "ScriptProjectVariableReference" ? new AstScriptProjectVariableReferenceNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "ReadWriteVariables", context))
+            {
+                ParseCollection(child, ReadWriteVariables, context, elementName => elementName == "ScriptProjectVariableReference" ? new AstScriptProjectVariableReferenceNode(this) : null);
+                return;
+            }
+
             base.ParseChild(child, context);
         }
 
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "ReadOnlyVariables", ReadOnlyVariables, default(bool));
-            EmitAttribute(builder, "ReadWriteVariables", ReadWriteVariables, default(bool));
             EmitAttribute(builder, "ScriptLanguage", ScriptLanguage, default(ScriptProjectLanguage));
             EmitAttribute(builder, "TargetFrameworkVersion", TargetFrameworkVersion, default(int));
         }
@@ -171,18 +153,28 @@ namespace Ixvatro.Languages.Biml.Script
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
             hasChildren = EmitCollection(builder, indentCount, "OutputBuffers", OutputBuffers) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "ReadOnlyVariables", ReadOnlyVariables) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "ReadWriteVariables", ReadWriteVariables) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return OutputBuffers.Count > 0 || base.HasAnyBimlChildNodes();
+            return OutputBuffers.Count > 0 || ReadOnlyVariables.Count > 0 || ReadWriteVariables.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
             foreach (AstComponentScriptProjectOutputBufferNode item in OutputBuffers)
+            {
+                list.Add(item);
+            }
+            foreach (AstScriptProjectVariableReferenceNode item in ReadOnlyVariables)
+            {
+                list.Add(item);
+            }
+            foreach (AstScriptProjectVariableReferenceNode item in ReadWriteVariables)
             {
                 list.Add(item);
             }
@@ -198,8 +190,8 @@ namespace Ixvatro.Languages.Biml.Script
             }
 
             return CollectionStructureEquals(OutputBuffers, node.OutputBuffers)
-                && Equals(ReadOnlyVariables, node.ReadOnlyVariables)
-                && Equals(ReadWriteVariables, node.ReadWriteVariables)
+                && CollectionStructureEquals(ReadOnlyVariables, node.ReadOnlyVariables)
+                && CollectionStructureEquals(ReadWriteVariables, node.ReadWriteVariables)
                 && Equals(ScriptLanguage, node.ScriptLanguage)
                 && Equals(TargetFrameworkVersion, node.TargetFrameworkVersion);
         }

@@ -40,7 +40,7 @@ namespace Ixvatro.Languages.Biml.Task
         private int _connectionSetCount;
         private string _dataFileType;
         private int _dataFileTypeSetCount;
-        private string _destination;
+        private AstTaskResourceNode _destination;
         private int _destinationSetCount;
         private string _fieldTerminator;
         private int _fieldTerminatorSetCount;
@@ -48,7 +48,7 @@ namespace Ixvatro.Languages.Biml.Task
         private int _fireTriggersSetCount;
         private int _firstRow;
         private int _firstRowSetCount;
-        private string _formatFile;
+        private AstTaskResourceNode _formatFile;
         private int _formatFileSetCount;
         private bool _keepIdentity;
         private int _keepIdentitySetCount;
@@ -58,7 +58,7 @@ namespace Ixvatro.Languages.Biml.Task
         private int _lastRowSetCount;
         private string _rowTerminator;
         private int _rowTerminatorSetCount;
-        private bool _sortedData;
+        private string _sortedData;
         private int _sortedDataSetCount;
         private string _source;
         private int _sourceSetCount;
@@ -111,11 +111,28 @@ namespace Ixvatro.Languages.Biml.Task
             set { SetValue(ref _dataFileType, value, "DataFileType", ref _dataFileTypeSetCount); }
         }
 
-        [AstXNameBinding("Destination", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string Destination
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDirectResourceNode))]
+        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
+        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExternalFileResourceNode))]
+        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileResourceNode))]
+        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
+        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
+        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPackageResourceNode))]
+        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPersistFileResourceNode))]
+        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstStringVariableResourceNode))]
+        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariableResourceNode))]
+        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariablesResourceNode))]
+        public AstTaskResourceNode Destination
         {
             get { return _destination; }
-            set { SetValue(ref _destination, value, "Destination", ref _destinationSetCount); }
+            set { SetChild(ref _destination, value, "Destination", ref _destinationSetCount); }
         }
 
         [AstXNameBinding("FieldTerminator", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -139,11 +156,28 @@ namespace Ixvatro.Languages.Biml.Task
             set { SetValue(ref _firstRow, value, "FirstRow", ref _firstRowSetCount); }
         }
 
-        [AstXNameBinding("FormatFile", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string FormatFile
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDirectResourceNode))]
+        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
+        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExternalFileResourceNode))]
+        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileResourceNode))]
+        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
+        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
+        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPackageResourceNode))]
+        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPersistFileResourceNode))]
+        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstStringVariableResourceNode))]
+        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariableResourceNode))]
+        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariablesResourceNode))]
+        public AstTaskResourceNode FormatFile
         {
             get { return _formatFile; }
-            set { SetValue(ref _formatFile, value, "FormatFile", ref _formatFileSetCount); }
+            set { SetChild(ref _formatFile, value, "FormatFile", ref _formatFileSetCount); }
         }
 
         [AstXNameBinding("KeepIdentity", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -175,7 +209,7 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [AstXNameBinding("SortedData", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool SortedData
+        public string SortedData
         {
             get { return _sortedData; }
             set { SetValue(ref _sortedData, value, "SortedData", ref _sortedDataSetCount); }
@@ -265,19 +299,6 @@ namespace Ixvatro.Languages.Biml.Task
                 return;
             }
 
-            if (attribute.Name == "Destination")
-            {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Destination = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Destination");
-                return;
-            }
-
             if (attribute.Name == "FieldTerminator")
             {
                 string value;
@@ -314,19 +335,6 @@ namespace Ixvatro.Languages.Biml.Task
 
                 attribute.AddAnnotation(this);
                 attribute.AddAnnotation("FirstRow");
-                return;
-            }
-
-            if (attribute.Name == "FormatFile")
-            {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FormatFile = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FormatFile");
                 return;
             }
 
@@ -384,7 +392,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "SortedData")
             {
-                bool value;
+                string value;
                 if (TryParseValue(attribute, out value))
                 {
                     SortedData = value;
@@ -424,6 +432,68 @@ namespace Ixvatro.Languages.Biml.Task
             base.ParseAttribute(attribute, context);
         }
 
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
+            {
+                Destination = ParseSingleton(child, "Destination", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
+            {
+                FormatFile = ParseSingleton(child, "FormatFile", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        private AstTaskResourceNode CreateAstTaskResourceNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "TableResource":
+                    return new AstTableResourceNode(this);
+                case "DirectInput":
+                    return new AstDirectResourceNode(this);
+                case "EnvironmentVariableResource":
+                    return new AstEnvironmentVariableResourceNode(this);
+                case "ExternalFileResource":
+                    return new AstExternalFileResourceNode(this);
+                case "FileNameFromVariableResource":
+                    return new AstFileNameFromVariableResourceNode(this);
+                case "FileInput":
+                    return new AstFileResourceNode(this);
+                case "FlatFileResource":
+                    return new AstFlatFileResourceNode(this);
+                case "HadoopScriptResource":
+                    return new AstHadoopScriptResourceNode(this);
+                case "IndirectFileResource":
+                    return new AstIndirectFileResourceNode(this);
+                case "IndirectSqlServerResource":
+                    return new AstIndirectSqlServerResourceNode(this);
+                case "MaintenanceCleanupFolderTaskResource":
+                    return new AstMaintenanceCleanupFolderTaskResourceNode(this);
+                case "PackageResource":
+                    return new AstPackageResourceNode(this);
+                case "PersistFileResource":
+                    return new AstPersistFileResourceNode(this);
+                case "StringVariableResource":
+                    return new AstStringVariableResourceNode(this);
+                case "TableFromVariableResource":
+                    return new AstTableFromVariableResourceNode(this);
+                case "UnmanagedTableResource":
+                    return new AstUnmanagedTableResourceNode(this);
+                case "VariableInput":
+                    return new AstVariableResourceNode(this);
+                case "VariablesResource":
+                    return new AstVariablesResourceNode(this);
+                default:
+                    return null;
+            }
+        }
+
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
         {
             if (propertyName == "Connection")
@@ -458,18 +528,43 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "CodePage", CodePage, default(int));
             EmitReferenceAttribute(builder, "ConnectionName", Connection);
             EmitAttribute(builder, "DataFileType", DataFileType, null);
-            EmitAttribute(builder, "Destination", Destination, null);
             EmitAttribute(builder, "FieldTerminator", FieldTerminator, null);
             EmitAttribute(builder, "FireTriggers", FireTriggers, default(bool));
             EmitAttribute(builder, "FirstRow", FirstRow, default(int));
-            EmitAttribute(builder, "FormatFile", FormatFile, null);
             EmitAttribute(builder, "KeepIdentity", KeepIdentity, default(bool));
             EmitAttribute(builder, "KeepNulls", KeepNulls, default(bool));
             EmitAttribute(builder, "LastRow", LastRow, default(int));
             EmitAttribute(builder, "RowTerminator", RowTerminator, null);
-            EmitAttribute(builder, "SortedData", SortedData, default(bool));
+            EmitAttribute(builder, "SortedData", SortedData, null);
             EmitAttribute(builder, "Source", Source, null);
             EmitAttribute(builder, "TableLock", TableLock, null);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitChild(builder, indentCount, Destination) || hasChildren;
+            hasChildren = EmitChild(builder, indentCount, FormatFile) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Destination != null || FormatFile != null || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (Destination != null)
+            {
+                list.Add(Destination);
+            }
+            if (FormatFile != null)
+            {
+                list.Add(FormatFile);
+            }
+            return list;
         }
 
         public override bool StructureEquals(object value)
@@ -485,11 +580,11 @@ namespace Ixvatro.Languages.Biml.Task
                 && Equals(CodePage, node.CodePage)
                 && ReferenceStructureEquals(Connection, node.Connection)
                 && Equals(DataFileType, node.DataFileType)
-                && Equals(Destination, node.Destination)
+                && ChildStructureEquals(Destination, node.Destination)
                 && Equals(FieldTerminator, node.FieldTerminator)
                 && Equals(FireTriggers, node.FireTriggers)
                 && Equals(FirstRow, node.FirstRow)
-                && Equals(FormatFile, node.FormatFile)
+                && ChildStructureEquals(FormatFile, node.FormatFile)
                 && Equals(KeepIdentity, node.KeepIdentity)
                 && Equals(KeepNulls, node.KeepNulls)
                 && Equals(LastRow, node.LastRow)

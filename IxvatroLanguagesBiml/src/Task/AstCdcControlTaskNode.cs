@@ -46,7 +46,7 @@ namespace Ixvatro.Languages.Biml.Task
         private int _stateConnectionSetCount;
         private string _stateName;
         private int _stateNameSetCount;
-        private AstTableNode _stateTable;
+        private AstTaskResourceNode _stateTable;
         private int _stateTableSetCount;
         private AstVariableNode _stateVariable;
         private int _stateVariableSetCount;
@@ -126,18 +126,29 @@ namespace Ixvatro.Languages.Biml.Task
             set { SetValue(ref _stateName, value, "StateName", ref _stateNameSetCount); }
         }
 
-        [AstXNameBinding("StateTableName", PropertyRole.Reference, SchemaType.Attribute, false)]
-        public AstTableNode StateTable
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDirectResourceNode))]
+        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
+        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExternalFileResourceNode))]
+        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileResourceNode))]
+        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
+        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
+        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPackageResourceNode))]
+        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPersistFileResourceNode))]
+        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstStringVariableResourceNode))]
+        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariableResourceNode))]
+        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariablesResourceNode))]
+        public AstTaskResourceNode StateTable
         {
             get { return _stateTable; }
-            set
-            {
-                SetReference(ref _stateTable, value, "StateTable", ref _stateTableSetCount);
-                OnStateTableChanged();
-            }
+            set { SetChild(ref _stateTable, value, "StateTable", ref _stateTableSetCount); }
         }
-
-        partial void OnStateTableChanged();
 
         [AstXNameBinding("StateVariableName", PropertyRole.Reference, SchemaType.Attribute, false)]
         public AstVariableNode StateVariable
@@ -261,12 +272,6 @@ namespace Ixvatro.Languages.Biml.Task
                 return;
             }
 
-            if (attribute.Name == "StateTableName")
-            {
-                AddUnboundReference("StateTable", attribute, context);
-                return;
-            }
-
             if (attribute.Name == "StateVariableName")
             {
                 AddUnboundReference("StateVariable", attribute, context);
@@ -289,6 +294,62 @@ namespace Ixvatro.Languages.Biml.Task
             base.ParseAttribute(attribute, context);
         }
 
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
+            {
+                StateTable = ParseSingleton(child, "StateTable", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        private AstTaskResourceNode CreateAstTaskResourceNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "TableResource":
+                    return new AstTableResourceNode(this);
+                case "DirectInput":
+                    return new AstDirectResourceNode(this);
+                case "EnvironmentVariableResource":
+                    return new AstEnvironmentVariableResourceNode(this);
+                case "ExternalFileResource":
+                    return new AstExternalFileResourceNode(this);
+                case "FileNameFromVariableResource":
+                    return new AstFileNameFromVariableResourceNode(this);
+                case "FileInput":
+                    return new AstFileResourceNode(this);
+                case "FlatFileResource":
+                    return new AstFlatFileResourceNode(this);
+                case "HadoopScriptResource":
+                    return new AstHadoopScriptResourceNode(this);
+                case "IndirectFileResource":
+                    return new AstIndirectFileResourceNode(this);
+                case "IndirectSqlServerResource":
+                    return new AstIndirectSqlServerResourceNode(this);
+                case "MaintenanceCleanupFolderTaskResource":
+                    return new AstMaintenanceCleanupFolderTaskResourceNode(this);
+                case "PackageResource":
+                    return new AstPackageResourceNode(this);
+                case "PersistFileResource":
+                    return new AstPersistFileResourceNode(this);
+                case "StringVariableResource":
+                    return new AstStringVariableResourceNode(this);
+                case "TableFromVariableResource":
+                    return new AstTableFromVariableResourceNode(this);
+                case "UnmanagedTableResource":
+                    return new AstUnmanagedTableResourceNode(this);
+                case "VariableInput":
+                    return new AstVariableResourceNode(this);
+                case "VariablesResource":
+                    return new AstVariablesResourceNode(this);
+                default:
+                    return null;
+            }
+        }
+
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
         {
             if (propertyName == "Connection")
@@ -307,16 +368,6 @@ namespace Ixvatro.Languages.Biml.Task
                 if (referenceValue != null)
                 {
                     StateConnection = referenceValue;
-                    return true;
-                }
-            }
-
-            if (propertyName == "StateTable")
-            {
-                AstTableNode referenceValue = LookupReference<AstTableNode>(symbolTable, value);
-                if (referenceValue != null)
-                {
-                    StateTable = referenceValue;
                     return true;
                 }
             }
@@ -347,11 +398,6 @@ namespace Ixvatro.Languages.Biml.Task
                 StateConnection = null;
             }
 
-            if (propertyName == "StateTable")
-            {
-                StateTable = null;
-            }
-
             if (propertyName == "StateVariable")
             {
                 StateVariable = null;
@@ -371,9 +417,30 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "ControlOperation", ControlOperation, null);
             EmitReferenceAttribute(builder, "StateConnectionName", StateConnection);
             EmitAttribute(builder, "StateName", StateName, null);
-            EmitReferenceAttribute(builder, "StateTableName", StateTable);
             EmitReferenceAttribute(builder, "StateVariableName", StateVariable);
             EmitAttribute(builder, "Timeout", Timeout, default(int));
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitChild(builder, indentCount, StateTable) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return StateTable != null || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (StateTable != null)
+            {
+                list.Add(StateTable);
+            }
+            return list;
         }
 
         public override bool StructureEquals(object value)
@@ -392,7 +459,7 @@ namespace Ixvatro.Languages.Biml.Task
                 && Equals(ControlOperation, node.ControlOperation)
                 && ReferenceStructureEquals(StateConnection, node.StateConnection)
                 && Equals(StateName, node.StateName)
-                && ReferenceStructureEquals(StateTable, node.StateTable)
+                && ChildStructureEquals(StateTable, node.StateTable)
                 && ReferenceStructureEquals(StateVariable, node.StateVariable)
                 && Equals(Timeout, node.Timeout);
         }

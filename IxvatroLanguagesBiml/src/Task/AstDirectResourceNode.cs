@@ -38,7 +38,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
         }
 
-        [AstXNameBinding("Body", PropertyRole.Definition, SchemaType.Attribute, false)]
+        [AstXNameBinding("__self", PropertyRole.Definition, SchemaType.Self, false)]
         public string Body
         {
             get { return _body; }
@@ -52,31 +52,25 @@ namespace Ixvatro.Languages.Biml.Task
 
         public override string GetSchemaLocalName()
         {
-            return "DirectResource";
+            return "DirectInput";
         }
 
-        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        protected override void ParseSelf(XElement selfElement, ParserContext context)
         {
-            if (attribute.Name == "Body")
-            {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Body = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Body");
-                return;
-            }
-
-            base.ParseAttribute(attribute, context);
+            Body = GetElementText(selfElement);
+            selfElement.AddAnnotation(this);
+            selfElement.AddAnnotation("Body");
+            base.ParseSelf(selfElement, context);
         }
 
-        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        protected override string GetBimlText()
         {
-            base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "Body", Body, null);
+            return Body;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Body != null || base.HasAnyBimlChildNodes();
         }
 
         public override bool StructureEquals(object value)

@@ -58,7 +58,7 @@ namespace Ixvatro.Languages.Biml.Task
 
         public override string GetSchemaLocalName()
         {
-            return "FileResource";
+            return "FileInput";
         }
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)

@@ -38,7 +38,7 @@ namespace Ixvatro.Languages.Biml.Task
         private int _folderPathSetCount;
         private bool _searchRecursively;
         private int _searchRecursivelySetCount;
-        private string _useFullyQualifiedFileName;
+        private bool _useFullyQualifiedFileName;
         private int _useFullyQualifiedFileNameSetCount;
 
         public AstForEachHdfsLoopNode(IFrameworkItem parentItem)
@@ -81,7 +81,7 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [AstXNameBinding("UseFullyQualifiedFileName", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string UseFullyQualifiedFileName
+        public bool UseFullyQualifiedFileName
         {
             get { return _useFullyQualifiedFileName; }
             set { SetValue(ref _useFullyQualifiedFileName, value, "UseFullyQualifiedFileName", ref _useFullyQualifiedFileNameSetCount); }
@@ -146,7 +146,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "UseFullyQualifiedFileName")
             {
-                string value;
+                bool value;
                 if (TryParseValue(attribute, out value))
                 {
                     UseFullyQualifiedFileName = value;
@@ -193,7 +193,7 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "FileNamePattern", FileNamePattern, null);
             EmitAttribute(builder, "FolderPath", FolderPath, null);
             EmitAttribute(builder, "SearchRecursively", SearchRecursively, default(bool));
-            EmitAttribute(builder, "UseFullyQualifiedFileName", UseFullyQualifiedFileName, null);
+            EmitAttribute(builder, "UseFullyQualifiedFileName", UseFullyQualifiedFileName, default(bool));
         }
 
         public override bool StructureEquals(object value)

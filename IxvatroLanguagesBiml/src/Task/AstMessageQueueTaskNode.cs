@@ -38,7 +38,7 @@ namespace Ixvatro.Languages.Biml.Task
         private int _errorIfMessageTimeoutSetCount;
         private AstConnectionBaseNode _msmqConnection;
         private int _msmqConnectionSetCount;
-        private bool _receiveMessage;
+        private AstTaskResourceNode _receiveMessage;
         private int _receiveMessageSetCount;
         private string _receiveMessageFromPackageFilter;
         private int _receiveMessageFromPackageFilterSetCount;
@@ -46,7 +46,7 @@ namespace Ixvatro.Languages.Biml.Task
         private int _receiveMessageTimeoutSetCount;
         private bool _removeFromQueue;
         private int _removeFromQueueSetCount;
-        private bool _sendMessage;
+        private AstTaskResourceNode _sendMessage;
         private int _sendMessageSetCount;
         private MessageQueueTaskStringCompareType _stringCompareType;
         private int _stringCompareTypeSetCount;
@@ -96,11 +96,28 @@ namespace Ixvatro.Languages.Biml.Task
 
         partial void OnMsmqConnectionChanged();
 
-        [AstXNameBinding("ReceiveMessage", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool ReceiveMessage
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDirectResourceNode))]
+        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
+        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExternalFileResourceNode))]
+        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileResourceNode))]
+        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
+        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
+        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPackageResourceNode))]
+        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPersistFileResourceNode))]
+        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstStringVariableResourceNode))]
+        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariableResourceNode))]
+        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariablesResourceNode))]
+        public AstTaskResourceNode ReceiveMessage
         {
             get { return _receiveMessage; }
-            set { SetValue(ref _receiveMessage, value, "ReceiveMessage", ref _receiveMessageSetCount); }
+            set { SetChild(ref _receiveMessage, value, "ReceiveMessage", ref _receiveMessageSetCount); }
         }
 
         [AstXNameBinding("ReceiveMessageFromPackageFilter", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -124,11 +141,28 @@ namespace Ixvatro.Languages.Biml.Task
             set { SetValue(ref _removeFromQueue, value, "RemoveFromQueue", ref _removeFromQueueSetCount); }
         }
 
-        [AstXNameBinding("SendMessage", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool SendMessage
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDirectResourceNode))]
+        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
+        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExternalFileResourceNode))]
+        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileResourceNode))]
+        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
+        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
+        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPackageResourceNode))]
+        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPersistFileResourceNode))]
+        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstStringVariableResourceNode))]
+        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariableResourceNode))]
+        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariablesResourceNode))]
+        public AstTaskResourceNode SendMessage
         {
             get { return _sendMessage; }
-            set { SetValue(ref _sendMessage, value, "SendMessage", ref _sendMessageSetCount); }
+            set { SetChild(ref _sendMessage, value, "SendMessage", ref _sendMessageSetCount); }
         }
 
         [AstXNameBinding("StringCompareType", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -216,19 +250,6 @@ namespace Ixvatro.Languages.Biml.Task
                 return;
             }
 
-            if (attribute.Name == "ReceiveMessage")
-            {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ReceiveMessage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ReceiveMessage");
-                return;
-            }
-
             if (attribute.Name == "ReceiveMessageFromPackageFilter")
             {
                 string value;
@@ -265,19 +286,6 @@ namespace Ixvatro.Languages.Biml.Task
 
                 attribute.AddAnnotation(this);
                 attribute.AddAnnotation("RemoveFromQueue");
-                return;
-            }
-
-            if (attribute.Name == "SendMessage")
-            {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SendMessage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SendMessage");
                 return;
             }
 
@@ -336,6 +344,68 @@ namespace Ixvatro.Languages.Biml.Task
             base.ParseAttribute(attribute, context);
         }
 
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
+            {
+                ReceiveMessage = ParseSingleton(child, "ReceiveMessage", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
+            {
+                SendMessage = ParseSingleton(child, "SendMessage", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        private AstTaskResourceNode CreateAstTaskResourceNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "TableResource":
+                    return new AstTableResourceNode(this);
+                case "DirectInput":
+                    return new AstDirectResourceNode(this);
+                case "EnvironmentVariableResource":
+                    return new AstEnvironmentVariableResourceNode(this);
+                case "ExternalFileResource":
+                    return new AstExternalFileResourceNode(this);
+                case "FileNameFromVariableResource":
+                    return new AstFileNameFromVariableResourceNode(this);
+                case "FileInput":
+                    return new AstFileResourceNode(this);
+                case "FlatFileResource":
+                    return new AstFlatFileResourceNode(this);
+                case "HadoopScriptResource":
+                    return new AstHadoopScriptResourceNode(this);
+                case "IndirectFileResource":
+                    return new AstIndirectFileResourceNode(this);
+                case "IndirectSqlServerResource":
+                    return new AstIndirectSqlServerResourceNode(this);
+                case "MaintenanceCleanupFolderTaskResource":
+                    return new AstMaintenanceCleanupFolderTaskResourceNode(this);
+                case "PackageResource":
+                    return new AstPackageResourceNode(this);
+                case "PersistFileResource":
+                    return new AstPersistFileResourceNode(this);
+                case "StringVariableResource":
+                    return new AstStringVariableResourceNode(this);
+                case "TableFromVariableResource":
+                    return new AstTableFromVariableResourceNode(this);
+                case "UnmanagedTableResource":
+                    return new AstUnmanagedTableResourceNode(this);
+                case "VariableInput":
+                    return new AstVariableResourceNode(this);
+                case "VariablesResource":
+                    return new AstVariablesResourceNode(this);
+                default:
+                    return null;
+            }
+        }
+
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
         {
             if (propertyName == "MsmqConnection")
@@ -369,15 +439,40 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "EncryptionAlgorithm", EncryptionAlgorithm, default(MessageQueueTaskEncryptionAlgorithm));
             EmitAttribute(builder, "ErrorIfMessageTimeout", ErrorIfMessageTimeout, default(bool));
             EmitReferenceAttribute(builder, "MsmqConnectionName", MsmqConnection);
-            EmitAttribute(builder, "ReceiveMessage", ReceiveMessage, default(bool));
             EmitAttribute(builder, "ReceiveMessageFromPackageFilter", ReceiveMessageFromPackageFilter, null);
             EmitAttribute(builder, "ReceiveMessageTimeout", ReceiveMessageTimeout, default(int));
             EmitAttribute(builder, "RemoveFromQueue", RemoveFromQueue, default(bool));
-            EmitAttribute(builder, "SendMessage", SendMessage, default(bool));
             EmitAttribute(builder, "StringCompareType", StringCompareType, default(MessageQueueTaskStringCompareType));
             EmitAttribute(builder, "StringCompareValue", StringCompareValue, null);
             EmitAttribute(builder, "Use2000Format", Use2000Format, default(bool));
             EmitAttribute(builder, "UseEncryption", UseEncryption, default(bool));
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitChild(builder, indentCount, ReceiveMessage) || hasChildren;
+            hasChildren = EmitChild(builder, indentCount, SendMessage) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return ReceiveMessage != null || SendMessage != null || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (ReceiveMessage != null)
+            {
+                list.Add(ReceiveMessage);
+            }
+            if (SendMessage != null)
+            {
+                list.Add(SendMessage);
+            }
+            return list;
         }
 
         public override bool StructureEquals(object value)
@@ -392,11 +487,11 @@ namespace Ixvatro.Languages.Biml.Task
                 && Equals(EncryptionAlgorithm, node.EncryptionAlgorithm)
                 && Equals(ErrorIfMessageTimeout, node.ErrorIfMessageTimeout)
                 && ReferenceStructureEquals(MsmqConnection, node.MsmqConnection)
-                && Equals(ReceiveMessage, node.ReceiveMessage)
+                && ChildStructureEquals(ReceiveMessage, node.ReceiveMessage)
                 && Equals(ReceiveMessageFromPackageFilter, node.ReceiveMessageFromPackageFilter)
                 && Equals(ReceiveMessageTimeout, node.ReceiveMessageTimeout)
                 && Equals(RemoveFromQueue, node.RemoveFromQueue)
-                && Equals(SendMessage, node.SendMessage)
+                && ChildStructureEquals(SendMessage, node.SendMessage)
                 && Equals(StringCompareType, node.StringCompareType)
                 && Equals(StringCompareValue, node.StringCompareValue)
                 && Equals(Use2000Format, node.Use2000Format)

@@ -30,7 +30,7 @@ namespace Ixvatro.Languages.Biml.Task
 {
     public partial class AstScriptComponentSourceNode : AstSourceTransformationNode
     {
-        private string _materializedScriptProject;
+        private AstComponentScriptProjectNode _materializedScriptProject;
         private int _materializedScriptProjectSetCount;
         private string _projectCoreName;
         private int _projectCoreNameSetCount;
@@ -44,12 +44,18 @@ namespace Ixvatro.Languages.Biml.Task
         {
         }
 
-        [AstXNameBinding("MaterializedScriptProject", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string MaterializedScriptProject
+        [AstXNameBinding("MaterializedScriptProjectName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstComponentScriptProjectNode MaterializedScriptProject
         {
             get { return _materializedScriptProject; }
-            set { SetValue(ref _materializedScriptProject, value, "MaterializedScriptProject", ref _materializedScriptProjectSetCount); }
+            set
+            {
+                SetReference(ref _materializedScriptProject, value, "MaterializedScriptProject", ref _materializedScriptProjectSetCount);
+                OnMaterializedScriptProjectChanged();
+            }
         }
+
+        partial void OnMaterializedScriptProjectChanged();
 
         [AstXNameBinding("ProjectCoreName", PropertyRole.Definition, SchemaType.Attribute, false)]
         public string ProjectCoreName
@@ -84,16 +90,9 @@ namespace Ixvatro.Languages.Biml.Task
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            if (attribute.Name == "MaterializedScriptProject")
+            if (attribute.Name == "MaterializedScriptProjectName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MaterializedScriptProject = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MaterializedScriptProject");
+                AddUnboundReference("MaterializedScriptProject", attribute, context);
                 return;
             }
 
@@ -139,10 +138,36 @@ namespace Ixvatro.Languages.Biml.Task
             base.ParseAttribute(attribute, context);
         }
 
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "MaterializedScriptProject")
+            {
+                AstComponentScriptProjectNode referenceValue = LookupReference<AstComponentScriptProjectNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    MaterializedScriptProject = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "MaterializedScriptProject")
+            {
+                MaterializedScriptProject = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "MaterializedScriptProject", MaterializedScriptProject, null);
+            EmitReferenceAttribute(builder, "MaterializedScriptProjectName", MaterializedScriptProject);
             EmitAttribute(builder, "ProjectCoreName", ProjectCoreName, null);
             EmitAttribute(builder, "ReadOnlyVariables", ReadOnlyVariables, default(bool));
             EmitAttribute(builder, "ReadWriteVariables", ReadWriteVariables, default(bool));
@@ -156,7 +181,7 @@ namespace Ixvatro.Languages.Biml.Task
                 return false;
             }
 
-            return Equals(MaterializedScriptProject, node.MaterializedScriptProject)
+            return ReferenceStructureEquals(MaterializedScriptProject, node.MaterializedScriptProject)
                 && Equals(ProjectCoreName, node.ProjectCoreName)
                 && Equals(ReadOnlyVariables, node.ReadOnlyVariables)
                 && Equals(ReadWriteVariables, node.ReadWriteVariables);

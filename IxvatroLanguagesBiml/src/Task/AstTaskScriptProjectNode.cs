@@ -33,10 +33,8 @@ namespace Ixvatro.Languages.Biml.Task
         private string _entryPoint;
         private int _entryPointSetCount;
         private VulcanCollection<AstScriptProjectFileBaseNode> _files;
-        private bool _readOnlyVariables;
-        private int _readOnlyVariablesSetCount;
-        private bool _readWriteVariables;
-        private int _readWriteVariablesSetCount;
+        private VulcanCollection<AstScriptProjectVariableReferenceNode> _readOnlyVariables;
+        private VulcanCollection<AstScriptProjectVariableReferenceNode> _readWriteVariables;
         private ScriptProjectLanguage _scriptLanguage;
         private int _scriptLanguageSetCount;
         private int _targetFrameworkVersion;
@@ -50,6 +48,8 @@ namespace Ixvatro.Languages.Biml.Task
             : base(parentItem)
         {
             _files = CreateCollection<AstScriptProjectFileBaseNode>("Files");
+            _readOnlyVariables = CreateCollection<AstScriptProjectVariableReferenceNode>("ReadOnlyVariables");
+            _readWriteVariables = CreateCollection<AstScriptProjectVariableReferenceNode>("ReadWriteVariables");
         }
 
         [AstXNameBinding("EntryPoint", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -64,18 +64,16 @@ namespace Ixvatro.Languages.Biml.Task
             get { return _files; }
         }
 
-        [AstXNameBinding("ReadOnlyVariables", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool ReadOnlyVariables
+        [AstXNameBinding("ScriptProjectVariableReference", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstScriptProjectVariableReferenceNode> ReadOnlyVariables
         {
             get { return _readOnlyVariables; }
-            set { SetValue(ref _readOnlyVariables, value, "ReadOnlyVariables", ref _readOnlyVariablesSetCount); }
         }
 
-        [AstXNameBinding("ReadWriteVariables", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool ReadWriteVariables
+        [AstXNameBinding("ScriptProjectVariableReference", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstScriptProjectVariableReferenceNode> ReadWriteVariables
         {
             get { return _readWriteVariables; }
-            set { SetValue(ref _readWriteVariables, value, "ReadWriteVariables", ref _readWriteVariablesSetCount); }
         }
 
         [AstXNameBinding("ScriptLanguage", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -128,32 +126,6 @@ namespace Ixvatro.Languages.Biml.Task
 
                 attribute.AddAnnotation(this);
                 attribute.AddAnnotation("EntryPoint");
-                return;
-            }
-
-            if (attribute.Name == "ReadOnlyVariables")
-            {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ReadOnlyVariables = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ReadOnlyVariables");
-                return;
-            }
-
-            if (attribute.Name == "ReadWriteVariables")
-            {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ReadWriteVariables = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ReadWriteVariables");
                 return;
             }
 
@@ -220,6 +192,18 @@ namespace Ixvatro.Languages.Biml.Task
                 return;
             }
 
+            if (IsElement(child, "ReadOnlyVariables", context))
+            {
+                ParseCollection(child, ReadOnlyVariables, context, elementName => elementName == "ScriptProjectVariableReference" ? new AstScriptProjectVariableReferenceNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "ReadWriteVariables", context))
+            {
+                ParseCollection(child, ReadWriteVariables, context, elementName => elementName == "ScriptProjectVariableReference" ? new AstScriptProjectVariableReferenceNode(this) : null);
+                return;
+            }
+
             base.ParseChild(child, context);
         }
 
@@ -227,8 +211,6 @@ namespace Ixvatro.Languages.Biml.Task
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "EntryPoint", EntryPoint, null);
-            EmitAttribute(builder, "ReadOnlyVariables", ReadOnlyVariables, default(bool));
-            EmitAttribute(builder, "ReadWriteVariables", ReadWriteVariables, default(bool));
             EmitAttribute(builder, "ScriptLanguage", ScriptLanguage, default(ScriptProjectLanguage));
             EmitAttribute(builder, "TargetFrameworkVersion", TargetFrameworkVersion, default(int));
             EmitAttribute(builder, "VstaMajorVersion", VstaMajorVersion, default(int));
@@ -239,18 +221,28 @@ namespace Ixvatro.Languages.Biml.Task
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
             hasChildren = EmitCollection(builder, indentCount, "Files", Files) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "ReadOnlyVariables", ReadOnlyVariables) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "ReadWriteVariables", ReadWriteVariables) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return Files.Count > 0 || base.HasAnyBimlChildNodes();
+            return Files.Count > 0 || ReadOnlyVariables.Count > 0 || ReadWriteVariables.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
             foreach (AstScriptProjectFileBaseNode item in Files)
+            {
+                list.Add(item);
+            }
+            foreach (AstScriptProjectVariableReferenceNode item in ReadOnlyVariables)
+            {
+                list.Add(item);
+            }
+            foreach (AstScriptProjectVariableReferenceNode item in ReadWriteVariables)
             {
                 list.Add(item);
             }
@@ -267,8 +259,8 @@ namespace Ixvatro.Languages.Biml.Task
 
             return Equals(EntryPoint, node.EntryPoint)
                 && CollectionStructureEquals(Files, node.Files)
-                && Equals(ReadOnlyVariables, node.ReadOnlyVariables)
-                && Equals(ReadWriteVariables, node.ReadWriteVariables)
+                && CollectionStructureEquals(ReadOnlyVariables, node.ReadOnlyVariables)
+                && CollectionStructureEquals(ReadWriteVariables, node.ReadWriteVariables)
                 && Equals(ScriptLanguage, node.ScriptLanguage)
                 && Equals(TargetFrameworkVersion, node.TargetFrameworkVersion)
                 && Equals(VstaMajorVersion, node.VstaMajorVersion)

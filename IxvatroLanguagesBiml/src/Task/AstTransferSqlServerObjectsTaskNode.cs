@@ -88,7 +88,7 @@ namespace Ixvatro.Languages.Biml.Task
         private int _destinationConnectionSetCount;
         private AstDatabaseNode _destinationDatabase;
         private int _destinationDatabaseSetCount;
-        private string _destinationTranslateChar;
+        private bool _destinationTranslateChar;
         private int _destinationTranslateCharSetCount;
         private bool _dropObjectsFirst;
         private int _dropObjectsFirstSetCount;
@@ -104,7 +104,7 @@ namespace Ixvatro.Languages.Biml.Task
         private int _sourceConnectionSetCount;
         private AstDatabaseNode _sourceDatabase;
         private int _sourceDatabaseSetCount;
-        private string _sourceTranslateChar;
+        private bool _sourceTranslateChar;
         private int _sourceTranslateCharSetCount;
         private bool _useCollation;
         private int _useCollationSetCount;
@@ -340,7 +340,7 @@ namespace Ixvatro.Languages.Biml.Task
         partial void OnDestinationDatabaseChanged();
 
         [AstXNameBinding("DestinationTranslateChar", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string DestinationTranslateChar
+        public bool DestinationTranslateChar
         {
             get { return _destinationTranslateChar; }
             set { SetValue(ref _destinationTranslateChar, value, "DestinationTranslateChar", ref _destinationTranslateCharSetCount); }
@@ -408,7 +408,7 @@ namespace Ixvatro.Languages.Biml.Task
         partial void OnSourceDatabaseChanged();
 
         [AstXNameBinding("SourceTranslateChar", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string SourceTranslateChar
+        public bool SourceTranslateChar
         {
             get { return _sourceTranslateChar; }
             set { SetValue(ref _sourceTranslateChar, value, "SourceTranslateChar", ref _sourceTranslateCharSetCount); }
@@ -833,7 +833,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "DestinationTranslateChar")
             {
-                string value;
+                bool value;
                 if (TryParseValue(attribute, out value))
                 {
                     DestinationTranslateChar = value;
@@ -923,7 +923,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "SourceTranslateChar")
             {
-                string value;
+                bool value;
                 if (TryParseValue(attribute, out value))
                 {
                     SourceTranslateChar = value;
@@ -1118,7 +1118,7 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "CopyTriggers", CopyTriggers, default(bool));
             EmitReferenceAttribute(builder, "DestinationConnectionName", DestinationConnection);
             EmitReferenceAttribute(builder, "DestinationDatabaseName", DestinationDatabase);
-            EmitAttribute(builder, "DestinationTranslateChar", DestinationTranslateChar, null);
+            EmitAttribute(builder, "DestinationTranslateChar", DestinationTranslateChar, default(bool));
             EmitAttribute(builder, "DropObjectsFirst", DropObjectsFirst, default(bool));
             EmitAttribute(builder, "ExistingData", ExistingData, null);
             EmitAttribute(builder, "GenerateScriptsInUnicode", GenerateScriptsInUnicode, default(bool));
@@ -1126,7 +1126,7 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "IncludeExtendedProperties", IncludeExtendedProperties, default(bool));
             EmitReferenceAttribute(builder, "SourceConnectionName", SourceConnection);
             EmitReferenceAttribute(builder, "SourceDatabaseName", SourceDatabase);
-            EmitAttribute(builder, "SourceTranslateChar", SourceTranslateChar, null);
+            EmitAttribute(builder, "SourceTranslateChar", SourceTranslateChar, default(bool));
             EmitAttribute(builder, "UseCollation", UseCollation, default(bool));
             EmitAttribute(builder, "UserDefinedAggregates", UserDefinedAggregates, default(bool));
             EmitAttribute(builder, "UserDefinedDataTypes", UserDefinedDataTypes, default(bool));

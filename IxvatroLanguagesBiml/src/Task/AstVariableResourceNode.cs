@@ -58,7 +58,7 @@ namespace Ixvatro.Languages.Biml.Task
 
         public override string GetSchemaLocalName()
         {
-            return "VariableResource";
+            return "VariableInput";
         }
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)

@@ -30,17 +30,17 @@ namespace Ixvatro.Languages.Biml.Task
 {
     public partial class AstXmlTaskNode : AstTaskNode
     {
-        private string _destination;
+        private AstTaskResourceNode _destination;
         private int _destinationSetCount;
         private XmlTaskDiffAlgorithm _diffAlgorithm;
         private int _diffAlgorithmSetCount;
-        private string _diffGramDestination;
+        private AstTaskResourceNode _diffGramDestination;
         private int _diffGramDestinationSetCount;
         private bool _failOnDifference;
         private int _failOnDifferenceSetCount;
         private bool _failOnValidationFail;
         private int _failOnValidationFailSetCount;
-        private string _mergeXPathSource;
+        private AstTaskResourceNode _mergeXPathSource;
         private int _mergeXPathSourceSetCount;
         private XmlTaskOperationType _operationType;
         private int _operationTypeSetCount;
@@ -50,9 +50,9 @@ namespace Ixvatro.Languages.Biml.Task
         private int _putResultInOneNodeSetCount;
         private bool _saveOperationResult;
         private int _saveOperationResultSetCount;
-        private string _secondOperand;
+        private AstTaskResourceNode _secondOperand;
         private int _secondOperandSetCount;
-        private string _source;
+        private AstTaskResourceNode _source;
         private int _sourceSetCount;
         private XmlTaskValidationType _validationType;
         private int _validationTypeSetCount;
@@ -64,11 +64,28 @@ namespace Ixvatro.Languages.Biml.Task
         {
         }
 
-        [AstXNameBinding("Destination", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string Destination
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDirectResourceNode))]
+        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
+        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExternalFileResourceNode))]
+        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileResourceNode))]
+        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
+        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
+        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPackageResourceNode))]
+        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPersistFileResourceNode))]
+        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstStringVariableResourceNode))]
+        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariableResourceNode))]
+        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariablesResourceNode))]
+        public AstTaskResourceNode Destination
         {
             get { return _destination; }
-            set { SetValue(ref _destination, value, "Destination", ref _destinationSetCount); }
+            set { SetChild(ref _destination, value, "Destination", ref _destinationSetCount); }
         }
 
         [AstXNameBinding("DiffAlgorithm", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -78,11 +95,28 @@ namespace Ixvatro.Languages.Biml.Task
             set { SetValue(ref _diffAlgorithm, value, "DiffAlgorithm", ref _diffAlgorithmSetCount); }
         }
 
-        [AstXNameBinding("DiffGramDestination", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string DiffGramDestination
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDirectResourceNode))]
+        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
+        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExternalFileResourceNode))]
+        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileResourceNode))]
+        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
+        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
+        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPackageResourceNode))]
+        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPersistFileResourceNode))]
+        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstStringVariableResourceNode))]
+        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariableResourceNode))]
+        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariablesResourceNode))]
+        public AstTaskResourceNode DiffGramDestination
         {
             get { return _diffGramDestination; }
-            set { SetValue(ref _diffGramDestination, value, "DiffGramDestination", ref _diffGramDestinationSetCount); }
+            set { SetChild(ref _diffGramDestination, value, "DiffGramDestination", ref _diffGramDestinationSetCount); }
         }
 
         [AstXNameBinding("FailOnDifference", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -99,11 +133,28 @@ namespace Ixvatro.Languages.Biml.Task
             set { SetValue(ref _failOnValidationFail, value, "FailOnValidationFail", ref _failOnValidationFailSetCount); }
         }
 
-        [AstXNameBinding("MergeXPathSource", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string MergeXPathSource
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDirectResourceNode))]
+        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
+        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExternalFileResourceNode))]
+        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileResourceNode))]
+        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
+        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
+        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPackageResourceNode))]
+        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPersistFileResourceNode))]
+        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstStringVariableResourceNode))]
+        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariableResourceNode))]
+        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariablesResourceNode))]
+        public AstTaskResourceNode MergeXPathSource
         {
             get { return _mergeXPathSource; }
-            set { SetValue(ref _mergeXPathSource, value, "MergeXPathSource", ref _mergeXPathSourceSetCount); }
+            set { SetChild(ref _mergeXPathSource, value, "MergeXPathSource", ref _mergeXPathSourceSetCount); }
         }
 
         [AstXNameBinding("OperationType", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -134,18 +185,52 @@ namespace Ixvatro.Languages.Biml.Task
             set { SetValue(ref _saveOperationResult, value, "SaveOperationResult", ref _saveOperationResultSetCount); }
         }
 
-        [AstXNameBinding("SecondOperand", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string SecondOperand
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDirectResourceNode))]
+        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
+        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExternalFileResourceNode))]
+        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileResourceNode))]
+        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
+        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
+        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPackageResourceNode))]
+        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPersistFileResourceNode))]
+        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstStringVariableResourceNode))]
+        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariableResourceNode))]
+        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariablesResourceNode))]
+        public AstTaskResourceNode SecondOperand
         {
             get { return _secondOperand; }
-            set { SetValue(ref _secondOperand, value, "SecondOperand", ref _secondOperandSetCount); }
+            set { SetChild(ref _secondOperand, value, "SecondOperand", ref _secondOperandSetCount); }
         }
 
-        [AstXNameBinding("Source", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string Source
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDirectResourceNode))]
+        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
+        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExternalFileResourceNode))]
+        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileResourceNode))]
+        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
+        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
+        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPackageResourceNode))]
+        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPersistFileResourceNode))]
+        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstStringVariableResourceNode))]
+        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariableResourceNode))]
+        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariablesResourceNode))]
+        public AstTaskResourceNode Source
         {
             get { return _source; }
-            set { SetValue(ref _source, value, "Source", ref _sourceSetCount); }
+            set { SetChild(ref _source, value, "Source", ref _sourceSetCount); }
         }
 
         [AstXNameBinding("ValidationType", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -174,19 +259,6 @@ namespace Ixvatro.Languages.Biml.Task
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            if (attribute.Name == "Destination")
-            {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Destination = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Destination");
-                return;
-            }
-
             if (attribute.Name == "DiffAlgorithm")
             {
                 XmlTaskDiffAlgorithm value;
@@ -197,19 +269,6 @@ namespace Ixvatro.Languages.Biml.Task
 
                 attribute.AddAnnotation(this);
                 attribute.AddAnnotation("DiffAlgorithm");
-                return;
-            }
-
-            if (attribute.Name == "DiffGramDestination")
-            {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DiffGramDestination = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DiffGramDestination");
                 return;
             }
 
@@ -236,19 +295,6 @@ namespace Ixvatro.Languages.Biml.Task
 
                 attribute.AddAnnotation(this);
                 attribute.AddAnnotation("FailOnValidationFail");
-                return;
-            }
-
-            if (attribute.Name == "MergeXPathSource")
-            {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MergeXPathSource = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MergeXPathSource");
                 return;
             }
 
@@ -304,32 +350,6 @@ namespace Ixvatro.Languages.Biml.Task
                 return;
             }
 
-            if (attribute.Name == "SecondOperand")
-            {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SecondOperand = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SecondOperand");
-                return;
-            }
-
-            if (attribute.Name == "Source")
-            {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Source = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Source");
-                return;
-            }
-
             if (attribute.Name == "ValidationType")
             {
                 XmlTaskValidationType value;
@@ -359,23 +379,140 @@ namespace Ixvatro.Languages.Biml.Task
             base.ParseAttribute(attribute, context);
         }
 
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
+            {
+                Destination = ParseSingleton(child, "Destination", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
+            {
+                DiffGramDestination = ParseSingleton(child, "DiffGramDestination", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
+            {
+                MergeXPathSource = ParseSingleton(child, "MergeXPathSource", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
+            {
+                SecondOperand = ParseSingleton(child, "SecondOperand", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
+            {
+                Source = ParseSingleton(child, "Source", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        private AstTaskResourceNode CreateAstTaskResourceNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "TableResource":
+                    return new AstTableResourceNode(this);
+                case "DirectInput":
+                    return new AstDirectResourceNode(this);
+                case "EnvironmentVariableResource":
+                    return new AstEnvironmentVariableResourceNode(this);
+                case "ExternalFileResource":
+                    return new AstExternalFileResourceNode(this);
+                case "FileNameFromVariableResource":
+                    return new AstFileNameFromVariableResourceNode(this);
+                case "FileInput":
+                    return new AstFileResourceNode(this);
+                case "FlatFileResource":
+                    return new AstFlatFileResourceNode(this);
+                case "HadoopScriptResource":
+                    return new AstHadoopScriptResourceNode(this);
+                case "IndirectFileResource":
+                    return new AstIndirectFileResourceNode(this);
+                case "IndirectSqlServerResource":
+                    return new AstIndirectSqlServerResourceNode(this);
+                case "MaintenanceCleanupFolderTaskResource":
+                    return new AstMaintenanceCleanupFolderTaskResourceNode(this);
+                case "PackageResource":
+                    return new AstPackageResourceNode(this);
+                case "PersistFileResource":
+                    return new AstPersistFileResourceNode(this);
+                case "StringVariableResource":
+                    return new AstStringVariableResourceNode(this);
+                case "TableFromVariableResource":
+                    return new AstTableFromVariableResourceNode(this);
+                case "UnmanagedTableResource":
+                    return new AstUnmanagedTableResourceNode(this);
+                case "VariableInput":
+                    return new AstVariableResourceNode(this);
+                case "VariablesResource":
+                    return new AstVariablesResourceNode(this);
+                default:
+                    return null;
+            }
+        }
+
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "Destination", Destination, null);
             EmitAttribute(builder, "DiffAlgorithm", DiffAlgorithm, default(XmlTaskDiffAlgorithm));
-            EmitAttribute(builder, "DiffGramDestination", DiffGramDestination, null);
             EmitAttribute(builder, "FailOnDifference", FailOnDifference, default(bool));
             EmitAttribute(builder, "FailOnValidationFail", FailOnValidationFail, default(bool));
-            EmitAttribute(builder, "MergeXPathSource", MergeXPathSource, null);
             EmitAttribute(builder, "OperationType", OperationType, default(XmlTaskOperationType));
             EmitAttribute(builder, "OverwriteDestination", OverwriteDestination, default(bool));
             EmitAttribute(builder, "PutResultInOneNode", PutResultInOneNode, default(bool));
             EmitAttribute(builder, "SaveOperationResult", SaveOperationResult, default(bool));
-            EmitAttribute(builder, "SecondOperand", SecondOperand, null);
-            EmitAttribute(builder, "Source", Source, null);
             EmitAttribute(builder, "ValidationType", ValidationType, default(XmlTaskValidationType));
             EmitAttribute(builder, "XPathOperation", XPathOperation, default(XmlTaskXPathOperation));
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitChild(builder, indentCount, Destination) || hasChildren;
+            hasChildren = EmitChild(builder, indentCount, DiffGramDestination) || hasChildren;
+            hasChildren = EmitChild(builder, indentCount, MergeXPathSource) || hasChildren;
+            hasChildren = EmitChild(builder, indentCount, SecondOperand) || hasChildren;
+            hasChildren = EmitChild(builder, indentCount, Source) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Destination != null || DiffGramDestination != null || MergeXPathSource != null || SecondOperand != null || Source != null || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (Destination != null)
+            {
+                list.Add(Destination);
+            }
+            if (DiffGramDestination != null)
+            {
+                list.Add(DiffGramDestination);
+            }
+            if (MergeXPathSource != null)
+            {
+                list.Add(MergeXPathSource);
+            }
+            if (SecondOperand != null)
+            {
+                list.Add(SecondOperand);
+            }
+            if (Source != null)
+            {
+                list.Add(Source);
+            }
+            return list;
         }
 
         public override bool StructureEquals(object value)
@@ -386,18 +523,18 @@ namespace Ixvatro.Languages.Biml.Task
                 return false;
             }
 
-            return Equals(Destination, node.Destination)
+            return ChildStructureEquals(Destination, node.Destination)
                 && Equals(DiffAlgorithm, node.DiffAlgorithm)
-                && Equals(DiffGramDestination, node.DiffGramDestination)
+                && ChildStructureEquals(DiffGramDestination, node.DiffGramDestination)
                 && Equals(FailOnDifference, node.FailOnDifference)
                 && Equals(FailOnValidationFail, node.FailOnValidationFail)
-                && Equals(MergeXPathSource, node.MergeXPathSource)
+                && ChildStructureEquals(MergeXPathSource, node.MergeXPathSource)
                 && Equals(OperationType, node.OperationType)
                 && Equals(OverwriteDestination, node.OverwriteDestination)
                 && Equals(PutResultInOneNode, node.PutResultInOneNode)
                 && Equals(SaveOperationResult, node.SaveOperationResult)
-                && Equals(SecondOperand, node.SecondOperand)
-                && Equals(Source, node.Source)
+                && ChildStructureEquals(SecondOperand, node.SecondOperand)
+                && ChildStructureEquals(Source, node.Source)
                 && Equals(ValidationType, node.ValidationType)
                 && Equals(XPathOperation, node.XPathOperation);
         }

@@ -34,12 +34,12 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _errorOrTruncationOperationSetCount;
         private ErrorRowDisposition _errorRowDisposition;
         private int _errorRowDispositionSetCount;
-        private string _exclusionGroup;
+        private int _exclusionGroup;
         private int _exclusionGroupSetCount;
         private bool _isErrorOutput;
         private int _isErrorOutputSetCount;
         private VulcanCollection<AstDataflowOutputColumnNode> _outputColumns;
-        private bool _synchronousInput;
+        private string _synchronousInput;
         private int _synchronousInputSetCount;
         private TruncationRowDisposition _truncationRowDisposition;
         private int _truncationRowDispositionSetCount;
@@ -65,7 +65,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [AstXNameBinding("ExclusionGroup", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string ExclusionGroup
+        public int ExclusionGroup
         {
             get { return _exclusionGroup; }
             set { SetValue(ref _exclusionGroup, value, "ExclusionGroup", ref _exclusionGroupSetCount); }
@@ -85,7 +85,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [AstXNameBinding("SynchronousInput", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool SynchronousInput
+        public string SynchronousInput
         {
             get { return _synchronousInput; }
             set { SetValue(ref _synchronousInput, value, "SynchronousInput", ref _synchronousInputSetCount); }
@@ -138,7 +138,7 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "ExclusionGroup")
             {
-                string value;
+                int value;
                 if (TryParseValue(attribute, out value))
                 {
                     ExclusionGroup = value;
@@ -164,7 +164,7 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "SynchronousInput")
             {
-                bool value;
+                string value;
                 if (TryParseValue(attribute, out value))
                 {
                     SynchronousInput = value;
@@ -207,9 +207,9 @@ namespace Ixvatro.Languages.Biml.Transformation
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "ErrorOrTruncationOperation", ErrorOrTruncationOperation, null);
             EmitAttribute(builder, "ErrorRowDisposition", ErrorRowDisposition, default(ErrorRowDisposition));
-            EmitAttribute(builder, "ExclusionGroup", ExclusionGroup, null);
+            EmitAttribute(builder, "ExclusionGroup", ExclusionGroup, default(int));
             EmitAttribute(builder, "IsErrorOutput", IsErrorOutput, default(bool));
-            EmitAttribute(builder, "SynchronousInput", SynchronousInput, default(bool));
+            EmitAttribute(builder, "SynchronousInput", SynchronousInput, null);
             EmitAttribute(builder, "TruncationRowDisposition", TruncationRowDisposition, default(TruncationRowDisposition));
         }
 

@@ -37,7 +37,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _comparisonFlagsSetCount;
         private string _description;
         private int _descriptionSetCount;
-        private bool _errorOrTruncationOperation;
+        private string _errorOrTruncationOperation;
         private int _errorOrTruncationOperationSetCount;
         private ErrorRowDisposition _errorRowDisposition;
         private int _errorRowDispositionSetCount;
@@ -47,7 +47,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _isTruncationRowDispositionExplicitlySetSetCount;
         private int _length;
         private int _lengthSetCount;
-        private bool _outputAlias;
+        private string _outputAlias;
         private int _outputAliasSetCount;
         private int _precision;
         private int _precisionSetCount;
@@ -89,7 +89,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [AstXNameBinding("ErrorOrTruncationOperation", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool ErrorOrTruncationOperation
+        public string ErrorOrTruncationOperation
         {
             get { return _errorOrTruncationOperation; }
             set { SetValue(ref _errorOrTruncationOperation, value, "ErrorOrTruncationOperation", ref _errorOrTruncationOperationSetCount); }
@@ -124,7 +124,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [AstXNameBinding("OutputAlias", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool OutputAlias
+        public string OutputAlias
         {
             get { return _outputAlias; }
             set { SetValue(ref _outputAlias, value, "OutputAlias", ref _outputAliasSetCount); }
@@ -225,7 +225,7 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "ErrorOrTruncationOperation")
             {
-                bool value;
+                string value;
                 if (TryParseValue(attribute, out value))
                 {
                     ErrorOrTruncationOperation = value;
@@ -290,7 +290,7 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "OutputAlias")
             {
-                bool value;
+                string value;
                 if (TryParseValue(attribute, out value))
                 {
                     OutputAlias = value;
@@ -388,12 +388,12 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "CodePage", CodePage, default(int));
             EmitAttribute(builder, "ComparisonFlags", ComparisonFlags, default(int));
             EmitAttribute(builder, "Description", Description, null);
-            EmitAttribute(builder, "ErrorOrTruncationOperation", ErrorOrTruncationOperation, default(bool));
+            EmitAttribute(builder, "ErrorOrTruncationOperation", ErrorOrTruncationOperation, null);
             EmitAttribute(builder, "ErrorRowDisposition", ErrorRowDisposition, default(ErrorRowDisposition));
             EmitAttribute(builder, "IsErrorRowDispositionExplicitlySet", IsErrorRowDispositionExplicitlySet, default(bool));
             EmitAttribute(builder, "IsTruncationRowDispositionExplicitlySet", IsTruncationRowDispositionExplicitlySet, default(bool));
             EmitAttribute(builder, "Length", Length, default(int));
-            EmitAttribute(builder, "OutputAlias", OutputAlias, default(bool));
+            EmitAttribute(builder, "OutputAlias", OutputAlias, null);
             EmitAttribute(builder, "Precision", Precision, default(int));
             EmitAttribute(builder, "Scale", Scale, default(int));
             EmitAttribute(builder, "SortKeyPosition", SortKeyPosition, default(int));

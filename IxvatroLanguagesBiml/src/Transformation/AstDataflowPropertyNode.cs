@@ -39,9 +39,9 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _descriptionSetCount;
         private bool _isArray;
         private int _isArraySetCount;
-        private bool _lineageIdListSeparator;
+        private string _lineageIdListSeparator;
         private int _lineageIdListSeparatorSetCount;
-        private string _supportsExpression;
+        private bool _supportsExpression;
         private int _supportsExpressionSetCount;
         private string _translateValueToLineageId;
         private int _translateValueToLineageIdSetCount;
@@ -86,14 +86,14 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [AstXNameBinding("LineageIdListSeparator", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool LineageIdListSeparator
+        public string LineageIdListSeparator
         {
             get { return _lineageIdListSeparator; }
             set { SetValue(ref _lineageIdListSeparator, value, "LineageIdListSeparator", ref _lineageIdListSeparatorSetCount); }
         }
 
         [AstXNameBinding("SupportsExpression", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string SupportsExpression
+        public bool SupportsExpression
         {
             get { return _supportsExpression; }
             set { SetValue(ref _supportsExpression, value, "SupportsExpression", ref _supportsExpressionSetCount); }
@@ -193,7 +193,7 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "LineageIdListSeparator")
             {
-                bool value;
+                string value;
                 if (TryParseValue(attribute, out value))
                 {
                     LineageIdListSeparator = value;
@@ -206,7 +206,7 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "SupportsExpression")
             {
-                string value;
+                bool value;
                 if (TryParseValue(attribute, out value))
                 {
                     SupportsExpression = value;
@@ -279,8 +279,8 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "DataType", DataType, DbType.Int32);
             EmitAttribute(builder, "Description", Description, null);
             EmitAttribute(builder, "IsArray", IsArray, default(bool));
-            EmitAttribute(builder, "LineageIdListSeparator", LineageIdListSeparator, default(bool));
-            EmitAttribute(builder, "SupportsExpression", SupportsExpression, null);
+            EmitAttribute(builder, "LineageIdListSeparator", LineageIdListSeparator, null);
+            EmitAttribute(builder, "SupportsExpression", SupportsExpression, default(bool));
             EmitAttribute(builder, "TranslateValueToLineageId", TranslateValueToLineageId, null);
             EmitAttribute(builder, "TypeConverter", TypeConverter, null);
             EmitAttribute(builder, "UITypeEditor", UITypeEditor, null);

@@ -50,7 +50,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _maxMemoryUsageSetCount;
         private string _minSimilarity;
         private int _minSimilaritySetCount;
-        private AstTableNode _referenceTable;
+        private AstTaskResourceNode _referenceTable;
         private int _referenceTableSetCount;
         private bool _warmCaches;
         private int _warmCachesSetCount;
@@ -137,18 +137,29 @@ namespace Ixvatro.Languages.Biml.Transformation
             set { SetValue(ref _minSimilarity, value, "MinSimilarity", ref _minSimilaritySetCount); }
         }
 
-        [AstXNameBinding("ReferenceTableName", PropertyRole.Reference, SchemaType.Attribute, false)]
-        public AstTableNode ReferenceTable
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDirectResourceNode))]
+        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
+        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExternalFileResourceNode))]
+        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileResourceNode))]
+        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
+        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
+        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPackageResourceNode))]
+        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPersistFileResourceNode))]
+        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstStringVariableResourceNode))]
+        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariableResourceNode))]
+        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariablesResourceNode))]
+        public AstTaskResourceNode ReferenceTable
         {
             get { return _referenceTable; }
-            set
-            {
-                SetReference(ref _referenceTable, value, "ReferenceTable", ref _referenceTableSetCount);
-                OnReferenceTableChanged();
-            }
+            set { SetChild(ref _referenceTable, value, "ReferenceTable", ref _referenceTableSetCount); }
         }
-
-        partial void OnReferenceTableChanged();
 
         [AstXNameBinding("WarmCaches", PropertyRole.Definition, SchemaType.Attribute, false)]
         public bool WarmCaches
@@ -279,12 +290,6 @@ namespace Ixvatro.Languages.Biml.Transformation
                 return;
             }
 
-            if (attribute.Name == "ReferenceTableName")
-            {
-                AddUnboundReference("ReferenceTable", attribute, context);
-                return;
-            }
-
             if (attribute.Name == "WarmCaches")
             {
                 bool value;
@@ -301,11 +306,60 @@ namespace Ixvatro.Languages.Biml.Transformation
             base.ParseAttribute(attribute, context);
         }
 
-        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        protected override void ParseChild(XElement child, ParserContext context)
         {
-            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            list.Add(OutputPath);
-            return list;
+            if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
+            {
+                ReferenceTable = ParseSingleton(child, "ReferenceTable", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        private AstTaskResourceNode CreateAstTaskResourceNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "TableResource":
+                    return new AstTableResourceNode(this);
+                case "DirectInput":
+                    return new AstDirectResourceNode(this);
+                case "EnvironmentVariableResource":
+                    return new AstEnvironmentVariableResourceNode(this);
+                case "ExternalFileResource":
+                    return new AstExternalFileResourceNode(this);
+                case "FileNameFromVariableResource":
+                    return new AstFileNameFromVariableResourceNode(this);
+                case "FileInput":
+                    return new AstFileResourceNode(this);
+                case "FlatFileResource":
+                    return new AstFlatFileResourceNode(this);
+                case "HadoopScriptResource":
+                    return new AstHadoopScriptResourceNode(this);
+                case "IndirectFileResource":
+                    return new AstIndirectFileResourceNode(this);
+                case "IndirectSqlServerResource":
+                    return new AstIndirectSqlServerResourceNode(this);
+                case "MaintenanceCleanupFolderTaskResource":
+                    return new AstMaintenanceCleanupFolderTaskResourceNode(this);
+                case "PackageResource":
+                    return new AstPackageResourceNode(this);
+                case "PersistFileResource":
+                    return new AstPersistFileResourceNode(this);
+                case "StringVariableResource":
+                    return new AstStringVariableResourceNode(this);
+                case "TableFromVariableResource":
+                    return new AstTableFromVariableResourceNode(this);
+                case "UnmanagedTableResource":
+                    return new AstUnmanagedTableResourceNode(this);
+                case "VariableInput":
+                    return new AstVariableResourceNode(this);
+                case "VariablesResource":
+                    return new AstVariablesResourceNode(this);
+                default:
+                    return null;
+            }
         }
 
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
@@ -320,16 +374,6 @@ namespace Ixvatro.Languages.Biml.Transformation
                 }
             }
 
-            if (propertyName == "ReferenceTable")
-            {
-                AstTableNode referenceValue = LookupReference<AstTableNode>(symbolTable, value);
-                if (referenceValue != null)
-                {
-                    ReferenceTable = referenceValue;
-                    return true;
-                }
-            }
-
             return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
         }
 
@@ -339,11 +383,6 @@ namespace Ixvatro.Languages.Biml.Transformation
             if (propertyName == "Connection")
             {
                 Connection = null;
-            }
-
-            if (propertyName == "ReferenceTable")
-            {
-                ReferenceTable = null;
             }
 
             base.ForceNull(propertyName, collectionIndex);
@@ -361,8 +400,30 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "MatchIndexOptions", MatchIndexOptions, default(FuzzyLookupTransformMatchIndexOption));
             EmitAttribute(builder, "MaxMemoryUsage", MaxMemoryUsage, null);
             EmitAttribute(builder, "MinSimilarity", MinSimilarity, null);
-            EmitReferenceAttribute(builder, "ReferenceTableName", ReferenceTable);
             EmitAttribute(builder, "WarmCaches", WarmCaches, default(bool));
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitChild(builder, indentCount, ReferenceTable) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return ReferenceTable != null || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (ReferenceTable != null)
+            {
+                list.Add(ReferenceTable);
+            }
+            list.Add(OutputPath);
+            return list;
         }
 
         public override bool StructureEquals(object value)
@@ -383,7 +444,7 @@ namespace Ixvatro.Languages.Biml.Transformation
                 && Equals(MatchIndexOptions, node.MatchIndexOptions)
                 && Equals(MaxMemoryUsage, node.MaxMemoryUsage)
                 && Equals(MinSimilarity, node.MinSimilarity)
-                && ReferenceStructureEquals(ReferenceTable, node.ReferenceTable)
+                && ChildStructureEquals(ReferenceTable, node.ReferenceTable)
                 && Equals(WarmCaches, node.WarmCaches);
         }
     }

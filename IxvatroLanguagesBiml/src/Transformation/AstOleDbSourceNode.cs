@@ -36,7 +36,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _errorPathSetCount;
         private AstConnectionBaseNode _connection;
         private int _connectionSetCount;
-        private string _query;
+        private AstTaskResourceNode _query;
         private int _querySetCount;
         private int _commandTimeout;
         private int _commandTimeoutSetCount;
@@ -81,11 +81,28 @@ namespace Ixvatro.Languages.Biml.Transformation
 
         partial void OnConnectionChanged();
 
-        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false)]
-        public string Query
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDirectResourceNode))]
+        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
+        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExternalFileResourceNode))]
+        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileResourceNode))]
+        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
+        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
+        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPackageResourceNode))]
+        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPersistFileResourceNode))]
+        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstStringVariableResourceNode))]
+        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariableResourceNode))]
+        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariablesResourceNode))]
+        public AstTaskResourceNode Query
         {
             get { return _query; }
-            set { SetValue(ref _query, value, "Query", ref _querySetCount); }
+            set { SetChild(ref _query, value, "Query", ref _querySetCount); }
         }
 
         [AstXNameBinding("CommandTimeout", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -177,11 +194,9 @@ namespace Ixvatro.Languages.Biml.Transformation
 
         protected override void ParseChild(XElement child, ParserContext context)
         {
-            if (IsElement(child, "DirectInput", context))
+            if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
             {
-                Query = GetElementText(child);
-                child.AddAnnotation(this);
-                child.AddAnnotation("Query");
+                Query = ParseSingleton(child, "Query", context, CreateAstTaskResourceNodeItem);
                 return;
             }
 
@@ -192,6 +207,51 @@ namespace Ixvatro.Languages.Biml.Transformation
             }
 
             base.ParseChild(child, context);
+        }
+
+        private AstTaskResourceNode CreateAstTaskResourceNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "TableResource":
+                    return new AstTableResourceNode(this);
+                case "DirectInput":
+                    return new AstDirectResourceNode(this);
+                case "EnvironmentVariableResource":
+                    return new AstEnvironmentVariableResourceNode(this);
+                case "ExternalFileResource":
+                    return new AstExternalFileResourceNode(this);
+                case "FileNameFromVariableResource":
+                    return new AstFileNameFromVariableResourceNode(this);
+                case "FileInput":
+                    return new AstFileResourceNode(this);
+                case "FlatFileResource":
+                    return new AstFlatFileResourceNode(this);
+                case "HadoopScriptResource":
+                    return new AstHadoopScriptResourceNode(this);
+                case "IndirectFileResource":
+                    return new AstIndirectFileResourceNode(this);
+                case "IndirectSqlServerResource":
+                    return new AstIndirectSqlServerResourceNode(this);
+                case "MaintenanceCleanupFolderTaskResource":
+                    return new AstMaintenanceCleanupFolderTaskResourceNode(this);
+                case "PackageResource":
+                    return new AstPackageResourceNode(this);
+                case "PersistFileResource":
+                    return new AstPersistFileResourceNode(this);
+                case "StringVariableResource":
+                    return new AstStringVariableResourceNode(this);
+                case "TableFromVariableResource":
+                    return new AstTableFromVariableResourceNode(this);
+                case "UnmanagedTableResource":
+                    return new AstUnmanagedTableResourceNode(this);
+                case "VariableInput":
+                    return new AstVariableResourceNode(this);
+                case "VariablesResource":
+                    return new AstVariablesResourceNode(this);
+                default:
+                    return null;
+            }
         }
 
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
@@ -232,7 +292,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
-            hasChildren = EmitTextElement(builder, indentCount, "DirectInput", Query) || hasChildren;
+            hasChildren = EmitChild(builder, indentCount, Query) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "Columns", Columns) || hasChildren;
             return hasChildren;
         }
@@ -245,6 +305,10 @@ namespace Ixvatro.Languages.Biml.Transformation
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (Query != null)
+            {
+                list.Add(Query);
+            }
             foreach (AstDataflowColumnMappingNode item in Columns)
             {
                 list.Add(item);
@@ -275,7 +339,7 @@ namespace Ixvatro.Languages.Biml.Transformation
             return ChildStructureEquals(OutputPath, node.OutputPath)
                 && ChildStructureEquals(ErrorPath, node.ErrorPath)
                 && ReferenceStructureEquals(Connection, node.Connection)
-                && Equals(Query, node.Query)
+                && ChildStructureEquals(Query, node.Query)
                 && Equals(CommandTimeout, node.CommandTimeout)
                 && Equals(DefaultCodePage, node.DefaultCodePage)
                 && Equals(AlwaysUseDefaultCodePage, node.AlwaysUseDefaultCodePage)

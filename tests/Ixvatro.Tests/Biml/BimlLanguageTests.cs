@@ -141,7 +141,7 @@ namespace Ixvatro.Tests.Biml
             var source = (AstOleDbSourceNode)dataflow.Transformations[0];
             var map = (AstCharacterMapNode)dataflow.Transformations[1];
             var destination = (AstFlatFileDestinationNode)dataflow.Transformations[2];
-            Assert.Equal("SELECT Id, Name FROM dbo.Customer", source.Query);
+            Assert.Equal("SELECT Id, Name FROM dbo.Customer", ((AstDirectResourceNode)source.Query).Body);
             Assert.Same(source.OutputPath, map.InputPath.OutputPath);
             Assert.Same(map.OutputPath, destination.DataflowInputs.Single().OutputPath);
             Assert.Same(root.Connections[1], destination.Connection);

@@ -48,13 +48,13 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         private int _connectionSetCount;
         private int _defaultCodePage;
         private int _defaultCodePageSetCount;
-        private string _destination;
+        private AstTaskResourceNode _destination;
         private int _destinationSetCount;
         private string _detailedTracingFile;
         private int _detailedTracingFileSetCount;
         private int _detailedTracingLevel;
         private int _detailedTracingLevelSetCount;
-        private string _errorOutput;
+        private AstDataflowOutputPathNode _errorOutput;
         private int _errorOutputSetCount;
         private AstTableNode _errorTable;
         private int _errorTableSetCount;
@@ -151,11 +151,28 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             set { SetValue(ref _defaultCodePage, value, "DefaultCodePage", ref _defaultCodePageSetCount); }
         }
 
-        [AstXNameBinding("Destination", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string Destination
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDirectResourceNode))]
+        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
+        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExternalFileResourceNode))]
+        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileResourceNode))]
+        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
+        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
+        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPackageResourceNode))]
+        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPersistFileResourceNode))]
+        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstStringVariableResourceNode))]
+        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariableResourceNode))]
+        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariablesResourceNode))]
+        public AstTaskResourceNode Destination
         {
             get { return _destination; }
-            set { SetValue(ref _destination, value, "Destination", ref _destinationSetCount); }
+            set { SetChild(ref _destination, value, "Destination", ref _destinationSetCount); }
         }
 
         [AstXNameBinding("DetailedTracingFile", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -172,12 +189,18 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             set { SetValue(ref _detailedTracingLevel, value, "DetailedTracingLevel", ref _detailedTracingLevelSetCount); }
         }
 
-        [AstXNameBinding("ErrorOutput", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string ErrorOutput
+        [AstXNameBinding("ErrorOutputName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstDataflowOutputPathNode ErrorOutput
         {
             get { return _errorOutput; }
-            set { SetValue(ref _errorOutput, value, "ErrorOutput", ref _errorOutputSetCount); }
+            set
+            {
+                SetReference(ref _errorOutput, value, "ErrorOutput", ref _errorOutputSetCount);
+                OnErrorOutputChanged();
+            }
         }
+
+        partial void OnErrorOutputChanged();
 
         [AstXNameBinding("ErrorTableName", PropertyRole.Reference, SchemaType.Attribute, false)]
         public AstTableNode ErrorTable
@@ -377,19 +400,6 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
                 return;
             }
 
-            if (attribute.Name == "Destination")
-            {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Destination = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Destination");
-                return;
-            }
-
             if (attribute.Name == "DetailedTracingFile")
             {
                 string value;
@@ -416,16 +426,9 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
                 return;
             }
 
-            if (attribute.Name == "ErrorOutput")
+            if (attribute.Name == "ErrorOutputName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ErrorOutput = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ErrorOutput");
+                AddUnboundReference("ErrorOutput", attribute, context);
                 return;
             }
 
@@ -555,6 +558,62 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             base.ParseAttribute(attribute, context);
         }
 
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
+            {
+                Destination = ParseSingleton(child, "Destination", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        private AstTaskResourceNode CreateAstTaskResourceNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "TableResource":
+                    return new AstTableResourceNode(this);
+                case "DirectInput":
+                    return new AstDirectResourceNode(this);
+                case "EnvironmentVariableResource":
+                    return new AstEnvironmentVariableResourceNode(this);
+                case "ExternalFileResource":
+                    return new AstExternalFileResourceNode(this);
+                case "FileNameFromVariableResource":
+                    return new AstFileNameFromVariableResourceNode(this);
+                case "FileInput":
+                    return new AstFileResourceNode(this);
+                case "FlatFileResource":
+                    return new AstFlatFileResourceNode(this);
+                case "HadoopScriptResource":
+                    return new AstHadoopScriptResourceNode(this);
+                case "IndirectFileResource":
+                    return new AstIndirectFileResourceNode(this);
+                case "IndirectSqlServerResource":
+                    return new AstIndirectSqlServerResourceNode(this);
+                case "MaintenanceCleanupFolderTaskResource":
+                    return new AstMaintenanceCleanupFolderTaskResourceNode(this);
+                case "PackageResource":
+                    return new AstPackageResourceNode(this);
+                case "PersistFileResource":
+                    return new AstPersistFileResourceNode(this);
+                case "StringVariableResource":
+                    return new AstStringVariableResourceNode(this);
+                case "TableFromVariableResource":
+                    return new AstTableFromVariableResourceNode(this);
+                case "UnmanagedTableResource":
+                    return new AstUnmanagedTableResourceNode(this);
+                case "VariableInput":
+                    return new AstVariableResourceNode(this);
+                case "VariablesResource":
+                    return new AstVariablesResourceNode(this);
+                default:
+                    return null;
+            }
+        }
+
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
         {
             if (propertyName == "Connection")
@@ -563,6 +622,16 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
                 if (referenceValue != null)
                 {
                     Connection = referenceValue;
+                    return true;
+                }
+            }
+
+            if (propertyName == "ErrorOutput")
+            {
+                AstDataflowOutputPathNode referenceValue = LookupReference<AstDataflowOutputPathNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    ErrorOutput = referenceValue;
                     return true;
                 }
             }
@@ -588,6 +657,11 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
                 Connection = null;
             }
 
+            if (propertyName == "ErrorOutput")
+            {
+                ErrorOutput = null;
+            }
+
             if (propertyName == "ErrorTable")
             {
                 ErrorTable = null;
@@ -608,10 +682,9 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             EmitAttribute(builder, "BufferSize", BufferSize, default(int));
             EmitReferenceAttribute(builder, "ConnectionName", Connection);
             EmitAttribute(builder, "DefaultCodePage", DefaultCodePage, default(int));
-            EmitAttribute(builder, "Destination", Destination, null);
             EmitAttribute(builder, "DetailedTracingFile", DetailedTracingFile, null);
             EmitAttribute(builder, "DetailedTracingLevel", DetailedTracingLevel, default(int));
-            EmitAttribute(builder, "ErrorOutput", ErrorOutput, null);
+            EmitReferenceAttribute(builder, "ErrorOutputName", ErrorOutput);
             EmitReferenceAttribute(builder, "ErrorTableName", ErrorTable);
             EmitAttribute(builder, "MaximumErrorCount", MaximumErrorCount, default(int));
             EmitAttribute(builder, "MaximumSessionCount", MaximumSessionCount, default(int));
@@ -622,6 +695,28 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             EmitAttribute(builder, "UseExtendedStringColumnsAllocation", UseExtendedStringColumnsAllocation, default(bool));
             EmitAttribute(builder, "UseFastLoadIfAvailable", UseFastLoadIfAvailable, default(bool));
             EmitAttribute(builder, "UseRobustRestart", UseRobustRestart, default(bool));
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitChild(builder, indentCount, Destination) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Destination != null || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (Destination != null)
+            {
+                list.Add(Destination);
+            }
+            return list;
         }
 
         public override bool StructureEquals(object value)
@@ -641,10 +736,10 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
                 && Equals(BufferSize, node.BufferSize)
                 && ReferenceStructureEquals(Connection, node.Connection)
                 && Equals(DefaultCodePage, node.DefaultCodePage)
-                && Equals(Destination, node.Destination)
+                && ChildStructureEquals(Destination, node.Destination)
                 && Equals(DetailedTracingFile, node.DetailedTracingFile)
                 && Equals(DetailedTracingLevel, node.DetailedTracingLevel)
-                && Equals(ErrorOutput, node.ErrorOutput)
+                && ReferenceStructureEquals(ErrorOutput, node.ErrorOutput)
                 && ReferenceStructureEquals(ErrorTable, node.ErrorTable)
                 && Equals(MaximumErrorCount, node.MaximumErrorCount)
                 && Equals(MaximumSessionCount, node.MaximumSessionCount)
