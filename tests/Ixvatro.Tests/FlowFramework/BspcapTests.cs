@@ -33,5 +33,18 @@ namespace Ixvatro.Tests.FlowFramework
             Assert.Equal(assembly.GetName().Name, readBack.Assemblies.Single().Name);
             Assert.Equal(File.ReadAllBytes(assembly.Location), File.ReadAllBytes(readBack.GetAssemblyOnDiskPath()));
         }
+
+        [Fact]
+        public void TemplateEntryServesOnlyTheFileItsHashWasTakenFrom()
+        {
+            var packagedFile = new BimlFile(XmlIRDocumentType.Source) { FilePath = Path.Combine("a", "Load.biml"), Text = "<Biml />" };
+            var changedFile = new BimlFile(XmlIRDocumentType.Source) { FilePath = Path.Combine("b", "Load.biml"), Text = "<Biml></Biml>" };
+
+            var root = new BspcapRoot(null);
+            root.Files.Add(new BspcapTemplateFileEntry(root) { Name = "Load.biml", FileHash = packagedFile.GetChecksum() });
+
+            Assert.True(root.HasBimlFile(packagedFile));
+            Assert.False(root.HasBimlFile(changedFile));
+        }
     }
 }
