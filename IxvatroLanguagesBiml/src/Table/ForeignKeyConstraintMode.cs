@@ -8,6 +8,7 @@ namespace Ixvatro.Languages.Biml.Table
         CreateAndNoCheck,
         DoNotCreate,
         None,
-        NoCheck
+        NoCheck,
+        Disabled
     }
 }

@@ -1,0 +1,9 @@
+using System;
+
+namespace Ixvatro.Languages.Biml.Cube
+{
+    public enum SsasDimensionType
+    {
+        Time
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace Ixvatro.Languages.Biml.Cube
+{
+    public enum SsasOrderBy
+    {
+        AttributeKey,
+        AttributeName
+    }
+}

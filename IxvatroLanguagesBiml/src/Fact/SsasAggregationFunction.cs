@@ -1,0 +1,16 @@
+using System;
+
+namespace Ixvatro.Languages.Biml.Fact
+{
+    public enum SsasAggregationFunction
+    {
+        AverageOfChildren,
+        Count,
+        CountRows,
+        FirstChild,
+        FirstNonEmpty,
+        LastChild,
+        LastNonEmpty,
+        None
+    }
+}

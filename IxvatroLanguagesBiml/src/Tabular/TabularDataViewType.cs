@@ -1,0 +1,10 @@
+using System;
+
+namespace Ixvatro.Languages.Biml.Tabular
+{
+    public enum TabularDataViewType
+    {
+        DefaultValue,
+        Full
+    }
+}

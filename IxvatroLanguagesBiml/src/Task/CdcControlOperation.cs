@@ -1,0 +1,9 @@
+using System;
+
+namespace Ixvatro.Languages.Biml.Task
+{
+    public enum CdcControlOperation
+    {
+        MarkInitialLoadStart
+    }
+}

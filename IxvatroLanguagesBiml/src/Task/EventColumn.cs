@@ -1,0 +1,15 @@
+using System;
+
+namespace Ixvatro.Languages.Biml.Task
+{
+    public enum EventColumn
+    {
+        Computer,
+        DataBytes,
+        ExecutionID,
+        MessageText,
+        Operator,
+        SourceID,
+        SourceName
+    }
+}
