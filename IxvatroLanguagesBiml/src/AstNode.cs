@@ -231,6 +231,39 @@ namespace Ixvatro.Languages.Biml
             return element.HasElements ? text.Trim() : text;
         }
 
+        /// <summary>
+        /// Reads a list of plain values, one per child element's text; a text that does not
+        /// convert to the item type is skipped.
+        /// </summary>
+        protected static void ParseValueList<T>(XElement listElement, List<T> list)
+        {
+            foreach (XElement element in listElement.Elements())
+            {
+                object value;
+                if (TryParseValue(typeof(T), GetElementText(element), out value))
+                {
+                    list.Add((T)value);
+                }
+            }
+        }
+
+        protected static bool EmitValueList<T>(CulturedStringBuilder builder, int indentCount, string wrapperName, string itemName, List<T> list)
+        {
+            if (list.Count == 0)
+            {
+                return false;
+            }
+
+            builder.AppendLine(indentCount, "<" + wrapperName + ">");
+            foreach (T item in list)
+            {
+                builder.AppendLine(indentCount + 1, "<" + itemName + ">" + UnencodedXml.EscapeXml(FormatValue(item)) + "</" + itemName + ">");
+            }
+
+            builder.AppendLine(indentCount, "</" + wrapperName + ">");
+            return true;
+        }
+
         protected static bool EmitTextElement(CulturedStringBuilder builder, int indentCount, string elementName, string text)
         {
             if (text == null)

@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Script;
@@ -32,6 +33,8 @@ namespace Ixvatro.Languages.Biml.Project
     {
         private AstPackageNode _package;
         private int _packageSetCount;
+        private bool _isStartupObject;
+        private int _isStartupObjectSetCount;
 
         public AstPackageProjectPackageNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -51,6 +54,13 @@ namespace Ixvatro.Languages.Biml.Project
 
         partial void OnPackageChanged();
 
+        [AstXNameBinding("IsStartupObject", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool IsStartupObject
+        {
+            get { return _isStartupObject; }
+            set { SetValue(ref _isStartupObject, value, "IsStartupObject", ref _isStartupObjectSetCount); }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstPackageProjectPackageNode"; }
@@ -66,6 +76,19 @@ namespace Ixvatro.Languages.Biml.Project
             if (attribute.Name == "PackageName")
             {
                 AddUnboundReference("Package", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "IsStartupObject")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    IsStartupObject = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("IsStartupObject");
                 return;
             }
 
@@ -102,6 +125,7 @@ namespace Ixvatro.Languages.Biml.Project
         {
             base.GetBimlAttributeFragment(builder);
             EmitReferenceAttribute(builder, "PackageName", Package);
+            EmitAttribute(builder, "IsStartupObject", IsStartupObject, default(bool));
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -122,7 +146,8 @@ namespace Ixvatro.Languages.Biml.Project
                 return false;
             }
 
-            return ReferenceStructureEquals(Package, node.Package);
+            return ReferenceStructureEquals(Package, node.Package)
+                && Equals(IsStartupObject, node.IsStartupObject);
         }
     }
 }

@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
@@ -33,6 +34,12 @@ namespace Ixvatro.Languages.Biml.Script
         private VulcanCollection<AstComponentScriptProjectOutputBufferColumnNode> _columns;
         private string _scriptName;
         private int _scriptNameSetCount;
+        private int _exclusionGroup;
+        private int _exclusionGroupSetCount;
+        private bool _isSynchronous;
+        private int _isSynchronousSetCount;
+        private int _outputId;
+        private int _outputIdSetCount;
 
         public AstComponentScriptProjectOutputBufferNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -51,6 +58,27 @@ namespace Ixvatro.Languages.Biml.Script
         {
             get { return _scriptName; }
             set { SetValue(ref _scriptName, value, "ScriptName", ref _scriptNameSetCount); }
+        }
+
+        [AstXNameBinding("ExclusionGroup", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int ExclusionGroup
+        {
+            get { return _exclusionGroup; }
+            set { SetValue(ref _exclusionGroup, value, "ExclusionGroup", ref _exclusionGroupSetCount); }
+        }
+
+        [AstXNameBinding("IsSynchronous", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool IsSynchronous
+        {
+            get { return _isSynchronous; }
+            set { SetValue(ref _isSynchronous, value, "IsSynchronous", ref _isSynchronousSetCount); }
+        }
+
+        [AstXNameBinding("OutputId", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int OutputId
+        {
+            get { return _outputId; }
+            set { SetValue(ref _outputId, value, "OutputId", ref _outputIdSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -78,6 +106,45 @@ namespace Ixvatro.Languages.Biml.Script
                 return;
             }
 
+            if (attribute.Name == "ExclusionGroup")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ExclusionGroup = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ExclusionGroup");
+                return;
+            }
+
+            if (attribute.Name == "IsSynchronous")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    IsSynchronous = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("IsSynchronous");
+                return;
+            }
+
+            if (attribute.Name == "OutputId")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    OutputId = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("OutputId");
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
         }
 
@@ -96,6 +163,9 @@ namespace Ixvatro.Languages.Biml.Script
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "ScriptName", ScriptName, null);
+            EmitAttribute(builder, "ExclusionGroup", ExclusionGroup, default(int));
+            EmitAttribute(builder, "IsSynchronous", IsSynchronous, default(bool));
+            EmitAttribute(builder, "OutputId", OutputId, default(int));
         }
 
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
@@ -129,7 +199,10 @@ namespace Ixvatro.Languages.Biml.Script
             }
 
             return CollectionStructureEquals(Columns, node.Columns)
-                && Equals(ScriptName, node.ScriptName);
+                && Equals(ScriptName, node.ScriptName)
+                && Equals(ExclusionGroup, node.ExclusionGroup)
+                && Equals(IsSynchronous, node.IsSynchronous)
+                && Equals(OutputId, node.OutputId);
         }
     }
 }

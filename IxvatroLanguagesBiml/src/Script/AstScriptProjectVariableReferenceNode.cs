@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
@@ -34,6 +35,8 @@ namespace Ixvatro.Languages.Biml.Script
         private int _namespaceSetCount;
         private string _variableName;
         private int _variableNameSetCount;
+        private TypeCode _dataType = TypeCode.String;
+        private int _dataTypeSetCount;
 
         public AstScriptProjectVariableReferenceNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -52,6 +55,13 @@ namespace Ixvatro.Languages.Biml.Script
         {
             get { return _variableName; }
             set { SetValue(ref _variableName, value, "VariableName", ref _variableNameSetCount); }
+        }
+
+        [AstXNameBinding("DataType", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public TypeCode DataType
+        {
+            get { return _dataType; }
+            set { SetValue(ref _dataType, value, "DataType", ref _dataTypeSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -92,6 +102,19 @@ namespace Ixvatro.Languages.Biml.Script
                 return;
             }
 
+            if (attribute.Name == "DataType")
+            {
+                TypeCode value;
+                if (TryParseValue(attribute, out value))
+                {
+                    DataType = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("DataType");
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
         }
 
@@ -100,6 +123,7 @@ namespace Ixvatro.Languages.Biml.Script
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "Namespace", Namespace, null);
             EmitAttribute(builder, "VariableName", VariableName, null);
+            EmitAttribute(builder, "DataType", DataType, TypeCode.String);
         }
 
         public override bool StructureEquals(object value)
@@ -111,7 +135,8 @@ namespace Ixvatro.Languages.Biml.Script
             }
 
             return Equals(Namespace, node.Namespace)
-                && Equals(VariableName, node.VariableName);
+                && Equals(VariableName, node.VariableName)
+                && Equals(DataType, node.DataType);
         }
     }
 }

@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
@@ -36,9 +37,9 @@ namespace Ixvatro.Languages.Biml.Task
         private int _blobDirectorySetCount;
         private string _columnDelimiter;
         private int _columnDelimiterSetCount;
-        private bool _compressionLevel;
+        private AzureSqlDataWarehouseFileCompressionLevel _compressionLevel;
         private int _compressionLevelSetCount;
-        private string _compressionType;
+        private AzureSqlDataWarehouseFileCompressionType _compressionType;
         private int _compressionTypeSetCount;
         private AstConnectionBaseNode _dataWarehouseConnection;
         private int _dataWarehouseConnectionSetCount;
@@ -94,14 +95,14 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [AstXNameBinding("CompressionLevel", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool CompressionLevel
+        public AzureSqlDataWarehouseFileCompressionLevel CompressionLevel
         {
             get { return _compressionLevel; }
             set { SetValue(ref _compressionLevel, value, "CompressionLevel", ref _compressionLevelSetCount); }
         }
 
         [AstXNameBinding("CompressionType", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string CompressionType
+        public AzureSqlDataWarehouseFileCompressionType CompressionType
         {
             get { return _compressionType; }
             set { SetValue(ref _compressionType, value, "CompressionType", ref _compressionTypeSetCount); }
@@ -263,7 +264,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "CompressionLevel")
             {
-                bool value;
+                AzureSqlDataWarehouseFileCompressionLevel value;
                 if (TryParseValue(attribute, out value))
                 {
                     CompressionLevel = value;
@@ -276,7 +277,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "CompressionType")
             {
-                string value;
+                AzureSqlDataWarehouseFileCompressionType value;
                 if (TryParseValue(attribute, out value))
                 {
                     CompressionType = value;
@@ -492,8 +493,8 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "BlobContainer", BlobContainer, null);
             EmitAttribute(builder, "BlobDirectory", BlobDirectory, null);
             EmitAttribute(builder, "ColumnDelimiter", ColumnDelimiter, null);
-            EmitAttribute(builder, "CompressionLevel", CompressionLevel, default(bool));
-            EmitAttribute(builder, "CompressionType", CompressionType, null);
+            EmitAttribute(builder, "CompressionLevel", CompressionLevel, default(AzureSqlDataWarehouseFileCompressionLevel));
+            EmitAttribute(builder, "CompressionType", CompressionType, default(AzureSqlDataWarehouseFileCompressionType));
             EmitReferenceAttribute(builder, "DataWarehouseConnectionName", DataWarehouseConnection);
             EmitAttribute(builder, "FileFilter", FileFilter, null);
             EmitAttribute(builder, "FirstRowAsHeader", FirstRowAsHeader, null);

@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
@@ -58,10 +59,14 @@ namespace Ixvatro.Languages.Biml.Task
         private int _serverVersionSetCount;
         private bool _verifyIntegrity;
         private int _verifyIntegritySetCount;
+        private List<string> _databases;
+        private List<string> _filegroupsFiles;
 
         public AstBackupDatabaseTaskNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _databases = new List<string>();
+            _filegroupsFiles = new List<string>();
         }
 
         [AstXNameBinding("BackupAction", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -166,6 +171,18 @@ namespace Ixvatro.Languages.Biml.Task
         {
             get { return _verifyIntegrity; }
             set { SetValue(ref _verifyIntegrity, value, "VerifyIntegrity", ref _verifyIntegritySetCount); }
+        }
+
+        [AstXNameBinding("Databas", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<string> Databases
+        {
+            get { return _databases; }
+        }
+
+        [AstXNameBinding("FilegroupsFile", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<string> FilegroupsFiles
+        {
+            get { return _filegroupsFiles; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -358,6 +375,23 @@ namespace Ixvatro.Languages.Biml.Task
             base.ParseAttribute(attribute, context);
         }
 
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Databases", context))
+            {
+                ParseValueList(child, Databases);
+                return;
+            }
+
+            if (IsElement(child, "FilegroupsFiles", context))
+            {
+                ParseValueList(child, FilegroupsFiles);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
         {
             if (propertyName == "Connection")
@@ -403,6 +437,25 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "VerifyIntegrity", VerifyIntegrity, default(bool));
         }
 
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitValueList(builder, indentCount, "Databases", "Databas", Databases) || hasChildren;
+            hasChildren = EmitValueList(builder, indentCount, "FilegroupsFiles", "FilegroupsFile", FilegroupsFiles) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Databases.Count > 0 || FilegroupsFiles.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            return list;
+        }
+
         public override bool StructureEquals(object value)
         {
             var node = value as AstBackupDatabaseTaskNode;
@@ -424,7 +477,9 @@ namespace Ixvatro.Languages.Biml.Task
                 && Equals(IgnoreReplicaType, node.IgnoreReplicaType)
                 && Equals(RetainDays, node.RetainDays)
                 && Equals(ServerVersion, node.ServerVersion)
-                && Equals(VerifyIntegrity, node.VerifyIntegrity);
+                && Equals(VerifyIntegrity, node.VerifyIntegrity)
+                && System.Linq.Enumerable.SequenceEqual(Databases, node.Databases)
+                && System.Linq.Enumerable.SequenceEqual(FilegroupsFiles, node.FilegroupsFiles);
         }
     }
 }

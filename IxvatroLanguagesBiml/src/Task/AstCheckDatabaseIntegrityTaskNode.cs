@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
@@ -40,10 +41,12 @@ namespace Ixvatro.Languages.Biml.Task
         private int _includeIndexesSetCount;
         private int _serverVersion;
         private int _serverVersionSetCount;
+        private List<string> _databases;
 
         public AstCheckDatabaseIntegrityTaskNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _databases = new List<string>();
         }
 
         [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
@@ -85,6 +88,12 @@ namespace Ixvatro.Languages.Biml.Task
         {
             get { return _serverVersion; }
             set { SetValue(ref _serverVersion, value, "ServerVersion", ref _serverVersionSetCount); }
+        }
+
+        [AstXNameBinding("Databas", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<string> Databases
+        {
+            get { return _databases; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -160,6 +169,17 @@ namespace Ixvatro.Languages.Biml.Task
             base.ParseAttribute(attribute, context);
         }
 
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Databases", context))
+            {
+                ParseValueList(child, Databases);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
         {
             if (propertyName == "Connection")
@@ -196,6 +216,24 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "ServerVersion", ServerVersion, default(int));
         }
 
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitValueList(builder, indentCount, "Databases", "Databas", Databases) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Databases.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            return list;
+        }
+
         public override bool StructureEquals(object value)
         {
             var node = value as AstCheckDatabaseIntegrityTaskNode;
@@ -208,7 +246,8 @@ namespace Ixvatro.Languages.Biml.Task
                 && Equals(DatabaseSelectionMode, node.DatabaseSelectionMode)
                 && Equals(IgnoreDatabasesInNotOnlineState, node.IgnoreDatabasesInNotOnlineState)
                 && Equals(IncludeIndexes, node.IncludeIndexes)
-                && Equals(ServerVersion, node.ServerVersion);
+                && Equals(ServerVersion, node.ServerVersion)
+                && System.Linq.Enumerable.SequenceEqual(Databases, node.Databases);
         }
     }
 }

@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
@@ -44,6 +45,7 @@ namespace Ixvatro.Languages.Biml.Task
         [AstXNameBinding("Container", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstContainerTaskNode))]
         [AstXNameBinding("ExecuteSQL", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExecuteSqlTaskNode))]
         [AstXNameBinding("Dataflow", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDataflowTaskNode))]
+        [AstXNameBinding("Event", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTaskEventHandlerNode))]
         [AstXNameBinding("AzureBlobDownloadTask", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAzureBlobDownloadTaskNode))]
         [AstXNameBinding("AzureSqlDataWarehouseUploadTask", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAzureSqlDataWarehouseUploadTaskNode))]
         [AstXNameBinding("BackupDatabaseTask", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstBackupDatabaseTaskNode))]
@@ -144,6 +146,8 @@ namespace Ixvatro.Languages.Biml.Task
                     return new AstExecuteSqlTaskNode(this);
                 case "Dataflow":
                     return new AstDataflowTaskNode(this);
+                case "Event":
+                    return new AstTaskEventHandlerNode(this);
                 case "AzureBlobDownloadTask":
                     return new AstAzureBlobDownloadTaskNode(this);
                 case "AzureSqlDataWarehouseUploadTask":

@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
@@ -32,10 +33,12 @@ namespace Ixvatro.Languages.Biml.Task
     {
         private string _eventType;
         private int _eventTypeSetCount;
+        private List<EventColumn> _eventColumns;
 
         public AstLogEventNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _eventColumns = new List<EventColumn>();
         }
 
         [AstXNameBinding("EventType", PropertyRole.Definition, SchemaType.Attribute, true)]
@@ -43,6 +46,12 @@ namespace Ixvatro.Languages.Biml.Task
         {
             get { return _eventType; }
             set { SetValue(ref _eventType, value, "EventType", ref _eventTypeSetCount); }
+        }
+
+        [AstXNameBinding("EventColumn", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<EventColumn> EventColumns
+        {
+            get { return _eventColumns; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -73,10 +82,39 @@ namespace Ixvatro.Languages.Biml.Task
             base.ParseAttribute(attribute, context);
         }
 
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "EventColumns", context))
+            {
+                ParseValueList(child, EventColumns);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "EventType", EventType, null);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitValueList(builder, indentCount, "EventColumns", "EventColumn", EventColumns) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return EventColumns.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            return list;
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -97,7 +135,8 @@ namespace Ixvatro.Languages.Biml.Task
                 return false;
             }
 
-            return Equals(EventType, node.EventType);
+            return Equals(EventType, node.EventType)
+                && System.Linq.Enumerable.SequenceEqual(EventColumns, node.EventColumns);
         }
     }
 }

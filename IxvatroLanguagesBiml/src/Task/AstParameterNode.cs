@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
@@ -38,6 +39,8 @@ namespace Ixvatro.Languages.Biml.Task
         private int _isSensitiveSetCount;
         private string _value;
         private int _valueSetCount;
+        private IncludeInDebugDump _includeInDebugDump = IncludeInDebugDump.Default;
+        private int _includeInDebugDumpSetCount;
 
         public AstParameterNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -70,6 +73,13 @@ namespace Ixvatro.Languages.Biml.Task
         {
             get { return _value; }
             set { SetValue(ref _value, value, "Value", ref _valueSetCount); }
+        }
+
+        [AstXNameBinding("IncludeInDebugDump", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public IncludeInDebugDump IncludeInDebugDump
+        {
+            get { return _includeInDebugDump; }
+            set { SetValue(ref _includeInDebugDump, value, "IncludeInDebugDump", ref _includeInDebugDumpSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -136,6 +146,19 @@ namespace Ixvatro.Languages.Biml.Task
                 return;
             }
 
+            if (attribute.Name == "IncludeInDebugDump")
+            {
+                IncludeInDebugDump value;
+                if (TryParseValue(attribute, out value))
+                {
+                    IncludeInDebugDump = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("IncludeInDebugDump");
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
         }
 
@@ -146,6 +169,7 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "IsRequired", IsRequired, default(bool));
             EmitAttribute(builder, "IsSensitive", IsSensitive, default(bool));
             EmitAttribute(builder, "Value", Value, null);
+            EmitAttribute(builder, "IncludeInDebugDump", IncludeInDebugDump, IncludeInDebugDump.Default);
         }
 
         public override bool StructureEquals(object value)
@@ -159,7 +183,8 @@ namespace Ixvatro.Languages.Biml.Task
             return Equals(DataType, node.DataType)
                 && Equals(IsRequired, node.IsRequired)
                 && Equals(IsSensitive, node.IsSensitive)
-                && Equals(Value, node.Value);
+                && Equals(Value, node.Value)
+                && Equals(IncludeInDebugDump, node.IncludeInDebugDump);
         }
     }
 }

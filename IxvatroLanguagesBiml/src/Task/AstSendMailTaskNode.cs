@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
@@ -46,10 +47,12 @@ namespace Ixvatro.Languages.Biml.Task
         private int _subjectSetCount;
         private string _toLine;
         private int _toLineSetCount;
+        private VulcanCollection<AstTaskResourceNode> _fileAttachments;
 
         public AstSendMailTaskNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _fileAttachments = CreateCollection<AstTaskResourceNode>("FileAttachments");
         }
 
         [AstXNameBinding("BccLine", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -129,6 +132,29 @@ namespace Ixvatro.Languages.Biml.Task
         {
             get { return _toLine; }
             set { SetValue(ref _toLine, value, "ToLine", ref _toLineSetCount); }
+        }
+
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDirectResourceNode))]
+        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
+        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExternalFileResourceNode))]
+        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileResourceNode))]
+        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
+        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
+        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPackageResourceNode))]
+        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPersistFileResourceNode))]
+        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstStringVariableResourceNode))]
+        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariableResourceNode))]
+        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariablesResourceNode))]
+        public VulcanCollection<AstTaskResourceNode> FileAttachments
+        {
+            get { return _fileAttachments; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -238,6 +264,12 @@ namespace Ixvatro.Languages.Biml.Task
                 return;
             }
 
+            if (IsElement(child, "FileAttachments", context))
+            {
+                ParseCollection(child, FileAttachments, context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
             base.ParseChild(child, context);
         }
 
@@ -328,12 +360,13 @@ namespace Ixvatro.Languages.Biml.Task
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
             hasChildren = EmitChild(builder, indentCount, Source) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "FileAttachments", FileAttachments) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return Source != null || base.HasAnyBimlChildNodes();
+            return Source != null || FileAttachments.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
@@ -342,6 +375,10 @@ namespace Ixvatro.Languages.Biml.Task
             if (Source != null)
             {
                 list.Add(Source);
+            }
+            foreach (AstTaskResourceNode item in FileAttachments)
+            {
+                list.Add(item);
             }
             return list;
         }
@@ -361,7 +398,8 @@ namespace Ixvatro.Languages.Biml.Task
                 && ReferenceStructureEquals(SmtpConnection, node.SmtpConnection)
                 && ChildStructureEquals(Source, node.Source)
                 && Equals(Subject, node.Subject)
-                && Equals(ToLine, node.ToLine);
+                && Equals(ToLine, node.ToLine)
+                && CollectionStructureEquals(FileAttachments, node.FileAttachments);
         }
     }
 }

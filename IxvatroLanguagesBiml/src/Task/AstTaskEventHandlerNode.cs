@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
@@ -28,11 +29,11 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Task
 {
-    public partial class AstTaskEventHandlerNode : AstNode
+    public partial class AstTaskEventHandlerNode : AstContainerTaskBaseNode
     {
         private bool _disableEventHandlers;
         private int _disableEventHandlersSetCount;
-        private string _eventType;
+        private EventType _eventType = EventType.OnError;
         private int _eventTypeSetCount;
         private TaskScriptLanguageType _language;
         private int _languageSetCount;
@@ -50,7 +51,7 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [AstXNameBinding("EventType", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string EventType
+        public EventType EventType
         {
             get { return _eventType; }
             set { SetValue(ref _eventType, value, "EventType", ref _eventTypeSetCount); }
@@ -70,7 +71,7 @@ namespace Ixvatro.Languages.Biml.Task
 
         public override string GetSchemaLocalName()
         {
-            return "TaskEventHandler";
+            return "Event";
         }
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
@@ -90,7 +91,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "EventType")
             {
-                string value;
+                EventType value;
                 if (TryParseValue(attribute, out value))
                 {
                     EventType = value;
@@ -121,7 +122,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "DisableEventHandlers", DisableEventHandlers, default(bool));
-            EmitAttribute(builder, "EventType", EventType, null);
+            EmitAttribute(builder, "EventType", EventType, EventType.OnError);
             EmitAttribute(builder, "Language", Language, default(TaskScriptLanguageType));
         }
 

@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
@@ -44,6 +45,22 @@ namespace Ixvatro.Languages.Biml.Task
         private AstTaskflowPrecedenceConstraintsNode _precedenceConstraints;
         private int _precedenceConstraintsSetCount;
         private VulcanCollection<AstTaskEventHandlerNode> _events;
+        private bool _disableEventHandlers;
+        private int _disableEventHandlersSetCount;
+        private bool _failPackageOnFailure;
+        private int _failPackageOnFailureSetCount;
+        private bool _failParentOnFailure;
+        private int _failParentOnFailureSetCount;
+        private ForceExecutionResult _forceExecutionResult = ForceExecutionResult.None;
+        private int _forceExecutionResultSetCount;
+        private TransactionIsolationLevel _isolationLevel = TransactionIsolationLevel.Serializable;
+        private int _isolationLevelSetCount;
+        private TransactionOption _transactionOption = TransactionOption.Supported;
+        private int _transactionOptionSetCount;
+        private int _localeId = -1;
+        private int _localeIdSetCount;
+        private int _maximumErrorCount = 1;
+        private int _maximumErrorCountSetCount;
 
         protected AstTaskNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -108,10 +125,66 @@ namespace Ixvatro.Languages.Biml.Task
             set { SetChild(ref _precedenceConstraints, value, "PrecedenceConstraints", ref _precedenceConstraintsSetCount); }
         }
 
-        [AstXNameBinding("TaskEventHandler", PropertyRole.Definition, SchemaType.Child, false)]
+        [AstXNameBinding("Event", PropertyRole.Definition, SchemaType.Child, false)]
         public VulcanCollection<AstTaskEventHandlerNode> Events
         {
             get { return _events; }
+        }
+
+        [AstXNameBinding("DisableEventHandlers", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool DisableEventHandlers
+        {
+            get { return _disableEventHandlers; }
+            set { SetValue(ref _disableEventHandlers, value, "DisableEventHandlers", ref _disableEventHandlersSetCount); }
+        }
+
+        [AstXNameBinding("FailPackageOnFailure", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool FailPackageOnFailure
+        {
+            get { return _failPackageOnFailure; }
+            set { SetValue(ref _failPackageOnFailure, value, "FailPackageOnFailure", ref _failPackageOnFailureSetCount); }
+        }
+
+        [AstXNameBinding("FailParentOnFailure", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool FailParentOnFailure
+        {
+            get { return _failParentOnFailure; }
+            set { SetValue(ref _failParentOnFailure, value, "FailParentOnFailure", ref _failParentOnFailureSetCount); }
+        }
+
+        [AstXNameBinding("ForceExecutionResult", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public ForceExecutionResult ForceExecutionResult
+        {
+            get { return _forceExecutionResult; }
+            set { SetValue(ref _forceExecutionResult, value, "ForceExecutionResult", ref _forceExecutionResultSetCount); }
+        }
+
+        [AstXNameBinding("IsolationLevel", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public TransactionIsolationLevel IsolationLevel
+        {
+            get { return _isolationLevel; }
+            set { SetValue(ref _isolationLevel, value, "IsolationLevel", ref _isolationLevelSetCount); }
+        }
+
+        [AstXNameBinding("TransactionOption", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public TransactionOption TransactionOption
+        {
+            get { return _transactionOption; }
+            set { SetValue(ref _transactionOption, value, "TransactionOption", ref _transactionOptionSetCount); }
+        }
+
+        [AstXNameBinding("LocaleId", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int LocaleId
+        {
+            get { return _localeId; }
+            set { SetValue(ref _localeId, value, "LocaleId", ref _localeIdSetCount); }
+        }
+
+        [AstXNameBinding("MaximumErrorCount", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int MaximumErrorCount
+        {
+            get { return _maximumErrorCount; }
+            set { SetValue(ref _maximumErrorCount, value, "MaximumErrorCount", ref _maximumErrorCountSetCount); }
         }
 
         [Browsable(false)]
@@ -169,6 +242,110 @@ namespace Ixvatro.Languages.Biml.Task
                 return;
             }
 
+            if (attribute.Name == "DisableEventHandlers")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    DisableEventHandlers = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("DisableEventHandlers");
+                return;
+            }
+
+            if (attribute.Name == "FailPackageOnFailure")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    FailPackageOnFailure = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("FailPackageOnFailure");
+                return;
+            }
+
+            if (attribute.Name == "FailParentOnFailure")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    FailParentOnFailure = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("FailParentOnFailure");
+                return;
+            }
+
+            if (attribute.Name == "ForceExecutionResult")
+            {
+                ForceExecutionResult value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ForceExecutionResult = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ForceExecutionResult");
+                return;
+            }
+
+            if (attribute.Name == "IsolationLevel")
+            {
+                TransactionIsolationLevel value;
+                if (TryParseValue(attribute, out value))
+                {
+                    IsolationLevel = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("IsolationLevel");
+                return;
+            }
+
+            if (attribute.Name == "TransactionOption")
+            {
+                TransactionOption value;
+                if (TryParseValue(attribute, out value))
+                {
+                    TransactionOption = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("TransactionOption");
+                return;
+            }
+
+            if (attribute.Name == "LocaleId")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    LocaleId = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("LocaleId");
+                return;
+            }
+
+            if (attribute.Name == "MaximumErrorCount")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    MaximumErrorCount = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("MaximumErrorCount");
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
         }
 
@@ -200,7 +377,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (IsElement(child, "Events", context))
             {
-                ParseCollection(child, Events, context, elementName => elementName == "TaskEventHandler" ? new AstTaskEventHandlerNode(this) : null);
+                ParseCollection(child, Events, context, elementName => elementName == "Event" ? new AstTaskEventHandlerNode(this) : null);
                 return;
             }
 
@@ -213,6 +390,14 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "DelayValidation", DelayValidation, default(bool));
             EmitAttribute(builder, "Disabled", Disabled, default(bool));
             EmitAttribute(builder, "LoggingMode", LoggingMode, LoggingMode.UseParentSetting);
+            EmitAttribute(builder, "DisableEventHandlers", DisableEventHandlers, default(bool));
+            EmitAttribute(builder, "FailPackageOnFailure", FailPackageOnFailure, default(bool));
+            EmitAttribute(builder, "FailParentOnFailure", FailParentOnFailure, default(bool));
+            EmitAttribute(builder, "ForceExecutionResult", ForceExecutionResult, ForceExecutionResult.None);
+            EmitAttribute(builder, "IsolationLevel", IsolationLevel, TransactionIsolationLevel.Serializable);
+            EmitAttribute(builder, "TransactionOption", TransactionOption, TransactionOption.Supported);
+            EmitAttribute(builder, "LocaleId", LocaleId, -1);
+            EmitAttribute(builder, "MaximumErrorCount", MaximumErrorCount, 1);
         }
 
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
@@ -274,7 +459,15 @@ namespace Ixvatro.Languages.Biml.Task
                 && CollectionStructureEquals(Variables, node.Variables)
                 && CollectionStructureEquals(Expressions, node.Expressions)
                 && ChildStructureEquals(PrecedenceConstraints, node.PrecedenceConstraints)
-                && CollectionStructureEquals(Events, node.Events);
+                && CollectionStructureEquals(Events, node.Events)
+                && Equals(DisableEventHandlers, node.DisableEventHandlers)
+                && Equals(FailPackageOnFailure, node.FailPackageOnFailure)
+                && Equals(FailParentOnFailure, node.FailParentOnFailure)
+                && Equals(ForceExecutionResult, node.ForceExecutionResult)
+                && Equals(IsolationLevel, node.IsolationLevel)
+                && Equals(TransactionOption, node.TransactionOption)
+                && Equals(LocaleId, node.LocaleId)
+                && Equals(MaximumErrorCount, node.MaximumErrorCount);
         }
     }
 }

@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
@@ -44,6 +45,8 @@ namespace Ixvatro.Languages.Biml.Task
         private int _pathAnnotationSetCount;
         private string _pipelinePathRefId;
         private int _pipelinePathRefIdSetCount;
+        private string _ssisName;
+        private int _ssisNameSetCount;
 
         public AstTaskflowInputPathNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -103,6 +106,13 @@ namespace Ixvatro.Languages.Biml.Task
         {
             get { return _pipelinePathRefId; }
             set { SetValue(ref _pipelinePathRefId, value, "PipelinePathRefId", ref _pipelinePathRefIdSetCount); }
+        }
+
+        [AstXNameBinding("SsisName", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string SsisName
+        {
+            get { return _ssisName; }
+            set { SetValue(ref _ssisName, value, "SsisName", ref _ssisNameSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -201,6 +211,19 @@ namespace Ixvatro.Languages.Biml.Task
                 return;
             }
 
+            if (attribute.Name == "SsisName")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SsisName = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SsisName");
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
         }
 
@@ -240,6 +263,7 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "SsisObjectName", SsisObjectName, null);
             EmitAttribute(builder, "PathAnnotation", PathAnnotation, null);
             EmitAttribute(builder, "PipelinePathRefId", PipelinePathRefId, null);
+            EmitAttribute(builder, "SsisName", SsisName, null);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -266,7 +290,8 @@ namespace Ixvatro.Languages.Biml.Task
                 && Equals(Expression, node.Expression)
                 && Equals(SsisObjectName, node.SsisObjectName)
                 && Equals(PathAnnotation, node.PathAnnotation)
-                && Equals(PipelinePathRefId, node.PipelinePathRefId);
+                && Equals(PipelinePathRefId, node.PipelinePathRefId)
+                && Equals(SsisName, node.SsisName);
         }
     }
 }

@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
@@ -36,10 +37,14 @@ namespace Ixvatro.Languages.Biml.Task
         private int _enableJobsAtDestinationSetCount;
         private AstConnectionBaseNode _sourceConnection;
         private int _sourceConnectionSetCount;
+        private TransferTaskObjectExistsOption _ifObjectExists = TransferTaskObjectExistsOption.Fail;
+        private int _ifObjectExistsSetCount;
+        private List<string> _jobs;
 
         public AstTransferJobsTaskNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _jobs = new List<string>();
         }
 
         [AstXNameBinding("DestinationConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
@@ -74,6 +79,19 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         partial void OnSourceConnectionChanged();
+
+        [AstXNameBinding("IfObjectExists", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public TransferTaskObjectExistsOption IfObjectExists
+        {
+            get { return _ifObjectExists; }
+            set { SetValue(ref _ifObjectExists, value, "IfObjectExists", ref _ifObjectExistsSetCount); }
+        }
+
+        [AstXNameBinding("Job", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<string> Jobs
+        {
+            get { return _jobs; }
+        }
 
         public static new string FriendlyTypeNameStatic
         {
@@ -112,7 +130,31 @@ namespace Ixvatro.Languages.Biml.Task
                 return;
             }
 
+            if (attribute.Name == "IfObjectExists")
+            {
+                TransferTaskObjectExistsOption value;
+                if (TryParseValue(attribute, out value))
+                {
+                    IfObjectExists = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("IfObjectExists");
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Jobs", context))
+            {
+                ParseValueList(child, Jobs);
+                return;
+            }
+
+            base.ParseChild(child, context);
         }
 
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
@@ -162,6 +204,25 @@ namespace Ixvatro.Languages.Biml.Task
             EmitReferenceAttribute(builder, "DestinationConnectionName", DestinationConnection);
             EmitAttribute(builder, "EnableJobsAtDestination", EnableJobsAtDestination, default(bool));
             EmitReferenceAttribute(builder, "SourceConnectionName", SourceConnection);
+            EmitAttribute(builder, "IfObjectExists", IfObjectExists, TransferTaskObjectExistsOption.Fail);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitValueList(builder, indentCount, "Jobs", "Job", Jobs) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Jobs.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            return list;
         }
 
         public override bool StructureEquals(object value)
@@ -174,7 +235,9 @@ namespace Ixvatro.Languages.Biml.Task
 
             return ReferenceStructureEquals(DestinationConnection, node.DestinationConnection)
                 && Equals(EnableJobsAtDestination, node.EnableJobsAtDestination)
-                && ReferenceStructureEquals(SourceConnection, node.SourceConnection);
+                && ReferenceStructureEquals(SourceConnection, node.SourceConnection)
+                && Equals(IfObjectExists, node.IfObjectExists)
+                && System.Linq.Enumerable.SequenceEqual(Jobs, node.Jobs);
         }
     }
 }

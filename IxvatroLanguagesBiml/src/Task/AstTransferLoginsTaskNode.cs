@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
@@ -38,10 +39,16 @@ namespace Ixvatro.Languages.Biml.Task
         private int _loginsToTransferSetCount;
         private AstConnectionBaseNode _sourceConnection;
         private int _sourceConnectionSetCount;
+        private TransferTaskObjectExistsOption _ifObjectExists = TransferTaskObjectExistsOption.Fail;
+        private int _ifObjectExistsSetCount;
+        private List<string> _databases;
+        private List<string> _logins;
 
         public AstTransferLoginsTaskNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _databases = new List<string>();
+            _logins = new List<string>();
         }
 
         [AstXNameBinding("CopySids", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -83,6 +90,25 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         partial void OnSourceConnectionChanged();
+
+        [AstXNameBinding("IfObjectExists", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public TransferTaskObjectExistsOption IfObjectExists
+        {
+            get { return _ifObjectExists; }
+            set { SetValue(ref _ifObjectExists, value, "IfObjectExists", ref _ifObjectExistsSetCount); }
+        }
+
+        [AstXNameBinding("Databas", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<string> Databases
+        {
+            get { return _databases; }
+        }
+
+        [AstXNameBinding("Login", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<string> Logins
+        {
+            get { return _logins; }
+        }
 
         public static new string FriendlyTypeNameStatic
         {
@@ -134,7 +160,37 @@ namespace Ixvatro.Languages.Biml.Task
                 return;
             }
 
+            if (attribute.Name == "IfObjectExists")
+            {
+                TransferTaskObjectExistsOption value;
+                if (TryParseValue(attribute, out value))
+                {
+                    IfObjectExists = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("IfObjectExists");
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Databases", context))
+            {
+                ParseValueList(child, Databases);
+                return;
+            }
+
+            if (IsElement(child, "Logins", context))
+            {
+                ParseValueList(child, Logins);
+                return;
+            }
+
+            base.ParseChild(child, context);
         }
 
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
@@ -185,6 +241,26 @@ namespace Ixvatro.Languages.Biml.Task
             EmitReferenceAttribute(builder, "DestinationConnectionName", DestinationConnection);
             EmitAttribute(builder, "LoginsToTransfer", LoginsToTransfer, default(TransferLoginsTaskLoginsToTransfer));
             EmitReferenceAttribute(builder, "SourceConnectionName", SourceConnection);
+            EmitAttribute(builder, "IfObjectExists", IfObjectExists, TransferTaskObjectExistsOption.Fail);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitValueList(builder, indentCount, "Databases", "Databas", Databases) || hasChildren;
+            hasChildren = EmitValueList(builder, indentCount, "Logins", "Login", Logins) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Databases.Count > 0 || Logins.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            return list;
         }
 
         public override bool StructureEquals(object value)
@@ -198,7 +274,10 @@ namespace Ixvatro.Languages.Biml.Task
             return Equals(CopySids, node.CopySids)
                 && ReferenceStructureEquals(DestinationConnection, node.DestinationConnection)
                 && Equals(LoginsToTransfer, node.LoginsToTransfer)
-                && ReferenceStructureEquals(SourceConnection, node.SourceConnection);
+                && ReferenceStructureEquals(SourceConnection, node.SourceConnection)
+                && Equals(IfObjectExists, node.IfObjectExists)
+                && System.Linq.Enumerable.SequenceEqual(Databases, node.Databases)
+                && System.Linq.Enumerable.SequenceEqual(Logins, node.Logins);
         }
     }
 }

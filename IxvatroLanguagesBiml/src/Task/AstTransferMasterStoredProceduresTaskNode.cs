@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
@@ -34,10 +35,14 @@ namespace Ixvatro.Languages.Biml.Task
         private int _destinationConnectionSetCount;
         private AstConnectionBaseNode _sourceConnection;
         private int _sourceConnectionSetCount;
+        private TransferTaskObjectExistsOption _ifObjectExists = TransferTaskObjectExistsOption.Fail;
+        private int _ifObjectExistsSetCount;
+        private List<string> _storedProcedures;
 
         public AstTransferMasterStoredProceduresTaskNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _storedProcedures = new List<string>();
         }
 
         [AstXNameBinding("DestinationConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
@@ -66,6 +71,19 @@ namespace Ixvatro.Languages.Biml.Task
 
         partial void OnSourceConnectionChanged();
 
+        [AstXNameBinding("IfObjectExists", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public TransferTaskObjectExistsOption IfObjectExists
+        {
+            get { return _ifObjectExists; }
+            set { SetValue(ref _ifObjectExists, value, "IfObjectExists", ref _ifObjectExistsSetCount); }
+        }
+
+        [AstXNameBinding("StoredProcedure", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<string> StoredProcedures
+        {
+            get { return _storedProcedures; }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstTransferMasterStoredProceduresTaskNode"; }
@@ -90,7 +108,31 @@ namespace Ixvatro.Languages.Biml.Task
                 return;
             }
 
+            if (attribute.Name == "IfObjectExists")
+            {
+                TransferTaskObjectExistsOption value;
+                if (TryParseValue(attribute, out value))
+                {
+                    IfObjectExists = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("IfObjectExists");
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "StoredProcedures", context))
+            {
+                ParseValueList(child, StoredProcedures);
+                return;
+            }
+
+            base.ParseChild(child, context);
         }
 
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
@@ -139,6 +181,25 @@ namespace Ixvatro.Languages.Biml.Task
             base.GetBimlAttributeFragment(builder);
             EmitReferenceAttribute(builder, "DestinationConnectionName", DestinationConnection);
             EmitReferenceAttribute(builder, "SourceConnectionName", SourceConnection);
+            EmitAttribute(builder, "IfObjectExists", IfObjectExists, TransferTaskObjectExistsOption.Fail);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitValueList(builder, indentCount, "StoredProcedures", "StoredProcedure", StoredProcedures) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return StoredProcedures.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            return list;
         }
 
         public override bool StructureEquals(object value)
@@ -150,7 +211,9 @@ namespace Ixvatro.Languages.Biml.Task
             }
 
             return ReferenceStructureEquals(DestinationConnection, node.DestinationConnection)
-                && ReferenceStructureEquals(SourceConnection, node.SourceConnection);
+                && ReferenceStructureEquals(SourceConnection, node.SourceConnection)
+                && Equals(IfObjectExists, node.IfObjectExists)
+                && System.Linq.Enumerable.SequenceEqual(StoredProcedures, node.StoredProcedures);
         }
     }
 }

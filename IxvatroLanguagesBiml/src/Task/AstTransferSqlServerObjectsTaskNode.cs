@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
@@ -118,10 +119,32 @@ namespace Ixvatro.Languages.Biml.Task
         private int _userDefinedTypesSetCount;
         private bool _users;
         private int _usersSetCount;
+        private List<string> _defaults;
+        private List<string> _logins;
+        private List<string> _partitionFunctions;
+        private List<string> _partitionSchemes;
+        private List<string> _rules;
+        private List<string> _schemas;
+        private List<string> _sqlAssemblies;
+        private List<string> _storedProcedures;
+        private List<string> _tables;
+        private List<string> _views;
+        private List<string> _xmlSchemaCollections;
 
         public AstTransferSqlServerObjectsTaskNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _defaults = new List<string>();
+            _logins = new List<string>();
+            _partitionFunctions = new List<string>();
+            _partitionSchemes = new List<string>();
+            _rules = new List<string>();
+            _schemas = new List<string>();
+            _sqlAssemblies = new List<string>();
+            _storedProcedures = new List<string>();
+            _tables = new List<string>();
+            _views = new List<string>();
+            _xmlSchemaCollections = new List<string>();
         }
 
         [AstXNameBinding("CopyAllDefaults", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -454,6 +477,72 @@ namespace Ixvatro.Languages.Biml.Task
         {
             get { return _users; }
             set { SetValue(ref _users, value, "Users", ref _usersSetCount); }
+        }
+
+        [AstXNameBinding("Default", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<string> Defaults
+        {
+            get { return _defaults; }
+        }
+
+        [AstXNameBinding("Login", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<string> Logins
+        {
+            get { return _logins; }
+        }
+
+        [AstXNameBinding("PartitionFunction", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<string> PartitionFunctions
+        {
+            get { return _partitionFunctions; }
+        }
+
+        [AstXNameBinding("PartitionScheme", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<string> PartitionSchemes
+        {
+            get { return _partitionSchemes; }
+        }
+
+        [AstXNameBinding("Rule", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<string> Rules
+        {
+            get { return _rules; }
+        }
+
+        [AstXNameBinding("Schema", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<string> Schemas
+        {
+            get { return _schemas; }
+        }
+
+        [AstXNameBinding("SqlAssembly", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<string> SqlAssemblies
+        {
+            get { return _sqlAssemblies; }
+        }
+
+        [AstXNameBinding("StoredProcedure", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<string> StoredProcedures
+        {
+            get { return _storedProcedures; }
+        }
+
+        [AstXNameBinding("Table", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<string> Tables
+        {
+            get { return _tables; }
+        }
+
+        [AstXNameBinding("View", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<string> Views
+        {
+            get { return _views; }
+        }
+
+        [AstXNameBinding("XmlSchemaCollection", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<string> XmlSchemaCollections
+        {
+            get { return _xmlSchemaCollections; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -1015,6 +1104,77 @@ namespace Ixvatro.Languages.Biml.Task
             base.ParseAttribute(attribute, context);
         }
 
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Defaults", context))
+            {
+                ParseValueList(child, Defaults);
+                return;
+            }
+
+            if (IsElement(child, "Logins", context))
+            {
+                ParseValueList(child, Logins);
+                return;
+            }
+
+            if (IsElement(child, "PartitionFunctions", context))
+            {
+                ParseValueList(child, PartitionFunctions);
+                return;
+            }
+
+            if (IsElement(child, "PartitionSchemes", context))
+            {
+                ParseValueList(child, PartitionSchemes);
+                return;
+            }
+
+            if (IsElement(child, "Rules", context))
+            {
+                ParseValueList(child, Rules);
+                return;
+            }
+
+            if (IsElement(child, "Schemas", context))
+            {
+                ParseValueList(child, Schemas);
+                return;
+            }
+
+            if (IsElement(child, "SqlAssemblies", context))
+            {
+                ParseValueList(child, SqlAssemblies);
+                return;
+            }
+
+            if (IsElement(child, "StoredProcedures", context))
+            {
+                ParseValueList(child, StoredProcedures);
+                return;
+            }
+
+            if (IsElement(child, "Tables", context))
+            {
+                ParseValueList(child, Tables);
+                return;
+            }
+
+            if (IsElement(child, "Views", context))
+            {
+                ParseValueList(child, Views);
+                return;
+            }
+
+            if (IsElement(child, "XmlSchemaCollections", context))
+            {
+                ParseValueList(child, XmlSchemaCollections);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
         {
             if (propertyName == "DestinationConnection")
@@ -1135,6 +1295,34 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "Users", Users, default(bool));
         }
 
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitValueList(builder, indentCount, "Defaults", "Default", Defaults) || hasChildren;
+            hasChildren = EmitValueList(builder, indentCount, "Logins", "Login", Logins) || hasChildren;
+            hasChildren = EmitValueList(builder, indentCount, "PartitionFunctions", "PartitionFunction", PartitionFunctions) || hasChildren;
+            hasChildren = EmitValueList(builder, indentCount, "PartitionSchemes", "PartitionScheme", PartitionSchemes) || hasChildren;
+            hasChildren = EmitValueList(builder, indentCount, "Rules", "Rule", Rules) || hasChildren;
+            hasChildren = EmitValueList(builder, indentCount, "Schemas", "Schema", Schemas) || hasChildren;
+            hasChildren = EmitValueList(builder, indentCount, "SqlAssemblies", "SqlAssembly", SqlAssemblies) || hasChildren;
+            hasChildren = EmitValueList(builder, indentCount, "StoredProcedures", "StoredProcedure", StoredProcedures) || hasChildren;
+            hasChildren = EmitValueList(builder, indentCount, "Tables", "Table", Tables) || hasChildren;
+            hasChildren = EmitValueList(builder, indentCount, "Views", "View", Views) || hasChildren;
+            hasChildren = EmitValueList(builder, indentCount, "XmlSchemaCollections", "XmlSchemaCollection", XmlSchemaCollections) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Defaults.Count > 0 || Logins.Count > 0 || PartitionFunctions.Count > 0 || PartitionSchemes.Count > 0 || Rules.Count > 0 || Schemas.Count > 0 || SqlAssemblies.Count > 0 || StoredProcedures.Count > 0 || Tables.Count > 0 || Views.Count > 0 || XmlSchemaCollections.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            return list;
+        }
+
         public override bool StructureEquals(object value)
         {
             var node = value as AstTransferSqlServerObjectsTaskNode;
@@ -1186,7 +1374,18 @@ namespace Ixvatro.Languages.Biml.Task
                 && Equals(UserDefinedDataTypes, node.UserDefinedDataTypes)
                 && Equals(UserDefinedFunctions, node.UserDefinedFunctions)
                 && Equals(UserDefinedTypes, node.UserDefinedTypes)
-                && Equals(Users, node.Users);
+                && Equals(Users, node.Users)
+                && System.Linq.Enumerable.SequenceEqual(Defaults, node.Defaults)
+                && System.Linq.Enumerable.SequenceEqual(Logins, node.Logins)
+                && System.Linq.Enumerable.SequenceEqual(PartitionFunctions, node.PartitionFunctions)
+                && System.Linq.Enumerable.SequenceEqual(PartitionSchemes, node.PartitionSchemes)
+                && System.Linq.Enumerable.SequenceEqual(Rules, node.Rules)
+                && System.Linq.Enumerable.SequenceEqual(Schemas, node.Schemas)
+                && System.Linq.Enumerable.SequenceEqual(SqlAssemblies, node.SqlAssemblies)
+                && System.Linq.Enumerable.SequenceEqual(StoredProcedures, node.StoredProcedures)
+                && System.Linq.Enumerable.SequenceEqual(Tables, node.Tables)
+                && System.Linq.Enumerable.SequenceEqual(Views, node.Views)
+                && System.Linq.Enumerable.SequenceEqual(XmlSchemaCollections, node.XmlSchemaCollections);
         }
     }
 }

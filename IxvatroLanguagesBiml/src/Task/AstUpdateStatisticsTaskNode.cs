@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
@@ -34,10 +35,12 @@ namespace Ixvatro.Languages.Biml.Task
         private int _databaseSelectionModeSetCount;
         private MaintenancePlanObjectSelectionMode _objectSelectionMode;
         private int _objectSelectionModeSetCount;
+        private List<string> _objects;
 
         public AstUpdateStatisticsTaskNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _objects = new List<string>();
         }
 
         [AstXNameBinding("DatabaseSelectionMode", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -52,6 +55,12 @@ namespace Ixvatro.Languages.Biml.Task
         {
             get { return _objectSelectionMode; }
             set { SetValue(ref _objectSelectionMode, value, "ObjectSelectionMode", ref _objectSelectionModeSetCount); }
+        }
+
+        [AstXNameBinding("Object", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<string> Objects
+        {
+            get { return _objects; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -95,11 +104,40 @@ namespace Ixvatro.Languages.Biml.Task
             base.ParseAttribute(attribute, context);
         }
 
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Objects", context))
+            {
+                ParseValueList(child, Objects);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "DatabaseSelectionMode", DatabaseSelectionMode, default(MaintenancePlanDatabaseSelectionMode));
             EmitAttribute(builder, "ObjectSelectionMode", ObjectSelectionMode, default(MaintenancePlanObjectSelectionMode));
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitValueList(builder, indentCount, "Objects", "Object", Objects) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Objects.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            return list;
         }
 
         public override bool StructureEquals(object value)
@@ -111,7 +149,8 @@ namespace Ixvatro.Languages.Biml.Task
             }
 
             return Equals(DatabaseSelectionMode, node.DatabaseSelectionMode)
-                && Equals(ObjectSelectionMode, node.ObjectSelectionMode);
+                && Equals(ObjectSelectionMode, node.ObjectSelectionMode)
+                && System.Linq.Enumerable.SequenceEqual(Objects, node.Objects);
         }
     }
 }

@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
@@ -58,10 +59,12 @@ namespace Ixvatro.Languages.Biml.Task
         private int _validationTypeSetCount;
         private XmlTaskXPathOperation _xPathOperation;
         private int _xPathOperationSetCount;
+        private List<XmlTaskDiffOptions> _diffOptions;
 
         public AstXmlTaskNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _diffOptions = new List<XmlTaskDiffOptions>();
         }
 
         [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
@@ -247,6 +250,12 @@ namespace Ixvatro.Languages.Biml.Task
             set { SetValue(ref _xPathOperation, value, "XPathOperation", ref _xPathOperationSetCount); }
         }
 
+        [AstXNameBinding("DiffOption", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<XmlTaskDiffOptions> DiffOptions
+        {
+            get { return _diffOptions; }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstXmlTaskNode"; }
@@ -411,6 +420,12 @@ namespace Ixvatro.Languages.Biml.Task
                 return;
             }
 
+            if (IsElement(child, "DiffOptions", context))
+            {
+                ParseValueList(child, DiffOptions);
+                return;
+            }
+
             base.ParseChild(child, context);
         }
 
@@ -481,12 +496,13 @@ namespace Ixvatro.Languages.Biml.Task
             hasChildren = EmitChild(builder, indentCount, MergeXPathSource) || hasChildren;
             hasChildren = EmitChild(builder, indentCount, SecondOperand) || hasChildren;
             hasChildren = EmitChild(builder, indentCount, Source) || hasChildren;
+            hasChildren = EmitValueList(builder, indentCount, "DiffOptions", "DiffOption", DiffOptions) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return Destination != null || DiffGramDestination != null || MergeXPathSource != null || SecondOperand != null || Source != null || base.HasAnyBimlChildNodes();
+            return Destination != null || DiffGramDestination != null || MergeXPathSource != null || SecondOperand != null || Source != null || DiffOptions.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
@@ -536,7 +552,8 @@ namespace Ixvatro.Languages.Biml.Task
                 && ChildStructureEquals(SecondOperand, node.SecondOperand)
                 && ChildStructureEquals(Source, node.Source)
                 && Equals(ValidationType, node.ValidationType)
-                && Equals(XPathOperation, node.XPathOperation);
+                && Equals(XPathOperation, node.XPathOperation)
+                && System.Linq.Enumerable.SequenceEqual(DiffOptions, node.DiffOptions);
         }
     }
 }

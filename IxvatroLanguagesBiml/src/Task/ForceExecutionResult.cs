@@ -4,6 +4,9 @@ namespace Ixvatro.Languages.Biml.Task
 {
     public enum ForceExecutionResult
     {
-        None
+        None = -1,
+        Success = 0,
+        Failure = 1,
+        Completion = 2
     }
 }

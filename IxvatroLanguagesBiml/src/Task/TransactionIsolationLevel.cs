@@ -4,6 +4,12 @@ namespace Ixvatro.Languages.Biml.Task
 {
     public enum TransactionIsolationLevel
     {
-        Serializable
+        Unspecified = -1,
+        Chaos = 16,
+        ReadUncommitted = 256,
+        ReadCommitted = 4096,
+        RepeatableRead = 65536,
+        Serializable = 1048576,
+        Snapshot = 16777216
     }
 }

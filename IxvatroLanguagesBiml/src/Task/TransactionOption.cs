@@ -4,6 +4,8 @@ namespace Ixvatro.Languages.Biml.Task
 {
     public enum TransactionOption
     {
-        Supported
+        NotSupported = 0,
+        Supported = 1,
+        Required = 2
     }
 }

@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
@@ -36,10 +37,12 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _connectionSetCount;
         private bool _treatDuplicateKeysAsError;
         private int _treatDuplicateKeysAsErrorSetCount;
+        private VulcanCollection<AstDataflowColumnMappingNode> _columns;
 
         public AstCacheTransformNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _columns = CreateCollection<AstDataflowColumnMappingNode>("Columns");
             OutputPath = new AstDataflowOutputPathNode(this) { Name = "Output" };
         }
 
@@ -68,6 +71,12 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             get { return _treatDuplicateKeysAsError; }
             set { SetValue(ref _treatDuplicateKeysAsError, value, "TreatDuplicateKeysAsError", ref _treatDuplicateKeysAsErrorSetCount); }
+        }
+
+        [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstDataflowColumnMappingNode> Columns
+        {
+            get { return _columns; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -104,11 +113,15 @@ namespace Ixvatro.Languages.Biml.Transformation
             base.ParseAttribute(attribute, context);
         }
 
-        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        protected override void ParseChild(XElement child, ParserContext context)
         {
-            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            list.Add(OutputPath);
-            return list;
+            if (IsElement(child, "Columns", context))
+            {
+                ParseCollection(child, Columns, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
         }
 
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
@@ -144,6 +157,29 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "TreatDuplicateKeysAsError", TreatDuplicateKeysAsError, default(bool));
         }
 
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Columns", Columns) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Columns.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            foreach (AstDataflowColumnMappingNode item in Columns)
+            {
+                list.Add(item);
+            }
+            list.Add(OutputPath);
+            return list;
+        }
+
         public override bool StructureEquals(object value)
         {
             var node = value as AstCacheTransformNode;
@@ -154,7 +190,8 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             return ChildStructureEquals(OutputPath, node.OutputPath)
                 && ReferenceStructureEquals(Connection, node.Connection)
-                && Equals(TreatDuplicateKeysAsError, node.TreatDuplicateKeysAsError);
+                && Equals(TreatDuplicateKeysAsError, node.TreatDuplicateKeysAsError)
+                && CollectionStructureEquals(Columns, node.Columns);
         }
     }
 }

@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
@@ -40,10 +41,12 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _mappingTypeSetCount;
         private bool _replaceExisting;
         private int _replaceExistingSetCount;
+        private List<CharacterMappingOptions> _mappingOptions;
 
         public AstCharacterMapColumnNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _mappingOptions = new List<CharacterMappingOptions>();
         }
 
         [AstXNameBinding("SourceColumn", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -79,6 +82,12 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             get { return _replaceExisting; }
             set { SetValue(ref _replaceExisting, value, "ReplaceExisting", ref _replaceExistingSetCount); }
+        }
+
+        [AstXNameBinding("MappingOption", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<CharacterMappingOptions> MappingOptions
+        {
+            get { return _mappingOptions; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -161,6 +170,17 @@ namespace Ixvatro.Languages.Biml.Transformation
             base.ParseAttribute(attribute, context);
         }
 
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "MappingOptions", context))
+            {
+                ParseValueList(child, MappingOptions);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
@@ -169,6 +189,24 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "Operation", Operation, CharacterMappingOptions.None);
             EmitAttribute(builder, "MappingType", MappingType, null);
             EmitAttribute(builder, "ReplaceExisting", ReplaceExisting, default(bool));
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitValueList(builder, indentCount, "MappingOptions", "MappingOption", MappingOptions) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return MappingOptions.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            return list;
         }
 
         public override bool StructureEquals(object value)
@@ -183,7 +221,8 @@ namespace Ixvatro.Languages.Biml.Transformation
                 && Equals(TargetColumn, node.TargetColumn)
                 && Equals(Operation, node.Operation)
                 && Equals(MappingType, node.MappingType)
-                && Equals(ReplaceExisting, node.ReplaceExisting);
+                && Equals(ReplaceExisting, node.ReplaceExisting)
+                && System.Linq.Enumerable.SequenceEqual(MappingOptions, node.MappingOptions);
         }
     }
 }

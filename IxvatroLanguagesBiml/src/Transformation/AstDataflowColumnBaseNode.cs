@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
@@ -29,7 +30,7 @@ using DbType = System.Data.DbType;
 
 namespace Ixvatro.Languages.Biml.Transformation
 {
-    public abstract partial class AstDataflowColumnBaseNode : AstNode
+    public abstract partial class AstDataflowColumnBaseNode : AstNamedNode
     {
         private int _codePage;
         private int _codePageSetCount;

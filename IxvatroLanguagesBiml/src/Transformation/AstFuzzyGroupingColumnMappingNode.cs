@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
@@ -34,10 +35,22 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _matchTypeSetCount;
         private string _minSimilarity;
         private int _minSimilaritySetCount;
+        private List<ComparisonFlags> _comparisonFlags;
+        private FuzzyGroupingTransformNumeralOption _numerals = FuzzyGroupingTransformNumeralOption.Neither;
+        private int _numeralsSetCount;
+        private string _groupOutputAlias;
+        private int _groupOutputAliasSetCount;
+        private string _similarityOutputAlias;
+        private int _similarityOutputAliasSetCount;
+        private int _sortKeyPosition;
+        private int _sortKeyPositionSetCount;
+        private string _targetColumn;
+        private int _targetColumnSetCount;
 
         public AstFuzzyGroupingColumnMappingNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _comparisonFlags = new List<ComparisonFlags>();
         }
 
         [AstXNameBinding("MatchType", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -52,6 +65,47 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             get { return _minSimilarity; }
             set { SetValue(ref _minSimilarity, value, "MinSimilarity", ref _minSimilaritySetCount); }
+        }
+
+        [AstXNameBinding("ComparisonFlag", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<ComparisonFlags> ComparisonFlags
+        {
+            get { return _comparisonFlags; }
+        }
+
+        [AstXNameBinding("Numerals", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public FuzzyGroupingTransformNumeralOption Numerals
+        {
+            get { return _numerals; }
+            set { SetValue(ref _numerals, value, "Numerals", ref _numeralsSetCount); }
+        }
+
+        [AstXNameBinding("GroupOutputAlias", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string GroupOutputAlias
+        {
+            get { return _groupOutputAlias; }
+            set { SetValue(ref _groupOutputAlias, value, "GroupOutputAlias", ref _groupOutputAliasSetCount); }
+        }
+
+        [AstXNameBinding("SimilarityOutputAlias", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string SimilarityOutputAlias
+        {
+            get { return _similarityOutputAlias; }
+            set { SetValue(ref _similarityOutputAlias, value, "SimilarityOutputAlias", ref _similarityOutputAliasSetCount); }
+        }
+
+        [AstXNameBinding("SortKeyPosition", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int SortKeyPosition
+        {
+            get { return _sortKeyPosition; }
+            set { SetValue(ref _sortKeyPosition, value, "SortKeyPosition", ref _sortKeyPositionSetCount); }
+        }
+
+        [AstXNameBinding("TargetColumn", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string TargetColumn
+        {
+            get { return _targetColumn; }
+            set { SetValue(ref _targetColumn, value, "TargetColumn", ref _targetColumnSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -92,7 +146,83 @@ namespace Ixvatro.Languages.Biml.Transformation
                 return;
             }
 
+            if (attribute.Name == "Numerals")
+            {
+                FuzzyGroupingTransformNumeralOption value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Numerals = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Numerals");
+                return;
+            }
+
+            if (attribute.Name == "GroupOutputAlias")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    GroupOutputAlias = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("GroupOutputAlias");
+                return;
+            }
+
+            if (attribute.Name == "SimilarityOutputAlias")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SimilarityOutputAlias = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SimilarityOutputAlias");
+                return;
+            }
+
+            if (attribute.Name == "SortKeyPosition")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SortKeyPosition = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SortKeyPosition");
+                return;
+            }
+
+            if (attribute.Name == "TargetColumn")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    TargetColumn = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("TargetColumn");
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "ComparisonFlags", context))
+            {
+                ParseValueList(child, ComparisonFlags);
+                return;
+            }
+
+            base.ParseChild(child, context);
         }
 
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
@@ -100,6 +230,29 @@ namespace Ixvatro.Languages.Biml.Transformation
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "MatchType", MatchType, default(FuzzyGroupingMatchType));
             EmitAttribute(builder, "MinSimilarity", MinSimilarity, null);
+            EmitAttribute(builder, "Numerals", Numerals, FuzzyGroupingTransformNumeralOption.Neither);
+            EmitAttribute(builder, "GroupOutputAlias", GroupOutputAlias, null);
+            EmitAttribute(builder, "SimilarityOutputAlias", SimilarityOutputAlias, null);
+            EmitAttribute(builder, "SortKeyPosition", SortKeyPosition, default(int));
+            EmitAttribute(builder, "TargetColumn", TargetColumn, null);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitValueList(builder, indentCount, "ComparisonFlags", "ComparisonFlag", ComparisonFlags) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return ComparisonFlags.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            return list;
         }
 
         public override bool StructureEquals(object value)
@@ -111,7 +264,13 @@ namespace Ixvatro.Languages.Biml.Transformation
             }
 
             return Equals(MatchType, node.MatchType)
-                && Equals(MinSimilarity, node.MinSimilarity);
+                && Equals(MinSimilarity, node.MinSimilarity)
+                && System.Linq.Enumerable.SequenceEqual(ComparisonFlags, node.ComparisonFlags)
+                && Equals(Numerals, node.Numerals)
+                && Equals(GroupOutputAlias, node.GroupOutputAlias)
+                && Equals(SimilarityOutputAlias, node.SimilarityOutputAlias)
+                && Equals(SortKeyPosition, node.SortKeyPosition)
+                && Equals(TargetColumn, node.TargetColumn);
         }
     }
 }

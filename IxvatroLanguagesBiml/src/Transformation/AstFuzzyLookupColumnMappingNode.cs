@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
@@ -36,10 +37,20 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _matchTypeExactSetCount;
         private string _minSimilarity;
         private int _minSimilaritySetCount;
+        private List<ComparisonFlags> _comparisonFlags;
+        private List<FuzzyLookupTransformExtendedComparisonOptions> _extendedComparisonFlags;
+        private bool _passThrough;
+        private int _passThroughSetCount;
+        private int _sortKeyPosition;
+        private int _sortKeyPositionSetCount;
+        private string _targetColumn;
+        private int _targetColumnSetCount;
 
         public AstFuzzyLookupColumnMappingNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _comparisonFlags = new List<ComparisonFlags>();
+            _extendedComparisonFlags = new List<FuzzyLookupTransformExtendedComparisonOptions>();
         }
 
         [AstXNameBinding("IsUsed", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -61,6 +72,39 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             get { return _minSimilarity; }
             set { SetValue(ref _minSimilarity, value, "MinSimilarity", ref _minSimilaritySetCount); }
+        }
+
+        [AstXNameBinding("ComparisonFlag", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<ComparisonFlags> ComparisonFlags
+        {
+            get { return _comparisonFlags; }
+        }
+
+        [AstXNameBinding("ExtendedComparisonFlag", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<FuzzyLookupTransformExtendedComparisonOptions> ExtendedComparisonFlags
+        {
+            get { return _extendedComparisonFlags; }
+        }
+
+        [AstXNameBinding("PassThrough", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool PassThrough
+        {
+            get { return _passThrough; }
+            set { SetValue(ref _passThrough, value, "PassThrough", ref _passThroughSetCount); }
+        }
+
+        [AstXNameBinding("SortKeyPosition", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int SortKeyPosition
+        {
+            get { return _sortKeyPosition; }
+            set { SetValue(ref _sortKeyPosition, value, "SortKeyPosition", ref _sortKeyPositionSetCount); }
+        }
+
+        [AstXNameBinding("TargetColumn", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string TargetColumn
+        {
+            get { return _targetColumn; }
+            set { SetValue(ref _targetColumn, value, "TargetColumn", ref _targetColumnSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -114,7 +158,63 @@ namespace Ixvatro.Languages.Biml.Transformation
                 return;
             }
 
+            if (attribute.Name == "PassThrough")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    PassThrough = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("PassThrough");
+                return;
+            }
+
+            if (attribute.Name == "SortKeyPosition")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SortKeyPosition = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SortKeyPosition");
+                return;
+            }
+
+            if (attribute.Name == "TargetColumn")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    TargetColumn = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("TargetColumn");
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "ComparisonFlags", context))
+            {
+                ParseValueList(child, ComparisonFlags);
+                return;
+            }
+
+            if (IsElement(child, "ExtendedComparisonFlags", context))
+            {
+                ParseValueList(child, ExtendedComparisonFlags);
+                return;
+            }
+
+            base.ParseChild(child, context);
         }
 
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
@@ -123,6 +223,28 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "IsUsed", IsUsed, default(bool));
             EmitAttribute(builder, "MatchTypeExact", MatchTypeExact, default(bool));
             EmitAttribute(builder, "MinSimilarity", MinSimilarity, null);
+            EmitAttribute(builder, "PassThrough", PassThrough, default(bool));
+            EmitAttribute(builder, "SortKeyPosition", SortKeyPosition, default(int));
+            EmitAttribute(builder, "TargetColumn", TargetColumn, null);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitValueList(builder, indentCount, "ComparisonFlags", "ComparisonFlag", ComparisonFlags) || hasChildren;
+            hasChildren = EmitValueList(builder, indentCount, "ExtendedComparisonFlags", "ExtendedComparisonFlag", ExtendedComparisonFlags) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return ComparisonFlags.Count > 0 || ExtendedComparisonFlags.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            return list;
         }
 
         public override bool StructureEquals(object value)
@@ -135,7 +257,12 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             return Equals(IsUsed, node.IsUsed)
                 && Equals(MatchTypeExact, node.MatchTypeExact)
-                && Equals(MinSimilarity, node.MinSimilarity);
+                && Equals(MinSimilarity, node.MinSimilarity)
+                && System.Linq.Enumerable.SequenceEqual(ComparisonFlags, node.ComparisonFlags)
+                && System.Linq.Enumerable.SequenceEqual(ExtendedComparisonFlags, node.ExtendedComparisonFlags)
+                && Equals(PassThrough, node.PassThrough)
+                && Equals(SortKeyPosition, node.SortKeyPosition)
+                && Equals(TargetColumn, node.TargetColumn);
         }
     }
 }

@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
@@ -30,8 +31,6 @@ namespace Ixvatro.Languages.Biml.Transformation
 {
     public partial class AstOdbcSourceNode : AstSourceTransformationNode
     {
-        private AstDataflowOutputPathNode _errorPath;
-        private int _errorPathSetCount;
         private AstDataflowOutputPathNode _outputPath;
         private int _outputPathSetCount;
         private int _batchSize;
@@ -50,19 +49,20 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _querySetCount;
         private bool _useBatch;
         private int _useBatchSetCount;
+        private VulcanCollection<AstDataflowColumnMappingNode> _columns;
+        private OdbcCharColumnMapping _bindCharColumnAs;
+        private int _bindCharColumnAsSetCount;
+        private OdbcNumericMapping _bindNumericAs;
+        private int _bindNumericAsSetCount;
+        private AstDataflowOutputPathNode _errorPath;
+        private int _errorPathSetCount;
 
         public AstOdbcSourceNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
-            ErrorPath = new AstDataflowOutputPathNode(this) { Name = "Error" };
+            _columns = CreateCollection<AstDataflowColumnMappingNode>("Columns");
             OutputPath = new AstDataflowOutputPathNode(this) { Name = "Output" };
-        }
-
-        [AstXNameBinding("ErrorPath", PropertyRole.Definition, SchemaType.Child, false)]
-        public AstDataflowOutputPathNode ErrorPath
-        {
-            get { return _errorPath; }
-            set { SetChild(ref _errorPath, value, "ErrorPath", ref _errorPathSetCount); }
+            ErrorPath = new AstDataflowOutputPathNode(this) { Name = "Error" };
         }
 
         [AstXNameBinding("OutputPath", PropertyRole.Definition, SchemaType.Child, false)]
@@ -149,6 +149,33 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             get { return _useBatch; }
             set { SetValue(ref _useBatch, value, "UseBatch", ref _useBatchSetCount); }
+        }
+
+        [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstDataflowColumnMappingNode> Columns
+        {
+            get { return _columns; }
+        }
+
+        [AstXNameBinding("BindCharColumnAs", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public OdbcCharColumnMapping BindCharColumnAs
+        {
+            get { return _bindCharColumnAs; }
+            set { SetValue(ref _bindCharColumnAs, value, "BindCharColumnAs", ref _bindCharColumnAsSetCount); }
+        }
+
+        [AstXNameBinding("BindNumericAs", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public OdbcNumericMapping BindNumericAs
+        {
+            get { return _bindNumericAs; }
+            set { SetValue(ref _bindNumericAs, value, "BindNumericAs", ref _bindNumericAsSetCount); }
+        }
+
+        [AstXNameBinding("ErrorPath", PropertyRole.Definition, SchemaType.Child, false)]
+        public AstDataflowOutputPathNode ErrorPath
+        {
+            get { return _errorPath; }
+            set { SetChild(ref _errorPath, value, "ErrorPath", ref _errorPathSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -247,6 +274,32 @@ namespace Ixvatro.Languages.Biml.Transformation
                 return;
             }
 
+            if (attribute.Name == "BindCharColumnAs")
+            {
+                OdbcCharColumnMapping value;
+                if (TryParseValue(attribute, out value))
+                {
+                    BindCharColumnAs = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("BindCharColumnAs");
+                return;
+            }
+
+            if (attribute.Name == "BindNumericAs")
+            {
+                OdbcNumericMapping value;
+                if (TryParseValue(attribute, out value))
+                {
+                    BindNumericAs = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("BindNumericAs");
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
         }
 
@@ -255,6 +308,12 @@ namespace Ixvatro.Languages.Biml.Transformation
             if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
             {
                 Query = ParseSingleton(child, "Query", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            if (IsElement(child, "Columns", context))
+            {
+                ParseCollection(child, Columns, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
                 return;
             }
 
@@ -342,18 +401,21 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "ExposeCharColumnsAsUnicode", ExposeCharColumnsAsUnicode, default(bool));
             EmitAttribute(builder, "LobChunkSize", LobChunkSize, default(int));
             EmitAttribute(builder, "UseBatch", UseBatch, default(bool));
+            EmitAttribute(builder, "BindCharColumnAs", BindCharColumnAs, default(OdbcCharColumnMapping));
+            EmitAttribute(builder, "BindNumericAs", BindNumericAs, default(OdbcNumericMapping));
         }
 
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
             hasChildren = EmitChild(builder, indentCount, Query) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Columns", Columns) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return Query != null || base.HasAnyBimlChildNodes();
+            return Query != null || Columns.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
@@ -363,8 +425,12 @@ namespace Ixvatro.Languages.Biml.Transformation
             {
                 list.Add(Query);
             }
-            list.Add(ErrorPath);
+            foreach (AstDataflowColumnMappingNode item in Columns)
+            {
+                list.Add(item);
+            }
             list.Add(OutputPath);
+            list.Add(ErrorPath);
             return list;
         }
 
@@ -376,8 +442,7 @@ namespace Ixvatro.Languages.Biml.Transformation
                 return false;
             }
 
-            return ChildStructureEquals(ErrorPath, node.ErrorPath)
-                && ChildStructureEquals(OutputPath, node.OutputPath)
+            return ChildStructureEquals(OutputPath, node.OutputPath)
                 && Equals(BatchSize, node.BatchSize)
                 && Equals(CommandTimeout, node.CommandTimeout)
                 && ReferenceStructureEquals(Connection, node.Connection)
@@ -385,7 +450,11 @@ namespace Ixvatro.Languages.Biml.Transformation
                 && Equals(ExposeCharColumnsAsUnicode, node.ExposeCharColumnsAsUnicode)
                 && Equals(LobChunkSize, node.LobChunkSize)
                 && ChildStructureEquals(Query, node.Query)
-                && Equals(UseBatch, node.UseBatch);
+                && Equals(UseBatch, node.UseBatch)
+                && CollectionStructureEquals(Columns, node.Columns)
+                && Equals(BindCharColumnAs, node.BindCharColumnAs)
+                && Equals(BindNumericAs, node.BindNumericAs)
+                && ChildStructureEquals(ErrorPath, node.ErrorPath);
         }
     }
 }

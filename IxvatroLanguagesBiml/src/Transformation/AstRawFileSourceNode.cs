@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
@@ -36,10 +37,12 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _rawFileFormatSetCount;
         private AstTaskResourceNode _source;
         private int _sourceSetCount;
+        private VulcanCollection<AstDataflowColumnMappingNode> _columns;
 
         public AstRawFileSourceNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _columns = CreateCollection<AstDataflowColumnMappingNode>("Columns");
             OutputPath = new AstDataflowOutputPathNode(this) { Name = "Output" };
         }
 
@@ -87,6 +90,12 @@ namespace Ixvatro.Languages.Biml.Transformation
             set { SetChild(ref _source, value, "Source", ref _sourceSetCount); }
         }
 
+        [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstDataflowColumnMappingNode> Columns
+        {
+            get { return _columns; }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstRawFileSourceNode"; }
@@ -113,6 +122,12 @@ namespace Ixvatro.Languages.Biml.Transformation
             if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
             {
                 Source = ParseSingleton(child, "Source", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            if (IsElement(child, "Columns", context))
+            {
+                ParseCollection(child, Columns, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
                 return;
             }
 
@@ -200,12 +215,13 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
             hasChildren = EmitChild(builder, indentCount, Source) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Columns", Columns) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return Source != null || base.HasAnyBimlChildNodes();
+            return Source != null || Columns.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
@@ -214,6 +230,10 @@ namespace Ixvatro.Languages.Biml.Transformation
             if (Source != null)
             {
                 list.Add(Source);
+            }
+            foreach (AstDataflowColumnMappingNode item in Columns)
+            {
+                list.Add(item);
             }
             list.Add(OutputPath);
             return list;
@@ -229,7 +249,8 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             return ChildStructureEquals(OutputPath, node.OutputPath)
                 && ReferenceStructureEquals(RawFileFormat, node.RawFileFormat)
-                && ChildStructureEquals(Source, node.Source);
+                && ChildStructureEquals(Source, node.Source)
+                && CollectionStructureEquals(Columns, node.Columns);
         }
     }
 }

@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
@@ -40,6 +41,12 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _xSetCount;
         private string _y;
         private int _ySetCount;
+        private string _fontFamily = "Tahoma";
+        private int _fontFamilySetCount;
+        private double _fontSize = 11;
+        private int _fontSizeSetCount;
+        private FontStyle _fontStyle = FontStyle.Regular;
+        private int _fontStyleSetCount;
 
         public AstSsisAnnotationNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -79,6 +86,42 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             get { return _y; }
             set { SetValue(ref _y, value, "Y", ref _ySetCount); }
+        }
+
+        [AstXNameBinding("FontFamily", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string FontFamily
+        {
+            get { return _fontFamily; }
+            set { SetValue(ref _fontFamily, value, "FontFamily", ref _fontFamilySetCount); }
+        }
+
+        public static string FontFamilyDefaultValue
+        {
+            get { return "Tahoma"; }
+        }
+
+        [AstXNameBinding("FontSize", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public double FontSize
+        {
+            get { return _fontSize; }
+            set { SetValue(ref _fontSize, value, "FontSize", ref _fontSizeSetCount); }
+        }
+
+        public static double FontSizeDefaultValue
+        {
+            get { return 11; }
+        }
+
+        [AstXNameBinding("FontStyle", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public FontStyle FontStyle
+        {
+            get { return _fontStyle; }
+            set { SetValue(ref _fontStyle, value, "FontStyle", ref _fontStyleSetCount); }
+        }
+
+        public static FontStyle FontStyleDefaultValue
+        {
+            get { return FontStyle.Regular; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -158,6 +201,45 @@ namespace Ixvatro.Languages.Biml.Transformation
                 return;
             }
 
+            if (attribute.Name == "FontFamily")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    FontFamily = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("FontFamily");
+                return;
+            }
+
+            if (attribute.Name == "FontSize")
+            {
+                double value;
+                if (TryParseValue(attribute, out value))
+                {
+                    FontSize = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("FontSize");
+                return;
+            }
+
+            if (attribute.Name == "FontStyle")
+            {
+                FontStyle value;
+                if (TryParseValue(attribute, out value))
+                {
+                    FontStyle = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("FontStyle");
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
         }
 
@@ -169,6 +251,9 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "Width", Width, null);
             EmitAttribute(builder, "X", X, null);
             EmitAttribute(builder, "Y", Y, null);
+            EmitAttribute(builder, "FontFamily", FontFamily, "Tahoma");
+            EmitAttribute(builder, "FontSize", FontSize, 11);
+            EmitAttribute(builder, "FontStyle", FontStyle, FontStyle.Regular);
         }
 
         public override bool StructureEquals(object value)
@@ -183,7 +268,10 @@ namespace Ixvatro.Languages.Biml.Transformation
                 && Equals(Text, node.Text)
                 && Equals(Width, node.Width)
                 && Equals(X, node.X)
-                && Equals(Y, node.Y);
+                && Equals(Y, node.Y)
+                && Equals(FontFamily, node.FontFamily)
+                && Equals(FontSize, node.FontSize)
+                && Equals(FontStyle, node.FontStyle);
         }
     }
 }

@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
@@ -60,10 +61,12 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _useDataEncryptionSetCount;
         private bool _useExtendedStringColumnsAllocation;
         private int _useExtendedStringColumnsAllocationSetCount;
+        private VulcanCollection<AstDataflowColumnMappingNode> _columns;
 
         public AstTeradataSourceNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _columns = CreateCollection<AstDataflowColumnMappingNode>("Columns");
             ErrorPath = new AstDataflowOutputPathNode(this) { Name = "Error" };
             OutputPath = new AstDataflowOutputPathNode(this) { Name = "Output" };
         }
@@ -194,6 +197,12 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             get { return _useExtendedStringColumnsAllocation; }
             set { SetValue(ref _useExtendedStringColumnsAllocation, value, "UseExtendedStringColumnsAllocation", ref _useExtendedStringColumnsAllocationSetCount); }
+        }
+
+        [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstDataflowColumnMappingNode> Columns
+        {
+            get { return _columns; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -368,6 +377,12 @@ namespace Ixvatro.Languages.Biml.Transformation
                 return;
             }
 
+            if (IsElement(child, "Columns", context))
+            {
+                ParseCollection(child, Columns, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
+                return;
+            }
+
             base.ParseChild(child, context);
         }
 
@@ -463,12 +478,13 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
             hasChildren = EmitChild(builder, indentCount, Query) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Columns", Columns) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return Query != null || base.HasAnyBimlChildNodes();
+            return Query != null || Columns.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
@@ -477,6 +493,10 @@ namespace Ixvatro.Languages.Biml.Transformation
             if (Query != null)
             {
                 list.Add(Query);
+            }
+            foreach (AstDataflowColumnMappingNode item in Columns)
+            {
+                list.Add(item);
             }
             list.Add(ErrorPath);
             list.Add(OutputPath);
@@ -505,7 +525,8 @@ namespace Ixvatro.Languages.Biml.Transformation
                 && ChildStructureEquals(Query, node.Query)
                 && Equals(QueryBandSessionInfo, node.QueryBandSessionInfo)
                 && Equals(UseDataEncryption, node.UseDataEncryption)
-                && Equals(UseExtendedStringColumnsAllocation, node.UseExtendedStringColumnsAllocation);
+                && Equals(UseExtendedStringColumnsAllocation, node.UseExtendedStringColumnsAllocation)
+                && CollectionStructureEquals(Columns, node.Columns);
         }
     }
 }

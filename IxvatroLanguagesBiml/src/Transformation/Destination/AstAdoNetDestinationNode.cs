@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
@@ -41,11 +42,14 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         private bool _useFastLoadIfAvailable = true;
         private int _useFastLoadIfAvailableSetCount;
         private VulcanCollection<AstDataflowColumnMappingNode> _columns;
+        private AstDataflowOutputPathNode _errorPath;
+        private int _errorPathSetCount;
 
         public AstAdoNetDestinationNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
             _columns = CreateCollection<AstDataflowColumnMappingNode>("Columns");
+            ErrorPath = new AstDataflowOutputPathNode(this) { Name = "Error" };
         }
 
         [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, true)]
@@ -93,6 +97,13 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         public VulcanCollection<AstDataflowColumnMappingNode> Columns
         {
             get { return _columns; }
+        }
+
+        [AstXNameBinding("ErrorPath", PropertyRole.Definition, SchemaType.Child, false)]
+        public AstDataflowOutputPathNode ErrorPath
+        {
+            get { return _errorPath; }
+            set { SetChild(ref _errorPath, value, "ErrorPath", ref _errorPathSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -231,6 +242,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             {
                 list.Add(item);
             }
+            list.Add(ErrorPath);
             return list;
         }
 
@@ -257,7 +269,8 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
                 && Equals(BatchSize, node.BatchSize)
                 && Equals(Timeout, node.Timeout)
                 && Equals(UseFastLoadIfAvailable, node.UseFastLoadIfAvailable)
-                && CollectionStructureEquals(Columns, node.Columns);
+                && CollectionStructureEquals(Columns, node.Columns)
+                && ChildStructureEquals(ErrorPath, node.ErrorPath);
         }
     }
 }

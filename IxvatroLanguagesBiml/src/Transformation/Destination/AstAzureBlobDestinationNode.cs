@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
@@ -42,10 +43,12 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         private int _connectionSetCount;
         private string _format;
         private int _formatSetCount;
+        private VulcanCollection<AstDataflowColumnMappingNode> _columns;
 
         public AstAzureBlobDestinationNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _columns = CreateCollection<AstDataflowColumnMappingNode>("Columns");
         }
 
         [AstXNameBinding("Blob", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -94,6 +97,12 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         {
             get { return _format; }
             set { SetValue(ref _format, value, "Format", ref _formatSetCount); }
+        }
+
+        [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstDataflowColumnMappingNode> Columns
+        {
+            get { return _columns; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -182,6 +191,17 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             base.ParseAttribute(attribute, context);
         }
 
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Columns", context))
+            {
+                ParseCollection(child, Columns, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
         {
             if (propertyName == "Connection")
@@ -219,6 +239,28 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             EmitAttribute(builder, "Format", Format, null);
         }
 
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Columns", Columns) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Columns.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            foreach (AstDataflowColumnMappingNode item in Columns)
+            {
+                list.Add(item);
+            }
+            return list;
+        }
+
         public override bool StructureEquals(object value)
         {
             var node = value as AstAzureBlobDestinationNode;
@@ -232,7 +274,8 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
                 && Equals(CompressFile, node.CompressFile)
                 && Equals(Compression, node.Compression)
                 && ReferenceStructureEquals(Connection, node.Connection)
-                && Equals(Format, node.Format);
+                && Equals(Format, node.Format)
+                && CollectionStructureEquals(Columns, node.Columns);
         }
     }
 }

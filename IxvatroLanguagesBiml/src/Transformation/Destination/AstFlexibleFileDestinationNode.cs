@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
@@ -38,10 +39,12 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         private int _fileFormatSetCount;
         private string _folderPath;
         private int _folderPathSetCount;
+        private VulcanCollection<AstDataflowColumnMappingNode> _columns;
 
         public AstFlexibleFileDestinationNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _columns = CreateCollection<AstDataflowColumnMappingNode>("Columns");
         }
 
         [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
@@ -82,6 +85,12 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         {
             get { return _folderPath; }
             set { SetValue(ref _folderPath, value, "FolderPath", ref _folderPathSetCount); }
+        }
+
+        [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstDataflowColumnMappingNode> Columns
+        {
+            get { return _columns; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -137,6 +146,17 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             base.ParseAttribute(attribute, context);
         }
 
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Columns", context))
+            {
+                ParseCollection(child, Columns, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
         {
             if (propertyName == "Connection")
@@ -187,6 +207,28 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             EmitAttribute(builder, "FolderPath", FolderPath, null);
         }
 
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Columns", Columns) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Columns.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            foreach (AstDataflowColumnMappingNode item in Columns)
+            {
+                list.Add(item);
+            }
+            return list;
+        }
+
         public override bool StructureEquals(object value)
         {
             var node = value as AstFlexibleFileDestinationNode;
@@ -198,7 +240,8 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             return ReferenceStructureEquals(Connection, node.Connection)
                 && Equals(File, node.File)
                 && ReferenceStructureEquals(FileFormat, node.FileFormat)
-                && Equals(FolderPath, node.FolderPath);
+                && Equals(FolderPath, node.FolderPath)
+                && CollectionStructureEquals(Columns, node.Columns);
         }
     }
 }

@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
@@ -52,10 +53,12 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         private int _transactionSizeSetCount;
         private bool _useBatch;
         private int _useBatchSetCount;
+        private VulcanCollection<AstDataflowColumnMappingNode> _columns;
 
         public AstOdbcDestinationNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _columns = CreateCollection<AstDataflowColumnMappingNode>("Columns");
         }
 
         [AstXNameBinding("BatchSize", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -162,6 +165,12 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         {
             get { return _useBatch; }
             set { SetValue(ref _useBatch, value, "UseBatch", ref _useBatchSetCount); }
+        }
+
+        [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstDataflowColumnMappingNode> Columns
+        {
+            get { return _columns; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -303,6 +312,12 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
                 return;
             }
 
+            if (IsElement(child, "Columns", context))
+            {
+                ParseCollection(child, Columns, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
+                return;
+            }
+
             base.ParseChild(child, context);
         }
 
@@ -411,12 +426,13 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
             hasChildren = EmitChild(builder, indentCount, Destination) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Columns", Columns) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return Destination != null || base.HasAnyBimlChildNodes();
+            return Destination != null || Columns.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
@@ -425,6 +441,10 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             if (Destination != null)
             {
                 list.Add(Destination);
+            }
+            foreach (AstDataflowColumnMappingNode item in Columns)
+            {
+                list.Add(item);
             }
             return list;
         }
@@ -447,7 +467,8 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
                 && Equals(LobChunkSize, node.LobChunkSize)
                 && Equals(Timeout, node.Timeout)
                 && Equals(TransactionSize, node.TransactionSize)
-                && Equals(UseBatch, node.UseBatch);
+                && Equals(UseBatch, node.UseBatch)
+                && CollectionStructureEquals(Columns, node.Columns);
         }
     }
 }

@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
@@ -30,7 +31,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 {
     public partial class AstSlowlyChangingDimensionNode : AstNamedNode
     {
-        private string _changingAttributePath;
+        private AstDataflowOutputPathNode _changingAttributePath;
         private int _changingAttributePathSetCount;
         private VulcanCollection<AstCharacterMapColumnNode> _columns;
         private AstConnectionBaseNode _connection;
@@ -39,9 +40,9 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         private int _currentRowWhereSetCount;
         private bool _enableInferredMember;
         private int _enableInferredMemberSetCount;
-        private string _fixedAttributePath;
+        private AstDataflowOutputPathNode _fixedAttributePath;
         private int _fixedAttributePathSetCount;
-        private string _historicalAttributePath;
+        private AstDataflowOutputPathNode _historicalAttributePath;
         private int _historicalAttributePathSetCount;
         private string _inferredMemberPath;
         private int _inferredMemberPathSetCount;
@@ -58,12 +59,18 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             _columns = CreateCollection<AstCharacterMapColumnNode>("Columns");
         }
 
-        [AstXNameBinding("ChangingAttributePath", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string ChangingAttributePath
+        [AstXNameBinding("ChangingAttributePathName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstDataflowOutputPathNode ChangingAttributePath
         {
             get { return _changingAttributePath; }
-            set { SetValue(ref _changingAttributePath, value, "ChangingAttributePath", ref _changingAttributePathSetCount); }
+            set
+            {
+                SetReference(ref _changingAttributePath, value, "ChangingAttributePath", ref _changingAttributePathSetCount);
+                OnChangingAttributePathChanged();
+            }
         }
+
+        partial void OnChangingAttributePathChanged();
 
         [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false)]
         public VulcanCollection<AstCharacterMapColumnNode> Columns
@@ -98,19 +105,31 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             set { SetValue(ref _enableInferredMember, value, "EnableInferredMember", ref _enableInferredMemberSetCount); }
         }
 
-        [AstXNameBinding("FixedAttributePath", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string FixedAttributePath
+        [AstXNameBinding("FixedAttributePathName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstDataflowOutputPathNode FixedAttributePath
         {
             get { return _fixedAttributePath; }
-            set { SetValue(ref _fixedAttributePath, value, "FixedAttributePath", ref _fixedAttributePathSetCount); }
+            set
+            {
+                SetReference(ref _fixedAttributePath, value, "FixedAttributePath", ref _fixedAttributePathSetCount);
+                OnFixedAttributePathChanged();
+            }
         }
 
-        [AstXNameBinding("HistoricalAttributePath", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string HistoricalAttributePath
+        partial void OnFixedAttributePathChanged();
+
+        [AstXNameBinding("HistoricalAttributePathName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstDataflowOutputPathNode HistoricalAttributePath
         {
             get { return _historicalAttributePath; }
-            set { SetValue(ref _historicalAttributePath, value, "HistoricalAttributePath", ref _historicalAttributePathSetCount); }
+            set
+            {
+                SetReference(ref _historicalAttributePath, value, "HistoricalAttributePath", ref _historicalAttributePathSetCount);
+                OnHistoricalAttributePathChanged();
+            }
         }
+
+        partial void OnHistoricalAttributePathChanged();
 
         [AstXNameBinding("InferredMemberPath", PropertyRole.Definition, SchemaType.Attribute, false)]
         public string InferredMemberPath
@@ -164,16 +183,9 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            if (attribute.Name == "ChangingAttributePath")
+            if (attribute.Name == "ChangingAttributePathName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ChangingAttributePath = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ChangingAttributePath");
+                AddUnboundReference("ChangingAttributePath", attribute, context);
                 return;
             }
 
@@ -209,29 +221,15 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
                 return;
             }
 
-            if (attribute.Name == "FixedAttributePath")
+            if (attribute.Name == "FixedAttributePathName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FixedAttributePath = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FixedAttributePath");
+                AddUnboundReference("FixedAttributePath", attribute, context);
                 return;
             }
 
-            if (attribute.Name == "HistoricalAttributePath")
+            if (attribute.Name == "HistoricalAttributePathName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    HistoricalAttributePath = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("HistoricalAttributePath");
+                AddUnboundReference("HistoricalAttributePath", attribute, context);
                 return;
             }
 
@@ -289,12 +287,42 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
         {
+            if (propertyName == "ChangingAttributePath")
+            {
+                AstDataflowOutputPathNode referenceValue = LookupReference<AstDataflowOutputPathNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    ChangingAttributePath = referenceValue;
+                    return true;
+                }
+            }
+
             if (propertyName == "Connection")
             {
                 AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
                 if (referenceValue != null)
                 {
                     Connection = referenceValue;
+                    return true;
+                }
+            }
+
+            if (propertyName == "FixedAttributePath")
+            {
+                AstDataflowOutputPathNode referenceValue = LookupReference<AstDataflowOutputPathNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    FixedAttributePath = referenceValue;
+                    return true;
+                }
+            }
+
+            if (propertyName == "HistoricalAttributePath")
+            {
+                AstDataflowOutputPathNode referenceValue = LookupReference<AstDataflowOutputPathNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    HistoricalAttributePath = referenceValue;
                     return true;
                 }
             }
@@ -325,9 +353,24 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void ForceNull(string propertyName, int collectionIndex)
         {
+            if (propertyName == "ChangingAttributePath")
+            {
+                ChangingAttributePath = null;
+            }
+
             if (propertyName == "Connection")
             {
                 Connection = null;
+            }
+
+            if (propertyName == "FixedAttributePath")
+            {
+                FixedAttributePath = null;
+            }
+
+            if (propertyName == "HistoricalAttributePath")
+            {
+                HistoricalAttributePath = null;
             }
 
             if (propertyName == "RawFileFormat")
@@ -346,12 +389,12 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "ChangingAttributePath", ChangingAttributePath, null);
+            EmitReferenceAttribute(builder, "ChangingAttributePathName", ChangingAttributePath);
             EmitReferenceAttribute(builder, "ConnectionName", Connection);
             EmitAttribute(builder, "CurrentRowWhere", CurrentRowWhere, null);
             EmitAttribute(builder, "EnableInferredMember", EnableInferredMember, default(bool));
-            EmitAttribute(builder, "FixedAttributePath", FixedAttributePath, null);
-            EmitAttribute(builder, "HistoricalAttributePath", HistoricalAttributePath, null);
+            EmitReferenceAttribute(builder, "FixedAttributePathName", FixedAttributePath);
+            EmitReferenceAttribute(builder, "HistoricalAttributePathName", HistoricalAttributePath);
             EmitAttribute(builder, "InferredMemberPath", InferredMemberPath, null);
             EmitReferenceAttribute(builder, "RawFileFormatName", RawFileFormat);
             EmitReferenceAttribute(builder, "VariableName", Variable);
@@ -388,13 +431,13 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
                 return false;
             }
 
-            return Equals(ChangingAttributePath, node.ChangingAttributePath)
+            return ReferenceStructureEquals(ChangingAttributePath, node.ChangingAttributePath)
                 && CollectionStructureEquals(Columns, node.Columns)
                 && ReferenceStructureEquals(Connection, node.Connection)
                 && Equals(CurrentRowWhere, node.CurrentRowWhere)
                 && Equals(EnableInferredMember, node.EnableInferredMember)
-                && Equals(FixedAttributePath, node.FixedAttributePath)
-                && Equals(HistoricalAttributePath, node.HistoricalAttributePath)
+                && ReferenceStructureEquals(FixedAttributePath, node.FixedAttributePath)
+                && ReferenceStructureEquals(HistoricalAttributePath, node.HistoricalAttributePath)
                 && Equals(InferredMemberPath, node.InferredMemberPath)
                 && ReferenceStructureEquals(RawFileFormat, node.RawFileFormat)
                 && ReferenceStructureEquals(Variable, node.Variable)

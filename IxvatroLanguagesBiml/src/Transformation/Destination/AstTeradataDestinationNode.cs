@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
@@ -76,10 +77,12 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         private int _useFastLoadIfAvailableSetCount;
         private bool _useRobustRestart;
         private int _useRobustRestartSetCount;
+        private VulcanCollection<AstDataflowColumnMappingNode> _columns;
 
         public AstTeradataDestinationNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _columns = CreateCollection<AstDataflowColumnMappingNode>("Columns");
         }
 
         [AstXNameBinding("AlwaysDropErrorTable", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -276,6 +279,12 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         {
             get { return _useRobustRestart; }
             set { SetValue(ref _useRobustRestart, value, "UseRobustRestart", ref _useRobustRestartSetCount); }
+        }
+
+        [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstDataflowColumnMappingNode> Columns
+        {
+            get { return _columns; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -566,6 +575,12 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
                 return;
             }
 
+            if (IsElement(child, "Columns", context))
+            {
+                ParseCollection(child, Columns, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
+                return;
+            }
+
             base.ParseChild(child, context);
         }
 
@@ -701,12 +716,13 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
             hasChildren = EmitChild(builder, indentCount, Destination) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Columns", Columns) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return Destination != null || base.HasAnyBimlChildNodes();
+            return Destination != null || Columns.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
@@ -715,6 +731,10 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             if (Destination != null)
             {
                 list.Add(Destination);
+            }
+            foreach (AstDataflowColumnMappingNode item in Columns)
+            {
+                list.Add(item);
             }
             return list;
         }
@@ -749,7 +769,8 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
                 && Equals(UseDataEncryption, node.UseDataEncryption)
                 && Equals(UseExtendedStringColumnsAllocation, node.UseExtendedStringColumnsAllocation)
                 && Equals(UseFastLoadIfAvailable, node.UseFastLoadIfAvailable)
-                && Equals(UseRobustRestart, node.UseRobustRestart);
+                && Equals(UseRobustRestart, node.UseRobustRestart)
+                && CollectionStructureEquals(Columns, node.Columns);
         }
     }
 }

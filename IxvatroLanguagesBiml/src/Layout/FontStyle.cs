@@ -1,0 +1,12 @@
+using System;
+
+namespace Ixvatro.Languages.Biml.Layout
+{
+    public enum FontStyle
+    {
+        Regular,
+        Bold,
+        Italic,
+        BoldItalic
+    }
+}
