@@ -9,7 +9,7 @@ namespace Ixvatro.Biml.SsisEmitter.IR
     using Model;
     using Model.Interfaces.ControlFlow;
     using Properties;
-    using Utility.Extensions;
+    using Ixvatro.Utility.Extensions;
 
     /// <summary>
     /// Settings for one generation run, plus the resource set chosen for the target SSIS version.
@@ -92,5 +92,13 @@ namespace Ixvatro.Biml.SsisEmitter.IR
         public string SsisEncryptionPassword { get; set; }
         public int? ExternalColumnsQueryTimeout { get; set; }
         public Dictionary<IConnectionManager, string> ConnectionParameters { get; private set; }
+
+        /// <summary>
+        /// Target releases by package version, as the maintenance task translators compare them.
+        /// </summary>
+        public static class PackageVersion
+        {
+            public const SsisVersion Ssis2014 = SsisVersion.Ssis2014;
+        }
     }
 }

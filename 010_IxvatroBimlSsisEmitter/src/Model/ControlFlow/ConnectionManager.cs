@@ -14,14 +14,11 @@ using Ixvatro.Biml.SsisEmitter.IR;
 using Ixvatro.Biml.SsisEmitter.Model.Interfaces;
 using Ixvatro.Biml.SsisEmitter.Model.Interfaces.ControlFlow;
 using Ixvatro.Flow.FlowFramework;
-using Ixvatro.Flow.FlowFramework.Attributes;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Actions;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
 using Ixvatro.Flow.FlowFramework.Model;
-using Ixvatro.Flow.FlowFramework.Model.Structure;
-using Ixvatro.Flow.FlowFramework.Model.XObjects;
 using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Languages;
 using Ixvatro.Languages.Biml.Platform;
@@ -34,12 +31,8 @@ using Ixvatro.Utility.Files;
 using Ixvatro.Utility.Logging.LogElements;
 using Ixvatro.Utility.Tuples;
 using Ixvatro.Utility.Xml;
-using Ixvatro.Biml.SsisEmitter.IR.Structure;
-using Ixvatro.Biml.SsisEmitter.Model.Biml.Interfaces;
-using Ixvatro.Biml.SsisEmitter.Validation.Ssis;
 using Ixvatro.Languages.Biml.Transformation;
 
-using PerformanceMonitor = Ixvatro.Biml.SsisEmitter.Utilities.PerformanceMonitor;
 using Ixvatro.Utility.Xml;
 
 namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
@@ -541,9 +534,9 @@ private bool _isInBrokenLiveBimlScript;
         }
 
 		#region Validation
-		public override IEnumerable<Tuple<IFrameworkItem, string, IReferenceableItem>> GetAllItemsReferencedByDefinedSuccessors()
+		public override IEnumerable<Ixvatro.Utility.Tuples.Tuple<IFrameworkItem, string, IReferenceableItem>> GetAllItemsReferencedByDefinedSuccessors()
 		{
-		    var returnList = new List<Tuple<IFrameworkItem, string, IReferenceableItem>>();
+		    var returnList = new List<Ixvatro.Utility.Tuples.Tuple<IFrameworkItem, string, IReferenceableItem>>();
             // Base references come first, then each expression's references in collection order.
             returnList.AddRange(base.GetAllItemsReferencedByDefinedSuccessors());
 			foreach (var child in Expressions)

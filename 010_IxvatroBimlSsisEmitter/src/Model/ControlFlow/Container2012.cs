@@ -1,10 +1,10 @@
+using IContainer = Ixvatro.Biml.SsisEmitter.Model.Interfaces.ControlFlow.IContainer;
 using Ixvatro.Biml.SsisEmitter.Model.Interfaces.ControlFlow;
 using Ixvatro.Flow.FlowFramework;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
 using Ixvatro.Flow.FlowFramework.Model;
-using Ixvatro.Flow.FlowFramework.Util;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;

@@ -8,17 +8,13 @@ using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
 
-using Ixvatro.Biml.CoreLowerer.Lowerers;
 using Ixvatro.Biml.SsisEmitter.IR;
 using Ixvatro.Flow.FlowFramework;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Actions;
-using Ixvatro.Flow.FlowFramework.Engine.AntlrParser;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
-using Ixvatro.Flow.FlowFramework.Localization;
 using Ixvatro.Flow.FlowFramework.Markup;
 using Ixvatro.Flow.FlowFramework.Model;
-using Ixvatro.Flow.FlowFramework.PropertyGrid;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
@@ -77,8 +73,8 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow {
 		public static void PopulateDefaultValues(LoggingOptions loggingOptions, SsisVersion ssisVersion) {
 			// These defaults are the same for every ssisVersion. FilterKind is stored as the
 			// string "1", not as a number.
-			loggingOptions.DefaultValues.Add("EventFilter", (object) string.Empty);
-			loggingOptions.DefaultValues.Add("FilterKind", (object) "1");
+			loggingOptions.DefaultValues.Add("EventFilter", string.Empty);
+			loggingOptions.DefaultValues.Add("FilterKind", "1");
 		}
 		/// <summary>
 		/// Gets the SelectedLogProviders collection that contains data for the selected log providers for package scopes. [XObject]
