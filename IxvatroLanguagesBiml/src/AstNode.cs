@@ -155,9 +155,14 @@ namespace Ixvatro.Languages.Biml
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             var list = base.DefinedAstNodes();
-            foreach (AstAnnotationNode item in Annotations)
+
+            // The framework base reaches here from its constructor, before the annotations exist.
+            if (_annotations != null)
             {
-                list.Add(item);
+                foreach (AstAnnotationNode item in _annotations)
+                {
+                    list.Add(item);
+                }
             }
 
             return list;

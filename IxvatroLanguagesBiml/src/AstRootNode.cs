@@ -260,37 +260,61 @@ namespace Ixvatro.Languages.Biml
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstConnectionBaseNode item in Connections)
+            if (_connections != null)
             {
-                list.Add(item);
+                foreach (AstConnectionBaseNode item in _connections)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstDatabaseNode item in Databases)
+            if (_databases != null)
             {
-                list.Add(item);
+                foreach (AstDatabaseNode item in _databases)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstSchemaNode item in Schemas)
+            if (_schemas != null)
             {
-                list.Add(item);
+                foreach (AstSchemaNode item in _schemas)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstTableNode item in Tables)
+            if (_tables != null)
             {
-                list.Add(item);
+                foreach (AstTableNode item in _tables)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstFileFormatBaseNode item in FileFormats)
+            if (_fileFormats != null)
             {
-                list.Add(item);
+                foreach (AstFileFormatBaseNode item in _fileFormats)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstPackageNode item in Packages)
+            if (_packages != null)
             {
-                list.Add(item);
+                foreach (AstPackageNode item in _packages)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstProjectBaseNode item in Projects)
+            if (_projects != null)
             {
-                list.Add(item);
+                foreach (AstProjectBaseNode item in _projects)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstTabularModelNode item in TabularModels)
+            if (_tabularModels != null)
             {
-                list.Add(item);
+                foreach (AstTabularModelNode item in _tabularModels)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

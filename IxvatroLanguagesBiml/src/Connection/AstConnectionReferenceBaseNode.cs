@@ -157,9 +157,12 @@ namespace Ixvatro.Languages.Biml.Connection
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstPropertyExpressionNode item in Expressions)
+            if (_expressions != null)
             {
-                list.Add(item);
+                foreach (AstPropertyExpressionNode item in _expressions)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

@@ -114,9 +114,12 @@ namespace Ixvatro.Languages.Biml.Dimension
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstDimensionHierarchyLevelNode item in Levels)
+            if (_levels != null)
             {
-                list.Add(item);
+                foreach (AstDimensionHierarchyLevelNode item in _levels)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

@@ -81,9 +81,12 @@ namespace Ixvatro.Languages.Biml.Dimension
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstDimensionHierarchyNode item in AttributeHierarchies)
+            if (_attributeHierarchies != null)
             {
-                list.Add(item);
+                foreach (AstDimensionHierarchyNode item in _attributeHierarchies)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

@@ -330,9 +330,12 @@ namespace Ixvatro.Languages.Biml.FileFormat
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstFlatFileColumnNode item in Columns)
+            if (_columns != null)
             {
-                list.Add(item);
+                foreach (AstFlatFileColumnNode item in _columns)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

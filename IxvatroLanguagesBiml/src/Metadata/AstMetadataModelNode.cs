@@ -96,13 +96,19 @@ namespace Ixvatro.Languages.Biml.Metadata
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstMetadataModelEntityNode item in Entities)
+            if (_entities != null)
             {
-                list.Add(item);
+                foreach (AstMetadataModelEntityNode item in _entities)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstMetadataModelPropertyNode item in Properties)
+            if (_properties != null)
             {
-                list.Add(item);
+                foreach (AstMetadataModelPropertyNode item in _properties)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

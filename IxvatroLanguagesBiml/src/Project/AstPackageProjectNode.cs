@@ -167,17 +167,26 @@ namespace Ixvatro.Languages.Biml.Project
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstPackageProjectPackageNode item in Packages)
+            if (_packages != null)
             {
-                list.Add(item);
+                foreach (AstPackageProjectPackageNode item in _packages)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstConnectionReferenceNode item in Connections)
+            if (_connections != null)
             {
-                list.Add(item);
+                foreach (AstConnectionReferenceNode item in _connections)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstParameterNode item in Parameters)
+            if (_parameters != null)
             {
-                list.Add(item);
+                foreach (AstParameterNode item in _parameters)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

@@ -167,17 +167,26 @@ namespace Ixvatro.Languages.Biml.Script
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstComponentScriptProjectOutputBufferNode item in OutputBuffers)
+            if (_outputBuffers != null)
             {
-                list.Add(item);
+                foreach (AstComponentScriptProjectOutputBufferNode item in _outputBuffers)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstScriptProjectVariableReferenceNode item in ReadOnlyVariables)
+            if (_readOnlyVariables != null)
             {
-                list.Add(item);
+                foreach (AstScriptProjectVariableReferenceNode item in _readOnlyVariables)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstScriptProjectVariableReferenceNode item in ReadWriteVariables)
+            if (_readWriteVariables != null)
             {
-                list.Add(item);
+                foreach (AstScriptProjectVariableReferenceNode item in _readWriteVariables)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

@@ -183,9 +183,12 @@ namespace Ixvatro.Languages.Biml.Script
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstComponentScriptProjectOutputBufferColumnNode item in Columns)
+            if (_columns != null)
             {
-                list.Add(item);
+                foreach (AstComponentScriptProjectOutputBufferColumnNode item in _columns)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

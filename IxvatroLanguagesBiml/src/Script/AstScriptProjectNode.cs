@@ -96,13 +96,19 @@ namespace Ixvatro.Languages.Biml.Script
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstScriptProjectVariableReferenceNode item in ReadOnlyVariables)
+            if (_readOnlyVariables != null)
             {
-                list.Add(item);
+                foreach (AstScriptProjectVariableReferenceNode item in _readOnlyVariables)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstScriptProjectVariableReferenceNode item in ReadWriteVariables)
+            if (_readWriteVariables != null)
             {
-                list.Add(item);
+                foreach (AstScriptProjectVariableReferenceNode item in _readWriteVariables)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

@@ -114,9 +114,12 @@ namespace Ixvatro.Languages.Biml.Table
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstDatabaseFileNode item in Files)
+            if (_files != null)
             {
-                list.Add(item);
+                foreach (AstDatabaseFileNode item in _files)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

@@ -169,17 +169,26 @@ namespace Ixvatro.Languages.Biml.Table
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstDatabaseFileGroupNode item in FileGroups)
+            if (_fileGroups != null)
             {
-                list.Add(item);
+                foreach (AstDatabaseFileGroupNode item in _fileGroups)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstPartitionFunctionNode item in PartitionFunctions)
+            if (_partitionFunctions != null)
             {
-                list.Add(item);
+                foreach (AstPartitionFunctionNode item in _partitionFunctions)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstPartitionSchemeNode item in PartitionSchemes)
+            if (_partitionSchemes != null)
             {
-                list.Add(item);
+                foreach (AstPartitionSchemeNode item in _partitionSchemes)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

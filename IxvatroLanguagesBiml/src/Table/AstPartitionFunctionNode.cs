@@ -207,9 +207,12 @@ namespace Ixvatro.Languages.Biml.Table
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstPartitionFunctionBoundaryValueNode item in BoundaryValues)
+            if (_boundaryValues != null)
             {
-                list.Add(item);
+                foreach (AstPartitionFunctionBoundaryValueNode item in _boundaryValues)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

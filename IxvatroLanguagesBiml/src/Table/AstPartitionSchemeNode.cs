@@ -162,9 +162,12 @@ namespace Ixvatro.Languages.Biml.Table
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstPartitionSchemeFileGroupNode item in Filegroups)
+            if (_filegroups != null)
             {
-                list.Add(item);
+                foreach (AstPartitionSchemeFileGroupNode item in _filegroups)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

@@ -221,13 +221,19 @@ namespace Ixvatro.Languages.Biml.Table
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstTableIndexColumnNode item in Columns)
+            if (_columns != null)
             {
-                list.Add(item);
+                foreach (AstTableIndexColumnNode item in _columns)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstTableIndexLeafNode item in Includes)
+            if (_includes != null)
             {
-                list.Add(item);
+                foreach (AstTableIndexLeafNode item in _includes)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

@@ -109,9 +109,12 @@ namespace Ixvatro.Languages.Biml.Table
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstTableKeyColumnNode item in Columns)
+            if (_columns != null)
             {
-                list.Add(item);
+                foreach (AstTableKeyColumnNode item in _columns)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

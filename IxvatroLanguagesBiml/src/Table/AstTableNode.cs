@@ -443,25 +443,40 @@ namespace Ixvatro.Languages.Biml.Table
             {
                 list.Add(View);
             }
-            foreach (AstTableColumnBaseNode item in Columns)
+            if (_columns != null)
             {
-                list.Add(item);
+                foreach (AstTableColumnBaseNode item in _columns)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstTableKeyBaseNode item in Keys)
+            if (_keys != null)
             {
-                list.Add(item);
+                foreach (AstTableKeyBaseNode item in _keys)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstTableIndexNode item in Indexes)
+            if (_indexes != null)
             {
-                list.Add(item);
+                foreach (AstTableIndexNode item in _indexes)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstCheckConstraintNode item in CheckConstraints)
+            if (_checkConstraints != null)
             {
-                list.Add(item);
+                foreach (AstCheckConstraintNode item in _checkConstraints)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstTableStaticSourceNode item in StaticSources)
+            if (_staticSources != null)
             {
-                list.Add(item);
+                foreach (AstTableStaticSourceNode item in _staticSources)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

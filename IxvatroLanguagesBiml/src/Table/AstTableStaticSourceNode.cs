@@ -81,9 +81,12 @@ namespace Ixvatro.Languages.Biml.Table
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstTableStaticSourceRowNode item in Rows)
+            if (_rows != null)
             {
-                list.Add(item);
+                foreach (AstTableStaticSourceRowNode item in _rows)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

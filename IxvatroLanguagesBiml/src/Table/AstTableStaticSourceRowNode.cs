@@ -81,9 +81,12 @@ namespace Ixvatro.Languages.Biml.Table
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstTableStaticSourceColumnValueNode item in ColumnValues)
+            if (_columnValues != null)
             {
-                list.Add(item);
+                foreach (AstTableStaticSourceColumnValueNode item in _columnValues)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

@@ -81,9 +81,12 @@ namespace Ixvatro.Languages.Biml.Tabular
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstMetadataModelPropertyNode item in Properties)
+            if (_properties != null)
             {
-                list.Add(item);
+                foreach (AstMetadataModelPropertyNode item in _properties)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

@@ -81,9 +81,12 @@ namespace Ixvatro.Languages.Biml.Tabular
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstTabularSourcedRelationshipNode item in Relationships)
+            if (_relationships != null)
             {
-                list.Add(item);
+                foreach (AstTabularSourcedRelationshipNode item in _relationships)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

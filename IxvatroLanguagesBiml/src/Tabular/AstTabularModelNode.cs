@@ -81,9 +81,12 @@ namespace Ixvatro.Languages.Biml.Tabular
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstTabularPerspectiveNode item in Perspectives)
+            if (_perspectives != null)
             {
-                list.Add(item);
+                foreach (AstTabularPerspectiveNode item in _perspectives)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

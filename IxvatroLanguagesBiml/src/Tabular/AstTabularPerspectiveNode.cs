@@ -81,9 +81,12 @@ namespace Ixvatro.Languages.Biml.Tabular
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstTabularPerspectiveTableReferenceNode item in Tables)
+            if (_tables != null)
             {
-                list.Add(item);
+                foreach (AstTabularPerspectiveTableReferenceNode item in _tables)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

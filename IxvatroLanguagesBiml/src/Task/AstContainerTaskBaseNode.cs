@@ -258,9 +258,12 @@ namespace Ixvatro.Languages.Biml.Task
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstTaskNode item in Tasks)
+            if (_tasks != null)
             {
-                list.Add(item);
+                foreach (AstTaskNode item in _tasks)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

@@ -341,9 +341,12 @@ namespace Ixvatro.Languages.Biml.Task
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstTransformationNode item in Transformations)
+            if (_transformations != null)
             {
-                list.Add(item);
+                foreach (AstTransformationNode item in _transformations)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

@@ -180,9 +180,12 @@ namespace Ixvatro.Languages.Biml.Task
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstExecuteSqlParameterNode item in Parameters)
+            if (_parameters != null)
             {
-                list.Add(item);
+                foreach (AstExecuteSqlParameterNode item in _parameters)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

@@ -81,9 +81,12 @@ namespace Ixvatro.Languages.Biml.Task
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstForEachItemLoopRowNode item in Rows)
+            if (_rows != null)
             {
-                list.Add(item);
+                foreach (AstForEachItemLoopRowNode item in _rows)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

@@ -162,9 +162,12 @@ namespace Ixvatro.Languages.Biml.Task
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstConfigurationValueNode item in ConfigurationValues)
+            if (_configurationValues != null)
             {
-                list.Add(item);
+                foreach (AstConfigurationValueNode item in _configurationValues)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

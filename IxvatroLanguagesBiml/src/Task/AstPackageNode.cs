@@ -586,17 +586,26 @@ namespace Ixvatro.Languages.Biml.Task
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstConnectionReferenceNode item in Connections)
+            if (_connections != null)
             {
-                list.Add(item);
+                foreach (AstConnectionReferenceNode item in _connections)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstPackageConfigurationNode item in PackageConfigurations)
+            if (_packageConfigurations != null)
             {
-                list.Add(item);
+                foreach (AstPackageConfigurationNode item in _packageConfigurations)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstAttachedFileNode item in RelatedFiles)
+            if (_relatedFiles != null)
             {
-                list.Add(item);
+                foreach (AstAttachedFileNode item in _relatedFiles)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

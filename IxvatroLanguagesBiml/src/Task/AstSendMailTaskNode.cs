@@ -376,9 +376,12 @@ namespace Ixvatro.Languages.Biml.Task
             {
                 list.Add(Source);
             }
-            foreach (AstTaskResourceNode item in FileAttachments)
+            if (_fileAttachments != null)
             {
-                list.Add(item);
+                foreach (AstTaskResourceNode item in _fileAttachments)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

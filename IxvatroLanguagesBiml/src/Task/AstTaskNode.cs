@@ -419,27 +419,42 @@ namespace Ixvatro.Languages.Biml.Task
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstLogEventNode item in LogEvents)
+            if (_logEvents != null)
             {
-                list.Add(item);
+                foreach (AstLogEventNode item in _logEvents)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstVariableNode item in Variables)
+            if (_variables != null)
             {
-                list.Add(item);
+                foreach (AstVariableNode item in _variables)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstPropertyExpressionNode item in Expressions)
+            if (_expressions != null)
             {
-                list.Add(item);
+                foreach (AstPropertyExpressionNode item in _expressions)
+                {
+                    list.Add(item);
+                }
             }
             if (PrecedenceConstraints != null)
             {
                 list.Add(PrecedenceConstraints);
             }
-            foreach (AstTaskEventHandlerNode item in Events)
+            if (_events != null)
             {
-                list.Add(item);
+                foreach (AstTaskEventHandlerNode item in _events)
+                {
+                    list.Add(item);
+                }
             }
-            list.Add(OutputPath);
+            if (_outputPath != null)
+            {
+                list.Add(_outputPath);
+            }
             return list;
         }
 

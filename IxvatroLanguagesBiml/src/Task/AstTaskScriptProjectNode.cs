@@ -235,17 +235,26 @@ namespace Ixvatro.Languages.Biml.Task
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstScriptProjectFileBaseNode item in Files)
+            if (_files != null)
             {
-                list.Add(item);
+                foreach (AstScriptProjectFileBaseNode item in _files)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstScriptProjectVariableReferenceNode item in ReadOnlyVariables)
+            if (_readOnlyVariables != null)
             {
-                list.Add(item);
+                foreach (AstScriptProjectVariableReferenceNode item in _readOnlyVariables)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstScriptProjectVariableReferenceNode item in ReadWriteVariables)
+            if (_readWriteVariables != null)
             {
-                list.Add(item);
+                foreach (AstScriptProjectVariableReferenceNode item in _readWriteVariables)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

@@ -114,9 +114,12 @@ namespace Ixvatro.Languages.Biml.Task
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstTaskflowInputPathNode item in Inputs)
+            if (_inputs != null)
             {
-                list.Add(item);
+                foreach (AstTaskflowInputPathNode item in _inputs)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

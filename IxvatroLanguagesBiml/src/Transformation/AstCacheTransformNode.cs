@@ -172,11 +172,17 @@ namespace Ixvatro.Languages.Biml.Transformation
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstDataflowColumnMappingNode item in Columns)
+            if (_columns != null)
             {
-                list.Add(item);
+                foreach (AstDataflowColumnMappingNode item in _columns)
+                {
+                    list.Add(item);
+                }
             }
-            list.Add(OutputPath);
+            if (_outputPath != null)
+            {
+                list.Add(_outputPath);
+            }
             return list;
         }
 

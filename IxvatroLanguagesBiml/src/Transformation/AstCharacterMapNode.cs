@@ -101,12 +101,21 @@ namespace Ixvatro.Languages.Biml.Transformation
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstCharacterMapColumnNode item in Columns)
+            if (_columns != null)
             {
-                list.Add(item);
+                foreach (AstCharacterMapColumnNode item in _columns)
+                {
+                    list.Add(item);
+                }
             }
-            list.Add(OutputPath);
-            list.Add(ErrorPath);
+            if (_outputPath != null)
+            {
+                list.Add(_outputPath);
+            }
+            if (_errorPath != null)
+            {
+                list.Add(_errorPath);
+            }
             return list;
         }
 

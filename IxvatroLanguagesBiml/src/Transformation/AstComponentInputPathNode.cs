@@ -206,9 +206,12 @@ namespace Ixvatro.Languages.Biml.Transformation
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstComponentInputColumnNode item in InputColumns)
+            if (_inputColumns != null)
             {
-                list.Add(item);
+                foreach (AstComponentInputColumnNode item in _inputColumns)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

@@ -229,9 +229,12 @@ namespace Ixvatro.Languages.Biml.Transformation
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstDataflowOutputColumnNode item in OutputColumns)
+            if (_outputColumns != null)
             {
-                list.Add(item);
+                foreach (AstDataflowOutputColumnNode item in _outputColumns)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

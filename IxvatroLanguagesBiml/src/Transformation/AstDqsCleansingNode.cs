@@ -228,8 +228,14 @@ namespace Ixvatro.Languages.Biml.Transformation
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            list.Add(ErrorPath);
-            list.Add(OutputPath);
+            if (_errorPath != null)
+            {
+                list.Add(_errorPath);
+            }
+            if (_outputPath != null)
+            {
+                list.Add(_outputPath);
+            }
             return list;
         }
 

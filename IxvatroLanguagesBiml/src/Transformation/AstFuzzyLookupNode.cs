@@ -423,7 +423,10 @@ namespace Ixvatro.Languages.Biml.Transformation
             {
                 list.Add(ReferenceTable);
             }
-            list.Add(OutputPath);
+            if (_outputPath != null)
+            {
+                list.Add(_outputPath);
+            }
             return list;
         }
 

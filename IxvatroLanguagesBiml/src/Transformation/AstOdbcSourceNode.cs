@@ -425,12 +425,21 @@ namespace Ixvatro.Languages.Biml.Transformation
             {
                 list.Add(Query);
             }
-            foreach (AstDataflowColumnMappingNode item in Columns)
+            if (_columns != null)
             {
-                list.Add(item);
+                foreach (AstDataflowColumnMappingNode item in _columns)
+                {
+                    list.Add(item);
+                }
             }
-            list.Add(OutputPath);
-            list.Add(ErrorPath);
+            if (_outputPath != null)
+            {
+                list.Add(_outputPath);
+            }
+            if (_errorPath != null)
+            {
+                list.Add(_errorPath);
+            }
             return list;
         }
 

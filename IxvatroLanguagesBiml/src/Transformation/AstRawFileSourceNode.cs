@@ -231,11 +231,17 @@ namespace Ixvatro.Languages.Biml.Transformation
             {
                 list.Add(Source);
             }
-            foreach (AstDataflowColumnMappingNode item in Columns)
+            if (_columns != null)
             {
-                list.Add(item);
+                foreach (AstDataflowColumnMappingNode item in _columns)
+                {
+                    list.Add(item);
+                }
             }
-            list.Add(OutputPath);
+            if (_outputPath != null)
+            {
+                list.Add(_outputPath);
+            }
             return list;
         }
 

@@ -494,12 +494,21 @@ namespace Ixvatro.Languages.Biml.Transformation
             {
                 list.Add(Query);
             }
-            foreach (AstDataflowColumnMappingNode item in Columns)
+            if (_columns != null)
             {
-                list.Add(item);
+                foreach (AstDataflowColumnMappingNode item in _columns)
+                {
+                    list.Add(item);
+                }
             }
-            list.Add(ErrorPath);
-            list.Add(OutputPath);
+            if (_errorPath != null)
+            {
+                list.Add(_errorPath);
+            }
+            if (_outputPath != null)
+            {
+                list.Add(_outputPath);
+            }
             return list;
         }
 

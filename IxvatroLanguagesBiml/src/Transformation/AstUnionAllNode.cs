@@ -91,11 +91,17 @@ namespace Ixvatro.Languages.Biml.Transformation
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstDataflowInputPathNode item in InputPaths)
+            if (_inputPaths != null)
             {
-                list.Add(item);
+                foreach (AstDataflowInputPathNode item in _inputPaths)
+                {
+                    list.Add(item);
+                }
             }
-            list.Add(OutputPath);
+            if (_outputPath != null)
+            {
+                list.Add(_outputPath);
+            }
             return list;
         }
 

@@ -238,11 +238,17 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             {
                 list.Add(Destination);
             }
-            foreach (AstDataflowColumnMappingNode item in Columns)
+            if (_columns != null)
             {
-                list.Add(item);
+                foreach (AstDataflowColumnMappingNode item in _columns)
+                {
+                    list.Add(item);
+                }
             }
-            list.Add(ErrorPath);
+            if (_errorPath != null)
+            {
+                list.Add(_errorPath);
+            }
             return list;
         }
 

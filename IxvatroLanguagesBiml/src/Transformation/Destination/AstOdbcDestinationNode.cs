@@ -442,9 +442,12 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             {
                 list.Add(Destination);
             }
-            foreach (AstDataflowColumnMappingNode item in Columns)
+            if (_columns != null)
             {
-                list.Add(item);
+                foreach (AstDataflowColumnMappingNode item in _columns)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

@@ -416,9 +416,12 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstCharacterMapColumnNode item in Columns)
+            if (_columns != null)
             {
-                list.Add(item);
+                foreach (AstCharacterMapColumnNode item in _columns)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }
