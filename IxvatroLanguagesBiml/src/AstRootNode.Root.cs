@@ -7,8 +7,12 @@ using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Model;
 using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Utility.Collections;
@@ -75,6 +79,10 @@ namespace Ixvatro.Languages.Biml
                 yield return Tuple.Create("FileFormats", (System.Collections.IList)FileFormats, typeof(AstFileFormatBaseNode));
                 yield return Tuple.Create("Packages", (System.Collections.IList)Packages, typeof(AstPackageNode));
                 yield return Tuple.Create("Projects", (System.Collections.IList)Projects, typeof(AstProjectBaseNode));
+                yield return Tuple.Create("ScriptProjects", (System.Collections.IList)ScriptProjects, typeof(AstScriptProjectNode));
+                yield return Tuple.Create("Cubes", (System.Collections.IList)Cubes, typeof(AstCubeNode));
+                yield return Tuple.Create("Principals", (System.Collections.IList)Principals, typeof(AstPrincipalNode));
+                yield return Tuple.Create("DataFactories", (System.Collections.IList)DataFactories, typeof(AstAdfDataFactoryNode));
             }
         }
 
@@ -111,7 +119,7 @@ namespace Ixvatro.Languages.Biml
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         public static bool IsRootCollectionObjectType(Type type)
         {
-            return new[] { typeof(AstConnectionBaseNode), typeof(AstDatabaseNode), typeof(AstSchemaNode), typeof(AstTableNode), typeof(AstFileFormatBaseNode), typeof(AstPackageNode), typeof(AstProjectBaseNode) }.Any(t => t.IsAssignableFrom(type));
+            return new[] { typeof(AstConnectionBaseNode), typeof(AstDatabaseNode), typeof(AstSchemaNode), typeof(AstTableNode), typeof(AstFileFormatBaseNode), typeof(AstPackageNode), typeof(AstProjectBaseNode), typeof(AstScriptProjectNode), typeof(AstCubeNode), typeof(AstPrincipalNode), typeof(AstAdfDataFactoryNode) }.Any(t => t.IsAssignableFrom(type));
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

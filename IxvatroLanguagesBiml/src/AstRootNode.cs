@@ -19,6 +19,7 @@ using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -38,6 +39,10 @@ namespace Ixvatro.Languages.Biml
         private VulcanCollection<AstFileFormatBaseNode> _fileFormats;
         private VulcanCollection<AstPackageNode> _packages;
         private VulcanCollection<AstProjectBaseNode> _projects;
+        private VulcanCollection<AstScriptProjectNode> _scriptProjects;
+        private VulcanCollection<AstCubeNode> _cubes;
+        private VulcanCollection<AstPrincipalNode> _principals;
+        private VulcanCollection<AstAdfDataFactoryNode> _dataFactories;
         private VulcanCollection<AstTabularModelNode> _tabularModels;
 
         public AstRootNode(IFrameworkItem parentItem)
@@ -51,6 +56,10 @@ namespace Ixvatro.Languages.Biml
             _fileFormats = CreateCollection<AstFileFormatBaseNode>("FileFormats");
             _packages = CreateCollection<AstPackageNode>("Packages");
             _projects = CreateCollection<AstProjectBaseNode>("Projects");
+            _scriptProjects = CreateCollection<AstScriptProjectNode>("ScriptProjects");
+            _cubes = CreateCollection<AstCubeNode>("Cubes");
+            _principals = CreateCollection<AstPrincipalNode>("Principals");
+            _dataFactories = CreateCollection<AstAdfDataFactoryNode>("DataFactories");
             _tabularModels = CreateCollection<AstTabularModelNode>("TabularModels");
         }
 
@@ -116,6 +125,31 @@ namespace Ixvatro.Languages.Biml
             get { return _projects; }
         }
 
+        [AstXNameBinding("ScriptComponentProject", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstComponentScriptProjectNode))]
+        [AstXNameBinding("ScriptTaskProject", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTaskScriptProjectNode))]
+        public VulcanCollection<AstScriptProjectNode> ScriptProjects
+        {
+            get { return _scriptProjects; }
+        }
+
+        [AstXNameBinding("Cube", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstCubeNode> Cubes
+        {
+            get { return _cubes; }
+        }
+
+        [AstXNameBinding("Principal", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstPrincipalNode> Principals
+        {
+            get { return _principals; }
+        }
+
+        [AstXNameBinding("DataFactory", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstAdfDataFactoryNode> DataFactories
+        {
+            get { return _dataFactories; }
+        }
+
         [AstXNameBinding("TabularModel", PropertyRole.Definition, SchemaType.Child, false)]
         public VulcanCollection<AstTabularModelNode> TabularModels
         {
@@ -175,6 +209,30 @@ namespace Ixvatro.Languages.Biml
             if (IsElement(child, "Projects", context))
             {
                 ParseCollection(child, Projects, context, elementName => elementName == "PackageProject" ? new AstPackageProjectNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "ScriptProjects", context))
+            {
+                ParseCollection(child, ScriptProjects, context, CreateAstScriptProjectNodeItem);
+                return;
+            }
+
+            if (IsElement(child, "Cubes", context))
+            {
+                ParseCollection(child, Cubes, context, elementName => elementName == "Cube" ? new AstCubeNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "Principals", context))
+            {
+                ParseCollection(child, Principals, context, elementName => elementName == "Principal" ? new AstPrincipalNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "DataFactories", context))
+            {
+                ParseCollection(child, DataFactories, context, elementName => elementName == "DataFactory" ? new AstAdfDataFactoryNode(this) : null);
                 return;
             }
 
@@ -238,6 +296,19 @@ namespace Ixvatro.Languages.Biml
             }
         }
 
+        private AstScriptProjectNode CreateAstScriptProjectNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "ScriptComponentProject":
+                    return new AstComponentScriptProjectNode(this);
+                case "ScriptTaskProject":
+                    return new AstTaskScriptProjectNode(this);
+                default:
+                    return null;
+            }
+        }
+
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
@@ -248,13 +319,17 @@ namespace Ixvatro.Languages.Biml
             hasChildren = EmitCollection(builder, indentCount, "FileFormats", FileFormats) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "Packages", Packages) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "Projects", Projects) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "ScriptProjects", ScriptProjects) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Cubes", Cubes) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Principals", Principals) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "DataFactories", DataFactories) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "TabularModels", TabularModels) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return Connections.Count > 0 || Databases.Count > 0 || Schemas.Count > 0 || Tables.Count > 0 || FileFormats.Count > 0 || Packages.Count > 0 || Projects.Count > 0 || TabularModels.Count > 0 || base.HasAnyBimlChildNodes();
+            return Connections.Count > 0 || Databases.Count > 0 || Schemas.Count > 0 || Tables.Count > 0 || FileFormats.Count > 0 || Packages.Count > 0 || Projects.Count > 0 || ScriptProjects.Count > 0 || Cubes.Count > 0 || Principals.Count > 0 || DataFactories.Count > 0 || TabularModels.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
@@ -309,6 +384,34 @@ namespace Ixvatro.Languages.Biml
                     list.Add(item);
                 }
             }
+            if (_scriptProjects != null)
+            {
+                foreach (AstScriptProjectNode item in _scriptProjects)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_cubes != null)
+            {
+                foreach (AstCubeNode item in _cubes)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_principals != null)
+            {
+                foreach (AstPrincipalNode item in _principals)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_dataFactories != null)
+            {
+                foreach (AstAdfDataFactoryNode item in _dataFactories)
+                {
+                    list.Add(item);
+                }
+            }
             if (_tabularModels != null)
             {
                 foreach (AstTabularModelNode item in _tabularModels)
@@ -334,6 +437,10 @@ namespace Ixvatro.Languages.Biml
                 && CollectionStructureEquals(FileFormats, node.FileFormats)
                 && CollectionStructureEquals(Packages, node.Packages)
                 && CollectionStructureEquals(Projects, node.Projects)
+                && CollectionStructureEquals(ScriptProjects, node.ScriptProjects)
+                && CollectionStructureEquals(Cubes, node.Cubes)
+                && CollectionStructureEquals(Principals, node.Principals)
+                && CollectionStructureEquals(DataFactories, node.DataFactories)
                 && CollectionStructureEquals(TabularModels, node.TabularModels);
         }
     }

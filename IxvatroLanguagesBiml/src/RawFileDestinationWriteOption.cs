@@ -4,7 +4,9 @@ namespace Ixvatro.Languages.Biml
 {
     public enum RawFileDestinationWriteOption
     {
-        Append,
-        TruncateAppend
+        CreateAlways = 0,
+        CreateOnce = 1,
+        Append = 2,
+        TruncateAppend = 3
     }
 }

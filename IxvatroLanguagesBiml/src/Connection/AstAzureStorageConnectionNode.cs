@@ -19,6 +19,7 @@ using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -39,6 +40,8 @@ namespace Ixvatro.Languages.Biml.Connection
         private int _useDeveloperStorageSetCount;
         private bool _useHttps;
         private int _useHttpsSetCount;
+        private string _storageDomain;
+        private int _storageDomainSetCount;
 
         public AstAzureStorageConnectionNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -71,6 +74,13 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             get { return _useHttps; }
             set { SetValue(ref _useHttps, value, "UseHttps", ref _useHttpsSetCount); }
+        }
+
+        [AstXNameBinding("StorageDomain", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string StorageDomain
+        {
+            get { return _storageDomain; }
+            set { SetValue(ref _storageDomain, value, "StorageDomain", ref _storageDomainSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -137,6 +147,19 @@ namespace Ixvatro.Languages.Biml.Connection
                 return;
             }
 
+            if (attribute.Name == "StorageDomain")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    StorageDomain = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("StorageDomain");
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
         }
 
@@ -147,6 +170,7 @@ namespace Ixvatro.Languages.Biml.Connection
             EmitAttribute(builder, "AccountKey", AccountKey, null);
             EmitAttribute(builder, "UseDeveloperStorage", UseDeveloperStorage, default(bool));
             EmitAttribute(builder, "UseHttps", UseHttps, default(bool));
+            EmitAttribute(builder, "StorageDomain", StorageDomain, null);
         }
 
         public override bool StructureEquals(object value)
@@ -160,7 +184,8 @@ namespace Ixvatro.Languages.Biml.Connection
             return Equals(Account, node.Account)
                 && Equals(AccountKey, node.AccountKey)
                 && Equals(UseDeveloperStorage, node.UseDeveloperStorage)
-                && Equals(UseHttps, node.UseHttps);
+                && Equals(UseHttps, node.UseHttps)
+                && Equals(StorageDomain, node.StorageDomain);
         }
     }
 }

@@ -19,6 +19,7 @@ using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -31,9 +32,18 @@ namespace Ixvatro.Languages.Biml.Connection
 {
     public partial class AstForEachItemLoopRowNode : AstNode
     {
+        private VulcanCollection<AstForEachItemLoopColumnNode> _columns;
+
         public AstForEachItemLoopRowNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _columns = CreateCollection<AstForEachItemLoopColumnNode>("Columns");
+        }
+
+        [AstXNameBinding("ForEachItemLoopColumn", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstForEachItemLoopColumnNode> Columns
+        {
+            get { return _columns; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -44,6 +54,53 @@ namespace Ixvatro.Languages.Biml.Connection
         public override string GetSchemaLocalName()
         {
             return "ForEachItemLoopRow";
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Columns", context))
+            {
+                ParseCollection(child, Columns, context, elementName => elementName == "ForEachItemLoopColumn" ? new AstForEachItemLoopColumnNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Columns", Columns) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Columns.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_columns != null)
+            {
+                foreach (AstForEachItemLoopColumnNode item in _columns)
+                {
+                    list.Add(item);
+                }
+            }
+            return list;
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstForEachItemLoopRowNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return CollectionStructureEquals(Columns, node.Columns);
         }
     }
 }

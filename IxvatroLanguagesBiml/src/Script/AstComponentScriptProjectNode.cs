@@ -20,6 +20,7 @@ using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Table;
 using Ixvatro.Languages.Biml.Tabular;
@@ -29,11 +30,9 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Script
 {
-    public partial class AstComponentScriptProjectNode : AstNamedNode
+    public partial class AstComponentScriptProjectNode : AstScriptProjectNode
     {
         private VulcanCollection<AstComponentScriptProjectOutputBufferNode> _outputBuffers;
-        private VulcanCollection<AstScriptProjectVariableReferenceNode> _readOnlyVariables;
-        private VulcanCollection<AstScriptProjectVariableReferenceNode> _readWriteVariables;
         private ScriptProjectLanguage _scriptLanguage;
         private int _scriptLanguageSetCount;
         private int _targetFrameworkVersion;
@@ -43,26 +42,12 @@ namespace Ixvatro.Languages.Biml.Script
             : base(parentItem)
         {
             _outputBuffers = CreateCollection<AstComponentScriptProjectOutputBufferNode>("OutputBuffers");
-            _readOnlyVariables = CreateCollection<AstScriptProjectVariableReferenceNode>("ReadOnlyVariables");
-            _readWriteVariables = CreateCollection<AstScriptProjectVariableReferenceNode>("ReadWriteVariables");
         }
 
         [AstXNameBinding("ComponentScriptProjectOutputBuffer", PropertyRole.Definition, SchemaType.Child, false)]
         public VulcanCollection<AstComponentScriptProjectOutputBufferNode> OutputBuffers
         {
             get { return _outputBuffers; }
-        }
-
-        [AstXNameBinding("ScriptProjectVariableReference", PropertyRole.Definition, SchemaType.Child, false)]
-        public VulcanCollection<AstScriptProjectVariableReferenceNode> ReadOnlyVariables
-        {
-            get { return _readOnlyVariables; }
-        }
-
-        [AstXNameBinding("ScriptProjectVariableReference", PropertyRole.Definition, SchemaType.Child, false)]
-        public VulcanCollection<AstScriptProjectVariableReferenceNode> ReadWriteVariables
-        {
-            get { return _readWriteVariables; }
         }
 
         [AstXNameBinding("ScriptLanguage", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -86,7 +71,7 @@ namespace Ixvatro.Languages.Biml.Script
 
         public override string GetSchemaLocalName()
         {
-            return "ComponentScriptProject";
+            return "ScriptComponentProject";
         }
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
@@ -128,18 +113,6 @@ namespace Ixvatro.Languages.Biml.Script
                 return;
             }
 
-            if (IsElement(child, "ReadOnlyVariables", context))
-            {
-                ParseCollection(child, ReadOnlyVariables, context, elementName => elementName == "ScriptProjectVariableReference" ? new AstScriptProjectVariableReferenceNode(this) : null);
-                return;
-            }
-
-            if (IsElement(child, "ReadWriteVariables", context))
-            {
-                ParseCollection(child, ReadWriteVariables, context, elementName => elementName == "ScriptProjectVariableReference" ? new AstScriptProjectVariableReferenceNode(this) : null);
-                return;
-            }
-
             base.ParseChild(child, context);
         }
 
@@ -154,14 +127,12 @@ namespace Ixvatro.Languages.Biml.Script
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
             hasChildren = EmitCollection(builder, indentCount, "OutputBuffers", OutputBuffers) || hasChildren;
-            hasChildren = EmitCollection(builder, indentCount, "ReadOnlyVariables", ReadOnlyVariables) || hasChildren;
-            hasChildren = EmitCollection(builder, indentCount, "ReadWriteVariables", ReadWriteVariables) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return OutputBuffers.Count > 0 || ReadOnlyVariables.Count > 0 || ReadWriteVariables.Count > 0 || base.HasAnyBimlChildNodes();
+            return OutputBuffers.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
@@ -170,20 +141,6 @@ namespace Ixvatro.Languages.Biml.Script
             if (_outputBuffers != null)
             {
                 foreach (AstComponentScriptProjectOutputBufferNode item in _outputBuffers)
-                {
-                    list.Add(item);
-                }
-            }
-            if (_readOnlyVariables != null)
-            {
-                foreach (AstScriptProjectVariableReferenceNode item in _readOnlyVariables)
-                {
-                    list.Add(item);
-                }
-            }
-            if (_readWriteVariables != null)
-            {
-                foreach (AstScriptProjectVariableReferenceNode item in _readWriteVariables)
                 {
                     list.Add(item);
                 }
@@ -200,8 +157,6 @@ namespace Ixvatro.Languages.Biml.Script
             }
 
             return CollectionStructureEquals(OutputBuffers, node.OutputBuffers)
-                && CollectionStructureEquals(ReadOnlyVariables, node.ReadOnlyVariables)
-                && CollectionStructureEquals(ReadWriteVariables, node.ReadWriteVariables)
                 && Equals(ScriptLanguage, node.ScriptLanguage)
                 && Equals(TargetFrameworkVersion, node.TargetFrameworkVersion);
         }

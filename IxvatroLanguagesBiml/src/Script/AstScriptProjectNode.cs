@@ -20,6 +20,7 @@ using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Table;
 using Ixvatro.Languages.Biml.Tabular;
@@ -29,12 +30,12 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Script
 {
-    public partial class AstScriptProjectNode : AstNamedNode
+    public abstract partial class AstScriptProjectNode : AstNamedNode
     {
         private VulcanCollection<AstScriptProjectVariableReferenceNode> _readOnlyVariables;
         private VulcanCollection<AstScriptProjectVariableReferenceNode> _readWriteVariables;
 
-        public AstScriptProjectNode(IFrameworkItem parentItem)
+        protected AstScriptProjectNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
             _readOnlyVariables = CreateCollection<AstScriptProjectVariableReferenceNode>("ReadOnlyVariables");
@@ -56,11 +57,6 @@ namespace Ixvatro.Languages.Biml.Script
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstScriptProjectNode"; }
-        }
-
-        public override string GetSchemaLocalName()
-        {
-            return "ScriptProject";
         }
 
         protected override void ParseChild(XElement child, ParserContext context)

@@ -20,6 +20,7 @@ using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Tabular;
@@ -31,9 +32,19 @@ namespace Ixvatro.Languages.Biml.Table
 {
     public partial class AstTableColumnNode : AstTableColumnBaseNode
     {
+        private bool _isSsasNamedCalculation;
+        private int _isSsasNamedCalculationSetCount;
+
         public AstTableColumnNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+        }
+
+        [AstXNameBinding("IsSsasNamedCalculation", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool IsSsasNamedCalculation
+        {
+            get { return _isSsasNamedCalculation; }
+            set { SetValue(ref _isSsasNamedCalculation, value, "IsSsasNamedCalculation", ref _isSsasNamedCalculationSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -44,6 +55,41 @@ namespace Ixvatro.Languages.Biml.Table
         public override string GetSchemaLocalName()
         {
             return "Column";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "IsSsasNamedCalculation")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    IsSsasNamedCalculation = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("IsSsasNamedCalculation");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "IsSsasNamedCalculation", IsSsasNamedCalculation, default(bool));
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstTableColumnNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(IsSsasNamedCalculation, node.IsSsasNamedCalculation);
         }
     }
 }

@@ -20,6 +20,7 @@ using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -65,6 +66,8 @@ namespace Ixvatro.Languages.Biml.Task
         private int _sourceSetCount;
         private string _tableLock;
         private int _tableLockSetCount;
+        private int _maximumErrors;
+        private int _maximumErrorsSetCount;
 
         public AstBulkInsertTaskNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -228,6 +231,13 @@ namespace Ixvatro.Languages.Biml.Task
         {
             get { return _tableLock; }
             set { SetValue(ref _tableLock, value, "TableLock", ref _tableLockSetCount); }
+        }
+
+        [AstXNameBinding("MaximumErrors", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int MaximumErrors
+        {
+            get { return _maximumErrors; }
+            set { SetValue(ref _maximumErrors, value, "MaximumErrors", ref _maximumErrorsSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -430,6 +440,19 @@ namespace Ixvatro.Languages.Biml.Task
                 return;
             }
 
+            if (attribute.Name == "MaximumErrors")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    MaximumErrors = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("MaximumErrors");
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
         }
 
@@ -539,6 +562,7 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "SortedData", SortedData, null);
             EmitAttribute(builder, "Source", Source, null);
             EmitAttribute(builder, "TableLock", TableLock, null);
+            EmitAttribute(builder, "MaximumErrors", MaximumErrors, default(int));
         }
 
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
@@ -592,7 +616,8 @@ namespace Ixvatro.Languages.Biml.Task
                 && Equals(RowTerminator, node.RowTerminator)
                 && Equals(SortedData, node.SortedData)
                 && Equals(Source, node.Source)
-                && Equals(TableLock, node.TableLock);
+                && Equals(TableLock, node.TableLock)
+                && Equals(MaximumErrors, node.MaximumErrors);
         }
     }
 }

@@ -20,6 +20,7 @@ using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -74,6 +75,7 @@ namespace Ixvatro.Languages.Biml.Task
         private VulcanCollection<AstConnectionReferenceNode> _connections;
         private VulcanCollection<AstPackageConfigurationNode> _packageConfigurations;
         private VulcanCollection<AstAttachedFileNode> _relatedFiles;
+        private VulcanCollection<AstParameterNode> _parameters;
 
         public AstPackageNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -81,6 +83,7 @@ namespace Ixvatro.Languages.Biml.Task
             _connections = CreateCollection<AstConnectionReferenceNode>("Connections");
             _packageConfigurations = CreateCollection<AstPackageConfigurationNode>("PackageConfigurations");
             _relatedFiles = CreateCollection<AstAttachedFileNode>("RelatedFiles");
+            _parameters = CreateCollection<AstParameterNode>("Parameters");
         }
 
         [AstXNameBinding("ProtectionLevel", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -244,6 +247,12 @@ namespace Ixvatro.Languages.Biml.Task
         public VulcanCollection<AstAttachedFileNode> RelatedFiles
         {
             get { return _relatedFiles; }
+        }
+
+        [AstXNameBinding("Parameter", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstParameterNode> Parameters
+        {
+            get { return _parameters; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -541,6 +550,12 @@ namespace Ixvatro.Languages.Biml.Task
                 return;
             }
 
+            if (IsElement(child, "Parameters", context))
+            {
+                ParseCollection(child, Parameters, context, elementName => elementName == "Parameter" ? new AstParameterNode(this) : null);
+                return;
+            }
+
             base.ParseChild(child, context);
         }
 
@@ -575,12 +590,13 @@ namespace Ixvatro.Languages.Biml.Task
             hasChildren = EmitCollection(builder, indentCount, "Connections", Connections) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "PackageConfigurations", PackageConfigurations) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "RelatedFiles", RelatedFiles) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Parameters", Parameters) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return Connections.Count > 0 || PackageConfigurations.Count > 0 || RelatedFiles.Count > 0 || base.HasAnyBimlChildNodes();
+            return Connections.Count > 0 || PackageConfigurations.Count > 0 || RelatedFiles.Count > 0 || Parameters.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
@@ -603,6 +619,13 @@ namespace Ixvatro.Languages.Biml.Task
             if (_relatedFiles != null)
             {
                 foreach (AstAttachedFileNode item in _relatedFiles)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_parameters != null)
+            {
+                foreach (AstParameterNode item in _parameters)
                 {
                     list.Add(item);
                 }
@@ -640,7 +663,8 @@ namespace Ixvatro.Languages.Biml.Task
                 && Equals(ProjectFileName, node.ProjectFileName)
                 && CollectionStructureEquals(Connections, node.Connections)
                 && CollectionStructureEquals(PackageConfigurations, node.PackageConfigurations)
-                && CollectionStructureEquals(RelatedFiles, node.RelatedFiles);
+                && CollectionStructureEquals(RelatedFiles, node.RelatedFiles)
+                && CollectionStructureEquals(Parameters, node.Parameters);
         }
     }
 }

@@ -20,6 +20,7 @@ using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -31,8 +32,6 @@ namespace Ixvatro.Languages.Biml.Task
 {
     public partial class AstTaskEventHandlerNode : AstContainerTaskBaseNode
     {
-        private bool _disableEventHandlers;
-        private int _disableEventHandlersSetCount;
         private EventType _eventType = EventType.OnError;
         private int _eventTypeSetCount;
         private TaskScriptLanguageType _language;
@@ -41,13 +40,6 @@ namespace Ixvatro.Languages.Biml.Task
         public AstTaskEventHandlerNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
-        }
-
-        [AstXNameBinding("DisableEventHandlers", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool DisableEventHandlers
-        {
-            get { return _disableEventHandlers; }
-            set { SetValue(ref _disableEventHandlers, value, "DisableEventHandlers", ref _disableEventHandlersSetCount); }
         }
 
         [AstXNameBinding("EventType", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -76,19 +68,6 @@ namespace Ixvatro.Languages.Biml.Task
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            if (attribute.Name == "DisableEventHandlers")
-            {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DisableEventHandlers = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DisableEventHandlers");
-                return;
-            }
-
             if (attribute.Name == "EventType")
             {
                 EventType value;
@@ -121,7 +100,6 @@ namespace Ixvatro.Languages.Biml.Task
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "DisableEventHandlers", DisableEventHandlers, default(bool));
             EmitAttribute(builder, "EventType", EventType, EventType.OnError);
             EmitAttribute(builder, "Language", Language, default(TaskScriptLanguageType));
         }
@@ -134,8 +112,7 @@ namespace Ixvatro.Languages.Biml.Task
                 return false;
             }
 
-            return Equals(DisableEventHandlers, node.DisableEventHandlers)
-                && Equals(EventType, node.EventType)
+            return Equals(EventType, node.EventType)
                 && Equals(Language, node.Language);
         }
     }

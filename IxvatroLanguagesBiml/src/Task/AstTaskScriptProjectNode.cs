@@ -20,6 +20,7 @@ using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -29,13 +30,11 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Task
 {
-    public partial class AstTaskScriptProjectNode : AstNamedNode
+    public partial class AstTaskScriptProjectNode : AstScriptProjectNode
     {
         private string _entryPoint;
         private int _entryPointSetCount;
         private VulcanCollection<AstScriptProjectFileBaseNode> _files;
-        private VulcanCollection<AstScriptProjectVariableReferenceNode> _readOnlyVariables;
-        private VulcanCollection<AstScriptProjectVariableReferenceNode> _readWriteVariables;
         private ScriptProjectLanguage _scriptLanguage;
         private int _scriptLanguageSetCount;
         private int _targetFrameworkVersion;
@@ -49,8 +48,6 @@ namespace Ixvatro.Languages.Biml.Task
             : base(parentItem)
         {
             _files = CreateCollection<AstScriptProjectFileBaseNode>("Files");
-            _readOnlyVariables = CreateCollection<AstScriptProjectVariableReferenceNode>("ReadOnlyVariables");
-            _readWriteVariables = CreateCollection<AstScriptProjectVariableReferenceNode>("ReadWriteVariables");
         }
 
         [AstXNameBinding("EntryPoint", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -63,18 +60,6 @@ namespace Ixvatro.Languages.Biml.Task
         public VulcanCollection<AstScriptProjectFileBaseNode> Files
         {
             get { return _files; }
-        }
-
-        [AstXNameBinding("ScriptProjectVariableReference", PropertyRole.Definition, SchemaType.Child, false)]
-        public VulcanCollection<AstScriptProjectVariableReferenceNode> ReadOnlyVariables
-        {
-            get { return _readOnlyVariables; }
-        }
-
-        [AstXNameBinding("ScriptProjectVariableReference", PropertyRole.Definition, SchemaType.Child, false)]
-        public VulcanCollection<AstScriptProjectVariableReferenceNode> ReadWriteVariables
-        {
-            get { return _readWriteVariables; }
         }
 
         [AstXNameBinding("ScriptLanguage", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -112,7 +97,7 @@ namespace Ixvatro.Languages.Biml.Task
 
         public override string GetSchemaLocalName()
         {
-            return "TaskScriptProject";
+            return "ScriptTaskProject";
         }
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
@@ -193,18 +178,6 @@ namespace Ixvatro.Languages.Biml.Task
                 return;
             }
 
-            if (IsElement(child, "ReadOnlyVariables", context))
-            {
-                ParseCollection(child, ReadOnlyVariables, context, elementName => elementName == "ScriptProjectVariableReference" ? new AstScriptProjectVariableReferenceNode(this) : null);
-                return;
-            }
-
-            if (IsElement(child, "ReadWriteVariables", context))
-            {
-                ParseCollection(child, ReadWriteVariables, context, elementName => elementName == "ScriptProjectVariableReference" ? new AstScriptProjectVariableReferenceNode(this) : null);
-                return;
-            }
-
             base.ParseChild(child, context);
         }
 
@@ -222,14 +195,12 @@ namespace Ixvatro.Languages.Biml.Task
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
             hasChildren = EmitCollection(builder, indentCount, "Files", Files) || hasChildren;
-            hasChildren = EmitCollection(builder, indentCount, "ReadOnlyVariables", ReadOnlyVariables) || hasChildren;
-            hasChildren = EmitCollection(builder, indentCount, "ReadWriteVariables", ReadWriteVariables) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return Files.Count > 0 || ReadOnlyVariables.Count > 0 || ReadWriteVariables.Count > 0 || base.HasAnyBimlChildNodes();
+            return Files.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
@@ -238,20 +209,6 @@ namespace Ixvatro.Languages.Biml.Task
             if (_files != null)
             {
                 foreach (AstScriptProjectFileBaseNode item in _files)
-                {
-                    list.Add(item);
-                }
-            }
-            if (_readOnlyVariables != null)
-            {
-                foreach (AstScriptProjectVariableReferenceNode item in _readOnlyVariables)
-                {
-                    list.Add(item);
-                }
-            }
-            if (_readWriteVariables != null)
-            {
-                foreach (AstScriptProjectVariableReferenceNode item in _readWriteVariables)
                 {
                     list.Add(item);
                 }
@@ -269,8 +226,6 @@ namespace Ixvatro.Languages.Biml.Task
 
             return Equals(EntryPoint, node.EntryPoint)
                 && CollectionStructureEquals(Files, node.Files)
-                && CollectionStructureEquals(ReadOnlyVariables, node.ReadOnlyVariables)
-                && CollectionStructureEquals(ReadWriteVariables, node.ReadWriteVariables)
                 && Equals(ScriptLanguage, node.ScriptLanguage)
                 && Equals(TargetFrameworkVersion, node.TargetFrameworkVersion)
                 && Equals(VstaMajorVersion, node.VstaMajorVersion)

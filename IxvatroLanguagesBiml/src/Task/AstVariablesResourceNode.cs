@@ -20,6 +20,7 @@ using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -31,9 +32,18 @@ namespace Ixvatro.Languages.Biml.Task
 {
     public partial class AstVariablesResourceNode : AstTaskResourceNode
     {
+        private VulcanCollection<AstVariableResourceNode> _variables;
+
         public AstVariablesResourceNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _variables = CreateCollection<AstVariableResourceNode>("Variables");
+        }
+
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstVariableResourceNode> Variables
+        {
+            get { return _variables; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -44,6 +54,53 @@ namespace Ixvatro.Languages.Biml.Task
         public override string GetSchemaLocalName()
         {
             return "VariablesResource";
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Variables", context))
+            {
+                ParseCollection(child, Variables, context, elementName => elementName == "VariableInput" ? new AstVariableResourceNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Variables", Variables) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Variables.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_variables != null)
+            {
+                foreach (AstVariableResourceNode item in _variables)
+                {
+                    list.Add(item);
+                }
+            }
+            return list;
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstVariablesResourceNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return CollectionStructureEquals(Variables, node.Variables);
         }
     }
 }

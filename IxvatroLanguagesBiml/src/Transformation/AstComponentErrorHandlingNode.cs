@@ -20,6 +20,7 @@ using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -35,10 +36,14 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _errorRowDispositionSetCount;
         private TruncationRowDisposition _truncationRowDisposition = TruncationRowDisposition.FailComponent;
         private int _truncationRowDispositionSetCount;
+        private VulcanCollection<AstComponentErrorHandlingInputNode> _inputs;
+        private VulcanCollection<AstComponentErrorHandlingOutputNode> _outputs;
 
         public AstComponentErrorHandlingNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _inputs = CreateCollection<AstComponentErrorHandlingInputNode>("Inputs");
+            _outputs = CreateCollection<AstComponentErrorHandlingOutputNode>("Outputs");
         }
 
         [AstXNameBinding("ErrorRowDisposition", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -53,6 +58,18 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             get { return _truncationRowDisposition; }
             set { SetValue(ref _truncationRowDisposition, value, "TruncationRowDisposition", ref _truncationRowDispositionSetCount); }
+        }
+
+        [AstXNameBinding("Input", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstComponentErrorHandlingInputNode> Inputs
+        {
+            get { return _inputs; }
+        }
+
+        [AstXNameBinding("Output", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstComponentErrorHandlingOutputNode> Outputs
+        {
+            get { return _outputs; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -96,11 +113,61 @@ namespace Ixvatro.Languages.Biml.Transformation
             base.ParseAttribute(attribute, context);
         }
 
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Inputs", context))
+            {
+                ParseCollection(child, Inputs, context, elementName => elementName == "Input" ? new AstComponentErrorHandlingInputNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "Outputs", context))
+            {
+                ParseCollection(child, Outputs, context, elementName => elementName == "Output" ? new AstComponentErrorHandlingOutputNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "ErrorRowDisposition", ErrorRowDisposition, ErrorRowDisposition.FailComponent);
             EmitAttribute(builder, "TruncationRowDisposition", TruncationRowDisposition, TruncationRowDisposition.FailComponent);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Inputs", Inputs) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Outputs", Outputs) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Inputs.Count > 0 || Outputs.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_inputs != null)
+            {
+                foreach (AstComponentErrorHandlingInputNode item in _inputs)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_outputs != null)
+            {
+                foreach (AstComponentErrorHandlingOutputNode item in _outputs)
+                {
+                    list.Add(item);
+                }
+            }
+            return list;
         }
 
         public override bool StructureEquals(object value)
@@ -112,7 +179,9 @@ namespace Ixvatro.Languages.Biml.Transformation
             }
 
             return Equals(ErrorRowDisposition, node.ErrorRowDisposition)
-                && Equals(TruncationRowDisposition, node.TruncationRowDisposition);
+                && Equals(TruncationRowDisposition, node.TruncationRowDisposition)
+                && CollectionStructureEquals(Inputs, node.Inputs)
+                && CollectionStructureEquals(Outputs, node.Outputs);
         }
     }
 }

@@ -20,6 +20,7 @@ using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -54,10 +55,16 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _truncationRowDispositionSetCount;
         private ScriptProjectInputBufferColumnUsageType _usageType;
         private int _usageTypeSetCount;
+        private string _sourceColumn;
+        private int _sourceColumnSetCount;
+        private AstDataflowExternalColumnNode _externalMetadataColumn;
+        private int _externalMetadataColumnSetCount;
+        private VulcanCollection<AstDataflowPropertyNode> _customProperties;
 
         public AstComponentInputColumnNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _customProperties = CreateCollection<AstDataflowPropertyNode>("CustomProperties");
         }
 
         [AstXNameBinding("CodePage", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -135,6 +142,32 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             get { return _usageType; }
             set { SetValue(ref _usageType, value, "UsageType", ref _usageTypeSetCount); }
+        }
+
+        [AstXNameBinding("SourceColumn", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string SourceColumn
+        {
+            get { return _sourceColumn; }
+            set { SetValue(ref _sourceColumn, value, "SourceColumn", ref _sourceColumnSetCount); }
+        }
+
+        [AstXNameBinding("ExternalMetadataColumnName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstDataflowExternalColumnNode ExternalMetadataColumn
+        {
+            get { return _externalMetadataColumn; }
+            set
+            {
+                SetReference(ref _externalMetadataColumn, value, "ExternalMetadataColumn", ref _externalMetadataColumnSetCount);
+                OnExternalMetadataColumnChanged();
+            }
+        }
+
+        partial void OnExternalMetadataColumnChanged();
+
+        [AstXNameBinding("DataflowProperty", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstDataflowPropertyNode> CustomProperties
+        {
+            get { return _customProperties; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -292,7 +325,63 @@ namespace Ixvatro.Languages.Biml.Transformation
                 return;
             }
 
+            if (attribute.Name == "SourceColumn")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SourceColumn = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SourceColumn");
+                return;
+            }
+
+            if (attribute.Name == "ExternalMetadataColumnName")
+            {
+                AddUnboundReference("ExternalMetadataColumn", attribute, context);
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "CustomProperties", context))
+            {
+                ParseCollection(child, CustomProperties, context, elementName => elementName == "DataflowProperty" ? new AstDataflowPropertyNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "ExternalMetadataColumn")
+            {
+                AstDataflowExternalColumnNode referenceValue = LookupReference<AstDataflowExternalColumnNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    ExternalMetadataColumn = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "ExternalMetadataColumn")
+            {
+                ExternalMetadataColumn = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
         }
 
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
@@ -309,6 +398,33 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "SortPosition", SortPosition, default(int));
             EmitAttribute(builder, "TruncationRowDisposition", TruncationRowDisposition, default(TruncationRowDisposition));
             EmitAttribute(builder, "UsageType", UsageType, default(ScriptProjectInputBufferColumnUsageType));
+            EmitAttribute(builder, "SourceColumn", SourceColumn, null);
+            EmitReferenceAttribute(builder, "ExternalMetadataColumnName", ExternalMetadataColumn);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "CustomProperties", CustomProperties) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return CustomProperties.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_customProperties != null)
+            {
+                foreach (AstDataflowPropertyNode item in _customProperties)
+                {
+                    list.Add(item);
+                }
+            }
+            return list;
         }
 
         public override bool StructureEquals(object value)
@@ -329,7 +445,10 @@ namespace Ixvatro.Languages.Biml.Transformation
                 && Equals(SortOrder, node.SortOrder)
                 && Equals(SortPosition, node.SortPosition)
                 && Equals(TruncationRowDisposition, node.TruncationRowDisposition)
-                && Equals(UsageType, node.UsageType);
+                && Equals(UsageType, node.UsageType)
+                && Equals(SourceColumn, node.SourceColumn)
+                && ReferenceStructureEquals(ExternalMetadataColumn, node.ExternalMetadataColumn)
+                && CollectionStructureEquals(CustomProperties, node.CustomProperties);
         }
     }
 }

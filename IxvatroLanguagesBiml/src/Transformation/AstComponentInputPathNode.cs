@@ -20,6 +20,7 @@ using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -42,11 +43,15 @@ namespace Ixvatro.Languages.Biml.Transformation
         private VulcanCollection<AstComponentInputColumnNode> _inputColumns;
         private TruncationRowDisposition _truncationRowDisposition;
         private int _truncationRowDispositionSetCount;
+        private VulcanCollection<AstDataflowPropertyNode> _customProperties;
+        private VulcanCollection<AstDataflowExternalColumnNode> _externalColumns;
 
         public AstComponentInputPathNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
             _inputColumns = CreateCollection<AstComponentInputColumnNode>("InputColumns");
+            _customProperties = CreateCollection<AstDataflowPropertyNode>("CustomProperties");
+            _externalColumns = CreateCollection<AstDataflowExternalColumnNode>("ExternalColumns");
         }
 
         [AstXNameBinding("ErrorOrTruncationOperation", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -88,6 +93,18 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             get { return _truncationRowDisposition; }
             set { SetValue(ref _truncationRowDisposition, value, "TruncationRowDisposition", ref _truncationRowDispositionSetCount); }
+        }
+
+        [AstXNameBinding("DataflowProperty", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstDataflowPropertyNode> CustomProperties
+        {
+            get { return _customProperties; }
+        }
+
+        [AstXNameBinding("DataflowExternalColumn", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstDataflowExternalColumnNode> ExternalColumns
+        {
+            get { return _externalColumns; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -178,6 +195,18 @@ namespace Ixvatro.Languages.Biml.Transformation
                 return;
             }
 
+            if (IsElement(child, "CustomProperties", context))
+            {
+                ParseCollection(child, CustomProperties, context, elementName => elementName == "DataflowProperty" ? new AstDataflowPropertyNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "ExternalColumns", context))
+            {
+                ParseCollection(child, ExternalColumns, context, elementName => elementName == "DataflowExternalColumn" ? new AstDataflowExternalColumnNode(this) : null);
+                return;
+            }
+
             base.ParseChild(child, context);
         }
 
@@ -195,12 +224,14 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
             hasChildren = EmitCollection(builder, indentCount, "InputColumns", InputColumns) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "CustomProperties", CustomProperties) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "ExternalColumns", ExternalColumns) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return InputColumns.Count > 0 || base.HasAnyBimlChildNodes();
+            return InputColumns.Count > 0 || CustomProperties.Count > 0 || ExternalColumns.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
@@ -209,6 +240,20 @@ namespace Ixvatro.Languages.Biml.Transformation
             if (_inputColumns != null)
             {
                 foreach (AstComponentInputColumnNode item in _inputColumns)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_customProperties != null)
+            {
+                foreach (AstDataflowPropertyNode item in _customProperties)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_externalColumns != null)
+            {
+                foreach (AstDataflowExternalColumnNode item in _externalColumns)
                 {
                     list.Add(item);
                 }
@@ -229,7 +274,9 @@ namespace Ixvatro.Languages.Biml.Transformation
                 && Equals(HasSideEffects, node.HasSideEffects)
                 && Equals(Identifier, node.Identifier)
                 && CollectionStructureEquals(InputColumns, node.InputColumns)
-                && Equals(TruncationRowDisposition, node.TruncationRowDisposition);
+                && Equals(TruncationRowDisposition, node.TruncationRowDisposition)
+                && CollectionStructureEquals(CustomProperties, node.CustomProperties)
+                && CollectionStructureEquals(ExternalColumns, node.ExternalColumns);
         }
     }
 }

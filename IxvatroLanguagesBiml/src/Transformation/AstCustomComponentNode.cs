@@ -20,6 +20,7 @@ using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -41,10 +42,18 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _usesDispositionsSetCount;
         private int _version;
         private int _versionSetCount;
+        private VulcanCollection<AstComponentConnectionReferenceNode> _connections;
+        private VulcanCollection<AstDataflowPropertyNode> _customProperties;
+        private VulcanCollection<AstComponentInputPathNode> _inputPaths;
+        private VulcanCollection<AstComponentOutputPathNode> _outputPaths;
 
         public AstCustomComponentNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _connections = CreateCollection<AstComponentConnectionReferenceNode>("Connections");
+            _customProperties = CreateCollection<AstDataflowPropertyNode>("CustomProperties");
+            _inputPaths = CreateCollection<AstComponentInputPathNode>("InputPaths");
+            _outputPaths = CreateCollection<AstComponentOutputPathNode>("OutputPaths");
         }
 
         [AstXNameBinding("ComponentClassId", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -80,6 +89,30 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             get { return _version; }
             set { SetValue(ref _version, value, "Version", ref _versionSetCount); }
+        }
+
+        [AstXNameBinding("ComponentConnectionReference", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstComponentConnectionReferenceNode> Connections
+        {
+            get { return _connections; }
+        }
+
+        [AstXNameBinding("DataflowProperty", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstDataflowPropertyNode> CustomProperties
+        {
+            get { return _customProperties; }
+        }
+
+        [AstXNameBinding("ComponentInputPath", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstComponentInputPathNode> InputPaths
+        {
+            get { return _inputPaths; }
+        }
+
+        [AstXNameBinding("ComponentOutputPath", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstComponentOutputPathNode> OutputPaths
+        {
+            get { return _outputPaths; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -162,6 +195,35 @@ namespace Ixvatro.Languages.Biml.Transformation
             base.ParseAttribute(attribute, context);
         }
 
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Connections", context))
+            {
+                ParseCollection(child, Connections, context, elementName => elementName == "ComponentConnectionReference" ? new AstComponentConnectionReferenceNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "CustomProperties", context))
+            {
+                ParseCollection(child, CustomProperties, context, elementName => elementName == "DataflowProperty" ? new AstDataflowPropertyNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "InputPaths", context))
+            {
+                ParseCollection(child, InputPaths, context, elementName => elementName == "ComponentInputPath" ? new AstComponentInputPathNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "OutputPaths", context))
+            {
+                ParseCollection(child, OutputPaths, context, elementName => elementName == "ComponentOutputPath" ? new AstComponentOutputPathNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
@@ -170,6 +232,55 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "ContactInfo", ContactInfo, null);
             EmitAttribute(builder, "UsesDispositions", UsesDispositions, default(bool));
             EmitAttribute(builder, "Version", Version, default(int));
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Connections", Connections) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "CustomProperties", CustomProperties) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "InputPaths", InputPaths) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "OutputPaths", OutputPaths) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Connections.Count > 0 || CustomProperties.Count > 0 || InputPaths.Count > 0 || OutputPaths.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_connections != null)
+            {
+                foreach (AstComponentConnectionReferenceNode item in _connections)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_customProperties != null)
+            {
+                foreach (AstDataflowPropertyNode item in _customProperties)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_inputPaths != null)
+            {
+                foreach (AstComponentInputPathNode item in _inputPaths)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_outputPaths != null)
+            {
+                foreach (AstComponentOutputPathNode item in _outputPaths)
+                {
+                    list.Add(item);
+                }
+            }
+            return list;
         }
 
         public override bool StructureEquals(object value)
@@ -184,7 +295,11 @@ namespace Ixvatro.Languages.Biml.Transformation
                 && Equals(ComponentTypeName, node.ComponentTypeName)
                 && Equals(ContactInfo, node.ContactInfo)
                 && Equals(UsesDispositions, node.UsesDispositions)
-                && Equals(Version, node.Version);
+                && Equals(Version, node.Version)
+                && CollectionStructureEquals(Connections, node.Connections)
+                && CollectionStructureEquals(CustomProperties, node.CustomProperties)
+                && CollectionStructureEquals(InputPaths, node.InputPaths)
+                && CollectionStructureEquals(OutputPaths, node.OutputPaths);
         }
     }
 }

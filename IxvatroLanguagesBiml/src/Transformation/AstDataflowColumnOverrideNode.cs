@@ -20,6 +20,7 @@ using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -62,10 +63,12 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _truncationRowDispositionSetCount;
         private SsisDataType _ssisDataTypeOverride;
         private int _ssisDataTypeOverrideSetCount;
+        private VulcanCollection<AstDataflowPropertyNode> _properties;
 
         public AstDataflowColumnOverrideNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _properties = CreateCollection<AstDataflowPropertyNode>("Properties");
         }
 
         [AstXNameBinding("CodePage", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -171,6 +174,12 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             get { return _ssisDataTypeOverride; }
             set { SetValue(ref _ssisDataTypeOverride, value, "SsisDataTypeOverride", ref _ssisDataTypeOverrideSetCount); }
+        }
+
+        [AstXNameBinding("DataflowProperty", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstDataflowPropertyNode> Properties
+        {
+            get { return _properties; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -383,6 +392,17 @@ namespace Ixvatro.Languages.Biml.Transformation
             base.ParseAttribute(attribute, context);
         }
 
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Properties", context))
+            {
+                ParseCollection(child, Properties, context, elementName => elementName == "DataflowProperty" ? new AstDataflowPropertyNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
@@ -401,6 +421,31 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "SpecialFlags", SpecialFlags, default(int));
             EmitAttribute(builder, "TruncationRowDisposition", TruncationRowDisposition, default(TruncationRowDisposition));
             EmitAttribute(builder, "SsisDataTypeOverride", SsisDataTypeOverride, default(SsisDataType));
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Properties", Properties) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Properties.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_properties != null)
+            {
+                foreach (AstDataflowPropertyNode item in _properties)
+                {
+                    list.Add(item);
+                }
+            }
+            return list;
         }
 
         public override bool StructureEquals(object value)
@@ -425,7 +470,8 @@ namespace Ixvatro.Languages.Biml.Transformation
                 && Equals(SortKeyPosition, node.SortKeyPosition)
                 && Equals(SpecialFlags, node.SpecialFlags)
                 && Equals(TruncationRowDisposition, node.TruncationRowDisposition)
-                && Equals(SsisDataTypeOverride, node.SsisDataTypeOverride);
+                && Equals(SsisDataTypeOverride, node.SsisDataTypeOverride)
+                && CollectionStructureEquals(Properties, node.Properties);
         }
     }
 }

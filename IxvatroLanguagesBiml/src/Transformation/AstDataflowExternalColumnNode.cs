@@ -20,6 +20,7 @@ using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -45,10 +46,12 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _scaleSetCount;
         private SsisDataType _ssisDataTypeOverride;
         private int _ssisDataTypeOverrideSetCount;
+        private VulcanCollection<AstDataflowPropertyNode> _customProperties;
 
         public AstDataflowExternalColumnNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _customProperties = CreateCollection<AstDataflowPropertyNode>("CustomProperties");
         }
 
         [AstXNameBinding("CodePage", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -91,6 +94,12 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             get { return _ssisDataTypeOverride; }
             set { SetValue(ref _ssisDataTypeOverride, value, "SsisDataTypeOverride", ref _ssisDataTypeOverrideSetCount); }
+        }
+
+        [AstXNameBinding("DataflowProperty", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstDataflowPropertyNode> CustomProperties
+        {
+            get { return _customProperties; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -186,6 +195,17 @@ namespace Ixvatro.Languages.Biml.Transformation
             base.ParseAttribute(attribute, context);
         }
 
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "CustomProperties", context))
+            {
+                ParseCollection(child, CustomProperties, context, elementName => elementName == "DataflowProperty" ? new AstDataflowPropertyNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
@@ -195,6 +215,31 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "Precision", Precision, default(int));
             EmitAttribute(builder, "Scale", Scale, default(int));
             EmitAttribute(builder, "SsisDataTypeOverride", SsisDataTypeOverride, default(SsisDataType));
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "CustomProperties", CustomProperties) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return CustomProperties.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_customProperties != null)
+            {
+                foreach (AstDataflowPropertyNode item in _customProperties)
+                {
+                    list.Add(item);
+                }
+            }
+            return list;
         }
 
         public override bool StructureEquals(object value)
@@ -210,7 +255,8 @@ namespace Ixvatro.Languages.Biml.Transformation
                 && Equals(Length, node.Length)
                 && Equals(Precision, node.Precision)
                 && Equals(Scale, node.Scale)
-                && Equals(SsisDataTypeOverride, node.SsisDataTypeOverride);
+                && Equals(SsisDataTypeOverride, node.SsisDataTypeOverride)
+                && CollectionStructureEquals(CustomProperties, node.CustomProperties);
         }
     }
 }

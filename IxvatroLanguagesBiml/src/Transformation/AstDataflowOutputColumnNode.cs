@@ -20,6 +20,7 @@ using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -55,10 +56,16 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _ssisDataTypeOverrideSetCount;
         private TruncationRowDisposition _truncationRowDisposition = TruncationRowDisposition.FailComponent;
         private int _truncationRowDispositionSetCount;
+        private VulcanCollection<AstDataflowPropertyNode> _customProperties;
+        private AstDataflowExternalColumnNode _externalMetadataColumn;
+        private int _externalMetadataColumnSetCount;
+        private List<ComparisonFlags> _comparisonFlags;
 
         public AstDataflowOutputColumnNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _customProperties = CreateCollection<AstDataflowPropertyNode>("CustomProperties");
+            _comparisonFlags = new List<ComparisonFlags>();
         }
 
         [AstXNameBinding("CodePage", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -136,6 +143,31 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             get { return _truncationRowDisposition; }
             set { SetValue(ref _truncationRowDisposition, value, "TruncationRowDisposition", ref _truncationRowDispositionSetCount); }
+        }
+
+        [AstXNameBinding("DataflowProperty", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstDataflowPropertyNode> CustomProperties
+        {
+            get { return _customProperties; }
+        }
+
+        [AstXNameBinding("ExternalMetadataColumnName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstDataflowExternalColumnNode ExternalMetadataColumn
+        {
+            get { return _externalMetadataColumn; }
+            set
+            {
+                SetReference(ref _externalMetadataColumn, value, "ExternalMetadataColumn", ref _externalMetadataColumnSetCount);
+                OnExternalMetadataColumnChanged();
+            }
+        }
+
+        partial void OnExternalMetadataColumnChanged();
+
+        [AstXNameBinding("ComparisonFlag", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<ComparisonFlags> ComparisonFlags
+        {
+            get { return _comparisonFlags; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -293,7 +325,56 @@ namespace Ixvatro.Languages.Biml.Transformation
                 return;
             }
 
+            if (attribute.Name == "ExternalMetadataColumnName")
+            {
+                AddUnboundReference("ExternalMetadataColumn", attribute, context);
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "CustomProperties", context))
+            {
+                ParseCollection(child, CustomProperties, context, elementName => elementName == "DataflowProperty" ? new AstDataflowPropertyNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "ComparisonFlags", context))
+            {
+                ParseValueList(child, ComparisonFlags);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "ExternalMetadataColumn")
+            {
+                AstDataflowExternalColumnNode referenceValue = LookupReference<AstDataflowExternalColumnNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    ExternalMetadataColumn = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "ExternalMetadataColumn")
+            {
+                ExternalMetadataColumn = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
         }
 
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
@@ -310,6 +391,33 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "SortPosition", SortPosition, default(int));
             EmitAttribute(builder, "SsisDataTypeOverride", SsisDataTypeOverride, default(SsisDataType));
             EmitAttribute(builder, "TruncationRowDisposition", TruncationRowDisposition, TruncationRowDisposition.FailComponent);
+            EmitReferenceAttribute(builder, "ExternalMetadataColumnName", ExternalMetadataColumn);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "CustomProperties", CustomProperties) || hasChildren;
+            hasChildren = EmitValueList(builder, indentCount, "ComparisonFlags", "ComparisonFlag", ComparisonFlags) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return CustomProperties.Count > 0 || ComparisonFlags.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_customProperties != null)
+            {
+                foreach (AstDataflowPropertyNode item in _customProperties)
+                {
+                    list.Add(item);
+                }
+            }
+            return list;
         }
 
         public override bool StructureEquals(object value)
@@ -330,7 +438,10 @@ namespace Ixvatro.Languages.Biml.Transformation
                 && Equals(SortOrder, node.SortOrder)
                 && Equals(SortPosition, node.SortPosition)
                 && Equals(SsisDataTypeOverride, node.SsisDataTypeOverride)
-                && Equals(TruncationRowDisposition, node.TruncationRowDisposition);
+                && Equals(TruncationRowDisposition, node.TruncationRowDisposition)
+                && CollectionStructureEquals(CustomProperties, node.CustomProperties)
+                && ReferenceStructureEquals(ExternalMetadataColumn, node.ExternalMetadataColumn)
+                && System.Linq.Enumerable.SequenceEqual(ComparisonFlags, node.ComparisonFlags);
         }
     }
 }

@@ -20,6 +20,7 @@ using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -33,6 +34,8 @@ namespace Ixvatro.Languages.Biml.Transformation
     {
         private string _pathAnnotation;
         private int _pathAnnotationSetCount;
+        private AstDataflowOutputPathNode _outputPath;
+        private int _outputPathSetCount;
 
         public AstDataflowOutputPathOverrideNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -45,6 +48,19 @@ namespace Ixvatro.Languages.Biml.Transformation
             get { return _pathAnnotation; }
             set { SetValue(ref _pathAnnotation, value, "PathAnnotation", ref _pathAnnotationSetCount); }
         }
+
+        [AstXNameBinding("OutputPathName", PropertyRole.Reference, SchemaType.Attribute, true)]
+        public AstDataflowOutputPathNode OutputPath
+        {
+            get { return _outputPath; }
+            set
+            {
+                SetReference(ref _outputPath, value, "OutputPath", ref _outputPathSetCount);
+                OnOutputPathChanged();
+            }
+        }
+
+        partial void OnOutputPathChanged();
 
         public static new string FriendlyTypeNameStatic
         {
@@ -71,13 +87,56 @@ namespace Ixvatro.Languages.Biml.Transformation
                 return;
             }
 
+            if (attribute.Name == "OutputPathName")
+            {
+                AddUnboundReference("OutputPath", attribute, context);
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "OutputPath")
+            {
+                AstDataflowOutputPathNode referenceValue = LookupReference<AstDataflowOutputPathNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    OutputPath = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "OutputPath")
+            {
+                OutputPath = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
         }
 
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "PathAnnotation", PathAnnotation, null);
+            EmitReferenceAttribute(builder, "OutputPathName", OutputPath);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (OutputPath == null)
+            {
+                ReportRequired(validationReporter, "OutputPath");
+            }
         }
 
         public override bool StructureEquals(object value)
@@ -88,7 +147,8 @@ namespace Ixvatro.Languages.Biml.Transformation
                 return false;
             }
 
-            return Equals(PathAnnotation, node.PathAnnotation);
+            return Equals(PathAnnotation, node.PathAnnotation)
+                && ReferenceStructureEquals(OutputPath, node.OutputPath);
         }
     }
 }

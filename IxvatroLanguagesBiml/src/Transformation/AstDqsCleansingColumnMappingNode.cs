@@ -20,6 +20,7 @@ using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -31,9 +32,73 @@ namespace Ixvatro.Languages.Biml.Transformation
 {
     public partial class AstDqsCleansingColumnMappingNode : AstNode
     {
+        private string _columnName;
+        private int _columnNameSetCount;
+        private string _domain;
+        private int _domainSetCount;
+        private string _sourceAlias;
+        private int _sourceAliasSetCount;
+        private string _outputAlias;
+        private int _outputAliasSetCount;
+        private string _confidenceAlias;
+        private int _confidenceAliasSetCount;
+        private string _reasonAlias;
+        private int _reasonAliasSetCount;
+        private string _statusAlias;
+        private int _statusAliasSetCount;
+
         public AstDqsCleansingColumnMappingNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+        }
+
+        [AstXNameBinding("ColumnName", PropertyRole.Definition, SchemaType.Attribute, true)]
+        public string ColumnName
+        {
+            get { return _columnName; }
+            set { SetValue(ref _columnName, value, "ColumnName", ref _columnNameSetCount); }
+        }
+
+        [AstXNameBinding("Domain", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Domain
+        {
+            get { return _domain; }
+            set { SetValue(ref _domain, value, "Domain", ref _domainSetCount); }
+        }
+
+        [AstXNameBinding("SourceAlias", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string SourceAlias
+        {
+            get { return _sourceAlias; }
+            set { SetValue(ref _sourceAlias, value, "SourceAlias", ref _sourceAliasSetCount); }
+        }
+
+        [AstXNameBinding("OutputAlias", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string OutputAlias
+        {
+            get { return _outputAlias; }
+            set { SetValue(ref _outputAlias, value, "OutputAlias", ref _outputAliasSetCount); }
+        }
+
+        [AstXNameBinding("ConfidenceAlias", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ConfidenceAlias
+        {
+            get { return _confidenceAlias; }
+            set { SetValue(ref _confidenceAlias, value, "ConfidenceAlias", ref _confidenceAliasSetCount); }
+        }
+
+        [AstXNameBinding("ReasonAlias", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ReasonAlias
+        {
+            get { return _reasonAlias; }
+            set { SetValue(ref _reasonAlias, value, "ReasonAlias", ref _reasonAliasSetCount); }
+        }
+
+        [AstXNameBinding("StatusAlias", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string StatusAlias
+        {
+            get { return _statusAlias; }
+            set { SetValue(ref _statusAlias, value, "StatusAlias", ref _statusAliasSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -44,6 +109,141 @@ namespace Ixvatro.Languages.Biml.Transformation
         public override string GetSchemaLocalName()
         {
             return "DqsCleansingColumnMapping";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "ColumnName")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ColumnName = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ColumnName");
+                return;
+            }
+
+            if (attribute.Name == "Domain")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Domain = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Domain");
+                return;
+            }
+
+            if (attribute.Name == "SourceAlias")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SourceAlias = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SourceAlias");
+                return;
+            }
+
+            if (attribute.Name == "OutputAlias")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    OutputAlias = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("OutputAlias");
+                return;
+            }
+
+            if (attribute.Name == "ConfidenceAlias")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ConfidenceAlias = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ConfidenceAlias");
+                return;
+            }
+
+            if (attribute.Name == "ReasonAlias")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ReasonAlias = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ReasonAlias");
+                return;
+            }
+
+            if (attribute.Name == "StatusAlias")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    StatusAlias = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("StatusAlias");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "ColumnName", ColumnName, null);
+            EmitAttribute(builder, "Domain", Domain, null);
+            EmitAttribute(builder, "SourceAlias", SourceAlias, null);
+            EmitAttribute(builder, "OutputAlias", OutputAlias, null);
+            EmitAttribute(builder, "ConfidenceAlias", ConfidenceAlias, null);
+            EmitAttribute(builder, "ReasonAlias", ReasonAlias, null);
+            EmitAttribute(builder, "StatusAlias", StatusAlias, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (_columnNameSetCount < 1)
+            {
+                ReportRequired(validationReporter, "ColumnName");
+            }
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstDqsCleansingColumnMappingNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(ColumnName, node.ColumnName)
+                && Equals(Domain, node.Domain)
+                && Equals(SourceAlias, node.SourceAlias)
+                && Equals(OutputAlias, node.OutputAlias)
+                && Equals(ConfidenceAlias, node.ConfidenceAlias)
+                && Equals(ReasonAlias, node.ReasonAlias)
+                && Equals(StatusAlias, node.StatusAlias);
         }
     }
 }

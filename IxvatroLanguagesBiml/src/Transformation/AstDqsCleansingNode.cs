@@ -20,6 +20,7 @@ using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -49,10 +50,12 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _knowledgeBaseSetCount;
         private bool _standardizeOutput;
         private int _standardizeOutputSetCount;
+        private VulcanCollection<AstDqsCleansingColumnMappingNode> _columns;
 
         public AstDqsCleansingNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _columns = CreateCollection<AstDqsCleansingColumnMappingNode>("Columns");
             ErrorPath = new AstDataflowOutputPathNode(this) { Name = "Error" };
             OutputPath = new AstDataflowOutputPathNode(this) { Name = "Output" };
         }
@@ -124,6 +127,12 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             get { return _standardizeOutput; }
             set { SetValue(ref _standardizeOutput, value, "StandardizeOutput", ref _standardizeOutputSetCount); }
+        }
+
+        [AstXNameBinding("DqsCleansingColumnMapping", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstDqsCleansingColumnMappingNode> Columns
+        {
+            get { return _columns; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -225,18 +234,15 @@ namespace Ixvatro.Languages.Biml.Transformation
             base.ParseAttribute(attribute, context);
         }
 
-        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        protected override void ParseChild(XElement child, ParserContext context)
         {
-            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            if (_errorPath != null)
+            if (IsElement(child, "Columns", context))
             {
-                list.Add(_errorPath);
+                ParseCollection(child, Columns, context, elementName => elementName == "DqsCleansingColumnMapping" ? new AstDqsCleansingColumnMappingNode(this) : null);
+                return;
             }
-            if (_outputPath != null)
-            {
-                list.Add(_outputPath);
-            }
-            return list;
+
+            base.ParseChild(child, context);
         }
 
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
@@ -277,6 +283,39 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "StandardizeOutput", StandardizeOutput, default(bool));
         }
 
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Columns", Columns) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Columns.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_columns != null)
+            {
+                foreach (AstDqsCleansingColumnMappingNode item in _columns)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_errorPath != null)
+            {
+                list.Add(_errorPath);
+            }
+            if (_outputPath != null)
+            {
+                list.Add(_outputPath);
+            }
+            return list;
+        }
+
         public override bool StructureEquals(object value)
         {
             var node = value as AstDqsCleansingNode;
@@ -293,7 +332,8 @@ namespace Ixvatro.Languages.Biml.Transformation
                 && Equals(EnableReasonColumn, node.EnableReasonColumn)
                 && Equals(EncryptConnection, node.EncryptConnection)
                 && Equals(KnowledgeBase, node.KnowledgeBase)
-                && Equals(StandardizeOutput, node.StandardizeOutput);
+                && Equals(StandardizeOutput, node.StandardizeOutput)
+                && CollectionStructureEquals(Columns, node.Columns);
         }
     }
 }

@@ -20,6 +20,7 @@ using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -47,10 +48,14 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _outputKeyColumnNameSetCount;
         private string _similarityScoreColumnName;
         private int _similarityScoreColumnNameSetCount;
+        private VulcanCollection<AstFuzzyGroupingColumnMappingNode> _columns;
+        private string _delimiters;
+        private int _delimitersSetCount;
 
         public AstFuzzyGroupingNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _columns = CreateCollection<AstFuzzyGroupingColumnMappingNode>("Columns");
             OutputPath = new AstDataflowOutputPathNode(this) { Name = "Output" };
         }
 
@@ -114,6 +119,19 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             get { return _similarityScoreColumnName; }
             set { SetValue(ref _similarityScoreColumnName, value, "SimilarityScoreColumnName", ref _similarityScoreColumnNameSetCount); }
+        }
+
+        [AstXNameBinding("FuzzyGroupingColumnMapping", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstFuzzyGroupingColumnMappingNode> Columns
+        {
+            get { return _columns; }
+        }
+
+        [AstXNameBinding("Delimiters", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Delimiters
+        {
+            get { return _delimiters; }
+            set { SetValue(ref _delimiters, value, "Delimiters", ref _delimitersSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -212,17 +230,31 @@ namespace Ixvatro.Languages.Biml.Transformation
                 return;
             }
 
+            if (attribute.Name == "Delimiters")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Delimiters = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Delimiters");
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
         }
 
-        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        protected override void ParseChild(XElement child, ParserContext context)
         {
-            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            if (_outputPath != null)
+            if (IsElement(child, "Columns", context))
             {
-                list.Add(_outputPath);
+                ParseCollection(child, Columns, context, elementName => elementName == "FuzzyGroupingColumnMapping" ? new AstFuzzyGroupingColumnMappingNode(this) : null);
+                return;
             }
-            return list;
+
+            base.ParseChild(child, context);
         }
 
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
@@ -261,6 +293,36 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "MinSimilarity", MinSimilarity, null);
             EmitAttribute(builder, "OutputKeyColumnName", OutputKeyColumnName, null);
             EmitAttribute(builder, "SimilarityScoreColumnName", SimilarityScoreColumnName, null);
+            EmitAttribute(builder, "Delimiters", Delimiters, null);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Columns", Columns) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Columns.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_columns != null)
+            {
+                foreach (AstFuzzyGroupingColumnMappingNode item in _columns)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_outputPath != null)
+            {
+                list.Add(_outputPath);
+            }
+            return list;
         }
 
         public override bool StructureEquals(object value)
@@ -278,7 +340,9 @@ namespace Ixvatro.Languages.Biml.Transformation
                 && Equals(MaxMemoryUsage, node.MaxMemoryUsage)
                 && Equals(MinSimilarity, node.MinSimilarity)
                 && Equals(OutputKeyColumnName, node.OutputKeyColumnName)
-                && Equals(SimilarityScoreColumnName, node.SimilarityScoreColumnName);
+                && Equals(SimilarityScoreColumnName, node.SimilarityScoreColumnName)
+                && CollectionStructureEquals(Columns, node.Columns)
+                && Equals(Delimiters, node.Delimiters);
         }
     }
 }

@@ -20,6 +20,7 @@ using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -55,10 +56,18 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _referenceTableSetCount;
         private bool _warmCaches;
         private int _warmCachesSetCount;
+        private string _delimiters;
+        private int _delimitersSetCount;
+        private int _maxOutputMatches = 1;
+        private int _maxOutputMatchesSetCount;
+        private VulcanCollection<AstFuzzyLookupColumnMappingNode> _inputs;
+        private VulcanCollection<AstDataflowColumnMappingNode> _outputs;
 
         public AstFuzzyLookupNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _inputs = CreateCollection<AstFuzzyLookupColumnMappingNode>("Inputs");
+            _outputs = CreateCollection<AstDataflowColumnMappingNode>("Outputs");
             OutputPath = new AstDataflowOutputPathNode(this) { Name = "Output" };
         }
 
@@ -167,6 +176,32 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             get { return _warmCaches; }
             set { SetValue(ref _warmCaches, value, "WarmCaches", ref _warmCachesSetCount); }
+        }
+
+        [AstXNameBinding("Delimiters", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Delimiters
+        {
+            get { return _delimiters; }
+            set { SetValue(ref _delimiters, value, "Delimiters", ref _delimitersSetCount); }
+        }
+
+        [AstXNameBinding("MaxOutputMatches", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int MaxOutputMatches
+        {
+            get { return _maxOutputMatches; }
+            set { SetValue(ref _maxOutputMatches, value, "MaxOutputMatches", ref _maxOutputMatchesSetCount); }
+        }
+
+        [AstXNameBinding("FuzzyLookupColumnMapping", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstFuzzyLookupColumnMappingNode> Inputs
+        {
+            get { return _inputs; }
+        }
+
+        [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstDataflowColumnMappingNode> Outputs
+        {
+            get { return _outputs; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -304,6 +339,32 @@ namespace Ixvatro.Languages.Biml.Transformation
                 return;
             }
 
+            if (attribute.Name == "Delimiters")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Delimiters = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Delimiters");
+                return;
+            }
+
+            if (attribute.Name == "MaxOutputMatches")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    MaxOutputMatches = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("MaxOutputMatches");
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
         }
 
@@ -312,6 +373,18 @@ namespace Ixvatro.Languages.Biml.Transformation
             if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
             {
                 ReferenceTable = ParseSingleton(child, "ReferenceTable", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            if (IsElement(child, "Inputs", context))
+            {
+                ParseCollection(child, Inputs, context, elementName => elementName == "FuzzyLookupColumnMapping" ? new AstFuzzyLookupColumnMappingNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "Outputs", context))
+            {
+                ParseCollection(child, Outputs, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
                 return;
             }
 
@@ -402,18 +475,22 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "MaxMemoryUsage", MaxMemoryUsage, null);
             EmitAttribute(builder, "MinSimilarity", MinSimilarity, null);
             EmitAttribute(builder, "WarmCaches", WarmCaches, default(bool));
+            EmitAttribute(builder, "Delimiters", Delimiters, null);
+            EmitAttribute(builder, "MaxOutputMatches", MaxOutputMatches, 1);
         }
 
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
             hasChildren = EmitChild(builder, indentCount, ReferenceTable) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Inputs", Inputs) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Outputs", Outputs) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return ReferenceTable != null || base.HasAnyBimlChildNodes();
+            return ReferenceTable != null || Inputs.Count > 0 || Outputs.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
@@ -422,6 +499,20 @@ namespace Ixvatro.Languages.Biml.Transformation
             if (ReferenceTable != null)
             {
                 list.Add(ReferenceTable);
+            }
+            if (_inputs != null)
+            {
+                foreach (AstFuzzyLookupColumnMappingNode item in _inputs)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_outputs != null)
+            {
+                foreach (AstDataflowColumnMappingNode item in _outputs)
+                {
+                    list.Add(item);
+                }
             }
             if (_outputPath != null)
             {
@@ -449,7 +540,11 @@ namespace Ixvatro.Languages.Biml.Transformation
                 && Equals(MaxMemoryUsage, node.MaxMemoryUsage)
                 && Equals(MinSimilarity, node.MinSimilarity)
                 && ChildStructureEquals(ReferenceTable, node.ReferenceTable)
-                && Equals(WarmCaches, node.WarmCaches);
+                && Equals(WarmCaches, node.WarmCaches)
+                && Equals(Delimiters, node.Delimiters)
+                && Equals(MaxOutputMatches, node.MaxOutputMatches)
+                && CollectionStructureEquals(Inputs, node.Inputs)
+                && CollectionStructureEquals(Outputs, node.Outputs);
         }
     }
 }

@@ -20,6 +20,7 @@ using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -46,11 +47,13 @@ namespace Ixvatro.Languages.Biml.Transformation
         private bool _alwaysUseDefaultCodePage;
         private int _alwaysUseDefaultCodePageSetCount;
         private VulcanCollection<AstDataflowColumnMappingNode> _columns;
+        private VulcanCollection<AstVariableParameterMappingNode> _parameters;
 
         public AstOleDbSourceNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
             _columns = CreateCollection<AstDataflowColumnMappingNode>("Columns");
+            _parameters = CreateCollection<AstVariableParameterMappingNode>("Parameters");
             OutputPath = new AstDataflowOutputPathNode(this) { Name = "Output" };
             ErrorPath = new AstDataflowOutputPathNode(this) { Name = "Error" };
         }
@@ -133,6 +136,12 @@ namespace Ixvatro.Languages.Biml.Transformation
             get { return _columns; }
         }
 
+        [AstXNameBinding("VariableParameterMapping", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstVariableParameterMappingNode> Parameters
+        {
+            get { return _parameters; }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstOleDbSourceNode"; }
@@ -204,6 +213,12 @@ namespace Ixvatro.Languages.Biml.Transformation
             if (IsElement(child, "Columns", context))
             {
                 ParseCollection(child, Columns, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "Parameters", context))
+            {
+                ParseCollection(child, Parameters, context, elementName => elementName == "VariableParameterMapping" ? new AstVariableParameterMappingNode(this) : null);
                 return;
             }
 
@@ -295,12 +310,13 @@ namespace Ixvatro.Languages.Biml.Transformation
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
             hasChildren = EmitChild(builder, indentCount, Query) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "Columns", Columns) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Parameters", Parameters) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return Query != null || Columns.Count > 0 || base.HasAnyBimlChildNodes();
+            return Query != null || Columns.Count > 0 || Parameters.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
@@ -313,6 +329,13 @@ namespace Ixvatro.Languages.Biml.Transformation
             if (_columns != null)
             {
                 foreach (AstDataflowColumnMappingNode item in _columns)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_parameters != null)
+            {
+                foreach (AstVariableParameterMappingNode item in _parameters)
                 {
                     list.Add(item);
                 }
@@ -353,7 +376,8 @@ namespace Ixvatro.Languages.Biml.Transformation
                 && Equals(CommandTimeout, node.CommandTimeout)
                 && Equals(DefaultCodePage, node.DefaultCodePage)
                 && Equals(AlwaysUseDefaultCodePage, node.AlwaysUseDefaultCodePage)
-                && CollectionStructureEquals(Columns, node.Columns);
+                && CollectionStructureEquals(Columns, node.Columns)
+                && CollectionStructureEquals(Parameters, node.Parameters);
         }
     }
 }

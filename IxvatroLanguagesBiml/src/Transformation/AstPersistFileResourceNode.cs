@@ -20,6 +20,7 @@ using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -31,9 +32,28 @@ namespace Ixvatro.Languages.Biml.Transformation
 {
     public partial class AstPersistFileResourceNode : AstTaskResourceNode
     {
+        private string _fileName;
+        private int _fileNameSetCount;
+        private string _body;
+        private int _bodySetCount;
+
         public AstPersistFileResourceNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+        }
+
+        [AstXNameBinding("FileName", PropertyRole.Definition, SchemaType.Attribute, true)]
+        public string FileName
+        {
+            get { return _fileName; }
+            set { SetValue(ref _fileName, value, "FileName", ref _fileNameSetCount); }
+        }
+
+        [AstXNameBinding("__self", PropertyRole.Definition, SchemaType.Self, false)]
+        public string Body
+        {
+            get { return _body; }
+            set { SetValue(ref _body, value, "Body", ref _bodySetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -44,6 +64,70 @@ namespace Ixvatro.Languages.Biml.Transformation
         public override string GetSchemaLocalName()
         {
             return "PersistFileResource";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "FileName")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    FileName = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("FileName");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseSelf(XElement selfElement, ParserContext context)
+        {
+            Body = GetElementText(selfElement);
+            selfElement.AddAnnotation(this);
+            selfElement.AddAnnotation("Body");
+            base.ParseSelf(selfElement, context);
+        }
+
+        protected override string GetBimlText()
+        {
+            return Body;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Body != null || base.HasAnyBimlChildNodes();
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "FileName", FileName, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (_fileNameSetCount < 1)
+            {
+                ReportRequired(validationReporter, "FileName");
+            }
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstPersistFileResourceNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(FileName, node.FileName)
+                && Equals(Body, node.Body);
         }
     }
 }

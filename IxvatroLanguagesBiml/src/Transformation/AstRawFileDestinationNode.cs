@@ -20,6 +20,7 @@ using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -31,9 +32,34 @@ namespace Ixvatro.Languages.Biml.Transformation
 {
     public partial class AstRawFileDestinationNode : AstSingleInTransformationNode
     {
+        private AstFlatFileFormatNode _rawFileFormat;
+        private int _rawFileFormatSetCount;
+        private RawFileDestinationWriteOption _writeOption = RawFileDestinationWriteOption.CreateAlways;
+        private int _writeOptionSetCount;
+
         public AstRawFileDestinationNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+        }
+
+        [AstXNameBinding("RawFileFormatName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstFlatFileFormatNode RawFileFormat
+        {
+            get { return _rawFileFormat; }
+            set
+            {
+                SetReference(ref _rawFileFormat, value, "RawFileFormat", ref _rawFileFormatSetCount);
+                OnRawFileFormatChanged();
+            }
+        }
+
+        partial void OnRawFileFormatChanged();
+
+        [AstXNameBinding("WriteOption", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public RawFileDestinationWriteOption WriteOption
+        {
+            get { return _writeOption; }
+            set { SetValue(ref _writeOption, value, "WriteOption", ref _writeOptionSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -44,6 +70,75 @@ namespace Ixvatro.Languages.Biml.Transformation
         public override string GetSchemaLocalName()
         {
             return "RawFileDestination";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "RawFileFormatName")
+            {
+                AddUnboundReference("RawFileFormat", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "WriteOption")
+            {
+                RawFileDestinationWriteOption value;
+                if (TryParseValue(attribute, out value))
+                {
+                    WriteOption = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("WriteOption");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "RawFileFormat")
+            {
+                AstFlatFileFormatNode referenceValue = LookupReference<AstFlatFileFormatNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    RawFileFormat = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "RawFileFormat")
+            {
+                RawFileFormat = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitReferenceAttribute(builder, "RawFileFormatName", RawFileFormat);
+            EmitAttribute(builder, "WriteOption", WriteOption, RawFileDestinationWriteOption.CreateAlways);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstRawFileDestinationNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return ReferenceStructureEquals(RawFileFormat, node.RawFileFormat)
+                && Equals(WriteOption, node.WriteOption);
         }
     }
 }

@@ -20,6 +20,7 @@ using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -31,9 +32,28 @@ namespace Ixvatro.Languages.Biml.Transformation
 {
     public partial class AstUnpivotColumnNode : AstNode
     {
+        private string _pivotKeyValue;
+        private int _pivotKeyValueSetCount;
+        private int _sortKeyPosition;
+        private int _sortKeyPositionSetCount;
+
         public AstUnpivotColumnNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+        }
+
+        [AstXNameBinding("PivotKeyValue", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string PivotKeyValue
+        {
+            get { return _pivotKeyValue; }
+            set { SetValue(ref _pivotKeyValue, value, "PivotKeyValue", ref _pivotKeyValueSetCount); }
+        }
+
+        [AstXNameBinding("SortKeyPosition", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int SortKeyPosition
+        {
+            get { return _sortKeyPosition; }
+            set { SetValue(ref _sortKeyPosition, value, "SortKeyPosition", ref _sortKeyPositionSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -44,6 +64,56 @@ namespace Ixvatro.Languages.Biml.Transformation
         public override string GetSchemaLocalName()
         {
             return "UnpivotColumn";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "PivotKeyValue")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    PivotKeyValue = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("PivotKeyValue");
+                return;
+            }
+
+            if (attribute.Name == "SortKeyPosition")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SortKeyPosition = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SortKeyPosition");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "PivotKeyValue", PivotKeyValue, null);
+            EmitAttribute(builder, "SortKeyPosition", SortKeyPosition, default(int));
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstUnpivotColumnNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(PivotKeyValue, node.PivotKeyValue)
+                && Equals(SortKeyPosition, node.SortKeyPosition);
         }
     }
 }

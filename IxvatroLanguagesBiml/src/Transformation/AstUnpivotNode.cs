@@ -20,6 +20,7 @@ using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -51,10 +52,12 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _pivotKeyValueColumnScaleSetCount;
         private SsisDataType _pivotKeyValueColumnSsisDataTypeOverride;
         private int _pivotKeyValueColumnSsisDataTypeOverrideSetCount;
+        private VulcanCollection<AstUnpivotColumnNode> _columns;
 
         public AstUnpivotNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _columns = CreateCollection<AstUnpivotColumnNode>("Columns");
             OutputPath = new AstDataflowOutputPathNode(this) { Name = "Output" };
         }
 
@@ -119,6 +122,12 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             get { return _pivotKeyValueColumnSsisDataTypeOverride; }
             set { SetValue(ref _pivotKeyValueColumnSsisDataTypeOverride, value, "PivotKeyValueColumnSsisDataTypeOverride", ref _pivotKeyValueColumnSsisDataTypeOverrideSetCount); }
+        }
+
+        [AstXNameBinding("UnpivotColumn", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstUnpivotColumnNode> Columns
+        {
+            get { return _columns; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -240,14 +249,15 @@ namespace Ixvatro.Languages.Biml.Transformation
             base.ParseAttribute(attribute, context);
         }
 
-        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        protected override void ParseChild(XElement child, ParserContext context)
         {
-            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            if (_outputPath != null)
+            if (IsElement(child, "Columns", context))
             {
-                list.Add(_outputPath);
+                ParseCollection(child, Columns, context, elementName => elementName == "UnpivotColumn" ? new AstUnpivotColumnNode(this) : null);
+                return;
             }
-            return list;
+
+            base.ParseChild(child, context);
         }
 
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
@@ -261,6 +271,35 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "PivotKeyValueColumnPrecision", PivotKeyValueColumnPrecision, default(int));
             EmitAttribute(builder, "PivotKeyValueColumnScale", PivotKeyValueColumnScale, default(int));
             EmitAttribute(builder, "PivotKeyValueColumnSsisDataTypeOverride", PivotKeyValueColumnSsisDataTypeOverride, default(SsisDataType));
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Columns", Columns) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Columns.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_columns != null)
+            {
+                foreach (AstUnpivotColumnNode item in _columns)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_outputPath != null)
+            {
+                list.Add(_outputPath);
+            }
+            return list;
         }
 
         public override bool StructureEquals(object value)
@@ -279,7 +318,8 @@ namespace Ixvatro.Languages.Biml.Transformation
                 && Equals(PivotKeyValueColumnName, node.PivotKeyValueColumnName)
                 && Equals(PivotKeyValueColumnPrecision, node.PivotKeyValueColumnPrecision)
                 && Equals(PivotKeyValueColumnScale, node.PivotKeyValueColumnScale)
-                && Equals(PivotKeyValueColumnSsisDataTypeOverride, node.PivotKeyValueColumnSsisDataTypeOverride);
+                && Equals(PivotKeyValueColumnSsisDataTypeOverride, node.PivotKeyValueColumnSsisDataTypeOverride)
+                && CollectionStructureEquals(Columns, node.Columns);
         }
     }
 }

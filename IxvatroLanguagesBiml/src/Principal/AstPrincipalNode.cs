@@ -23,13 +23,14 @@ using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
 
-namespace Ixvatro.Languages.Biml.Tabular
+namespace Ixvatro.Languages.Biml.Principal
 {
-    public partial class AstPrincipalNode : AstNode
+    public partial class AstPrincipalNode : AstNamedNode
     {
         public AstPrincipalNode(IFrameworkItem parentItem)
             : base(parentItem)

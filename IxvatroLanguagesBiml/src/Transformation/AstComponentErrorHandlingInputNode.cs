@@ -1,0 +1,153 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Transformation
+{
+    public partial class AstComponentErrorHandlingInputNode : AstNode
+    {
+        private string _inputName;
+        private int _inputNameSetCount;
+        private ErrorRowDisposition _errorRowDisposition = ErrorRowDisposition.FailComponent;
+        private int _errorRowDispositionSetCount;
+        private TruncationRowDisposition _truncationRowDisposition = TruncationRowDisposition.FailComponent;
+        private int _truncationRowDispositionSetCount;
+
+        public AstComponentErrorHandlingInputNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("InputName", PropertyRole.Definition, SchemaType.Attribute, true)]
+        public string InputName
+        {
+            get { return _inputName; }
+            set { SetValue(ref _inputName, value, "InputName", ref _inputNameSetCount); }
+        }
+
+        [AstXNameBinding("ErrorRowDisposition", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public ErrorRowDisposition ErrorRowDisposition
+        {
+            get { return _errorRowDisposition; }
+            set { SetValue(ref _errorRowDisposition, value, "ErrorRowDisposition", ref _errorRowDispositionSetCount); }
+        }
+
+        [AstXNameBinding("TruncationRowDisposition", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public TruncationRowDisposition TruncationRowDisposition
+        {
+            get { return _truncationRowDisposition; }
+            set { SetValue(ref _truncationRowDisposition, value, "TruncationRowDisposition", ref _truncationRowDispositionSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstComponentErrorHandlingInputNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "Input";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "InputName")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    InputName = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("InputName");
+                return;
+            }
+
+            if (attribute.Name == "ErrorRowDisposition")
+            {
+                ErrorRowDisposition value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ErrorRowDisposition = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ErrorRowDisposition");
+                return;
+            }
+
+            if (attribute.Name == "TruncationRowDisposition")
+            {
+                TruncationRowDisposition value;
+                if (TryParseValue(attribute, out value))
+                {
+                    TruncationRowDisposition = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("TruncationRowDisposition");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "InputName", InputName, null);
+            EmitAttribute(builder, "ErrorRowDisposition", ErrorRowDisposition, ErrorRowDisposition.FailComponent);
+            EmitAttribute(builder, "TruncationRowDisposition", TruncationRowDisposition, TruncationRowDisposition.FailComponent);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (_inputNameSetCount < 1)
+            {
+                ReportRequired(validationReporter, "InputName");
+            }
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstComponentErrorHandlingInputNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(InputName, node.InputName)
+                && Equals(ErrorRowDisposition, node.ErrorRowDisposition)
+                && Equals(TruncationRowDisposition, node.TruncationRowDisposition);
+        }
+    }
+}
