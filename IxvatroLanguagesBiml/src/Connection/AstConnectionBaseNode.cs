@@ -16,8 +16,10 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -154,9 +156,12 @@ namespace Ixvatro.Languages.Biml.Connection
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstPropertyExpressionNode item in Expressions)
+            if (_expressions != null)
             {
-                list.Add(item);
+                foreach (AstPropertyExpressionNode item in _expressions)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

@@ -17,7 +17,9 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -95,13 +97,19 @@ namespace Ixvatro.Languages.Biml.Metadata
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstMetadataModelEntityNode item in Entities)
+            if (_entities != null)
             {
-                list.Add(item);
+                foreach (AstMetadataModelEntityNode item in _entities)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstMetadataModelPropertyNode item in Properties)
+            if (_properties != null)
             {
-                list.Add(item);
+                foreach (AstMetadataModelPropertyNode item in _properties)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

@@ -17,8 +17,10 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
 using Ixvatro.Languages.Biml.Tabular;
@@ -166,17 +168,26 @@ namespace Ixvatro.Languages.Biml.Project
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstPackageProjectPackageNode item in Packages)
+            if (_packages != null)
             {
-                list.Add(item);
+                foreach (AstPackageProjectPackageNode item in _packages)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstConnectionReferenceNode item in Connections)
+            if (_connections != null)
             {
-                list.Add(item);
+                foreach (AstConnectionReferenceNode item in _connections)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstParameterNode item in Parameters)
+            if (_parameters != null)
             {
-                list.Add(item);
+                foreach (AstParameterNode item in _parameters)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

@@ -17,8 +17,10 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Table;
 using Ixvatro.Languages.Biml.Tabular;
@@ -28,11 +30,9 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Script
 {
-    public partial class AstComponentScriptProjectNode : AstNamedNode
+    public partial class AstComponentScriptProjectNode : AstScriptProjectNode
     {
         private VulcanCollection<AstComponentScriptProjectOutputBufferNode> _outputBuffers;
-        private VulcanCollection<AstScriptProjectVariableReferenceNode> _readOnlyVariables;
-        private VulcanCollection<AstScriptProjectVariableReferenceNode> _readWriteVariables;
         private ScriptProjectLanguage _scriptLanguage;
         private int _scriptLanguageSetCount;
         private int _targetFrameworkVersion;
@@ -42,26 +42,12 @@ namespace Ixvatro.Languages.Biml.Script
             : base(parentItem)
         {
             _outputBuffers = CreateCollection<AstComponentScriptProjectOutputBufferNode>("OutputBuffers");
-            _readOnlyVariables = CreateCollection<AstScriptProjectVariableReferenceNode>("ReadOnlyVariables");
-            _readWriteVariables = CreateCollection<AstScriptProjectVariableReferenceNode>("ReadWriteVariables");
         }
 
         [AstXNameBinding("ComponentScriptProjectOutputBuffer", PropertyRole.Definition, SchemaType.Child, false)]
         public VulcanCollection<AstComponentScriptProjectOutputBufferNode> OutputBuffers
         {
             get { return _outputBuffers; }
-        }
-
-        [AstXNameBinding("ScriptProjectVariableReference", PropertyRole.Definition, SchemaType.Child, false)]
-        public VulcanCollection<AstScriptProjectVariableReferenceNode> ReadOnlyVariables
-        {
-            get { return _readOnlyVariables; }
-        }
-
-        [AstXNameBinding("ScriptProjectVariableReference", PropertyRole.Definition, SchemaType.Child, false)]
-        public VulcanCollection<AstScriptProjectVariableReferenceNode> ReadWriteVariables
-        {
-            get { return _readWriteVariables; }
         }
 
         [AstXNameBinding("ScriptLanguage", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -85,7 +71,7 @@ namespace Ixvatro.Languages.Biml.Script
 
         public override string GetSchemaLocalName()
         {
-            return "ComponentScriptProject";
+            return "ScriptComponentProject";
         }
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
@@ -127,18 +113,6 @@ namespace Ixvatro.Languages.Biml.Script
                 return;
             }
 
-            if (IsElement(child, "ReadOnlyVariables", context))
-            {
-                ParseCollection(child, ReadOnlyVariables, context, elementName => elementName == "ScriptProjectVariableReference" ? new AstScriptProjectVariableReferenceNode(this) : null);
-                return;
-            }
-
-            if (IsElement(child, "ReadWriteVariables", context))
-            {
-                ParseCollection(child, ReadWriteVariables, context, elementName => elementName == "ScriptProjectVariableReference" ? new AstScriptProjectVariableReferenceNode(this) : null);
-                return;
-            }
-
             base.ParseChild(child, context);
         }
 
@@ -153,30 +127,23 @@ namespace Ixvatro.Languages.Biml.Script
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
             hasChildren = EmitCollection(builder, indentCount, "OutputBuffers", OutputBuffers) || hasChildren;
-            hasChildren = EmitCollection(builder, indentCount, "ReadOnlyVariables", ReadOnlyVariables) || hasChildren;
-            hasChildren = EmitCollection(builder, indentCount, "ReadWriteVariables", ReadWriteVariables) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return OutputBuffers.Count > 0 || ReadOnlyVariables.Count > 0 || ReadWriteVariables.Count > 0 || base.HasAnyBimlChildNodes();
+            return OutputBuffers.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstComponentScriptProjectOutputBufferNode item in OutputBuffers)
+            if (_outputBuffers != null)
             {
-                list.Add(item);
-            }
-            foreach (AstScriptProjectVariableReferenceNode item in ReadOnlyVariables)
-            {
-                list.Add(item);
-            }
-            foreach (AstScriptProjectVariableReferenceNode item in ReadWriteVariables)
-            {
-                list.Add(item);
+                foreach (AstComponentScriptProjectOutputBufferNode item in _outputBuffers)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }
@@ -190,8 +157,6 @@ namespace Ixvatro.Languages.Biml.Script
             }
 
             return CollectionStructureEquals(OutputBuffers, node.OutputBuffers)
-                && CollectionStructureEquals(ReadOnlyVariables, node.ReadOnlyVariables)
-                && CollectionStructureEquals(ReadWriteVariables, node.ReadWriteVariables)
                 && Equals(ScriptLanguage, node.ScriptLanguage)
                 && Equals(TargetFrameworkVersion, node.TargetFrameworkVersion);
         }

@@ -17,8 +17,10 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Table;
 using Ixvatro.Languages.Biml.Tabular;
@@ -33,6 +35,12 @@ namespace Ixvatro.Languages.Biml.Script
         private VulcanCollection<AstComponentScriptProjectOutputBufferColumnNode> _columns;
         private string _scriptName;
         private int _scriptNameSetCount;
+        private int _exclusionGroup;
+        private int _exclusionGroupSetCount;
+        private bool _isSynchronous;
+        private int _isSynchronousSetCount;
+        private int _outputId;
+        private int _outputIdSetCount;
 
         public AstComponentScriptProjectOutputBufferNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -51,6 +59,27 @@ namespace Ixvatro.Languages.Biml.Script
         {
             get { return _scriptName; }
             set { SetValue(ref _scriptName, value, "ScriptName", ref _scriptNameSetCount); }
+        }
+
+        [AstXNameBinding("ExclusionGroup", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int ExclusionGroup
+        {
+            get { return _exclusionGroup; }
+            set { SetValue(ref _exclusionGroup, value, "ExclusionGroup", ref _exclusionGroupSetCount); }
+        }
+
+        [AstXNameBinding("IsSynchronous", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool IsSynchronous
+        {
+            get { return _isSynchronous; }
+            set { SetValue(ref _isSynchronous, value, "IsSynchronous", ref _isSynchronousSetCount); }
+        }
+
+        [AstXNameBinding("OutputId", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int OutputId
+        {
+            get { return _outputId; }
+            set { SetValue(ref _outputId, value, "OutputId", ref _outputIdSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -78,6 +107,45 @@ namespace Ixvatro.Languages.Biml.Script
                 return;
             }
 
+            if (attribute.Name == "ExclusionGroup")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ExclusionGroup = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ExclusionGroup");
+                return;
+            }
+
+            if (attribute.Name == "IsSynchronous")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    IsSynchronous = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("IsSynchronous");
+                return;
+            }
+
+            if (attribute.Name == "OutputId")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    OutputId = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("OutputId");
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
         }
 
@@ -96,6 +164,9 @@ namespace Ixvatro.Languages.Biml.Script
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "ScriptName", ScriptName, null);
+            EmitAttribute(builder, "ExclusionGroup", ExclusionGroup, default(int));
+            EmitAttribute(builder, "IsSynchronous", IsSynchronous, default(bool));
+            EmitAttribute(builder, "OutputId", OutputId, default(int));
         }
 
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
@@ -113,9 +184,12 @@ namespace Ixvatro.Languages.Biml.Script
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstComponentScriptProjectOutputBufferColumnNode item in Columns)
+            if (_columns != null)
             {
-                list.Add(item);
+                foreach (AstComponentScriptProjectOutputBufferColumnNode item in _columns)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }
@@ -129,7 +203,10 @@ namespace Ixvatro.Languages.Biml.Script
             }
 
             return CollectionStructureEquals(Columns, node.Columns)
-                && Equals(ScriptName, node.ScriptName);
+                && Equals(ScriptName, node.ScriptName)
+                && Equals(ExclusionGroup, node.ExclusionGroup)
+                && Equals(IsSynchronous, node.IsSynchronous)
+                && Equals(OutputId, node.OutputId);
         }
     }
 }

@@ -17,8 +17,10 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Tabular;
@@ -108,9 +110,12 @@ namespace Ixvatro.Languages.Biml.Table
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstTableKeyColumnNode item in Columns)
+            if (_columns != null)
             {
-                list.Add(item);
+                foreach (AstTableKeyColumnNode item in _columns)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

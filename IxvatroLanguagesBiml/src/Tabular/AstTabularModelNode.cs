@@ -17,8 +17,10 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -28,7 +30,7 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Tabular
 {
-    public partial class AstTabularModelNode : AstNode
+    public partial class AstTabularModelNode : AstNamedNode
     {
         private VulcanCollection<AstTabularPerspectiveNode> _perspectives;
 
@@ -80,9 +82,12 @@ namespace Ixvatro.Languages.Biml.Tabular
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstTabularPerspectiveNode item in Perspectives)
+            if (_perspectives != null)
             {
-                list.Add(item);
+                foreach (AstTabularPerspectiveNode item in _perspectives)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

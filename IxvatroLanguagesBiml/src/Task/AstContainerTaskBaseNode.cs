@@ -17,8 +17,10 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -44,6 +46,7 @@ namespace Ixvatro.Languages.Biml.Task
         [AstXNameBinding("Container", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstContainerTaskNode))]
         [AstXNameBinding("ExecuteSQL", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExecuteSqlTaskNode))]
         [AstXNameBinding("Dataflow", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDataflowTaskNode))]
+        [AstXNameBinding("Event", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTaskEventHandlerNode))]
         [AstXNameBinding("AzureBlobDownloadTask", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAzureBlobDownloadTaskNode))]
         [AstXNameBinding("AzureSqlDataWarehouseUploadTask", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAzureSqlDataWarehouseUploadTaskNode))]
         [AstXNameBinding("BackupDatabaseTask", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstBackupDatabaseTaskNode))]
@@ -144,6 +147,8 @@ namespace Ixvatro.Languages.Biml.Task
                     return new AstExecuteSqlTaskNode(this);
                 case "Dataflow":
                     return new AstDataflowTaskNode(this);
+                case "Event":
+                    return new AstTaskEventHandlerNode(this);
                 case "AzureBlobDownloadTask":
                     return new AstAzureBlobDownloadTaskNode(this);
                 case "AzureSqlDataWarehouseUploadTask":
@@ -254,9 +259,12 @@ namespace Ixvatro.Languages.Biml.Task
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstTaskNode item in Tasks)
+            if (_tasks != null)
             {
-                list.Add(item);
+                foreach (AstTaskNode item in _tasks)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

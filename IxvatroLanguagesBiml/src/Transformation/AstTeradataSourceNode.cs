@@ -17,8 +17,10 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -60,10 +62,12 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _useDataEncryptionSetCount;
         private bool _useExtendedStringColumnsAllocation;
         private int _useExtendedStringColumnsAllocationSetCount;
+        private VulcanCollection<AstDataflowColumnMappingNode> _columns;
 
         public AstTeradataSourceNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _columns = CreateCollection<AstDataflowColumnMappingNode>("Columns");
             ErrorPath = new AstDataflowOutputPathNode(this) { Name = "Error" };
             OutputPath = new AstDataflowOutputPathNode(this) { Name = "Output" };
         }
@@ -194,6 +198,12 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             get { return _useExtendedStringColumnsAllocation; }
             set { SetValue(ref _useExtendedStringColumnsAllocation, value, "UseExtendedStringColumnsAllocation", ref _useExtendedStringColumnsAllocationSetCount); }
+        }
+
+        [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstDataflowColumnMappingNode> Columns
+        {
+            get { return _columns; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -368,6 +378,12 @@ namespace Ixvatro.Languages.Biml.Transformation
                 return;
             }
 
+            if (IsElement(child, "Columns", context))
+            {
+                ParseCollection(child, Columns, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
+                return;
+            }
+
             base.ParseChild(child, context);
         }
 
@@ -463,12 +479,13 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
             hasChildren = EmitChild(builder, indentCount, Query) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Columns", Columns) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return Query != null || base.HasAnyBimlChildNodes();
+            return Query != null || Columns.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
@@ -478,8 +495,21 @@ namespace Ixvatro.Languages.Biml.Transformation
             {
                 list.Add(Query);
             }
-            list.Add(ErrorPath);
-            list.Add(OutputPath);
+            if (_columns != null)
+            {
+                foreach (AstDataflowColumnMappingNode item in _columns)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_errorPath != null)
+            {
+                list.Add(_errorPath);
+            }
+            if (_outputPath != null)
+            {
+                list.Add(_outputPath);
+            }
             return list;
         }
 
@@ -505,7 +535,8 @@ namespace Ixvatro.Languages.Biml.Transformation
                 && ChildStructureEquals(Query, node.Query)
                 && Equals(QueryBandSessionInfo, node.QueryBandSessionInfo)
                 && Equals(UseDataEncryption, node.UseDataEncryption)
-                && Equals(UseExtendedStringColumnsAllocation, node.UseExtendedStringColumnsAllocation);
+                && Equals(UseExtendedStringColumnsAllocation, node.UseExtendedStringColumnsAllocation)
+                && CollectionStructureEquals(Columns, node.Columns);
         }
     }
 }

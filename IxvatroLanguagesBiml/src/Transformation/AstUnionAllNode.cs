@@ -17,8 +17,10 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -90,11 +92,17 @@ namespace Ixvatro.Languages.Biml.Transformation
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstDataflowInputPathNode item in InputPaths)
+            if (_inputPaths != null)
             {
-                list.Add(item);
+                foreach (AstDataflowInputPathNode item in _inputPaths)
+                {
+                    list.Add(item);
+                }
             }
-            list.Add(OutputPath);
+            if (_outputPath != null)
+            {
+                list.Add(_outputPath);
+            }
             return list;
         }
 
