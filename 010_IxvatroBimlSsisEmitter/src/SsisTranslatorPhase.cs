@@ -125,7 +125,7 @@ namespace Ixvatro.Biml.SsisEmitter
                 if (!ir.CompilerSettings.ContainsKey("SsisDeploymentModel"))
                 {
                     ir.CompilerSettings["SsisDeploymentModel"] = SsisDeploymentModel.Package;
-                    RunnableContext.ValidationReporter.Report(null, Severity.Information, ValidationCode.SettingNotSpecified, "Compiler setting SsisDeploymentModel was not specified, defaulting to Package deployment model.", "Specify CompilerSetting SsisDeploymentModel as either Package or Project.");
+                    RunnableContext.ValidationReporter.Report(null, Severity.Message, ValidationCode.SettingNotSpecified, "Compiler setting SsisDeploymentModel was not specified, defaulting to Package deployment model.", "Specify CompilerSetting SsisDeploymentModel as either Package or Project.");
                 }
 
                 if (!ir.CompilerSettings.ContainsKey("TargetPath"))
@@ -136,7 +136,7 @@ namespace Ixvatro.Biml.SsisEmitter
                 if (!ir.CompilerSettings.ContainsKey("CleanOutputFolder"))
                 {
                     ir.CompilerSettings["CleanOutputFolder"] = false;
-                    RunnableContext.ValidationReporter.Report(null, Severity.Information, ValidationCode.SettingNotSpecified, "Compiler setting CleanOutputFolder was not specified, defaulting to false.", "Specify CompilerSetting CleanOutputFolder as either true or false.");
+                    RunnableContext.ValidationReporter.Report(null, Severity.Message, ValidationCode.SettingNotSpecified, "Compiler setting CleanOutputFolder was not specified, defaulting to false.", "Specify CompilerSetting CleanOutputFolder as either true or false.");
                 }
 
                 // Stops before any directory is cleaned or file written. HasFatalErrors also
@@ -200,7 +200,7 @@ namespace Ixvatro.Biml.SsisEmitter
                 {
                     context.CurrentSsisProject = project;
 
-                    RunnableContext.ValidationReporter.Report(new ValidationItem { Severity = Severity.Information, Message = string.Format(CultureInfo.InvariantCulture, "{0}/{1} Emitting Project {2}", counter++, projectManager.Projects.Count(), project.Name) });
+                    RunnableContext.ValidationReporter.Report(new ValidationItem { Severity = Severity.Message, Message = string.Format(CultureInfo.InvariantCulture, "{0}/{1} Emitting Project {2}", counter++, projectManager.Projects.Count(), project.Name) });
 
                     int packageCounter = 1;
                     foreach (AstPackageNode package in project.PackageNodes)
@@ -265,7 +265,7 @@ namespace Ixvatro.Biml.SsisEmitter
 
         private void EmitPackage(Context context, SsisProject project, AstPackageNode package, int packageIndex, int packagesCount)
         {
-            RunnableContext.ValidationReporter.Report(new ValidationItem { Severity = Severity.Information, Message = string.Format(CultureInfo.InvariantCulture, "\t{0}/{1} Emitting Package {2}", packageIndex, packagesCount, package.Name) });
+            RunnableContext.ValidationReporter.Report(new ValidationItem { Severity = Severity.Message, Message = string.Format(CultureInfo.InvariantCulture, "\t{0}/{1} Emitting Package {2}", packageIndex, packagesCount, package.Name) });
 
             // Always false on this path.
             var isCleanSave = false;

@@ -8,6 +8,7 @@ namespace Ixvatro.Flow.FlowFramework.Files
         Source,
         Include,
         Template,
-        Exclude
+        Exclude,
+        Model, Diagram, Xaml, Configuration
     }
 }

@@ -288,7 +288,7 @@ namespace Ixvatro.Biml.SsisEmitter.IR
                 var stream = GetType().Assembly.GetManifestResourceStream("Ixvatro.Biml.SsisEmitter.Content.DataTransformationsProject.database");
                 if (stream == null)
                 {
-                    Context.RunnableContext.ValidationReporter.Report(Severity.Medium, "The database template could not be found.");
+                    Context.RunnableContext.ValidationReporter.Report(Severity.Warning, "The database template could not be found.");
                     return;
                 }
                 XNamespace ns = "http://schemas.microsoft.com/analysisservices/2003/engine";
@@ -297,7 +297,7 @@ namespace Ixvatro.Biml.SsisEmitter.IR
                 var rootElement = doc.Root;
                 if (rootElement == null)
                 {
-                    Context.RunnableContext.ValidationReporter.Report(Severity.Medium, "The database template is in an incorrect format.");
+                    Context.RunnableContext.ValidationReporter.Report(Severity.Warning, "The database template is in an incorrect format.");
                     return;
                 }
 
@@ -498,7 +498,7 @@ namespace Ixvatro.Biml.SsisEmitter.IR
 
             if (projectStream == null)
             {
-                Context.RunnableContext.ValidationReporter.Report(Severity.Medium, "The dtproj template could not be found.");
+                Context.RunnableContext.ValidationReporter.Report(Severity.Warning, "The dtproj template could not be found.");
                 return;
             }
 
@@ -890,7 +890,7 @@ namespace Ixvatro.Biml.SsisEmitter.IR
 
             if (stream == null)
             {
-                Context.RunnableContext.ValidationReporter.Report(Severity.Medium, "The dtproj template could not be found.");
+                Context.RunnableContext.ValidationReporter.Report(Severity.Warning, "The dtproj template could not be found.");
                 return;
             }
 
@@ -1008,7 +1008,7 @@ namespace Ixvatro.Biml.SsisEmitter.IR
                 var stream = GetType().Assembly.GetManifestResourceStream("Ixvatro.Biml.SsisEmitter.Content.DataTransformationsProject.dtproj.user");
                 if (stream == null)
                 {
-                    Context.RunnableContext.ValidationReporter.Report(Severity.Medium, "The dtproj.user template could not be found.");
+                    Context.RunnableContext.ValidationReporter.Report(Severity.Warning, "The dtproj.user template could not be found.");
                     return;
 
                 }

@@ -119,6 +119,20 @@ namespace Ixvatro.Biml.SsisEmitter.Model
         }
 
         /// <summary>
+        /// The enclosing scope boundary was renamed: this item's scoped name changes with it.
+        /// </summary>
+        public void NotifyScopeBoundaryScopedNameChanged(string oldScopedName, string newScopedName)
+        {
+            string suffix = "." + Name;
+            ScopedNameChanged?.Invoke(this, new VulcanPropertyChangedEventArgs("ScopedName", oldScopedName + suffix, newScopedName + suffix));
+        }
+
+        public void NotifyScopeBoundaryItemLabelChanged(string oldItemLabel, string newItemLabel)
+        {
+            ItemLabelChanged?.Invoke(this, new VulcanPropertyChangedEventArgs("ItemLabel", oldItemLabel, newItemLabel));
+        }
+
+        /// <summary>
         /// Enters the item in the symbol table of the nearest symbol table provider (the pipeline).
         /// False when there is none.
         /// </summary>

@@ -10,6 +10,8 @@ namespace Ixvatro.Biml.SsisEmitter.Model
 	/// </summary>
 	public enum ResourceStorageType
 	{
+		/// <summary>Not set; readers treat it as their usual storage (a file connection).</summary>
+		Default = -1,
 		DirectInput = 0,
 		Variable = 1,
 		FileConnection = 2

@@ -10,6 +10,7 @@ using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Biml.SsisEmitter.Model.Interfaces.ControlFlow;
 using Ixvatro.Biml.SsisEmitter.Properties;
 using System.IO;
+using Ixvatro.Languages.Biml.Platform;
 
 namespace Ixvatro.Biml.SsisEmitter.Translator
 {

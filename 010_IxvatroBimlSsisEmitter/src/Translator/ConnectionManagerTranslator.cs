@@ -45,6 +45,18 @@ namespace Ixvatro.Biml.SsisEmitter.Translator
             return ccon;
         }
 
+        /// <summary>
+        /// Connection translators are handed the connection reference; this splits it into the
+        /// reference and its connection when the connection is a TConnection.
+        /// </summary>
+        public static bool TryMatch<TConnection>(Ixvatro.Languages.Biml.AstNode node, out AstConnectionReferenceBaseNode connectionReferenceBaseNode, out TConnection connectionNode)
+            where TConnection : class
+        {
+            connectionReferenceBaseNode = node as AstConnectionReferenceBaseNode;
+            connectionNode = connectionReferenceBaseNode?.Connection as TConnection;
+            return connectionNode != null;
+        }
+
         public static IConnectionManager TranslateConnectionBase(AstConnectionReferenceBaseNode connectionReferenceBaseNode, IFrameworkItem parentItem, Context context)
         {
             var ccon = ConnectionManager.CreateConnectionManager(parentItem, context);

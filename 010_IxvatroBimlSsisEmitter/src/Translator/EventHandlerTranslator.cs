@@ -4,6 +4,7 @@ using Ixvatro.Biml.SsisEmitter.Model;
 using Ixvatro.Biml.SsisEmitter.Model.Interfaces.ControlFlow;
 using Ixvatro.Flow.FlowFramework.Model;
 using Ixvatro.Biml.SsisEmitter.Model.ControlFlow;
+using Ixvatro.Languages.Biml.Platform;
 
 namespace Ixvatro.Biml.SsisEmitter.Translator
 {

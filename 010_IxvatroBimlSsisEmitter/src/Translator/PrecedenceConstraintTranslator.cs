@@ -9,6 +9,7 @@ using Ixvatro.Flow.FlowFramework.Model;
 using Ixvatro.Utility.Extensions;
 using Ixvatro.Biml.Extensions;
 using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Platform;
 
 namespace Ixvatro.Biml.SsisEmitter.Translator
 {

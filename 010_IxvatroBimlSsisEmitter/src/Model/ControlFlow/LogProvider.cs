@@ -23,6 +23,7 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
     using System.Runtime.CompilerServices;
     using System.Text;
     using System.Xml.Linq;
+    using Ixvatro.Languages.Biml.Platform;
     using IReferenceableItem = Ixvatro.Flow.FlowFramework.Model.IReferenceableItem;
 
     #nullable enable

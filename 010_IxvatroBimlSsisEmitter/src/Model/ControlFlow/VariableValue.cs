@@ -42,10 +42,10 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
             {
                 // Writes to a read-only node are ignored without error, and the set counter is
                 // left unchanged, unless the global override is on.
-                if (Utility.ComponentModel.VulcanNotifyPropertyChanged.OverrideReadOnlyFrameworkItems || !IsAstNodeReadOnly)
+                if (Ixvatro.Utility.ComponentModel.VulcanNotifyPropertyChanged.OverrideReadOnlyFrameworkItems || !IsAstNodeReadOnly)
                 {
                     _countSetValue++;
-                    if (Utility.ComponentModel.VulcanNotifyPropertyChanged.DisableAllChangedEventInfrastructure)
+                    if (Ixvatro.Utility.ComponentModel.VulcanNotifyPropertyChanged.DisableAllChangedEventInfrastructure)
                     {
                         // With notifications disabled, the explicit-set flag records only a real
                         // change, but the field is assigned either way and no event is raised.
@@ -63,9 +63,9 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
                             _value = value;
                             _isValueExplicitlySet = true;
                             VulcanOnPropertyChanged("Value", oldValue, _value);
-                            if (Utility.ComponentModel.VulcanNotifyPropertyChanged.PropertyChangeNotificationTarget != null)
+                            if (Ixvatro.Utility.ComponentModel.VulcanNotifyPropertyChanged.PropertyChangeNotificationTarget != null)
                             {
-                                Utility.ComponentModel.VulcanNotifyPropertyChanged.PropertyChangeNotificationTarget.NotifySingletonPropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs("Value"));
+                                Ixvatro.Utility.ComponentModel.VulcanNotifyPropertyChanged.PropertyChangeNotificationTarget.NotifySingletonPropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs("Value"));
                             }
                         }
                     }
@@ -79,10 +79,10 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
             get { return _dataSubtype; }
             set
             {
-                if (Utility.ComponentModel.VulcanNotifyPropertyChanged.OverrideReadOnlyFrameworkItems || !IsAstNodeReadOnly)
+                if (Ixvatro.Utility.ComponentModel.VulcanNotifyPropertyChanged.OverrideReadOnlyFrameworkItems || !IsAstNodeReadOnly)
                 {
                     _countSetDataSubtype++;
-                    if (Utility.ComponentModel.VulcanNotifyPropertyChanged.DisableAllChangedEventInfrastructure)
+                    if (Ixvatro.Utility.ComponentModel.VulcanNotifyPropertyChanged.DisableAllChangedEventInfrastructure)
                     {
                         if (DataSubtype != value)
                         {
@@ -98,9 +98,9 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
                             _dataSubtype = value;
                             _isDataSubtypeExplicitlySet = true;
                             VulcanOnPropertyChanged("DataSubtype", oldValue, _dataSubtype);
-                            if (Utility.ComponentModel.VulcanNotifyPropertyChanged.PropertyChangeNotificationTarget != null)
+                            if (Ixvatro.Utility.ComponentModel.VulcanNotifyPropertyChanged.PropertyChangeNotificationTarget != null)
                             {
-                                Utility.ComponentModel.VulcanNotifyPropertyChanged.PropertyChangeNotificationTarget.NotifySingletonPropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs("DataSubtype"));
+                                Ixvatro.Utility.ComponentModel.VulcanNotifyPropertyChanged.PropertyChangeNotificationTarget.NotifySingletonPropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs("DataSubtype"));
                             }
                         }
                     }
@@ -114,10 +114,10 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
             get { return _dataType; }
             set
             {
-                if (Utility.ComponentModel.VulcanNotifyPropertyChanged.OverrideReadOnlyFrameworkItems || !IsAstNodeReadOnly)
+                if (Ixvatro.Utility.ComponentModel.VulcanNotifyPropertyChanged.OverrideReadOnlyFrameworkItems || !IsAstNodeReadOnly)
                 {
                     _countSetDataType++;
-                    if (Utility.ComponentModel.VulcanNotifyPropertyChanged.DisableAllChangedEventInfrastructure)
+                    if (Ixvatro.Utility.ComponentModel.VulcanNotifyPropertyChanged.DisableAllChangedEventInfrastructure)
                     {
                         _dataType = value;
                     }
@@ -132,9 +132,9 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
                             var oldValue = _dataType;
                             _dataType = value;
                             VulcanOnPropertyChanged("DataType", oldValue, _dataType);
-                            if (Utility.ComponentModel.VulcanNotifyPropertyChanged.PropertyChangeNotificationTarget != null)
+                            if (Ixvatro.Utility.ComponentModel.VulcanNotifyPropertyChanged.PropertyChangeNotificationTarget != null)
                             {
-                                Utility.ComponentModel.VulcanNotifyPropertyChanged.PropertyChangeNotificationTarget.NotifySingletonPropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs("DataType"));
+                                Ixvatro.Utility.ComponentModel.VulcanNotifyPropertyChanged.PropertyChangeNotificationTarget.NotifySingletonPropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs("DataType"));
                             }
                         }
                     }

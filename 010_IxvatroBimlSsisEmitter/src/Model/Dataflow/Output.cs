@@ -90,9 +90,9 @@ namespace Ixvatro.Biml.SsisEmitter.Model.Dataflow
         {
             this.DefaultValues.Add("ExclusionGroup", "0");
             this.DefaultValues.Add("SynchronousInputId", "0");
-            this.DefaultValues.Add("DeleteOutputOnPathDetached", Utility.ConvertValue(false, ssisVersion));
-            this.DefaultValues.Add("IsErrorOut", Utility.ConvertValue(false, ssisVersion));
-            this.DefaultValues.Add("IsSorted", Utility.ConvertValue(false, ssisVersion));
+            this.DefaultValues.Add("DeleteOutputOnPathDetached", Ixvatro.Biml.SsisEmitter.Utility.ConvertValue(false, ssisVersion));
+            this.DefaultValues.Add("IsErrorOut", Ixvatro.Biml.SsisEmitter.Utility.ConvertValue(false, ssisVersion));
+            this.DefaultValues.Add("IsSorted", Ixvatro.Biml.SsisEmitter.Utility.ConvertValue(false, ssisVersion));
 
         }
 

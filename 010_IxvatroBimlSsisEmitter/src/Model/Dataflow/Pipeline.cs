@@ -114,7 +114,7 @@ namespace Ixvatro.Biml.SsisEmitter.Model.Dataflow
             DefaultValues.Add("EngineThreads", "10");
             // The text stored here comes from Utility.ConvertValue and is compared with
             // bool.ToString text when runInOptimizedMode is emitted.
-            DefaultValues.Add("RunInOptimizedMode", Utility.ConvertValue(false, ssisVersion));
+            DefaultValues.Add("RunInOptimizedMode", Ixvatro.Biml.SsisEmitter.Utility.ConvertValue(false, ssisVersion));
             // Name and Description are written through the indexer rather than Add, so an entry
             // already present for those keys is replaced.
             DefaultValues["Name"] = "pipelineXml";

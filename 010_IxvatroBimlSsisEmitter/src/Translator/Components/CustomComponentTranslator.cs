@@ -13,6 +13,7 @@ using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Utility;
+using Ixvatro.Languages.Biml.Platform;
 
 namespace Ixvatro.Biml.SsisEmitter.Translator.Components
 {
@@ -310,7 +311,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components
                         propertyNode.TypeConverter,
                         propertyNode.UITypeEditor,
                         propertyNode.ContainsId,
-                        propertyNode.SupportsExpression ? SsisCustomPropertyExpressionType.Dynamic : SsisCustomPropertyExpressionType.None,
+                        propertyNode.SupportsExpression ? SsisCustomPropertyExpressionType.Notify : SsisCustomPropertyExpressionType.None,
                         propertyNode.IsArray,
                         propertyNode.ContainsId && !translated,
                         context);

@@ -13,6 +13,7 @@ using Ixvatro.Languages.Biml;
 using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Utility.Xml;
 using Ixvatro.Utility.Logging;
+using Ixvatro.Languages.Biml.Platform;
 
 namespace Ixvatro.Biml.SsisEmitter.Translator.ConnectionManagers
 {

@@ -14,6 +14,7 @@ using Ixvatro.Biml.SsisEmitter.Model.ControlFlow;
 using Ixvatro.Biml.SsisEmitter.Model.Interfaces;
 using Ixvatro.Biml.SsisEmitter.Model.Interfaces.ControlFlow;
 using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Languages.Biml.Platform;
 
 namespace Ixvatro.Biml.SsisEmitter.Translator.ConnectionManagers
 {

@@ -80,7 +80,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Containers
             {
                 // A task with no translator is reported and skipped rather than thrown, so the
                 // remaining tasks are still emitted.
-                context.RunnableContext.ValidationReporter.Report(Severity.Medium, "No translator was found for the task {0} of type {1} in container {2}.", task.Name, task.GetType().Name, containerNode.Name);
+                context.RunnableContext.ValidationReporter.Report(Severity.Warning, "No translator was found for the task {0} of type {1} in container {2}.", task.Name, task.GetType().Name, containerNode.Name);
             }
         }
         

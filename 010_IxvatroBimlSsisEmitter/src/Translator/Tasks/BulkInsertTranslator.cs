@@ -47,7 +47,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Tasks
 
                 // The source is resolved with DelayValidation from Ssis2014 on and with
                 // ReturnValue before that. The destination uses the default return type.
-                var source = TaskResourceTranslator.ToTaskSource(context, node.Source, executable, context.SsisVersion >= Context.PackageVersion.Ssis2014 ? ObjectReturnType.DelayValidation : ObjectReturnType.ReturnValue);
+                var source = TaskResourceTranslator.ToTaskSource(context, node.Source, executable, context.SsisVersion >= Context.PackageVersion.Ssis2014 ? ObjectReturnType.ReturnName : ObjectReturnType.ReturnValue);
                 var destination = TaskResourceTranslator.ToTaskSource(context, node.Destination, executable);
                 var formatFile = TaskResourceTranslator.ToTaskSource(context, node.FormatFile, executable, ObjectReturnType.ReturnValue);
 

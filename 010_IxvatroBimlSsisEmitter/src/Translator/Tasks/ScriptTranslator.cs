@@ -37,7 +37,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Tasks
 				// is not reported twice.
 				if (context.SsisVersion == SsisVersion.Ssis2005)
 				{
-					context.RunnableContext.ValidationReporter.Report(node, Severity.High, "Node {0}: Script Tasks are not presently supported for SSIS 2005 targets.", scriptTask.Name);
+					context.RunnableContext.ValidationReporter.Report(node, Severity.Error, "Node {0}: Script Tasks are not presently supported for SSIS 2005 targets.", scriptTask.Name);
 					throw new AlreadyReportedValidationException();
 				}
 				else

@@ -20,12 +20,18 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Tasks
     using Ixvatro.Utility.Extensions;
     using Ixvatro.Utility.Logging;
     using Ixvatro.Utility.Xml;
+    using Ixvatro.Languages.Biml.Platform;
 
     /// <summary>
     /// AST to Emitter transformation of Dataflow Tasks.
     /// </summary>
     internal static class DataflowTranslator
     {
+        /// <summary>
+        /// The first release with the 2012 package format, as the task translators compare it.
+        /// </summary>
+        internal const SsisVersion SsisVersions2012 = SsisVersion.Ssis2012;
+
         /// <summary>
         /// Translates an AST node into an Emitter tree.
         /// </summary>

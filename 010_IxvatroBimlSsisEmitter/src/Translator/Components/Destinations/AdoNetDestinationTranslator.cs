@@ -22,6 +22,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Destinations
     using Ixvatro.Utility.DataType;
     using Ixvatro.Utility.Extensions;
     using Ixvatro.Utility.Logging;
+    using Ixvatro.Languages.Biml.Platform;
 
     using static Ixvatro.Biml.SsisEmitter.Utility;
     #endregion

@@ -19,6 +19,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Destinations
     using Ixvatro.Languages.Biml.Transformation.Destination;
     using Ixvatro.Utility.Extensions;
     using Ixvatro.Utility.Logging;
+    using Ixvatro.Languages.Biml.Platform;
     #endregion
 
     /// <summary>
