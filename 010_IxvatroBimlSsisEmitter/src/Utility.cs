@@ -562,7 +562,7 @@ namespace Ixvatro.Biml.SsisEmitter
                 return null;
             }
 
-            foreach (var pair in ProtectedCharacters.Reverse())
+            foreach (var pair in Enumerable.Reverse(ProtectedCharacters))
             {
                 text = text.Replace(pair.Value, pair.Key);
             }
@@ -615,7 +615,7 @@ namespace Ixvatro.Biml.SsisEmitter
         /// </summary>
         public static void WriteFile(string content, string filePath)
         {
-            string directory = Path.GetDirectoryName(filePath);
+            string directory = System.IO.Path.GetDirectoryName(filePath);
             if (!string.IsNullOrEmpty(directory))
             {
                 Directory.CreateDirectory(directory);

@@ -22,7 +22,7 @@ namespace Ixvatro.Biml.SsisEmitter
         /// Triple DES in CBC mode, under a key derived from the password and a random salt. The salt
         /// and IV are written as attributes, the ciphertext as base64.
         /// </summary>
-        public static XElement EncryptWithPassword(XElement element, string password)
+        public static XElement EncryptWithPassword(this XElement element, string password)
         {
             byte[] salt = new byte[8];
             using (var random = RandomNumberGenerator.Create())
@@ -69,7 +69,7 @@ namespace Ixvatro.Biml.SsisEmitter
         /// Protects the element's XML text (the whole element, or only its content) for the current
         /// user and returns it as base64.
         /// </summary>
-        public static string EncryptWithUserKey(XElement element, Encoding encoding, bool includeElement)
+        public static string EncryptWithUserKey(this XElement element, Encoding encoding, bool includeElement)
         {
             string text = includeElement
                 ? element.ToString(SaveOptions.DisableFormatting)
@@ -77,6 +77,15 @@ namespace Ixvatro.Biml.SsisEmitter
 
             byte[] protectedBytes = ProtectedData.Protect(encoding.GetBytes(text), null, DataProtectionScope.CurrentUser);
             return Convert.ToBase64String(protectedBytes);
+        }
+
+        /// <summary>
+        /// Replaces the element's content by its user-key protected form (see EncryptWithUserKey);
+        /// the name and attributes stay.
+        /// </summary>
+        public static void EncryptValueWithUserKey(this XElement element, Encoding encoding, bool includeElement)
+        {
+            element.SetValue(EncryptWithUserKey(element, encoding, includeElement));
         }
     }
 }

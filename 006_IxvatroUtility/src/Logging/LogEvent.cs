@@ -13,8 +13,10 @@ namespace Ixvatro.Utility.Logging
         }
     }
 
-    public class LogEvent
+    public class LogEvent : IDisposable
     {
+        public void Dispose() => this.LogEnd();
+
         public LoggingManager LoggingManager { get; private set; }
         public LogType LogType { get; private set; }
         public string Category { get; private set; }

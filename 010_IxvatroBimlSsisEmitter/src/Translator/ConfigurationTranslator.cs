@@ -11,6 +11,7 @@ using Ixvatro.Biml.SsisEmitter.Model.Interfaces.ControlFlow;
 using Ixvatro.Biml.SsisEmitter.Properties;
 using System.IO;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml;
 
 namespace Ixvatro.Biml.SsisEmitter.Translator
 {

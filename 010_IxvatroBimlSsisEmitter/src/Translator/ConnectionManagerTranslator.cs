@@ -12,6 +12,7 @@ using System.Text;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Utility.Extensions;
 using System.Xml;
+using Ixvatro.Languages.Biml;
 
 namespace Ixvatro.Biml.SsisEmitter.Translator
 {

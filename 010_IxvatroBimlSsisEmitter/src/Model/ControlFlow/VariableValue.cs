@@ -63,9 +63,9 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
                             _value = value;
                             _isValueExplicitlySet = true;
                             VulcanOnPropertyChanged("Value", oldValue, _value);
-                            if (Ixvatro.Utility.ComponentModel.VulcanNotifyPropertyChanged.PropertyChangeNotificationTarget != null)
+                            if (PropertyChangeNotificationTarget != null)
                             {
-                                Ixvatro.Utility.ComponentModel.VulcanNotifyPropertyChanged.PropertyChangeNotificationTarget.NotifySingletonPropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs("Value"));
+                                PropertyChangeNotificationTarget.NotifySingletonPropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs("Value"));
                             }
                         }
                     }
@@ -98,9 +98,9 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
                             _dataSubtype = value;
                             _isDataSubtypeExplicitlySet = true;
                             VulcanOnPropertyChanged("DataSubtype", oldValue, _dataSubtype);
-                            if (Ixvatro.Utility.ComponentModel.VulcanNotifyPropertyChanged.PropertyChangeNotificationTarget != null)
+                            if (PropertyChangeNotificationTarget != null)
                             {
-                                Ixvatro.Utility.ComponentModel.VulcanNotifyPropertyChanged.PropertyChangeNotificationTarget.NotifySingletonPropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs("DataSubtype"));
+                                PropertyChangeNotificationTarget.NotifySingletonPropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs("DataSubtype"));
                             }
                         }
                     }
@@ -132,9 +132,9 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
                             var oldValue = _dataType;
                             _dataType = value;
                             VulcanOnPropertyChanged("DataType", oldValue, _dataType);
-                            if (Ixvatro.Utility.ComponentModel.VulcanNotifyPropertyChanged.PropertyChangeNotificationTarget != null)
+                            if (PropertyChangeNotificationTarget != null)
                             {
-                                Ixvatro.Utility.ComponentModel.VulcanNotifyPropertyChanged.PropertyChangeNotificationTarget.NotifySingletonPropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs("DataType"));
+                                PropertyChangeNotificationTarget.NotifySingletonPropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs("DataType"));
                             }
                         }
                     }
@@ -338,7 +338,7 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
                         // Enum.Parse accepts a member name in any case and also a numeric string.
                         // The numeric form is what GetBimlAttributeFragment writes, so emitted
                         // markup parses back to the same value.
-                        SsisVariableDataType enumDataType = (SsisVariableDataType) Enum.Parse(typeof(SsisVariableDataType), attribute.Value, caseInsensitive: true);
+                        SsisVariableDataType enumDataType = (SsisVariableDataType) Enum.Parse(typeof(SsisVariableDataType), attribute.Value, ignoreCase: true);
                         DataType = enumDataType;
                     }
                     catch (Exception) { }

@@ -148,10 +148,10 @@ namespace Ixvatro.Biml.SsisEmitter.Model.Dataflow {
         private void PopulateDefaultValues(SsisVersion ssisVersion) {
             DefaultValues.Add("ContactInfo", string.Empty);
             DefaultValues.Add("LocaleId", "-1");
-            DefaultValues.Add("ValidateExternalMetadata", Utility.ConvertValue(true, ssisVersion));
+            DefaultValues.Add("ValidateExternalMetadata", Ixvatro.Biml.SsisEmitter.Utility.ConvertValue(true, ssisVersion));
             DefaultValues.Add("PipelineVersion", "0");
             DefaultValues.Add("Version", "0");
-            DefaultValues.Add("UsesDispositions", Utility.ConvertValue(false, ssisVersion));
+            DefaultValues.Add("UsesDispositions", Ixvatro.Biml.SsisEmitter.Utility.ConvertValue(false, ssisVersion));
         }
         
         [AstXNameBinding("componentClassID", PropertyRole.Optional, SchemaType.Attribute, false)]

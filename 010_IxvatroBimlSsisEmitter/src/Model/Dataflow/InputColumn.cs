@@ -84,6 +84,17 @@ namespace Ixvatro.Biml.SsisEmitter.Model.Dataflow
             return LineageId.Substring(start, LineageId.Length - start - 1);
         }
 
+        /// <summary>
+        /// From 2012 on the emitted ref id follows the column's name; call this after renaming it.
+        /// </summary>
+        public void UpdateEmitRefId(Context context)
+        {
+            if (context.SsisVersion >= ModelIteration.Denali)
+            {
+                EmitRefId = RefId;
+            }
+        }
+
         public override string GetSchemaLocalName()
         {
             return "inputColumn";

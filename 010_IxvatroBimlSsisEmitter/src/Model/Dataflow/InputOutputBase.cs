@@ -50,6 +50,11 @@ namespace Ixvatro.Biml.SsisEmitter.Model.Dataflow
             }
         }
 
+        /// <summary>
+        /// The component the input or output belongs to.
+        /// </summary>
+        public Component Component => ParentItem as Component;
+
         public bool HasSideEffects { get; set; }
 
         public bool Dangling { get; set; }

@@ -29,6 +29,7 @@ namespace Ixvatro.Biml.SsisEmitter.Model.Dataflow
     using Ixvatro.Utility.Files;
     using Ixvatro.Utility.Xml;
     using Ixvatro.Utility.Tuples;
+    using Ixvatro.Flow.FlowFramework;
     
     using UnencodedXml = Ixvatro.Utility.Xml.UnencodedXml;
     

@@ -737,9 +737,9 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components
         /// Short form for plain properties: no id, no expression notification, and the type
         /// converter and editor only when given.
         /// </summary>
-        public static void AddPropertyNode(this PipelinePropertyProvider propertyProvider, string name, TypeCode dataType, bool isArray, object value, string description, string typeConverter = "", string editor = "", Ixvatro.Biml.SsisEmitter.IR.Context context = null)
+        public static void AddPropertyNode(this PipelinePropertyProvider propertyProvider, string name, TypeCode dataType, bool isArray, object value, string description, string typeConverter = "", string editor = "", bool containsId = false, Ixvatro.Biml.SsisEmitter.IR.Context context = null)
         {
-            AddPropertyNode(propertyProvider, name, dataType, isArray, value, description, typeConverter, editor, false, SsisCustomPropertyExpressionType.None, context);
+            AddPropertyNode(propertyProvider, name, dataType, isArray, value, description, typeConverter, editor, containsId, SsisCustomPropertyExpressionType.None, context);
         }
 
         public static void AddPropertyNode(PipelinePropertyProvider propertyProvider, string name, TypeCode dataType, bool isArray, object value, string description, string typeConverter, string uiTypeEditor, bool containsId, SsisCustomPropertyExpressionType expressionType, Ixvatro.Biml.SsisEmitter.IR.Context context)
@@ -995,7 +995,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components
         /// position come from the arguments, and error handling is reset to NotUsed. No override
         /// node is applied here.
         /// </summary>
-        public static OutputColumn CreateOutputColumnFromExisting(Output parentItem, string name, OutputColumn existingColumn, Ixvatro.Biml.SsisEmitter.IR.Context context, int sortKeyPosition, string externalMetadataColumnId, int mappedColumnId)
+        public static OutputColumn CreateOutputColumnFromExisting(Output parentItem, string name, OutputColumn existingColumn, Ixvatro.Biml.SsisEmitter.IR.Context context, int sortKeyPosition = 0, string externalMetadataColumnId = "0", int mappedColumnId = 0)
         {
             var toReturn = new OutputColumn(parentItem, context)
             {

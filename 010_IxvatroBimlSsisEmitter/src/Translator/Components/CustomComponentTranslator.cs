@@ -14,6 +14,7 @@ using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Utility;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Flow.FlowFramework;
 
 namespace Ixvatro.Biml.SsisEmitter.Translator.Components
 {

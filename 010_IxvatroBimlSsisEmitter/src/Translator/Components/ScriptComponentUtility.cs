@@ -1,5 +1,6 @@
 namespace Ixvatro.Biml.SsisEmitter.Translator.Components
 {
+	using Path = System.IO.Path;
 	using System;
 	using System.CodeDom.Compiler;
 	using System.Collections.Generic;

@@ -122,7 +122,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.ConnectionManagers
                 ConnectionManagerTranslator.WriteConnectionParameter(xmlWriter, connectionManager, "WebHdfsDomain", node.Tenant);
                 ConnectionManagerTranslator.WriteConnectionParameter(xmlWriter, connectionManager, "WebHdfsHostName", node.Host);
                 // Only the password is written encrypted; every other parameter is plain.
-                ConnectionManagerTranslator.WriteConnectionParameter(xmlWriter, connectionManager, "WebHdfsPassword", password, writeAsEncrypted: true);
+                ConnectionManagerTranslator.WriteConnectionParameter(xmlWriter, connectionManager, "WebHdfsPassword", password, isSensitive: true);
 
                 context.ConnectionParameters[connectionManager] = sb.ToString();
             }

@@ -104,7 +104,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.ConnectionManagers
                 ConnectionManagerTranslator.WriteConnectionParameter(xmlWriter, connectionManager, "TargetServerVersion", ConnectionManagerTranslator.GetTargetServerVersion(context.SsisVersion));
                 ConnectionManagerTranslator.WriteConnectionParameter(xmlWriter, connectionManager, "TenantId", node.TenantId);
                 // The application key is the only parameter written encrypted.
-                ConnectionManagerTranslator.WriteConnectionParameter(xmlWriter, connectionManager, "ApplicationKey", node.ApplicationKey, writeAsEncrypted: true);
+                ConnectionManagerTranslator.WriteConnectionParameter(xmlWriter, connectionManager, "ApplicationKey", node.ApplicationKey, isSensitive: true);
                 
                 context.ConnectionParameters[connectionManager] = sb.ToString();
             }

@@ -96,7 +96,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.ConnectionManagers
             {
                 // writeIfDefault makes the key appear even when it holds its default value. It is
                 // also written encrypted.
-                ConnectionManagerTranslator.WriteConnectionParameter(xmlWriter, connectionManager, "AccountKey", node.AccountKey, writeAsEncrypted: true, writeIfDefault: true);
+                ConnectionManagerTranslator.WriteConnectionParameter(xmlWriter, connectionManager, "AccountKey", node.AccountKey, isSensitive: true);
                 ConnectionManagerTranslator.WriteConnectionParameter(xmlWriter, connectionManager, "AccountName", node.Account);
                 ConnectionManagerTranslator.WriteConnectionParameter(xmlWriter, connectionManager, "ConnectionString", node.RenderedConnectionString);
                 ConnectionManagerTranslator.WriteConnectionParameter(xmlWriter, connectionManager, "TargetServerVersion", ConnectionManagerTranslator.GetTargetServerVersion(context.SsisVersion));

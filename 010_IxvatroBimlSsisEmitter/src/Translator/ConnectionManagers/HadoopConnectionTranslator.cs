@@ -70,7 +70,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.ConnectionManagers
 
                 // Object data starts from the generic template, which carries only the connection
                 // string. The password elements are appended after it.
-                var objectData = XElement.Parse(ConnectionManagerTranslator.CreateGenericObjectData("HadoopConnectionManager", connectionParameters, string.Empty, null, context.SsisVersion));
+                var objectData = XElement.Parse(ConnectionManagerTranslator.CreateGenericObjectData("HadoopConnectionManager", connectionParameters, string.Empty, null, context.SsisVersion, false));
 
                 // The WebHDFS password element is added only when the WebHDFS child exists and its
                 // password is not blank. A whitespace-only password is left out.

@@ -154,7 +154,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Containers
                 Package designerPackage = null;
 
                 if (needsDesignerFile)
-                    designerPackage = ssisPackage.Duplicate(null) as Package;
+                    designerPackage = ssisPackage.Duplicate((IFrameworkItem)null) as Package;
 
                 ExecutableTranslator.ProcessExecutable(ssisPackage, packageNode, context, designerPackage);
 

@@ -124,7 +124,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Tasks
                 return string.Empty;
             }
 
-            if (delimiter.TryParse(out Delimiter possibleEnumMatch))
+            if (delimiter.TryParse(false, out Delimiter possibleEnumMatch))
             {
                 switch (possibleEnumMatch)
                 {

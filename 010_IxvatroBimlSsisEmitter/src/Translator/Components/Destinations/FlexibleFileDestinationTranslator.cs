@@ -135,6 +135,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Destinations
                         InputColumn inputColumn =
                             ComponentTranslator.CreateReadOnlyInputColumn(
                                 input,
+                                name: string.Empty,
                                 externalMetadataColumnId:
                                 context.SsisVersion >= SsisVersion.Ssis2012
                                 ? mapping.ExternalMetadataColumn.RefId

@@ -154,7 +154,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Sources
         private static void GetDataTypeInfo(System.Data.DataColumn column, out SsisDataType ssisDataType, out int precision, out int scale, out int length, bool isErrorOutput)
         {
             Type type = column.DataType;
-            System.Data.DbType dbType = type.ToDbType();
+            System.Data.DbType dbType = DataTypeConversion.ToDbType(type);
             precision = 0;
             scale = 0;
             length = 1;

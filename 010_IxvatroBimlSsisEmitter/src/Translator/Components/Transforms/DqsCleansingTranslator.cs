@@ -67,15 +67,15 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Transforms
 
                 // Despite its name, this property holds the numeric knowledge-base id, not the
                 // name.
-                _ = ComponentTranslator.AddPropertyNode(dqs, "KnowledgebaseName", System.TypeCode.Int64, false, knowledgeBaseId, string.Empty, "NOTBROWSABLE", string.Empty, false, SsisCustomPropertyExpressionType.None, context);
-                _ = ComponentTranslator.AddPropertyNode(dqs, "UserComponentTypeName", System.TypeCode.String, false, context.VersionResource.GetString("DqsCleansingTypeName"), string.Empty, string.Empty, string.Empty, false, SsisCustomPropertyExpressionType.None, context);
-                _ = ComponentTranslator.AddPropertyNode(dqs, "PackageName", System.TypeCode.String, false, package.Name, string.Empty, string.Empty, string.Empty, false, SsisCustomPropertyExpressionType.None, context);
-                _ = ComponentTranslator.AddPropertyNode(dqs, "TaskId", System.TypeCode.String, false, executable.DtsxId, string.Empty, string.Empty, string.Empty, false, SsisCustomPropertyExpressionType.None, context);
-                _ = ComponentTranslator.AddPropertyNode(dqs, "EncryptConnection", System.TypeCode.Boolean, false, node.EncryptConnection, string.Empty, string.Empty, string.Empty, false, SsisCustomPropertyExpressionType.None, context);
-                _ = ComponentTranslator.AddPropertyNode(dqs, "StandardizeOutput", System.TypeCode.Boolean, false, node.StandardizeOutput, string.Empty, string.Empty, string.Empty, false, SsisCustomPropertyExpressionType.None, context);
-                _ = ComponentTranslator.AddPropertyNode(dqs, "ConfidenceOutputColumnExists", System.TypeCode.Boolean, false, node.EnableConfidenceColumn, string.Empty, string.Empty, string.Empty, false, SsisCustomPropertyExpressionType.None, context);
-                _ = ComponentTranslator.AddPropertyNode(dqs, "ReasonOutputColumnExists", System.TypeCode.Boolean, false, node.EnableReasonColumn, string.Empty, string.Empty, string.Empty, false, SsisCustomPropertyExpressionType.None, context);
-                _ = ComponentTranslator.AddPropertyNode(dqs, "AppendedDataOutputColumnExists", System.TypeCode.Boolean, false, node.EnableAppendedDataColumn, string.Empty, string.Empty, string.Empty, false, SsisCustomPropertyExpressionType.None, context);
+                ComponentTranslator.AddPropertyNode(dqs, "KnowledgebaseName", System.TypeCode.Int64, false, knowledgeBaseId, string.Empty, "NOTBROWSABLE", string.Empty, false, SsisCustomPropertyExpressionType.None, context);
+                ComponentTranslator.AddPropertyNode(dqs, "UserComponentTypeName", System.TypeCode.String, false, context.VersionResource.GetString("DqsCleansingTypeName"), string.Empty, string.Empty, string.Empty, false, SsisCustomPropertyExpressionType.None, context);
+                ComponentTranslator.AddPropertyNode(dqs, "PackageName", System.TypeCode.String, false, package.Name, string.Empty, string.Empty, string.Empty, false, SsisCustomPropertyExpressionType.None, context);
+                ComponentTranslator.AddPropertyNode(dqs, "TaskId", System.TypeCode.String, false, executable.DtsxId, string.Empty, string.Empty, string.Empty, false, SsisCustomPropertyExpressionType.None, context);
+                ComponentTranslator.AddPropertyNode(dqs, "EncryptConnection", System.TypeCode.Boolean, false, node.EncryptConnection, string.Empty, string.Empty, string.Empty, false, SsisCustomPropertyExpressionType.None, context);
+                ComponentTranslator.AddPropertyNode(dqs, "StandardizeOutput", System.TypeCode.Boolean, false, node.StandardizeOutput, string.Empty, string.Empty, string.Empty, false, SsisCustomPropertyExpressionType.None, context);
+                ComponentTranslator.AddPropertyNode(dqs, "ConfidenceOutputColumnExists", System.TypeCode.Boolean, false, node.EnableConfidenceColumn, string.Empty, string.Empty, string.Empty, false, SsisCustomPropertyExpressionType.None, context);
+                ComponentTranslator.AddPropertyNode(dqs, "ReasonOutputColumnExists", System.TypeCode.Boolean, false, node.EnableReasonColumn, string.Empty, string.Empty, string.Empty, false, SsisCustomPropertyExpressionType.None, context);
+                ComponentTranslator.AddPropertyNode(dqs, "AppendedDataOutputColumnExists", System.TypeCode.Boolean, false, node.EnableAppendedDataColumn, string.Empty, string.Empty, string.Empty, false, SsisCustomPropertyExpressionType.None, context);
                 dqs.connections.Add(ComponentTranslator.CreateConnection(node.Connection, "DQS", string.Empty, dqs, context));
 
                 var input = ComponentTranslator.TranslateInput(node.InputPath, dqs, string.Empty, context);
@@ -132,11 +132,11 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Transforms
                     // 4000 is the largest length a DT_WSTR column can take.
                     var appendedDataOutputColumn = CreateOutputColumn(context, "Appended Data", output, node, SsisDataType.DT_WSTR, length: 4000);
                     output.outputColumns.Add(appendedDataOutputColumn);
-                    _ = ComponentTranslator.AddPropertyNode(dqs, "AppendedDataOutputLineageId", System.TypeCode.Int32, false, appendedDataOutputColumn.RefId, string.Empty, string.Empty, string.Empty, true, SsisCustomPropertyExpressionType.None, context);
+                    ComponentTranslator.AddPropertyNode(dqs, "AppendedDataOutputLineageId", System.TypeCode.Int32, false, appendedDataOutputColumn.RefId, string.Empty, string.Empty, string.Empty, true, SsisCustomPropertyExpressionType.None, context);
 
                     var appendedDataSchemaOutputColumn = CreateOutputColumn(context, "Appended Data Schema", output, node, SsisDataType.DT_WSTR, length: 4000);
                     output.outputColumns.Add(appendedDataSchemaOutputColumn);
-                    _ = ComponentTranslator.AddPropertyNode(dqs, "AppendedDataSchemaOutputLineageId", System.TypeCode.Int32, false, appendedDataSchemaOutputColumn.RefId, string.Empty, string.Empty, string.Empty, true, SsisCustomPropertyExpressionType.None, context);
+                    ComponentTranslator.AddPropertyNode(dqs, "AppendedDataSchemaOutputLineageId", System.TypeCode.Int32, false, appendedDataSchemaOutputColumn.RefId, string.Empty, string.Empty, string.Empty, true, SsisCustomPropertyExpressionType.None, context);
                 }
 
                 if (hasErrorOutput)
@@ -162,11 +162,11 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Transforms
         private static void ProcessInputColumn(AstDqsCleansingNode node, string connectionString, long knowledgeBaseId, Context context, Input input, OutputColumn predecessorOutputColumn, OutputColumn sourceOutputColumn, OutputColumn errorOutputColumn, AstDqsCleansingColumnMappingNode selectedColumn, OutputColumn outputColumn, OutputColumn statusColumn, OutputColumn confidenceOutputColumn, OutputColumn reasonOutputColumn)
         {
             var inputColumn = ComponentTranslator.CreateReadOnlyInputColumn(input, predecessorOutputColumn, context);
-            _ = ComponentTranslator.AddPropertyNode(inputColumn, "SourceOutputLineageId", System.TypeCode.Int32, sourceOutputColumn.RefId, string.Empty, true, SsisCustomPropertyExpressionType.None, context);
+            ComponentTranslator.AddPropertyNode(inputColumn, "SourceOutputLineageId", System.TypeCode.Int32, sourceOutputColumn.RefId, string.Empty, true, SsisCustomPropertyExpressionType.None, context);
 
             if (errorOutputColumn != null)
             {
-                _ = ComponentTranslator.AddPropertyNode(inputColumn, "ErrorOutputLinageId", System.TypeCode.Int32, errorOutputColumn.RefId, string.Empty, true, SsisCustomPropertyExpressionType.None, context);
+                ComponentTranslator.AddPropertyNode(inputColumn, "ErrorOutputLinageId", System.TypeCode.Int32, errorOutputColumn.RefId, string.Empty, true, SsisCustomPropertyExpressionType.None, context);
             }   
 
             if (selectedColumn != null)
@@ -179,26 +179,26 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Transforms
                     throw new Exception();
                 }
 
-                _ = ComponentTranslator.AddPropertyNode(inputColumn, "DomainName", System.TypeCode.String, selectedColumn.Domain, string.Empty, false, SsisCustomPropertyExpressionType.None, context);
+                ComponentTranslator.AddPropertyNode(inputColumn, "DomainName", System.TypeCode.String, selectedColumn.Domain, string.Empty, false, SsisCustomPropertyExpressionType.None, context);
                 // This is written with the invariant culture so the text does not depend on the
                 // current culture.
-                _ = ComponentTranslator.AddPropertyNode(inputColumn, "DomainId", System.TypeCode.Int64, domainId.ToString(System.Globalization.CultureInfo.InvariantCulture), string.Empty, false, SsisCustomPropertyExpressionType.None, context);
-                _ = ComponentTranslator.AddPropertyNode(inputColumn, "CorrectedOutputIsString", System.TypeCode.Boolean, false, string.Empty, false, SsisCustomPropertyExpressionType.None, context);
+                ComponentTranslator.AddPropertyNode(inputColumn, "DomainId", System.TypeCode.Int64, domainId.ToString(System.Globalization.CultureInfo.InvariantCulture), string.Empty, false, SsisCustomPropertyExpressionType.None, context);
+                ComponentTranslator.AddPropertyNode(inputColumn, "CorrectedOutputIsString", System.TypeCode.Boolean, false, string.Empty, false, SsisCustomPropertyExpressionType.None, context);
                 // statusColumn and outputColumn are always set when selectedColumn is set, so
                 // these RefIds exist here.
-                _ = ComponentTranslator.AddPropertyNode(inputColumn, "StatusOutputLineageId", System.TypeCode.Int32, statusColumn.RefId, string.Empty, true, SsisCustomPropertyExpressionType.None, context);
-                _ = ComponentTranslator.AddPropertyNode(inputColumn, "CorrectedOutputLineageId", System.TypeCode.Int32, outputColumn.RefId, string.Empty, true, SsisCustomPropertyExpressionType.None, context);
+                ComponentTranslator.AddPropertyNode(inputColumn, "StatusOutputLineageId", System.TypeCode.Int32, statusColumn.RefId, string.Empty, true, SsisCustomPropertyExpressionType.None, context);
+                ComponentTranslator.AddPropertyNode(inputColumn, "CorrectedOutputLineageId", System.TypeCode.Int32, outputColumn.RefId, string.Empty, true, SsisCustomPropertyExpressionType.None, context);
 
                 if (node.EnableConfidenceColumn)
                 {
                     // ProcessOutputColumn fills this only when the same flag is on, so both places
                     // must test the same flag.
-                    _ = ComponentTranslator.AddPropertyNode(inputColumn, "ConfidenceOutputLineageId", System.TypeCode.Int32, confidenceOutputColumn.RefId, string.Empty, true, SsisCustomPropertyExpressionType.None, context);
+                    ComponentTranslator.AddPropertyNode(inputColumn, "ConfidenceOutputLineageId", System.TypeCode.Int32, confidenceOutputColumn.RefId, string.Empty, true, SsisCustomPropertyExpressionType.None, context);
                 }
 
                 if (node.EnableReasonColumn)
                 {
-                    _ = ComponentTranslator.AddPropertyNode(inputColumn, "ReasonOutputLineageId", System.TypeCode.Int32, reasonOutputColumn.RefId, string.Empty, true, SsisCustomPropertyExpressionType.None, context);
+                    ComponentTranslator.AddPropertyNode(inputColumn, "ReasonOutputLineageId", System.TypeCode.Int32, reasonOutputColumn.RefId, string.Empty, true, SsisCustomPropertyExpressionType.None, context);
                 }
             }
 

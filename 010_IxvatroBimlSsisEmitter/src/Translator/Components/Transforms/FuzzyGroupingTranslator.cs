@@ -14,6 +14,7 @@ using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Utility.DataType;
 using Ixvatro.Utility.Extensions;
 using Ixvatro.Utility.Logging;
+using Ixvatro.Flow.FlowFramework;
 
 namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Transforms
 {
@@ -254,7 +255,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Transforms
                 "Specifies the column type. The valid values are KeyIn, KeyOut, Score, Input, and Clean.", "tcColumnType", context: context);
             ComponentTranslator.AddPropertyNode(columnBase, "InputId", TypeCode.Int32, false, lineageId,
                 "Specifies the ID of the input column. The value must be a positive integer.", 
-                notifyVSaysIgnore: true, context: context);
+                containsId: true, context: context);
         }
 
         private static ComparisonFlags CombineFlagCollection(IEnumerable<ComparisonFlags> comparisonFlags)

@@ -133,7 +133,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Transforms
         {
             ComponentTranslator.AddPropertyNode(columnBase, "DestinationColumn", TypeCode.Int32, false,
                             outputLineageId, "The lineage ID of the output column that will receive the value from this input column. Or -1 if column’s value is not used in output rows.",
-                            notifyVSaysIgnore: true, context: context);
+                            containsId: true, context: context);
 
             // Input columns mapped without a pivot key value pass null here.
             ComponentTranslator.AddNullableProperty(columnBase, "PivotKeyValue", TypeCode.String, pivotKeyValue, 
@@ -142,7 +142,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Transforms
 
         private static void AddOutputColumnProperties(PipelinePropertyProvider columnBase, bool pivotKey, Context context)
         {
-            ComponentTranslator.AddPropertyNode(columnBase, "PivotKey", TypeCode.Boolean, pivotKey, 
+            ComponentTranslator.AddPropertyNode(columnBase, "PivotKey", TypeCode.Boolean, false, pivotKey, 
                 "Indicates whether the value in the PivotKeyValue property is written to the column in the new row.", context: context);
         }
     }
