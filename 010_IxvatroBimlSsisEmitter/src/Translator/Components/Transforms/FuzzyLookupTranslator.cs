@@ -284,7 +284,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Transforms
             ComponentTranslator.AddNullableProperty(columnBase, "CopyFromReferenceColumn", TypeCode.String, "escaped", referenceColumn.IsNullOrWhiteSpace() ? null : referenceColumn, "Specifies the reference table column that is copied to the output for each match result.", SsisCustomPropertyExpressionType.None, context);
             // Custom-value property; lineageId is null for columns copied from the reference
             // table.
-            ComponentTranslator.AddPropertyNode(columnBase, "SourceInputColumnLineageID", TypeCode.Int32, isArray: false, lineageId, "Specifies the lineage identifier of the input column from which to copy to this output column for each match.", string.Empty, string.Empty, customValue: true, SsisCustomPropertyExpressionType.None, context);
+            ComponentTranslator.AddPropertyNode(columnBase, "SourceInputColumnLineageID", TypeCode.Int32, isArray: false, lineageId, "Specifies the lineage identifier of the input column from which to copy to this output column for each match.", string.Empty, string.Empty, containsId: true, SsisCustomPropertyExpressionType.None, context);
             ComponentTranslator.AddPropertyNode(columnBase, "ColumnType", TypeCode.Int32, isArray: false, columnType, "Specifies whether the column is used to indicate confidence or similarity.", "tcColumnType", string.Empty, containsId: false, SsisCustomPropertyExpressionType.None, context);
         }
 
