@@ -10,9 +10,18 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
@@ -35,9 +44,9 @@ namespace Ixvatro.Languages.Biml.FileFormat
         private int _headerRowsToSkipSetCount;
         private int _dataRowsToSkip;
         private int _dataRowsToSkipSetCount;
-        private Delimiter _rowDelimiter = Delimiter.CrLf;
+        private string _rowDelimiter;
         private int _rowDelimiterSetCount;
-        private Delimiter _headerRowDelimiter = Delimiter.CrLf;
+        private string _headerRowDelimiter;
         private int _headerRowDelimiterSetCount;
         private string _locale;
         private int _localeSetCount;
@@ -99,14 +108,14 @@ namespace Ixvatro.Languages.Biml.FileFormat
         }
 
         [AstXNameBinding("RowDelimiter", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public Delimiter RowDelimiter
+        public string RowDelimiter
         {
             get { return _rowDelimiter; }
             set { SetValue(ref _rowDelimiter, value, "RowDelimiter", ref _rowDelimiterSetCount); }
         }
 
         [AstXNameBinding("HeaderRowDelimiter", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public Delimiter HeaderRowDelimiter
+        public string HeaderRowDelimiter
         {
             get { return _headerRowDelimiter; }
             set { SetValue(ref _headerRowDelimiter, value, "HeaderRowDelimiter", ref _headerRowDelimiterSetCount); }
@@ -239,7 +248,7 @@ namespace Ixvatro.Languages.Biml.FileFormat
 
             if (attribute.Name == "RowDelimiter")
             {
-                Delimiter value;
+                string value;
                 if (TryParseValue(attribute, out value))
                 {
                     RowDelimiter = value;
@@ -252,7 +261,7 @@ namespace Ixvatro.Languages.Biml.FileFormat
 
             if (attribute.Name == "HeaderRowDelimiter")
             {
-                Delimiter value;
+                string value;
                 if (TryParseValue(attribute, out value))
                 {
                     HeaderRowDelimiter = value;
@@ -300,8 +309,8 @@ namespace Ixvatro.Languages.Biml.FileFormat
             EmitAttribute(builder, "ColumnNamesInFirstDataRow", ColumnNamesInFirstDataRow, default(bool));
             EmitAttribute(builder, "HeaderRowsToSkip", HeaderRowsToSkip, default(int));
             EmitAttribute(builder, "DataRowsToSkip", DataRowsToSkip, default(int));
-            EmitAttribute(builder, "RowDelimiter", RowDelimiter, Delimiter.CrLf);
-            EmitAttribute(builder, "HeaderRowDelimiter", HeaderRowDelimiter, Delimiter.CrLf);
+            EmitAttribute(builder, "RowDelimiter", RowDelimiter, null);
+            EmitAttribute(builder, "HeaderRowDelimiter", HeaderRowDelimiter, null);
             EmitAttribute(builder, "Locale", Locale, null);
         }
 

@@ -10,10 +10,19 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
 
@@ -23,6 +32,7 @@ namespace Ixvatro.Languages.Biml.Task
     {
         private AstTaskflowOutputPathNode _outputPath;
         private int _outputPathSetCount;
+        private VulcanCollection<AstLogEventNode> _logEvents;
         private bool _delayValidation;
         private int _delayValidationSetCount;
         private bool _disabled;
@@ -33,12 +43,15 @@ namespace Ixvatro.Languages.Biml.Task
         private VulcanCollection<AstPropertyExpressionNode> _expressions;
         private AstTaskflowPrecedenceConstraintsNode _precedenceConstraints;
         private int _precedenceConstraintsSetCount;
+        private VulcanCollection<AstTaskEventHandlerNode> _events;
 
         protected AstTaskNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _logEvents = CreateCollection<AstLogEventNode>("LogEvents");
             _variables = CreateCollection<AstVariableNode>("Variables");
             _expressions = CreateCollection<AstPropertyExpressionNode>("Expressions");
+            _events = CreateCollection<AstTaskEventHandlerNode>("Events");
             OutputPath = new AstTaskflowOutputPathNode(this) { Name = "Output" };
         }
 
@@ -47,6 +60,12 @@ namespace Ixvatro.Languages.Biml.Task
         {
             get { return _outputPath; }
             set { SetChild(ref _outputPath, value, "OutputPath", ref _outputPathSetCount); }
+        }
+
+        [AstXNameBinding("LogEvent", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstLogEventNode> LogEvents
+        {
+            get { return _logEvents; }
         }
 
         [AstXNameBinding("DelayValidation", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -87,6 +106,12 @@ namespace Ixvatro.Languages.Biml.Task
         {
             get { return _precedenceConstraints; }
             set { SetChild(ref _precedenceConstraints, value, "PrecedenceConstraints", ref _precedenceConstraintsSetCount); }
+        }
+
+        [AstXNameBinding("TaskEventHandler", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstTaskEventHandlerNode> Events
+        {
+            get { return _events; }
         }
 
         [Browsable(false)]
@@ -149,6 +174,12 @@ namespace Ixvatro.Languages.Biml.Task
 
         protected override void ParseChild(XElement child, ParserContext context)
         {
+            if (IsElement(child, "LogEvents", context))
+            {
+                ParseCollection(child, LogEvents, context, elementName => elementName == "LogEvent" ? new AstLogEventNode(this) : null);
+                return;
+            }
+
             if (IsElement(child, "Variables", context))
             {
                 ParseCollection(child, Variables, context, elementName => elementName == "Variable" ? new AstVariableNode(this) : null);
@@ -167,6 +198,12 @@ namespace Ixvatro.Languages.Biml.Task
                 return;
             }
 
+            if (IsElement(child, "Events", context))
+            {
+                ParseCollection(child, Events, context, elementName => elementName == "TaskEventHandler" ? new AstTaskEventHandlerNode(this) : null);
+                return;
+            }
+
             base.ParseChild(child, context);
         }
 
@@ -181,20 +218,26 @@ namespace Ixvatro.Languages.Biml.Task
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "LogEvents", LogEvents) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "Variables", Variables) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "Expressions", Expressions) || hasChildren;
             hasChildren = EmitChild(builder, indentCount, PrecedenceConstraints) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Events", Events) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return Variables.Count > 0 || Expressions.Count > 0 || PrecedenceConstraints != null || base.HasAnyBimlChildNodes();
+            return LogEvents.Count > 0 || Variables.Count > 0 || Expressions.Count > 0 || PrecedenceConstraints != null || Events.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            foreach (AstLogEventNode item in LogEvents)
+            {
+                list.Add(item);
+            }
             foreach (AstVariableNode item in Variables)
             {
                 list.Add(item);
@@ -206,6 +249,10 @@ namespace Ixvatro.Languages.Biml.Task
             if (PrecedenceConstraints != null)
             {
                 list.Add(PrecedenceConstraints);
+            }
+            foreach (AstTaskEventHandlerNode item in Events)
+            {
+                list.Add(item);
             }
             list.Add(OutputPath);
             return list;
@@ -220,12 +267,14 @@ namespace Ixvatro.Languages.Biml.Task
             }
 
             return ChildStructureEquals(OutputPath, node.OutputPath)
+                && CollectionStructureEquals(LogEvents, node.LogEvents)
                 && Equals(DelayValidation, node.DelayValidation)
                 && Equals(Disabled, node.Disabled)
                 && Equals(LoggingMode, node.LoggingMode)
                 && CollectionStructureEquals(Variables, node.Variables)
                 && CollectionStructureEquals(Expressions, node.Expressions)
-                && ChildStructureEquals(PrecedenceConstraints, node.PrecedenceConstraints);
+                && ChildStructureEquals(PrecedenceConstraints, node.PrecedenceConstraints)
+                && CollectionStructureEquals(Events, node.Events);
         }
     }
 }

@@ -1,0 +1,118 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Fact
+{
+    public partial class AstCubeDimensionRegularBindingNode : AstNode
+    {
+        private AstAttributeNode _granularityAttribute;
+        private int _granularityAttributeSetCount;
+
+        public AstCubeDimensionRegularBindingNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("GranularityAttributeName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstAttributeNode GranularityAttribute
+        {
+            get { return _granularityAttribute; }
+            set
+            {
+                SetReference(ref _granularityAttribute, value, "GranularityAttribute", ref _granularityAttributeSetCount);
+                OnGranularityAttributeChanged();
+            }
+        }
+
+        partial void OnGranularityAttributeChanged();
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstCubeDimensionRegularBindingNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "CubeDimensionRegularBinding";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "GranularityAttributeName")
+            {
+                AddUnboundReference("GranularityAttribute", attribute, context);
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "GranularityAttribute")
+            {
+                AstAttributeNode referenceValue = LookupReference<AstAttributeNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    GranularityAttribute = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "GranularityAttribute")
+            {
+                GranularityAttribute = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitReferenceAttribute(builder, "GranularityAttributeName", GranularityAttribute);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstCubeDimensionRegularBindingNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return ReferenceStructureEquals(GranularityAttribute, node.GranularityAttribute);
+        }
+    }
+}

@@ -1,0 +1,179 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Task
+{
+    public partial class AstScriptTaskNode : AstTaskNode
+    {
+        private string _materializedScriptProject;
+        private int _materializedScriptProjectSetCount;
+        private string _projectCoreName;
+        private int _projectCoreNameSetCount;
+        private VulcanCollection<AstVariableResourceNode> _readOnlyVariables;
+        private VulcanCollection<AstVariableResourceNode> _readWriteVariables;
+
+        public AstScriptTaskNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+            _readOnlyVariables = CreateCollection<AstVariableResourceNode>("ReadOnlyVariables");
+            _readWriteVariables = CreateCollection<AstVariableResourceNode>("ReadWriteVariables");
+        }
+
+        [AstXNameBinding("MaterializedScriptProject", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string MaterializedScriptProject
+        {
+            get { return _materializedScriptProject; }
+            set { SetValue(ref _materializedScriptProject, value, "MaterializedScriptProject", ref _materializedScriptProjectSetCount); }
+        }
+
+        [AstXNameBinding("ProjectCoreName", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ProjectCoreName
+        {
+            get { return _projectCoreName; }
+            set { SetValue(ref _projectCoreName, value, "ProjectCoreName", ref _projectCoreNameSetCount); }
+        }
+
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstVariableResourceNode> ReadOnlyVariables
+        {
+            get { return _readOnlyVariables; }
+        }
+
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstVariableResourceNode> ReadWriteVariables
+        {
+            get { return _readWriteVariables; }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstScriptTaskNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "ScriptTask";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "MaterializedScriptProject")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    MaterializedScriptProject = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("MaterializedScriptProject");
+                return;
+            }
+
+            if (attribute.Name == "ProjectCoreName")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ProjectCoreName = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ProjectCoreName");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "ReadOnlyVariables", context))
+            {
+                ParseCollection(child, ReadOnlyVariables, context, elementName => elementName == "VariableInput" ? new AstVariableResourceNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "ReadWriteVariables", context))
+            {
+                ParseCollection(child, ReadWriteVariables, context, elementName => elementName == "VariableInput" ? new AstVariableResourceNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "MaterializedScriptProject", MaterializedScriptProject, null);
+            EmitAttribute(builder, "ProjectCoreName", ProjectCoreName, null);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "ReadOnlyVariables", ReadOnlyVariables) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "ReadWriteVariables", ReadWriteVariables) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return ReadOnlyVariables.Count > 0 || ReadWriteVariables.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            foreach (AstVariableResourceNode item in ReadOnlyVariables)
+            {
+                list.Add(item);
+            }
+            foreach (AstVariableResourceNode item in ReadWriteVariables)
+            {
+                list.Add(item);
+            }
+            return list;
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstScriptTaskNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(MaterializedScriptProject, node.MaterializedScriptProject)
+                && Equals(ProjectCoreName, node.ProjectCoreName)
+                && CollectionStructureEquals(ReadOnlyVariables, node.ReadOnlyVariables)
+                && CollectionStructureEquals(ReadWriteVariables, node.ReadWriteVariables);
+        }
+    }
+}

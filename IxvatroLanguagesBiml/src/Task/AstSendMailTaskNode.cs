@@ -1,0 +1,367 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Task
+{
+    public partial class AstSendMailTaskNode : AstTaskNode
+    {
+        private string _bccLine;
+        private int _bccLineSetCount;
+        private string _cCLine;
+        private int _cCLineSetCount;
+        private string _fromLine;
+        private int _fromLineSetCount;
+        private SendMailTaskPriority _priority;
+        private int _prioritySetCount;
+        private AstConnectionBaseNode _smtpConnection;
+        private int _smtpConnectionSetCount;
+        private AstTaskResourceNode _source;
+        private int _sourceSetCount;
+        private string _subject;
+        private int _subjectSetCount;
+        private string _toLine;
+        private int _toLineSetCount;
+
+        public AstSendMailTaskNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("BccLine", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string BccLine
+        {
+            get { return _bccLine; }
+            set { SetValue(ref _bccLine, value, "BccLine", ref _bccLineSetCount); }
+        }
+
+        [AstXNameBinding("CCLine", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string CCLine
+        {
+            get { return _cCLine; }
+            set { SetValue(ref _cCLine, value, "CCLine", ref _cCLineSetCount); }
+        }
+
+        [AstXNameBinding("FromLine", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string FromLine
+        {
+            get { return _fromLine; }
+            set { SetValue(ref _fromLine, value, "FromLine", ref _fromLineSetCount); }
+        }
+
+        [AstXNameBinding("Priority", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public SendMailTaskPriority Priority
+        {
+            get { return _priority; }
+            set { SetValue(ref _priority, value, "Priority", ref _prioritySetCount); }
+        }
+
+        [AstXNameBinding("SmtpConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstConnectionBaseNode SmtpConnection
+        {
+            get { return _smtpConnection; }
+            set
+            {
+                SetReference(ref _smtpConnection, value, "SmtpConnection", ref _smtpConnectionSetCount);
+                OnSmtpConnectionChanged();
+            }
+        }
+
+        partial void OnSmtpConnectionChanged();
+
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDirectResourceNode))]
+        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
+        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExternalFileResourceNode))]
+        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileResourceNode))]
+        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
+        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
+        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPackageResourceNode))]
+        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPersistFileResourceNode))]
+        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstStringVariableResourceNode))]
+        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariableResourceNode))]
+        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariablesResourceNode))]
+        public AstTaskResourceNode Source
+        {
+            get { return _source; }
+            set { SetChild(ref _source, value, "Source", ref _sourceSetCount); }
+        }
+
+        [AstXNameBinding("Subject", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Subject
+        {
+            get { return _subject; }
+            set { SetValue(ref _subject, value, "Subject", ref _subjectSetCount); }
+        }
+
+        [AstXNameBinding("ToLine", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ToLine
+        {
+            get { return _toLine; }
+            set { SetValue(ref _toLine, value, "ToLine", ref _toLineSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstSendMailTaskNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "SendMailTask";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "BccLine")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    BccLine = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("BccLine");
+                return;
+            }
+
+            if (attribute.Name == "CCLine")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CCLine = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CCLine");
+                return;
+            }
+
+            if (attribute.Name == "FromLine")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    FromLine = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("FromLine");
+                return;
+            }
+
+            if (attribute.Name == "Priority")
+            {
+                SendMailTaskPriority value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Priority = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Priority");
+                return;
+            }
+
+            if (attribute.Name == "SmtpConnectionName")
+            {
+                AddUnboundReference("SmtpConnection", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "Subject")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Subject = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Subject");
+                return;
+            }
+
+            if (attribute.Name == "ToLine")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ToLine = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ToLine");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
+            {
+                Source = ParseSingleton(child, "Source", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        private AstTaskResourceNode CreateAstTaskResourceNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "TableResource":
+                    return new AstTableResourceNode(this);
+                case "DirectInput":
+                    return new AstDirectResourceNode(this);
+                case "EnvironmentVariableResource":
+                    return new AstEnvironmentVariableResourceNode(this);
+                case "ExternalFileResource":
+                    return new AstExternalFileResourceNode(this);
+                case "FileNameFromVariableResource":
+                    return new AstFileNameFromVariableResourceNode(this);
+                case "FileInput":
+                    return new AstFileResourceNode(this);
+                case "FlatFileResource":
+                    return new AstFlatFileResourceNode(this);
+                case "HadoopScriptResource":
+                    return new AstHadoopScriptResourceNode(this);
+                case "IndirectFileResource":
+                    return new AstIndirectFileResourceNode(this);
+                case "IndirectSqlServerResource":
+                    return new AstIndirectSqlServerResourceNode(this);
+                case "MaintenanceCleanupFolderTaskResource":
+                    return new AstMaintenanceCleanupFolderTaskResourceNode(this);
+                case "PackageResource":
+                    return new AstPackageResourceNode(this);
+                case "PersistFileResource":
+                    return new AstPersistFileResourceNode(this);
+                case "StringVariableResource":
+                    return new AstStringVariableResourceNode(this);
+                case "TableFromVariableResource":
+                    return new AstTableFromVariableResourceNode(this);
+                case "UnmanagedTableResource":
+                    return new AstUnmanagedTableResourceNode(this);
+                case "VariableInput":
+                    return new AstVariableResourceNode(this);
+                case "VariablesResource":
+                    return new AstVariablesResourceNode(this);
+                default:
+                    return null;
+            }
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "SmtpConnection")
+            {
+                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    SmtpConnection = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "SmtpConnection")
+            {
+                SmtpConnection = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "BccLine", BccLine, null);
+            EmitAttribute(builder, "CCLine", CCLine, null);
+            EmitAttribute(builder, "FromLine", FromLine, null);
+            EmitAttribute(builder, "Priority", Priority, default(SendMailTaskPriority));
+            EmitReferenceAttribute(builder, "SmtpConnectionName", SmtpConnection);
+            EmitAttribute(builder, "Subject", Subject, null);
+            EmitAttribute(builder, "ToLine", ToLine, null);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitChild(builder, indentCount, Source) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Source != null || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (Source != null)
+            {
+                list.Add(Source);
+            }
+            return list;
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstSendMailTaskNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(BccLine, node.BccLine)
+                && Equals(CCLine, node.CCLine)
+                && Equals(FromLine, node.FromLine)
+                && Equals(Priority, node.Priority)
+                && ReferenceStructureEquals(SmtpConnection, node.SmtpConnection)
+                && ChildStructureEquals(Source, node.Source)
+                && Equals(Subject, node.Subject)
+                && Equals(ToLine, node.ToLine);
+        }
+    }
+}

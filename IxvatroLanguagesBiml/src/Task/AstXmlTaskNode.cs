@@ -1,0 +1,542 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Task
+{
+    public partial class AstXmlTaskNode : AstTaskNode
+    {
+        private AstTaskResourceNode _destination;
+        private int _destinationSetCount;
+        private XmlTaskDiffAlgorithm _diffAlgorithm;
+        private int _diffAlgorithmSetCount;
+        private AstTaskResourceNode _diffGramDestination;
+        private int _diffGramDestinationSetCount;
+        private bool _failOnDifference;
+        private int _failOnDifferenceSetCount;
+        private bool _failOnValidationFail;
+        private int _failOnValidationFailSetCount;
+        private AstTaskResourceNode _mergeXPathSource;
+        private int _mergeXPathSourceSetCount;
+        private XmlTaskOperationType _operationType;
+        private int _operationTypeSetCount;
+        private bool _overwriteDestination;
+        private int _overwriteDestinationSetCount;
+        private bool _putResultInOneNode;
+        private int _putResultInOneNodeSetCount;
+        private bool _saveOperationResult;
+        private int _saveOperationResultSetCount;
+        private AstTaskResourceNode _secondOperand;
+        private int _secondOperandSetCount;
+        private AstTaskResourceNode _source;
+        private int _sourceSetCount;
+        private XmlTaskValidationType _validationType;
+        private int _validationTypeSetCount;
+        private XmlTaskXPathOperation _xPathOperation;
+        private int _xPathOperationSetCount;
+
+        public AstXmlTaskNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDirectResourceNode))]
+        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
+        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExternalFileResourceNode))]
+        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileResourceNode))]
+        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
+        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
+        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPackageResourceNode))]
+        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPersistFileResourceNode))]
+        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstStringVariableResourceNode))]
+        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariableResourceNode))]
+        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariablesResourceNode))]
+        public AstTaskResourceNode Destination
+        {
+            get { return _destination; }
+            set { SetChild(ref _destination, value, "Destination", ref _destinationSetCount); }
+        }
+
+        [AstXNameBinding("DiffAlgorithm", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public XmlTaskDiffAlgorithm DiffAlgorithm
+        {
+            get { return _diffAlgorithm; }
+            set { SetValue(ref _diffAlgorithm, value, "DiffAlgorithm", ref _diffAlgorithmSetCount); }
+        }
+
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDirectResourceNode))]
+        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
+        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExternalFileResourceNode))]
+        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileResourceNode))]
+        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
+        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
+        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPackageResourceNode))]
+        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPersistFileResourceNode))]
+        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstStringVariableResourceNode))]
+        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariableResourceNode))]
+        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariablesResourceNode))]
+        public AstTaskResourceNode DiffGramDestination
+        {
+            get { return _diffGramDestination; }
+            set { SetChild(ref _diffGramDestination, value, "DiffGramDestination", ref _diffGramDestinationSetCount); }
+        }
+
+        [AstXNameBinding("FailOnDifference", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool FailOnDifference
+        {
+            get { return _failOnDifference; }
+            set { SetValue(ref _failOnDifference, value, "FailOnDifference", ref _failOnDifferenceSetCount); }
+        }
+
+        [AstXNameBinding("FailOnValidationFail", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool FailOnValidationFail
+        {
+            get { return _failOnValidationFail; }
+            set { SetValue(ref _failOnValidationFail, value, "FailOnValidationFail", ref _failOnValidationFailSetCount); }
+        }
+
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDirectResourceNode))]
+        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
+        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExternalFileResourceNode))]
+        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileResourceNode))]
+        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
+        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
+        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPackageResourceNode))]
+        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPersistFileResourceNode))]
+        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstStringVariableResourceNode))]
+        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariableResourceNode))]
+        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariablesResourceNode))]
+        public AstTaskResourceNode MergeXPathSource
+        {
+            get { return _mergeXPathSource; }
+            set { SetChild(ref _mergeXPathSource, value, "MergeXPathSource", ref _mergeXPathSourceSetCount); }
+        }
+
+        [AstXNameBinding("OperationType", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public XmlTaskOperationType OperationType
+        {
+            get { return _operationType; }
+            set { SetValue(ref _operationType, value, "OperationType", ref _operationTypeSetCount); }
+        }
+
+        [AstXNameBinding("OverwriteDestination", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool OverwriteDestination
+        {
+            get { return _overwriteDestination; }
+            set { SetValue(ref _overwriteDestination, value, "OverwriteDestination", ref _overwriteDestinationSetCount); }
+        }
+
+        [AstXNameBinding("PutResultInOneNode", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool PutResultInOneNode
+        {
+            get { return _putResultInOneNode; }
+            set { SetValue(ref _putResultInOneNode, value, "PutResultInOneNode", ref _putResultInOneNodeSetCount); }
+        }
+
+        [AstXNameBinding("SaveOperationResult", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool SaveOperationResult
+        {
+            get { return _saveOperationResult; }
+            set { SetValue(ref _saveOperationResult, value, "SaveOperationResult", ref _saveOperationResultSetCount); }
+        }
+
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDirectResourceNode))]
+        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
+        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExternalFileResourceNode))]
+        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileResourceNode))]
+        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
+        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
+        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPackageResourceNode))]
+        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPersistFileResourceNode))]
+        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstStringVariableResourceNode))]
+        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariableResourceNode))]
+        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariablesResourceNode))]
+        public AstTaskResourceNode SecondOperand
+        {
+            get { return _secondOperand; }
+            set { SetChild(ref _secondOperand, value, "SecondOperand", ref _secondOperandSetCount); }
+        }
+
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDirectResourceNode))]
+        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
+        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExternalFileResourceNode))]
+        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileResourceNode))]
+        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
+        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
+        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPackageResourceNode))]
+        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPersistFileResourceNode))]
+        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstStringVariableResourceNode))]
+        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariableResourceNode))]
+        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariablesResourceNode))]
+        public AstTaskResourceNode Source
+        {
+            get { return _source; }
+            set { SetChild(ref _source, value, "Source", ref _sourceSetCount); }
+        }
+
+        [AstXNameBinding("ValidationType", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public XmlTaskValidationType ValidationType
+        {
+            get { return _validationType; }
+            set { SetValue(ref _validationType, value, "ValidationType", ref _validationTypeSetCount); }
+        }
+
+        [AstXNameBinding("XPathOperation", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public XmlTaskXPathOperation XPathOperation
+        {
+            get { return _xPathOperation; }
+            set { SetValue(ref _xPathOperation, value, "XPathOperation", ref _xPathOperationSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstXmlTaskNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "XmlTask";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "DiffAlgorithm")
+            {
+                XmlTaskDiffAlgorithm value;
+                if (TryParseValue(attribute, out value))
+                {
+                    DiffAlgorithm = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("DiffAlgorithm");
+                return;
+            }
+
+            if (attribute.Name == "FailOnDifference")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    FailOnDifference = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("FailOnDifference");
+                return;
+            }
+
+            if (attribute.Name == "FailOnValidationFail")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    FailOnValidationFail = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("FailOnValidationFail");
+                return;
+            }
+
+            if (attribute.Name == "OperationType")
+            {
+                XmlTaskOperationType value;
+                if (TryParseValue(attribute, out value))
+                {
+                    OperationType = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("OperationType");
+                return;
+            }
+
+            if (attribute.Name == "OverwriteDestination")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    OverwriteDestination = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("OverwriteDestination");
+                return;
+            }
+
+            if (attribute.Name == "PutResultInOneNode")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    PutResultInOneNode = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("PutResultInOneNode");
+                return;
+            }
+
+            if (attribute.Name == "SaveOperationResult")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SaveOperationResult = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SaveOperationResult");
+                return;
+            }
+
+            if (attribute.Name == "ValidationType")
+            {
+                XmlTaskValidationType value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ValidationType = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ValidationType");
+                return;
+            }
+
+            if (attribute.Name == "XPathOperation")
+            {
+                XmlTaskXPathOperation value;
+                if (TryParseValue(attribute, out value))
+                {
+                    XPathOperation = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("XPathOperation");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
+            {
+                Destination = ParseSingleton(child, "Destination", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
+            {
+                DiffGramDestination = ParseSingleton(child, "DiffGramDestination", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
+            {
+                MergeXPathSource = ParseSingleton(child, "MergeXPathSource", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
+            {
+                SecondOperand = ParseSingleton(child, "SecondOperand", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
+            {
+                Source = ParseSingleton(child, "Source", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        private AstTaskResourceNode CreateAstTaskResourceNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "TableResource":
+                    return new AstTableResourceNode(this);
+                case "DirectInput":
+                    return new AstDirectResourceNode(this);
+                case "EnvironmentVariableResource":
+                    return new AstEnvironmentVariableResourceNode(this);
+                case "ExternalFileResource":
+                    return new AstExternalFileResourceNode(this);
+                case "FileNameFromVariableResource":
+                    return new AstFileNameFromVariableResourceNode(this);
+                case "FileInput":
+                    return new AstFileResourceNode(this);
+                case "FlatFileResource":
+                    return new AstFlatFileResourceNode(this);
+                case "HadoopScriptResource":
+                    return new AstHadoopScriptResourceNode(this);
+                case "IndirectFileResource":
+                    return new AstIndirectFileResourceNode(this);
+                case "IndirectSqlServerResource":
+                    return new AstIndirectSqlServerResourceNode(this);
+                case "MaintenanceCleanupFolderTaskResource":
+                    return new AstMaintenanceCleanupFolderTaskResourceNode(this);
+                case "PackageResource":
+                    return new AstPackageResourceNode(this);
+                case "PersistFileResource":
+                    return new AstPersistFileResourceNode(this);
+                case "StringVariableResource":
+                    return new AstStringVariableResourceNode(this);
+                case "TableFromVariableResource":
+                    return new AstTableFromVariableResourceNode(this);
+                case "UnmanagedTableResource":
+                    return new AstUnmanagedTableResourceNode(this);
+                case "VariableInput":
+                    return new AstVariableResourceNode(this);
+                case "VariablesResource":
+                    return new AstVariablesResourceNode(this);
+                default:
+                    return null;
+            }
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "DiffAlgorithm", DiffAlgorithm, default(XmlTaskDiffAlgorithm));
+            EmitAttribute(builder, "FailOnDifference", FailOnDifference, default(bool));
+            EmitAttribute(builder, "FailOnValidationFail", FailOnValidationFail, default(bool));
+            EmitAttribute(builder, "OperationType", OperationType, default(XmlTaskOperationType));
+            EmitAttribute(builder, "OverwriteDestination", OverwriteDestination, default(bool));
+            EmitAttribute(builder, "PutResultInOneNode", PutResultInOneNode, default(bool));
+            EmitAttribute(builder, "SaveOperationResult", SaveOperationResult, default(bool));
+            EmitAttribute(builder, "ValidationType", ValidationType, default(XmlTaskValidationType));
+            EmitAttribute(builder, "XPathOperation", XPathOperation, default(XmlTaskXPathOperation));
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitChild(builder, indentCount, Destination) || hasChildren;
+            hasChildren = EmitChild(builder, indentCount, DiffGramDestination) || hasChildren;
+            hasChildren = EmitChild(builder, indentCount, MergeXPathSource) || hasChildren;
+            hasChildren = EmitChild(builder, indentCount, SecondOperand) || hasChildren;
+            hasChildren = EmitChild(builder, indentCount, Source) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Destination != null || DiffGramDestination != null || MergeXPathSource != null || SecondOperand != null || Source != null || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (Destination != null)
+            {
+                list.Add(Destination);
+            }
+            if (DiffGramDestination != null)
+            {
+                list.Add(DiffGramDestination);
+            }
+            if (MergeXPathSource != null)
+            {
+                list.Add(MergeXPathSource);
+            }
+            if (SecondOperand != null)
+            {
+                list.Add(SecondOperand);
+            }
+            if (Source != null)
+            {
+                list.Add(Source);
+            }
+            return list;
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstXmlTaskNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return ChildStructureEquals(Destination, node.Destination)
+                && Equals(DiffAlgorithm, node.DiffAlgorithm)
+                && ChildStructureEquals(DiffGramDestination, node.DiffGramDestination)
+                && Equals(FailOnDifference, node.FailOnDifference)
+                && Equals(FailOnValidationFail, node.FailOnValidationFail)
+                && ChildStructureEquals(MergeXPathSource, node.MergeXPathSource)
+                && Equals(OperationType, node.OperationType)
+                && Equals(OverwriteDestination, node.OverwriteDestination)
+                && Equals(PutResultInOneNode, node.PutResultInOneNode)
+                && Equals(SaveOperationResult, node.SaveOperationResult)
+                && ChildStructureEquals(SecondOperand, node.SecondOperand)
+                && ChildStructureEquals(Source, node.Source)
+                && Equals(ValidationType, node.ValidationType)
+                && Equals(XPathOperation, node.XPathOperation);
+        }
+    }
+}

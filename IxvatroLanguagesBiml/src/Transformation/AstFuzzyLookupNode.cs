@@ -1,0 +1,451 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Transformation
+{
+    public partial class AstFuzzyLookupNode : AstSingleInTransformationNode
+    {
+        private AstDataflowOutputPathNode _outputPath;
+        private int _outputPathSetCount;
+        private bool _autoPassThroughInputColumns;
+        private int _autoPassThroughInputColumnsSetCount;
+        private AstConnectionBaseNode _connection;
+        private int _connectionSetCount;
+        private bool _copyReferenceTable;
+        private int _copyReferenceTableSetCount;
+        private bool _dropExistingIndex;
+        private int _dropExistingIndexSetCount;
+        private string _exhaustive;
+        private int _exhaustiveSetCount;
+        private string _matchIndexName;
+        private int _matchIndexNameSetCount;
+        private FuzzyLookupTransformMatchIndexOption _matchIndexOptions;
+        private int _matchIndexOptionsSetCount;
+        private string _maxMemoryUsage;
+        private int _maxMemoryUsageSetCount;
+        private string _minSimilarity;
+        private int _minSimilaritySetCount;
+        private AstTaskResourceNode _referenceTable;
+        private int _referenceTableSetCount;
+        private bool _warmCaches;
+        private int _warmCachesSetCount;
+
+        public AstFuzzyLookupNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+            OutputPath = new AstDataflowOutputPathNode(this) { Name = "Output" };
+        }
+
+        [AstXNameBinding("OutputPath", PropertyRole.Definition, SchemaType.Child, false)]
+        public AstDataflowOutputPathNode OutputPath
+        {
+            get { return _outputPath; }
+            set { SetChild(ref _outputPath, value, "OutputPath", ref _outputPathSetCount); }
+        }
+
+        [AstXNameBinding("AutoPassThroughInputColumns", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool AutoPassThroughInputColumns
+        {
+            get { return _autoPassThroughInputColumns; }
+            set { SetValue(ref _autoPassThroughInputColumns, value, "AutoPassThroughInputColumns", ref _autoPassThroughInputColumnsSetCount); }
+        }
+
+        [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstConnectionBaseNode Connection
+        {
+            get { return _connection; }
+            set
+            {
+                SetReference(ref _connection, value, "Connection", ref _connectionSetCount);
+                OnConnectionChanged();
+            }
+        }
+
+        partial void OnConnectionChanged();
+
+        [AstXNameBinding("CopyReferenceTable", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool CopyReferenceTable
+        {
+            get { return _copyReferenceTable; }
+            set { SetValue(ref _copyReferenceTable, value, "CopyReferenceTable", ref _copyReferenceTableSetCount); }
+        }
+
+        [AstXNameBinding("DropExistingIndex", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool DropExistingIndex
+        {
+            get { return _dropExistingIndex; }
+            set { SetValue(ref _dropExistingIndex, value, "DropExistingIndex", ref _dropExistingIndexSetCount); }
+        }
+
+        [AstXNameBinding("Exhaustive", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Exhaustive
+        {
+            get { return _exhaustive; }
+            set { SetValue(ref _exhaustive, value, "Exhaustive", ref _exhaustiveSetCount); }
+        }
+
+        [AstXNameBinding("MatchIndexName", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string MatchIndexName
+        {
+            get { return _matchIndexName; }
+            set { SetValue(ref _matchIndexName, value, "MatchIndexName", ref _matchIndexNameSetCount); }
+        }
+
+        [AstXNameBinding("MatchIndexOptions", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public FuzzyLookupTransformMatchIndexOption MatchIndexOptions
+        {
+            get { return _matchIndexOptions; }
+            set { SetValue(ref _matchIndexOptions, value, "MatchIndexOptions", ref _matchIndexOptionsSetCount); }
+        }
+
+        [AstXNameBinding("MaxMemoryUsage", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string MaxMemoryUsage
+        {
+            get { return _maxMemoryUsage; }
+            set { SetValue(ref _maxMemoryUsage, value, "MaxMemoryUsage", ref _maxMemoryUsageSetCount); }
+        }
+
+        [AstXNameBinding("MinSimilarity", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string MinSimilarity
+        {
+            get { return _minSimilarity; }
+            set { SetValue(ref _minSimilarity, value, "MinSimilarity", ref _minSimilaritySetCount); }
+        }
+
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDirectResourceNode))]
+        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
+        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExternalFileResourceNode))]
+        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileResourceNode))]
+        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
+        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
+        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPackageResourceNode))]
+        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPersistFileResourceNode))]
+        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstStringVariableResourceNode))]
+        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariableResourceNode))]
+        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariablesResourceNode))]
+        public AstTaskResourceNode ReferenceTable
+        {
+            get { return _referenceTable; }
+            set { SetChild(ref _referenceTable, value, "ReferenceTable", ref _referenceTableSetCount); }
+        }
+
+        [AstXNameBinding("WarmCaches", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool WarmCaches
+        {
+            get { return _warmCaches; }
+            set { SetValue(ref _warmCaches, value, "WarmCaches", ref _warmCachesSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstFuzzyLookupNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "FuzzyLookup";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "AutoPassThroughInputColumns")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    AutoPassThroughInputColumns = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("AutoPassThroughInputColumns");
+                return;
+            }
+
+            if (attribute.Name == "ConnectionName")
+            {
+                AddUnboundReference("Connection", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "CopyReferenceTable")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CopyReferenceTable = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CopyReferenceTable");
+                return;
+            }
+
+            if (attribute.Name == "DropExistingIndex")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    DropExistingIndex = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("DropExistingIndex");
+                return;
+            }
+
+            if (attribute.Name == "Exhaustive")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Exhaustive = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Exhaustive");
+                return;
+            }
+
+            if (attribute.Name == "MatchIndexName")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    MatchIndexName = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("MatchIndexName");
+                return;
+            }
+
+            if (attribute.Name == "MatchIndexOptions")
+            {
+                FuzzyLookupTransformMatchIndexOption value;
+                if (TryParseValue(attribute, out value))
+                {
+                    MatchIndexOptions = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("MatchIndexOptions");
+                return;
+            }
+
+            if (attribute.Name == "MaxMemoryUsage")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    MaxMemoryUsage = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("MaxMemoryUsage");
+                return;
+            }
+
+            if (attribute.Name == "MinSimilarity")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    MinSimilarity = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("MinSimilarity");
+                return;
+            }
+
+            if (attribute.Name == "WarmCaches")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    WarmCaches = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("WarmCaches");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
+            {
+                ReferenceTable = ParseSingleton(child, "ReferenceTable", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        private AstTaskResourceNode CreateAstTaskResourceNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "TableResource":
+                    return new AstTableResourceNode(this);
+                case "DirectInput":
+                    return new AstDirectResourceNode(this);
+                case "EnvironmentVariableResource":
+                    return new AstEnvironmentVariableResourceNode(this);
+                case "ExternalFileResource":
+                    return new AstExternalFileResourceNode(this);
+                case "FileNameFromVariableResource":
+                    return new AstFileNameFromVariableResourceNode(this);
+                case "FileInput":
+                    return new AstFileResourceNode(this);
+                case "FlatFileResource":
+                    return new AstFlatFileResourceNode(this);
+                case "HadoopScriptResource":
+                    return new AstHadoopScriptResourceNode(this);
+                case "IndirectFileResource":
+                    return new AstIndirectFileResourceNode(this);
+                case "IndirectSqlServerResource":
+                    return new AstIndirectSqlServerResourceNode(this);
+                case "MaintenanceCleanupFolderTaskResource":
+                    return new AstMaintenanceCleanupFolderTaskResourceNode(this);
+                case "PackageResource":
+                    return new AstPackageResourceNode(this);
+                case "PersistFileResource":
+                    return new AstPersistFileResourceNode(this);
+                case "StringVariableResource":
+                    return new AstStringVariableResourceNode(this);
+                case "TableFromVariableResource":
+                    return new AstTableFromVariableResourceNode(this);
+                case "UnmanagedTableResource":
+                    return new AstUnmanagedTableResourceNode(this);
+                case "VariableInput":
+                    return new AstVariableResourceNode(this);
+                case "VariablesResource":
+                    return new AstVariablesResourceNode(this);
+                default:
+                    return null;
+            }
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "Connection")
+            {
+                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    Connection = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "Connection")
+            {
+                Connection = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "AutoPassThroughInputColumns", AutoPassThroughInputColumns, default(bool));
+            EmitReferenceAttribute(builder, "ConnectionName", Connection);
+            EmitAttribute(builder, "CopyReferenceTable", CopyReferenceTable, default(bool));
+            EmitAttribute(builder, "DropExistingIndex", DropExistingIndex, default(bool));
+            EmitAttribute(builder, "Exhaustive", Exhaustive, null);
+            EmitAttribute(builder, "MatchIndexName", MatchIndexName, null);
+            EmitAttribute(builder, "MatchIndexOptions", MatchIndexOptions, default(FuzzyLookupTransformMatchIndexOption));
+            EmitAttribute(builder, "MaxMemoryUsage", MaxMemoryUsage, null);
+            EmitAttribute(builder, "MinSimilarity", MinSimilarity, null);
+            EmitAttribute(builder, "WarmCaches", WarmCaches, default(bool));
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitChild(builder, indentCount, ReferenceTable) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return ReferenceTable != null || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (ReferenceTable != null)
+            {
+                list.Add(ReferenceTable);
+            }
+            list.Add(OutputPath);
+            return list;
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstFuzzyLookupNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return ChildStructureEquals(OutputPath, node.OutputPath)
+                && Equals(AutoPassThroughInputColumns, node.AutoPassThroughInputColumns)
+                && ReferenceStructureEquals(Connection, node.Connection)
+                && Equals(CopyReferenceTable, node.CopyReferenceTable)
+                && Equals(DropExistingIndex, node.DropExistingIndex)
+                && Equals(Exhaustive, node.Exhaustive)
+                && Equals(MatchIndexName, node.MatchIndexName)
+                && Equals(MatchIndexOptions, node.MatchIndexOptions)
+                && Equals(MaxMemoryUsage, node.MaxMemoryUsage)
+                && Equals(MinSimilarity, node.MinSimilarity)
+                && ChildStructureEquals(ReferenceTable, node.ReferenceTable)
+                && Equals(WarmCaches, node.WarmCaches);
+        }
+    }
+}

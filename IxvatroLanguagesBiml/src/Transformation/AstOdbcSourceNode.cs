@@ -1,0 +1,391 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.Transformation
+{
+    public partial class AstOdbcSourceNode : AstSourceTransformationNode
+    {
+        private AstDataflowOutputPathNode _errorPath;
+        private int _errorPathSetCount;
+        private AstDataflowOutputPathNode _outputPath;
+        private int _outputPathSetCount;
+        private int _batchSize;
+        private int _batchSizeSetCount;
+        private int _commandTimeout;
+        private int _commandTimeoutSetCount;
+        private AstConnectionBaseNode _connection;
+        private int _connectionSetCount;
+        private int _defaultCodePage;
+        private int _defaultCodePageSetCount;
+        private bool _exposeCharColumnsAsUnicode;
+        private int _exposeCharColumnsAsUnicodeSetCount;
+        private int _lobChunkSize;
+        private int _lobChunkSizeSetCount;
+        private AstTaskResourceNode _query;
+        private int _querySetCount;
+        private bool _useBatch;
+        private int _useBatchSetCount;
+
+        public AstOdbcSourceNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+            ErrorPath = new AstDataflowOutputPathNode(this) { Name = "Error" };
+            OutputPath = new AstDataflowOutputPathNode(this) { Name = "Output" };
+        }
+
+        [AstXNameBinding("ErrorPath", PropertyRole.Definition, SchemaType.Child, false)]
+        public AstDataflowOutputPathNode ErrorPath
+        {
+            get { return _errorPath; }
+            set { SetChild(ref _errorPath, value, "ErrorPath", ref _errorPathSetCount); }
+        }
+
+        [AstXNameBinding("OutputPath", PropertyRole.Definition, SchemaType.Child, false)]
+        public AstDataflowOutputPathNode OutputPath
+        {
+            get { return _outputPath; }
+            set { SetChild(ref _outputPath, value, "OutputPath", ref _outputPathSetCount); }
+        }
+
+        [AstXNameBinding("BatchSize", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int BatchSize
+        {
+            get { return _batchSize; }
+            set { SetValue(ref _batchSize, value, "BatchSize", ref _batchSizeSetCount); }
+        }
+
+        [AstXNameBinding("CommandTimeout", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int CommandTimeout
+        {
+            get { return _commandTimeout; }
+            set { SetValue(ref _commandTimeout, value, "CommandTimeout", ref _commandTimeoutSetCount); }
+        }
+
+        [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstConnectionBaseNode Connection
+        {
+            get { return _connection; }
+            set
+            {
+                SetReference(ref _connection, value, "Connection", ref _connectionSetCount);
+                OnConnectionChanged();
+            }
+        }
+
+        partial void OnConnectionChanged();
+
+        [AstXNameBinding("DefaultCodePage", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int DefaultCodePage
+        {
+            get { return _defaultCodePage; }
+            set { SetValue(ref _defaultCodePage, value, "DefaultCodePage", ref _defaultCodePageSetCount); }
+        }
+
+        [AstXNameBinding("ExposeCharColumnsAsUnicode", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool ExposeCharColumnsAsUnicode
+        {
+            get { return _exposeCharColumnsAsUnicode; }
+            set { SetValue(ref _exposeCharColumnsAsUnicode, value, "ExposeCharColumnsAsUnicode", ref _exposeCharColumnsAsUnicodeSetCount); }
+        }
+
+        [AstXNameBinding("LobChunkSize", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int LobChunkSize
+        {
+            get { return _lobChunkSize; }
+            set { SetValue(ref _lobChunkSize, value, "LobChunkSize", ref _lobChunkSizeSetCount); }
+        }
+
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDirectResourceNode))]
+        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
+        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExternalFileResourceNode))]
+        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileResourceNode))]
+        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
+        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
+        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPackageResourceNode))]
+        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPersistFileResourceNode))]
+        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstStringVariableResourceNode))]
+        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariableResourceNode))]
+        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariablesResourceNode))]
+        public AstTaskResourceNode Query
+        {
+            get { return _query; }
+            set { SetChild(ref _query, value, "Query", ref _querySetCount); }
+        }
+
+        [AstXNameBinding("UseBatch", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool UseBatch
+        {
+            get { return _useBatch; }
+            set { SetValue(ref _useBatch, value, "UseBatch", ref _useBatchSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstOdbcSourceNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "OdbcSource";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "BatchSize")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    BatchSize = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("BatchSize");
+                return;
+            }
+
+            if (attribute.Name == "CommandTimeout")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    CommandTimeout = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("CommandTimeout");
+                return;
+            }
+
+            if (attribute.Name == "ConnectionName")
+            {
+                AddUnboundReference("Connection", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "DefaultCodePage")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    DefaultCodePage = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("DefaultCodePage");
+                return;
+            }
+
+            if (attribute.Name == "ExposeCharColumnsAsUnicode")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ExposeCharColumnsAsUnicode = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ExposeCharColumnsAsUnicode");
+                return;
+            }
+
+            if (attribute.Name == "LobChunkSize")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    LobChunkSize = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("LobChunkSize");
+                return;
+            }
+
+            if (attribute.Name == "UseBatch")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    UseBatch = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("UseBatch");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
+            {
+                Query = ParseSingleton(child, "Query", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        private AstTaskResourceNode CreateAstTaskResourceNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "TableResource":
+                    return new AstTableResourceNode(this);
+                case "DirectInput":
+                    return new AstDirectResourceNode(this);
+                case "EnvironmentVariableResource":
+                    return new AstEnvironmentVariableResourceNode(this);
+                case "ExternalFileResource":
+                    return new AstExternalFileResourceNode(this);
+                case "FileNameFromVariableResource":
+                    return new AstFileNameFromVariableResourceNode(this);
+                case "FileInput":
+                    return new AstFileResourceNode(this);
+                case "FlatFileResource":
+                    return new AstFlatFileResourceNode(this);
+                case "HadoopScriptResource":
+                    return new AstHadoopScriptResourceNode(this);
+                case "IndirectFileResource":
+                    return new AstIndirectFileResourceNode(this);
+                case "IndirectSqlServerResource":
+                    return new AstIndirectSqlServerResourceNode(this);
+                case "MaintenanceCleanupFolderTaskResource":
+                    return new AstMaintenanceCleanupFolderTaskResourceNode(this);
+                case "PackageResource":
+                    return new AstPackageResourceNode(this);
+                case "PersistFileResource":
+                    return new AstPersistFileResourceNode(this);
+                case "StringVariableResource":
+                    return new AstStringVariableResourceNode(this);
+                case "TableFromVariableResource":
+                    return new AstTableFromVariableResourceNode(this);
+                case "UnmanagedTableResource":
+                    return new AstUnmanagedTableResourceNode(this);
+                case "VariableInput":
+                    return new AstVariableResourceNode(this);
+                case "VariablesResource":
+                    return new AstVariablesResourceNode(this);
+                default:
+                    return null;
+            }
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "Connection")
+            {
+                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    Connection = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "Connection")
+            {
+                Connection = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "BatchSize", BatchSize, default(int));
+            EmitAttribute(builder, "CommandTimeout", CommandTimeout, default(int));
+            EmitReferenceAttribute(builder, "ConnectionName", Connection);
+            EmitAttribute(builder, "DefaultCodePage", DefaultCodePage, default(int));
+            EmitAttribute(builder, "ExposeCharColumnsAsUnicode", ExposeCharColumnsAsUnicode, default(bool));
+            EmitAttribute(builder, "LobChunkSize", LobChunkSize, default(int));
+            EmitAttribute(builder, "UseBatch", UseBatch, default(bool));
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitChild(builder, indentCount, Query) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Query != null || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (Query != null)
+            {
+                list.Add(Query);
+            }
+            list.Add(ErrorPath);
+            list.Add(OutputPath);
+            return list;
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstOdbcSourceNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return ChildStructureEquals(ErrorPath, node.ErrorPath)
+                && ChildStructureEquals(OutputPath, node.OutputPath)
+                && Equals(BatchSize, node.BatchSize)
+                && Equals(CommandTimeout, node.CommandTimeout)
+                && ReferenceStructureEquals(Connection, node.Connection)
+                && Equals(DefaultCodePage, node.DefaultCodePage)
+                && Equals(ExposeCharColumnsAsUnicode, node.ExposeCharColumnsAsUnicode)
+                && Equals(LobChunkSize, node.LobChunkSize)
+                && ChildStructureEquals(Query, node.Query)
+                && Equals(UseBatch, node.UseBatch);
+        }
+    }
+}

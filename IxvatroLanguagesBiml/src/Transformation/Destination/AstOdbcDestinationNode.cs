@@ -1,0 +1,453 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+
+namespace Ixvatro.Languages.Biml.Transformation.Destination
+{
+    public partial class AstOdbcDestinationNode : AstSingleInTransformationNode
+    {
+        private int _batchSize;
+        private int _batchSizeSetCount;
+        private OdbcCharColumnMapping _bindCharColumnAs;
+        private int _bindCharColumnAsSetCount;
+        private OdbcNumericMapping _bindNumericAs;
+        private int _bindNumericAsSetCount;
+        private AstConnectionBaseNode _connection;
+        private int _connectionSetCount;
+        private int _defaultCodePage;
+        private int _defaultCodePageSetCount;
+        private AstTaskResourceNode _destination;
+        private int _destinationSetCount;
+        private AstDataflowOutputPathNode _errorOutput;
+        private int _errorOutputSetCount;
+        private int _lobChunkSize;
+        private int _lobChunkSizeSetCount;
+        private int _timeout;
+        private int _timeoutSetCount;
+        private int _transactionSize;
+        private int _transactionSizeSetCount;
+        private bool _useBatch;
+        private int _useBatchSetCount;
+
+        public AstOdbcDestinationNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("BatchSize", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int BatchSize
+        {
+            get { return _batchSize; }
+            set { SetValue(ref _batchSize, value, "BatchSize", ref _batchSizeSetCount); }
+        }
+
+        [AstXNameBinding("BindCharColumnAs", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public OdbcCharColumnMapping BindCharColumnAs
+        {
+            get { return _bindCharColumnAs; }
+            set { SetValue(ref _bindCharColumnAs, value, "BindCharColumnAs", ref _bindCharColumnAsSetCount); }
+        }
+
+        [AstXNameBinding("BindNumericAs", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public OdbcNumericMapping BindNumericAs
+        {
+            get { return _bindNumericAs; }
+            set { SetValue(ref _bindNumericAs, value, "BindNumericAs", ref _bindNumericAsSetCount); }
+        }
+
+        [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstConnectionBaseNode Connection
+        {
+            get { return _connection; }
+            set
+            {
+                SetReference(ref _connection, value, "Connection", ref _connectionSetCount);
+                OnConnectionChanged();
+            }
+        }
+
+        partial void OnConnectionChanged();
+
+        [AstXNameBinding("DefaultCodePage", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int DefaultCodePage
+        {
+            get { return _defaultCodePage; }
+            set { SetValue(ref _defaultCodePage, value, "DefaultCodePage", ref _defaultCodePageSetCount); }
+        }
+
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDirectResourceNode))]
+        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
+        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExternalFileResourceNode))]
+        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileResourceNode))]
+        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
+        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
+        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPackageResourceNode))]
+        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPersistFileResourceNode))]
+        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstStringVariableResourceNode))]
+        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariableResourceNode))]
+        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariablesResourceNode))]
+        public AstTaskResourceNode Destination
+        {
+            get { return _destination; }
+            set { SetChild(ref _destination, value, "Destination", ref _destinationSetCount); }
+        }
+
+        [AstXNameBinding("ErrorOutputName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstDataflowOutputPathNode ErrorOutput
+        {
+            get { return _errorOutput; }
+            set
+            {
+                SetReference(ref _errorOutput, value, "ErrorOutput", ref _errorOutputSetCount);
+                OnErrorOutputChanged();
+            }
+        }
+
+        partial void OnErrorOutputChanged();
+
+        [AstXNameBinding("LobChunkSize", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int LobChunkSize
+        {
+            get { return _lobChunkSize; }
+            set { SetValue(ref _lobChunkSize, value, "LobChunkSize", ref _lobChunkSizeSetCount); }
+        }
+
+        [AstXNameBinding("Timeout", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int Timeout
+        {
+            get { return _timeout; }
+            set { SetValue(ref _timeout, value, "Timeout", ref _timeoutSetCount); }
+        }
+
+        [AstXNameBinding("TransactionSize", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int TransactionSize
+        {
+            get { return _transactionSize; }
+            set { SetValue(ref _transactionSize, value, "TransactionSize", ref _transactionSizeSetCount); }
+        }
+
+        [AstXNameBinding("UseBatch", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool UseBatch
+        {
+            get { return _useBatch; }
+            set { SetValue(ref _useBatch, value, "UseBatch", ref _useBatchSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstOdbcDestinationNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "OdbcDestination";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "BatchSize")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    BatchSize = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("BatchSize");
+                return;
+            }
+
+            if (attribute.Name == "BindCharColumnAs")
+            {
+                OdbcCharColumnMapping value;
+                if (TryParseValue(attribute, out value))
+                {
+                    BindCharColumnAs = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("BindCharColumnAs");
+                return;
+            }
+
+            if (attribute.Name == "BindNumericAs")
+            {
+                OdbcNumericMapping value;
+                if (TryParseValue(attribute, out value))
+                {
+                    BindNumericAs = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("BindNumericAs");
+                return;
+            }
+
+            if (attribute.Name == "ConnectionName")
+            {
+                AddUnboundReference("Connection", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "DefaultCodePage")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    DefaultCodePage = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("DefaultCodePage");
+                return;
+            }
+
+            if (attribute.Name == "ErrorOutputName")
+            {
+                AddUnboundReference("ErrorOutput", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "LobChunkSize")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    LobChunkSize = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("LobChunkSize");
+                return;
+            }
+
+            if (attribute.Name == "Timeout")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Timeout = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Timeout");
+                return;
+            }
+
+            if (attribute.Name == "TransactionSize")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    TransactionSize = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("TransactionSize");
+                return;
+            }
+
+            if (attribute.Name == "UseBatch")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    UseBatch = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("UseBatch");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
+            {
+                Destination = ParseSingleton(child, "Destination", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        private AstTaskResourceNode CreateAstTaskResourceNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "TableResource":
+                    return new AstTableResourceNode(this);
+                case "DirectInput":
+                    return new AstDirectResourceNode(this);
+                case "EnvironmentVariableResource":
+                    return new AstEnvironmentVariableResourceNode(this);
+                case "ExternalFileResource":
+                    return new AstExternalFileResourceNode(this);
+                case "FileNameFromVariableResource":
+                    return new AstFileNameFromVariableResourceNode(this);
+                case "FileInput":
+                    return new AstFileResourceNode(this);
+                case "FlatFileResource":
+                    return new AstFlatFileResourceNode(this);
+                case "HadoopScriptResource":
+                    return new AstHadoopScriptResourceNode(this);
+                case "IndirectFileResource":
+                    return new AstIndirectFileResourceNode(this);
+                case "IndirectSqlServerResource":
+                    return new AstIndirectSqlServerResourceNode(this);
+                case "MaintenanceCleanupFolderTaskResource":
+                    return new AstMaintenanceCleanupFolderTaskResourceNode(this);
+                case "PackageResource":
+                    return new AstPackageResourceNode(this);
+                case "PersistFileResource":
+                    return new AstPersistFileResourceNode(this);
+                case "StringVariableResource":
+                    return new AstStringVariableResourceNode(this);
+                case "TableFromVariableResource":
+                    return new AstTableFromVariableResourceNode(this);
+                case "UnmanagedTableResource":
+                    return new AstUnmanagedTableResourceNode(this);
+                case "VariableInput":
+                    return new AstVariableResourceNode(this);
+                case "VariablesResource":
+                    return new AstVariablesResourceNode(this);
+                default:
+                    return null;
+            }
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "Connection")
+            {
+                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    Connection = referenceValue;
+                    return true;
+                }
+            }
+
+            if (propertyName == "ErrorOutput")
+            {
+                AstDataflowOutputPathNode referenceValue = LookupReference<AstDataflowOutputPathNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    ErrorOutput = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "Connection")
+            {
+                Connection = null;
+            }
+
+            if (propertyName == "ErrorOutput")
+            {
+                ErrorOutput = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "BatchSize", BatchSize, default(int));
+            EmitAttribute(builder, "BindCharColumnAs", BindCharColumnAs, default(OdbcCharColumnMapping));
+            EmitAttribute(builder, "BindNumericAs", BindNumericAs, default(OdbcNumericMapping));
+            EmitReferenceAttribute(builder, "ConnectionName", Connection);
+            EmitAttribute(builder, "DefaultCodePage", DefaultCodePage, default(int));
+            EmitReferenceAttribute(builder, "ErrorOutputName", ErrorOutput);
+            EmitAttribute(builder, "LobChunkSize", LobChunkSize, default(int));
+            EmitAttribute(builder, "Timeout", Timeout, default(int));
+            EmitAttribute(builder, "TransactionSize", TransactionSize, default(int));
+            EmitAttribute(builder, "UseBatch", UseBatch, default(bool));
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitChild(builder, indentCount, Destination) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Destination != null || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (Destination != null)
+            {
+                list.Add(Destination);
+            }
+            return list;
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstOdbcDestinationNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(BatchSize, node.BatchSize)
+                && Equals(BindCharColumnAs, node.BindCharColumnAs)
+                && Equals(BindNumericAs, node.BindNumericAs)
+                && ReferenceStructureEquals(Connection, node.Connection)
+                && Equals(DefaultCodePage, node.DefaultCodePage)
+                && ChildStructureEquals(Destination, node.Destination)
+                && ReferenceStructureEquals(ErrorOutput, node.ErrorOutput)
+                && Equals(LobChunkSize, node.LobChunkSize)
+                && Equals(Timeout, node.Timeout)
+                && Equals(TransactionSize, node.TransactionSize)
+                && Equals(UseBatch, node.UseBatch);
+        }
+    }
+}
