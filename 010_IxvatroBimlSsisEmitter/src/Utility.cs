@@ -60,7 +60,7 @@ namespace Ixvatro.Biml.SsisEmitter
 
         /// <summary>
         /// Creates a DTS property of the given name and data type whose value is formatted for the
-        /// target version. A null value gives a property without content.
+        /// target version. A null value is written as an empty value.
         /// </summary>
         public static DtsProperty CreateProperty(Context context, IFrameworkItem parentItem, string name, object value, SsisDataType dataType)
         {
@@ -68,7 +68,7 @@ namespace Ixvatro.Biml.SsisEmitter
             {
                 Name = name,
                 DataType = dataType,
-                Value = value == null ? null : ConvertValue(value, context.SsisVersion),
+                Value = value == null ? string.Empty : ConvertValue(value, context.SsisVersion),
             };
         }
 
