@@ -15,10 +15,10 @@ namespace Ixvatro.Tests.BimlExtensions
         private static AstTableNode Table(string name, params AstTableNode[] references)
         {
             var table = new AstTableNode(null) { Name = name };
-            table.Columns.Add(new AstTableColumnNode(table) { Name = "Id", DataType = DbType.Int32 });
+            table.Columns.Add(new AstTableColumnNode(null) { Name = "Id", DataType = DbType.Int32 });
             foreach (var referenced in references)
             {
-                table.Columns.Add(new AstTableColumnTableReferenceNode(table) { Name = referenced.Name + "Id", Table = referenced });
+                table.Columns.Add(new AstTableColumnTableReferenceNode(null) { Name = referenced.Name + "Id", Table = referenced });
             }
 
             return table;
@@ -28,12 +28,12 @@ namespace Ixvatro.Tests.BimlExtensions
         public void ComparingTablesGivesTheAddedAndTheChangedColumns()
         {
             var oldTable = new AstTableNode(null) { Name = "Customer" };
-            oldTable.Columns.Add(new AstTableColumnNode(oldTable) { Name = "Id", DataType = DbType.Int32 });
-            oldTable.Columns.Add(new AstTableColumnNode(oldTable) { Name = "Name", DataType = DbType.String, Length = 50 });
+            oldTable.Columns.Add(new AstTableColumnNode(null) { Name = "Id", DataType = DbType.Int32 });
+            oldTable.Columns.Add(new AstTableColumnNode(null) { Name = "Name", DataType = DbType.String, Length = 50 });
             var newTable = new AstTableNode(null) { Name = "Customer" };
-            newTable.Columns.Add(new AstTableColumnNode(newTable) { Name = "Id", DataType = DbType.Int32 });
-            newTable.Columns.Add(new AstTableColumnNode(newTable) { Name = "Name", DataType = DbType.String, Length = 100, IsNullable = true });
-            newTable.Columns.Add(new AstTableColumnNode(newTable) { Name = "Email", DataType = DbType.String, Length = 200 });
+            newTable.Columns.Add(new AstTableColumnNode(null) { Name = "Id", DataType = DbType.Int32 });
+            newTable.Columns.Add(new AstTableColumnNode(null) { Name = "Name", DataType = DbType.String, Length = 100, IsNullable = true });
+            newTable.Columns.Add(new AstTableColumnNode(null) { Name = "Email", DataType = DbType.String, Length = 200 });
 
             AlterTableDifference difference = oldTable.Compare(newTable);
 
@@ -69,7 +69,7 @@ namespace Ixvatro.Tests.BimlExtensions
             var a = Table("A");
             var b = Table("B", a);
             var c = Table("C");
-            a.Columns.Add(new AstTableColumnTableReferenceNode(a) { Name = "BId", Table = b });
+            a.Columns.Add(new AstTableColumnTableReferenceNode(null) { Name = "BId", Table = b });
             var d = Table("D", c);
             foreach (var table in new[] { a, d, b, c })
             {

@@ -76,7 +76,7 @@ namespace Ixvatro.Tests.BimlExtensions
         {
             string host = Setting("IXVATRO_PG_HOST", "localhost"), user = Setting("IXVATRO_PG_USER", "postgres"), password = Setting("IXVATRO_PG_PASSWORD", "postgres");
             string server = string.Format("Host={0};Username={1};Password={2}", host, user, password);
-            Run(new NpgsqlConnection(server + ";Database=postgres"), "DROP DATABASE IF EXISTS " + Database, "CREATE DATABASE " + Database);
+            Run(new NpgsqlConnection(server + ";Database=postgres"), "DROP DATABASE IF EXISTS " + Database + " WITH (FORCE)", "CREATE DATABASE " + Database);
             Run(new NpgsqlConnection(server + ";Database=" + Database), CreateCustomer, CreateOrders);
 
             var connection = new AstOleDbConnectionNode(null)

@@ -12,10 +12,10 @@ namespace Ixvatro.Tests.BimlExtensions
         private static AstTableNode Customer(AstSchemaNode schema)
         {
             var table = new AstTableNode(null) { Name = "Customer", Schema = schema };
-            var id = new AstTableColumnNode(table) { Name = "CustomerId", DataType = DbType.Int32 };
+            var id = new AstTableColumnNode(null) { Name = "CustomerId", DataType = DbType.Int32 };
             table.Columns.Add(id);
-            var key = new AstTablePrimaryKeyNode(table) { Name = "PK_Customer", Clustered = true };
-            key.Columns.Add(new AstTableKeyColumnNode(key) { Column = id });
+            var key = new AstTablePrimaryKeyNode(null) { Name = "PK_Customer", Clustered = true };
+            key.Columns.Add(new AstTableKeyColumnNode(null) { Column = id });
             table.Keys.Add(key);
             return table;
         }
@@ -24,22 +24,22 @@ namespace Ixvatro.Tests.BimlExtensions
         {
             var schema = new AstSchemaNode(null) { Name = "dbo" };
             var table = new AstTableNode(null) { Name = "Orders", Schema = schema, CompressionType = TableCompressionType.Page };
-            var id = new AstTableColumnNode(table) { Name = "OrderId", DataType = DbType.Int64, IdentitySeed = 100 };
-            var status = new AstTableColumnNode(table) { Name = "Status", DataType = DbType.AnsiString, Length = 10, Default = "'New'" };
-            var note = new AstTableColumnNode(table) { Name = "Note", DataType = DbType.String, Length = -1, IsNullable = true };
-            var customer = new AstTableColumnTableReferenceNode(table) { Name = "CustomerId", Table = Customer(schema) };
+            var id = new AstTableColumnNode(null) { Name = "OrderId", DataType = DbType.Int64, IdentitySeed = 100 };
+            var status = new AstTableColumnNode(null) { Name = "Status", DataType = DbType.AnsiString, Length = 10, Default = "'New'" };
+            var note = new AstTableColumnNode(null) { Name = "Note", DataType = DbType.String, Length = -1, IsNullable = true };
+            var customer = new AstTableColumnTableReferenceNode(null) { Name = "CustomerId", Table = Customer(schema) };
             table.Columns.Add(id);
             table.Columns.Add(status);
             table.Columns.Add(note);
             table.Columns.Add(customer);
 
-            var identity = new AstTableIdentityNode(table) { Name = "PK_Orders", Clustered = true };
-            identity.Columns.Add(new AstTableKeyColumnNode(identity) { Column = id });
+            var identity = new AstTableIdentityNode(null) { Name = "PK_Orders", Clustered = true };
+            identity.Columns.Add(new AstTableKeyColumnNode(null) { Column = id });
             table.Keys.Add(identity);
 
-            var index = new AstTableIndexNode(table) { Name = "IX_Orders_Status", Unique = true, FilterPredicate = "[Note] IS NULL" };
-            index.Columns.Add(new AstTableIndexColumnNode(index) { Column = status, SortOrder = SortOrder.Desc });
-            index.Includes.Add(new AstTableIndexLeafNode(index) { Column = note });
+            var index = new AstTableIndexNode(null) { Name = "IX_Orders_Status", Unique = true, FilterPredicate = "[Note] IS NULL" };
+            index.Columns.Add(new AstTableIndexColumnNode(null) { Column = status, SortOrder = SortOrder.Desc });
+            index.Includes.Add(new AstTableIndexLeafNode(null) { Column = note });
             table.Indexes.Add(index);
             return table;
         }
@@ -77,10 +77,10 @@ namespace Ixvatro.Tests.BimlExtensions
         public void StaticSourceRowsBecomeInsertsBetweenIdentityInsertSwitches()
         {
             var table = Orders();
-            var source = new AstTableStaticSourceNode(table) { Name = "Seed" };
-            var row = new AstTableStaticSourceRowNode(source);
-            row.ColumnValues.Add(new AstTableStaticSourceColumnValueNode(row) { Column = table.Columns[0], Value = "1" });
-            row.ColumnValues.Add(new AstTableStaticSourceColumnValueNode(row) { Column = table.Columns[1], Value = "'Open'" });
+            var source = new AstTableStaticSourceNode(null) { Name = "Seed" };
+            var row = new AstTableStaticSourceRowNode(null);
+            row.ColumnValues.Add(new AstTableStaticSourceColumnValueNode(null) { Column = table.Columns[0], Value = "1" });
+            row.ColumnValues.Add(new AstTableStaticSourceColumnValueNode(null) { Column = table.Columns[1], Value = "'Open'" });
             source.Rows.Add(row);
 
             string script = TableToPackageLowerer.GetStaticSourceInsertStatements(table.SchemaQualifiedName, true, source);
@@ -96,7 +96,7 @@ namespace Ixvatro.Tests.BimlExtensions
         public void IndexedViewIsScriptedAsAViewFollowedByItsIndex()
         {
             var table = Orders();
-            table.View = new AstViewNode(table) { ViewType = ViewType.Indexed, SelectSql = "SELECT OrderId FROM dbo.OrderBase", EnableSchemaBinding = true };
+            table.View = new AstViewNode(null) { ViewType = ViewType.Indexed, SelectSql = "SELECT OrderId FROM dbo.OrderBase", EnableSchemaBinding = true };
 
             string script = TableToPackageLowerer.EmitTableScript(table, SqlServerVersion.Sql2016);
 
@@ -109,15 +109,15 @@ namespace Ixvatro.Tests.BimlExtensions
         public void DatabaseScriptHasItsFileGroupsThenPartitionSchemesAndFunctions()
         {
             var database = new AstDatabaseNode(null) { Name = "Sales" };
-            var primary = new AstDatabaseFileGroupNode(database) { Name = "PRIMARY" };
-            primary.Files.Add(new AstDatabaseFileNode(primary) { Name = "Sales_Data", FilePath = "/data/sales.mdf" });
+            var primary = new AstDatabaseFileGroupNode(null) { Name = "PRIMARY" };
+            primary.Files.Add(new AstDatabaseFileNode(null) { Name = "Sales_Data", FilePath = "/data/sales.mdf" });
             database.FileGroups.Add(primary);
-            var function = new AstPartitionFunctionNode(database) { Name = "pfYear", DataType = DbType.Int32, BoundarySide = BoundarySide.Right };
-            function.BoundaryValues.Add(new AstPartitionFunctionBoundaryValueNode(function) { Value = "2020" });
-            function.BoundaryValues.Add(new AstPartitionFunctionBoundaryValueNode(function) { Value = "2021" });
+            var function = new AstPartitionFunctionNode(null) { Name = "pfYear", DataType = DbType.Int32, BoundarySide = BoundarySide.Right };
+            function.BoundaryValues.Add(new AstPartitionFunctionBoundaryValueNode(null) { Value = "2020" });
+            function.BoundaryValues.Add(new AstPartitionFunctionBoundaryValueNode(null) { Value = "2021" });
             database.PartitionFunctions.Add(function);
-            var scheme = new AstPartitionSchemeNode(database) { Name = "psYear", PartitionFunction = function, SingleFilegroup = true };
-            scheme.Filegroups.Add(new AstPartitionSchemeFileGroupNode(scheme) { FileGroup = "[PRIMARY]" });
+            var scheme = new AstPartitionSchemeNode(null) { Name = "psYear", PartitionFunction = function, SingleFilegroup = true };
+            scheme.Filegroups.Add(new AstPartitionSchemeFileGroupNode(null) { FileGroup = "[PRIMARY]" });
             database.PartitionSchemes.Add(scheme);
 
             string script = DatabaseToPackageLowerer.EmitDatabaseScript(database).Replace("\r\n", "\n");
