@@ -1,0 +1,111 @@
+using System;
+using System.Linq;
+using Ixvatro.Biml.CoreLowerer.Capabilities;
+using Ixvatro.Flow.FlowFramework.Engine.IR;
+using Ixvatro.Flow.FlowFramework.Engine.Kernel;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Task;
+
+namespace Ixvatro.Biml.CoreLowerer
+{
+    /// <summary>
+    /// Lowers the Biml databases and tables of the AST into packages, so the SSIS emitter that
+    /// follows in the workflow writes them: a database with a connection gets a package that
+    /// creates it through a server-level connection, and a table with a connection gets a package
+    /// that creates it and then inserts the rows of its static sources. Every node made here is
+    /// tagged _CreatedByLowerer.
+    /// </summary>
+    [PhaseFriendlyName("CoreLowererPhase")]
+    public class CoreLowererPhase : BasicPhase
+    {
+        public const string CreatedByLowererTag = "_CreatedByLowerer";
+
+        public CoreLowererPhase(string workflowUniqueName, RunnableContext runnableContext, string condition)
+            : base(workflowUniqueName, runnableContext, condition)
+        {
+        }
+
+        public CoreLowererPhase(string workflowUniqueName, RunnableContext runnableContext)
+            : this(workflowUniqueName, runnableContext, null)
+        {
+        }
+
+        public override Type InputIRType => typeof(AstIR);
+
+        public override string Name => "CoreLowererPhase";
+
+        public override IIR Execute(IIR predecessorIR)
+        {
+            var rootNode = (predecessorIR as AstIR)?.RootItem as AstRootNode;
+            if (rootNode == null || !EvaluateCondition(predecessorIR) || IsPhaseDisabled(predecessorIR.CompilerSettings))
+            {
+                return predecessorIR;
+            }
+
+            foreach (AstDatabaseNode databaseNode in rootNode.Databases.Where(item => item.Connection != null).ToList())
+            {
+                rootNode.Packages.Add(LowerDatabase(rootNode, databaseNode));
+            }
+
+            foreach (AstTableNode tableNode in rootNode.Tables.Where(item => item.Connection != null).ToList())
+            {
+                rootNode.Packages.Add(LowerTable(tableNode));
+            }
+
+            return predecessorIR;
+        }
+
+        /// <summary>
+        /// CREATE DATABASE cannot run inside the database it creates, so the package gets its own
+        /// connection, of the same kind, to the server alone.
+        /// </summary>
+        private static AstPackageNode LowerDatabase(AstRootNode rootNode, AstDatabaseNode databaseNode)
+        {
+            var serverConnection = (AstDbConnectionNode)Activator.CreateInstance(databaseNode.Connection.GetType(), new object[] { null });
+            serverConnection.Name = databaseNode.Connection.Name + "_Server";
+            serverConnection.ConnectionString = DatabaseToPackageLowerer.RetrieveServerConnectionString(databaseNode.Connection);
+            Tag(serverConnection);
+            rootNode.Connections.Add(serverConnection);
+
+            var packageNode = CreatePackage(databaseNode.Name);
+            packageNode.Tasks.Add(CreateExecuteSql("Create " + databaseNode.Name, serverConnection, DatabaseToPackageLowerer.EmitDatabaseScript(databaseNode)));
+            return packageNode;
+        }
+
+        /// <summary>
+        /// The tasks run one after another: the table is created before its rows are inserted.
+        /// </summary>
+        private static AstPackageNode LowerTable(AstTableNode tableNode)
+        {
+            var packageNode = CreatePackage(TableToPackageLowerer.NameCleaner(tableNode.SchemaQualifiedName));
+            packageNode.Tasks.Add(CreateExecuteSql("Create " + tableNode.Name, tableNode.Connection, TableToPackageLowerer.EmitTableScript(tableNode)));
+
+            bool hasIdentity = tableNode.Columns.Any(item => item.IsIdentityColumn);
+            foreach (AstTableStaticSourceNode staticSource in tableNode.StaticSources)
+            {
+                packageNode.Tasks.Add(CreateExecuteSql("Load " + staticSource.Name, tableNode.Connection, TableToPackageLowerer.GetStaticSourceInsertStatements(tableNode.SchemaQualifiedName, hasIdentity, staticSource)));
+            }
+
+            return packageNode;
+        }
+
+        private static AstPackageNode CreatePackage(string name)
+        {
+            var packageNode = new AstPackageNode(null) { Name = name, ConstraintMode = ContainerConstraintMode.Linear };
+            Tag(packageNode);
+            return packageNode;
+        }
+
+        private static AstExecuteSqlTaskNode CreateExecuteSql(string name, AstConnectionBaseNode connectionNode, string sql)
+        {
+            return new AstExecuteSqlTaskNode(null) { Name = name, Connection = connectionNode, DirectInput = sql };
+        }
+
+        private static void Tag(AstNode node)
+        {
+            node.Annotations.Add(new AstAnnotationNode(null) { AnnotationType = AnnotationType.Tag, Tag = CreatedByLowererTag });
+        }
+    }
+}

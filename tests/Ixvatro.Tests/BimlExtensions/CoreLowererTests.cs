@@ -1,0 +1,55 @@
+using System.Data;
+using System.Linq;
+using Ixvatro.Biml.CoreLowerer;
+using Ixvatro.Flow.FlowFramework.Engine.IR;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Task;
+using Xunit;
+
+namespace Ixvatro.Tests.BimlExtensions
+{
+    public class CoreLowererTests
+    {
+        [Fact]
+        public void TheLowererAddsPackagesThatCreateTheDatabaseAndTheTableAndLoadItsStaticRows()
+        {
+            var root = new AstRootNode(null);
+            // ODBC, since Mono has no OLE DB.
+            var connection = new AstOdbcConnectionNode(null) { Name = "Sales", ConnectionString = "Driver={ODBC Driver 18 for SQL Server};Server=localhost;Database=Sales;Trusted_Connection=yes" };
+            root.Connections.Add(connection);
+            var database = new AstDatabaseNode(null) { Name = "Sales", Connection = connection };
+            root.Databases.Add(database);
+            var schema = new AstSchemaNode(null) { Name = "dbo", Database = database };
+            root.Schemas.Add(schema);
+            var table = new AstTableNode(null) { Name = "Region", Schema = schema };
+            var id = new AstTableColumnNode(null) { Name = "RegionId", DataType = DbType.Int32 };
+            table.Columns.Add(id);
+            var source = new AstTableStaticSourceNode(null) { Name = "Regions" };
+            var row = new AstTableStaticSourceRowNode(null);
+            row.ColumnValues.Add(new AstTableStaticSourceColumnValueNode(null) { Column = id, Value = "1" });
+            source.Rows.Add(row);
+            table.StaticSources.Add(source);
+            root.Tables.Add(table);
+            var ir = new AstIR(new XmlIR(null, null), typeof(AstNode), typeof(AstRootNode), null, null, null) { RootItem = root };
+
+            new CoreLowererPhase("Lower", null).Execute(ir);
+
+            var tablePackage = root.Packages.Single(item => item.Name == "dbo_Region");
+            Assert.Equal(ContainerConstraintMode.Linear, tablePackage.ConstraintMode);
+            var tasks = tablePackage.Tasks.Cast<AstExecuteSqlTaskNode>().ToList();
+            Assert.Equal(new[] { "Create Region", "Load Regions" }, tasks.Select(item => item.Name));
+            Assert.Same(connection, tasks[0].Connection);
+            Assert.StartsWith("CREATE TABLE [dbo].[Region]", tasks[0].DirectInput);
+            Assert.Contains("INSERT INTO [dbo].[Region] ([RegionId]) VALUES (1)", tasks[1].DirectInput);
+
+            var createDatabase = (AstExecuteSqlTaskNode)root.Packages.Single(item => item.Name == "Sales").Tasks.Single();
+            Assert.StartsWith("CREATE DATABASE Sales", createDatabase.DirectInput);
+            var serverConnection = (AstDbConnectionNode)createDatabase.Connection;
+            Assert.DoesNotContain("database", serverConnection.ConnectionString.ToLowerInvariant());
+            Assert.Contains("server=localhost", serverConnection.ConnectionString.ToLowerInvariant());
+            Assert.Contains(root.Connections, item => item == serverConnection);
+        }
+    }
+}
