@@ -1,14 +1,14 @@
 using System;
 using Ixvatro.Flow.FlowFramework.Engine.IR;
 using Ixvatro.Flow.FlowFramework.Engine.Kernel;
-using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Languages.Biml;
 
 namespace Ixvatro.Biml.Validator
 {
     /// <summary>
-    /// The compiler's validation step: reports the references the binder could not resolve and
-    /// whatever the node validators find in the tree. It always returns the input IR unchanged.
+    /// The compiler's validation step after parsing and binding (which report syntax errors and
+    /// unresolved references): reports whatever the node validators find in the tree. It always
+    /// returns the input IR unchanged.
     /// </summary>
     [PhaseFriendlyName("BimlValidatorPhase")]
     public class BimlValidatorPhase : BasicPhase
@@ -32,11 +32,6 @@ namespace Ixvatro.Biml.Validator
             AstIR ir = predecessorIR as AstIR;
             if (ir != null)
             {
-                if (ir.UnboundReferences != null)
-                {
-                    UnboundReferencesValidator.Validate(RunnableContext.ValidationReporter, ir.UnboundReferences);
-                }
-
                 var rootNode = ir.RootItem as AstRootNode;
                 if (rootNode != null)
                 {

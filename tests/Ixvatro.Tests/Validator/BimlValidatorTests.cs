@@ -58,8 +58,8 @@ namespace Ixvatro.Tests.Validator
 </Biml>";
 
         /// <summary>
-        /// Parses, binds and validates the way the compiler does: the validation phase reports the
-        /// references the binder could not resolve and what the node validators find.
+        /// Parses, binds and validates the way the compiler does: the parser phase reports the
+        /// references it could not resolve, then the validation phase what the node validators find.
         /// </summary>
         private static ValidationReporter Validate(string biml)
         {
@@ -71,10 +71,10 @@ namespace Ixvatro.Tests.Validator
             unboundReferences.ResolveAll(rootNode.SymbolTable);
 
             var runnableContext = new RunnableContext(new ValidationReporter());
+            UnboundReferencesValidator.Validate(runnableContext.ValidationReporter, unboundReferences);
             var ir = new AstIR(new XmlIR(runnableContext, null), typeof(AstNode), typeof(AstRootNode), runnableContext, new string[0], new string[0])
             {
-                RootItem = rootNode,
-                UnboundReferences = unboundReferences
+                RootItem = rootNode
             };
             new BimlValidatorPhase("Validate", runnableContext).Execute(ir);
             return runnableContext.ValidationReporter;
