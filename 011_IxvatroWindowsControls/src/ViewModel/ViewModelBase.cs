@@ -254,6 +254,20 @@ namespace Ixvatro.Windows.Controls.ViewModel
         }
 
         /// <summary>
+        /// Tears the view model down when the item it shows has already been removed: stops listening to the objects
+        /// it was listening to, and deletes nothing.
+        /// </summary>
+        public virtual void Deleting()
+        {
+            foreach (WeakEventListener listener in this._weakEventListeners)
+            {
+                listener.Remove();
+            }
+
+            this._weakEventListeners.Clear();
+        }
+
+        /// <summary>
         /// Deletes every view model in <paramref name="items"/> that can be deleted; other items are skipped.
         /// </summary>
         public static void DeleteItemList(IEnumerable items)
