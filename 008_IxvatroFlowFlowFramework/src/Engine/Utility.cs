@@ -194,6 +194,11 @@ namespace Ixvatro.Flow.FlowFramework.Engine
         }
 
         /// <summary>
+        /// The folder the framework's plug-in assemblies (and their XML documentation files) are loaded from.
+        /// </summary>
+        public static string PluginDirectory => Path.GetDirectoryName(typeof(Utility).Assembly.Location);
+
+        /// <summary>
         /// Finds the language model assemblies that extend the framework: the loaded assemblies
         /// that declare framework transformers, namespace mappings or schema fragments for it.
         /// </summary>
