@@ -2,6 +2,7 @@ using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
 using Ixvatro.Flow.FlowFramework.Dataflow;
+using Ixvatro.Languages.Biml;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Utility.Graph;

@@ -644,7 +644,7 @@ namespace DataflowDiagramSurface.ViewModels
         {
             var duplicateItem = newParentGraph is DataflowGraph ? FrameworkItem.Duplicate((newParentGraph as DataflowGraph).RootContainer as IFrameworkItem) : null;
 
-            this.Delete();
+            this.Delete(false);
 
             if(FrameworkItem != null)
                 duplicateItem = FrameworkItem;

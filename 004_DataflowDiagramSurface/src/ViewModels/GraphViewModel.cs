@@ -9,8 +9,10 @@ using System.Windows;
 using System.Windows.Input;
 using Microsoft.Msagl;
 using Microsoft.Msagl.Splines;
+using Microsoft.Msagl.Layout.Layered;
 using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Languages.Biml;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
@@ -717,7 +719,7 @@ namespace DataflowDiagramSurface.ViewModels
                                 Items.Remove(nodeViewModel);
                                 if (nodeViewModel.IsContainer)
                                 {
-                                    nodeViewModel.NestedGraph.Delete();
+                                    nodeViewModel.NestedGraph.Delete(false);
                                     Containers.Remove(nodeViewModel.NestedGraph);
                                 }
 
