@@ -736,7 +736,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine
 
     private void ThreadSafeAddBrokenLiveBimlScriptFile(Thread mainThread, BimlFile bimlFile)
     {
-      Dispatcher dispatcher = Dispatcher.FromThread(mainThread);
+      Dispatcher dispatcher = mainThread == null ? null : Dispatcher.FromThread(mainThread);
       if (dispatcher != null)
       {
         dispatcher.Invoke(new ThreadStart(() => this.AddBrokenLiveBimlScriptFile(bimlFile)));
@@ -745,7 +745,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine
 
     private void ThreadSafeRemoveBrokenLiveBimlScriptFile(Thread mainThread, BimlFile bimlFile)
     {
-      Dispatcher dispatcher = Dispatcher.FromThread(mainThread);
+      Dispatcher dispatcher = mainThread == null ? null : Dispatcher.FromThread(mainThread);
       if (dispatcher != null)
       {
         dispatcher.Invoke(new ThreadStart(() => this.RemoveBrokenLiveBimlScriptFile(bimlFile)));
@@ -1740,7 +1740,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine
           Dispatcher dispatcher = Dispatcher.FromThread((Thread)mainThread);
           if (dispatcher != null)
           {
-            dispatcher.Invoke(new Action(() => this.UnboundReferences.ResolveAll(this.RootItem.SymbolTable)));
+            dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => this.UnboundReferences.ResolveAll(this.RootItem.SymbolTable)));
           }
         }
         else
@@ -1847,7 +1847,11 @@ namespace Ixvatro.Flow.FlowFramework.Engine
         // On a thread without a Dispatcher, CurrentDispatcher creates one. Failures are ignored.
         try
         {
-          Dispatcher.CurrentDispatcher.Invoke(() => { }, System.Windows.Threading.DispatcherPriority.Render);
+          // A frame pushed until the Render-priority operation has run does this where Invoke on
+          // the thread's own dispatcher would wait for itself (Mono).
+          var frame = new DispatcherFrame();
+          Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Render, new Action(() => frame.Continue = false));
+          Dispatcher.PushFrame(frame);
         }
         catch (Exception)
         { }
