@@ -30,7 +30,7 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Connection
 {
-    public abstract partial class AstDbConnectionNode : AstConnectionBaseNode
+    public abstract partial class AstDbConnectionNode : AstConnectionNode
     {
         private bool _retainSameConnection;
         private int _retainSameConnectionSetCount;

@@ -36,7 +36,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _outputPathSetCount;
         private AstDataflowOutputPathNode _errorPath;
         private int _errorPathSetCount;
-        private AstConnectionBaseNode _connection;
+        private AstConnectionNode _connection;
         private int _connectionSetCount;
         private AstTaskResourceNode _query;
         private int _querySetCount;
@@ -73,7 +73,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, true)]
-        public AstConnectionBaseNode Connection
+        public AstConnectionNode Connection
         {
             get { return _connection; }
             set
@@ -274,7 +274,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (propertyName == "Connection")
             {
-                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                AstConnectionNode referenceValue = LookupReference<AstConnectionNode>(symbolTable, value);
                 if (referenceValue != null)
                 {
                     Connection = referenceValue;

@@ -42,7 +42,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _bufferMaxSizeSetCount;
         private TeradataBufferMode _bufferMode;
         private int _bufferModeSetCount;
-        private AstConnectionBaseNode _connection;
+        private AstConnectionNode _connection;
         private int _connectionSetCount;
         private int _defaultCodePage;
         private int _defaultCodePageSetCount;
@@ -108,7 +108,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
-        public AstConnectionBaseNode Connection
+        public AstConnectionNode Connection
         {
             get { return _connection; }
             set
@@ -436,7 +436,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (propertyName == "Connection")
             {
-                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                AstConnectionNode referenceValue = LookupReference<AstConnectionNode>(symbolTable, value);
                 if (referenceValue != null)
                 {
                     Connection = referenceValue;

@@ -38,7 +38,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         private int _bindCharColumnAsSetCount;
         private OdbcNumericMapping _bindNumericAs;
         private int _bindNumericAsSetCount;
-        private AstConnectionBaseNode _connection;
+        private AstConnectionNode _connection;
         private int _connectionSetCount;
         private int _defaultCodePage;
         private int _defaultCodePageSetCount;
@@ -84,7 +84,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         }
 
         [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
-        public AstConnectionBaseNode Connection
+        public AstConnectionNode Connection
         {
             get { return _connection; }
             set
@@ -371,7 +371,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         {
             if (propertyName == "Connection")
             {
-                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                AstConnectionNode referenceValue = LookupReference<AstConnectionNode>(symbolTable, value);
                 if (referenceValue != null)
                 {
                     Connection = referenceValue;

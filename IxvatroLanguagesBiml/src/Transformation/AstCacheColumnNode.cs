@@ -11,6 +11,7 @@ using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
 using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
@@ -25,12 +26,11 @@ using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
 using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Task;
-using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
 using DbType = System.Data.DbType;
 using SsisDataType = Ixvatro.Utility.DataType.SsisDataType;
 
-namespace Ixvatro.Languages.Biml.Connection
+namespace Ixvatro.Languages.Biml.Transformation
 {
     public partial class AstCacheColumnNode : AstNamedNode
     {
