@@ -172,73 +172,73 @@ namespace Ixvatro.Languages.Biml
         {
             if (IsElement(child, "Connections", context))
             {
-                ParseCollection(child, Connections, context, CreateAstConnectionBaseNodeItem);
+                ParseCollection<AstConnectionBaseNode>(child, Connections, context, CreateAstConnectionBaseNodeItem);
                 return;
             }
 
             if (IsElement(child, "Databases", context))
             {
-                ParseCollection(child, Databases, context, elementName => elementName == "Database" ? new AstDatabaseNode(this) : null);
+                ParseCollection<AstDatabaseNode>(child, Databases, context, elementName => elementName == "Database" ? new AstDatabaseNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "Schemas", context))
             {
-                ParseCollection(child, Schemas, context, elementName => elementName == "Schema" ? new AstSchemaNode(this) : null);
+                ParseCollection<AstSchemaNode>(child, Schemas, context, elementName => elementName == "Schema" ? new AstSchemaNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "Tables", context))
             {
-                ParseCollection(child, Tables, context, elementName => elementName == "Table" ? new AstTableNode(this) : null);
+                ParseCollection<AstTableNode>(child, Tables, context, elementName => elementName == "Table" ? new AstTableNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "FileFormats", context))
             {
-                ParseCollection(child, FileFormats, context, elementName => elementName == "FlatFileFormat" ? new AstFlatFileFormatNode(this) : null);
+                ParseCollection<AstFileFormatBaseNode>(child, FileFormats, context, elementName => elementName == "FlatFileFormat" ? new AstFlatFileFormatNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "Packages", context))
             {
-                ParseCollection(child, Packages, context, elementName => elementName == "Package" ? new AstPackageNode(this) : null);
+                ParseCollection<AstPackageNode>(child, Packages, context, elementName => elementName == "Package" ? new AstPackageNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "Projects", context))
             {
-                ParseCollection(child, Projects, context, elementName => elementName == "PackageProject" ? new AstPackageProjectNode(this) : null);
+                ParseCollection<AstProjectBaseNode>(child, Projects, context, elementName => elementName == "PackageProject" ? new AstPackageProjectNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "ScriptProjects", context))
             {
-                ParseCollection(child, ScriptProjects, context, CreateAstScriptProjectNodeItem);
+                ParseCollection<AstScriptProjectNode>(child, ScriptProjects, context, CreateAstScriptProjectNodeItem);
                 return;
             }
 
             if (IsElement(child, "Cubes", context))
             {
-                ParseCollection(child, Cubes, context, elementName => elementName == "Cube" ? new AstCubeNode(this) : null);
+                ParseCollection<AstCubeNode>(child, Cubes, context, elementName => elementName == "Cube" ? new AstCubeNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "Principals", context))
             {
-                ParseCollection(child, Principals, context, elementName => elementName == "Principal" ? new AstPrincipalNode(this) : null);
+                ParseCollection<AstPrincipalNode>(child, Principals, context, elementName => elementName == "Principal" ? new AstPrincipalNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "DataFactories", context))
             {
-                ParseCollection(child, DataFactories, context, elementName => elementName == "DataFactory" ? new AstAdfDataFactoryNode(this) : null);
+                ParseCollection<AstAdfDataFactoryNode>(child, DataFactories, context, elementName => elementName == "DataFactory" ? new AstAdfDataFactoryNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "TabularModels", context))
             {
-                ParseCollection(child, TabularModels, context, elementName => elementName == "TabularModel" ? new AstTabularModelNode(this) : null);
+                ParseCollection<AstTabularModelNode>(child, TabularModels, context, elementName => elementName == "TabularModel" ? new AstTabularModelNode(this) : null);
                 return;
             }
 

@@ -103,7 +103,7 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (IsElement(child, "Expressions", context))
             {
-                ParseCollection(child, Expressions, context, elementName => elementName == "Expression" ? new AstPropertyExpressionNode(this) : null);
+                ParseCollection<AstPropertyExpressionNode>(child, Expressions, context, elementName => elementName == "Expression" ? new AstPropertyExpressionNode(this) : null);
                 return;
             }
 

@@ -60,7 +60,7 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (IsElement(child, "Columns", context))
             {
-                ParseCollection(child, Columns, context, elementName => elementName == "ForEachItemLoopColumn" ? new AstForEachItemLoopColumnNode(this) : null);
+                ParseCollection<AstForEachItemLoopColumnNode>(child, Columns, context, elementName => elementName == "ForEachItemLoopColumn" ? new AstForEachItemLoopColumnNode(this) : null);
                 return;
             }
 

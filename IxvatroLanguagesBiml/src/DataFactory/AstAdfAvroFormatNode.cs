@@ -30,7 +30,7 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.DataFactory
 {
-    public partial class AstAdfAvroFormatNode : AstNode
+    public partial class AstAdfAvroFormatNode : AstAdfFormatBaseNode
     {
         public AstAdfAvroFormatNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -44,7 +44,7 @@ namespace Ixvatro.Languages.Biml.DataFactory
 
         public override string GetSchemaLocalName()
         {
-            return "AdfAvroFormat";
+            return "AvroFormat";
         }
     }
 }

@@ -32,9 +32,28 @@ namespace Ixvatro.Languages.Biml.DataFactory
 {
     public partial class AstAdfColumnMappingKeyValueNode : AstNode
     {
+        private string _sourceColumn;
+        private int _sourceColumnSetCount;
+        private string _sinkColumn;
+        private int _sinkColumnSetCount;
+
         public AstAdfColumnMappingKeyValueNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+        }
+
+        [AstXNameBinding("SourceColumn", PropertyRole.Definition, SchemaType.Attribute, true)]
+        public string SourceColumn
+        {
+            get { return _sourceColumn; }
+            set { SetValue(ref _sourceColumn, value, "SourceColumn", ref _sourceColumnSetCount); }
+        }
+
+        [AstXNameBinding("SinkColumn", PropertyRole.Definition, SchemaType.Attribute, true)]
+        public string SinkColumn
+        {
+            get { return _sinkColumn; }
+            set { SetValue(ref _sinkColumn, value, "SinkColumn", ref _sinkColumnSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -44,7 +63,71 @@ namespace Ixvatro.Languages.Biml.DataFactory
 
         public override string GetSchemaLocalName()
         {
-            return "AdfColumnMappingKeyValue";
+            return "ColumnMapping";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "SourceColumn")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SourceColumn = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SourceColumn");
+                return;
+            }
+
+            if (attribute.Name == "SinkColumn")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SinkColumn = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SinkColumn");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "SourceColumn", SourceColumn, null);
+            EmitAttribute(builder, "SinkColumn", SinkColumn, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (_sourceColumnSetCount < 1)
+            {
+                ReportRequired(validationReporter, "SourceColumn");
+            }
+            if (_sinkColumnSetCount < 1)
+            {
+                ReportRequired(validationReporter, "SinkColumn");
+            }
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstAdfColumnMappingKeyValueNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(SourceColumn, node.SourceColumn)
+                && Equals(SinkColumn, node.SinkColumn);
         }
     }
 }

@@ -30,11 +30,85 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.DataFactory
 {
-    public partial class AstAdfDataflowDatasetBaseNode : AstNode
+    public abstract partial class AstAdfDataflowDatasetBaseNode : AstAdfDataflowComponentBaseNode
     {
-        public AstAdfDataflowDatasetBaseNode(IFrameworkItem parentItem)
+        private AstAdfDatasetBaseNode _dataset;
+        private int _datasetSetCount;
+        private int _batchSize;
+        private int _batchSizeSetCount;
+        private bool _allowSchemaDrift = true;
+        private int _allowSchemaDriftSetCount;
+        private bool _validateSchema;
+        private int _validateSchemaSetCount;
+        private VulcanCollection<AstAdfDataflowColumnNode> _columns;
+        private AstAdfDataflowPartitionSettingsNode _partitionSettings;
+        private int _partitionSettingsSetCount;
+        private AdfDataflowPartitionOption _partitionOption = AdfDataflowPartitionOption.None;
+        private int _partitionOptionSetCount;
+
+        protected AstAdfDataflowDatasetBaseNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _columns = CreateCollection<AstAdfDataflowColumnNode>("Columns");
+        }
+
+        [AstXNameBinding("DatasetName", PropertyRole.Reference, SchemaType.Attribute, true)]
+        public AstAdfDatasetBaseNode Dataset
+        {
+            get { return _dataset; }
+            set
+            {
+                SetReference(ref _dataset, value, "Dataset", ref _datasetSetCount);
+                OnDatasetChanged();
+            }
+        }
+
+        partial void OnDatasetChanged();
+
+        [AstXNameBinding("BatchSize", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int BatchSize
+        {
+            get { return _batchSize; }
+            set { SetValue(ref _batchSize, value, "BatchSize", ref _batchSizeSetCount); }
+        }
+
+        public static int BatchSizeDefaultValue
+        {
+            get { return default(int); }
+        }
+
+        [AstXNameBinding("AllowSchemaDrift", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool AllowSchemaDrift
+        {
+            get { return _allowSchemaDrift; }
+            set { SetValue(ref _allowSchemaDrift, value, "AllowSchemaDrift", ref _allowSchemaDriftSetCount); }
+        }
+
+        [AstXNameBinding("ValidateSchema", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool ValidateSchema
+        {
+            get { return _validateSchema; }
+            set { SetValue(ref _validateSchema, value, "ValidateSchema", ref _validateSchemaSetCount); }
+        }
+
+        [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstAdfDataflowColumnNode> Columns
+        {
+            get { return _columns; }
+        }
+
+        [AstXNameBinding("PartitionSettings", PropertyRole.Definition, SchemaType.Child, false)]
+        public AstAdfDataflowPartitionSettingsNode PartitionSettings
+        {
+            get { return _partitionSettings; }
+            set { SetChild(ref _partitionSettings, value, "PartitionSettings", ref _partitionSettingsSetCount); }
+        }
+
+        [AstXNameBinding("PartitionOption", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public AdfDataflowPartitionOption PartitionOption
+        {
+            get { return _partitionOption; }
+            set { SetValue(ref _partitionOption, value, "PartitionOption", ref _partitionOptionSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -42,9 +116,177 @@ namespace Ixvatro.Languages.Biml.DataFactory
             get { return "AstAdfDataflowDatasetBaseNode"; }
         }
 
-        public override string GetSchemaLocalName()
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            return "AdfDataflowDatasetBase";
+            if (attribute.Name == "DatasetName")
+            {
+                AddUnboundReference("Dataset", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "BatchSize")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    BatchSize = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("BatchSize");
+                return;
+            }
+
+            if (attribute.Name == "AllowSchemaDrift")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    AllowSchemaDrift = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("AllowSchemaDrift");
+                return;
+            }
+
+            if (attribute.Name == "ValidateSchema")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ValidateSchema = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ValidateSchema");
+                return;
+            }
+
+            if (attribute.Name == "PartitionOption")
+            {
+                AdfDataflowPartitionOption value;
+                if (TryParseValue(attribute, out value))
+                {
+                    PartitionOption = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("PartitionOption");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Columns", context))
+            {
+                ParseCollection<AstAdfDataflowColumnNode>(child, Columns, context, elementName => elementName == "Column" ? new AstAdfDataflowColumnNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "PartitionSettings", context))
+            {
+                PartitionSettings = ParseSingleton<AstAdfDataflowPartitionSettingsNode>(child, "PartitionSettings", context, elementName => new AstAdfDataflowPartitionSettingsNode(this));
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "Dataset")
+            {
+                AstAdfDatasetBaseNode referenceValue = LookupReference<AstAdfDatasetBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    Dataset = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "Dataset")
+            {
+                Dataset = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitReferenceAttribute(builder, "DatasetName", Dataset);
+            EmitAttribute(builder, "BatchSize", BatchSize, default(int));
+            EmitAttribute(builder, "AllowSchemaDrift", AllowSchemaDrift, true);
+            EmitAttribute(builder, "ValidateSchema", ValidateSchema, default(bool));
+            EmitAttribute(builder, "PartitionOption", PartitionOption, AdfDataflowPartitionOption.None);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Columns", Columns) || hasChildren;
+            hasChildren = EmitChild(builder, indentCount, PartitionSettings) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Columns.Count > 0 || PartitionSettings != null || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_columns != null)
+            {
+                foreach (AstAdfDataflowColumnNode item in _columns)
+                {
+                    list.Add(item);
+                }
+            }
+            if (PartitionSettings != null)
+            {
+                list.Add(PartitionSettings);
+            }
+            return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (Dataset == null)
+            {
+                ReportRequired(validationReporter, "Dataset");
+            }
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstAdfDataflowDatasetBaseNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return ReferenceStructureEquals(Dataset, node.Dataset)
+                && Equals(BatchSize, node.BatchSize)
+                && Equals(AllowSchemaDrift, node.AllowSchemaDrift)
+                && Equals(ValidateSchema, node.ValidateSchema)
+                && CollectionStructureEquals(Columns, node.Columns)
+                && ChildStructureEquals(PartitionSettings, node.PartitionSettings)
+                && Equals(PartitionOption, node.PartitionOption);
         }
     }
 }

@@ -30,39 +30,114 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.DataFactory
 {
-    public partial class AstAdfDataflowDatasetSinkNode : AstNamedNode
+    public partial class AstAdfDataflowDatasetSinkNode : AstAdfDataflowDatasetBaseNode
     {
-        private bool _allowSchemaDrift;
-        private int _allowSchemaDriftSetCount;
-        private string _partitionOption;
-        private int _partitionOptionSetCount;
-        private bool _validateSchema;
-        private int _validateSchemaSetCount;
+        private AstAdfDataflowComponentBaseNode _inputStream;
+        private int _inputStreamSetCount;
+        private bool _allowDelete;
+        private int _allowDeleteSetCount;
+        private bool _allowInsert = true;
+        private int _allowInsertSetCount;
+        private bool _allowUpdate;
+        private int _allowUpdateSetCount;
+        private bool _allowUpsert;
+        private int _allowUpsertSetCount;
+        private AdfDataflowSinkTableAction _tableAction = AdfDataflowSinkTableAction.None;
+        private int _tableActionSetCount;
+        private bool _skipDuplicateInputColumns;
+        private int _skipDuplicateInputColumnsSetCount;
+        private bool _skipDuplicateOutputColumns;
+        private int _skipDuplicateOutputColumnsSetCount;
+        private VulcanCollection<AstAdfColumnMappingKeyValueNode> _columnMappings;
+        private List<string> _preSqlScripts;
+        private List<string> _postSqlScripts;
 
         public AstAdfDataflowDatasetSinkNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _columnMappings = CreateCollection<AstAdfColumnMappingKeyValueNode>("ColumnMappings");
+            _preSqlScripts = new List<string>();
+            _postSqlScripts = new List<string>();
         }
 
-        [AstXNameBinding("AllowSchemaDrift", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool AllowSchemaDrift
+        [AstXNameBinding("InputStreamName", PropertyRole.Reference, SchemaType.Attribute, true)]
+        public AstAdfDataflowComponentBaseNode InputStream
         {
-            get { return _allowSchemaDrift; }
-            set { SetValue(ref _allowSchemaDrift, value, "AllowSchemaDrift", ref _allowSchemaDriftSetCount); }
+            get { return _inputStream; }
+            set
+            {
+                SetReference(ref _inputStream, value, "InputStream", ref _inputStreamSetCount);
+                OnInputStreamChanged();
+            }
         }
 
-        [AstXNameBinding("PartitionOption", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string PartitionOption
+        partial void OnInputStreamChanged();
+
+        [AstXNameBinding("AllowDelete", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool AllowDelete
         {
-            get { return _partitionOption; }
-            set { SetValue(ref _partitionOption, value, "PartitionOption", ref _partitionOptionSetCount); }
+            get { return _allowDelete; }
+            set { SetValue(ref _allowDelete, value, "AllowDelete", ref _allowDeleteSetCount); }
         }
 
-        [AstXNameBinding("ValidateSchema", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool ValidateSchema
+        [AstXNameBinding("AllowInsert", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool AllowInsert
         {
-            get { return _validateSchema; }
-            set { SetValue(ref _validateSchema, value, "ValidateSchema", ref _validateSchemaSetCount); }
+            get { return _allowInsert; }
+            set { SetValue(ref _allowInsert, value, "AllowInsert", ref _allowInsertSetCount); }
+        }
+
+        [AstXNameBinding("AllowUpdate", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool AllowUpdate
+        {
+            get { return _allowUpdate; }
+            set { SetValue(ref _allowUpdate, value, "AllowUpdate", ref _allowUpdateSetCount); }
+        }
+
+        [AstXNameBinding("AllowUpsert", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool AllowUpsert
+        {
+            get { return _allowUpsert; }
+            set { SetValue(ref _allowUpsert, value, "AllowUpsert", ref _allowUpsertSetCount); }
+        }
+
+        [AstXNameBinding("TableAction", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public AdfDataflowSinkTableAction TableAction
+        {
+            get { return _tableAction; }
+            set { SetValue(ref _tableAction, value, "TableAction", ref _tableActionSetCount); }
+        }
+
+        [AstXNameBinding("SkipDuplicateInputColumns", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool SkipDuplicateInputColumns
+        {
+            get { return _skipDuplicateInputColumns; }
+            set { SetValue(ref _skipDuplicateInputColumns, value, "SkipDuplicateInputColumns", ref _skipDuplicateInputColumnsSetCount); }
+        }
+
+        [AstXNameBinding("SkipDuplicateOutputColumns", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool SkipDuplicateOutputColumns
+        {
+            get { return _skipDuplicateOutputColumns; }
+            set { SetValue(ref _skipDuplicateOutputColumns, value, "SkipDuplicateOutputColumns", ref _skipDuplicateOutputColumnsSetCount); }
+        }
+
+        [AstXNameBinding("ColumnMapping", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstAdfColumnMappingKeyValueNode> ColumnMappings
+        {
+            get { return _columnMappings; }
+        }
+
+        [AstXNameBinding("PreSqlScript", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<string> PreSqlScripts
+        {
+            get { return _preSqlScripts; }
+        }
+
+        [AstXNameBinding("PostSqlScript", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<string> PostSqlScripts
+        {
+            get { return _postSqlScripts; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -72,59 +147,208 @@ namespace Ixvatro.Languages.Biml.DataFactory
 
         public override string GetSchemaLocalName()
         {
-            return "AdfDataflowDatasetSink";
+            return "DatasetSink";
         }
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            if (attribute.Name == "AllowSchemaDrift")
+            if (attribute.Name == "InputStreamName")
+            {
+                AddUnboundReference("InputStream", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "AllowDelete")
             {
                 bool value;
                 if (TryParseValue(attribute, out value))
                 {
-                    AllowSchemaDrift = value;
+                    AllowDelete = value;
                 }
 
                 attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AllowSchemaDrift");
+                attribute.AddAnnotation("AllowDelete");
                 return;
             }
 
-            if (attribute.Name == "PartitionOption")
-            {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PartitionOption = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PartitionOption");
-                return;
-            }
-
-            if (attribute.Name == "ValidateSchema")
+            if (attribute.Name == "AllowInsert")
             {
                 bool value;
                 if (TryParseValue(attribute, out value))
                 {
-                    ValidateSchema = value;
+                    AllowInsert = value;
                 }
 
                 attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ValidateSchema");
+                attribute.AddAnnotation("AllowInsert");
+                return;
+            }
+
+            if (attribute.Name == "AllowUpdate")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    AllowUpdate = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("AllowUpdate");
+                return;
+            }
+
+            if (attribute.Name == "AllowUpsert")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    AllowUpsert = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("AllowUpsert");
+                return;
+            }
+
+            if (attribute.Name == "TableAction")
+            {
+                AdfDataflowSinkTableAction value;
+                if (TryParseValue(attribute, out value))
+                {
+                    TableAction = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("TableAction");
+                return;
+            }
+
+            if (attribute.Name == "SkipDuplicateInputColumns")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SkipDuplicateInputColumns = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SkipDuplicateInputColumns");
+                return;
+            }
+
+            if (attribute.Name == "SkipDuplicateOutputColumns")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SkipDuplicateOutputColumns = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SkipDuplicateOutputColumns");
                 return;
             }
 
             base.ParseAttribute(attribute, context);
         }
 
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "ColumnMappings", context))
+            {
+                ParseCollection<AstAdfColumnMappingKeyValueNode>(child, ColumnMappings, context, elementName => elementName == "ColumnMapping" ? new AstAdfColumnMappingKeyValueNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "PreSqlScripts", context))
+            {
+                ParseValueList(child, PreSqlScripts);
+                return;
+            }
+
+            if (IsElement(child, "PostSqlScripts", context))
+            {
+                ParseValueList(child, PostSqlScripts);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "InputStream")
+            {
+                AstAdfDataflowComponentBaseNode referenceValue = LookupReference<AstAdfDataflowComponentBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    InputStream = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "InputStream")
+            {
+                InputStream = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "AllowSchemaDrift", AllowSchemaDrift, default(bool));
-            EmitAttribute(builder, "PartitionOption", PartitionOption, null);
-            EmitAttribute(builder, "ValidateSchema", ValidateSchema, default(bool));
+            EmitReferenceAttribute(builder, "InputStreamName", InputStream);
+            EmitAttribute(builder, "AllowDelete", AllowDelete, default(bool));
+            EmitAttribute(builder, "AllowInsert", AllowInsert, true);
+            EmitAttribute(builder, "AllowUpdate", AllowUpdate, default(bool));
+            EmitAttribute(builder, "AllowUpsert", AllowUpsert, default(bool));
+            EmitAttribute(builder, "TableAction", TableAction, AdfDataflowSinkTableAction.None);
+            EmitAttribute(builder, "SkipDuplicateInputColumns", SkipDuplicateInputColumns, default(bool));
+            EmitAttribute(builder, "SkipDuplicateOutputColumns", SkipDuplicateOutputColumns, default(bool));
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "ColumnMappings", ColumnMappings) || hasChildren;
+            hasChildren = EmitValueList(builder, indentCount, "PreSqlScripts", "PreSqlScript", PreSqlScripts) || hasChildren;
+            hasChildren = EmitValueList(builder, indentCount, "PostSqlScripts", "PostSqlScript", PostSqlScripts) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return ColumnMappings.Count > 0 || PreSqlScripts.Count > 0 || PostSqlScripts.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_columnMappings != null)
+            {
+                foreach (AstAdfColumnMappingKeyValueNode item in _columnMappings)
+                {
+                    list.Add(item);
+                }
+            }
+            return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (InputStream == null)
+            {
+                ReportRequired(validationReporter, "InputStream");
+            }
         }
 
         public override bool StructureEquals(object value)
@@ -135,9 +359,17 @@ namespace Ixvatro.Languages.Biml.DataFactory
                 return false;
             }
 
-            return Equals(AllowSchemaDrift, node.AllowSchemaDrift)
-                && Equals(PartitionOption, node.PartitionOption)
-                && Equals(ValidateSchema, node.ValidateSchema);
+            return ReferenceStructureEquals(InputStream, node.InputStream)
+                && Equals(AllowDelete, node.AllowDelete)
+                && Equals(AllowInsert, node.AllowInsert)
+                && Equals(AllowUpdate, node.AllowUpdate)
+                && Equals(AllowUpsert, node.AllowUpsert)
+                && Equals(TableAction, node.TableAction)
+                && Equals(SkipDuplicateInputColumns, node.SkipDuplicateInputColumns)
+                && Equals(SkipDuplicateOutputColumns, node.SkipDuplicateOutputColumns)
+                && CollectionStructureEquals(ColumnMappings, node.ColumnMappings)
+                && System.Linq.Enumerable.SequenceEqual(PreSqlScripts, node.PreSqlScripts)
+                && System.Linq.Enumerable.SequenceEqual(PostSqlScripts, node.PostSqlScripts);
         }
     }
 }

@@ -30,39 +30,53 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.DataFactory
 {
-    public partial class AstAdfDataflowDatasetSourceNode : AstNamedNode
+    public partial class AstAdfDataflowDatasetSourceNode : AstAdfDataflowDatasetBaseNode
     {
-        private bool _allowSchemaDrift;
-        private int _allowSchemaDriftSetCount;
-        private string _partitionOption;
-        private int _partitionOptionSetCount;
-        private bool _validateSchema;
-        private int _validateSchemaSetCount;
+        private bool _inferDriftedColumnTypes;
+        private int _inferDriftedColumnTypesSetCount;
+        private AdfDataflowSourceIsolationLevel _isolationLevel = AdfDataflowSourceIsolationLevel.None;
+        private int _isolationLevelSetCount;
+        private int _rowsLimit;
+        private int _rowsLimitSetCount;
+        private string _query;
+        private int _querySetCount;
 
         public AstAdfDataflowDatasetSourceNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
         }
 
-        [AstXNameBinding("AllowSchemaDrift", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool AllowSchemaDrift
+        [AstXNameBinding("InferDriftedColumnTypes", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool InferDriftedColumnTypes
         {
-            get { return _allowSchemaDrift; }
-            set { SetValue(ref _allowSchemaDrift, value, "AllowSchemaDrift", ref _allowSchemaDriftSetCount); }
+            get { return _inferDriftedColumnTypes; }
+            set { SetValue(ref _inferDriftedColumnTypes, value, "InferDriftedColumnTypes", ref _inferDriftedColumnTypesSetCount); }
         }
 
-        [AstXNameBinding("PartitionOption", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string PartitionOption
+        [AstXNameBinding("IsolationLevel", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public AdfDataflowSourceIsolationLevel IsolationLevel
         {
-            get { return _partitionOption; }
-            set { SetValue(ref _partitionOption, value, "PartitionOption", ref _partitionOptionSetCount); }
+            get { return _isolationLevel; }
+            set { SetValue(ref _isolationLevel, value, "IsolationLevel", ref _isolationLevelSetCount); }
         }
 
-        [AstXNameBinding("ValidateSchema", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool ValidateSchema
+        [AstXNameBinding("RowsLimit", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int RowsLimit
         {
-            get { return _validateSchema; }
-            set { SetValue(ref _validateSchema, value, "ValidateSchema", ref _validateSchemaSetCount); }
+            get { return _rowsLimit; }
+            set { SetValue(ref _rowsLimit, value, "RowsLimit", ref _rowsLimitSetCount); }
+        }
+
+        public static int RowsLimitDefaultValue
+        {
+            get { return default(int); }
+        }
+
+        [AstXNameBinding("Query", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Query
+        {
+            get { return _query; }
+            set { SetValue(ref _query, value, "Query", ref _querySetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -72,47 +86,60 @@ namespace Ixvatro.Languages.Biml.DataFactory
 
         public override string GetSchemaLocalName()
         {
-            return "AdfDataflowDatasetSource";
+            return "DatasetSource";
         }
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            if (attribute.Name == "AllowSchemaDrift")
+            if (attribute.Name == "InferDriftedColumnTypes")
             {
                 bool value;
                 if (TryParseValue(attribute, out value))
                 {
-                    AllowSchemaDrift = value;
+                    InferDriftedColumnTypes = value;
                 }
 
                 attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AllowSchemaDrift");
+                attribute.AddAnnotation("InferDriftedColumnTypes");
                 return;
             }
 
-            if (attribute.Name == "PartitionOption")
+            if (attribute.Name == "IsolationLevel")
+            {
+                AdfDataflowSourceIsolationLevel value;
+                if (TryParseValue(attribute, out value))
+                {
+                    IsolationLevel = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("IsolationLevel");
+                return;
+            }
+
+            if (attribute.Name == "RowsLimit")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    RowsLimit = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("RowsLimit");
+                return;
+            }
+
+            if (attribute.Name == "Query")
             {
                 string value;
                 if (TryParseValue(attribute, out value))
                 {
-                    PartitionOption = value;
+                    Query = value;
                 }
 
                 attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PartitionOption");
-                return;
-            }
-
-            if (attribute.Name == "ValidateSchema")
-            {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ValidateSchema = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ValidateSchema");
+                attribute.AddAnnotation("Query");
                 return;
             }
 
@@ -122,9 +149,10 @@ namespace Ixvatro.Languages.Biml.DataFactory
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "AllowSchemaDrift", AllowSchemaDrift, default(bool));
-            EmitAttribute(builder, "PartitionOption", PartitionOption, null);
-            EmitAttribute(builder, "ValidateSchema", ValidateSchema, default(bool));
+            EmitAttribute(builder, "InferDriftedColumnTypes", InferDriftedColumnTypes, default(bool));
+            EmitAttribute(builder, "IsolationLevel", IsolationLevel, AdfDataflowSourceIsolationLevel.None);
+            EmitAttribute(builder, "RowsLimit", RowsLimit, default(int));
+            EmitAttribute(builder, "Query", Query, null);
         }
 
         public override bool StructureEquals(object value)
@@ -135,9 +163,10 @@ namespace Ixvatro.Languages.Biml.DataFactory
                 return false;
             }
 
-            return Equals(AllowSchemaDrift, node.AllowSchemaDrift)
-                && Equals(PartitionOption, node.PartitionOption)
-                && Equals(ValidateSchema, node.ValidateSchema);
+            return Equals(InferDriftedColumnTypes, node.InferDriftedColumnTypes)
+                && Equals(IsolationLevel, node.IsolationLevel)
+                && Equals(RowsLimit, node.RowsLimit)
+                && Equals(Query, node.Query);
         }
     }
 }

@@ -30,11 +30,26 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.DataFactory
 {
-    public partial class AstAdfDeleteAfterCompletionSourceBaseNode : AstNode
+    public abstract partial class AstAdfDeleteAfterCompletionSourceBaseNode : AstAdfModifiedDateTimeSourceBaseNode
     {
-        public AstAdfDeleteAfterCompletionSourceBaseNode(IFrameworkItem parentItem)
+        private bool _deleteAfterCompletion;
+        private int _deleteAfterCompletionSetCount;
+
+        protected AstAdfDeleteAfterCompletionSourceBaseNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+        }
+
+        [AstXNameBinding("DeleteAfterCompletion", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool DeleteAfterCompletion
+        {
+            get { return _deleteAfterCompletion; }
+            set { SetValue(ref _deleteAfterCompletion, value, "DeleteAfterCompletion", ref _deleteAfterCompletionSetCount); }
+        }
+
+        public static bool DeleteAfterCompletionDefaultValue
+        {
+            get { return default(bool); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -42,9 +57,39 @@ namespace Ixvatro.Languages.Biml.DataFactory
             get { return "AstAdfDeleteAfterCompletionSourceBaseNode"; }
         }
 
-        public override string GetSchemaLocalName()
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            return "AdfDeleteAfterCompletionSourceBase";
+            if (attribute.Name == "DeleteAfterCompletion")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    DeleteAfterCompletion = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("DeleteAfterCompletion");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "DeleteAfterCompletion", DeleteAfterCompletion, default(bool));
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstAdfDeleteAfterCompletionSourceBaseNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(DeleteAfterCompletion, node.DeleteAfterCompletion);
         }
     }
 }

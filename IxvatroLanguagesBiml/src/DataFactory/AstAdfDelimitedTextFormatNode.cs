@@ -30,11 +30,11 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.DataFactory
 {
-    public partial class AstAdfDelimitedTextFormatNode : AstNode
+    public partial class AstAdfDelimitedTextFormatNode : AstAdfFormatBaseNode
     {
         private string _columnDelimiter;
         private int _columnDelimiterSetCount;
-        private string _firstRowAsHeader;
+        private bool _firstRowAsHeader;
         private int _firstRowAsHeaderSetCount;
 
         public AstAdfDelimitedTextFormatNode(IFrameworkItem parentItem)
@@ -50,7 +50,7 @@ namespace Ixvatro.Languages.Biml.DataFactory
         }
 
         [AstXNameBinding("FirstRowAsHeader", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string FirstRowAsHeader
+        public bool FirstRowAsHeader
         {
             get { return _firstRowAsHeader; }
             set { SetValue(ref _firstRowAsHeader, value, "FirstRowAsHeader", ref _firstRowAsHeaderSetCount); }
@@ -63,7 +63,7 @@ namespace Ixvatro.Languages.Biml.DataFactory
 
         public override string GetSchemaLocalName()
         {
-            return "AdfDelimitedTextFormat";
+            return "DelimitedTextFormat";
         }
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
@@ -83,7 +83,7 @@ namespace Ixvatro.Languages.Biml.DataFactory
 
             if (attribute.Name == "FirstRowAsHeader")
             {
-                string value;
+                bool value;
                 if (TryParseValue(attribute, out value))
                 {
                     FirstRowAsHeader = value;
@@ -101,7 +101,7 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "ColumnDelimiter", ColumnDelimiter, null);
-            EmitAttribute(builder, "FirstRowAsHeader", FirstRowAsHeader, null);
+            EmitAttribute(builder, "FirstRowAsHeader", FirstRowAsHeader, default(bool));
         }
 
         public override bool StructureEquals(object value)

@@ -30,11 +30,40 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.DataFactory
 {
-    public partial class AstAdfFilePathDatasetBaseNode : AstNode
+    public abstract partial class AstAdfFilePathDatasetBaseNode : AstAdfFormatCompressionDatasetBaseNode
     {
-        public AstAdfFilePathDatasetBaseNode(IFrameworkItem parentItem)
+        private string _folderPath;
+        private int _folderPathSetCount;
+        private string _file;
+        private int _fileSetCount;
+
+        protected AstAdfFilePathDatasetBaseNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+        }
+
+        [AstXNameBinding("FolderPath", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string FolderPath
+        {
+            get { return _folderPath; }
+            set { SetValue(ref _folderPath, value, "FolderPath", ref _folderPathSetCount); }
+        }
+
+        public static string FolderPathDefaultValue
+        {
+            get { return null; }
+        }
+
+        [AstXNameBinding("File", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string File
+        {
+            get { return _file; }
+            set { SetValue(ref _file, value, "File", ref _fileSetCount); }
+        }
+
+        public static string FileDefaultValue
+        {
+            get { return null; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -42,9 +71,54 @@ namespace Ixvatro.Languages.Biml.DataFactory
             get { return "AstAdfFilePathDatasetBaseNode"; }
         }
 
-        public override string GetSchemaLocalName()
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            return "AdfFilePathDatasetBase";
+            if (attribute.Name == "FolderPath")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    FolderPath = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("FolderPath");
+                return;
+            }
+
+            if (attribute.Name == "File")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    File = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("File");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "FolderPath", FolderPath, null);
+            EmitAttribute(builder, "File", File, null);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstAdfFilePathDatasetBaseNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(FolderPath, node.FolderPath)
+                && Equals(File, node.File);
         }
     }
 }

@@ -30,11 +30,32 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.DataFactory
 {
-    public partial class AstAdfFormatCompressionDatasetBaseNode : AstNode
+    public abstract partial class AstAdfFormatCompressionDatasetBaseNode : AstAdfDatasetBaseNode
     {
-        public AstAdfFormatCompressionDatasetBaseNode(IFrameworkItem parentItem)
+        private AstAdfFormatBaseNode _format;
+        private int _formatSetCount;
+        private AstAdfFileCompressionNode _compression;
+        private int _compressionSetCount;
+
+        protected AstAdfFormatCompressionDatasetBaseNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+        }
+
+        [AstXNameBinding("TextFormat", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAdfTextFormatNode))]
+        [AstXNameBinding("DelimitedTextFormat", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAdfDelimitedTextFormatNode))]
+        [AstXNameBinding("AvroFormat", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAdfAvroFormatNode))]
+        public AstAdfFormatBaseNode Format
+        {
+            get { return _format; }
+            set { SetChild(ref _format, value, "Format", ref _formatSetCount); }
+        }
+
+        [AstXNameBinding("Compression", PropertyRole.Definition, SchemaType.Child, false)]
+        public AstAdfFileCompressionNode Compression
+        {
+            get { return _compression; }
+            set { SetChild(ref _compression, value, "Compression", ref _compressionSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -42,9 +63,75 @@ namespace Ixvatro.Languages.Biml.DataFactory
             get { return "AstAdfFormatCompressionDatasetBaseNode"; }
         }
 
-        public override string GetSchemaLocalName()
+        protected override void ParseChild(XElement child, ParserContext context)
         {
-            return "AdfFormatCompressionDatasetBase";
+            if (IsElement(child, "TextFormat", context) || IsElement(child, "DelimitedTextFormat", context) || IsElement(child, "AvroFormat", context))
+            {
+                Format = ParseSingleton<AstAdfFormatBaseNode>(child, "Format", context, CreateAstAdfFormatBaseNodeItem);
+                return;
+            }
+
+            if (IsElement(child, "Compression", context))
+            {
+                Compression = ParseSingleton<AstAdfFileCompressionNode>(child, "Compression", context, elementName => new AstAdfFileCompressionNode(this));
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        private AstAdfFormatBaseNode CreateAstAdfFormatBaseNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "TextFormat":
+                    return new AstAdfTextFormatNode(this);
+                case "DelimitedTextFormat":
+                    return new AstAdfDelimitedTextFormatNode(this);
+                case "AvroFormat":
+                    return new AstAdfAvroFormatNode(this);
+                default:
+                    return null;
+            }
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitChild(builder, indentCount, Format) || hasChildren;
+            hasChildren = EmitChild(builder, indentCount, Compression) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Format != null || Compression != null || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (Format != null)
+            {
+                list.Add(Format);
+            }
+            if (Compression != null)
+            {
+                list.Add(Compression);
+            }
+            return list;
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstAdfFormatCompressionDatasetBaseNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return ChildStructureEquals(Format, node.Format)
+                && ChildStructureEquals(Compression, node.Compression);
         }
     }
 }

@@ -30,7 +30,7 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.DataFactory
 {
-    public partial class AstAdfMagnetoDatasetNode : AstNode
+    public partial class AstAdfMagnetoDatasetNode : AstAdfRelationalDatasetBaseNode
     {
         public AstAdfMagnetoDatasetNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -44,7 +44,7 @@ namespace Ixvatro.Languages.Biml.DataFactory
 
         public override string GetSchemaLocalName()
         {
-            return "AdfMagnetoDataset";
+            return "MagnetoDataset";
         }
     }
 }

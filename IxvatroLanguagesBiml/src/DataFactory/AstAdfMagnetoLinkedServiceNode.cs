@@ -30,11 +30,26 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.DataFactory
 {
-    public partial class AstAdfMagnetoLinkedServiceNode : AstNode
+    public partial class AstAdfMagnetoLinkedServiceNode : AstAdfAccessTokenRetailLinkedServiceBaseNode
     {
+        private string _host;
+        private int _hostSetCount;
+
         public AstAdfMagnetoLinkedServiceNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+        }
+
+        [AstXNameBinding("Host", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Host
+        {
+            get { return _host; }
+            set { SetValue(ref _host, value, "Host", ref _hostSetCount); }
+        }
+
+        public static string HostDefaultValue
+        {
+            get { return null; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -44,7 +59,42 @@ namespace Ixvatro.Languages.Biml.DataFactory
 
         public override string GetSchemaLocalName()
         {
-            return "AdfMagnetoLinkedService";
+            return "Magneto";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "Host")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Host = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Host");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "Host", Host, null);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstAdfMagnetoLinkedServiceNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(Host, node.Host);
         }
     }
 }

@@ -30,7 +30,7 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.DataFactory
 {
-    public partial class AstAdfMagnetoSourceNode : AstNode
+    public partial class AstAdfMagnetoSourceNode : AstAdfQueryableSourceBaseNode
     {
         public AstAdfMagnetoSourceNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -44,7 +44,7 @@ namespace Ixvatro.Languages.Biml.DataFactory
 
         public override string GetSchemaLocalName()
         {
-            return "AdfMagnetoSource";
+            return "MagnetoSource";
         }
     }
 }

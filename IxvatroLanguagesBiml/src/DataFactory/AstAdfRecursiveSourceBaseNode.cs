@@ -30,11 +30,26 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.DataFactory
 {
-    public partial class AstAdfRecursiveSourceBaseNode : AstNode
+    public abstract partial class AstAdfRecursiveSourceBaseNode : AstAdfDatasetSourceBaseNode
     {
-        public AstAdfRecursiveSourceBaseNode(IFrameworkItem parentItem)
+        private bool _isRecursive = true;
+        private int _isRecursiveSetCount;
+
+        protected AstAdfRecursiveSourceBaseNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+        }
+
+        [AstXNameBinding("IsRecursive", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool IsRecursive
+        {
+            get { return _isRecursive; }
+            set { SetValue(ref _isRecursive, value, "IsRecursive", ref _isRecursiveSetCount); }
+        }
+
+        public static bool IsRecursiveDefaultValue
+        {
+            get { return true; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -42,9 +57,39 @@ namespace Ixvatro.Languages.Biml.DataFactory
             get { return "AstAdfRecursiveSourceBaseNode"; }
         }
 
-        public override string GetSchemaLocalName()
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            return "AdfRecursiveSourceBase";
+            if (attribute.Name == "IsRecursive")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    IsRecursive = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("IsRecursive");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "IsRecursive", IsRecursive, true);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstAdfRecursiveSourceBaseNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(IsRecursive, node.IsRecursive);
         }
     }
 }

@@ -30,30 +30,24 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.DataFactory
 {
-    public partial class AstAdfRelationalDatasetBaseNode : AstNode
+    public abstract partial class AstAdfRelationalDatasetBaseNode : AstAdfDatasetBaseNode
     {
-        private AstTableNode _table;
+        private string _table;
         private int _tableSetCount;
 
-        public AstAdfRelationalDatasetBaseNode(IFrameworkItem parentItem)
+        protected AstAdfRelationalDatasetBaseNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
         }
 
-        [AstXNameBinding("TableName", PropertyRole.Reference, SchemaType.Attribute, false)]
-        public AstTableNode Table
+        [AstXNameBinding("Table", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Table
         {
             get { return _table; }
-            set
-            {
-                SetReference(ref _table, value, "Table", ref _tableSetCount);
-                OnTableChanged();
-            }
+            set { SetValue(ref _table, value, "Table", ref _tableSetCount); }
         }
 
-        partial void OnTableChanged();
-
-        public static AstTableNode TableDefaultValue
+        public static string TableDefaultValue
         {
             get { return null; }
         }
@@ -63,52 +57,28 @@ namespace Ixvatro.Languages.Biml.DataFactory
             get { return "AstAdfRelationalDatasetBaseNode"; }
         }
 
-        public override string GetSchemaLocalName()
-        {
-            return "AdfRelationalDatasetBase";
-        }
-
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            if (attribute.Name == "TableName")
+            if (attribute.Name == "Table")
             {
-                AddUnboundReference("Table", attribute, context);
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Table = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Table");
                 return;
             }
 
             base.ParseAttribute(attribute, context);
         }
 
-        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
-        {
-            if (propertyName == "Table")
-            {
-                AstTableNode referenceValue = LookupReference<AstTableNode>(symbolTable, value);
-                if (referenceValue != null)
-                {
-                    Table = referenceValue;
-                    return true;
-                }
-            }
-
-            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
-        }
-
-        [EditorBrowsable(EditorBrowsableState.Advanced)]
-        public override void ForceNull(string propertyName, int collectionIndex)
-        {
-            if (propertyName == "Table")
-            {
-                Table = null;
-            }
-
-            base.ForceNull(propertyName, collectionIndex);
-        }
-
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitReferenceAttribute(builder, "TableName", Table);
+            EmitAttribute(builder, "Table", Table, null);
         }
 
         public override bool StructureEquals(object value)
@@ -119,7 +89,7 @@ namespace Ixvatro.Languages.Biml.DataFactory
                 return false;
             }
 
-            return ReferenceStructureEquals(Table, node.Table);
+            return Equals(Table, node.Table);
         }
     }
 }

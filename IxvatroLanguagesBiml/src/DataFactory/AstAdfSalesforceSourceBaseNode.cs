@@ -30,11 +30,21 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.DataFactory
 {
-    public partial class AstAdfSalesforceSourceBaseNode : AstNode
+    public abstract partial class AstAdfSalesforceSourceBaseNode : AstAdfQueryableSourceBaseNode
     {
-        public AstAdfSalesforceSourceBaseNode(IFrameworkItem parentItem)
+        private string _readBehavior;
+        private int _readBehaviorSetCount;
+
+        protected AstAdfSalesforceSourceBaseNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+        }
+
+        [AstXNameBinding("ReadBehavior", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ReadBehavior
+        {
+            get { return _readBehavior; }
+            set { SetValue(ref _readBehavior, value, "ReadBehavior", ref _readBehaviorSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -42,9 +52,39 @@ namespace Ixvatro.Languages.Biml.DataFactory
             get { return "AstAdfSalesforceSourceBaseNode"; }
         }
 
-        public override string GetSchemaLocalName()
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            return "AdfSalesforceSourceBase";
+            if (attribute.Name == "ReadBehavior")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ReadBehavior = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ReadBehavior");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "ReadBehavior", ReadBehavior, null);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstAdfSalesforceSourceBaseNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(ReadBehavior, node.ReadBehavior);
         }
     }
 }

@@ -30,11 +30,30 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.DataFactory
 {
-    public partial class AstAdfSnowflakeLegacyLinkedServiceNode : AstNode
+    public partial class AstAdfSnowflakeLegacyLinkedServiceNode : AstAdfConnectionStringLinkedServiceBaseNode
     {
+        private string _password;
+        private int _passwordSetCount;
+        private AstAdfKeyVaultSecretNode _passwordKVS;
+        private int _passwordKVSSetCount;
+
         public AstAdfSnowflakeLegacyLinkedServiceNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+        }
+
+        [AstXNameBinding("Password", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Password
+        {
+            get { return _password; }
+            set { SetValue(ref _password, value, "Password", ref _passwordSetCount); }
+        }
+
+        [AstXNameBinding("PasswordKVS", PropertyRole.Definition, SchemaType.Child, false)]
+        public AstAdfKeyVaultSecretNode PasswordKVS
+        {
+            get { return _passwordKVS; }
+            set { SetChild(ref _passwordKVS, value, "PasswordKVS", ref _passwordKVSSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -44,7 +63,76 @@ namespace Ixvatro.Languages.Biml.DataFactory
 
         public override string GetSchemaLocalName()
         {
-            return "AdfSnowflakeLegacyLinkedService";
+            return "SnowflakeLegacy";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "Password")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Password = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Password");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "KeyVaultSecret", context))
+            {
+                PasswordKVS = ParseSingleton<AstAdfKeyVaultSecretNode>(child, "PasswordKVS", context, elementName => new AstAdfKeyVaultSecretNode(this));
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "Password", Password, null);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitChild(builder, indentCount, PasswordKVS) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return PasswordKVS != null || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (PasswordKVS != null)
+            {
+                list.Add(PasswordKVS);
+            }
+            return list;
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstAdfSnowflakeLegacyLinkedServiceNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(Password, node.Password)
+                && ChildStructureEquals(PasswordKVS, node.PasswordKVS);
         }
     }
 }

@@ -30,11 +30,93 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.DataFactory
 {
-    public partial class AstAdfTextFormatNode : AstNode
+    public partial class AstAdfTextFormatNode : AstAdfFormatBaseNode
     {
+        private string _columnDelimiter;
+        private int _columnDelimiterSetCount;
+        private string _rowDelimiter;
+        private int _rowDelimiterSetCount;
+        private string _escapeChar;
+        private int _escapeCharSetCount;
+        private string _quoteChar;
+        private int _quoteCharSetCount;
+        private string _nullValue;
+        private int _nullValueSetCount;
+        private string _encoding;
+        private int _encodingSetCount;
+        private bool _firstRowAsHeader;
+        private int _firstRowAsHeaderSetCount;
+        private int _skipLineCount;
+        private int _skipLineCountSetCount;
+        private bool _treatEmptyAsNull;
+        private int _treatEmptyAsNullSetCount;
+
         public AstAdfTextFormatNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+        }
+
+        [AstXNameBinding("ColumnDelimiter", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ColumnDelimiter
+        {
+            get { return _columnDelimiter; }
+            set { SetValue(ref _columnDelimiter, value, "ColumnDelimiter", ref _columnDelimiterSetCount); }
+        }
+
+        [AstXNameBinding("RowDelimiter", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string RowDelimiter
+        {
+            get { return _rowDelimiter; }
+            set { SetValue(ref _rowDelimiter, value, "RowDelimiter", ref _rowDelimiterSetCount); }
+        }
+
+        [AstXNameBinding("EscapeChar", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string EscapeChar
+        {
+            get { return _escapeChar; }
+            set { SetValue(ref _escapeChar, value, "EscapeChar", ref _escapeCharSetCount); }
+        }
+
+        [AstXNameBinding("QuoteChar", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string QuoteChar
+        {
+            get { return _quoteChar; }
+            set { SetValue(ref _quoteChar, value, "QuoteChar", ref _quoteCharSetCount); }
+        }
+
+        [AstXNameBinding("NullValue", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string NullValue
+        {
+            get { return _nullValue; }
+            set { SetValue(ref _nullValue, value, "NullValue", ref _nullValueSetCount); }
+        }
+
+        [AstXNameBinding("Encoding", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Encoding
+        {
+            get { return _encoding; }
+            set { SetValue(ref _encoding, value, "Encoding", ref _encodingSetCount); }
+        }
+
+        [AstXNameBinding("FirstRowAsHeader", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool FirstRowAsHeader
+        {
+            get { return _firstRowAsHeader; }
+            set { SetValue(ref _firstRowAsHeader, value, "FirstRowAsHeader", ref _firstRowAsHeaderSetCount); }
+        }
+
+        [AstXNameBinding("SkipLineCount", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int SkipLineCount
+        {
+            get { return _skipLineCount; }
+            set { SetValue(ref _skipLineCount, value, "SkipLineCount", ref _skipLineCountSetCount); }
+        }
+
+        [AstXNameBinding("TreatEmptyAsNull", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool TreatEmptyAsNull
+        {
+            get { return _treatEmptyAsNull; }
+            set { SetValue(ref _treatEmptyAsNull, value, "TreatEmptyAsNull", ref _treatEmptyAsNullSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -44,7 +126,162 @@ namespace Ixvatro.Languages.Biml.DataFactory
 
         public override string GetSchemaLocalName()
         {
-            return "AdfTextFormat";
+            return "TextFormat";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "ColumnDelimiter")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ColumnDelimiter = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ColumnDelimiter");
+                return;
+            }
+
+            if (attribute.Name == "RowDelimiter")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    RowDelimiter = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("RowDelimiter");
+                return;
+            }
+
+            if (attribute.Name == "EscapeChar")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    EscapeChar = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("EscapeChar");
+                return;
+            }
+
+            if (attribute.Name == "QuoteChar")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    QuoteChar = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("QuoteChar");
+                return;
+            }
+
+            if (attribute.Name == "NullValue")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    NullValue = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("NullValue");
+                return;
+            }
+
+            if (attribute.Name == "Encoding")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Encoding = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Encoding");
+                return;
+            }
+
+            if (attribute.Name == "FirstRowAsHeader")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    FirstRowAsHeader = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("FirstRowAsHeader");
+                return;
+            }
+
+            if (attribute.Name == "SkipLineCount")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SkipLineCount = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SkipLineCount");
+                return;
+            }
+
+            if (attribute.Name == "TreatEmptyAsNull")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    TreatEmptyAsNull = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("TreatEmptyAsNull");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "ColumnDelimiter", ColumnDelimiter, null);
+            EmitAttribute(builder, "RowDelimiter", RowDelimiter, null);
+            EmitAttribute(builder, "EscapeChar", EscapeChar, null);
+            EmitAttribute(builder, "QuoteChar", QuoteChar, null);
+            EmitAttribute(builder, "NullValue", NullValue, null);
+            EmitAttribute(builder, "Encoding", Encoding, null);
+            EmitAttribute(builder, "FirstRowAsHeader", FirstRowAsHeader, default(bool));
+            EmitAttribute(builder, "SkipLineCount", SkipLineCount, default(int));
+            EmitAttribute(builder, "TreatEmptyAsNull", TreatEmptyAsNull, default(bool));
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstAdfTextFormatNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(ColumnDelimiter, node.ColumnDelimiter)
+                && Equals(RowDelimiter, node.RowDelimiter)
+                && Equals(EscapeChar, node.EscapeChar)
+                && Equals(QuoteChar, node.QuoteChar)
+                && Equals(NullValue, node.NullValue)
+                && Equals(Encoding, node.Encoding)
+                && Equals(FirstRowAsHeader, node.FirstRowAsHeader)
+                && Equals(SkipLineCount, node.SkipLineCount)
+                && Equals(TreatEmptyAsNull, node.TreatEmptyAsNull);
         }
     }
 }

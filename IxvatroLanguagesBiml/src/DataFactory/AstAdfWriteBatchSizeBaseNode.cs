@@ -30,11 +30,26 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.DataFactory
 {
-    public partial class AstAdfWriteBatchSizeBaseNode : AstNode
+    public abstract partial class AstAdfWriteBatchSizeBaseNode : AstAdfDatasetSinkBaseNode
     {
-        public AstAdfWriteBatchSizeBaseNode(IFrameworkItem parentItem)
+        private int _writeBatchSize;
+        private int _writeBatchSizeSetCount;
+
+        protected AstAdfWriteBatchSizeBaseNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+        }
+
+        [AstXNameBinding("WriteBatchSize", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int WriteBatchSize
+        {
+            get { return _writeBatchSize; }
+            set { SetValue(ref _writeBatchSize, value, "WriteBatchSize", ref _writeBatchSizeSetCount); }
+        }
+
+        public static int WriteBatchSizeDefaultValue
+        {
+            get { return default(int); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -42,9 +57,39 @@ namespace Ixvatro.Languages.Biml.DataFactory
             get { return "AstAdfWriteBatchSizeBaseNode"; }
         }
 
-        public override string GetSchemaLocalName()
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            return "AdfWriteBatchSizeBase";
+            if (attribute.Name == "WriteBatchSize")
+            {
+                int value;
+                if (TryParseValue(attribute, out value))
+                {
+                    WriteBatchSize = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("WriteBatchSize");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "WriteBatchSize", WriteBatchSize, default(int));
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstAdfWriteBatchSizeBaseNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(WriteBatchSize, node.WriteBatchSize);
         }
     }
 }

@@ -30,11 +30,26 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.DataFactory
 {
-    public partial class AstAdfWriteBatchTimeoutSinkBaseNode : AstNode
+    public abstract partial class AstAdfWriteBatchTimeoutSinkBaseNode : AstAdfWriteBatchSizeBaseNode
     {
-        public AstAdfWriteBatchTimeoutSinkBaseNode(IFrameworkItem parentItem)
+        private string _writeBatchTimeout;
+        private int _writeBatchTimeoutSetCount;
+
+        protected AstAdfWriteBatchTimeoutSinkBaseNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+        }
+
+        [AstXNameBinding("WriteBatchTimeout", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string WriteBatchTimeout
+        {
+            get { return _writeBatchTimeout; }
+            set { SetValue(ref _writeBatchTimeout, value, "WriteBatchTimeout", ref _writeBatchTimeoutSetCount); }
+        }
+
+        public static string WriteBatchTimeoutDefaultValue
+        {
+            get { return null; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -42,9 +57,39 @@ namespace Ixvatro.Languages.Biml.DataFactory
             get { return "AstAdfWriteBatchTimeoutSinkBaseNode"; }
         }
 
-        public override string GetSchemaLocalName()
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            return "AdfWriteBatchTimeoutSinkBase";
+            if (attribute.Name == "WriteBatchTimeout")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    WriteBatchTimeout = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("WriteBatchTimeout");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "WriteBatchTimeout", WriteBatchTimeout, null);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstAdfWriteBatchTimeoutSinkBaseNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(WriteBatchTimeout, node.WriteBatchTimeout);
         }
     }
 }

@@ -87,7 +87,7 @@ namespace Ixvatro.Languages.Biml.Dimension
         {
             if (IsElement(child, "Levels", context))
             {
-                ParseCollection(child, Levels, context, elementName => elementName == "DimensionHierarchyLevel" ? new AstDimensionHierarchyLevelNode(this) : null);
+                ParseCollection<AstDimensionHierarchyLevelNode>(child, Levels, context, elementName => elementName == "DimensionHierarchyLevel" ? new AstDimensionHierarchyLevelNode(this) : null);
                 return;
             }
 

@@ -60,7 +60,7 @@ namespace Ixvatro.Languages.Biml.Dimension
         {
             if (IsElement(child, "AttributeHierarchies", context))
             {
-                ParseCollection(child, AttributeHierarchies, context, elementName => elementName == "DimensionHierarchy" ? new AstDimensionHierarchyNode(this) : null);
+                ParseCollection<AstDimensionHierarchyNode>(child, AttributeHierarchies, context, elementName => elementName == "DimensionHierarchy" ? new AstDimensionHierarchyNode(this) : null);
                 return;
             }
 

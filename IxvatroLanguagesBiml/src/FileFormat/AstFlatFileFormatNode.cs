@@ -294,7 +294,7 @@ namespace Ixvatro.Languages.Biml.FileFormat
         {
             if (IsElement(child, "Columns", context))
             {
-                ParseCollection(child, Columns, context, elementName => elementName == "Column" ? new AstFlatFileColumnNode(this) : null);
+                ParseCollection<AstFlatFileColumnNode>(child, Columns, context, elementName => elementName == "Column" ? new AstFlatFileColumnNode(this) : null);
                 return;
             }
 

@@ -68,13 +68,13 @@ namespace Ixvatro.Languages.Biml.Metadata
         {
             if (IsElement(child, "Entities", context))
             {
-                ParseCollection(child, Entities, context, elementName => elementName == "MetadataModelEntity" ? new AstMetadataModelEntityNode(this) : null);
+                ParseCollection<AstMetadataModelEntityNode>(child, Entities, context, elementName => elementName == "MetadataModelEntity" ? new AstMetadataModelEntityNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "Properties", context))
             {
-                ParseCollection(child, Properties, context, elementName => elementName == "MetadataModelProperty" ? new AstMetadataModelPropertyNode(this) : null);
+                ParseCollection<AstMetadataModelPropertyNode>(child, Properties, context, elementName => elementName == "MetadataModelProperty" ? new AstMetadataModelPropertyNode(this) : null);
                 return;
             }
 

@@ -125,19 +125,19 @@ namespace Ixvatro.Languages.Biml.Project
         {
             if (IsElement(child, "Packages", context))
             {
-                ParseCollection(child, Packages, context, elementName => elementName == "Package" ? new AstPackageProjectPackageNode(this) : null);
+                ParseCollection<AstPackageProjectPackageNode>(child, Packages, context, elementName => elementName == "Package" ? new AstPackageProjectPackageNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "Connections", context))
             {
-                ParseCollection(child, Connections, context, elementName => elementName == "Connection" ? new AstConnectionReferenceNode(this) : null);
+                ParseCollection<AstConnectionReferenceNode>(child, Connections, context, elementName => elementName == "Connection" ? new AstConnectionReferenceNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "Parameters", context))
             {
-                ParseCollection(child, Parameters, context, elementName => elementName == "Parameter" ? new AstParameterNode(this) : null);
+                ParseCollection<AstParameterNode>(child, Parameters, context, elementName => elementName == "Parameter" ? new AstParameterNode(this) : null);
                 return;
             }
 

@@ -109,7 +109,7 @@ namespace Ixvatro.Languages.Biml.Script
         {
             if (IsElement(child, "OutputBuffers", context))
             {
-                ParseCollection(child, OutputBuffers, context, elementName => elementName == "ComponentScriptProjectOutputBuffer" ? new AstComponentScriptProjectOutputBufferNode(this) : null);
+                ParseCollection<AstComponentScriptProjectOutputBufferNode>(child, OutputBuffers, context, elementName => elementName == "ComponentScriptProjectOutputBuffer" ? new AstComponentScriptProjectOutputBufferNode(this) : null);
                 return;
             }
 

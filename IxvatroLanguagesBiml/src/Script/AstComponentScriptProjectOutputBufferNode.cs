@@ -153,7 +153,7 @@ namespace Ixvatro.Languages.Biml.Script
         {
             if (IsElement(child, "Columns", context))
             {
-                ParseCollection(child, Columns, context, elementName => elementName == "ComponentScriptProjectOutputBufferColumn" ? new AstComponentScriptProjectOutputBufferColumnNode(this) : null);
+                ParseCollection<AstComponentScriptProjectOutputBufferColumnNode>(child, Columns, context, elementName => elementName == "ComponentScriptProjectOutputBufferColumn" ? new AstComponentScriptProjectOutputBufferColumnNode(this) : null);
                 return;
             }
 

@@ -63,13 +63,13 @@ namespace Ixvatro.Languages.Biml.Script
         {
             if (IsElement(child, "ReadOnlyVariables", context))
             {
-                ParseCollection(child, ReadOnlyVariables, context, elementName => elementName == "ScriptProjectVariableReference" ? new AstScriptProjectVariableReferenceNode(this) : null);
+                ParseCollection<AstScriptProjectVariableReferenceNode>(child, ReadOnlyVariables, context, elementName => elementName == "ScriptProjectVariableReference" ? new AstScriptProjectVariableReferenceNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "ReadWriteVariables", context))
             {
-                ParseCollection(child, ReadWriteVariables, context, elementName => elementName == "ScriptProjectVariableReference" ? new AstScriptProjectVariableReferenceNode(this) : null);
+                ParseCollection<AstScriptProjectVariableReferenceNode>(child, ReadWriteVariables, context, elementName => elementName == "ScriptProjectVariableReference" ? new AstScriptProjectVariableReferenceNode(this) : null);
                 return;
             }
 

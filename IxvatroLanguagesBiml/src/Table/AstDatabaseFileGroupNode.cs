@@ -87,7 +87,7 @@ namespace Ixvatro.Languages.Biml.Table
         {
             if (IsElement(child, "Files", context))
             {
-                ParseCollection(child, Files, context, elementName => elementName == "File" ? new AstDatabaseFileNode(this) : null);
+                ParseCollection<AstDatabaseFileNode>(child, Files, context, elementName => elementName == "File" ? new AstDatabaseFileNode(this) : null);
                 return;
             }
 

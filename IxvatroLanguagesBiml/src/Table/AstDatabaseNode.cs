@@ -102,19 +102,19 @@ namespace Ixvatro.Languages.Biml.Table
         {
             if (IsElement(child, "FileGroups", context))
             {
-                ParseCollection(child, FileGroups, context, elementName => elementName == "FileGroup" ? new AstDatabaseFileGroupNode(this) : null);
+                ParseCollection<AstDatabaseFileGroupNode>(child, FileGroups, context, elementName => elementName == "FileGroup" ? new AstDatabaseFileGroupNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "PartitionFunctions", context))
             {
-                ParseCollection(child, PartitionFunctions, context, elementName => elementName == "PartitionFunction" ? new AstPartitionFunctionNode(this) : null);
+                ParseCollection<AstPartitionFunctionNode>(child, PartitionFunctions, context, elementName => elementName == "PartitionFunction" ? new AstPartitionFunctionNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "PartitionSchemes", context))
             {
-                ParseCollection(child, PartitionSchemes, context, elementName => elementName == "PartitionScheme" ? new AstPartitionSchemeNode(this) : null);
+                ParseCollection<AstPartitionSchemeNode>(child, PartitionSchemes, context, elementName => elementName == "PartitionScheme" ? new AstPartitionSchemeNode(this) : null);
                 return;
             }
 

@@ -176,7 +176,7 @@ namespace Ixvatro.Languages.Biml.Table
         {
             if (IsElement(child, "BoundaryValues", context))
             {
-                ParseCollection(child, BoundaryValues, context, elementName => elementName == "BoundaryValue" ? new AstPartitionFunctionBoundaryValueNode(this) : null);
+                ParseCollection<AstPartitionFunctionBoundaryValueNode>(child, BoundaryValues, context, elementName => elementName == "BoundaryValue" ? new AstPartitionFunctionBoundaryValueNode(this) : null);
                 return;
             }
 

@@ -108,7 +108,7 @@ namespace Ixvatro.Languages.Biml.Table
         {
             if (IsElement(child, "Filegroups", context))
             {
-                ParseCollection(child, Filegroups, context, elementName => elementName == "FileGroup" ? new AstPartitionSchemeFileGroupNode(this) : null);
+                ParseCollection<AstPartitionSchemeFileGroupNode>(child, Filegroups, context, elementName => elementName == "FileGroup" ? new AstPartitionSchemeFileGroupNode(this) : null);
                 return;
             }
 

@@ -414,7 +414,7 @@ namespace Ixvatro.Languages.Biml.Table
         {
             if (IsElement(child, "CheckConstraint", context))
             {
-                CheckConstraint = ParseSingleton(child, "CheckConstraint", context, elementName => new AstCheckConstraintNode(this));
+                CheckConstraint = ParseSingleton<AstCheckConstraintNode>(child, "CheckConstraint", context, elementName => new AstCheckConstraintNode(this));
                 return;
             }
 

@@ -183,13 +183,13 @@ namespace Ixvatro.Languages.Biml.Table
         {
             if (IsElement(child, "Columns", context))
             {
-                ParseCollection(child, Columns, context, elementName => elementName == "Column" ? new AstTableIndexColumnNode(this) : null);
+                ParseCollection<AstTableIndexColumnNode>(child, Columns, context, elementName => elementName == "Column" ? new AstTableIndexColumnNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "Includes", context))
             {
-                ParseCollection(child, Includes, context, elementName => elementName == "Include" ? new AstTableIndexLeafNode(this) : null);
+                ParseCollection<AstTableIndexLeafNode>(child, Includes, context, elementName => elementName == "Include" ? new AstTableIndexLeafNode(this) : null);
                 return;
             }
 

@@ -82,7 +82,7 @@ namespace Ixvatro.Languages.Biml.Table
         {
             if (IsElement(child, "Columns", context))
             {
-                ParseCollection(child, Columns, context, elementName => elementName == "Column" ? new AstTableKeyColumnNode(this) : null);
+                ParseCollection<AstTableKeyColumnNode>(child, Columns, context, elementName => elementName == "Column" ? new AstTableKeyColumnNode(this) : null);
                 return;
             }
 

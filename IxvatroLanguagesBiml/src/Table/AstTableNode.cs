@@ -260,43 +260,43 @@ namespace Ixvatro.Languages.Biml.Table
         {
             if (IsElement(child, "DatabaseFileGroup", context) || IsElement(child, "ExternalFileGroup", context))
             {
-                FileGroup = ParseSingleton(child, "FileGroup", context, CreateAstTableFileGroupBaseNodeItem);
+                FileGroup = ParseSingleton<AstTableFileGroupBaseNode>(child, "FileGroup", context, CreateAstTableFileGroupBaseNodeItem);
                 return;
             }
 
             if (IsElement(child, "View", context))
             {
-                View = ParseSingleton(child, "View", context, elementName => new AstViewNode(this));
+                View = ParseSingleton<AstViewNode>(child, "View", context, elementName => new AstViewNode(this));
                 return;
             }
 
             if (IsElement(child, "Columns", context))
             {
-                ParseCollection(child, Columns, context, CreateAstTableColumnBaseNodeItem);
+                ParseCollection<AstTableColumnBaseNode>(child, Columns, context, CreateAstTableColumnBaseNodeItem);
                 return;
             }
 
             if (IsElement(child, "Keys", context))
             {
-                ParseCollection(child, Keys, context, CreateAstTableKeyBaseNodeItem);
+                ParseCollection<AstTableKeyBaseNode>(child, Keys, context, CreateAstTableKeyBaseNodeItem);
                 return;
             }
 
             if (IsElement(child, "Indexes", context))
             {
-                ParseCollection(child, Indexes, context, elementName => elementName == "Index" ? new AstTableIndexNode(this) : null);
+                ParseCollection<AstTableIndexNode>(child, Indexes, context, elementName => elementName == "Index" ? new AstTableIndexNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "CheckConstraints", context))
             {
-                ParseCollection(child, CheckConstraints, context, elementName => elementName == "CheckConstraint" ? new AstCheckConstraintNode(this) : null);
+                ParseCollection<AstCheckConstraintNode>(child, CheckConstraints, context, elementName => elementName == "CheckConstraint" ? new AstCheckConstraintNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "StaticSources", context))
             {
-                ParseCollection(child, StaticSources, context, elementName => elementName == "StaticSource" ? new AstTableStaticSourceNode(this) : null);
+                ParseCollection<AstTableStaticSourceNode>(child, StaticSources, context, elementName => elementName == "StaticSource" ? new AstTableStaticSourceNode(this) : null);
                 return;
             }
 

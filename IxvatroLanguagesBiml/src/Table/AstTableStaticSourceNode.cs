@@ -60,7 +60,7 @@ namespace Ixvatro.Languages.Biml.Table
         {
             if (IsElement(child, "Rows", context))
             {
-                ParseCollection(child, Rows, context, elementName => elementName == "Row" ? new AstTableStaticSourceRowNode(this) : null);
+                ParseCollection<AstTableStaticSourceRowNode>(child, Rows, context, elementName => elementName == "Row" ? new AstTableStaticSourceRowNode(this) : null);
                 return;
             }
 

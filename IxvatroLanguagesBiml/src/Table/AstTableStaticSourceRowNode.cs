@@ -60,7 +60,7 @@ namespace Ixvatro.Languages.Biml.Table
         {
             if (IsElement(child, "ColumnValues", context))
             {
-                ParseCollection(child, ColumnValues, context, elementName => elementName == "ColumnValue" ? new AstTableStaticSourceColumnValueNode(this) : null);
+                ParseCollection<AstTableStaticSourceColumnValueNode>(child, ColumnValues, context, elementName => elementName == "ColumnValue" ? new AstTableStaticSourceColumnValueNode(this) : null);
                 return;
             }
 

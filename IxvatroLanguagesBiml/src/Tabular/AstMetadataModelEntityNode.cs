@@ -60,7 +60,7 @@ namespace Ixvatro.Languages.Biml.Tabular
         {
             if (IsElement(child, "Properties", context))
             {
-                ParseCollection(child, Properties, context, elementName => elementName == "MetadataModelProperty" ? new AstMetadataModelPropertyNode(this) : null);
+                ParseCollection<AstMetadataModelPropertyNode>(child, Properties, context, elementName => elementName == "MetadataModelProperty" ? new AstMetadataModelPropertyNode(this) : null);
                 return;
             }
 

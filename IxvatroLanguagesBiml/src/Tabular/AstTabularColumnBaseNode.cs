@@ -60,7 +60,7 @@ namespace Ixvatro.Languages.Biml.Tabular
         {
             if (IsElement(child, "Relationships", context))
             {
-                ParseCollection(child, Relationships, context, elementName => elementName == "TabularSourcedRelationship" ? new AstTabularSourcedRelationshipNode(this) : null);
+                ParseCollection<AstTabularSourcedRelationshipNode>(child, Relationships, context, elementName => elementName == "TabularSourcedRelationship" ? new AstTabularSourcedRelationshipNode(this) : null);
                 return;
             }
 

@@ -60,7 +60,7 @@ namespace Ixvatro.Languages.Biml.Tabular
         {
             if (IsElement(child, "Perspectives", context))
             {
-                ParseCollection(child, Perspectives, context, elementName => elementName == "TabularPerspective" ? new AstTabularPerspectiveNode(this) : null);
+                ParseCollection<AstTabularPerspectiveNode>(child, Perspectives, context, elementName => elementName == "TabularPerspective" ? new AstTabularPerspectiveNode(this) : null);
                 return;
             }
 

@@ -60,7 +60,7 @@ namespace Ixvatro.Languages.Biml.Tabular
         {
             if (IsElement(child, "Tables", context))
             {
-                ParseCollection(child, Tables, context, elementName => elementName == "TabularPerspectiveTableReference" ? new AstTabularPerspectiveTableReferenceNode(this) : null);
+                ParseCollection<AstTabularPerspectiveTableReferenceNode>(child, Tables, context, elementName => elementName == "TabularPerspectiveTableReference" ? new AstTabularPerspectiveTableReferenceNode(this) : null);
                 return;
             }
 

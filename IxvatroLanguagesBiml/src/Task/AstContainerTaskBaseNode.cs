@@ -128,7 +128,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (IsElement(child, "Tasks", context))
             {
-                ParseCollection(child, Tasks, context, CreateAstTaskNodeItem);
+                ParseCollection<AstTaskNode>(child, Tasks, context, CreateAstTaskNodeItem);
                 return;
             }
 

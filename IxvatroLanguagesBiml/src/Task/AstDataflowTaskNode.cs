@@ -245,7 +245,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (IsElement(child, "Transformations", context))
             {
-                ParseCollection(child, Transformations, context, CreateAstTransformationNodeItem);
+                ParseCollection<AstTransformationNode>(child, Transformations, context, CreateAstTransformationNodeItem);
                 return;
             }
 

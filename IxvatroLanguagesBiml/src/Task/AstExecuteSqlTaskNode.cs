@@ -125,7 +125,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (IsElement(child, "Parameters", context))
             {
-                ParseCollection(child, Parameters, context, elementName => elementName == "Parameter" ? new AstExecuteSqlParameterNode(this) : null);
+                ParseCollection<AstExecuteSqlParameterNode>(child, Parameters, context, elementName => elementName == "Parameter" ? new AstExecuteSqlParameterNode(this) : null);
                 return;
             }
 

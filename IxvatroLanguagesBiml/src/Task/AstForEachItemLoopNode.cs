@@ -60,7 +60,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (IsElement(child, "Rows", context))
             {
-                ParseCollection(child, Rows, context, elementName => elementName == "ForEachItemLoopRow" ? new AstForEachItemLoopRowNode(this) : null);
+                ParseCollection<AstForEachItemLoopRowNode>(child, Rows, context, elementName => elementName == "ForEachItemLoopRow" ? new AstForEachItemLoopRowNode(this) : null);
                 return;
             }
 

@@ -108,7 +108,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (IsElement(child, "ConfigurationValues", context))
             {
-                ParseCollection(child, ConfigurationValues, context, elementName => elementName == "ConfigurationValue" ? new AstConfigurationValueNode(this) : null);
+                ParseCollection<AstConfigurationValueNode>(child, ConfigurationValues, context, elementName => elementName == "ConfigurationValue" ? new AstConfigurationValueNode(this) : null);
                 return;
             }
 

@@ -534,25 +534,25 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (IsElement(child, "Connections", context))
             {
-                ParseCollection(child, Connections, context, elementName => elementName == "Connection" ? new AstConnectionReferenceNode(this) : null);
+                ParseCollection<AstConnectionReferenceNode>(child, Connections, context, elementName => elementName == "Connection" ? new AstConnectionReferenceNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "PackageConfigurations", context))
             {
-                ParseCollection(child, PackageConfigurations, context, elementName => elementName == "PackageConfiguration" ? new AstPackageConfigurationNode(this) : null);
+                ParseCollection<AstPackageConfigurationNode>(child, PackageConfigurations, context, elementName => elementName == "PackageConfiguration" ? new AstPackageConfigurationNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "RelatedFiles", context))
             {
-                ParseCollection(child, RelatedFiles, context, elementName => elementName == "AttachedFile" ? new AstAttachedFileNode(this) : null);
+                ParseCollection<AstAttachedFileNode>(child, RelatedFiles, context, elementName => elementName == "AttachedFile" ? new AstAttachedFileNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "Parameters", context))
             {
-                ParseCollection(child, Parameters, context, elementName => elementName == "Parameter" ? new AstParameterNode(this) : null);
+                ParseCollection<AstParameterNode>(child, Parameters, context, elementName => elementName == "Parameter" ? new AstParameterNode(this) : null);
                 return;
             }
 

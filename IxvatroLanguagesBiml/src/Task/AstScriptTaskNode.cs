@@ -117,13 +117,13 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (IsElement(child, "ReadOnlyVariables", context))
             {
-                ParseCollection(child, ReadOnlyVariables, context, elementName => elementName == "VariableInput" ? new AstVariableResourceNode(this) : null);
+                ParseCollection<AstVariableResourceNode>(child, ReadOnlyVariables, context, elementName => elementName == "VariableInput" ? new AstVariableResourceNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "ReadWriteVariables", context))
             {
-                ParseCollection(child, ReadWriteVariables, context, elementName => elementName == "VariableInput" ? new AstVariableResourceNode(this) : null);
+                ParseCollection<AstVariableResourceNode>(child, ReadWriteVariables, context, elementName => elementName == "VariableInput" ? new AstVariableResourceNode(this) : null);
                 return;
             }
 

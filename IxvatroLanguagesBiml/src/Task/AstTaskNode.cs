@@ -354,31 +354,31 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (IsElement(child, "LogEvents", context))
             {
-                ParseCollection(child, LogEvents, context, elementName => elementName == "LogEvent" ? new AstLogEventNode(this) : null);
+                ParseCollection<AstLogEventNode>(child, LogEvents, context, elementName => elementName == "LogEvent" ? new AstLogEventNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "Variables", context))
             {
-                ParseCollection(child, Variables, context, elementName => elementName == "Variable" ? new AstVariableNode(this) : null);
+                ParseCollection<AstVariableNode>(child, Variables, context, elementName => elementName == "Variable" ? new AstVariableNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "Expressions", context))
             {
-                ParseCollection(child, Expressions, context, elementName => elementName == "Expression" ? new AstPropertyExpressionNode(this) : null);
+                ParseCollection<AstPropertyExpressionNode>(child, Expressions, context, elementName => elementName == "Expression" ? new AstPropertyExpressionNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "PrecedenceConstraints", context))
             {
-                PrecedenceConstraints = ParseSingleton(child, "PrecedenceConstraints", context, elementName => new AstTaskflowPrecedenceConstraintsNode(this));
+                PrecedenceConstraints = ParseSingleton<AstTaskflowPrecedenceConstraintsNode>(child, "PrecedenceConstraints", context, elementName => new AstTaskflowPrecedenceConstraintsNode(this));
                 return;
             }
 
             if (IsElement(child, "Events", context))
             {
-                ParseCollection(child, Events, context, elementName => elementName == "Event" ? new AstTaskEventHandlerNode(this) : null);
+                ParseCollection<AstTaskEventHandlerNode>(child, Events, context, elementName => elementName == "Event" ? new AstTaskEventHandlerNode(this) : null);
                 return;
             }
 

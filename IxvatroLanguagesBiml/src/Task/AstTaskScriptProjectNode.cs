@@ -174,7 +174,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (IsElement(child, "Files", context))
             {
-                ParseCollection(child, Files, context, elementName => null);
+                ParseCollection<AstScriptProjectFileBaseNode>(child, Files, context, elementName => null);
                 return;
             }
 

@@ -87,7 +87,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (IsElement(child, "Inputs", context))
             {
-                ParseCollection(child, Inputs, context, elementName => elementName == "Input" ? new AstTaskflowInputPathNode(this) : null);
+                ParseCollection<AstTaskflowInputPathNode>(child, Inputs, context, elementName => elementName == "Input" ? new AstTaskflowInputPathNode(this) : null);
                 return;
             }
 

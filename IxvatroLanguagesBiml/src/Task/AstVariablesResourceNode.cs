@@ -60,7 +60,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (IsElement(child, "Variables", context))
             {
-                ParseCollection(child, Variables, context, elementName => elementName == "VariableInput" ? new AstVariableResourceNode(this) : null);
+                ParseCollection<AstVariableResourceNode>(child, Variables, context, elementName => elementName == "VariableInput" ? new AstVariableResourceNode(this) : null);
                 return;
             }
 

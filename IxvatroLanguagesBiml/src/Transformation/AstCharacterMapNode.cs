@@ -80,7 +80,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (IsElement(child, "Columns", context))
             {
-                ParseCollection(child, Columns, context, elementName => elementName == "Column" ? new AstCharacterMapColumnNode(this) : null);
+                ParseCollection<AstCharacterMapColumnNode>(child, Columns, context, elementName => elementName == "Column" ? new AstCharacterMapColumnNode(this) : null);
                 return;
             }
 

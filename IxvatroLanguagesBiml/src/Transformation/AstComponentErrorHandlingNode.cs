@@ -117,13 +117,13 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (IsElement(child, "Inputs", context))
             {
-                ParseCollection(child, Inputs, context, elementName => elementName == "Input" ? new AstComponentErrorHandlingInputNode(this) : null);
+                ParseCollection<AstComponentErrorHandlingInputNode>(child, Inputs, context, elementName => elementName == "Input" ? new AstComponentErrorHandlingInputNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "Outputs", context))
             {
-                ParseCollection(child, Outputs, context, elementName => elementName == "Output" ? new AstComponentErrorHandlingOutputNode(this) : null);
+                ParseCollection<AstComponentErrorHandlingOutputNode>(child, Outputs, context, elementName => elementName == "Output" ? new AstComponentErrorHandlingOutputNode(this) : null);
                 return;
             }
 

@@ -191,19 +191,19 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (IsElement(child, "InputColumns", context))
             {
-                ParseCollection(child, InputColumns, context, elementName => elementName == "ComponentInputColumn" ? new AstComponentInputColumnNode(this) : null);
+                ParseCollection<AstComponentInputColumnNode>(child, InputColumns, context, elementName => elementName == "ComponentInputColumn" ? new AstComponentInputColumnNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "CustomProperties", context))
             {
-                ParseCollection(child, CustomProperties, context, elementName => elementName == "DataflowProperty" ? new AstDataflowPropertyNode(this) : null);
+                ParseCollection<AstDataflowPropertyNode>(child, CustomProperties, context, elementName => elementName == "DataflowProperty" ? new AstDataflowPropertyNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "ExternalColumns", context))
             {
-                ParseCollection(child, ExternalColumns, context, elementName => elementName == "DataflowExternalColumn" ? new AstDataflowExternalColumnNode(this) : null);
+                ParseCollection<AstDataflowExternalColumnNode>(child, ExternalColumns, context, elementName => elementName == "DataflowExternalColumn" ? new AstDataflowExternalColumnNode(this) : null);
                 return;
             }
 

@@ -213,19 +213,19 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (IsElement(child, "OutputColumns", context))
             {
-                ParseCollection(child, OutputColumns, context, elementName => elementName == "DataflowOutputColumn" ? new AstDataflowOutputColumnNode(this) : null);
+                ParseCollection<AstDataflowOutputColumnNode>(child, OutputColumns, context, elementName => elementName == "DataflowOutputColumn" ? new AstDataflowOutputColumnNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "CustomProperties", context))
             {
-                ParseCollection(child, CustomProperties, context, elementName => elementName == "DataflowProperty" ? new AstDataflowPropertyNode(this) : null);
+                ParseCollection<AstDataflowPropertyNode>(child, CustomProperties, context, elementName => elementName == "DataflowProperty" ? new AstDataflowPropertyNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "ExternalColumns", context))
             {
-                ParseCollection(child, ExternalColumns, context, elementName => elementName == "DataflowExternalColumn" ? new AstDataflowExternalColumnNode(this) : null);
+                ParseCollection<AstDataflowExternalColumnNode>(child, ExternalColumns, context, elementName => elementName == "DataflowExternalColumn" ? new AstDataflowExternalColumnNode(this) : null);
                 return;
             }
 

@@ -199,25 +199,25 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (IsElement(child, "Connections", context))
             {
-                ParseCollection(child, Connections, context, elementName => elementName == "ComponentConnectionReference" ? new AstComponentConnectionReferenceNode(this) : null);
+                ParseCollection<AstComponentConnectionReferenceNode>(child, Connections, context, elementName => elementName == "ComponentConnectionReference" ? new AstComponentConnectionReferenceNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "CustomProperties", context))
             {
-                ParseCollection(child, CustomProperties, context, elementName => elementName == "DataflowProperty" ? new AstDataflowPropertyNode(this) : null);
+                ParseCollection<AstDataflowPropertyNode>(child, CustomProperties, context, elementName => elementName == "DataflowProperty" ? new AstDataflowPropertyNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "InputPaths", context))
             {
-                ParseCollection(child, InputPaths, context, elementName => elementName == "ComponentInputPath" ? new AstComponentInputPathNode(this) : null);
+                ParseCollection<AstComponentInputPathNode>(child, InputPaths, context, elementName => elementName == "ComponentInputPath" ? new AstComponentInputPathNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "OutputPaths", context))
             {
-                ParseCollection(child, OutputPaths, context, elementName => elementName == "ComponentOutputPath" ? new AstComponentOutputPathNode(this) : null);
+                ParseCollection<AstComponentOutputPathNode>(child, OutputPaths, context, elementName => elementName == "ComponentOutputPath" ? new AstComponentOutputPathNode(this) : null);
                 return;
             }
 

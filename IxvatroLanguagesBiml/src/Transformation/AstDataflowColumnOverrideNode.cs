@@ -396,7 +396,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (IsElement(child, "Properties", context))
             {
-                ParseCollection(child, Properties, context, elementName => elementName == "DataflowProperty" ? new AstDataflowPropertyNode(this) : null);
+                ParseCollection<AstDataflowPropertyNode>(child, Properties, context, elementName => elementName == "DataflowProperty" ? new AstDataflowPropertyNode(this) : null);
                 return;
             }
 

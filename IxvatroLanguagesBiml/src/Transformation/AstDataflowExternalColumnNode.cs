@@ -199,7 +199,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (IsElement(child, "CustomProperties", context))
             {
-                ParseCollection(child, CustomProperties, context, elementName => elementName == "DataflowProperty" ? new AstDataflowPropertyNode(this) : null);
+                ParseCollection<AstDataflowPropertyNode>(child, CustomProperties, context, elementName => elementName == "DataflowProperty" ? new AstDataflowPropertyNode(this) : null);
                 return;
             }
 

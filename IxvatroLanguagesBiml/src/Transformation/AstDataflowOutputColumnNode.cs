@@ -338,7 +338,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (IsElement(child, "CustomProperties", context))
             {
-                ParseCollection(child, CustomProperties, context, elementName => elementName == "DataflowProperty" ? new AstDataflowPropertyNode(this) : null);
+                ParseCollection<AstDataflowPropertyNode>(child, CustomProperties, context, elementName => elementName == "DataflowProperty" ? new AstDataflowPropertyNode(this) : null);
                 return;
             }
 

@@ -238,7 +238,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (IsElement(child, "Columns", context))
             {
-                ParseCollection(child, Columns, context, elementName => elementName == "DqsCleansingColumnMapping" ? new AstDqsCleansingColumnMappingNode(this) : null);
+                ParseCollection<AstDqsCleansingColumnMappingNode>(child, Columns, context, elementName => elementName == "DqsCleansingColumnMapping" ? new AstDqsCleansingColumnMappingNode(this) : null);
                 return;
             }
 

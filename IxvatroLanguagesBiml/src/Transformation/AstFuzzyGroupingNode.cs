@@ -250,7 +250,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (IsElement(child, "Columns", context))
             {
-                ParseCollection(child, Columns, context, elementName => elementName == "FuzzyGroupingColumnMapping" ? new AstFuzzyGroupingColumnMappingNode(this) : null);
+                ParseCollection<AstFuzzyGroupingColumnMappingNode>(child, Columns, context, elementName => elementName == "FuzzyGroupingColumnMapping" ? new AstFuzzyGroupingColumnMappingNode(this) : null);
                 return;
             }
 

@@ -372,19 +372,19 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
             {
-                ReferenceTable = ParseSingleton(child, "ReferenceTable", context, CreateAstTaskResourceNodeItem);
+                ReferenceTable = ParseSingleton<AstTaskResourceNode>(child, "ReferenceTable", context, CreateAstTaskResourceNodeItem);
                 return;
             }
 
             if (IsElement(child, "Inputs", context))
             {
-                ParseCollection(child, Inputs, context, elementName => elementName == "FuzzyLookupColumnMapping" ? new AstFuzzyLookupColumnMappingNode(this) : null);
+                ParseCollection<AstFuzzyLookupColumnMappingNode>(child, Inputs, context, elementName => elementName == "FuzzyLookupColumnMapping" ? new AstFuzzyLookupColumnMappingNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "Outputs", context))
             {
-                ParseCollection(child, Outputs, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
+                ParseCollection<AstDataflowColumnMappingNode>(child, Outputs, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
                 return;
             }
 

@@ -114,7 +114,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (IsElement(child, "ErrorHandling", context))
             {
-                ErrorHandling = ParseSingleton(child, "ErrorHandling", context, elementName => new AstComponentErrorHandlingNode(this));
+                ErrorHandling = ParseSingleton<AstComponentErrorHandlingNode>(child, "ErrorHandling", context, elementName => new AstComponentErrorHandlingNode(this));
                 return;
             }
 

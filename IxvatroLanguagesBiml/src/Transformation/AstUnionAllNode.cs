@@ -70,7 +70,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (IsElement(child, "InputPaths", context))
             {
-                ParseCollection(child, InputPaths, context, elementName => elementName == "InputPath" ? new AstDataflowInputPathNode(this) : null);
+                ParseCollection<AstDataflowInputPathNode>(child, InputPaths, context, elementName => elementName == "InputPath" ? new AstDataflowInputPathNode(this) : null);
                 return;
             }
 

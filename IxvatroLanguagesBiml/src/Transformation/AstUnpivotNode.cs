@@ -253,7 +253,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (IsElement(child, "Columns", context))
             {
-                ParseCollection(child, Columns, context, elementName => elementName == "UnpivotColumn" ? new AstUnpivotColumnNode(this) : null);
+                ParseCollection<AstUnpivotColumnNode>(child, Columns, context, elementName => elementName == "UnpivotColumn" ? new AstUnpivotColumnNode(this) : null);
                 return;
             }
 

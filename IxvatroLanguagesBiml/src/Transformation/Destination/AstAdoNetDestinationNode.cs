@@ -171,13 +171,13 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         {
             if (IsElement(child, "TableResource", context))
             {
-                Destination = ParseSingleton(child, "Destination", context, elementName => new AstTableResourceNode(this));
+                Destination = ParseSingleton<AstTableResourceNode>(child, "Destination", context, elementName => new AstTableResourceNode(this));
                 return;
             }
 
             if (IsElement(child, "Columns", context))
             {
-                ParseCollection(child, Columns, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
+                ParseCollection<AstDataflowColumnMappingNode>(child, Columns, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
                 return;
             }
 

@@ -30,21 +30,16 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.DataFactory
 {
-    public partial class AstAdfWebActivityBodyNode : AstNode
+    public abstract partial class AstAdfLinkedServiceBaseNode : AstNamedNode
     {
-        public AstAdfWebActivityBodyNode(IFrameworkItem parentItem)
+        protected AstAdfLinkedServiceBaseNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
         }
 
         public static new string FriendlyTypeNameStatic
         {
-            get { return "AstAdfWebActivityBodyNode"; }
-        }
-
-        public override string GetSchemaLocalName()
-        {
-            return "AdfWebActivityBody";
+            get { return "AstAdfLinkedServiceBaseNode"; }
         }
     }
 }

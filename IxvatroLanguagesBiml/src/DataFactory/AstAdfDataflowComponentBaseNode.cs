@@ -30,21 +30,16 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.DataFactory
 {
-    public partial class AstAdfDataflowWindowSortColumnNode : AstNamedNode
+    public abstract partial class AstAdfDataflowComponentBaseNode : AstNamedNode
     {
-        public AstAdfDataflowWindowSortColumnNode(IFrameworkItem parentItem)
+        protected AstAdfDataflowComponentBaseNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
         }
 
         public static new string FriendlyTypeNameStatic
         {
-            get { return "AstAdfDataflowWindowSortColumnNode"; }
-        }
-
-        public override string GetSchemaLocalName()
-        {
-            return "AdfDataflowWindowSortColumn";
+            get { return "AstAdfDataflowComponentBaseNode"; }
         }
     }
 }

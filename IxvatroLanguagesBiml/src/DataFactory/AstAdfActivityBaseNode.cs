@@ -30,21 +30,16 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.DataFactory
 {
-    public partial class AstAdfSchemaMappingKeyValueNode : AstNode
+    public abstract partial class AstAdfActivityBaseNode : AstNamedNode
     {
-        public AstAdfSchemaMappingKeyValueNode(IFrameworkItem parentItem)
+        protected AstAdfActivityBaseNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
         }
 
         public static new string FriendlyTypeNameStatic
         {
-            get { return "AstAdfSchemaMappingKeyValueNode"; }
-        }
-
-        public override string GetSchemaLocalName()
-        {
-            return "AdfSchemaMappingKeyValue";
+            get { return "AstAdfActivityBaseNode"; }
         }
     }
 }

@@ -1,0 +1,11 @@
+using System;
+
+namespace Ixvatro.Languages.Biml.DataFactory
+{
+    public enum AdfDataflowSinkTableAction
+    {
+        None,
+        Recreate,
+        Truncate
+    }
+}

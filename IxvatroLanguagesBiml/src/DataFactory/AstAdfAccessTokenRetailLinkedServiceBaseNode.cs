@@ -1,0 +1,133 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.DataFactory
+{
+    public abstract partial class AstAdfAccessTokenRetailLinkedServiceBaseNode : AstAdfLinkedServiceBaseNode
+    {
+        private string _accessToken;
+        private int _accessTokenSetCount;
+        private AstAdfKeyVaultSecretNode _accessTokenKVS;
+        private int _accessTokenKVSSetCount;
+
+        protected AstAdfAccessTokenRetailLinkedServiceBaseNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("AccessToken", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string AccessToken
+        {
+            get { return _accessToken; }
+            set { SetValue(ref _accessToken, value, "AccessToken", ref _accessTokenSetCount); }
+        }
+
+        [AstXNameBinding("AccessTokenKVS", PropertyRole.Definition, SchemaType.Child, false)]
+        public AstAdfKeyVaultSecretNode AccessTokenKVS
+        {
+            get { return _accessTokenKVS; }
+            set { SetChild(ref _accessTokenKVS, value, "AccessTokenKVS", ref _accessTokenKVSSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstAdfAccessTokenRetailLinkedServiceBaseNode"; }
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "AccessToken")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    AccessToken = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("AccessToken");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "KeyVaultSecret", context))
+            {
+                AccessTokenKVS = ParseSingleton<AstAdfKeyVaultSecretNode>(child, "AccessTokenKVS", context, elementName => new AstAdfKeyVaultSecretNode(this));
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "AccessToken", AccessToken, null);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitChild(builder, indentCount, AccessTokenKVS) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return AccessTokenKVS != null || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (AccessTokenKVS != null)
+            {
+                list.Add(AccessTokenKVS);
+            }
+            return list;
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstAdfAccessTokenRetailLinkedServiceBaseNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(AccessToken, node.AccessToken)
+                && ChildStructureEquals(AccessTokenKVS, node.AccessTokenKVS);
+        }
+    }
+}

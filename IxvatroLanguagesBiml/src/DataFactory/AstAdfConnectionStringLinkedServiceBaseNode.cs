@@ -1,0 +1,133 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.DataFactory
+{
+    public abstract partial class AstAdfConnectionStringLinkedServiceBaseNode : AstAdfLinkedServiceBaseNode
+    {
+        private string _connectionString;
+        private int _connectionStringSetCount;
+        private AstAdfKeyVaultSecretNode _connectionStringKVS;
+        private int _connectionStringKVSSetCount;
+
+        protected AstAdfConnectionStringLinkedServiceBaseNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("ConnectionString", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ConnectionString
+        {
+            get { return _connectionString; }
+            set { SetValue(ref _connectionString, value, "ConnectionString", ref _connectionStringSetCount); }
+        }
+
+        [AstXNameBinding("ConnectionStringKVS", PropertyRole.Definition, SchemaType.Child, false)]
+        public AstAdfKeyVaultSecretNode ConnectionStringKVS
+        {
+            get { return _connectionStringKVS; }
+            set { SetChild(ref _connectionStringKVS, value, "ConnectionStringKVS", ref _connectionStringKVSSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstAdfConnectionStringLinkedServiceBaseNode"; }
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "ConnectionString")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ConnectionString = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ConnectionString");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "KeyVaultSecret", context))
+            {
+                ConnectionStringKVS = ParseSingleton<AstAdfKeyVaultSecretNode>(child, "ConnectionStringKVS", context, elementName => new AstAdfKeyVaultSecretNode(this));
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "ConnectionString", ConnectionString, null);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitChild(builder, indentCount, ConnectionStringKVS) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return ConnectionStringKVS != null || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (ConnectionStringKVS != null)
+            {
+                list.Add(ConnectionStringKVS);
+            }
+            return list;
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstAdfConnectionStringLinkedServiceBaseNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(ConnectionString, node.ConnectionString)
+                && ChildStructureEquals(ConnectionStringKVS, node.ConnectionStringKVS);
+        }
+    }
+}

@@ -1,0 +1,114 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.DataFactory
+{
+    public abstract partial class AstAdfModifiedDateTimeSourceBaseNode : AstAdfRecursiveSourceBaseNode
+    {
+        private string _modifiedDateTimeStart;
+        private int _modifiedDateTimeStartSetCount;
+        private string _modifiedDateTimeEnd;
+        private int _modifiedDateTimeEndSetCount;
+
+        protected AstAdfModifiedDateTimeSourceBaseNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("ModifiedDateTimeStart", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ModifiedDateTimeStart
+        {
+            get { return _modifiedDateTimeStart; }
+            set { SetValue(ref _modifiedDateTimeStart, value, "ModifiedDateTimeStart", ref _modifiedDateTimeStartSetCount); }
+        }
+
+        [AstXNameBinding("ModifiedDateTimeEnd", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ModifiedDateTimeEnd
+        {
+            get { return _modifiedDateTimeEnd; }
+            set { SetValue(ref _modifiedDateTimeEnd, value, "ModifiedDateTimeEnd", ref _modifiedDateTimeEndSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstAdfModifiedDateTimeSourceBaseNode"; }
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "ModifiedDateTimeStart")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ModifiedDateTimeStart = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ModifiedDateTimeStart");
+                return;
+            }
+
+            if (attribute.Name == "ModifiedDateTimeEnd")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    ModifiedDateTimeEnd = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("ModifiedDateTimeEnd");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "ModifiedDateTimeStart", ModifiedDateTimeStart, null);
+            EmitAttribute(builder, "ModifiedDateTimeEnd", ModifiedDateTimeEnd, null);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstAdfModifiedDateTimeSourceBaseNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(ModifiedDateTimeStart, node.ModifiedDateTimeStart)
+                && Equals(ModifiedDateTimeEnd, node.ModifiedDateTimeEnd);
+        }
+    }
+}
