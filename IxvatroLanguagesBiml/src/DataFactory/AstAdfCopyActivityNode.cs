@@ -43,12 +43,29 @@ namespace Ixvatro.Languages.Biml.DataFactory
         }
 
         [AstXNameBinding("MagnetoSource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstAdfMagnetoSourceNode))]
+        [AstXNameBinding("AmazonS3Source", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstAdfAmazonS3SourceNode))]
+        [AstXNameBinding("AzureBlobSource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstAdfAzureBlobSourceNode))]
+        [AstXNameBinding("AzureDataLakeGen1Source", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstAdfAzureDataLakeGen1SourceNode))]
+        [AstXNameBinding("AzureDataLakeGen2Source", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstAdfAzureDataLakeGen2SourceNode))]
+        [AstXNameBinding("FileShareSource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstAdfFileShareSourceNode))]
+        [AstXNameBinding("FtpSource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstAdfFtpSourceNode))]
+        [AstXNameBinding("HdfsSource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstAdfHdfsSourceNode))]
+        [AstXNameBinding("SftpSource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstAdfSftpSourceNode))]
+        [AstXNameBinding("SalesforceSource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstAdfSalesforceSourceNode))]
+        [AstXNameBinding("SalesforceServiceCloudSource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstAdfSalesforceServiceCloudSourceNode))]
         public AstAdfDatasetSourceBaseNode Source
         {
             get { return _source; }
             set { SetChild(ref _source, value, "Source", ref _sourceSetCount); }
         }
 
+        [AstXNameBinding("AzureCosmosDbSink", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstAdfAzureCosmosDbSinkNode))]
+        [AstXNameBinding("AzureCosmosDbMongoDbSink", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstAdfAzureCosmosDbMongoDbSinkNode))]
+        [AstXNameBinding("AzureSearchIndexSink", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstAdfAzureSearchIndexSinkNode))]
+        [AstXNameBinding("AzureTableSink", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstAdfAzureTableSinkNode))]
+        [AstXNameBinding("DynamicsCrmSink", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstAdfDynamicsCrmSinkNode))]
+        [AstXNameBinding("SalesforceSink", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstAdfSalesforceSinkNode))]
+        [AstXNameBinding("SapCloudForCustomerSink", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstAdfSapCloudForCustomerSinkNode))]
         public AstAdfDatasetSinkBaseNode Sink
         {
             get { return _sink; }
@@ -67,19 +84,73 @@ namespace Ixvatro.Languages.Biml.DataFactory
 
         protected override void ParseChild(XElement child, ParserContext context)
         {
-            if (IsElement(child, "MagnetoSource", context))
+            if (IsElement(child, "MagnetoSource", context) || IsElement(child, "AmazonS3Source", context) || IsElement(child, "AzureBlobSource", context) || IsElement(child, "AzureDataLakeGen1Source", context) || IsElement(child, "AzureDataLakeGen2Source", context) || IsElement(child, "FileShareSource", context) || IsElement(child, "FtpSource", context) || IsElement(child, "HdfsSource", context) || IsElement(child, "SftpSource", context) || IsElement(child, "SalesforceSource", context) || IsElement(child, "SalesforceServiceCloudSource", context))
             {
-                Source = ParseSingleton<AstAdfDatasetSourceBaseNode>(child, "Source", context, elementName => elementName == "MagnetoSource" ? new AstAdfMagnetoSourceNode(this) : null);
+                Source = ParseSingleton<AstAdfDatasetSourceBaseNode>(child, "Source", context, CreateAstAdfDatasetSourceBaseNodeItem);
                 return;
             }
 
-            if (false)
+            if (IsElement(child, "AzureCosmosDbSink", context) || IsElement(child, "AzureCosmosDbMongoDbSink", context) || IsElement(child, "AzureSearchIndexSink", context) || IsElement(child, "AzureTableSink", context) || IsElement(child, "DynamicsCrmSink", context) || IsElement(child, "SalesforceSink", context) || IsElement(child, "SapCloudForCustomerSink", context))
             {
-                Sink = ParseSingleton<AstAdfDatasetSinkBaseNode>(child, "Sink", context, elementName => null);
+                Sink = ParseSingleton<AstAdfDatasetSinkBaseNode>(child, "Sink", context, CreateAstAdfDatasetSinkBaseNodeItem);
                 return;
             }
 
             base.ParseChild(child, context);
+        }
+
+        private AstAdfDatasetSourceBaseNode CreateAstAdfDatasetSourceBaseNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "MagnetoSource":
+                    return new AstAdfMagnetoSourceNode(this);
+                case "AmazonS3Source":
+                    return new AstAdfAmazonS3SourceNode(this);
+                case "AzureBlobSource":
+                    return new AstAdfAzureBlobSourceNode(this);
+                case "AzureDataLakeGen1Source":
+                    return new AstAdfAzureDataLakeGen1SourceNode(this);
+                case "AzureDataLakeGen2Source":
+                    return new AstAdfAzureDataLakeGen2SourceNode(this);
+                case "FileShareSource":
+                    return new AstAdfFileShareSourceNode(this);
+                case "FtpSource":
+                    return new AstAdfFtpSourceNode(this);
+                case "HdfsSource":
+                    return new AstAdfHdfsSourceNode(this);
+                case "SftpSource":
+                    return new AstAdfSftpSourceNode(this);
+                case "SalesforceSource":
+                    return new AstAdfSalesforceSourceNode(this);
+                case "SalesforceServiceCloudSource":
+                    return new AstAdfSalesforceServiceCloudSourceNode(this);
+                default:
+                    return null;
+            }
+        }
+
+        private AstAdfDatasetSinkBaseNode CreateAstAdfDatasetSinkBaseNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "AzureCosmosDbSink":
+                    return new AstAdfAzureCosmosDbSinkNode(this);
+                case "AzureCosmosDbMongoDbSink":
+                    return new AstAdfAzureCosmosDbMongoDbSinkNode(this);
+                case "AzureSearchIndexSink":
+                    return new AstAdfAzureSearchIndexSinkNode(this);
+                case "AzureTableSink":
+                    return new AstAdfAzureTableSinkNode(this);
+                case "DynamicsCrmSink":
+                    return new AstAdfDynamicsCrmSinkNode(this);
+                case "SalesforceSink":
+                    return new AstAdfSalesforceSinkNode(this);
+                case "SapCloudForCustomerSink":
+                    return new AstAdfSapCloudForCustomerSinkNode(this);
+                default:
+                    return null;
+            }
         }
 
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)

@@ -36,6 +36,7 @@ namespace Ixvatro.Languages.Biml.DataFactory
         private VulcanCollection<AstAdfDatasetBaseNode> _datasets;
         private VulcanCollection<AstAdfMappingDataflowNode> _dataflows;
         private VulcanCollection<AstAdfPipelineNode> _pipelines;
+        private VulcanCollection<AstAdfTriggerBaseNode> _triggers;
 
         public AstAdfDataFactoryNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -44,6 +45,7 @@ namespace Ixvatro.Languages.Biml.DataFactory
             _datasets = CreateCollection<AstAdfDatasetBaseNode>("Datasets");
             _dataflows = CreateCollection<AstAdfMappingDataflowNode>("Dataflows");
             _pipelines = CreateCollection<AstAdfPipelineNode>("Pipelines");
+            _triggers = CreateCollection<AstAdfTriggerBaseNode>("Triggers");
         }
 
         [AstXNameBinding("SnowflakeLegacy", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAdfSnowflakeLegacyLinkedServiceNode))]
@@ -53,7 +55,16 @@ namespace Ixvatro.Languages.Biml.DataFactory
             get { return _linkedServices; }
         }
 
-        [AstXNameBinding("MagnetoDataset", PropertyRole.Definition, SchemaType.Child, false)]
+        [AstXNameBinding("MagnetoDataset", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAdfMagnetoDatasetNode))]
+        [AstXNameBinding("AmazonS3Dataset", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAdfAmazonS3DatasetNode))]
+        [AstXNameBinding("AzureBlobDataset", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAdfAzureBlobDatasetNode))]
+        [AstXNameBinding("AzureDataLakeGen1Dataset", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAdfAzureDataLakeGen1DatasetNode))]
+        [AstXNameBinding("AzureDataLakeGen2Dataset", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAdfAzureDataLakeGen2DatasetNode))]
+        [AstXNameBinding("FileShareDataset", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAdfFileShareDatasetNode))]
+        [AstXNameBinding("FtpDataset", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAdfFtpDatasetNode))]
+        [AstXNameBinding("HdfsDataset", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAdfHdfsDatasetNode))]
+        [AstXNameBinding("HttpDataset", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAdfHttpDatasetNode))]
+        [AstXNameBinding("SftpDataset", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAdfSftpDatasetNode))]
         public VulcanCollection<AstAdfDatasetBaseNode> Datasets
         {
             get { return _datasets; }
@@ -69,6 +80,11 @@ namespace Ixvatro.Languages.Biml.DataFactory
         public VulcanCollection<AstAdfPipelineNode> Pipelines
         {
             get { return _pipelines; }
+        }
+
+        public VulcanCollection<AstAdfTriggerBaseNode> Triggers
+        {
+            get { return _triggers; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -91,7 +107,7 @@ namespace Ixvatro.Languages.Biml.DataFactory
 
             if (IsElement(child, "Datasets", context))
             {
-                ParseCollection<AstAdfDatasetBaseNode>(child, Datasets, context, elementName => elementName == "MagnetoDataset" ? new AstAdfMagnetoDatasetNode(this) : null);
+                ParseCollection<AstAdfDatasetBaseNode>(child, Datasets, context, CreateAstAdfDatasetBaseNodeItem);
                 return;
             }
 
@@ -104,6 +120,12 @@ namespace Ixvatro.Languages.Biml.DataFactory
             if (IsElement(child, "Pipelines", context))
             {
                 ParseCollection<AstAdfPipelineNode>(child, Pipelines, context, elementName => elementName == "Pipeline" ? new AstAdfPipelineNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "Triggers", context))
+            {
+                ParseCollection<AstAdfTriggerBaseNode>(child, Triggers, context, elementName => null);
                 return;
             }
 
@@ -123,6 +145,35 @@ namespace Ixvatro.Languages.Biml.DataFactory
             }
         }
 
+        private AstAdfDatasetBaseNode CreateAstAdfDatasetBaseNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "MagnetoDataset":
+                    return new AstAdfMagnetoDatasetNode(this);
+                case "AmazonS3Dataset":
+                    return new AstAdfAmazonS3DatasetNode(this);
+                case "AzureBlobDataset":
+                    return new AstAdfAzureBlobDatasetNode(this);
+                case "AzureDataLakeGen1Dataset":
+                    return new AstAdfAzureDataLakeGen1DatasetNode(this);
+                case "AzureDataLakeGen2Dataset":
+                    return new AstAdfAzureDataLakeGen2DatasetNode(this);
+                case "FileShareDataset":
+                    return new AstAdfFileShareDatasetNode(this);
+                case "FtpDataset":
+                    return new AstAdfFtpDatasetNode(this);
+                case "HdfsDataset":
+                    return new AstAdfHdfsDatasetNode(this);
+                case "HttpDataset":
+                    return new AstAdfHttpDatasetNode(this);
+                case "SftpDataset":
+                    return new AstAdfSftpDatasetNode(this);
+                default:
+                    return null;
+            }
+        }
+
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
@@ -130,12 +181,13 @@ namespace Ixvatro.Languages.Biml.DataFactory
             hasChildren = EmitCollection(builder, indentCount, "Datasets", Datasets) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "Dataflows", Dataflows) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "Pipelines", Pipelines) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Triggers", Triggers) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return LinkedServices.Count > 0 || Datasets.Count > 0 || Dataflows.Count > 0 || Pipelines.Count > 0 || base.HasAnyBimlChildNodes();
+            return LinkedServices.Count > 0 || Datasets.Count > 0 || Dataflows.Count > 0 || Pipelines.Count > 0 || Triggers.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
@@ -169,6 +221,13 @@ namespace Ixvatro.Languages.Biml.DataFactory
                     list.Add(item);
                 }
             }
+            if (_triggers != null)
+            {
+                foreach (AstAdfTriggerBaseNode item in _triggers)
+                {
+                    list.Add(item);
+                }
+            }
             return list;
         }
 
@@ -183,7 +242,8 @@ namespace Ixvatro.Languages.Biml.DataFactory
             return CollectionStructureEquals(LinkedServices, node.LinkedServices)
                 && CollectionStructureEquals(Datasets, node.Datasets)
                 && CollectionStructureEquals(Dataflows, node.Dataflows)
-                && CollectionStructureEquals(Pipelines, node.Pipelines);
+                && CollectionStructureEquals(Pipelines, node.Pipelines)
+                && CollectionStructureEquals(Triggers, node.Triggers);
         }
     }
 }

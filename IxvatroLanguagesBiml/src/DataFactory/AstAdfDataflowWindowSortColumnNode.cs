@@ -1,0 +1,143 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.DataFactory
+{
+    public partial class AstAdfDataflowWindowSortColumnNode : AstAdfDataflowComponentColumnBaseNode
+    {
+        private string _expression;
+        private int _expressionSetCount;
+        private AdfDataflowWindowSortDirection _direction = AdfDataflowWindowSortDirection.Ascending;
+        private int _directionSetCount;
+        private bool _isNullsFirst;
+        private int _isNullsFirstSetCount;
+
+        public AstAdfDataflowWindowSortColumnNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("Expression", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Expression
+        {
+            get { return _expression; }
+            set { SetValue(ref _expression, value, "Expression", ref _expressionSetCount); }
+        }
+
+        [AstXNameBinding("Direction", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public AdfDataflowWindowSortDirection Direction
+        {
+            get { return _direction; }
+            set { SetValue(ref _direction, value, "Direction", ref _directionSetCount); }
+        }
+
+        [AstXNameBinding("IsNullsFirst", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool IsNullsFirst
+        {
+            get { return _isNullsFirst; }
+            set { SetValue(ref _isNullsFirst, value, "IsNullsFirst", ref _isNullsFirstSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstAdfDataflowWindowSortColumnNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "SortColumn";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "Expression")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Expression = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Expression");
+                return;
+            }
+
+            if (attribute.Name == "Direction")
+            {
+                AdfDataflowWindowSortDirection value;
+                if (TryParseValue(attribute, out value))
+                {
+                    Direction = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("Direction");
+                return;
+            }
+
+            if (attribute.Name == "IsNullsFirst")
+            {
+                bool value;
+                if (TryParseValue(attribute, out value))
+                {
+                    IsNullsFirst = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("IsNullsFirst");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "Expression", Expression, null);
+            EmitAttribute(builder, "Direction", Direction, AdfDataflowWindowSortDirection.Ascending);
+            EmitAttribute(builder, "IsNullsFirst", IsNullsFirst, default(bool));
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstAdfDataflowWindowSortColumnNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(Expression, node.Expression)
+                && Equals(Direction, node.Direction)
+                && Equals(IsNullsFirst, node.IsNullsFirst);
+        }
+    }
+}

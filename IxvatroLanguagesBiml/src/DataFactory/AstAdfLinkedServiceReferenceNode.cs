@@ -1,0 +1,130 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.DataFactory
+{
+    public partial class AstAdfLinkedServiceReferenceNode : AstNode
+    {
+        private AstAdfLinkedServiceBaseNode _linkedService;
+        private int _linkedServiceSetCount;
+
+        public AstAdfLinkedServiceReferenceNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("LinkedServiceName", PropertyRole.Reference, SchemaType.Attribute, true)]
+        public AstAdfLinkedServiceBaseNode LinkedService
+        {
+            get { return _linkedService; }
+            set
+            {
+                SetReference(ref _linkedService, value, "LinkedService", ref _linkedServiceSetCount);
+                OnLinkedServiceChanged();
+            }
+        }
+
+        partial void OnLinkedServiceChanged();
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstAdfLinkedServiceReferenceNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "LinkedService";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "LinkedServiceName")
+            {
+                AddUnboundReference("LinkedService", attribute, context);
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "LinkedService")
+            {
+                AstAdfLinkedServiceBaseNode referenceValue = LookupReference<AstAdfLinkedServiceBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    LinkedService = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "LinkedService")
+            {
+                LinkedService = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitReferenceAttribute(builder, "LinkedServiceName", LinkedService);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (LinkedService == null)
+            {
+                ReportRequired(validationReporter, "LinkedService");
+            }
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstAdfLinkedServiceReferenceNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return ReferenceStructureEquals(LinkedService, node.LinkedService);
+        }
+    }
+}

@@ -1,0 +1,90 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.DataFactory
+{
+    public abstract partial class AstAdfPreCopyScriptSinkBaseNode : AstAdfWriteBatchTimeoutSinkBaseNode
+    {
+        private string _preCopyScript;
+        private int _preCopyScriptSetCount;
+
+        protected AstAdfPreCopyScriptSinkBaseNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("PreCopyScript", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string PreCopyScript
+        {
+            get { return _preCopyScript; }
+            set { SetValue(ref _preCopyScript, value, "PreCopyScript", ref _preCopyScriptSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstAdfPreCopyScriptSinkBaseNode"; }
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "PreCopyScript")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    PreCopyScript = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("PreCopyScript");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "PreCopyScript", PreCopyScript, null);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstAdfPreCopyScriptSinkBaseNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(PreCopyScript, node.PreCopyScript);
+        }
+    }
+}

@@ -1,0 +1,133 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.DataFactory
+{
+    public partial class AstAdfSchemaMappingKeyValueNode : AstNode
+    {
+        private string _sourceValue;
+        private int _sourceValueSetCount;
+        private string _sinkValue;
+        private int _sinkValueSetCount;
+
+        public AstAdfSchemaMappingKeyValueNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("SourceValue", PropertyRole.Definition, SchemaType.Attribute, true)]
+        public string SourceValue
+        {
+            get { return _sourceValue; }
+            set { SetValue(ref _sourceValue, value, "SourceValue", ref _sourceValueSetCount); }
+        }
+
+        [AstXNameBinding("SinkValue", PropertyRole.Definition, SchemaType.Attribute, true)]
+        public string SinkValue
+        {
+            get { return _sinkValue; }
+            set { SetValue(ref _sinkValue, value, "SinkValue", ref _sinkValueSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstAdfSchemaMappingKeyValueNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "SchemaMapping";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "SourceValue")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SourceValue = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SourceValue");
+                return;
+            }
+
+            if (attribute.Name == "SinkValue")
+            {
+                string value;
+                if (TryParseValue(attribute, out value))
+                {
+                    SinkValue = value;
+                }
+
+                attribute.AddAnnotation(this);
+                attribute.AddAnnotation("SinkValue");
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "SourceValue", SourceValue, null);
+            EmitAttribute(builder, "SinkValue", SinkValue, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (_sourceValueSetCount < 1)
+            {
+                ReportRequired(validationReporter, "SourceValue");
+            }
+            if (_sinkValueSetCount < 1)
+            {
+                ReportRequired(validationReporter, "SinkValue");
+            }
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstAdfSchemaMappingKeyValueNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(SourceValue, node.SourceValue)
+                && Equals(SinkValue, node.SinkValue);
+        }
+    }
+}

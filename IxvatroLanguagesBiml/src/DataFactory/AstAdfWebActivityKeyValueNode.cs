@@ -1,0 +1,89 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.AstExtensions;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Transformation.Destination;
+
+namespace Ixvatro.Languages.Biml.DataFactory
+{
+    public partial class AstAdfWebActivityKeyValueNode : AstNamedNode
+    {
+        private string _value;
+        private int _valueSetCount;
+
+        public AstAdfWebActivityKeyValueNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("__self", PropertyRole.Definition, SchemaType.Self, false)]
+        public string Value
+        {
+            get { return _value; }
+            set { SetValue(ref _value, value, "Value", ref _valueSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstAdfWebActivityKeyValueNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "KeyValue";
+        }
+
+        protected override void ParseSelf(XElement selfElement, ParserContext context)
+        {
+            Value = GetElementText(selfElement);
+            selfElement.AddAnnotation(this);
+            selfElement.AddAnnotation("Value");
+            base.ParseSelf(selfElement, context);
+        }
+
+        protected override string GetBimlText()
+        {
+            return Value;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Value != null || base.HasAnyBimlChildNodes();
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstAdfWebActivityKeyValueNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(Value, node.Value);
+        }
+    }
+}
