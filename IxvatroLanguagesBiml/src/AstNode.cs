@@ -61,6 +61,17 @@ namespace Ixvatro.Languages.Biml
             get { return "AstNode"; }
         }
 
+        /// <summary>
+        /// Creates a node of the given Biml node type under the parent, or null for a type without
+        /// the parent constructor every node type has.
+        /// </summary>
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public static new AstNode Instantiate(Type type, IFrameworkItem parentItem)
+        {
+            var constructorInfo = type == null ? null : type.GetConstructor(new[] { typeof(IFrameworkItem) });
+            return constructorInfo == null ? null : constructorInfo.Invoke(new object[] { parentItem }) as AstNode;
+        }
+
         [Browsable(false)]
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override string FriendlyTypeName

@@ -32,7 +32,7 @@ namespace Ixvatro.Languages.Biml.DataFactory
 {
     public partial class AstAdfDataflowDatasetSinkNode : AstAdfDataflowDatasetBaseNode
     {
-        private AstAdfDataflowComponentBaseNode _inputStream;
+        private AstAdfDataflowOutputStreamNode _inputStream;
         private int _inputStreamSetCount;
         private bool _allowDelete;
         private int _allowDeleteSetCount;
@@ -61,7 +61,7 @@ namespace Ixvatro.Languages.Biml.DataFactory
         }
 
         [AstXNameBinding("InputStreamName", PropertyRole.Reference, SchemaType.Attribute, true)]
-        public AstAdfDataflowComponentBaseNode InputStream
+        public AstAdfDataflowOutputStreamNode InputStream
         {
             get { return _inputStream; }
             set
@@ -279,7 +279,7 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             if (propertyName == "InputStream")
             {
-                AstAdfDataflowComponentBaseNode referenceValue = LookupReference<AstAdfDataflowComponentBaseNode>(symbolTable, value);
+                AstAdfDataflowOutputStreamNode referenceValue = LookupReference<AstAdfDataflowOutputStreamNode>(symbolTable, value);
                 if (referenceValue != null)
                 {
                     InputStream = referenceValue;
