@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -30,7 +31,7 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.DataFactory
 {
-    public partial class AstAdfColumnMappingKeyValueNode : AstNode
+    public partial class AstAdfColumnMappingKeyValueNode : AstAdfDataflowComponentColumnBaseNode
     {
         private string _sourceColumn;
         private int _sourceColumnSetCount;

@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -130,6 +131,8 @@ namespace Ixvatro.Languages.Biml.Task
         [AstXNameBinding("TeradataSource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTeradataSourceNode))]
         [AstXNameBinding("Unpivot", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnpivotNode))]
         [AstXNameBinding("XmlSource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstXmlSourceNode))]
+        [AstXNameBinding("OleDbDestination", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstOleDbDestinationNode))]
+        [AstXNameBinding("RowCount", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstRowCountNode))]
         public VulcanCollection<AstTransformationNode> Transformations
         {
             get { return _transformations; }
@@ -310,6 +313,10 @@ namespace Ixvatro.Languages.Biml.Task
                     return new AstUnpivotNode(this);
                 case "XmlSource":
                     return new AstXmlSourceNode(this);
+                case "OleDbDestination":
+                    return new AstOleDbDestinationNode(this);
+                case "RowCount":
+                    return new AstRowCountNode(this);
                 default:
                     return null;
             }

@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -62,6 +63,7 @@ namespace Ixvatro.Languages.Biml.Task
         private int _localeIdSetCount;
         private int _maximumErrorCount = 1;
         private int _maximumErrorCountSetCount;
+        private VulcanCollection<AstLogProviderBaseNode> _logProviders;
 
         protected AstTaskNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -70,6 +72,7 @@ namespace Ixvatro.Languages.Biml.Task
             _variables = CreateCollection<AstVariableNode>("Variables");
             _expressions = CreateCollection<AstPropertyExpressionNode>("Expressions");
             _events = CreateCollection<AstTaskEventHandlerNode>("Events");
+            _logProviders = CreateCollection<AstLogProviderBaseNode>("LogProviders");
             OutputPath = new AstTaskflowOutputPathNode(this) { Name = "Output" };
         }
 
@@ -186,6 +189,16 @@ namespace Ixvatro.Languages.Biml.Task
         {
             get { return _maximumErrorCount; }
             set { SetValue(ref _maximumErrorCount, value, "MaximumErrorCount", ref _maximumErrorCountSetCount); }
+        }
+
+        [AstXNameBinding("TextLogProvider", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTextLogProviderNode))]
+        [AstXNameBinding("XmlLogProvider", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstXmlLogProviderNode))]
+        [AstXNameBinding("SqlServerLogProvider", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstSqlServerLogProviderNode))]
+        [AstXNameBinding("WindowsEventLogProvider", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstWindowsEventLogProviderNode))]
+        [AstXNameBinding("ProfilerLogProvider", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstProfilerLogProviderNode))]
+        public VulcanCollection<AstLogProviderBaseNode> LogProviders
+        {
+            get { return _logProviders; }
         }
 
         [Browsable(false)]
@@ -382,7 +395,32 @@ namespace Ixvatro.Languages.Biml.Task
                 return;
             }
 
+            if (IsElement(child, "LogProviders", context))
+            {
+                ParseCollection<AstLogProviderBaseNode>(child, LogProviders, context, CreateAstLogProviderBaseNodeItem);
+                return;
+            }
+
             base.ParseChild(child, context);
+        }
+
+        private AstLogProviderBaseNode CreateAstLogProviderBaseNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "TextLogProvider":
+                    return new AstTextLogProviderNode(this);
+                case "XmlLogProvider":
+                    return new AstXmlLogProviderNode(this);
+                case "SqlServerLogProvider":
+                    return new AstSqlServerLogProviderNode(this);
+                case "WindowsEventLogProvider":
+                    return new AstWindowsEventLogProviderNode(this);
+                case "ProfilerLogProvider":
+                    return new AstProfilerLogProviderNode(this);
+                default:
+                    return null;
+            }
         }
 
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
@@ -409,12 +447,13 @@ namespace Ixvatro.Languages.Biml.Task
             hasChildren = EmitCollection(builder, indentCount, "Expressions", Expressions) || hasChildren;
             hasChildren = EmitChild(builder, indentCount, PrecedenceConstraints) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "Events", Events) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "LogProviders", LogProviders) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return LogEvents.Count > 0 || Variables.Count > 0 || Expressions.Count > 0 || PrecedenceConstraints != null || Events.Count > 0 || base.HasAnyBimlChildNodes();
+            return LogEvents.Count > 0 || Variables.Count > 0 || Expressions.Count > 0 || PrecedenceConstraints != null || Events.Count > 0 || LogProviders.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
@@ -452,6 +491,13 @@ namespace Ixvatro.Languages.Biml.Task
                     list.Add(item);
                 }
             }
+            if (_logProviders != null)
+            {
+                foreach (AstLogProviderBaseNode item in _logProviders)
+                {
+                    list.Add(item);
+                }
+            }
             if (_outputPath != null)
             {
                 list.Add(_outputPath);
@@ -483,7 +529,8 @@ namespace Ixvatro.Languages.Biml.Task
                 && Equals(IsolationLevel, node.IsolationLevel)
                 && Equals(TransactionOption, node.TransactionOption)
                 && Equals(LocaleId, node.LocaleId)
-                && Equals(MaximumErrorCount, node.MaximumErrorCount);
+                && Equals(MaximumErrorCount, node.MaximumErrorCount)
+                && CollectionStructureEquals(LogProviders, node.LogProviders);
         }
     }
 }

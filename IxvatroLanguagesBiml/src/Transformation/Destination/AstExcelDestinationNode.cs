@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -30,21 +31,11 @@ using Ixvatro.Languages.Biml.Transformation;
 
 namespace Ixvatro.Languages.Biml.Transformation.Destination
 {
-    public partial class AstExcelDestinationNode : AstSingleInTransformationNode
+    public partial class AstExcelDestinationNode : AstOleDbDestinationNode
     {
-        private bool _useFastLoadIfAvailable;
-        private int _useFastLoadIfAvailableSetCount;
-
         public AstExcelDestinationNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
-        }
-
-        [AstXNameBinding("UseFastLoadIfAvailable", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool UseFastLoadIfAvailable
-        {
-            get { return _useFastLoadIfAvailable; }
-            set { SetValue(ref _useFastLoadIfAvailable, value, "UseFastLoadIfAvailable", ref _useFastLoadIfAvailableSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -55,41 +46,6 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         public override string GetSchemaLocalName()
         {
             return "ExcelDestination";
-        }
-
-        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
-        {
-            if (attribute.Name == "UseFastLoadIfAvailable")
-            {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UseFastLoadIfAvailable = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UseFastLoadIfAvailable");
-                return;
-            }
-
-            base.ParseAttribute(attribute, context);
-        }
-
-        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
-        {
-            base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "UseFastLoadIfAvailable", UseFastLoadIfAvailable, default(bool));
-        }
-
-        public override bool StructureEquals(object value)
-        {
-            var node = value as AstExcelDestinationNode;
-            if (node == null || !base.StructureEquals(value))
-            {
-                return false;
-            }
-
-            return Equals(UseFastLoadIfAvailable, node.UseFastLoadIfAvailable);
         }
     }
 }
