@@ -10,6 +10,8 @@ using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Biml.SsisEmitter.Model.Interfaces.ControlFlow;
 using Ixvatro.Biml.SsisEmitter.Properties;
 using System.IO;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml;
 
 namespace Ixvatro.Biml.SsisEmitter.Translator
 {
