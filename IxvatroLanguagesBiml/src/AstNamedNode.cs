@@ -614,6 +614,17 @@ namespace Ixvatro.Languages.Biml
             return node != null && base.StructureEquals(value) && Name == node.Name;
         }
 
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, true, includeNullValues, "Name", Name, null);
+            if (includeScopedName)
+            {
+                AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, true, includeNullValues, "ScopedName", ScopedName, null);
+            }
+        }
+
         public static string NameDefaultValue
         {
             get { return null; }

@@ -4,6 +4,7 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
+using System.Text;
 using System.Xml.Linq;
 using Ixvatro.Flow.FlowFramework;
 using Ixvatro.Flow.FlowFramework.Engine;
@@ -13,6 +14,7 @@ using Ixvatro.Flow.FlowFramework.Model;
 using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
+using Ixvatro.Utility.Online;
 using Ixvatro.Utility.ComponentModel;
 using Ixvatro.Utility.Xml;
 
@@ -622,6 +624,98 @@ namespace Ixvatro.Languages.Biml
 
             builder.AppendLine(indentCount, "</" + wrapperName + ">");
             return true;
+        }
+
+        /// <summary>
+        /// Writes one name-value pair of the node's JSON. A value equal to the property's default
+        /// is written only when defaults are asked for, and a null only when nulls are.
+        /// </summary>
+        protected static void AppendJsonValue(StringBuilder builder, ref bool includeLeadingComma, bool camelCaseNames, bool includeDefaultValues, bool includeNullValues, string propertyName, object value, object defaultValue)
+        {
+            if (value == null ? !includeNullValues : (!includeDefaultValues && value.Equals(defaultValue)))
+            {
+                return;
+            }
+
+            string json;
+            if (value == null)
+            {
+                json = "null";
+            }
+            else if (value is bool)
+            {
+                json = ((bool)value) ? "true" : "false";
+            }
+            else if (value is string || value is Enum || value is Guid || value is DateTime || value is TimeSpan)
+            {
+                json = "\"" + FormatValue(value).JsonEscape() + "\"";
+            }
+            else
+            {
+                json = Convert.ToString(value, CultureInfo.InvariantCulture);
+            }
+
+            builder.AppendFormat("{0}\"{1}\": {2}", includeLeadingComma ? "," : string.Empty, JsonName(propertyName, camelCaseNames), json);
+            includeLeadingComma = true;
+        }
+
+        /// <summary>
+        /// Writes a reference as the scoped name of the node it points to.
+        /// </summary>
+        protected static void AppendJsonReference(StringBuilder builder, ref bool includeLeadingComma, bool camelCaseNames, bool includeNullValues, string propertyName, IReferenceableItem value)
+        {
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, true, includeNullValues, propertyName, value == null ? null : value.ScopedName, null);
+        }
+
+        protected static void AppendJsonChild(StringBuilder builder, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections, string propertyName, AstNode value)
+        {
+            if (value == null)
+            {
+                AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, true, includeNullValues, propertyName, null, null);
+                return;
+            }
+
+            builder.AppendFormat("{0}\"{1}\": {{", includeLeadingComma ? "," : string.Empty, JsonName(propertyName, camelCaseNames));
+            bool childLeadingComma = false;
+            value.GetJson(builder, null, ref childLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            builder.Append("}");
+            includeLeadingComma = true;
+        }
+
+        protected static void AppendJsonCollection(StringBuilder builder, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections, string propertyName, System.Collections.IEnumerable items)
+        {
+            var list = items.Cast<object>().ToList();
+            if (list.Count == 0 && !includeEmptyCollections)
+            {
+                return;
+            }
+
+            builder.AppendFormat("{0}\"{1}\": [", includeLeadingComma ? "," : string.Empty, JsonName(propertyName, camelCaseNames));
+            builder.AppendLine();
+            if (list.OfType<IGetJsonProvider>().Count() == list.Count)
+            {
+                JsonEmitter.ProcessJsonPropertyList(builder, false, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, list.Cast<IGetJsonProvider>());
+            }
+            else
+            {
+                // Plain values: one JSON string each.
+                builder.Append(string.Join(",", list.Select(item => "\"" + FormatValue(item).JsonEscape() + "\"")));
+            }
+
+            builder.AppendLine("]");
+            includeLeadingComma = true;
+        }
+
+        private static string JsonName(string propertyName, bool camelCaseNames)
+        {
+            return camelCaseNames ? char.ToLowerInvariant(propertyName[0]) + propertyName.Substring(1) : propertyName;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Annotations", Annotations);
         }
 
         protected void ReportRequired(ValidationReporter validationReporter, string propertyName)

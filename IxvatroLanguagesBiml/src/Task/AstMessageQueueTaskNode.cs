@@ -478,6 +478,25 @@ namespace Ixvatro.Languages.Biml.Task
             return list;
         }
 
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DataFileOverWritable", DataFileOverWritable, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EncryptionAlgorithm", EncryptionAlgorithm, default(MessageQueueTaskEncryptionAlgorithm));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ErrorIfMessageTimeout", ErrorIfMessageTimeout, default(bool));
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "MsmqConnection", MsmqConnection);
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ReceiveMessage", ReceiveMessage);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ReceiveMessageFromPackageFilter", ReceiveMessageFromPackageFilter, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ReceiveMessageTimeout", ReceiveMessageTimeout, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "RemoveFromQueue", RemoveFromQueue, default(bool));
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "SendMessage", SendMessage);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "StringCompareType", StringCompareType, default(MessageQueueTaskStringCompareType));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "StringCompareValue", StringCompareValue, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Use2000Format", Use2000Format, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UseEncryption", UseEncryption, default(bool));
+        }
+
         public override bool StructureEquals(object value)
         {
             var node = value as AstMessageQueueTaskNode;

@@ -105,6 +105,14 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "Language", Language, default(TaskScriptLanguageType));
         }
 
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EventType", EventType, EventType.OnError);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Language", Language, default(TaskScriptLanguageType));
+        }
+
         public override bool StructureEquals(object value)
         {
             var node = value as AstTaskEventHandlerNode;

@@ -178,6 +178,20 @@ namespace Ixvatro.Tests.Biml
         }
 
         [Fact]
+        public void RootEmitsItsTreeAsJson()
+        {
+            AstRootNode root = Parse(Document, new UnboundReferences());
+
+            var json = Newtonsoft.Json.Linq.JObject.Parse("{" + root.GetJson(false, true, false, false, false) + "}");
+
+            Assert.Equal("AstRootNode", (string)json["BimlObjectType"]);
+            Assert.Equal("Sales.dbo.Customer", (string)json["Tables"][0]["ScopedName"]);
+            Assert.Equal("Sales.dbo", (string)json["Tables"][0]["Schema"]);
+            Assert.Equal("DontSaveSensitive", (string)json["Packages"][0]["ProtectionLevel"]);
+            Assert.Equal("Read", (string)json["Packages"][0]["Tasks"][1]["Transformations"][0]["Name"]);
+        }
+
+        [Fact]
         public void ReportsARequiredPropertyThatIsMissing()
         {
             AstRootNode root = Parse(Document.Replace(" ConnectionString=\"Provider=SQLNCLI11;Server=.;Database=Sales\"", string.Empty), new UnboundReferences());
