@@ -625,6 +625,13 @@ namespace Ixvatro.Languages.Biml
             }
         }
 
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            ((AstNamedNode)targetItem).Name = Name;
+        }
+
         public static string NameDefaultValue
         {
             get { return null; }

@@ -718,6 +718,78 @@ namespace Ixvatro.Languages.Biml
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Annotations", Annotations);
         }
 
+        /// <summary>
+        /// The copy of a reference: a referenced node that is copied along is replaced by its
+        /// copy, any other keeps pointing at the original.
+        /// </summary>
+        protected static T DuplicateReference<T>(T value, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping) where T : class
+        {
+            IFrameworkItem duplicate;
+            var item = value as IFrameworkItem;
+            return item != null && duplicateMapping.TryGetValue(item, out duplicate) ? (T)duplicate : value;
+        }
+
+        protected static T DuplicateChild<T>(T value, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping) where T : AstNode
+        {
+            if (value == null)
+            {
+                return null;
+            }
+
+            var duplicate = (T)duplicateMapping[value];
+            value.DuplicateInto(duplicate, duplicateMapping);
+            return duplicate;
+        }
+
+        /// <summary>
+        /// Each copy is added to the target collection before its own contents are copied into
+        /// it.
+        /// </summary>
+        protected static void DuplicateCollection<T>(VulcanCollection<T> source, VulcanCollection<T> target, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping) where T : AstNode
+        {
+            foreach (T item in source)
+            {
+                var duplicate = (T)duplicateMapping[item];
+                target.Add(duplicate);
+                item.DuplicateInto(duplicate, duplicateMapping);
+            }
+        }
+
+        public override IFrameworkItem Duplicate()
+        {
+            return Duplicate(ParentItem);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem Duplicate(Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            return Duplicate(ParentItem, duplicateMapping);
+        }
+
+        public override IFrameworkItem Duplicate(IFrameworkItem parentItem)
+        {
+            return Duplicate(parentItem, new Dictionary<IFrameworkItem, IFrameworkItem>());
+        }
+
+        /// <summary>
+        /// Copies the node and everything it defines under the new parent. References between
+        /// copied nodes point at the copies.
+        /// </summary>
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem Duplicate(IFrameworkItem parentItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            SymbolTable.GetSourceToDuplicateDefinitionMappings(this, parentItem, duplicateMapping);
+            DuplicateInto(duplicateMapping[this], duplicateMapping);
+            return duplicateMapping[this];
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            DuplicateCollection(Annotations, ((AstNode)targetItem).Annotations, duplicateMapping);
+        }
+
         protected void ReportRequired(ValidationReporter validationReporter, string propertyName)
         {
             validationReporter.Report(

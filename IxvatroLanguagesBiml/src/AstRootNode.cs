@@ -424,6 +424,36 @@ namespace Ixvatro.Languages.Biml
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstRootNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstRootNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            DuplicateCollection(Connections, result.Connections, duplicateMapping);
+            DuplicateCollection(Databases, result.Databases, duplicateMapping);
+            DuplicateCollection(Schemas, result.Schemas, duplicateMapping);
+            DuplicateCollection(Tables, result.Tables, duplicateMapping);
+            DuplicateCollection(FileFormats, result.FileFormats, duplicateMapping);
+            DuplicateCollection(Packages, result.Packages, duplicateMapping);
+            DuplicateCollection(Projects, result.Projects, duplicateMapping);
+            DuplicateCollection(ScriptProjects, result.ScriptProjects, duplicateMapping);
+            DuplicateCollection(Cubes, result.Cubes, duplicateMapping);
+            DuplicateCollection(Principals, result.Principals, duplicateMapping);
+            DuplicateCollection(DataFactories, result.DataFactories, duplicateMapping);
+            DuplicateCollection(TabularModels, result.TabularModels, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

@@ -47,5 +47,11 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             return "OleDbConnection";
         }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstOleDbConnectionNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
     }
 }

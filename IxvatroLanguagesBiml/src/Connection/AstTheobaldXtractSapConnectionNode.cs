@@ -47,5 +47,11 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             return "TheobaldXtractSapConnection";
         }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstTheobaldXtractSapConnectionNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
     }
 }

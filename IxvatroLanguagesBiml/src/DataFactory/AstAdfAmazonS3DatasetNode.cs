@@ -47,5 +47,11 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             return "AmazonS3Dataset";
         }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstAdfAmazonS3DatasetNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
     }
 }

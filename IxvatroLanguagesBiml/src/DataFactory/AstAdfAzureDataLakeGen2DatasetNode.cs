@@ -47,5 +47,11 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             return "AzureDataLakeGen2Dataset";
         }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstAdfAzureDataLakeGen2DatasetNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
     }
 }

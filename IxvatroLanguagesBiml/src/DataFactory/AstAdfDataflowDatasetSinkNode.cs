@@ -353,6 +353,37 @@ namespace Ixvatro.Languages.Biml.DataFactory
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstAdfDataflowDatasetSinkNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAdfDataflowDatasetSinkNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.InputStream = DuplicateReference(InputStream, duplicateMapping);
+            result.AllowDelete = AllowDelete;
+            result.AllowInsert = AllowInsert;
+            result.AllowUpdate = AllowUpdate;
+            result.AllowUpsert = AllowUpsert;
+            result.TableAction = TableAction;
+            result.SkipDuplicateInputColumns = SkipDuplicateInputColumns;
+            result.SkipDuplicateOutputColumns = SkipDuplicateOutputColumns;
+            DuplicateCollection(ColumnMappings, result.ColumnMappings, duplicateMapping);
+            result.PreSqlScripts.Clear();
+            result.PreSqlScripts.AddRange(PreSqlScripts);
+            result.PostSqlScripts.Clear();
+            result.PostSqlScripts.AddRange(PostSqlScripts);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

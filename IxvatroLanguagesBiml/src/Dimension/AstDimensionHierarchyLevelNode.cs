@@ -47,5 +47,11 @@ namespace Ixvatro.Languages.Biml.Dimension
         {
             return "DimensionHierarchyLevel";
         }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstDimensionHierarchyLevelNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
     }
 }

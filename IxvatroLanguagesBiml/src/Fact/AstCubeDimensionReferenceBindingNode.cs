@@ -47,5 +47,11 @@ namespace Ixvatro.Languages.Biml.Fact
         {
             return "CubeDimensionReferenceBinding";
         }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstCubeDimensionReferenceBindingNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
     }
 }

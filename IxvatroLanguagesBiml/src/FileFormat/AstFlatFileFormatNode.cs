@@ -343,6 +343,35 @@ namespace Ixvatro.Languages.Biml.FileFormat
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstFlatFileFormatNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstFlatFileFormatNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.CodePage = CodePage;
+            result.IsUnicode = IsUnicode;
+            result.FlatFileType = FlatFileType;
+            result.TextQualifier = TextQualifier;
+            result.ColumnNamesInFirstDataRow = ColumnNamesInFirstDataRow;
+            result.HeaderRowsToSkip = HeaderRowsToSkip;
+            result.DataRowsToSkip = DataRowsToSkip;
+            result.RowDelimiter = RowDelimiter;
+            result.HeaderRowDelimiter = HeaderRowDelimiter;
+            result.Locale = Locale;
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

@@ -47,5 +47,11 @@ namespace Ixvatro.Languages.Biml.LogProvider
         {
             return "SqlServerLogProvider";
         }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstSqlServerLogProviderNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
     }
 }

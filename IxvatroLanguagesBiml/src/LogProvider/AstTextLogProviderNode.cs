@@ -47,5 +47,11 @@ namespace Ixvatro.Languages.Biml.LogProvider
         {
             return "TextLogProvider";
         }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstTextLogProviderNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
     }
 }

@@ -47,5 +47,11 @@ namespace Ixvatro.Languages.Biml.Principal
         {
             return "Principal";
         }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstPrincipalNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
     }
 }

@@ -494,6 +494,37 @@ namespace Ixvatro.Languages.Biml.Table
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstTableNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTableNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Schema = DuplicateReference(Schema, duplicateMapping);
+            result.FriendlyName = FriendlyName;
+            result.CompressionType = CompressionType;
+            result.ExternalPartitionScheme = ExternalPartitionScheme;
+            result.PartitionScheme = DuplicateReference(PartitionScheme, duplicateMapping);
+            result.PartitionColumn = DuplicateReference(PartitionColumn, duplicateMapping);
+            result.FileGroup = DuplicateChild(FileGroup, duplicateMapping);
+            result.View = DuplicateChild(View, duplicateMapping);
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+            DuplicateCollection(Keys, result.Keys, duplicateMapping);
+            DuplicateCollection(Indexes, result.Indexes, duplicateMapping);
+            DuplicateCollection(CheckConstraints, result.CheckConstraints, duplicateMapping);
+            DuplicateCollection(StaticSources, result.StaticSources, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

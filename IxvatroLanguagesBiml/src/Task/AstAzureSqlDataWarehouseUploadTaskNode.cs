@@ -513,6 +513,42 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstAzureSqlDataWarehouseUploadTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAzureSqlDataWarehouseUploadTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.BlobContainer = BlobContainer;
+            result.BlobDirectory = BlobDirectory;
+            result.ColumnDelimiter = ColumnDelimiter;
+            result.CompressionLevel = CompressionLevel;
+            result.CompressionType = CompressionType;
+            result.DataWarehouseConnection = DuplicateReference(DataWarehouseConnection, duplicateMapping);
+            result.FileFilter = FileFilter;
+            result.FirstRowAsHeader = FirstRowAsHeader;
+            result.HashColumn = HashColumn;
+            result.IsNewTable = IsNewTable;
+            result.IsRecursive = IsRecursive;
+            result.LocalDirectory = LocalDirectory;
+            result.RetainFiles = RetainFiles;
+            result.RowDelimiter = RowDelimiter;
+            result.SQL = SQL;
+            result.StorageConnection = DuplicateReference(StorageConnection, duplicateMapping);
+            result.Table = Table;
+            result.TableDistribution = TableDistribution;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

@@ -459,6 +459,42 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstBackupDatabaseTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstBackupDatabaseTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.BackupAction = BackupAction;
+            result.BackupCompressionOption = BackupCompressionOption;
+            result.BackupDestination = BackupDestination;
+            result.BackupDeviceType = BackupDeviceType;
+            result.BackupTailLog = BackupTailLog;
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.CopyOnlyBackup = CopyOnlyBackup;
+            result.DatabaseSelectionMode = DatabaseSelectionMode;
+            result.ExpireDate = ExpireDate;
+            result.IgnoreDatabasesInNotOnlineState = IgnoreDatabasesInNotOnlineState;
+            result.IgnoreReplicaType = IgnoreReplicaType;
+            result.RetainDays = RetainDays;
+            result.ServerVersion = ServerVersion;
+            result.VerifyIntegrity = VerifyIntegrity;
+            result.Databases.Clear();
+            result.Databases.AddRange(Databases);
+            result.FilegroupsFiles.Clear();
+            result.FilegroupsFiles.AddRange(FilegroupsFiles);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

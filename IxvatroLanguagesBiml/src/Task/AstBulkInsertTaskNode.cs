@@ -594,6 +594,42 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstBulkInsertTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstBulkInsertTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.BatchSize = BatchSize;
+            result.CheckConstraints = CheckConstraints;
+            result.CodePage = CodePage;
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.DataFileType = DataFileType;
+            result.Destination = DuplicateChild(Destination, duplicateMapping);
+            result.FieldTerminator = FieldTerminator;
+            result.FireTriggers = FireTriggers;
+            result.FirstRow = FirstRow;
+            result.FormatFile = DuplicateChild(FormatFile, duplicateMapping);
+            result.KeepIdentity = KeepIdentity;
+            result.KeepNulls = KeepNulls;
+            result.LastRow = LastRow;
+            result.RowTerminator = RowTerminator;
+            result.SortedData = SortedData;
+            result.Source = Source;
+            result.TableLock = TableLock;
+            result.MaximumErrors = MaximumErrors;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

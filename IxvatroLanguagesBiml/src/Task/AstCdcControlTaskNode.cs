@@ -447,6 +447,35 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstCdcControlTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstCdcControlTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.AutomaticStatePersistence = AutomaticStatePersistence;
+            result.CdcStartLsn = CdcStartLsn;
+            result.ChangeDetectionRetryInterval = ChangeDetectionRetryInterval;
+            result.ChangeDetectionTimeout = ChangeDetectionTimeout;
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.ControlOperation = ControlOperation;
+            result.StateConnection = DuplicateReference(StateConnection, duplicateMapping);
+            result.StateName = StateName;
+            result.StateTable = DuplicateChild(StateTable, duplicateMapping);
+            result.StateVariable = DuplicateReference(StateVariable, duplicateMapping);
+            result.Timeout = Timeout;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

@@ -334,6 +334,34 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstHadoopFileSystemTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstHadoopFileSystemTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.DestinationFilePath = DestinationFilePath;
+            result.DestinationHadoopFileType = DestinationHadoopFileType;
+            result.FileConnection = DuplicateReference(FileConnection, duplicateMapping);
+            result.HadoopConnection = DuplicateReference(HadoopConnection, duplicateMapping);
+            result.IsRecursive = IsRecursive;
+            result.Operation = Operation;
+            result.OverwriteDestination = OverwriteDestination;
+            result.SourceFilePath = SourceFilePath;
+            result.SourceHadoopFileType = SourceHadoopFileType;
+            result.TimeoutInMinutes = TimeoutInMinutes;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

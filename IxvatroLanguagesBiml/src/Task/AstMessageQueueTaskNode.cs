@@ -479,6 +479,37 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstMessageQueueTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstMessageQueueTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.DataFileOverWritable = DataFileOverWritable;
+            result.EncryptionAlgorithm = EncryptionAlgorithm;
+            result.ErrorIfMessageTimeout = ErrorIfMessageTimeout;
+            result.MsmqConnection = DuplicateReference(MsmqConnection, duplicateMapping);
+            result.ReceiveMessage = DuplicateChild(ReceiveMessage, duplicateMapping);
+            result.ReceiveMessageFromPackageFilter = ReceiveMessageFromPackageFilter;
+            result.ReceiveMessageTimeout = ReceiveMessageTimeout;
+            result.RemoveFromQueue = RemoveFromQueue;
+            result.SendMessage = DuplicateChild(SendMessage, duplicateMapping);
+            result.StringCompareType = StringCompareType;
+            result.StringCompareValue = StringCompareValue;
+            result.Use2000Format = Use2000Format;
+            result.UseEncryption = UseEncryption;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

@@ -635,6 +635,48 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstPackageNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstPackageNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ProtectionLevel = ProtectionLevel;
+            result.PackagePassword = PackagePassword;
+            result.VersionMajor = VersionMajor;
+            result.VersionMinor = VersionMinor;
+            result.VersionBuild = VersionBuild;
+            result.VersionGuid = VersionGuid;
+            result.CreatorName = CreatorName;
+            result.CreatorComputerName = CreatorComputerName;
+            result.CreationDate = CreationDate;
+            result.MaxConcurrentExecutables = MaxConcurrentExecutables;
+            result.PriorityClass = PriorityClass;
+            result.CheckpointUsage = CheckpointUsage;
+            result.SaveCheckpoints = SaveCheckpoints;
+            result.CheckpointFileName = CheckpointFileName;
+            result.DisablePackageConfigurations = DisablePackageConfigurations;
+            result.SuppressConfigurationWarnings = SuppressConfigurationWarnings;
+            result.SsisPackageType = SsisPackageType;
+            result.SsisVersionComments = SsisVersionComments;
+            result.PackageFileName = PackageFileName;
+            result.ProjectFileName = ProjectFileName;
+            DuplicateCollection(Connections, result.Connections, duplicateMapping);
+            DuplicateCollection(PackageConfigurations, result.PackageConfigurations, duplicateMapping);
+            DuplicateCollection(RelatedFiles, result.RelatedFiles, duplicateMapping);
+            DuplicateCollection(Parameters, result.Parameters, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

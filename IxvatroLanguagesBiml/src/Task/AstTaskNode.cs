@@ -506,6 +506,36 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.OutputPath = DuplicateChild(OutputPath, duplicateMapping);
+            DuplicateCollection(LogEvents, result.LogEvents, duplicateMapping);
+            result.DelayValidation = DelayValidation;
+            result.Disabled = Disabled;
+            result.LoggingMode = LoggingMode;
+            DuplicateCollection(Variables, result.Variables, duplicateMapping);
+            DuplicateCollection(Expressions, result.Expressions, duplicateMapping);
+            result.PrecedenceConstraints = DuplicateChild(PrecedenceConstraints, duplicateMapping);
+            DuplicateCollection(Events, result.Events, duplicateMapping);
+            result.DisableEventHandlers = DisableEventHandlers;
+            result.FailPackageOnFailure = FailPackageOnFailure;
+            result.FailParentOnFailure = FailParentOnFailure;
+            result.ForceExecutionResult = ForceExecutionResult;
+            result.IsolationLevel = IsolationLevel;
+            result.TransactionOption = TransactionOption;
+            result.LocaleId = LocaleId;
+            result.MaximumErrorCount = MaximumErrorCount;
+            DuplicateCollection(LogProviders, result.LogProviders, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

@@ -1326,6 +1326,90 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstTransferSqlServerObjectsTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTransferSqlServerObjectsTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.CopyAllDefaults = CopyAllDefaults;
+            result.CopyAllDriObjects = CopyAllDriObjects;
+            result.CopyAllObjects = CopyAllObjects;
+            result.CopyAllPartitionFunctions = CopyAllPartitionFunctions;
+            result.CopyAllPartitionSchemes = CopyAllPartitionSchemes;
+            result.CopyAllRules = CopyAllRules;
+            result.CopyAllSchemas = CopyAllSchemas;
+            result.CopyAllSqlAssemblies = CopyAllSqlAssemblies;
+            result.CopyAllStoredProcedures = CopyAllStoredProcedures;
+            result.CopyAllTables = CopyAllTables;
+            result.CopyAllUserDefinedAggregates = CopyAllUserDefinedAggregates;
+            result.CopyAllUserDefinedDataTypes = CopyAllUserDefinedDataTypes;
+            result.CopyAllUserDefinedFunctions = CopyAllUserDefinedFunctions;
+            result.CopyAllUserDefinedTypes = CopyAllUserDefinedTypes;
+            result.CopyAllViews = CopyAllViews;
+            result.CopyAllXmlSchemaCollections = CopyAllXmlSchemaCollections;
+            result.CopyData = CopyData;
+            result.CopyDatabaseRoles = CopyDatabaseRoles;
+            result.CopyDatabaseUsers = CopyDatabaseUsers;
+            result.CopyForeignKeys = CopyForeignKeys;
+            result.CopyFullTextIndexes = CopyFullTextIndexes;
+            result.CopyIndexes = CopyIndexes;
+            result.CopyObjectLevelPermissions = CopyObjectLevelPermissions;
+            result.CopyPrimaryKeys = CopyPrimaryKeys;
+            result.CopySchema = CopySchema;
+            result.CopySqlServerLogins = CopySqlServerLogins;
+            result.CopyTriggers = CopyTriggers;
+            result.DestinationConnection = DuplicateReference(DestinationConnection, duplicateMapping);
+            result.DestinationDatabase = DuplicateReference(DestinationDatabase, duplicateMapping);
+            result.DestinationTranslateChar = DestinationTranslateChar;
+            result.DropObjectsFirst = DropObjectsFirst;
+            result.ExistingData = ExistingData;
+            result.GenerateScriptsInUnicode = GenerateScriptsInUnicode;
+            result.IncludeDependentObjects = IncludeDependentObjects;
+            result.IncludeExtendedProperties = IncludeExtendedProperties;
+            result.SourceConnection = DuplicateReference(SourceConnection, duplicateMapping);
+            result.SourceDatabase = DuplicateReference(SourceDatabase, duplicateMapping);
+            result.SourceTranslateChar = SourceTranslateChar;
+            result.UseCollation = UseCollation;
+            result.UserDefinedAggregates = UserDefinedAggregates;
+            result.UserDefinedDataTypes = UserDefinedDataTypes;
+            result.UserDefinedFunctions = UserDefinedFunctions;
+            result.UserDefinedTypes = UserDefinedTypes;
+            result.Users = Users;
+            result.Defaults.Clear();
+            result.Defaults.AddRange(Defaults);
+            result.Logins.Clear();
+            result.Logins.AddRange(Logins);
+            result.PartitionFunctions.Clear();
+            result.PartitionFunctions.AddRange(PartitionFunctions);
+            result.PartitionSchemes.Clear();
+            result.PartitionSchemes.AddRange(PartitionSchemes);
+            result.Rules.Clear();
+            result.Rules.AddRange(Rules);
+            result.Schemas.Clear();
+            result.Schemas.AddRange(Schemas);
+            result.SqlAssemblies.Clear();
+            result.SqlAssemblies.AddRange(SqlAssemblies);
+            result.StoredProcedures.Clear();
+            result.StoredProcedures.AddRange(StoredProcedures);
+            result.Tables.Clear();
+            result.Tables.AddRange(Tables);
+            result.Views.Clear();
+            result.Views.AddRange(Views);
+            result.XmlSchemaCollections.Clear();
+            result.XmlSchemaCollections.AddRange(XmlSchemaCollections);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

@@ -534,6 +534,40 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstXmlTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstXmlTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Destination = DuplicateChild(Destination, duplicateMapping);
+            result.DiffAlgorithm = DiffAlgorithm;
+            result.DiffGramDestination = DuplicateChild(DiffGramDestination, duplicateMapping);
+            result.FailOnDifference = FailOnDifference;
+            result.FailOnValidationFail = FailOnValidationFail;
+            result.MergeXPathSource = DuplicateChild(MergeXPathSource, duplicateMapping);
+            result.OperationType = OperationType;
+            result.OverwriteDestination = OverwriteDestination;
+            result.PutResultInOneNode = PutResultInOneNode;
+            result.SaveOperationResult = SaveOperationResult;
+            result.SecondOperand = DuplicateChild(SecondOperand, duplicateMapping);
+            result.Source = DuplicateChild(Source, duplicateMapping);
+            result.ValidationType = ValidationType;
+            result.XPathOperation = XPathOperation;
+            result.DiffOptions.Clear();
+            result.DiffOptions.AddRange(DiffOptions);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

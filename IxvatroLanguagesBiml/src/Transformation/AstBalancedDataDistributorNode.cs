@@ -47,5 +47,11 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             return "BalancedDataDistributor";
         }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstBalancedDataDistributorNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
     }
 }

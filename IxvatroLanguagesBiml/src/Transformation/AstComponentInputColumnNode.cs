@@ -429,6 +429,38 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstComponentInputColumnNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstComponentInputColumnNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.CodePage = CodePage;
+            result.DataType = DataType;
+            result.ErrorOrTruncationOperation = ErrorOrTruncationOperation;
+            result.ErrorRowDisposition = ErrorRowDisposition;
+            result.Length = Length;
+            result.Precision = Precision;
+            result.Scale = Scale;
+            result.SortOrder = SortOrder;
+            result.SortPosition = SortPosition;
+            result.TruncationRowDisposition = TruncationRowDisposition;
+            result.UsageType = UsageType;
+            result.SourceColumn = SourceColumn;
+            result.ExternalMetadataColumn = DuplicateReference(ExternalMetadataColumn, duplicateMapping);
+            DuplicateCollection(CustomProperties, result.CustomProperties, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

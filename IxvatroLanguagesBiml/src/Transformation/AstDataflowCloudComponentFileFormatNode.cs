@@ -359,6 +359,37 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstDataflowCloudComponentFileFormatNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstDataflowCloudComponentFileFormatNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ColumnDelimiter = ColumnDelimiter;
+            result.CompressionCodec = CompressionCodec;
+            result.CompressionLevel = CompressionLevel;
+            result.Encoding = Encoding;
+            result.EscapeChar = EscapeChar;
+            result.FileType = FileType;
+            result.FirstRowAsHeader = FirstRowAsHeader;
+            result.NullValue = NullValue;
+            result.QuoteChar = QuoteChar;
+            result.RowDelimiter = RowDelimiter;
+            result.SkipLineCount = SkipLineCount;
+            result.TreatEmptyAsNull = TreatEmptyAsNull;
+            result.UseCompression = UseCompression;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

@@ -47,5 +47,11 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             return "DataflowColumn";
         }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstDataflowColumnNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
     }
 }

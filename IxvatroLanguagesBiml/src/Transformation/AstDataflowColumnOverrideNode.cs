@@ -450,6 +450,40 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstDataflowColumnOverrideNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstDataflowColumnOverrideNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.CodePage = CodePage;
+            result.ComparisonFlags = ComparisonFlags;
+            result.Description = Description;
+            result.ErrorOrTruncationOperation = ErrorOrTruncationOperation;
+            result.ErrorRowDisposition = ErrorRowDisposition;
+            result.IsErrorRowDispositionExplicitlySet = IsErrorRowDispositionExplicitlySet;
+            result.IsTruncationRowDispositionExplicitlySet = IsTruncationRowDispositionExplicitlySet;
+            result.Length = Length;
+            result.OutputAlias = OutputAlias;
+            result.Precision = Precision;
+            result.Scale = Scale;
+            result.SortKeyPosition = SortKeyPosition;
+            result.SpecialFlags = SpecialFlags;
+            result.TruncationRowDisposition = TruncationRowDisposition;
+            result.SsisDataTypeOverride = SsisDataTypeOverride;
+            DuplicateCollection(Properties, result.Properties, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

@@ -258,6 +258,33 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstFuzzyGroupingColumnMappingNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstFuzzyGroupingColumnMappingNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.MatchType = MatchType;
+            result.MinSimilarity = MinSimilarity;
+            result.ComparisonFlags.Clear();
+            result.ComparisonFlags.AddRange(ComparisonFlags);
+            result.Numerals = Numerals;
+            result.GroupOutputAlias = GroupOutputAlias;
+            result.SimilarityOutputAlias = SimilarityOutputAlias;
+            result.SortKeyPosition = SortKeyPosition;
+            result.TargetColumn = TargetColumn;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

@@ -523,6 +523,40 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstFuzzyLookupNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstFuzzyLookupNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.OutputPath = DuplicateChild(OutputPath, duplicateMapping);
+            result.AutoPassThroughInputColumns = AutoPassThroughInputColumns;
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.CopyReferenceTable = CopyReferenceTable;
+            result.DropExistingIndex = DropExistingIndex;
+            result.Exhaustive = Exhaustive;
+            result.MatchIndexName = MatchIndexName;
+            result.MatchIndexOptions = MatchIndexOptions;
+            result.MaxMemoryUsage = MaxMemoryUsage;
+            result.MinSimilarity = MinSimilarity;
+            result.ReferenceTable = DuplicateChild(ReferenceTable, duplicateMapping);
+            result.WarmCaches = WarmCaches;
+            result.Delimiters = Delimiters;
+            result.MaxOutputMatches = MaxOutputMatches;
+            DuplicateCollection(Inputs, result.Inputs, duplicateMapping);
+            DuplicateCollection(Outputs, result.Outputs, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

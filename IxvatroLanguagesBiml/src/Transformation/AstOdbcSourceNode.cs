@@ -446,6 +446,37 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstOdbcSourceNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstOdbcSourceNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.OutputPath = DuplicateChild(OutputPath, duplicateMapping);
+            result.BatchSize = BatchSize;
+            result.CommandTimeout = CommandTimeout;
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.DefaultCodePage = DefaultCodePage;
+            result.ExposeCharColumnsAsUnicode = ExposeCharColumnsAsUnicode;
+            result.LobChunkSize = LobChunkSize;
+            result.Query = DuplicateChild(Query, duplicateMapping);
+            result.UseBatch = UseBatch;
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+            result.BindCharColumnAs = BindCharColumnAs;
+            result.BindNumericAs = BindNumericAs;
+            result.ErrorPath = DuplicateChild(ErrorPath, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

@@ -515,6 +515,40 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstTeradataSourceNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTeradataSourceNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ErrorPath = DuplicateChild(ErrorPath, duplicateMapping);
+            result.OutputPath = DuplicateChild(OutputPath, duplicateMapping);
+            result.BlockSize = BlockSize;
+            result.BufferMaxSize = BufferMaxSize;
+            result.BufferMode = BufferMode;
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.DefaultCodePage = DefaultCodePage;
+            result.DetailedTracingFile = DetailedTracingFile;
+            result.DetailedTracingLevel = DetailedTracingLevel;
+            result.MaximumSessionCount = MaximumSessionCount;
+            result.MinimumSessionCount = MinimumSessionCount;
+            result.Query = DuplicateChild(Query, duplicateMapping);
+            result.QueryBandSessionInfo = QueryBandSessionInfo;
+            result.UseDataEncryption = UseDataEncryption;
+            result.UseExtendedStringColumnsAllocation = UseExtendedStringColumnsAllocation;
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

@@ -192,6 +192,24 @@ namespace Ixvatro.Tests.Biml
         }
 
         [Fact]
+        public void DuplicatedDataflowPointsItsPathsAtTheCopies()
+        {
+            AstRootNode root = Parse(Document, new UnboundReferences());
+            var package = root.Packages[0];
+            var dataflow = (AstDataflowTaskNode)package.Tasks[1];
+
+            var copy = (AstDataflowTaskNode)dataflow.Duplicate(package);
+
+            var copiedSource = (AstOleDbSourceNode)copy.Transformations[0];
+            var copiedMap = (AstCharacterMapNode)copy.Transformations[1];
+            Assert.NotSame(dataflow.Transformations[0], copiedSource);
+            Assert.Equal("Read", copiedSource.Name);
+            Assert.Same(copiedSource.OutputPath, copiedMap.InputPath.OutputPath);
+            Assert.Same(root.Connections[0], copiedSource.Connection);
+            Assert.Equal("SELECT Id, Name FROM dbo.Customer", ((AstDirectResourceNode)copiedSource.Query).Body);
+        }
+
+        [Fact]
         public void ReportsARequiredPropertyThatIsMissing()
         {
             AstRootNode root = Parse(Document.Replace(" ConnectionString=\"Provider=SQLNCLI11;Server=.;Database=Sales\"", string.Empty), new UnboundReferences());

@@ -492,6 +492,38 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstOleDbDestinationNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstOleDbDestinationNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ErrorPath = DuplicateChild(ErrorPath, duplicateMapping);
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.ExternalTableOutput = DuplicateChild(ExternalTableOutput, duplicateMapping);
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+            result.UseFastLoadIfAvailable = UseFastLoadIfAvailable;
+            result.BatchSize = BatchSize;
+            result.MaximumInsertCommitSize = MaximumInsertCommitSize;
+            result.CheckConstraints = CheckConstraints;
+            result.KeepIdentity = KeepIdentity;
+            result.KeepNulls = KeepNulls;
+            result.TableLock = TableLock;
+            result.CommandTimeout = CommandTimeout;
+            result.DefaultCodePage = DefaultCodePage;
+            result.AlwaysUseDefaultCodePage = AlwaysUseDefaultCodePage;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

@@ -429,6 +429,35 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstSlowlyChangingDimensionNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstSlowlyChangingDimensionNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ChangingAttributePath = DuplicateReference(ChangingAttributePath, duplicateMapping);
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.CurrentRowWhere = CurrentRowWhere;
+            result.EnableInferredMember = EnableInferredMember;
+            result.FixedAttributePath = DuplicateReference(FixedAttributePath, duplicateMapping);
+            result.HistoricalAttributePath = DuplicateReference(HistoricalAttributePath, duplicateMapping);
+            result.InferredMemberPath = InferredMemberPath;
+            result.RawFileFormat = DuplicateReference(RawFileFormat, duplicateMapping);
+            result.Variable = DuplicateReference(Variable, duplicateMapping);
+            result.WriteOption = WriteOption;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
