@@ -454,6 +454,40 @@ namespace Ixvatro.Languages.Biml
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Connections":
+                    return Connections;
+                case "Databases":
+                    return Databases;
+                case "Schemas":
+                    return Schemas;
+                case "Tables":
+                    return Tables;
+                case "FileFormats":
+                    return FileFormats;
+                case "Packages":
+                    return Packages;
+                case "Projects":
+                    return Projects;
+                case "ScriptProjects":
+                    return ScriptProjects;
+                case "Cubes":
+                    return Cubes;
+                case "Principals":
+                    return Principals;
+                case "DataFactories":
+                    return DataFactories;
+                case "TabularModels":
+                    return TabularModels;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

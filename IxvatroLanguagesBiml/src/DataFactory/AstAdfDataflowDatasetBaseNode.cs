@@ -293,6 +293,30 @@ namespace Ixvatro.Languages.Biml.DataFactory
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Dataset":
+                    return Dataset;
+                case "BatchSize":
+                    return BatchSize;
+                case "AllowSchemaDrift":
+                    return AllowSchemaDrift;
+                case "ValidateSchema":
+                    return ValidateSchema;
+                case "Columns":
+                    return Columns;
+                case "PartitionSettings":
+                    return PartitionSettings;
+                case "PartitionOption":
+                    return PartitionOption;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

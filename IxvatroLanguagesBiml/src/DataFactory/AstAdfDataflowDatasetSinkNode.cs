@@ -384,6 +384,38 @@ namespace Ixvatro.Languages.Biml.DataFactory
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "InputStream":
+                    return InputStream;
+                case "AllowDelete":
+                    return AllowDelete;
+                case "AllowInsert":
+                    return AllowInsert;
+                case "AllowUpdate":
+                    return AllowUpdate;
+                case "AllowUpsert":
+                    return AllowUpsert;
+                case "TableAction":
+                    return TableAction;
+                case "SkipDuplicateInputColumns":
+                    return SkipDuplicateInputColumns;
+                case "SkipDuplicateOutputColumns":
+                    return SkipDuplicateOutputColumns;
+                case "ColumnMappings":
+                    return ColumnMappings;
+                case "PreSqlScripts":
+                    return PreSqlScripts;
+                case "PostSqlScripts":
+                    return PostSqlScripts;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

@@ -294,6 +294,34 @@ namespace Ixvatro.Languages.Biml.DataFactory
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ColumnDelimiter":
+                    return ColumnDelimiter;
+                case "RowDelimiter":
+                    return RowDelimiter;
+                case "EscapeChar":
+                    return EscapeChar;
+                case "QuoteChar":
+                    return QuoteChar;
+                case "NullValue":
+                    return NullValue;
+                case "Encoding":
+                    return Encoding;
+                case "FirstRowAsHeader":
+                    return FirstRowAsHeader;
+                case "SkipLineCount":
+                    return SkipLineCount;
+                case "TreatEmptyAsNull":
+                    return TreatEmptyAsNull;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

@@ -320,6 +320,36 @@ namespace Ixvatro.Languages.Biml.FileFormat
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "DataType":
+                    return DataType;
+                case "Length":
+                    return Length;
+                case "Precision":
+                    return Precision;
+                case "Scale":
+                    return Scale;
+                case "Delimiter":
+                    return Delimiter;
+                case "ColumnType":
+                    return ColumnType;
+                case "InputLength":
+                    return InputLength;
+                case "MaximumWidth":
+                    return MaximumWidth;
+                case "TextQualified":
+                    return TextQualified;
+                case "SsisDataTypeOverride":
+                    return SsisDataTypeOverride;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

@@ -372,6 +372,38 @@ namespace Ixvatro.Languages.Biml.FileFormat
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "CodePage":
+                    return CodePage;
+                case "IsUnicode":
+                    return IsUnicode;
+                case "FlatFileType":
+                    return FlatFileType;
+                case "TextQualifier":
+                    return TextQualifier;
+                case "ColumnNamesInFirstDataRow":
+                    return ColumnNamesInFirstDataRow;
+                case "HeaderRowsToSkip":
+                    return HeaderRowsToSkip;
+                case "DataRowsToSkip":
+                    return DataRowsToSkip;
+                case "RowDelimiter":
+                    return RowDelimiter;
+                case "HeaderRowDelimiter":
+                    return HeaderRowDelimiter;
+                case "Locale":
+                    return Locale;
+                case "Columns":
+                    return Columns;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

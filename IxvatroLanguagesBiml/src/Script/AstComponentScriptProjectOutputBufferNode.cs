@@ -219,6 +219,26 @@ namespace Ixvatro.Languages.Biml.Script
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Columns":
+                    return Columns;
+                case "ScriptName":
+                    return ScriptName;
+                case "ExclusionGroup":
+                    return ExclusionGroup;
+                case "IsSynchronous":
+                    return IsSynchronous;
+                case "OutputId":
+                    return OutputId;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

@@ -525,6 +525,42 @@ namespace Ixvatro.Languages.Biml.Table
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Schema":
+                    return Schema;
+                case "FriendlyName":
+                    return FriendlyName;
+                case "CompressionType":
+                    return CompressionType;
+                case "ExternalPartitionScheme":
+                    return ExternalPartitionScheme;
+                case "PartitionScheme":
+                    return PartitionScheme;
+                case "PartitionColumn":
+                    return PartitionColumn;
+                case "FileGroup":
+                    return FileGroup;
+                case "View":
+                    return View;
+                case "Columns":
+                    return Columns;
+                case "Keys":
+                    return Keys;
+                case "Indexes":
+                    return Indexes;
+                case "CheckConstraints":
+                    return CheckConstraints;
+                case "StaticSources":
+                    return StaticSources;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

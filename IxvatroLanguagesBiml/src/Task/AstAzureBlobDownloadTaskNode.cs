@@ -271,6 +271,30 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "BlobContainer":
+                    return BlobContainer;
+                case "BlobDirectory":
+                    return BlobDirectory;
+                case "Connection":
+                    return Connection;
+                case "EndTimeRange":
+                    return EndTimeRange;
+                case "FileFilter":
+                    return FileFilter;
+                case "LocalDirectory":
+                    return LocalDirectory;
+                case "StartTimeRange":
+                    return StartTimeRange;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

@@ -549,6 +549,52 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "BlobContainer":
+                    return BlobContainer;
+                case "BlobDirectory":
+                    return BlobDirectory;
+                case "ColumnDelimiter":
+                    return ColumnDelimiter;
+                case "CompressionLevel":
+                    return CompressionLevel;
+                case "CompressionType":
+                    return CompressionType;
+                case "DataWarehouseConnection":
+                    return DataWarehouseConnection;
+                case "FileFilter":
+                    return FileFilter;
+                case "FirstRowAsHeader":
+                    return FirstRowAsHeader;
+                case "HashColumn":
+                    return HashColumn;
+                case "IsNewTable":
+                    return IsNewTable;
+                case "IsRecursive":
+                    return IsRecursive;
+                case "LocalDirectory":
+                    return LocalDirectory;
+                case "RetainFiles":
+                    return RetainFiles;
+                case "RowDelimiter":
+                    return RowDelimiter;
+                case "SQL":
+                    return SQL;
+                case "StorageConnection":
+                    return StorageConnection;
+                case "Table":
+                    return Table;
+                case "TableDistribution":
+                    return TableDistribution;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

@@ -495,6 +495,48 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "BackupAction":
+                    return BackupAction;
+                case "BackupCompressionOption":
+                    return BackupCompressionOption;
+                case "BackupDestination":
+                    return BackupDestination;
+                case "BackupDeviceType":
+                    return BackupDeviceType;
+                case "BackupTailLog":
+                    return BackupTailLog;
+                case "Connection":
+                    return Connection;
+                case "CopyOnlyBackup":
+                    return CopyOnlyBackup;
+                case "DatabaseSelectionMode":
+                    return DatabaseSelectionMode;
+                case "ExpireDate":
+                    return ExpireDate;
+                case "IgnoreDatabasesInNotOnlineState":
+                    return IgnoreDatabasesInNotOnlineState;
+                case "IgnoreReplicaType":
+                    return IgnoreReplicaType;
+                case "RetainDays":
+                    return RetainDays;
+                case "ServerVersion":
+                    return ServerVersion;
+                case "VerifyIntegrity":
+                    return VerifyIntegrity;
+                case "Databases":
+                    return Databases;
+                case "FilegroupsFiles":
+                    return FilegroupsFiles;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

@@ -630,6 +630,52 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "BatchSize":
+                    return BatchSize;
+                case "CheckConstraints":
+                    return CheckConstraints;
+                case "CodePage":
+                    return CodePage;
+                case "Connection":
+                    return Connection;
+                case "DataFileType":
+                    return DataFileType;
+                case "Destination":
+                    return Destination;
+                case "FieldTerminator":
+                    return FieldTerminator;
+                case "FireTriggers":
+                    return FireTriggers;
+                case "FirstRow":
+                    return FirstRow;
+                case "FormatFile":
+                    return FormatFile;
+                case "KeepIdentity":
+                    return KeepIdentity;
+                case "KeepNulls":
+                    return KeepNulls;
+                case "LastRow":
+                    return LastRow;
+                case "RowTerminator":
+                    return RowTerminator;
+                case "SortedData":
+                    return SortedData;
+                case "Source":
+                    return Source;
+                case "TableLock":
+                    return TableLock;
+                case "MaximumErrors":
+                    return MaximumErrors;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

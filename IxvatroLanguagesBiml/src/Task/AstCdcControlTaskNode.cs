@@ -476,6 +476,38 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "AutomaticStatePersistence":
+                    return AutomaticStatePersistence;
+                case "CdcStartLsn":
+                    return CdcStartLsn;
+                case "ChangeDetectionRetryInterval":
+                    return ChangeDetectionRetryInterval;
+                case "ChangeDetectionTimeout":
+                    return ChangeDetectionTimeout;
+                case "Connection":
+                    return Connection;
+                case "ControlOperation":
+                    return ControlOperation;
+                case "StateConnection":
+                    return StateConnection;
+                case "StateName":
+                    return StateName;
+                case "StateTable":
+                    return StateTable;
+                case "StateVariable":
+                    return StateVariable;
+                case "Timeout":
+                    return Timeout;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

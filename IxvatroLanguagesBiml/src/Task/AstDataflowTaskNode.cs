@@ -386,6 +386,32 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "DefaultBufferMaxRows":
+                    return DefaultBufferMaxRows;
+                case "DefaultBufferSize":
+                    return DefaultBufferSize;
+                case "EngineThreads":
+                    return EngineThreads;
+                case "AutoAdjustBufferSize":
+                    return AutoAdjustBufferSize;
+                case "RunInOptimizedMode":
+                    return RunInOptimizedMode;
+                case "BlobTempStoragePath":
+                    return BlobTempStoragePath;
+                case "BufferTempStoragePath":
+                    return BufferTempStoragePath;
+                case "Transformations":
+                    return Transformations;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

@@ -281,6 +281,30 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "BlobPath":
+                    return BlobPath;
+                case "Connection":
+                    return Connection;
+                case "Container":
+                    return Container;
+                case "FileNamePattern":
+                    return FileNamePattern;
+                case "SearchRecursively":
+                    return SearchRecursively;
+                case "TimeRangeFrom":
+                    return TimeRangeFrom;
+                case "TimeRangeTo":
+                    return TimeRangeTo;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

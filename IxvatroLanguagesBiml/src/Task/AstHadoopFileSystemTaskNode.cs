@@ -362,6 +362,36 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "DestinationFilePath":
+                    return DestinationFilePath;
+                case "DestinationHadoopFileType":
+                    return DestinationHadoopFileType;
+                case "FileConnection":
+                    return FileConnection;
+                case "HadoopConnection":
+                    return HadoopConnection;
+                case "IsRecursive":
+                    return IsRecursive;
+                case "Operation":
+                    return Operation;
+                case "OverwriteDestination":
+                    return OverwriteDestination;
+                case "SourceFilePath":
+                    return SourceFilePath;
+                case "SourceHadoopFileType":
+                    return SourceHadoopFileType;
+                case "TimeoutInMinutes":
+                    return TimeoutInMinutes;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

@@ -295,6 +295,32 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "AgeBased":
+                    return AgeBased;
+                case "Connection":
+                    return Connection;
+                case "DeleteFromAllBricks":
+                    return DeleteFromAllBricks;
+                case "FileResource":
+                    return FileResource;
+                case "FileTypeSelected":
+                    return FileTypeSelected;
+                case "OlderThanTimeUnitType":
+                    return OlderThanTimeUnitType;
+                case "OlderThanTimeUnits":
+                    return OlderThanTimeUnits;
+                case "ServerVersion":
+                    return ServerVersion;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

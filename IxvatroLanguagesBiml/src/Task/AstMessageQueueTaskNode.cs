@@ -510,6 +510,42 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "DataFileOverWritable":
+                    return DataFileOverWritable;
+                case "EncryptionAlgorithm":
+                    return EncryptionAlgorithm;
+                case "ErrorIfMessageTimeout":
+                    return ErrorIfMessageTimeout;
+                case "MsmqConnection":
+                    return MsmqConnection;
+                case "ReceiveMessage":
+                    return ReceiveMessage;
+                case "ReceiveMessageFromPackageFilter":
+                    return ReceiveMessageFromPackageFilter;
+                case "ReceiveMessageTimeout":
+                    return ReceiveMessageTimeout;
+                case "RemoveFromQueue":
+                    return RemoveFromQueue;
+                case "SendMessage":
+                    return SendMessage;
+                case "StringCompareType":
+                    return StringCompareType;
+                case "StringCompareValue":
+                    return StringCompareValue;
+                case "Use2000Format":
+                    return Use2000Format;
+                case "UseEncryption":
+                    return UseEncryption;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

@@ -677,6 +677,64 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ProtectionLevel":
+                    return ProtectionLevel;
+                case "PackagePassword":
+                    return PackagePassword;
+                case "VersionMajor":
+                    return VersionMajor;
+                case "VersionMinor":
+                    return VersionMinor;
+                case "VersionBuild":
+                    return VersionBuild;
+                case "VersionGuid":
+                    return VersionGuid;
+                case "CreatorName":
+                    return CreatorName;
+                case "CreatorComputerName":
+                    return CreatorComputerName;
+                case "CreationDate":
+                    return CreationDate;
+                case "MaxConcurrentExecutables":
+                    return MaxConcurrentExecutables;
+                case "PriorityClass":
+                    return PriorityClass;
+                case "CheckpointUsage":
+                    return CheckpointUsage;
+                case "SaveCheckpoints":
+                    return SaveCheckpoints;
+                case "CheckpointFileName":
+                    return CheckpointFileName;
+                case "DisablePackageConfigurations":
+                    return DisablePackageConfigurations;
+                case "SuppressConfigurationWarnings":
+                    return SuppressConfigurationWarnings;
+                case "SsisPackageType":
+                    return SsisPackageType;
+                case "SsisVersionComments":
+                    return SsisVersionComments;
+                case "PackageFileName":
+                    return PackageFileName;
+                case "ProjectFileName":
+                    return ProjectFileName;
+                case "Connections":
+                    return Connections;
+                case "PackageConfigurations":
+                    return PackageConfigurations;
+                case "RelatedFiles":
+                    return RelatedFiles;
+                case "Parameters":
+                    return Parameters;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

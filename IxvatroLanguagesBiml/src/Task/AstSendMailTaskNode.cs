@@ -416,6 +416,34 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "BccLine":
+                    return BccLine;
+                case "CCLine":
+                    return CCLine;
+                case "FromLine":
+                    return FromLine;
+                case "Priority":
+                    return Priority;
+                case "SmtpConnection":
+                    return SmtpConnection;
+                case "Source":
+                    return Source;
+                case "Subject":
+                    return Subject;
+                case "ToLine":
+                    return ToLine;
+                case "FileAttachments":
+                    return FileAttachments;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

@@ -536,6 +536,52 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "OutputPath":
+                    return OutputPath;
+                case "LogEvents":
+                    return LogEvents;
+                case "DelayValidation":
+                    return DelayValidation;
+                case "Disabled":
+                    return Disabled;
+                case "LoggingMode":
+                    return LoggingMode;
+                case "Variables":
+                    return Variables;
+                case "Expressions":
+                    return Expressions;
+                case "PrecedenceConstraints":
+                    return PrecedenceConstraints;
+                case "Events":
+                    return Events;
+                case "DisableEventHandlers":
+                    return DisableEventHandlers;
+                case "FailPackageOnFailure":
+                    return FailPackageOnFailure;
+                case "FailParentOnFailure":
+                    return FailParentOnFailure;
+                case "ForceExecutionResult":
+                    return ForceExecutionResult;
+                case "IsolationLevel":
+                    return IsolationLevel;
+                case "TransactionOption":
+                    return TransactionOption;
+                case "LocaleId":
+                    return LocaleId;
+                case "MaximumErrorCount":
+                    return MaximumErrorCount;
+                case "LogProviders":
+                    return LogProviders;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

@@ -305,6 +305,32 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "OutputPath":
+                    return OutputPath;
+                case "EvaluationOperation":
+                    return EvaluationOperation;
+                case "EvaluationValue":
+                    return EvaluationValue;
+                case "Expression":
+                    return Expression;
+                case "SsisObjectName":
+                    return SsisObjectName;
+                case "PathAnnotation":
+                    return PathAnnotation;
+                case "PipelinePathRefId":
+                    return PipelinePathRefId;
+                case "SsisName":
+                    return SsisName;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

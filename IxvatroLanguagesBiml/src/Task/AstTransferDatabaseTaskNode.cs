@@ -309,6 +309,32 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Action":
+                    return Action;
+                case "DestinationConnection":
+                    return DestinationConnection;
+                case "DestinationDatabaseName":
+                    return DestinationDatabaseName;
+                case "DestinationOverwrite":
+                    return DestinationOverwrite;
+                case "ReattachSourceDatabase":
+                    return ReattachSourceDatabase;
+                case "SourceConnection":
+                    return SourceConnection;
+                case "SourceDatabaseName":
+                    return SourceDatabaseName;
+                case "TakeDatabaseOffline":
+                    return TakeDatabaseOffline;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

@@ -293,6 +293,30 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "CopySids":
+                    return CopySids;
+                case "DestinationConnection":
+                    return DestinationConnection;
+                case "LoginsToTransfer":
+                    return LoginsToTransfer;
+                case "SourceConnection":
+                    return SourceConnection;
+                case "IfObjectExists":
+                    return IfObjectExists;
+                case "Databases":
+                    return Databases;
+                case "Logins":
+                    return Logins;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

@@ -1410,6 +1410,126 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "CopyAllDefaults":
+                    return CopyAllDefaults;
+                case "CopyAllDriObjects":
+                    return CopyAllDriObjects;
+                case "CopyAllObjects":
+                    return CopyAllObjects;
+                case "CopyAllPartitionFunctions":
+                    return CopyAllPartitionFunctions;
+                case "CopyAllPartitionSchemes":
+                    return CopyAllPartitionSchemes;
+                case "CopyAllRules":
+                    return CopyAllRules;
+                case "CopyAllSchemas":
+                    return CopyAllSchemas;
+                case "CopyAllSqlAssemblies":
+                    return CopyAllSqlAssemblies;
+                case "CopyAllStoredProcedures":
+                    return CopyAllStoredProcedures;
+                case "CopyAllTables":
+                    return CopyAllTables;
+                case "CopyAllUserDefinedAggregates":
+                    return CopyAllUserDefinedAggregates;
+                case "CopyAllUserDefinedDataTypes":
+                    return CopyAllUserDefinedDataTypes;
+                case "CopyAllUserDefinedFunctions":
+                    return CopyAllUserDefinedFunctions;
+                case "CopyAllUserDefinedTypes":
+                    return CopyAllUserDefinedTypes;
+                case "CopyAllViews":
+                    return CopyAllViews;
+                case "CopyAllXmlSchemaCollections":
+                    return CopyAllXmlSchemaCollections;
+                case "CopyData":
+                    return CopyData;
+                case "CopyDatabaseRoles":
+                    return CopyDatabaseRoles;
+                case "CopyDatabaseUsers":
+                    return CopyDatabaseUsers;
+                case "CopyForeignKeys":
+                    return CopyForeignKeys;
+                case "CopyFullTextIndexes":
+                    return CopyFullTextIndexes;
+                case "CopyIndexes":
+                    return CopyIndexes;
+                case "CopyObjectLevelPermissions":
+                    return CopyObjectLevelPermissions;
+                case "CopyPrimaryKeys":
+                    return CopyPrimaryKeys;
+                case "CopySchema":
+                    return CopySchema;
+                case "CopySqlServerLogins":
+                    return CopySqlServerLogins;
+                case "CopyTriggers":
+                    return CopyTriggers;
+                case "DestinationConnection":
+                    return DestinationConnection;
+                case "DestinationDatabase":
+                    return DestinationDatabase;
+                case "DestinationTranslateChar":
+                    return DestinationTranslateChar;
+                case "DropObjectsFirst":
+                    return DropObjectsFirst;
+                case "ExistingData":
+                    return ExistingData;
+                case "GenerateScriptsInUnicode":
+                    return GenerateScriptsInUnicode;
+                case "IncludeDependentObjects":
+                    return IncludeDependentObjects;
+                case "IncludeExtendedProperties":
+                    return IncludeExtendedProperties;
+                case "SourceConnection":
+                    return SourceConnection;
+                case "SourceDatabase":
+                    return SourceDatabase;
+                case "SourceTranslateChar":
+                    return SourceTranslateChar;
+                case "UseCollation":
+                    return UseCollation;
+                case "UserDefinedAggregates":
+                    return UserDefinedAggregates;
+                case "UserDefinedDataTypes":
+                    return UserDefinedDataTypes;
+                case "UserDefinedFunctions":
+                    return UserDefinedFunctions;
+                case "UserDefinedTypes":
+                    return UserDefinedTypes;
+                case "Users":
+                    return Users;
+                case "Defaults":
+                    return Defaults;
+                case "Logins":
+                    return Logins;
+                case "PartitionFunctions":
+                    return PartitionFunctions;
+                case "PartitionSchemes":
+                    return PartitionSchemes;
+                case "Rules":
+                    return Rules;
+                case "Schemas":
+                    return Schemas;
+                case "SqlAssemblies":
+                    return SqlAssemblies;
+                case "StoredProcedures":
+                    return StoredProcedures;
+                case "Tables":
+                    return Tables;
+                case "Views":
+                    return Views;
+                case "XmlSchemaCollections":
+                    return XmlSchemaCollections;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

@@ -346,6 +346,38 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "DataType":
+                    return DataType;
+                case "Namespace":
+                    return Namespace;
+                case "Value":
+                    return Value;
+                case "EvaluateAsExpression":
+                    return EvaluateAsExpression;
+                case "ReadOnly":
+                    return ReadOnly;
+                case "RaiseChangedEvent":
+                    return RaiseChangedEvent;
+                case "IncludeInDebugDump":
+                    return IncludeInDebugDump;
+                case "InheritFromPackageParentConfigurationString":
+                    return InheritFromPackageParentConfigurationString;
+                case "Id":
+                    return Id;
+                case "IsSystemVariable":
+                    return IsSystemVariable;
+                case "VariableValue":
+                    return VariableValue;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

@@ -568,6 +568,46 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Destination":
+                    return Destination;
+                case "DiffAlgorithm":
+                    return DiffAlgorithm;
+                case "DiffGramDestination":
+                    return DiffGramDestination;
+                case "FailOnDifference":
+                    return FailOnDifference;
+                case "FailOnValidationFail":
+                    return FailOnValidationFail;
+                case "MergeXPathSource":
+                    return MergeXPathSource;
+                case "OperationType":
+                    return OperationType;
+                case "OverwriteDestination":
+                    return OverwriteDestination;
+                case "PutResultInOneNode":
+                    return PutResultInOneNode;
+                case "SaveOperationResult":
+                    return SaveOperationResult;
+                case "SecondOperand":
+                    return SecondOperand;
+                case "Source":
+                    return Source;
+                case "ValidationType":
+                    return ValidationType;
+                case "XPathOperation":
+                    return XPathOperation;
+                case "DiffOptions":
+                    return DiffOptions;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

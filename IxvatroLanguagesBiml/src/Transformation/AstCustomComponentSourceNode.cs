@@ -265,6 +265,30 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ComponentTypeName":
+                    return ComponentTypeName;
+                case "ContactInfo":
+                    return ContactInfo;
+                case "UsesDispositions":
+                    return UsesDispositions;
+                case "Version":
+                    return Version;
+                case "Connections":
+                    return Connections;
+                case "CustomProperties":
+                    return CustomProperties;
+                case "OutputPaths":
+                    return OutputPaths;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

@@ -390,6 +390,42 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ColumnDelimiter":
+                    return ColumnDelimiter;
+                case "CompressionCodec":
+                    return CompressionCodec;
+                case "CompressionLevel":
+                    return CompressionLevel;
+                case "Encoding":
+                    return Encoding;
+                case "EscapeChar":
+                    return EscapeChar;
+                case "FileType":
+                    return FileType;
+                case "FirstRowAsHeader":
+                    return FirstRowAsHeader;
+                case "NullValue":
+                    return NullValue;
+                case "QuoteChar":
+                    return QuoteChar;
+                case "RowDelimiter":
+                    return RowDelimiter;
+                case "SkipLineCount":
+                    return SkipLineCount;
+                case "TreatEmptyAsNull":
+                    return TreatEmptyAsNull;
+                case "UseCompression":
+                    return UseCompression;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

@@ -484,6 +484,48 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "CodePage":
+                    return CodePage;
+                case "ComparisonFlags":
+                    return ComparisonFlags;
+                case "Description":
+                    return Description;
+                case "ErrorOrTruncationOperation":
+                    return ErrorOrTruncationOperation;
+                case "ErrorRowDisposition":
+                    return ErrorRowDisposition;
+                case "IsErrorRowDispositionExplicitlySet":
+                    return IsErrorRowDispositionExplicitlySet;
+                case "IsTruncationRowDispositionExplicitlySet":
+                    return IsTruncationRowDispositionExplicitlySet;
+                case "Length":
+                    return Length;
+                case "OutputAlias":
+                    return OutputAlias;
+                case "Precision":
+                    return Precision;
+                case "Scale":
+                    return Scale;
+                case "SortKeyPosition":
+                    return SortKeyPosition;
+                case "SpecialFlags":
+                    return SpecialFlags;
+                case "TruncationRowDisposition":
+                    return TruncationRowDisposition;
+                case "SsisDataTypeOverride":
+                    return SsisDataTypeOverride;
+                case "Properties":
+                    return Properties;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

@@ -319,6 +319,36 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ContainsId":
+                    return ContainsId;
+                case "DataType":
+                    return DataType;
+                case "Description":
+                    return Description;
+                case "IsArray":
+                    return IsArray;
+                case "LineageIdListSeparator":
+                    return LineageIdListSeparator;
+                case "SupportsExpression":
+                    return SupportsExpression;
+                case "TranslateValueToLineageId":
+                    return TranslateValueToLineageId;
+                case "TypeConverter":
+                    return TypeConverter;
+                case "UITypeEditor":
+                    return UITypeEditor;
+                case "Value":
+                    return Value;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

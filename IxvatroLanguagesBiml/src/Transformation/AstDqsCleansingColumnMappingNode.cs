@@ -256,6 +256,30 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ColumnName":
+                    return ColumnName;
+                case "Domain":
+                    return Domain;
+                case "SourceAlias":
+                    return SourceAlias;
+                case "OutputAlias":
+                    return OutputAlias;
+                case "ConfidenceAlias":
+                    return ConfidenceAlias;
+                case "ReasonAlias":
+                    return ReasonAlias;
+                case "StatusAlias":
+                    return StatusAlias;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

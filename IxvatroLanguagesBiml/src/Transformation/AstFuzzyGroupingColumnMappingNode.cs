@@ -285,6 +285,32 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "MatchType":
+                    return MatchType;
+                case "MinSimilarity":
+                    return MinSimilarity;
+                case "ComparisonFlags":
+                    return ComparisonFlags;
+                case "Numerals":
+                    return Numerals;
+                case "GroupOutputAlias":
+                    return GroupOutputAlias;
+                case "SimilarityOutputAlias":
+                    return SimilarityOutputAlias;
+                case "SortKeyPosition":
+                    return SortKeyPosition;
+                case "TargetColumn":
+                    return TargetColumn;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

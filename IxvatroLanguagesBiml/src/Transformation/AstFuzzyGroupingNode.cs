@@ -355,6 +355,36 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "OutputPath":
+                    return OutputPath;
+                case "Connection":
+                    return Connection;
+                case "Exhaustive":
+                    return Exhaustive;
+                case "InputKeyColumnName":
+                    return InputKeyColumnName;
+                case "MaxMemoryUsage":
+                    return MaxMemoryUsage;
+                case "MinSimilarity":
+                    return MinSimilarity;
+                case "OutputKeyColumnName":
+                    return OutputKeyColumnName;
+                case "SimilarityScoreColumnName":
+                    return SimilarityScoreColumnName;
+                case "Columns":
+                    return Columns;
+                case "Delimiters":
+                    return Delimiters;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

@@ -557,6 +557,48 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "OutputPath":
+                    return OutputPath;
+                case "AutoPassThroughInputColumns":
+                    return AutoPassThroughInputColumns;
+                case "Connection":
+                    return Connection;
+                case "CopyReferenceTable":
+                    return CopyReferenceTable;
+                case "DropExistingIndex":
+                    return DropExistingIndex;
+                case "Exhaustive":
+                    return Exhaustive;
+                case "MatchIndexName":
+                    return MatchIndexName;
+                case "MatchIndexOptions":
+                    return MatchIndexOptions;
+                case "MaxMemoryUsage":
+                    return MaxMemoryUsage;
+                case "MinSimilarity":
+                    return MinSimilarity;
+                case "ReferenceTable":
+                    return ReferenceTable;
+                case "WarmCaches":
+                    return WarmCaches;
+                case "Delimiters":
+                    return Delimiters;
+                case "MaxOutputMatches":
+                    return MaxOutputMatches;
+                case "Inputs":
+                    return Inputs;
+                case "Outputs":
+                    return Outputs;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

@@ -477,6 +477,42 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "OutputPath":
+                    return OutputPath;
+                case "BatchSize":
+                    return BatchSize;
+                case "CommandTimeout":
+                    return CommandTimeout;
+                case "Connection":
+                    return Connection;
+                case "DefaultCodePage":
+                    return DefaultCodePage;
+                case "ExposeCharColumnsAsUnicode":
+                    return ExposeCharColumnsAsUnicode;
+                case "LobChunkSize":
+                    return LobChunkSize;
+                case "Query":
+                    return Query;
+                case "UseBatch":
+                    return UseBatch;
+                case "Columns":
+                    return Columns;
+                case "BindCharColumnAs":
+                    return BindCharColumnAs;
+                case "BindNumericAs":
+                    return BindNumericAs;
+                case "ErrorPath":
+                    return ErrorPath;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

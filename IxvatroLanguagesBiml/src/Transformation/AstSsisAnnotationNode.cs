@@ -285,6 +285,32 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Height":
+                    return Height;
+                case "Text":
+                    return Text;
+                case "Width":
+                    return Width;
+                case "X":
+                    return X;
+                case "Y":
+                    return Y;
+                case "FontFamily":
+                    return FontFamily;
+                case "FontSize":
+                    return FontSize;
+                case "FontStyle":
+                    return FontStyle;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

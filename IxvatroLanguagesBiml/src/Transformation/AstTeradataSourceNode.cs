@@ -549,6 +549,48 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ErrorPath":
+                    return ErrorPath;
+                case "OutputPath":
+                    return OutputPath;
+                case "BlockSize":
+                    return BlockSize;
+                case "BufferMaxSize":
+                    return BufferMaxSize;
+                case "BufferMode":
+                    return BufferMode;
+                case "Connection":
+                    return Connection;
+                case "DefaultCodePage":
+                    return DefaultCodePage;
+                case "DetailedTracingFile":
+                    return DetailedTracingFile;
+                case "DetailedTracingLevel":
+                    return DetailedTracingLevel;
+                case "MaximumSessionCount":
+                    return MaximumSessionCount;
+                case "MinimumSessionCount":
+                    return MinimumSessionCount;
+                case "Query":
+                    return Query;
+                case "QueryBandSessionInfo":
+                    return QueryBandSessionInfo;
+                case "UseDataEncryption":
+                    return UseDataEncryption;
+                case "UseExtendedStringColumnsAllocation":
+                    return UseExtendedStringColumnsAllocation;
+                case "Columns":
+                    return Columns;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

@@ -332,6 +332,36 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "OutputPath":
+                    return OutputPath;
+                case "AutoPassThrough":
+                    return AutoPassThrough;
+                case "PivotKeyValueColumnCodePage":
+                    return PivotKeyValueColumnCodePage;
+                case "PivotKeyValueColumnDataType":
+                    return PivotKeyValueColumnDataType;
+                case "PivotKeyValueColumnLength":
+                    return PivotKeyValueColumnLength;
+                case "PivotKeyValueColumnName":
+                    return PivotKeyValueColumnName;
+                case "PivotKeyValueColumnPrecision":
+                    return PivotKeyValueColumnPrecision;
+                case "PivotKeyValueColumnScale":
+                    return PivotKeyValueColumnScale;
+                case "PivotKeyValueColumnSsisDataTypeOverride":
+                    return PivotKeyValueColumnSsisDataTypeOverride;
+                case "Columns":
+                    return Columns;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

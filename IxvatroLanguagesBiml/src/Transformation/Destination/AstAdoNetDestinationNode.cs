@@ -290,6 +290,30 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Connection":
+                    return Connection;
+                case "Destination":
+                    return Destination;
+                case "BatchSize":
+                    return BatchSize;
+                case "Timeout":
+                    return Timeout;
+                case "UseFastLoadIfAvailable":
+                    return UseFastLoadIfAvailable;
+                case "Columns":
+                    return Columns;
+                case "ErrorPath":
+                    return ErrorPath;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

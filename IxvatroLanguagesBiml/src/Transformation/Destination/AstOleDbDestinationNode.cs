@@ -524,6 +524,44 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ErrorPath":
+                    return ErrorPath;
+                case "Connection":
+                    return Connection;
+                case "ExternalTableOutput":
+                    return ExternalTableOutput;
+                case "Columns":
+                    return Columns;
+                case "UseFastLoadIfAvailable":
+                    return UseFastLoadIfAvailable;
+                case "BatchSize":
+                    return BatchSize;
+                case "MaximumInsertCommitSize":
+                    return MaximumInsertCommitSize;
+                case "CheckConstraints":
+                    return CheckConstraints;
+                case "KeepIdentity":
+                    return KeepIdentity;
+                case "KeepNulls":
+                    return KeepNulls;
+                case "TableLock":
+                    return TableLock;
+                case "CommandTimeout":
+                    return CommandTimeout;
+                case "DefaultCodePage":
+                    return DefaultCodePage;
+                case "AlwaysUseDefaultCodePage":
+                    return AlwaysUseDefaultCodePage;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

@@ -458,6 +458,38 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ChangingAttributePath":
+                    return ChangingAttributePath;
+                case "Columns":
+                    return Columns;
+                case "Connection":
+                    return Connection;
+                case "CurrentRowWhere":
+                    return CurrentRowWhere;
+                case "EnableInferredMember":
+                    return EnableInferredMember;
+                case "FixedAttributePath":
+                    return FixedAttributePath;
+                case "HistoricalAttributePath":
+                    return HistoricalAttributePath;
+                case "InferredMemberPath":
+                    return InferredMemberPath;
+                case "RawFileFormat":
+                    return RawFileFormat;
+                case "Variable":
+                    return Variable;
+                case "WriteOption":
+                    return WriteOption;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);

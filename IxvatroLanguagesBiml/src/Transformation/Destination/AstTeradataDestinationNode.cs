@@ -787,6 +787,64 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "AlwaysDropErrorTable":
+                    return AlwaysDropErrorTable;
+                case "ArraySupport":
+                    return ArraySupport;
+                case "BlockSize":
+                    return BlockSize;
+                case "BufferCount":
+                    return BufferCount;
+                case "BufferMaxSize":
+                    return BufferMaxSize;
+                case "BufferMode":
+                    return BufferMode;
+                case "BufferSize":
+                    return BufferSize;
+                case "Connection":
+                    return Connection;
+                case "DefaultCodePage":
+                    return DefaultCodePage;
+                case "Destination":
+                    return Destination;
+                case "DetailedTracingFile":
+                    return DetailedTracingFile;
+                case "DetailedTracingLevel":
+                    return DetailedTracingLevel;
+                case "ErrorOutput":
+                    return ErrorOutput;
+                case "ErrorTable":
+                    return ErrorTable;
+                case "MaximumErrorCount":
+                    return MaximumErrorCount;
+                case "MaximumSessionCount":
+                    return MaximumSessionCount;
+                case "MinimumSessionCount":
+                    return MinimumSessionCount;
+                case "QueryBandSessionInfo":
+                    return QueryBandSessionInfo;
+                case "ReplicationOverride":
+                    return ReplicationOverride;
+                case "UseDataEncryption":
+                    return UseDataEncryption;
+                case "UseExtendedStringColumnsAllocation":
+                    return UseExtendedStringColumnsAllocation;
+                case "UseFastLoadIfAvailable":
+                    return UseFastLoadIfAvailable;
+                case "UseRobustRestart":
+                    return UseRobustRestart;
+                case "Columns":
+                    return Columns;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
