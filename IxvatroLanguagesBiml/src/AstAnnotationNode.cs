@@ -80,27 +80,13 @@ namespace Ixvatro.Languages.Biml
         {
             if (attribute.Name == "AnnotationType")
             {
-                AnnotationType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AnnotationType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AnnotationType");
+                ParseAttributeValue<AnnotationType>(attribute, "AnnotationType", value => AnnotationType = value);
                 return;
             }
 
             if (attribute.Name == "Tag")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Tag = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Tag");
+                ParseAttributeValue<string>(attribute, "Tag", value => Tag = value);
                 return;
             }
 

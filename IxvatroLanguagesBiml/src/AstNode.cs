@@ -485,6 +485,22 @@ namespace Ixvatro.Languages.Biml
         }
 
         /// <summary>
+        /// Sets a property from its attribute and ties the attribute to the node and property. A
+        /// text that does not convert leaves the property unset.
+        /// </summary>
+        protected void ParseAttributeValue<T>(XAttribute attribute, string propertyName, Action<T> setter)
+        {
+            T value;
+            if (TryParseValue(attribute, out value))
+            {
+                setter(value);
+            }
+
+            attribute.AddAnnotation(this);
+            attribute.AddAnnotation(propertyName);
+        }
+
+        /// <summary>
         /// Reads an attribute into a value of the property's type. Enumerations accept any of
         /// their member names; a text that does not convert leaves the property unset.
         /// </summary>

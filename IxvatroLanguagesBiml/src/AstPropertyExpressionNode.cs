@@ -80,27 +80,13 @@ namespace Ixvatro.Languages.Biml
         {
             if (attribute.Name == "ExternalProperty")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ExternalProperty = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ExternalProperty");
+                ParseAttributeValue<string>(attribute, "ExternalProperty", value => ExternalProperty = value);
                 return;
             }
 
             if (attribute.Name == "Property")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Property = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Property");
+                ParseAttributeValue<string>(attribute, "Property", value => Property = value);
                 return;
             }
 

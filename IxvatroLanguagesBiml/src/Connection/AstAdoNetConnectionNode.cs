@@ -62,14 +62,7 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (attribute.Name == "Provider")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Provider = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Provider");
+                ParseAttributeValue<string>(attribute, "Provider", value => Provider = value);
                 return;
             }
 

@@ -107,79 +107,37 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (attribute.Name == "Authentication")
             {
-                AzureDataLakeStoreAuthentication value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Authentication = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Authentication");
+                ParseAttributeValue<AzureDataLakeStoreAuthentication>(attribute, "Authentication", value => Authentication = value);
                 return;
             }
 
             if (attribute.Name == "Host")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Host = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Host");
+                ParseAttributeValue<string>(attribute, "Host", value => Host = value);
                 return;
             }
 
             if (attribute.Name == "Password")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Password = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Password");
+                ParseAttributeValue<string>(attribute, "Password", value => Password = value);
                 return;
             }
 
             if (attribute.Name == "SecretKey")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SecretKey = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SecretKey");
+                ParseAttributeValue<string>(attribute, "SecretKey", value => SecretKey = value);
                 return;
             }
 
             if (attribute.Name == "Tenant")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Tenant = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Tenant");
+                ParseAttributeValue<string>(attribute, "Tenant", value => Tenant = value);
                 return;
             }
 
             if (attribute.Name == "Username")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Username = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Username");
+                ParseAttributeValue<string>(attribute, "Username", value => Username = value);
                 return;
             }
 

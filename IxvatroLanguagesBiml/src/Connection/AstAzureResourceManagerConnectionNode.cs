@@ -89,53 +89,25 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (attribute.Name == "ApplicationId")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ApplicationId = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ApplicationId");
+                ParseAttributeValue<string>(attribute, "ApplicationId", value => ApplicationId = value);
                 return;
             }
 
             if (attribute.Name == "ApplicationKey")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ApplicationKey = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ApplicationKey");
+                ParseAttributeValue<string>(attribute, "ApplicationKey", value => ApplicationKey = value);
                 return;
             }
 
             if (attribute.Name == "Environment")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Environment = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Environment");
+                ParseAttributeValue<string>(attribute, "Environment", value => Environment = value);
                 return;
             }
 
             if (attribute.Name == "TenantId")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TenantId = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TenantId");
+                ParseAttributeValue<string>(attribute, "TenantId", value => TenantId = value);
                 return;
             }
 

@@ -98,66 +98,31 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (attribute.Name == "Account")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Account = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Account");
+                ParseAttributeValue<string>(attribute, "Account", value => Account = value);
                 return;
             }
 
             if (attribute.Name == "AccountKey")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AccountKey = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AccountKey");
+                ParseAttributeValue<string>(attribute, "AccountKey", value => AccountKey = value);
                 return;
             }
 
             if (attribute.Name == "UseDeveloperStorage")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UseDeveloperStorage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UseDeveloperStorage");
+                ParseAttributeValue<bool>(attribute, "UseDeveloperStorage", value => UseDeveloperStorage = value);
                 return;
             }
 
             if (attribute.Name == "UseHttps")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UseHttps = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UseHttps");
+                ParseAttributeValue<bool>(attribute, "UseHttps", value => UseHttps = value);
                 return;
             }
 
             if (attribute.Name == "StorageDomain")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    StorageDomain = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("StorageDomain");
+                ParseAttributeValue<string>(attribute, "StorageDomain", value => StorageDomain = value);
                 return;
             }
 

@@ -77,14 +77,7 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (attribute.Name == "PersistFileConnection")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PersistFileConnection = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PersistFileConnection");
+                ParseAttributeValue<bool>(attribute, "PersistFileConnection", value => PersistFileConnection = value);
                 return;
             }
 

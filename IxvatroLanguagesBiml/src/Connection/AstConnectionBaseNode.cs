@@ -83,40 +83,19 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (attribute.Name == "ConnectionString")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ConnectionString = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ConnectionString");
+                ParseAttributeValue<string>(attribute, "ConnectionString", value => ConnectionString = value);
                 return;
             }
 
             if (attribute.Name == "CreateInProject")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CreateInProject = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CreateInProject");
+                ParseAttributeValue<bool>(attribute, "CreateInProject", value => CreateInProject = value);
                 return;
             }
 
             if (attribute.Name == "DelayValidation")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DelayValidation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DelayValidation");
+                ParseAttributeValue<bool>(attribute, "DelayValidation", value => DelayValidation = value);
                 return;
             }
 

@@ -86,14 +86,7 @@ namespace Ixvatro.Languages.Biml.Connection
 
             if (attribute.Name == "Id")
             {
-                Guid value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Id = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Id");
+                ParseAttributeValue<Guid>(attribute, "Id", value => Id = value);
                 return;
             }
 

@@ -62,14 +62,7 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (attribute.Name == "RetainSameConnection")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    RetainSameConnection = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("RetainSameConnection");
+                ParseAttributeValue<bool>(attribute, "RetainSameConnection", value => RetainSameConnection = value);
                 return;
             }
 

@@ -71,27 +71,13 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (attribute.Name == "CreationName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CreationName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CreationName");
+                ParseAttributeValue<string>(attribute, "CreationName", value => CreationName = value);
                 return;
             }
 
             if (attribute.Name == "ObjectData")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ObjectData = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ObjectData");
+                ParseAttributeValue<string>(attribute, "ObjectData", value => ObjectData = value);
                 return;
             }
 

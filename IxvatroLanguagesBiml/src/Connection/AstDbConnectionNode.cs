@@ -66,27 +66,13 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (attribute.Name == "RetainSameConnection")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    RetainSameConnection = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("RetainSameConnection");
+                ParseAttributeValue<bool>(attribute, "RetainSameConnection", value => RetainSameConnection = value);
                 return;
             }
 
             if (attribute.Name == "AnalysisMetadata")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AnalysisMetadata = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AnalysisMetadata");
+                ParseAttributeValue<string>(attribute, "AnalysisMetadata", value => AnalysisMetadata = value);
                 return;
             }
 

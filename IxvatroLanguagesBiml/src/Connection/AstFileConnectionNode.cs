@@ -80,40 +80,19 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (attribute.Name == "FilePath")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FilePath = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FilePath");
+                ParseAttributeValue<string>(attribute, "FilePath", value => FilePath = value);
                 return;
             }
 
             if (attribute.Name == "FileUsageType")
             {
-                FileUsageType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FileUsageType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FileUsageType");
+                ParseAttributeValue<FileUsageType>(attribute, "FileUsageType", value => FileUsageType = value);
                 return;
             }
 
             if (attribute.Name == "HasMultipleFiles")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    HasMultipleFiles = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("HasMultipleFiles");
+                ParseAttributeValue<bool>(attribute, "HasMultipleFiles", value => HasMultipleFiles = value);
                 return;
             }
 

@@ -86,14 +86,7 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (attribute.Name == "FilePath")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FilePath = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FilePath");
+                ParseAttributeValue<string>(attribute, "FilePath", value => FilePath = value);
                 return;
             }
 
@@ -105,14 +98,7 @@ namespace Ixvatro.Languages.Biml.Connection
 
             if (attribute.Name == "HasMultipleFiles")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    HasMultipleFiles = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("HasMultipleFiles");
+                ParseAttributeValue<bool>(attribute, "HasMultipleFiles", value => HasMultipleFiles = value);
                 return;
             }
 

@@ -71,27 +71,13 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (attribute.Name == "DataType")
             {
-                TypeCode value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DataType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DataType");
+                ParseAttributeValue<TypeCode>(attribute, "DataType", value => DataType = value);
                 return;
             }
 
             if (attribute.Name == "Value")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Value = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Value");
+                ParseAttributeValue<string>(attribute, "Value", value => Value = value);
                 return;
             }
 

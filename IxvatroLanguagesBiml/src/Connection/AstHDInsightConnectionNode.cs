@@ -80,40 +80,19 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (attribute.Name == "Cluster")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Cluster = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Cluster");
+                ParseAttributeValue<string>(attribute, "Cluster", value => Cluster = value);
                 return;
             }
 
             if (attribute.Name == "Password")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Password = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Password");
+                ParseAttributeValue<string>(attribute, "Password", value => Password = value);
                 return;
             }
 
             if (attribute.Name == "Username")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Username = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Username");
+                ParseAttributeValue<string>(attribute, "Username", value => Username = value);
                 return;
             }
 

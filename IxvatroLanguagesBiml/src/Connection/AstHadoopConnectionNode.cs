@@ -71,27 +71,13 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (attribute.Name == "WebHCat")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    WebHCat = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("WebHCat");
+                ParseAttributeValue<string>(attribute, "WebHCat", value => WebHCat = value);
                 return;
             }
 
             if (attribute.Name == "WebHDFS")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    WebHDFS = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("WebHDFS");
+                ParseAttributeValue<string>(attribute, "WebHDFS", value => WebHDFS = value);
                 return;
             }
 

@@ -89,53 +89,25 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (attribute.Name == "Authentication")
             {
-                ODataAuthentication value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Authentication = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Authentication");
+                ParseAttributeValue<ODataAuthentication>(attribute, "Authentication", value => Authentication = value);
                 return;
             }
 
             if (attribute.Name == "DocumentLocation")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DocumentLocation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DocumentLocation");
+                ParseAttributeValue<string>(attribute, "DocumentLocation", value => DocumentLocation = value);
                 return;
             }
 
             if (attribute.Name == "Password")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Password = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Password");
+                ParseAttributeValue<string>(attribute, "Password", value => Password = value);
                 return;
             }
 
             if (attribute.Name == "Username")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Username = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Username");
+                ParseAttributeValue<string>(attribute, "Username", value => Username = value);
                 return;
             }
 

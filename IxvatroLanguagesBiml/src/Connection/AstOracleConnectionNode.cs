@@ -62,14 +62,7 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (attribute.Name == "IsDatabaseCharSetUnicode")
             {
-                AutomaticBoolean value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsDatabaseCharSetUnicode = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsDatabaseCharSetUnicode");
+                ParseAttributeValue<AutomaticBoolean>(attribute, "IsDatabaseCharSetUnicode", value => IsDatabaseCharSetUnicode = value);
                 return;
             }
 

@@ -80,40 +80,19 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (attribute.Name == "Qualifier")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Qualifier = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Qualifier");
+                ParseAttributeValue<string>(attribute, "Qualifier", value => Qualifier = value);
                 return;
             }
 
             if (attribute.Name == "Server")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Server = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Server");
+                ParseAttributeValue<string>(attribute, "Server", value => Server = value);
                 return;
             }
 
             if (attribute.Name == "TargetServerVersion")
             {
-                SqlServerVersion value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TargetServerVersion = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TargetServerVersion");
+                ParseAttributeValue<SqlServerVersion>(attribute, "TargetServerVersion", value => TargetServerVersion = value);
                 return;
             }
 

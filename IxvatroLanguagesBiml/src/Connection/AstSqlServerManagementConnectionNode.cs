@@ -62,14 +62,7 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (attribute.Name == "Password")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Password = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Password");
+                ParseAttributeValue<string>(attribute, "Password", value => Password = value);
                 return;
             }
 

@@ -116,92 +116,43 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (attribute.Name == "Qualifier")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Qualifier = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Qualifier");
+                ParseAttributeValue<string>(attribute, "Qualifier", value => Qualifier = value);
                 return;
             }
 
             if (attribute.Name == "StagingDatabase")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    StagingDatabase = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("StagingDatabase");
+                ParseAttributeValue<string>(attribute, "StagingDatabase", value => StagingDatabase = value);
                 return;
             }
 
             if (attribute.Name == "LoaderPort")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    LoaderPort = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("LoaderPort");
+                ParseAttributeValue<int>(attribute, "LoaderPort", value => LoaderPort = value);
                 return;
             }
 
             if (attribute.Name == "EncryptData")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EncryptData = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EncryptData");
+                ParseAttributeValue<bool>(attribute, "EncryptData", value => EncryptData = value);
                 return;
             }
 
             if (attribute.Name == "HostNameInCertificate")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    HostNameInCertificate = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("HostNameInCertificate");
+                ParseAttributeValue<string>(attribute, "HostNameInCertificate", value => HostNameInCertificate = value);
                 return;
             }
 
             if (attribute.Name == "UseSystemCertificateStore")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UseSystemCertificateStore = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UseSystemCertificateStore");
+                ParseAttributeValue<bool>(attribute, "UseSystemCertificateStore", value => UseSystemCertificateStore = value);
                 return;
             }
 
             if (attribute.Name == "VerifyServerCertificate")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    VerifyServerCertificate = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("VerifyServerCertificate");
+                ParseAttributeValue<bool>(attribute, "VerifyServerCertificate", value => VerifyServerCertificate = value);
                 return;
             }
 

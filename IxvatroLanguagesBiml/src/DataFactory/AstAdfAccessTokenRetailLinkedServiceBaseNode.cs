@@ -66,14 +66,7 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             if (attribute.Name == "AccessToken")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AccessToken = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AccessToken");
+                ParseAttributeValue<string>(attribute, "AccessToken", value => AccessToken = value);
                 return;
             }
 

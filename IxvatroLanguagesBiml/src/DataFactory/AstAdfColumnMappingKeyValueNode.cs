@@ -71,27 +71,13 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             if (attribute.Name == "SourceColumn")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SourceColumn = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SourceColumn");
+                ParseAttributeValue<string>(attribute, "SourceColumn", value => SourceColumn = value);
                 return;
             }
 
             if (attribute.Name == "SinkColumn")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SinkColumn = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SinkColumn");
+                ParseAttributeValue<string>(attribute, "SinkColumn", value => SinkColumn = value);
                 return;
             }
 

@@ -66,14 +66,7 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             if (attribute.Name == "ConnectionString")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ConnectionString = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ConnectionString");
+                ParseAttributeValue<string>(attribute, "ConnectionString", value => ConnectionString = value);
                 return;
             }
 

@@ -127,53 +127,25 @@ namespace Ixvatro.Languages.Biml.DataFactory
 
             if (attribute.Name == "BatchSize")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BatchSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BatchSize");
+                ParseAttributeValue<int>(attribute, "BatchSize", value => BatchSize = value);
                 return;
             }
 
             if (attribute.Name == "AllowSchemaDrift")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AllowSchemaDrift = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AllowSchemaDrift");
+                ParseAttributeValue<bool>(attribute, "AllowSchemaDrift", value => AllowSchemaDrift = value);
                 return;
             }
 
             if (attribute.Name == "ValidateSchema")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ValidateSchema = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ValidateSchema");
+                ParseAttributeValue<bool>(attribute, "ValidateSchema", value => ValidateSchema = value);
                 return;
             }
 
             if (attribute.Name == "PartitionOption")
             {
-                AdfDataflowPartitionOption value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PartitionOption = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PartitionOption");
+                ParseAttributeValue<AdfDataflowPartitionOption>(attribute, "PartitionOption", value => PartitionOption = value);
                 return;
             }
 

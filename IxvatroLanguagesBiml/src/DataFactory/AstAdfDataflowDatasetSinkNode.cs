@@ -161,92 +161,43 @@ namespace Ixvatro.Languages.Biml.DataFactory
 
             if (attribute.Name == "AllowDelete")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AllowDelete = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AllowDelete");
+                ParseAttributeValue<bool>(attribute, "AllowDelete", value => AllowDelete = value);
                 return;
             }
 
             if (attribute.Name == "AllowInsert")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AllowInsert = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AllowInsert");
+                ParseAttributeValue<bool>(attribute, "AllowInsert", value => AllowInsert = value);
                 return;
             }
 
             if (attribute.Name == "AllowUpdate")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AllowUpdate = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AllowUpdate");
+                ParseAttributeValue<bool>(attribute, "AllowUpdate", value => AllowUpdate = value);
                 return;
             }
 
             if (attribute.Name == "AllowUpsert")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AllowUpsert = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AllowUpsert");
+                ParseAttributeValue<bool>(attribute, "AllowUpsert", value => AllowUpsert = value);
                 return;
             }
 
             if (attribute.Name == "TableAction")
             {
-                AdfDataflowSinkTableAction value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TableAction = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TableAction");
+                ParseAttributeValue<AdfDataflowSinkTableAction>(attribute, "TableAction", value => TableAction = value);
                 return;
             }
 
             if (attribute.Name == "SkipDuplicateInputColumns")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SkipDuplicateInputColumns = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SkipDuplicateInputColumns");
+                ParseAttributeValue<bool>(attribute, "SkipDuplicateInputColumns", value => SkipDuplicateInputColumns = value);
                 return;
             }
 
             if (attribute.Name == "SkipDuplicateOutputColumns")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SkipDuplicateOutputColumns = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SkipDuplicateOutputColumns");
+                ParseAttributeValue<bool>(attribute, "SkipDuplicateOutputColumns", value => SkipDuplicateOutputColumns = value);
                 return;
             }
 

@@ -94,53 +94,25 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             if (attribute.Name == "InferDriftedColumnTypes")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    InferDriftedColumnTypes = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("InferDriftedColumnTypes");
+                ParseAttributeValue<bool>(attribute, "InferDriftedColumnTypes", value => InferDriftedColumnTypes = value);
                 return;
             }
 
             if (attribute.Name == "IsolationLevel")
             {
-                AdfDataflowSourceIsolationLevel value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsolationLevel = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsolationLevel");
+                ParseAttributeValue<AdfDataflowSourceIsolationLevel>(attribute, "IsolationLevel", value => IsolationLevel = value);
                 return;
             }
 
             if (attribute.Name == "RowsLimit")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    RowsLimit = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("RowsLimit");
+                ParseAttributeValue<int>(attribute, "RowsLimit", value => RowsLimit = value);
                 return;
             }
 
             if (attribute.Name == "Query")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Query = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Query");
+                ParseAttributeValue<string>(attribute, "Query", value => Query = value);
                 return;
             }
 

@@ -70,14 +70,7 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             if (attribute.Name == "PartitionCount")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PartitionCount = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PartitionCount");
+                ParseAttributeValue<int>(attribute, "PartitionCount", value => PartitionCount = value);
                 return;
             }
 

@@ -80,40 +80,19 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             if (attribute.Name == "Expression")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Expression = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Expression");
+                ParseAttributeValue<string>(attribute, "Expression", value => Expression = value);
                 return;
             }
 
             if (attribute.Name == "Direction")
             {
-                AdfDataflowWindowSortDirection value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Direction = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Direction");
+                ParseAttributeValue<AdfDataflowWindowSortDirection>(attribute, "Direction", value => Direction = value);
                 return;
             }
 
             if (attribute.Name == "IsNullsFirst")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsNullsFirst = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsNullsFirst");
+                ParseAttributeValue<bool>(attribute, "IsNullsFirst", value => IsNullsFirst = value);
                 return;
             }
 

@@ -62,14 +62,7 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             if (attribute.Name == "DeleteAfterCompletion")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DeleteAfterCompletion = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DeleteAfterCompletion");
+                ParseAttributeValue<bool>(attribute, "DeleteAfterCompletion", value => DeleteAfterCompletion = value);
                 return;
             }
 

@@ -71,27 +71,13 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             if (attribute.Name == "ColumnDelimiter")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ColumnDelimiter = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ColumnDelimiter");
+                ParseAttributeValue<string>(attribute, "ColumnDelimiter", value => ColumnDelimiter = value);
                 return;
             }
 
             if (attribute.Name == "FirstRowAsHeader")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FirstRowAsHeader = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FirstRowAsHeader");
+                ParseAttributeValue<bool>(attribute, "FirstRowAsHeader", value => FirstRowAsHeader = value);
                 return;
             }
 

@@ -71,27 +71,13 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             if (attribute.Name == "CompressionType")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CompressionType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CompressionType");
+                ParseAttributeValue<string>(attribute, "CompressionType", value => CompressionType = value);
                 return;
             }
 
             if (attribute.Name == "Level")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Level = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Level");
+                ParseAttributeValue<string>(attribute, "Level", value => Level = value);
                 return;
             }
 

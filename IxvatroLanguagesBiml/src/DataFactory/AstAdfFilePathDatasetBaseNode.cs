@@ -76,27 +76,13 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             if (attribute.Name == "FolderPath")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FolderPath = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FolderPath");
+                ParseAttributeValue<string>(attribute, "FolderPath", value => FolderPath = value);
                 return;
             }
 
             if (attribute.Name == "File")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    File = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("File");
+                ParseAttributeValue<string>(attribute, "File", value => File = value);
                 return;
             }
 

@@ -92,27 +92,13 @@ namespace Ixvatro.Languages.Biml.DataFactory
 
             if (attribute.Name == "SecretName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SecretName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SecretName");
+                ParseAttributeValue<string>(attribute, "SecretName", value => SecretName = value);
                 return;
             }
 
             if (attribute.Name == "SecretVersion")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SecretVersion = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SecretVersion");
+                ParseAttributeValue<string>(attribute, "SecretVersion", value => SecretVersion = value);
                 return;
             }
 

@@ -67,14 +67,7 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             if (attribute.Name == "Host")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Host = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Host");
+                ParseAttributeValue<string>(attribute, "Host", value => Host = value);
                 return;
             }
 

@@ -66,27 +66,13 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             if (attribute.Name == "ModifiedDateTimeStart")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ModifiedDateTimeStart = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ModifiedDateTimeStart");
+                ParseAttributeValue<string>(attribute, "ModifiedDateTimeStart", value => ModifiedDateTimeStart = value);
                 return;
             }
 
             if (attribute.Name == "ModifiedDateTimeEnd")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ModifiedDateTimeEnd = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ModifiedDateTimeEnd");
+                ParseAttributeValue<string>(attribute, "ModifiedDateTimeEnd", value => ModifiedDateTimeEnd = value);
                 return;
             }
 

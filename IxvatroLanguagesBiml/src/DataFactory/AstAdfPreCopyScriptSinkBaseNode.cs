@@ -57,14 +57,7 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             if (attribute.Name == "PreCopyScript")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PreCopyScript = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PreCopyScript");
+                ParseAttributeValue<string>(attribute, "PreCopyScript", value => PreCopyScript = value);
                 return;
             }
 

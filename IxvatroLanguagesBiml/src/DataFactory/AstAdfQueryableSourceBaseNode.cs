@@ -57,14 +57,7 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             if (attribute.Name == "Query")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Query = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Query");
+                ParseAttributeValue<string>(attribute, "Query", value => Query = value);
                 return;
             }
 

@@ -62,14 +62,7 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             if (attribute.Name == "IsRecursive")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsRecursive = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsRecursive");
+                ParseAttributeValue<bool>(attribute, "IsRecursive", value => IsRecursive = value);
                 return;
             }
 

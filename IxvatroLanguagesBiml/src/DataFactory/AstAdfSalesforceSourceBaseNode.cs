@@ -57,14 +57,7 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             if (attribute.Name == "ReadBehavior")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ReadBehavior = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ReadBehavior");
+                ParseAttributeValue<string>(attribute, "ReadBehavior", value => ReadBehavior = value);
                 return;
             }
 

@@ -71,27 +71,13 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             if (attribute.Name == "SourceValue")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SourceValue = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SourceValue");
+                ParseAttributeValue<string>(attribute, "SourceValue", value => SourceValue = value);
                 return;
             }
 
             if (attribute.Name == "SinkValue")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SinkValue = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SinkValue");
+                ParseAttributeValue<string>(attribute, "SinkValue", value => SinkValue = value);
                 return;
             }
 

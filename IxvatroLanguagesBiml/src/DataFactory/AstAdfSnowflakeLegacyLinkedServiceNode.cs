@@ -71,14 +71,7 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             if (attribute.Name == "Password")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Password = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Password");
+                ParseAttributeValue<string>(attribute, "Password", value => Password = value);
                 return;
             }
 

@@ -134,118 +134,55 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             if (attribute.Name == "ColumnDelimiter")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ColumnDelimiter = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ColumnDelimiter");
+                ParseAttributeValue<string>(attribute, "ColumnDelimiter", value => ColumnDelimiter = value);
                 return;
             }
 
             if (attribute.Name == "RowDelimiter")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    RowDelimiter = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("RowDelimiter");
+                ParseAttributeValue<string>(attribute, "RowDelimiter", value => RowDelimiter = value);
                 return;
             }
 
             if (attribute.Name == "EscapeChar")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EscapeChar = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EscapeChar");
+                ParseAttributeValue<string>(attribute, "EscapeChar", value => EscapeChar = value);
                 return;
             }
 
             if (attribute.Name == "QuoteChar")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    QuoteChar = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("QuoteChar");
+                ParseAttributeValue<string>(attribute, "QuoteChar", value => QuoteChar = value);
                 return;
             }
 
             if (attribute.Name == "NullValue")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    NullValue = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("NullValue");
+                ParseAttributeValue<string>(attribute, "NullValue", value => NullValue = value);
                 return;
             }
 
             if (attribute.Name == "Encoding")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Encoding = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Encoding");
+                ParseAttributeValue<string>(attribute, "Encoding", value => Encoding = value);
                 return;
             }
 
             if (attribute.Name == "FirstRowAsHeader")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FirstRowAsHeader = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FirstRowAsHeader");
+                ParseAttributeValue<bool>(attribute, "FirstRowAsHeader", value => FirstRowAsHeader = value);
                 return;
             }
 
             if (attribute.Name == "SkipLineCount")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SkipLineCount = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SkipLineCount");
+                ParseAttributeValue<int>(attribute, "SkipLineCount", value => SkipLineCount = value);
                 return;
             }
 
             if (attribute.Name == "TreatEmptyAsNull")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TreatEmptyAsNull = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TreatEmptyAsNull");
+                ParseAttributeValue<bool>(attribute, "TreatEmptyAsNull", value => TreatEmptyAsNull = value);
                 return;
             }
 

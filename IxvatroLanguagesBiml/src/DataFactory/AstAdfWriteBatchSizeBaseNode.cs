@@ -62,14 +62,7 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             if (attribute.Name == "WriteBatchSize")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    WriteBatchSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("WriteBatchSize");
+                ParseAttributeValue<int>(attribute, "WriteBatchSize", value => WriteBatchSize = value);
                 return;
             }
 

@@ -62,14 +62,7 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             if (attribute.Name == "WriteBatchTimeout")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    WriteBatchTimeout = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("WriteBatchTimeout");
+                ParseAttributeValue<string>(attribute, "WriteBatchTimeout", value => WriteBatchTimeout = value);
                 return;
             }
 

@@ -70,14 +70,7 @@ namespace Ixvatro.Languages.Biml.Dimension
         {
             if (attribute.Name == "IsNaturalHierarchy")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsNaturalHierarchy = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsNaturalHierarchy");
+                ParseAttributeValue<bool>(attribute, "IsNaturalHierarchy", value => IsNaturalHierarchy = value);
                 return;
             }
 

@@ -71,27 +71,13 @@ namespace Ixvatro.Languages.Biml.Fact
         {
             if (attribute.Name == "Target")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Target = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Target");
+                ParseAttributeValue<string>(attribute, "Target", value => Target = value);
                 return;
             }
 
             if (attribute.Name == "TargetType")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TargetType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TargetType");
+                ParseAttributeValue<string>(attribute, "TargetType", value => TargetType = value);
                 return;
             }
 

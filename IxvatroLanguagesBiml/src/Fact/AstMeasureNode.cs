@@ -62,14 +62,7 @@ namespace Ixvatro.Languages.Biml.Fact
         {
             if (attribute.Name == "NullProcessing")
             {
-                SsasNullProcessing value;
-                if (TryParseValue(attribute, out value))
-                {
-                    NullProcessing = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("NullProcessing");
+                ParseAttributeValue<SsasNullProcessing>(attribute, "NullProcessing", value => NullProcessing = value);
                 return;
             }
 

@@ -145,131 +145,61 @@ namespace Ixvatro.Languages.Biml.FileFormat
         {
             if (attribute.Name == "DataType")
             {
-                DbType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DataType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DataType");
+                ParseAttributeValue<DbType>(attribute, "DataType", value => DataType = value);
                 return;
             }
 
             if (attribute.Name == "Length")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Length = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Length");
+                ParseAttributeValue<int>(attribute, "Length", value => Length = value);
                 return;
             }
 
             if (attribute.Name == "Precision")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Precision = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Precision");
+                ParseAttributeValue<int>(attribute, "Precision", value => Precision = value);
                 return;
             }
 
             if (attribute.Name == "Scale")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Scale = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Scale");
+                ParseAttributeValue<int>(attribute, "Scale", value => Scale = value);
                 return;
             }
 
             if (attribute.Name == "Delimiter")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Delimiter = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Delimiter");
+                ParseAttributeValue<string>(attribute, "Delimiter", value => Delimiter = value);
                 return;
             }
 
             if (attribute.Name == "ColumnType")
             {
-                FlatFileColumnType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ColumnType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ColumnType");
+                ParseAttributeValue<FlatFileColumnType>(attribute, "ColumnType", value => ColumnType = value);
                 return;
             }
 
             if (attribute.Name == "InputLength")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    InputLength = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("InputLength");
+                ParseAttributeValue<int>(attribute, "InputLength", value => InputLength = value);
                 return;
             }
 
             if (attribute.Name == "MaximumWidth")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MaximumWidth = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MaximumWidth");
+                ParseAttributeValue<int>(attribute, "MaximumWidth", value => MaximumWidth = value);
                 return;
             }
 
             if (attribute.Name == "TextQualified")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TextQualified = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TextQualified");
+                ParseAttributeValue<bool>(attribute, "TextQualified", value => TextQualified = value);
                 return;
             }
 
             if (attribute.Name == "SsisDataTypeOverride")
             {
-                SsisDataType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SsisDataTypeOverride = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SsisDataTypeOverride");
+                ParseAttributeValue<SsisDataType>(attribute, "SsisDataTypeOverride", value => SsisDataTypeOverride = value);
                 return;
             }
 

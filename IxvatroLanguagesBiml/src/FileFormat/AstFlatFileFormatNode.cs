@@ -160,131 +160,61 @@ namespace Ixvatro.Languages.Biml.FileFormat
         {
             if (attribute.Name == "CodePage")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CodePage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CodePage");
+                ParseAttributeValue<int>(attribute, "CodePage", value => CodePage = value);
                 return;
             }
 
             if (attribute.Name == "IsUnicode")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsUnicode = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsUnicode");
+                ParseAttributeValue<bool>(attribute, "IsUnicode", value => IsUnicode = value);
                 return;
             }
 
             if (attribute.Name == "FlatFileType")
             {
-                FlatFileType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FlatFileType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FlatFileType");
+                ParseAttributeValue<FlatFileType>(attribute, "FlatFileType", value => FlatFileType = value);
                 return;
             }
 
             if (attribute.Name == "TextQualifier")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TextQualifier = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TextQualifier");
+                ParseAttributeValue<string>(attribute, "TextQualifier", value => TextQualifier = value);
                 return;
             }
 
             if (attribute.Name == "ColumnNamesInFirstDataRow")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ColumnNamesInFirstDataRow = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ColumnNamesInFirstDataRow");
+                ParseAttributeValue<bool>(attribute, "ColumnNamesInFirstDataRow", value => ColumnNamesInFirstDataRow = value);
                 return;
             }
 
             if (attribute.Name == "HeaderRowsToSkip")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    HeaderRowsToSkip = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("HeaderRowsToSkip");
+                ParseAttributeValue<int>(attribute, "HeaderRowsToSkip", value => HeaderRowsToSkip = value);
                 return;
             }
 
             if (attribute.Name == "DataRowsToSkip")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DataRowsToSkip = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DataRowsToSkip");
+                ParseAttributeValue<int>(attribute, "DataRowsToSkip", value => DataRowsToSkip = value);
                 return;
             }
 
             if (attribute.Name == "RowDelimiter")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    RowDelimiter = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("RowDelimiter");
+                ParseAttributeValue<string>(attribute, "RowDelimiter", value => RowDelimiter = value);
                 return;
             }
 
             if (attribute.Name == "HeaderRowDelimiter")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    HeaderRowDelimiter = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("HeaderRowDelimiter");
+                ParseAttributeValue<string>(attribute, "HeaderRowDelimiter", value => HeaderRowDelimiter = value);
                 return;
             }
 
             if (attribute.Name == "Locale")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Locale = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Locale");
+                ParseAttributeValue<string>(attribute, "Locale", value => Locale = value);
                 return;
             }
 

@@ -62,14 +62,7 @@ namespace Ixvatro.Languages.Biml.Metadata
         {
             if (attribute.Name == "MetadataModel")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MetadataModel = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MetadataModel");
+                ParseAttributeValue<string>(attribute, "MetadataModel", value => MetadataModel = value);
                 return;
             }
 

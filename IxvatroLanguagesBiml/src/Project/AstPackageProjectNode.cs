@@ -95,27 +95,13 @@ namespace Ixvatro.Languages.Biml.Project
         {
             if (attribute.Name == "ProtectionLevel")
             {
-                ProtectionLevel value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ProtectionLevel = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ProtectionLevel");
+                ParseAttributeValue<ProtectionLevel>(attribute, "ProtectionLevel", value => ProtectionLevel = value);
                 return;
             }
 
             if (attribute.Name == "ProjectFileName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ProjectFileName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ProjectFileName");
+                ParseAttributeValue<string>(attribute, "ProjectFileName", value => ProjectFileName = value);
                 return;
             }
 

@@ -83,14 +83,7 @@ namespace Ixvatro.Languages.Biml.Project
 
             if (attribute.Name == "IsStartupObject")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsStartupObject = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsStartupObject");
+                ParseAttributeValue<bool>(attribute, "IsStartupObject", value => IsStartupObject = value);
                 return;
             }
 

@@ -79,27 +79,13 @@ namespace Ixvatro.Languages.Biml.Script
         {
             if (attribute.Name == "ScriptLanguage")
             {
-                ScriptProjectLanguage value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ScriptLanguage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ScriptLanguage");
+                ParseAttributeValue<ScriptProjectLanguage>(attribute, "ScriptLanguage", value => ScriptLanguage = value);
                 return;
             }
 
             if (attribute.Name == "TargetFrameworkVersion")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TargetFrameworkVersion = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TargetFrameworkVersion");
+                ParseAttributeValue<int>(attribute, "TargetFrameworkVersion", value => TargetFrameworkVersion = value);
                 return;
             }
 

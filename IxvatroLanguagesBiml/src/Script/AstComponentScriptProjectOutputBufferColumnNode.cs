@@ -62,14 +62,7 @@ namespace Ixvatro.Languages.Biml.Script
         {
             if (attribute.Name == "ScriptColumnName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ScriptColumnName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ScriptColumnName");
+                ParseAttributeValue<string>(attribute, "ScriptColumnName", value => ScriptColumnName = value);
                 return;
             }
 

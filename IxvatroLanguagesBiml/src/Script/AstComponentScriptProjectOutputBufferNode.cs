@@ -97,53 +97,25 @@ namespace Ixvatro.Languages.Biml.Script
         {
             if (attribute.Name == "ScriptName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ScriptName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ScriptName");
+                ParseAttributeValue<string>(attribute, "ScriptName", value => ScriptName = value);
                 return;
             }
 
             if (attribute.Name == "ExclusionGroup")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ExclusionGroup = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ExclusionGroup");
+                ParseAttributeValue<int>(attribute, "ExclusionGroup", value => ExclusionGroup = value);
                 return;
             }
 
             if (attribute.Name == "IsSynchronous")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsSynchronous = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsSynchronous");
+                ParseAttributeValue<bool>(attribute, "IsSynchronous", value => IsSynchronous = value);
                 return;
             }
 
             if (attribute.Name == "OutputId")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    OutputId = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("OutputId");
+                ParseAttributeValue<int>(attribute, "OutputId", value => OutputId = value);
                 return;
             }
 

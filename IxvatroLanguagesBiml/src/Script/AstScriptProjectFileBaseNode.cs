@@ -66,27 +66,13 @@ namespace Ixvatro.Languages.Biml.Script
         {
             if (attribute.Name == "Path")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Path = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Path");
+                ParseAttributeValue<string>(attribute, "Path", value => Path = value);
                 return;
             }
 
             if (attribute.Name == "Text")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Text = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Text");
+                ParseAttributeValue<string>(attribute, "Text", value => Text = value);
                 return;
             }
 

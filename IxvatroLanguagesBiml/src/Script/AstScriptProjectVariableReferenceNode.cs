@@ -80,40 +80,19 @@ namespace Ixvatro.Languages.Biml.Script
         {
             if (attribute.Name == "Namespace")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Namespace = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Namespace");
+                ParseAttributeValue<string>(attribute, "Namespace", value => Namespace = value);
                 return;
             }
 
             if (attribute.Name == "VariableName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    VariableName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("VariableName");
+                ParseAttributeValue<string>(attribute, "VariableName", value => VariableName = value);
                 return;
             }
 
             if (attribute.Name == "DataType")
             {
-                TypeCode value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DataType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DataType");
+                ParseAttributeValue<TypeCode>(attribute, "DataType", value => DataType = value);
                 return;
             }
 

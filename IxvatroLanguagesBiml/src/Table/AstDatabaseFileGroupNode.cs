@@ -70,14 +70,7 @@ namespace Ixvatro.Languages.Biml.Table
         {
             if (attribute.Name == "IsDefault")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsDefault = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsDefault");
+                ParseAttributeValue<bool>(attribute, "IsDefault", value => IsDefault = value);
                 return;
             }
 

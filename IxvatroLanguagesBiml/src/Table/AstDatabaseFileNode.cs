@@ -89,53 +89,25 @@ namespace Ixvatro.Languages.Biml.Table
         {
             if (attribute.Name == "FilePath")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FilePath = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FilePath");
+                ParseAttributeValue<string>(attribute, "FilePath", value => FilePath = value);
                 return;
             }
 
             if (attribute.Name == "Size")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Size = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Size");
+                ParseAttributeValue<string>(attribute, "Size", value => Size = value);
                 return;
             }
 
             if (attribute.Name == "MaximumSize")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MaximumSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MaximumSize");
+                ParseAttributeValue<string>(attribute, "MaximumSize", value => MaximumSize = value);
                 return;
             }
 
             if (attribute.Name == "FileGrowth")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FileGrowth = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FileGrowth");
+                ParseAttributeValue<string>(attribute, "FileGrowth", value => FileGrowth = value);
                 return;
             }
 

@@ -62,14 +62,7 @@ namespace Ixvatro.Languages.Biml.Table
         {
             if (attribute.Name == "FileGroup")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FileGroup = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FileGroup");
+                ParseAttributeValue<string>(attribute, "FileGroup", value => FileGroup = value);
                 return;
             }
 

@@ -83,14 +83,7 @@ namespace Ixvatro.Languages.Biml.Table
 
             if (attribute.Name == "MultipleColumnTableReferenceGroupName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MultipleColumnTableReferenceGroupName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MultipleColumnTableReferenceGroupName");
+                ParseAttributeValue<string>(attribute, "MultipleColumnTableReferenceGroupName", value => MultipleColumnTableReferenceGroupName = value);
                 return;
             }
 

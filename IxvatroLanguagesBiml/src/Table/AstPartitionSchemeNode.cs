@@ -91,14 +91,7 @@ namespace Ixvatro.Languages.Biml.Table
 
             if (attribute.Name == "SingleFilegroup")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SingleFilegroup = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SingleFilegroup");
+                ParseAttributeValue<bool>(attribute, "SingleFilegroup", value => SingleFilegroup = value);
                 return;
             }
 

@@ -62,14 +62,7 @@ namespace Ixvatro.Languages.Biml.Table
         {
             if (attribute.Name == "IsSsasNamedCalculation")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsSsasNamedCalculation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsSsasNamedCalculation");
+                ParseAttributeValue<bool>(attribute, "IsSsasNamedCalculation", value => IsSsasNamedCalculation = value);
                 return;
             }
 

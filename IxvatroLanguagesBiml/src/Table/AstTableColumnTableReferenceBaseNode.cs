@@ -66,27 +66,13 @@ namespace Ixvatro.Languages.Biml.Table
         {
             if (attribute.Name == "ForeignKeyConstraintMode")
             {
-                ForeignKeyConstraintMode value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ForeignKeyConstraintMode = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ForeignKeyConstraintMode");
+                ParseAttributeValue<ForeignKeyConstraintMode>(attribute, "ForeignKeyConstraintMode", value => ForeignKeyConstraintMode = value);
                 return;
             }
 
             if (attribute.Name == "ForeignKeyNameOverride")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ForeignKeyNameOverride = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ForeignKeyNameOverride");
+                ParseAttributeValue<string>(attribute, "ForeignKeyNameOverride", value => ForeignKeyNameOverride = value);
                 return;
             }
 

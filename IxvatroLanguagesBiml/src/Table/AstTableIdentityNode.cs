@@ -71,27 +71,13 @@ namespace Ixvatro.Languages.Biml.Table
         {
             if (attribute.Name == "Seed")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Seed = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Seed");
+                ParseAttributeValue<int>(attribute, "Seed", value => Seed = value);
                 return;
             }
 
             if (attribute.Name == "Increment")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Increment = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Increment");
+                ParseAttributeValue<int>(attribute, "Increment", value => Increment = value);
                 return;
             }
 

@@ -83,14 +83,7 @@ namespace Ixvatro.Languages.Biml.Table
 
             if (attribute.Name == "SortOrder")
             {
-                SortOrder value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SortOrder = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SortOrder");
+                ParseAttributeValue<SortOrder>(attribute, "SortOrder", value => SortOrder = value);
                 return;
             }
 

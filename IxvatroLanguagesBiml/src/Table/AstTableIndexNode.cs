@@ -114,66 +114,31 @@ namespace Ixvatro.Languages.Biml.Table
         {
             if (attribute.Name == "Clustered")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Clustered = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Clustered");
+                ParseAttributeValue<bool>(attribute, "Clustered", value => Clustered = value);
                 return;
             }
 
             if (attribute.Name == "Unique")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Unique = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Unique");
+                ParseAttributeValue<bool>(attribute, "Unique", value => Unique = value);
                 return;
             }
 
             if (attribute.Name == "IgnoreDupKey")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IgnoreDupKey = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IgnoreDupKey");
+                ParseAttributeValue<bool>(attribute, "IgnoreDupKey", value => IgnoreDupKey = value);
                 return;
             }
 
             if (attribute.Name == "FillFactor")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FillFactor = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FillFactor");
+                ParseAttributeValue<int>(attribute, "FillFactor", value => FillFactor = value);
                 return;
             }
 
             if (attribute.Name == "FilterPredicate")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FilterPredicate = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FilterPredicate");
+                ParseAttributeValue<string>(attribute, "FilterPredicate", value => FilterPredicate = value);
                 return;
             }
 

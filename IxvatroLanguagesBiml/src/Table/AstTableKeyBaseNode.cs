@@ -65,14 +65,7 @@ namespace Ixvatro.Languages.Biml.Table
         {
             if (attribute.Name == "Clustered")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Clustered = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Clustered");
+                ParseAttributeValue<bool>(attribute, "Clustered", value => Clustered = value);
                 return;
             }
 

@@ -205,40 +205,19 @@ namespace Ixvatro.Languages.Biml.Table
 
             if (attribute.Name == "FriendlyName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FriendlyName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FriendlyName");
+                ParseAttributeValue<string>(attribute, "FriendlyName", value => FriendlyName = value);
                 return;
             }
 
             if (attribute.Name == "CompressionType")
             {
-                TableCompressionType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CompressionType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CompressionType");
+                ParseAttributeValue<TableCompressionType>(attribute, "CompressionType", value => CompressionType = value);
                 return;
             }
 
             if (attribute.Name == "ExternalPartitionScheme")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ExternalPartitionScheme = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ExternalPartitionScheme");
+                ParseAttributeValue<string>(attribute, "ExternalPartitionScheme", value => ExternalPartitionScheme = value);
                 return;
             }
 

@@ -83,14 +83,7 @@ namespace Ixvatro.Languages.Biml.Table
 
             if (attribute.Name == "Value")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Value = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Value");
+                ParseAttributeValue<string>(attribute, "Value", value => Value = value);
                 return;
             }
 

@@ -107,66 +107,31 @@ namespace Ixvatro.Languages.Biml.Table
         {
             if (attribute.Name == "ViewType")
             {
-                ViewType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ViewType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ViewType");
+                ParseAttributeValue<ViewType>(attribute, "ViewType", value => ViewType = value);
                 return;
             }
 
             if (attribute.Name == "EnableCheckOption")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EnableCheckOption = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EnableCheckOption");
+                ParseAttributeValue<bool>(attribute, "EnableCheckOption", value => EnableCheckOption = value);
                 return;
             }
 
             if (attribute.Name == "EnableEncryption")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EnableEncryption = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EnableEncryption");
+                ParseAttributeValue<bool>(attribute, "EnableEncryption", value => EnableEncryption = value);
                 return;
             }
 
             if (attribute.Name == "EnableSchemaBinding")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EnableSchemaBinding = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EnableSchemaBinding");
+                ParseAttributeValue<bool>(attribute, "EnableSchemaBinding", value => EnableSchemaBinding = value);
                 return;
             }
 
             if (attribute.Name == "EnableViewMetadata")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EnableViewMetadata = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EnableViewMetadata");
+                ParseAttributeValue<bool>(attribute, "EnableViewMetadata", value => EnableViewMetadata = value);
                 return;
             }
 

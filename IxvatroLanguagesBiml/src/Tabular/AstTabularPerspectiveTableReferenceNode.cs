@@ -77,14 +77,7 @@ namespace Ixvatro.Languages.Biml.Tabular
         {
             if (attribute.Name == "IncludeAllColumns")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IncludeAllColumns = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IncludeAllColumns");
+                ParseAttributeValue<bool>(attribute, "IncludeAllColumns", value => IncludeAllColumns = value);
                 return;
             }
 

@@ -80,40 +80,19 @@ namespace Ixvatro.Languages.Biml.Tabular
         {
             if (attribute.Name == "Cardinality")
             {
-                TabularRelationshipCardinality value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Cardinality = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Cardinality");
+                ParseAttributeValue<TabularRelationshipCardinality>(attribute, "Cardinality", value => Cardinality = value);
                 return;
             }
 
             if (attribute.Name == "FilterDirection")
             {
-                TabularRelationshipFilterDirection value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FilterDirection = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FilterDirection");
+                ParseAttributeValue<TabularRelationshipFilterDirection>(attribute, "FilterDirection", value => FilterDirection = value);
                 return;
             }
 
             if (attribute.Name == "RowLevelSecurity")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    RowLevelSecurity = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("RowLevelSecurity");
+                ParseAttributeValue<bool>(attribute, "RowLevelSecurity", value => RowLevelSecurity = value);
                 return;
             }
 

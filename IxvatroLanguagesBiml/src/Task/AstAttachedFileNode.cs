@@ -77,14 +77,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "Content")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Content = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Content");
+                ParseAttributeValue<string>(attribute, "Content", value => Content = value);
                 return;
             }
 

@@ -80,40 +80,19 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "BackupFileExtension")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BackupFileExtension = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BackupFileExtension");
+                ParseAttributeValue<string>(attribute, "BackupFileExtension", value => BackupFileExtension = value);
                 return;
             }
 
             if (attribute.Name == "CreateSubfolder")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CreateSubfolder = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CreateSubfolder");
+                ParseAttributeValue<bool>(attribute, "CreateSubfolder", value => CreateSubfolder = value);
                 return;
             }
 
             if (attribute.Name == "Folder")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Folder = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Folder");
+                ParseAttributeValue<string>(attribute, "Folder", value => Folder = value);
                 return;
             }
 

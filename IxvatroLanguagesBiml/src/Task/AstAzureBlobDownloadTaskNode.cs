@@ -122,27 +122,13 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "BlobContainer")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BlobContainer = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BlobContainer");
+                ParseAttributeValue<string>(attribute, "BlobContainer", value => BlobContainer = value);
                 return;
             }
 
             if (attribute.Name == "BlobDirectory")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BlobDirectory = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BlobDirectory");
+                ParseAttributeValue<string>(attribute, "BlobDirectory", value => BlobDirectory = value);
                 return;
             }
 
@@ -154,53 +140,25 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "EndTimeRange")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EndTimeRange = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EndTimeRange");
+                ParseAttributeValue<string>(attribute, "EndTimeRange", value => EndTimeRange = value);
                 return;
             }
 
             if (attribute.Name == "FileFilter")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FileFilter = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FileFilter");
+                ParseAttributeValue<string>(attribute, "FileFilter", value => FileFilter = value);
                 return;
             }
 
             if (attribute.Name == "LocalDirectory")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    LocalDirectory = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("LocalDirectory");
+                ParseAttributeValue<string>(attribute, "LocalDirectory", value => LocalDirectory = value);
                 return;
             }
 
             if (attribute.Name == "StartTimeRange")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    StartTimeRange = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("StartTimeRange");
+                ParseAttributeValue<string>(attribute, "StartTimeRange", value => StartTimeRange = value);
                 return;
             }
 

@@ -227,66 +227,31 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "BlobContainer")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BlobContainer = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BlobContainer");
+                ParseAttributeValue<string>(attribute, "BlobContainer", value => BlobContainer = value);
                 return;
             }
 
             if (attribute.Name == "BlobDirectory")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BlobDirectory = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BlobDirectory");
+                ParseAttributeValue<string>(attribute, "BlobDirectory", value => BlobDirectory = value);
                 return;
             }
 
             if (attribute.Name == "ColumnDelimiter")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ColumnDelimiter = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ColumnDelimiter");
+                ParseAttributeValue<string>(attribute, "ColumnDelimiter", value => ColumnDelimiter = value);
                 return;
             }
 
             if (attribute.Name == "CompressionLevel")
             {
-                AzureSqlDataWarehouseFileCompressionLevel value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CompressionLevel = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CompressionLevel");
+                ParseAttributeValue<AzureSqlDataWarehouseFileCompressionLevel>(attribute, "CompressionLevel", value => CompressionLevel = value);
                 return;
             }
 
             if (attribute.Name == "CompressionType")
             {
-                AzureSqlDataWarehouseFileCompressionType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CompressionType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CompressionType");
+                ParseAttributeValue<AzureSqlDataWarehouseFileCompressionType>(attribute, "CompressionType", value => CompressionType = value);
                 return;
             }
 
@@ -298,118 +263,55 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "FileFilter")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FileFilter = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FileFilter");
+                ParseAttributeValue<string>(attribute, "FileFilter", value => FileFilter = value);
                 return;
             }
 
             if (attribute.Name == "FirstRowAsHeader")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FirstRowAsHeader = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FirstRowAsHeader");
+                ParseAttributeValue<string>(attribute, "FirstRowAsHeader", value => FirstRowAsHeader = value);
                 return;
             }
 
             if (attribute.Name == "HashColumn")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    HashColumn = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("HashColumn");
+                ParseAttributeValue<bool>(attribute, "HashColumn", value => HashColumn = value);
                 return;
             }
 
             if (attribute.Name == "IsNewTable")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsNewTable = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsNewTable");
+                ParseAttributeValue<bool>(attribute, "IsNewTable", value => IsNewTable = value);
                 return;
             }
 
             if (attribute.Name == "IsRecursive")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsRecursive = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsRecursive");
+                ParseAttributeValue<bool>(attribute, "IsRecursive", value => IsRecursive = value);
                 return;
             }
 
             if (attribute.Name == "LocalDirectory")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    LocalDirectory = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("LocalDirectory");
+                ParseAttributeValue<string>(attribute, "LocalDirectory", value => LocalDirectory = value);
                 return;
             }
 
             if (attribute.Name == "RetainFiles")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    RetainFiles = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("RetainFiles");
+                ParseAttributeValue<bool>(attribute, "RetainFiles", value => RetainFiles = value);
                 return;
             }
 
             if (attribute.Name == "RowDelimiter")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    RowDelimiter = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("RowDelimiter");
+                ParseAttributeValue<string>(attribute, "RowDelimiter", value => RowDelimiter = value);
                 return;
             }
 
             if (attribute.Name == "SQL")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SQL = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SQL");
+                ParseAttributeValue<string>(attribute, "SQL", value => SQL = value);
                 return;
             }
 
@@ -421,27 +323,13 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "Table")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Table = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Table");
+                ParseAttributeValue<string>(attribute, "Table", value => Table = value);
                 return;
             }
 
             if (attribute.Name == "TableDistribution")
             {
-                AzureSqlDataWarehouseUploadTableDistribution value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TableDistribution = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TableDistribution");
+                ParseAttributeValue<AzureSqlDataWarehouseUploadTableDistribution>(attribute, "TableDistribution", value => TableDistribution = value);
                 return;
             }
 

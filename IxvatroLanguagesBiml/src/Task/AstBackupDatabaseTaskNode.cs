@@ -201,66 +201,31 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "BackupAction")
             {
-                BackupDatabaseTaskBackupAction value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BackupAction = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BackupAction");
+                ParseAttributeValue<BackupDatabaseTaskBackupAction>(attribute, "BackupAction", value => BackupAction = value);
                 return;
             }
 
             if (attribute.Name == "BackupCompressionOption")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BackupCompressionOption = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BackupCompressionOption");
+                ParseAttributeValue<string>(attribute, "BackupCompressionOption", value => BackupCompressionOption = value);
                 return;
             }
 
             if (attribute.Name == "BackupDestination")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BackupDestination = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BackupDestination");
+                ParseAttributeValue<string>(attribute, "BackupDestination", value => BackupDestination = value);
                 return;
             }
 
             if (attribute.Name == "BackupDeviceType")
             {
-                BackupDatabaseTaskDevice value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BackupDeviceType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BackupDeviceType");
+                ParseAttributeValue<BackupDatabaseTaskDevice>(attribute, "BackupDeviceType", value => BackupDeviceType = value);
                 return;
             }
 
             if (attribute.Name == "BackupTailLog")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BackupTailLog = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BackupTailLog");
+                ParseAttributeValue<string>(attribute, "BackupTailLog", value => BackupTailLog = value);
                 return;
             }
 
@@ -272,105 +237,49 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "CopyOnlyBackup")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyOnlyBackup = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyOnlyBackup");
+                ParseAttributeValue<bool>(attribute, "CopyOnlyBackup", value => CopyOnlyBackup = value);
                 return;
             }
 
             if (attribute.Name == "DatabaseSelectionMode")
             {
-                MaintenancePlanDatabaseSelectionMode value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DatabaseSelectionMode = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DatabaseSelectionMode");
+                ParseAttributeValue<MaintenancePlanDatabaseSelectionMode>(attribute, "DatabaseSelectionMode", value => DatabaseSelectionMode = value);
                 return;
             }
 
             if (attribute.Name == "ExpireDate")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ExpireDate = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ExpireDate");
+                ParseAttributeValue<string>(attribute, "ExpireDate", value => ExpireDate = value);
                 return;
             }
 
             if (attribute.Name == "IgnoreDatabasesInNotOnlineState")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IgnoreDatabasesInNotOnlineState = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IgnoreDatabasesInNotOnlineState");
+                ParseAttributeValue<bool>(attribute, "IgnoreDatabasesInNotOnlineState", value => IgnoreDatabasesInNotOnlineState = value);
                 return;
             }
 
             if (attribute.Name == "IgnoreReplicaType")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IgnoreReplicaType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IgnoreReplicaType");
+                ParseAttributeValue<string>(attribute, "IgnoreReplicaType", value => IgnoreReplicaType = value);
                 return;
             }
 
             if (attribute.Name == "RetainDays")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    RetainDays = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("RetainDays");
+                ParseAttributeValue<int>(attribute, "RetainDays", value => RetainDays = value);
                 return;
             }
 
             if (attribute.Name == "ServerVersion")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ServerVersion = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ServerVersion");
+                ParseAttributeValue<int>(attribute, "ServerVersion", value => ServerVersion = value);
                 return;
             }
 
             if (attribute.Name == "VerifyIntegrity")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    VerifyIntegrity = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("VerifyIntegrity");
+                ParseAttributeValue<bool>(attribute, "VerifyIntegrity", value => VerifyIntegrity = value);
                 return;
             }
 

@@ -255,40 +255,19 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "BatchSize")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BatchSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BatchSize");
+                ParseAttributeValue<int>(attribute, "BatchSize", value => BatchSize = value);
                 return;
             }
 
             if (attribute.Name == "CheckConstraints")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CheckConstraints = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CheckConstraints");
+                ParseAttributeValue<bool>(attribute, "CheckConstraints", value => CheckConstraints = value);
                 return;
             }
 
             if (attribute.Name == "CodePage")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CodePage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CodePage");
+                ParseAttributeValue<int>(attribute, "CodePage", value => CodePage = value);
                 return;
             }
 
@@ -300,157 +279,73 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "DataFileType")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DataFileType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DataFileType");
+                ParseAttributeValue<string>(attribute, "DataFileType", value => DataFileType = value);
                 return;
             }
 
             if (attribute.Name == "FieldTerminator")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FieldTerminator = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FieldTerminator");
+                ParseAttributeValue<string>(attribute, "FieldTerminator", value => FieldTerminator = value);
                 return;
             }
 
             if (attribute.Name == "FireTriggers")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FireTriggers = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FireTriggers");
+                ParseAttributeValue<bool>(attribute, "FireTriggers", value => FireTriggers = value);
                 return;
             }
 
             if (attribute.Name == "FirstRow")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FirstRow = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FirstRow");
+                ParseAttributeValue<int>(attribute, "FirstRow", value => FirstRow = value);
                 return;
             }
 
             if (attribute.Name == "KeepIdentity")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    KeepIdentity = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("KeepIdentity");
+                ParseAttributeValue<bool>(attribute, "KeepIdentity", value => KeepIdentity = value);
                 return;
             }
 
             if (attribute.Name == "KeepNulls")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    KeepNulls = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("KeepNulls");
+                ParseAttributeValue<bool>(attribute, "KeepNulls", value => KeepNulls = value);
                 return;
             }
 
             if (attribute.Name == "LastRow")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    LastRow = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("LastRow");
+                ParseAttributeValue<int>(attribute, "LastRow", value => LastRow = value);
                 return;
             }
 
             if (attribute.Name == "RowTerminator")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    RowTerminator = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("RowTerminator");
+                ParseAttributeValue<string>(attribute, "RowTerminator", value => RowTerminator = value);
                 return;
             }
 
             if (attribute.Name == "SortedData")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SortedData = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SortedData");
+                ParseAttributeValue<string>(attribute, "SortedData", value => SortedData = value);
                 return;
             }
 
             if (attribute.Name == "Source")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Source = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Source");
+                ParseAttributeValue<string>(attribute, "Source", value => Source = value);
                 return;
             }
 
             if (attribute.Name == "TableLock")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TableLock = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TableLock");
+                ParseAttributeValue<string>(attribute, "TableLock", value => TableLock = value);
                 return;
             }
 
             if (attribute.Name == "MaximumErrors")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MaximumErrors = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MaximumErrors");
+                ParseAttributeValue<int>(attribute, "MaximumErrors", value => MaximumErrors = value);
                 return;
             }
 

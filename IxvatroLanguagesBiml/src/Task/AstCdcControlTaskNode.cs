@@ -187,53 +187,25 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "AutomaticStatePersistence")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AutomaticStatePersistence = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AutomaticStatePersistence");
+                ParseAttributeValue<bool>(attribute, "AutomaticStatePersistence", value => AutomaticStatePersistence = value);
                 return;
             }
 
             if (attribute.Name == "CdcStartLsn")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CdcStartLsn = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CdcStartLsn");
+                ParseAttributeValue<string>(attribute, "CdcStartLsn", value => CdcStartLsn = value);
                 return;
             }
 
             if (attribute.Name == "ChangeDetectionRetryInterval")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ChangeDetectionRetryInterval = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ChangeDetectionRetryInterval");
+                ParseAttributeValue<int>(attribute, "ChangeDetectionRetryInterval", value => ChangeDetectionRetryInterval = value);
                 return;
             }
 
             if (attribute.Name == "ChangeDetectionTimeout")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ChangeDetectionTimeout = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ChangeDetectionTimeout");
+                ParseAttributeValue<int>(attribute, "ChangeDetectionTimeout", value => ChangeDetectionTimeout = value);
                 return;
             }
 
@@ -245,14 +217,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "ControlOperation")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ControlOperation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ControlOperation");
+                ParseAttributeValue<string>(attribute, "ControlOperation", value => ControlOperation = value);
                 return;
             }
 
@@ -264,14 +229,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "StateName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    StateName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("StateName");
+                ParseAttributeValue<string>(attribute, "StateName", value => StateName = value);
                 return;
             }
 
@@ -283,14 +241,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "Timeout")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Timeout = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Timeout");
+                ParseAttributeValue<int>(attribute, "Timeout", value => Timeout = value);
                 return;
             }
 

@@ -118,53 +118,25 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "DatabaseSelectionMode")
             {
-                MaintenancePlanDatabaseSelectionMode value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DatabaseSelectionMode = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DatabaseSelectionMode");
+                ParseAttributeValue<MaintenancePlanDatabaseSelectionMode>(attribute, "DatabaseSelectionMode", value => DatabaseSelectionMode = value);
                 return;
             }
 
             if (attribute.Name == "IgnoreDatabasesInNotOnlineState")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IgnoreDatabasesInNotOnlineState = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IgnoreDatabasesInNotOnlineState");
+                ParseAttributeValue<bool>(attribute, "IgnoreDatabasesInNotOnlineState", value => IgnoreDatabasesInNotOnlineState = value);
                 return;
             }
 
             if (attribute.Name == "IncludeIndexes")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IncludeIndexes = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IncludeIndexes");
+                ParseAttributeValue<bool>(attribute, "IncludeIndexes", value => IncludeIndexes = value);
                 return;
             }
 
             if (attribute.Name == "ServerVersion")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ServerVersion = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ServerVersion");
+                ParseAttributeValue<int>(attribute, "ServerVersion", value => ServerVersion = value);
                 return;
             }
 

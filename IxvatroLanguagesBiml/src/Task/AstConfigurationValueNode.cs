@@ -80,40 +80,19 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "DataType")
             {
-                TypeCode value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DataType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DataType");
+                ParseAttributeValue<TypeCode>(attribute, "DataType", value => DataType = value);
                 return;
             }
 
             if (attribute.Name == "PropertyPath")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PropertyPath = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PropertyPath");
+                ParseAttributeValue<string>(attribute, "PropertyPath", value => PropertyPath = value);
                 return;
             }
 
             if (attribute.Name == "Value")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Value = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Value");
+                ParseAttributeValue<string>(attribute, "Value", value => Value = value);
                 return;
             }
 

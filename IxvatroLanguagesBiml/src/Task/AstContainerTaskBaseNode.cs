@@ -111,14 +111,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "ConstraintMode")
             {
-                ContainerConstraintMode value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ConstraintMode = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ConstraintMode");
+                ParseAttributeValue<ContainerConstraintMode>(attribute, "ConstraintMode", value => ConstraintMode = value);
                 return;
             }
 

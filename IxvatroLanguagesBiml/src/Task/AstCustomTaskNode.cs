@@ -80,40 +80,19 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "CreationName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CreationName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CreationName");
+                ParseAttributeValue<string>(attribute, "CreationName", value => CreationName = value);
                 return;
             }
 
             if (attribute.Name == "ObjectData")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ObjectData = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ObjectData");
+                ParseAttributeValue<string>(attribute, "ObjectData", value => ObjectData = value);
                 return;
             }
 
             if (attribute.Name == "TaskContact")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TaskContact = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TaskContact");
+                ParseAttributeValue<string>(attribute, "TaskContact", value => TaskContact = value);
                 return;
             }
 

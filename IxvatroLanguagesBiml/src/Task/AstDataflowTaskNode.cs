@@ -152,92 +152,43 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "DefaultBufferMaxRows")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DefaultBufferMaxRows = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DefaultBufferMaxRows");
+                ParseAttributeValue<int>(attribute, "DefaultBufferMaxRows", value => DefaultBufferMaxRows = value);
                 return;
             }
 
             if (attribute.Name == "DefaultBufferSize")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DefaultBufferSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DefaultBufferSize");
+                ParseAttributeValue<int>(attribute, "DefaultBufferSize", value => DefaultBufferSize = value);
                 return;
             }
 
             if (attribute.Name == "EngineThreads")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EngineThreads = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EngineThreads");
+                ParseAttributeValue<int>(attribute, "EngineThreads", value => EngineThreads = value);
                 return;
             }
 
             if (attribute.Name == "AutoAdjustBufferSize")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AutoAdjustBufferSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AutoAdjustBufferSize");
+                ParseAttributeValue<bool>(attribute, "AutoAdjustBufferSize", value => AutoAdjustBufferSize = value);
                 return;
             }
 
             if (attribute.Name == "RunInOptimizedMode")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    RunInOptimizedMode = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("RunInOptimizedMode");
+                ParseAttributeValue<bool>(attribute, "RunInOptimizedMode", value => RunInOptimizedMode = value);
                 return;
             }
 
             if (attribute.Name == "BlobTempStoragePath")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BlobTempStoragePath = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BlobTempStoragePath");
+                ParseAttributeValue<string>(attribute, "BlobTempStoragePath", value => BlobTempStoragePath = value);
                 return;
             }
 
             if (attribute.Name == "BufferTempStoragePath")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BufferTempStoragePath = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BufferTempStoragePath");
+                ParseAttributeValue<string>(attribute, "BufferTempStoragePath", value => BufferTempStoragePath = value);
                 return;
             }
 

@@ -90,53 +90,25 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "VariableName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    VariableName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("VariableName");
+                ParseAttributeValue<string>(attribute, "VariableName", value => VariableName = value);
                 return;
             }
 
             if (attribute.Name == "Direction")
             {
-                ParameterDirection value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Direction = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Direction");
+                ParseAttributeValue<ParameterDirection>(attribute, "Direction", value => Direction = value);
                 return;
             }
 
             if (attribute.Name == "DataType")
             {
-                DbType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DataType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DataType");
+                ParseAttributeValue<DbType>(attribute, "DataType", value => DataType = value);
                 return;
             }
 
             if (attribute.Name == "Length")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Length = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Length");
+                ParseAttributeValue<int>(attribute, "Length", value => Length = value);
                 return;
             }
 

@@ -86,14 +86,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "AgentJob")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AgentJob = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AgentJob");
+                ParseAttributeValue<bool>(attribute, "AgentJob", value => AgentJob = value);
                 return;
             }
 
@@ -105,14 +98,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "ServerVersion")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ServerVersion = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ServerVersion");
+                ParseAttributeValue<int>(attribute, "ServerVersion", value => ServerVersion = value);
                 return;
             }
 

@@ -100,14 +100,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "SqlCommand")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SqlCommand = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SqlCommand");
+                ParseAttributeValue<string>(attribute, "SqlCommand", value => SqlCommand = value);
                 return;
             }
 

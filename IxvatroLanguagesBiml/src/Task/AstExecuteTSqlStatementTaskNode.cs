@@ -101,40 +101,19 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "ServerVersion")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ServerVersion = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ServerVersion");
+                ParseAttributeValue<int>(attribute, "ServerVersion", value => ServerVersion = value);
                 return;
             }
 
             if (attribute.Name == "SqlStatement")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SqlStatement = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SqlStatement");
+                ParseAttributeValue<string>(attribute, "SqlStatement", value => SqlStatement = value);
                 return;
             }
 
             if (attribute.Name == "Timeout")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Timeout = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Timeout");
+                ParseAttributeValue<int>(attribute, "Timeout", value => Timeout = value);
                 return;
             }
 

@@ -62,14 +62,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "ExternalFilePath")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ExternalFilePath = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ExternalFilePath");
+                ParseAttributeValue<string>(attribute, "ExternalFilePath", value => ExternalFilePath = value);
                 return;
             }
 

@@ -114,14 +114,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "Operation")
             {
-                FileSystemTaskOperation value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Operation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Operation");
+                ParseAttributeValue<FileSystemTaskOperation>(attribute, "Operation", value => Operation = value);
                 return;
             }
 

@@ -92,27 +92,13 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "FolderPath")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FolderPath = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FolderPath");
+                ParseAttributeValue<string>(attribute, "FolderPath", value => FolderPath = value);
                 return;
             }
 
             if (attribute.Name == "SearchRecursively")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SearchRecursively = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SearchRecursively");
+                ParseAttributeValue<bool>(attribute, "SearchRecursively", value => SearchRecursively = value);
                 return;
             }
 

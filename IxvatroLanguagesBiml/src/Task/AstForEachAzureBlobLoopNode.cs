@@ -132,14 +132,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "BlobPath")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BlobPath = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BlobPath");
+                ParseAttributeValue<string>(attribute, "BlobPath", value => BlobPath = value);
                 return;
             }
 
@@ -151,66 +144,31 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "Container")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Container = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Container");
+                ParseAttributeValue<string>(attribute, "Container", value => Container = value);
                 return;
             }
 
             if (attribute.Name == "FileNamePattern")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FileNamePattern = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FileNamePattern");
+                ParseAttributeValue<string>(attribute, "FileNamePattern", value => FileNamePattern = value);
                 return;
             }
 
             if (attribute.Name == "SearchRecursively")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SearchRecursively = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SearchRecursively");
+                ParseAttributeValue<bool>(attribute, "SearchRecursively", value => SearchRecursively = value);
                 return;
             }
 
             if (attribute.Name == "TimeRangeFrom")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TimeRangeFrom = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TimeRangeFrom");
+                ParseAttributeValue<string>(attribute, "TimeRangeFrom", value => TimeRangeFrom = value);
                 return;
             }
 
             if (attribute.Name == "TimeRangeTo")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TimeRangeTo = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TimeRangeTo");
+                ParseAttributeValue<string>(attribute, "TimeRangeTo", value => TimeRangeTo = value);
                 return;
             }
 

@@ -110,53 +110,25 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "FileNamePattern")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FileNamePattern = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FileNamePattern");
+                ParseAttributeValue<string>(attribute, "FileNamePattern", value => FileNamePattern = value);
                 return;
             }
 
             if (attribute.Name == "FolderPath")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FolderPath = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FolderPath");
+                ParseAttributeValue<string>(attribute, "FolderPath", value => FolderPath = value);
                 return;
             }
 
             if (attribute.Name == "SearchRecursively")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SearchRecursively = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SearchRecursively");
+                ParseAttributeValue<bool>(attribute, "SearchRecursively", value => SearchRecursively = value);
                 return;
             }
 
             if (attribute.Name == "UseFullyQualifiedFileName")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UseFullyQualifiedFileName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UseFullyQualifiedFileName");
+                ParseAttributeValue<bool>(attribute, "UseFullyQualifiedFileName", value => UseFullyQualifiedFileName = value);
                 return;
             }
 

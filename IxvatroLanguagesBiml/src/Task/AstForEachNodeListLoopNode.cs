@@ -149,27 +149,13 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "EnumerationType")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EnumerationType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EnumerationType");
+                ParseAttributeValue<string>(attribute, "EnumerationType", value => EnumerationType = value);
                 return;
             }
 
             if (attribute.Name == "InnerElementType")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    InnerElementType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("InnerElementType");
+                ParseAttributeValue<string>(attribute, "InnerElementType", value => InnerElementType = value);
                 return;
             }
 

@@ -80,40 +80,19 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "CountingExpression")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CountingExpression = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CountingExpression");
+                ParseAttributeValue<string>(attribute, "CountingExpression", value => CountingExpression = value);
                 return;
             }
 
             if (attribute.Name == "InitializerExpression")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    InitializerExpression = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("InitializerExpression");
+                ParseAttributeValue<string>(attribute, "InitializerExpression", value => InitializerExpression = value);
                 return;
             }
 
             if (attribute.Name == "LoopTestExpression")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    LoopTestExpression = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("LoopTestExpression");
+                ParseAttributeValue<string>(attribute, "LoopTestExpression", value => LoopTestExpression = value);
                 return;
             }
 

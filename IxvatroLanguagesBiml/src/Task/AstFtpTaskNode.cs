@@ -62,14 +62,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "Operation")
             {
-                FtpTaskOperation value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Operation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Operation");
+                ParseAttributeValue<FtpTaskOperation>(attribute, "Operation", value => Operation = value);
                 return;
             }
 

@@ -160,27 +160,13 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "DestinationFilePath")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DestinationFilePath = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DestinationFilePath");
+                ParseAttributeValue<string>(attribute, "DestinationFilePath", value => DestinationFilePath = value);
                 return;
             }
 
             if (attribute.Name == "DestinationHadoopFileType")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DestinationHadoopFileType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DestinationHadoopFileType");
+                ParseAttributeValue<string>(attribute, "DestinationHadoopFileType", value => DestinationHadoopFileType = value);
                 return;
             }
 
@@ -198,79 +184,37 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "IsRecursive")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsRecursive = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsRecursive");
+                ParseAttributeValue<bool>(attribute, "IsRecursive", value => IsRecursive = value);
                 return;
             }
 
             if (attribute.Name == "Operation")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Operation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Operation");
+                ParseAttributeValue<string>(attribute, "Operation", value => Operation = value);
                 return;
             }
 
             if (attribute.Name == "OverwriteDestination")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    OverwriteDestination = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("OverwriteDestination");
+                ParseAttributeValue<bool>(attribute, "OverwriteDestination", value => OverwriteDestination = value);
                 return;
             }
 
             if (attribute.Name == "SourceFilePath")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SourceFilePath = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SourceFilePath");
+                ParseAttributeValue<string>(attribute, "SourceFilePath", value => SourceFilePath = value);
                 return;
             }
 
             if (attribute.Name == "SourceHadoopFileType")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SourceHadoopFileType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SourceHadoopFileType");
+                ParseAttributeValue<string>(attribute, "SourceHadoopFileType", value => SourceHadoopFileType = value);
                 return;
             }
 
             if (attribute.Name == "TimeoutInMinutes")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TimeoutInMinutes = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TimeoutInMinutes");
+                ParseAttributeValue<int>(attribute, "TimeoutInMinutes", value => TimeoutInMinutes = value);
                 return;
             }
 

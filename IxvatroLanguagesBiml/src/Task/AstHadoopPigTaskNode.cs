@@ -92,27 +92,13 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "Source")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Source = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Source");
+                ParseAttributeValue<string>(attribute, "Source", value => Source = value);
                 return;
             }
 
             if (attribute.Name == "TimeoutInMinutes")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TimeoutInMinutes = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TimeoutInMinutes");
+                ParseAttributeValue<int>(attribute, "TimeoutInMinutes", value => TimeoutInMinutes = value);
                 return;
             }
 

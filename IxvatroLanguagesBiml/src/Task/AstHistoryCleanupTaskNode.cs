@@ -128,79 +128,37 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "OlderThanTimeUnitType")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    OlderThanTimeUnitType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("OlderThanTimeUnitType");
+                ParseAttributeValue<string>(attribute, "OlderThanTimeUnitType", value => OlderThanTimeUnitType = value);
                 return;
             }
 
             if (attribute.Name == "OlderThanTimeUnits")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    OlderThanTimeUnits = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("OlderThanTimeUnits");
+                ParseAttributeValue<int>(attribute, "OlderThanTimeUnits", value => OlderThanTimeUnits = value);
                 return;
             }
 
             if (attribute.Name == "RemoveBackupRestoreHistory")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    RemoveBackupRestoreHistory = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("RemoveBackupRestoreHistory");
+                ParseAttributeValue<bool>(attribute, "RemoveBackupRestoreHistory", value => RemoveBackupRestoreHistory = value);
                 return;
             }
 
             if (attribute.Name == "RemoveDBMaintenanceHistory")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    RemoveDBMaintenanceHistory = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("RemoveDBMaintenanceHistory");
+                ParseAttributeValue<bool>(attribute, "RemoveDBMaintenanceHistory", value => RemoveDBMaintenanceHistory = value);
                 return;
             }
 
             if (attribute.Name == "RemoveSqlAgentHistory")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    RemoveSqlAgentHistory = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("RemoveSqlAgentHistory");
+                ParseAttributeValue<bool>(attribute, "RemoveSqlAgentHistory", value => RemoveSqlAgentHistory = value);
                 return;
             }
 
             if (attribute.Name == "ServerVersion")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ServerVersion = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ServerVersion");
+                ParseAttributeValue<int>(attribute, "ServerVersion", value => ServerVersion = value);
                 return;
             }
 

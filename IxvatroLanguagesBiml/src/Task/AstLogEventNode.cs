@@ -70,14 +70,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "EventType")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EventType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EventType");
+                ParseAttributeValue<string>(attribute, "EventType", value => EventType = value);
                 return;
             }
 

@@ -80,40 +80,19 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "FileExtension")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FileExtension = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FileExtension");
+                ParseAttributeValue<string>(attribute, "FileExtension", value => FileExtension = value);
                 return;
             }
 
             if (attribute.Name == "Folder")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Folder = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Folder");
+                ParseAttributeValue<string>(attribute, "Folder", value => Folder = value);
                 return;
             }
 
             if (attribute.Name == "IncludeFirstLevelSubfolders")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IncludeFirstLevelSubfolders = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IncludeFirstLevelSubfolders");
+                ParseAttributeValue<bool>(attribute, "IncludeFirstLevelSubfolders", value => IncludeFirstLevelSubfolders = value);
                 return;
             }
 

@@ -131,14 +131,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "AgeBased")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AgeBased = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AgeBased");
+                ParseAttributeValue<bool>(attribute, "AgeBased", value => AgeBased = value);
                 return;
             }
 
@@ -150,79 +143,37 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "DeleteFromAllBricks")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DeleteFromAllBricks = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DeleteFromAllBricks");
+                ParseAttributeValue<bool>(attribute, "DeleteFromAllBricks", value => DeleteFromAllBricks = value);
                 return;
             }
 
             if (attribute.Name == "FileResource")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FileResource = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FileResource");
+                ParseAttributeValue<string>(attribute, "FileResource", value => FileResource = value);
                 return;
             }
 
             if (attribute.Name == "FileTypeSelected")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FileTypeSelected = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FileTypeSelected");
+                ParseAttributeValue<string>(attribute, "FileTypeSelected", value => FileTypeSelected = value);
                 return;
             }
 
             if (attribute.Name == "OlderThanTimeUnitType")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    OlderThanTimeUnitType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("OlderThanTimeUnitType");
+                ParseAttributeValue<string>(attribute, "OlderThanTimeUnitType", value => OlderThanTimeUnitType = value);
                 return;
             }
 
             if (attribute.Name == "OlderThanTimeUnits")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    OlderThanTimeUnits = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("OlderThanTimeUnits");
+                ParseAttributeValue<int>(attribute, "OlderThanTimeUnits", value => OlderThanTimeUnits = value);
                 return;
             }
 
             if (attribute.Name == "ServerVersion")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ServerVersion = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ServerVersion");
+                ParseAttributeValue<int>(attribute, "ServerVersion", value => ServerVersion = value);
                 return;
             }
 

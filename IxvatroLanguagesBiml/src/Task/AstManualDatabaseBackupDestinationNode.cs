@@ -62,14 +62,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "ExistingBackupsAction")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ExistingBackupsAction = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ExistingBackupsAction");
+                ParseAttributeValue<string>(attribute, "ExistingBackupsAction", value => ExistingBackupsAction = value);
                 return;
             }
 

@@ -62,14 +62,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "UnspecifiedColumnDefaultUsageType")
             {
-                MergeColumnUsage value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UnspecifiedColumnDefaultUsageType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UnspecifiedColumnDefaultUsageType");
+                ParseAttributeValue<MergeColumnUsage>(attribute, "UnspecifiedColumnDefaultUsageType", value => UnspecifiedColumnDefaultUsageType = value);
                 return;
             }
 

@@ -210,40 +210,19 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "DataFileOverWritable")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DataFileOverWritable = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DataFileOverWritable");
+                ParseAttributeValue<bool>(attribute, "DataFileOverWritable", value => DataFileOverWritable = value);
                 return;
             }
 
             if (attribute.Name == "EncryptionAlgorithm")
             {
-                MessageQueueTaskEncryptionAlgorithm value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EncryptionAlgorithm = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EncryptionAlgorithm");
+                ParseAttributeValue<MessageQueueTaskEncryptionAlgorithm>(attribute, "EncryptionAlgorithm", value => EncryptionAlgorithm = value);
                 return;
             }
 
             if (attribute.Name == "ErrorIfMessageTimeout")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ErrorIfMessageTimeout = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ErrorIfMessageTimeout");
+                ParseAttributeValue<bool>(attribute, "ErrorIfMessageTimeout", value => ErrorIfMessageTimeout = value);
                 return;
             }
 
@@ -255,92 +234,43 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "ReceiveMessageFromPackageFilter")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ReceiveMessageFromPackageFilter = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ReceiveMessageFromPackageFilter");
+                ParseAttributeValue<string>(attribute, "ReceiveMessageFromPackageFilter", value => ReceiveMessageFromPackageFilter = value);
                 return;
             }
 
             if (attribute.Name == "ReceiveMessageTimeout")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ReceiveMessageTimeout = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ReceiveMessageTimeout");
+                ParseAttributeValue<int>(attribute, "ReceiveMessageTimeout", value => ReceiveMessageTimeout = value);
                 return;
             }
 
             if (attribute.Name == "RemoveFromQueue")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    RemoveFromQueue = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("RemoveFromQueue");
+                ParseAttributeValue<bool>(attribute, "RemoveFromQueue", value => RemoveFromQueue = value);
                 return;
             }
 
             if (attribute.Name == "StringCompareType")
             {
-                MessageQueueTaskStringCompareType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    StringCompareType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("StringCompareType");
+                ParseAttributeValue<MessageQueueTaskStringCompareType>(attribute, "StringCompareType", value => StringCompareType = value);
                 return;
             }
 
             if (attribute.Name == "StringCompareValue")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    StringCompareValue = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("StringCompareValue");
+                ParseAttributeValue<string>(attribute, "StringCompareValue", value => StringCompareValue = value);
                 return;
             }
 
             if (attribute.Name == "Use2000Format")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Use2000Format = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Use2000Format");
+                ParseAttributeValue<bool>(attribute, "Use2000Format", value => Use2000Format = value);
                 return;
             }
 
             if (attribute.Name == "UseEncryption")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UseEncryption = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UseEncryption");
+                ParseAttributeValue<bool>(attribute, "UseEncryption", value => UseEncryption = value);
                 return;
             }
 

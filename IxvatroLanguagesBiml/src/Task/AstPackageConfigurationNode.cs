@@ -91,14 +91,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "Target")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Target = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Target");
+                ParseAttributeValue<string>(attribute, "Target", value => Target = value);
                 return;
             }
 

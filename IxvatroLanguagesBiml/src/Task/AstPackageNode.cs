@@ -270,261 +270,121 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "ProtectionLevel")
             {
-                ProtectionLevel value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ProtectionLevel = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ProtectionLevel");
+                ParseAttributeValue<ProtectionLevel>(attribute, "ProtectionLevel", value => ProtectionLevel = value);
                 return;
             }
 
             if (attribute.Name == "PackagePassword")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PackagePassword = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PackagePassword");
+                ParseAttributeValue<string>(attribute, "PackagePassword", value => PackagePassword = value);
                 return;
             }
 
             if (attribute.Name == "VersionMajor")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    VersionMajor = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("VersionMajor");
+                ParseAttributeValue<int>(attribute, "VersionMajor", value => VersionMajor = value);
                 return;
             }
 
             if (attribute.Name == "VersionMinor")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    VersionMinor = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("VersionMinor");
+                ParseAttributeValue<int>(attribute, "VersionMinor", value => VersionMinor = value);
                 return;
             }
 
             if (attribute.Name == "VersionBuild")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    VersionBuild = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("VersionBuild");
+                ParseAttributeValue<int>(attribute, "VersionBuild", value => VersionBuild = value);
                 return;
             }
 
             if (attribute.Name == "VersionGuid")
             {
-                Guid value;
-                if (TryParseValue(attribute, out value))
-                {
-                    VersionGuid = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("VersionGuid");
+                ParseAttributeValue<Guid>(attribute, "VersionGuid", value => VersionGuid = value);
                 return;
             }
 
             if (attribute.Name == "CreatorName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CreatorName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CreatorName");
+                ParseAttributeValue<string>(attribute, "CreatorName", value => CreatorName = value);
                 return;
             }
 
             if (attribute.Name == "CreatorComputerName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CreatorComputerName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CreatorComputerName");
+                ParseAttributeValue<string>(attribute, "CreatorComputerName", value => CreatorComputerName = value);
                 return;
             }
 
             if (attribute.Name == "CreationDate")
             {
-                DateTime value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CreationDate = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CreationDate");
+                ParseAttributeValue<DateTime>(attribute, "CreationDate", value => CreationDate = value);
                 return;
             }
 
             if (attribute.Name == "MaxConcurrentExecutables")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MaxConcurrentExecutables = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MaxConcurrentExecutables");
+                ParseAttributeValue<int>(attribute, "MaxConcurrentExecutables", value => MaxConcurrentExecutables = value);
                 return;
             }
 
             if (attribute.Name == "PriorityClass")
             {
-                PackagePriorityClass value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PriorityClass = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PriorityClass");
+                ParseAttributeValue<PackagePriorityClass>(attribute, "PriorityClass", value => PriorityClass = value);
                 return;
             }
 
             if (attribute.Name == "CheckpointUsage")
             {
-                CheckpointUsage value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CheckpointUsage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CheckpointUsage");
+                ParseAttributeValue<CheckpointUsage>(attribute, "CheckpointUsage", value => CheckpointUsage = value);
                 return;
             }
 
             if (attribute.Name == "SaveCheckpoints")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SaveCheckpoints = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SaveCheckpoints");
+                ParseAttributeValue<bool>(attribute, "SaveCheckpoints", value => SaveCheckpoints = value);
                 return;
             }
 
             if (attribute.Name == "CheckpointFileName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CheckpointFileName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CheckpointFileName");
+                ParseAttributeValue<string>(attribute, "CheckpointFileName", value => CheckpointFileName = value);
                 return;
             }
 
             if (attribute.Name == "DisablePackageConfigurations")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DisablePackageConfigurations = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DisablePackageConfigurations");
+                ParseAttributeValue<bool>(attribute, "DisablePackageConfigurations", value => DisablePackageConfigurations = value);
                 return;
             }
 
             if (attribute.Name == "SuppressConfigurationWarnings")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SuppressConfigurationWarnings = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SuppressConfigurationWarnings");
+                ParseAttributeValue<bool>(attribute, "SuppressConfigurationWarnings", value => SuppressConfigurationWarnings = value);
                 return;
             }
 
             if (attribute.Name == "SsisPackageType")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SsisPackageType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SsisPackageType");
+                ParseAttributeValue<string>(attribute, "SsisPackageType", value => SsisPackageType = value);
                 return;
             }
 
             if (attribute.Name == "SsisVersionComments")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SsisVersionComments = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SsisVersionComments");
+                ParseAttributeValue<string>(attribute, "SsisVersionComments", value => SsisVersionComments = value);
                 return;
             }
 
             if (attribute.Name == "PackageFileName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PackageFileName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PackageFileName");
+                ParseAttributeValue<string>(attribute, "PackageFileName", value => PackageFileName = value);
                 return;
             }
 
             if (attribute.Name == "ProjectFileName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ProjectFileName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ProjectFileName");
+                ParseAttributeValue<string>(attribute, "ProjectFileName", value => ProjectFileName = value);
                 return;
             }
 

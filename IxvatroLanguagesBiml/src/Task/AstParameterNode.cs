@@ -98,66 +98,31 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "DataType")
             {
-                TypeCode value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DataType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DataType");
+                ParseAttributeValue<TypeCode>(attribute, "DataType", value => DataType = value);
                 return;
             }
 
             if (attribute.Name == "IsRequired")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsRequired = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsRequired");
+                ParseAttributeValue<bool>(attribute, "IsRequired", value => IsRequired = value);
                 return;
             }
 
             if (attribute.Name == "IsSensitive")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsSensitive = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsSensitive");
+                ParseAttributeValue<bool>(attribute, "IsSensitive", value => IsSensitive = value);
                 return;
             }
 
             if (attribute.Name == "Value")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Value = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Value");
+                ParseAttributeValue<string>(attribute, "Value", value => Value = value);
                 return;
             }
 
             if (attribute.Name == "IncludeInDebugDump")
             {
-                IncludeInDebugDump value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IncludeInDebugDump = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IncludeInDebugDump");
+                ParseAttributeValue<IncludeInDebugDump>(attribute, "IncludeInDebugDump", value => IncludeInDebugDump = value);
                 return;
             }
 

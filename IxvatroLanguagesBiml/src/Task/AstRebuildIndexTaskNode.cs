@@ -71,27 +71,13 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "DatabaseSelectionMode")
             {
-                MaintenancePlanDatabaseSelectionMode value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DatabaseSelectionMode = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DatabaseSelectionMode");
+                ParseAttributeValue<MaintenancePlanDatabaseSelectionMode>(attribute, "DatabaseSelectionMode", value => DatabaseSelectionMode = value);
                 return;
             }
 
             if (attribute.Name == "ObjectSelectionMode")
             {
-                MaintenancePlanObjectSelectionMode value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ObjectSelectionMode = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ObjectSelectionMode");
+                ParseAttributeValue<MaintenancePlanObjectSelectionMode>(attribute, "ObjectSelectionMode", value => ObjectSelectionMode = value);
                 return;
             }
 

@@ -62,14 +62,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "RetryCount")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    RetryCount = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("RetryCount");
+                ParseAttributeValue<int>(attribute, "RetryCount", value => RetryCount = value);
                 return;
             }
 

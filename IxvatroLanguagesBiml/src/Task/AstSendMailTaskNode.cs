@@ -173,53 +173,25 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "BccLine")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BccLine = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BccLine");
+                ParseAttributeValue<string>(attribute, "BccLine", value => BccLine = value);
                 return;
             }
 
             if (attribute.Name == "CCLine")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CCLine = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CCLine");
+                ParseAttributeValue<string>(attribute, "CCLine", value => CCLine = value);
                 return;
             }
 
             if (attribute.Name == "FromLine")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FromLine = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FromLine");
+                ParseAttributeValue<string>(attribute, "FromLine", value => FromLine = value);
                 return;
             }
 
             if (attribute.Name == "Priority")
             {
-                SendMailTaskPriority value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Priority = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Priority");
+                ParseAttributeValue<SendMailTaskPriority>(attribute, "Priority", value => Priority = value);
                 return;
             }
 
@@ -231,27 +203,13 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "Subject")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Subject = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Subject");
+                ParseAttributeValue<string>(attribute, "Subject", value => Subject = value);
                 return;
             }
 
             if (attribute.Name == "ToLine")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ToLine = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ToLine");
+                ParseAttributeValue<string>(attribute, "ToLine", value => ToLine = value);
                 return;
             }
 

@@ -71,27 +71,13 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "EventType")
             {
-                EventType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EventType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EventType");
+                ParseAttributeValue<EventType>(attribute, "EventType", value => EventType = value);
                 return;
             }
 
             if (attribute.Name == "Language")
             {
-                TaskScriptLanguageType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Language = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Language");
+                ParseAttributeValue<TaskScriptLanguageType>(attribute, "Language", value => Language = value);
                 return;
             }
 

@@ -219,144 +219,67 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "DelayValidation")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DelayValidation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DelayValidation");
+                ParseAttributeValue<bool>(attribute, "DelayValidation", value => DelayValidation = value);
                 return;
             }
 
             if (attribute.Name == "Disabled")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Disabled = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Disabled");
+                ParseAttributeValue<bool>(attribute, "Disabled", value => Disabled = value);
                 return;
             }
 
             if (attribute.Name == "LoggingMode")
             {
-                LoggingMode value;
-                if (TryParseValue(attribute, out value))
-                {
-                    LoggingMode = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("LoggingMode");
+                ParseAttributeValue<LoggingMode>(attribute, "LoggingMode", value => LoggingMode = value);
                 return;
             }
 
             if (attribute.Name == "DisableEventHandlers")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DisableEventHandlers = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DisableEventHandlers");
+                ParseAttributeValue<bool>(attribute, "DisableEventHandlers", value => DisableEventHandlers = value);
                 return;
             }
 
             if (attribute.Name == "FailPackageOnFailure")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FailPackageOnFailure = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FailPackageOnFailure");
+                ParseAttributeValue<bool>(attribute, "FailPackageOnFailure", value => FailPackageOnFailure = value);
                 return;
             }
 
             if (attribute.Name == "FailParentOnFailure")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FailParentOnFailure = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FailParentOnFailure");
+                ParseAttributeValue<bool>(attribute, "FailParentOnFailure", value => FailParentOnFailure = value);
                 return;
             }
 
             if (attribute.Name == "ForceExecutionResult")
             {
-                ForceExecutionResult value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ForceExecutionResult = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ForceExecutionResult");
+                ParseAttributeValue<ForceExecutionResult>(attribute, "ForceExecutionResult", value => ForceExecutionResult = value);
                 return;
             }
 
             if (attribute.Name == "IsolationLevel")
             {
-                TransactionIsolationLevel value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsolationLevel = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsolationLevel");
+                ParseAttributeValue<TransactionIsolationLevel>(attribute, "IsolationLevel", value => IsolationLevel = value);
                 return;
             }
 
             if (attribute.Name == "TransactionOption")
             {
-                TransactionOption value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TransactionOption = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TransactionOption");
+                ParseAttributeValue<TransactionOption>(attribute, "TransactionOption", value => TransactionOption = value);
                 return;
             }
 
             if (attribute.Name == "LocaleId")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    LocaleId = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("LocaleId");
+                ParseAttributeValue<int>(attribute, "LocaleId", value => LocaleId = value);
                 return;
             }
 
             if (attribute.Name == "MaximumErrorCount")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MaximumErrorCount = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MaximumErrorCount");
+                ParseAttributeValue<int>(attribute, "MaximumErrorCount", value => MaximumErrorCount = value);
                 return;
             }
 

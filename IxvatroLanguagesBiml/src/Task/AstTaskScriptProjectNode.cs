@@ -105,66 +105,31 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "EntryPoint")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EntryPoint = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EntryPoint");
+                ParseAttributeValue<string>(attribute, "EntryPoint", value => EntryPoint = value);
                 return;
             }
 
             if (attribute.Name == "ScriptLanguage")
             {
-                ScriptProjectLanguage value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ScriptLanguage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ScriptLanguage");
+                ParseAttributeValue<ScriptProjectLanguage>(attribute, "ScriptLanguage", value => ScriptLanguage = value);
                 return;
             }
 
             if (attribute.Name == "TargetFrameworkVersion")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TargetFrameworkVersion = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TargetFrameworkVersion");
+                ParseAttributeValue<int>(attribute, "TargetFrameworkVersion", value => TargetFrameworkVersion = value);
                 return;
             }
 
             if (attribute.Name == "VstaMajorVersion")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    VstaMajorVersion = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("VstaMajorVersion");
+                ParseAttributeValue<int>(attribute, "VstaMajorVersion", value => VstaMajorVersion = value);
                 return;
             }
 
             if (attribute.Name == "VstaMinorVersion")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    VstaMinorVersion = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("VstaMinorVersion");
+                ParseAttributeValue<int>(attribute, "VstaMinorVersion", value => VstaMinorVersion = value);
                 return;
             }
 

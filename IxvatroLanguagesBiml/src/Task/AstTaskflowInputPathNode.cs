@@ -137,92 +137,43 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "EvaluationOperation")
             {
-                TaskEvaluationOperationType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EvaluationOperation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EvaluationOperation");
+                ParseAttributeValue<TaskEvaluationOperationType>(attribute, "EvaluationOperation", value => EvaluationOperation = value);
                 return;
             }
 
             if (attribute.Name == "EvaluationValue")
             {
-                TaskEvaluationOperationValue value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EvaluationValue = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EvaluationValue");
+                ParseAttributeValue<TaskEvaluationOperationValue>(attribute, "EvaluationValue", value => EvaluationValue = value);
                 return;
             }
 
             if (attribute.Name == "Expression")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Expression = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Expression");
+                ParseAttributeValue<string>(attribute, "Expression", value => Expression = value);
                 return;
             }
 
             if (attribute.Name == "SsisObjectName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SsisObjectName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SsisObjectName");
+                ParseAttributeValue<string>(attribute, "SsisObjectName", value => SsisObjectName = value);
                 return;
             }
 
             if (attribute.Name == "PathAnnotation")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PathAnnotation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PathAnnotation");
+                ParseAttributeValue<string>(attribute, "PathAnnotation", value => PathAnnotation = value);
                 return;
             }
 
             if (attribute.Name == "PipelinePathRefId")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PipelinePathRefId = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PipelinePathRefId");
+                ParseAttributeValue<string>(attribute, "PipelinePathRefId", value => PipelinePathRefId = value);
                 return;
             }
 
             if (attribute.Name == "SsisName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SsisName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SsisName");
+                ParseAttributeValue<string>(attribute, "SsisName", value => SsisName = value);
                 return;
             }
 

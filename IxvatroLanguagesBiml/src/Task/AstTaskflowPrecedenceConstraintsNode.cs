@@ -70,14 +70,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "LogicalType")
             {
-                LogicalOperationType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    LogicalType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("LogicalType");
+                ParseAttributeValue<LogicalOperationType>(attribute, "LogicalType", value => LogicalType = value);
                 return;
             }
 

@@ -80,40 +80,19 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "File")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    File = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("File");
+                ParseAttributeValue<string>(attribute, "File", value => File = value);
                 return;
             }
 
             if (attribute.Name == "Folder")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Folder = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Folder");
+                ParseAttributeValue<string>(attribute, "Folder", value => Folder = value);
                 return;
             }
 
             if (attribute.Name == "NetworkShare")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    NetworkShare = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("NetworkShare");
+                ParseAttributeValue<string>(attribute, "NetworkShare", value => NetworkShare = value);
                 return;
             }
 

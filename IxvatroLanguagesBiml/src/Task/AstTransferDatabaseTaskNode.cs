@@ -137,14 +137,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "Action")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Action = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Action");
+                ParseAttributeValue<string>(attribute, "Action", value => Action = value);
                 return;
             }
 
@@ -156,40 +149,19 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "DestinationDatabaseName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DestinationDatabaseName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DestinationDatabaseName");
+                ParseAttributeValue<string>(attribute, "DestinationDatabaseName", value => DestinationDatabaseName = value);
                 return;
             }
 
             if (attribute.Name == "DestinationOverwrite")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DestinationOverwrite = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DestinationOverwrite");
+                ParseAttributeValue<string>(attribute, "DestinationOverwrite", value => DestinationOverwrite = value);
                 return;
             }
 
             if (attribute.Name == "ReattachSourceDatabase")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ReattachSourceDatabase = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ReattachSourceDatabase");
+                ParseAttributeValue<bool>(attribute, "ReattachSourceDatabase", value => ReattachSourceDatabase = value);
                 return;
             }
 
@@ -201,27 +173,13 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "SourceDatabaseName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SourceDatabaseName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SourceDatabaseName");
+                ParseAttributeValue<string>(attribute, "SourceDatabaseName", value => SourceDatabaseName = value);
                 return;
             }
 
             if (attribute.Name == "TakeDatabaseOffline")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TakeDatabaseOffline = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TakeDatabaseOffline");
+                ParseAttributeValue<bool>(attribute, "TakeDatabaseOffline", value => TakeDatabaseOffline = value);
                 return;
             }
 

@@ -115,14 +115,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "EnableJobsAtDestination")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EnableJobsAtDestination = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EnableJobsAtDestination");
+                ParseAttributeValue<bool>(attribute, "EnableJobsAtDestination", value => EnableJobsAtDestination = value);
                 return;
             }
 
@@ -134,14 +127,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "IfObjectExists")
             {
-                TransferTaskObjectExistsOption value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IfObjectExists = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IfObjectExists");
+                ParseAttributeValue<TransferTaskObjectExistsOption>(attribute, "IfObjectExists", value => IfObjectExists = value);
                 return;
             }
 

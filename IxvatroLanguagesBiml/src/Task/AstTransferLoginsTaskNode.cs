@@ -126,14 +126,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "CopySids")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopySids = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopySids");
+                ParseAttributeValue<bool>(attribute, "CopySids", value => CopySids = value);
                 return;
             }
 
@@ -145,14 +138,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "LoginsToTransfer")
             {
-                TransferLoginsTaskLoginsToTransfer value;
-                if (TryParseValue(attribute, out value))
-                {
-                    LoginsToTransfer = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("LoginsToTransfer");
+                ParseAttributeValue<TransferLoginsTaskLoginsToTransfer>(attribute, "LoginsToTransfer", value => LoginsToTransfer = value);
                 return;
             }
 
@@ -164,14 +150,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "IfObjectExists")
             {
-                TransferTaskObjectExistsOption value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IfObjectExists = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IfObjectExists");
+                ParseAttributeValue<TransferTaskObjectExistsOption>(attribute, "IfObjectExists", value => IfObjectExists = value);
                 return;
             }
 

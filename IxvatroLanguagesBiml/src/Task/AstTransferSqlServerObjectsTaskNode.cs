@@ -561,352 +561,163 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "CopyAllDefaults")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyAllDefaults = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyAllDefaults");
+                ParseAttributeValue<bool>(attribute, "CopyAllDefaults", value => CopyAllDefaults = value);
                 return;
             }
 
             if (attribute.Name == "CopyAllDriObjects")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyAllDriObjects = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyAllDriObjects");
+                ParseAttributeValue<bool>(attribute, "CopyAllDriObjects", value => CopyAllDriObjects = value);
                 return;
             }
 
             if (attribute.Name == "CopyAllObjects")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyAllObjects = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyAllObjects");
+                ParseAttributeValue<bool>(attribute, "CopyAllObjects", value => CopyAllObjects = value);
                 return;
             }
 
             if (attribute.Name == "CopyAllPartitionFunctions")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyAllPartitionFunctions = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyAllPartitionFunctions");
+                ParseAttributeValue<bool>(attribute, "CopyAllPartitionFunctions", value => CopyAllPartitionFunctions = value);
                 return;
             }
 
             if (attribute.Name == "CopyAllPartitionSchemes")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyAllPartitionSchemes = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyAllPartitionSchemes");
+                ParseAttributeValue<bool>(attribute, "CopyAllPartitionSchemes", value => CopyAllPartitionSchemes = value);
                 return;
             }
 
             if (attribute.Name == "CopyAllRules")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyAllRules = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyAllRules");
+                ParseAttributeValue<bool>(attribute, "CopyAllRules", value => CopyAllRules = value);
                 return;
             }
 
             if (attribute.Name == "CopyAllSchemas")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyAllSchemas = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyAllSchemas");
+                ParseAttributeValue<bool>(attribute, "CopyAllSchemas", value => CopyAllSchemas = value);
                 return;
             }
 
             if (attribute.Name == "CopyAllSqlAssemblies")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyAllSqlAssemblies = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyAllSqlAssemblies");
+                ParseAttributeValue<bool>(attribute, "CopyAllSqlAssemblies", value => CopyAllSqlAssemblies = value);
                 return;
             }
 
             if (attribute.Name == "CopyAllStoredProcedures")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyAllStoredProcedures = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyAllStoredProcedures");
+                ParseAttributeValue<bool>(attribute, "CopyAllStoredProcedures", value => CopyAllStoredProcedures = value);
                 return;
             }
 
             if (attribute.Name == "CopyAllTables")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyAllTables = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyAllTables");
+                ParseAttributeValue<bool>(attribute, "CopyAllTables", value => CopyAllTables = value);
                 return;
             }
 
             if (attribute.Name == "CopyAllUserDefinedAggregates")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyAllUserDefinedAggregates = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyAllUserDefinedAggregates");
+                ParseAttributeValue<bool>(attribute, "CopyAllUserDefinedAggregates", value => CopyAllUserDefinedAggregates = value);
                 return;
             }
 
             if (attribute.Name == "CopyAllUserDefinedDataTypes")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyAllUserDefinedDataTypes = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyAllUserDefinedDataTypes");
+                ParseAttributeValue<bool>(attribute, "CopyAllUserDefinedDataTypes", value => CopyAllUserDefinedDataTypes = value);
                 return;
             }
 
             if (attribute.Name == "CopyAllUserDefinedFunctions")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyAllUserDefinedFunctions = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyAllUserDefinedFunctions");
+                ParseAttributeValue<bool>(attribute, "CopyAllUserDefinedFunctions", value => CopyAllUserDefinedFunctions = value);
                 return;
             }
 
             if (attribute.Name == "CopyAllUserDefinedTypes")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyAllUserDefinedTypes = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyAllUserDefinedTypes");
+                ParseAttributeValue<bool>(attribute, "CopyAllUserDefinedTypes", value => CopyAllUserDefinedTypes = value);
                 return;
             }
 
             if (attribute.Name == "CopyAllViews")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyAllViews = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyAllViews");
+                ParseAttributeValue<bool>(attribute, "CopyAllViews", value => CopyAllViews = value);
                 return;
             }
 
             if (attribute.Name == "CopyAllXmlSchemaCollections")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyAllXmlSchemaCollections = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyAllXmlSchemaCollections");
+                ParseAttributeValue<bool>(attribute, "CopyAllXmlSchemaCollections", value => CopyAllXmlSchemaCollections = value);
                 return;
             }
 
             if (attribute.Name == "CopyData")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyData = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyData");
+                ParseAttributeValue<bool>(attribute, "CopyData", value => CopyData = value);
                 return;
             }
 
             if (attribute.Name == "CopyDatabaseRoles")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyDatabaseRoles = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyDatabaseRoles");
+                ParseAttributeValue<bool>(attribute, "CopyDatabaseRoles", value => CopyDatabaseRoles = value);
                 return;
             }
 
             if (attribute.Name == "CopyDatabaseUsers")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyDatabaseUsers = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyDatabaseUsers");
+                ParseAttributeValue<bool>(attribute, "CopyDatabaseUsers", value => CopyDatabaseUsers = value);
                 return;
             }
 
             if (attribute.Name == "CopyForeignKeys")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyForeignKeys = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyForeignKeys");
+                ParseAttributeValue<bool>(attribute, "CopyForeignKeys", value => CopyForeignKeys = value);
                 return;
             }
 
             if (attribute.Name == "CopyFullTextIndexes")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyFullTextIndexes = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyFullTextIndexes");
+                ParseAttributeValue<bool>(attribute, "CopyFullTextIndexes", value => CopyFullTextIndexes = value);
                 return;
             }
 
             if (attribute.Name == "CopyIndexes")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyIndexes = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyIndexes");
+                ParseAttributeValue<bool>(attribute, "CopyIndexes", value => CopyIndexes = value);
                 return;
             }
 
             if (attribute.Name == "CopyObjectLevelPermissions")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyObjectLevelPermissions = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyObjectLevelPermissions");
+                ParseAttributeValue<bool>(attribute, "CopyObjectLevelPermissions", value => CopyObjectLevelPermissions = value);
                 return;
             }
 
             if (attribute.Name == "CopyPrimaryKeys")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyPrimaryKeys = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyPrimaryKeys");
+                ParseAttributeValue<bool>(attribute, "CopyPrimaryKeys", value => CopyPrimaryKeys = value);
                 return;
             }
 
             if (attribute.Name == "CopySchema")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopySchema = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopySchema");
+                ParseAttributeValue<bool>(attribute, "CopySchema", value => CopySchema = value);
                 return;
             }
 
             if (attribute.Name == "CopySqlServerLogins")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopySqlServerLogins = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopySqlServerLogins");
+                ParseAttributeValue<bool>(attribute, "CopySqlServerLogins", value => CopySqlServerLogins = value);
                 return;
             }
 
             if (attribute.Name == "CopyTriggers")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyTriggers = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyTriggers");
+                ParseAttributeValue<bool>(attribute, "CopyTriggers", value => CopyTriggers = value);
                 return;
             }
 
@@ -924,79 +735,37 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "DestinationTranslateChar")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DestinationTranslateChar = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DestinationTranslateChar");
+                ParseAttributeValue<bool>(attribute, "DestinationTranslateChar", value => DestinationTranslateChar = value);
                 return;
             }
 
             if (attribute.Name == "DropObjectsFirst")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DropObjectsFirst = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DropObjectsFirst");
+                ParseAttributeValue<bool>(attribute, "DropObjectsFirst", value => DropObjectsFirst = value);
                 return;
             }
 
             if (attribute.Name == "ExistingData")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ExistingData = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ExistingData");
+                ParseAttributeValue<string>(attribute, "ExistingData", value => ExistingData = value);
                 return;
             }
 
             if (attribute.Name == "GenerateScriptsInUnicode")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    GenerateScriptsInUnicode = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("GenerateScriptsInUnicode");
+                ParseAttributeValue<bool>(attribute, "GenerateScriptsInUnicode", value => GenerateScriptsInUnicode = value);
                 return;
             }
 
             if (attribute.Name == "IncludeDependentObjects")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IncludeDependentObjects = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IncludeDependentObjects");
+                ParseAttributeValue<bool>(attribute, "IncludeDependentObjects", value => IncludeDependentObjects = value);
                 return;
             }
 
             if (attribute.Name == "IncludeExtendedProperties")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IncludeExtendedProperties = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IncludeExtendedProperties");
+                ParseAttributeValue<bool>(attribute, "IncludeExtendedProperties", value => IncludeExtendedProperties = value);
                 return;
             }
 
@@ -1014,92 +783,43 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "SourceTranslateChar")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SourceTranslateChar = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SourceTranslateChar");
+                ParseAttributeValue<bool>(attribute, "SourceTranslateChar", value => SourceTranslateChar = value);
                 return;
             }
 
             if (attribute.Name == "UseCollation")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UseCollation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UseCollation");
+                ParseAttributeValue<bool>(attribute, "UseCollation", value => UseCollation = value);
                 return;
             }
 
             if (attribute.Name == "UserDefinedAggregates")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UserDefinedAggregates = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UserDefinedAggregates");
+                ParseAttributeValue<bool>(attribute, "UserDefinedAggregates", value => UserDefinedAggregates = value);
                 return;
             }
 
             if (attribute.Name == "UserDefinedDataTypes")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UserDefinedDataTypes = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UserDefinedDataTypes");
+                ParseAttributeValue<bool>(attribute, "UserDefinedDataTypes", value => UserDefinedDataTypes = value);
                 return;
             }
 
             if (attribute.Name == "UserDefinedFunctions")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UserDefinedFunctions = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UserDefinedFunctions");
+                ParseAttributeValue<bool>(attribute, "UserDefinedFunctions", value => UserDefinedFunctions = value);
                 return;
             }
 
             if (attribute.Name == "UserDefinedTypes")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UserDefinedTypes = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UserDefinedTypes");
+                ParseAttributeValue<bool>(attribute, "UserDefinedTypes", value => UserDefinedTypes = value);
                 return;
             }
 
             if (attribute.Name == "Users")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Users = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Users");
+                ParseAttributeValue<bool>(attribute, "Users", value => Users = value);
                 return;
             }
 

@@ -62,14 +62,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "Table")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Table = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Table");
+                ParseAttributeValue<string>(attribute, "Table", value => Table = value);
                 return;
             }
 

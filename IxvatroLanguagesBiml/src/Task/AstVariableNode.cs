@@ -152,131 +152,61 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "DataType")
             {
-                TypeCode value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DataType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DataType");
+                ParseAttributeValue<TypeCode>(attribute, "DataType", value => DataType = value);
                 return;
             }
 
             if (attribute.Name == "Namespace")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Namespace = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Namespace");
+                ParseAttributeValue<string>(attribute, "Namespace", value => Namespace = value);
                 return;
             }
 
             if (attribute.Name == "EvaluateAsExpression")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EvaluateAsExpression = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EvaluateAsExpression");
+                ParseAttributeValue<bool>(attribute, "EvaluateAsExpression", value => EvaluateAsExpression = value);
                 return;
             }
 
             if (attribute.Name == "ReadOnly")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ReadOnly = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ReadOnly");
+                ParseAttributeValue<bool>(attribute, "ReadOnly", value => ReadOnly = value);
                 return;
             }
 
             if (attribute.Name == "RaiseChangedEvent")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    RaiseChangedEvent = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("RaiseChangedEvent");
+                ParseAttributeValue<bool>(attribute, "RaiseChangedEvent", value => RaiseChangedEvent = value);
                 return;
             }
 
             if (attribute.Name == "IncludeInDebugDump")
             {
-                IncludeInDebugDump value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IncludeInDebugDump = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IncludeInDebugDump");
+                ParseAttributeValue<IncludeInDebugDump>(attribute, "IncludeInDebugDump", value => IncludeInDebugDump = value);
                 return;
             }
 
             if (attribute.Name == "InheritFromPackageParentConfigurationString")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    InheritFromPackageParentConfigurationString = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("InheritFromPackageParentConfigurationString");
+                ParseAttributeValue<string>(attribute, "InheritFromPackageParentConfigurationString", value => InheritFromPackageParentConfigurationString = value);
                 return;
             }
 
             if (attribute.Name == "Id")
             {
-                Guid value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Id = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Id");
+                ParseAttributeValue<Guid>(attribute, "Id", value => Id = value);
                 return;
             }
 
             if (attribute.Name == "IsSystemVariable")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsSystemVariable = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsSystemVariable");
+                ParseAttributeValue<bool>(attribute, "IsSystemVariable", value => IsSystemVariable = value);
                 return;
             }
 
             if (attribute.Name == "VariableValue")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    VariableValue = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("VariableValue");
+                ParseAttributeValue<string>(attribute, "VariableValue", value => VariableValue = value);
                 return;
             }
 

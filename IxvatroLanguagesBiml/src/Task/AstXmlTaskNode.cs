@@ -272,118 +272,55 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "DiffAlgorithm")
             {
-                XmlTaskDiffAlgorithm value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DiffAlgorithm = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DiffAlgorithm");
+                ParseAttributeValue<XmlTaskDiffAlgorithm>(attribute, "DiffAlgorithm", value => DiffAlgorithm = value);
                 return;
             }
 
             if (attribute.Name == "FailOnDifference")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FailOnDifference = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FailOnDifference");
+                ParseAttributeValue<bool>(attribute, "FailOnDifference", value => FailOnDifference = value);
                 return;
             }
 
             if (attribute.Name == "FailOnValidationFail")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FailOnValidationFail = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FailOnValidationFail");
+                ParseAttributeValue<bool>(attribute, "FailOnValidationFail", value => FailOnValidationFail = value);
                 return;
             }
 
             if (attribute.Name == "OperationType")
             {
-                XmlTaskOperationType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    OperationType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("OperationType");
+                ParseAttributeValue<XmlTaskOperationType>(attribute, "OperationType", value => OperationType = value);
                 return;
             }
 
             if (attribute.Name == "OverwriteDestination")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    OverwriteDestination = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("OverwriteDestination");
+                ParseAttributeValue<bool>(attribute, "OverwriteDestination", value => OverwriteDestination = value);
                 return;
             }
 
             if (attribute.Name == "PutResultInOneNode")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PutResultInOneNode = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PutResultInOneNode");
+                ParseAttributeValue<bool>(attribute, "PutResultInOneNode", value => PutResultInOneNode = value);
                 return;
             }
 
             if (attribute.Name == "SaveOperationResult")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SaveOperationResult = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SaveOperationResult");
+                ParseAttributeValue<bool>(attribute, "SaveOperationResult", value => SaveOperationResult = value);
                 return;
             }
 
             if (attribute.Name == "ValidationType")
             {
-                XmlTaskValidationType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ValidationType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ValidationType");
+                ParseAttributeValue<XmlTaskValidationType>(attribute, "ValidationType", value => ValidationType = value);
                 return;
             }
 
             if (attribute.Name == "XPathOperation")
             {
-                XmlTaskXPathOperation value;
-                if (TryParseValue(attribute, out value))
-                {
-                    XPathOperation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("XPathOperation");
+                ParseAttributeValue<XmlTaskXPathOperation>(attribute, "XPathOperation", value => XPathOperation = value);
                 return;
             }
 

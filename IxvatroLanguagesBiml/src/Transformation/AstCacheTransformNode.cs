@@ -101,14 +101,7 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "TreatDuplicateKeysAsError")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TreatDuplicateKeysAsError = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TreatDuplicateKeysAsError");
+                ParseAttributeValue<bool>(attribute, "TreatDuplicateKeysAsError", value => TreatDuplicateKeysAsError = value);
                 return;
             }
 

@@ -106,66 +106,31 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "SourceColumn")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SourceColumn = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SourceColumn");
+                ParseAttributeValue<string>(attribute, "SourceColumn", value => SourceColumn = value);
                 return;
             }
 
             if (attribute.Name == "TargetColumn")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TargetColumn = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TargetColumn");
+                ParseAttributeValue<string>(attribute, "TargetColumn", value => TargetColumn = value);
                 return;
             }
 
             if (attribute.Name == "Operation")
             {
-                CharacterMappingOptions value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Operation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Operation");
+                ParseAttributeValue<CharacterMappingOptions>(attribute, "Operation", value => Operation = value);
                 return;
             }
 
             if (attribute.Name == "MappingType")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MappingType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MappingType");
+                ParseAttributeValue<string>(attribute, "MappingType", value => MappingType = value);
                 return;
             }
 
             if (attribute.Name == "ReplaceExisting")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ReplaceExisting = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ReplaceExisting");
+                ParseAttributeValue<bool>(attribute, "ReplaceExisting", value => ReplaceExisting = value);
                 return;
             }
 

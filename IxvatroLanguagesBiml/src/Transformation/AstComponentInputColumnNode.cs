@@ -185,157 +185,73 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "CodePage")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CodePage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CodePage");
+                ParseAttributeValue<int>(attribute, "CodePage", value => CodePage = value);
                 return;
             }
 
             if (attribute.Name == "DataType")
             {
-                DbType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DataType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DataType");
+                ParseAttributeValue<DbType>(attribute, "DataType", value => DataType = value);
                 return;
             }
 
             if (attribute.Name == "ErrorOrTruncationOperation")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ErrorOrTruncationOperation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ErrorOrTruncationOperation");
+                ParseAttributeValue<string>(attribute, "ErrorOrTruncationOperation", value => ErrorOrTruncationOperation = value);
                 return;
             }
 
             if (attribute.Name == "ErrorRowDisposition")
             {
-                ErrorRowDisposition value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ErrorRowDisposition = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ErrorRowDisposition");
+                ParseAttributeValue<ErrorRowDisposition>(attribute, "ErrorRowDisposition", value => ErrorRowDisposition = value);
                 return;
             }
 
             if (attribute.Name == "Length")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Length = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Length");
+                ParseAttributeValue<int>(attribute, "Length", value => Length = value);
                 return;
             }
 
             if (attribute.Name == "Precision")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Precision = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Precision");
+                ParseAttributeValue<int>(attribute, "Precision", value => Precision = value);
                 return;
             }
 
             if (attribute.Name == "Scale")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Scale = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Scale");
+                ParseAttributeValue<int>(attribute, "Scale", value => Scale = value);
                 return;
             }
 
             if (attribute.Name == "SortOrder")
             {
-                SortOrder value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SortOrder = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SortOrder");
+                ParseAttributeValue<SortOrder>(attribute, "SortOrder", value => SortOrder = value);
                 return;
             }
 
             if (attribute.Name == "SortPosition")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SortPosition = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SortPosition");
+                ParseAttributeValue<int>(attribute, "SortPosition", value => SortPosition = value);
                 return;
             }
 
             if (attribute.Name == "TruncationRowDisposition")
             {
-                TruncationRowDisposition value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TruncationRowDisposition = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TruncationRowDisposition");
+                ParseAttributeValue<TruncationRowDisposition>(attribute, "TruncationRowDisposition", value => TruncationRowDisposition = value);
                 return;
             }
 
             if (attribute.Name == "UsageType")
             {
-                ScriptProjectInputBufferColumnUsageType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UsageType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UsageType");
+                ParseAttributeValue<ScriptProjectInputBufferColumnUsageType>(attribute, "UsageType", value => UsageType = value);
                 return;
             }
 
             if (attribute.Name == "SourceColumn")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SourceColumn = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SourceColumn");
+                ParseAttributeValue<string>(attribute, "SourceColumn", value => SourceColumn = value);
                 return;
             }
 

@@ -122,66 +122,31 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "ErrorOrTruncationOperation")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ErrorOrTruncationOperation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ErrorOrTruncationOperation");
+                ParseAttributeValue<string>(attribute, "ErrorOrTruncationOperation", value => ErrorOrTruncationOperation = value);
                 return;
             }
 
             if (attribute.Name == "ErrorRowDisposition")
             {
-                ErrorRowDisposition value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ErrorRowDisposition = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ErrorRowDisposition");
+                ParseAttributeValue<ErrorRowDisposition>(attribute, "ErrorRowDisposition", value => ErrorRowDisposition = value);
                 return;
             }
 
             if (attribute.Name == "HasSideEffects")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    HasSideEffects = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("HasSideEffects");
+                ParseAttributeValue<bool>(attribute, "HasSideEffects", value => HasSideEffects = value);
                 return;
             }
 
             if (attribute.Name == "Identifier")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Identifier = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Identifier");
+                ParseAttributeValue<string>(attribute, "Identifier", value => Identifier = value);
                 return;
             }
 
             if (attribute.Name == "TruncationRowDisposition")
             {
-                TruncationRowDisposition value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TruncationRowDisposition = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TruncationRowDisposition");
+                ParseAttributeValue<TruncationRowDisposition>(attribute, "TruncationRowDisposition", value => TruncationRowDisposition = value);
                 return;
             }
 

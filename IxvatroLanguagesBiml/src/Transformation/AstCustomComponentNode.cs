@@ -130,66 +130,31 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "ComponentClassId")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ComponentClassId = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ComponentClassId");
+                ParseAttributeValue<string>(attribute, "ComponentClassId", value => ComponentClassId = value);
                 return;
             }
 
             if (attribute.Name == "ComponentTypeName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ComponentTypeName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ComponentTypeName");
+                ParseAttributeValue<string>(attribute, "ComponentTypeName", value => ComponentTypeName = value);
                 return;
             }
 
             if (attribute.Name == "ContactInfo")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ContactInfo = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ContactInfo");
+                ParseAttributeValue<string>(attribute, "ContactInfo", value => ContactInfo = value);
                 return;
             }
 
             if (attribute.Name == "UsesDispositions")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UsesDispositions = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UsesDispositions");
+                ParseAttributeValue<bool>(attribute, "UsesDispositions", value => UsesDispositions = value);
                 return;
             }
 
             if (attribute.Name == "Version")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Version = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Version");
+                ParseAttributeValue<int>(attribute, "Version", value => Version = value);
                 return;
             }
 

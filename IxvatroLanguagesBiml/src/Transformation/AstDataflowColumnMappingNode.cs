@@ -107,79 +107,37 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "SourceColumn")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SourceColumn = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SourceColumn");
+                ParseAttributeValue<string>(attribute, "SourceColumn", value => SourceColumn = value);
                 return;
             }
 
             if (attribute.Name == "TargetColumn")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TargetColumn = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TargetColumn");
+                ParseAttributeValue<string>(attribute, "TargetColumn", value => TargetColumn = value);
                 return;
             }
 
             if (attribute.Name == "IsUsed")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsUsed = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsUsed");
+                ParseAttributeValue<bool>(attribute, "IsUsed", value => IsUsed = value);
                 return;
             }
 
             if (attribute.Name == "SortKeyPosition")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SortKeyPosition = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SortKeyPosition");
+                ParseAttributeValue<int>(attribute, "SortKeyPosition", value => SortKeyPosition = value);
                 return;
             }
 
             if (attribute.Name == "Mapping")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Mapping = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Mapping");
+                ParseAttributeValue<string>(attribute, "Mapping", value => Mapping = value);
                 return;
             }
 
             if (attribute.Name == "Target")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Target = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Target");
+                ParseAttributeValue<string>(attribute, "Target", value => Target = value);
                 return;
             }
 

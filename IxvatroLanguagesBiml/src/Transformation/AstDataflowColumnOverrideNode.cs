@@ -197,196 +197,91 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "CodePage")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CodePage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CodePage");
+                ParseAttributeValue<int>(attribute, "CodePage", value => CodePage = value);
                 return;
             }
 
             if (attribute.Name == "ComparisonFlags")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ComparisonFlags = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ComparisonFlags");
+                ParseAttributeValue<int>(attribute, "ComparisonFlags", value => ComparisonFlags = value);
                 return;
             }
 
             if (attribute.Name == "Description")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Description = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Description");
+                ParseAttributeValue<string>(attribute, "Description", value => Description = value);
                 return;
             }
 
             if (attribute.Name == "ErrorOrTruncationOperation")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ErrorOrTruncationOperation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ErrorOrTruncationOperation");
+                ParseAttributeValue<string>(attribute, "ErrorOrTruncationOperation", value => ErrorOrTruncationOperation = value);
                 return;
             }
 
             if (attribute.Name == "ErrorRowDisposition")
             {
-                ErrorRowDisposition value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ErrorRowDisposition = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ErrorRowDisposition");
+                ParseAttributeValue<ErrorRowDisposition>(attribute, "ErrorRowDisposition", value => ErrorRowDisposition = value);
                 return;
             }
 
             if (attribute.Name == "IsErrorRowDispositionExplicitlySet")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsErrorRowDispositionExplicitlySet = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsErrorRowDispositionExplicitlySet");
+                ParseAttributeValue<bool>(attribute, "IsErrorRowDispositionExplicitlySet", value => IsErrorRowDispositionExplicitlySet = value);
                 return;
             }
 
             if (attribute.Name == "IsTruncationRowDispositionExplicitlySet")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsTruncationRowDispositionExplicitlySet = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsTruncationRowDispositionExplicitlySet");
+                ParseAttributeValue<bool>(attribute, "IsTruncationRowDispositionExplicitlySet", value => IsTruncationRowDispositionExplicitlySet = value);
                 return;
             }
 
             if (attribute.Name == "Length")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Length = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Length");
+                ParseAttributeValue<int>(attribute, "Length", value => Length = value);
                 return;
             }
 
             if (attribute.Name == "OutputAlias")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    OutputAlias = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("OutputAlias");
+                ParseAttributeValue<string>(attribute, "OutputAlias", value => OutputAlias = value);
                 return;
             }
 
             if (attribute.Name == "Precision")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Precision = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Precision");
+                ParseAttributeValue<int>(attribute, "Precision", value => Precision = value);
                 return;
             }
 
             if (attribute.Name == "Scale")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Scale = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Scale");
+                ParseAttributeValue<int>(attribute, "Scale", value => Scale = value);
                 return;
             }
 
             if (attribute.Name == "SortKeyPosition")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SortKeyPosition = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SortKeyPosition");
+                ParseAttributeValue<int>(attribute, "SortKeyPosition", value => SortKeyPosition = value);
                 return;
             }
 
             if (attribute.Name == "SpecialFlags")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SpecialFlags = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SpecialFlags");
+                ParseAttributeValue<int>(attribute, "SpecialFlags", value => SpecialFlags = value);
                 return;
             }
 
             if (attribute.Name == "TruncationRowDisposition")
             {
-                TruncationRowDisposition value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TruncationRowDisposition = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TruncationRowDisposition");
+                ParseAttributeValue<TruncationRowDisposition>(attribute, "TruncationRowDisposition", value => TruncationRowDisposition = value);
                 return;
             }
 
             if (attribute.Name == "SsisDataTypeOverride")
             {
-                SsisDataType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SsisDataTypeOverride = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SsisDataTypeOverride");
+                ParseAttributeValue<SsisDataType>(attribute, "SsisDataTypeOverride", value => SsisDataTypeOverride = value);
                 return;
             }
 

@@ -92,27 +92,13 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "PathAnnotation")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PathAnnotation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PathAnnotation");
+                ParseAttributeValue<string>(attribute, "PathAnnotation", value => PathAnnotation = value);
                 return;
             }
 
             if (attribute.Name == "PipelinePathRefId")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PipelinePathRefId = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PipelinePathRefId");
+                ParseAttributeValue<string>(attribute, "PipelinePathRefId", value => PipelinePathRefId = value);
                 return;
             }
 

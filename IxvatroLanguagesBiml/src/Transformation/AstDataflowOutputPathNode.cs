@@ -71,27 +71,13 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "IsErrorOutput")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsErrorOutput = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsErrorOutput");
+                ParseAttributeValue<bool>(attribute, "IsErrorOutput", value => IsErrorOutput = value);
                 return;
             }
 
             if (attribute.Name == "PipelinePathRefId")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PipelinePathRefId = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PipelinePathRefId");
+                ParseAttributeValue<string>(attribute, "PipelinePathRefId", value => PipelinePathRefId = value);
                 return;
             }
 

@@ -144,131 +144,61 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "ContainsId")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ContainsId = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ContainsId");
+                ParseAttributeValue<string>(attribute, "ContainsId", value => ContainsId = value);
                 return;
             }
 
             if (attribute.Name == "DataType")
             {
-                DbType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DataType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DataType");
+                ParseAttributeValue<DbType>(attribute, "DataType", value => DataType = value);
                 return;
             }
 
             if (attribute.Name == "Description")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Description = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Description");
+                ParseAttributeValue<string>(attribute, "Description", value => Description = value);
                 return;
             }
 
             if (attribute.Name == "IsArray")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsArray = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsArray");
+                ParseAttributeValue<bool>(attribute, "IsArray", value => IsArray = value);
                 return;
             }
 
             if (attribute.Name == "LineageIdListSeparator")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    LineageIdListSeparator = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("LineageIdListSeparator");
+                ParseAttributeValue<string>(attribute, "LineageIdListSeparator", value => LineageIdListSeparator = value);
                 return;
             }
 
             if (attribute.Name == "SupportsExpression")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SupportsExpression = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SupportsExpression");
+                ParseAttributeValue<bool>(attribute, "SupportsExpression", value => SupportsExpression = value);
                 return;
             }
 
             if (attribute.Name == "TranslateValueToLineageId")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TranslateValueToLineageId = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TranslateValueToLineageId");
+                ParseAttributeValue<string>(attribute, "TranslateValueToLineageId", value => TranslateValueToLineageId = value);
                 return;
             }
 
             if (attribute.Name == "TypeConverter")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TypeConverter = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TypeConverter");
+                ParseAttributeValue<string>(attribute, "TypeConverter", value => TypeConverter = value);
                 return;
             }
 
             if (attribute.Name == "UITypeEditor")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UITypeEditor = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UITypeEditor");
+                ParseAttributeValue<string>(attribute, "UITypeEditor", value => UITypeEditor = value);
                 return;
             }
 
             if (attribute.Name == "Value")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Value = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Value");
+                ParseAttributeValue<string>(attribute, "Value", value => Value = value);
                 return;
             }
 

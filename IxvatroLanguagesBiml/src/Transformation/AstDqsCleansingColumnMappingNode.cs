@@ -116,92 +116,43 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "ColumnName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ColumnName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ColumnName");
+                ParseAttributeValue<string>(attribute, "ColumnName", value => ColumnName = value);
                 return;
             }
 
             if (attribute.Name == "Domain")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Domain = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Domain");
+                ParseAttributeValue<string>(attribute, "Domain", value => Domain = value);
                 return;
             }
 
             if (attribute.Name == "SourceAlias")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SourceAlias = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SourceAlias");
+                ParseAttributeValue<string>(attribute, "SourceAlias", value => SourceAlias = value);
                 return;
             }
 
             if (attribute.Name == "OutputAlias")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    OutputAlias = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("OutputAlias");
+                ParseAttributeValue<string>(attribute, "OutputAlias", value => OutputAlias = value);
                 return;
             }
 
             if (attribute.Name == "ConfidenceAlias")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ConfidenceAlias = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ConfidenceAlias");
+                ParseAttributeValue<string>(attribute, "ConfidenceAlias", value => ConfidenceAlias = value);
                 return;
             }
 
             if (attribute.Name == "ReasonAlias")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ReasonAlias = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ReasonAlias");
+                ParseAttributeValue<string>(attribute, "ReasonAlias", value => ReasonAlias = value);
                 return;
             }
 
             if (attribute.Name == "StatusAlias")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    StatusAlias = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("StatusAlias");
+                ParseAttributeValue<string>(attribute, "StatusAlias", value => StatusAlias = value);
                 return;
             }
 

@@ -156,79 +156,37 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "EnableAppendedDataColumn")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EnableAppendedDataColumn = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EnableAppendedDataColumn");
+                ParseAttributeValue<bool>(attribute, "EnableAppendedDataColumn", value => EnableAppendedDataColumn = value);
                 return;
             }
 
             if (attribute.Name == "EnableConfidenceColumn")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EnableConfidenceColumn = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EnableConfidenceColumn");
+                ParseAttributeValue<bool>(attribute, "EnableConfidenceColumn", value => EnableConfidenceColumn = value);
                 return;
             }
 
             if (attribute.Name == "EnableReasonColumn")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EnableReasonColumn = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EnableReasonColumn");
+                ParseAttributeValue<bool>(attribute, "EnableReasonColumn", value => EnableReasonColumn = value);
                 return;
             }
 
             if (attribute.Name == "EncryptConnection")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EncryptConnection = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EncryptConnection");
+                ParseAttributeValue<bool>(attribute, "EncryptConnection", value => EncryptConnection = value);
                 return;
             }
 
             if (attribute.Name == "KnowledgeBase")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    KnowledgeBase = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("KnowledgeBase");
+                ParseAttributeValue<string>(attribute, "KnowledgeBase", value => KnowledgeBase = value);
                 return;
             }
 
             if (attribute.Name == "StandardizeOutput")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    StandardizeOutput = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("StandardizeOutput");
+                ParseAttributeValue<bool>(attribute, "StandardizeOutput", value => StandardizeOutput = value);
                 return;
             }
 

@@ -124,92 +124,43 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "MatchType")
             {
-                FuzzyGroupingMatchType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MatchType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MatchType");
+                ParseAttributeValue<FuzzyGroupingMatchType>(attribute, "MatchType", value => MatchType = value);
                 return;
             }
 
             if (attribute.Name == "MinSimilarity")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MinSimilarity = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MinSimilarity");
+                ParseAttributeValue<string>(attribute, "MinSimilarity", value => MinSimilarity = value);
                 return;
             }
 
             if (attribute.Name == "Numerals")
             {
-                FuzzyGroupingTransformNumeralOption value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Numerals = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Numerals");
+                ParseAttributeValue<FuzzyGroupingTransformNumeralOption>(attribute, "Numerals", value => Numerals = value);
                 return;
             }
 
             if (attribute.Name == "GroupOutputAlias")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    GroupOutputAlias = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("GroupOutputAlias");
+                ParseAttributeValue<string>(attribute, "GroupOutputAlias", value => GroupOutputAlias = value);
                 return;
             }
 
             if (attribute.Name == "SimilarityOutputAlias")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SimilarityOutputAlias = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SimilarityOutputAlias");
+                ParseAttributeValue<string>(attribute, "SimilarityOutputAlias", value => SimilarityOutputAlias = value);
                 return;
             }
 
             if (attribute.Name == "SortKeyPosition")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SortKeyPosition = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SortKeyPosition");
+                ParseAttributeValue<int>(attribute, "SortKeyPosition", value => SortKeyPosition = value);
                 return;
             }
 
             if (attribute.Name == "TargetColumn")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TargetColumn = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TargetColumn");
+                ParseAttributeValue<string>(attribute, "TargetColumn", value => TargetColumn = value);
                 return;
             }
 

@@ -155,92 +155,43 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "Exhaustive")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Exhaustive = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Exhaustive");
+                ParseAttributeValue<string>(attribute, "Exhaustive", value => Exhaustive = value);
                 return;
             }
 
             if (attribute.Name == "InputKeyColumnName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    InputKeyColumnName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("InputKeyColumnName");
+                ParseAttributeValue<string>(attribute, "InputKeyColumnName", value => InputKeyColumnName = value);
                 return;
             }
 
             if (attribute.Name == "MaxMemoryUsage")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MaxMemoryUsage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MaxMemoryUsage");
+                ParseAttributeValue<int>(attribute, "MaxMemoryUsage", value => MaxMemoryUsage = value);
                 return;
             }
 
             if (attribute.Name == "MinSimilarity")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MinSimilarity = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MinSimilarity");
+                ParseAttributeValue<string>(attribute, "MinSimilarity", value => MinSimilarity = value);
                 return;
             }
 
             if (attribute.Name == "OutputKeyColumnName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    OutputKeyColumnName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("OutputKeyColumnName");
+                ParseAttributeValue<string>(attribute, "OutputKeyColumnName", value => OutputKeyColumnName = value);
                 return;
             }
 
             if (attribute.Name == "SimilarityScoreColumnName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SimilarityScoreColumnName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SimilarityScoreColumnName");
+                ParseAttributeValue<string>(attribute, "SimilarityScoreColumnName", value => SimilarityScoreColumnName = value);
                 return;
             }
 
             if (attribute.Name == "Delimiters")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Delimiters = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Delimiters");
+                ParseAttributeValue<string>(attribute, "Delimiters", value => Delimiters = value);
                 return;
             }
 

@@ -123,79 +123,37 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "IsUsed")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsUsed = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsUsed");
+                ParseAttributeValue<bool>(attribute, "IsUsed", value => IsUsed = value);
                 return;
             }
 
             if (attribute.Name == "MatchTypeExact")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MatchTypeExact = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MatchTypeExact");
+                ParseAttributeValue<bool>(attribute, "MatchTypeExact", value => MatchTypeExact = value);
                 return;
             }
 
             if (attribute.Name == "MinSimilarity")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MinSimilarity = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MinSimilarity");
+                ParseAttributeValue<string>(attribute, "MinSimilarity", value => MinSimilarity = value);
                 return;
             }
 
             if (attribute.Name == "PassThrough")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PassThrough = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PassThrough");
+                ParseAttributeValue<bool>(attribute, "PassThrough", value => PassThrough = value);
                 return;
             }
 
             if (attribute.Name == "SortKeyPosition")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SortKeyPosition = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SortKeyPosition");
+                ParseAttributeValue<int>(attribute, "SortKeyPosition", value => SortKeyPosition = value);
                 return;
             }
 
             if (attribute.Name == "TargetColumn")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TargetColumn = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TargetColumn");
+                ParseAttributeValue<string>(attribute, "TargetColumn", value => TargetColumn = value);
                 return;
             }
 

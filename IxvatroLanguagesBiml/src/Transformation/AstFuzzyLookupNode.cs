@@ -219,14 +219,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "AutoPassThroughInputColumns")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AutoPassThroughInputColumns = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AutoPassThroughInputColumns");
+                ParseAttributeValue<bool>(attribute, "AutoPassThroughInputColumns", value => AutoPassThroughInputColumns = value);
                 return;
             }
 
@@ -238,131 +231,61 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "CopyReferenceTable")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyReferenceTable = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyReferenceTable");
+                ParseAttributeValue<bool>(attribute, "CopyReferenceTable", value => CopyReferenceTable = value);
                 return;
             }
 
             if (attribute.Name == "DropExistingIndex")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DropExistingIndex = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DropExistingIndex");
+                ParseAttributeValue<bool>(attribute, "DropExistingIndex", value => DropExistingIndex = value);
                 return;
             }
 
             if (attribute.Name == "Exhaustive")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Exhaustive = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Exhaustive");
+                ParseAttributeValue<string>(attribute, "Exhaustive", value => Exhaustive = value);
                 return;
             }
 
             if (attribute.Name == "MatchIndexName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MatchIndexName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MatchIndexName");
+                ParseAttributeValue<string>(attribute, "MatchIndexName", value => MatchIndexName = value);
                 return;
             }
 
             if (attribute.Name == "MatchIndexOptions")
             {
-                FuzzyLookupTransformMatchIndexOption value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MatchIndexOptions = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MatchIndexOptions");
+                ParseAttributeValue<FuzzyLookupTransformMatchIndexOption>(attribute, "MatchIndexOptions", value => MatchIndexOptions = value);
                 return;
             }
 
             if (attribute.Name == "MaxMemoryUsage")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MaxMemoryUsage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MaxMemoryUsage");
+                ParseAttributeValue<string>(attribute, "MaxMemoryUsage", value => MaxMemoryUsage = value);
                 return;
             }
 
             if (attribute.Name == "MinSimilarity")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MinSimilarity = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MinSimilarity");
+                ParseAttributeValue<string>(attribute, "MinSimilarity", value => MinSimilarity = value);
                 return;
             }
 
             if (attribute.Name == "WarmCaches")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    WarmCaches = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("WarmCaches");
+                ParseAttributeValue<bool>(attribute, "WarmCaches", value => WarmCaches = value);
                 return;
             }
 
             if (attribute.Name == "Delimiters")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Delimiters = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Delimiters");
+                ParseAttributeValue<string>(attribute, "Delimiters", value => Delimiters = value);
                 return;
             }
 
             if (attribute.Name == "MaxOutputMatches")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MaxOutputMatches = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MaxOutputMatches");
+                ParseAttributeValue<int>(attribute, "MaxOutputMatches", value => MaxOutputMatches = value);
                 return;
             }
 

@@ -62,14 +62,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "JoinType")
             {
-                MergeJoinTransformJoinType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    JoinType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("JoinType");
+                ParseAttributeValue<MergeJoinTransformJoinType>(attribute, "JoinType", value => JoinType = value);
                 return;
             }
 

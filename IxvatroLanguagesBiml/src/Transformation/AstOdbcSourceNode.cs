@@ -194,27 +194,13 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "BatchSize")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BatchSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BatchSize");
+                ParseAttributeValue<int>(attribute, "BatchSize", value => BatchSize = value);
                 return;
             }
 
             if (attribute.Name == "CommandTimeout")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CommandTimeout = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CommandTimeout");
+                ParseAttributeValue<int>(attribute, "CommandTimeout", value => CommandTimeout = value);
                 return;
             }
 
@@ -226,79 +212,37 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "DefaultCodePage")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DefaultCodePage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DefaultCodePage");
+                ParseAttributeValue<int>(attribute, "DefaultCodePage", value => DefaultCodePage = value);
                 return;
             }
 
             if (attribute.Name == "ExposeCharColumnsAsUnicode")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ExposeCharColumnsAsUnicode = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ExposeCharColumnsAsUnicode");
+                ParseAttributeValue<bool>(attribute, "ExposeCharColumnsAsUnicode", value => ExposeCharColumnsAsUnicode = value);
                 return;
             }
 
             if (attribute.Name == "LobChunkSize")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    LobChunkSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("LobChunkSize");
+                ParseAttributeValue<int>(attribute, "LobChunkSize", value => LobChunkSize = value);
                 return;
             }
 
             if (attribute.Name == "UseBatch")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UseBatch = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UseBatch");
+                ParseAttributeValue<bool>(attribute, "UseBatch", value => UseBatch = value);
                 return;
             }
 
             if (attribute.Name == "BindCharColumnAs")
             {
-                OdbcCharColumnMapping value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BindCharColumnAs = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BindCharColumnAs");
+                ParseAttributeValue<OdbcCharColumnMapping>(attribute, "BindCharColumnAs", value => BindCharColumnAs = value);
                 return;
             }
 
             if (attribute.Name == "BindNumericAs")
             {
-                OdbcNumericMapping value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BindNumericAs = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BindNumericAs");
+                ParseAttributeValue<OdbcNumericMapping>(attribute, "BindNumericAs", value => BindNumericAs = value);
                 return;
             }
 

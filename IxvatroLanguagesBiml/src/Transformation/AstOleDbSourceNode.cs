@@ -163,40 +163,19 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "CommandTimeout")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CommandTimeout = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CommandTimeout");
+                ParseAttributeValue<int>(attribute, "CommandTimeout", value => CommandTimeout = value);
                 return;
             }
 
             if (attribute.Name == "DefaultCodePage")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DefaultCodePage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DefaultCodePage");
+                ParseAttributeValue<int>(attribute, "DefaultCodePage", value => DefaultCodePage = value);
                 return;
             }
 
             if (attribute.Name == "AlwaysUseDefaultCodePage")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AlwaysUseDefaultCodePage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AlwaysUseDefaultCodePage");
+                ParseAttributeValue<bool>(attribute, "AlwaysUseDefaultCodePage", value => AlwaysUseDefaultCodePage = value);
                 return;
             }
 

@@ -71,14 +71,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "FileName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FileName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FileName");
+                ParseAttributeValue<string>(attribute, "FileName", value => FileName = value);
                 return;
             }
 

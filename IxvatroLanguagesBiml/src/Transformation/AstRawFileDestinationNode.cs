@@ -83,14 +83,7 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "WriteOption")
             {
-                RawFileDestinationWriteOption value;
-                if (TryParseValue(attribute, out value))
-                {
-                    WriteOption = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("WriteOption");
+                ParseAttributeValue<RawFileDestinationWriteOption>(attribute, "WriteOption", value => WriteOption = value);
                 return;
             }
 

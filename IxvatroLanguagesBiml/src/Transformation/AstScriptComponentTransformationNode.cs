@@ -89,53 +89,25 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "MaterializedScriptProject")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MaterializedScriptProject = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MaterializedScriptProject");
+                ParseAttributeValue<string>(attribute, "MaterializedScriptProject", value => MaterializedScriptProject = value);
                 return;
             }
 
             if (attribute.Name == "ProjectCoreName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ProjectCoreName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ProjectCoreName");
+                ParseAttributeValue<string>(attribute, "ProjectCoreName", value => ProjectCoreName = value);
                 return;
             }
 
             if (attribute.Name == "ReadOnlyVariables")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ReadOnlyVariables = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ReadOnlyVariables");
+                ParseAttributeValue<bool>(attribute, "ReadOnlyVariables", value => ReadOnlyVariables = value);
                 return;
             }
 
             if (attribute.Name == "ReadWriteVariables")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ReadWriteVariables = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ReadWriteVariables");
+                ParseAttributeValue<bool>(attribute, "ReadWriteVariables", value => ReadWriteVariables = value);
                 return;
             }
 

@@ -140,105 +140,49 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "Height")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Height = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Height");
+                ParseAttributeValue<string>(attribute, "Height", value => Height = value);
                 return;
             }
 
             if (attribute.Name == "Text")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Text = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Text");
+                ParseAttributeValue<string>(attribute, "Text", value => Text = value);
                 return;
             }
 
             if (attribute.Name == "Width")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Width = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Width");
+                ParseAttributeValue<string>(attribute, "Width", value => Width = value);
                 return;
             }
 
             if (attribute.Name == "X")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    X = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("X");
+                ParseAttributeValue<string>(attribute, "X", value => X = value);
                 return;
             }
 
             if (attribute.Name == "Y")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Y = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Y");
+                ParseAttributeValue<string>(attribute, "Y", value => Y = value);
                 return;
             }
 
             if (attribute.Name == "FontFamily")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FontFamily = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FontFamily");
+                ParseAttributeValue<string>(attribute, "FontFamily", value => FontFamily = value);
                 return;
             }
 
             if (attribute.Name == "FontSize")
             {
-                double value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FontSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FontSize");
+                ParseAttributeValue<double>(attribute, "FontSize", value => FontSize = value);
                 return;
             }
 
             if (attribute.Name == "FontStyle")
             {
-                FontStyle value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FontStyle = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FontStyle");
+                ParseAttributeValue<FontStyle>(attribute, "FontStyle", value => FontStyle = value);
                 return;
             }
 

@@ -221,40 +221,19 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "BlockSize")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BlockSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BlockSize");
+                ParseAttributeValue<int>(attribute, "BlockSize", value => BlockSize = value);
                 return;
             }
 
             if (attribute.Name == "BufferMaxSize")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BufferMaxSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BufferMaxSize");
+                ParseAttributeValue<int>(attribute, "BufferMaxSize", value => BufferMaxSize = value);
                 return;
             }
 
             if (attribute.Name == "BufferMode")
             {
-                TeradataBufferMode value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BufferMode = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BufferMode");
+                ParseAttributeValue<TeradataBufferMode>(attribute, "BufferMode", value => BufferMode = value);
                 return;
             }
 
@@ -266,105 +245,49 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "DefaultCodePage")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DefaultCodePage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DefaultCodePage");
+                ParseAttributeValue<int>(attribute, "DefaultCodePage", value => DefaultCodePage = value);
                 return;
             }
 
             if (attribute.Name == "DetailedTracingFile")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DetailedTracingFile = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DetailedTracingFile");
+                ParseAttributeValue<string>(attribute, "DetailedTracingFile", value => DetailedTracingFile = value);
                 return;
             }
 
             if (attribute.Name == "DetailedTracingLevel")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DetailedTracingLevel = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DetailedTracingLevel");
+                ParseAttributeValue<int>(attribute, "DetailedTracingLevel", value => DetailedTracingLevel = value);
                 return;
             }
 
             if (attribute.Name == "MaximumSessionCount")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MaximumSessionCount = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MaximumSessionCount");
+                ParseAttributeValue<int>(attribute, "MaximumSessionCount", value => MaximumSessionCount = value);
                 return;
             }
 
             if (attribute.Name == "MinimumSessionCount")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MinimumSessionCount = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MinimumSessionCount");
+                ParseAttributeValue<int>(attribute, "MinimumSessionCount", value => MinimumSessionCount = value);
                 return;
             }
 
             if (attribute.Name == "QueryBandSessionInfo")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    QueryBandSessionInfo = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("QueryBandSessionInfo");
+                ParseAttributeValue<string>(attribute, "QueryBandSessionInfo", value => QueryBandSessionInfo = value);
                 return;
             }
 
             if (attribute.Name == "UseDataEncryption")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UseDataEncryption = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UseDataEncryption");
+                ParseAttributeValue<bool>(attribute, "UseDataEncryption", value => UseDataEncryption = value);
                 return;
             }
 
             if (attribute.Name == "UseExtendedStringColumnsAllocation")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UseExtendedStringColumnsAllocation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UseExtendedStringColumnsAllocation");
+                ParseAttributeValue<bool>(attribute, "UseExtendedStringColumnsAllocation", value => UseExtendedStringColumnsAllocation = value);
                 return;
             }
 

@@ -84,27 +84,13 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "LocaleId")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    LocaleId = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("LocaleId");
+                ParseAttributeValue<int>(attribute, "LocaleId", value => LocaleId = value);
                 return;
             }
 
             if (attribute.Name == "ValidateExternalMetadata")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ValidateExternalMetadata = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ValidateExternalMetadata");
+                ParseAttributeValue<bool>(attribute, "ValidateExternalMetadata", value => ValidateExternalMetadata = value);
                 return;
             }
 

@@ -71,27 +71,13 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "PivotKeyValue")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PivotKeyValue = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PivotKeyValue");
+                ParseAttributeValue<string>(attribute, "PivotKeyValue", value => PivotKeyValue = value);
                 return;
             }
 
             if (attribute.Name == "SortKeyPosition")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SortKeyPosition = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SortKeyPosition");
+                ParseAttributeValue<int>(attribute, "SortKeyPosition", value => SortKeyPosition = value);
                 return;
             }
 

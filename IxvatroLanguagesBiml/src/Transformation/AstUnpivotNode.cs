@@ -145,105 +145,49 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "AutoPassThrough")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AutoPassThrough = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AutoPassThrough");
+                ParseAttributeValue<bool>(attribute, "AutoPassThrough", value => AutoPassThrough = value);
                 return;
             }
 
             if (attribute.Name == "PivotKeyValueColumnCodePage")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PivotKeyValueColumnCodePage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PivotKeyValueColumnCodePage");
+                ParseAttributeValue<int>(attribute, "PivotKeyValueColumnCodePage", value => PivotKeyValueColumnCodePage = value);
                 return;
             }
 
             if (attribute.Name == "PivotKeyValueColumnDataType")
             {
-                DbType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PivotKeyValueColumnDataType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PivotKeyValueColumnDataType");
+                ParseAttributeValue<DbType>(attribute, "PivotKeyValueColumnDataType", value => PivotKeyValueColumnDataType = value);
                 return;
             }
 
             if (attribute.Name == "PivotKeyValueColumnLength")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PivotKeyValueColumnLength = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PivotKeyValueColumnLength");
+                ParseAttributeValue<int>(attribute, "PivotKeyValueColumnLength", value => PivotKeyValueColumnLength = value);
                 return;
             }
 
             if (attribute.Name == "PivotKeyValueColumnName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PivotKeyValueColumnName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PivotKeyValueColumnName");
+                ParseAttributeValue<string>(attribute, "PivotKeyValueColumnName", value => PivotKeyValueColumnName = value);
                 return;
             }
 
             if (attribute.Name == "PivotKeyValueColumnPrecision")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PivotKeyValueColumnPrecision = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PivotKeyValueColumnPrecision");
+                ParseAttributeValue<int>(attribute, "PivotKeyValueColumnPrecision", value => PivotKeyValueColumnPrecision = value);
                 return;
             }
 
             if (attribute.Name == "PivotKeyValueColumnScale")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PivotKeyValueColumnScale = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PivotKeyValueColumnScale");
+                ParseAttributeValue<int>(attribute, "PivotKeyValueColumnScale", value => PivotKeyValueColumnScale = value);
                 return;
             }
 
             if (attribute.Name == "PivotKeyValueColumnSsisDataTypeOverride")
             {
-                SsisDataType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PivotKeyValueColumnSsisDataTypeOverride = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PivotKeyValueColumnSsisDataTypeOverride");
+                ParseAttributeValue<SsisDataType>(attribute, "PivotKeyValueColumnSsisDataTypeOverride", value => PivotKeyValueColumnSsisDataTypeOverride = value);
                 return;
             }
 

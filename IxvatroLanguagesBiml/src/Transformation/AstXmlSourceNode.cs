@@ -106,40 +106,19 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "XmlIntegerMapping")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    XmlIntegerMapping = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("XmlIntegerMapping");
+                ParseAttributeValue<string>(attribute, "XmlIntegerMapping", value => XmlIntegerMapping = value);
                 return;
             }
 
             if (attribute.Name == "XmlSchemaDataSet")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    XmlSchemaDataSet = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("XmlSchemaDataSet");
+                ParseAttributeValue<string>(attribute, "XmlSchemaDataSet", value => XmlSchemaDataSet = value);
                 return;
             }
 
             if (attribute.Name == "XmlSchemaDefinition")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    XmlSchemaDefinition = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("XmlSchemaDefinition");
+                ParseAttributeValue<string>(attribute, "XmlSchemaDefinition", value => XmlSchemaDefinition = value);
                 return;
             }
 

@@ -128,40 +128,19 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
             if (attribute.Name == "BatchSize")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BatchSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BatchSize");
+                ParseAttributeValue<int>(attribute, "BatchSize", value => BatchSize = value);
                 return;
             }
 
             if (attribute.Name == "Timeout")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Timeout = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Timeout");
+                ParseAttributeValue<int>(attribute, "Timeout", value => Timeout = value);
                 return;
             }
 
             if (attribute.Name == "UseFastLoadIfAvailable")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UseFastLoadIfAvailable = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UseFastLoadIfAvailable");
+                ParseAttributeValue<bool>(attribute, "UseFastLoadIfAvailable", value => UseFastLoadIfAvailable = value);
                 return;
             }
 

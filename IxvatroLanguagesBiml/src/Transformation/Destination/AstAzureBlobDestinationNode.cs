@@ -121,53 +121,25 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         {
             if (attribute.Name == "Blob")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Blob = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Blob");
+                ParseAttributeValue<string>(attribute, "Blob", value => Blob = value);
                 return;
             }
 
             if (attribute.Name == "BlobContainer")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BlobContainer = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BlobContainer");
+                ParseAttributeValue<string>(attribute, "BlobContainer", value => BlobContainer = value);
                 return;
             }
 
             if (attribute.Name == "CompressFile")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CompressFile = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CompressFile");
+                ParseAttributeValue<string>(attribute, "CompressFile", value => CompressFile = value);
                 return;
             }
 
             if (attribute.Name == "Compression")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Compression = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Compression");
+                ParseAttributeValue<bool>(attribute, "Compression", value => Compression = value);
                 return;
             }
 
@@ -179,14 +151,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
             if (attribute.Name == "Format")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Format = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Format");
+                ParseAttributeValue<string>(attribute, "Format", value => Format = value);
                 return;
             }
 

@@ -109,40 +109,19 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
             if (attribute.Name == "Overwrite")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Overwrite = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Overwrite");
+                ParseAttributeValue<bool>(attribute, "Overwrite", value => Overwrite = value);
                 return;
             }
 
             if (attribute.Name == "Header")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Header = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Header");
+                ParseAttributeValue<string>(attribute, "Header", value => Header = value);
                 return;
             }
 
             if (attribute.Name == "EscapeQualifier")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EscapeQualifier = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EscapeQualifier");
+                ParseAttributeValue<string>(attribute, "EscapeQualifier", value => EscapeQualifier = value);
                 return;
             }
 

@@ -208,131 +208,61 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
             if (attribute.Name == "UseFastLoadIfAvailable")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UseFastLoadIfAvailable = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UseFastLoadIfAvailable");
+                ParseAttributeValue<bool>(attribute, "UseFastLoadIfAvailable", value => UseFastLoadIfAvailable = value);
                 return;
             }
 
             if (attribute.Name == "BatchSize")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BatchSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BatchSize");
+                ParseAttributeValue<int>(attribute, "BatchSize", value => BatchSize = value);
                 return;
             }
 
             if (attribute.Name == "MaximumInsertCommitSize")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MaximumInsertCommitSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MaximumInsertCommitSize");
+                ParseAttributeValue<int>(attribute, "MaximumInsertCommitSize", value => MaximumInsertCommitSize = value);
                 return;
             }
 
             if (attribute.Name == "CheckConstraints")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CheckConstraints = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CheckConstraints");
+                ParseAttributeValue<bool>(attribute, "CheckConstraints", value => CheckConstraints = value);
                 return;
             }
 
             if (attribute.Name == "KeepIdentity")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    KeepIdentity = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("KeepIdentity");
+                ParseAttributeValue<bool>(attribute, "KeepIdentity", value => KeepIdentity = value);
                 return;
             }
 
             if (attribute.Name == "KeepNulls")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    KeepNulls = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("KeepNulls");
+                ParseAttributeValue<bool>(attribute, "KeepNulls", value => KeepNulls = value);
                 return;
             }
 
             if (attribute.Name == "TableLock")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TableLock = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TableLock");
+                ParseAttributeValue<bool>(attribute, "TableLock", value => TableLock = value);
                 return;
             }
 
             if (attribute.Name == "CommandTimeout")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CommandTimeout = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CommandTimeout");
+                ParseAttributeValue<int>(attribute, "CommandTimeout", value => CommandTimeout = value);
                 return;
             }
 
             if (attribute.Name == "DefaultCodePage")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DefaultCodePage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DefaultCodePage");
+                ParseAttributeValue<int>(attribute, "DefaultCodePage", value => DefaultCodePage = value);
                 return;
             }
 
             if (attribute.Name == "AlwaysUseDefaultCodePage")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AlwaysUseDefaultCodePage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AlwaysUseDefaultCodePage");
+                ParseAttributeValue<bool>(attribute, "AlwaysUseDefaultCodePage", value => AlwaysUseDefaultCodePage = value);
                 return;
             }
 

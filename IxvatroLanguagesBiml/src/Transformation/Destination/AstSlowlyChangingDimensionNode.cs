@@ -199,27 +199,13 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
             if (attribute.Name == "CurrentRowWhere")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CurrentRowWhere = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CurrentRowWhere");
+                ParseAttributeValue<string>(attribute, "CurrentRowWhere", value => CurrentRowWhere = value);
                 return;
             }
 
             if (attribute.Name == "EnableInferredMember")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EnableInferredMember = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EnableInferredMember");
+                ParseAttributeValue<bool>(attribute, "EnableInferredMember", value => EnableInferredMember = value);
                 return;
             }
 
@@ -237,14 +223,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
             if (attribute.Name == "InferredMemberPath")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    InferredMemberPath = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("InferredMemberPath");
+                ParseAttributeValue<string>(attribute, "InferredMemberPath", value => InferredMemberPath = value);
                 return;
             }
 
@@ -262,14 +241,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
             if (attribute.Name == "WriteOption")
             {
-                RawFileDestinationWriteOption value;
-                if (TryParseValue(attribute, out value))
-                {
-                    WriteOption = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("WriteOption");
+                ParseAttributeValue<RawFileDestinationWriteOption>(attribute, "WriteOption", value => WriteOption = value);
                 return;
             }
 
