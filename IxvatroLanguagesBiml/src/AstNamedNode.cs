@@ -20,7 +20,7 @@ namespace Ixvatro.Languages.Biml
     /// <summary>
     /// Base of every Biml node that has a name and can be referenced by its scoped name.
     /// </summary>
-    public abstract class AstNamedNode : AstNode, IReferenceableItem, INamedItem, IScopedNameIndexable
+    public abstract class AstNamedNode : AstNode, IReferenceableItem, INamedItem, INamedNode, IScopedNameIndexable
     {
         protected AstNamedNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -612,6 +612,24 @@ namespace Ixvatro.Languages.Biml
         {
             var node = value as AstNamedNode;
             return node != null && base.StructureEquals(value) && Name == node.Name;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, true, includeNullValues, "Name", Name, null);
+            if (includeScopedName)
+            {
+                AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, true, includeNullValues, "ScopedName", ScopedName, null);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            ((AstNamedNode)targetItem).Name = Name;
         }
 
         public static string NameDefaultValue

@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -88,53 +89,25 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (attribute.Name == "ApplicationId")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ApplicationId = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ApplicationId");
+                ParseAttributeValue<string>(attribute, "ApplicationId", value => ApplicationId = value);
                 return;
             }
 
             if (attribute.Name == "ApplicationKey")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ApplicationKey = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ApplicationKey");
+                ParseAttributeValue<string>(attribute, "ApplicationKey", value => ApplicationKey = value);
                 return;
             }
 
             if (attribute.Name == "Environment")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Environment = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Environment");
+                ParseAttributeValue<string>(attribute, "Environment", value => Environment = value);
                 return;
             }
 
             if (attribute.Name == "TenantId")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TenantId = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TenantId");
+                ParseAttributeValue<string>(attribute, "TenantId", value => TenantId = value);
                 return;
             }
 
@@ -148,6 +121,56 @@ namespace Ixvatro.Languages.Biml.Connection
             EmitAttribute(builder, "ApplicationKey", ApplicationKey, null);
             EmitAttribute(builder, "Environment", Environment, null);
             EmitAttribute(builder, "TenantId", TenantId, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstAzureResourceManagerConnectionNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAzureResourceManagerConnectionNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ApplicationId = ApplicationId;
+            result.ApplicationKey = ApplicationKey;
+            result.Environment = Environment;
+            result.TenantId = TenantId;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ApplicationId":
+                    return ApplicationId;
+                case "ApplicationKey":
+                    return ApplicationKey;
+                case "Environment":
+                    return Environment;
+                case "TenantId":
+                    return TenantId;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ApplicationId", ApplicationId, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ApplicationKey", ApplicationKey, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Environment", Environment, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TenantId", TenantId, null);
         }
 
         public override bool StructureEquals(object value)

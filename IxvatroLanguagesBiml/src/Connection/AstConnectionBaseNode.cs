@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -82,40 +83,19 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (attribute.Name == "ConnectionString")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ConnectionString = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ConnectionString");
+                ParseAttributeValue<string>(attribute, "ConnectionString", value => ConnectionString = value);
                 return;
             }
 
             if (attribute.Name == "CreateInProject")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CreateInProject = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CreateInProject");
+                ParseAttributeValue<bool>(attribute, "CreateInProject", value => CreateInProject = value);
                 return;
             }
 
             if (attribute.Name == "DelayValidation")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DelayValidation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DelayValidation");
+                ParseAttributeValue<bool>(attribute, "DelayValidation", value => DelayValidation = value);
                 return;
             }
 
@@ -126,7 +106,7 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (IsElement(child, "Expressions", context))
             {
-                ParseCollection(child, Expressions, context, elementName => elementName == "Expression" ? new AstPropertyExpressionNode(this) : null);
+                ParseCollection<AstPropertyExpressionNode>(child, Expressions, context, elementName => elementName == "Expression" ? new AstPropertyExpressionNode(this) : null);
                 return;
             }
 
@@ -164,6 +144,50 @@ namespace Ixvatro.Languages.Biml.Connection
                 }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstConnectionBaseNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ConnectionString = ConnectionString;
+            result.CreateInProject = CreateInProject;
+            result.DelayValidation = DelayValidation;
+            DuplicateCollection(Expressions, result.Expressions, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ConnectionString":
+                    return ConnectionString;
+                case "CreateInProject":
+                    return CreateInProject;
+                case "DelayValidation":
+                    return DelayValidation;
+                case "Expressions":
+                    return Expressions;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ConnectionString", ConnectionString, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CreateInProject", CreateInProject, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DelayValidation", DelayValidation, default(bool));
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Expressions", Expressions);
         }
 
         public override bool StructureEquals(object value)

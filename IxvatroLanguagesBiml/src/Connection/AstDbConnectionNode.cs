@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -30,7 +31,7 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Connection
 {
-    public abstract partial class AstDbConnectionNode : AstConnectionBaseNode
+    public abstract partial class AstDbConnectionNode : AstConnectionNode
     {
         private bool _retainSameConnection;
         private int _retainSameConnectionSetCount;
@@ -65,27 +66,13 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (attribute.Name == "RetainSameConnection")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    RetainSameConnection = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("RetainSameConnection");
+                ParseAttributeValue<bool>(attribute, "RetainSameConnection", value => RetainSameConnection = value);
                 return;
             }
 
             if (attribute.Name == "AnalysisMetadata")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AnalysisMetadata = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AnalysisMetadata");
+                ParseAttributeValue<string>(attribute, "AnalysisMetadata", value => AnalysisMetadata = value);
                 return;
             }
 
@@ -97,6 +84,42 @@ namespace Ixvatro.Languages.Biml.Connection
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "RetainSameConnection", RetainSameConnection, default(bool));
             EmitAttribute(builder, "AnalysisMetadata", AnalysisMetadata, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstDbConnectionNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.RetainSameConnection = RetainSameConnection;
+            result.AnalysisMetadata = AnalysisMetadata;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "RetainSameConnection":
+                    return RetainSameConnection;
+                case "AnalysisMetadata":
+                    return AnalysisMetadata;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "RetainSameConnection", RetainSameConnection, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "AnalysisMetadata", AnalysisMetadata, null);
         }
 
         public override bool StructureEquals(object value)

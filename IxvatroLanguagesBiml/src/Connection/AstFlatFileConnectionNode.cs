@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -85,14 +86,7 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (attribute.Name == "FilePath")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FilePath = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FilePath");
+                ParseAttributeValue<string>(attribute, "FilePath", value => FilePath = value);
                 return;
             }
 
@@ -104,14 +98,7 @@ namespace Ixvatro.Languages.Biml.Connection
 
             if (attribute.Name == "HasMultipleFiles")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    HasMultipleFiles = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("HasMultipleFiles");
+                ParseAttributeValue<bool>(attribute, "HasMultipleFiles", value => HasMultipleFiles = value);
                 return;
             }
 
@@ -164,6 +151,52 @@ namespace Ixvatro.Languages.Biml.Connection
             {
                 ReportRequired(validationReporter, "FileFormat");
             }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstFlatFileConnectionNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstFlatFileConnectionNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.FilePath = FilePath;
+            result.FileFormat = DuplicateReference(FileFormat, duplicateMapping);
+            result.HasMultipleFiles = HasMultipleFiles;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "FilePath":
+                    return FilePath;
+                case "FileFormat":
+                    return FileFormat;
+                case "HasMultipleFiles":
+                    return HasMultipleFiles;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FilePath", FilePath, null);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "FileFormat", FileFormat);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "HasMultipleFiles", HasMultipleFiles, default(bool));
         }
 
         public override bool StructureEquals(object value)

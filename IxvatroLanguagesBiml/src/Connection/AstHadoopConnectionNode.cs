@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -70,27 +71,13 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (attribute.Name == "WebHCat")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    WebHCat = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("WebHCat");
+                ParseAttributeValue<string>(attribute, "WebHCat", value => WebHCat = value);
                 return;
             }
 
             if (attribute.Name == "WebHDFS")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    WebHDFS = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("WebHDFS");
+                ParseAttributeValue<string>(attribute, "WebHDFS", value => WebHDFS = value);
                 return;
             }
 
@@ -102,6 +89,48 @@ namespace Ixvatro.Languages.Biml.Connection
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "WebHCat", WebHCat, null);
             EmitAttribute(builder, "WebHDFS", WebHDFS, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstHadoopConnectionNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstHadoopConnectionNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.WebHCat = WebHCat;
+            result.WebHDFS = WebHDFS;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "WebHCat":
+                    return WebHCat;
+                case "WebHDFS":
+                    return WebHDFS;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "WebHCat", WebHCat, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "WebHDFS", WebHDFS, null);
         }
 
         public override bool StructureEquals(object value)

@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -88,53 +89,25 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (attribute.Name == "Authentication")
             {
-                ODataAuthentication value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Authentication = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Authentication");
+                ParseAttributeValue<ODataAuthentication>(attribute, "Authentication", value => Authentication = value);
                 return;
             }
 
             if (attribute.Name == "DocumentLocation")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DocumentLocation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DocumentLocation");
+                ParseAttributeValue<string>(attribute, "DocumentLocation", value => DocumentLocation = value);
                 return;
             }
 
             if (attribute.Name == "Password")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Password = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Password");
+                ParseAttributeValue<string>(attribute, "Password", value => Password = value);
                 return;
             }
 
             if (attribute.Name == "Username")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Username = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Username");
+                ParseAttributeValue<string>(attribute, "Username", value => Username = value);
                 return;
             }
 
@@ -148,6 +121,56 @@ namespace Ixvatro.Languages.Biml.Connection
             EmitAttribute(builder, "DocumentLocation", DocumentLocation, null);
             EmitAttribute(builder, "Password", Password, null);
             EmitAttribute(builder, "Username", Username, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstODataConnectionNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstODataConnectionNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Authentication = Authentication;
+            result.DocumentLocation = DocumentLocation;
+            result.Password = Password;
+            result.Username = Username;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Authentication":
+                    return Authentication;
+                case "DocumentLocation":
+                    return DocumentLocation;
+                case "Password":
+                    return Password;
+                case "Username":
+                    return Username;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Authentication", Authentication, default(ODataAuthentication));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DocumentLocation", DocumentLocation, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Password", Password, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Username", Username, null);
         }
 
         public override bool StructureEquals(object value)

@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -30,39 +31,53 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.DataFactory
 {
-    public partial class AstAdfDataflowDatasetSourceNode : AstNamedNode
+    public partial class AstAdfDataflowDatasetSourceNode : AstAdfDataflowDatasetBaseNode
     {
-        private bool _allowSchemaDrift;
-        private int _allowSchemaDriftSetCount;
-        private string _partitionOption;
-        private int _partitionOptionSetCount;
-        private bool _validateSchema;
-        private int _validateSchemaSetCount;
+        private bool _inferDriftedColumnTypes;
+        private int _inferDriftedColumnTypesSetCount;
+        private AdfDataflowSourceIsolationLevel _isolationLevel = AdfDataflowSourceIsolationLevel.None;
+        private int _isolationLevelSetCount;
+        private int _rowsLimit;
+        private int _rowsLimitSetCount;
+        private string _query;
+        private int _querySetCount;
 
         public AstAdfDataflowDatasetSourceNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
         }
 
-        [AstXNameBinding("AllowSchemaDrift", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool AllowSchemaDrift
+        [AstXNameBinding("InferDriftedColumnTypes", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool InferDriftedColumnTypes
         {
-            get { return _allowSchemaDrift; }
-            set { SetValue(ref _allowSchemaDrift, value, "AllowSchemaDrift", ref _allowSchemaDriftSetCount); }
+            get { return _inferDriftedColumnTypes; }
+            set { SetValue(ref _inferDriftedColumnTypes, value, "InferDriftedColumnTypes", ref _inferDriftedColumnTypesSetCount); }
         }
 
-        [AstXNameBinding("PartitionOption", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string PartitionOption
+        [AstXNameBinding("IsolationLevel", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public AdfDataflowSourceIsolationLevel IsolationLevel
         {
-            get { return _partitionOption; }
-            set { SetValue(ref _partitionOption, value, "PartitionOption", ref _partitionOptionSetCount); }
+            get { return _isolationLevel; }
+            set { SetValue(ref _isolationLevel, value, "IsolationLevel", ref _isolationLevelSetCount); }
         }
 
-        [AstXNameBinding("ValidateSchema", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool ValidateSchema
+        [AstXNameBinding("RowsLimit", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int RowsLimit
         {
-            get { return _validateSchema; }
-            set { SetValue(ref _validateSchema, value, "ValidateSchema", ref _validateSchemaSetCount); }
+            get { return _rowsLimit; }
+            set { SetValue(ref _rowsLimit, value, "RowsLimit", ref _rowsLimitSetCount); }
+        }
+
+        public static int RowsLimitDefaultValue
+        {
+            get { return default(int); }
+        }
+
+        [AstXNameBinding("Query", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Query
+        {
+            get { return _query; }
+            set { SetValue(ref _query, value, "Query", ref _querySetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -72,47 +87,32 @@ namespace Ixvatro.Languages.Biml.DataFactory
 
         public override string GetSchemaLocalName()
         {
-            return "AdfDataflowDatasetSource";
+            return "DatasetSource";
         }
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            if (attribute.Name == "AllowSchemaDrift")
+            if (attribute.Name == "InferDriftedColumnTypes")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AllowSchemaDrift = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AllowSchemaDrift");
+                ParseAttributeValue<bool>(attribute, "InferDriftedColumnTypes", value => InferDriftedColumnTypes = value);
                 return;
             }
 
-            if (attribute.Name == "PartitionOption")
+            if (attribute.Name == "IsolationLevel")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PartitionOption = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PartitionOption");
+                ParseAttributeValue<AdfDataflowSourceIsolationLevel>(attribute, "IsolationLevel", value => IsolationLevel = value);
                 return;
             }
 
-            if (attribute.Name == "ValidateSchema")
+            if (attribute.Name == "RowsLimit")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ValidateSchema = value;
-                }
+                ParseAttributeValue<int>(attribute, "RowsLimit", value => RowsLimit = value);
+                return;
+            }
 
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ValidateSchema");
+            if (attribute.Name == "Query")
+            {
+                ParseAttributeValue<string>(attribute, "Query", value => Query = value);
                 return;
             }
 
@@ -122,9 +122,60 @@ namespace Ixvatro.Languages.Biml.DataFactory
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "AllowSchemaDrift", AllowSchemaDrift, default(bool));
-            EmitAttribute(builder, "PartitionOption", PartitionOption, null);
-            EmitAttribute(builder, "ValidateSchema", ValidateSchema, default(bool));
+            EmitAttribute(builder, "InferDriftedColumnTypes", InferDriftedColumnTypes, default(bool));
+            EmitAttribute(builder, "IsolationLevel", IsolationLevel, AdfDataflowSourceIsolationLevel.None);
+            EmitAttribute(builder, "RowsLimit", RowsLimit, default(int));
+            EmitAttribute(builder, "Query", Query, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstAdfDataflowDatasetSourceNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAdfDataflowDatasetSourceNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.InferDriftedColumnTypes = InferDriftedColumnTypes;
+            result.IsolationLevel = IsolationLevel;
+            result.RowsLimit = RowsLimit;
+            result.Query = Query;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "InferDriftedColumnTypes":
+                    return InferDriftedColumnTypes;
+                case "IsolationLevel":
+                    return IsolationLevel;
+                case "RowsLimit":
+                    return RowsLimit;
+                case "Query":
+                    return Query;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "InferDriftedColumnTypes", InferDriftedColumnTypes, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IsolationLevel", IsolationLevel, AdfDataflowSourceIsolationLevel.None);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "RowsLimit", RowsLimit, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Query", Query, null);
         }
 
         public override bool StructureEquals(object value)
@@ -135,9 +186,10 @@ namespace Ixvatro.Languages.Biml.DataFactory
                 return false;
             }
 
-            return Equals(AllowSchemaDrift, node.AllowSchemaDrift)
-                && Equals(PartitionOption, node.PartitionOption)
-                && Equals(ValidateSchema, node.ValidateSchema);
+            return Equals(InferDriftedColumnTypes, node.InferDriftedColumnTypes)
+                && Equals(IsolationLevel, node.IsolationLevel)
+                && Equals(RowsLimit, node.RowsLimit)
+                && Equals(Query, node.Query);
         }
     }
 }

@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -30,11 +31,26 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.DataFactory
 {
-    public partial class AstAdfDeleteAfterCompletionSourceBaseNode : AstNode
+    public abstract partial class AstAdfDeleteAfterCompletionSourceBaseNode : AstAdfModifiedDateTimeSourceBaseNode
     {
-        public AstAdfDeleteAfterCompletionSourceBaseNode(IFrameworkItem parentItem)
+        private bool _deleteAfterCompletion;
+        private int _deleteAfterCompletionSetCount;
+
+        protected AstAdfDeleteAfterCompletionSourceBaseNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+        }
+
+        [AstXNameBinding("DeleteAfterCompletion", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool DeleteAfterCompletion
+        {
+            get { return _deleteAfterCompletion; }
+            set { SetValue(ref _deleteAfterCompletion, value, "DeleteAfterCompletion", ref _deleteAfterCompletionSetCount); }
+        }
+
+        public static bool DeleteAfterCompletionDefaultValue
+        {
+            get { return default(bool); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -42,9 +58,64 @@ namespace Ixvatro.Languages.Biml.DataFactory
             get { return "AstAdfDeleteAfterCompletionSourceBaseNode"; }
         }
 
-        public override string GetSchemaLocalName()
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            return "AdfDeleteAfterCompletionSourceBase";
+            if (attribute.Name == "DeleteAfterCompletion")
+            {
+                ParseAttributeValue<bool>(attribute, "DeleteAfterCompletion", value => DeleteAfterCompletion = value);
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "DeleteAfterCompletion", DeleteAfterCompletion, default(bool));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAdfDeleteAfterCompletionSourceBaseNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.DeleteAfterCompletion = DeleteAfterCompletion;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "DeleteAfterCompletion":
+                    return DeleteAfterCompletion;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DeleteAfterCompletion", DeleteAfterCompletion, default(bool));
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstAdfDeleteAfterCompletionSourceBaseNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(DeleteAfterCompletion, node.DeleteAfterCompletion);
         }
     }
 }

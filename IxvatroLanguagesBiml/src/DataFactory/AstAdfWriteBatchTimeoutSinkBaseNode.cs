@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -30,11 +31,26 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.DataFactory
 {
-    public partial class AstAdfWriteBatchTimeoutSinkBaseNode : AstNode
+    public abstract partial class AstAdfWriteBatchTimeoutSinkBaseNode : AstAdfWriteBatchSizeBaseNode
     {
-        public AstAdfWriteBatchTimeoutSinkBaseNode(IFrameworkItem parentItem)
+        private string _writeBatchTimeout;
+        private int _writeBatchTimeoutSetCount;
+
+        protected AstAdfWriteBatchTimeoutSinkBaseNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+        }
+
+        [AstXNameBinding("WriteBatchTimeout", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string WriteBatchTimeout
+        {
+            get { return _writeBatchTimeout; }
+            set { SetValue(ref _writeBatchTimeout, value, "WriteBatchTimeout", ref _writeBatchTimeoutSetCount); }
+        }
+
+        public static string WriteBatchTimeoutDefaultValue
+        {
+            get { return null; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -42,9 +58,64 @@ namespace Ixvatro.Languages.Biml.DataFactory
             get { return "AstAdfWriteBatchTimeoutSinkBaseNode"; }
         }
 
-        public override string GetSchemaLocalName()
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            return "AdfWriteBatchTimeoutSinkBase";
+            if (attribute.Name == "WriteBatchTimeout")
+            {
+                ParseAttributeValue<string>(attribute, "WriteBatchTimeout", value => WriteBatchTimeout = value);
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "WriteBatchTimeout", WriteBatchTimeout, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAdfWriteBatchTimeoutSinkBaseNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.WriteBatchTimeout = WriteBatchTimeout;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "WriteBatchTimeout":
+                    return WriteBatchTimeout;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "WriteBatchTimeout", WriteBatchTimeout, null);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstAdfWriteBatchTimeoutSinkBaseNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(WriteBatchTimeout, node.WriteBatchTimeout);
         }
     }
 }

@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -69,14 +70,7 @@ namespace Ixvatro.Languages.Biml.Dimension
         {
             if (attribute.Name == "IsNaturalHierarchy")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsNaturalHierarchy = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsNaturalHierarchy");
+                ParseAttributeValue<bool>(attribute, "IsNaturalHierarchy", value => IsNaturalHierarchy = value);
                 return;
             }
 
@@ -87,7 +81,7 @@ namespace Ixvatro.Languages.Biml.Dimension
         {
             if (IsElement(child, "Levels", context))
             {
-                ParseCollection(child, Levels, context, elementName => elementName == "DimensionHierarchyLevel" ? new AstDimensionHierarchyLevelNode(this) : null);
+                ParseCollection<AstDimensionHierarchyLevelNode>(child, Levels, context, elementName => elementName == "DimensionHierarchyLevel" ? new AstDimensionHierarchyLevelNode(this) : null);
                 return;
             }
 
@@ -123,6 +117,48 @@ namespace Ixvatro.Languages.Biml.Dimension
                 }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstDimensionHierarchyNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstDimensionHierarchyNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.IsNaturalHierarchy = IsNaturalHierarchy;
+            DuplicateCollection(Levels, result.Levels, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "IsNaturalHierarchy":
+                    return IsNaturalHierarchy;
+                case "Levels":
+                    return Levels;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IsNaturalHierarchy", IsNaturalHierarchy, default(bool));
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Levels", Levels);
         }
 
         public override bool StructureEquals(object value)

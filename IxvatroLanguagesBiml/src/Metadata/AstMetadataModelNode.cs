@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
@@ -68,13 +69,13 @@ namespace Ixvatro.Languages.Biml.Metadata
         {
             if (IsElement(child, "Entities", context))
             {
-                ParseCollection(child, Entities, context, elementName => elementName == "MetadataModelEntity" ? new AstMetadataModelEntityNode(this) : null);
+                ParseCollection<AstMetadataModelEntityNode>(child, Entities, context, elementName => elementName == "MetadataModelEntity" ? new AstMetadataModelEntityNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "Properties", context))
             {
-                ParseCollection(child, Properties, context, elementName => elementName == "MetadataModelProperty" ? new AstMetadataModelPropertyNode(this) : null);
+                ParseCollection<AstMetadataModelPropertyNode>(child, Properties, context, elementName => elementName == "MetadataModelProperty" ? new AstMetadataModelPropertyNode(this) : null);
                 return;
             }
 
@@ -112,6 +113,48 @@ namespace Ixvatro.Languages.Biml.Metadata
                 }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstMetadataModelNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstMetadataModelNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            DuplicateCollection(Entities, result.Entities, duplicateMapping);
+            DuplicateCollection(Properties, result.Properties, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Entities":
+                    return Entities;
+                case "Properties":
+                    return Properties;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Entities", Entities);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Properties", Properties);
         }
 
         public override bool StructureEquals(object value)

@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -78,27 +79,13 @@ namespace Ixvatro.Languages.Biml.Script
         {
             if (attribute.Name == "ScriptLanguage")
             {
-                ScriptProjectLanguage value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ScriptLanguage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ScriptLanguage");
+                ParseAttributeValue<ScriptProjectLanguage>(attribute, "ScriptLanguage", value => ScriptLanguage = value);
                 return;
             }
 
             if (attribute.Name == "TargetFrameworkVersion")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TargetFrameworkVersion = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TargetFrameworkVersion");
+                ParseAttributeValue<int>(attribute, "TargetFrameworkVersion", value => TargetFrameworkVersion = value);
                 return;
             }
 
@@ -109,7 +96,7 @@ namespace Ixvatro.Languages.Biml.Script
         {
             if (IsElement(child, "OutputBuffers", context))
             {
-                ParseCollection(child, OutputBuffers, context, elementName => elementName == "ComponentScriptProjectOutputBuffer" ? new AstComponentScriptProjectOutputBufferNode(this) : null);
+                ParseCollection<AstComponentScriptProjectOutputBufferNode>(child, OutputBuffers, context, elementName => elementName == "ComponentScriptProjectOutputBuffer" ? new AstComponentScriptProjectOutputBufferNode(this) : null);
                 return;
             }
 
@@ -146,6 +133,52 @@ namespace Ixvatro.Languages.Biml.Script
                 }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstComponentScriptProjectNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstComponentScriptProjectNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            DuplicateCollection(OutputBuffers, result.OutputBuffers, duplicateMapping);
+            result.ScriptLanguage = ScriptLanguage;
+            result.TargetFrameworkVersion = TargetFrameworkVersion;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "OutputBuffers":
+                    return OutputBuffers;
+                case "ScriptLanguage":
+                    return ScriptLanguage;
+                case "TargetFrameworkVersion":
+                    return TargetFrameworkVersion;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "OutputBuffers", OutputBuffers);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ScriptLanguage", ScriptLanguage, default(ScriptProjectLanguage));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TargetFrameworkVersion", TargetFrameworkVersion, default(int));
         }
 
         public override bool StructureEquals(object value)

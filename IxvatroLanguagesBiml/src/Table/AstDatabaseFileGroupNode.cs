@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -69,14 +70,7 @@ namespace Ixvatro.Languages.Biml.Table
         {
             if (attribute.Name == "IsDefault")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsDefault = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsDefault");
+                ParseAttributeValue<bool>(attribute, "IsDefault", value => IsDefault = value);
                 return;
             }
 
@@ -87,7 +81,7 @@ namespace Ixvatro.Languages.Biml.Table
         {
             if (IsElement(child, "Files", context))
             {
-                ParseCollection(child, Files, context, elementName => elementName == "File" ? new AstDatabaseFileNode(this) : null);
+                ParseCollection<AstDatabaseFileNode>(child, Files, context, elementName => elementName == "File" ? new AstDatabaseFileNode(this) : null);
                 return;
             }
 
@@ -123,6 +117,48 @@ namespace Ixvatro.Languages.Biml.Table
                 }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstDatabaseFileGroupNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstDatabaseFileGroupNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.IsDefault = IsDefault;
+            DuplicateCollection(Files, result.Files, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "IsDefault":
+                    return IsDefault;
+                case "Files":
+                    return Files;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IsDefault", IsDefault, default(bool));
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Files", Files);
         }
 
         public override bool StructureEquals(object value)

@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -102,19 +103,19 @@ namespace Ixvatro.Languages.Biml.Table
         {
             if (IsElement(child, "FileGroups", context))
             {
-                ParseCollection(child, FileGroups, context, elementName => elementName == "FileGroup" ? new AstDatabaseFileGroupNode(this) : null);
+                ParseCollection<AstDatabaseFileGroupNode>(child, FileGroups, context, elementName => elementName == "FileGroup" ? new AstDatabaseFileGroupNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "PartitionFunctions", context))
             {
-                ParseCollection(child, PartitionFunctions, context, elementName => elementName == "PartitionFunction" ? new AstPartitionFunctionNode(this) : null);
+                ParseCollection<AstPartitionFunctionNode>(child, PartitionFunctions, context, elementName => elementName == "PartitionFunction" ? new AstPartitionFunctionNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "PartitionSchemes", context))
             {
-                ParseCollection(child, PartitionSchemes, context, elementName => elementName == "PartitionScheme" ? new AstPartitionSchemeNode(this) : null);
+                ParseCollection<AstPartitionSchemeNode>(child, PartitionSchemes, context, elementName => elementName == "PartitionScheme" ? new AstPartitionSchemeNode(this) : null);
                 return;
             }
 
@@ -192,6 +193,56 @@ namespace Ixvatro.Languages.Biml.Table
                 }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstDatabaseNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstDatabaseNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            DuplicateCollection(FileGroups, result.FileGroups, duplicateMapping);
+            DuplicateCollection(PartitionFunctions, result.PartitionFunctions, duplicateMapping);
+            DuplicateCollection(PartitionSchemes, result.PartitionSchemes, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Connection":
+                    return Connection;
+                case "FileGroups":
+                    return FileGroups;
+                case "PartitionFunctions":
+                    return PartitionFunctions;
+                case "PartitionSchemes":
+                    return PartitionSchemes;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "FileGroups", FileGroups);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "PartitionFunctions", PartitionFunctions);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "PartitionSchemes", PartitionSchemes);
         }
 
         public override bool StructureEquals(object value)

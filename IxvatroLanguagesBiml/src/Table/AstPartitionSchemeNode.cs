@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -90,14 +91,7 @@ namespace Ixvatro.Languages.Biml.Table
 
             if (attribute.Name == "SingleFilegroup")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SingleFilegroup = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SingleFilegroup");
+                ParseAttributeValue<bool>(attribute, "SingleFilegroup", value => SingleFilegroup = value);
                 return;
             }
 
@@ -108,7 +102,7 @@ namespace Ixvatro.Languages.Biml.Table
         {
             if (IsElement(child, "Filegroups", context))
             {
-                ParseCollection(child, Filegroups, context, elementName => elementName == "FileGroup" ? new AstPartitionSchemeFileGroupNode(this) : null);
+                ParseCollection<AstPartitionSchemeFileGroupNode>(child, Filegroups, context, elementName => elementName == "FileGroup" ? new AstPartitionSchemeFileGroupNode(this) : null);
                 return;
             }
 
@@ -181,6 +175,52 @@ namespace Ixvatro.Languages.Biml.Table
             {
                 ReportRequired(validationReporter, "PartitionFunction");
             }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstPartitionSchemeNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstPartitionSchemeNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.PartitionFunction = DuplicateReference(PartitionFunction, duplicateMapping);
+            result.SingleFilegroup = SingleFilegroup;
+            DuplicateCollection(Filegroups, result.Filegroups, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "PartitionFunction":
+                    return PartitionFunction;
+                case "SingleFilegroup":
+                    return SingleFilegroup;
+                case "Filegroups":
+                    return Filegroups;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "PartitionFunction", PartitionFunction);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SingleFilegroup", SingleFilegroup, default(bool));
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Filegroups", Filegroups);
         }
 
         public override bool StructureEquals(object value)

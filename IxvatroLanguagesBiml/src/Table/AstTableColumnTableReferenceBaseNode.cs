@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -65,27 +66,13 @@ namespace Ixvatro.Languages.Biml.Table
         {
             if (attribute.Name == "ForeignKeyConstraintMode")
             {
-                ForeignKeyConstraintMode value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ForeignKeyConstraintMode = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ForeignKeyConstraintMode");
+                ParseAttributeValue<ForeignKeyConstraintMode>(attribute, "ForeignKeyConstraintMode", value => ForeignKeyConstraintMode = value);
                 return;
             }
 
             if (attribute.Name == "ForeignKeyNameOverride")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ForeignKeyNameOverride = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ForeignKeyNameOverride");
+                ParseAttributeValue<string>(attribute, "ForeignKeyNameOverride", value => ForeignKeyNameOverride = value);
                 return;
             }
 
@@ -97,6 +84,42 @@ namespace Ixvatro.Languages.Biml.Table
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "ForeignKeyConstraintMode", ForeignKeyConstraintMode, ForeignKeyConstraintMode.CreateAndCheck);
             EmitAttribute(builder, "ForeignKeyNameOverride", ForeignKeyNameOverride, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTableColumnTableReferenceBaseNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ForeignKeyConstraintMode = ForeignKeyConstraintMode;
+            result.ForeignKeyNameOverride = ForeignKeyNameOverride;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ForeignKeyConstraintMode":
+                    return ForeignKeyConstraintMode;
+                case "ForeignKeyNameOverride":
+                    return ForeignKeyNameOverride;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ForeignKeyConstraintMode", ForeignKeyConstraintMode, ForeignKeyConstraintMode.CreateAndCheck);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ForeignKeyNameOverride", ForeignKeyNameOverride, null);
         }
 
         public override bool StructureEquals(object value)

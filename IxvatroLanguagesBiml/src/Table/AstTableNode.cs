@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -204,40 +205,19 @@ namespace Ixvatro.Languages.Biml.Table
 
             if (attribute.Name == "FriendlyName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FriendlyName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FriendlyName");
+                ParseAttributeValue<string>(attribute, "FriendlyName", value => FriendlyName = value);
                 return;
             }
 
             if (attribute.Name == "CompressionType")
             {
-                TableCompressionType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CompressionType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CompressionType");
+                ParseAttributeValue<TableCompressionType>(attribute, "CompressionType", value => CompressionType = value);
                 return;
             }
 
             if (attribute.Name == "ExternalPartitionScheme")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ExternalPartitionScheme = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ExternalPartitionScheme");
+                ParseAttributeValue<string>(attribute, "ExternalPartitionScheme", value => ExternalPartitionScheme = value);
                 return;
             }
 
@@ -260,43 +240,43 @@ namespace Ixvatro.Languages.Biml.Table
         {
             if (IsElement(child, "DatabaseFileGroup", context) || IsElement(child, "ExternalFileGroup", context))
             {
-                FileGroup = ParseSingleton(child, "FileGroup", context, CreateAstTableFileGroupBaseNodeItem);
+                FileGroup = ParseSingleton<AstTableFileGroupBaseNode>(child, "FileGroup", context, CreateAstTableFileGroupBaseNodeItem);
                 return;
             }
 
             if (IsElement(child, "View", context))
             {
-                View = ParseSingleton(child, "View", context, elementName => new AstViewNode(this));
+                View = ParseSingleton<AstViewNode>(child, "View", context, elementName => new AstViewNode(this));
                 return;
             }
 
             if (IsElement(child, "Columns", context))
             {
-                ParseCollection(child, Columns, context, CreateAstTableColumnBaseNodeItem);
+                ParseCollection<AstTableColumnBaseNode>(child, Columns, context, CreateAstTableColumnBaseNodeItem);
                 return;
             }
 
             if (IsElement(child, "Keys", context))
             {
-                ParseCollection(child, Keys, context, CreateAstTableKeyBaseNodeItem);
+                ParseCollection<AstTableKeyBaseNode>(child, Keys, context, CreateAstTableKeyBaseNodeItem);
                 return;
             }
 
             if (IsElement(child, "Indexes", context))
             {
-                ParseCollection(child, Indexes, context, elementName => elementName == "Index" ? new AstTableIndexNode(this) : null);
+                ParseCollection<AstTableIndexNode>(child, Indexes, context, elementName => elementName == "Index" ? new AstTableIndexNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "CheckConstraints", context))
             {
-                ParseCollection(child, CheckConstraints, context, elementName => elementName == "CheckConstraint" ? new AstCheckConstraintNode(this) : null);
+                ParseCollection<AstCheckConstraintNode>(child, CheckConstraints, context, elementName => elementName == "CheckConstraint" ? new AstCheckConstraintNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "StaticSources", context))
             {
-                ParseCollection(child, StaticSources, context, elementName => elementName == "StaticSource" ? new AstTableStaticSourceNode(this) : null);
+                ParseCollection<AstTableStaticSourceNode>(child, StaticSources, context, elementName => elementName == "StaticSource" ? new AstTableStaticSourceNode(this) : null);
                 return;
             }
 
@@ -490,6 +470,92 @@ namespace Ixvatro.Languages.Biml.Table
             {
                 ReportRequired(validationReporter, "Schema");
             }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstTableNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTableNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Schema = DuplicateReference(Schema, duplicateMapping);
+            result.FriendlyName = FriendlyName;
+            result.CompressionType = CompressionType;
+            result.ExternalPartitionScheme = ExternalPartitionScheme;
+            result.PartitionScheme = DuplicateReference(PartitionScheme, duplicateMapping);
+            result.PartitionColumn = DuplicateReference(PartitionColumn, duplicateMapping);
+            result.FileGroup = DuplicateChild(FileGroup, duplicateMapping);
+            result.View = DuplicateChild(View, duplicateMapping);
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+            DuplicateCollection(Keys, result.Keys, duplicateMapping);
+            DuplicateCollection(Indexes, result.Indexes, duplicateMapping);
+            DuplicateCollection(CheckConstraints, result.CheckConstraints, duplicateMapping);
+            DuplicateCollection(StaticSources, result.StaticSources, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Schema":
+                    return Schema;
+                case "FriendlyName":
+                    return FriendlyName;
+                case "CompressionType":
+                    return CompressionType;
+                case "ExternalPartitionScheme":
+                    return ExternalPartitionScheme;
+                case "PartitionScheme":
+                    return PartitionScheme;
+                case "PartitionColumn":
+                    return PartitionColumn;
+                case "FileGroup":
+                    return FileGroup;
+                case "View":
+                    return View;
+                case "Columns":
+                    return Columns;
+                case "Keys":
+                    return Keys;
+                case "Indexes":
+                    return Indexes;
+                case "CheckConstraints":
+                    return CheckConstraints;
+                case "StaticSources":
+                    return StaticSources;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Schema", Schema);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FriendlyName", FriendlyName, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CompressionType", CompressionType, TableCompressionType.None);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ExternalPartitionScheme", ExternalPartitionScheme, null);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "PartitionScheme", PartitionScheme);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "PartitionColumn", PartitionColumn);
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "FileGroup", FileGroup);
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "View", View);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Columns", Columns);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Keys", Keys);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Indexes", Indexes);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "CheckConstraints", CheckConstraints);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "StaticSources", StaticSources);
         }
 
         public override bool StructureEquals(object value)

@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -79,40 +80,19 @@ namespace Ixvatro.Languages.Biml.Tabular
         {
             if (attribute.Name == "Cardinality")
             {
-                TabularRelationshipCardinality value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Cardinality = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Cardinality");
+                ParseAttributeValue<TabularRelationshipCardinality>(attribute, "Cardinality", value => Cardinality = value);
                 return;
             }
 
             if (attribute.Name == "FilterDirection")
             {
-                TabularRelationshipFilterDirection value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FilterDirection = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FilterDirection");
+                ParseAttributeValue<TabularRelationshipFilterDirection>(attribute, "FilterDirection", value => FilterDirection = value);
                 return;
             }
 
             if (attribute.Name == "RowLevelSecurity")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    RowLevelSecurity = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("RowLevelSecurity");
+                ParseAttributeValue<bool>(attribute, "RowLevelSecurity", value => RowLevelSecurity = value);
                 return;
             }
 
@@ -125,6 +105,52 @@ namespace Ixvatro.Languages.Biml.Tabular
             EmitAttribute(builder, "Cardinality", Cardinality, default(TabularRelationshipCardinality));
             EmitAttribute(builder, "FilterDirection", FilterDirection, default(TabularRelationshipFilterDirection));
             EmitAttribute(builder, "RowLevelSecurity", RowLevelSecurity, default(bool));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstTabularSourcedRelationshipNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTabularSourcedRelationshipNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Cardinality = Cardinality;
+            result.FilterDirection = FilterDirection;
+            result.RowLevelSecurity = RowLevelSecurity;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Cardinality":
+                    return Cardinality;
+                case "FilterDirection":
+                    return FilterDirection;
+                case "RowLevelSecurity":
+                    return RowLevelSecurity;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Cardinality", Cardinality, default(TabularRelationshipCardinality));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FilterDirection", FilterDirection, default(TabularRelationshipFilterDirection));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "RowLevelSecurity", RowLevelSecurity, default(bool));
         }
 
         public override bool StructureEquals(object value)

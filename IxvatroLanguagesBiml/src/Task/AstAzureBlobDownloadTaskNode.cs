@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -121,27 +122,13 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "BlobContainer")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BlobContainer = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BlobContainer");
+                ParseAttributeValue<string>(attribute, "BlobContainer", value => BlobContainer = value);
                 return;
             }
 
             if (attribute.Name == "BlobDirectory")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BlobDirectory = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BlobDirectory");
+                ParseAttributeValue<string>(attribute, "BlobDirectory", value => BlobDirectory = value);
                 return;
             }
 
@@ -153,53 +140,25 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "EndTimeRange")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EndTimeRange = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EndTimeRange");
+                ParseAttributeValue<string>(attribute, "EndTimeRange", value => EndTimeRange = value);
                 return;
             }
 
             if (attribute.Name == "FileFilter")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FileFilter = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FileFilter");
+                ParseAttributeValue<string>(attribute, "FileFilter", value => FileFilter = value);
                 return;
             }
 
             if (attribute.Name == "LocalDirectory")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    LocalDirectory = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("LocalDirectory");
+                ParseAttributeValue<string>(attribute, "LocalDirectory", value => LocalDirectory = value);
                 return;
             }
 
             if (attribute.Name == "StartTimeRange")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    StartTimeRange = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("StartTimeRange");
+                ParseAttributeValue<string>(attribute, "StartTimeRange", value => StartTimeRange = value);
                 return;
             }
 
@@ -242,6 +201,68 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "FileFilter", FileFilter, null);
             EmitAttribute(builder, "LocalDirectory", LocalDirectory, null);
             EmitAttribute(builder, "StartTimeRange", StartTimeRange, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstAzureBlobDownloadTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAzureBlobDownloadTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.BlobContainer = BlobContainer;
+            result.BlobDirectory = BlobDirectory;
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.EndTimeRange = EndTimeRange;
+            result.FileFilter = FileFilter;
+            result.LocalDirectory = LocalDirectory;
+            result.StartTimeRange = StartTimeRange;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "BlobContainer":
+                    return BlobContainer;
+                case "BlobDirectory":
+                    return BlobDirectory;
+                case "Connection":
+                    return Connection;
+                case "EndTimeRange":
+                    return EndTimeRange;
+                case "FileFilter":
+                    return FileFilter;
+                case "LocalDirectory":
+                    return LocalDirectory;
+                case "StartTimeRange":
+                    return StartTimeRange;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BlobContainer", BlobContainer, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BlobDirectory", BlobDirectory, null);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EndTimeRange", EndTimeRange, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FileFilter", FileFilter, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "LocalDirectory", LocalDirectory, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "StartTimeRange", StartTimeRange, null);
         }
 
         public override bool StructureEquals(object value)

@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -186,53 +187,25 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "AutomaticStatePersistence")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AutomaticStatePersistence = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AutomaticStatePersistence");
+                ParseAttributeValue<bool>(attribute, "AutomaticStatePersistence", value => AutomaticStatePersistence = value);
                 return;
             }
 
             if (attribute.Name == "CdcStartLsn")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CdcStartLsn = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CdcStartLsn");
+                ParseAttributeValue<string>(attribute, "CdcStartLsn", value => CdcStartLsn = value);
                 return;
             }
 
             if (attribute.Name == "ChangeDetectionRetryInterval")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ChangeDetectionRetryInterval = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ChangeDetectionRetryInterval");
+                ParseAttributeValue<int>(attribute, "ChangeDetectionRetryInterval", value => ChangeDetectionRetryInterval = value);
                 return;
             }
 
             if (attribute.Name == "ChangeDetectionTimeout")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ChangeDetectionTimeout = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ChangeDetectionTimeout");
+                ParseAttributeValue<int>(attribute, "ChangeDetectionTimeout", value => ChangeDetectionTimeout = value);
                 return;
             }
 
@@ -244,14 +217,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "ControlOperation")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ControlOperation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ControlOperation");
+                ParseAttributeValue<string>(attribute, "ControlOperation", value => ControlOperation = value);
                 return;
             }
 
@@ -263,14 +229,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "StateName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    StateName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("StateName");
+                ParseAttributeValue<string>(attribute, "StateName", value => StateName = value);
                 return;
             }
 
@@ -282,14 +241,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "Timeout")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Timeout = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Timeout");
+                ParseAttributeValue<int>(attribute, "Timeout", value => Timeout = value);
                 return;
             }
 
@@ -300,7 +252,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
             {
-                StateTable = ParseSingleton(child, "StateTable", context, CreateAstTaskResourceNodeItem);
+                StateTable = ParseSingleton<AstTaskResourceNode>(child, "StateTable", context, CreateAstTaskResourceNodeItem);
                 return;
             }
 
@@ -443,6 +395,84 @@ namespace Ixvatro.Languages.Biml.Task
                 list.Add(StateTable);
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstCdcControlTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstCdcControlTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.AutomaticStatePersistence = AutomaticStatePersistence;
+            result.CdcStartLsn = CdcStartLsn;
+            result.ChangeDetectionRetryInterval = ChangeDetectionRetryInterval;
+            result.ChangeDetectionTimeout = ChangeDetectionTimeout;
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.ControlOperation = ControlOperation;
+            result.StateConnection = DuplicateReference(StateConnection, duplicateMapping);
+            result.StateName = StateName;
+            result.StateTable = DuplicateChild(StateTable, duplicateMapping);
+            result.StateVariable = DuplicateReference(StateVariable, duplicateMapping);
+            result.Timeout = Timeout;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "AutomaticStatePersistence":
+                    return AutomaticStatePersistence;
+                case "CdcStartLsn":
+                    return CdcStartLsn;
+                case "ChangeDetectionRetryInterval":
+                    return ChangeDetectionRetryInterval;
+                case "ChangeDetectionTimeout":
+                    return ChangeDetectionTimeout;
+                case "Connection":
+                    return Connection;
+                case "ControlOperation":
+                    return ControlOperation;
+                case "StateConnection":
+                    return StateConnection;
+                case "StateName":
+                    return StateName;
+                case "StateTable":
+                    return StateTable;
+                case "StateVariable":
+                    return StateVariable;
+                case "Timeout":
+                    return Timeout;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "AutomaticStatePersistence", AutomaticStatePersistence, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CdcStartLsn", CdcStartLsn, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ChangeDetectionRetryInterval", ChangeDetectionRetryInterval, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ChangeDetectionTimeout", ChangeDetectionTimeout, default(int));
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ControlOperation", ControlOperation, null);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "StateConnection", StateConnection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "StateName", StateName, null);
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "StateTable", StateTable);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "StateVariable", StateVariable);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Timeout", Timeout, default(int));
         }
 
         public override bool StructureEquals(object value)

@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -117,53 +118,25 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "DatabaseSelectionMode")
             {
-                MaintenancePlanDatabaseSelectionMode value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DatabaseSelectionMode = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DatabaseSelectionMode");
+                ParseAttributeValue<MaintenancePlanDatabaseSelectionMode>(attribute, "DatabaseSelectionMode", value => DatabaseSelectionMode = value);
                 return;
             }
 
             if (attribute.Name == "IgnoreDatabasesInNotOnlineState")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IgnoreDatabasesInNotOnlineState = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IgnoreDatabasesInNotOnlineState");
+                ParseAttributeValue<bool>(attribute, "IgnoreDatabasesInNotOnlineState", value => IgnoreDatabasesInNotOnlineState = value);
                 return;
             }
 
             if (attribute.Name == "IncludeIndexes")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IncludeIndexes = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IncludeIndexes");
+                ParseAttributeValue<bool>(attribute, "IncludeIndexes", value => IncludeIndexes = value);
                 return;
             }
 
             if (attribute.Name == "ServerVersion")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ServerVersion = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ServerVersion");
+                ParseAttributeValue<int>(attribute, "ServerVersion", value => ServerVersion = value);
                 return;
             }
 
@@ -233,6 +206,65 @@ namespace Ixvatro.Languages.Biml.Task
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstCheckDatabaseIntegrityTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstCheckDatabaseIntegrityTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.DatabaseSelectionMode = DatabaseSelectionMode;
+            result.IgnoreDatabasesInNotOnlineState = IgnoreDatabasesInNotOnlineState;
+            result.IncludeIndexes = IncludeIndexes;
+            result.ServerVersion = ServerVersion;
+            result.Databases.Clear();
+            result.Databases.AddRange(Databases);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Connection":
+                    return Connection;
+                case "DatabaseSelectionMode":
+                    return DatabaseSelectionMode;
+                case "IgnoreDatabasesInNotOnlineState":
+                    return IgnoreDatabasesInNotOnlineState;
+                case "IncludeIndexes":
+                    return IncludeIndexes;
+                case "ServerVersion":
+                    return ServerVersion;
+                case "Databases":
+                    return Databases;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DatabaseSelectionMode", DatabaseSelectionMode, default(MaintenancePlanDatabaseSelectionMode));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IgnoreDatabasesInNotOnlineState", IgnoreDatabasesInNotOnlineState, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IncludeIndexes", IncludeIndexes, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ServerVersion", ServerVersion, default(int));
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Databases", Databases);
         }
 
         public override bool StructureEquals(object value)

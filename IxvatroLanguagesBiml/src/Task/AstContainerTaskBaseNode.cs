@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -110,14 +111,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "ConstraintMode")
             {
-                ContainerConstraintMode value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ConstraintMode = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ConstraintMode");
+                ParseAttributeValue<ContainerConstraintMode>(attribute, "ConstraintMode", value => ConstraintMode = value);
                 return;
             }
 
@@ -128,7 +122,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (IsElement(child, "Tasks", context))
             {
-                ParseCollection(child, Tasks, context, CreateAstTaskNodeItem);
+                ParseCollection<AstTaskNode>(child, Tasks, context, CreateAstTaskNodeItem);
                 return;
             }
 
@@ -267,6 +261,42 @@ namespace Ixvatro.Languages.Biml.Task
                 }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstContainerTaskBaseNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            DuplicateCollection(Tasks, result.Tasks, duplicateMapping);
+            result.ConstraintMode = ConstraintMode;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Tasks":
+                    return Tasks;
+                case "ConstraintMode":
+                    return ConstraintMode;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Tasks", Tasks);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ConstraintMode", ConstraintMode, default(ContainerConstraintMode));
         }
 
         public override bool StructureEquals(object value)

@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -130,6 +131,8 @@ namespace Ixvatro.Languages.Biml.Task
         [AstXNameBinding("TeradataSource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTeradataSourceNode))]
         [AstXNameBinding("Unpivot", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnpivotNode))]
         [AstXNameBinding("XmlSource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstXmlSourceNode))]
+        [AstXNameBinding("OleDbDestination", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstOleDbDestinationNode))]
+        [AstXNameBinding("RowCount", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstRowCountNode))]
         public VulcanCollection<AstTransformationNode> Transformations
         {
             get { return _transformations; }
@@ -149,92 +152,43 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "DefaultBufferMaxRows")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DefaultBufferMaxRows = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DefaultBufferMaxRows");
+                ParseAttributeValue<int>(attribute, "DefaultBufferMaxRows", value => DefaultBufferMaxRows = value);
                 return;
             }
 
             if (attribute.Name == "DefaultBufferSize")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DefaultBufferSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DefaultBufferSize");
+                ParseAttributeValue<int>(attribute, "DefaultBufferSize", value => DefaultBufferSize = value);
                 return;
             }
 
             if (attribute.Name == "EngineThreads")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EngineThreads = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EngineThreads");
+                ParseAttributeValue<int>(attribute, "EngineThreads", value => EngineThreads = value);
                 return;
             }
 
             if (attribute.Name == "AutoAdjustBufferSize")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AutoAdjustBufferSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AutoAdjustBufferSize");
+                ParseAttributeValue<bool>(attribute, "AutoAdjustBufferSize", value => AutoAdjustBufferSize = value);
                 return;
             }
 
             if (attribute.Name == "RunInOptimizedMode")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    RunInOptimizedMode = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("RunInOptimizedMode");
+                ParseAttributeValue<bool>(attribute, "RunInOptimizedMode", value => RunInOptimizedMode = value);
                 return;
             }
 
             if (attribute.Name == "BlobTempStoragePath")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BlobTempStoragePath = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BlobTempStoragePath");
+                ParseAttributeValue<string>(attribute, "BlobTempStoragePath", value => BlobTempStoragePath = value);
                 return;
             }
 
             if (attribute.Name == "BufferTempStoragePath")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BufferTempStoragePath = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BufferTempStoragePath");
+                ParseAttributeValue<string>(attribute, "BufferTempStoragePath", value => BufferTempStoragePath = value);
                 return;
             }
 
@@ -245,7 +199,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (IsElement(child, "Transformations", context))
             {
-                ParseCollection(child, Transformations, context, CreateAstTransformationNodeItem);
+                ParseCollection<AstTransformationNode>(child, Transformations, context, CreateAstTransformationNodeItem);
                 return;
             }
 
@@ -310,6 +264,10 @@ namespace Ixvatro.Languages.Biml.Task
                     return new AstUnpivotNode(this);
                 case "XmlSource":
                     return new AstXmlSourceNode(this);
+                case "OleDbDestination":
+                    return new AstOleDbDestinationNode(this);
+                case "RowCount":
+                    return new AstRowCountNode(this);
                 default:
                     return null;
             }
@@ -350,6 +308,72 @@ namespace Ixvatro.Languages.Biml.Task
                 }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstDataflowTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstDataflowTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.DefaultBufferMaxRows = DefaultBufferMaxRows;
+            result.DefaultBufferSize = DefaultBufferSize;
+            result.EngineThreads = EngineThreads;
+            result.AutoAdjustBufferSize = AutoAdjustBufferSize;
+            result.RunInOptimizedMode = RunInOptimizedMode;
+            result.BlobTempStoragePath = BlobTempStoragePath;
+            result.BufferTempStoragePath = BufferTempStoragePath;
+            DuplicateCollection(Transformations, result.Transformations, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "DefaultBufferMaxRows":
+                    return DefaultBufferMaxRows;
+                case "DefaultBufferSize":
+                    return DefaultBufferSize;
+                case "EngineThreads":
+                    return EngineThreads;
+                case "AutoAdjustBufferSize":
+                    return AutoAdjustBufferSize;
+                case "RunInOptimizedMode":
+                    return RunInOptimizedMode;
+                case "BlobTempStoragePath":
+                    return BlobTempStoragePath;
+                case "BufferTempStoragePath":
+                    return BufferTempStoragePath;
+                case "Transformations":
+                    return Transformations;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DefaultBufferMaxRows", DefaultBufferMaxRows, 10000);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DefaultBufferSize", DefaultBufferSize, 10485760);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EngineThreads", EngineThreads, 10);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "AutoAdjustBufferSize", AutoAdjustBufferSize, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "RunInOptimizedMode", RunInOptimizedMode, true);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BlobTempStoragePath", BlobTempStoragePath, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BufferTempStoragePath", BufferTempStoragePath, null);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Transformations", Transformations);
         }
 
         public override bool StructureEquals(object value)

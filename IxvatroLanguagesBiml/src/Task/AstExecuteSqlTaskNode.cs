@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -99,14 +100,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "SqlCommand")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SqlCommand = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SqlCommand");
+                ParseAttributeValue<string>(attribute, "SqlCommand", value => SqlCommand = value);
                 return;
             }
 
@@ -125,7 +119,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (IsElement(child, "Parameters", context))
             {
-                ParseCollection(child, Parameters, context, elementName => elementName == "Parameter" ? new AstExecuteSqlParameterNode(this) : null);
+                ParseCollection<AstExecuteSqlParameterNode>(child, Parameters, context, elementName => elementName == "Parameter" ? new AstExecuteSqlParameterNode(this) : null);
                 return;
             }
 
@@ -199,6 +193,56 @@ namespace Ixvatro.Languages.Biml.Task
             {
                 ReportRequired(validationReporter, "Connection");
             }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstExecuteSqlTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstExecuteSqlTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.DirectInput = DirectInput;
+            DuplicateCollection(Parameters, result.Parameters, duplicateMapping);
+            result.SqlCommand = SqlCommand;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Connection":
+                    return Connection;
+                case "DirectInput":
+                    return DirectInput;
+                case "Parameters":
+                    return Parameters;
+                case "SqlCommand":
+                    return SqlCommand;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DirectInput", DirectInput, null);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Parameters", Parameters);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SqlCommand", SqlCommand, null);
         }
 
         public override bool StructureEquals(object value)

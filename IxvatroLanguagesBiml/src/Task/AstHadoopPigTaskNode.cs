@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -91,27 +92,13 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "Source")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Source = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Source");
+                ParseAttributeValue<string>(attribute, "Source", value => Source = value);
                 return;
             }
 
             if (attribute.Name == "TimeoutInMinutes")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TimeoutInMinutes = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TimeoutInMinutes");
+                ParseAttributeValue<int>(attribute, "TimeoutInMinutes", value => TimeoutInMinutes = value);
                 return;
             }
 
@@ -150,6 +137,52 @@ namespace Ixvatro.Languages.Biml.Task
             EmitReferenceAttribute(builder, "ConnectionName", Connection);
             EmitAttribute(builder, "Source", Source, null);
             EmitAttribute(builder, "TimeoutInMinutes", TimeoutInMinutes, default(int));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstHadoopPigTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstHadoopPigTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.Source = Source;
+            result.TimeoutInMinutes = TimeoutInMinutes;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Connection":
+                    return Connection;
+                case "Source":
+                    return Source;
+                case "TimeoutInMinutes":
+                    return TimeoutInMinutes;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Source", Source, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TimeoutInMinutes", TimeoutInMinutes, default(int));
         }
 
         public override bool StructureEquals(object value)

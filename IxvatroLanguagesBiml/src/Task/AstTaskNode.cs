@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -62,6 +63,7 @@ namespace Ixvatro.Languages.Biml.Task
         private int _localeIdSetCount;
         private int _maximumErrorCount = 1;
         private int _maximumErrorCountSetCount;
+        private VulcanCollection<AstLogProviderBaseNode> _logProviders;
 
         protected AstTaskNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -70,6 +72,7 @@ namespace Ixvatro.Languages.Biml.Task
             _variables = CreateCollection<AstVariableNode>("Variables");
             _expressions = CreateCollection<AstPropertyExpressionNode>("Expressions");
             _events = CreateCollection<AstTaskEventHandlerNode>("Events");
+            _logProviders = CreateCollection<AstLogProviderBaseNode>("LogProviders");
             OutputPath = new AstTaskflowOutputPathNode(this) { Name = "Output" };
         }
 
@@ -188,6 +191,16 @@ namespace Ixvatro.Languages.Biml.Task
             set { SetValue(ref _maximumErrorCount, value, "MaximumErrorCount", ref _maximumErrorCountSetCount); }
         }
 
+        [AstXNameBinding("TextLogProvider", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTextLogProviderNode))]
+        [AstXNameBinding("XmlLogProvider", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstXmlLogProviderNode))]
+        [AstXNameBinding("SqlServerLogProvider", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstSqlServerLogProviderNode))]
+        [AstXNameBinding("WindowsEventLogProvider", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstWindowsEventLogProviderNode))]
+        [AstXNameBinding("ProfilerLogProvider", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstProfilerLogProviderNode))]
+        public VulcanCollection<AstLogProviderBaseNode> LogProviders
+        {
+            get { return _logProviders; }
+        }
+
         [Browsable(false)]
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         public VulcanCollection<IReferenceableItem> ImportedScopeChildren
@@ -206,144 +219,67 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "DelayValidation")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DelayValidation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DelayValidation");
+                ParseAttributeValue<bool>(attribute, "DelayValidation", value => DelayValidation = value);
                 return;
             }
 
             if (attribute.Name == "Disabled")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Disabled = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Disabled");
+                ParseAttributeValue<bool>(attribute, "Disabled", value => Disabled = value);
                 return;
             }
 
             if (attribute.Name == "LoggingMode")
             {
-                LoggingMode value;
-                if (TryParseValue(attribute, out value))
-                {
-                    LoggingMode = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("LoggingMode");
+                ParseAttributeValue<LoggingMode>(attribute, "LoggingMode", value => LoggingMode = value);
                 return;
             }
 
             if (attribute.Name == "DisableEventHandlers")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DisableEventHandlers = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DisableEventHandlers");
+                ParseAttributeValue<bool>(attribute, "DisableEventHandlers", value => DisableEventHandlers = value);
                 return;
             }
 
             if (attribute.Name == "FailPackageOnFailure")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FailPackageOnFailure = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FailPackageOnFailure");
+                ParseAttributeValue<bool>(attribute, "FailPackageOnFailure", value => FailPackageOnFailure = value);
                 return;
             }
 
             if (attribute.Name == "FailParentOnFailure")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FailParentOnFailure = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FailParentOnFailure");
+                ParseAttributeValue<bool>(attribute, "FailParentOnFailure", value => FailParentOnFailure = value);
                 return;
             }
 
             if (attribute.Name == "ForceExecutionResult")
             {
-                ForceExecutionResult value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ForceExecutionResult = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ForceExecutionResult");
+                ParseAttributeValue<ForceExecutionResult>(attribute, "ForceExecutionResult", value => ForceExecutionResult = value);
                 return;
             }
 
             if (attribute.Name == "IsolationLevel")
             {
-                TransactionIsolationLevel value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsolationLevel = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsolationLevel");
+                ParseAttributeValue<TransactionIsolationLevel>(attribute, "IsolationLevel", value => IsolationLevel = value);
                 return;
             }
 
             if (attribute.Name == "TransactionOption")
             {
-                TransactionOption value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TransactionOption = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TransactionOption");
+                ParseAttributeValue<TransactionOption>(attribute, "TransactionOption", value => TransactionOption = value);
                 return;
             }
 
             if (attribute.Name == "LocaleId")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    LocaleId = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("LocaleId");
+                ParseAttributeValue<int>(attribute, "LocaleId", value => LocaleId = value);
                 return;
             }
 
             if (attribute.Name == "MaximumErrorCount")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MaximumErrorCount = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MaximumErrorCount");
+                ParseAttributeValue<int>(attribute, "MaximumErrorCount", value => MaximumErrorCount = value);
                 return;
             }
 
@@ -354,35 +290,60 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (IsElement(child, "LogEvents", context))
             {
-                ParseCollection(child, LogEvents, context, elementName => elementName == "LogEvent" ? new AstLogEventNode(this) : null);
+                ParseCollection<AstLogEventNode>(child, LogEvents, context, elementName => elementName == "LogEvent" ? new AstLogEventNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "Variables", context))
             {
-                ParseCollection(child, Variables, context, elementName => elementName == "Variable" ? new AstVariableNode(this) : null);
+                ParseCollection<AstVariableNode>(child, Variables, context, elementName => elementName == "Variable" ? new AstVariableNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "Expressions", context))
             {
-                ParseCollection(child, Expressions, context, elementName => elementName == "Expression" ? new AstPropertyExpressionNode(this) : null);
+                ParseCollection<AstPropertyExpressionNode>(child, Expressions, context, elementName => elementName == "Expression" ? new AstPropertyExpressionNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "PrecedenceConstraints", context))
             {
-                PrecedenceConstraints = ParseSingleton(child, "PrecedenceConstraints", context, elementName => new AstTaskflowPrecedenceConstraintsNode(this));
+                PrecedenceConstraints = ParseSingleton<AstTaskflowPrecedenceConstraintsNode>(child, "PrecedenceConstraints", context, elementName => new AstTaskflowPrecedenceConstraintsNode(this));
                 return;
             }
 
             if (IsElement(child, "Events", context))
             {
-                ParseCollection(child, Events, context, elementName => elementName == "Event" ? new AstTaskEventHandlerNode(this) : null);
+                ParseCollection<AstTaskEventHandlerNode>(child, Events, context, elementName => elementName == "Event" ? new AstTaskEventHandlerNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "LogProviders", context))
+            {
+                ParseCollection<AstLogProviderBaseNode>(child, LogProviders, context, CreateAstLogProviderBaseNodeItem);
                 return;
             }
 
             base.ParseChild(child, context);
+        }
+
+        private AstLogProviderBaseNode CreateAstLogProviderBaseNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "TextLogProvider":
+                    return new AstTextLogProviderNode(this);
+                case "XmlLogProvider":
+                    return new AstXmlLogProviderNode(this);
+                case "SqlServerLogProvider":
+                    return new AstSqlServerLogProviderNode(this);
+                case "WindowsEventLogProvider":
+                    return new AstWindowsEventLogProviderNode(this);
+                case "ProfilerLogProvider":
+                    return new AstProfilerLogProviderNode(this);
+                default:
+                    return null;
+            }
         }
 
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
@@ -409,12 +370,13 @@ namespace Ixvatro.Languages.Biml.Task
             hasChildren = EmitCollection(builder, indentCount, "Expressions", Expressions) || hasChildren;
             hasChildren = EmitChild(builder, indentCount, PrecedenceConstraints) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "Events", Events) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "LogProviders", LogProviders) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return LogEvents.Count > 0 || Variables.Count > 0 || Expressions.Count > 0 || PrecedenceConstraints != null || Events.Count > 0 || base.HasAnyBimlChildNodes();
+            return LogEvents.Count > 0 || Variables.Count > 0 || Expressions.Count > 0 || PrecedenceConstraints != null || Events.Count > 0 || LogProviders.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
@@ -452,11 +414,117 @@ namespace Ixvatro.Languages.Biml.Task
                     list.Add(item);
                 }
             }
+            if (_logProviders != null)
+            {
+                foreach (AstLogProviderBaseNode item in _logProviders)
+                {
+                    list.Add(item);
+                }
+            }
             if (_outputPath != null)
             {
                 list.Add(_outputPath);
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.OutputPath = DuplicateChild(OutputPath, duplicateMapping);
+            DuplicateCollection(LogEvents, result.LogEvents, duplicateMapping);
+            result.DelayValidation = DelayValidation;
+            result.Disabled = Disabled;
+            result.LoggingMode = LoggingMode;
+            DuplicateCollection(Variables, result.Variables, duplicateMapping);
+            DuplicateCollection(Expressions, result.Expressions, duplicateMapping);
+            result.PrecedenceConstraints = DuplicateChild(PrecedenceConstraints, duplicateMapping);
+            DuplicateCollection(Events, result.Events, duplicateMapping);
+            result.DisableEventHandlers = DisableEventHandlers;
+            result.FailPackageOnFailure = FailPackageOnFailure;
+            result.FailParentOnFailure = FailParentOnFailure;
+            result.ForceExecutionResult = ForceExecutionResult;
+            result.IsolationLevel = IsolationLevel;
+            result.TransactionOption = TransactionOption;
+            result.LocaleId = LocaleId;
+            result.MaximumErrorCount = MaximumErrorCount;
+            DuplicateCollection(LogProviders, result.LogProviders, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "OutputPath":
+                    return OutputPath;
+                case "LogEvents":
+                    return LogEvents;
+                case "DelayValidation":
+                    return DelayValidation;
+                case "Disabled":
+                    return Disabled;
+                case "LoggingMode":
+                    return LoggingMode;
+                case "Variables":
+                    return Variables;
+                case "Expressions":
+                    return Expressions;
+                case "PrecedenceConstraints":
+                    return PrecedenceConstraints;
+                case "Events":
+                    return Events;
+                case "DisableEventHandlers":
+                    return DisableEventHandlers;
+                case "FailPackageOnFailure":
+                    return FailPackageOnFailure;
+                case "FailParentOnFailure":
+                    return FailParentOnFailure;
+                case "ForceExecutionResult":
+                    return ForceExecutionResult;
+                case "IsolationLevel":
+                    return IsolationLevel;
+                case "TransactionOption":
+                    return TransactionOption;
+                case "LocaleId":
+                    return LocaleId;
+                case "MaximumErrorCount":
+                    return MaximumErrorCount;
+                case "LogProviders":
+                    return LogProviders;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "LogEvents", LogEvents);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DelayValidation", DelayValidation, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Disabled", Disabled, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "LoggingMode", LoggingMode, LoggingMode.UseParentSetting);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Variables", Variables);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Expressions", Expressions);
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "PrecedenceConstraints", PrecedenceConstraints);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Events", Events);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DisableEventHandlers", DisableEventHandlers, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FailPackageOnFailure", FailPackageOnFailure, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FailParentOnFailure", FailParentOnFailure, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ForceExecutionResult", ForceExecutionResult, ForceExecutionResult.None);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IsolationLevel", IsolationLevel, TransactionIsolationLevel.Serializable);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TransactionOption", TransactionOption, TransactionOption.Supported);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "LocaleId", LocaleId, -1);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MaximumErrorCount", MaximumErrorCount, 1);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "LogProviders", LogProviders);
         }
 
         public override bool StructureEquals(object value)
@@ -483,7 +551,8 @@ namespace Ixvatro.Languages.Biml.Task
                 && Equals(IsolationLevel, node.IsolationLevel)
                 && Equals(TransactionOption, node.TransactionOption)
                 && Equals(LocaleId, node.LocaleId)
-                && Equals(MaximumErrorCount, node.MaximumErrorCount);
+                && Equals(MaximumErrorCount, node.MaximumErrorCount)
+                && CollectionStructureEquals(LogProviders, node.LogProviders);
         }
     }
 }

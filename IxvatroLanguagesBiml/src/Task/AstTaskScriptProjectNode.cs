@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -104,66 +105,31 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "EntryPoint")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EntryPoint = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EntryPoint");
+                ParseAttributeValue<string>(attribute, "EntryPoint", value => EntryPoint = value);
                 return;
             }
 
             if (attribute.Name == "ScriptLanguage")
             {
-                ScriptProjectLanguage value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ScriptLanguage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ScriptLanguage");
+                ParseAttributeValue<ScriptProjectLanguage>(attribute, "ScriptLanguage", value => ScriptLanguage = value);
                 return;
             }
 
             if (attribute.Name == "TargetFrameworkVersion")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TargetFrameworkVersion = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TargetFrameworkVersion");
+                ParseAttributeValue<int>(attribute, "TargetFrameworkVersion", value => TargetFrameworkVersion = value);
                 return;
             }
 
             if (attribute.Name == "VstaMajorVersion")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    VstaMajorVersion = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("VstaMajorVersion");
+                ParseAttributeValue<int>(attribute, "VstaMajorVersion", value => VstaMajorVersion = value);
                 return;
             }
 
             if (attribute.Name == "VstaMinorVersion")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    VstaMinorVersion = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("VstaMinorVersion");
+                ParseAttributeValue<int>(attribute, "VstaMinorVersion", value => VstaMinorVersion = value);
                 return;
             }
 
@@ -174,7 +140,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (IsElement(child, "Files", context))
             {
-                ParseCollection(child, Files, context, elementName => null);
+                ParseCollection<AstScriptProjectFileBaseNode>(child, Files, context, elementName => null);
                 return;
             }
 
@@ -214,6 +180,64 @@ namespace Ixvatro.Languages.Biml.Task
                 }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstTaskScriptProjectNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTaskScriptProjectNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.EntryPoint = EntryPoint;
+            DuplicateCollection(Files, result.Files, duplicateMapping);
+            result.ScriptLanguage = ScriptLanguage;
+            result.TargetFrameworkVersion = TargetFrameworkVersion;
+            result.VstaMajorVersion = VstaMajorVersion;
+            result.VstaMinorVersion = VstaMinorVersion;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "EntryPoint":
+                    return EntryPoint;
+                case "Files":
+                    return Files;
+                case "ScriptLanguage":
+                    return ScriptLanguage;
+                case "TargetFrameworkVersion":
+                    return TargetFrameworkVersion;
+                case "VstaMajorVersion":
+                    return VstaMajorVersion;
+                case "VstaMinorVersion":
+                    return VstaMinorVersion;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EntryPoint", EntryPoint, null);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Files", Files);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ScriptLanguage", ScriptLanguage, default(ScriptProjectLanguage));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TargetFrameworkVersion", TargetFrameworkVersion, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "VstaMajorVersion", VstaMajorVersion, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "VstaMinorVersion", VstaMinorVersion, default(int));
         }
 
         public override bool StructureEquals(object value)

@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -136,14 +137,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "Action")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Action = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Action");
+                ParseAttributeValue<string>(attribute, "Action", value => Action = value);
                 return;
             }
 
@@ -155,40 +149,19 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "DestinationDatabaseName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DestinationDatabaseName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DestinationDatabaseName");
+                ParseAttributeValue<string>(attribute, "DestinationDatabaseName", value => DestinationDatabaseName = value);
                 return;
             }
 
             if (attribute.Name == "DestinationOverwrite")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DestinationOverwrite = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DestinationOverwrite");
+                ParseAttributeValue<string>(attribute, "DestinationOverwrite", value => DestinationOverwrite = value);
                 return;
             }
 
             if (attribute.Name == "ReattachSourceDatabase")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ReattachSourceDatabase = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ReattachSourceDatabase");
+                ParseAttributeValue<bool>(attribute, "ReattachSourceDatabase", value => ReattachSourceDatabase = value);
                 return;
             }
 
@@ -200,27 +173,13 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "SourceDatabaseName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SourceDatabaseName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SourceDatabaseName");
+                ParseAttributeValue<string>(attribute, "SourceDatabaseName", value => SourceDatabaseName = value);
                 return;
             }
 
             if (attribute.Name == "TakeDatabaseOffline")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TakeDatabaseOffline = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TakeDatabaseOffline");
+                ParseAttributeValue<bool>(attribute, "TakeDatabaseOffline", value => TakeDatabaseOffline = value);
                 return;
             }
 
@@ -279,6 +238,72 @@ namespace Ixvatro.Languages.Biml.Task
             EmitReferenceAttribute(builder, "SourceConnectionName", SourceConnection);
             EmitAttribute(builder, "SourceDatabaseName", SourceDatabaseName, null);
             EmitAttribute(builder, "TakeDatabaseOffline", TakeDatabaseOffline, default(bool));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstTransferDatabaseTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTransferDatabaseTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Action = Action;
+            result.DestinationConnection = DuplicateReference(DestinationConnection, duplicateMapping);
+            result.DestinationDatabaseName = DestinationDatabaseName;
+            result.DestinationOverwrite = DestinationOverwrite;
+            result.ReattachSourceDatabase = ReattachSourceDatabase;
+            result.SourceConnection = DuplicateReference(SourceConnection, duplicateMapping);
+            result.SourceDatabaseName = SourceDatabaseName;
+            result.TakeDatabaseOffline = TakeDatabaseOffline;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Action":
+                    return Action;
+                case "DestinationConnection":
+                    return DestinationConnection;
+                case "DestinationDatabaseName":
+                    return DestinationDatabaseName;
+                case "DestinationOverwrite":
+                    return DestinationOverwrite;
+                case "ReattachSourceDatabase":
+                    return ReattachSourceDatabase;
+                case "SourceConnection":
+                    return SourceConnection;
+                case "SourceDatabaseName":
+                    return SourceDatabaseName;
+                case "TakeDatabaseOffline":
+                    return TakeDatabaseOffline;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Action", Action, null);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "DestinationConnection", DestinationConnection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DestinationDatabaseName", DestinationDatabaseName, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DestinationOverwrite", DestinationOverwrite, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ReattachSourceDatabase", ReattachSourceDatabase, default(bool));
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "SourceConnection", SourceConnection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SourceDatabaseName", SourceDatabaseName, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TakeDatabaseOffline", TakeDatabaseOffline, default(bool));
         }
 
         public override bool StructureEquals(object value)

@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -560,352 +561,163 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "CopyAllDefaults")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyAllDefaults = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyAllDefaults");
+                ParseAttributeValue<bool>(attribute, "CopyAllDefaults", value => CopyAllDefaults = value);
                 return;
             }
 
             if (attribute.Name == "CopyAllDriObjects")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyAllDriObjects = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyAllDriObjects");
+                ParseAttributeValue<bool>(attribute, "CopyAllDriObjects", value => CopyAllDriObjects = value);
                 return;
             }
 
             if (attribute.Name == "CopyAllObjects")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyAllObjects = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyAllObjects");
+                ParseAttributeValue<bool>(attribute, "CopyAllObjects", value => CopyAllObjects = value);
                 return;
             }
 
             if (attribute.Name == "CopyAllPartitionFunctions")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyAllPartitionFunctions = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyAllPartitionFunctions");
+                ParseAttributeValue<bool>(attribute, "CopyAllPartitionFunctions", value => CopyAllPartitionFunctions = value);
                 return;
             }
 
             if (attribute.Name == "CopyAllPartitionSchemes")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyAllPartitionSchemes = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyAllPartitionSchemes");
+                ParseAttributeValue<bool>(attribute, "CopyAllPartitionSchemes", value => CopyAllPartitionSchemes = value);
                 return;
             }
 
             if (attribute.Name == "CopyAllRules")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyAllRules = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyAllRules");
+                ParseAttributeValue<bool>(attribute, "CopyAllRules", value => CopyAllRules = value);
                 return;
             }
 
             if (attribute.Name == "CopyAllSchemas")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyAllSchemas = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyAllSchemas");
+                ParseAttributeValue<bool>(attribute, "CopyAllSchemas", value => CopyAllSchemas = value);
                 return;
             }
 
             if (attribute.Name == "CopyAllSqlAssemblies")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyAllSqlAssemblies = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyAllSqlAssemblies");
+                ParseAttributeValue<bool>(attribute, "CopyAllSqlAssemblies", value => CopyAllSqlAssemblies = value);
                 return;
             }
 
             if (attribute.Name == "CopyAllStoredProcedures")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyAllStoredProcedures = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyAllStoredProcedures");
+                ParseAttributeValue<bool>(attribute, "CopyAllStoredProcedures", value => CopyAllStoredProcedures = value);
                 return;
             }
 
             if (attribute.Name == "CopyAllTables")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyAllTables = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyAllTables");
+                ParseAttributeValue<bool>(attribute, "CopyAllTables", value => CopyAllTables = value);
                 return;
             }
 
             if (attribute.Name == "CopyAllUserDefinedAggregates")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyAllUserDefinedAggregates = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyAllUserDefinedAggregates");
+                ParseAttributeValue<bool>(attribute, "CopyAllUserDefinedAggregates", value => CopyAllUserDefinedAggregates = value);
                 return;
             }
 
             if (attribute.Name == "CopyAllUserDefinedDataTypes")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyAllUserDefinedDataTypes = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyAllUserDefinedDataTypes");
+                ParseAttributeValue<bool>(attribute, "CopyAllUserDefinedDataTypes", value => CopyAllUserDefinedDataTypes = value);
                 return;
             }
 
             if (attribute.Name == "CopyAllUserDefinedFunctions")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyAllUserDefinedFunctions = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyAllUserDefinedFunctions");
+                ParseAttributeValue<bool>(attribute, "CopyAllUserDefinedFunctions", value => CopyAllUserDefinedFunctions = value);
                 return;
             }
 
             if (attribute.Name == "CopyAllUserDefinedTypes")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyAllUserDefinedTypes = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyAllUserDefinedTypes");
+                ParseAttributeValue<bool>(attribute, "CopyAllUserDefinedTypes", value => CopyAllUserDefinedTypes = value);
                 return;
             }
 
             if (attribute.Name == "CopyAllViews")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyAllViews = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyAllViews");
+                ParseAttributeValue<bool>(attribute, "CopyAllViews", value => CopyAllViews = value);
                 return;
             }
 
             if (attribute.Name == "CopyAllXmlSchemaCollections")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyAllXmlSchemaCollections = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyAllXmlSchemaCollections");
+                ParseAttributeValue<bool>(attribute, "CopyAllXmlSchemaCollections", value => CopyAllXmlSchemaCollections = value);
                 return;
             }
 
             if (attribute.Name == "CopyData")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyData = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyData");
+                ParseAttributeValue<bool>(attribute, "CopyData", value => CopyData = value);
                 return;
             }
 
             if (attribute.Name == "CopyDatabaseRoles")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyDatabaseRoles = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyDatabaseRoles");
+                ParseAttributeValue<bool>(attribute, "CopyDatabaseRoles", value => CopyDatabaseRoles = value);
                 return;
             }
 
             if (attribute.Name == "CopyDatabaseUsers")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyDatabaseUsers = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyDatabaseUsers");
+                ParseAttributeValue<bool>(attribute, "CopyDatabaseUsers", value => CopyDatabaseUsers = value);
                 return;
             }
 
             if (attribute.Name == "CopyForeignKeys")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyForeignKeys = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyForeignKeys");
+                ParseAttributeValue<bool>(attribute, "CopyForeignKeys", value => CopyForeignKeys = value);
                 return;
             }
 
             if (attribute.Name == "CopyFullTextIndexes")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyFullTextIndexes = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyFullTextIndexes");
+                ParseAttributeValue<bool>(attribute, "CopyFullTextIndexes", value => CopyFullTextIndexes = value);
                 return;
             }
 
             if (attribute.Name == "CopyIndexes")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyIndexes = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyIndexes");
+                ParseAttributeValue<bool>(attribute, "CopyIndexes", value => CopyIndexes = value);
                 return;
             }
 
             if (attribute.Name == "CopyObjectLevelPermissions")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyObjectLevelPermissions = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyObjectLevelPermissions");
+                ParseAttributeValue<bool>(attribute, "CopyObjectLevelPermissions", value => CopyObjectLevelPermissions = value);
                 return;
             }
 
             if (attribute.Name == "CopyPrimaryKeys")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyPrimaryKeys = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyPrimaryKeys");
+                ParseAttributeValue<bool>(attribute, "CopyPrimaryKeys", value => CopyPrimaryKeys = value);
                 return;
             }
 
             if (attribute.Name == "CopySchema")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopySchema = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopySchema");
+                ParseAttributeValue<bool>(attribute, "CopySchema", value => CopySchema = value);
                 return;
             }
 
             if (attribute.Name == "CopySqlServerLogins")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopySqlServerLogins = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopySqlServerLogins");
+                ParseAttributeValue<bool>(attribute, "CopySqlServerLogins", value => CopySqlServerLogins = value);
                 return;
             }
 
             if (attribute.Name == "CopyTriggers")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyTriggers = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyTriggers");
+                ParseAttributeValue<bool>(attribute, "CopyTriggers", value => CopyTriggers = value);
                 return;
             }
 
@@ -923,79 +735,37 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "DestinationTranslateChar")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DestinationTranslateChar = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DestinationTranslateChar");
+                ParseAttributeValue<bool>(attribute, "DestinationTranslateChar", value => DestinationTranslateChar = value);
                 return;
             }
 
             if (attribute.Name == "DropObjectsFirst")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DropObjectsFirst = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DropObjectsFirst");
+                ParseAttributeValue<bool>(attribute, "DropObjectsFirst", value => DropObjectsFirst = value);
                 return;
             }
 
             if (attribute.Name == "ExistingData")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ExistingData = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ExistingData");
+                ParseAttributeValue<string>(attribute, "ExistingData", value => ExistingData = value);
                 return;
             }
 
             if (attribute.Name == "GenerateScriptsInUnicode")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    GenerateScriptsInUnicode = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("GenerateScriptsInUnicode");
+                ParseAttributeValue<bool>(attribute, "GenerateScriptsInUnicode", value => GenerateScriptsInUnicode = value);
                 return;
             }
 
             if (attribute.Name == "IncludeDependentObjects")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IncludeDependentObjects = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IncludeDependentObjects");
+                ParseAttributeValue<bool>(attribute, "IncludeDependentObjects", value => IncludeDependentObjects = value);
                 return;
             }
 
             if (attribute.Name == "IncludeExtendedProperties")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IncludeExtendedProperties = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IncludeExtendedProperties");
+                ParseAttributeValue<bool>(attribute, "IncludeExtendedProperties", value => IncludeExtendedProperties = value);
                 return;
             }
 
@@ -1013,92 +783,43 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "SourceTranslateChar")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SourceTranslateChar = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SourceTranslateChar");
+                ParseAttributeValue<bool>(attribute, "SourceTranslateChar", value => SourceTranslateChar = value);
                 return;
             }
 
             if (attribute.Name == "UseCollation")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UseCollation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UseCollation");
+                ParseAttributeValue<bool>(attribute, "UseCollation", value => UseCollation = value);
                 return;
             }
 
             if (attribute.Name == "UserDefinedAggregates")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UserDefinedAggregates = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UserDefinedAggregates");
+                ParseAttributeValue<bool>(attribute, "UserDefinedAggregates", value => UserDefinedAggregates = value);
                 return;
             }
 
             if (attribute.Name == "UserDefinedDataTypes")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UserDefinedDataTypes = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UserDefinedDataTypes");
+                ParseAttributeValue<bool>(attribute, "UserDefinedDataTypes", value => UserDefinedDataTypes = value);
                 return;
             }
 
             if (attribute.Name == "UserDefinedFunctions")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UserDefinedFunctions = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UserDefinedFunctions");
+                ParseAttributeValue<bool>(attribute, "UserDefinedFunctions", value => UserDefinedFunctions = value);
                 return;
             }
 
             if (attribute.Name == "UserDefinedTypes")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UserDefinedTypes = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UserDefinedTypes");
+                ParseAttributeValue<bool>(attribute, "UserDefinedTypes", value => UserDefinedTypes = value);
                 return;
             }
 
             if (attribute.Name == "Users")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Users = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Users");
+                ParseAttributeValue<bool>(attribute, "Users", value => Users = value);
                 return;
             }
 
@@ -1322,6 +1043,271 @@ namespace Ixvatro.Languages.Biml.Task
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstTransferSqlServerObjectsTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTransferSqlServerObjectsTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.CopyAllDefaults = CopyAllDefaults;
+            result.CopyAllDriObjects = CopyAllDriObjects;
+            result.CopyAllObjects = CopyAllObjects;
+            result.CopyAllPartitionFunctions = CopyAllPartitionFunctions;
+            result.CopyAllPartitionSchemes = CopyAllPartitionSchemes;
+            result.CopyAllRules = CopyAllRules;
+            result.CopyAllSchemas = CopyAllSchemas;
+            result.CopyAllSqlAssemblies = CopyAllSqlAssemblies;
+            result.CopyAllStoredProcedures = CopyAllStoredProcedures;
+            result.CopyAllTables = CopyAllTables;
+            result.CopyAllUserDefinedAggregates = CopyAllUserDefinedAggregates;
+            result.CopyAllUserDefinedDataTypes = CopyAllUserDefinedDataTypes;
+            result.CopyAllUserDefinedFunctions = CopyAllUserDefinedFunctions;
+            result.CopyAllUserDefinedTypes = CopyAllUserDefinedTypes;
+            result.CopyAllViews = CopyAllViews;
+            result.CopyAllXmlSchemaCollections = CopyAllXmlSchemaCollections;
+            result.CopyData = CopyData;
+            result.CopyDatabaseRoles = CopyDatabaseRoles;
+            result.CopyDatabaseUsers = CopyDatabaseUsers;
+            result.CopyForeignKeys = CopyForeignKeys;
+            result.CopyFullTextIndexes = CopyFullTextIndexes;
+            result.CopyIndexes = CopyIndexes;
+            result.CopyObjectLevelPermissions = CopyObjectLevelPermissions;
+            result.CopyPrimaryKeys = CopyPrimaryKeys;
+            result.CopySchema = CopySchema;
+            result.CopySqlServerLogins = CopySqlServerLogins;
+            result.CopyTriggers = CopyTriggers;
+            result.DestinationConnection = DuplicateReference(DestinationConnection, duplicateMapping);
+            result.DestinationDatabase = DuplicateReference(DestinationDatabase, duplicateMapping);
+            result.DestinationTranslateChar = DestinationTranslateChar;
+            result.DropObjectsFirst = DropObjectsFirst;
+            result.ExistingData = ExistingData;
+            result.GenerateScriptsInUnicode = GenerateScriptsInUnicode;
+            result.IncludeDependentObjects = IncludeDependentObjects;
+            result.IncludeExtendedProperties = IncludeExtendedProperties;
+            result.SourceConnection = DuplicateReference(SourceConnection, duplicateMapping);
+            result.SourceDatabase = DuplicateReference(SourceDatabase, duplicateMapping);
+            result.SourceTranslateChar = SourceTranslateChar;
+            result.UseCollation = UseCollation;
+            result.UserDefinedAggregates = UserDefinedAggregates;
+            result.UserDefinedDataTypes = UserDefinedDataTypes;
+            result.UserDefinedFunctions = UserDefinedFunctions;
+            result.UserDefinedTypes = UserDefinedTypes;
+            result.Users = Users;
+            result.Defaults.Clear();
+            result.Defaults.AddRange(Defaults);
+            result.Logins.Clear();
+            result.Logins.AddRange(Logins);
+            result.PartitionFunctions.Clear();
+            result.PartitionFunctions.AddRange(PartitionFunctions);
+            result.PartitionSchemes.Clear();
+            result.PartitionSchemes.AddRange(PartitionSchemes);
+            result.Rules.Clear();
+            result.Rules.AddRange(Rules);
+            result.Schemas.Clear();
+            result.Schemas.AddRange(Schemas);
+            result.SqlAssemblies.Clear();
+            result.SqlAssemblies.AddRange(SqlAssemblies);
+            result.StoredProcedures.Clear();
+            result.StoredProcedures.AddRange(StoredProcedures);
+            result.Tables.Clear();
+            result.Tables.AddRange(Tables);
+            result.Views.Clear();
+            result.Views.AddRange(Views);
+            result.XmlSchemaCollections.Clear();
+            result.XmlSchemaCollections.AddRange(XmlSchemaCollections);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "CopyAllDefaults":
+                    return CopyAllDefaults;
+                case "CopyAllDriObjects":
+                    return CopyAllDriObjects;
+                case "CopyAllObjects":
+                    return CopyAllObjects;
+                case "CopyAllPartitionFunctions":
+                    return CopyAllPartitionFunctions;
+                case "CopyAllPartitionSchemes":
+                    return CopyAllPartitionSchemes;
+                case "CopyAllRules":
+                    return CopyAllRules;
+                case "CopyAllSchemas":
+                    return CopyAllSchemas;
+                case "CopyAllSqlAssemblies":
+                    return CopyAllSqlAssemblies;
+                case "CopyAllStoredProcedures":
+                    return CopyAllStoredProcedures;
+                case "CopyAllTables":
+                    return CopyAllTables;
+                case "CopyAllUserDefinedAggregates":
+                    return CopyAllUserDefinedAggregates;
+                case "CopyAllUserDefinedDataTypes":
+                    return CopyAllUserDefinedDataTypes;
+                case "CopyAllUserDefinedFunctions":
+                    return CopyAllUserDefinedFunctions;
+                case "CopyAllUserDefinedTypes":
+                    return CopyAllUserDefinedTypes;
+                case "CopyAllViews":
+                    return CopyAllViews;
+                case "CopyAllXmlSchemaCollections":
+                    return CopyAllXmlSchemaCollections;
+                case "CopyData":
+                    return CopyData;
+                case "CopyDatabaseRoles":
+                    return CopyDatabaseRoles;
+                case "CopyDatabaseUsers":
+                    return CopyDatabaseUsers;
+                case "CopyForeignKeys":
+                    return CopyForeignKeys;
+                case "CopyFullTextIndexes":
+                    return CopyFullTextIndexes;
+                case "CopyIndexes":
+                    return CopyIndexes;
+                case "CopyObjectLevelPermissions":
+                    return CopyObjectLevelPermissions;
+                case "CopyPrimaryKeys":
+                    return CopyPrimaryKeys;
+                case "CopySchema":
+                    return CopySchema;
+                case "CopySqlServerLogins":
+                    return CopySqlServerLogins;
+                case "CopyTriggers":
+                    return CopyTriggers;
+                case "DestinationConnection":
+                    return DestinationConnection;
+                case "DestinationDatabase":
+                    return DestinationDatabase;
+                case "DestinationTranslateChar":
+                    return DestinationTranslateChar;
+                case "DropObjectsFirst":
+                    return DropObjectsFirst;
+                case "ExistingData":
+                    return ExistingData;
+                case "GenerateScriptsInUnicode":
+                    return GenerateScriptsInUnicode;
+                case "IncludeDependentObjects":
+                    return IncludeDependentObjects;
+                case "IncludeExtendedProperties":
+                    return IncludeExtendedProperties;
+                case "SourceConnection":
+                    return SourceConnection;
+                case "SourceDatabase":
+                    return SourceDatabase;
+                case "SourceTranslateChar":
+                    return SourceTranslateChar;
+                case "UseCollation":
+                    return UseCollation;
+                case "UserDefinedAggregates":
+                    return UserDefinedAggregates;
+                case "UserDefinedDataTypes":
+                    return UserDefinedDataTypes;
+                case "UserDefinedFunctions":
+                    return UserDefinedFunctions;
+                case "UserDefinedTypes":
+                    return UserDefinedTypes;
+                case "Users":
+                    return Users;
+                case "Defaults":
+                    return Defaults;
+                case "Logins":
+                    return Logins;
+                case "PartitionFunctions":
+                    return PartitionFunctions;
+                case "PartitionSchemes":
+                    return PartitionSchemes;
+                case "Rules":
+                    return Rules;
+                case "Schemas":
+                    return Schemas;
+                case "SqlAssemblies":
+                    return SqlAssemblies;
+                case "StoredProcedures":
+                    return StoredProcedures;
+                case "Tables":
+                    return Tables;
+                case "Views":
+                    return Views;
+                case "XmlSchemaCollections":
+                    return XmlSchemaCollections;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopyAllDefaults", CopyAllDefaults, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopyAllDriObjects", CopyAllDriObjects, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopyAllObjects", CopyAllObjects, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopyAllPartitionFunctions", CopyAllPartitionFunctions, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopyAllPartitionSchemes", CopyAllPartitionSchemes, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopyAllRules", CopyAllRules, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopyAllSchemas", CopyAllSchemas, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopyAllSqlAssemblies", CopyAllSqlAssemblies, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopyAllStoredProcedures", CopyAllStoredProcedures, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopyAllTables", CopyAllTables, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopyAllUserDefinedAggregates", CopyAllUserDefinedAggregates, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopyAllUserDefinedDataTypes", CopyAllUserDefinedDataTypes, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopyAllUserDefinedFunctions", CopyAllUserDefinedFunctions, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopyAllUserDefinedTypes", CopyAllUserDefinedTypes, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopyAllViews", CopyAllViews, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopyAllXmlSchemaCollections", CopyAllXmlSchemaCollections, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopyData", CopyData, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopyDatabaseRoles", CopyDatabaseRoles, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopyDatabaseUsers", CopyDatabaseUsers, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopyForeignKeys", CopyForeignKeys, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopyFullTextIndexes", CopyFullTextIndexes, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopyIndexes", CopyIndexes, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopyObjectLevelPermissions", CopyObjectLevelPermissions, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopyPrimaryKeys", CopyPrimaryKeys, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopySchema", CopySchema, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopySqlServerLogins", CopySqlServerLogins, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopyTriggers", CopyTriggers, default(bool));
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "DestinationConnection", DestinationConnection);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "DestinationDatabase", DestinationDatabase);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DestinationTranslateChar", DestinationTranslateChar, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DropObjectsFirst", DropObjectsFirst, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ExistingData", ExistingData, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "GenerateScriptsInUnicode", GenerateScriptsInUnicode, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IncludeDependentObjects", IncludeDependentObjects, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IncludeExtendedProperties", IncludeExtendedProperties, default(bool));
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "SourceConnection", SourceConnection);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "SourceDatabase", SourceDatabase);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SourceTranslateChar", SourceTranslateChar, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UseCollation", UseCollation, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UserDefinedAggregates", UserDefinedAggregates, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UserDefinedDataTypes", UserDefinedDataTypes, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UserDefinedFunctions", UserDefinedFunctions, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UserDefinedTypes", UserDefinedTypes, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Users", Users, default(bool));
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Defaults", Defaults);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Logins", Logins);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "PartitionFunctions", PartitionFunctions);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "PartitionSchemes", PartitionSchemes);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Rules", Rules);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Schemas", Schemas);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "SqlAssemblies", SqlAssemblies);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "StoredProcedures", StoredProcedures);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Tables", Tables);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Views", Views);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "XmlSchemaCollections", XmlSchemaCollections);
         }
 
         public override bool StructureEquals(object value)

@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -121,66 +122,31 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "ErrorOrTruncationOperation")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ErrorOrTruncationOperation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ErrorOrTruncationOperation");
+                ParseAttributeValue<string>(attribute, "ErrorOrTruncationOperation", value => ErrorOrTruncationOperation = value);
                 return;
             }
 
             if (attribute.Name == "ErrorRowDisposition")
             {
-                ErrorRowDisposition value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ErrorRowDisposition = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ErrorRowDisposition");
+                ParseAttributeValue<ErrorRowDisposition>(attribute, "ErrorRowDisposition", value => ErrorRowDisposition = value);
                 return;
             }
 
             if (attribute.Name == "HasSideEffects")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    HasSideEffects = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("HasSideEffects");
+                ParseAttributeValue<bool>(attribute, "HasSideEffects", value => HasSideEffects = value);
                 return;
             }
 
             if (attribute.Name == "Identifier")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Identifier = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Identifier");
+                ParseAttributeValue<string>(attribute, "Identifier", value => Identifier = value);
                 return;
             }
 
             if (attribute.Name == "TruncationRowDisposition")
             {
-                TruncationRowDisposition value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TruncationRowDisposition = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TruncationRowDisposition");
+                ParseAttributeValue<TruncationRowDisposition>(attribute, "TruncationRowDisposition", value => TruncationRowDisposition = value);
                 return;
             }
 
@@ -191,19 +157,19 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (IsElement(child, "InputColumns", context))
             {
-                ParseCollection(child, InputColumns, context, elementName => elementName == "ComponentInputColumn" ? new AstComponentInputColumnNode(this) : null);
+                ParseCollection<AstComponentInputColumnNode>(child, InputColumns, context, elementName => elementName == "ComponentInputColumn" ? new AstComponentInputColumnNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "CustomProperties", context))
             {
-                ParseCollection(child, CustomProperties, context, elementName => elementName == "DataflowProperty" ? new AstDataflowPropertyNode(this) : null);
+                ParseCollection<AstDataflowPropertyNode>(child, CustomProperties, context, elementName => elementName == "DataflowProperty" ? new AstDataflowPropertyNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "ExternalColumns", context))
             {
-                ParseCollection(child, ExternalColumns, context, elementName => elementName == "DataflowExternalColumn" ? new AstDataflowExternalColumnNode(this) : null);
+                ParseCollection<AstDataflowExternalColumnNode>(child, ExternalColumns, context, elementName => elementName == "DataflowExternalColumn" ? new AstDataflowExternalColumnNode(this) : null);
                 return;
             }
 
@@ -259,6 +225,72 @@ namespace Ixvatro.Languages.Biml.Transformation
                 }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstComponentInputPathNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstComponentInputPathNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ErrorOrTruncationOperation = ErrorOrTruncationOperation;
+            result.ErrorRowDisposition = ErrorRowDisposition;
+            result.HasSideEffects = HasSideEffects;
+            result.Identifier = Identifier;
+            DuplicateCollection(InputColumns, result.InputColumns, duplicateMapping);
+            result.TruncationRowDisposition = TruncationRowDisposition;
+            DuplicateCollection(CustomProperties, result.CustomProperties, duplicateMapping);
+            DuplicateCollection(ExternalColumns, result.ExternalColumns, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ErrorOrTruncationOperation":
+                    return ErrorOrTruncationOperation;
+                case "ErrorRowDisposition":
+                    return ErrorRowDisposition;
+                case "HasSideEffects":
+                    return HasSideEffects;
+                case "Identifier":
+                    return Identifier;
+                case "InputColumns":
+                    return InputColumns;
+                case "TruncationRowDisposition":
+                    return TruncationRowDisposition;
+                case "CustomProperties":
+                    return CustomProperties;
+                case "ExternalColumns":
+                    return ExternalColumns;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ErrorOrTruncationOperation", ErrorOrTruncationOperation, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ErrorRowDisposition", ErrorRowDisposition, default(ErrorRowDisposition));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "HasSideEffects", HasSideEffects, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Identifier", Identifier, null);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "InputColumns", InputColumns);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TruncationRowDisposition", TruncationRowDisposition, default(TruncationRowDisposition));
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "CustomProperties", CustomProperties);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ExternalColumns", ExternalColumns);
         }
 
         public override bool StructureEquals(object value)

@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -129,66 +130,31 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "ComponentClassId")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ComponentClassId = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ComponentClassId");
+                ParseAttributeValue<string>(attribute, "ComponentClassId", value => ComponentClassId = value);
                 return;
             }
 
             if (attribute.Name == "ComponentTypeName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ComponentTypeName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ComponentTypeName");
+                ParseAttributeValue<string>(attribute, "ComponentTypeName", value => ComponentTypeName = value);
                 return;
             }
 
             if (attribute.Name == "ContactInfo")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ContactInfo = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ContactInfo");
+                ParseAttributeValue<string>(attribute, "ContactInfo", value => ContactInfo = value);
                 return;
             }
 
             if (attribute.Name == "UsesDispositions")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UsesDispositions = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UsesDispositions");
+                ParseAttributeValue<bool>(attribute, "UsesDispositions", value => UsesDispositions = value);
                 return;
             }
 
             if (attribute.Name == "Version")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Version = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Version");
+                ParseAttributeValue<int>(attribute, "Version", value => Version = value);
                 return;
             }
 
@@ -199,25 +165,25 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (IsElement(child, "Connections", context))
             {
-                ParseCollection(child, Connections, context, elementName => elementName == "ComponentConnectionReference" ? new AstComponentConnectionReferenceNode(this) : null);
+                ParseCollection<AstComponentConnectionReferenceNode>(child, Connections, context, elementName => elementName == "ComponentConnectionReference" ? new AstComponentConnectionReferenceNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "CustomProperties", context))
             {
-                ParseCollection(child, CustomProperties, context, elementName => elementName == "DataflowProperty" ? new AstDataflowPropertyNode(this) : null);
+                ParseCollection<AstDataflowPropertyNode>(child, CustomProperties, context, elementName => elementName == "DataflowProperty" ? new AstDataflowPropertyNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "InputPaths", context))
             {
-                ParseCollection(child, InputPaths, context, elementName => elementName == "ComponentInputPath" ? new AstComponentInputPathNode(this) : null);
+                ParseCollection<AstComponentInputPathNode>(child, InputPaths, context, elementName => elementName == "ComponentInputPath" ? new AstComponentInputPathNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "OutputPaths", context))
             {
-                ParseCollection(child, OutputPaths, context, elementName => elementName == "ComponentOutputPath" ? new AstComponentOutputPathNode(this) : null);
+                ParseCollection<AstComponentOutputPathNode>(child, OutputPaths, context, elementName => elementName == "ComponentOutputPath" ? new AstComponentOutputPathNode(this) : null);
                 return;
             }
 
@@ -281,6 +247,76 @@ namespace Ixvatro.Languages.Biml.Transformation
                 }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstCustomComponentNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstCustomComponentNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ComponentClassId = ComponentClassId;
+            result.ComponentTypeName = ComponentTypeName;
+            result.ContactInfo = ContactInfo;
+            result.UsesDispositions = UsesDispositions;
+            result.Version = Version;
+            DuplicateCollection(Connections, result.Connections, duplicateMapping);
+            DuplicateCollection(CustomProperties, result.CustomProperties, duplicateMapping);
+            DuplicateCollection(InputPaths, result.InputPaths, duplicateMapping);
+            DuplicateCollection(OutputPaths, result.OutputPaths, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ComponentClassId":
+                    return ComponentClassId;
+                case "ComponentTypeName":
+                    return ComponentTypeName;
+                case "ContactInfo":
+                    return ContactInfo;
+                case "UsesDispositions":
+                    return UsesDispositions;
+                case "Version":
+                    return Version;
+                case "Connections":
+                    return Connections;
+                case "CustomProperties":
+                    return CustomProperties;
+                case "InputPaths":
+                    return InputPaths;
+                case "OutputPaths":
+                    return OutputPaths;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ComponentClassId", ComponentClassId, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ComponentTypeName", ComponentTypeName, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ContactInfo", ContactInfo, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UsesDispositions", UsesDispositions, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Version", Version, default(int));
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Connections", Connections);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "CustomProperties", CustomProperties);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "InputPaths", InputPaths);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "OutputPaths", OutputPaths);
         }
 
         public override bool StructureEquals(object value)

@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -106,79 +107,37 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "SourceColumn")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SourceColumn = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SourceColumn");
+                ParseAttributeValue<string>(attribute, "SourceColumn", value => SourceColumn = value);
                 return;
             }
 
             if (attribute.Name == "TargetColumn")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TargetColumn = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TargetColumn");
+                ParseAttributeValue<string>(attribute, "TargetColumn", value => TargetColumn = value);
                 return;
             }
 
             if (attribute.Name == "IsUsed")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsUsed = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsUsed");
+                ParseAttributeValue<bool>(attribute, "IsUsed", value => IsUsed = value);
                 return;
             }
 
             if (attribute.Name == "SortKeyPosition")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SortKeyPosition = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SortKeyPosition");
+                ParseAttributeValue<int>(attribute, "SortKeyPosition", value => SortKeyPosition = value);
                 return;
             }
 
             if (attribute.Name == "Mapping")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Mapping = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Mapping");
+                ParseAttributeValue<string>(attribute, "Mapping", value => Mapping = value);
                 return;
             }
 
             if (attribute.Name == "Target")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Target = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Target");
+                ParseAttributeValue<string>(attribute, "Target", value => Target = value);
                 return;
             }
 
@@ -204,6 +163,64 @@ namespace Ixvatro.Languages.Biml.Transformation
             {
                 ReportRequired(validationReporter, "SourceColumn");
             }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstDataflowColumnMappingNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstDataflowColumnMappingNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.SourceColumn = SourceColumn;
+            result.TargetColumn = TargetColumn;
+            result.IsUsed = IsUsed;
+            result.SortKeyPosition = SortKeyPosition;
+            result.Mapping = Mapping;
+            result.Target = Target;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "SourceColumn":
+                    return SourceColumn;
+                case "TargetColumn":
+                    return TargetColumn;
+                case "IsUsed":
+                    return IsUsed;
+                case "SortKeyPosition":
+                    return SortKeyPosition;
+                case "Mapping":
+                    return Mapping;
+                case "Target":
+                    return Target;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SourceColumn", SourceColumn, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TargetColumn", TargetColumn, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IsUsed", IsUsed, true);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SortKeyPosition", SortKeyPosition, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Mapping", Mapping, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Target", Target, null);
         }
 
         public override bool StructureEquals(object value)

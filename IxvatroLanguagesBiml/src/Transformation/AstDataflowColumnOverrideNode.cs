@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -196,196 +197,91 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "CodePage")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CodePage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CodePage");
+                ParseAttributeValue<int>(attribute, "CodePage", value => CodePage = value);
                 return;
             }
 
             if (attribute.Name == "ComparisonFlags")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ComparisonFlags = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ComparisonFlags");
+                ParseAttributeValue<int>(attribute, "ComparisonFlags", value => ComparisonFlags = value);
                 return;
             }
 
             if (attribute.Name == "Description")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Description = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Description");
+                ParseAttributeValue<string>(attribute, "Description", value => Description = value);
                 return;
             }
 
             if (attribute.Name == "ErrorOrTruncationOperation")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ErrorOrTruncationOperation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ErrorOrTruncationOperation");
+                ParseAttributeValue<string>(attribute, "ErrorOrTruncationOperation", value => ErrorOrTruncationOperation = value);
                 return;
             }
 
             if (attribute.Name == "ErrorRowDisposition")
             {
-                ErrorRowDisposition value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ErrorRowDisposition = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ErrorRowDisposition");
+                ParseAttributeValue<ErrorRowDisposition>(attribute, "ErrorRowDisposition", value => ErrorRowDisposition = value);
                 return;
             }
 
             if (attribute.Name == "IsErrorRowDispositionExplicitlySet")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsErrorRowDispositionExplicitlySet = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsErrorRowDispositionExplicitlySet");
+                ParseAttributeValue<bool>(attribute, "IsErrorRowDispositionExplicitlySet", value => IsErrorRowDispositionExplicitlySet = value);
                 return;
             }
 
             if (attribute.Name == "IsTruncationRowDispositionExplicitlySet")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsTruncationRowDispositionExplicitlySet = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsTruncationRowDispositionExplicitlySet");
+                ParseAttributeValue<bool>(attribute, "IsTruncationRowDispositionExplicitlySet", value => IsTruncationRowDispositionExplicitlySet = value);
                 return;
             }
 
             if (attribute.Name == "Length")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Length = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Length");
+                ParseAttributeValue<int>(attribute, "Length", value => Length = value);
                 return;
             }
 
             if (attribute.Name == "OutputAlias")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    OutputAlias = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("OutputAlias");
+                ParseAttributeValue<string>(attribute, "OutputAlias", value => OutputAlias = value);
                 return;
             }
 
             if (attribute.Name == "Precision")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Precision = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Precision");
+                ParseAttributeValue<int>(attribute, "Precision", value => Precision = value);
                 return;
             }
 
             if (attribute.Name == "Scale")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Scale = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Scale");
+                ParseAttributeValue<int>(attribute, "Scale", value => Scale = value);
                 return;
             }
 
             if (attribute.Name == "SortKeyPosition")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SortKeyPosition = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SortKeyPosition");
+                ParseAttributeValue<int>(attribute, "SortKeyPosition", value => SortKeyPosition = value);
                 return;
             }
 
             if (attribute.Name == "SpecialFlags")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SpecialFlags = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SpecialFlags");
+                ParseAttributeValue<int>(attribute, "SpecialFlags", value => SpecialFlags = value);
                 return;
             }
 
             if (attribute.Name == "TruncationRowDisposition")
             {
-                TruncationRowDisposition value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TruncationRowDisposition = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TruncationRowDisposition");
+                ParseAttributeValue<TruncationRowDisposition>(attribute, "TruncationRowDisposition", value => TruncationRowDisposition = value);
                 return;
             }
 
             if (attribute.Name == "SsisDataTypeOverride")
             {
-                SsisDataType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SsisDataTypeOverride = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SsisDataTypeOverride");
+                ParseAttributeValue<SsisDataType>(attribute, "SsisDataTypeOverride", value => SsisDataTypeOverride = value);
                 return;
             }
 
@@ -396,7 +292,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (IsElement(child, "Properties", context))
             {
-                ParseCollection(child, Properties, context, elementName => elementName == "DataflowProperty" ? new AstDataflowPropertyNode(this) : null);
+                ParseCollection<AstDataflowPropertyNode>(child, Properties, context, elementName => elementName == "DataflowProperty" ? new AstDataflowPropertyNode(this) : null);
                 return;
             }
 
@@ -446,6 +342,104 @@ namespace Ixvatro.Languages.Biml.Transformation
                 }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstDataflowColumnOverrideNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstDataflowColumnOverrideNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.CodePage = CodePage;
+            result.ComparisonFlags = ComparisonFlags;
+            result.Description = Description;
+            result.ErrorOrTruncationOperation = ErrorOrTruncationOperation;
+            result.ErrorRowDisposition = ErrorRowDisposition;
+            result.IsErrorRowDispositionExplicitlySet = IsErrorRowDispositionExplicitlySet;
+            result.IsTruncationRowDispositionExplicitlySet = IsTruncationRowDispositionExplicitlySet;
+            result.Length = Length;
+            result.OutputAlias = OutputAlias;
+            result.Precision = Precision;
+            result.Scale = Scale;
+            result.SortKeyPosition = SortKeyPosition;
+            result.SpecialFlags = SpecialFlags;
+            result.TruncationRowDisposition = TruncationRowDisposition;
+            result.SsisDataTypeOverride = SsisDataTypeOverride;
+            DuplicateCollection(Properties, result.Properties, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "CodePage":
+                    return CodePage;
+                case "ComparisonFlags":
+                    return ComparisonFlags;
+                case "Description":
+                    return Description;
+                case "ErrorOrTruncationOperation":
+                    return ErrorOrTruncationOperation;
+                case "ErrorRowDisposition":
+                    return ErrorRowDisposition;
+                case "IsErrorRowDispositionExplicitlySet":
+                    return IsErrorRowDispositionExplicitlySet;
+                case "IsTruncationRowDispositionExplicitlySet":
+                    return IsTruncationRowDispositionExplicitlySet;
+                case "Length":
+                    return Length;
+                case "OutputAlias":
+                    return OutputAlias;
+                case "Precision":
+                    return Precision;
+                case "Scale":
+                    return Scale;
+                case "SortKeyPosition":
+                    return SortKeyPosition;
+                case "SpecialFlags":
+                    return SpecialFlags;
+                case "TruncationRowDisposition":
+                    return TruncationRowDisposition;
+                case "SsisDataTypeOverride":
+                    return SsisDataTypeOverride;
+                case "Properties":
+                    return Properties;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CodePage", CodePage, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ComparisonFlags", ComparisonFlags, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Description", Description, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ErrorOrTruncationOperation", ErrorOrTruncationOperation, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ErrorRowDisposition", ErrorRowDisposition, default(ErrorRowDisposition));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IsErrorRowDispositionExplicitlySet", IsErrorRowDispositionExplicitlySet, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IsTruncationRowDispositionExplicitlySet", IsTruncationRowDispositionExplicitlySet, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Length", Length, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "OutputAlias", OutputAlias, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Precision", Precision, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Scale", Scale, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SortKeyPosition", SortKeyPosition, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SpecialFlags", SpecialFlags, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TruncationRowDisposition", TruncationRowDisposition, default(TruncationRowDisposition));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SsisDataTypeOverride", SsisDataTypeOverride, default(SsisDataType));
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Properties", Properties);
         }
 
         public override bool StructureEquals(object value)

@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -91,27 +92,13 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "PathAnnotation")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PathAnnotation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PathAnnotation");
+                ParseAttributeValue<string>(attribute, "PathAnnotation", value => PathAnnotation = value);
                 return;
             }
 
             if (attribute.Name == "PipelinePathRefId")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PipelinePathRefId = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PipelinePathRefId");
+                ParseAttributeValue<string>(attribute, "PipelinePathRefId", value => PipelinePathRefId = value);
                 return;
             }
 
@@ -160,6 +147,52 @@ namespace Ixvatro.Languages.Biml.Transformation
             {
                 ReportRequired(validationReporter, "OutputPath");
             }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstDataflowInputPathNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstDataflowInputPathNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.OutputPath = DuplicateReference(OutputPath, duplicateMapping);
+            result.PathAnnotation = PathAnnotation;
+            result.PipelinePathRefId = PipelinePathRefId;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "OutputPath":
+                    return OutputPath;
+                case "PathAnnotation":
+                    return PathAnnotation;
+                case "PipelinePathRefId":
+                    return PipelinePathRefId;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "OutputPath", OutputPath);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "PathAnnotation", PathAnnotation, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "PipelinePathRefId", PipelinePathRefId, null);
         }
 
         public override bool StructureEquals(object value)

@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -115,92 +116,43 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "ColumnName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ColumnName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ColumnName");
+                ParseAttributeValue<string>(attribute, "ColumnName", value => ColumnName = value);
                 return;
             }
 
             if (attribute.Name == "Domain")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Domain = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Domain");
+                ParseAttributeValue<string>(attribute, "Domain", value => Domain = value);
                 return;
             }
 
             if (attribute.Name == "SourceAlias")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SourceAlias = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SourceAlias");
+                ParseAttributeValue<string>(attribute, "SourceAlias", value => SourceAlias = value);
                 return;
             }
 
             if (attribute.Name == "OutputAlias")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    OutputAlias = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("OutputAlias");
+                ParseAttributeValue<string>(attribute, "OutputAlias", value => OutputAlias = value);
                 return;
             }
 
             if (attribute.Name == "ConfidenceAlias")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ConfidenceAlias = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ConfidenceAlias");
+                ParseAttributeValue<string>(attribute, "ConfidenceAlias", value => ConfidenceAlias = value);
                 return;
             }
 
             if (attribute.Name == "ReasonAlias")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ReasonAlias = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ReasonAlias");
+                ParseAttributeValue<string>(attribute, "ReasonAlias", value => ReasonAlias = value);
                 return;
             }
 
             if (attribute.Name == "StatusAlias")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    StatusAlias = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("StatusAlias");
+                ParseAttributeValue<string>(attribute, "StatusAlias", value => StatusAlias = value);
                 return;
             }
 
@@ -227,6 +179,68 @@ namespace Ixvatro.Languages.Biml.Transformation
             {
                 ReportRequired(validationReporter, "ColumnName");
             }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstDqsCleansingColumnMappingNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstDqsCleansingColumnMappingNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ColumnName = ColumnName;
+            result.Domain = Domain;
+            result.SourceAlias = SourceAlias;
+            result.OutputAlias = OutputAlias;
+            result.ConfidenceAlias = ConfidenceAlias;
+            result.ReasonAlias = ReasonAlias;
+            result.StatusAlias = StatusAlias;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ColumnName":
+                    return ColumnName;
+                case "Domain":
+                    return Domain;
+                case "SourceAlias":
+                    return SourceAlias;
+                case "OutputAlias":
+                    return OutputAlias;
+                case "ConfidenceAlias":
+                    return ConfidenceAlias;
+                case "ReasonAlias":
+                    return ReasonAlias;
+                case "StatusAlias":
+                    return StatusAlias;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ColumnName", ColumnName, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Domain", Domain, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SourceAlias", SourceAlias, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "OutputAlias", OutputAlias, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ConfidenceAlias", ConfidenceAlias, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ReasonAlias", ReasonAlias, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "StatusAlias", StatusAlias, null);
         }
 
         public override bool StructureEquals(object value)

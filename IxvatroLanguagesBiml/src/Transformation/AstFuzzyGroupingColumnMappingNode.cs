@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -123,92 +124,43 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "MatchType")
             {
-                FuzzyGroupingMatchType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MatchType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MatchType");
+                ParseAttributeValue<FuzzyGroupingMatchType>(attribute, "MatchType", value => MatchType = value);
                 return;
             }
 
             if (attribute.Name == "MinSimilarity")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MinSimilarity = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MinSimilarity");
+                ParseAttributeValue<string>(attribute, "MinSimilarity", value => MinSimilarity = value);
                 return;
             }
 
             if (attribute.Name == "Numerals")
             {
-                FuzzyGroupingTransformNumeralOption value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Numerals = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Numerals");
+                ParseAttributeValue<FuzzyGroupingTransformNumeralOption>(attribute, "Numerals", value => Numerals = value);
                 return;
             }
 
             if (attribute.Name == "GroupOutputAlias")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    GroupOutputAlias = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("GroupOutputAlias");
+                ParseAttributeValue<string>(attribute, "GroupOutputAlias", value => GroupOutputAlias = value);
                 return;
             }
 
             if (attribute.Name == "SimilarityOutputAlias")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SimilarityOutputAlias = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SimilarityOutputAlias");
+                ParseAttributeValue<string>(attribute, "SimilarityOutputAlias", value => SimilarityOutputAlias = value);
                 return;
             }
 
             if (attribute.Name == "SortKeyPosition")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SortKeyPosition = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SortKeyPosition");
+                ParseAttributeValue<int>(attribute, "SortKeyPosition", value => SortKeyPosition = value);
                 return;
             }
 
             if (attribute.Name == "TargetColumn")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TargetColumn = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TargetColumn");
+                ParseAttributeValue<string>(attribute, "TargetColumn", value => TargetColumn = value);
                 return;
             }
 
@@ -254,6 +206,73 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstFuzzyGroupingColumnMappingNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstFuzzyGroupingColumnMappingNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.MatchType = MatchType;
+            result.MinSimilarity = MinSimilarity;
+            result.ComparisonFlags.Clear();
+            result.ComparisonFlags.AddRange(ComparisonFlags);
+            result.Numerals = Numerals;
+            result.GroupOutputAlias = GroupOutputAlias;
+            result.SimilarityOutputAlias = SimilarityOutputAlias;
+            result.SortKeyPosition = SortKeyPosition;
+            result.TargetColumn = TargetColumn;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "MatchType":
+                    return MatchType;
+                case "MinSimilarity":
+                    return MinSimilarity;
+                case "ComparisonFlags":
+                    return ComparisonFlags;
+                case "Numerals":
+                    return Numerals;
+                case "GroupOutputAlias":
+                    return GroupOutputAlias;
+                case "SimilarityOutputAlias":
+                    return SimilarityOutputAlias;
+                case "SortKeyPosition":
+                    return SortKeyPosition;
+                case "TargetColumn":
+                    return TargetColumn;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MatchType", MatchType, default(FuzzyGroupingMatchType));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MinSimilarity", MinSimilarity, null);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ComparisonFlags", ComparisonFlags);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Numerals", Numerals, FuzzyGroupingTransformNumeralOption.Neither);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "GroupOutputAlias", GroupOutputAlias, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SimilarityOutputAlias", SimilarityOutputAlias, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SortKeyPosition", SortKeyPosition, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TargetColumn", TargetColumn, null);
         }
 
         public override bool StructureEquals(object value)

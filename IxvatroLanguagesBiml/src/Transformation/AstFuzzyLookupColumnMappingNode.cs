@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -122,79 +123,37 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "IsUsed")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsUsed = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsUsed");
+                ParseAttributeValue<bool>(attribute, "IsUsed", value => IsUsed = value);
                 return;
             }
 
             if (attribute.Name == "MatchTypeExact")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MatchTypeExact = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MatchTypeExact");
+                ParseAttributeValue<bool>(attribute, "MatchTypeExact", value => MatchTypeExact = value);
                 return;
             }
 
             if (attribute.Name == "MinSimilarity")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MinSimilarity = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MinSimilarity");
+                ParseAttributeValue<string>(attribute, "MinSimilarity", value => MinSimilarity = value);
                 return;
             }
 
             if (attribute.Name == "PassThrough")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PassThrough = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PassThrough");
+                ParseAttributeValue<bool>(attribute, "PassThrough", value => PassThrough = value);
                 return;
             }
 
             if (attribute.Name == "SortKeyPosition")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SortKeyPosition = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SortKeyPosition");
+                ParseAttributeValue<int>(attribute, "SortKeyPosition", value => SortKeyPosition = value);
                 return;
             }
 
             if (attribute.Name == "TargetColumn")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TargetColumn = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TargetColumn");
+                ParseAttributeValue<string>(attribute, "TargetColumn", value => TargetColumn = value);
                 return;
             }
 
@@ -246,6 +205,74 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstFuzzyLookupColumnMappingNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstFuzzyLookupColumnMappingNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.IsUsed = IsUsed;
+            result.MatchTypeExact = MatchTypeExact;
+            result.MinSimilarity = MinSimilarity;
+            result.ComparisonFlags.Clear();
+            result.ComparisonFlags.AddRange(ComparisonFlags);
+            result.ExtendedComparisonFlags.Clear();
+            result.ExtendedComparisonFlags.AddRange(ExtendedComparisonFlags);
+            result.PassThrough = PassThrough;
+            result.SortKeyPosition = SortKeyPosition;
+            result.TargetColumn = TargetColumn;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "IsUsed":
+                    return IsUsed;
+                case "MatchTypeExact":
+                    return MatchTypeExact;
+                case "MinSimilarity":
+                    return MinSimilarity;
+                case "ComparisonFlags":
+                    return ComparisonFlags;
+                case "ExtendedComparisonFlags":
+                    return ExtendedComparisonFlags;
+                case "PassThrough":
+                    return PassThrough;
+                case "SortKeyPosition":
+                    return SortKeyPosition;
+                case "TargetColumn":
+                    return TargetColumn;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IsUsed", IsUsed, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MatchTypeExact", MatchTypeExact, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MinSimilarity", MinSimilarity, null);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ComparisonFlags", ComparisonFlags);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ExtendedComparisonFlags", ExtendedComparisonFlags);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "PassThrough", PassThrough, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SortKeyPosition", SortKeyPosition, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TargetColumn", TargetColumn, null);
         }
 
         public override bool StructureEquals(object value)

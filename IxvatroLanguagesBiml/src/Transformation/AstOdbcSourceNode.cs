@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -38,7 +39,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _batchSizeSetCount;
         private int _commandTimeout;
         private int _commandTimeoutSetCount;
-        private AstConnectionBaseNode _connection;
+        private AstConnectionNode _connection;
         private int _connectionSetCount;
         private int _defaultCodePage;
         private int _defaultCodePageSetCount;
@@ -88,7 +89,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
-        public AstConnectionBaseNode Connection
+        public AstConnectionNode Connection
         {
             get { return _connection; }
             set
@@ -193,27 +194,13 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "BatchSize")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BatchSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BatchSize");
+                ParseAttributeValue<int>(attribute, "BatchSize", value => BatchSize = value);
                 return;
             }
 
             if (attribute.Name == "CommandTimeout")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CommandTimeout = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CommandTimeout");
+                ParseAttributeValue<int>(attribute, "CommandTimeout", value => CommandTimeout = value);
                 return;
             }
 
@@ -225,79 +212,37 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "DefaultCodePage")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DefaultCodePage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DefaultCodePage");
+                ParseAttributeValue<int>(attribute, "DefaultCodePage", value => DefaultCodePage = value);
                 return;
             }
 
             if (attribute.Name == "ExposeCharColumnsAsUnicode")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ExposeCharColumnsAsUnicode = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ExposeCharColumnsAsUnicode");
+                ParseAttributeValue<bool>(attribute, "ExposeCharColumnsAsUnicode", value => ExposeCharColumnsAsUnicode = value);
                 return;
             }
 
             if (attribute.Name == "LobChunkSize")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    LobChunkSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("LobChunkSize");
+                ParseAttributeValue<int>(attribute, "LobChunkSize", value => LobChunkSize = value);
                 return;
             }
 
             if (attribute.Name == "UseBatch")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UseBatch = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UseBatch");
+                ParseAttributeValue<bool>(attribute, "UseBatch", value => UseBatch = value);
                 return;
             }
 
             if (attribute.Name == "BindCharColumnAs")
             {
-                OdbcCharColumnMapping value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BindCharColumnAs = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BindCharColumnAs");
+                ParseAttributeValue<OdbcCharColumnMapping>(attribute, "BindCharColumnAs", value => BindCharColumnAs = value);
                 return;
             }
 
             if (attribute.Name == "BindNumericAs")
             {
-                OdbcNumericMapping value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BindNumericAs = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BindNumericAs");
+                ParseAttributeValue<OdbcNumericMapping>(attribute, "BindNumericAs", value => BindNumericAs = value);
                 return;
             }
 
@@ -308,13 +253,13 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
             {
-                Query = ParseSingleton(child, "Query", context, CreateAstTaskResourceNodeItem);
+                Query = ParseSingleton<AstTaskResourceNode>(child, "Query", context, CreateAstTaskResourceNodeItem);
                 return;
             }
 
             if (IsElement(child, "Columns", context))
             {
-                ParseCollection(child, Columns, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
+                ParseCollection<AstDataflowColumnMappingNode>(child, Columns, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
                 return;
             }
 
@@ -370,7 +315,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (propertyName == "Connection")
             {
-                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                AstConnectionNode referenceValue = LookupReference<AstConnectionNode>(symbolTable, value);
                 if (referenceValue != null)
                 {
                     Connection = referenceValue;
@@ -442,6 +387,90 @@ namespace Ixvatro.Languages.Biml.Transformation
                 list.Add(_errorPath);
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstOdbcSourceNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstOdbcSourceNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.OutputPath = DuplicateChild(OutputPath, duplicateMapping);
+            result.BatchSize = BatchSize;
+            result.CommandTimeout = CommandTimeout;
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.DefaultCodePage = DefaultCodePage;
+            result.ExposeCharColumnsAsUnicode = ExposeCharColumnsAsUnicode;
+            result.LobChunkSize = LobChunkSize;
+            result.Query = DuplicateChild(Query, duplicateMapping);
+            result.UseBatch = UseBatch;
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+            result.BindCharColumnAs = BindCharColumnAs;
+            result.BindNumericAs = BindNumericAs;
+            result.ErrorPath = DuplicateChild(ErrorPath, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "OutputPath":
+                    return OutputPath;
+                case "BatchSize":
+                    return BatchSize;
+                case "CommandTimeout":
+                    return CommandTimeout;
+                case "Connection":
+                    return Connection;
+                case "DefaultCodePage":
+                    return DefaultCodePage;
+                case "ExposeCharColumnsAsUnicode":
+                    return ExposeCharColumnsAsUnicode;
+                case "LobChunkSize":
+                    return LobChunkSize;
+                case "Query":
+                    return Query;
+                case "UseBatch":
+                    return UseBatch;
+                case "Columns":
+                    return Columns;
+                case "BindCharColumnAs":
+                    return BindCharColumnAs;
+                case "BindNumericAs":
+                    return BindNumericAs;
+                case "ErrorPath":
+                    return ErrorPath;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BatchSize", BatchSize, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CommandTimeout", CommandTimeout, default(int));
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DefaultCodePage", DefaultCodePage, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ExposeCharColumnsAsUnicode", ExposeCharColumnsAsUnicode, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "LobChunkSize", LobChunkSize, default(int));
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Query", Query);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UseBatch", UseBatch, default(bool));
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Columns", Columns);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BindCharColumnAs", BindCharColumnAs, default(OdbcCharColumnMapping));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BindNumericAs", BindNumericAs, default(OdbcNumericMapping));
         }
 
         public override bool StructureEquals(object value)

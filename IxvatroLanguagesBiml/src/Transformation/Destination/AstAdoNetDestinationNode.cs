@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -127,40 +128,19 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
             if (attribute.Name == "BatchSize")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BatchSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BatchSize");
+                ParseAttributeValue<int>(attribute, "BatchSize", value => BatchSize = value);
                 return;
             }
 
             if (attribute.Name == "Timeout")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Timeout = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Timeout");
+                ParseAttributeValue<int>(attribute, "Timeout", value => Timeout = value);
                 return;
             }
 
             if (attribute.Name == "UseFastLoadIfAvailable")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UseFastLoadIfAvailable = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UseFastLoadIfAvailable");
+                ParseAttributeValue<bool>(attribute, "UseFastLoadIfAvailable", value => UseFastLoadIfAvailable = value);
                 return;
             }
 
@@ -171,13 +151,13 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         {
             if (IsElement(child, "TableResource", context))
             {
-                Destination = ParseSingleton(child, "Destination", context, elementName => new AstTableResourceNode(this));
+                Destination = ParseSingleton<AstTableResourceNode>(child, "Destination", context, elementName => new AstTableResourceNode(this));
                 return;
             }
 
             if (IsElement(child, "Columns", context))
             {
-                ParseCollection(child, Columns, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
+                ParseCollection<AstDataflowColumnMappingNode>(child, Columns, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
                 return;
             }
 
@@ -261,6 +241,67 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             {
                 ReportRequired(validationReporter, "Connection");
             }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstAdoNetDestinationNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAdoNetDestinationNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.Destination = DuplicateChild(Destination, duplicateMapping);
+            result.BatchSize = BatchSize;
+            result.Timeout = Timeout;
+            result.UseFastLoadIfAvailable = UseFastLoadIfAvailable;
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+            result.ErrorPath = DuplicateChild(ErrorPath, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Connection":
+                    return Connection;
+                case "Destination":
+                    return Destination;
+                case "BatchSize":
+                    return BatchSize;
+                case "Timeout":
+                    return Timeout;
+                case "UseFastLoadIfAvailable":
+                    return UseFastLoadIfAvailable;
+                case "Columns":
+                    return Columns;
+                case "ErrorPath":
+                    return ErrorPath;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Destination", Destination);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BatchSize", BatchSize, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Timeout", Timeout, 30);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UseFastLoadIfAvailable", UseFastLoadIfAvailable, true);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Columns", Columns);
         }
 
         public override bool StructureEquals(object value)

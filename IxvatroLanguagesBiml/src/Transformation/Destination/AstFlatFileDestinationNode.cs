@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -108,40 +109,19 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
             if (attribute.Name == "Overwrite")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Overwrite = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Overwrite");
+                ParseAttributeValue<bool>(attribute, "Overwrite", value => Overwrite = value);
                 return;
             }
 
             if (attribute.Name == "Header")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Header = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Header");
+                ParseAttributeValue<string>(attribute, "Header", value => Header = value);
                 return;
             }
 
             if (attribute.Name == "EscapeQualifier")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EscapeQualifier = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EscapeQualifier");
+                ParseAttributeValue<string>(attribute, "EscapeQualifier", value => EscapeQualifier = value);
                 return;
             }
 
@@ -152,7 +132,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         {
             if (IsElement(child, "Columns", context))
             {
-                ParseCollection(child, Columns, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
+                ParseCollection<AstDataflowColumnMappingNode>(child, Columns, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
                 return;
             }
 
@@ -227,6 +207,60 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             {
                 ReportRequired(validationReporter, "Connection");
             }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstFlatFileDestinationNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstFlatFileDestinationNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.Overwrite = Overwrite;
+            result.Header = Header;
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+            result.EscapeQualifier = EscapeQualifier;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Connection":
+                    return Connection;
+                case "Overwrite":
+                    return Overwrite;
+                case "Header":
+                    return Header;
+                case "Columns":
+                    return Columns;
+                case "EscapeQualifier":
+                    return EscapeQualifier;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Overwrite", Overwrite, true);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Header", Header, null);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Columns", Columns);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EscapeQualifier", EscapeQualifier, null);
         }
 
         public override bool StructureEquals(object value)

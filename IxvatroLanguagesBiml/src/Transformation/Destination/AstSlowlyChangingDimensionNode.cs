@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -198,27 +199,13 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
             if (attribute.Name == "CurrentRowWhere")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CurrentRowWhere = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CurrentRowWhere");
+                ParseAttributeValue<string>(attribute, "CurrentRowWhere", value => CurrentRowWhere = value);
                 return;
             }
 
             if (attribute.Name == "EnableInferredMember")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EnableInferredMember = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EnableInferredMember");
+                ParseAttributeValue<bool>(attribute, "EnableInferredMember", value => EnableInferredMember = value);
                 return;
             }
 
@@ -236,14 +223,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
             if (attribute.Name == "InferredMemberPath")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    InferredMemberPath = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("InferredMemberPath");
+                ParseAttributeValue<string>(attribute, "InferredMemberPath", value => InferredMemberPath = value);
                 return;
             }
 
@@ -261,14 +241,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
             if (attribute.Name == "WriteOption")
             {
-                RawFileDestinationWriteOption value;
-                if (TryParseValue(attribute, out value))
-                {
-                    WriteOption = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("WriteOption");
+                ParseAttributeValue<RawFileDestinationWriteOption>(attribute, "WriteOption", value => WriteOption = value);
                 return;
             }
 
@@ -279,7 +252,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         {
             if (IsElement(child, "Columns", context))
             {
-                ParseCollection(child, Columns, context, elementName => elementName == "Column" ? new AstCharacterMapColumnNode(this) : null);
+                ParseCollection<AstCharacterMapColumnNode>(child, Columns, context, elementName => elementName == "Column" ? new AstCharacterMapColumnNode(this) : null);
                 return;
             }
 
@@ -425,6 +398,84 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
                 }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstSlowlyChangingDimensionNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstSlowlyChangingDimensionNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ChangingAttributePath = DuplicateReference(ChangingAttributePath, duplicateMapping);
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.CurrentRowWhere = CurrentRowWhere;
+            result.EnableInferredMember = EnableInferredMember;
+            result.FixedAttributePath = DuplicateReference(FixedAttributePath, duplicateMapping);
+            result.HistoricalAttributePath = DuplicateReference(HistoricalAttributePath, duplicateMapping);
+            result.InferredMemberPath = InferredMemberPath;
+            result.RawFileFormat = DuplicateReference(RawFileFormat, duplicateMapping);
+            result.Variable = DuplicateReference(Variable, duplicateMapping);
+            result.WriteOption = WriteOption;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ChangingAttributePath":
+                    return ChangingAttributePath;
+                case "Columns":
+                    return Columns;
+                case "Connection":
+                    return Connection;
+                case "CurrentRowWhere":
+                    return CurrentRowWhere;
+                case "EnableInferredMember":
+                    return EnableInferredMember;
+                case "FixedAttributePath":
+                    return FixedAttributePath;
+                case "HistoricalAttributePath":
+                    return HistoricalAttributePath;
+                case "InferredMemberPath":
+                    return InferredMemberPath;
+                case "RawFileFormat":
+                    return RawFileFormat;
+                case "Variable":
+                    return Variable;
+                case "WriteOption":
+                    return WriteOption;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "ChangingAttributePath", ChangingAttributePath);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Columns", Columns);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CurrentRowWhere", CurrentRowWhere, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EnableInferredMember", EnableInferredMember, default(bool));
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "FixedAttributePath", FixedAttributePath);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "HistoricalAttributePath", HistoricalAttributePath);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "InferredMemberPath", InferredMemberPath, null);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "RawFileFormat", RawFileFormat);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Variable", Variable);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "WriteOption", WriteOption, default(RawFileDestinationWriteOption));
         }
 
         public override bool StructureEquals(object value)

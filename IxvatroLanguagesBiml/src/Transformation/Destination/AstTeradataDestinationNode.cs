@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -46,7 +47,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         private int _bufferModeSetCount;
         private int _bufferSize;
         private int _bufferSizeSetCount;
-        private AstConnectionBaseNode _connection;
+        private AstConnectionNode _connection;
         private int _connectionSetCount;
         private int _defaultCodePage;
         private int _defaultCodePageSetCount;
@@ -136,7 +137,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         }
 
         [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
-        public AstConnectionBaseNode Connection
+        public AstConnectionNode Connection
         {
             get { return _connection; }
             set
@@ -302,92 +303,43 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         {
             if (attribute.Name == "AlwaysDropErrorTable")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AlwaysDropErrorTable = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AlwaysDropErrorTable");
+                ParseAttributeValue<bool>(attribute, "AlwaysDropErrorTable", value => AlwaysDropErrorTable = value);
                 return;
             }
 
             if (attribute.Name == "ArraySupport")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ArraySupport = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ArraySupport");
+                ParseAttributeValue<string>(attribute, "ArraySupport", value => ArraySupport = value);
                 return;
             }
 
             if (attribute.Name == "BlockSize")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BlockSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BlockSize");
+                ParseAttributeValue<int>(attribute, "BlockSize", value => BlockSize = value);
                 return;
             }
 
             if (attribute.Name == "BufferCount")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BufferCount = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BufferCount");
+                ParseAttributeValue<int>(attribute, "BufferCount", value => BufferCount = value);
                 return;
             }
 
             if (attribute.Name == "BufferMaxSize")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BufferMaxSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BufferMaxSize");
+                ParseAttributeValue<int>(attribute, "BufferMaxSize", value => BufferMaxSize = value);
                 return;
             }
 
             if (attribute.Name == "BufferMode")
             {
-                TeradataBufferMode value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BufferMode = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BufferMode");
+                ParseAttributeValue<TeradataBufferMode>(attribute, "BufferMode", value => BufferMode = value);
                 return;
             }
 
             if (attribute.Name == "BufferSize")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BufferSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BufferSize");
+                ParseAttributeValue<int>(attribute, "BufferSize", value => BufferSize = value);
                 return;
             }
 
@@ -399,40 +351,19 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
             if (attribute.Name == "DefaultCodePage")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DefaultCodePage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DefaultCodePage");
+                ParseAttributeValue<int>(attribute, "DefaultCodePage", value => DefaultCodePage = value);
                 return;
             }
 
             if (attribute.Name == "DetailedTracingFile")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DetailedTracingFile = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DetailedTracingFile");
+                ParseAttributeValue<string>(attribute, "DetailedTracingFile", value => DetailedTracingFile = value);
                 return;
             }
 
             if (attribute.Name == "DetailedTracingLevel")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DetailedTracingLevel = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DetailedTracingLevel");
+                ParseAttributeValue<int>(attribute, "DetailedTracingLevel", value => DetailedTracingLevel = value);
                 return;
             }
 
@@ -450,118 +381,55 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
             if (attribute.Name == "MaximumErrorCount")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MaximumErrorCount = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MaximumErrorCount");
+                ParseAttributeValue<int>(attribute, "MaximumErrorCount", value => MaximumErrorCount = value);
                 return;
             }
 
             if (attribute.Name == "MaximumSessionCount")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MaximumSessionCount = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MaximumSessionCount");
+                ParseAttributeValue<int>(attribute, "MaximumSessionCount", value => MaximumSessionCount = value);
                 return;
             }
 
             if (attribute.Name == "MinimumSessionCount")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MinimumSessionCount = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MinimumSessionCount");
+                ParseAttributeValue<int>(attribute, "MinimumSessionCount", value => MinimumSessionCount = value);
                 return;
             }
 
             if (attribute.Name == "QueryBandSessionInfo")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    QueryBandSessionInfo = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("QueryBandSessionInfo");
+                ParseAttributeValue<string>(attribute, "QueryBandSessionInfo", value => QueryBandSessionInfo = value);
                 return;
             }
 
             if (attribute.Name == "ReplicationOverride")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ReplicationOverride = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ReplicationOverride");
+                ParseAttributeValue<string>(attribute, "ReplicationOverride", value => ReplicationOverride = value);
                 return;
             }
 
             if (attribute.Name == "UseDataEncryption")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UseDataEncryption = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UseDataEncryption");
+                ParseAttributeValue<bool>(attribute, "UseDataEncryption", value => UseDataEncryption = value);
                 return;
             }
 
             if (attribute.Name == "UseExtendedStringColumnsAllocation")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UseExtendedStringColumnsAllocation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UseExtendedStringColumnsAllocation");
+                ParseAttributeValue<bool>(attribute, "UseExtendedStringColumnsAllocation", value => UseExtendedStringColumnsAllocation = value);
                 return;
             }
 
             if (attribute.Name == "UseFastLoadIfAvailable")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UseFastLoadIfAvailable = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UseFastLoadIfAvailable");
+                ParseAttributeValue<bool>(attribute, "UseFastLoadIfAvailable", value => UseFastLoadIfAvailable = value);
                 return;
             }
 
             if (attribute.Name == "UseRobustRestart")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UseRobustRestart = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UseRobustRestart");
+                ParseAttributeValue<bool>(attribute, "UseRobustRestart", value => UseRobustRestart = value);
                 return;
             }
 
@@ -572,13 +440,13 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         {
             if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
             {
-                Destination = ParseSingleton(child, "Destination", context, CreateAstTaskResourceNodeItem);
+                Destination = ParseSingleton<AstTaskResourceNode>(child, "Destination", context, CreateAstTaskResourceNodeItem);
                 return;
             }
 
             if (IsElement(child, "Columns", context))
             {
-                ParseCollection(child, Columns, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
+                ParseCollection<AstDataflowColumnMappingNode>(child, Columns, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
                 return;
             }
 
@@ -634,7 +502,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         {
             if (propertyName == "Connection")
             {
-                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                AstConnectionNode referenceValue = LookupReference<AstConnectionNode>(symbolTable, value);
                 if (referenceValue != null)
                 {
                     Connection = referenceValue;
@@ -741,6 +609,136 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
                 }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstTeradataDestinationNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTeradataDestinationNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.AlwaysDropErrorTable = AlwaysDropErrorTable;
+            result.ArraySupport = ArraySupport;
+            result.BlockSize = BlockSize;
+            result.BufferCount = BufferCount;
+            result.BufferMaxSize = BufferMaxSize;
+            result.BufferMode = BufferMode;
+            result.BufferSize = BufferSize;
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.DefaultCodePage = DefaultCodePage;
+            result.Destination = DuplicateChild(Destination, duplicateMapping);
+            result.DetailedTracingFile = DetailedTracingFile;
+            result.DetailedTracingLevel = DetailedTracingLevel;
+            result.ErrorOutput = DuplicateReference(ErrorOutput, duplicateMapping);
+            result.ErrorTable = DuplicateReference(ErrorTable, duplicateMapping);
+            result.MaximumErrorCount = MaximumErrorCount;
+            result.MaximumSessionCount = MaximumSessionCount;
+            result.MinimumSessionCount = MinimumSessionCount;
+            result.QueryBandSessionInfo = QueryBandSessionInfo;
+            result.ReplicationOverride = ReplicationOverride;
+            result.UseDataEncryption = UseDataEncryption;
+            result.UseExtendedStringColumnsAllocation = UseExtendedStringColumnsAllocation;
+            result.UseFastLoadIfAvailable = UseFastLoadIfAvailable;
+            result.UseRobustRestart = UseRobustRestart;
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "AlwaysDropErrorTable":
+                    return AlwaysDropErrorTable;
+                case "ArraySupport":
+                    return ArraySupport;
+                case "BlockSize":
+                    return BlockSize;
+                case "BufferCount":
+                    return BufferCount;
+                case "BufferMaxSize":
+                    return BufferMaxSize;
+                case "BufferMode":
+                    return BufferMode;
+                case "BufferSize":
+                    return BufferSize;
+                case "Connection":
+                    return Connection;
+                case "DefaultCodePage":
+                    return DefaultCodePage;
+                case "Destination":
+                    return Destination;
+                case "DetailedTracingFile":
+                    return DetailedTracingFile;
+                case "DetailedTracingLevel":
+                    return DetailedTracingLevel;
+                case "ErrorOutput":
+                    return ErrorOutput;
+                case "ErrorTable":
+                    return ErrorTable;
+                case "MaximumErrorCount":
+                    return MaximumErrorCount;
+                case "MaximumSessionCount":
+                    return MaximumSessionCount;
+                case "MinimumSessionCount":
+                    return MinimumSessionCount;
+                case "QueryBandSessionInfo":
+                    return QueryBandSessionInfo;
+                case "ReplicationOverride":
+                    return ReplicationOverride;
+                case "UseDataEncryption":
+                    return UseDataEncryption;
+                case "UseExtendedStringColumnsAllocation":
+                    return UseExtendedStringColumnsAllocation;
+                case "UseFastLoadIfAvailable":
+                    return UseFastLoadIfAvailable;
+                case "UseRobustRestart":
+                    return UseRobustRestart;
+                case "Columns":
+                    return Columns;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "AlwaysDropErrorTable", AlwaysDropErrorTable, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ArraySupport", ArraySupport, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BlockSize", BlockSize, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BufferCount", BufferCount, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BufferMaxSize", BufferMaxSize, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BufferMode", BufferMode, default(TeradataBufferMode));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BufferSize", BufferSize, default(int));
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DefaultCodePage", DefaultCodePage, default(int));
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Destination", Destination);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DetailedTracingFile", DetailedTracingFile, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DetailedTracingLevel", DetailedTracingLevel, default(int));
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "ErrorOutput", ErrorOutput);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "ErrorTable", ErrorTable);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MaximumErrorCount", MaximumErrorCount, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MaximumSessionCount", MaximumSessionCount, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MinimumSessionCount", MinimumSessionCount, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "QueryBandSessionInfo", QueryBandSessionInfo, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ReplicationOverride", ReplicationOverride, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UseDataEncryption", UseDataEncryption, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UseExtendedStringColumnsAllocation", UseExtendedStringColumnsAllocation, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UseFastLoadIfAvailable", UseFastLoadIfAvailable, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UseRobustRestart", UseRobustRestart, default(bool));
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Columns", Columns);
         }
 
         public override bool StructureEquals(object value)
