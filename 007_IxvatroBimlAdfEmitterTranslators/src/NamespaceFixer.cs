@@ -5,7 +5,6 @@ namespace Ixvatro.Hadron.Compilation { internal class NamespaceFixer { } }
 namespace Ixvatro.Hadron.CompilerServices { internal class NamespaceFixer { } }
 namespace Ixvatro.Hadron.CreatorAPI { internal class NamespaceFixer { } }
 namespace Ixvatro.Hadron.Extensions { internal class NamespaceFixer { } }
-namespace Ixvatro.Languages.Biml.Annotations { internal class NamespaceFixer { } }
 namespace Ixvatro.Biml.AdfEmitter.Translation { internal class NamespaceFixer { } }
 namespace Ixvatro.Biml.AdfEmitter.Translator { internal class NamespaceFixer { } }
 namespace Ixvatro.Biml.AdfEmitter.Extensions { internal class NamespaceFixer { } }

@@ -14,7 +14,7 @@ namespace Ixvatro.Biml.AdfEmitter.Translators
         /// <summary>
         /// Adds the value under the name unless it can be left out: a value equal to its default
         /// is left out, and so is an empty one (null or ""). With translateEvenIfEmpty the value is
-        /// always written, an empty value falling back to the default.
+        /// always written, an empty value falling back to the default (null when both are empty).
         /// </summary>
         internal static void AddSimple<T>(this PropertyCollection properties, string name, T value, T defaultValue = default(T), bool translateEvenIfEmpty = false)
         {
@@ -26,17 +26,14 @@ namespace Ixvatro.Biml.AdfEmitter.Translators
                     return;
                 }
 
-                written = defaultValue;
+                written = IsEmpty(defaultValue) ? null : (object)defaultValue;
             }
             else if (!translateEvenIfEmpty && EqualityComparer<T>.Default.Equals(value, defaultValue))
             {
                 return;
             }
 
-            if (written != null)
-            {
-                properties.Add(new SimpleProperty(name, written));
-            }
+            properties.Add(new SimpleProperty(name, written));
         }
 
         internal static void AddSimple<T>(this PropertyCollection properties, Context context, string name, T value, T defaultValue, bool translateEvenIfEmpty = false)

@@ -1,3 +1,5 @@
+using System;
+using System.Globalization;
 using Ixvatro.Biml.AdfEmitter.IR;
 using Ixvatro.Biml.AdfEmitter.Model;
 using Ixvatro.Languages.Biml.DataFactory;
@@ -46,8 +48,8 @@ namespace Ixvatro.Biml.AdfEmitter.Translators.Datasets
         }
 
         /// <summary>
-        /// Writes the "compression" object of the dataset, e.g. { "type": "GZip", "level": "Optimal" };
-        /// a dataset without compression gets none.
+        /// Writes the "compression" object of the dataset, e.g. { "type": "GZip", "level": "Optimal" },
+        /// the level only when given; a dataset without compression gets none.
         /// </summary>
         internal static void AddCompression(Context context, Dataset dataset, AstAdfFileCompressionNode compressionNode)
         {
@@ -56,8 +58,8 @@ namespace Ixvatro.Biml.AdfEmitter.Translators.Datasets
                 return;
             }
 
-            var compression = new NestedTypeProperty("compression", compressionNode.CompressionType.ToString());
-            compression.Properties.Add(new SimpleProperty("level", compressionNode.Level.ToString()));
+            var compression = new NestedTypeProperty("compression", Convert.ToString(compressionNode.CompressionType, CultureInfo.InvariantCulture));
+            compression.Properties.AddSimple("level", compressionNode.Level);
             dataset.Properties.TypeProperties.Add(compression);
         }
     }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Ixvatro.Biml.AdfEmitter;
+using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Engine.IR;
 using Ixvatro.Flow.FlowFramework.Engine.Kernel;
@@ -19,25 +20,24 @@ namespace Ixvatro.Tests.AdfEmitter
   <DataFactories>
     <DataFactory Name=""Factory"">
       <LinkedServices>
-        <AzureKeyVault Name=""Vault"" />
         <SnowflakeLegacy Name=""Snow"" ConnectionString=""account=acme;user=etl"">
-          <PasswordKVS StoreName=""Vault"" SecretName=""snow-password"" />
+          <KeyVaultSecret LinkedServiceName=""Shop"" SecretName=""snow-password"" />
         </SnowflakeLegacy>
         <Magneto Name=""Shop"" AccessToken=""token"" />
       </LinkedServices>
       <Datasets>
-        <AzureBlob Name=""Orders"" LinkedServiceName=""Snow"" FolderPath=""in"" File=""orders.csv"">
+        <AzureBlobDataset Name=""Orders"" LinkedServiceName=""Snow"" FolderPath=""in"" File=""orders.csv"">
           <TextFormat ColumnDelimiter="","" FirstRowAsHeader=""true"" />
           <Compression CompressionType=""GZip"" />
-        </AzureBlob>
-        <Magneto Name=""ShopOrders"" LinkedServiceName=""Shop"" Table=""orders"" />
+        </AzureBlobDataset>
+        <MagnetoDataset Name=""ShopOrders"" LinkedServiceName=""Shop"" Table=""orders"" />
       </Datasets>
       <Pipelines>
         <Pipeline Name=""Load"">
           <Activities>
             <Copy Name=""CopyOrders"">
               <AzureBlobSource DatasetName=""Orders"" IsRecursive=""false"" DeleteAfterCompletion=""true"" />
-              <AzureSqlSink DatasetName=""ShopOrders"" WriteBatchSize=""1000"" />
+              <AzureTableSink DatasetName=""ShopOrders"" WriteBatchSize=""1000"" />
             </Copy>
           </Activities>
         </Pipeline>
@@ -48,7 +48,7 @@ namespace Ixvatro.Tests.AdfEmitter
             <DatasetSource Name=""src"" DatasetName=""Orders"" />
           </Sources>
           <Sinks>
-            <DatasetSink Name=""snk"" DatasetName=""ShopOrders"" InputStreamName=""Flow.src.Output"" />
+            <DatasetSink Name=""snk"" DatasetName=""ShopOrders"" InputStreamName=""Factory.Flow.src.Output"" />
           </Sinks>
         </MappingDataflow>
       </Dataflows>
@@ -96,12 +96,12 @@ namespace Ixvatro.Tests.AdfEmitter
             Assert.Equal("account=acme;user=etl", (string)snowflake["properties"]["typeProperties"]["connectionString"]);
             Assert.Equal("AzureKeyVaultSecret", (string)snowflake["properties"]["typeProperties"]["password"]["type"]);
             Assert.Equal("snow-password", (string)snowflake["properties"]["typeProperties"]["password"]["secretName"]);
-            Assert.Equal("Vault", (string)snowflake["properties"]["typeProperties"]["password"]["store"]["referenceName"]);
+            Assert.Equal("Shop", (string)snowflake["properties"]["typeProperties"]["password"]["store"]["referenceName"]);
 
             var magneto = Read(factoryPath, "linkedService", "Shop");
             Assert.Equal("SecureString", (string)magneto["properties"]["typeProperties"]["accessToken"]["type"]);
             Assert.Equal("token", (string)magneto["properties"]["typeProperties"]["accessToken"]["value"]);
-            Assert.NotNull(magneto["properties"]["typeProperties"]["host"]);
+            Assert.True(((JObject)magneto["properties"]["typeProperties"]).ContainsKey("host"));
 
             var orders = Read(factoryPath, "dataset", "Orders");
             Assert.Equal("Snow", (string)orders["properties"]["linkedServiceName"]["referenceName"]);
