@@ -506,7 +506,7 @@ namespace BimlFlexExcel.TaskPanes
                 // name is rendered. Azure AD Interactive still renders one, matching
                 // GetConnectionString.
                 if (_authentication == SqlServerAuthenticationType.WindowsAuthentication ||
-                    _authentication == SqlServerAuthenticationType.AzureActiveDirectoryIntegrated)
+                    _authentication == SqlServerAuthenticationType.AadIntegratedAuthentication)
                 {
                     return null;
                 }
@@ -534,8 +534,8 @@ namespace BimlFlexExcel.TaskPanes
                 // Interactive also hides the password, because GetConnectionString never writes
                 // one for that mode.
                 if (_authentication == SqlServerAuthenticationType.WindowsAuthentication ||
-                    _authentication == SqlServerAuthenticationType.AzureActiveDirectoryIntegrated ||
-                    _authentication == SqlServerAuthenticationType.AzureActiveDirectoryInteractive)
+                    _authentication == SqlServerAuthenticationType.AadIntegratedAuthentication ||
+                    _authentication == SqlServerAuthenticationType.AadMultiFactorAuthentication)
                 {
                     return null;
                 }
@@ -851,7 +851,7 @@ namespace BimlFlexExcel.TaskPanes
                 else if (e.Result is Exception)
                 {
                     Exception exception = (Exception)e.Result;
-                    ModernConfirmationDialog.Show("Unable to retrieve the list of databases: " + Environment.NewLine + exception.Message, "Unable to list databases", ConfirmationDialogType.Exclamation);
+                    ModernConfirmationDialog.Show("Unable to retrieve the list of databases: " + Environment.NewLine + exception.Message, "Unable to list databases", ConfirmationDialogType.Ok);
                 }
             }
             // Cleared on every path, including cancellation and failure.
@@ -1115,7 +1115,7 @@ namespace BimlFlexExcel.TaskPanes
                     else if (e.Result is Exception)
                     {
                         Exception exception = (Exception)e.Result;
-                        ModernConfirmationDialog.Show("Unable to retrieve the list of customers: " + Environment.NewLine + exception.Message, "Unable to list customers", ConfirmationDialogType.Exclamation);
+                        ModernConfirmationDialog.Show("Unable to retrieve the list of customers: " + Environment.NewLine + exception.Message, "Unable to list customers", ConfirmationDialogType.Ok);
                     }
                 }
             }
@@ -1284,7 +1284,7 @@ namespace BimlFlexExcel.TaskPanes
                     else if (e.Result is Exception)
                     {
                         Exception exception = (Exception)e.Result;
-                        ModernConfirmationDialog.Show("Unable to retrieve the list of versions: " + Environment.NewLine + exception.Message, "Unable to list versions", ConfirmationDialogType.Exclamation);
+                        ModernConfirmationDialog.Show("Unable to retrieve the list of versions: " + Environment.NewLine + exception.Message, "Unable to list versions", ConfirmationDialogType.Ok);
                     }
                 }
             }
@@ -1341,7 +1341,7 @@ namespace BimlFlexExcel.TaskPanes
 
         /// <summary>
         /// Parses a connection string value and returns the equivelent SqlServerAuthenticationType.
-        /// Defaults to SqlServerAuthenticationType.SqlLogin.
+        /// Defaults to SqlServerAuthenticationType.SqlServerAuthentication.
         /// </summary>
         /// <param name="authValue">Value from the connection string</param>
         /// <returns>equivelent SqlServerAuthenticationType enum</returns>
@@ -1362,21 +1362,21 @@ namespace BimlFlexExcel.TaskPanes
             else if (string.Equals(authValue, "Active Directory Interactive",
                        StringComparison.OrdinalIgnoreCase))
             {
-                return SqlServerAuthenticationType.AzureActiveDirectoryInteractive;
+                return SqlServerAuthenticationType.AadMultiFactorAuthentication;
             }
             else if (string.Equals(authValue, "Active Directory Password",
                        StringComparison.OrdinalIgnoreCase))
             {
-                return SqlServerAuthenticationType.AzureActiveDirectoryPassword;
+                return SqlServerAuthenticationType.AadPasswordAuthentication;
             }
             else if (string.Equals(authValue, "Active Directory Integrated",
                        StringComparison.OrdinalIgnoreCase))
             {
-                return SqlServerAuthenticationType.AzureActiveDirectoryIntegrated;
+                return SqlServerAuthenticationType.AadIntegratedAuthentication;
             }
             else
             {
-                return SqlServerAuthenticationType.SqlLogin;
+                return SqlServerAuthenticationType.SqlServerAuthentication;
             }
         }
 
@@ -1404,7 +1404,7 @@ namespace BimlFlexExcel.TaskPanes
                     connectionBuilder[AuthenticationKeys[0]] = "SSPI";
                     break;
 
-                case SqlServerAuthenticationType.AzureActiveDirectoryPassword:
+                case SqlServerAuthenticationType.AadPasswordAuthentication:
                     connectionBuilder[AuthenticationKeys[2]] = "Active Directory Password";
                     connectionBuilder[UserNameKeys[0]] = UserName;
                     // The password is written only when it is remembered. Azure AD Interactive
@@ -1416,16 +1416,16 @@ namespace BimlFlexExcel.TaskPanes
                     }
                     break;
 
-                case SqlServerAuthenticationType.AzureActiveDirectoryIntegrated:
+                case SqlServerAuthenticationType.AadIntegratedAuthentication:
                     connectionBuilder[AuthenticationKeys[2]] = "Active Directory Integrated";
                     break;
 
-                case SqlServerAuthenticationType.AzureActiveDirectoryInteractive:
+                case SqlServerAuthenticationType.AadMultiFactorAuthentication:
                     connectionBuilder[AuthenticationKeys[2]] = "Active Directory Interactive";
                     connectionBuilder[UserNameKeys[0]] = UserName;
                     break;
 
-                case SqlServerAuthenticationType.SqlLogin:
+                case SqlServerAuthenticationType.SqlServerAuthentication:
                     connectionBuilder[UserNameKeys[0]] = UserName;
                     if (RememberPassword)
                     {

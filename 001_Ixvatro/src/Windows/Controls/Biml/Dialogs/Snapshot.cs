@@ -20,6 +20,12 @@ namespace Ixvatro.Windows.Controls.Biml.Dialogs
 		private string _description;
 		private string _snapshotBy;
 		private DateTime _snapshotDate;
+
+		public Snapshot()
+			: base(null)
+		{
+		}
+
 		public Guid Uid
 		{
 			get { return _uid; }
