@@ -16,8 +16,10 @@ using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -113,9 +115,12 @@ namespace Ixvatro.Languages.Biml.Dimension
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstDimensionHierarchyLevelNode item in Levels)
+            if (_levels != null)
             {
-                list.Add(item);
+                foreach (AstDimensionHierarchyLevelNode item in _levels)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

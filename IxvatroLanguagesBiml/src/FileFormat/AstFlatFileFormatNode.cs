@@ -16,8 +16,10 @@ using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -329,9 +331,12 @@ namespace Ixvatro.Languages.Biml.FileFormat
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstFlatFileColumnNode item in Columns)
+            if (_columns != null)
             {
-                list.Add(item);
+                foreach (AstFlatFileColumnNode item in _columns)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

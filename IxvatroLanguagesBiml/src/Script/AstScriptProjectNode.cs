@@ -17,8 +17,10 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Table;
 using Ixvatro.Languages.Biml.Tabular;
@@ -28,12 +30,12 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Script
 {
-    public partial class AstScriptProjectNode : AstNamedNode
+    public abstract partial class AstScriptProjectNode : AstNamedNode
     {
         private VulcanCollection<AstScriptProjectVariableReferenceNode> _readOnlyVariables;
         private VulcanCollection<AstScriptProjectVariableReferenceNode> _readWriteVariables;
 
-        public AstScriptProjectNode(IFrameworkItem parentItem)
+        protected AstScriptProjectNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
             _readOnlyVariables = CreateCollection<AstScriptProjectVariableReferenceNode>("ReadOnlyVariables");
@@ -55,11 +57,6 @@ namespace Ixvatro.Languages.Biml.Script
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstScriptProjectNode"; }
-        }
-
-        public override string GetSchemaLocalName()
-        {
-            return "ScriptProject";
         }
 
         protected override void ParseChild(XElement child, ParserContext context)
@@ -95,13 +92,19 @@ namespace Ixvatro.Languages.Biml.Script
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstScriptProjectVariableReferenceNode item in ReadOnlyVariables)
+            if (_readOnlyVariables != null)
             {
-                list.Add(item);
+                foreach (AstScriptProjectVariableReferenceNode item in _readOnlyVariables)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstScriptProjectVariableReferenceNode item in ReadWriteVariables)
+            if (_readWriteVariables != null)
             {
-                list.Add(item);
+                foreach (AstScriptProjectVariableReferenceNode item in _readWriteVariables)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

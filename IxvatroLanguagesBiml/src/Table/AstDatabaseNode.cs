@@ -17,8 +17,10 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Tabular;
@@ -168,17 +170,26 @@ namespace Ixvatro.Languages.Biml.Table
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstDatabaseFileGroupNode item in FileGroups)
+            if (_fileGroups != null)
             {
-                list.Add(item);
+                foreach (AstDatabaseFileGroupNode item in _fileGroups)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstPartitionFunctionNode item in PartitionFunctions)
+            if (_partitionFunctions != null)
             {
-                list.Add(item);
+                foreach (AstPartitionFunctionNode item in _partitionFunctions)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstPartitionSchemeNode item in PartitionSchemes)
+            if (_partitionSchemes != null)
             {
-                list.Add(item);
+                foreach (AstPartitionSchemeNode item in _partitionSchemes)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }

@@ -17,8 +17,10 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -28,11 +30,9 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Task
 {
-    public partial class AstTaskEventHandlerNode : AstNode
+    public partial class AstTaskEventHandlerNode : AstContainerTaskBaseNode
     {
-        private bool _disableEventHandlers;
-        private int _disableEventHandlersSetCount;
-        private string _eventType;
+        private EventType _eventType = EventType.OnError;
         private int _eventTypeSetCount;
         private TaskScriptLanguageType _language;
         private int _languageSetCount;
@@ -42,15 +42,8 @@ namespace Ixvatro.Languages.Biml.Task
         {
         }
 
-        [AstXNameBinding("DisableEventHandlers", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool DisableEventHandlers
-        {
-            get { return _disableEventHandlers; }
-            set { SetValue(ref _disableEventHandlers, value, "DisableEventHandlers", ref _disableEventHandlersSetCount); }
-        }
-
         [AstXNameBinding("EventType", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string EventType
+        public EventType EventType
         {
             get { return _eventType; }
             set { SetValue(ref _eventType, value, "EventType", ref _eventTypeSetCount); }
@@ -70,27 +63,14 @@ namespace Ixvatro.Languages.Biml.Task
 
         public override string GetSchemaLocalName()
         {
-            return "TaskEventHandler";
+            return "Event";
         }
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            if (attribute.Name == "DisableEventHandlers")
-            {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DisableEventHandlers = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DisableEventHandlers");
-                return;
-            }
-
             if (attribute.Name == "EventType")
             {
-                string value;
+                EventType value;
                 if (TryParseValue(attribute, out value))
                 {
                     EventType = value;
@@ -120,8 +100,7 @@ namespace Ixvatro.Languages.Biml.Task
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "DisableEventHandlers", DisableEventHandlers, default(bool));
-            EmitAttribute(builder, "EventType", EventType, null);
+            EmitAttribute(builder, "EventType", EventType, EventType.OnError);
             EmitAttribute(builder, "Language", Language, default(TaskScriptLanguageType));
         }
 
@@ -133,8 +112,7 @@ namespace Ixvatro.Languages.Biml.Task
                 return false;
             }
 
-            return Equals(DisableEventHandlers, node.DisableEventHandlers)
-                && Equals(EventType, node.EventType)
+            return Equals(EventType, node.EventType)
                 && Equals(Language, node.Language);
         }
     }

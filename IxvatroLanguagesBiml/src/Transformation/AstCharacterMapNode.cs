@@ -17,8 +17,10 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -100,12 +102,21 @@ namespace Ixvatro.Languages.Biml.Transformation
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstCharacterMapColumnNode item in Columns)
+            if (_columns != null)
             {
-                list.Add(item);
+                foreach (AstCharacterMapColumnNode item in _columns)
+                {
+                    list.Add(item);
+                }
             }
-            list.Add(OutputPath);
-            list.Add(ErrorPath);
+            if (_outputPath != null)
+            {
+                list.Add(_outputPath);
+            }
+            if (_errorPath != null)
+            {
+                list.Add(_errorPath);
+            }
             return list;
         }
 

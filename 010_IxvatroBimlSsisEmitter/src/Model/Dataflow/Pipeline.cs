@@ -29,6 +29,7 @@ namespace Ixvatro.Biml.SsisEmitter.Model.Dataflow
     using Ixvatro.Utility.Files;
     using Ixvatro.Utility.Xml;
     using Ixvatro.Utility.Tuples;
+    using Ixvatro.Flow.FlowFramework;
     
     using UnencodedXml = Ixvatro.Utility.Xml.UnencodedXml;
     
@@ -114,7 +115,7 @@ namespace Ixvatro.Biml.SsisEmitter.Model.Dataflow
             DefaultValues.Add("EngineThreads", "10");
             // The text stored here comes from Utility.ConvertValue and is compared with
             // bool.ToString text when runInOptimizedMode is emitted.
-            DefaultValues.Add("RunInOptimizedMode", Utility.ConvertValue(false, ssisVersion));
+            DefaultValues.Add("RunInOptimizedMode", Ixvatro.Biml.SsisEmitter.Utility.ConvertValue(false, ssisVersion));
             // Name and Description are written through the indexer rather than Add, so an entry
             // already present for those keys is replaced.
             DefaultValues["Name"] = "pipelineXml";

@@ -17,8 +17,10 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -41,11 +43,14 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         private bool _useFastLoadIfAvailable = true;
         private int _useFastLoadIfAvailableSetCount;
         private VulcanCollection<AstDataflowColumnMappingNode> _columns;
+        private AstDataflowOutputPathNode _errorPath;
+        private int _errorPathSetCount;
 
         public AstAdoNetDestinationNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
             _columns = CreateCollection<AstDataflowColumnMappingNode>("Columns");
+            ErrorPath = new AstDataflowOutputPathNode(this) { Name = "Error" };
         }
 
         [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, true)]
@@ -93,6 +98,13 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         public VulcanCollection<AstDataflowColumnMappingNode> Columns
         {
             get { return _columns; }
+        }
+
+        [AstXNameBinding("ErrorPath", PropertyRole.Definition, SchemaType.Child, false)]
+        public AstDataflowOutputPathNode ErrorPath
+        {
+            get { return _errorPath; }
+            set { SetChild(ref _errorPath, value, "ErrorPath", ref _errorPathSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -227,9 +239,16 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             {
                 list.Add(Destination);
             }
-            foreach (AstDataflowColumnMappingNode item in Columns)
+            if (_columns != null)
             {
-                list.Add(item);
+                foreach (AstDataflowColumnMappingNode item in _columns)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_errorPath != null)
+            {
+                list.Add(_errorPath);
             }
             return list;
         }
@@ -257,7 +276,8 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
                 && Equals(BatchSize, node.BatchSize)
                 && Equals(Timeout, node.Timeout)
                 && Equals(UseFastLoadIfAvailable, node.UseFastLoadIfAvailable)
-                && CollectionStructureEquals(Columns, node.Columns);
+                && CollectionStructureEquals(Columns, node.Columns)
+                && ChildStructureEquals(ErrorPath, node.ErrorPath);
         }
     }
 }

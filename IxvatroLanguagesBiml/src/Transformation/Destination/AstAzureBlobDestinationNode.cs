@@ -17,8 +17,10 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -42,10 +44,12 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         private int _connectionSetCount;
         private string _format;
         private int _formatSetCount;
+        private VulcanCollection<AstDataflowColumnMappingNode> _columns;
 
         public AstAzureBlobDestinationNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _columns = CreateCollection<AstDataflowColumnMappingNode>("Columns");
         }
 
         [AstXNameBinding("Blob", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -94,6 +98,12 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         {
             get { return _format; }
             set { SetValue(ref _format, value, "Format", ref _formatSetCount); }
+        }
+
+        [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstDataflowColumnMappingNode> Columns
+        {
+            get { return _columns; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -182,6 +192,17 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             base.ParseAttribute(attribute, context);
         }
 
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Columns", context))
+            {
+                ParseCollection(child, Columns, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
         {
             if (propertyName == "Connection")
@@ -219,6 +240,31 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             EmitAttribute(builder, "Format", Format, null);
         }
 
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Columns", Columns) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Columns.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_columns != null)
+            {
+                foreach (AstDataflowColumnMappingNode item in _columns)
+                {
+                    list.Add(item);
+                }
+            }
+            return list;
+        }
+
         public override bool StructureEquals(object value)
         {
             var node = value as AstAzureBlobDestinationNode;
@@ -232,7 +278,8 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
                 && Equals(CompressFile, node.CompressFile)
                 && Equals(Compression, node.Compression)
                 && ReferenceStructureEquals(Connection, node.Connection)
-                && Equals(Format, node.Format);
+                && Equals(Format, node.Format)
+                && CollectionStructureEquals(Columns, node.Columns);
         }
     }
 }

@@ -15,7 +15,9 @@ using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
@@ -26,23 +28,23 @@ using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
 
-namespace Ixvatro.Languages.Biml.Fact
+namespace Ixvatro.Languages.Biml.Principal
 {
-    public partial class AstCubeNode : AstNamedNode
+    public partial class AstPrincipalNode : AstNamedNode
     {
-        public AstCubeNode(IFrameworkItem parentItem)
+        public AstPrincipalNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
         }
 
         public static new string FriendlyTypeNameStatic
         {
-            get { return "AstCubeNode"; }
+            get { return "AstPrincipalNode"; }
         }
 
         public override string GetSchemaLocalName()
         {
-            return "Cube";
+            return "Principal";
         }
     }
 }

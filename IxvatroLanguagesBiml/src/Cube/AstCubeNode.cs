@@ -12,37 +12,39 @@ using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
 using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
-using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
 
-namespace Ixvatro.Languages.Biml.Tabular
+namespace Ixvatro.Languages.Biml.Cube
 {
-    public partial class AstPrincipalNode : AstNode
+    public partial class AstCubeNode : AstNamedNode
     {
-        public AstPrincipalNode(IFrameworkItem parentItem)
+        public AstCubeNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
         }
 
         public static new string FriendlyTypeNameStatic
         {
-            get { return "AstPrincipalNode"; }
+            get { return "AstCubeNode"; }
         }
 
         public override string GetSchemaLocalName()
         {
-            return "Principal";
+            return "Cube";
         }
     }
 }
