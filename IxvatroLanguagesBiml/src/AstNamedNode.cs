@@ -20,7 +20,7 @@ namespace Ixvatro.Languages.Biml
     /// <summary>
     /// Base of every Biml node that has a name and can be referenced by its scoped name.
     /// </summary>
-    public abstract class AstNamedNode : AstNode, IReferenceableItem, INamedItem, IScopedNameIndexable
+    public abstract class AstNamedNode : AstNode, IReferenceableItem, INamedItem, INamedNode, IScopedNameIndexable
     {
         protected AstNamedNode(IFrameworkItem parentItem)
             : base(parentItem)
