@@ -519,7 +519,7 @@ namespace Ixvatro.BimlStudio.Managers
                     {
                         try
                         {
-                            AstNode newNode = AstNode.Instantiate(languageAssembly.GetType(changeEvent.ValueType), targetNode);
+                            AstNode newNode = (AstNode)AstNode.Instantiate(languageAssembly.GetType(changeEvent.ValueType), targetNode);
                             AstNamedNode namedNode = newNode as AstNamedNode;
                             if (namedNode != null)
                             {
@@ -582,7 +582,7 @@ namespace Ixvatro.BimlStudio.Managers
                 IFrameworkItem targetNode = GetTargetNode(languageAssembly, changeEvent);
                 if (targetNode != null)
                 {
-                    AstNode newNode = AstNode.Instantiate(languageAssembly.GetType(changeEvent.ValueType), targetNode);
+                    AstNode newNode = (AstNode)AstNode.Instantiate(languageAssembly.GetType(changeEvent.ValueType), targetNode);
                     AstNamedNode namedNode = newNode as AstNamedNode;
                     if (namedNode != null)
                     {

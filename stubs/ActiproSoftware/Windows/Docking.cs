@@ -1,6 +1,7 @@
 // Stand-in for the docking windows of the editor controls library (ActiproSoftware.Windows.Controls.Docking), written
 // from its callers in 011 (the dock site behaviours: first-in-first-out window order and the custom context menu).
 using System;
+using System.Linq;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -41,6 +42,14 @@ namespace ActiproSoftware.Windows.Controls.Docking
             Windows.Add(window);
             window.MouseRightButtonUp += OnWindowMouseRightButtonUp;
             WindowRegistered?.Invoke(this, new DockingWindowEventArgs(window));
+        }
+
+        /// <summary>
+        /// The document window showing <paramref name="item"/> (as its content or data context), or null.
+        /// </summary>
+        public DocumentWindow ContainerFromDocumentItem(object item)
+        {
+            return Windows.OfType<DocumentWindow>().FirstOrDefault(window => window.Content == item || window.DataContext == item);
         }
 
         private void OnWindowMouseRightButtonUp(object sender, MouseButtonEventArgs e)

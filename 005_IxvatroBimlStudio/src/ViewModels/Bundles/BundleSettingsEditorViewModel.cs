@@ -133,7 +133,7 @@ namespace Ixvatro.BimlStudio.ViewModels.Bundles
                     string optionsSupplierScopedName = bundleSelectSetting.DataBoundOptions.OptionsSupplierScopedName;
                     string optionsPropertyPath = bundleSelectSetting.DataBoundOptions.OptionsPropertyPath;
                     string optionsFilterPath = bundleSelectSetting.DataBoundOptions.OptionsFilterPath;
-                    string optionsFilterSetting = bundleSelectSetting.DataBoundOptions.OptionsFilterSetting;
+                    string optionsFilterSetting = bundleSelectSetting.DataBoundOptions.OptionsFilterSetting?.Name;
                     string optionsFilterValue = bundleSelectSetting.DataBoundOptions.OptionsFilterValue;
 
                     // Type.GetType returns null for a name it cannot resolve, and the setting then

@@ -1,0 +1,4 @@
+// Namespaces that files of this part name in using directives but take nothing from. Each empty internal class gives
+// its namespace one type, so those using directives compile (the project's NamespaceFixer pattern).
+namespace Ixvatro.BimlStudio.Visualization { class NamespaceFixer { } }
+namespace Ixvatro.BimlStudio.Visualization.Styling { class NamespaceFixer { } }
