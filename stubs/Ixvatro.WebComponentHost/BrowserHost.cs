@@ -46,9 +46,11 @@ namespace Ixvatro.WebComponentHost.Server.Wrappers
     {
         private readonly Dictionary<string, List<EventHandler<string>>> _javascriptEventHandlers = new Dictionary<string, List<EventHandler<string>>>();
 
+        // Held untyped and made on first use, so the host loads where the WPF presentation assemblies are absent (Mono).
+        private object _browserControl;
+
         public WpfBrowserHost()
         {
-            BrowserControl = new Border();
             ExecutedScripts = new List<string>();
         }
 
@@ -57,7 +59,10 @@ namespace Ixvatro.WebComponentHost.Server.Wrappers
         /// <summary>
         /// The element that shows the page.
         /// </summary>
-        public FrameworkElement BrowserControl { get; private set; }
+        public FrameworkElement BrowserControl
+        {
+            get { return (FrameworkElement)(_browserControl ?? (_browserControl = new Border())); }
+        }
 
         public string Address { get; private set; }
 
