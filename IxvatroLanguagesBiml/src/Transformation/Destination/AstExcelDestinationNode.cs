@@ -30,7 +30,7 @@ using Ixvatro.Languages.Biml.Transformation;
 
 namespace Ixvatro.Languages.Biml.Transformation.Destination
 {
-    public partial class AstExcelDestinationNode : AstOleDbDestinationNode
+    public partial class AstExcelDestinationNode : AstSingleInTransformationNode
     {
         private bool _useFastLoadIfAvailable;
         private int _useFastLoadIfAvailableSetCount;
