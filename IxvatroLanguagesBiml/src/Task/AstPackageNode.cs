@@ -30,7 +30,7 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Task
 {
-    public partial class AstPackageNode : AstContainerTaskBaseNode, ISsisPackageFragment
+    public partial class AstPackageNode : AstContainerTaskBaseNode
     {
         private ProtectionLevel _protectionLevel = ProtectionLevel.EncryptSensitiveWithUserKey;
         private int _protectionLevelSetCount;
