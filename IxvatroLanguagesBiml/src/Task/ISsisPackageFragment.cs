@@ -7,7 +7,7 @@ namespace Ixvatro.Languages.Biml.Task
     /// What the SSIS emitter writes out for a package file: its name, protection, configurations
     /// and the files that go beside it.
     /// </summary>
-    public interface ISsisPackageFragment
+    public interface ISsisPackageFragment : Ixvatro.Flow.FlowFramework.Model.IFrameworkItem
     {
         VulcanCollection<AstPackageConfigurationNode> PackageConfigurations { get; }
 
