@@ -20,6 +20,7 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Languages.Biml;
 using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.SsisGrammar;
@@ -446,6 +447,14 @@ namespace Ixvatro.Biml.SsisEmitter
             }
 
             return null;
+        }
+
+        /// <summary>
+        /// The columns a query without parameters returns.
+        /// </summary>
+        public static IList<ExternalColumnInfo> GetExternalColumns(Component component, AstConnectionNode connection, string sql, Context context)
+        {
+            return GetExternalColumns(component, connection, sql, null, context);
         }
 
         /// <summary>

@@ -10,6 +10,7 @@ using Ixvatro.Utility.Xml;
 using System.Collections.Generic;
 using System.Text;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Utility.Extensions;
 using System.Xml;
 using Ixvatro.Languages.Biml;

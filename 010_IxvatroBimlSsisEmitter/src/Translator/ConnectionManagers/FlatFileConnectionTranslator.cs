@@ -238,7 +238,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.ConnectionManagers
                 }
             }
 
-            string annotations = columnNode.CombineAnnotations();
+            string annotations = columnNode.CombineAnnotations(AnnotationType.Description);
             if (context.SsisVersion < SsisVersion.Sql2012 || !string.IsNullOrEmpty(annotations))
                 properties.Add("Description", annotations);
 

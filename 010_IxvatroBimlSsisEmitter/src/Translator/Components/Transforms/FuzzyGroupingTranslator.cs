@@ -25,7 +25,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Transforms
     internal static class FuzzyGroupingTranslator
     {
         [AstToSsisTranslator(typeof(AstFuzzyGroupingNode))]
-        public static AstNode Translate(AstNode node, IFrameworkItem parentItem, Context context)
+        public static Model.AstNode Translate(AstNode node, IFrameworkItem parentItem, Context context)
         {
             // Any other node type yields null rather than a component.
             AstFuzzyGroupingNode typedNode = node as AstFuzzyGroupingNode;

@@ -22,7 +22,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Transforms
     internal static class UnpivotTranslator
     {
         [AstToSsisTranslator(typeof(AstUnpivotNode))]
-        public static AstNode Translate(AstNode node, IFrameworkItem parentItem, Context context)
+        public static Model.AstNode Translate(AstNode node, IFrameworkItem parentItem, Context context)
         {
             // Any other node type yields null rather than a component.
             AstUnpivotNode typedNode = node as AstUnpivotNode;
