@@ -5,6 +5,8 @@ using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Kernel;
 using Ixvatro.Flow.FlowFramework.Utility;
 using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Platform;
 
 namespace Ixvatro.BimlCompiler
 {
@@ -64,6 +66,16 @@ namespace Ixvatro.BimlCompiler
 
             Directory.CreateDirectory(outputFolder);
             settings["TargetPath"] = Path.GetFullPath(outputFolder);
+
+            // The SSIS emitter reads its version and deployment model as the Biml language's enums
+            // (e.g. -s SsisVersion=Ssis2012 -s SsisDeploymentModel=Project).
+            foreach (Type enumType in new[] { typeof(SsisVersion), typeof(SsisDeploymentModel) })
+            {
+                if (settings.ContainsKey(enumType.Name))
+                {
+                    settings[enumType.Name] = Enum.Parse(enumType, settings[enumType.Name].ToString(), true);
+                }
+            }
 
             var validationReporter = new ValidationReporter();
             try
