@@ -31,7 +31,7 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Transformation
 {
-    public abstract partial class AstTransformationNode : AstNamedNode, IScopeBoundary
+    public abstract partial class AstTransformationNode : AstNamedNode, IScopeBoundary, Ixvatro.Flow.FlowFramework.Dataflow.IDataflowItem
     {
         private int _localeId = -1;
         private int _localeIdSetCount;
