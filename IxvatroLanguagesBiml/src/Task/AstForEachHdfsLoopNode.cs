@@ -31,7 +31,7 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Task
 {
-    public partial class AstForEachHdfsLoopNode : AstContainerTaskBaseNode
+    public partial class AstForEachHdfsLoopNode : AstForEachLoopNode
     {
         private AstConnectionBaseNode _connection;
         private int _connectionSetCount;
