@@ -31,7 +31,7 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Task
 {
-    public partial class AstForEachNodeListLoopNode : AstContainerTaskBaseNode
+    public partial class AstForEachNodeListLoopNode : AstForEachLoopNode
     {
         private string _enumerationType;
         private int _enumerationTypeSetCount;
