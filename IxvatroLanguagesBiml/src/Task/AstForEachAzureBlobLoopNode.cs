@@ -31,7 +31,7 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Task
 {
-    public partial class AstForEachAzureBlobLoopNode : AstContainerTaskBaseNode
+    public partial class AstForEachAzureBlobLoopNode : AstForEachLoopNode
     {
         private string _blobPath;
         private int _blobPathSetCount;
