@@ -31,7 +31,7 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Task
 {
-    public partial class AstForEachFromVariableLoopNode : AstContainerTaskBaseNode
+    public partial class AstForEachFromVariableLoopNode : AstForEachLoopNode
     {
         private AstVariableNode _variable;
         private int _variableSetCount;
