@@ -31,7 +31,7 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Task
 {
-    public partial class AstForEachAdlsLoopNode : AstContainerTaskBaseNode
+    public partial class AstForEachAdlsLoopNode : AstForEachLoopNode
     {
         private AstConnectionBaseNode _connection;
         private int _connectionSetCount;
