@@ -31,7 +31,7 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Task
 {
-    public partial class AstForEachAdlsGen2LoopNode : AstContainerTaskBaseNode
+    public partial class AstForEachAdlsGen2LoopNode : AstForEachLoopNode
     {
         private AstConnectionBaseNode _connection;
         private int _connectionSetCount;
