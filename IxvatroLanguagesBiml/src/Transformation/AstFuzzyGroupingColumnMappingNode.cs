@@ -31,7 +31,7 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Transformation
 {
-    public partial class AstFuzzyGroupingColumnMappingNode : AstNode
+    public partial class AstFuzzyGroupingColumnMappingNode : AstDataflowColumnMappingNode
     {
         private FuzzyGroupingMatchType _matchType;
         private int _matchTypeSetCount;
