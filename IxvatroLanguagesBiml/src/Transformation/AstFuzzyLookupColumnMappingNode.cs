@@ -31,7 +31,7 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Transformation
 {
-    public partial class AstFuzzyLookupColumnMappingNode : AstNode
+    public partial class AstFuzzyLookupColumnMappingNode : AstDataflowColumnMappingNode
     {
         private bool _isUsed;
         private int _isUsedSetCount;
