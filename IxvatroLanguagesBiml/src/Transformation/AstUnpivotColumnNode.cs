@@ -31,7 +31,7 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Transformation
 {
-    public partial class AstUnpivotColumnNode : AstNode
+    public partial class AstUnpivotColumnNode : AstDataflowColumnMappingNode
     {
         private string _pivotKeyValue;
         private int _pivotKeyValueSetCount;
