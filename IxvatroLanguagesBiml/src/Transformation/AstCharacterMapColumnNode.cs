@@ -31,7 +31,7 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Transformation
 {
-    public partial class AstCharacterMapColumnNode : AstNode
+    public partial class AstCharacterMapColumnNode : AstDataflowColumnMappingNode
     {
         private string _sourceColumn;
         private int _sourceColumnSetCount;
