@@ -31,7 +31,7 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Transformation
 {
-    public partial class AstComponentOutputPathNode : AstNode
+    public partial class AstComponentOutputPathNode : AstDataflowOutputPathNode
     {
         private string _errorOrTruncationOperation;
         private int _errorOrTruncationOperationSetCount;
