@@ -31,7 +31,7 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Transformation
 {
-    public partial class AstComponentInputPathNode : AstNamedNode
+    public partial class AstComponentInputPathNode : AstDataflowInputPathNode
     {
         private string _errorOrTruncationOperation;
         private int _errorOrTruncationOperationSetCount;
