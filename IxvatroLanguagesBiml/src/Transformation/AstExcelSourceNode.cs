@@ -31,7 +31,7 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Transformation
 {
-    public partial class AstExcelSourceNode : AstSourceTransformationNode
+    public partial class AstExcelSourceNode : AstOleDbSourceNode
     {
         private AstConnectionNode _connection;
         private int _connectionSetCount;
