@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using Ixvatro.Flow.FlowFramework.Model;
 using Ixvatro.Utility.ComponentModel;
+using WeakEventManager = Ixvatro.Utility.EventManager.WeakEventManager;
 
 namespace Ixvatro.Flow.FlowFramework.EventManager
 {
