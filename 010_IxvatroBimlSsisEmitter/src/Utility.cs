@@ -20,6 +20,7 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Languages.Biml;
 using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.SsisGrammar;
@@ -60,7 +61,7 @@ namespace Ixvatro.Biml.SsisEmitter
 
         /// <summary>
         /// Creates a DTS property of the given name and data type whose value is formatted for the
-        /// target version. A null value gives a property without content.
+        /// target version. A null value is written as an empty value.
         /// </summary>
         public static DtsProperty CreateProperty(Context context, IFrameworkItem parentItem, string name, object value, SsisDataType dataType)
         {
@@ -68,7 +69,7 @@ namespace Ixvatro.Biml.SsisEmitter
             {
                 Name = name,
                 DataType = dataType,
-                Value = value == null ? null : ConvertValue(value, context.SsisVersion),
+                Value = value == null ? string.Empty : ConvertValue(value, context.SsisVersion),
             };
         }
 
@@ -449,6 +450,14 @@ namespace Ixvatro.Biml.SsisEmitter
         }
 
         /// <summary>
+        /// The columns a query without parameters returns.
+        /// </summary>
+        public static IList<ExternalColumnInfo> GetExternalColumns(Component component, AstConnectionNode connection, string sql, Context context)
+        {
+            return GetExternalColumns(component, connection, sql, null, context);
+        }
+
+        /// <summary>
         /// The columns the source query returns, read from the source database's metadata.
         /// </summary>
         public static IList<ExternalColumnInfo> GetExternalColumns(Component component, AstConnectionNode connection, string sql, IEnumerable<AstVariableParameterMappingNode> parameters, Context context, bool isSqlClient = false)
@@ -562,7 +571,7 @@ namespace Ixvatro.Biml.SsisEmitter
                 return null;
             }
 
-            foreach (var pair in ProtectedCharacters.Reverse())
+            foreach (var pair in Enumerable.Reverse(ProtectedCharacters))
             {
                 text = text.Replace(pair.Value, pair.Key);
             }
@@ -615,7 +624,7 @@ namespace Ixvatro.Biml.SsisEmitter
         /// </summary>
         public static void WriteFile(string content, string filePath)
         {
-            string directory = Path.GetDirectoryName(filePath);
+            string directory = System.IO.Path.GetDirectoryName(filePath);
             if (!string.IsNullOrEmpty(directory))
             {
                 Directory.CreateDirectory(directory);

@@ -4,6 +4,7 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
+using System.Text;
 using System.Xml.Linq;
 using Ixvatro.Flow.FlowFramework;
 using Ixvatro.Flow.FlowFramework.Engine;
@@ -13,6 +14,7 @@ using Ixvatro.Flow.FlowFramework.Model;
 using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
+using Ixvatro.Utility.Online;
 using Ixvatro.Utility.ComponentModel;
 using Ixvatro.Utility.Xml;
 
@@ -59,6 +61,17 @@ namespace Ixvatro.Languages.Biml
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstNode"; }
+        }
+
+        /// <summary>
+        /// Creates a node of the given Biml node type under the parent, or null for a type without
+        /// the parent constructor every node type has.
+        /// </summary>
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public static new AstNode Instantiate(Type type, IFrameworkItem parentItem)
+        {
+            var constructorInfo = type == null ? null : type.GetConstructor(new[] { typeof(IFrameworkItem) });
+            return constructorInfo == null ? null : constructorInfo.Invoke(new object[] { parentItem }) as AstNode;
         }
 
         [Browsable(false)]
@@ -155,9 +168,14 @@ namespace Ixvatro.Languages.Biml
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             var list = base.DefinedAstNodes();
-            foreach (AstAnnotationNode item in Annotations)
+
+            // The framework base reaches here from its constructor, before the annotations exist.
+            if (_annotations != null)
             {
-                list.Add(item);
+                foreach (AstAnnotationNode item in _annotations)
+                {
+                    list.Add(item);
+                }
             }
 
             return list;
@@ -229,6 +247,39 @@ namespace Ixvatro.Languages.Biml
         {
             string text = String.Concat(element.Nodes().OfType<XText>().Select(t => t.Value));
             return element.HasElements ? text.Trim() : text;
+        }
+
+        /// <summary>
+        /// Reads a list of plain values, one per child element's text; a text that does not
+        /// convert to the item type is skipped.
+        /// </summary>
+        protected static void ParseValueList<T>(XElement listElement, List<T> list)
+        {
+            foreach (XElement element in listElement.Elements())
+            {
+                object value;
+                if (TryParseValue(typeof(T), GetElementText(element), out value))
+                {
+                    list.Add((T)value);
+                }
+            }
+        }
+
+        protected static bool EmitValueList<T>(CulturedStringBuilder builder, int indentCount, string wrapperName, string itemName, List<T> list)
+        {
+            if (list.Count == 0)
+            {
+                return false;
+            }
+
+            builder.AppendLine(indentCount, "<" + wrapperName + ">");
+            foreach (T item in list)
+            {
+                builder.AppendLine(indentCount + 1, "<" + itemName + ">" + UnencodedXml.EscapeXml(FormatValue(item)) + "</" + itemName + ">");
+            }
+
+            builder.AppendLine(indentCount, "</" + wrapperName + ">");
+            return true;
         }
 
         protected static bool EmitTextElement(CulturedStringBuilder builder, int indentCount, string elementName, string text)
@@ -434,6 +485,22 @@ namespace Ixvatro.Languages.Biml
         }
 
         /// <summary>
+        /// Sets a property from its attribute and ties the attribute to the node and property. A
+        /// text that does not convert leaves the property unset.
+        /// </summary>
+        protected void ParseAttributeValue<T>(XAttribute attribute, string propertyName, Action<T> setter)
+        {
+            T value;
+            if (TryParseValue(attribute, out value))
+            {
+                setter(value);
+            }
+
+            attribute.AddAnnotation(this);
+            attribute.AddAnnotation(propertyName);
+        }
+
+        /// <summary>
         /// Reads an attribute into a value of the property's type. Enumerations accept any of
         /// their member names; a text that does not convert leaves the property unset.
         /// </summary>
@@ -573,6 +640,176 @@ namespace Ixvatro.Languages.Biml
 
             builder.AppendLine(indentCount, "</" + wrapperName + ">");
             return true;
+        }
+
+        /// <summary>
+        /// Writes one name-value pair of the node's JSON. A value equal to the property's default
+        /// is written only when defaults are asked for, and a null only when nulls are.
+        /// </summary>
+        protected static void AppendJsonValue(StringBuilder builder, ref bool includeLeadingComma, bool camelCaseNames, bool includeDefaultValues, bool includeNullValues, string propertyName, object value, object defaultValue)
+        {
+            if (value == null ? !includeNullValues : (!includeDefaultValues && value.Equals(defaultValue)))
+            {
+                return;
+            }
+
+            string json;
+            if (value == null)
+            {
+                json = "null";
+            }
+            else if (value is bool)
+            {
+                json = ((bool)value) ? "true" : "false";
+            }
+            else if (value is string || value is Enum || value is Guid || value is DateTime || value is TimeSpan)
+            {
+                json = "\"" + FormatValue(value).JsonEscape() + "\"";
+            }
+            else
+            {
+                json = Convert.ToString(value, CultureInfo.InvariantCulture);
+            }
+
+            builder.AppendFormat("{0}\"{1}\": {2}", includeLeadingComma ? "," : string.Empty, JsonName(propertyName, camelCaseNames), json);
+            includeLeadingComma = true;
+        }
+
+        /// <summary>
+        /// Writes a reference as the scoped name of the node it points to.
+        /// </summary>
+        protected static void AppendJsonReference(StringBuilder builder, ref bool includeLeadingComma, bool camelCaseNames, bool includeNullValues, string propertyName, IReferenceableItem value)
+        {
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, true, includeNullValues, propertyName, value == null ? null : value.ScopedName, null);
+        }
+
+        protected static void AppendJsonChild(StringBuilder builder, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections, string propertyName, AstNode value)
+        {
+            if (value == null)
+            {
+                AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, true, includeNullValues, propertyName, null, null);
+                return;
+            }
+
+            builder.AppendFormat("{0}\"{1}\": {{", includeLeadingComma ? "," : string.Empty, JsonName(propertyName, camelCaseNames));
+            bool childLeadingComma = false;
+            value.GetJson(builder, null, ref childLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            builder.Append("}");
+            includeLeadingComma = true;
+        }
+
+        protected static void AppendJsonCollection(StringBuilder builder, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections, string propertyName, System.Collections.IEnumerable items)
+        {
+            var list = items.Cast<object>().ToList();
+            if (list.Count == 0 && !includeEmptyCollections)
+            {
+                return;
+            }
+
+            builder.AppendFormat("{0}\"{1}\": [", includeLeadingComma ? "," : string.Empty, JsonName(propertyName, camelCaseNames));
+            builder.AppendLine();
+            if (list.OfType<IGetJsonProvider>().Count() == list.Count)
+            {
+                JsonEmitter.ProcessJsonPropertyList(builder, false, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, list.Cast<IGetJsonProvider>());
+            }
+            else
+            {
+                // Plain values: one JSON string each.
+                builder.Append(string.Join(",", list.Select(item => "\"" + FormatValue(item).JsonEscape() + "\"")));
+            }
+
+            builder.AppendLine("]");
+            includeLeadingComma = true;
+        }
+
+        private static string JsonName(string propertyName, bool camelCaseNames)
+        {
+            return camelCaseNames ? char.ToLowerInvariant(propertyName[0]) + propertyName.Substring(1) : propertyName;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            return propertyName == "Annotations" ? Annotations : base.GetPropertyValue(propertyName);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Annotations", Annotations);
+        }
+
+        /// <summary>
+        /// The copy of a reference: a referenced node that is copied along is replaced by its
+        /// copy, any other keeps pointing at the original.
+        /// </summary>
+        protected static T DuplicateReference<T>(T value, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping) where T : class
+        {
+            IFrameworkItem duplicate;
+            var item = value as IFrameworkItem;
+            return item != null && duplicateMapping.TryGetValue(item, out duplicate) ? (T)duplicate : value;
+        }
+
+        protected static T DuplicateChild<T>(T value, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping) where T : AstNode
+        {
+            if (value == null)
+            {
+                return null;
+            }
+
+            var duplicate = (T)duplicateMapping[value];
+            value.DuplicateInto(duplicate, duplicateMapping);
+            return duplicate;
+        }
+
+        /// <summary>
+        /// Each copy is added to the target collection before its own contents are copied into
+        /// it.
+        /// </summary>
+        protected static void DuplicateCollection<T>(VulcanCollection<T> source, VulcanCollection<T> target, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping) where T : AstNode
+        {
+            foreach (T item in source)
+            {
+                var duplicate = (T)duplicateMapping[item];
+                target.Add(duplicate);
+                item.DuplicateInto(duplicate, duplicateMapping);
+            }
+        }
+
+        public override IFrameworkItem Duplicate()
+        {
+            return Duplicate(ParentItem);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem Duplicate(Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            return Duplicate(ParentItem, duplicateMapping);
+        }
+
+        public override IFrameworkItem Duplicate(IFrameworkItem parentItem)
+        {
+            return Duplicate(parentItem, new Dictionary<IFrameworkItem, IFrameworkItem>());
+        }
+
+        /// <summary>
+        /// Copies the node and everything it defines under the new parent. References between
+        /// copied nodes point at the copies.
+        /// </summary>
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem Duplicate(IFrameworkItem parentItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            SymbolTable.GetSourceToDuplicateDefinitionMappings(this, parentItem, duplicateMapping);
+            DuplicateInto(duplicateMapping[this], duplicateMapping);
+            return duplicateMapping[this];
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            DuplicateCollection(Annotations, ((AstNode)targetItem).Annotations, duplicateMapping);
         }
 
         protected void ReportRequired(ValidationReporter validationReporter, string propertyName)

@@ -16,8 +16,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -37,6 +40,10 @@ namespace Ixvatro.Languages.Biml
         private VulcanCollection<AstFileFormatBaseNode> _fileFormats;
         private VulcanCollection<AstPackageNode> _packages;
         private VulcanCollection<AstProjectBaseNode> _projects;
+        private VulcanCollection<AstScriptProjectNode> _scriptProjects;
+        private VulcanCollection<AstCubeNode> _cubes;
+        private VulcanCollection<AstPrincipalNode> _principals;
+        private VulcanCollection<AstAdfDataFactoryNode> _dataFactories;
         private VulcanCollection<AstTabularModelNode> _tabularModels;
 
         public AstRootNode(IFrameworkItem parentItem)
@@ -50,6 +57,10 @@ namespace Ixvatro.Languages.Biml
             _fileFormats = CreateCollection<AstFileFormatBaseNode>("FileFormats");
             _packages = CreateCollection<AstPackageNode>("Packages");
             _projects = CreateCollection<AstProjectBaseNode>("Projects");
+            _scriptProjects = CreateCollection<AstScriptProjectNode>("ScriptProjects");
+            _cubes = CreateCollection<AstCubeNode>("Cubes");
+            _principals = CreateCollection<AstPrincipalNode>("Principals");
+            _dataFactories = CreateCollection<AstAdfDataFactoryNode>("DataFactories");
             _tabularModels = CreateCollection<AstTabularModelNode>("TabularModels");
         }
 
@@ -115,6 +126,31 @@ namespace Ixvatro.Languages.Biml
             get { return _projects; }
         }
 
+        [AstXNameBinding("ScriptComponentProject", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstComponentScriptProjectNode))]
+        [AstXNameBinding("ScriptTaskProject", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTaskScriptProjectNode))]
+        public VulcanCollection<AstScriptProjectNode> ScriptProjects
+        {
+            get { return _scriptProjects; }
+        }
+
+        [AstXNameBinding("Cube", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstCubeNode> Cubes
+        {
+            get { return _cubes; }
+        }
+
+        [AstXNameBinding("Principal", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstPrincipalNode> Principals
+        {
+            get { return _principals; }
+        }
+
+        [AstXNameBinding("DataFactory", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstAdfDataFactoryNode> DataFactories
+        {
+            get { return _dataFactories; }
+        }
+
         [AstXNameBinding("TabularModel", PropertyRole.Definition, SchemaType.Child, false)]
         public VulcanCollection<AstTabularModelNode> TabularModels
         {
@@ -137,49 +173,73 @@ namespace Ixvatro.Languages.Biml
         {
             if (IsElement(child, "Connections", context))
             {
-                ParseCollection(child, Connections, context, CreateAstConnectionBaseNodeItem);
+                ParseCollection<AstConnectionBaseNode>(child, Connections, context, CreateAstConnectionBaseNodeItem);
                 return;
             }
 
             if (IsElement(child, "Databases", context))
             {
-                ParseCollection(child, Databases, context, elementName => elementName == "Database" ? new AstDatabaseNode(this) : null);
+                ParseCollection<AstDatabaseNode>(child, Databases, context, elementName => elementName == "Database" ? new AstDatabaseNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "Schemas", context))
             {
-                ParseCollection(child, Schemas, context, elementName => elementName == "Schema" ? new AstSchemaNode(this) : null);
+                ParseCollection<AstSchemaNode>(child, Schemas, context, elementName => elementName == "Schema" ? new AstSchemaNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "Tables", context))
             {
-                ParseCollection(child, Tables, context, elementName => elementName == "Table" ? new AstTableNode(this) : null);
+                ParseCollection<AstTableNode>(child, Tables, context, elementName => elementName == "Table" ? new AstTableNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "FileFormats", context))
             {
-                ParseCollection(child, FileFormats, context, elementName => elementName == "FlatFileFormat" ? new AstFlatFileFormatNode(this) : null);
+                ParseCollection<AstFileFormatBaseNode>(child, FileFormats, context, elementName => elementName == "FlatFileFormat" ? new AstFlatFileFormatNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "Packages", context))
             {
-                ParseCollection(child, Packages, context, elementName => elementName == "Package" ? new AstPackageNode(this) : null);
+                ParseCollection<AstPackageNode>(child, Packages, context, elementName => elementName == "Package" ? new AstPackageNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "Projects", context))
             {
-                ParseCollection(child, Projects, context, elementName => elementName == "PackageProject" ? new AstPackageProjectNode(this) : null);
+                ParseCollection<AstProjectBaseNode>(child, Projects, context, elementName => elementName == "PackageProject" ? new AstPackageProjectNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "ScriptProjects", context))
+            {
+                ParseCollection<AstScriptProjectNode>(child, ScriptProjects, context, CreateAstScriptProjectNodeItem);
+                return;
+            }
+
+            if (IsElement(child, "Cubes", context))
+            {
+                ParseCollection<AstCubeNode>(child, Cubes, context, elementName => elementName == "Cube" ? new AstCubeNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "Principals", context))
+            {
+                ParseCollection<AstPrincipalNode>(child, Principals, context, elementName => elementName == "Principal" ? new AstPrincipalNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "DataFactories", context))
+            {
+                ParseCollection<AstAdfDataFactoryNode>(child, DataFactories, context, elementName => elementName == "DataFactory" ? new AstAdfDataFactoryNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "TabularModels", context))
             {
-                ParseCollection(child, TabularModels, context, elementName => elementName == "TabularModel" ? new AstTabularModelNode(this) : null);
+                ParseCollection<AstTabularModelNode>(child, TabularModels, context, elementName => elementName == "TabularModel" ? new AstTabularModelNode(this) : null);
                 return;
             }
 
@@ -237,6 +297,19 @@ namespace Ixvatro.Languages.Biml
             }
         }
 
+        private AstScriptProjectNode CreateAstScriptProjectNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "ScriptComponentProject":
+                    return new AstComponentScriptProjectNode(this);
+                case "ScriptTaskProject":
+                    return new AstTaskScriptProjectNode(this);
+                default:
+                    return null;
+            }
+        }
+
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
@@ -247,51 +320,189 @@ namespace Ixvatro.Languages.Biml
             hasChildren = EmitCollection(builder, indentCount, "FileFormats", FileFormats) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "Packages", Packages) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "Projects", Projects) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "ScriptProjects", ScriptProjects) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Cubes", Cubes) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Principals", Principals) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "DataFactories", DataFactories) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "TabularModels", TabularModels) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return Connections.Count > 0 || Databases.Count > 0 || Schemas.Count > 0 || Tables.Count > 0 || FileFormats.Count > 0 || Packages.Count > 0 || Projects.Count > 0 || TabularModels.Count > 0 || base.HasAnyBimlChildNodes();
+            return Connections.Count > 0 || Databases.Count > 0 || Schemas.Count > 0 || Tables.Count > 0 || FileFormats.Count > 0 || Packages.Count > 0 || Projects.Count > 0 || ScriptProjects.Count > 0 || Cubes.Count > 0 || Principals.Count > 0 || DataFactories.Count > 0 || TabularModels.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstConnectionBaseNode item in Connections)
+            if (_connections != null)
             {
-                list.Add(item);
+                foreach (AstConnectionBaseNode item in _connections)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstDatabaseNode item in Databases)
+            if (_databases != null)
             {
-                list.Add(item);
+                foreach (AstDatabaseNode item in _databases)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstSchemaNode item in Schemas)
+            if (_schemas != null)
             {
-                list.Add(item);
+                foreach (AstSchemaNode item in _schemas)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstTableNode item in Tables)
+            if (_tables != null)
             {
-                list.Add(item);
+                foreach (AstTableNode item in _tables)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstFileFormatBaseNode item in FileFormats)
+            if (_fileFormats != null)
             {
-                list.Add(item);
+                foreach (AstFileFormatBaseNode item in _fileFormats)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstPackageNode item in Packages)
+            if (_packages != null)
             {
-                list.Add(item);
+                foreach (AstPackageNode item in _packages)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstProjectBaseNode item in Projects)
+            if (_projects != null)
             {
-                list.Add(item);
+                foreach (AstProjectBaseNode item in _projects)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstTabularModelNode item in TabularModels)
+            if (_scriptProjects != null)
             {
-                list.Add(item);
+                foreach (AstScriptProjectNode item in _scriptProjects)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_cubes != null)
+            {
+                foreach (AstCubeNode item in _cubes)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_principals != null)
+            {
+                foreach (AstPrincipalNode item in _principals)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_dataFactories != null)
+            {
+                foreach (AstAdfDataFactoryNode item in _dataFactories)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_tabularModels != null)
+            {
+                foreach (AstTabularModelNode item in _tabularModels)
+                {
+                    list.Add(item);
+                }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstRootNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstRootNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            DuplicateCollection(Connections, result.Connections, duplicateMapping);
+            DuplicateCollection(Databases, result.Databases, duplicateMapping);
+            DuplicateCollection(Schemas, result.Schemas, duplicateMapping);
+            DuplicateCollection(Tables, result.Tables, duplicateMapping);
+            DuplicateCollection(FileFormats, result.FileFormats, duplicateMapping);
+            DuplicateCollection(Packages, result.Packages, duplicateMapping);
+            DuplicateCollection(Projects, result.Projects, duplicateMapping);
+            DuplicateCollection(ScriptProjects, result.ScriptProjects, duplicateMapping);
+            DuplicateCollection(Cubes, result.Cubes, duplicateMapping);
+            DuplicateCollection(Principals, result.Principals, duplicateMapping);
+            DuplicateCollection(DataFactories, result.DataFactories, duplicateMapping);
+            DuplicateCollection(TabularModels, result.TabularModels, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Connections":
+                    return Connections;
+                case "Databases":
+                    return Databases;
+                case "Schemas":
+                    return Schemas;
+                case "Tables":
+                    return Tables;
+                case "FileFormats":
+                    return FileFormats;
+                case "Packages":
+                    return Packages;
+                case "Projects":
+                    return Projects;
+                case "ScriptProjects":
+                    return ScriptProjects;
+                case "Cubes":
+                    return Cubes;
+                case "Principals":
+                    return Principals;
+                case "DataFactories":
+                    return DataFactories;
+                case "TabularModels":
+                    return TabularModels;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Connections", Connections);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Databases", Databases);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Schemas", Schemas);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Tables", Tables);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "FileFormats", FileFormats);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Packages", Packages);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Projects", Projects);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ScriptProjects", ScriptProjects);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Cubes", Cubes);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Principals", Principals);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "DataFactories", DataFactories);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "TabularModels", TabularModels);
         }
 
         public override bool StructureEquals(object value)
@@ -309,6 +520,10 @@ namespace Ixvatro.Languages.Biml
                 && CollectionStructureEquals(FileFormats, node.FileFormats)
                 && CollectionStructureEquals(Packages, node.Packages)
                 && CollectionStructureEquals(Projects, node.Projects)
+                && CollectionStructureEquals(ScriptProjects, node.ScriptProjects)
+                && CollectionStructureEquals(Cubes, node.Cubes)
+                && CollectionStructureEquals(Principals, node.Principals)
+                && CollectionStructureEquals(DataFactories, node.DataFactories)
                 && CollectionStructureEquals(TabularModels, node.TabularModels);
         }
     }

@@ -16,8 +16,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -38,6 +41,8 @@ namespace Ixvatro.Languages.Biml.Connection
         private int _useDeveloperStorageSetCount;
         private bool _useHttps;
         private int _useHttpsSetCount;
+        private string _storageDomain;
+        private int _storageDomainSetCount;
 
         public AstAzureStorageConnectionNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -72,6 +77,13 @@ namespace Ixvatro.Languages.Biml.Connection
             set { SetValue(ref _useHttps, value, "UseHttps", ref _useHttpsSetCount); }
         }
 
+        [AstXNameBinding("StorageDomain", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string StorageDomain
+        {
+            get { return _storageDomain; }
+            set { SetValue(ref _storageDomain, value, "StorageDomain", ref _storageDomainSetCount); }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstAzureStorageConnectionNode"; }
@@ -86,53 +98,31 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (attribute.Name == "Account")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Account = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Account");
+                ParseAttributeValue<string>(attribute, "Account", value => Account = value);
                 return;
             }
 
             if (attribute.Name == "AccountKey")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AccountKey = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AccountKey");
+                ParseAttributeValue<string>(attribute, "AccountKey", value => AccountKey = value);
                 return;
             }
 
             if (attribute.Name == "UseDeveloperStorage")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UseDeveloperStorage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UseDeveloperStorage");
+                ParseAttributeValue<bool>(attribute, "UseDeveloperStorage", value => UseDeveloperStorage = value);
                 return;
             }
 
             if (attribute.Name == "UseHttps")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UseHttps = value;
-                }
+                ParseAttributeValue<bool>(attribute, "UseHttps", value => UseHttps = value);
+                return;
+            }
 
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UseHttps");
+            if (attribute.Name == "StorageDomain")
+            {
+                ParseAttributeValue<string>(attribute, "StorageDomain", value => StorageDomain = value);
                 return;
             }
 
@@ -146,6 +136,61 @@ namespace Ixvatro.Languages.Biml.Connection
             EmitAttribute(builder, "AccountKey", AccountKey, null);
             EmitAttribute(builder, "UseDeveloperStorage", UseDeveloperStorage, default(bool));
             EmitAttribute(builder, "UseHttps", UseHttps, default(bool));
+            EmitAttribute(builder, "StorageDomain", StorageDomain, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstAzureStorageConnectionNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAzureStorageConnectionNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Account = Account;
+            result.AccountKey = AccountKey;
+            result.UseDeveloperStorage = UseDeveloperStorage;
+            result.UseHttps = UseHttps;
+            result.StorageDomain = StorageDomain;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Account":
+                    return Account;
+                case "AccountKey":
+                    return AccountKey;
+                case "UseDeveloperStorage":
+                    return UseDeveloperStorage;
+                case "UseHttps":
+                    return UseHttps;
+                case "StorageDomain":
+                    return StorageDomain;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Account", Account, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "AccountKey", AccountKey, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UseDeveloperStorage", UseDeveloperStorage, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UseHttps", UseHttps, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "StorageDomain", StorageDomain, null);
         }
 
         public override bool StructureEquals(object value)
@@ -159,7 +204,8 @@ namespace Ixvatro.Languages.Biml.Connection
             return Equals(Account, node.Account)
                 && Equals(AccountKey, node.AccountKey)
                 && Equals(UseDeveloperStorage, node.UseDeveloperStorage)
-                && Equals(UseHttps, node.UseHttps);
+                && Equals(UseHttps, node.UseHttps)
+                && Equals(StorageDomain, node.StorageDomain);
         }
     }
 }

@@ -16,8 +16,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -68,27 +71,13 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (attribute.Name == "CreationName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CreationName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CreationName");
+                ParseAttributeValue<string>(attribute, "CreationName", value => CreationName = value);
                 return;
             }
 
             if (attribute.Name == "ObjectData")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ObjectData = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ObjectData");
+                ParseAttributeValue<string>(attribute, "ObjectData", value => ObjectData = value);
                 return;
             }
 
@@ -100,6 +89,48 @@ namespace Ixvatro.Languages.Biml.Connection
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "CreationName", CreationName, null);
             EmitAttribute(builder, "ObjectData", ObjectData, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstCustomSsisConnectionNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstCustomSsisConnectionNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.CreationName = CreationName;
+            result.ObjectData = ObjectData;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "CreationName":
+                    return CreationName;
+                case "ObjectData":
+                    return ObjectData;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CreationName", CreationName, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ObjectData", ObjectData, null);
         }
 
         public override bool StructureEquals(object value)

@@ -16,8 +16,11 @@ using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -28,11 +31,40 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.DataFactory
 {
-    public partial class AstAdfFilePathDatasetBaseNode : AstNode
+    public abstract partial class AstAdfFilePathDatasetBaseNode : AstAdfFormatCompressionDatasetBaseNode
     {
-        public AstAdfFilePathDatasetBaseNode(IFrameworkItem parentItem)
+        private string _folderPath;
+        private int _folderPathSetCount;
+        private string _file;
+        private int _fileSetCount;
+
+        protected AstAdfFilePathDatasetBaseNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+        }
+
+        [AstXNameBinding("FolderPath", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string FolderPath
+        {
+            get { return _folderPath; }
+            set { SetValue(ref _folderPath, value, "FolderPath", ref _folderPathSetCount); }
+        }
+
+        public static string FolderPathDefaultValue
+        {
+            get { return null; }
+        }
+
+        [AstXNameBinding("File", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string File
+        {
+            get { return _file; }
+            set { SetValue(ref _file, value, "File", ref _fileSetCount); }
+        }
+
+        public static string FileDefaultValue
+        {
+            get { return null; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -40,9 +72,76 @@ namespace Ixvatro.Languages.Biml.DataFactory
             get { return "AstAdfFilePathDatasetBaseNode"; }
         }
 
-        public override string GetSchemaLocalName()
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            return "AdfFilePathDatasetBase";
+            if (attribute.Name == "FolderPath")
+            {
+                ParseAttributeValue<string>(attribute, "FolderPath", value => FolderPath = value);
+                return;
+            }
+
+            if (attribute.Name == "File")
+            {
+                ParseAttributeValue<string>(attribute, "File", value => File = value);
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "FolderPath", FolderPath, null);
+            EmitAttribute(builder, "File", File, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAdfFilePathDatasetBaseNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.FolderPath = FolderPath;
+            result.File = File;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "FolderPath":
+                    return FolderPath;
+                case "File":
+                    return File;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FolderPath", FolderPath, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "File", File, null);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstAdfFilePathDatasetBaseNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(FolderPath, node.FolderPath)
+                && Equals(File, node.File);
         }
     }
 }

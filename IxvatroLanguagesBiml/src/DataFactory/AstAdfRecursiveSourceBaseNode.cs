@@ -16,8 +16,11 @@ using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -28,11 +31,26 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.DataFactory
 {
-    public partial class AstAdfRecursiveSourceBaseNode : AstNode
+    public abstract partial class AstAdfRecursiveSourceBaseNode : AstAdfDatasetSourceBaseNode
     {
-        public AstAdfRecursiveSourceBaseNode(IFrameworkItem parentItem)
+        private bool _isRecursive = true;
+        private int _isRecursiveSetCount;
+
+        protected AstAdfRecursiveSourceBaseNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+        }
+
+        [AstXNameBinding("IsRecursive", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool IsRecursive
+        {
+            get { return _isRecursive; }
+            set { SetValue(ref _isRecursive, value, "IsRecursive", ref _isRecursiveSetCount); }
+        }
+
+        public static bool IsRecursiveDefaultValue
+        {
+            get { return true; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -40,9 +58,64 @@ namespace Ixvatro.Languages.Biml.DataFactory
             get { return "AstAdfRecursiveSourceBaseNode"; }
         }
 
-        public override string GetSchemaLocalName()
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            return "AdfRecursiveSourceBase";
+            if (attribute.Name == "IsRecursive")
+            {
+                ParseAttributeValue<bool>(attribute, "IsRecursive", value => IsRecursive = value);
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "IsRecursive", IsRecursive, true);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAdfRecursiveSourceBaseNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.IsRecursive = IsRecursive;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "IsRecursive":
+                    return IsRecursive;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IsRecursive", IsRecursive, true);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstAdfRecursiveSourceBaseNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(IsRecursive, node.IsRecursive);
         }
     }
 }

@@ -16,8 +16,11 @@ using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -28,11 +31,21 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.DataFactory
 {
-    public partial class AstAdfSalesforceSourceBaseNode : AstNode
+    public abstract partial class AstAdfSalesforceSourceBaseNode : AstAdfQueryableSourceBaseNode
     {
-        public AstAdfSalesforceSourceBaseNode(IFrameworkItem parentItem)
+        private string _readBehavior;
+        private int _readBehaviorSetCount;
+
+        protected AstAdfSalesforceSourceBaseNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+        }
+
+        [AstXNameBinding("ReadBehavior", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ReadBehavior
+        {
+            get { return _readBehavior; }
+            set { SetValue(ref _readBehavior, value, "ReadBehavior", ref _readBehaviorSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -40,9 +53,64 @@ namespace Ixvatro.Languages.Biml.DataFactory
             get { return "AstAdfSalesforceSourceBaseNode"; }
         }
 
-        public override string GetSchemaLocalName()
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            return "AdfSalesforceSourceBase";
+            if (attribute.Name == "ReadBehavior")
+            {
+                ParseAttributeValue<string>(attribute, "ReadBehavior", value => ReadBehavior = value);
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "ReadBehavior", ReadBehavior, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAdfSalesforceSourceBaseNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ReadBehavior = ReadBehavior;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ReadBehavior":
+                    return ReadBehavior;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ReadBehavior", ReadBehavior, null);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstAdfSalesforceSourceBaseNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(ReadBehavior, node.ReadBehavior);
         }
     }
 }

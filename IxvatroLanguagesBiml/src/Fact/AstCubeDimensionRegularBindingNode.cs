@@ -16,8 +16,11 @@ using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -30,7 +33,7 @@ namespace Ixvatro.Languages.Biml.Fact
 {
     public partial class AstCubeDimensionRegularBindingNode : AstNode
     {
-        private string _granularityAttribute;
+        private AstAttributeNode _granularityAttribute;
         private int _granularityAttributeSetCount;
 
         public AstCubeDimensionRegularBindingNode(IFrameworkItem parentItem)
@@ -38,12 +41,18 @@ namespace Ixvatro.Languages.Biml.Fact
         {
         }
 
-        [AstXNameBinding("GranularityAttribute", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string GranularityAttribute
+        [AstXNameBinding("GranularityAttributeName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstAttributeNode GranularityAttribute
         {
             get { return _granularityAttribute; }
-            set { SetValue(ref _granularityAttribute, value, "GranularityAttribute", ref _granularityAttributeSetCount); }
+            set
+            {
+                SetReference(ref _granularityAttribute, value, "GranularityAttribute", ref _granularityAttributeSetCount);
+                OnGranularityAttributeChanged();
+            }
         }
+
+        partial void OnGranularityAttributeChanged();
 
         public static new string FriendlyTypeNameStatic
         {
@@ -57,26 +66,83 @@ namespace Ixvatro.Languages.Biml.Fact
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            if (attribute.Name == "GranularityAttribute")
+            if (attribute.Name == "GranularityAttributeName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    GranularityAttribute = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("GranularityAttribute");
+                AddUnboundReference("GranularityAttribute", attribute, context);
                 return;
             }
 
             base.ParseAttribute(attribute, context);
         }
 
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "GranularityAttribute")
+            {
+                AstAttributeNode referenceValue = LookupReference<AstAttributeNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    GranularityAttribute = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "GranularityAttribute")
+            {
+                GranularityAttribute = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "GranularityAttribute", GranularityAttribute, null);
+            EmitReferenceAttribute(builder, "GranularityAttributeName", GranularityAttribute);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstCubeDimensionRegularBindingNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstCubeDimensionRegularBindingNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.GranularityAttribute = DuplicateReference(GranularityAttribute, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "GranularityAttribute":
+                    return GranularityAttribute;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "GranularityAttribute", GranularityAttribute);
         }
 
         public override bool StructureEquals(object value)
@@ -87,7 +153,7 @@ namespace Ixvatro.Languages.Biml.Fact
                 return false;
             }
 
-            return Equals(GranularityAttribute, node.GranularityAttribute);
+            return ReferenceStructureEquals(GranularityAttribute, node.GranularityAttribute);
         }
     }
 }

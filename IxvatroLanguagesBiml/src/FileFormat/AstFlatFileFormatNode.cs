@@ -16,8 +16,11 @@ using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -44,9 +47,9 @@ namespace Ixvatro.Languages.Biml.FileFormat
         private int _headerRowsToSkipSetCount;
         private int _dataRowsToSkip;
         private int _dataRowsToSkipSetCount;
-        private Delimiter _rowDelimiter = Delimiter.CrLf;
+        private string _rowDelimiter;
         private int _rowDelimiterSetCount;
-        private Delimiter _headerRowDelimiter = Delimiter.CrLf;
+        private string _headerRowDelimiter;
         private int _headerRowDelimiterSetCount;
         private string _locale;
         private int _localeSetCount;
@@ -108,14 +111,14 @@ namespace Ixvatro.Languages.Biml.FileFormat
         }
 
         [AstXNameBinding("RowDelimiter", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public Delimiter RowDelimiter
+        public string RowDelimiter
         {
             get { return _rowDelimiter; }
             set { SetValue(ref _rowDelimiter, value, "RowDelimiter", ref _rowDelimiterSetCount); }
         }
 
         [AstXNameBinding("HeaderRowDelimiter", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public Delimiter HeaderRowDelimiter
+        public string HeaderRowDelimiter
         {
             get { return _headerRowDelimiter; }
             set { SetValue(ref _headerRowDelimiter, value, "HeaderRowDelimiter", ref _headerRowDelimiterSetCount); }
@@ -157,131 +160,61 @@ namespace Ixvatro.Languages.Biml.FileFormat
         {
             if (attribute.Name == "CodePage")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CodePage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CodePage");
+                ParseAttributeValue<int>(attribute, "CodePage", value => CodePage = value);
                 return;
             }
 
             if (attribute.Name == "IsUnicode")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsUnicode = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsUnicode");
+                ParseAttributeValue<bool>(attribute, "IsUnicode", value => IsUnicode = value);
                 return;
             }
 
             if (attribute.Name == "FlatFileType")
             {
-                FlatFileType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FlatFileType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FlatFileType");
+                ParseAttributeValue<FlatFileType>(attribute, "FlatFileType", value => FlatFileType = value);
                 return;
             }
 
             if (attribute.Name == "TextQualifier")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TextQualifier = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TextQualifier");
+                ParseAttributeValue<string>(attribute, "TextQualifier", value => TextQualifier = value);
                 return;
             }
 
             if (attribute.Name == "ColumnNamesInFirstDataRow")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ColumnNamesInFirstDataRow = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ColumnNamesInFirstDataRow");
+                ParseAttributeValue<bool>(attribute, "ColumnNamesInFirstDataRow", value => ColumnNamesInFirstDataRow = value);
                 return;
             }
 
             if (attribute.Name == "HeaderRowsToSkip")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    HeaderRowsToSkip = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("HeaderRowsToSkip");
+                ParseAttributeValue<int>(attribute, "HeaderRowsToSkip", value => HeaderRowsToSkip = value);
                 return;
             }
 
             if (attribute.Name == "DataRowsToSkip")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DataRowsToSkip = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DataRowsToSkip");
+                ParseAttributeValue<int>(attribute, "DataRowsToSkip", value => DataRowsToSkip = value);
                 return;
             }
 
             if (attribute.Name == "RowDelimiter")
             {
-                Delimiter value;
-                if (TryParseValue(attribute, out value))
-                {
-                    RowDelimiter = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("RowDelimiter");
+                ParseAttributeValue<string>(attribute, "RowDelimiter", value => RowDelimiter = value);
                 return;
             }
 
             if (attribute.Name == "HeaderRowDelimiter")
             {
-                Delimiter value;
-                if (TryParseValue(attribute, out value))
-                {
-                    HeaderRowDelimiter = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("HeaderRowDelimiter");
+                ParseAttributeValue<string>(attribute, "HeaderRowDelimiter", value => HeaderRowDelimiter = value);
                 return;
             }
 
             if (attribute.Name == "Locale")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Locale = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Locale");
+                ParseAttributeValue<string>(attribute, "Locale", value => Locale = value);
                 return;
             }
 
@@ -292,7 +225,7 @@ namespace Ixvatro.Languages.Biml.FileFormat
         {
             if (IsElement(child, "Columns", context))
             {
-                ParseCollection(child, Columns, context, elementName => elementName == "Column" ? new AstFlatFileColumnNode(this) : null);
+                ParseCollection<AstFlatFileColumnNode>(child, Columns, context, elementName => elementName == "Column" ? new AstFlatFileColumnNode(this) : null);
                 return;
             }
 
@@ -309,8 +242,8 @@ namespace Ixvatro.Languages.Biml.FileFormat
             EmitAttribute(builder, "ColumnNamesInFirstDataRow", ColumnNamesInFirstDataRow, default(bool));
             EmitAttribute(builder, "HeaderRowsToSkip", HeaderRowsToSkip, default(int));
             EmitAttribute(builder, "DataRowsToSkip", DataRowsToSkip, default(int));
-            EmitAttribute(builder, "RowDelimiter", RowDelimiter, Delimiter.CrLf);
-            EmitAttribute(builder, "HeaderRowDelimiter", HeaderRowDelimiter, Delimiter.CrLf);
+            EmitAttribute(builder, "RowDelimiter", RowDelimiter, null);
+            EmitAttribute(builder, "HeaderRowDelimiter", HeaderRowDelimiter, null);
             EmitAttribute(builder, "Locale", Locale, null);
         }
 
@@ -329,11 +262,92 @@ namespace Ixvatro.Languages.Biml.FileFormat
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstFlatFileColumnNode item in Columns)
+            if (_columns != null)
             {
-                list.Add(item);
+                foreach (AstFlatFileColumnNode item in _columns)
+                {
+                    list.Add(item);
+                }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstFlatFileFormatNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstFlatFileFormatNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.CodePage = CodePage;
+            result.IsUnicode = IsUnicode;
+            result.FlatFileType = FlatFileType;
+            result.TextQualifier = TextQualifier;
+            result.ColumnNamesInFirstDataRow = ColumnNamesInFirstDataRow;
+            result.HeaderRowsToSkip = HeaderRowsToSkip;
+            result.DataRowsToSkip = DataRowsToSkip;
+            result.RowDelimiter = RowDelimiter;
+            result.HeaderRowDelimiter = HeaderRowDelimiter;
+            result.Locale = Locale;
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "CodePage":
+                    return CodePage;
+                case "IsUnicode":
+                    return IsUnicode;
+                case "FlatFileType":
+                    return FlatFileType;
+                case "TextQualifier":
+                    return TextQualifier;
+                case "ColumnNamesInFirstDataRow":
+                    return ColumnNamesInFirstDataRow;
+                case "HeaderRowsToSkip":
+                    return HeaderRowsToSkip;
+                case "DataRowsToSkip":
+                    return DataRowsToSkip;
+                case "RowDelimiter":
+                    return RowDelimiter;
+                case "HeaderRowDelimiter":
+                    return HeaderRowDelimiter;
+                case "Locale":
+                    return Locale;
+                case "Columns":
+                    return Columns;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CodePage", CodePage, 1252);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IsUnicode", IsUnicode, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FlatFileType", FlatFileType, FlatFileType.Delimited);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TextQualifier", TextQualifier, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ColumnNamesInFirstDataRow", ColumnNamesInFirstDataRow, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "HeaderRowsToSkip", HeaderRowsToSkip, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DataRowsToSkip", DataRowsToSkip, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "RowDelimiter", RowDelimiter, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "HeaderRowDelimiter", HeaderRowDelimiter, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Locale", Locale, null);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Columns", Columns);
         }
 
         public override bool StructureEquals(object value)

@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
 using Ixvatro.Languages.Biml.Tabular;
@@ -32,6 +35,8 @@ namespace Ixvatro.Languages.Biml.Project
     {
         private AstPackageNode _package;
         private int _packageSetCount;
+        private bool _isStartupObject;
+        private int _isStartupObjectSetCount;
 
         public AstPackageProjectPackageNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -51,6 +56,13 @@ namespace Ixvatro.Languages.Biml.Project
 
         partial void OnPackageChanged();
 
+        [AstXNameBinding("IsStartupObject", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool IsStartupObject
+        {
+            get { return _isStartupObject; }
+            set { SetValue(ref _isStartupObject, value, "IsStartupObject", ref _isStartupObjectSetCount); }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstPackageProjectPackageNode"; }
@@ -66,6 +78,12 @@ namespace Ixvatro.Languages.Biml.Project
             if (attribute.Name == "PackageName")
             {
                 AddUnboundReference("Package", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "IsStartupObject")
+            {
+                ParseAttributeValue<bool>(attribute, "IsStartupObject", value => IsStartupObject = value);
                 return;
             }
 
@@ -102,6 +120,7 @@ namespace Ixvatro.Languages.Biml.Project
         {
             base.GetBimlAttributeFragment(builder);
             EmitReferenceAttribute(builder, "PackageName", Package);
+            EmitAttribute(builder, "IsStartupObject", IsStartupObject, default(bool));
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -114,6 +133,48 @@ namespace Ixvatro.Languages.Biml.Project
             }
         }
 
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstPackageProjectPackageNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstPackageProjectPackageNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Package = DuplicateReference(Package, duplicateMapping);
+            result.IsStartupObject = IsStartupObject;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Package":
+                    return Package;
+                case "IsStartupObject":
+                    return IsStartupObject;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Package", Package);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IsStartupObject", IsStartupObject, default(bool));
+        }
+
         public override bool StructureEquals(object value)
         {
             var node = value as AstPackageProjectPackageNode;
@@ -122,7 +183,8 @@ namespace Ixvatro.Languages.Biml.Project
                 return false;
             }
 
-            return ReferenceStructureEquals(Package, node.Package);
+            return ReferenceStructureEquals(Package, node.Package)
+                && Equals(IsStartupObject, node.IsStartupObject);
         }
     }
 }

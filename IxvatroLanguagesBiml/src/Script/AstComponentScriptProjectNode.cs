@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Table;
 using Ixvatro.Languages.Biml.Tabular;
@@ -28,13 +31,9 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Script
 {
-    public partial class AstComponentScriptProjectNode : AstNamedNode
+    public partial class AstComponentScriptProjectNode : AstScriptProjectNode
     {
         private VulcanCollection<AstComponentScriptProjectOutputBufferNode> _outputBuffers;
-        private bool _readOnlyVariables;
-        private int _readOnlyVariablesSetCount;
-        private bool _readWriteVariables;
-        private int _readWriteVariablesSetCount;
         private ScriptProjectLanguage _scriptLanguage;
         private int _scriptLanguageSetCount;
         private int _targetFrameworkVersion;
@@ -50,20 +49,6 @@ namespace Ixvatro.Languages.Biml.Script
         public VulcanCollection<AstComponentScriptProjectOutputBufferNode> OutputBuffers
         {
             get { return _outputBuffers; }
-        }
-
-        [AstXNameBinding("ReadOnlyVariables", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool ReadOnlyVariables
-        {
-            get { return _readOnlyVariables; }
-            set { SetValue(ref _readOnlyVariables, value, "ReadOnlyVariables", ref _readOnlyVariablesSetCount); }
-        }
-
-        [AstXNameBinding("ReadWriteVariables", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool ReadWriteVariables
-        {
-            get { return _readWriteVariables; }
-            set { SetValue(ref _readWriteVariables, value, "ReadWriteVariables", ref _readWriteVariablesSetCount); }
         }
 
         [AstXNameBinding("ScriptLanguage", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -87,60 +72,20 @@ namespace Ixvatro.Languages.Biml.Script
 
         public override string GetSchemaLocalName()
         {
-            return "ComponentScriptProject";
+            return "ScriptComponentProject";
         }
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            if (attribute.Name == "ReadOnlyVariables")
-            {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ReadOnlyVariables = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ReadOnlyVariables");
-                return;
-            }
-
-            if (attribute.Name == "ReadWriteVariables")
-            {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ReadWriteVariables = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ReadWriteVariables");
-                return;
-            }
-
             if (attribute.Name == "ScriptLanguage")
             {
-                ScriptProjectLanguage value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ScriptLanguage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ScriptLanguage");
+                ParseAttributeValue<ScriptProjectLanguage>(attribute, "ScriptLanguage", value => ScriptLanguage = value);
                 return;
             }
 
             if (attribute.Name == "TargetFrameworkVersion")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TargetFrameworkVersion = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TargetFrameworkVersion");
+                ParseAttributeValue<int>(attribute, "TargetFrameworkVersion", value => TargetFrameworkVersion = value);
                 return;
             }
 
@@ -151,7 +96,7 @@ namespace Ixvatro.Languages.Biml.Script
         {
             if (IsElement(child, "OutputBuffers", context))
             {
-                ParseCollection(child, OutputBuffers, context, elementName => elementName == "ComponentScriptProjectOutputBuffer" ? new AstComponentScriptProjectOutputBufferNode(this) : null);
+                ParseCollection<AstComponentScriptProjectOutputBufferNode>(child, OutputBuffers, context, elementName => elementName == "ComponentScriptProjectOutputBuffer" ? new AstComponentScriptProjectOutputBufferNode(this) : null);
                 return;
             }
 
@@ -161,8 +106,6 @@ namespace Ixvatro.Languages.Biml.Script
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "ReadOnlyVariables", ReadOnlyVariables, default(bool));
-            EmitAttribute(builder, "ReadWriteVariables", ReadWriteVariables, default(bool));
             EmitAttribute(builder, "ScriptLanguage", ScriptLanguage, default(ScriptProjectLanguage));
             EmitAttribute(builder, "TargetFrameworkVersion", TargetFrameworkVersion, default(int));
         }
@@ -182,11 +125,60 @@ namespace Ixvatro.Languages.Biml.Script
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstComponentScriptProjectOutputBufferNode item in OutputBuffers)
+            if (_outputBuffers != null)
             {
-                list.Add(item);
+                foreach (AstComponentScriptProjectOutputBufferNode item in _outputBuffers)
+                {
+                    list.Add(item);
+                }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstComponentScriptProjectNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstComponentScriptProjectNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            DuplicateCollection(OutputBuffers, result.OutputBuffers, duplicateMapping);
+            result.ScriptLanguage = ScriptLanguage;
+            result.TargetFrameworkVersion = TargetFrameworkVersion;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "OutputBuffers":
+                    return OutputBuffers;
+                case "ScriptLanguage":
+                    return ScriptLanguage;
+                case "TargetFrameworkVersion":
+                    return TargetFrameworkVersion;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "OutputBuffers", OutputBuffers);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ScriptLanguage", ScriptLanguage, default(ScriptProjectLanguage));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TargetFrameworkVersion", TargetFrameworkVersion, default(int));
         }
 
         public override bool StructureEquals(object value)
@@ -198,8 +190,6 @@ namespace Ixvatro.Languages.Biml.Script
             }
 
             return CollectionStructureEquals(OutputBuffers, node.OutputBuffers)
-                && Equals(ReadOnlyVariables, node.ReadOnlyVariables)
-                && Equals(ReadWriteVariables, node.ReadWriteVariables)
                 && Equals(ScriptLanguage, node.ScriptLanguage)
                 && Equals(TargetFrameworkVersion, node.TargetFrameworkVersion);
         }

@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Table;
 using Ixvatro.Languages.Biml.Tabular;
@@ -33,6 +36,12 @@ namespace Ixvatro.Languages.Biml.Script
         private VulcanCollection<AstComponentScriptProjectOutputBufferColumnNode> _columns;
         private string _scriptName;
         private int _scriptNameSetCount;
+        private int _exclusionGroup;
+        private int _exclusionGroupSetCount;
+        private bool _isSynchronous;
+        private int _isSynchronousSetCount;
+        private int _outputId;
+        private int _outputIdSetCount;
 
         public AstComponentScriptProjectOutputBufferNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -53,6 +62,27 @@ namespace Ixvatro.Languages.Biml.Script
             set { SetValue(ref _scriptName, value, "ScriptName", ref _scriptNameSetCount); }
         }
 
+        [AstXNameBinding("ExclusionGroup", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int ExclusionGroup
+        {
+            get { return _exclusionGroup; }
+            set { SetValue(ref _exclusionGroup, value, "ExclusionGroup", ref _exclusionGroupSetCount); }
+        }
+
+        [AstXNameBinding("IsSynchronous", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool IsSynchronous
+        {
+            get { return _isSynchronous; }
+            set { SetValue(ref _isSynchronous, value, "IsSynchronous", ref _isSynchronousSetCount); }
+        }
+
+        [AstXNameBinding("OutputId", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int OutputId
+        {
+            get { return _outputId; }
+            set { SetValue(ref _outputId, value, "OutputId", ref _outputIdSetCount); }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstComponentScriptProjectOutputBufferNode"; }
@@ -67,14 +97,25 @@ namespace Ixvatro.Languages.Biml.Script
         {
             if (attribute.Name == "ScriptName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ScriptName = value;
-                }
+                ParseAttributeValue<string>(attribute, "ScriptName", value => ScriptName = value);
+                return;
+            }
 
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ScriptName");
+            if (attribute.Name == "ExclusionGroup")
+            {
+                ParseAttributeValue<int>(attribute, "ExclusionGroup", value => ExclusionGroup = value);
+                return;
+            }
+
+            if (attribute.Name == "IsSynchronous")
+            {
+                ParseAttributeValue<bool>(attribute, "IsSynchronous", value => IsSynchronous = value);
+                return;
+            }
+
+            if (attribute.Name == "OutputId")
+            {
+                ParseAttributeValue<int>(attribute, "OutputId", value => OutputId = value);
                 return;
             }
 
@@ -85,7 +126,7 @@ namespace Ixvatro.Languages.Biml.Script
         {
             if (IsElement(child, "Columns", context))
             {
-                ParseCollection(child, Columns, context, elementName => elementName == "ComponentScriptProjectOutputBufferColumn" ? new AstComponentScriptProjectOutputBufferColumnNode(this) : null);
+                ParseCollection<AstComponentScriptProjectOutputBufferColumnNode>(child, Columns, context, elementName => elementName == "ComponentScriptProjectOutputBufferColumn" ? new AstComponentScriptProjectOutputBufferColumnNode(this) : null);
                 return;
             }
 
@@ -96,6 +137,9 @@ namespace Ixvatro.Languages.Biml.Script
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "ScriptName", ScriptName, null);
+            EmitAttribute(builder, "ExclusionGroup", ExclusionGroup, default(int));
+            EmitAttribute(builder, "IsSynchronous", IsSynchronous, default(bool));
+            EmitAttribute(builder, "OutputId", OutputId, default(int));
         }
 
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
@@ -113,11 +157,68 @@ namespace Ixvatro.Languages.Biml.Script
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstComponentScriptProjectOutputBufferColumnNode item in Columns)
+            if (_columns != null)
             {
-                list.Add(item);
+                foreach (AstComponentScriptProjectOutputBufferColumnNode item in _columns)
+                {
+                    list.Add(item);
+                }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstComponentScriptProjectOutputBufferNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstComponentScriptProjectOutputBufferNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+            result.ScriptName = ScriptName;
+            result.ExclusionGroup = ExclusionGroup;
+            result.IsSynchronous = IsSynchronous;
+            result.OutputId = OutputId;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Columns":
+                    return Columns;
+                case "ScriptName":
+                    return ScriptName;
+                case "ExclusionGroup":
+                    return ExclusionGroup;
+                case "IsSynchronous":
+                    return IsSynchronous;
+                case "OutputId":
+                    return OutputId;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Columns", Columns);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ScriptName", ScriptName, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ExclusionGroup", ExclusionGroup, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IsSynchronous", IsSynchronous, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "OutputId", OutputId, default(int));
         }
 
         public override bool StructureEquals(object value)
@@ -129,7 +230,10 @@ namespace Ixvatro.Languages.Biml.Script
             }
 
             return CollectionStructureEquals(Columns, node.Columns)
-                && Equals(ScriptName, node.ScriptName);
+                && Equals(ScriptName, node.ScriptName)
+                && Equals(ExclusionGroup, node.ExclusionGroup)
+                && Equals(IsSynchronous, node.IsSynchronous)
+                && Equals(OutputId, node.OutputId);
         }
     }
 }

@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Table;
 using Ixvatro.Languages.Biml.Tabular;
@@ -63,27 +66,13 @@ namespace Ixvatro.Languages.Biml.Script
         {
             if (attribute.Name == "Path")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Path = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Path");
+                ParseAttributeValue<string>(attribute, "Path", value => Path = value);
                 return;
             }
 
             if (attribute.Name == "Text")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Text = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Text");
+                ParseAttributeValue<string>(attribute, "Text", value => Text = value);
                 return;
             }
 
@@ -95,6 +84,42 @@ namespace Ixvatro.Languages.Biml.Script
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "Path", Path, null);
             EmitAttribute(builder, "Text", Text, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstScriptProjectFileBaseNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Path = Path;
+            result.Text = Text;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Path":
+                    return Path;
+                case "Text":
+                    return Text;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Path", Path, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Text", Text, null);
         }
 
         public override bool StructureEquals(object value)

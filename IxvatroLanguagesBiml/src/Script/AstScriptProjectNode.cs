@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Table;
 using Ixvatro.Languages.Biml.Tabular;
@@ -28,12 +31,12 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Script
 {
-    public partial class AstScriptProjectNode : AstNamedNode
+    public abstract partial class AstScriptProjectNode : AstNamedNode
     {
         private VulcanCollection<AstScriptProjectVariableReferenceNode> _readOnlyVariables;
         private VulcanCollection<AstScriptProjectVariableReferenceNode> _readWriteVariables;
 
-        public AstScriptProjectNode(IFrameworkItem parentItem)
+        protected AstScriptProjectNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
             _readOnlyVariables = CreateCollection<AstScriptProjectVariableReferenceNode>("ReadOnlyVariables");
@@ -57,22 +60,17 @@ namespace Ixvatro.Languages.Biml.Script
             get { return "AstScriptProjectNode"; }
         }
 
-        public override string GetSchemaLocalName()
-        {
-            return "ScriptProject";
-        }
-
         protected override void ParseChild(XElement child, ParserContext context)
         {
             if (IsElement(child, "ReadOnlyVariables", context))
             {
-                ParseCollection(child, ReadOnlyVariables, context, elementName => elementName == "ScriptProjectVariableReference" ? new AstScriptProjectVariableReferenceNode(this) : null);
+                ParseCollection<AstScriptProjectVariableReferenceNode>(child, ReadOnlyVariables, context, elementName => elementName == "ScriptProjectVariableReference" ? new AstScriptProjectVariableReferenceNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "ReadWriteVariables", context))
             {
-                ParseCollection(child, ReadWriteVariables, context, elementName => elementName == "ScriptProjectVariableReference" ? new AstScriptProjectVariableReferenceNode(this) : null);
+                ParseCollection<AstScriptProjectVariableReferenceNode>(child, ReadWriteVariables, context, elementName => elementName == "ScriptProjectVariableReference" ? new AstScriptProjectVariableReferenceNode(this) : null);
                 return;
             }
 
@@ -95,15 +93,57 @@ namespace Ixvatro.Languages.Biml.Script
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstScriptProjectVariableReferenceNode item in ReadOnlyVariables)
+            if (_readOnlyVariables != null)
             {
-                list.Add(item);
+                foreach (AstScriptProjectVariableReferenceNode item in _readOnlyVariables)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstScriptProjectVariableReferenceNode item in ReadWriteVariables)
+            if (_readWriteVariables != null)
             {
-                list.Add(item);
+                foreach (AstScriptProjectVariableReferenceNode item in _readWriteVariables)
+                {
+                    list.Add(item);
+                }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstScriptProjectNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            DuplicateCollection(ReadOnlyVariables, result.ReadOnlyVariables, duplicateMapping);
+            DuplicateCollection(ReadWriteVariables, result.ReadWriteVariables, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ReadOnlyVariables":
+                    return ReadOnlyVariables;
+                case "ReadWriteVariables":
+                    return ReadWriteVariables;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ReadOnlyVariables", ReadOnlyVariables);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ReadWriteVariables", ReadWriteVariables);
         }
 
         public override bool StructureEquals(object value)

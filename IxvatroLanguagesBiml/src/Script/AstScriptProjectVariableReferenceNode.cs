@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Table;
 using Ixvatro.Languages.Biml.Tabular;
@@ -34,6 +37,8 @@ namespace Ixvatro.Languages.Biml.Script
         private int _namespaceSetCount;
         private string _variableName;
         private int _variableNameSetCount;
+        private TypeCode _dataType = TypeCode.String;
+        private int _dataTypeSetCount;
 
         public AstScriptProjectVariableReferenceNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -54,6 +59,13 @@ namespace Ixvatro.Languages.Biml.Script
             set { SetValue(ref _variableName, value, "VariableName", ref _variableNameSetCount); }
         }
 
+        [AstXNameBinding("DataType", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public TypeCode DataType
+        {
+            get { return _dataType; }
+            set { SetValue(ref _dataType, value, "DataType", ref _dataTypeSetCount); }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstScriptProjectVariableReferenceNode"; }
@@ -68,27 +80,19 @@ namespace Ixvatro.Languages.Biml.Script
         {
             if (attribute.Name == "Namespace")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Namespace = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Namespace");
+                ParseAttributeValue<string>(attribute, "Namespace", value => Namespace = value);
                 return;
             }
 
             if (attribute.Name == "VariableName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    VariableName = value;
-                }
+                ParseAttributeValue<string>(attribute, "VariableName", value => VariableName = value);
+                return;
+            }
 
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("VariableName");
+            if (attribute.Name == "DataType")
+            {
+                ParseAttributeValue<TypeCode>(attribute, "DataType", value => DataType = value);
                 return;
             }
 
@@ -100,6 +104,53 @@ namespace Ixvatro.Languages.Biml.Script
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "Namespace", Namespace, null);
             EmitAttribute(builder, "VariableName", VariableName, null);
+            EmitAttribute(builder, "DataType", DataType, TypeCode.String);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstScriptProjectVariableReferenceNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstScriptProjectVariableReferenceNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Namespace = Namespace;
+            result.VariableName = VariableName;
+            result.DataType = DataType;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Namespace":
+                    return Namespace;
+                case "VariableName":
+                    return VariableName;
+                case "DataType":
+                    return DataType;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Namespace", Namespace, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "VariableName", VariableName, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DataType", DataType, TypeCode.String);
         }
 
         public override bool StructureEquals(object value)
@@ -111,7 +162,8 @@ namespace Ixvatro.Languages.Biml.Script
             }
 
             return Equals(Namespace, node.Namespace)
-                && Equals(VariableName, node.VariableName);
+                && Equals(VariableName, node.VariableName)
+                && Equals(DataType, node.DataType);
         }
     }
 }

@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Tabular;
@@ -86,53 +89,25 @@ namespace Ixvatro.Languages.Biml.Table
         {
             if (attribute.Name == "FilePath")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FilePath = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FilePath");
+                ParseAttributeValue<string>(attribute, "FilePath", value => FilePath = value);
                 return;
             }
 
             if (attribute.Name == "Size")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Size = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Size");
+                ParseAttributeValue<string>(attribute, "Size", value => Size = value);
                 return;
             }
 
             if (attribute.Name == "MaximumSize")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MaximumSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MaximumSize");
+                ParseAttributeValue<string>(attribute, "MaximumSize", value => MaximumSize = value);
                 return;
             }
 
             if (attribute.Name == "FileGrowth")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FileGrowth = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FileGrowth");
+                ParseAttributeValue<string>(attribute, "FileGrowth", value => FileGrowth = value);
                 return;
             }
 
@@ -146,6 +121,56 @@ namespace Ixvatro.Languages.Biml.Table
             EmitAttribute(builder, "Size", Size, null);
             EmitAttribute(builder, "MaximumSize", MaximumSize, null);
             EmitAttribute(builder, "FileGrowth", FileGrowth, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstDatabaseFileNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstDatabaseFileNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.FilePath = FilePath;
+            result.Size = Size;
+            result.MaximumSize = MaximumSize;
+            result.FileGrowth = FileGrowth;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "FilePath":
+                    return FilePath;
+                case "Size":
+                    return Size;
+                case "MaximumSize":
+                    return MaximumSize;
+                case "FileGrowth":
+                    return FileGrowth;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FilePath", FilePath, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Size", Size, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MaximumSize", MaximumSize, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FileGrowth", FileGrowth, null);
         }
 
         public override bool StructureEquals(object value)

@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Tabular;
@@ -100,19 +103,19 @@ namespace Ixvatro.Languages.Biml.Table
         {
             if (IsElement(child, "FileGroups", context))
             {
-                ParseCollection(child, FileGroups, context, elementName => elementName == "FileGroup" ? new AstDatabaseFileGroupNode(this) : null);
+                ParseCollection<AstDatabaseFileGroupNode>(child, FileGroups, context, elementName => elementName == "FileGroup" ? new AstDatabaseFileGroupNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "PartitionFunctions", context))
             {
-                ParseCollection(child, PartitionFunctions, context, elementName => elementName == "PartitionFunction" ? new AstPartitionFunctionNode(this) : null);
+                ParseCollection<AstPartitionFunctionNode>(child, PartitionFunctions, context, elementName => elementName == "PartitionFunction" ? new AstPartitionFunctionNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "PartitionSchemes", context))
             {
-                ParseCollection(child, PartitionSchemes, context, elementName => elementName == "PartitionScheme" ? new AstPartitionSchemeNode(this) : null);
+                ParseCollection<AstPartitionSchemeNode>(child, PartitionSchemes, context, elementName => elementName == "PartitionScheme" ? new AstPartitionSchemeNode(this) : null);
                 return;
             }
 
@@ -168,19 +171,78 @@ namespace Ixvatro.Languages.Biml.Table
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstDatabaseFileGroupNode item in FileGroups)
+            if (_fileGroups != null)
             {
-                list.Add(item);
+                foreach (AstDatabaseFileGroupNode item in _fileGroups)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstPartitionFunctionNode item in PartitionFunctions)
+            if (_partitionFunctions != null)
             {
-                list.Add(item);
+                foreach (AstPartitionFunctionNode item in _partitionFunctions)
+                {
+                    list.Add(item);
+                }
             }
-            foreach (AstPartitionSchemeNode item in PartitionSchemes)
+            if (_partitionSchemes != null)
             {
-                list.Add(item);
+                foreach (AstPartitionSchemeNode item in _partitionSchemes)
+                {
+                    list.Add(item);
+                }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstDatabaseNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstDatabaseNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            DuplicateCollection(FileGroups, result.FileGroups, duplicateMapping);
+            DuplicateCollection(PartitionFunctions, result.PartitionFunctions, duplicateMapping);
+            DuplicateCollection(PartitionSchemes, result.PartitionSchemes, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Connection":
+                    return Connection;
+                case "FileGroups":
+                    return FileGroups;
+                case "PartitionFunctions":
+                    return PartitionFunctions;
+                case "PartitionSchemes":
+                    return PartitionSchemes;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "FileGroups", FileGroups);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "PartitionFunctions", PartitionFunctions);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "PartitionSchemes", PartitionSchemes);
         }
 
         public override bool StructureEquals(object value)

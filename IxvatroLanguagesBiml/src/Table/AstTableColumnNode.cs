@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Tabular;
@@ -30,9 +33,19 @@ namespace Ixvatro.Languages.Biml.Table
 {
     public partial class AstTableColumnNode : AstTableColumnBaseNode
     {
+        private bool _isSsasNamedCalculation;
+        private int _isSsasNamedCalculationSetCount;
+
         public AstTableColumnNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+        }
+
+        [AstXNameBinding("IsSsasNamedCalculation", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool IsSsasNamedCalculation
+        {
+            get { return _isSsasNamedCalculation; }
+            set { SetValue(ref _isSsasNamedCalculation, value, "IsSsasNamedCalculation", ref _isSsasNamedCalculationSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -43,6 +56,72 @@ namespace Ixvatro.Languages.Biml.Table
         public override string GetSchemaLocalName()
         {
             return "Column";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "IsSsasNamedCalculation")
+            {
+                ParseAttributeValue<bool>(attribute, "IsSsasNamedCalculation", value => IsSsasNamedCalculation = value);
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "IsSsasNamedCalculation", IsSsasNamedCalculation, default(bool));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstTableColumnNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTableColumnNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.IsSsasNamedCalculation = IsSsasNamedCalculation;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "IsSsasNamedCalculation":
+                    return IsSsasNamedCalculation;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IsSsasNamedCalculation", IsSsasNamedCalculation, default(bool));
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstTableColumnNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(IsSsasNamedCalculation, node.IsSsasNamedCalculation);
         }
     }
 }

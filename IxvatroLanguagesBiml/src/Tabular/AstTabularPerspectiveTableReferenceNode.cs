@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -74,14 +77,7 @@ namespace Ixvatro.Languages.Biml.Tabular
         {
             if (attribute.Name == "IncludeAllColumns")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IncludeAllColumns = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IncludeAllColumns");
+                ParseAttributeValue<bool>(attribute, "IncludeAllColumns", value => IncludeAllColumns = value);
                 return;
             }
 
@@ -125,6 +121,48 @@ namespace Ixvatro.Languages.Biml.Tabular
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "IncludeAllColumns", IncludeAllColumns, default(bool));
             EmitReferenceAttribute(builder, "TabularTableName", TabularTable);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstTabularPerspectiveTableReferenceNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTabularPerspectiveTableReferenceNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.IncludeAllColumns = IncludeAllColumns;
+            result.TabularTable = DuplicateReference(TabularTable, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "IncludeAllColumns":
+                    return IncludeAllColumns;
+                case "TabularTable":
+                    return TabularTable;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IncludeAllColumns", IncludeAllColumns, default(bool));
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "TabularTable", TabularTable);
         }
 
         public override bool StructureEquals(object value)

@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -40,7 +43,7 @@ namespace Ixvatro.Languages.Biml.Task
         private int _connectionSetCount;
         private string _dataFileType;
         private int _dataFileTypeSetCount;
-        private string _destination;
+        private AstTaskResourceNode _destination;
         private int _destinationSetCount;
         private string _fieldTerminator;
         private int _fieldTerminatorSetCount;
@@ -48,7 +51,7 @@ namespace Ixvatro.Languages.Biml.Task
         private int _fireTriggersSetCount;
         private int _firstRow;
         private int _firstRowSetCount;
-        private string _formatFile;
+        private AstTaskResourceNode _formatFile;
         private int _formatFileSetCount;
         private bool _keepIdentity;
         private int _keepIdentitySetCount;
@@ -58,12 +61,14 @@ namespace Ixvatro.Languages.Biml.Task
         private int _lastRowSetCount;
         private string _rowTerminator;
         private int _rowTerminatorSetCount;
-        private bool _sortedData;
+        private string _sortedData;
         private int _sortedDataSetCount;
         private string _source;
         private int _sourceSetCount;
         private string _tableLock;
         private int _tableLockSetCount;
+        private int _maximumErrors;
+        private int _maximumErrorsSetCount;
 
         public AstBulkInsertTaskNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -111,11 +116,28 @@ namespace Ixvatro.Languages.Biml.Task
             set { SetValue(ref _dataFileType, value, "DataFileType", ref _dataFileTypeSetCount); }
         }
 
-        [AstXNameBinding("Destination", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string Destination
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDirectResourceNode))]
+        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
+        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExternalFileResourceNode))]
+        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileResourceNode))]
+        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
+        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
+        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPackageResourceNode))]
+        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPersistFileResourceNode))]
+        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstStringVariableResourceNode))]
+        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariableResourceNode))]
+        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariablesResourceNode))]
+        public AstTaskResourceNode Destination
         {
             get { return _destination; }
-            set { SetValue(ref _destination, value, "Destination", ref _destinationSetCount); }
+            set { SetChild(ref _destination, value, "Destination", ref _destinationSetCount); }
         }
 
         [AstXNameBinding("FieldTerminator", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -139,11 +161,28 @@ namespace Ixvatro.Languages.Biml.Task
             set { SetValue(ref _firstRow, value, "FirstRow", ref _firstRowSetCount); }
         }
 
-        [AstXNameBinding("FormatFile", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string FormatFile
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDirectResourceNode))]
+        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
+        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExternalFileResourceNode))]
+        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileResourceNode))]
+        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
+        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
+        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPackageResourceNode))]
+        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPersistFileResourceNode))]
+        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstStringVariableResourceNode))]
+        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariableResourceNode))]
+        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariablesResourceNode))]
+        public AstTaskResourceNode FormatFile
         {
             get { return _formatFile; }
-            set { SetValue(ref _formatFile, value, "FormatFile", ref _formatFileSetCount); }
+            set { SetChild(ref _formatFile, value, "FormatFile", ref _formatFileSetCount); }
         }
 
         [AstXNameBinding("KeepIdentity", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -175,7 +214,7 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [AstXNameBinding("SortedData", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool SortedData
+        public string SortedData
         {
             get { return _sortedData; }
             set { SetValue(ref _sortedData, value, "SortedData", ref _sortedDataSetCount); }
@@ -195,6 +234,13 @@ namespace Ixvatro.Languages.Biml.Task
             set { SetValue(ref _tableLock, value, "TableLock", ref _tableLockSetCount); }
         }
 
+        [AstXNameBinding("MaximumErrors", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int MaximumErrors
+        {
+            get { return _maximumErrors; }
+            set { SetValue(ref _maximumErrors, value, "MaximumErrors", ref _maximumErrorsSetCount); }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstBulkInsertTaskNode"; }
@@ -209,40 +255,19 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "BatchSize")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BatchSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BatchSize");
+                ParseAttributeValue<int>(attribute, "BatchSize", value => BatchSize = value);
                 return;
             }
 
             if (attribute.Name == "CheckConstraints")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CheckConstraints = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CheckConstraints");
+                ParseAttributeValue<bool>(attribute, "CheckConstraints", value => CheckConstraints = value);
                 return;
             }
 
             if (attribute.Name == "CodePage")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CodePage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CodePage");
+                ParseAttributeValue<int>(attribute, "CodePage", value => CodePage = value);
                 return;
             }
 
@@ -254,174 +279,139 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "DataFileType")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DataFileType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DataFileType");
-                return;
-            }
-
-            if (attribute.Name == "Destination")
-            {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Destination = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Destination");
+                ParseAttributeValue<string>(attribute, "DataFileType", value => DataFileType = value);
                 return;
             }
 
             if (attribute.Name == "FieldTerminator")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FieldTerminator = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FieldTerminator");
+                ParseAttributeValue<string>(attribute, "FieldTerminator", value => FieldTerminator = value);
                 return;
             }
 
             if (attribute.Name == "FireTriggers")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FireTriggers = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FireTriggers");
+                ParseAttributeValue<bool>(attribute, "FireTriggers", value => FireTriggers = value);
                 return;
             }
 
             if (attribute.Name == "FirstRow")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FirstRow = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FirstRow");
-                return;
-            }
-
-            if (attribute.Name == "FormatFile")
-            {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FormatFile = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FormatFile");
+                ParseAttributeValue<int>(attribute, "FirstRow", value => FirstRow = value);
                 return;
             }
 
             if (attribute.Name == "KeepIdentity")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    KeepIdentity = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("KeepIdentity");
+                ParseAttributeValue<bool>(attribute, "KeepIdentity", value => KeepIdentity = value);
                 return;
             }
 
             if (attribute.Name == "KeepNulls")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    KeepNulls = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("KeepNulls");
+                ParseAttributeValue<bool>(attribute, "KeepNulls", value => KeepNulls = value);
                 return;
             }
 
             if (attribute.Name == "LastRow")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    LastRow = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("LastRow");
+                ParseAttributeValue<int>(attribute, "LastRow", value => LastRow = value);
                 return;
             }
 
             if (attribute.Name == "RowTerminator")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    RowTerminator = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("RowTerminator");
+                ParseAttributeValue<string>(attribute, "RowTerminator", value => RowTerminator = value);
                 return;
             }
 
             if (attribute.Name == "SortedData")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SortedData = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SortedData");
+                ParseAttributeValue<string>(attribute, "SortedData", value => SortedData = value);
                 return;
             }
 
             if (attribute.Name == "Source")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Source = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Source");
+                ParseAttributeValue<string>(attribute, "Source", value => Source = value);
                 return;
             }
 
             if (attribute.Name == "TableLock")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TableLock = value;
-                }
+                ParseAttributeValue<string>(attribute, "TableLock", value => TableLock = value);
+                return;
+            }
 
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TableLock");
+            if (attribute.Name == "MaximumErrors")
+            {
+                ParseAttributeValue<int>(attribute, "MaximumErrors", value => MaximumErrors = value);
                 return;
             }
 
             base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
+            {
+                Destination = ParseSingleton<AstTaskResourceNode>(child, "Destination", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
+            {
+                FormatFile = ParseSingleton<AstTaskResourceNode>(child, "FormatFile", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        private AstTaskResourceNode CreateAstTaskResourceNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "TableResource":
+                    return new AstTableResourceNode(this);
+                case "DirectInput":
+                    return new AstDirectResourceNode(this);
+                case "EnvironmentVariableResource":
+                    return new AstEnvironmentVariableResourceNode(this);
+                case "ExternalFileResource":
+                    return new AstExternalFileResourceNode(this);
+                case "FileNameFromVariableResource":
+                    return new AstFileNameFromVariableResourceNode(this);
+                case "FileInput":
+                    return new AstFileResourceNode(this);
+                case "FlatFileResource":
+                    return new AstFlatFileResourceNode(this);
+                case "HadoopScriptResource":
+                    return new AstHadoopScriptResourceNode(this);
+                case "IndirectFileResource":
+                    return new AstIndirectFileResourceNode(this);
+                case "IndirectSqlServerResource":
+                    return new AstIndirectSqlServerResourceNode(this);
+                case "MaintenanceCleanupFolderTaskResource":
+                    return new AstMaintenanceCleanupFolderTaskResourceNode(this);
+                case "PackageResource":
+                    return new AstPackageResourceNode(this);
+                case "PersistFileResource":
+                    return new AstPersistFileResourceNode(this);
+                case "StringVariableResource":
+                    return new AstStringVariableResourceNode(this);
+                case "TableFromVariableResource":
+                    return new AstTableFromVariableResourceNode(this);
+                case "UnmanagedTableResource":
+                    return new AstUnmanagedTableResourceNode(this);
+                case "VariableInput":
+                    return new AstVariableResourceNode(this);
+                case "VariablesResource":
+                    return new AstVariablesResourceNode(this);
+                default:
+                    return null;
+            }
         }
 
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
@@ -458,18 +448,150 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "CodePage", CodePage, default(int));
             EmitReferenceAttribute(builder, "ConnectionName", Connection);
             EmitAttribute(builder, "DataFileType", DataFileType, null);
-            EmitAttribute(builder, "Destination", Destination, null);
             EmitAttribute(builder, "FieldTerminator", FieldTerminator, null);
             EmitAttribute(builder, "FireTriggers", FireTriggers, default(bool));
             EmitAttribute(builder, "FirstRow", FirstRow, default(int));
-            EmitAttribute(builder, "FormatFile", FormatFile, null);
             EmitAttribute(builder, "KeepIdentity", KeepIdentity, default(bool));
             EmitAttribute(builder, "KeepNulls", KeepNulls, default(bool));
             EmitAttribute(builder, "LastRow", LastRow, default(int));
             EmitAttribute(builder, "RowTerminator", RowTerminator, null);
-            EmitAttribute(builder, "SortedData", SortedData, default(bool));
+            EmitAttribute(builder, "SortedData", SortedData, null);
             EmitAttribute(builder, "Source", Source, null);
             EmitAttribute(builder, "TableLock", TableLock, null);
+            EmitAttribute(builder, "MaximumErrors", MaximumErrors, default(int));
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitChild(builder, indentCount, Destination) || hasChildren;
+            hasChildren = EmitChild(builder, indentCount, FormatFile) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Destination != null || FormatFile != null || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (Destination != null)
+            {
+                list.Add(Destination);
+            }
+            if (FormatFile != null)
+            {
+                list.Add(FormatFile);
+            }
+            return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstBulkInsertTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstBulkInsertTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.BatchSize = BatchSize;
+            result.CheckConstraints = CheckConstraints;
+            result.CodePage = CodePage;
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.DataFileType = DataFileType;
+            result.Destination = DuplicateChild(Destination, duplicateMapping);
+            result.FieldTerminator = FieldTerminator;
+            result.FireTriggers = FireTriggers;
+            result.FirstRow = FirstRow;
+            result.FormatFile = DuplicateChild(FormatFile, duplicateMapping);
+            result.KeepIdentity = KeepIdentity;
+            result.KeepNulls = KeepNulls;
+            result.LastRow = LastRow;
+            result.RowTerminator = RowTerminator;
+            result.SortedData = SortedData;
+            result.Source = Source;
+            result.TableLock = TableLock;
+            result.MaximumErrors = MaximumErrors;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "BatchSize":
+                    return BatchSize;
+                case "CheckConstraints":
+                    return CheckConstraints;
+                case "CodePage":
+                    return CodePage;
+                case "Connection":
+                    return Connection;
+                case "DataFileType":
+                    return DataFileType;
+                case "Destination":
+                    return Destination;
+                case "FieldTerminator":
+                    return FieldTerminator;
+                case "FireTriggers":
+                    return FireTriggers;
+                case "FirstRow":
+                    return FirstRow;
+                case "FormatFile":
+                    return FormatFile;
+                case "KeepIdentity":
+                    return KeepIdentity;
+                case "KeepNulls":
+                    return KeepNulls;
+                case "LastRow":
+                    return LastRow;
+                case "RowTerminator":
+                    return RowTerminator;
+                case "SortedData":
+                    return SortedData;
+                case "Source":
+                    return Source;
+                case "TableLock":
+                    return TableLock;
+                case "MaximumErrors":
+                    return MaximumErrors;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BatchSize", BatchSize, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CheckConstraints", CheckConstraints, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CodePage", CodePage, default(int));
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DataFileType", DataFileType, null);
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Destination", Destination);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FieldTerminator", FieldTerminator, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FireTriggers", FireTriggers, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FirstRow", FirstRow, default(int));
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "FormatFile", FormatFile);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "KeepIdentity", KeepIdentity, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "KeepNulls", KeepNulls, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "LastRow", LastRow, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "RowTerminator", RowTerminator, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SortedData", SortedData, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Source", Source, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TableLock", TableLock, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MaximumErrors", MaximumErrors, default(int));
         }
 
         public override bool StructureEquals(object value)
@@ -485,18 +607,19 @@ namespace Ixvatro.Languages.Biml.Task
                 && Equals(CodePage, node.CodePage)
                 && ReferenceStructureEquals(Connection, node.Connection)
                 && Equals(DataFileType, node.DataFileType)
-                && Equals(Destination, node.Destination)
+                && ChildStructureEquals(Destination, node.Destination)
                 && Equals(FieldTerminator, node.FieldTerminator)
                 && Equals(FireTriggers, node.FireTriggers)
                 && Equals(FirstRow, node.FirstRow)
-                && Equals(FormatFile, node.FormatFile)
+                && ChildStructureEquals(FormatFile, node.FormatFile)
                 && Equals(KeepIdentity, node.KeepIdentity)
                 && Equals(KeepNulls, node.KeepNulls)
                 && Equals(LastRow, node.LastRow)
                 && Equals(RowTerminator, node.RowTerminator)
                 && Equals(SortedData, node.SortedData)
                 && Equals(Source, node.Source)
-                && Equals(TableLock, node.TableLock);
+                && Equals(TableLock, node.TableLock)
+                && Equals(MaximumErrors, node.MaximumErrors);
         }
     }
 }

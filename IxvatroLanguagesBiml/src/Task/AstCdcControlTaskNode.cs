@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -46,7 +49,7 @@ namespace Ixvatro.Languages.Biml.Task
         private int _stateConnectionSetCount;
         private string _stateName;
         private int _stateNameSetCount;
-        private AstTableNode _stateTable;
+        private AstTaskResourceNode _stateTable;
         private int _stateTableSetCount;
         private AstVariableNode _stateVariable;
         private int _stateVariableSetCount;
@@ -126,18 +129,29 @@ namespace Ixvatro.Languages.Biml.Task
             set { SetValue(ref _stateName, value, "StateName", ref _stateNameSetCount); }
         }
 
-        [AstXNameBinding("StateTableName", PropertyRole.Reference, SchemaType.Attribute, false)]
-        public AstTableNode StateTable
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDirectResourceNode))]
+        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
+        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExternalFileResourceNode))]
+        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileResourceNode))]
+        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
+        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
+        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPackageResourceNode))]
+        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPersistFileResourceNode))]
+        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstStringVariableResourceNode))]
+        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariableResourceNode))]
+        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariablesResourceNode))]
+        public AstTaskResourceNode StateTable
         {
             get { return _stateTable; }
-            set
-            {
-                SetReference(ref _stateTable, value, "StateTable", ref _stateTableSetCount);
-                OnStateTableChanged();
-            }
+            set { SetChild(ref _stateTable, value, "StateTable", ref _stateTableSetCount); }
         }
-
-        partial void OnStateTableChanged();
 
         [AstXNameBinding("StateVariableName", PropertyRole.Reference, SchemaType.Attribute, false)]
         public AstVariableNode StateVariable
@@ -173,53 +187,25 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "AutomaticStatePersistence")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AutomaticStatePersistence = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AutomaticStatePersistence");
+                ParseAttributeValue<bool>(attribute, "AutomaticStatePersistence", value => AutomaticStatePersistence = value);
                 return;
             }
 
             if (attribute.Name == "CdcStartLsn")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CdcStartLsn = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CdcStartLsn");
+                ParseAttributeValue<string>(attribute, "CdcStartLsn", value => CdcStartLsn = value);
                 return;
             }
 
             if (attribute.Name == "ChangeDetectionRetryInterval")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ChangeDetectionRetryInterval = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ChangeDetectionRetryInterval");
+                ParseAttributeValue<int>(attribute, "ChangeDetectionRetryInterval", value => ChangeDetectionRetryInterval = value);
                 return;
             }
 
             if (attribute.Name == "ChangeDetectionTimeout")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ChangeDetectionTimeout = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ChangeDetectionTimeout");
+                ParseAttributeValue<int>(attribute, "ChangeDetectionTimeout", value => ChangeDetectionTimeout = value);
                 return;
             }
 
@@ -231,14 +217,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "ControlOperation")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ControlOperation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ControlOperation");
+                ParseAttributeValue<string>(attribute, "ControlOperation", value => ControlOperation = value);
                 return;
             }
 
@@ -250,20 +229,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "StateName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    StateName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("StateName");
-                return;
-            }
-
-            if (attribute.Name == "StateTableName")
-            {
-                AddUnboundReference("StateTable", attribute, context);
+                ParseAttributeValue<string>(attribute, "StateName", value => StateName = value);
                 return;
             }
 
@@ -275,18 +241,67 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "Timeout")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Timeout = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Timeout");
+                ParseAttributeValue<int>(attribute, "Timeout", value => Timeout = value);
                 return;
             }
 
             base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
+            {
+                StateTable = ParseSingleton<AstTaskResourceNode>(child, "StateTable", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        private AstTaskResourceNode CreateAstTaskResourceNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "TableResource":
+                    return new AstTableResourceNode(this);
+                case "DirectInput":
+                    return new AstDirectResourceNode(this);
+                case "EnvironmentVariableResource":
+                    return new AstEnvironmentVariableResourceNode(this);
+                case "ExternalFileResource":
+                    return new AstExternalFileResourceNode(this);
+                case "FileNameFromVariableResource":
+                    return new AstFileNameFromVariableResourceNode(this);
+                case "FileInput":
+                    return new AstFileResourceNode(this);
+                case "FlatFileResource":
+                    return new AstFlatFileResourceNode(this);
+                case "HadoopScriptResource":
+                    return new AstHadoopScriptResourceNode(this);
+                case "IndirectFileResource":
+                    return new AstIndirectFileResourceNode(this);
+                case "IndirectSqlServerResource":
+                    return new AstIndirectSqlServerResourceNode(this);
+                case "MaintenanceCleanupFolderTaskResource":
+                    return new AstMaintenanceCleanupFolderTaskResourceNode(this);
+                case "PackageResource":
+                    return new AstPackageResourceNode(this);
+                case "PersistFileResource":
+                    return new AstPersistFileResourceNode(this);
+                case "StringVariableResource":
+                    return new AstStringVariableResourceNode(this);
+                case "TableFromVariableResource":
+                    return new AstTableFromVariableResourceNode(this);
+                case "UnmanagedTableResource":
+                    return new AstUnmanagedTableResourceNode(this);
+                case "VariableInput":
+                    return new AstVariableResourceNode(this);
+                case "VariablesResource":
+                    return new AstVariablesResourceNode(this);
+                default:
+                    return null;
+            }
         }
 
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
@@ -307,16 +322,6 @@ namespace Ixvatro.Languages.Biml.Task
                 if (referenceValue != null)
                 {
                     StateConnection = referenceValue;
-                    return true;
-                }
-            }
-
-            if (propertyName == "StateTable")
-            {
-                AstTableNode referenceValue = LookupReference<AstTableNode>(symbolTable, value);
-                if (referenceValue != null)
-                {
-                    StateTable = referenceValue;
                     return true;
                 }
             }
@@ -347,11 +352,6 @@ namespace Ixvatro.Languages.Biml.Task
                 StateConnection = null;
             }
 
-            if (propertyName == "StateTable")
-            {
-                StateTable = null;
-            }
-
             if (propertyName == "StateVariable")
             {
                 StateVariable = null;
@@ -371,9 +371,108 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "ControlOperation", ControlOperation, null);
             EmitReferenceAttribute(builder, "StateConnectionName", StateConnection);
             EmitAttribute(builder, "StateName", StateName, null);
-            EmitReferenceAttribute(builder, "StateTableName", StateTable);
             EmitReferenceAttribute(builder, "StateVariableName", StateVariable);
             EmitAttribute(builder, "Timeout", Timeout, default(int));
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitChild(builder, indentCount, StateTable) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return StateTable != null || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (StateTable != null)
+            {
+                list.Add(StateTable);
+            }
+            return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstCdcControlTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstCdcControlTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.AutomaticStatePersistence = AutomaticStatePersistence;
+            result.CdcStartLsn = CdcStartLsn;
+            result.ChangeDetectionRetryInterval = ChangeDetectionRetryInterval;
+            result.ChangeDetectionTimeout = ChangeDetectionTimeout;
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.ControlOperation = ControlOperation;
+            result.StateConnection = DuplicateReference(StateConnection, duplicateMapping);
+            result.StateName = StateName;
+            result.StateTable = DuplicateChild(StateTable, duplicateMapping);
+            result.StateVariable = DuplicateReference(StateVariable, duplicateMapping);
+            result.Timeout = Timeout;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "AutomaticStatePersistence":
+                    return AutomaticStatePersistence;
+                case "CdcStartLsn":
+                    return CdcStartLsn;
+                case "ChangeDetectionRetryInterval":
+                    return ChangeDetectionRetryInterval;
+                case "ChangeDetectionTimeout":
+                    return ChangeDetectionTimeout;
+                case "Connection":
+                    return Connection;
+                case "ControlOperation":
+                    return ControlOperation;
+                case "StateConnection":
+                    return StateConnection;
+                case "StateName":
+                    return StateName;
+                case "StateTable":
+                    return StateTable;
+                case "StateVariable":
+                    return StateVariable;
+                case "Timeout":
+                    return Timeout;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "AutomaticStatePersistence", AutomaticStatePersistence, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CdcStartLsn", CdcStartLsn, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ChangeDetectionRetryInterval", ChangeDetectionRetryInterval, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ChangeDetectionTimeout", ChangeDetectionTimeout, default(int));
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ControlOperation", ControlOperation, null);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "StateConnection", StateConnection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "StateName", StateName, null);
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "StateTable", StateTable);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "StateVariable", StateVariable);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Timeout", Timeout, default(int));
         }
 
         public override bool StructureEquals(object value)
@@ -392,7 +491,7 @@ namespace Ixvatro.Languages.Biml.Task
                 && Equals(ControlOperation, node.ControlOperation)
                 && ReferenceStructureEquals(StateConnection, node.StateConnection)
                 && Equals(StateName, node.StateName)
-                && ReferenceStructureEquals(StateTable, node.StateTable)
+                && ChildStructureEquals(StateTable, node.StateTable)
                 && ReferenceStructureEquals(StateVariable, node.StateVariable)
                 && Equals(Timeout, node.Timeout);
         }

@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -40,10 +43,12 @@ namespace Ixvatro.Languages.Biml.Task
         private int _includeIndexesSetCount;
         private int _serverVersion;
         private int _serverVersionSetCount;
+        private List<string> _databases;
 
         public AstCheckDatabaseIntegrityTaskNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _databases = new List<string>();
         }
 
         [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
@@ -87,6 +92,12 @@ namespace Ixvatro.Languages.Biml.Task
             set { SetValue(ref _serverVersion, value, "ServerVersion", ref _serverVersionSetCount); }
         }
 
+        [AstXNameBinding("Databas", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<string> Databases
+        {
+            get { return _databases; }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstCheckDatabaseIntegrityTaskNode"; }
@@ -107,57 +118,40 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "DatabaseSelectionMode")
             {
-                MaintenancePlanDatabaseSelectionMode value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DatabaseSelectionMode = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DatabaseSelectionMode");
+                ParseAttributeValue<MaintenancePlanDatabaseSelectionMode>(attribute, "DatabaseSelectionMode", value => DatabaseSelectionMode = value);
                 return;
             }
 
             if (attribute.Name == "IgnoreDatabasesInNotOnlineState")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IgnoreDatabasesInNotOnlineState = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IgnoreDatabasesInNotOnlineState");
+                ParseAttributeValue<bool>(attribute, "IgnoreDatabasesInNotOnlineState", value => IgnoreDatabasesInNotOnlineState = value);
                 return;
             }
 
             if (attribute.Name == "IncludeIndexes")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IncludeIndexes = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IncludeIndexes");
+                ParseAttributeValue<bool>(attribute, "IncludeIndexes", value => IncludeIndexes = value);
                 return;
             }
 
             if (attribute.Name == "ServerVersion")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ServerVersion = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ServerVersion");
+                ParseAttributeValue<int>(attribute, "ServerVersion", value => ServerVersion = value);
                 return;
             }
 
             base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Databases", context))
+            {
+                ParseValueList(child, Databases);
+                return;
+            }
+
+            base.ParseChild(child, context);
         }
 
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
@@ -196,6 +190,83 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "ServerVersion", ServerVersion, default(int));
         }
 
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitValueList(builder, indentCount, "Databases", "Databas", Databases) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Databases.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstCheckDatabaseIntegrityTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstCheckDatabaseIntegrityTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.DatabaseSelectionMode = DatabaseSelectionMode;
+            result.IgnoreDatabasesInNotOnlineState = IgnoreDatabasesInNotOnlineState;
+            result.IncludeIndexes = IncludeIndexes;
+            result.ServerVersion = ServerVersion;
+            result.Databases.Clear();
+            result.Databases.AddRange(Databases);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Connection":
+                    return Connection;
+                case "DatabaseSelectionMode":
+                    return DatabaseSelectionMode;
+                case "IgnoreDatabasesInNotOnlineState":
+                    return IgnoreDatabasesInNotOnlineState;
+                case "IncludeIndexes":
+                    return IncludeIndexes;
+                case "ServerVersion":
+                    return ServerVersion;
+                case "Databases":
+                    return Databases;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DatabaseSelectionMode", DatabaseSelectionMode, default(MaintenancePlanDatabaseSelectionMode));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IgnoreDatabasesInNotOnlineState", IgnoreDatabasesInNotOnlineState, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IncludeIndexes", IncludeIndexes, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ServerVersion", ServerVersion, default(int));
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Databases", Databases);
+        }
+
         public override bool StructureEquals(object value)
         {
             var node = value as AstCheckDatabaseIntegrityTaskNode;
@@ -208,7 +279,8 @@ namespace Ixvatro.Languages.Biml.Task
                 && Equals(DatabaseSelectionMode, node.DatabaseSelectionMode)
                 && Equals(IgnoreDatabasesInNotOnlineState, node.IgnoreDatabasesInNotOnlineState)
                 && Equals(IncludeIndexes, node.IncludeIndexes)
-                && Equals(ServerVersion, node.ServerVersion);
+                && Equals(ServerVersion, node.ServerVersion)
+                && System.Linq.Enumerable.SequenceEqual(Databases, node.Databases);
         }
     }
 }

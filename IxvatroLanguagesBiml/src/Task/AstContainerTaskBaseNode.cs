@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -44,6 +47,7 @@ namespace Ixvatro.Languages.Biml.Task
         [AstXNameBinding("Container", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstContainerTaskNode))]
         [AstXNameBinding("ExecuteSQL", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExecuteSqlTaskNode))]
         [AstXNameBinding("Dataflow", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDataflowTaskNode))]
+        [AstXNameBinding("Event", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTaskEventHandlerNode))]
         [AstXNameBinding("AzureBlobDownloadTask", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAzureBlobDownloadTaskNode))]
         [AstXNameBinding("AzureSqlDataWarehouseUploadTask", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAzureSqlDataWarehouseUploadTaskNode))]
         [AstXNameBinding("BackupDatabaseTask", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstBackupDatabaseTaskNode))]
@@ -107,14 +111,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "ConstraintMode")
             {
-                ContainerConstraintMode value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ConstraintMode = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ConstraintMode");
+                ParseAttributeValue<ContainerConstraintMode>(attribute, "ConstraintMode", value => ConstraintMode = value);
                 return;
             }
 
@@ -125,7 +122,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (IsElement(child, "Tasks", context))
             {
-                ParseCollection(child, Tasks, context, CreateAstTaskNodeItem);
+                ParseCollection<AstTaskNode>(child, Tasks, context, CreateAstTaskNodeItem);
                 return;
             }
 
@@ -144,6 +141,8 @@ namespace Ixvatro.Languages.Biml.Task
                     return new AstExecuteSqlTaskNode(this);
                 case "Dataflow":
                     return new AstDataflowTaskNode(this);
+                case "Event":
+                    return new AstTaskEventHandlerNode(this);
                 case "AzureBlobDownloadTask":
                     return new AstAzureBlobDownloadTaskNode(this);
                 case "AzureSqlDataWarehouseUploadTask":
@@ -254,11 +253,50 @@ namespace Ixvatro.Languages.Biml.Task
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstTaskNode item in Tasks)
+            if (_tasks != null)
             {
-                list.Add(item);
+                foreach (AstTaskNode item in _tasks)
+                {
+                    list.Add(item);
+                }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstContainerTaskBaseNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            DuplicateCollection(Tasks, result.Tasks, duplicateMapping);
+            result.ConstraintMode = ConstraintMode;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Tasks":
+                    return Tasks;
+                case "ConstraintMode":
+                    return ConstraintMode;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Tasks", Tasks);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ConstraintMode", ConstraintMode, default(ContainerConstraintMode));
         }
 
         public override bool StructureEquals(object value)

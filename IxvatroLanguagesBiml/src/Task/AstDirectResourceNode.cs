@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -38,7 +41,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
         }
 
-        [AstXNameBinding("Body", PropertyRole.Definition, SchemaType.Attribute, false)]
+        [AstXNameBinding("__self", PropertyRole.Definition, SchemaType.Self, false)]
         public string Body
         {
             get { return _body; }
@@ -52,31 +55,63 @@ namespace Ixvatro.Languages.Biml.Task
 
         public override string GetSchemaLocalName()
         {
-            return "DirectResource";
+            return "DirectInput";
         }
 
-        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        protected override void ParseSelf(XElement selfElement, ParserContext context)
         {
-            if (attribute.Name == "Body")
-            {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Body = value;
-                }
+            Body = GetElementText(selfElement);
+            selfElement.AddAnnotation(this);
+            selfElement.AddAnnotation("Body");
+            base.ParseSelf(selfElement, context);
+        }
 
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Body");
-                return;
+        protected override string GetBimlText()
+        {
+            return Body;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Body != null || base.HasAnyBimlChildNodes();
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstDirectResourceNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstDirectResourceNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
             }
 
-            base.ParseAttribute(attribute, context);
+            result.Body = Body;
         }
 
-        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
         {
-            base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "Body", Body, null);
+            switch (propertyName)
+            {
+                case "Body":
+                    return Body;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Body", Body, null);
         }
 
         public override bool StructureEquals(object value)

@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -28,7 +31,7 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Task
 {
-    public partial class AstForEachAdlsGen2LoopNode : AstContainerTaskBaseNode
+    public partial class AstForEachAdlsGen2LoopNode : AstForEachLoopNode
     {
         private AstConnectionBaseNode _connection;
         private int _connectionSetCount;
@@ -89,27 +92,13 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "FolderPath")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FolderPath = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FolderPath");
+                ParseAttributeValue<string>(attribute, "FolderPath", value => FolderPath = value);
                 return;
             }
 
             if (attribute.Name == "SearchRecursively")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SearchRecursively = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SearchRecursively");
+                ParseAttributeValue<bool>(attribute, "SearchRecursively", value => SearchRecursively = value);
                 return;
             }
 
@@ -148,6 +137,52 @@ namespace Ixvatro.Languages.Biml.Task
             EmitReferenceAttribute(builder, "ConnectionName", Connection);
             EmitAttribute(builder, "FolderPath", FolderPath, null);
             EmitAttribute(builder, "SearchRecursively", SearchRecursively, default(bool));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstForEachAdlsGen2LoopNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstForEachAdlsGen2LoopNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.FolderPath = FolderPath;
+            result.SearchRecursively = SearchRecursively;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Connection":
+                    return Connection;
+                case "FolderPath":
+                    return FolderPath;
+                case "SearchRecursively":
+                    return SearchRecursively;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FolderPath", FolderPath, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SearchRecursively", SearchRecursively, default(bool));
         }
 
         public override bool StructureEquals(object value)

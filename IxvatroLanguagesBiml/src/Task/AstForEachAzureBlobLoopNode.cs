@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -28,7 +31,7 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Task
 {
-    public partial class AstForEachAzureBlobLoopNode : AstContainerTaskBaseNode
+    public partial class AstForEachAzureBlobLoopNode : AstForEachLoopNode
     {
         private string _blobPath;
         private int _blobPathSetCount;
@@ -129,14 +132,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "BlobPath")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BlobPath = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BlobPath");
+                ParseAttributeValue<string>(attribute, "BlobPath", value => BlobPath = value);
                 return;
             }
 
@@ -148,66 +144,31 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "Container")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Container = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Container");
+                ParseAttributeValue<string>(attribute, "Container", value => Container = value);
                 return;
             }
 
             if (attribute.Name == "FileNamePattern")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FileNamePattern = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FileNamePattern");
+                ParseAttributeValue<string>(attribute, "FileNamePattern", value => FileNamePattern = value);
                 return;
             }
 
             if (attribute.Name == "SearchRecursively")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SearchRecursively = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SearchRecursively");
+                ParseAttributeValue<bool>(attribute, "SearchRecursively", value => SearchRecursively = value);
                 return;
             }
 
             if (attribute.Name == "TimeRangeFrom")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TimeRangeFrom = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TimeRangeFrom");
+                ParseAttributeValue<string>(attribute, "TimeRangeFrom", value => TimeRangeFrom = value);
                 return;
             }
 
             if (attribute.Name == "TimeRangeTo")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TimeRangeTo = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TimeRangeTo");
+                ParseAttributeValue<string>(attribute, "TimeRangeTo", value => TimeRangeTo = value);
                 return;
             }
 
@@ -250,6 +211,68 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "SearchRecursively", SearchRecursively, default(bool));
             EmitAttribute(builder, "TimeRangeFrom", TimeRangeFrom, null);
             EmitAttribute(builder, "TimeRangeTo", TimeRangeTo, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstForEachAzureBlobLoopNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstForEachAzureBlobLoopNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.BlobPath = BlobPath;
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.Container = Container;
+            result.FileNamePattern = FileNamePattern;
+            result.SearchRecursively = SearchRecursively;
+            result.TimeRangeFrom = TimeRangeFrom;
+            result.TimeRangeTo = TimeRangeTo;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "BlobPath":
+                    return BlobPath;
+                case "Connection":
+                    return Connection;
+                case "Container":
+                    return Container;
+                case "FileNamePattern":
+                    return FileNamePattern;
+                case "SearchRecursively":
+                    return SearchRecursively;
+                case "TimeRangeFrom":
+                    return TimeRangeFrom;
+                case "TimeRangeTo":
+                    return TimeRangeTo;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BlobPath", BlobPath, null);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Container", Container, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FileNamePattern", FileNamePattern, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SearchRecursively", SearchRecursively, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TimeRangeFrom", TimeRangeFrom, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TimeRangeTo", TimeRangeTo, null);
         }
 
         public override bool StructureEquals(object value)

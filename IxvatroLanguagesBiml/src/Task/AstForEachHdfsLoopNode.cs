@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -28,7 +31,7 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Task
 {
-    public partial class AstForEachHdfsLoopNode : AstContainerTaskBaseNode
+    public partial class AstForEachHdfsLoopNode : AstForEachLoopNode
     {
         private AstConnectionBaseNode _connection;
         private int _connectionSetCount;
@@ -38,7 +41,7 @@ namespace Ixvatro.Languages.Biml.Task
         private int _folderPathSetCount;
         private bool _searchRecursively;
         private int _searchRecursivelySetCount;
-        private string _useFullyQualifiedFileName;
+        private bool _useFullyQualifiedFileName;
         private int _useFullyQualifiedFileNameSetCount;
 
         public AstForEachHdfsLoopNode(IFrameworkItem parentItem)
@@ -81,7 +84,7 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [AstXNameBinding("UseFullyQualifiedFileName", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string UseFullyQualifiedFileName
+        public bool UseFullyQualifiedFileName
         {
             get { return _useFullyQualifiedFileName; }
             set { SetValue(ref _useFullyQualifiedFileName, value, "UseFullyQualifiedFileName", ref _useFullyQualifiedFileNameSetCount); }
@@ -107,53 +110,25 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "FileNamePattern")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FileNamePattern = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FileNamePattern");
+                ParseAttributeValue<string>(attribute, "FileNamePattern", value => FileNamePattern = value);
                 return;
             }
 
             if (attribute.Name == "FolderPath")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FolderPath = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FolderPath");
+                ParseAttributeValue<string>(attribute, "FolderPath", value => FolderPath = value);
                 return;
             }
 
             if (attribute.Name == "SearchRecursively")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SearchRecursively = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SearchRecursively");
+                ParseAttributeValue<bool>(attribute, "SearchRecursively", value => SearchRecursively = value);
                 return;
             }
 
             if (attribute.Name == "UseFullyQualifiedFileName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UseFullyQualifiedFileName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UseFullyQualifiedFileName");
+                ParseAttributeValue<bool>(attribute, "UseFullyQualifiedFileName", value => UseFullyQualifiedFileName = value);
                 return;
             }
 
@@ -193,7 +168,61 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "FileNamePattern", FileNamePattern, null);
             EmitAttribute(builder, "FolderPath", FolderPath, null);
             EmitAttribute(builder, "SearchRecursively", SearchRecursively, default(bool));
-            EmitAttribute(builder, "UseFullyQualifiedFileName", UseFullyQualifiedFileName, null);
+            EmitAttribute(builder, "UseFullyQualifiedFileName", UseFullyQualifiedFileName, default(bool));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstForEachHdfsLoopNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstForEachHdfsLoopNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.FileNamePattern = FileNamePattern;
+            result.FolderPath = FolderPath;
+            result.SearchRecursively = SearchRecursively;
+            result.UseFullyQualifiedFileName = UseFullyQualifiedFileName;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Connection":
+                    return Connection;
+                case "FileNamePattern":
+                    return FileNamePattern;
+                case "FolderPath":
+                    return FolderPath;
+                case "SearchRecursively":
+                    return SearchRecursively;
+                case "UseFullyQualifiedFileName":
+                    return UseFullyQualifiedFileName;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FileNamePattern", FileNamePattern, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FolderPath", FolderPath, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SearchRecursively", SearchRecursively, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UseFullyQualifiedFileName", UseFullyQualifiedFileName, default(bool));
         }
 
         public override bool StructureEquals(object value)

@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -38,7 +41,7 @@ namespace Ixvatro.Languages.Biml.Task
         private int _errorIfMessageTimeoutSetCount;
         private AstConnectionBaseNode _msmqConnection;
         private int _msmqConnectionSetCount;
-        private bool _receiveMessage;
+        private AstTaskResourceNode _receiveMessage;
         private int _receiveMessageSetCount;
         private string _receiveMessageFromPackageFilter;
         private int _receiveMessageFromPackageFilterSetCount;
@@ -46,7 +49,7 @@ namespace Ixvatro.Languages.Biml.Task
         private int _receiveMessageTimeoutSetCount;
         private bool _removeFromQueue;
         private int _removeFromQueueSetCount;
-        private bool _sendMessage;
+        private AstTaskResourceNode _sendMessage;
         private int _sendMessageSetCount;
         private MessageQueueTaskStringCompareType _stringCompareType;
         private int _stringCompareTypeSetCount;
@@ -96,11 +99,28 @@ namespace Ixvatro.Languages.Biml.Task
 
         partial void OnMsmqConnectionChanged();
 
-        [AstXNameBinding("ReceiveMessage", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool ReceiveMessage
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDirectResourceNode))]
+        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
+        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExternalFileResourceNode))]
+        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileResourceNode))]
+        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
+        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
+        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPackageResourceNode))]
+        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPersistFileResourceNode))]
+        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstStringVariableResourceNode))]
+        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariableResourceNode))]
+        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariablesResourceNode))]
+        public AstTaskResourceNode ReceiveMessage
         {
             get { return _receiveMessage; }
-            set { SetValue(ref _receiveMessage, value, "ReceiveMessage", ref _receiveMessageSetCount); }
+            set { SetChild(ref _receiveMessage, value, "ReceiveMessage", ref _receiveMessageSetCount); }
         }
 
         [AstXNameBinding("ReceiveMessageFromPackageFilter", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -124,11 +144,28 @@ namespace Ixvatro.Languages.Biml.Task
             set { SetValue(ref _removeFromQueue, value, "RemoveFromQueue", ref _removeFromQueueSetCount); }
         }
 
-        [AstXNameBinding("SendMessage", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool SendMessage
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDirectResourceNode))]
+        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
+        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExternalFileResourceNode))]
+        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileResourceNode))]
+        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
+        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
+        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPackageResourceNode))]
+        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPersistFileResourceNode))]
+        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstStringVariableResourceNode))]
+        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariableResourceNode))]
+        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariablesResourceNode))]
+        public AstTaskResourceNode SendMessage
         {
             get { return _sendMessage; }
-            set { SetValue(ref _sendMessage, value, "SendMessage", ref _sendMessageSetCount); }
+            set { SetChild(ref _sendMessage, value, "SendMessage", ref _sendMessageSetCount); }
         }
 
         [AstXNameBinding("StringCompareType", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -173,40 +210,19 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "DataFileOverWritable")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DataFileOverWritable = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DataFileOverWritable");
+                ParseAttributeValue<bool>(attribute, "DataFileOverWritable", value => DataFileOverWritable = value);
                 return;
             }
 
             if (attribute.Name == "EncryptionAlgorithm")
             {
-                MessageQueueTaskEncryptionAlgorithm value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EncryptionAlgorithm = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EncryptionAlgorithm");
+                ParseAttributeValue<MessageQueueTaskEncryptionAlgorithm>(attribute, "EncryptionAlgorithm", value => EncryptionAlgorithm = value);
                 return;
             }
 
             if (attribute.Name == "ErrorIfMessageTimeout")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ErrorIfMessageTimeout = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ErrorIfMessageTimeout");
+                ParseAttributeValue<bool>(attribute, "ErrorIfMessageTimeout", value => ErrorIfMessageTimeout = value);
                 return;
             }
 
@@ -216,124 +232,111 @@ namespace Ixvatro.Languages.Biml.Task
                 return;
             }
 
-            if (attribute.Name == "ReceiveMessage")
-            {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ReceiveMessage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ReceiveMessage");
-                return;
-            }
-
             if (attribute.Name == "ReceiveMessageFromPackageFilter")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ReceiveMessageFromPackageFilter = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ReceiveMessageFromPackageFilter");
+                ParseAttributeValue<string>(attribute, "ReceiveMessageFromPackageFilter", value => ReceiveMessageFromPackageFilter = value);
                 return;
             }
 
             if (attribute.Name == "ReceiveMessageTimeout")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ReceiveMessageTimeout = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ReceiveMessageTimeout");
+                ParseAttributeValue<int>(attribute, "ReceiveMessageTimeout", value => ReceiveMessageTimeout = value);
                 return;
             }
 
             if (attribute.Name == "RemoveFromQueue")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    RemoveFromQueue = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("RemoveFromQueue");
-                return;
-            }
-
-            if (attribute.Name == "SendMessage")
-            {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SendMessage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SendMessage");
+                ParseAttributeValue<bool>(attribute, "RemoveFromQueue", value => RemoveFromQueue = value);
                 return;
             }
 
             if (attribute.Name == "StringCompareType")
             {
-                MessageQueueTaskStringCompareType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    StringCompareType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("StringCompareType");
+                ParseAttributeValue<MessageQueueTaskStringCompareType>(attribute, "StringCompareType", value => StringCompareType = value);
                 return;
             }
 
             if (attribute.Name == "StringCompareValue")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    StringCompareValue = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("StringCompareValue");
+                ParseAttributeValue<string>(attribute, "StringCompareValue", value => StringCompareValue = value);
                 return;
             }
 
             if (attribute.Name == "Use2000Format")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Use2000Format = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Use2000Format");
+                ParseAttributeValue<bool>(attribute, "Use2000Format", value => Use2000Format = value);
                 return;
             }
 
             if (attribute.Name == "UseEncryption")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UseEncryption = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UseEncryption");
+                ParseAttributeValue<bool>(attribute, "UseEncryption", value => UseEncryption = value);
                 return;
             }
 
             base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
+            {
+                ReceiveMessage = ParseSingleton<AstTaskResourceNode>(child, "ReceiveMessage", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
+            {
+                SendMessage = ParseSingleton<AstTaskResourceNode>(child, "SendMessage", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        private AstTaskResourceNode CreateAstTaskResourceNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "TableResource":
+                    return new AstTableResourceNode(this);
+                case "DirectInput":
+                    return new AstDirectResourceNode(this);
+                case "EnvironmentVariableResource":
+                    return new AstEnvironmentVariableResourceNode(this);
+                case "ExternalFileResource":
+                    return new AstExternalFileResourceNode(this);
+                case "FileNameFromVariableResource":
+                    return new AstFileNameFromVariableResourceNode(this);
+                case "FileInput":
+                    return new AstFileResourceNode(this);
+                case "FlatFileResource":
+                    return new AstFlatFileResourceNode(this);
+                case "HadoopScriptResource":
+                    return new AstHadoopScriptResourceNode(this);
+                case "IndirectFileResource":
+                    return new AstIndirectFileResourceNode(this);
+                case "IndirectSqlServerResource":
+                    return new AstIndirectSqlServerResourceNode(this);
+                case "MaintenanceCleanupFolderTaskResource":
+                    return new AstMaintenanceCleanupFolderTaskResourceNode(this);
+                case "PackageResource":
+                    return new AstPackageResourceNode(this);
+                case "PersistFileResource":
+                    return new AstPersistFileResourceNode(this);
+                case "StringVariableResource":
+                    return new AstStringVariableResourceNode(this);
+                case "TableFromVariableResource":
+                    return new AstTableFromVariableResourceNode(this);
+                case "UnmanagedTableResource":
+                    return new AstUnmanagedTableResourceNode(this);
+                case "VariableInput":
+                    return new AstVariableResourceNode(this);
+                case "VariablesResource":
+                    return new AstVariablesResourceNode(this);
+                default:
+                    return null;
+            }
         }
 
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
@@ -369,15 +372,126 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "EncryptionAlgorithm", EncryptionAlgorithm, default(MessageQueueTaskEncryptionAlgorithm));
             EmitAttribute(builder, "ErrorIfMessageTimeout", ErrorIfMessageTimeout, default(bool));
             EmitReferenceAttribute(builder, "MsmqConnectionName", MsmqConnection);
-            EmitAttribute(builder, "ReceiveMessage", ReceiveMessage, default(bool));
             EmitAttribute(builder, "ReceiveMessageFromPackageFilter", ReceiveMessageFromPackageFilter, null);
             EmitAttribute(builder, "ReceiveMessageTimeout", ReceiveMessageTimeout, default(int));
             EmitAttribute(builder, "RemoveFromQueue", RemoveFromQueue, default(bool));
-            EmitAttribute(builder, "SendMessage", SendMessage, default(bool));
             EmitAttribute(builder, "StringCompareType", StringCompareType, default(MessageQueueTaskStringCompareType));
             EmitAttribute(builder, "StringCompareValue", StringCompareValue, null);
             EmitAttribute(builder, "Use2000Format", Use2000Format, default(bool));
             EmitAttribute(builder, "UseEncryption", UseEncryption, default(bool));
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitChild(builder, indentCount, ReceiveMessage) || hasChildren;
+            hasChildren = EmitChild(builder, indentCount, SendMessage) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return ReceiveMessage != null || SendMessage != null || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (ReceiveMessage != null)
+            {
+                list.Add(ReceiveMessage);
+            }
+            if (SendMessage != null)
+            {
+                list.Add(SendMessage);
+            }
+            return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstMessageQueueTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstMessageQueueTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.DataFileOverWritable = DataFileOverWritable;
+            result.EncryptionAlgorithm = EncryptionAlgorithm;
+            result.ErrorIfMessageTimeout = ErrorIfMessageTimeout;
+            result.MsmqConnection = DuplicateReference(MsmqConnection, duplicateMapping);
+            result.ReceiveMessage = DuplicateChild(ReceiveMessage, duplicateMapping);
+            result.ReceiveMessageFromPackageFilter = ReceiveMessageFromPackageFilter;
+            result.ReceiveMessageTimeout = ReceiveMessageTimeout;
+            result.RemoveFromQueue = RemoveFromQueue;
+            result.SendMessage = DuplicateChild(SendMessage, duplicateMapping);
+            result.StringCompareType = StringCompareType;
+            result.StringCompareValue = StringCompareValue;
+            result.Use2000Format = Use2000Format;
+            result.UseEncryption = UseEncryption;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "DataFileOverWritable":
+                    return DataFileOverWritable;
+                case "EncryptionAlgorithm":
+                    return EncryptionAlgorithm;
+                case "ErrorIfMessageTimeout":
+                    return ErrorIfMessageTimeout;
+                case "MsmqConnection":
+                    return MsmqConnection;
+                case "ReceiveMessage":
+                    return ReceiveMessage;
+                case "ReceiveMessageFromPackageFilter":
+                    return ReceiveMessageFromPackageFilter;
+                case "ReceiveMessageTimeout":
+                    return ReceiveMessageTimeout;
+                case "RemoveFromQueue":
+                    return RemoveFromQueue;
+                case "SendMessage":
+                    return SendMessage;
+                case "StringCompareType":
+                    return StringCompareType;
+                case "StringCompareValue":
+                    return StringCompareValue;
+                case "Use2000Format":
+                    return Use2000Format;
+                case "UseEncryption":
+                    return UseEncryption;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DataFileOverWritable", DataFileOverWritable, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EncryptionAlgorithm", EncryptionAlgorithm, default(MessageQueueTaskEncryptionAlgorithm));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ErrorIfMessageTimeout", ErrorIfMessageTimeout, default(bool));
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "MsmqConnection", MsmqConnection);
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ReceiveMessage", ReceiveMessage);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ReceiveMessageFromPackageFilter", ReceiveMessageFromPackageFilter, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ReceiveMessageTimeout", ReceiveMessageTimeout, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "RemoveFromQueue", RemoveFromQueue, default(bool));
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "SendMessage", SendMessage);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "StringCompareType", StringCompareType, default(MessageQueueTaskStringCompareType));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "StringCompareValue", StringCompareValue, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Use2000Format", Use2000Format, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UseEncryption", UseEncryption, default(bool));
         }
 
         public override bool StructureEquals(object value)
@@ -392,11 +506,11 @@ namespace Ixvatro.Languages.Biml.Task
                 && Equals(EncryptionAlgorithm, node.EncryptionAlgorithm)
                 && Equals(ErrorIfMessageTimeout, node.ErrorIfMessageTimeout)
                 && ReferenceStructureEquals(MsmqConnection, node.MsmqConnection)
-                && Equals(ReceiveMessage, node.ReceiveMessage)
+                && ChildStructureEquals(ReceiveMessage, node.ReceiveMessage)
                 && Equals(ReceiveMessageFromPackageFilter, node.ReceiveMessageFromPackageFilter)
                 && Equals(ReceiveMessageTimeout, node.ReceiveMessageTimeout)
                 && Equals(RemoveFromQueue, node.RemoveFromQueue)
-                && Equals(SendMessage, node.SendMessage)
+                && ChildStructureEquals(SendMessage, node.SendMessage)
                 && Equals(StringCompareType, node.StringCompareType)
                 && Equals(StringCompareValue, node.StringCompareValue)
                 && Equals(Use2000Format, node.Use2000Format)

@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -38,6 +41,8 @@ namespace Ixvatro.Languages.Biml.Task
         private int _isSensitiveSetCount;
         private string _value;
         private int _valueSetCount;
+        private IncludeInDebugDump _includeInDebugDump = IncludeInDebugDump.Default;
+        private int _includeInDebugDumpSetCount;
 
         public AstParameterNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -72,6 +77,13 @@ namespace Ixvatro.Languages.Biml.Task
             set { SetValue(ref _value, value, "Value", ref _valueSetCount); }
         }
 
+        [AstXNameBinding("IncludeInDebugDump", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public IncludeInDebugDump IncludeInDebugDump
+        {
+            get { return _includeInDebugDump; }
+            set { SetValue(ref _includeInDebugDump, value, "IncludeInDebugDump", ref _includeInDebugDumpSetCount); }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstParameterNode"; }
@@ -86,53 +98,31 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "DataType")
             {
-                TypeCode value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DataType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DataType");
+                ParseAttributeValue<TypeCode>(attribute, "DataType", value => DataType = value);
                 return;
             }
 
             if (attribute.Name == "IsRequired")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsRequired = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsRequired");
+                ParseAttributeValue<bool>(attribute, "IsRequired", value => IsRequired = value);
                 return;
             }
 
             if (attribute.Name == "IsSensitive")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsSensitive = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsSensitive");
+                ParseAttributeValue<bool>(attribute, "IsSensitive", value => IsSensitive = value);
                 return;
             }
 
             if (attribute.Name == "Value")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Value = value;
-                }
+                ParseAttributeValue<string>(attribute, "Value", value => Value = value);
+                return;
+            }
 
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Value");
+            if (attribute.Name == "IncludeInDebugDump")
+            {
+                ParseAttributeValue<IncludeInDebugDump>(attribute, "IncludeInDebugDump", value => IncludeInDebugDump = value);
                 return;
             }
 
@@ -146,6 +136,61 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "IsRequired", IsRequired, default(bool));
             EmitAttribute(builder, "IsSensitive", IsSensitive, default(bool));
             EmitAttribute(builder, "Value", Value, null);
+            EmitAttribute(builder, "IncludeInDebugDump", IncludeInDebugDump, IncludeInDebugDump.Default);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstParameterNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstParameterNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.DataType = DataType;
+            result.IsRequired = IsRequired;
+            result.IsSensitive = IsSensitive;
+            result.Value = Value;
+            result.IncludeInDebugDump = IncludeInDebugDump;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "DataType":
+                    return DataType;
+                case "IsRequired":
+                    return IsRequired;
+                case "IsSensitive":
+                    return IsSensitive;
+                case "Value":
+                    return Value;
+                case "IncludeInDebugDump":
+                    return IncludeInDebugDump;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DataType", DataType, default(TypeCode));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IsRequired", IsRequired, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IsSensitive", IsSensitive, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Value", Value, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IncludeInDebugDump", IncludeInDebugDump, IncludeInDebugDump.Default);
         }
 
         public override bool StructureEquals(object value)
@@ -159,7 +204,8 @@ namespace Ixvatro.Languages.Biml.Task
             return Equals(DataType, node.DataType)
                 && Equals(IsRequired, node.IsRequired)
                 && Equals(IsSensitive, node.IsSensitive)
-                && Equals(Value, node.Value);
+                && Equals(Value, node.Value)
+                && Equals(IncludeInDebugDump, node.IncludeInDebugDump);
         }
     }
 }

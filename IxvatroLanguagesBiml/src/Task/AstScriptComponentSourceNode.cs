@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -30,7 +33,7 @@ namespace Ixvatro.Languages.Biml.Task
 {
     public partial class AstScriptComponentSourceNode : AstSourceTransformationNode
     {
-        private string _materializedScriptProject;
+        private AstComponentScriptProjectNode _materializedScriptProject;
         private int _materializedScriptProjectSetCount;
         private string _projectCoreName;
         private int _projectCoreNameSetCount;
@@ -44,12 +47,18 @@ namespace Ixvatro.Languages.Biml.Task
         {
         }
 
-        [AstXNameBinding("MaterializedScriptProject", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string MaterializedScriptProject
+        [AstXNameBinding("MaterializedScriptProjectName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstComponentScriptProjectNode MaterializedScriptProject
         {
             get { return _materializedScriptProject; }
-            set { SetValue(ref _materializedScriptProject, value, "MaterializedScriptProject", ref _materializedScriptProjectSetCount); }
+            set
+            {
+                SetReference(ref _materializedScriptProject, value, "MaterializedScriptProject", ref _materializedScriptProjectSetCount);
+                OnMaterializedScriptProjectChanged();
+            }
         }
+
+        partial void OnMaterializedScriptProjectChanged();
 
         [AstXNameBinding("ProjectCoreName", PropertyRole.Definition, SchemaType.Attribute, false)]
         public string ProjectCoreName
@@ -84,68 +93,116 @@ namespace Ixvatro.Languages.Biml.Task
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            if (attribute.Name == "MaterializedScriptProject")
+            if (attribute.Name == "MaterializedScriptProjectName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MaterializedScriptProject = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MaterializedScriptProject");
+                AddUnboundReference("MaterializedScriptProject", attribute, context);
                 return;
             }
 
             if (attribute.Name == "ProjectCoreName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ProjectCoreName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ProjectCoreName");
+                ParseAttributeValue<string>(attribute, "ProjectCoreName", value => ProjectCoreName = value);
                 return;
             }
 
             if (attribute.Name == "ReadOnlyVariables")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ReadOnlyVariables = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ReadOnlyVariables");
+                ParseAttributeValue<bool>(attribute, "ReadOnlyVariables", value => ReadOnlyVariables = value);
                 return;
             }
 
             if (attribute.Name == "ReadWriteVariables")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ReadWriteVariables = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ReadWriteVariables");
+                ParseAttributeValue<bool>(attribute, "ReadWriteVariables", value => ReadWriteVariables = value);
                 return;
             }
 
             base.ParseAttribute(attribute, context);
         }
 
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "MaterializedScriptProject")
+            {
+                AstComponentScriptProjectNode referenceValue = LookupReference<AstComponentScriptProjectNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    MaterializedScriptProject = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "MaterializedScriptProject")
+            {
+                MaterializedScriptProject = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "MaterializedScriptProject", MaterializedScriptProject, null);
+            EmitReferenceAttribute(builder, "MaterializedScriptProjectName", MaterializedScriptProject);
             EmitAttribute(builder, "ProjectCoreName", ProjectCoreName, null);
             EmitAttribute(builder, "ReadOnlyVariables", ReadOnlyVariables, default(bool));
             EmitAttribute(builder, "ReadWriteVariables", ReadWriteVariables, default(bool));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstScriptComponentSourceNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstScriptComponentSourceNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.MaterializedScriptProject = DuplicateReference(MaterializedScriptProject, duplicateMapping);
+            result.ProjectCoreName = ProjectCoreName;
+            result.ReadOnlyVariables = ReadOnlyVariables;
+            result.ReadWriteVariables = ReadWriteVariables;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "MaterializedScriptProject":
+                    return MaterializedScriptProject;
+                case "ProjectCoreName":
+                    return ProjectCoreName;
+                case "ReadOnlyVariables":
+                    return ReadOnlyVariables;
+                case "ReadWriteVariables":
+                    return ReadWriteVariables;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "MaterializedScriptProject", MaterializedScriptProject);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ProjectCoreName", ProjectCoreName, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ReadOnlyVariables", ReadOnlyVariables, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ReadWriteVariables", ReadWriteVariables, default(bool));
         }
 
         public override bool StructureEquals(object value)
@@ -156,7 +213,7 @@ namespace Ixvatro.Languages.Biml.Task
                 return false;
             }
 
-            return Equals(MaterializedScriptProject, node.MaterializedScriptProject)
+            return ReferenceStructureEquals(MaterializedScriptProject, node.MaterializedScriptProject)
                 && Equals(ProjectCoreName, node.ProjectCoreName)
                 && Equals(ReadOnlyVariables, node.ReadOnlyVariables)
                 && Equals(ReadWriteVariables, node.ReadWriteVariables);

@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -28,11 +31,9 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Task
 {
-    public partial class AstTaskEventHandlerNode : AstNode
+    public partial class AstTaskEventHandlerNode : AstContainerTaskBaseNode
     {
-        private bool _disableEventHandlers;
-        private int _disableEventHandlersSetCount;
-        private string _eventType;
+        private EventType _eventType = EventType.OnError;
         private int _eventTypeSetCount;
         private TaskScriptLanguageType _language;
         private int _languageSetCount;
@@ -42,15 +43,8 @@ namespace Ixvatro.Languages.Biml.Task
         {
         }
 
-        [AstXNameBinding("DisableEventHandlers", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool DisableEventHandlers
-        {
-            get { return _disableEventHandlers; }
-            set { SetValue(ref _disableEventHandlers, value, "DisableEventHandlers", ref _disableEventHandlersSetCount); }
-        }
-
         [AstXNameBinding("EventType", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string EventType
+        public EventType EventType
         {
             get { return _eventType; }
             set { SetValue(ref _eventType, value, "EventType", ref _eventTypeSetCount); }
@@ -70,47 +64,20 @@ namespace Ixvatro.Languages.Biml.Task
 
         public override string GetSchemaLocalName()
         {
-            return "TaskEventHandler";
+            return "Event";
         }
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            if (attribute.Name == "DisableEventHandlers")
-            {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DisableEventHandlers = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DisableEventHandlers");
-                return;
-            }
-
             if (attribute.Name == "EventType")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EventType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EventType");
+                ParseAttributeValue<EventType>(attribute, "EventType", value => EventType = value);
                 return;
             }
 
             if (attribute.Name == "Language")
             {
-                TaskScriptLanguageType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Language = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Language");
+                ParseAttributeValue<TaskScriptLanguageType>(attribute, "Language", value => Language = value);
                 return;
             }
 
@@ -120,9 +87,50 @@ namespace Ixvatro.Languages.Biml.Task
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "DisableEventHandlers", DisableEventHandlers, default(bool));
-            EmitAttribute(builder, "EventType", EventType, null);
+            EmitAttribute(builder, "EventType", EventType, EventType.OnError);
             EmitAttribute(builder, "Language", Language, default(TaskScriptLanguageType));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstTaskEventHandlerNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTaskEventHandlerNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.EventType = EventType;
+            result.Language = Language;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "EventType":
+                    return EventType;
+                case "Language":
+                    return Language;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EventType", EventType, EventType.OnError);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Language", Language, default(TaskScriptLanguageType));
         }
 
         public override bool StructureEquals(object value)
@@ -133,8 +141,7 @@ namespace Ixvatro.Languages.Biml.Task
                 return false;
             }
 
-            return Equals(DisableEventHandlers, node.DisableEventHandlers)
-                && Equals(EventType, node.EventType)
+            return Equals(EventType, node.EventType)
                 && Equals(Language, node.Language);
         }
     }

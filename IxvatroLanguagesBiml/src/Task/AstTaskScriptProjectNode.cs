@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -28,15 +31,11 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Task
 {
-    public partial class AstTaskScriptProjectNode : AstNamedNode
+    public partial class AstTaskScriptProjectNode : AstScriptProjectNode
     {
         private string _entryPoint;
         private int _entryPointSetCount;
         private VulcanCollection<AstScriptProjectFileBaseNode> _files;
-        private bool _readOnlyVariables;
-        private int _readOnlyVariablesSetCount;
-        private bool _readWriteVariables;
-        private int _readWriteVariablesSetCount;
         private ScriptProjectLanguage _scriptLanguage;
         private int _scriptLanguageSetCount;
         private int _targetFrameworkVersion;
@@ -62,20 +61,6 @@ namespace Ixvatro.Languages.Biml.Task
         public VulcanCollection<AstScriptProjectFileBaseNode> Files
         {
             get { return _files; }
-        }
-
-        [AstXNameBinding("ReadOnlyVariables", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool ReadOnlyVariables
-        {
-            get { return _readOnlyVariables; }
-            set { SetValue(ref _readOnlyVariables, value, "ReadOnlyVariables", ref _readOnlyVariablesSetCount); }
-        }
-
-        [AstXNameBinding("ReadWriteVariables", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool ReadWriteVariables
-        {
-            get { return _readWriteVariables; }
-            set { SetValue(ref _readWriteVariables, value, "ReadWriteVariables", ref _readWriteVariablesSetCount); }
         }
 
         [AstXNameBinding("ScriptLanguage", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -113,99 +98,38 @@ namespace Ixvatro.Languages.Biml.Task
 
         public override string GetSchemaLocalName()
         {
-            return "TaskScriptProject";
+            return "ScriptTaskProject";
         }
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
             if (attribute.Name == "EntryPoint")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EntryPoint = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EntryPoint");
-                return;
-            }
-
-            if (attribute.Name == "ReadOnlyVariables")
-            {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ReadOnlyVariables = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ReadOnlyVariables");
-                return;
-            }
-
-            if (attribute.Name == "ReadWriteVariables")
-            {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ReadWriteVariables = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ReadWriteVariables");
+                ParseAttributeValue<string>(attribute, "EntryPoint", value => EntryPoint = value);
                 return;
             }
 
             if (attribute.Name == "ScriptLanguage")
             {
-                ScriptProjectLanguage value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ScriptLanguage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ScriptLanguage");
+                ParseAttributeValue<ScriptProjectLanguage>(attribute, "ScriptLanguage", value => ScriptLanguage = value);
                 return;
             }
 
             if (attribute.Name == "TargetFrameworkVersion")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TargetFrameworkVersion = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TargetFrameworkVersion");
+                ParseAttributeValue<int>(attribute, "TargetFrameworkVersion", value => TargetFrameworkVersion = value);
                 return;
             }
 
             if (attribute.Name == "VstaMajorVersion")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    VstaMajorVersion = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("VstaMajorVersion");
+                ParseAttributeValue<int>(attribute, "VstaMajorVersion", value => VstaMajorVersion = value);
                 return;
             }
 
             if (attribute.Name == "VstaMinorVersion")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    VstaMinorVersion = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("VstaMinorVersion");
+                ParseAttributeValue<int>(attribute, "VstaMinorVersion", value => VstaMinorVersion = value);
                 return;
             }
 
@@ -216,7 +140,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (IsElement(child, "Files", context))
             {
-                ParseCollection(child, Files, context, elementName => null);
+                ParseCollection<AstScriptProjectFileBaseNode>(child, Files, context, elementName => null);
                 return;
             }
 
@@ -227,8 +151,6 @@ namespace Ixvatro.Languages.Biml.Task
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "EntryPoint", EntryPoint, null);
-            EmitAttribute(builder, "ReadOnlyVariables", ReadOnlyVariables, default(bool));
-            EmitAttribute(builder, "ReadWriteVariables", ReadWriteVariables, default(bool));
             EmitAttribute(builder, "ScriptLanguage", ScriptLanguage, default(ScriptProjectLanguage));
             EmitAttribute(builder, "TargetFrameworkVersion", TargetFrameworkVersion, default(int));
             EmitAttribute(builder, "VstaMajorVersion", VstaMajorVersion, default(int));
@@ -250,11 +172,72 @@ namespace Ixvatro.Languages.Biml.Task
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstScriptProjectFileBaseNode item in Files)
+            if (_files != null)
             {
-                list.Add(item);
+                foreach (AstScriptProjectFileBaseNode item in _files)
+                {
+                    list.Add(item);
+                }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstTaskScriptProjectNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTaskScriptProjectNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.EntryPoint = EntryPoint;
+            DuplicateCollection(Files, result.Files, duplicateMapping);
+            result.ScriptLanguage = ScriptLanguage;
+            result.TargetFrameworkVersion = TargetFrameworkVersion;
+            result.VstaMajorVersion = VstaMajorVersion;
+            result.VstaMinorVersion = VstaMinorVersion;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "EntryPoint":
+                    return EntryPoint;
+                case "Files":
+                    return Files;
+                case "ScriptLanguage":
+                    return ScriptLanguage;
+                case "TargetFrameworkVersion":
+                    return TargetFrameworkVersion;
+                case "VstaMajorVersion":
+                    return VstaMajorVersion;
+                case "VstaMinorVersion":
+                    return VstaMinorVersion;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EntryPoint", EntryPoint, null);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Files", Files);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ScriptLanguage", ScriptLanguage, default(ScriptProjectLanguage));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TargetFrameworkVersion", TargetFrameworkVersion, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "VstaMajorVersion", VstaMajorVersion, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "VstaMinorVersion", VstaMinorVersion, default(int));
         }
 
         public override bool StructureEquals(object value)
@@ -267,8 +250,6 @@ namespace Ixvatro.Languages.Biml.Task
 
             return Equals(EntryPoint, node.EntryPoint)
                 && CollectionStructureEquals(Files, node.Files)
-                && Equals(ReadOnlyVariables, node.ReadOnlyVariables)
-                && Equals(ReadWriteVariables, node.ReadWriteVariables)
                 && Equals(ScriptLanguage, node.ScriptLanguage)
                 && Equals(TargetFrameworkVersion, node.TargetFrameworkVersion)
                 && Equals(VstaMajorVersion, node.VstaMajorVersion)

@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -44,6 +47,8 @@ namespace Ixvatro.Languages.Biml.Task
         private int _pathAnnotationSetCount;
         private string _pipelinePathRefId;
         private int _pipelinePathRefIdSetCount;
+        private string _ssisName;
+        private int _ssisNameSetCount;
 
         public AstTaskflowInputPathNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -105,6 +110,13 @@ namespace Ixvatro.Languages.Biml.Task
             set { SetValue(ref _pipelinePathRefId, value, "PipelinePathRefId", ref _pipelinePathRefIdSetCount); }
         }
 
+        [AstXNameBinding("SsisName", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string SsisName
+        {
+            get { return _ssisName; }
+            set { SetValue(ref _ssisName, value, "SsisName", ref _ssisNameSetCount); }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstTaskflowInputPathNode"; }
@@ -125,79 +137,43 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "EvaluationOperation")
             {
-                TaskEvaluationOperationType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EvaluationOperation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EvaluationOperation");
+                ParseAttributeValue<TaskEvaluationOperationType>(attribute, "EvaluationOperation", value => EvaluationOperation = value);
                 return;
             }
 
             if (attribute.Name == "EvaluationValue")
             {
-                TaskEvaluationOperationValue value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EvaluationValue = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EvaluationValue");
+                ParseAttributeValue<TaskEvaluationOperationValue>(attribute, "EvaluationValue", value => EvaluationValue = value);
                 return;
             }
 
             if (attribute.Name == "Expression")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Expression = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Expression");
+                ParseAttributeValue<string>(attribute, "Expression", value => Expression = value);
                 return;
             }
 
             if (attribute.Name == "SsisObjectName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SsisObjectName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SsisObjectName");
+                ParseAttributeValue<string>(attribute, "SsisObjectName", value => SsisObjectName = value);
                 return;
             }
 
             if (attribute.Name == "PathAnnotation")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PathAnnotation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PathAnnotation");
+                ParseAttributeValue<string>(attribute, "PathAnnotation", value => PathAnnotation = value);
                 return;
             }
 
             if (attribute.Name == "PipelinePathRefId")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PipelinePathRefId = value;
-                }
+                ParseAttributeValue<string>(attribute, "PipelinePathRefId", value => PipelinePathRefId = value);
+                return;
+            }
 
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PipelinePathRefId");
+            if (attribute.Name == "SsisName")
+            {
+                ParseAttributeValue<string>(attribute, "SsisName", value => SsisName = value);
                 return;
             }
 
@@ -240,6 +216,7 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "SsisObjectName", SsisObjectName, null);
             EmitAttribute(builder, "PathAnnotation", PathAnnotation, null);
             EmitAttribute(builder, "PipelinePathRefId", PipelinePathRefId, null);
+            EmitAttribute(builder, "SsisName", SsisName, null);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -250,6 +227,72 @@ namespace Ixvatro.Languages.Biml.Task
             {
                 ReportRequired(validationReporter, "OutputPath");
             }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstTaskflowInputPathNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTaskflowInputPathNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.OutputPath = DuplicateReference(OutputPath, duplicateMapping);
+            result.EvaluationOperation = EvaluationOperation;
+            result.EvaluationValue = EvaluationValue;
+            result.Expression = Expression;
+            result.SsisObjectName = SsisObjectName;
+            result.PathAnnotation = PathAnnotation;
+            result.PipelinePathRefId = PipelinePathRefId;
+            result.SsisName = SsisName;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "OutputPath":
+                    return OutputPath;
+                case "EvaluationOperation":
+                    return EvaluationOperation;
+                case "EvaluationValue":
+                    return EvaluationValue;
+                case "Expression":
+                    return Expression;
+                case "SsisObjectName":
+                    return SsisObjectName;
+                case "PathAnnotation":
+                    return PathAnnotation;
+                case "PipelinePathRefId":
+                    return PipelinePathRefId;
+                case "SsisName":
+                    return SsisName;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "OutputPath", OutputPath);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EvaluationOperation", EvaluationOperation, TaskEvaluationOperationType.Constraint);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EvaluationValue", EvaluationValue, TaskEvaluationOperationValue.Success);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Expression", Expression, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SsisObjectName", SsisObjectName, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "PathAnnotation", PathAnnotation, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "PipelinePathRefId", PipelinePathRefId, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SsisName", SsisName, null);
         }
 
         public override bool StructureEquals(object value)
@@ -266,7 +309,8 @@ namespace Ixvatro.Languages.Biml.Task
                 && Equals(Expression, node.Expression)
                 && Equals(SsisObjectName, node.SsisObjectName)
                 && Equals(PathAnnotation, node.PathAnnotation)
-                && Equals(PipelinePathRefId, node.PipelinePathRefId);
+                && Equals(PipelinePathRefId, node.PipelinePathRefId)
+                && Equals(SsisName, node.SsisName);
         }
     }
 }

@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -36,10 +39,14 @@ namespace Ixvatro.Languages.Biml.Task
         private int _enableJobsAtDestinationSetCount;
         private AstConnectionBaseNode _sourceConnection;
         private int _sourceConnectionSetCount;
+        private TransferTaskObjectExistsOption _ifObjectExists = TransferTaskObjectExistsOption.Fail;
+        private int _ifObjectExistsSetCount;
+        private List<string> _jobs;
 
         public AstTransferJobsTaskNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _jobs = new List<string>();
         }
 
         [AstXNameBinding("DestinationConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
@@ -75,6 +82,19 @@ namespace Ixvatro.Languages.Biml.Task
 
         partial void OnSourceConnectionChanged();
 
+        [AstXNameBinding("IfObjectExists", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public TransferTaskObjectExistsOption IfObjectExists
+        {
+            get { return _ifObjectExists; }
+            set { SetValue(ref _ifObjectExists, value, "IfObjectExists", ref _ifObjectExistsSetCount); }
+        }
+
+        [AstXNameBinding("Job", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<string> Jobs
+        {
+            get { return _jobs; }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstTransferJobsTaskNode"; }
@@ -95,14 +115,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "EnableJobsAtDestination")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EnableJobsAtDestination = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EnableJobsAtDestination");
+                ParseAttributeValue<bool>(attribute, "EnableJobsAtDestination", value => EnableJobsAtDestination = value);
                 return;
             }
 
@@ -112,7 +125,24 @@ namespace Ixvatro.Languages.Biml.Task
                 return;
             }
 
+            if (attribute.Name == "IfObjectExists")
+            {
+                ParseAttributeValue<TransferTaskObjectExistsOption>(attribute, "IfObjectExists", value => IfObjectExists = value);
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Jobs", context))
+            {
+                ParseValueList(child, Jobs);
+                return;
+            }
+
+            base.ParseChild(child, context);
         }
 
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
@@ -162,6 +192,80 @@ namespace Ixvatro.Languages.Biml.Task
             EmitReferenceAttribute(builder, "DestinationConnectionName", DestinationConnection);
             EmitAttribute(builder, "EnableJobsAtDestination", EnableJobsAtDestination, default(bool));
             EmitReferenceAttribute(builder, "SourceConnectionName", SourceConnection);
+            EmitAttribute(builder, "IfObjectExists", IfObjectExists, TransferTaskObjectExistsOption.Fail);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitValueList(builder, indentCount, "Jobs", "Job", Jobs) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Jobs.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstTransferJobsTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTransferJobsTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.DestinationConnection = DuplicateReference(DestinationConnection, duplicateMapping);
+            result.EnableJobsAtDestination = EnableJobsAtDestination;
+            result.SourceConnection = DuplicateReference(SourceConnection, duplicateMapping);
+            result.IfObjectExists = IfObjectExists;
+            result.Jobs.Clear();
+            result.Jobs.AddRange(Jobs);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "DestinationConnection":
+                    return DestinationConnection;
+                case "EnableJobsAtDestination":
+                    return EnableJobsAtDestination;
+                case "SourceConnection":
+                    return SourceConnection;
+                case "IfObjectExists":
+                    return IfObjectExists;
+                case "Jobs":
+                    return Jobs;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "DestinationConnection", DestinationConnection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EnableJobsAtDestination", EnableJobsAtDestination, default(bool));
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "SourceConnection", SourceConnection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IfObjectExists", IfObjectExists, TransferTaskObjectExistsOption.Fail);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Jobs", Jobs);
         }
 
         public override bool StructureEquals(object value)
@@ -174,7 +278,9 @@ namespace Ixvatro.Languages.Biml.Task
 
             return ReferenceStructureEquals(DestinationConnection, node.DestinationConnection)
                 && Equals(EnableJobsAtDestination, node.EnableJobsAtDestination)
-                && ReferenceStructureEquals(SourceConnection, node.SourceConnection);
+                && ReferenceStructureEquals(SourceConnection, node.SourceConnection)
+                && Equals(IfObjectExists, node.IfObjectExists)
+                && System.Linq.Enumerable.SequenceEqual(Jobs, node.Jobs);
         }
     }
 }

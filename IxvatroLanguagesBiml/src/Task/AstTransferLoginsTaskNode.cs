@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -38,10 +41,16 @@ namespace Ixvatro.Languages.Biml.Task
         private int _loginsToTransferSetCount;
         private AstConnectionBaseNode _sourceConnection;
         private int _sourceConnectionSetCount;
+        private TransferTaskObjectExistsOption _ifObjectExists = TransferTaskObjectExistsOption.Fail;
+        private int _ifObjectExistsSetCount;
+        private List<string> _databases;
+        private List<string> _logins;
 
         public AstTransferLoginsTaskNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _databases = new List<string>();
+            _logins = new List<string>();
         }
 
         [AstXNameBinding("CopySids", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -84,6 +93,25 @@ namespace Ixvatro.Languages.Biml.Task
 
         partial void OnSourceConnectionChanged();
 
+        [AstXNameBinding("IfObjectExists", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public TransferTaskObjectExistsOption IfObjectExists
+        {
+            get { return _ifObjectExists; }
+            set { SetValue(ref _ifObjectExists, value, "IfObjectExists", ref _ifObjectExistsSetCount); }
+        }
+
+        [AstXNameBinding("Databas", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<string> Databases
+        {
+            get { return _databases; }
+        }
+
+        [AstXNameBinding("Login", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<string> Logins
+        {
+            get { return _logins; }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstTransferLoginsTaskNode"; }
@@ -98,14 +126,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "CopySids")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopySids = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopySids");
+                ParseAttributeValue<bool>(attribute, "CopySids", value => CopySids = value);
                 return;
             }
 
@@ -117,14 +138,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "LoginsToTransfer")
             {
-                TransferLoginsTaskLoginsToTransfer value;
-                if (TryParseValue(attribute, out value))
-                {
-                    LoginsToTransfer = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("LoginsToTransfer");
+                ParseAttributeValue<TransferLoginsTaskLoginsToTransfer>(attribute, "LoginsToTransfer", value => LoginsToTransfer = value);
                 return;
             }
 
@@ -134,7 +148,30 @@ namespace Ixvatro.Languages.Biml.Task
                 return;
             }
 
+            if (attribute.Name == "IfObjectExists")
+            {
+                ParseAttributeValue<TransferTaskObjectExistsOption>(attribute, "IfObjectExists", value => IfObjectExists = value);
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Databases", context))
+            {
+                ParseValueList(child, Databases);
+                return;
+            }
+
+            if (IsElement(child, "Logins", context))
+            {
+                ParseValueList(child, Logins);
+                return;
+            }
+
+            base.ParseChild(child, context);
         }
 
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
@@ -185,6 +222,90 @@ namespace Ixvatro.Languages.Biml.Task
             EmitReferenceAttribute(builder, "DestinationConnectionName", DestinationConnection);
             EmitAttribute(builder, "LoginsToTransfer", LoginsToTransfer, default(TransferLoginsTaskLoginsToTransfer));
             EmitReferenceAttribute(builder, "SourceConnectionName", SourceConnection);
+            EmitAttribute(builder, "IfObjectExists", IfObjectExists, TransferTaskObjectExistsOption.Fail);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitValueList(builder, indentCount, "Databases", "Databas", Databases) || hasChildren;
+            hasChildren = EmitValueList(builder, indentCount, "Logins", "Login", Logins) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Databases.Count > 0 || Logins.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstTransferLoginsTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTransferLoginsTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.CopySids = CopySids;
+            result.DestinationConnection = DuplicateReference(DestinationConnection, duplicateMapping);
+            result.LoginsToTransfer = LoginsToTransfer;
+            result.SourceConnection = DuplicateReference(SourceConnection, duplicateMapping);
+            result.IfObjectExists = IfObjectExists;
+            result.Databases.Clear();
+            result.Databases.AddRange(Databases);
+            result.Logins.Clear();
+            result.Logins.AddRange(Logins);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "CopySids":
+                    return CopySids;
+                case "DestinationConnection":
+                    return DestinationConnection;
+                case "LoginsToTransfer":
+                    return LoginsToTransfer;
+                case "SourceConnection":
+                    return SourceConnection;
+                case "IfObjectExists":
+                    return IfObjectExists;
+                case "Databases":
+                    return Databases;
+                case "Logins":
+                    return Logins;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopySids", CopySids, default(bool));
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "DestinationConnection", DestinationConnection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "LoginsToTransfer", LoginsToTransfer, default(TransferLoginsTaskLoginsToTransfer));
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "SourceConnection", SourceConnection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IfObjectExists", IfObjectExists, TransferTaskObjectExistsOption.Fail);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Databases", Databases);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Logins", Logins);
         }
 
         public override bool StructureEquals(object value)
@@ -198,7 +319,10 @@ namespace Ixvatro.Languages.Biml.Task
             return Equals(CopySids, node.CopySids)
                 && ReferenceStructureEquals(DestinationConnection, node.DestinationConnection)
                 && Equals(LoginsToTransfer, node.LoginsToTransfer)
-                && ReferenceStructureEquals(SourceConnection, node.SourceConnection);
+                && ReferenceStructureEquals(SourceConnection, node.SourceConnection)
+                && Equals(IfObjectExists, node.IfObjectExists)
+                && System.Linq.Enumerable.SequenceEqual(Databases, node.Databases)
+                && System.Linq.Enumerable.SequenceEqual(Logins, node.Logins);
         }
     }
 }

@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -30,7 +33,7 @@ namespace Ixvatro.Languages.Biml.Task
 {
     public partial class AstUnmanagedTableResourceNode : AstTaskResourceNode
     {
-        private AstTableNode _table;
+        private string _table;
         private int _tableSetCount;
 
         public AstUnmanagedTableResourceNode(IFrameworkItem parentItem)
@@ -38,18 +41,12 @@ namespace Ixvatro.Languages.Biml.Task
         {
         }
 
-        [AstXNameBinding("TableName", PropertyRole.Reference, SchemaType.Attribute, false)]
-        public AstTableNode Table
+        [AstXNameBinding("Table", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Table
         {
             get { return _table; }
-            set
-            {
-                SetReference(ref _table, value, "Table", ref _tableSetCount);
-                OnTableChanged();
-            }
+            set { SetValue(ref _table, value, "Table", ref _tableSetCount); }
         }
-
-        partial void OnTableChanged();
 
         public static new string FriendlyTypeNameStatic
         {
@@ -63,45 +60,57 @@ namespace Ixvatro.Languages.Biml.Task
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            if (attribute.Name == "TableName")
+            if (attribute.Name == "Table")
             {
-                AddUnboundReference("Table", attribute, context);
+                ParseAttributeValue<string>(attribute, "Table", value => Table = value);
                 return;
             }
 
             base.ParseAttribute(attribute, context);
         }
 
-        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
-        {
-            if (propertyName == "Table")
-            {
-                AstTableNode referenceValue = LookupReference<AstTableNode>(symbolTable, value);
-                if (referenceValue != null)
-                {
-                    Table = referenceValue;
-                    return true;
-                }
-            }
-
-            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
-        }
-
-        [EditorBrowsable(EditorBrowsableState.Advanced)]
-        public override void ForceNull(string propertyName, int collectionIndex)
-        {
-            if (propertyName == "Table")
-            {
-                Table = null;
-            }
-
-            base.ForceNull(propertyName, collectionIndex);
-        }
-
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitReferenceAttribute(builder, "TableName", Table);
+            EmitAttribute(builder, "Table", Table, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstUnmanagedTableResourceNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstUnmanagedTableResourceNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Table = Table;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Table":
+                    return Table;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Table", Table, null);
         }
 
         public override bool StructureEquals(object value)
@@ -112,7 +121,7 @@ namespace Ixvatro.Languages.Biml.Task
                 return false;
             }
 
-            return ReferenceStructureEquals(Table, node.Table);
+            return Equals(Table, node.Table);
         }
     }
 }

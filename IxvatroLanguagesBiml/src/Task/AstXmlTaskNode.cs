@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -30,17 +33,17 @@ namespace Ixvatro.Languages.Biml.Task
 {
     public partial class AstXmlTaskNode : AstTaskNode
     {
-        private string _destination;
+        private AstTaskResourceNode _destination;
         private int _destinationSetCount;
         private XmlTaskDiffAlgorithm _diffAlgorithm;
         private int _diffAlgorithmSetCount;
-        private string _diffGramDestination;
+        private AstTaskResourceNode _diffGramDestination;
         private int _diffGramDestinationSetCount;
         private bool _failOnDifference;
         private int _failOnDifferenceSetCount;
         private bool _failOnValidationFail;
         private int _failOnValidationFailSetCount;
-        private string _mergeXPathSource;
+        private AstTaskResourceNode _mergeXPathSource;
         private int _mergeXPathSourceSetCount;
         private XmlTaskOperationType _operationType;
         private int _operationTypeSetCount;
@@ -50,25 +53,44 @@ namespace Ixvatro.Languages.Biml.Task
         private int _putResultInOneNodeSetCount;
         private bool _saveOperationResult;
         private int _saveOperationResultSetCount;
-        private string _secondOperand;
+        private AstTaskResourceNode _secondOperand;
         private int _secondOperandSetCount;
-        private string _source;
+        private AstTaskResourceNode _source;
         private int _sourceSetCount;
         private XmlTaskValidationType _validationType;
         private int _validationTypeSetCount;
         private XmlTaskXPathOperation _xPathOperation;
         private int _xPathOperationSetCount;
+        private List<XmlTaskDiffOptions> _diffOptions;
 
         public AstXmlTaskNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _diffOptions = new List<XmlTaskDiffOptions>();
         }
 
-        [AstXNameBinding("Destination", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string Destination
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDirectResourceNode))]
+        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
+        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExternalFileResourceNode))]
+        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileResourceNode))]
+        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
+        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
+        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPackageResourceNode))]
+        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPersistFileResourceNode))]
+        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstStringVariableResourceNode))]
+        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariableResourceNode))]
+        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariablesResourceNode))]
+        public AstTaskResourceNode Destination
         {
             get { return _destination; }
-            set { SetValue(ref _destination, value, "Destination", ref _destinationSetCount); }
+            set { SetChild(ref _destination, value, "Destination", ref _destinationSetCount); }
         }
 
         [AstXNameBinding("DiffAlgorithm", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -78,11 +100,28 @@ namespace Ixvatro.Languages.Biml.Task
             set { SetValue(ref _diffAlgorithm, value, "DiffAlgorithm", ref _diffAlgorithmSetCount); }
         }
 
-        [AstXNameBinding("DiffGramDestination", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string DiffGramDestination
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDirectResourceNode))]
+        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
+        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExternalFileResourceNode))]
+        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileResourceNode))]
+        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
+        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
+        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPackageResourceNode))]
+        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPersistFileResourceNode))]
+        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstStringVariableResourceNode))]
+        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariableResourceNode))]
+        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariablesResourceNode))]
+        public AstTaskResourceNode DiffGramDestination
         {
             get { return _diffGramDestination; }
-            set { SetValue(ref _diffGramDestination, value, "DiffGramDestination", ref _diffGramDestinationSetCount); }
+            set { SetChild(ref _diffGramDestination, value, "DiffGramDestination", ref _diffGramDestinationSetCount); }
         }
 
         [AstXNameBinding("FailOnDifference", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -99,11 +138,28 @@ namespace Ixvatro.Languages.Biml.Task
             set { SetValue(ref _failOnValidationFail, value, "FailOnValidationFail", ref _failOnValidationFailSetCount); }
         }
 
-        [AstXNameBinding("MergeXPathSource", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string MergeXPathSource
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDirectResourceNode))]
+        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
+        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExternalFileResourceNode))]
+        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileResourceNode))]
+        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
+        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
+        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPackageResourceNode))]
+        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPersistFileResourceNode))]
+        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstStringVariableResourceNode))]
+        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariableResourceNode))]
+        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariablesResourceNode))]
+        public AstTaskResourceNode MergeXPathSource
         {
             get { return _mergeXPathSource; }
-            set { SetValue(ref _mergeXPathSource, value, "MergeXPathSource", ref _mergeXPathSourceSetCount); }
+            set { SetChild(ref _mergeXPathSource, value, "MergeXPathSource", ref _mergeXPathSourceSetCount); }
         }
 
         [AstXNameBinding("OperationType", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -134,18 +190,52 @@ namespace Ixvatro.Languages.Biml.Task
             set { SetValue(ref _saveOperationResult, value, "SaveOperationResult", ref _saveOperationResultSetCount); }
         }
 
-        [AstXNameBinding("SecondOperand", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string SecondOperand
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDirectResourceNode))]
+        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
+        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExternalFileResourceNode))]
+        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileResourceNode))]
+        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
+        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
+        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPackageResourceNode))]
+        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPersistFileResourceNode))]
+        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstStringVariableResourceNode))]
+        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariableResourceNode))]
+        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariablesResourceNode))]
+        public AstTaskResourceNode SecondOperand
         {
             get { return _secondOperand; }
-            set { SetValue(ref _secondOperand, value, "SecondOperand", ref _secondOperandSetCount); }
+            set { SetChild(ref _secondOperand, value, "SecondOperand", ref _secondOperandSetCount); }
         }
 
-        [AstXNameBinding("Source", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string Source
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDirectResourceNode))]
+        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
+        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExternalFileResourceNode))]
+        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileResourceNode))]
+        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
+        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
+        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPackageResourceNode))]
+        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPersistFileResourceNode))]
+        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstStringVariableResourceNode))]
+        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariableResourceNode))]
+        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariablesResourceNode))]
+        public AstTaskResourceNode Source
         {
             get { return _source; }
-            set { SetValue(ref _source, value, "Source", ref _sourceSetCount); }
+            set { SetChild(ref _source, value, "Source", ref _sourceSetCount); }
         }
 
         [AstXNameBinding("ValidationType", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -162,6 +252,12 @@ namespace Ixvatro.Languages.Biml.Task
             set { SetValue(ref _xPathOperation, value, "XPathOperation", ref _xPathOperationSetCount); }
         }
 
+        [AstXNameBinding("DiffOption", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<XmlTaskDiffOptions> DiffOptions
+        {
+            get { return _diffOptions; }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstXmlTaskNode"; }
@@ -174,208 +270,299 @@ namespace Ixvatro.Languages.Biml.Task
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            if (attribute.Name == "Destination")
-            {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Destination = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Destination");
-                return;
-            }
-
             if (attribute.Name == "DiffAlgorithm")
             {
-                XmlTaskDiffAlgorithm value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DiffAlgorithm = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DiffAlgorithm");
-                return;
-            }
-
-            if (attribute.Name == "DiffGramDestination")
-            {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DiffGramDestination = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DiffGramDestination");
+                ParseAttributeValue<XmlTaskDiffAlgorithm>(attribute, "DiffAlgorithm", value => DiffAlgorithm = value);
                 return;
             }
 
             if (attribute.Name == "FailOnDifference")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FailOnDifference = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FailOnDifference");
+                ParseAttributeValue<bool>(attribute, "FailOnDifference", value => FailOnDifference = value);
                 return;
             }
 
             if (attribute.Name == "FailOnValidationFail")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FailOnValidationFail = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FailOnValidationFail");
-                return;
-            }
-
-            if (attribute.Name == "MergeXPathSource")
-            {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MergeXPathSource = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MergeXPathSource");
+                ParseAttributeValue<bool>(attribute, "FailOnValidationFail", value => FailOnValidationFail = value);
                 return;
             }
 
             if (attribute.Name == "OperationType")
             {
-                XmlTaskOperationType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    OperationType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("OperationType");
+                ParseAttributeValue<XmlTaskOperationType>(attribute, "OperationType", value => OperationType = value);
                 return;
             }
 
             if (attribute.Name == "OverwriteDestination")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    OverwriteDestination = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("OverwriteDestination");
+                ParseAttributeValue<bool>(attribute, "OverwriteDestination", value => OverwriteDestination = value);
                 return;
             }
 
             if (attribute.Name == "PutResultInOneNode")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PutResultInOneNode = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PutResultInOneNode");
+                ParseAttributeValue<bool>(attribute, "PutResultInOneNode", value => PutResultInOneNode = value);
                 return;
             }
 
             if (attribute.Name == "SaveOperationResult")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SaveOperationResult = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SaveOperationResult");
-                return;
-            }
-
-            if (attribute.Name == "SecondOperand")
-            {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SecondOperand = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SecondOperand");
-                return;
-            }
-
-            if (attribute.Name == "Source")
-            {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Source = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Source");
+                ParseAttributeValue<bool>(attribute, "SaveOperationResult", value => SaveOperationResult = value);
                 return;
             }
 
             if (attribute.Name == "ValidationType")
             {
-                XmlTaskValidationType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ValidationType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ValidationType");
+                ParseAttributeValue<XmlTaskValidationType>(attribute, "ValidationType", value => ValidationType = value);
                 return;
             }
 
             if (attribute.Name == "XPathOperation")
             {
-                XmlTaskXPathOperation value;
-                if (TryParseValue(attribute, out value))
-                {
-                    XPathOperation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("XPathOperation");
+                ParseAttributeValue<XmlTaskXPathOperation>(attribute, "XPathOperation", value => XPathOperation = value);
                 return;
             }
 
             base.ParseAttribute(attribute, context);
         }
 
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
+            {
+                Destination = ParseSingleton<AstTaskResourceNode>(child, "Destination", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
+            {
+                DiffGramDestination = ParseSingleton<AstTaskResourceNode>(child, "DiffGramDestination", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
+            {
+                MergeXPathSource = ParseSingleton<AstTaskResourceNode>(child, "MergeXPathSource", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
+            {
+                SecondOperand = ParseSingleton<AstTaskResourceNode>(child, "SecondOperand", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
+            {
+                Source = ParseSingleton<AstTaskResourceNode>(child, "Source", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            if (IsElement(child, "DiffOptions", context))
+            {
+                ParseValueList(child, DiffOptions);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        private AstTaskResourceNode CreateAstTaskResourceNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "TableResource":
+                    return new AstTableResourceNode(this);
+                case "DirectInput":
+                    return new AstDirectResourceNode(this);
+                case "EnvironmentVariableResource":
+                    return new AstEnvironmentVariableResourceNode(this);
+                case "ExternalFileResource":
+                    return new AstExternalFileResourceNode(this);
+                case "FileNameFromVariableResource":
+                    return new AstFileNameFromVariableResourceNode(this);
+                case "FileInput":
+                    return new AstFileResourceNode(this);
+                case "FlatFileResource":
+                    return new AstFlatFileResourceNode(this);
+                case "HadoopScriptResource":
+                    return new AstHadoopScriptResourceNode(this);
+                case "IndirectFileResource":
+                    return new AstIndirectFileResourceNode(this);
+                case "IndirectSqlServerResource":
+                    return new AstIndirectSqlServerResourceNode(this);
+                case "MaintenanceCleanupFolderTaskResource":
+                    return new AstMaintenanceCleanupFolderTaskResourceNode(this);
+                case "PackageResource":
+                    return new AstPackageResourceNode(this);
+                case "PersistFileResource":
+                    return new AstPersistFileResourceNode(this);
+                case "StringVariableResource":
+                    return new AstStringVariableResourceNode(this);
+                case "TableFromVariableResource":
+                    return new AstTableFromVariableResourceNode(this);
+                case "UnmanagedTableResource":
+                    return new AstUnmanagedTableResourceNode(this);
+                case "VariableInput":
+                    return new AstVariableResourceNode(this);
+                case "VariablesResource":
+                    return new AstVariablesResourceNode(this);
+                default:
+                    return null;
+            }
+        }
+
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "Destination", Destination, null);
             EmitAttribute(builder, "DiffAlgorithm", DiffAlgorithm, default(XmlTaskDiffAlgorithm));
-            EmitAttribute(builder, "DiffGramDestination", DiffGramDestination, null);
             EmitAttribute(builder, "FailOnDifference", FailOnDifference, default(bool));
             EmitAttribute(builder, "FailOnValidationFail", FailOnValidationFail, default(bool));
-            EmitAttribute(builder, "MergeXPathSource", MergeXPathSource, null);
             EmitAttribute(builder, "OperationType", OperationType, default(XmlTaskOperationType));
             EmitAttribute(builder, "OverwriteDestination", OverwriteDestination, default(bool));
             EmitAttribute(builder, "PutResultInOneNode", PutResultInOneNode, default(bool));
             EmitAttribute(builder, "SaveOperationResult", SaveOperationResult, default(bool));
-            EmitAttribute(builder, "SecondOperand", SecondOperand, null);
-            EmitAttribute(builder, "Source", Source, null);
             EmitAttribute(builder, "ValidationType", ValidationType, default(XmlTaskValidationType));
             EmitAttribute(builder, "XPathOperation", XPathOperation, default(XmlTaskXPathOperation));
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitChild(builder, indentCount, Destination) || hasChildren;
+            hasChildren = EmitChild(builder, indentCount, DiffGramDestination) || hasChildren;
+            hasChildren = EmitChild(builder, indentCount, MergeXPathSource) || hasChildren;
+            hasChildren = EmitChild(builder, indentCount, SecondOperand) || hasChildren;
+            hasChildren = EmitChild(builder, indentCount, Source) || hasChildren;
+            hasChildren = EmitValueList(builder, indentCount, "DiffOptions", "DiffOption", DiffOptions) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Destination != null || DiffGramDestination != null || MergeXPathSource != null || SecondOperand != null || Source != null || DiffOptions.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (Destination != null)
+            {
+                list.Add(Destination);
+            }
+            if (DiffGramDestination != null)
+            {
+                list.Add(DiffGramDestination);
+            }
+            if (MergeXPathSource != null)
+            {
+                list.Add(MergeXPathSource);
+            }
+            if (SecondOperand != null)
+            {
+                list.Add(SecondOperand);
+            }
+            if (Source != null)
+            {
+                list.Add(Source);
+            }
+            return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstXmlTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstXmlTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Destination = DuplicateChild(Destination, duplicateMapping);
+            result.DiffAlgorithm = DiffAlgorithm;
+            result.DiffGramDestination = DuplicateChild(DiffGramDestination, duplicateMapping);
+            result.FailOnDifference = FailOnDifference;
+            result.FailOnValidationFail = FailOnValidationFail;
+            result.MergeXPathSource = DuplicateChild(MergeXPathSource, duplicateMapping);
+            result.OperationType = OperationType;
+            result.OverwriteDestination = OverwriteDestination;
+            result.PutResultInOneNode = PutResultInOneNode;
+            result.SaveOperationResult = SaveOperationResult;
+            result.SecondOperand = DuplicateChild(SecondOperand, duplicateMapping);
+            result.Source = DuplicateChild(Source, duplicateMapping);
+            result.ValidationType = ValidationType;
+            result.XPathOperation = XPathOperation;
+            result.DiffOptions.Clear();
+            result.DiffOptions.AddRange(DiffOptions);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Destination":
+                    return Destination;
+                case "DiffAlgorithm":
+                    return DiffAlgorithm;
+                case "DiffGramDestination":
+                    return DiffGramDestination;
+                case "FailOnDifference":
+                    return FailOnDifference;
+                case "FailOnValidationFail":
+                    return FailOnValidationFail;
+                case "MergeXPathSource":
+                    return MergeXPathSource;
+                case "OperationType":
+                    return OperationType;
+                case "OverwriteDestination":
+                    return OverwriteDestination;
+                case "PutResultInOneNode":
+                    return PutResultInOneNode;
+                case "SaveOperationResult":
+                    return SaveOperationResult;
+                case "SecondOperand":
+                    return SecondOperand;
+                case "Source":
+                    return Source;
+                case "ValidationType":
+                    return ValidationType;
+                case "XPathOperation":
+                    return XPathOperation;
+                case "DiffOptions":
+                    return DiffOptions;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Destination", Destination);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DiffAlgorithm", DiffAlgorithm, default(XmlTaskDiffAlgorithm));
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "DiffGramDestination", DiffGramDestination);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FailOnDifference", FailOnDifference, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FailOnValidationFail", FailOnValidationFail, default(bool));
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "MergeXPathSource", MergeXPathSource);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "OperationType", OperationType, default(XmlTaskOperationType));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "OverwriteDestination", OverwriteDestination, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "PutResultInOneNode", PutResultInOneNode, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SaveOperationResult", SaveOperationResult, default(bool));
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "SecondOperand", SecondOperand);
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Source", Source);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ValidationType", ValidationType, default(XmlTaskValidationType));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "XPathOperation", XPathOperation, default(XmlTaskXPathOperation));
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "DiffOptions", DiffOptions);
         }
 
         public override bool StructureEquals(object value)
@@ -386,20 +573,21 @@ namespace Ixvatro.Languages.Biml.Task
                 return false;
             }
 
-            return Equals(Destination, node.Destination)
+            return ChildStructureEquals(Destination, node.Destination)
                 && Equals(DiffAlgorithm, node.DiffAlgorithm)
-                && Equals(DiffGramDestination, node.DiffGramDestination)
+                && ChildStructureEquals(DiffGramDestination, node.DiffGramDestination)
                 && Equals(FailOnDifference, node.FailOnDifference)
                 && Equals(FailOnValidationFail, node.FailOnValidationFail)
-                && Equals(MergeXPathSource, node.MergeXPathSource)
+                && ChildStructureEquals(MergeXPathSource, node.MergeXPathSource)
                 && Equals(OperationType, node.OperationType)
                 && Equals(OverwriteDestination, node.OverwriteDestination)
                 && Equals(PutResultInOneNode, node.PutResultInOneNode)
                 && Equals(SaveOperationResult, node.SaveOperationResult)
-                && Equals(SecondOperand, node.SecondOperand)
-                && Equals(Source, node.Source)
+                && ChildStructureEquals(SecondOperand, node.SecondOperand)
+                && ChildStructureEquals(Source, node.Source)
                 && Equals(ValidationType, node.ValidationType)
-                && Equals(XPathOperation, node.XPathOperation);
+                && Equals(XPathOperation, node.XPathOperation)
+                && System.Linq.Enumerable.SequenceEqual(DiffOptions, node.DiffOptions);
         }
     }
 }

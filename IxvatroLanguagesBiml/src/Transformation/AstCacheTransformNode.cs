@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -36,10 +39,12 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _connectionSetCount;
         private bool _treatDuplicateKeysAsError;
         private int _treatDuplicateKeysAsErrorSetCount;
+        private VulcanCollection<AstDataflowColumnMappingNode> _columns;
 
         public AstCacheTransformNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _columns = CreateCollection<AstDataflowColumnMappingNode>("Columns");
             OutputPath = new AstDataflowOutputPathNode(this) { Name = "Output" };
         }
 
@@ -70,6 +75,12 @@ namespace Ixvatro.Languages.Biml.Transformation
             set { SetValue(ref _treatDuplicateKeysAsError, value, "TreatDuplicateKeysAsError", ref _treatDuplicateKeysAsErrorSetCount); }
         }
 
+        [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstDataflowColumnMappingNode> Columns
+        {
+            get { return _columns; }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstCacheTransformNode"; }
@@ -90,25 +101,22 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "TreatDuplicateKeysAsError")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TreatDuplicateKeysAsError = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TreatDuplicateKeysAsError");
+                ParseAttributeValue<bool>(attribute, "TreatDuplicateKeysAsError", value => TreatDuplicateKeysAsError = value);
                 return;
             }
 
             base.ParseAttribute(attribute, context);
         }
 
-        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        protected override void ParseChild(XElement child, ParserContext context)
         {
-            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            list.Add(OutputPath);
-            return list;
+            if (IsElement(child, "Columns", context))
+            {
+                ParseCollection<AstDataflowColumnMappingNode>(child, Columns, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
         }
 
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
@@ -144,6 +152,84 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "TreatDuplicateKeysAsError", TreatDuplicateKeysAsError, default(bool));
         }
 
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Columns", Columns) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Columns.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_columns != null)
+            {
+                foreach (AstDataflowColumnMappingNode item in _columns)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_outputPath != null)
+            {
+                list.Add(_outputPath);
+            }
+            return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstCacheTransformNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstCacheTransformNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.OutputPath = DuplicateChild(OutputPath, duplicateMapping);
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.TreatDuplicateKeysAsError = TreatDuplicateKeysAsError;
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "OutputPath":
+                    return OutputPath;
+                case "Connection":
+                    return Connection;
+                case "TreatDuplicateKeysAsError":
+                    return TreatDuplicateKeysAsError;
+                case "Columns":
+                    return Columns;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TreatDuplicateKeysAsError", TreatDuplicateKeysAsError, default(bool));
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Columns", Columns);
+        }
+
         public override bool StructureEquals(object value)
         {
             var node = value as AstCacheTransformNode;
@@ -154,7 +240,8 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             return ChildStructureEquals(OutputPath, node.OutputPath)
                 && ReferenceStructureEquals(Connection, node.Connection)
-                && Equals(TreatDuplicateKeysAsError, node.TreatDuplicateKeysAsError);
+                && Equals(TreatDuplicateKeysAsError, node.TreatDuplicateKeysAsError)
+                && CollectionStructureEquals(Columns, node.Columns);
         }
     }
 }

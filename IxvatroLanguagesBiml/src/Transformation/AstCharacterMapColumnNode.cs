@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -28,7 +31,7 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Transformation
 {
-    public partial class AstCharacterMapColumnNode : AstNode
+    public partial class AstCharacterMapColumnNode : AstDataflowColumnMappingNode
     {
         private string _sourceColumn;
         private int _sourceColumnSetCount;
@@ -40,10 +43,12 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _mappingTypeSetCount;
         private bool _replaceExisting;
         private int _replaceExistingSetCount;
+        private List<CharacterMappingOptions> _mappingOptions;
 
         public AstCharacterMapColumnNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _mappingOptions = new List<CharacterMappingOptions>();
         }
 
         [AstXNameBinding("SourceColumn", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -81,6 +86,12 @@ namespace Ixvatro.Languages.Biml.Transformation
             set { SetValue(ref _replaceExisting, value, "ReplaceExisting", ref _replaceExistingSetCount); }
         }
 
+        [AstXNameBinding("MappingOption", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<CharacterMappingOptions> MappingOptions
+        {
+            get { return _mappingOptions; }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstCharacterMapColumnNode"; }
@@ -95,70 +106,46 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "SourceColumn")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SourceColumn = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SourceColumn");
+                ParseAttributeValue<string>(attribute, "SourceColumn", value => SourceColumn = value);
                 return;
             }
 
             if (attribute.Name == "TargetColumn")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TargetColumn = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TargetColumn");
+                ParseAttributeValue<string>(attribute, "TargetColumn", value => TargetColumn = value);
                 return;
             }
 
             if (attribute.Name == "Operation")
             {
-                CharacterMappingOptions value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Operation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Operation");
+                ParseAttributeValue<CharacterMappingOptions>(attribute, "Operation", value => Operation = value);
                 return;
             }
 
             if (attribute.Name == "MappingType")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MappingType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MappingType");
+                ParseAttributeValue<string>(attribute, "MappingType", value => MappingType = value);
                 return;
             }
 
             if (attribute.Name == "ReplaceExisting")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ReplaceExisting = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ReplaceExisting");
+                ParseAttributeValue<bool>(attribute, "ReplaceExisting", value => ReplaceExisting = value);
                 return;
             }
 
             base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "MappingOptions", context))
+            {
+                ParseValueList(child, MappingOptions);
+                return;
+            }
+
+            base.ParseChild(child, context);
         }
 
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
@@ -169,6 +156,83 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "Operation", Operation, CharacterMappingOptions.None);
             EmitAttribute(builder, "MappingType", MappingType, null);
             EmitAttribute(builder, "ReplaceExisting", ReplaceExisting, default(bool));
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitValueList(builder, indentCount, "MappingOptions", "MappingOption", MappingOptions) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return MappingOptions.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstCharacterMapColumnNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstCharacterMapColumnNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.SourceColumn = SourceColumn;
+            result.TargetColumn = TargetColumn;
+            result.Operation = Operation;
+            result.MappingType = MappingType;
+            result.ReplaceExisting = ReplaceExisting;
+            result.MappingOptions.Clear();
+            result.MappingOptions.AddRange(MappingOptions);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "SourceColumn":
+                    return SourceColumn;
+                case "TargetColumn":
+                    return TargetColumn;
+                case "Operation":
+                    return Operation;
+                case "MappingType":
+                    return MappingType;
+                case "ReplaceExisting":
+                    return ReplaceExisting;
+                case "MappingOptions":
+                    return MappingOptions;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SourceColumn", SourceColumn, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TargetColumn", TargetColumn, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Operation", Operation, CharacterMappingOptions.None);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MappingType", MappingType, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ReplaceExisting", ReplaceExisting, default(bool));
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "MappingOptions", MappingOptions);
         }
 
         public override bool StructureEquals(object value)
@@ -183,7 +247,8 @@ namespace Ixvatro.Languages.Biml.Transformation
                 && Equals(TargetColumn, node.TargetColumn)
                 && Equals(Operation, node.Operation)
                 && Equals(MappingType, node.MappingType)
-                && Equals(ReplaceExisting, node.ReplaceExisting);
+                && Equals(ReplaceExisting, node.ReplaceExisting)
+                && System.Linq.Enumerable.SequenceEqual(MappingOptions, node.MappingOptions);
         }
     }
 }

@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -34,10 +37,14 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _errorRowDispositionSetCount;
         private TruncationRowDisposition _truncationRowDisposition = TruncationRowDisposition.FailComponent;
         private int _truncationRowDispositionSetCount;
+        private VulcanCollection<AstComponentErrorHandlingInputNode> _inputs;
+        private VulcanCollection<AstComponentErrorHandlingOutputNode> _outputs;
 
         public AstComponentErrorHandlingNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _inputs = CreateCollection<AstComponentErrorHandlingInputNode>("Inputs");
+            _outputs = CreateCollection<AstComponentErrorHandlingOutputNode>("Outputs");
         }
 
         [AstXNameBinding("ErrorRowDisposition", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -54,6 +61,18 @@ namespace Ixvatro.Languages.Biml.Transformation
             set { SetValue(ref _truncationRowDisposition, value, "TruncationRowDisposition", ref _truncationRowDispositionSetCount); }
         }
 
+        [AstXNameBinding("Input", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstComponentErrorHandlingInputNode> Inputs
+        {
+            get { return _inputs; }
+        }
+
+        [AstXNameBinding("Output", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstComponentErrorHandlingOutputNode> Outputs
+        {
+            get { return _outputs; }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstComponentErrorHandlingNode"; }
@@ -68,31 +87,34 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "ErrorRowDisposition")
             {
-                ErrorRowDisposition value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ErrorRowDisposition = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ErrorRowDisposition");
+                ParseAttributeValue<ErrorRowDisposition>(attribute, "ErrorRowDisposition", value => ErrorRowDisposition = value);
                 return;
             }
 
             if (attribute.Name == "TruncationRowDisposition")
             {
-                TruncationRowDisposition value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TruncationRowDisposition = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TruncationRowDisposition");
+                ParseAttributeValue<TruncationRowDisposition>(attribute, "TruncationRowDisposition", value => TruncationRowDisposition = value);
                 return;
             }
 
             base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Inputs", context))
+            {
+                ParseCollection<AstComponentErrorHandlingInputNode>(child, Inputs, context, elementName => elementName == "Input" ? new AstComponentErrorHandlingInputNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "Outputs", context))
+            {
+                ParseCollection<AstComponentErrorHandlingOutputNode>(child, Outputs, context, elementName => elementName == "Output" ? new AstComponentErrorHandlingOutputNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
         }
 
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
@@ -100,6 +122,89 @@ namespace Ixvatro.Languages.Biml.Transformation
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "ErrorRowDisposition", ErrorRowDisposition, ErrorRowDisposition.FailComponent);
             EmitAttribute(builder, "TruncationRowDisposition", TruncationRowDisposition, TruncationRowDisposition.FailComponent);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Inputs", Inputs) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Outputs", Outputs) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Inputs.Count > 0 || Outputs.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_inputs != null)
+            {
+                foreach (AstComponentErrorHandlingInputNode item in _inputs)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_outputs != null)
+            {
+                foreach (AstComponentErrorHandlingOutputNode item in _outputs)
+                {
+                    list.Add(item);
+                }
+            }
+            return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstComponentErrorHandlingNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstComponentErrorHandlingNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ErrorRowDisposition = ErrorRowDisposition;
+            result.TruncationRowDisposition = TruncationRowDisposition;
+            DuplicateCollection(Inputs, result.Inputs, duplicateMapping);
+            DuplicateCollection(Outputs, result.Outputs, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ErrorRowDisposition":
+                    return ErrorRowDisposition;
+                case "TruncationRowDisposition":
+                    return TruncationRowDisposition;
+                case "Inputs":
+                    return Inputs;
+                case "Outputs":
+                    return Outputs;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ErrorRowDisposition", ErrorRowDisposition, ErrorRowDisposition.FailComponent);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TruncationRowDisposition", TruncationRowDisposition, TruncationRowDisposition.FailComponent);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Inputs", Inputs);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Outputs", Outputs);
         }
 
         public override bool StructureEquals(object value)
@@ -111,7 +216,9 @@ namespace Ixvatro.Languages.Biml.Transformation
             }
 
             return Equals(ErrorRowDisposition, node.ErrorRowDisposition)
-                && Equals(TruncationRowDisposition, node.TruncationRowDisposition);
+                && Equals(TruncationRowDisposition, node.TruncationRowDisposition)
+                && CollectionStructureEquals(Inputs, node.Inputs)
+                && CollectionStructureEquals(Outputs, node.Outputs);
         }
     }
 }

@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -28,7 +31,7 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Transformation
 {
-    public partial class AstComponentInputPathNode : AstNamedNode
+    public partial class AstComponentInputPathNode : AstDataflowInputPathNode
     {
         private string _errorOrTruncationOperation;
         private int _errorOrTruncationOperationSetCount;
@@ -41,11 +44,15 @@ namespace Ixvatro.Languages.Biml.Transformation
         private VulcanCollection<AstComponentInputColumnNode> _inputColumns;
         private TruncationRowDisposition _truncationRowDisposition;
         private int _truncationRowDispositionSetCount;
+        private VulcanCollection<AstDataflowPropertyNode> _customProperties;
+        private VulcanCollection<AstDataflowExternalColumnNode> _externalColumns;
 
         public AstComponentInputPathNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
             _inputColumns = CreateCollection<AstComponentInputColumnNode>("InputColumns");
+            _customProperties = CreateCollection<AstDataflowPropertyNode>("CustomProperties");
+            _externalColumns = CreateCollection<AstDataflowExternalColumnNode>("ExternalColumns");
         }
 
         [AstXNameBinding("ErrorOrTruncationOperation", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -89,6 +96,18 @@ namespace Ixvatro.Languages.Biml.Transformation
             set { SetValue(ref _truncationRowDisposition, value, "TruncationRowDisposition", ref _truncationRowDispositionSetCount); }
         }
 
+        [AstXNameBinding("DataflowProperty", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstDataflowPropertyNode> CustomProperties
+        {
+            get { return _customProperties; }
+        }
+
+        [AstXNameBinding("DataflowExternalColumn", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstDataflowExternalColumnNode> ExternalColumns
+        {
+            get { return _externalColumns; }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstComponentInputPathNode"; }
@@ -103,66 +122,31 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "ErrorOrTruncationOperation")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ErrorOrTruncationOperation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ErrorOrTruncationOperation");
+                ParseAttributeValue<string>(attribute, "ErrorOrTruncationOperation", value => ErrorOrTruncationOperation = value);
                 return;
             }
 
             if (attribute.Name == "ErrorRowDisposition")
             {
-                ErrorRowDisposition value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ErrorRowDisposition = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ErrorRowDisposition");
+                ParseAttributeValue<ErrorRowDisposition>(attribute, "ErrorRowDisposition", value => ErrorRowDisposition = value);
                 return;
             }
 
             if (attribute.Name == "HasSideEffects")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    HasSideEffects = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("HasSideEffects");
+                ParseAttributeValue<bool>(attribute, "HasSideEffects", value => HasSideEffects = value);
                 return;
             }
 
             if (attribute.Name == "Identifier")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Identifier = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Identifier");
+                ParseAttributeValue<string>(attribute, "Identifier", value => Identifier = value);
                 return;
             }
 
             if (attribute.Name == "TruncationRowDisposition")
             {
-                TruncationRowDisposition value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TruncationRowDisposition = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TruncationRowDisposition");
+                ParseAttributeValue<TruncationRowDisposition>(attribute, "TruncationRowDisposition", value => TruncationRowDisposition = value);
                 return;
             }
 
@@ -173,7 +157,19 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (IsElement(child, "InputColumns", context))
             {
-                ParseCollection(child, InputColumns, context, elementName => elementName == "ComponentInputColumn" ? new AstComponentInputColumnNode(this) : null);
+                ParseCollection<AstComponentInputColumnNode>(child, InputColumns, context, elementName => elementName == "ComponentInputColumn" ? new AstComponentInputColumnNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "CustomProperties", context))
+            {
+                ParseCollection<AstDataflowPropertyNode>(child, CustomProperties, context, elementName => elementName == "DataflowProperty" ? new AstDataflowPropertyNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "ExternalColumns", context))
+            {
+                ParseCollection<AstDataflowExternalColumnNode>(child, ExternalColumns, context, elementName => elementName == "DataflowExternalColumn" ? new AstDataflowExternalColumnNode(this) : null);
                 return;
             }
 
@@ -194,22 +190,107 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
             hasChildren = EmitCollection(builder, indentCount, "InputColumns", InputColumns) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "CustomProperties", CustomProperties) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "ExternalColumns", ExternalColumns) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return InputColumns.Count > 0 || base.HasAnyBimlChildNodes();
+            return InputColumns.Count > 0 || CustomProperties.Count > 0 || ExternalColumns.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstComponentInputColumnNode item in InputColumns)
+            if (_inputColumns != null)
             {
-                list.Add(item);
+                foreach (AstComponentInputColumnNode item in _inputColumns)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_customProperties != null)
+            {
+                foreach (AstDataflowPropertyNode item in _customProperties)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_externalColumns != null)
+            {
+                foreach (AstDataflowExternalColumnNode item in _externalColumns)
+                {
+                    list.Add(item);
+                }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstComponentInputPathNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstComponentInputPathNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ErrorOrTruncationOperation = ErrorOrTruncationOperation;
+            result.ErrorRowDisposition = ErrorRowDisposition;
+            result.HasSideEffects = HasSideEffects;
+            result.Identifier = Identifier;
+            DuplicateCollection(InputColumns, result.InputColumns, duplicateMapping);
+            result.TruncationRowDisposition = TruncationRowDisposition;
+            DuplicateCollection(CustomProperties, result.CustomProperties, duplicateMapping);
+            DuplicateCollection(ExternalColumns, result.ExternalColumns, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ErrorOrTruncationOperation":
+                    return ErrorOrTruncationOperation;
+                case "ErrorRowDisposition":
+                    return ErrorRowDisposition;
+                case "HasSideEffects":
+                    return HasSideEffects;
+                case "Identifier":
+                    return Identifier;
+                case "InputColumns":
+                    return InputColumns;
+                case "TruncationRowDisposition":
+                    return TruncationRowDisposition;
+                case "CustomProperties":
+                    return CustomProperties;
+                case "ExternalColumns":
+                    return ExternalColumns;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ErrorOrTruncationOperation", ErrorOrTruncationOperation, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ErrorRowDisposition", ErrorRowDisposition, default(ErrorRowDisposition));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "HasSideEffects", HasSideEffects, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Identifier", Identifier, null);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "InputColumns", InputColumns);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TruncationRowDisposition", TruncationRowDisposition, default(TruncationRowDisposition));
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "CustomProperties", CustomProperties);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ExternalColumns", ExternalColumns);
         }
 
         public override bool StructureEquals(object value)
@@ -225,7 +306,9 @@ namespace Ixvatro.Languages.Biml.Transformation
                 && Equals(HasSideEffects, node.HasSideEffects)
                 && Equals(Identifier, node.Identifier)
                 && CollectionStructureEquals(InputColumns, node.InputColumns)
-                && Equals(TruncationRowDisposition, node.TruncationRowDisposition);
+                && Equals(TruncationRowDisposition, node.TruncationRowDisposition)
+                && CollectionStructureEquals(CustomProperties, node.CustomProperties)
+                && CollectionStructureEquals(ExternalColumns, node.ExternalColumns);
         }
     }
 }

@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -28,26 +31,30 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Transformation
 {
-    public partial class AstComponentOutputPathNode : AstNode
+    public partial class AstComponentOutputPathNode : AstDataflowOutputPathNode
     {
         private string _errorOrTruncationOperation;
         private int _errorOrTruncationOperationSetCount;
         private ErrorRowDisposition _errorRowDisposition;
         private int _errorRowDispositionSetCount;
-        private string _exclusionGroup;
+        private int _exclusionGroup;
         private int _exclusionGroupSetCount;
         private bool _isErrorOutput;
         private int _isErrorOutputSetCount;
         private VulcanCollection<AstDataflowOutputColumnNode> _outputColumns;
-        private bool _synchronousInput;
+        private string _synchronousInput;
         private int _synchronousInputSetCount;
         private TruncationRowDisposition _truncationRowDisposition;
         private int _truncationRowDispositionSetCount;
+        private VulcanCollection<AstDataflowPropertyNode> _customProperties;
+        private VulcanCollection<AstDataflowExternalColumnNode> _externalColumns;
 
         public AstComponentOutputPathNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
             _outputColumns = CreateCollection<AstDataflowOutputColumnNode>("OutputColumns");
+            _customProperties = CreateCollection<AstDataflowPropertyNode>("CustomProperties");
+            _externalColumns = CreateCollection<AstDataflowExternalColumnNode>("ExternalColumns");
         }
 
         [AstXNameBinding("ErrorOrTruncationOperation", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -65,7 +72,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [AstXNameBinding("ExclusionGroup", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string ExclusionGroup
+        public int ExclusionGroup
         {
             get { return _exclusionGroup; }
             set { SetValue(ref _exclusionGroup, value, "ExclusionGroup", ref _exclusionGroupSetCount); }
@@ -85,7 +92,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [AstXNameBinding("SynchronousInput", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool SynchronousInput
+        public string SynchronousInput
         {
             get { return _synchronousInput; }
             set { SetValue(ref _synchronousInput, value, "SynchronousInput", ref _synchronousInputSetCount); }
@@ -96,6 +103,18 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             get { return _truncationRowDisposition; }
             set { SetValue(ref _truncationRowDisposition, value, "TruncationRowDisposition", ref _truncationRowDispositionSetCount); }
+        }
+
+        [AstXNameBinding("DataflowProperty", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstDataflowPropertyNode> CustomProperties
+        {
+            get { return _customProperties; }
+        }
+
+        [AstXNameBinding("DataflowExternalColumn", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstDataflowExternalColumnNode> ExternalColumns
+        {
+            get { return _externalColumns; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -112,79 +131,37 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "ErrorOrTruncationOperation")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ErrorOrTruncationOperation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ErrorOrTruncationOperation");
+                ParseAttributeValue<string>(attribute, "ErrorOrTruncationOperation", value => ErrorOrTruncationOperation = value);
                 return;
             }
 
             if (attribute.Name == "ErrorRowDisposition")
             {
-                ErrorRowDisposition value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ErrorRowDisposition = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ErrorRowDisposition");
+                ParseAttributeValue<ErrorRowDisposition>(attribute, "ErrorRowDisposition", value => ErrorRowDisposition = value);
                 return;
             }
 
             if (attribute.Name == "ExclusionGroup")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ExclusionGroup = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ExclusionGroup");
+                ParseAttributeValue<int>(attribute, "ExclusionGroup", value => ExclusionGroup = value);
                 return;
             }
 
             if (attribute.Name == "IsErrorOutput")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsErrorOutput = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsErrorOutput");
+                ParseAttributeValue<bool>(attribute, "IsErrorOutput", value => IsErrorOutput = value);
                 return;
             }
 
             if (attribute.Name == "SynchronousInput")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SynchronousInput = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SynchronousInput");
+                ParseAttributeValue<string>(attribute, "SynchronousInput", value => SynchronousInput = value);
                 return;
             }
 
             if (attribute.Name == "TruncationRowDisposition")
             {
-                TruncationRowDisposition value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TruncationRowDisposition = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TruncationRowDisposition");
+                ParseAttributeValue<TruncationRowDisposition>(attribute, "TruncationRowDisposition", value => TruncationRowDisposition = value);
                 return;
             }
 
@@ -195,7 +172,19 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (IsElement(child, "OutputColumns", context))
             {
-                ParseCollection(child, OutputColumns, context, elementName => elementName == "DataflowOutputColumn" ? new AstDataflowOutputColumnNode(this) : null);
+                ParseCollection<AstDataflowOutputColumnNode>(child, OutputColumns, context, elementName => elementName == "DataflowOutputColumn" ? new AstDataflowOutputColumnNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "CustomProperties", context))
+            {
+                ParseCollection<AstDataflowPropertyNode>(child, CustomProperties, context, elementName => elementName == "DataflowProperty" ? new AstDataflowPropertyNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "ExternalColumns", context))
+            {
+                ParseCollection<AstDataflowExternalColumnNode>(child, ExternalColumns, context, elementName => elementName == "DataflowExternalColumn" ? new AstDataflowExternalColumnNode(this) : null);
                 return;
             }
 
@@ -207,9 +196,9 @@ namespace Ixvatro.Languages.Biml.Transformation
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "ErrorOrTruncationOperation", ErrorOrTruncationOperation, null);
             EmitAttribute(builder, "ErrorRowDisposition", ErrorRowDisposition, default(ErrorRowDisposition));
-            EmitAttribute(builder, "ExclusionGroup", ExclusionGroup, null);
+            EmitAttribute(builder, "ExclusionGroup", ExclusionGroup, default(int));
             EmitAttribute(builder, "IsErrorOutput", IsErrorOutput, default(bool));
-            EmitAttribute(builder, "SynchronousInput", SynchronousInput, default(bool));
+            EmitAttribute(builder, "SynchronousInput", SynchronousInput, null);
             EmitAttribute(builder, "TruncationRowDisposition", TruncationRowDisposition, default(TruncationRowDisposition));
         }
 
@@ -217,22 +206,111 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
             hasChildren = EmitCollection(builder, indentCount, "OutputColumns", OutputColumns) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "CustomProperties", CustomProperties) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "ExternalColumns", ExternalColumns) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return OutputColumns.Count > 0 || base.HasAnyBimlChildNodes();
+            return OutputColumns.Count > 0 || CustomProperties.Count > 0 || ExternalColumns.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstDataflowOutputColumnNode item in OutputColumns)
+            if (_outputColumns != null)
             {
-                list.Add(item);
+                foreach (AstDataflowOutputColumnNode item in _outputColumns)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_customProperties != null)
+            {
+                foreach (AstDataflowPropertyNode item in _customProperties)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_externalColumns != null)
+            {
+                foreach (AstDataflowExternalColumnNode item in _externalColumns)
+                {
+                    list.Add(item);
+                }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstComponentOutputPathNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstComponentOutputPathNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ErrorOrTruncationOperation = ErrorOrTruncationOperation;
+            result.ErrorRowDisposition = ErrorRowDisposition;
+            result.ExclusionGroup = ExclusionGroup;
+            result.IsErrorOutput = IsErrorOutput;
+            DuplicateCollection(OutputColumns, result.OutputColumns, duplicateMapping);
+            result.SynchronousInput = SynchronousInput;
+            result.TruncationRowDisposition = TruncationRowDisposition;
+            DuplicateCollection(CustomProperties, result.CustomProperties, duplicateMapping);
+            DuplicateCollection(ExternalColumns, result.ExternalColumns, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ErrorOrTruncationOperation":
+                    return ErrorOrTruncationOperation;
+                case "ErrorRowDisposition":
+                    return ErrorRowDisposition;
+                case "ExclusionGroup":
+                    return ExclusionGroup;
+                case "IsErrorOutput":
+                    return IsErrorOutput;
+                case "OutputColumns":
+                    return OutputColumns;
+                case "SynchronousInput":
+                    return SynchronousInput;
+                case "TruncationRowDisposition":
+                    return TruncationRowDisposition;
+                case "CustomProperties":
+                    return CustomProperties;
+                case "ExternalColumns":
+                    return ExternalColumns;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ErrorOrTruncationOperation", ErrorOrTruncationOperation, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ErrorRowDisposition", ErrorRowDisposition, default(ErrorRowDisposition));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ExclusionGroup", ExclusionGroup, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IsErrorOutput", IsErrorOutput, default(bool));
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "OutputColumns", OutputColumns);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SynchronousInput", SynchronousInput, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TruncationRowDisposition", TruncationRowDisposition, default(TruncationRowDisposition));
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "CustomProperties", CustomProperties);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ExternalColumns", ExternalColumns);
         }
 
         public override bool StructureEquals(object value)
@@ -249,7 +327,9 @@ namespace Ixvatro.Languages.Biml.Transformation
                 && Equals(IsErrorOutput, node.IsErrorOutput)
                 && CollectionStructureEquals(OutputColumns, node.OutputColumns)
                 && Equals(SynchronousInput, node.SynchronousInput)
-                && Equals(TruncationRowDisposition, node.TruncationRowDisposition);
+                && Equals(TruncationRowDisposition, node.TruncationRowDisposition)
+                && CollectionStructureEquals(CustomProperties, node.CustomProperties)
+                && CollectionStructureEquals(ExternalColumns, node.ExternalColumns);
         }
     }
 }

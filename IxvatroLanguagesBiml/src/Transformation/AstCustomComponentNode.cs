@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -40,10 +43,18 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _usesDispositionsSetCount;
         private int _version;
         private int _versionSetCount;
+        private VulcanCollection<AstComponentConnectionReferenceNode> _connections;
+        private VulcanCollection<AstDataflowPropertyNode> _customProperties;
+        private VulcanCollection<AstComponentInputPathNode> _inputPaths;
+        private VulcanCollection<AstComponentOutputPathNode> _outputPaths;
 
         public AstCustomComponentNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _connections = CreateCollection<AstComponentConnectionReferenceNode>("Connections");
+            _customProperties = CreateCollection<AstDataflowPropertyNode>("CustomProperties");
+            _inputPaths = CreateCollection<AstComponentInputPathNode>("InputPaths");
+            _outputPaths = CreateCollection<AstComponentOutputPathNode>("OutputPaths");
         }
 
         [AstXNameBinding("ComponentClassId", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -81,6 +92,30 @@ namespace Ixvatro.Languages.Biml.Transformation
             set { SetValue(ref _version, value, "Version", ref _versionSetCount); }
         }
 
+        [AstXNameBinding("ComponentConnectionReference", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstComponentConnectionReferenceNode> Connections
+        {
+            get { return _connections; }
+        }
+
+        [AstXNameBinding("DataflowProperty", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstDataflowPropertyNode> CustomProperties
+        {
+            get { return _customProperties; }
+        }
+
+        [AstXNameBinding("ComponentInputPath", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstComponentInputPathNode> InputPaths
+        {
+            get { return _inputPaths; }
+        }
+
+        [AstXNameBinding("ComponentOutputPath", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstComponentOutputPathNode> OutputPaths
+        {
+            get { return _outputPaths; }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstCustomComponentNode"; }
@@ -95,70 +130,64 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "ComponentClassId")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ComponentClassId = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ComponentClassId");
+                ParseAttributeValue<string>(attribute, "ComponentClassId", value => ComponentClassId = value);
                 return;
             }
 
             if (attribute.Name == "ComponentTypeName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ComponentTypeName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ComponentTypeName");
+                ParseAttributeValue<string>(attribute, "ComponentTypeName", value => ComponentTypeName = value);
                 return;
             }
 
             if (attribute.Name == "ContactInfo")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ContactInfo = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ContactInfo");
+                ParseAttributeValue<string>(attribute, "ContactInfo", value => ContactInfo = value);
                 return;
             }
 
             if (attribute.Name == "UsesDispositions")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UsesDispositions = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UsesDispositions");
+                ParseAttributeValue<bool>(attribute, "UsesDispositions", value => UsesDispositions = value);
                 return;
             }
 
             if (attribute.Name == "Version")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Version = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Version");
+                ParseAttributeValue<int>(attribute, "Version", value => Version = value);
                 return;
             }
 
             base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Connections", context))
+            {
+                ParseCollection<AstComponentConnectionReferenceNode>(child, Connections, context, elementName => elementName == "ComponentConnectionReference" ? new AstComponentConnectionReferenceNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "CustomProperties", context))
+            {
+                ParseCollection<AstDataflowPropertyNode>(child, CustomProperties, context, elementName => elementName == "DataflowProperty" ? new AstDataflowPropertyNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "InputPaths", context))
+            {
+                ParseCollection<AstComponentInputPathNode>(child, InputPaths, context, elementName => elementName == "ComponentInputPath" ? new AstComponentInputPathNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "OutputPaths", context))
+            {
+                ParseCollection<AstComponentOutputPathNode>(child, OutputPaths, context, elementName => elementName == "ComponentOutputPath" ? new AstComponentOutputPathNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
         }
 
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
@@ -169,6 +198,125 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "ContactInfo", ContactInfo, null);
             EmitAttribute(builder, "UsesDispositions", UsesDispositions, default(bool));
             EmitAttribute(builder, "Version", Version, default(int));
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Connections", Connections) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "CustomProperties", CustomProperties) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "InputPaths", InputPaths) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "OutputPaths", OutputPaths) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Connections.Count > 0 || CustomProperties.Count > 0 || InputPaths.Count > 0 || OutputPaths.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_connections != null)
+            {
+                foreach (AstComponentConnectionReferenceNode item in _connections)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_customProperties != null)
+            {
+                foreach (AstDataflowPropertyNode item in _customProperties)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_inputPaths != null)
+            {
+                foreach (AstComponentInputPathNode item in _inputPaths)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_outputPaths != null)
+            {
+                foreach (AstComponentOutputPathNode item in _outputPaths)
+                {
+                    list.Add(item);
+                }
+            }
+            return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstCustomComponentNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstCustomComponentNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ComponentClassId = ComponentClassId;
+            result.ComponentTypeName = ComponentTypeName;
+            result.ContactInfo = ContactInfo;
+            result.UsesDispositions = UsesDispositions;
+            result.Version = Version;
+            DuplicateCollection(Connections, result.Connections, duplicateMapping);
+            DuplicateCollection(CustomProperties, result.CustomProperties, duplicateMapping);
+            DuplicateCollection(InputPaths, result.InputPaths, duplicateMapping);
+            DuplicateCollection(OutputPaths, result.OutputPaths, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ComponentClassId":
+                    return ComponentClassId;
+                case "ComponentTypeName":
+                    return ComponentTypeName;
+                case "ContactInfo":
+                    return ContactInfo;
+                case "UsesDispositions":
+                    return UsesDispositions;
+                case "Version":
+                    return Version;
+                case "Connections":
+                    return Connections;
+                case "CustomProperties":
+                    return CustomProperties;
+                case "InputPaths":
+                    return InputPaths;
+                case "OutputPaths":
+                    return OutputPaths;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ComponentClassId", ComponentClassId, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ComponentTypeName", ComponentTypeName, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ContactInfo", ContactInfo, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UsesDispositions", UsesDispositions, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Version", Version, default(int));
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Connections", Connections);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "CustomProperties", CustomProperties);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "InputPaths", InputPaths);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "OutputPaths", OutputPaths);
         }
 
         public override bool StructureEquals(object value)
@@ -183,7 +331,11 @@ namespace Ixvatro.Languages.Biml.Transformation
                 && Equals(ComponentTypeName, node.ComponentTypeName)
                 && Equals(ContactInfo, node.ContactInfo)
                 && Equals(UsesDispositions, node.UsesDispositions)
-                && Equals(Version, node.Version);
+                && Equals(Version, node.Version)
+                && CollectionStructureEquals(Connections, node.Connections)
+                && CollectionStructureEquals(CustomProperties, node.CustomProperties)
+                && CollectionStructureEquals(InputPaths, node.InputPaths)
+                && CollectionStructureEquals(OutputPaths, node.OutputPaths);
         }
     }
 }

@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -54,10 +57,16 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _ssisDataTypeOverrideSetCount;
         private TruncationRowDisposition _truncationRowDisposition = TruncationRowDisposition.FailComponent;
         private int _truncationRowDispositionSetCount;
+        private VulcanCollection<AstDataflowPropertyNode> _customProperties;
+        private AstDataflowExternalColumnNode _externalMetadataColumn;
+        private int _externalMetadataColumnSetCount;
+        private List<ComparisonFlags> _comparisonFlags;
 
         public AstDataflowOutputColumnNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _customProperties = CreateCollection<AstDataflowPropertyNode>("CustomProperties");
+            _comparisonFlags = new List<ComparisonFlags>();
         }
 
         [AstXNameBinding("CodePage", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -137,6 +146,31 @@ namespace Ixvatro.Languages.Biml.Transformation
             set { SetValue(ref _truncationRowDisposition, value, "TruncationRowDisposition", ref _truncationRowDispositionSetCount); }
         }
 
+        [AstXNameBinding("DataflowProperty", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstDataflowPropertyNode> CustomProperties
+        {
+            get { return _customProperties; }
+        }
+
+        [AstXNameBinding("ExternalMetadataColumnName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstDataflowExternalColumnNode ExternalMetadataColumn
+        {
+            get { return _externalMetadataColumn; }
+            set
+            {
+                SetReference(ref _externalMetadataColumn, value, "ExternalMetadataColumn", ref _externalMetadataColumnSetCount);
+                OnExternalMetadataColumnChanged();
+            }
+        }
+
+        partial void OnExternalMetadataColumnChanged();
+
+        [AstXNameBinding("ComparisonFlag", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<ComparisonFlags> ComparisonFlags
+        {
+            get { return _comparisonFlags; }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstDataflowOutputColumnNode"; }
@@ -151,148 +185,120 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "CodePage")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CodePage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CodePage");
+                ParseAttributeValue<int>(attribute, "CodePage", value => CodePage = value);
                 return;
             }
 
             if (attribute.Name == "DataType")
             {
-                DbType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DataType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DataType");
+                ParseAttributeValue<DbType>(attribute, "DataType", value => DataType = value);
                 return;
             }
 
             if (attribute.Name == "ErrorOrTruncationOperation")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ErrorOrTruncationOperation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ErrorOrTruncationOperation");
+                ParseAttributeValue<string>(attribute, "ErrorOrTruncationOperation", value => ErrorOrTruncationOperation = value);
                 return;
             }
 
             if (attribute.Name == "ErrorRowDisposition")
             {
-                ErrorRowDisposition value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ErrorRowDisposition = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ErrorRowDisposition");
+                ParseAttributeValue<ErrorRowDisposition>(attribute, "ErrorRowDisposition", value => ErrorRowDisposition = value);
                 return;
             }
 
             if (attribute.Name == "Length")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Length = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Length");
+                ParseAttributeValue<int>(attribute, "Length", value => Length = value);
                 return;
             }
 
             if (attribute.Name == "Precision")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Precision = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Precision");
+                ParseAttributeValue<int>(attribute, "Precision", value => Precision = value);
                 return;
             }
 
             if (attribute.Name == "Scale")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Scale = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Scale");
+                ParseAttributeValue<int>(attribute, "Scale", value => Scale = value);
                 return;
             }
 
             if (attribute.Name == "SortOrder")
             {
-                SortOrder value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SortOrder = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SortOrder");
+                ParseAttributeValue<SortOrder>(attribute, "SortOrder", value => SortOrder = value);
                 return;
             }
 
             if (attribute.Name == "SortPosition")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SortPosition = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SortPosition");
+                ParseAttributeValue<int>(attribute, "SortPosition", value => SortPosition = value);
                 return;
             }
 
             if (attribute.Name == "SsisDataTypeOverride")
             {
-                SsisDataType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SsisDataTypeOverride = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SsisDataTypeOverride");
+                ParseAttributeValue<SsisDataType>(attribute, "SsisDataTypeOverride", value => SsisDataTypeOverride = value);
                 return;
             }
 
             if (attribute.Name == "TruncationRowDisposition")
             {
-                TruncationRowDisposition value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TruncationRowDisposition = value;
-                }
+                ParseAttributeValue<TruncationRowDisposition>(attribute, "TruncationRowDisposition", value => TruncationRowDisposition = value);
+                return;
+            }
 
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TruncationRowDisposition");
+            if (attribute.Name == "ExternalMetadataColumnName")
+            {
+                AddUnboundReference("ExternalMetadataColumn", attribute, context);
                 return;
             }
 
             base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "CustomProperties", context))
+            {
+                ParseCollection<AstDataflowPropertyNode>(child, CustomProperties, context, elementName => elementName == "DataflowProperty" ? new AstDataflowPropertyNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "ComparisonFlags", context))
+            {
+                ParseValueList(child, ComparisonFlags);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "ExternalMetadataColumn")
+            {
+                AstDataflowExternalColumnNode referenceValue = LookupReference<AstDataflowExternalColumnNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    ExternalMetadataColumn = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "ExternalMetadataColumn")
+            {
+                ExternalMetadataColumn = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
         }
 
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
@@ -309,6 +315,124 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "SortPosition", SortPosition, default(int));
             EmitAttribute(builder, "SsisDataTypeOverride", SsisDataTypeOverride, default(SsisDataType));
             EmitAttribute(builder, "TruncationRowDisposition", TruncationRowDisposition, TruncationRowDisposition.FailComponent);
+            EmitReferenceAttribute(builder, "ExternalMetadataColumnName", ExternalMetadataColumn);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "CustomProperties", CustomProperties) || hasChildren;
+            hasChildren = EmitValueList(builder, indentCount, "ComparisonFlags", "ComparisonFlag", ComparisonFlags) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return CustomProperties.Count > 0 || ComparisonFlags.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_customProperties != null)
+            {
+                foreach (AstDataflowPropertyNode item in _customProperties)
+                {
+                    list.Add(item);
+                }
+            }
+            return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstDataflowOutputColumnNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstDataflowOutputColumnNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.CodePage = CodePage;
+            result.DataType = DataType;
+            result.ErrorOrTruncationOperation = ErrorOrTruncationOperation;
+            result.ErrorRowDisposition = ErrorRowDisposition;
+            result.Length = Length;
+            result.Precision = Precision;
+            result.Scale = Scale;
+            result.SortOrder = SortOrder;
+            result.SortPosition = SortPosition;
+            result.SsisDataTypeOverride = SsisDataTypeOverride;
+            result.TruncationRowDisposition = TruncationRowDisposition;
+            DuplicateCollection(CustomProperties, result.CustomProperties, duplicateMapping);
+            result.ExternalMetadataColumn = DuplicateReference(ExternalMetadataColumn, duplicateMapping);
+            result.ComparisonFlags.Clear();
+            result.ComparisonFlags.AddRange(ComparisonFlags);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "CodePage":
+                    return CodePage;
+                case "DataType":
+                    return DataType;
+                case "ErrorOrTruncationOperation":
+                    return ErrorOrTruncationOperation;
+                case "ErrorRowDisposition":
+                    return ErrorRowDisposition;
+                case "Length":
+                    return Length;
+                case "Precision":
+                    return Precision;
+                case "Scale":
+                    return Scale;
+                case "SortOrder":
+                    return SortOrder;
+                case "SortPosition":
+                    return SortPosition;
+                case "SsisDataTypeOverride":
+                    return SsisDataTypeOverride;
+                case "TruncationRowDisposition":
+                    return TruncationRowDisposition;
+                case "CustomProperties":
+                    return CustomProperties;
+                case "ExternalMetadataColumn":
+                    return ExternalMetadataColumn;
+                case "ComparisonFlags":
+                    return ComparisonFlags;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CodePage", CodePage, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DataType", DataType, DbType.Int32);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ErrorOrTruncationOperation", ErrorOrTruncationOperation, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ErrorRowDisposition", ErrorRowDisposition, ErrorRowDisposition.FailComponent);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Length", Length, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Precision", Precision, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Scale", Scale, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SortOrder", SortOrder, SortOrder.None);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SortPosition", SortPosition, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SsisDataTypeOverride", SsisDataTypeOverride, default(SsisDataType));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TruncationRowDisposition", TruncationRowDisposition, TruncationRowDisposition.FailComponent);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "CustomProperties", CustomProperties);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "ExternalMetadataColumn", ExternalMetadataColumn);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ComparisonFlags", ComparisonFlags);
         }
 
         public override bool StructureEquals(object value)
@@ -329,7 +453,10 @@ namespace Ixvatro.Languages.Biml.Transformation
                 && Equals(SortOrder, node.SortOrder)
                 && Equals(SortPosition, node.SortPosition)
                 && Equals(SsisDataTypeOverride, node.SsisDataTypeOverride)
-                && Equals(TruncationRowDisposition, node.TruncationRowDisposition);
+                && Equals(TruncationRowDisposition, node.TruncationRowDisposition)
+                && CollectionStructureEquals(CustomProperties, node.CustomProperties)
+                && ReferenceStructureEquals(ExternalMetadataColumn, node.ExternalMetadataColumn)
+                && System.Linq.Enumerable.SequenceEqual(ComparisonFlags, node.ComparisonFlags);
         }
     }
 }

@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -48,10 +51,12 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _knowledgeBaseSetCount;
         private bool _standardizeOutput;
         private int _standardizeOutputSetCount;
+        private VulcanCollection<AstDqsCleansingColumnMappingNode> _columns;
 
         public AstDqsCleansingNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _columns = CreateCollection<AstDqsCleansingColumnMappingNode>("Columns");
             ErrorPath = new AstDataflowOutputPathNode(this) { Name = "Error" };
             OutputPath = new AstDataflowOutputPathNode(this) { Name = "Output" };
         }
@@ -125,6 +130,12 @@ namespace Ixvatro.Languages.Biml.Transformation
             set { SetValue(ref _standardizeOutput, value, "StandardizeOutput", ref _standardizeOutputSetCount); }
         }
 
+        [AstXNameBinding("DqsCleansingColumnMapping", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstDqsCleansingColumnMappingNode> Columns
+        {
+            get { return _columns; }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstDqsCleansingNode"; }
@@ -145,91 +156,52 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "EnableAppendedDataColumn")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EnableAppendedDataColumn = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EnableAppendedDataColumn");
+                ParseAttributeValue<bool>(attribute, "EnableAppendedDataColumn", value => EnableAppendedDataColumn = value);
                 return;
             }
 
             if (attribute.Name == "EnableConfidenceColumn")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EnableConfidenceColumn = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EnableConfidenceColumn");
+                ParseAttributeValue<bool>(attribute, "EnableConfidenceColumn", value => EnableConfidenceColumn = value);
                 return;
             }
 
             if (attribute.Name == "EnableReasonColumn")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EnableReasonColumn = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EnableReasonColumn");
+                ParseAttributeValue<bool>(attribute, "EnableReasonColumn", value => EnableReasonColumn = value);
                 return;
             }
 
             if (attribute.Name == "EncryptConnection")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EncryptConnection = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EncryptConnection");
+                ParseAttributeValue<bool>(attribute, "EncryptConnection", value => EncryptConnection = value);
                 return;
             }
 
             if (attribute.Name == "KnowledgeBase")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    KnowledgeBase = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("KnowledgeBase");
+                ParseAttributeValue<string>(attribute, "KnowledgeBase", value => KnowledgeBase = value);
                 return;
             }
 
             if (attribute.Name == "StandardizeOutput")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    StandardizeOutput = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("StandardizeOutput");
+                ParseAttributeValue<bool>(attribute, "StandardizeOutput", value => StandardizeOutput = value);
                 return;
             }
 
             base.ParseAttribute(attribute, context);
         }
 
-        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        protected override void ParseChild(XElement child, ParserContext context)
         {
-            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            list.Add(ErrorPath);
-            list.Add(OutputPath);
-            return list;
+            if (IsElement(child, "Columns", context))
+            {
+                ParseCollection<AstDqsCleansingColumnMappingNode>(child, Columns, context, elementName => elementName == "DqsCleansingColumnMapping" ? new AstDqsCleansingColumnMappingNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
         }
 
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
@@ -270,6 +242,111 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "StandardizeOutput", StandardizeOutput, default(bool));
         }
 
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Columns", Columns) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Columns.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_columns != null)
+            {
+                foreach (AstDqsCleansingColumnMappingNode item in _columns)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_errorPath != null)
+            {
+                list.Add(_errorPath);
+            }
+            if (_outputPath != null)
+            {
+                list.Add(_outputPath);
+            }
+            return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstDqsCleansingNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstDqsCleansingNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ErrorPath = DuplicateChild(ErrorPath, duplicateMapping);
+            result.OutputPath = DuplicateChild(OutputPath, duplicateMapping);
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.EnableAppendedDataColumn = EnableAppendedDataColumn;
+            result.EnableConfidenceColumn = EnableConfidenceColumn;
+            result.EnableReasonColumn = EnableReasonColumn;
+            result.EncryptConnection = EncryptConnection;
+            result.KnowledgeBase = KnowledgeBase;
+            result.StandardizeOutput = StandardizeOutput;
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ErrorPath":
+                    return ErrorPath;
+                case "OutputPath":
+                    return OutputPath;
+                case "Connection":
+                    return Connection;
+                case "EnableAppendedDataColumn":
+                    return EnableAppendedDataColumn;
+                case "EnableConfidenceColumn":
+                    return EnableConfidenceColumn;
+                case "EnableReasonColumn":
+                    return EnableReasonColumn;
+                case "EncryptConnection":
+                    return EncryptConnection;
+                case "KnowledgeBase":
+                    return KnowledgeBase;
+                case "StandardizeOutput":
+                    return StandardizeOutput;
+                case "Columns":
+                    return Columns;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EnableAppendedDataColumn", EnableAppendedDataColumn, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EnableConfidenceColumn", EnableConfidenceColumn, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EnableReasonColumn", EnableReasonColumn, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EncryptConnection", EncryptConnection, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "KnowledgeBase", KnowledgeBase, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "StandardizeOutput", StandardizeOutput, default(bool));
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Columns", Columns);
+        }
+
         public override bool StructureEquals(object value)
         {
             var node = value as AstDqsCleansingNode;
@@ -286,7 +363,8 @@ namespace Ixvatro.Languages.Biml.Transformation
                 && Equals(EnableReasonColumn, node.EnableReasonColumn)
                 && Equals(EncryptConnection, node.EncryptConnection)
                 && Equals(KnowledgeBase, node.KnowledgeBase)
-                && Equals(StandardizeOutput, node.StandardizeOutput);
+                && Equals(StandardizeOutput, node.StandardizeOutput)
+                && CollectionStructureEquals(Columns, node.Columns);
         }
     }
 }

@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -28,16 +31,28 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Transformation
 {
-    public partial class AstFuzzyGroupingColumnMappingNode : AstNode
+    public partial class AstFuzzyGroupingColumnMappingNode : AstDataflowColumnMappingNode
     {
         private FuzzyGroupingMatchType _matchType;
         private int _matchTypeSetCount;
         private string _minSimilarity;
         private int _minSimilaritySetCount;
+        private List<ComparisonFlags> _comparisonFlags;
+        private FuzzyGroupingTransformNumeralOption _numerals = FuzzyGroupingTransformNumeralOption.Neither;
+        private int _numeralsSetCount;
+        private string _groupOutputAlias;
+        private int _groupOutputAliasSetCount;
+        private string _similarityOutputAlias;
+        private int _similarityOutputAliasSetCount;
+        private int _sortKeyPosition;
+        private int _sortKeyPositionSetCount;
+        private string _targetColumn;
+        private int _targetColumnSetCount;
 
         public AstFuzzyGroupingColumnMappingNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _comparisonFlags = new List<ComparisonFlags>();
         }
 
         [AstXNameBinding("MatchType", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -54,6 +69,47 @@ namespace Ixvatro.Languages.Biml.Transformation
             set { SetValue(ref _minSimilarity, value, "MinSimilarity", ref _minSimilaritySetCount); }
         }
 
+        [AstXNameBinding("ComparisonFlag", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<ComparisonFlags> ComparisonFlags
+        {
+            get { return _comparisonFlags; }
+        }
+
+        [AstXNameBinding("Numerals", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public FuzzyGroupingTransformNumeralOption Numerals
+        {
+            get { return _numerals; }
+            set { SetValue(ref _numerals, value, "Numerals", ref _numeralsSetCount); }
+        }
+
+        [AstXNameBinding("GroupOutputAlias", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string GroupOutputAlias
+        {
+            get { return _groupOutputAlias; }
+            set { SetValue(ref _groupOutputAlias, value, "GroupOutputAlias", ref _groupOutputAliasSetCount); }
+        }
+
+        [AstXNameBinding("SimilarityOutputAlias", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string SimilarityOutputAlias
+        {
+            get { return _similarityOutputAlias; }
+            set { SetValue(ref _similarityOutputAlias, value, "SimilarityOutputAlias", ref _similarityOutputAliasSetCount); }
+        }
+
+        [AstXNameBinding("SortKeyPosition", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int SortKeyPosition
+        {
+            get { return _sortKeyPosition; }
+            set { SetValue(ref _sortKeyPosition, value, "SortKeyPosition", ref _sortKeyPositionSetCount); }
+        }
+
+        [AstXNameBinding("TargetColumn", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string TargetColumn
+        {
+            get { return _targetColumn; }
+            set { SetValue(ref _targetColumn, value, "TargetColumn", ref _targetColumnSetCount); }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstFuzzyGroupingColumnMappingNode"; }
@@ -68,31 +124,58 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "MatchType")
             {
-                FuzzyGroupingMatchType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MatchType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MatchType");
+                ParseAttributeValue<FuzzyGroupingMatchType>(attribute, "MatchType", value => MatchType = value);
                 return;
             }
 
             if (attribute.Name == "MinSimilarity")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MinSimilarity = value;
-                }
+                ParseAttributeValue<string>(attribute, "MinSimilarity", value => MinSimilarity = value);
+                return;
+            }
 
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MinSimilarity");
+            if (attribute.Name == "Numerals")
+            {
+                ParseAttributeValue<FuzzyGroupingTransformNumeralOption>(attribute, "Numerals", value => Numerals = value);
+                return;
+            }
+
+            if (attribute.Name == "GroupOutputAlias")
+            {
+                ParseAttributeValue<string>(attribute, "GroupOutputAlias", value => GroupOutputAlias = value);
+                return;
+            }
+
+            if (attribute.Name == "SimilarityOutputAlias")
+            {
+                ParseAttributeValue<string>(attribute, "SimilarityOutputAlias", value => SimilarityOutputAlias = value);
+                return;
+            }
+
+            if (attribute.Name == "SortKeyPosition")
+            {
+                ParseAttributeValue<int>(attribute, "SortKeyPosition", value => SortKeyPosition = value);
+                return;
+            }
+
+            if (attribute.Name == "TargetColumn")
+            {
+                ParseAttributeValue<string>(attribute, "TargetColumn", value => TargetColumn = value);
                 return;
             }
 
             base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "ComparisonFlags", context))
+            {
+                ParseValueList(child, ComparisonFlags);
+                return;
+            }
+
+            base.ParseChild(child, context);
         }
 
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
@@ -100,6 +183,96 @@ namespace Ixvatro.Languages.Biml.Transformation
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "MatchType", MatchType, default(FuzzyGroupingMatchType));
             EmitAttribute(builder, "MinSimilarity", MinSimilarity, null);
+            EmitAttribute(builder, "Numerals", Numerals, FuzzyGroupingTransformNumeralOption.Neither);
+            EmitAttribute(builder, "GroupOutputAlias", GroupOutputAlias, null);
+            EmitAttribute(builder, "SimilarityOutputAlias", SimilarityOutputAlias, null);
+            EmitAttribute(builder, "SortKeyPosition", SortKeyPosition, default(int));
+            EmitAttribute(builder, "TargetColumn", TargetColumn, null);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitValueList(builder, indentCount, "ComparisonFlags", "ComparisonFlag", ComparisonFlags) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return ComparisonFlags.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstFuzzyGroupingColumnMappingNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstFuzzyGroupingColumnMappingNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.MatchType = MatchType;
+            result.MinSimilarity = MinSimilarity;
+            result.ComparisonFlags.Clear();
+            result.ComparisonFlags.AddRange(ComparisonFlags);
+            result.Numerals = Numerals;
+            result.GroupOutputAlias = GroupOutputAlias;
+            result.SimilarityOutputAlias = SimilarityOutputAlias;
+            result.SortKeyPosition = SortKeyPosition;
+            result.TargetColumn = TargetColumn;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "MatchType":
+                    return MatchType;
+                case "MinSimilarity":
+                    return MinSimilarity;
+                case "ComparisonFlags":
+                    return ComparisonFlags;
+                case "Numerals":
+                    return Numerals;
+                case "GroupOutputAlias":
+                    return GroupOutputAlias;
+                case "SimilarityOutputAlias":
+                    return SimilarityOutputAlias;
+                case "SortKeyPosition":
+                    return SortKeyPosition;
+                case "TargetColumn":
+                    return TargetColumn;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MatchType", MatchType, default(FuzzyGroupingMatchType));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MinSimilarity", MinSimilarity, null);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ComparisonFlags", ComparisonFlags);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Numerals", Numerals, FuzzyGroupingTransformNumeralOption.Neither);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "GroupOutputAlias", GroupOutputAlias, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SimilarityOutputAlias", SimilarityOutputAlias, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SortKeyPosition", SortKeyPosition, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TargetColumn", TargetColumn, null);
         }
 
         public override bool StructureEquals(object value)
@@ -111,7 +284,13 @@ namespace Ixvatro.Languages.Biml.Transformation
             }
 
             return Equals(MatchType, node.MatchType)
-                && Equals(MinSimilarity, node.MinSimilarity);
+                && Equals(MinSimilarity, node.MinSimilarity)
+                && System.Linq.Enumerable.SequenceEqual(ComparisonFlags, node.ComparisonFlags)
+                && Equals(Numerals, node.Numerals)
+                && Equals(GroupOutputAlias, node.GroupOutputAlias)
+                && Equals(SimilarityOutputAlias, node.SimilarityOutputAlias)
+                && Equals(SortKeyPosition, node.SortKeyPosition)
+                && Equals(TargetColumn, node.TargetColumn);
         }
     }
 }

@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -46,10 +49,14 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _outputKeyColumnNameSetCount;
         private string _similarityScoreColumnName;
         private int _similarityScoreColumnNameSetCount;
+        private VulcanCollection<AstFuzzyGroupingColumnMappingNode> _columns;
+        private string _delimiters;
+        private int _delimitersSetCount;
 
         public AstFuzzyGroupingNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _columns = CreateCollection<AstFuzzyGroupingColumnMappingNode>("Columns");
             OutputPath = new AstDataflowOutputPathNode(this) { Name = "Output" };
         }
 
@@ -115,6 +122,19 @@ namespace Ixvatro.Languages.Biml.Transformation
             set { SetValue(ref _similarityScoreColumnName, value, "SimilarityScoreColumnName", ref _similarityScoreColumnNameSetCount); }
         }
 
+        [AstXNameBinding("FuzzyGroupingColumnMapping", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstFuzzyGroupingColumnMappingNode> Columns
+        {
+            get { return _columns; }
+        }
+
+        [AstXNameBinding("Delimiters", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Delimiters
+        {
+            get { return _delimiters; }
+            set { SetValue(ref _delimiters, value, "Delimiters", ref _delimitersSetCount); }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstFuzzyGroupingNode"; }
@@ -135,90 +155,58 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "Exhaustive")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Exhaustive = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Exhaustive");
+                ParseAttributeValue<string>(attribute, "Exhaustive", value => Exhaustive = value);
                 return;
             }
 
             if (attribute.Name == "InputKeyColumnName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    InputKeyColumnName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("InputKeyColumnName");
+                ParseAttributeValue<string>(attribute, "InputKeyColumnName", value => InputKeyColumnName = value);
                 return;
             }
 
             if (attribute.Name == "MaxMemoryUsage")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MaxMemoryUsage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MaxMemoryUsage");
+                ParseAttributeValue<int>(attribute, "MaxMemoryUsage", value => MaxMemoryUsage = value);
                 return;
             }
 
             if (attribute.Name == "MinSimilarity")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MinSimilarity = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MinSimilarity");
+                ParseAttributeValue<string>(attribute, "MinSimilarity", value => MinSimilarity = value);
                 return;
             }
 
             if (attribute.Name == "OutputKeyColumnName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    OutputKeyColumnName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("OutputKeyColumnName");
+                ParseAttributeValue<string>(attribute, "OutputKeyColumnName", value => OutputKeyColumnName = value);
                 return;
             }
 
             if (attribute.Name == "SimilarityScoreColumnName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SimilarityScoreColumnName = value;
-                }
+                ParseAttributeValue<string>(attribute, "SimilarityScoreColumnName", value => SimilarityScoreColumnName = value);
+                return;
+            }
 
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SimilarityScoreColumnName");
+            if (attribute.Name == "Delimiters")
+            {
+                ParseAttributeValue<string>(attribute, "Delimiters", value => Delimiters = value);
                 return;
             }
 
             base.ParseAttribute(attribute, context);
         }
 
-        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        protected override void ParseChild(XElement child, ParserContext context)
         {
-            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            list.Add(OutputPath);
-            return list;
+            if (IsElement(child, "Columns", context))
+            {
+                ParseCollection<AstFuzzyGroupingColumnMappingNode>(child, Columns, context, elementName => elementName == "FuzzyGroupingColumnMapping" ? new AstFuzzyGroupingColumnMappingNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
         }
 
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
@@ -257,6 +245,109 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "MinSimilarity", MinSimilarity, null);
             EmitAttribute(builder, "OutputKeyColumnName", OutputKeyColumnName, null);
             EmitAttribute(builder, "SimilarityScoreColumnName", SimilarityScoreColumnName, null);
+            EmitAttribute(builder, "Delimiters", Delimiters, null);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Columns", Columns) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Columns.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_columns != null)
+            {
+                foreach (AstFuzzyGroupingColumnMappingNode item in _columns)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_outputPath != null)
+            {
+                list.Add(_outputPath);
+            }
+            return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstFuzzyGroupingNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstFuzzyGroupingNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.OutputPath = DuplicateChild(OutputPath, duplicateMapping);
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.Exhaustive = Exhaustive;
+            result.InputKeyColumnName = InputKeyColumnName;
+            result.MaxMemoryUsage = MaxMemoryUsage;
+            result.MinSimilarity = MinSimilarity;
+            result.OutputKeyColumnName = OutputKeyColumnName;
+            result.SimilarityScoreColumnName = SimilarityScoreColumnName;
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+            result.Delimiters = Delimiters;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "OutputPath":
+                    return OutputPath;
+                case "Connection":
+                    return Connection;
+                case "Exhaustive":
+                    return Exhaustive;
+                case "InputKeyColumnName":
+                    return InputKeyColumnName;
+                case "MaxMemoryUsage":
+                    return MaxMemoryUsage;
+                case "MinSimilarity":
+                    return MinSimilarity;
+                case "OutputKeyColumnName":
+                    return OutputKeyColumnName;
+                case "SimilarityScoreColumnName":
+                    return SimilarityScoreColumnName;
+                case "Columns":
+                    return Columns;
+                case "Delimiters":
+                    return Delimiters;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Exhaustive", Exhaustive, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "InputKeyColumnName", InputKeyColumnName, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MaxMemoryUsage", MaxMemoryUsage, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MinSimilarity", MinSimilarity, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "OutputKeyColumnName", OutputKeyColumnName, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SimilarityScoreColumnName", SimilarityScoreColumnName, null);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Columns", Columns);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Delimiters", Delimiters, null);
         }
 
         public override bool StructureEquals(object value)
@@ -274,7 +365,9 @@ namespace Ixvatro.Languages.Biml.Transformation
                 && Equals(MaxMemoryUsage, node.MaxMemoryUsage)
                 && Equals(MinSimilarity, node.MinSimilarity)
                 && Equals(OutputKeyColumnName, node.OutputKeyColumnName)
-                && Equals(SimilarityScoreColumnName, node.SimilarityScoreColumnName);
+                && Equals(SimilarityScoreColumnName, node.SimilarityScoreColumnName)
+                && CollectionStructureEquals(Columns, node.Columns)
+                && Equals(Delimiters, node.Delimiters);
         }
     }
 }

@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -28,7 +31,7 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Transformation
 {
-    public partial class AstFuzzyLookupColumnMappingNode : AstNode
+    public partial class AstFuzzyLookupColumnMappingNode : AstDataflowColumnMappingNode
     {
         private bool _isUsed;
         private int _isUsedSetCount;
@@ -36,10 +39,20 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _matchTypeExactSetCount;
         private string _minSimilarity;
         private int _minSimilaritySetCount;
+        private List<ComparisonFlags> _comparisonFlags;
+        private List<FuzzyLookupTransformExtendedComparisonOptions> _extendedComparisonFlags;
+        private bool _passThrough;
+        private int _passThroughSetCount;
+        private int _sortKeyPosition;
+        private int _sortKeyPositionSetCount;
+        private string _targetColumn;
+        private int _targetColumnSetCount;
 
         public AstFuzzyLookupColumnMappingNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _comparisonFlags = new List<ComparisonFlags>();
+            _extendedComparisonFlags = new List<FuzzyLookupTransformExtendedComparisonOptions>();
         }
 
         [AstXNameBinding("IsUsed", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -63,6 +76,39 @@ namespace Ixvatro.Languages.Biml.Transformation
             set { SetValue(ref _minSimilarity, value, "MinSimilarity", ref _minSimilaritySetCount); }
         }
 
+        [AstXNameBinding("ComparisonFlag", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<ComparisonFlags> ComparisonFlags
+        {
+            get { return _comparisonFlags; }
+        }
+
+        [AstXNameBinding("ExtendedComparisonFlag", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<FuzzyLookupTransformExtendedComparisonOptions> ExtendedComparisonFlags
+        {
+            get { return _extendedComparisonFlags; }
+        }
+
+        [AstXNameBinding("PassThrough", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool PassThrough
+        {
+            get { return _passThrough; }
+            set { SetValue(ref _passThrough, value, "PassThrough", ref _passThroughSetCount); }
+        }
+
+        [AstXNameBinding("SortKeyPosition", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int SortKeyPosition
+        {
+            get { return _sortKeyPosition; }
+            set { SetValue(ref _sortKeyPosition, value, "SortKeyPosition", ref _sortKeyPositionSetCount); }
+        }
+
+        [AstXNameBinding("TargetColumn", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string TargetColumn
+        {
+            get { return _targetColumn; }
+            set { SetValue(ref _targetColumn, value, "TargetColumn", ref _targetColumnSetCount); }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstFuzzyLookupColumnMappingNode"; }
@@ -77,44 +123,58 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "IsUsed")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsUsed = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsUsed");
+                ParseAttributeValue<bool>(attribute, "IsUsed", value => IsUsed = value);
                 return;
             }
 
             if (attribute.Name == "MatchTypeExact")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MatchTypeExact = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MatchTypeExact");
+                ParseAttributeValue<bool>(attribute, "MatchTypeExact", value => MatchTypeExact = value);
                 return;
             }
 
             if (attribute.Name == "MinSimilarity")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MinSimilarity = value;
-                }
+                ParseAttributeValue<string>(attribute, "MinSimilarity", value => MinSimilarity = value);
+                return;
+            }
 
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MinSimilarity");
+            if (attribute.Name == "PassThrough")
+            {
+                ParseAttributeValue<bool>(attribute, "PassThrough", value => PassThrough = value);
+                return;
+            }
+
+            if (attribute.Name == "SortKeyPosition")
+            {
+                ParseAttributeValue<int>(attribute, "SortKeyPosition", value => SortKeyPosition = value);
+                return;
+            }
+
+            if (attribute.Name == "TargetColumn")
+            {
+                ParseAttributeValue<string>(attribute, "TargetColumn", value => TargetColumn = value);
                 return;
             }
 
             base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "ComparisonFlags", context))
+            {
+                ParseValueList(child, ComparisonFlags);
+                return;
+            }
+
+            if (IsElement(child, "ExtendedComparisonFlags", context))
+            {
+                ParseValueList(child, ExtendedComparisonFlags);
+                return;
+            }
+
+            base.ParseChild(child, context);
         }
 
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
@@ -123,6 +183,96 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "IsUsed", IsUsed, default(bool));
             EmitAttribute(builder, "MatchTypeExact", MatchTypeExact, default(bool));
             EmitAttribute(builder, "MinSimilarity", MinSimilarity, null);
+            EmitAttribute(builder, "PassThrough", PassThrough, default(bool));
+            EmitAttribute(builder, "SortKeyPosition", SortKeyPosition, default(int));
+            EmitAttribute(builder, "TargetColumn", TargetColumn, null);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitValueList(builder, indentCount, "ComparisonFlags", "ComparisonFlag", ComparisonFlags) || hasChildren;
+            hasChildren = EmitValueList(builder, indentCount, "ExtendedComparisonFlags", "ExtendedComparisonFlag", ExtendedComparisonFlags) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return ComparisonFlags.Count > 0 || ExtendedComparisonFlags.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstFuzzyLookupColumnMappingNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstFuzzyLookupColumnMappingNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.IsUsed = IsUsed;
+            result.MatchTypeExact = MatchTypeExact;
+            result.MinSimilarity = MinSimilarity;
+            result.ComparisonFlags.Clear();
+            result.ComparisonFlags.AddRange(ComparisonFlags);
+            result.ExtendedComparisonFlags.Clear();
+            result.ExtendedComparisonFlags.AddRange(ExtendedComparisonFlags);
+            result.PassThrough = PassThrough;
+            result.SortKeyPosition = SortKeyPosition;
+            result.TargetColumn = TargetColumn;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "IsUsed":
+                    return IsUsed;
+                case "MatchTypeExact":
+                    return MatchTypeExact;
+                case "MinSimilarity":
+                    return MinSimilarity;
+                case "ComparisonFlags":
+                    return ComparisonFlags;
+                case "ExtendedComparisonFlags":
+                    return ExtendedComparisonFlags;
+                case "PassThrough":
+                    return PassThrough;
+                case "SortKeyPosition":
+                    return SortKeyPosition;
+                case "TargetColumn":
+                    return TargetColumn;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IsUsed", IsUsed, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MatchTypeExact", MatchTypeExact, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MinSimilarity", MinSimilarity, null);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ComparisonFlags", ComparisonFlags);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ExtendedComparisonFlags", ExtendedComparisonFlags);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "PassThrough", PassThrough, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SortKeyPosition", SortKeyPosition, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TargetColumn", TargetColumn, null);
         }
 
         public override bool StructureEquals(object value)
@@ -135,7 +285,12 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             return Equals(IsUsed, node.IsUsed)
                 && Equals(MatchTypeExact, node.MatchTypeExact)
-                && Equals(MinSimilarity, node.MinSimilarity);
+                && Equals(MinSimilarity, node.MinSimilarity)
+                && System.Linq.Enumerable.SequenceEqual(ComparisonFlags, node.ComparisonFlags)
+                && System.Linq.Enumerable.SequenceEqual(ExtendedComparisonFlags, node.ExtendedComparisonFlags)
+                && Equals(PassThrough, node.PassThrough)
+                && Equals(SortKeyPosition, node.SortKeyPosition)
+                && Equals(TargetColumn, node.TargetColumn);
         }
     }
 }

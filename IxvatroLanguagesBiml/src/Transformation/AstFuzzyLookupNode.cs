@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -50,14 +53,22 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _maxMemoryUsageSetCount;
         private string _minSimilarity;
         private int _minSimilaritySetCount;
-        private AstTableNode _referenceTable;
+        private AstTaskResourceNode _referenceTable;
         private int _referenceTableSetCount;
         private bool _warmCaches;
         private int _warmCachesSetCount;
+        private string _delimiters;
+        private int _delimitersSetCount;
+        private int _maxOutputMatches = 1;
+        private int _maxOutputMatchesSetCount;
+        private VulcanCollection<AstFuzzyLookupColumnMappingNode> _inputs;
+        private VulcanCollection<AstDataflowColumnMappingNode> _outputs;
 
         public AstFuzzyLookupNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _inputs = CreateCollection<AstFuzzyLookupColumnMappingNode>("Inputs");
+            _outputs = CreateCollection<AstDataflowColumnMappingNode>("Outputs");
             OutputPath = new AstDataflowOutputPathNode(this) { Name = "Output" };
         }
 
@@ -137,24 +148,61 @@ namespace Ixvatro.Languages.Biml.Transformation
             set { SetValue(ref _minSimilarity, value, "MinSimilarity", ref _minSimilaritySetCount); }
         }
 
-        [AstXNameBinding("ReferenceTableName", PropertyRole.Reference, SchemaType.Attribute, false)]
-        public AstTableNode ReferenceTable
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDirectResourceNode))]
+        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
+        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExternalFileResourceNode))]
+        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileResourceNode))]
+        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
+        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
+        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPackageResourceNode))]
+        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPersistFileResourceNode))]
+        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstStringVariableResourceNode))]
+        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariableResourceNode))]
+        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariablesResourceNode))]
+        public AstTaskResourceNode ReferenceTable
         {
             get { return _referenceTable; }
-            set
-            {
-                SetReference(ref _referenceTable, value, "ReferenceTable", ref _referenceTableSetCount);
-                OnReferenceTableChanged();
-            }
+            set { SetChild(ref _referenceTable, value, "ReferenceTable", ref _referenceTableSetCount); }
         }
-
-        partial void OnReferenceTableChanged();
 
         [AstXNameBinding("WarmCaches", PropertyRole.Definition, SchemaType.Attribute, false)]
         public bool WarmCaches
         {
             get { return _warmCaches; }
             set { SetValue(ref _warmCaches, value, "WarmCaches", ref _warmCachesSetCount); }
+        }
+
+        [AstXNameBinding("Delimiters", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string Delimiters
+        {
+            get { return _delimiters; }
+            set { SetValue(ref _delimiters, value, "Delimiters", ref _delimitersSetCount); }
+        }
+
+        [AstXNameBinding("MaxOutputMatches", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int MaxOutputMatches
+        {
+            get { return _maxOutputMatches; }
+            set { SetValue(ref _maxOutputMatches, value, "MaxOutputMatches", ref _maxOutputMatchesSetCount); }
+        }
+
+        [AstXNameBinding("FuzzyLookupColumnMapping", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstFuzzyLookupColumnMappingNode> Inputs
+        {
+            get { return _inputs; }
+        }
+
+        [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstDataflowColumnMappingNode> Outputs
+        {
+            get { return _outputs; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -171,14 +219,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "AutoPassThroughInputColumns")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AutoPassThroughInputColumns = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AutoPassThroughInputColumns");
+                ParseAttributeValue<bool>(attribute, "AutoPassThroughInputColumns", value => AutoPassThroughInputColumns = value);
                 return;
             }
 
@@ -190,122 +231,133 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "CopyReferenceTable")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyReferenceTable = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyReferenceTable");
+                ParseAttributeValue<bool>(attribute, "CopyReferenceTable", value => CopyReferenceTable = value);
                 return;
             }
 
             if (attribute.Name == "DropExistingIndex")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DropExistingIndex = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DropExistingIndex");
+                ParseAttributeValue<bool>(attribute, "DropExistingIndex", value => DropExistingIndex = value);
                 return;
             }
 
             if (attribute.Name == "Exhaustive")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Exhaustive = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Exhaustive");
+                ParseAttributeValue<string>(attribute, "Exhaustive", value => Exhaustive = value);
                 return;
             }
 
             if (attribute.Name == "MatchIndexName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MatchIndexName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MatchIndexName");
+                ParseAttributeValue<string>(attribute, "MatchIndexName", value => MatchIndexName = value);
                 return;
             }
 
             if (attribute.Name == "MatchIndexOptions")
             {
-                FuzzyLookupTransformMatchIndexOption value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MatchIndexOptions = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MatchIndexOptions");
+                ParseAttributeValue<FuzzyLookupTransformMatchIndexOption>(attribute, "MatchIndexOptions", value => MatchIndexOptions = value);
                 return;
             }
 
             if (attribute.Name == "MaxMemoryUsage")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MaxMemoryUsage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MaxMemoryUsage");
+                ParseAttributeValue<string>(attribute, "MaxMemoryUsage", value => MaxMemoryUsage = value);
                 return;
             }
 
             if (attribute.Name == "MinSimilarity")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MinSimilarity = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MinSimilarity");
-                return;
-            }
-
-            if (attribute.Name == "ReferenceTableName")
-            {
-                AddUnboundReference("ReferenceTable", attribute, context);
+                ParseAttributeValue<string>(attribute, "MinSimilarity", value => MinSimilarity = value);
                 return;
             }
 
             if (attribute.Name == "WarmCaches")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    WarmCaches = value;
-                }
+                ParseAttributeValue<bool>(attribute, "WarmCaches", value => WarmCaches = value);
+                return;
+            }
 
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("WarmCaches");
+            if (attribute.Name == "Delimiters")
+            {
+                ParseAttributeValue<string>(attribute, "Delimiters", value => Delimiters = value);
+                return;
+            }
+
+            if (attribute.Name == "MaxOutputMatches")
+            {
+                ParseAttributeValue<int>(attribute, "MaxOutputMatches", value => MaxOutputMatches = value);
                 return;
             }
 
             base.ParseAttribute(attribute, context);
         }
 
-        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        protected override void ParseChild(XElement child, ParserContext context)
         {
-            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            list.Add(OutputPath);
-            return list;
+            if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
+            {
+                ReferenceTable = ParseSingleton<AstTaskResourceNode>(child, "ReferenceTable", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            if (IsElement(child, "Inputs", context))
+            {
+                ParseCollection<AstFuzzyLookupColumnMappingNode>(child, Inputs, context, elementName => elementName == "FuzzyLookupColumnMapping" ? new AstFuzzyLookupColumnMappingNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "Outputs", context))
+            {
+                ParseCollection<AstDataflowColumnMappingNode>(child, Outputs, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        private AstTaskResourceNode CreateAstTaskResourceNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "TableResource":
+                    return new AstTableResourceNode(this);
+                case "DirectInput":
+                    return new AstDirectResourceNode(this);
+                case "EnvironmentVariableResource":
+                    return new AstEnvironmentVariableResourceNode(this);
+                case "ExternalFileResource":
+                    return new AstExternalFileResourceNode(this);
+                case "FileNameFromVariableResource":
+                    return new AstFileNameFromVariableResourceNode(this);
+                case "FileInput":
+                    return new AstFileResourceNode(this);
+                case "FlatFileResource":
+                    return new AstFlatFileResourceNode(this);
+                case "HadoopScriptResource":
+                    return new AstHadoopScriptResourceNode(this);
+                case "IndirectFileResource":
+                    return new AstIndirectFileResourceNode(this);
+                case "IndirectSqlServerResource":
+                    return new AstIndirectSqlServerResourceNode(this);
+                case "MaintenanceCleanupFolderTaskResource":
+                    return new AstMaintenanceCleanupFolderTaskResourceNode(this);
+                case "PackageResource":
+                    return new AstPackageResourceNode(this);
+                case "PersistFileResource":
+                    return new AstPersistFileResourceNode(this);
+                case "StringVariableResource":
+                    return new AstStringVariableResourceNode(this);
+                case "TableFromVariableResource":
+                    return new AstTableFromVariableResourceNode(this);
+                case "UnmanagedTableResource":
+                    return new AstUnmanagedTableResourceNode(this);
+                case "VariableInput":
+                    return new AstVariableResourceNode(this);
+                case "VariablesResource":
+                    return new AstVariablesResourceNode(this);
+                default:
+                    return null;
+            }
         }
 
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
@@ -320,16 +372,6 @@ namespace Ixvatro.Languages.Biml.Transformation
                 }
             }
 
-            if (propertyName == "ReferenceTable")
-            {
-                AstTableNode referenceValue = LookupReference<AstTableNode>(symbolTable, value);
-                if (referenceValue != null)
-                {
-                    ReferenceTable = referenceValue;
-                    return true;
-                }
-            }
-
             return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
         }
 
@@ -339,11 +381,6 @@ namespace Ixvatro.Languages.Biml.Transformation
             if (propertyName == "Connection")
             {
                 Connection = null;
-            }
-
-            if (propertyName == "ReferenceTable")
-            {
-                ReferenceTable = null;
             }
 
             base.ForceNull(propertyName, collectionIndex);
@@ -361,8 +398,148 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "MatchIndexOptions", MatchIndexOptions, default(FuzzyLookupTransformMatchIndexOption));
             EmitAttribute(builder, "MaxMemoryUsage", MaxMemoryUsage, null);
             EmitAttribute(builder, "MinSimilarity", MinSimilarity, null);
-            EmitReferenceAttribute(builder, "ReferenceTableName", ReferenceTable);
             EmitAttribute(builder, "WarmCaches", WarmCaches, default(bool));
+            EmitAttribute(builder, "Delimiters", Delimiters, null);
+            EmitAttribute(builder, "MaxOutputMatches", MaxOutputMatches, 1);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitChild(builder, indentCount, ReferenceTable) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Inputs", Inputs) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Outputs", Outputs) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return ReferenceTable != null || Inputs.Count > 0 || Outputs.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (ReferenceTable != null)
+            {
+                list.Add(ReferenceTable);
+            }
+            if (_inputs != null)
+            {
+                foreach (AstFuzzyLookupColumnMappingNode item in _inputs)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_outputs != null)
+            {
+                foreach (AstDataflowColumnMappingNode item in _outputs)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_outputPath != null)
+            {
+                list.Add(_outputPath);
+            }
+            return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstFuzzyLookupNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstFuzzyLookupNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.OutputPath = DuplicateChild(OutputPath, duplicateMapping);
+            result.AutoPassThroughInputColumns = AutoPassThroughInputColumns;
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.CopyReferenceTable = CopyReferenceTable;
+            result.DropExistingIndex = DropExistingIndex;
+            result.Exhaustive = Exhaustive;
+            result.MatchIndexName = MatchIndexName;
+            result.MatchIndexOptions = MatchIndexOptions;
+            result.MaxMemoryUsage = MaxMemoryUsage;
+            result.MinSimilarity = MinSimilarity;
+            result.ReferenceTable = DuplicateChild(ReferenceTable, duplicateMapping);
+            result.WarmCaches = WarmCaches;
+            result.Delimiters = Delimiters;
+            result.MaxOutputMatches = MaxOutputMatches;
+            DuplicateCollection(Inputs, result.Inputs, duplicateMapping);
+            DuplicateCollection(Outputs, result.Outputs, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "OutputPath":
+                    return OutputPath;
+                case "AutoPassThroughInputColumns":
+                    return AutoPassThroughInputColumns;
+                case "Connection":
+                    return Connection;
+                case "CopyReferenceTable":
+                    return CopyReferenceTable;
+                case "DropExistingIndex":
+                    return DropExistingIndex;
+                case "Exhaustive":
+                    return Exhaustive;
+                case "MatchIndexName":
+                    return MatchIndexName;
+                case "MatchIndexOptions":
+                    return MatchIndexOptions;
+                case "MaxMemoryUsage":
+                    return MaxMemoryUsage;
+                case "MinSimilarity":
+                    return MinSimilarity;
+                case "ReferenceTable":
+                    return ReferenceTable;
+                case "WarmCaches":
+                    return WarmCaches;
+                case "Delimiters":
+                    return Delimiters;
+                case "MaxOutputMatches":
+                    return MaxOutputMatches;
+                case "Inputs":
+                    return Inputs;
+                case "Outputs":
+                    return Outputs;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "AutoPassThroughInputColumns", AutoPassThroughInputColumns, default(bool));
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopyReferenceTable", CopyReferenceTable, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DropExistingIndex", DropExistingIndex, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Exhaustive", Exhaustive, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MatchIndexName", MatchIndexName, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MatchIndexOptions", MatchIndexOptions, default(FuzzyLookupTransformMatchIndexOption));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MaxMemoryUsage", MaxMemoryUsage, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MinSimilarity", MinSimilarity, null);
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ReferenceTable", ReferenceTable);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "WarmCaches", WarmCaches, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Delimiters", Delimiters, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MaxOutputMatches", MaxOutputMatches, 1);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Inputs", Inputs);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Outputs", Outputs);
         }
 
         public override bool StructureEquals(object value)
@@ -383,8 +560,12 @@ namespace Ixvatro.Languages.Biml.Transformation
                 && Equals(MatchIndexOptions, node.MatchIndexOptions)
                 && Equals(MaxMemoryUsage, node.MaxMemoryUsage)
                 && Equals(MinSimilarity, node.MinSimilarity)
-                && ReferenceStructureEquals(ReferenceTable, node.ReferenceTable)
-                && Equals(WarmCaches, node.WarmCaches);
+                && ChildStructureEquals(ReferenceTable, node.ReferenceTable)
+                && Equals(WarmCaches, node.WarmCaches)
+                && Equals(Delimiters, node.Delimiters)
+                && Equals(MaxOutputMatches, node.MaxOutputMatches)
+                && CollectionStructureEquals(Inputs, node.Inputs)
+                && CollectionStructureEquals(Outputs, node.Outputs);
         }
     }
 }

@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -30,15 +33,13 @@ namespace Ixvatro.Languages.Biml.Transformation
 {
     public partial class AstOdbcSourceNode : AstSourceTransformationNode
     {
-        private AstDataflowOutputPathNode _errorPath;
-        private int _errorPathSetCount;
         private AstDataflowOutputPathNode _outputPath;
         private int _outputPathSetCount;
         private int _batchSize;
         private int _batchSizeSetCount;
         private int _commandTimeout;
         private int _commandTimeoutSetCount;
-        private AstConnectionBaseNode _connection;
+        private AstConnectionNode _connection;
         private int _connectionSetCount;
         private int _defaultCodePage;
         private int _defaultCodePageSetCount;
@@ -46,23 +47,24 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _exposeCharColumnsAsUnicodeSetCount;
         private int _lobChunkSize;
         private int _lobChunkSizeSetCount;
-        private string _query;
+        private AstTaskResourceNode _query;
         private int _querySetCount;
         private bool _useBatch;
         private int _useBatchSetCount;
+        private VulcanCollection<AstDataflowColumnMappingNode> _columns;
+        private OdbcCharColumnMapping _bindCharColumnAs;
+        private int _bindCharColumnAsSetCount;
+        private OdbcNumericMapping _bindNumericAs;
+        private int _bindNumericAsSetCount;
+        private AstDataflowOutputPathNode _errorPath;
+        private int _errorPathSetCount;
 
         public AstOdbcSourceNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
-            ErrorPath = new AstDataflowOutputPathNode(this) { Name = "Error" };
+            _columns = CreateCollection<AstDataflowColumnMappingNode>("Columns");
             OutputPath = new AstDataflowOutputPathNode(this) { Name = "Output" };
-        }
-
-        [AstXNameBinding("ErrorPath", PropertyRole.Definition, SchemaType.Child, false)]
-        public AstDataflowOutputPathNode ErrorPath
-        {
-            get { return _errorPath; }
-            set { SetChild(ref _errorPath, value, "ErrorPath", ref _errorPathSetCount); }
+            ErrorPath = new AstDataflowOutputPathNode(this) { Name = "Error" };
         }
 
         [AstXNameBinding("OutputPath", PropertyRole.Definition, SchemaType.Child, false)]
@@ -87,7 +89,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
-        public AstConnectionBaseNode Connection
+        public AstConnectionNode Connection
         {
             get { return _connection; }
             set
@@ -120,11 +122,28 @@ namespace Ixvatro.Languages.Biml.Transformation
             set { SetValue(ref _lobChunkSize, value, "LobChunkSize", ref _lobChunkSizeSetCount); }
         }
 
-        [AstXNameBinding("Query", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string Query
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDirectResourceNode))]
+        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
+        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExternalFileResourceNode))]
+        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileResourceNode))]
+        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
+        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
+        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPackageResourceNode))]
+        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPersistFileResourceNode))]
+        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstStringVariableResourceNode))]
+        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariableResourceNode))]
+        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariablesResourceNode))]
+        public AstTaskResourceNode Query
         {
             get { return _query; }
-            set { SetValue(ref _query, value, "Query", ref _querySetCount); }
+            set { SetChild(ref _query, value, "Query", ref _querySetCount); }
         }
 
         [AstXNameBinding("UseBatch", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -132,6 +151,33 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             get { return _useBatch; }
             set { SetValue(ref _useBatch, value, "UseBatch", ref _useBatchSetCount); }
+        }
+
+        [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstDataflowColumnMappingNode> Columns
+        {
+            get { return _columns; }
+        }
+
+        [AstXNameBinding("BindCharColumnAs", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public OdbcCharColumnMapping BindCharColumnAs
+        {
+            get { return _bindCharColumnAs; }
+            set { SetValue(ref _bindCharColumnAs, value, "BindCharColumnAs", ref _bindCharColumnAsSetCount); }
+        }
+
+        [AstXNameBinding("BindNumericAs", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public OdbcNumericMapping BindNumericAs
+        {
+            get { return _bindNumericAs; }
+            set { SetValue(ref _bindNumericAs, value, "BindNumericAs", ref _bindNumericAsSetCount); }
+        }
+
+        [AstXNameBinding("ErrorPath", PropertyRole.Definition, SchemaType.Child, false)]
+        public AstDataflowOutputPathNode ErrorPath
+        {
+            get { return _errorPath; }
+            set { SetChild(ref _errorPath, value, "ErrorPath", ref _errorPathSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -148,27 +194,13 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "BatchSize")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BatchSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BatchSize");
+                ParseAttributeValue<int>(attribute, "BatchSize", value => BatchSize = value);
                 return;
             }
 
             if (attribute.Name == "CommandTimeout")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CommandTimeout = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CommandTimeout");
+                ParseAttributeValue<int>(attribute, "CommandTimeout", value => CommandTimeout = value);
                 return;
             }
 
@@ -180,85 +212,110 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "DefaultCodePage")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DefaultCodePage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DefaultCodePage");
+                ParseAttributeValue<int>(attribute, "DefaultCodePage", value => DefaultCodePage = value);
                 return;
             }
 
             if (attribute.Name == "ExposeCharColumnsAsUnicode")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ExposeCharColumnsAsUnicode = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ExposeCharColumnsAsUnicode");
+                ParseAttributeValue<bool>(attribute, "ExposeCharColumnsAsUnicode", value => ExposeCharColumnsAsUnicode = value);
                 return;
             }
 
             if (attribute.Name == "LobChunkSize")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    LobChunkSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("LobChunkSize");
-                return;
-            }
-
-            if (attribute.Name == "Query")
-            {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Query = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Query");
+                ParseAttributeValue<int>(attribute, "LobChunkSize", value => LobChunkSize = value);
                 return;
             }
 
             if (attribute.Name == "UseBatch")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UseBatch = value;
-                }
+                ParseAttributeValue<bool>(attribute, "UseBatch", value => UseBatch = value);
+                return;
+            }
 
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UseBatch");
+            if (attribute.Name == "BindCharColumnAs")
+            {
+                ParseAttributeValue<OdbcCharColumnMapping>(attribute, "BindCharColumnAs", value => BindCharColumnAs = value);
+                return;
+            }
+
+            if (attribute.Name == "BindNumericAs")
+            {
+                ParseAttributeValue<OdbcNumericMapping>(attribute, "BindNumericAs", value => BindNumericAs = value);
                 return;
             }
 
             base.ParseAttribute(attribute, context);
         }
 
-        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        protected override void ParseChild(XElement child, ParserContext context)
         {
-            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            list.Add(ErrorPath);
-            list.Add(OutputPath);
-            return list;
+            if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
+            {
+                Query = ParseSingleton<AstTaskResourceNode>(child, "Query", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            if (IsElement(child, "Columns", context))
+            {
+                ParseCollection<AstDataflowColumnMappingNode>(child, Columns, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        private AstTaskResourceNode CreateAstTaskResourceNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "TableResource":
+                    return new AstTableResourceNode(this);
+                case "DirectInput":
+                    return new AstDirectResourceNode(this);
+                case "EnvironmentVariableResource":
+                    return new AstEnvironmentVariableResourceNode(this);
+                case "ExternalFileResource":
+                    return new AstExternalFileResourceNode(this);
+                case "FileNameFromVariableResource":
+                    return new AstFileNameFromVariableResourceNode(this);
+                case "FileInput":
+                    return new AstFileResourceNode(this);
+                case "FlatFileResource":
+                    return new AstFlatFileResourceNode(this);
+                case "HadoopScriptResource":
+                    return new AstHadoopScriptResourceNode(this);
+                case "IndirectFileResource":
+                    return new AstIndirectFileResourceNode(this);
+                case "IndirectSqlServerResource":
+                    return new AstIndirectSqlServerResourceNode(this);
+                case "MaintenanceCleanupFolderTaskResource":
+                    return new AstMaintenanceCleanupFolderTaskResourceNode(this);
+                case "PackageResource":
+                    return new AstPackageResourceNode(this);
+                case "PersistFileResource":
+                    return new AstPersistFileResourceNode(this);
+                case "StringVariableResource":
+                    return new AstStringVariableResourceNode(this);
+                case "TableFromVariableResource":
+                    return new AstTableFromVariableResourceNode(this);
+                case "UnmanagedTableResource":
+                    return new AstUnmanagedTableResourceNode(this);
+                case "VariableInput":
+                    return new AstVariableResourceNode(this);
+                case "VariablesResource":
+                    return new AstVariablesResourceNode(this);
+                default:
+                    return null;
+            }
         }
 
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
         {
             if (propertyName == "Connection")
             {
-                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                AstConnectionNode referenceValue = LookupReference<AstConnectionNode>(symbolTable, value);
                 if (referenceValue != null)
                 {
                     Connection = referenceValue;
@@ -289,8 +346,131 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "DefaultCodePage", DefaultCodePage, default(int));
             EmitAttribute(builder, "ExposeCharColumnsAsUnicode", ExposeCharColumnsAsUnicode, default(bool));
             EmitAttribute(builder, "LobChunkSize", LobChunkSize, default(int));
-            EmitAttribute(builder, "Query", Query, null);
             EmitAttribute(builder, "UseBatch", UseBatch, default(bool));
+            EmitAttribute(builder, "BindCharColumnAs", BindCharColumnAs, default(OdbcCharColumnMapping));
+            EmitAttribute(builder, "BindNumericAs", BindNumericAs, default(OdbcNumericMapping));
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitChild(builder, indentCount, Query) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Columns", Columns) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Query != null || Columns.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (Query != null)
+            {
+                list.Add(Query);
+            }
+            if (_columns != null)
+            {
+                foreach (AstDataflowColumnMappingNode item in _columns)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_outputPath != null)
+            {
+                list.Add(_outputPath);
+            }
+            if (_errorPath != null)
+            {
+                list.Add(_errorPath);
+            }
+            return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstOdbcSourceNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstOdbcSourceNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.OutputPath = DuplicateChild(OutputPath, duplicateMapping);
+            result.BatchSize = BatchSize;
+            result.CommandTimeout = CommandTimeout;
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.DefaultCodePage = DefaultCodePage;
+            result.ExposeCharColumnsAsUnicode = ExposeCharColumnsAsUnicode;
+            result.LobChunkSize = LobChunkSize;
+            result.Query = DuplicateChild(Query, duplicateMapping);
+            result.UseBatch = UseBatch;
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+            result.BindCharColumnAs = BindCharColumnAs;
+            result.BindNumericAs = BindNumericAs;
+            result.ErrorPath = DuplicateChild(ErrorPath, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "OutputPath":
+                    return OutputPath;
+                case "BatchSize":
+                    return BatchSize;
+                case "CommandTimeout":
+                    return CommandTimeout;
+                case "Connection":
+                    return Connection;
+                case "DefaultCodePage":
+                    return DefaultCodePage;
+                case "ExposeCharColumnsAsUnicode":
+                    return ExposeCharColumnsAsUnicode;
+                case "LobChunkSize":
+                    return LobChunkSize;
+                case "Query":
+                    return Query;
+                case "UseBatch":
+                    return UseBatch;
+                case "Columns":
+                    return Columns;
+                case "BindCharColumnAs":
+                    return BindCharColumnAs;
+                case "BindNumericAs":
+                    return BindNumericAs;
+                case "ErrorPath":
+                    return ErrorPath;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BatchSize", BatchSize, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CommandTimeout", CommandTimeout, default(int));
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DefaultCodePage", DefaultCodePage, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ExposeCharColumnsAsUnicode", ExposeCharColumnsAsUnicode, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "LobChunkSize", LobChunkSize, default(int));
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Query", Query);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UseBatch", UseBatch, default(bool));
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Columns", Columns);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BindCharColumnAs", BindCharColumnAs, default(OdbcCharColumnMapping));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BindNumericAs", BindNumericAs, default(OdbcNumericMapping));
         }
 
         public override bool StructureEquals(object value)
@@ -301,16 +481,19 @@ namespace Ixvatro.Languages.Biml.Transformation
                 return false;
             }
 
-            return ChildStructureEquals(ErrorPath, node.ErrorPath)
-                && ChildStructureEquals(OutputPath, node.OutputPath)
+            return ChildStructureEquals(OutputPath, node.OutputPath)
                 && Equals(BatchSize, node.BatchSize)
                 && Equals(CommandTimeout, node.CommandTimeout)
                 && ReferenceStructureEquals(Connection, node.Connection)
                 && Equals(DefaultCodePage, node.DefaultCodePage)
                 && Equals(ExposeCharColumnsAsUnicode, node.ExposeCharColumnsAsUnicode)
                 && Equals(LobChunkSize, node.LobChunkSize)
-                && Equals(Query, node.Query)
-                && Equals(UseBatch, node.UseBatch);
+                && ChildStructureEquals(Query, node.Query)
+                && Equals(UseBatch, node.UseBatch)
+                && CollectionStructureEquals(Columns, node.Columns)
+                && Equals(BindCharColumnAs, node.BindCharColumnAs)
+                && Equals(BindNumericAs, node.BindNumericAs)
+                && ChildStructureEquals(ErrorPath, node.ErrorPath);
         }
     }
 }

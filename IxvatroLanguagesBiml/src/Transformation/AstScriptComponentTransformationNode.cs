@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -86,53 +89,25 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "MaterializedScriptProject")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MaterializedScriptProject = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MaterializedScriptProject");
+                ParseAttributeValue<string>(attribute, "MaterializedScriptProject", value => MaterializedScriptProject = value);
                 return;
             }
 
             if (attribute.Name == "ProjectCoreName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ProjectCoreName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ProjectCoreName");
+                ParseAttributeValue<string>(attribute, "ProjectCoreName", value => ProjectCoreName = value);
                 return;
             }
 
             if (attribute.Name == "ReadOnlyVariables")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ReadOnlyVariables = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ReadOnlyVariables");
+                ParseAttributeValue<bool>(attribute, "ReadOnlyVariables", value => ReadOnlyVariables = value);
                 return;
             }
 
             if (attribute.Name == "ReadWriteVariables")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ReadWriteVariables = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ReadWriteVariables");
+                ParseAttributeValue<bool>(attribute, "ReadWriteVariables", value => ReadWriteVariables = value);
                 return;
             }
 
@@ -146,6 +121,56 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "ProjectCoreName", ProjectCoreName, null);
             EmitAttribute(builder, "ReadOnlyVariables", ReadOnlyVariables, default(bool));
             EmitAttribute(builder, "ReadWriteVariables", ReadWriteVariables, default(bool));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstScriptComponentTransformationNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstScriptComponentTransformationNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.MaterializedScriptProject = MaterializedScriptProject;
+            result.ProjectCoreName = ProjectCoreName;
+            result.ReadOnlyVariables = ReadOnlyVariables;
+            result.ReadWriteVariables = ReadWriteVariables;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "MaterializedScriptProject":
+                    return MaterializedScriptProject;
+                case "ProjectCoreName":
+                    return ProjectCoreName;
+                case "ReadOnlyVariables":
+                    return ReadOnlyVariables;
+                case "ReadWriteVariables":
+                    return ReadWriteVariables;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MaterializedScriptProject", MaterializedScriptProject, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ProjectCoreName", ProjectCoreName, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ReadOnlyVariables", ReadOnlyVariables, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ReadWriteVariables", ReadWriteVariables, default(bool));
         }
 
         public override bool StructureEquals(object value)

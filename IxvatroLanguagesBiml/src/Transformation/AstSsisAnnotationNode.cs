@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -40,6 +43,12 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _xSetCount;
         private string _y;
         private int _ySetCount;
+        private string _fontFamily = "Tahoma";
+        private int _fontFamilySetCount;
+        private double _fontSize = 11;
+        private int _fontSizeSetCount;
+        private FontStyle _fontStyle = FontStyle.Regular;
+        private int _fontStyleSetCount;
 
         public AstSsisAnnotationNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -81,6 +90,42 @@ namespace Ixvatro.Languages.Biml.Transformation
             set { SetValue(ref _y, value, "Y", ref _ySetCount); }
         }
 
+        [AstXNameBinding("FontFamily", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string FontFamily
+        {
+            get { return _fontFamily; }
+            set { SetValue(ref _fontFamily, value, "FontFamily", ref _fontFamilySetCount); }
+        }
+
+        public static string FontFamilyDefaultValue
+        {
+            get { return "Tahoma"; }
+        }
+
+        [AstXNameBinding("FontSize", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public double FontSize
+        {
+            get { return _fontSize; }
+            set { SetValue(ref _fontSize, value, "FontSize", ref _fontSizeSetCount); }
+        }
+
+        public static double FontSizeDefaultValue
+        {
+            get { return 11; }
+        }
+
+        [AstXNameBinding("FontStyle", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public FontStyle FontStyle
+        {
+            get { return _fontStyle; }
+            set { SetValue(ref _fontStyle, value, "FontStyle", ref _fontStyleSetCount); }
+        }
+
+        public static FontStyle FontStyleDefaultValue
+        {
+            get { return FontStyle.Regular; }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstSsisAnnotationNode"; }
@@ -95,66 +140,49 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "Height")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Height = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Height");
+                ParseAttributeValue<string>(attribute, "Height", value => Height = value);
                 return;
             }
 
             if (attribute.Name == "Text")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Text = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Text");
+                ParseAttributeValue<string>(attribute, "Text", value => Text = value);
                 return;
             }
 
             if (attribute.Name == "Width")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Width = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Width");
+                ParseAttributeValue<string>(attribute, "Width", value => Width = value);
                 return;
             }
 
             if (attribute.Name == "X")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    X = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("X");
+                ParseAttributeValue<string>(attribute, "X", value => X = value);
                 return;
             }
 
             if (attribute.Name == "Y")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Y = value;
-                }
+                ParseAttributeValue<string>(attribute, "Y", value => Y = value);
+                return;
+            }
 
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Y");
+            if (attribute.Name == "FontFamily")
+            {
+                ParseAttributeValue<string>(attribute, "FontFamily", value => FontFamily = value);
+                return;
+            }
+
+            if (attribute.Name == "FontSize")
+            {
+                ParseAttributeValue<double>(attribute, "FontSize", value => FontSize = value);
+                return;
+            }
+
+            if (attribute.Name == "FontStyle")
+            {
+                ParseAttributeValue<FontStyle>(attribute, "FontStyle", value => FontStyle = value);
                 return;
             }
 
@@ -169,6 +197,75 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "Width", Width, null);
             EmitAttribute(builder, "X", X, null);
             EmitAttribute(builder, "Y", Y, null);
+            EmitAttribute(builder, "FontFamily", FontFamily, "Tahoma");
+            EmitAttribute(builder, "FontSize", FontSize, 11);
+            EmitAttribute(builder, "FontStyle", FontStyle, FontStyle.Regular);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstSsisAnnotationNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstSsisAnnotationNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Height = Height;
+            result.Text = Text;
+            result.Width = Width;
+            result.X = X;
+            result.Y = Y;
+            result.FontFamily = FontFamily;
+            result.FontSize = FontSize;
+            result.FontStyle = FontStyle;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Height":
+                    return Height;
+                case "Text":
+                    return Text;
+                case "Width":
+                    return Width;
+                case "X":
+                    return X;
+                case "Y":
+                    return Y;
+                case "FontFamily":
+                    return FontFamily;
+                case "FontSize":
+                    return FontSize;
+                case "FontStyle":
+                    return FontStyle;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Height", Height, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Text", Text, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Width", Width, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "X", X, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Y", Y, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FontFamily", FontFamily, "Tahoma");
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FontSize", FontSize, 11);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FontStyle", FontStyle, FontStyle.Regular);
         }
 
         public override bool StructureEquals(object value)
@@ -183,7 +280,10 @@ namespace Ixvatro.Languages.Biml.Transformation
                 && Equals(Text, node.Text)
                 && Equals(Width, node.Width)
                 && Equals(X, node.X)
-                && Equals(Y, node.Y);
+                && Equals(Y, node.Y)
+                && Equals(FontFamily, node.FontFamily)
+                && Equals(FontSize, node.FontSize)
+                && Equals(FontStyle, node.FontStyle);
         }
     }
 }

@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -40,7 +43,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _bufferMaxSizeSetCount;
         private TeradataBufferMode _bufferMode;
         private int _bufferModeSetCount;
-        private AstConnectionBaseNode _connection;
+        private AstConnectionNode _connection;
         private int _connectionSetCount;
         private int _defaultCodePage;
         private int _defaultCodePageSetCount;
@@ -52,7 +55,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _maximumSessionCountSetCount;
         private int _minimumSessionCount;
         private int _minimumSessionCountSetCount;
-        private string _query;
+        private AstTaskResourceNode _query;
         private int _querySetCount;
         private string _queryBandSessionInfo;
         private int _queryBandSessionInfoSetCount;
@@ -60,10 +63,12 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _useDataEncryptionSetCount;
         private bool _useExtendedStringColumnsAllocation;
         private int _useExtendedStringColumnsAllocationSetCount;
+        private VulcanCollection<AstDataflowColumnMappingNode> _columns;
 
         public AstTeradataSourceNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _columns = CreateCollection<AstDataflowColumnMappingNode>("Columns");
             ErrorPath = new AstDataflowOutputPathNode(this) { Name = "Error" };
             OutputPath = new AstDataflowOutputPathNode(this) { Name = "Output" };
         }
@@ -104,7 +109,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
-        public AstConnectionBaseNode Connection
+        public AstConnectionNode Connection
         {
             get { return _connection; }
             set
@@ -151,11 +156,28 @@ namespace Ixvatro.Languages.Biml.Transformation
             set { SetValue(ref _minimumSessionCount, value, "MinimumSessionCount", ref _minimumSessionCountSetCount); }
         }
 
-        [AstXNameBinding("Query", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string Query
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDirectResourceNode))]
+        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
+        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExternalFileResourceNode))]
+        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileResourceNode))]
+        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
+        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
+        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPackageResourceNode))]
+        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPersistFileResourceNode))]
+        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstStringVariableResourceNode))]
+        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariableResourceNode))]
+        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariablesResourceNode))]
+        public AstTaskResourceNode Query
         {
             get { return _query; }
-            set { SetValue(ref _query, value, "Query", ref _querySetCount); }
+            set { SetChild(ref _query, value, "Query", ref _querySetCount); }
         }
 
         [AstXNameBinding("QueryBandSessionInfo", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -179,6 +201,12 @@ namespace Ixvatro.Languages.Biml.Transformation
             set { SetValue(ref _useExtendedStringColumnsAllocation, value, "UseExtendedStringColumnsAllocation", ref _useExtendedStringColumnsAllocationSetCount); }
         }
 
+        [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstDataflowColumnMappingNode> Columns
+        {
+            get { return _columns; }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstTeradataSourceNode"; }
@@ -193,40 +221,19 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "BlockSize")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BlockSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BlockSize");
+                ParseAttributeValue<int>(attribute, "BlockSize", value => BlockSize = value);
                 return;
             }
 
             if (attribute.Name == "BufferMaxSize")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BufferMaxSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BufferMaxSize");
+                ParseAttributeValue<int>(attribute, "BufferMaxSize", value => BufferMaxSize = value);
                 return;
             }
 
             if (attribute.Name == "BufferMode")
             {
-                TeradataBufferMode value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BufferMode = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BufferMode");
+                ParseAttributeValue<TeradataBufferMode>(attribute, "BufferMode", value => BufferMode = value);
                 return;
             }
 
@@ -238,137 +245,122 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "DefaultCodePage")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DefaultCodePage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DefaultCodePage");
+                ParseAttributeValue<int>(attribute, "DefaultCodePage", value => DefaultCodePage = value);
                 return;
             }
 
             if (attribute.Name == "DetailedTracingFile")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DetailedTracingFile = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DetailedTracingFile");
+                ParseAttributeValue<string>(attribute, "DetailedTracingFile", value => DetailedTracingFile = value);
                 return;
             }
 
             if (attribute.Name == "DetailedTracingLevel")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DetailedTracingLevel = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DetailedTracingLevel");
+                ParseAttributeValue<int>(attribute, "DetailedTracingLevel", value => DetailedTracingLevel = value);
                 return;
             }
 
             if (attribute.Name == "MaximumSessionCount")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MaximumSessionCount = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MaximumSessionCount");
+                ParseAttributeValue<int>(attribute, "MaximumSessionCount", value => MaximumSessionCount = value);
                 return;
             }
 
             if (attribute.Name == "MinimumSessionCount")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MinimumSessionCount = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MinimumSessionCount");
-                return;
-            }
-
-            if (attribute.Name == "Query")
-            {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Query = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Query");
+                ParseAttributeValue<int>(attribute, "MinimumSessionCount", value => MinimumSessionCount = value);
                 return;
             }
 
             if (attribute.Name == "QueryBandSessionInfo")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    QueryBandSessionInfo = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("QueryBandSessionInfo");
+                ParseAttributeValue<string>(attribute, "QueryBandSessionInfo", value => QueryBandSessionInfo = value);
                 return;
             }
 
             if (attribute.Name == "UseDataEncryption")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UseDataEncryption = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UseDataEncryption");
+                ParseAttributeValue<bool>(attribute, "UseDataEncryption", value => UseDataEncryption = value);
                 return;
             }
 
             if (attribute.Name == "UseExtendedStringColumnsAllocation")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UseExtendedStringColumnsAllocation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UseExtendedStringColumnsAllocation");
+                ParseAttributeValue<bool>(attribute, "UseExtendedStringColumnsAllocation", value => UseExtendedStringColumnsAllocation = value);
                 return;
             }
 
             base.ParseAttribute(attribute, context);
         }
 
-        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        protected override void ParseChild(XElement child, ParserContext context)
         {
-            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            list.Add(ErrorPath);
-            list.Add(OutputPath);
-            return list;
+            if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
+            {
+                Query = ParseSingleton<AstTaskResourceNode>(child, "Query", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            if (IsElement(child, "Columns", context))
+            {
+                ParseCollection<AstDataflowColumnMappingNode>(child, Columns, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        private AstTaskResourceNode CreateAstTaskResourceNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "TableResource":
+                    return new AstTableResourceNode(this);
+                case "DirectInput":
+                    return new AstDirectResourceNode(this);
+                case "EnvironmentVariableResource":
+                    return new AstEnvironmentVariableResourceNode(this);
+                case "ExternalFileResource":
+                    return new AstExternalFileResourceNode(this);
+                case "FileNameFromVariableResource":
+                    return new AstFileNameFromVariableResourceNode(this);
+                case "FileInput":
+                    return new AstFileResourceNode(this);
+                case "FlatFileResource":
+                    return new AstFlatFileResourceNode(this);
+                case "HadoopScriptResource":
+                    return new AstHadoopScriptResourceNode(this);
+                case "IndirectFileResource":
+                    return new AstIndirectFileResourceNode(this);
+                case "IndirectSqlServerResource":
+                    return new AstIndirectSqlServerResourceNode(this);
+                case "MaintenanceCleanupFolderTaskResource":
+                    return new AstMaintenanceCleanupFolderTaskResourceNode(this);
+                case "PackageResource":
+                    return new AstPackageResourceNode(this);
+                case "PersistFileResource":
+                    return new AstPersistFileResourceNode(this);
+                case "StringVariableResource":
+                    return new AstStringVariableResourceNode(this);
+                case "TableFromVariableResource":
+                    return new AstTableFromVariableResourceNode(this);
+                case "UnmanagedTableResource":
+                    return new AstUnmanagedTableResourceNode(this);
+                case "VariableInput":
+                    return new AstVariableResourceNode(this);
+                case "VariablesResource":
+                    return new AstVariablesResourceNode(this);
+                default:
+                    return null;
+            }
         }
 
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
         {
             if (propertyName == "Connection")
             {
-                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                AstConnectionNode referenceValue = LookupReference<AstConnectionNode>(symbolTable, value);
                 if (referenceValue != null)
                 {
                     Connection = referenceValue;
@@ -402,10 +394,143 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "DetailedTracingLevel", DetailedTracingLevel, default(int));
             EmitAttribute(builder, "MaximumSessionCount", MaximumSessionCount, default(int));
             EmitAttribute(builder, "MinimumSessionCount", MinimumSessionCount, default(int));
-            EmitAttribute(builder, "Query", Query, null);
             EmitAttribute(builder, "QueryBandSessionInfo", QueryBandSessionInfo, null);
             EmitAttribute(builder, "UseDataEncryption", UseDataEncryption, default(bool));
             EmitAttribute(builder, "UseExtendedStringColumnsAllocation", UseExtendedStringColumnsAllocation, default(bool));
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitChild(builder, indentCount, Query) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Columns", Columns) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Query != null || Columns.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (Query != null)
+            {
+                list.Add(Query);
+            }
+            if (_columns != null)
+            {
+                foreach (AstDataflowColumnMappingNode item in _columns)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_errorPath != null)
+            {
+                list.Add(_errorPath);
+            }
+            if (_outputPath != null)
+            {
+                list.Add(_outputPath);
+            }
+            return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstTeradataSourceNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTeradataSourceNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ErrorPath = DuplicateChild(ErrorPath, duplicateMapping);
+            result.OutputPath = DuplicateChild(OutputPath, duplicateMapping);
+            result.BlockSize = BlockSize;
+            result.BufferMaxSize = BufferMaxSize;
+            result.BufferMode = BufferMode;
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.DefaultCodePage = DefaultCodePage;
+            result.DetailedTracingFile = DetailedTracingFile;
+            result.DetailedTracingLevel = DetailedTracingLevel;
+            result.MaximumSessionCount = MaximumSessionCount;
+            result.MinimumSessionCount = MinimumSessionCount;
+            result.Query = DuplicateChild(Query, duplicateMapping);
+            result.QueryBandSessionInfo = QueryBandSessionInfo;
+            result.UseDataEncryption = UseDataEncryption;
+            result.UseExtendedStringColumnsAllocation = UseExtendedStringColumnsAllocation;
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ErrorPath":
+                    return ErrorPath;
+                case "OutputPath":
+                    return OutputPath;
+                case "BlockSize":
+                    return BlockSize;
+                case "BufferMaxSize":
+                    return BufferMaxSize;
+                case "BufferMode":
+                    return BufferMode;
+                case "Connection":
+                    return Connection;
+                case "DefaultCodePage":
+                    return DefaultCodePage;
+                case "DetailedTracingFile":
+                    return DetailedTracingFile;
+                case "DetailedTracingLevel":
+                    return DetailedTracingLevel;
+                case "MaximumSessionCount":
+                    return MaximumSessionCount;
+                case "MinimumSessionCount":
+                    return MinimumSessionCount;
+                case "Query":
+                    return Query;
+                case "QueryBandSessionInfo":
+                    return QueryBandSessionInfo;
+                case "UseDataEncryption":
+                    return UseDataEncryption;
+                case "UseExtendedStringColumnsAllocation":
+                    return UseExtendedStringColumnsAllocation;
+                case "Columns":
+                    return Columns;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BlockSize", BlockSize, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BufferMaxSize", BufferMaxSize, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BufferMode", BufferMode, default(TeradataBufferMode));
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DefaultCodePage", DefaultCodePage, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DetailedTracingFile", DetailedTracingFile, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DetailedTracingLevel", DetailedTracingLevel, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MaximumSessionCount", MaximumSessionCount, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MinimumSessionCount", MinimumSessionCount, default(int));
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Query", Query);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "QueryBandSessionInfo", QueryBandSessionInfo, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UseDataEncryption", UseDataEncryption, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UseExtendedStringColumnsAllocation", UseExtendedStringColumnsAllocation, default(bool));
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Columns", Columns);
         }
 
         public override bool StructureEquals(object value)
@@ -427,10 +552,11 @@ namespace Ixvatro.Languages.Biml.Transformation
                 && Equals(DetailedTracingLevel, node.DetailedTracingLevel)
                 && Equals(MaximumSessionCount, node.MaximumSessionCount)
                 && Equals(MinimumSessionCount, node.MinimumSessionCount)
-                && Equals(Query, node.Query)
+                && ChildStructureEquals(Query, node.Query)
                 && Equals(QueryBandSessionInfo, node.QueryBandSessionInfo)
                 && Equals(UseDataEncryption, node.UseDataEncryption)
-                && Equals(UseExtendedStringColumnsAllocation, node.UseExtendedStringColumnsAllocation);
+                && Equals(UseExtendedStringColumnsAllocation, node.UseExtendedStringColumnsAllocation)
+                && CollectionStructureEquals(Columns, node.Columns);
         }
     }
 }

@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -28,11 +31,30 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Transformation
 {
-    public partial class AstUnpivotColumnNode : AstNode
+    public partial class AstUnpivotColumnNode : AstDataflowColumnMappingNode
     {
+        private string _pivotKeyValue;
+        private int _pivotKeyValueSetCount;
+        private int _sortKeyPosition;
+        private int _sortKeyPositionSetCount;
+
         public AstUnpivotColumnNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+        }
+
+        [AstXNameBinding("PivotKeyValue", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string PivotKeyValue
+        {
+            get { return _pivotKeyValue; }
+            set { SetValue(ref _pivotKeyValue, value, "PivotKeyValue", ref _pivotKeyValueSetCount); }
+        }
+
+        [AstXNameBinding("SortKeyPosition", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int SortKeyPosition
+        {
+            get { return _sortKeyPosition; }
+            set { SetValue(ref _sortKeyPosition, value, "SortKeyPosition", ref _sortKeyPositionSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -43,6 +65,84 @@ namespace Ixvatro.Languages.Biml.Transformation
         public override string GetSchemaLocalName()
         {
             return "UnpivotColumn";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "PivotKeyValue")
+            {
+                ParseAttributeValue<string>(attribute, "PivotKeyValue", value => PivotKeyValue = value);
+                return;
+            }
+
+            if (attribute.Name == "SortKeyPosition")
+            {
+                ParseAttributeValue<int>(attribute, "SortKeyPosition", value => SortKeyPosition = value);
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "PivotKeyValue", PivotKeyValue, null);
+            EmitAttribute(builder, "SortKeyPosition", SortKeyPosition, default(int));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstUnpivotColumnNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstUnpivotColumnNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.PivotKeyValue = PivotKeyValue;
+            result.SortKeyPosition = SortKeyPosition;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "PivotKeyValue":
+                    return PivotKeyValue;
+                case "SortKeyPosition":
+                    return SortKeyPosition;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "PivotKeyValue", PivotKeyValue, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SortKeyPosition", SortKeyPosition, default(int));
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstUnpivotColumnNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(PivotKeyValue, node.PivotKeyValue)
+                && Equals(SortKeyPosition, node.SortKeyPosition);
         }
     }
 }

@@ -141,7 +141,7 @@ namespace Ixvatro.Tests.Biml
             var source = (AstOleDbSourceNode)dataflow.Transformations[0];
             var map = (AstCharacterMapNode)dataflow.Transformations[1];
             var destination = (AstFlatFileDestinationNode)dataflow.Transformations[2];
-            Assert.Equal("SELECT Id, Name FROM dbo.Customer", source.Query);
+            Assert.Equal("SELECT Id, Name FROM dbo.Customer", ((AstDirectResourceNode)source.Query).Body);
             Assert.Same(source.OutputPath, map.InputPath.OutputPath);
             Assert.Same(map.OutputPath, destination.DataflowInputs.Single().OutputPath);
             Assert.Same(root.Connections[1], destination.Connection);
@@ -175,6 +175,38 @@ namespace Ixvatro.Tests.Biml
             Assert.Equal(0, unboundReferences.Count);
             Assert.True(root.StructureEquals(reparsed));
             Assert.Equal(biml, reparsed.GetBiml());
+        }
+
+        [Fact]
+        public void RootEmitsItsTreeAsJson()
+        {
+            AstRootNode root = Parse(Document, new UnboundReferences());
+
+            var json = Newtonsoft.Json.Linq.JObject.Parse("{" + root.GetJson(false, true, false, false, false) + "}");
+
+            Assert.Equal("AstRootNode", (string)json["BimlObjectType"]);
+            Assert.Equal("Sales.dbo.Customer", (string)json["Tables"][0]["ScopedName"]);
+            Assert.Equal("Sales.dbo", (string)json["Tables"][0]["Schema"]);
+            Assert.Equal("DontSaveSensitive", (string)json["Packages"][0]["ProtectionLevel"]);
+            Assert.Equal("Read", (string)json["Packages"][0]["Tasks"][1]["Transformations"][0]["Name"]);
+        }
+
+        [Fact]
+        public void DuplicatedDataflowPointsItsPathsAtTheCopies()
+        {
+            AstRootNode root = Parse(Document, new UnboundReferences());
+            var package = root.Packages[0];
+            var dataflow = (AstDataflowTaskNode)package.Tasks[1];
+
+            var copy = (AstDataflowTaskNode)dataflow.Duplicate(package);
+
+            var copiedSource = (AstOleDbSourceNode)copy.Transformations[0];
+            var copiedMap = (AstCharacterMapNode)copy.Transformations[1];
+            Assert.NotSame(dataflow.Transformations[0], copiedSource);
+            Assert.Equal("Read", copiedSource.Name);
+            Assert.Same(copiedSource.OutputPath, copiedMap.InputPath.OutputPath);
+            Assert.Same(root.Connections[0], copiedSource.Connection);
+            Assert.Equal("SELECT Id, Name FROM dbo.Customer", ((AstDirectResourceNode)copiedSource.Query).Body);
         }
 
         [Fact]

@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -36,13 +39,13 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         private int _bindCharColumnAsSetCount;
         private OdbcNumericMapping _bindNumericAs;
         private int _bindNumericAsSetCount;
-        private AstConnectionBaseNode _connection;
+        private AstConnectionNode _connection;
         private int _connectionSetCount;
         private int _defaultCodePage;
         private int _defaultCodePageSetCount;
-        private string _destination;
+        private AstTaskResourceNode _destination;
         private int _destinationSetCount;
-        private string _errorOutput;
+        private AstDataflowOutputPathNode _errorOutput;
         private int _errorOutputSetCount;
         private int _lobChunkSize;
         private int _lobChunkSizeSetCount;
@@ -52,10 +55,12 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         private int _transactionSizeSetCount;
         private bool _useBatch;
         private int _useBatchSetCount;
+        private VulcanCollection<AstDataflowColumnMappingNode> _columns;
 
         public AstOdbcDestinationNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _columns = CreateCollection<AstDataflowColumnMappingNode>("Columns");
         }
 
         [AstXNameBinding("BatchSize", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -80,7 +85,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         }
 
         [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
-        public AstConnectionBaseNode Connection
+        public AstConnectionNode Connection
         {
             get { return _connection; }
             set
@@ -99,19 +104,42 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             set { SetValue(ref _defaultCodePage, value, "DefaultCodePage", ref _defaultCodePageSetCount); }
         }
 
-        [AstXNameBinding("Destination", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string Destination
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDirectResourceNode))]
+        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
+        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExternalFileResourceNode))]
+        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileResourceNode))]
+        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
+        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
+        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPackageResourceNode))]
+        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPersistFileResourceNode))]
+        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstStringVariableResourceNode))]
+        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariableResourceNode))]
+        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariablesResourceNode))]
+        public AstTaskResourceNode Destination
         {
             get { return _destination; }
-            set { SetValue(ref _destination, value, "Destination", ref _destinationSetCount); }
+            set { SetChild(ref _destination, value, "Destination", ref _destinationSetCount); }
         }
 
-        [AstXNameBinding("ErrorOutput", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string ErrorOutput
+        [AstXNameBinding("ErrorOutputName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstDataflowOutputPathNode ErrorOutput
         {
             get { return _errorOutput; }
-            set { SetValue(ref _errorOutput, value, "ErrorOutput", ref _errorOutputSetCount); }
+            set
+            {
+                SetReference(ref _errorOutput, value, "ErrorOutput", ref _errorOutputSetCount);
+                OnErrorOutputChanged();
+            }
         }
+
+        partial void OnErrorOutputChanged();
 
         [AstXNameBinding("LobChunkSize", PropertyRole.Definition, SchemaType.Attribute, false)]
         public int LobChunkSize
@@ -141,6 +169,12 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             set { SetValue(ref _useBatch, value, "UseBatch", ref _useBatchSetCount); }
         }
 
+        [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstDataflowColumnMappingNode> Columns
+        {
+            get { return _columns; }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstOdbcDestinationNode"; }
@@ -155,40 +189,19 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         {
             if (attribute.Name == "BatchSize")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BatchSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BatchSize");
+                ParseAttributeValue<int>(attribute, "BatchSize", value => BatchSize = value);
                 return;
             }
 
             if (attribute.Name == "BindCharColumnAs")
             {
-                OdbcCharColumnMapping value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BindCharColumnAs = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BindCharColumnAs");
+                ParseAttributeValue<OdbcCharColumnMapping>(attribute, "BindCharColumnAs", value => BindCharColumnAs = value);
                 return;
             }
 
             if (attribute.Name == "BindNumericAs")
             {
-                OdbcNumericMapping value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BindNumericAs = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BindNumericAs");
+                ParseAttributeValue<OdbcNumericMapping>(attribute, "BindNumericAs", value => BindNumericAs = value);
                 return;
             }
 
@@ -200,106 +213,123 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
             if (attribute.Name == "DefaultCodePage")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DefaultCodePage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DefaultCodePage");
+                ParseAttributeValue<int>(attribute, "DefaultCodePage", value => DefaultCodePage = value);
                 return;
             }
 
-            if (attribute.Name == "Destination")
+            if (attribute.Name == "ErrorOutputName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Destination = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Destination");
-                return;
-            }
-
-            if (attribute.Name == "ErrorOutput")
-            {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ErrorOutput = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ErrorOutput");
+                AddUnboundReference("ErrorOutput", attribute, context);
                 return;
             }
 
             if (attribute.Name == "LobChunkSize")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    LobChunkSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("LobChunkSize");
+                ParseAttributeValue<int>(attribute, "LobChunkSize", value => LobChunkSize = value);
                 return;
             }
 
             if (attribute.Name == "Timeout")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Timeout = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Timeout");
+                ParseAttributeValue<int>(attribute, "Timeout", value => Timeout = value);
                 return;
             }
 
             if (attribute.Name == "TransactionSize")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TransactionSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TransactionSize");
+                ParseAttributeValue<int>(attribute, "TransactionSize", value => TransactionSize = value);
                 return;
             }
 
             if (attribute.Name == "UseBatch")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UseBatch = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UseBatch");
+                ParseAttributeValue<bool>(attribute, "UseBatch", value => UseBatch = value);
                 return;
             }
 
             base.ParseAttribute(attribute, context);
         }
 
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
+            {
+                Destination = ParseSingleton<AstTaskResourceNode>(child, "Destination", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            if (IsElement(child, "Columns", context))
+            {
+                ParseCollection<AstDataflowColumnMappingNode>(child, Columns, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        private AstTaskResourceNode CreateAstTaskResourceNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "TableResource":
+                    return new AstTableResourceNode(this);
+                case "DirectInput":
+                    return new AstDirectResourceNode(this);
+                case "EnvironmentVariableResource":
+                    return new AstEnvironmentVariableResourceNode(this);
+                case "ExternalFileResource":
+                    return new AstExternalFileResourceNode(this);
+                case "FileNameFromVariableResource":
+                    return new AstFileNameFromVariableResourceNode(this);
+                case "FileInput":
+                    return new AstFileResourceNode(this);
+                case "FlatFileResource":
+                    return new AstFlatFileResourceNode(this);
+                case "HadoopScriptResource":
+                    return new AstHadoopScriptResourceNode(this);
+                case "IndirectFileResource":
+                    return new AstIndirectFileResourceNode(this);
+                case "IndirectSqlServerResource":
+                    return new AstIndirectSqlServerResourceNode(this);
+                case "MaintenanceCleanupFolderTaskResource":
+                    return new AstMaintenanceCleanupFolderTaskResourceNode(this);
+                case "PackageResource":
+                    return new AstPackageResourceNode(this);
+                case "PersistFileResource":
+                    return new AstPersistFileResourceNode(this);
+                case "StringVariableResource":
+                    return new AstStringVariableResourceNode(this);
+                case "TableFromVariableResource":
+                    return new AstTableFromVariableResourceNode(this);
+                case "UnmanagedTableResource":
+                    return new AstUnmanagedTableResourceNode(this);
+                case "VariableInput":
+                    return new AstVariableResourceNode(this);
+                case "VariablesResource":
+                    return new AstVariablesResourceNode(this);
+                default:
+                    return null;
+            }
+        }
+
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
         {
             if (propertyName == "Connection")
             {
-                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                AstConnectionNode referenceValue = LookupReference<AstConnectionNode>(symbolTable, value);
                 if (referenceValue != null)
                 {
                     Connection = referenceValue;
+                    return true;
+                }
+            }
+
+            if (propertyName == "ErrorOutput")
+            {
+                AstDataflowOutputPathNode referenceValue = LookupReference<AstDataflowOutputPathNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    ErrorOutput = referenceValue;
                     return true;
                 }
             }
@@ -315,6 +345,11 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
                 Connection = null;
             }
 
+            if (propertyName == "ErrorOutput")
+            {
+                ErrorOutput = null;
+            }
+
             base.ForceNull(propertyName, collectionIndex);
         }
 
@@ -326,12 +361,123 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             EmitAttribute(builder, "BindNumericAs", BindNumericAs, default(OdbcNumericMapping));
             EmitReferenceAttribute(builder, "ConnectionName", Connection);
             EmitAttribute(builder, "DefaultCodePage", DefaultCodePage, default(int));
-            EmitAttribute(builder, "Destination", Destination, null);
-            EmitAttribute(builder, "ErrorOutput", ErrorOutput, null);
+            EmitReferenceAttribute(builder, "ErrorOutputName", ErrorOutput);
             EmitAttribute(builder, "LobChunkSize", LobChunkSize, default(int));
             EmitAttribute(builder, "Timeout", Timeout, default(int));
             EmitAttribute(builder, "TransactionSize", TransactionSize, default(int));
             EmitAttribute(builder, "UseBatch", UseBatch, default(bool));
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitChild(builder, indentCount, Destination) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Columns", Columns) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Destination != null || Columns.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (Destination != null)
+            {
+                list.Add(Destination);
+            }
+            if (_columns != null)
+            {
+                foreach (AstDataflowColumnMappingNode item in _columns)
+                {
+                    list.Add(item);
+                }
+            }
+            return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstOdbcDestinationNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstOdbcDestinationNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.BatchSize = BatchSize;
+            result.BindCharColumnAs = BindCharColumnAs;
+            result.BindNumericAs = BindNumericAs;
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.DefaultCodePage = DefaultCodePage;
+            result.Destination = DuplicateChild(Destination, duplicateMapping);
+            result.ErrorOutput = DuplicateReference(ErrorOutput, duplicateMapping);
+            result.LobChunkSize = LobChunkSize;
+            result.Timeout = Timeout;
+            result.TransactionSize = TransactionSize;
+            result.UseBatch = UseBatch;
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "BatchSize":
+                    return BatchSize;
+                case "BindCharColumnAs":
+                    return BindCharColumnAs;
+                case "BindNumericAs":
+                    return BindNumericAs;
+                case "Connection":
+                    return Connection;
+                case "DefaultCodePage":
+                    return DefaultCodePage;
+                case "Destination":
+                    return Destination;
+                case "ErrorOutput":
+                    return ErrorOutput;
+                case "LobChunkSize":
+                    return LobChunkSize;
+                case "Timeout":
+                    return Timeout;
+                case "TransactionSize":
+                    return TransactionSize;
+                case "UseBatch":
+                    return UseBatch;
+                case "Columns":
+                    return Columns;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BatchSize", BatchSize, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BindCharColumnAs", BindCharColumnAs, default(OdbcCharColumnMapping));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BindNumericAs", BindNumericAs, default(OdbcNumericMapping));
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DefaultCodePage", DefaultCodePage, default(int));
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Destination", Destination);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "ErrorOutput", ErrorOutput);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "LobChunkSize", LobChunkSize, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Timeout", Timeout, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TransactionSize", TransactionSize, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UseBatch", UseBatch, default(bool));
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Columns", Columns);
         }
 
         public override bool StructureEquals(object value)
@@ -347,12 +493,13 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
                 && Equals(BindNumericAs, node.BindNumericAs)
                 && ReferenceStructureEquals(Connection, node.Connection)
                 && Equals(DefaultCodePage, node.DefaultCodePage)
-                && Equals(Destination, node.Destination)
-                && Equals(ErrorOutput, node.ErrorOutput)
+                && ChildStructureEquals(Destination, node.Destination)
+                && ReferenceStructureEquals(ErrorOutput, node.ErrorOutput)
                 && Equals(LobChunkSize, node.LobChunkSize)
                 && Equals(Timeout, node.Timeout)
                 && Equals(TransactionSize, node.TransactionSize)
-                && Equals(UseBatch, node.UseBatch);
+                && Equals(UseBatch, node.UseBatch)
+                && CollectionStructureEquals(Columns, node.Columns);
         }
     }
 }

@@ -17,8 +17,11 @@ using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -30,7 +33,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 {
     public partial class AstSlowlyChangingDimensionNode : AstNamedNode
     {
-        private string _changingAttributePath;
+        private AstDataflowOutputPathNode _changingAttributePath;
         private int _changingAttributePathSetCount;
         private VulcanCollection<AstCharacterMapColumnNode> _columns;
         private AstConnectionBaseNode _connection;
@@ -39,9 +42,9 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         private int _currentRowWhereSetCount;
         private bool _enableInferredMember;
         private int _enableInferredMemberSetCount;
-        private string _fixedAttributePath;
+        private AstDataflowOutputPathNode _fixedAttributePath;
         private int _fixedAttributePathSetCount;
-        private string _historicalAttributePath;
+        private AstDataflowOutputPathNode _historicalAttributePath;
         private int _historicalAttributePathSetCount;
         private string _inferredMemberPath;
         private int _inferredMemberPathSetCount;
@@ -58,12 +61,18 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             _columns = CreateCollection<AstCharacterMapColumnNode>("Columns");
         }
 
-        [AstXNameBinding("ChangingAttributePath", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string ChangingAttributePath
+        [AstXNameBinding("ChangingAttributePathName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstDataflowOutputPathNode ChangingAttributePath
         {
             get { return _changingAttributePath; }
-            set { SetValue(ref _changingAttributePath, value, "ChangingAttributePath", ref _changingAttributePathSetCount); }
+            set
+            {
+                SetReference(ref _changingAttributePath, value, "ChangingAttributePath", ref _changingAttributePathSetCount);
+                OnChangingAttributePathChanged();
+            }
         }
+
+        partial void OnChangingAttributePathChanged();
 
         [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false)]
         public VulcanCollection<AstCharacterMapColumnNode> Columns
@@ -98,19 +107,31 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             set { SetValue(ref _enableInferredMember, value, "EnableInferredMember", ref _enableInferredMemberSetCount); }
         }
 
-        [AstXNameBinding("FixedAttributePath", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string FixedAttributePath
+        [AstXNameBinding("FixedAttributePathName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstDataflowOutputPathNode FixedAttributePath
         {
             get { return _fixedAttributePath; }
-            set { SetValue(ref _fixedAttributePath, value, "FixedAttributePath", ref _fixedAttributePathSetCount); }
+            set
+            {
+                SetReference(ref _fixedAttributePath, value, "FixedAttributePath", ref _fixedAttributePathSetCount);
+                OnFixedAttributePathChanged();
+            }
         }
 
-        [AstXNameBinding("HistoricalAttributePath", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string HistoricalAttributePath
+        partial void OnFixedAttributePathChanged();
+
+        [AstXNameBinding("HistoricalAttributePathName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstDataflowOutputPathNode HistoricalAttributePath
         {
             get { return _historicalAttributePath; }
-            set { SetValue(ref _historicalAttributePath, value, "HistoricalAttributePath", ref _historicalAttributePathSetCount); }
+            set
+            {
+                SetReference(ref _historicalAttributePath, value, "HistoricalAttributePath", ref _historicalAttributePathSetCount);
+                OnHistoricalAttributePathChanged();
+            }
         }
+
+        partial void OnHistoricalAttributePathChanged();
 
         [AstXNameBinding("InferredMemberPath", PropertyRole.Definition, SchemaType.Attribute, false)]
         public string InferredMemberPath
@@ -164,16 +185,9 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            if (attribute.Name == "ChangingAttributePath")
+            if (attribute.Name == "ChangingAttributePathName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ChangingAttributePath = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ChangingAttributePath");
+                AddUnboundReference("ChangingAttributePath", attribute, context);
                 return;
             }
 
@@ -185,66 +199,31 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
             if (attribute.Name == "CurrentRowWhere")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CurrentRowWhere = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CurrentRowWhere");
+                ParseAttributeValue<string>(attribute, "CurrentRowWhere", value => CurrentRowWhere = value);
                 return;
             }
 
             if (attribute.Name == "EnableInferredMember")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EnableInferredMember = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EnableInferredMember");
+                ParseAttributeValue<bool>(attribute, "EnableInferredMember", value => EnableInferredMember = value);
                 return;
             }
 
-            if (attribute.Name == "FixedAttributePath")
+            if (attribute.Name == "FixedAttributePathName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FixedAttributePath = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FixedAttributePath");
+                AddUnboundReference("FixedAttributePath", attribute, context);
                 return;
             }
 
-            if (attribute.Name == "HistoricalAttributePath")
+            if (attribute.Name == "HistoricalAttributePathName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    HistoricalAttributePath = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("HistoricalAttributePath");
+                AddUnboundReference("HistoricalAttributePath", attribute, context);
                 return;
             }
 
             if (attribute.Name == "InferredMemberPath")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    InferredMemberPath = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("InferredMemberPath");
+                ParseAttributeValue<string>(attribute, "InferredMemberPath", value => InferredMemberPath = value);
                 return;
             }
 
@@ -262,14 +241,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
             if (attribute.Name == "WriteOption")
             {
-                RawFileDestinationWriteOption value;
-                if (TryParseValue(attribute, out value))
-                {
-                    WriteOption = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("WriteOption");
+                ParseAttributeValue<RawFileDestinationWriteOption>(attribute, "WriteOption", value => WriteOption = value);
                 return;
             }
 
@@ -280,7 +252,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         {
             if (IsElement(child, "Columns", context))
             {
-                ParseCollection(child, Columns, context, elementName => elementName == "Column" ? new AstCharacterMapColumnNode(this) : null);
+                ParseCollection<AstCharacterMapColumnNode>(child, Columns, context, elementName => elementName == "Column" ? new AstCharacterMapColumnNode(this) : null);
                 return;
             }
 
@@ -289,12 +261,42 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
         {
+            if (propertyName == "ChangingAttributePath")
+            {
+                AstDataflowOutputPathNode referenceValue = LookupReference<AstDataflowOutputPathNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    ChangingAttributePath = referenceValue;
+                    return true;
+                }
+            }
+
             if (propertyName == "Connection")
             {
                 AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
                 if (referenceValue != null)
                 {
                     Connection = referenceValue;
+                    return true;
+                }
+            }
+
+            if (propertyName == "FixedAttributePath")
+            {
+                AstDataflowOutputPathNode referenceValue = LookupReference<AstDataflowOutputPathNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    FixedAttributePath = referenceValue;
+                    return true;
+                }
+            }
+
+            if (propertyName == "HistoricalAttributePath")
+            {
+                AstDataflowOutputPathNode referenceValue = LookupReference<AstDataflowOutputPathNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    HistoricalAttributePath = referenceValue;
                     return true;
                 }
             }
@@ -325,9 +327,24 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void ForceNull(string propertyName, int collectionIndex)
         {
+            if (propertyName == "ChangingAttributePath")
+            {
+                ChangingAttributePath = null;
+            }
+
             if (propertyName == "Connection")
             {
                 Connection = null;
+            }
+
+            if (propertyName == "FixedAttributePath")
+            {
+                FixedAttributePath = null;
+            }
+
+            if (propertyName == "HistoricalAttributePath")
+            {
+                HistoricalAttributePath = null;
             }
 
             if (propertyName == "RawFileFormat")
@@ -346,12 +363,12 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "ChangingAttributePath", ChangingAttributePath, null);
+            EmitReferenceAttribute(builder, "ChangingAttributePathName", ChangingAttributePath);
             EmitReferenceAttribute(builder, "ConnectionName", Connection);
             EmitAttribute(builder, "CurrentRowWhere", CurrentRowWhere, null);
             EmitAttribute(builder, "EnableInferredMember", EnableInferredMember, default(bool));
-            EmitAttribute(builder, "FixedAttributePath", FixedAttributePath, null);
-            EmitAttribute(builder, "HistoricalAttributePath", HistoricalAttributePath, null);
+            EmitReferenceAttribute(builder, "FixedAttributePathName", FixedAttributePath);
+            EmitReferenceAttribute(builder, "HistoricalAttributePathName", HistoricalAttributePath);
             EmitAttribute(builder, "InferredMemberPath", InferredMemberPath, null);
             EmitReferenceAttribute(builder, "RawFileFormatName", RawFileFormat);
             EmitReferenceAttribute(builder, "VariableName", Variable);
@@ -373,11 +390,92 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstCharacterMapColumnNode item in Columns)
+            if (_columns != null)
             {
-                list.Add(item);
+                foreach (AstCharacterMapColumnNode item in _columns)
+                {
+                    list.Add(item);
+                }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstSlowlyChangingDimensionNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstSlowlyChangingDimensionNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ChangingAttributePath = DuplicateReference(ChangingAttributePath, duplicateMapping);
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.CurrentRowWhere = CurrentRowWhere;
+            result.EnableInferredMember = EnableInferredMember;
+            result.FixedAttributePath = DuplicateReference(FixedAttributePath, duplicateMapping);
+            result.HistoricalAttributePath = DuplicateReference(HistoricalAttributePath, duplicateMapping);
+            result.InferredMemberPath = InferredMemberPath;
+            result.RawFileFormat = DuplicateReference(RawFileFormat, duplicateMapping);
+            result.Variable = DuplicateReference(Variable, duplicateMapping);
+            result.WriteOption = WriteOption;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ChangingAttributePath":
+                    return ChangingAttributePath;
+                case "Columns":
+                    return Columns;
+                case "Connection":
+                    return Connection;
+                case "CurrentRowWhere":
+                    return CurrentRowWhere;
+                case "EnableInferredMember":
+                    return EnableInferredMember;
+                case "FixedAttributePath":
+                    return FixedAttributePath;
+                case "HistoricalAttributePath":
+                    return HistoricalAttributePath;
+                case "InferredMemberPath":
+                    return InferredMemberPath;
+                case "RawFileFormat":
+                    return RawFileFormat;
+                case "Variable":
+                    return Variable;
+                case "WriteOption":
+                    return WriteOption;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "ChangingAttributePath", ChangingAttributePath);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Columns", Columns);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CurrentRowWhere", CurrentRowWhere, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EnableInferredMember", EnableInferredMember, default(bool));
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "FixedAttributePath", FixedAttributePath);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "HistoricalAttributePath", HistoricalAttributePath);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "InferredMemberPath", InferredMemberPath, null);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "RawFileFormat", RawFileFormat);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Variable", Variable);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "WriteOption", WriteOption, default(RawFileDestinationWriteOption));
         }
 
         public override bool StructureEquals(object value)
@@ -388,13 +486,13 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
                 return false;
             }
 
-            return Equals(ChangingAttributePath, node.ChangingAttributePath)
+            return ReferenceStructureEquals(ChangingAttributePath, node.ChangingAttributePath)
                 && CollectionStructureEquals(Columns, node.Columns)
                 && ReferenceStructureEquals(Connection, node.Connection)
                 && Equals(CurrentRowWhere, node.CurrentRowWhere)
                 && Equals(EnableInferredMember, node.EnableInferredMember)
-                && Equals(FixedAttributePath, node.FixedAttributePath)
-                && Equals(HistoricalAttributePath, node.HistoricalAttributePath)
+                && ReferenceStructureEquals(FixedAttributePath, node.FixedAttributePath)
+                && ReferenceStructureEquals(HistoricalAttributePath, node.HistoricalAttributePath)
                 && Equals(InferredMemberPath, node.InferredMemberPath)
                 && ReferenceStructureEquals(RawFileFormat, node.RawFileFormat)
                 && ReferenceStructureEquals(Variable, node.Variable)

@@ -15,9 +15,12 @@ using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -26,23 +29,29 @@ using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
 
-namespace Ixvatro.Languages.Biml.Fact
+namespace Ixvatro.Languages.Biml.LogProvider
 {
-    public partial class AstCubeNode : AstNamedNode
+    public partial class AstWindowsEventLogProviderNode : AstLogProviderBaseNode
     {
-        public AstCubeNode(IFrameworkItem parentItem)
+        public AstWindowsEventLogProviderNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
         }
 
         public static new string FriendlyTypeNameStatic
         {
-            get { return "AstCubeNode"; }
+            get { return "AstWindowsEventLogProviderNode"; }
         }
 
         public override string GetSchemaLocalName()
         {
-            return "Cube";
+            return "WindowsEventLogProvider";
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstWindowsEventLogProviderNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
         }
     }
 }
