@@ -1,6 +1,4 @@
 // Namespaces of the editor controls library that 011 files name but whose types are not written yet.
 namespace ActiproSoftware.Text.LLParser { internal class NamespaceFixer { } }
-namespace ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt.Implementation { internal class NamespaceFixer { } }
 namespace ActiproSoftware.Windows.Controls.SyntaxEditor.Addons.DotNet.Implementation { internal class NamespaceFixer { } }
 namespace ActiproSoftware.Windows.Controls { internal class NamespaceFixer { } }
-namespace ActiproSoftware.Text.Parsing { internal class NamespaceFixer { } }

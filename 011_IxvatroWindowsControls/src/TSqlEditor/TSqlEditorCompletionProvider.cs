@@ -26,7 +26,7 @@ namespace Ixvatro.Windows.Controls.TSqlEditor
         {
             // When SqlParser.dll cannot be resolved, both method fields stay null and the provider
             // does nothing.
-            var parserAssembly = PathResolver.GetAssembly(string.Empty, Assembly.GetExecutingAssembly(), "SqlParser.dll");
+            var parserAssembly = PathResolver.GetAssembly(string.Empty, Assembly.GetExecutingAssembly(), "SqlParser.dll", null, null);
             if (parserAssembly != null)
             {
                 var completionProviderType = parserAssembly.GetType("Ixvatro.SqlParser.SqlCompletionProvider");

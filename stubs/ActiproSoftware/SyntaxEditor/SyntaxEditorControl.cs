@@ -1,24 +1,124 @@
 // Stand-in for the SyntaxEditor control of the editor controls library (ActiproSoftware.Windows.Controls.SyntaxEditor),
-// written from its callers in 011: a text editor control that holds a document's text.
+// written from its callers in 011: a code editor that edits a document, with a caret, an active view and its selection,
+// and a DocumentTextChanged event telling what was typed. The stand-in edits the document's text in a text box.
+using System;
 using System.Windows;
 using System.Windows.Controls;
+using ActiproSoftware.Text;
+using ActiproSoftware.Text.Implementation;
 
 namespace ActiproSoftware.Windows.Controls.SyntaxEditor
 {
     /// <summary>
-    /// A code editor. The stand-in edits plain text in a text box.
+    /// The document edited by a SyntaxEditor.
+    /// </summary>
+    public class EditorDocument : CodeDocument
+    {
+    }
+
+    /// <summary>
+    /// Arguments of SyntaxEditor.DocumentTextChanged.
+    /// </summary>
+    public class EditorSnapshotChangedEventArgs : TextSnapshotChangedEventArgs
+    {
+        public EditorSnapshotChangedEventArgs(TextSnapshotChangedEventArgs e)
+            : base(e.OldSnapshot, e.NewSnapshot, e.ChangeType, e.ChangedSnapshotRange, e.TypedText)
+        {
+        }
+    }
+
+    /// <summary>
+    /// The selection of a view: from its start (anchor) to its end (caret) offset.
+    /// </summary>
+    public class EditorViewSelection
+    {
+        private readonly SyntaxEditor _editor;
+
+        internal EditorViewSelection(SyntaxEditor editor)
+        {
+            _editor = editor;
+        }
+
+        public int StartOffset
+        {
+            get { return _editor.TextBox.SelectionStart; }
+            set { _editor.TextBox.Select(value, 0); }
+        }
+
+        public int EndOffset
+        {
+            get { return _editor.TextBox.SelectionStart + _editor.TextBox.SelectionLength; }
+        }
+
+        public TextSnapshotOffset EndSnapshotOffset
+        {
+            get { return new TextSnapshotOffset(_editor.Document.CurrentSnapshot, EndOffset); }
+        }
+    }
+
+    /// <summary>
+    /// A view of the editor's document.
+    /// </summary>
+    public interface IEditorView
+    {
+        SyntaxEditor SyntaxEditor { get; }
+
+        EditorViewSelection Selection { get; }
+    }
+
+    /// <summary>
+    /// The caret of the editor.
+    /// </summary>
+    public class EditorCaret
+    {
+        private readonly SyntaxEditor _editor;
+
+        internal EditorCaret(SyntaxEditor editor)
+        {
+            _editor = editor;
+        }
+
+        public int Offset
+        {
+            get { return _editor.TextBox.CaretIndex; }
+        }
+
+        public TextPosition Position
+        {
+            get { return _editor.Document.CurrentSnapshot.OffsetToPosition(Offset); }
+        }
+    }
+
+    /// <summary>
+    /// A code editor over an EditorDocument.
     /// </summary>
     public class SyntaxEditor : ContentControl
     {
         public static readonly DependencyProperty TextProperty = DependencyProperty.Register("Text", typeof(string), typeof(SyntaxEditor), new FrameworkPropertyMetadata(string.Empty, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnTextChanged));
 
-        private readonly TextBox _textBox = new TextBox { AcceptsReturn = true, AcceptsTab = true, FontFamily = new System.Windows.Media.FontFamily("Consolas"), HorizontalScrollBarVisibility = ScrollBarVisibility.Auto, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
+        private bool _updating;
 
         public SyntaxEditor()
         {
-            Content = _textBox;
-            _textBox.TextChanged += (sender, e) => SetCurrentValue(TextProperty, _textBox.Text);
+            TextBox = new TextBox { AcceptsReturn = true, AcceptsTab = true, FontFamily = new System.Windows.Media.FontFamily("Consolas"), HorizontalScrollBarVisibility = ScrollBarVisibility.Auto, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
+            Content = TextBox;
+            Document = new EditorDocument();
+            Caret = new EditorCaret(this);
+            ActiveView = new EditorView(this);
+            Document.TextChanged += OnDocumentTextChanged;
+            TextBox.TextChanged += OnTextBoxTextChanged;
         }
+
+        /// <summary>
+        /// Raised after the document's text changed, from typing or from code.
+        /// </summary>
+        public event EventHandler<EditorSnapshotChangedEventArgs> DocumentTextChanged;
+
+        public EditorDocument Document { get; private set; }
+
+        public IEditorView ActiveView { get; private set; }
+
+        public EditorCaret Caret { get; private set; }
 
         /// <summary>
         /// Gets or sets the edited text.
@@ -29,14 +129,72 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
             set { SetValue(TextProperty, value); }
         }
 
+        internal TextBox TextBox { get; private set; }
+
         private static void OnTextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var editor = (SyntaxEditor)d;
             var text = (string)e.NewValue ?? string.Empty;
-            if (editor._textBox.Text != text)
+            if (!editor._updating && editor.Document.CurrentSnapshot.Text != text)
             {
-                editor._textBox.Text = text;
+                editor.Document.SetText(text);
             }
+        }
+
+        /// <summary>
+        /// Passes each edit of the text box to the document as typed text.
+        /// </summary>
+        private void OnTextBoxTextChanged(object sender, TextChangedEventArgs e)
+        {
+            if (_updating)
+            {
+                return;
+            }
+
+            foreach (TextChange change in e.Changes)
+            {
+                string inserted = TextBox.Text.Substring(change.Offset, change.AddedLength);
+                Document.ApplyChange(TextChangeTypes.Typing, new TextRange(change.Offset, change.Offset + change.RemovedLength), inserted, inserted);
+            }
+        }
+
+        /// <summary>
+        /// Shows document changes made in code and raises DocumentTextChanged.
+        /// </summary>
+        private void OnDocumentTextChanged(object sender, TextSnapshotChangedEventArgs e)
+        {
+            _updating = true;
+            try
+            {
+                string text = e.NewSnapshot.Text;
+                if (TextBox.Text != text)
+                {
+                    int caret = TextBox.CaretIndex;
+                    TextBox.Text = text;
+                    TextBox.CaretIndex = Math.Min(caret, text.Length);
+                }
+
+                SetCurrentValue(TextProperty, text);
+            }
+            finally
+            {
+                _updating = false;
+            }
+
+            DocumentTextChanged?.Invoke(this, new EditorSnapshotChangedEventArgs(e));
+        }
+
+        private sealed class EditorView : IEditorView
+        {
+            public EditorView(SyntaxEditor editor)
+            {
+                SyntaxEditor = editor;
+                Selection = new EditorViewSelection(editor);
+            }
+
+            public SyntaxEditor SyntaxEditor { get; private set; }
+
+            public EditorViewSelection Selection { get; private set; }
         }
     }
 }
