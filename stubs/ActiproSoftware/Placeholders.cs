@@ -2,3 +2,10 @@
 namespace ActiproSoftware.Text.LLParser { internal class NamespaceFixer { } }
 namespace ActiproSoftware.Windows.Controls.SyntaxEditor.Addons.DotNet.Implementation { internal class NamespaceFixer { } }
 namespace ActiproSoftware.Windows.Controls { internal class NamespaceFixer { } }
+namespace ActiproSoftware.Text.Reflection.Implementation { internal class NamespaceFixer { } }
+namespace ActiproSoftware.Text.Outlining { internal class NamespaceFixer { } }
+namespace ActiproSoftware.Text.Outlining.Implementation { internal class NamespaceFixer { } }
+namespace ActiproSoftware.Text.Parsing.Implementation { internal class NamespaceFixer { } }
+namespace ActiproSoftware.Text.Scopes { internal class NamespaceFixer { } }
+namespace ActiproSoftware.Text.Scopes.Implementation { internal class NamespaceFixer { } }
+namespace ActiproSoftware.Text.Tagging { internal class NamespaceFixer { } }

@@ -43,7 +43,7 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt.Implementa
     /// <summary>
     /// A completion list session.
     /// </summary>
-    public class CompletionSession
+    public partial class CompletionSession
     {
         public CompletionSession()
         {
