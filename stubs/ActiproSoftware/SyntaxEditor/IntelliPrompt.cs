@@ -22,6 +22,31 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt
     }
 
     /// <summary>
+    /// How fully the selected item matches the typed text.
+    /// </summary>
+    public enum CompletionSelectionState
+    {
+        Partial,
+        Full
+    }
+
+    /// <summary>
+    /// The selected item of a completion session.
+    /// </summary>
+    public class CompletionSelection
+    {
+        public CompletionSelection(ICompletionItem item, CompletionSelectionState state)
+        {
+            Item = item;
+            State = state;
+        }
+
+        public ICompletionItem Item { get; private set; }
+
+        public CompletionSelectionState State { get; private set; }
+    }
+
+    /// <summary>
     /// How typed text is matched against completion items.
     /// </summary>
     [Flags]
@@ -64,6 +89,16 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt.Implementa
         public TextRange SnapshotRange { get; private set; }
 
         /// <summary>
+        /// Gets or sets the context the session was opened in (e.g. an XML context), set by the provider.
+        /// </summary>
+        public object Context { get; set; }
+
+        /// <summary>
+        /// Gets or sets the selected item and how fully it matches the typed text.
+        /// </summary>
+        public CompletionSelection Selection { get; set; }
+
+        /// <summary>
         /// Opens the session in a view over the range its items replace.
         /// </summary>
         public void Open(IEditorView view, TextRange textRange)
@@ -73,9 +108,42 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt.Implementa
             IsOpen = true;
         }
 
-        public void Close()
+        /// <summary>
+        /// Commits the selected item: its text replaces the session's range, then the session closes.
+        /// </summary>
+        public void Commit()
+        {
+            if (IsOpen && View != null && Selection != null && Selection.Item != null)
+            {
+                View.SyntaxEditor.Document.ReplaceText(ActiproSoftware.Text.TextChangeTypes.Custom, SnapshotRange, Selection.Item.Text);
+            }
+
+            IsOpen = false;
+            OnCommitted(EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Closes the session without inserting anything.
+        /// </summary>
+        public void Cancel()
         {
             IsOpen = false;
+        }
+
+        public void Close()
+        {
+            Cancel();
+        }
+
+        protected virtual void OnCommitted(EventArgs e)
+        {
+        }
+
+        /// <summary>
+        /// Called with text typed in the view while the session is open. The base does nothing with it.
+        /// </summary>
+        protected virtual void OnViewTextInput(IEditorView view, System.Windows.Input.TextCompositionEventArgs e)
+        {
         }
     }
 }

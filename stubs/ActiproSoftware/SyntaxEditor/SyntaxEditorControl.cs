@@ -64,6 +64,34 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
         SyntaxEditor SyntaxEditor { get; }
 
         EditorViewSelection Selection { get; }
+
+        /// <summary>
+        /// Gets the view's IntelliPrompt (completion) access.
+        /// </summary>
+        ViewIntelliPrompt IntelliPrompt { get; }
+    }
+
+    /// <summary>
+    /// Opens IntelliPrompt sessions in a view through the language's completion provider.
+    /// </summary>
+    public class ViewIntelliPrompt
+    {
+        private readonly IEditorView _view;
+
+        internal ViewIntelliPrompt(IEditorView view)
+        {
+            _view = view;
+        }
+
+        /// <summary>
+        /// Asks the completion provider registered on the document's language for a session at the caret.
+        /// </summary>
+        public bool RequestCompletionSession()
+        {
+            var language = _view.SyntaxEditor.Document.Language;
+            var provider = language == null ? null : language.GetService<IntelliPrompt.ICompletionProvider>();
+            return provider != null && provider.RequestSession(_view, false);
+        }
     }
 
     /// <summary>
@@ -190,11 +218,14 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
             {
                 SyntaxEditor = editor;
                 Selection = new EditorViewSelection(editor);
+                IntelliPrompt = new ViewIntelliPrompt(this);
             }
 
             public SyntaxEditor SyntaxEditor { get; private set; }
 
             public EditorViewSelection Selection { get; private set; }
+
+            public ViewIntelliPrompt IntelliPrompt { get; private set; }
         }
     }
 }
