@@ -40,7 +40,8 @@ namespace Ixvatro.Flow.FlowFramework.Utility
         public void Trace(ValidationItem item)
         {
             // int.MaxValue keeps every message on one line.
-            var width = consoleIsValid ? Console.BufferWidth : int.MaxValue;
+            // A console that reports no width (Mono with redirected output) counts as none.
+            var width = consoleIsValid && Console.BufferWidth > 0 ? Console.BufferWidth : int.MaxValue;
 
             // Severities not listed keep the current console colour. Debug items are dropped
             // unless showDebug is set.

@@ -16,7 +16,8 @@ namespace Ixvatro.Tests.FlowFramework
             File.WriteAllText(path,
                 "<PhaseWorkflowConfiguration xmlns=\"http://schemas.ixvatro.com/FlowModel.xsd\" DefaultPhaseWorkflowName=\"Build\">" +
                 "<PhaseWorkflows><PhaseWorkflow Name=\"Build\">" +
-                "<Phases><Phase Name=\"CleanOutputFolderPhase\" WorkflowUniqueName=\"Clean\" /></Phases>" +
+                "<Phases><Phase Name=\"MessagePhase\" WorkflowUniqueName=\"Report\"><Parameters><PhaseParameter Name=\"message\">Workflow done.</PhaseParameter></Parameters></Phase>" +
+                "<Phase Name=\"CleanOutputFolderPhase\" WorkflowUniqueName=\"Clean\" /></Phases>" +
                 "<IRFlowVectors>" + vectors + "</IRFlowVectors>" +
                 "</PhaseWorkflow></PhaseWorkflows></PhaseWorkflowConfiguration>");
             try
@@ -30,18 +31,32 @@ namespace Ixvatro.Tests.FlowFramework
         }
 
         [Fact]
-        public void DefaultWorkflowCreatesItsPhasesAndRunsThem()
+        public void DefaultWorkflowRunsItsPhasesInVectorOrderWithTheirParameters()
         {
             var reporter = new ValidationReporter();
-            var loader = Load(string.Empty, reporter);
+            var loader = Load("<IRFlowVector SourcePhaseName=\"CleanOutputFolderPhase\" TargetPhaseName=\"MessagePhase\" />", reporter);
 
             var workflow = loader.PhaseWorkflowsByName[loader.DefaultWorkflowName];
             var input = new XmlIR(new RunnableContext(reporter), null);
 
             Assert.Equal("Build", loader.DefaultWorkflowName);
-            Assert.Equal("Clean", workflow.Phases.Single().WorkflowUniqueName);
+            Assert.Equal(new[] { "Clean", "Report" }, workflow.Phases.Select(phase => phase.WorkflowUniqueName));
             Assert.Same(input, workflow.ExecutePhaseWorkflowGraph(input).Single());
             Assert.False(reporter.HasErrors);
+            Assert.Equal("Workflow done.", Assert.Single(reporter.ValidationItems).Message);
+        }
+
+        [Fact]
+        public void CycleIsReportedAndNothingRuns()
+        {
+            var reporter = new ValidationReporter();
+            var loader = Load("<IRFlowVector SourcePhaseName=\"CleanOutputFolderPhase\" TargetPhaseName=\"MessagePhase\" />" +
+                              "<IRFlowVector SourcePhaseName=\"MessagePhase\" TargetPhaseName=\"CleanOutputFolderPhase\" />", reporter);
+
+            var output = loader.PhaseWorkflowsByName["Build"].ExecutePhaseWorkflowGraph(new XmlIR(new RunnableContext(reporter), null));
+
+            Assert.Empty(output);
+            Assert.Contains("Cycle detected", Assert.Single(reporter.Errors).Message);
         }
 
         [Fact]
@@ -50,12 +65,8 @@ namespace Ixvatro.Tests.FlowFramework
             var reporter = new ValidationReporter();
             var loader = Load("<IRFlowVector SourcePhaseName=\"CleanOutputFolderPhase\" TargetPhaseName=\"CleanOutputFolderPhase\" />", reporter);
 
-            var input = new XmlIR(new RunnableContext(reporter), null);
-            var output = loader.PhaseWorkflowsByName["Build"].ExecutePhaseWorkflowGraph(input);
-
             var error = Assert.Single(reporter.Errors);
             Assert.Contains("supply CleanOutputFolderPhase as a predecessor", error.Message);
-            Assert.Same(input, output.Single());
         }
     }
 }

@@ -15,6 +15,7 @@ using Ixvatro.Flow.FlowFramework.Engine.Actions;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
 using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Utility.ComponentModel;
 using Ixvatro.Utility.Online;
@@ -33,10 +34,19 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel.Workflow {
         private System.Type _inputIRType;
         private bool _isInputIRTypeExplicitlySet;
         private int _countSetInputIRType;
+        private VulcanCollection<PhaseParameter> _parameters;
         
         public Phase(IFrameworkItem parentItem) : base(parentItem)
         {
             InitializeAstNode();
+        }
+        /// <summary>
+        /// The values handed to the phase's constructor, by parameter name.
+        /// </summary>
+        [AstXNameBinding("PhaseParameter", PropertyRole.Definition, SchemaType.Child, true)]
+        public VulcanCollection<PhaseParameter> Parameters
+        {
+            get { return _parameters; }
         }
         [AstXNameBinding("WorkflowUniqueName", PropertyRole.Definition, SchemaType.Attribute, false)]
         public string WorkflowUniqueName
@@ -153,6 +163,63 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel.Workflow {
         }
         private void InitializeAstNode()
         {
+            _parameters = new VulcanCollection<PhaseParameter>();
+        }
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> nodes = new VulcanCollection<IFrameworkItem>();
+            nodes.AddRange(base.DefinedAstNodes());
+            if (_parameters != null)
+            {
+                foreach (IFrameworkItem node in _parameters)
+                {
+                    nodes.Add(node);
+                }
+            }
+            return nodes;
+        }
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (child.Name == XName.Get("Parameters", context.LanguageSettings.DefaultXmlNamespace))
+            {
+                int index = 0;
+                foreach (XElement item in child.Elements())
+                {
+                    if (item.Name == XName.Get("PhaseParameter", context.LanguageSettings.DefaultXmlNamespace))
+                    {
+                        PhaseParameter nextObject = new PhaseParameter(this) { BimlFile = context.BimlFile };
+                        nextObject.XmlMapping.Index = index++;
+                        nextObject.XmlMapping.PropertyName = "Parameters";
+                        nextObject.XmlMapping.FlowFile = context.BimlFile;
+                        nextObject.ForceDisableIncrementalChangeTracking = context.LanguageSettings.ForceDisableIncrementalChangeTracking;
+                        nextObject.ParseInto(context.CreateSubContext(item, nextObject));
+                        Parameters.Add(nextObject);
+                    }
+                }
+            }
+            else
+            {
+                base.ParseChild(child, context);
+            }
+        }
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Parameters.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool wroteChildren = base.GetBimlChildFragment(builder, indentCount);
+            if (Parameters.Count > 0)
+            {
+                wroteChildren = true;
+                builder.AppendLine(indentCount, "<Parameters>");
+                foreach (PhaseParameter childNode in Parameters)
+                {
+                    childNode.GetBimlFragment(builder, indentCount + 1, false);
+                }
+                builder.AppendLine(indentCount, "</Parameters>");
+            }
+            return wroteChildren;
         }
         public override string GetSchemaLocalName()
         {

@@ -12,8 +12,8 @@ namespace Ixvatro.Flow.FlowFramework.Engine.Kernel
 {
     /// <summary>
     /// A runnable phase workflow: its phases joined by the IR flow vectors of the workflow model.
-    /// The first phase takes the workflow's input; every other phase takes the results of the
-    /// phases whose vectors lead to it.
+    /// A phase no vector leads to takes the workflow's input; every other phase takes the results
+    /// of the phases whose vectors lead to it.
     /// </summary>
     public class PhaseWorkflow
     {
@@ -106,28 +106,22 @@ namespace Ixvatro.Flow.FlowFramework.Engine.Kernel
             {
                 IPhase runnablePhase = _runnablePhases[phase];
                 List<Phase> predecessors = _predecessors[phase];
+                var predecessorIRs = new Collection<IIR>(predecessors.Where(results.ContainsKey).Select(predecessor => results[predecessor]).ToList());
                 if (predecessors.Count == 0)
                 {
-                    if (phase == _phases[0])
-                    {
-                        results[phase] = runnablePhase.Execute(inputIR);
-                    }
-                    else
-                    {
-                        Report(Resources.ErrorPhaseInputIRListEmpty, runnablePhase.WorkflowUniqueName, runnablePhase.Name);
-                    }
+                    results[phase] = runnablePhase.Execute(inputIR);
+                }
+                else if (predecessorIRs.Count == 1)
+                {
+                    results[phase] = runnablePhase.Execute(predecessorIRs[0]);
+                }
+                else if (predecessorIRs.Count > 1)
+                {
+                    results[phase] = runnablePhase.Execute(predecessorIRs);
                 }
                 else
                 {
-                    var predecessorIRs = new Collection<IIR>(predecessors.Where(results.ContainsKey).Select(predecessor => results[predecessor]).ToList());
-                    if (predecessorIRs.Count == 1)
-                    {
-                        results[phase] = runnablePhase.Execute(predecessorIRs[0]);
-                    }
-                    else if (predecessorIRs.Count > 1)
-                    {
-                        results[phase] = runnablePhase.Execute(predecessorIRs);
-                    }
+                    Report(Resources.ErrorPhaseInputIRListEmpty, runnablePhase.WorkflowUniqueName, runnablePhase.Name);
                 }
             }
 
@@ -165,7 +159,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine.Kernel
         /// </summary>
         private void AddPhaseParameters(Phase phase, Dictionary<string, object> phaseParameters)
         {
-            foreach (PhaseParameter parameter in phase.DefinedAstNodes().OfType<PhaseParameter>())
+            foreach (PhaseParameter parameter in phase.Parameters)
             {
                 if (phaseParameters.ContainsKey(parameter.Name))
                 {
