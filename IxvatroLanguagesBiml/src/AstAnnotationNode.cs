@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -79,27 +80,13 @@ namespace Ixvatro.Languages.Biml
         {
             if (attribute.Name == "AnnotationType")
             {
-                AnnotationType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AnnotationType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AnnotationType");
+                ParseAttributeValue<AnnotationType>(attribute, "AnnotationType", value => AnnotationType = value);
                 return;
             }
 
             if (attribute.Name == "Tag")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Tag = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Tag");
+                ParseAttributeValue<string>(attribute, "Tag", value => Tag = value);
                 return;
             }
 
@@ -129,6 +116,52 @@ namespace Ixvatro.Languages.Biml
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "AnnotationType", AnnotationType, AnnotationType.Description);
             EmitAttribute(builder, "Tag", Tag, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstAnnotationNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAnnotationNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.AnnotationType = AnnotationType;
+            result.Tag = Tag;
+            result.Text = Text;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "AnnotationType":
+                    return AnnotationType;
+                case "Tag":
+                    return Tag;
+                case "Text":
+                    return Text;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "AnnotationType", AnnotationType, AnnotationType.Description);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Tag", Tag, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Text", Text, null);
         }
 
         public override bool StructureEquals(object value)

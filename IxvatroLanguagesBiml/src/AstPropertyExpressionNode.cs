@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -79,27 +80,13 @@ namespace Ixvatro.Languages.Biml
         {
             if (attribute.Name == "ExternalProperty")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ExternalProperty = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ExternalProperty");
+                ParseAttributeValue<string>(attribute, "ExternalProperty", value => ExternalProperty = value);
                 return;
             }
 
             if (attribute.Name == "Property")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Property = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Property");
+                ParseAttributeValue<string>(attribute, "Property", value => Property = value);
                 return;
             }
 
@@ -129,6 +116,52 @@ namespace Ixvatro.Languages.Biml
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "ExternalProperty", ExternalProperty, null);
             EmitAttribute(builder, "Property", Property, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstPropertyExpressionNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstPropertyExpressionNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ExternalProperty = ExternalProperty;
+            result.Property = Property;
+            result.Expression = Expression;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ExternalProperty":
+                    return ExternalProperty;
+                case "Property":
+                    return Property;
+                case "Expression":
+                    return Expression;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ExternalProperty", ExternalProperty, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Property", Property, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Expression", Expression, null);
         }
 
         public override bool StructureEquals(object value)

@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -172,73 +173,73 @@ namespace Ixvatro.Languages.Biml
         {
             if (IsElement(child, "Connections", context))
             {
-                ParseCollection(child, Connections, context, CreateAstConnectionBaseNodeItem);
+                ParseCollection<AstConnectionBaseNode>(child, Connections, context, CreateAstConnectionBaseNodeItem);
                 return;
             }
 
             if (IsElement(child, "Databases", context))
             {
-                ParseCollection(child, Databases, context, elementName => elementName == "Database" ? new AstDatabaseNode(this) : null);
+                ParseCollection<AstDatabaseNode>(child, Databases, context, elementName => elementName == "Database" ? new AstDatabaseNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "Schemas", context))
             {
-                ParseCollection(child, Schemas, context, elementName => elementName == "Schema" ? new AstSchemaNode(this) : null);
+                ParseCollection<AstSchemaNode>(child, Schemas, context, elementName => elementName == "Schema" ? new AstSchemaNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "Tables", context))
             {
-                ParseCollection(child, Tables, context, elementName => elementName == "Table" ? new AstTableNode(this) : null);
+                ParseCollection<AstTableNode>(child, Tables, context, elementName => elementName == "Table" ? new AstTableNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "FileFormats", context))
             {
-                ParseCollection(child, FileFormats, context, elementName => elementName == "FlatFileFormat" ? new AstFlatFileFormatNode(this) : null);
+                ParseCollection<AstFileFormatBaseNode>(child, FileFormats, context, elementName => elementName == "FlatFileFormat" ? new AstFlatFileFormatNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "Packages", context))
             {
-                ParseCollection(child, Packages, context, elementName => elementName == "Package" ? new AstPackageNode(this) : null);
+                ParseCollection<AstPackageNode>(child, Packages, context, elementName => elementName == "Package" ? new AstPackageNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "Projects", context))
             {
-                ParseCollection(child, Projects, context, elementName => elementName == "PackageProject" ? new AstPackageProjectNode(this) : null);
+                ParseCollection<AstProjectBaseNode>(child, Projects, context, elementName => elementName == "PackageProject" ? new AstPackageProjectNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "ScriptProjects", context))
             {
-                ParseCollection(child, ScriptProjects, context, CreateAstScriptProjectNodeItem);
+                ParseCollection<AstScriptProjectNode>(child, ScriptProjects, context, CreateAstScriptProjectNodeItem);
                 return;
             }
 
             if (IsElement(child, "Cubes", context))
             {
-                ParseCollection(child, Cubes, context, elementName => elementName == "Cube" ? new AstCubeNode(this) : null);
+                ParseCollection<AstCubeNode>(child, Cubes, context, elementName => elementName == "Cube" ? new AstCubeNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "Principals", context))
             {
-                ParseCollection(child, Principals, context, elementName => elementName == "Principal" ? new AstPrincipalNode(this) : null);
+                ParseCollection<AstPrincipalNode>(child, Principals, context, elementName => elementName == "Principal" ? new AstPrincipalNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "DataFactories", context))
             {
-                ParseCollection(child, DataFactories, context, elementName => elementName == "DataFactory" ? new AstAdfDataFactoryNode(this) : null);
+                ParseCollection<AstAdfDataFactoryNode>(child, DataFactories, context, elementName => elementName == "DataFactory" ? new AstAdfDataFactoryNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "TabularModels", context))
             {
-                ParseCollection(child, TabularModels, context, elementName => elementName == "TabularModel" ? new AstTabularModelNode(this) : null);
+                ParseCollection<AstTabularModelNode>(child, TabularModels, context, elementName => elementName == "TabularModel" ? new AstTabularModelNode(this) : null);
                 return;
             }
 
@@ -420,6 +421,88 @@ namespace Ixvatro.Languages.Biml
                 }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstRootNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstRootNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            DuplicateCollection(Connections, result.Connections, duplicateMapping);
+            DuplicateCollection(Databases, result.Databases, duplicateMapping);
+            DuplicateCollection(Schemas, result.Schemas, duplicateMapping);
+            DuplicateCollection(Tables, result.Tables, duplicateMapping);
+            DuplicateCollection(FileFormats, result.FileFormats, duplicateMapping);
+            DuplicateCollection(Packages, result.Packages, duplicateMapping);
+            DuplicateCollection(Projects, result.Projects, duplicateMapping);
+            DuplicateCollection(ScriptProjects, result.ScriptProjects, duplicateMapping);
+            DuplicateCollection(Cubes, result.Cubes, duplicateMapping);
+            DuplicateCollection(Principals, result.Principals, duplicateMapping);
+            DuplicateCollection(DataFactories, result.DataFactories, duplicateMapping);
+            DuplicateCollection(TabularModels, result.TabularModels, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Connections":
+                    return Connections;
+                case "Databases":
+                    return Databases;
+                case "Schemas":
+                    return Schemas;
+                case "Tables":
+                    return Tables;
+                case "FileFormats":
+                    return FileFormats;
+                case "Packages":
+                    return Packages;
+                case "Projects":
+                    return Projects;
+                case "ScriptProjects":
+                    return ScriptProjects;
+                case "Cubes":
+                    return Cubes;
+                case "Principals":
+                    return Principals;
+                case "DataFactories":
+                    return DataFactories;
+                case "TabularModels":
+                    return TabularModels;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Connections", Connections);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Databases", Databases);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Schemas", Schemas);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Tables", Tables);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "FileFormats", FileFormats);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Packages", Packages);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Projects", Projects);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ScriptProjects", ScriptProjects);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Cubes", Cubes);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Principals", Principals);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "DataFactories", DataFactories);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "TabularModels", TabularModels);
         }
 
         public override bool StructureEquals(object value)

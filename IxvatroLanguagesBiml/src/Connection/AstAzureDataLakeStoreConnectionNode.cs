@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -106,79 +107,37 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (attribute.Name == "Authentication")
             {
-                AzureDataLakeStoreAuthentication value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Authentication = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Authentication");
+                ParseAttributeValue<AzureDataLakeStoreAuthentication>(attribute, "Authentication", value => Authentication = value);
                 return;
             }
 
             if (attribute.Name == "Host")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Host = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Host");
+                ParseAttributeValue<string>(attribute, "Host", value => Host = value);
                 return;
             }
 
             if (attribute.Name == "Password")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Password = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Password");
+                ParseAttributeValue<string>(attribute, "Password", value => Password = value);
                 return;
             }
 
             if (attribute.Name == "SecretKey")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SecretKey = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SecretKey");
+                ParseAttributeValue<string>(attribute, "SecretKey", value => SecretKey = value);
                 return;
             }
 
             if (attribute.Name == "Tenant")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Tenant = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Tenant");
+                ParseAttributeValue<string>(attribute, "Tenant", value => Tenant = value);
                 return;
             }
 
             if (attribute.Name == "Username")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Username = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Username");
+                ParseAttributeValue<string>(attribute, "Username", value => Username = value);
                 return;
             }
 
@@ -194,6 +153,64 @@ namespace Ixvatro.Languages.Biml.Connection
             EmitAttribute(builder, "SecretKey", SecretKey, null);
             EmitAttribute(builder, "Tenant", Tenant, null);
             EmitAttribute(builder, "Username", Username, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstAzureDataLakeStoreConnectionNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAzureDataLakeStoreConnectionNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Authentication = Authentication;
+            result.Host = Host;
+            result.Password = Password;
+            result.SecretKey = SecretKey;
+            result.Tenant = Tenant;
+            result.Username = Username;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Authentication":
+                    return Authentication;
+                case "Host":
+                    return Host;
+                case "Password":
+                    return Password;
+                case "SecretKey":
+                    return SecretKey;
+                case "Tenant":
+                    return Tenant;
+                case "Username":
+                    return Username;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Authentication", Authentication, default(AzureDataLakeStoreAuthentication));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Host", Host, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Password", Password, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SecretKey", SecretKey, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Tenant", Tenant, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Username", Username, null);
         }
 
         public override bool StructureEquals(object value)

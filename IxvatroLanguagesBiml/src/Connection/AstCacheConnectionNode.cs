@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -76,14 +77,7 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (attribute.Name == "PersistFileConnection")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PersistFileConnection = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PersistFileConnection");
+                ParseAttributeValue<bool>(attribute, "PersistFileConnection", value => PersistFileConnection = value);
                 return;
             }
 
@@ -127,6 +121,48 @@ namespace Ixvatro.Languages.Biml.Connection
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "PersistFileConnection", PersistFileConnection, default(bool));
             EmitReferenceAttribute(builder, "RawFileFormatName", RawFileFormat);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstCacheConnectionNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstCacheConnectionNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.PersistFileConnection = PersistFileConnection;
+            result.RawFileFormat = DuplicateReference(RawFileFormat, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "PersistFileConnection":
+                    return PersistFileConnection;
+                case "RawFileFormat":
+                    return RawFileFormat;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "PersistFileConnection", PersistFileConnection, default(bool));
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "RawFileFormat", RawFileFormat);
         }
 
         public override bool StructureEquals(object value)

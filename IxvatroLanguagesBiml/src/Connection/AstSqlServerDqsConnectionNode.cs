@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -79,40 +80,19 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (attribute.Name == "Qualifier")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Qualifier = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Qualifier");
+                ParseAttributeValue<string>(attribute, "Qualifier", value => Qualifier = value);
                 return;
             }
 
             if (attribute.Name == "Server")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Server = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Server");
+                ParseAttributeValue<string>(attribute, "Server", value => Server = value);
                 return;
             }
 
             if (attribute.Name == "TargetServerVersion")
             {
-                SqlServerVersion value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TargetServerVersion = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TargetServerVersion");
+                ParseAttributeValue<SqlServerVersion>(attribute, "TargetServerVersion", value => TargetServerVersion = value);
                 return;
             }
 
@@ -125,6 +105,52 @@ namespace Ixvatro.Languages.Biml.Connection
             EmitAttribute(builder, "Qualifier", Qualifier, null);
             EmitAttribute(builder, "Server", Server, null);
             EmitAttribute(builder, "TargetServerVersion", TargetServerVersion, default(SqlServerVersion));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstSqlServerDqsConnectionNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstSqlServerDqsConnectionNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Qualifier = Qualifier;
+            result.Server = Server;
+            result.TargetServerVersion = TargetServerVersion;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Qualifier":
+                    return Qualifier;
+                case "Server":
+                    return Server;
+                case "TargetServerVersion":
+                    return TargetServerVersion;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Qualifier", Qualifier, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Server", Server, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TargetServerVersion", TargetServerVersion, default(SqlServerVersion));
         }
 
         public override bool StructureEquals(object value)

@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -115,92 +116,43 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (attribute.Name == "Qualifier")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Qualifier = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Qualifier");
+                ParseAttributeValue<string>(attribute, "Qualifier", value => Qualifier = value);
                 return;
             }
 
             if (attribute.Name == "StagingDatabase")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    StagingDatabase = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("StagingDatabase");
+                ParseAttributeValue<string>(attribute, "StagingDatabase", value => StagingDatabase = value);
                 return;
             }
 
             if (attribute.Name == "LoaderPort")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    LoaderPort = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("LoaderPort");
+                ParseAttributeValue<int>(attribute, "LoaderPort", value => LoaderPort = value);
                 return;
             }
 
             if (attribute.Name == "EncryptData")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EncryptData = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EncryptData");
+                ParseAttributeValue<bool>(attribute, "EncryptData", value => EncryptData = value);
                 return;
             }
 
             if (attribute.Name == "HostNameInCertificate")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    HostNameInCertificate = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("HostNameInCertificate");
+                ParseAttributeValue<string>(attribute, "HostNameInCertificate", value => HostNameInCertificate = value);
                 return;
             }
 
             if (attribute.Name == "UseSystemCertificateStore")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UseSystemCertificateStore = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UseSystemCertificateStore");
+                ParseAttributeValue<bool>(attribute, "UseSystemCertificateStore", value => UseSystemCertificateStore = value);
                 return;
             }
 
             if (attribute.Name == "VerifyServerCertificate")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    VerifyServerCertificate = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("VerifyServerCertificate");
+                ParseAttributeValue<bool>(attribute, "VerifyServerCertificate", value => VerifyServerCertificate = value);
                 return;
             }
 
@@ -217,6 +169,68 @@ namespace Ixvatro.Languages.Biml.Connection
             EmitAttribute(builder, "HostNameInCertificate", HostNameInCertificate, null);
             EmitAttribute(builder, "UseSystemCertificateStore", UseSystemCertificateStore, default(bool));
             EmitAttribute(builder, "VerifyServerCertificate", VerifyServerCertificate, default(bool));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstSqlServerPdwConnectionNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstSqlServerPdwConnectionNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Qualifier = Qualifier;
+            result.StagingDatabase = StagingDatabase;
+            result.LoaderPort = LoaderPort;
+            result.EncryptData = EncryptData;
+            result.HostNameInCertificate = HostNameInCertificate;
+            result.UseSystemCertificateStore = UseSystemCertificateStore;
+            result.VerifyServerCertificate = VerifyServerCertificate;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Qualifier":
+                    return Qualifier;
+                case "StagingDatabase":
+                    return StagingDatabase;
+                case "LoaderPort":
+                    return LoaderPort;
+                case "EncryptData":
+                    return EncryptData;
+                case "HostNameInCertificate":
+                    return HostNameInCertificate;
+                case "UseSystemCertificateStore":
+                    return UseSystemCertificateStore;
+                case "VerifyServerCertificate":
+                    return VerifyServerCertificate;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Qualifier", Qualifier, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "StagingDatabase", StagingDatabase, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "LoaderPort", LoaderPort, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EncryptData", EncryptData, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "HostNameInCertificate", HostNameInCertificate, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UseSystemCertificateStore", UseSystemCertificateStore, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "VerifyServerCertificate", VerifyServerCertificate, default(bool));
         }
 
         public override bool StructureEquals(object value)

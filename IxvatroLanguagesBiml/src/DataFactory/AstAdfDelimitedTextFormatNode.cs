@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -30,11 +31,11 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.DataFactory
 {
-    public partial class AstAdfDelimitedTextFormatNode : AstNode
+    public partial class AstAdfDelimitedTextFormatNode : AstAdfFormatBaseNode
     {
         private string _columnDelimiter;
         private int _columnDelimiterSetCount;
-        private string _firstRowAsHeader;
+        private bool _firstRowAsHeader;
         private int _firstRowAsHeaderSetCount;
 
         public AstAdfDelimitedTextFormatNode(IFrameworkItem parentItem)
@@ -50,7 +51,7 @@ namespace Ixvatro.Languages.Biml.DataFactory
         }
 
         [AstXNameBinding("FirstRowAsHeader", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string FirstRowAsHeader
+        public bool FirstRowAsHeader
         {
             get { return _firstRowAsHeader; }
             set { SetValue(ref _firstRowAsHeader, value, "FirstRowAsHeader", ref _firstRowAsHeaderSetCount); }
@@ -63,34 +64,20 @@ namespace Ixvatro.Languages.Biml.DataFactory
 
         public override string GetSchemaLocalName()
         {
-            return "AdfDelimitedTextFormat";
+            return "DelimitedTextFormat";
         }
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
             if (attribute.Name == "ColumnDelimiter")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ColumnDelimiter = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ColumnDelimiter");
+                ParseAttributeValue<string>(attribute, "ColumnDelimiter", value => ColumnDelimiter = value);
                 return;
             }
 
             if (attribute.Name == "FirstRowAsHeader")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FirstRowAsHeader = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FirstRowAsHeader");
+                ParseAttributeValue<bool>(attribute, "FirstRowAsHeader", value => FirstRowAsHeader = value);
                 return;
             }
 
@@ -101,7 +88,49 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "ColumnDelimiter", ColumnDelimiter, null);
-            EmitAttribute(builder, "FirstRowAsHeader", FirstRowAsHeader, null);
+            EmitAttribute(builder, "FirstRowAsHeader", FirstRowAsHeader, default(bool));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstAdfDelimitedTextFormatNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAdfDelimitedTextFormatNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ColumnDelimiter = ColumnDelimiter;
+            result.FirstRowAsHeader = FirstRowAsHeader;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ColumnDelimiter":
+                    return ColumnDelimiter;
+                case "FirstRowAsHeader":
+                    return FirstRowAsHeader;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ColumnDelimiter", ColumnDelimiter, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FirstRowAsHeader", FirstRowAsHeader, default(bool));
         }
 
         public override bool StructureEquals(object value)

@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -30,11 +31,26 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.DataFactory
 {
-    public partial class AstAdfWriteBatchSizeBaseNode : AstNode
+    public abstract partial class AstAdfWriteBatchSizeBaseNode : AstAdfDatasetSinkBaseNode
     {
-        public AstAdfWriteBatchSizeBaseNode(IFrameworkItem parentItem)
+        private int _writeBatchSize;
+        private int _writeBatchSizeSetCount;
+
+        protected AstAdfWriteBatchSizeBaseNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+        }
+
+        [AstXNameBinding("WriteBatchSize", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int WriteBatchSize
+        {
+            get { return _writeBatchSize; }
+            set { SetValue(ref _writeBatchSize, value, "WriteBatchSize", ref _writeBatchSizeSetCount); }
+        }
+
+        public static int WriteBatchSizeDefaultValue
+        {
+            get { return default(int); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -42,9 +58,64 @@ namespace Ixvatro.Languages.Biml.DataFactory
             get { return "AstAdfWriteBatchSizeBaseNode"; }
         }
 
-        public override string GetSchemaLocalName()
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            return "AdfWriteBatchSizeBase";
+            if (attribute.Name == "WriteBatchSize")
+            {
+                ParseAttributeValue<int>(attribute, "WriteBatchSize", value => WriteBatchSize = value);
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "WriteBatchSize", WriteBatchSize, default(int));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAdfWriteBatchSizeBaseNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.WriteBatchSize = WriteBatchSize;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "WriteBatchSize":
+                    return WriteBatchSize;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "WriteBatchSize", WriteBatchSize, default(int));
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstAdfWriteBatchSizeBaseNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(WriteBatchSize, node.WriteBatchSize);
         }
     }
 }

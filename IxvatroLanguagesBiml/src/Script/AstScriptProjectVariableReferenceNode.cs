@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -79,40 +80,19 @@ namespace Ixvatro.Languages.Biml.Script
         {
             if (attribute.Name == "Namespace")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Namespace = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Namespace");
+                ParseAttributeValue<string>(attribute, "Namespace", value => Namespace = value);
                 return;
             }
 
             if (attribute.Name == "VariableName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    VariableName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("VariableName");
+                ParseAttributeValue<string>(attribute, "VariableName", value => VariableName = value);
                 return;
             }
 
             if (attribute.Name == "DataType")
             {
-                TypeCode value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DataType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DataType");
+                ParseAttributeValue<TypeCode>(attribute, "DataType", value => DataType = value);
                 return;
             }
 
@@ -125,6 +105,52 @@ namespace Ixvatro.Languages.Biml.Script
             EmitAttribute(builder, "Namespace", Namespace, null);
             EmitAttribute(builder, "VariableName", VariableName, null);
             EmitAttribute(builder, "DataType", DataType, TypeCode.String);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstScriptProjectVariableReferenceNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstScriptProjectVariableReferenceNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Namespace = Namespace;
+            result.VariableName = VariableName;
+            result.DataType = DataType;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Namespace":
+                    return Namespace;
+                case "VariableName":
+                    return VariableName;
+                case "DataType":
+                    return DataType;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Namespace", Namespace, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "VariableName", VariableName, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DataType", DataType, TypeCode.String);
         }
 
         public override bool StructureEquals(object value)

@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -106,66 +107,31 @@ namespace Ixvatro.Languages.Biml.Table
         {
             if (attribute.Name == "ViewType")
             {
-                ViewType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ViewType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ViewType");
+                ParseAttributeValue<ViewType>(attribute, "ViewType", value => ViewType = value);
                 return;
             }
 
             if (attribute.Name == "EnableCheckOption")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EnableCheckOption = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EnableCheckOption");
+                ParseAttributeValue<bool>(attribute, "EnableCheckOption", value => EnableCheckOption = value);
                 return;
             }
 
             if (attribute.Name == "EnableEncryption")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EnableEncryption = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EnableEncryption");
+                ParseAttributeValue<bool>(attribute, "EnableEncryption", value => EnableEncryption = value);
                 return;
             }
 
             if (attribute.Name == "EnableSchemaBinding")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EnableSchemaBinding = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EnableSchemaBinding");
+                ParseAttributeValue<bool>(attribute, "EnableSchemaBinding", value => EnableSchemaBinding = value);
                 return;
             }
 
             if (attribute.Name == "EnableViewMetadata")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EnableViewMetadata = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EnableViewMetadata");
+                ParseAttributeValue<bool>(attribute, "EnableViewMetadata", value => EnableViewMetadata = value);
                 return;
             }
 
@@ -211,6 +177,64 @@ namespace Ixvatro.Languages.Biml.Table
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstViewNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstViewNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.SelectSql = SelectSql;
+            result.ViewType = ViewType;
+            result.EnableCheckOption = EnableCheckOption;
+            result.EnableEncryption = EnableEncryption;
+            result.EnableSchemaBinding = EnableSchemaBinding;
+            result.EnableViewMetadata = EnableViewMetadata;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "SelectSql":
+                    return SelectSql;
+                case "ViewType":
+                    return ViewType;
+                case "EnableCheckOption":
+                    return EnableCheckOption;
+                case "EnableEncryption":
+                    return EnableEncryption;
+                case "EnableSchemaBinding":
+                    return EnableSchemaBinding;
+                case "EnableViewMetadata":
+                    return EnableViewMetadata;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SelectSql", SelectSql, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ViewType", ViewType, ViewType.Regular);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EnableCheckOption", EnableCheckOption, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EnableEncryption", EnableEncryption, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EnableSchemaBinding", EnableSchemaBinding, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EnableViewMetadata", EnableViewMetadata, default(bool));
         }
 
         public override bool StructureEquals(object value)

@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -79,40 +80,19 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "BackupFileExtension")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BackupFileExtension = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BackupFileExtension");
+                ParseAttributeValue<string>(attribute, "BackupFileExtension", value => BackupFileExtension = value);
                 return;
             }
 
             if (attribute.Name == "CreateSubfolder")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CreateSubfolder = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CreateSubfolder");
+                ParseAttributeValue<bool>(attribute, "CreateSubfolder", value => CreateSubfolder = value);
                 return;
             }
 
             if (attribute.Name == "Folder")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Folder = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Folder");
+                ParseAttributeValue<string>(attribute, "Folder", value => Folder = value);
                 return;
             }
 
@@ -125,6 +105,52 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "BackupFileExtension", BackupFileExtension, null);
             EmitAttribute(builder, "CreateSubfolder", CreateSubfolder, default(bool));
             EmitAttribute(builder, "Folder", Folder, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstAutomaticDatabaseBackupDestinationNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAutomaticDatabaseBackupDestinationNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.BackupFileExtension = BackupFileExtension;
+            result.CreateSubfolder = CreateSubfolder;
+            result.Folder = Folder;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "BackupFileExtension":
+                    return BackupFileExtension;
+                case "CreateSubfolder":
+                    return CreateSubfolder;
+                case "Folder":
+                    return Folder;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BackupFileExtension", BackupFileExtension, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CreateSubfolder", CreateSubfolder, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Folder", Folder, null);
         }
 
         public override bool StructureEquals(object value)

@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -200,66 +201,31 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "BackupAction")
             {
-                BackupDatabaseTaskBackupAction value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BackupAction = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BackupAction");
+                ParseAttributeValue<BackupDatabaseTaskBackupAction>(attribute, "BackupAction", value => BackupAction = value);
                 return;
             }
 
             if (attribute.Name == "BackupCompressionOption")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BackupCompressionOption = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BackupCompressionOption");
+                ParseAttributeValue<string>(attribute, "BackupCompressionOption", value => BackupCompressionOption = value);
                 return;
             }
 
             if (attribute.Name == "BackupDestination")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BackupDestination = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BackupDestination");
+                ParseAttributeValue<string>(attribute, "BackupDestination", value => BackupDestination = value);
                 return;
             }
 
             if (attribute.Name == "BackupDeviceType")
             {
-                BackupDatabaseTaskDevice value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BackupDeviceType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BackupDeviceType");
+                ParseAttributeValue<BackupDatabaseTaskDevice>(attribute, "BackupDeviceType", value => BackupDeviceType = value);
                 return;
             }
 
             if (attribute.Name == "BackupTailLog")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BackupTailLog = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BackupTailLog");
+                ParseAttributeValue<string>(attribute, "BackupTailLog", value => BackupTailLog = value);
                 return;
             }
 
@@ -271,105 +237,49 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "CopyOnlyBackup")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyOnlyBackup = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyOnlyBackup");
+                ParseAttributeValue<bool>(attribute, "CopyOnlyBackup", value => CopyOnlyBackup = value);
                 return;
             }
 
             if (attribute.Name == "DatabaseSelectionMode")
             {
-                MaintenancePlanDatabaseSelectionMode value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DatabaseSelectionMode = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DatabaseSelectionMode");
+                ParseAttributeValue<MaintenancePlanDatabaseSelectionMode>(attribute, "DatabaseSelectionMode", value => DatabaseSelectionMode = value);
                 return;
             }
 
             if (attribute.Name == "ExpireDate")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ExpireDate = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ExpireDate");
+                ParseAttributeValue<string>(attribute, "ExpireDate", value => ExpireDate = value);
                 return;
             }
 
             if (attribute.Name == "IgnoreDatabasesInNotOnlineState")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IgnoreDatabasesInNotOnlineState = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IgnoreDatabasesInNotOnlineState");
+                ParseAttributeValue<bool>(attribute, "IgnoreDatabasesInNotOnlineState", value => IgnoreDatabasesInNotOnlineState = value);
                 return;
             }
 
             if (attribute.Name == "IgnoreReplicaType")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IgnoreReplicaType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IgnoreReplicaType");
+                ParseAttributeValue<string>(attribute, "IgnoreReplicaType", value => IgnoreReplicaType = value);
                 return;
             }
 
             if (attribute.Name == "RetainDays")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    RetainDays = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("RetainDays");
+                ParseAttributeValue<int>(attribute, "RetainDays", value => RetainDays = value);
                 return;
             }
 
             if (attribute.Name == "ServerVersion")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ServerVersion = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ServerVersion");
+                ParseAttributeValue<int>(attribute, "ServerVersion", value => ServerVersion = value);
                 return;
             }
 
             if (attribute.Name == "VerifyIntegrity")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    VerifyIntegrity = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("VerifyIntegrity");
+                ParseAttributeValue<bool>(attribute, "VerifyIntegrity", value => VerifyIntegrity = value);
                 return;
             }
 
@@ -455,6 +365,106 @@ namespace Ixvatro.Languages.Biml.Task
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstBackupDatabaseTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstBackupDatabaseTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.BackupAction = BackupAction;
+            result.BackupCompressionOption = BackupCompressionOption;
+            result.BackupDestination = BackupDestination;
+            result.BackupDeviceType = BackupDeviceType;
+            result.BackupTailLog = BackupTailLog;
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.CopyOnlyBackup = CopyOnlyBackup;
+            result.DatabaseSelectionMode = DatabaseSelectionMode;
+            result.ExpireDate = ExpireDate;
+            result.IgnoreDatabasesInNotOnlineState = IgnoreDatabasesInNotOnlineState;
+            result.IgnoreReplicaType = IgnoreReplicaType;
+            result.RetainDays = RetainDays;
+            result.ServerVersion = ServerVersion;
+            result.VerifyIntegrity = VerifyIntegrity;
+            result.Databases.Clear();
+            result.Databases.AddRange(Databases);
+            result.FilegroupsFiles.Clear();
+            result.FilegroupsFiles.AddRange(FilegroupsFiles);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "BackupAction":
+                    return BackupAction;
+                case "BackupCompressionOption":
+                    return BackupCompressionOption;
+                case "BackupDestination":
+                    return BackupDestination;
+                case "BackupDeviceType":
+                    return BackupDeviceType;
+                case "BackupTailLog":
+                    return BackupTailLog;
+                case "Connection":
+                    return Connection;
+                case "CopyOnlyBackup":
+                    return CopyOnlyBackup;
+                case "DatabaseSelectionMode":
+                    return DatabaseSelectionMode;
+                case "ExpireDate":
+                    return ExpireDate;
+                case "IgnoreDatabasesInNotOnlineState":
+                    return IgnoreDatabasesInNotOnlineState;
+                case "IgnoreReplicaType":
+                    return IgnoreReplicaType;
+                case "RetainDays":
+                    return RetainDays;
+                case "ServerVersion":
+                    return ServerVersion;
+                case "VerifyIntegrity":
+                    return VerifyIntegrity;
+                case "Databases":
+                    return Databases;
+                case "FilegroupsFiles":
+                    return FilegroupsFiles;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BackupAction", BackupAction, default(BackupDatabaseTaskBackupAction));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BackupCompressionOption", BackupCompressionOption, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BackupDestination", BackupDestination, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BackupDeviceType", BackupDeviceType, default(BackupDatabaseTaskDevice));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BackupTailLog", BackupTailLog, null);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopyOnlyBackup", CopyOnlyBackup, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DatabaseSelectionMode", DatabaseSelectionMode, default(MaintenancePlanDatabaseSelectionMode));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ExpireDate", ExpireDate, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IgnoreDatabasesInNotOnlineState", IgnoreDatabasesInNotOnlineState, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IgnoreReplicaType", IgnoreReplicaType, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "RetainDays", RetainDays, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ServerVersion", ServerVersion, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "VerifyIntegrity", VerifyIntegrity, default(bool));
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Databases", Databases);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "FilegroupsFiles", FilegroupsFiles);
         }
 
         public override bool StructureEquals(object value)

@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -79,40 +80,19 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "CreationName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CreationName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CreationName");
+                ParseAttributeValue<string>(attribute, "CreationName", value => CreationName = value);
                 return;
             }
 
             if (attribute.Name == "ObjectData")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ObjectData = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ObjectData");
+                ParseAttributeValue<string>(attribute, "ObjectData", value => ObjectData = value);
                 return;
             }
 
             if (attribute.Name == "TaskContact")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TaskContact = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TaskContact");
+                ParseAttributeValue<string>(attribute, "TaskContact", value => TaskContact = value);
                 return;
             }
 
@@ -125,6 +105,52 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "CreationName", CreationName, null);
             EmitAttribute(builder, "ObjectData", ObjectData, null);
             EmitAttribute(builder, "TaskContact", TaskContact, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstCustomTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstCustomTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.CreationName = CreationName;
+            result.ObjectData = ObjectData;
+            result.TaskContact = TaskContact;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "CreationName":
+                    return CreationName;
+                case "ObjectData":
+                    return ObjectData;
+                case "TaskContact":
+                    return TaskContact;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CreationName", CreationName, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ObjectData", ObjectData, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TaskContact", TaskContact, null);
         }
 
         public override bool StructureEquals(object value)

@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -89,53 +90,25 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "VariableName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    VariableName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("VariableName");
+                ParseAttributeValue<string>(attribute, "VariableName", value => VariableName = value);
                 return;
             }
 
             if (attribute.Name == "Direction")
             {
-                ParameterDirection value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Direction = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Direction");
+                ParseAttributeValue<ParameterDirection>(attribute, "Direction", value => Direction = value);
                 return;
             }
 
             if (attribute.Name == "DataType")
             {
-                DbType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DataType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DataType");
+                ParseAttributeValue<DbType>(attribute, "DataType", value => DataType = value);
                 return;
             }
 
             if (attribute.Name == "Length")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Length = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Length");
+                ParseAttributeValue<int>(attribute, "Length", value => Length = value);
                 return;
             }
 
@@ -149,6 +122,56 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "Direction", Direction, ParameterDirection.Input);
             EmitAttribute(builder, "DataType", DataType, DbType.Int32);
             EmitAttribute(builder, "Length", Length, -1);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstExecuteSqlParameterNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstExecuteSqlParameterNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.VariableName = VariableName;
+            result.Direction = Direction;
+            result.DataType = DataType;
+            result.Length = Length;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "VariableName":
+                    return VariableName;
+                case "Direction":
+                    return Direction;
+                case "DataType":
+                    return DataType;
+                case "Length":
+                    return Length;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "VariableName", VariableName, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Direction", Direction, ParameterDirection.Input);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DataType", DataType, DbType.Int32);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Length", Length, -1);
         }
 
         public override bool StructureEquals(object value)

@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -209,40 +210,19 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "DataFileOverWritable")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DataFileOverWritable = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DataFileOverWritable");
+                ParseAttributeValue<bool>(attribute, "DataFileOverWritable", value => DataFileOverWritable = value);
                 return;
             }
 
             if (attribute.Name == "EncryptionAlgorithm")
             {
-                MessageQueueTaskEncryptionAlgorithm value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EncryptionAlgorithm = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EncryptionAlgorithm");
+                ParseAttributeValue<MessageQueueTaskEncryptionAlgorithm>(attribute, "EncryptionAlgorithm", value => EncryptionAlgorithm = value);
                 return;
             }
 
             if (attribute.Name == "ErrorIfMessageTimeout")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ErrorIfMessageTimeout = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ErrorIfMessageTimeout");
+                ParseAttributeValue<bool>(attribute, "ErrorIfMessageTimeout", value => ErrorIfMessageTimeout = value);
                 return;
             }
 
@@ -254,92 +234,43 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "ReceiveMessageFromPackageFilter")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ReceiveMessageFromPackageFilter = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ReceiveMessageFromPackageFilter");
+                ParseAttributeValue<string>(attribute, "ReceiveMessageFromPackageFilter", value => ReceiveMessageFromPackageFilter = value);
                 return;
             }
 
             if (attribute.Name == "ReceiveMessageTimeout")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ReceiveMessageTimeout = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ReceiveMessageTimeout");
+                ParseAttributeValue<int>(attribute, "ReceiveMessageTimeout", value => ReceiveMessageTimeout = value);
                 return;
             }
 
             if (attribute.Name == "RemoveFromQueue")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    RemoveFromQueue = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("RemoveFromQueue");
+                ParseAttributeValue<bool>(attribute, "RemoveFromQueue", value => RemoveFromQueue = value);
                 return;
             }
 
             if (attribute.Name == "StringCompareType")
             {
-                MessageQueueTaskStringCompareType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    StringCompareType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("StringCompareType");
+                ParseAttributeValue<MessageQueueTaskStringCompareType>(attribute, "StringCompareType", value => StringCompareType = value);
                 return;
             }
 
             if (attribute.Name == "StringCompareValue")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    StringCompareValue = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("StringCompareValue");
+                ParseAttributeValue<string>(attribute, "StringCompareValue", value => StringCompareValue = value);
                 return;
             }
 
             if (attribute.Name == "Use2000Format")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Use2000Format = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Use2000Format");
+                ParseAttributeValue<bool>(attribute, "Use2000Format", value => Use2000Format = value);
                 return;
             }
 
             if (attribute.Name == "UseEncryption")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UseEncryption = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UseEncryption");
+                ParseAttributeValue<bool>(attribute, "UseEncryption", value => UseEncryption = value);
                 return;
             }
 
@@ -350,13 +281,13 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
             {
-                ReceiveMessage = ParseSingleton(child, "ReceiveMessage", context, CreateAstTaskResourceNodeItem);
+                ReceiveMessage = ParseSingleton<AstTaskResourceNode>(child, "ReceiveMessage", context, CreateAstTaskResourceNodeItem);
                 return;
             }
 
             if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
             {
-                SendMessage = ParseSingleton(child, "SendMessage", context, CreateAstTaskResourceNodeItem);
+                SendMessage = ParseSingleton<AstTaskResourceNode>(child, "SendMessage", context, CreateAstTaskResourceNodeItem);
                 return;
             }
 
@@ -475,6 +406,92 @@ namespace Ixvatro.Languages.Biml.Task
                 list.Add(SendMessage);
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstMessageQueueTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstMessageQueueTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.DataFileOverWritable = DataFileOverWritable;
+            result.EncryptionAlgorithm = EncryptionAlgorithm;
+            result.ErrorIfMessageTimeout = ErrorIfMessageTimeout;
+            result.MsmqConnection = DuplicateReference(MsmqConnection, duplicateMapping);
+            result.ReceiveMessage = DuplicateChild(ReceiveMessage, duplicateMapping);
+            result.ReceiveMessageFromPackageFilter = ReceiveMessageFromPackageFilter;
+            result.ReceiveMessageTimeout = ReceiveMessageTimeout;
+            result.RemoveFromQueue = RemoveFromQueue;
+            result.SendMessage = DuplicateChild(SendMessage, duplicateMapping);
+            result.StringCompareType = StringCompareType;
+            result.StringCompareValue = StringCompareValue;
+            result.Use2000Format = Use2000Format;
+            result.UseEncryption = UseEncryption;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "DataFileOverWritable":
+                    return DataFileOverWritable;
+                case "EncryptionAlgorithm":
+                    return EncryptionAlgorithm;
+                case "ErrorIfMessageTimeout":
+                    return ErrorIfMessageTimeout;
+                case "MsmqConnection":
+                    return MsmqConnection;
+                case "ReceiveMessage":
+                    return ReceiveMessage;
+                case "ReceiveMessageFromPackageFilter":
+                    return ReceiveMessageFromPackageFilter;
+                case "ReceiveMessageTimeout":
+                    return ReceiveMessageTimeout;
+                case "RemoveFromQueue":
+                    return RemoveFromQueue;
+                case "SendMessage":
+                    return SendMessage;
+                case "StringCompareType":
+                    return StringCompareType;
+                case "StringCompareValue":
+                    return StringCompareValue;
+                case "Use2000Format":
+                    return Use2000Format;
+                case "UseEncryption":
+                    return UseEncryption;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DataFileOverWritable", DataFileOverWritable, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EncryptionAlgorithm", EncryptionAlgorithm, default(MessageQueueTaskEncryptionAlgorithm));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ErrorIfMessageTimeout", ErrorIfMessageTimeout, default(bool));
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "MsmqConnection", MsmqConnection);
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ReceiveMessage", ReceiveMessage);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ReceiveMessageFromPackageFilter", ReceiveMessageFromPackageFilter, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ReceiveMessageTimeout", ReceiveMessageTimeout, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "RemoveFromQueue", RemoveFromQueue, default(bool));
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "SendMessage", SendMessage);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "StringCompareType", StringCompareType, default(MessageQueueTaskStringCompareType));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "StringCompareValue", StringCompareValue, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Use2000Format", Use2000Format, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UseEncryption", UseEncryption, default(bool));
         }
 
         public override bool StructureEquals(object value)

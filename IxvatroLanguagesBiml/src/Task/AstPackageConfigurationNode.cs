@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -90,14 +91,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "Target")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Target = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Target");
+                ParseAttributeValue<string>(attribute, "Target", value => Target = value);
                 return;
             }
 
@@ -108,7 +102,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (IsElement(child, "ConfigurationValues", context))
             {
-                ParseCollection(child, ConfigurationValues, context, elementName => elementName == "ConfigurationValue" ? new AstConfigurationValueNode(this) : null);
+                ParseCollection<AstConfigurationValueNode>(child, ConfigurationValues, context, elementName => elementName == "ConfigurationValue" ? new AstConfigurationValueNode(this) : null);
                 return;
             }
 
@@ -171,6 +165,52 @@ namespace Ixvatro.Languages.Biml.Task
                 }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstPackageConfigurationNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstPackageConfigurationNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            DuplicateCollection(ConfigurationValues, result.ConfigurationValues, duplicateMapping);
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.Target = Target;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ConfigurationValues":
+                    return ConfigurationValues;
+                case "Connection":
+                    return Connection;
+                case "Target":
+                    return Target;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ConfigurationValues", ConfigurationValues);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Target", Target, null);
         }
 
         public override bool StructureEquals(object value)

@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -269,261 +270,121 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "ProtectionLevel")
             {
-                ProtectionLevel value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ProtectionLevel = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ProtectionLevel");
+                ParseAttributeValue<ProtectionLevel>(attribute, "ProtectionLevel", value => ProtectionLevel = value);
                 return;
             }
 
             if (attribute.Name == "PackagePassword")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PackagePassword = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PackagePassword");
+                ParseAttributeValue<string>(attribute, "PackagePassword", value => PackagePassword = value);
                 return;
             }
 
             if (attribute.Name == "VersionMajor")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    VersionMajor = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("VersionMajor");
+                ParseAttributeValue<int>(attribute, "VersionMajor", value => VersionMajor = value);
                 return;
             }
 
             if (attribute.Name == "VersionMinor")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    VersionMinor = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("VersionMinor");
+                ParseAttributeValue<int>(attribute, "VersionMinor", value => VersionMinor = value);
                 return;
             }
 
             if (attribute.Name == "VersionBuild")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    VersionBuild = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("VersionBuild");
+                ParseAttributeValue<int>(attribute, "VersionBuild", value => VersionBuild = value);
                 return;
             }
 
             if (attribute.Name == "VersionGuid")
             {
-                Guid value;
-                if (TryParseValue(attribute, out value))
-                {
-                    VersionGuid = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("VersionGuid");
+                ParseAttributeValue<Guid>(attribute, "VersionGuid", value => VersionGuid = value);
                 return;
             }
 
             if (attribute.Name == "CreatorName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CreatorName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CreatorName");
+                ParseAttributeValue<string>(attribute, "CreatorName", value => CreatorName = value);
                 return;
             }
 
             if (attribute.Name == "CreatorComputerName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CreatorComputerName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CreatorComputerName");
+                ParseAttributeValue<string>(attribute, "CreatorComputerName", value => CreatorComputerName = value);
                 return;
             }
 
             if (attribute.Name == "CreationDate")
             {
-                DateTime value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CreationDate = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CreationDate");
+                ParseAttributeValue<DateTime>(attribute, "CreationDate", value => CreationDate = value);
                 return;
             }
 
             if (attribute.Name == "MaxConcurrentExecutables")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MaxConcurrentExecutables = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MaxConcurrentExecutables");
+                ParseAttributeValue<int>(attribute, "MaxConcurrentExecutables", value => MaxConcurrentExecutables = value);
                 return;
             }
 
             if (attribute.Name == "PriorityClass")
             {
-                PackagePriorityClass value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PriorityClass = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PriorityClass");
+                ParseAttributeValue<PackagePriorityClass>(attribute, "PriorityClass", value => PriorityClass = value);
                 return;
             }
 
             if (attribute.Name == "CheckpointUsage")
             {
-                CheckpointUsage value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CheckpointUsage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CheckpointUsage");
+                ParseAttributeValue<CheckpointUsage>(attribute, "CheckpointUsage", value => CheckpointUsage = value);
                 return;
             }
 
             if (attribute.Name == "SaveCheckpoints")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SaveCheckpoints = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SaveCheckpoints");
+                ParseAttributeValue<bool>(attribute, "SaveCheckpoints", value => SaveCheckpoints = value);
                 return;
             }
 
             if (attribute.Name == "CheckpointFileName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CheckpointFileName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CheckpointFileName");
+                ParseAttributeValue<string>(attribute, "CheckpointFileName", value => CheckpointFileName = value);
                 return;
             }
 
             if (attribute.Name == "DisablePackageConfigurations")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DisablePackageConfigurations = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DisablePackageConfigurations");
+                ParseAttributeValue<bool>(attribute, "DisablePackageConfigurations", value => DisablePackageConfigurations = value);
                 return;
             }
 
             if (attribute.Name == "SuppressConfigurationWarnings")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SuppressConfigurationWarnings = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SuppressConfigurationWarnings");
+                ParseAttributeValue<bool>(attribute, "SuppressConfigurationWarnings", value => SuppressConfigurationWarnings = value);
                 return;
             }
 
             if (attribute.Name == "SsisPackageType")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SsisPackageType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SsisPackageType");
+                ParseAttributeValue<string>(attribute, "SsisPackageType", value => SsisPackageType = value);
                 return;
             }
 
             if (attribute.Name == "SsisVersionComments")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SsisVersionComments = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SsisVersionComments");
+                ParseAttributeValue<string>(attribute, "SsisVersionComments", value => SsisVersionComments = value);
                 return;
             }
 
             if (attribute.Name == "PackageFileName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PackageFileName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PackageFileName");
+                ParseAttributeValue<string>(attribute, "PackageFileName", value => PackageFileName = value);
                 return;
             }
 
             if (attribute.Name == "ProjectFileName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ProjectFileName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ProjectFileName");
+                ParseAttributeValue<string>(attribute, "ProjectFileName", value => ProjectFileName = value);
                 return;
             }
 
@@ -534,25 +395,25 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (IsElement(child, "Connections", context))
             {
-                ParseCollection(child, Connections, context, elementName => elementName == "Connection" ? new AstConnectionReferenceNode(this) : null);
+                ParseCollection<AstConnectionReferenceNode>(child, Connections, context, elementName => elementName == "Connection" ? new AstConnectionReferenceNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "PackageConfigurations", context))
             {
-                ParseCollection(child, PackageConfigurations, context, elementName => elementName == "PackageConfiguration" ? new AstPackageConfigurationNode(this) : null);
+                ParseCollection<AstPackageConfigurationNode>(child, PackageConfigurations, context, elementName => elementName == "PackageConfiguration" ? new AstPackageConfigurationNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "RelatedFiles", context))
             {
-                ParseCollection(child, RelatedFiles, context, elementName => elementName == "AttachedFile" ? new AstAttachedFileNode(this) : null);
+                ParseCollection<AstAttachedFileNode>(child, RelatedFiles, context, elementName => elementName == "AttachedFile" ? new AstAttachedFileNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "Parameters", context))
             {
-                ParseCollection(child, Parameters, context, elementName => elementName == "Parameter" ? new AstParameterNode(this) : null);
+                ParseCollection<AstParameterNode>(child, Parameters, context, elementName => elementName == "Parameter" ? new AstParameterNode(this) : null);
                 return;
             }
 
@@ -631,6 +492,136 @@ namespace Ixvatro.Languages.Biml.Task
                 }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstPackageNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstPackageNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ProtectionLevel = ProtectionLevel;
+            result.PackagePassword = PackagePassword;
+            result.VersionMajor = VersionMajor;
+            result.VersionMinor = VersionMinor;
+            result.VersionBuild = VersionBuild;
+            result.VersionGuid = VersionGuid;
+            result.CreatorName = CreatorName;
+            result.CreatorComputerName = CreatorComputerName;
+            result.CreationDate = CreationDate;
+            result.MaxConcurrentExecutables = MaxConcurrentExecutables;
+            result.PriorityClass = PriorityClass;
+            result.CheckpointUsage = CheckpointUsage;
+            result.SaveCheckpoints = SaveCheckpoints;
+            result.CheckpointFileName = CheckpointFileName;
+            result.DisablePackageConfigurations = DisablePackageConfigurations;
+            result.SuppressConfigurationWarnings = SuppressConfigurationWarnings;
+            result.SsisPackageType = SsisPackageType;
+            result.SsisVersionComments = SsisVersionComments;
+            result.PackageFileName = PackageFileName;
+            result.ProjectFileName = ProjectFileName;
+            DuplicateCollection(Connections, result.Connections, duplicateMapping);
+            DuplicateCollection(PackageConfigurations, result.PackageConfigurations, duplicateMapping);
+            DuplicateCollection(RelatedFiles, result.RelatedFiles, duplicateMapping);
+            DuplicateCollection(Parameters, result.Parameters, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ProtectionLevel":
+                    return ProtectionLevel;
+                case "PackagePassword":
+                    return PackagePassword;
+                case "VersionMajor":
+                    return VersionMajor;
+                case "VersionMinor":
+                    return VersionMinor;
+                case "VersionBuild":
+                    return VersionBuild;
+                case "VersionGuid":
+                    return VersionGuid;
+                case "CreatorName":
+                    return CreatorName;
+                case "CreatorComputerName":
+                    return CreatorComputerName;
+                case "CreationDate":
+                    return CreationDate;
+                case "MaxConcurrentExecutables":
+                    return MaxConcurrentExecutables;
+                case "PriorityClass":
+                    return PriorityClass;
+                case "CheckpointUsage":
+                    return CheckpointUsage;
+                case "SaveCheckpoints":
+                    return SaveCheckpoints;
+                case "CheckpointFileName":
+                    return CheckpointFileName;
+                case "DisablePackageConfigurations":
+                    return DisablePackageConfigurations;
+                case "SuppressConfigurationWarnings":
+                    return SuppressConfigurationWarnings;
+                case "SsisPackageType":
+                    return SsisPackageType;
+                case "SsisVersionComments":
+                    return SsisVersionComments;
+                case "PackageFileName":
+                    return PackageFileName;
+                case "ProjectFileName":
+                    return ProjectFileName;
+                case "Connections":
+                    return Connections;
+                case "PackageConfigurations":
+                    return PackageConfigurations;
+                case "RelatedFiles":
+                    return RelatedFiles;
+                case "Parameters":
+                    return Parameters;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ProtectionLevel", ProtectionLevel, ProtectionLevel.EncryptSensitiveWithUserKey);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "PackagePassword", PackagePassword, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "VersionMajor", VersionMajor, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "VersionMinor", VersionMinor, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "VersionBuild", VersionBuild, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "VersionGuid", VersionGuid, default(Guid));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CreatorName", CreatorName, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CreatorComputerName", CreatorComputerName, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CreationDate", CreationDate, default(DateTime));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MaxConcurrentExecutables", MaxConcurrentExecutables, -1);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "PriorityClass", PriorityClass, PackagePriorityClass.Default);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CheckpointUsage", CheckpointUsage, CheckpointUsage.Never);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SaveCheckpoints", SaveCheckpoints, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CheckpointFileName", CheckpointFileName, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DisablePackageConfigurations", DisablePackageConfigurations, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SuppressConfigurationWarnings", SuppressConfigurationWarnings, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SsisPackageType", SsisPackageType, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SsisVersionComments", SsisVersionComments, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "PackageFileName", PackageFileName, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ProjectFileName", ProjectFileName, null);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Connections", Connections);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "PackageConfigurations", PackageConfigurations);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "RelatedFiles", RelatedFiles);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Parameters", Parameters);
         }
 
         public override bool StructureEquals(object value)

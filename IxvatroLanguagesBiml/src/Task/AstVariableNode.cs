@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -151,131 +152,61 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "DataType")
             {
-                TypeCode value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DataType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DataType");
+                ParseAttributeValue<TypeCode>(attribute, "DataType", value => DataType = value);
                 return;
             }
 
             if (attribute.Name == "Namespace")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Namespace = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Namespace");
+                ParseAttributeValue<string>(attribute, "Namespace", value => Namespace = value);
                 return;
             }
 
             if (attribute.Name == "EvaluateAsExpression")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EvaluateAsExpression = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EvaluateAsExpression");
+                ParseAttributeValue<bool>(attribute, "EvaluateAsExpression", value => EvaluateAsExpression = value);
                 return;
             }
 
             if (attribute.Name == "ReadOnly")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ReadOnly = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ReadOnly");
+                ParseAttributeValue<bool>(attribute, "ReadOnly", value => ReadOnly = value);
                 return;
             }
 
             if (attribute.Name == "RaiseChangedEvent")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    RaiseChangedEvent = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("RaiseChangedEvent");
+                ParseAttributeValue<bool>(attribute, "RaiseChangedEvent", value => RaiseChangedEvent = value);
                 return;
             }
 
             if (attribute.Name == "IncludeInDebugDump")
             {
-                IncludeInDebugDump value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IncludeInDebugDump = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IncludeInDebugDump");
+                ParseAttributeValue<IncludeInDebugDump>(attribute, "IncludeInDebugDump", value => IncludeInDebugDump = value);
                 return;
             }
 
             if (attribute.Name == "InheritFromPackageParentConfigurationString")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    InheritFromPackageParentConfigurationString = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("InheritFromPackageParentConfigurationString");
+                ParseAttributeValue<string>(attribute, "InheritFromPackageParentConfigurationString", value => InheritFromPackageParentConfigurationString = value);
                 return;
             }
 
             if (attribute.Name == "Id")
             {
-                Guid value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Id = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Id");
+                ParseAttributeValue<Guid>(attribute, "Id", value => Id = value);
                 return;
             }
 
             if (attribute.Name == "IsSystemVariable")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsSystemVariable = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsSystemVariable");
+                ParseAttributeValue<bool>(attribute, "IsSystemVariable", value => IsSystemVariable = value);
                 return;
             }
 
             if (attribute.Name == "VariableValue")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    VariableValue = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("VariableValue");
+                ParseAttributeValue<string>(attribute, "VariableValue", value => VariableValue = value);
                 return;
             }
 
@@ -313,6 +244,84 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "Id", Id, default(Guid));
             EmitAttribute(builder, "IsSystemVariable", IsSystemVariable, default(bool));
             EmitAttribute(builder, "VariableValue", VariableValue, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstVariableNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstVariableNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.DataType = DataType;
+            result.Namespace = Namespace;
+            result.Value = Value;
+            result.EvaluateAsExpression = EvaluateAsExpression;
+            result.ReadOnly = ReadOnly;
+            result.RaiseChangedEvent = RaiseChangedEvent;
+            result.IncludeInDebugDump = IncludeInDebugDump;
+            result.InheritFromPackageParentConfigurationString = InheritFromPackageParentConfigurationString;
+            result.Id = Id;
+            result.IsSystemVariable = IsSystemVariable;
+            result.VariableValue = VariableValue;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "DataType":
+                    return DataType;
+                case "Namespace":
+                    return Namespace;
+                case "Value":
+                    return Value;
+                case "EvaluateAsExpression":
+                    return EvaluateAsExpression;
+                case "ReadOnly":
+                    return ReadOnly;
+                case "RaiseChangedEvent":
+                    return RaiseChangedEvent;
+                case "IncludeInDebugDump":
+                    return IncludeInDebugDump;
+                case "InheritFromPackageParentConfigurationString":
+                    return InheritFromPackageParentConfigurationString;
+                case "Id":
+                    return Id;
+                case "IsSystemVariable":
+                    return IsSystemVariable;
+                case "VariableValue":
+                    return VariableValue;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DataType", DataType, TypeCode.String);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Namespace", Namespace, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Value", Value, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EvaluateAsExpression", EvaluateAsExpression, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ReadOnly", ReadOnly, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "RaiseChangedEvent", RaiseChangedEvent, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IncludeInDebugDump", IncludeInDebugDump, IncludeInDebugDump.Default);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "InheritFromPackageParentConfigurationString", InheritFromPackageParentConfigurationString, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Id", Id, default(Guid));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IsSystemVariable", IsSystemVariable, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "VariableValue", VariableValue, null);
         }
 
         public override bool StructureEquals(object value)

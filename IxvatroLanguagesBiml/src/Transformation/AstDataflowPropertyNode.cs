@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -143,131 +144,61 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "ContainsId")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ContainsId = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ContainsId");
+                ParseAttributeValue<string>(attribute, "ContainsId", value => ContainsId = value);
                 return;
             }
 
             if (attribute.Name == "DataType")
             {
-                DbType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DataType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DataType");
+                ParseAttributeValue<DbType>(attribute, "DataType", value => DataType = value);
                 return;
             }
 
             if (attribute.Name == "Description")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Description = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Description");
+                ParseAttributeValue<string>(attribute, "Description", value => Description = value);
                 return;
             }
 
             if (attribute.Name == "IsArray")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsArray = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsArray");
+                ParseAttributeValue<bool>(attribute, "IsArray", value => IsArray = value);
                 return;
             }
 
             if (attribute.Name == "LineageIdListSeparator")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    LineageIdListSeparator = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("LineageIdListSeparator");
+                ParseAttributeValue<string>(attribute, "LineageIdListSeparator", value => LineageIdListSeparator = value);
                 return;
             }
 
             if (attribute.Name == "SupportsExpression")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SupportsExpression = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SupportsExpression");
+                ParseAttributeValue<bool>(attribute, "SupportsExpression", value => SupportsExpression = value);
                 return;
             }
 
             if (attribute.Name == "TranslateValueToLineageId")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TranslateValueToLineageId = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TranslateValueToLineageId");
+                ParseAttributeValue<string>(attribute, "TranslateValueToLineageId", value => TranslateValueToLineageId = value);
                 return;
             }
 
             if (attribute.Name == "TypeConverter")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TypeConverter = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TypeConverter");
+                ParseAttributeValue<string>(attribute, "TypeConverter", value => TypeConverter = value);
                 return;
             }
 
             if (attribute.Name == "UITypeEditor")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UITypeEditor = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UITypeEditor");
+                ParseAttributeValue<string>(attribute, "UITypeEditor", value => UITypeEditor = value);
                 return;
             }
 
             if (attribute.Name == "Value")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Value = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Value");
+                ParseAttributeValue<string>(attribute, "Value", value => Value = value);
                 return;
             }
 
@@ -287,6 +218,80 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "TypeConverter", TypeConverter, null);
             EmitAttribute(builder, "UITypeEditor", UITypeEditor, null);
             EmitAttribute(builder, "Value", Value, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstDataflowPropertyNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstDataflowPropertyNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ContainsId = ContainsId;
+            result.DataType = DataType;
+            result.Description = Description;
+            result.IsArray = IsArray;
+            result.LineageIdListSeparator = LineageIdListSeparator;
+            result.SupportsExpression = SupportsExpression;
+            result.TranslateValueToLineageId = TranslateValueToLineageId;
+            result.TypeConverter = TypeConverter;
+            result.UITypeEditor = UITypeEditor;
+            result.Value = Value;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ContainsId":
+                    return ContainsId;
+                case "DataType":
+                    return DataType;
+                case "Description":
+                    return Description;
+                case "IsArray":
+                    return IsArray;
+                case "LineageIdListSeparator":
+                    return LineageIdListSeparator;
+                case "SupportsExpression":
+                    return SupportsExpression;
+                case "TranslateValueToLineageId":
+                    return TranslateValueToLineageId;
+                case "TypeConverter":
+                    return TypeConverter;
+                case "UITypeEditor":
+                    return UITypeEditor;
+                case "Value":
+                    return Value;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ContainsId", ContainsId, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DataType", DataType, DbType.Int32);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Description", Description, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IsArray", IsArray, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "LineageIdListSeparator", LineageIdListSeparator, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SupportsExpression", SupportsExpression, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TranslateValueToLineageId", TranslateValueToLineageId, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TypeConverter", TypeConverter, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UITypeEditor", UITypeEditor, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Value", Value, null);
         }
 
         public override bool StructureEquals(object value)

@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -155,79 +156,37 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "EnableAppendedDataColumn")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EnableAppendedDataColumn = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EnableAppendedDataColumn");
+                ParseAttributeValue<bool>(attribute, "EnableAppendedDataColumn", value => EnableAppendedDataColumn = value);
                 return;
             }
 
             if (attribute.Name == "EnableConfidenceColumn")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EnableConfidenceColumn = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EnableConfidenceColumn");
+                ParseAttributeValue<bool>(attribute, "EnableConfidenceColumn", value => EnableConfidenceColumn = value);
                 return;
             }
 
             if (attribute.Name == "EnableReasonColumn")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EnableReasonColumn = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EnableReasonColumn");
+                ParseAttributeValue<bool>(attribute, "EnableReasonColumn", value => EnableReasonColumn = value);
                 return;
             }
 
             if (attribute.Name == "EncryptConnection")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EncryptConnection = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EncryptConnection");
+                ParseAttributeValue<bool>(attribute, "EncryptConnection", value => EncryptConnection = value);
                 return;
             }
 
             if (attribute.Name == "KnowledgeBase")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    KnowledgeBase = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("KnowledgeBase");
+                ParseAttributeValue<string>(attribute, "KnowledgeBase", value => KnowledgeBase = value);
                 return;
             }
 
             if (attribute.Name == "StandardizeOutput")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    StandardizeOutput = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("StandardizeOutput");
+                ParseAttributeValue<bool>(attribute, "StandardizeOutput", value => StandardizeOutput = value);
                 return;
             }
 
@@ -238,7 +197,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (IsElement(child, "Columns", context))
             {
-                ParseCollection(child, Columns, context, elementName => elementName == "DqsCleansingColumnMapping" ? new AstDqsCleansingColumnMappingNode(this) : null);
+                ParseCollection<AstDqsCleansingColumnMappingNode>(child, Columns, context, elementName => elementName == "DqsCleansingColumnMapping" ? new AstDqsCleansingColumnMappingNode(this) : null);
                 return;
             }
 
@@ -314,6 +273,78 @@ namespace Ixvatro.Languages.Biml.Transformation
                 list.Add(_outputPath);
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstDqsCleansingNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstDqsCleansingNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ErrorPath = DuplicateChild(ErrorPath, duplicateMapping);
+            result.OutputPath = DuplicateChild(OutputPath, duplicateMapping);
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.EnableAppendedDataColumn = EnableAppendedDataColumn;
+            result.EnableConfidenceColumn = EnableConfidenceColumn;
+            result.EnableReasonColumn = EnableReasonColumn;
+            result.EncryptConnection = EncryptConnection;
+            result.KnowledgeBase = KnowledgeBase;
+            result.StandardizeOutput = StandardizeOutput;
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ErrorPath":
+                    return ErrorPath;
+                case "OutputPath":
+                    return OutputPath;
+                case "Connection":
+                    return Connection;
+                case "EnableAppendedDataColumn":
+                    return EnableAppendedDataColumn;
+                case "EnableConfidenceColumn":
+                    return EnableConfidenceColumn;
+                case "EnableReasonColumn":
+                    return EnableReasonColumn;
+                case "EncryptConnection":
+                    return EncryptConnection;
+                case "KnowledgeBase":
+                    return KnowledgeBase;
+                case "StandardizeOutput":
+                    return StandardizeOutput;
+                case "Columns":
+                    return Columns;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EnableAppendedDataColumn", EnableAppendedDataColumn, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EnableConfidenceColumn", EnableConfidenceColumn, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EnableReasonColumn", EnableReasonColumn, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EncryptConnection", EncryptConnection, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "KnowledgeBase", KnowledgeBase, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "StandardizeOutput", StandardizeOutput, default(bool));
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Columns", Columns);
         }
 
         public override bool StructureEquals(object value)

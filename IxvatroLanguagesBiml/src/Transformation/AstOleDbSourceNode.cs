@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -36,7 +37,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _outputPathSetCount;
         private AstDataflowOutputPathNode _errorPath;
         private int _errorPathSetCount;
-        private AstConnectionBaseNode _connection;
+        private AstConnectionNode _connection;
         private int _connectionSetCount;
         private AstTaskResourceNode _query;
         private int _querySetCount;
@@ -73,7 +74,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, true)]
-        public AstConnectionBaseNode Connection
+        public AstConnectionNode Connection
         {
             get { return _connection; }
             set
@@ -162,40 +163,19 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "CommandTimeout")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CommandTimeout = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CommandTimeout");
+                ParseAttributeValue<int>(attribute, "CommandTimeout", value => CommandTimeout = value);
                 return;
             }
 
             if (attribute.Name == "DefaultCodePage")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DefaultCodePage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DefaultCodePage");
+                ParseAttributeValue<int>(attribute, "DefaultCodePage", value => DefaultCodePage = value);
                 return;
             }
 
             if (attribute.Name == "AlwaysUseDefaultCodePage")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AlwaysUseDefaultCodePage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AlwaysUseDefaultCodePage");
+                ParseAttributeValue<bool>(attribute, "AlwaysUseDefaultCodePage", value => AlwaysUseDefaultCodePage = value);
                 return;
             }
 
@@ -206,19 +186,19 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
             {
-                Query = ParseSingleton(child, "Query", context, CreateAstTaskResourceNodeItem);
+                Query = ParseSingleton<AstTaskResourceNode>(child, "Query", context, CreateAstTaskResourceNodeItem);
                 return;
             }
 
             if (IsElement(child, "Columns", context))
             {
-                ParseCollection(child, Columns, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
+                ParseCollection<AstDataflowColumnMappingNode>(child, Columns, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "Parameters", context))
             {
-                ParseCollection(child, Parameters, context, elementName => elementName == "VariableParameterMapping" ? new AstVariableParameterMappingNode(this) : null);
+                ParseCollection<AstVariableParameterMappingNode>(child, Parameters, context, elementName => elementName == "VariableParameterMapping" ? new AstVariableParameterMappingNode(this) : null);
                 return;
             }
 
@@ -274,7 +254,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (propertyName == "Connection")
             {
-                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                AstConnectionNode referenceValue = LookupReference<AstConnectionNode>(symbolTable, value);
                 if (referenceValue != null)
                 {
                     Connection = referenceValue;
@@ -359,6 +339,74 @@ namespace Ixvatro.Languages.Biml.Transformation
             {
                 ReportRequired(validationReporter, "Connection");
             }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstOleDbSourceNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstOleDbSourceNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.OutputPath = DuplicateChild(OutputPath, duplicateMapping);
+            result.ErrorPath = DuplicateChild(ErrorPath, duplicateMapping);
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.Query = DuplicateChild(Query, duplicateMapping);
+            result.CommandTimeout = CommandTimeout;
+            result.DefaultCodePage = DefaultCodePage;
+            result.AlwaysUseDefaultCodePage = AlwaysUseDefaultCodePage;
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+            DuplicateCollection(Parameters, result.Parameters, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "OutputPath":
+                    return OutputPath;
+                case "ErrorPath":
+                    return ErrorPath;
+                case "Connection":
+                    return Connection;
+                case "Query":
+                    return Query;
+                case "CommandTimeout":
+                    return CommandTimeout;
+                case "DefaultCodePage":
+                    return DefaultCodePage;
+                case "AlwaysUseDefaultCodePage":
+                    return AlwaysUseDefaultCodePage;
+                case "Columns":
+                    return Columns;
+                case "Parameters":
+                    return Parameters;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Query", Query);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CommandTimeout", CommandTimeout, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DefaultCodePage", DefaultCodePage, 1252);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "AlwaysUseDefaultCodePage", AlwaysUseDefaultCodePage, default(bool));
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Columns", Columns);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Parameters", Parameters);
         }
 
         public override bool StructureEquals(object value)

@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -30,7 +31,7 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Transformation
 {
-    public abstract partial class AstTransformationNode : AstNamedNode, IScopeBoundary
+    public abstract partial class AstTransformationNode : AstNamedNode, IScopeBoundary, Ixvatro.Flow.FlowFramework.Dataflow.IDataflowItem
     {
         private int _localeId = -1;
         private int _localeIdSetCount;
@@ -83,27 +84,13 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "LocaleId")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    LocaleId = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("LocaleId");
+                ParseAttributeValue<int>(attribute, "LocaleId", value => LocaleId = value);
                 return;
             }
 
             if (attribute.Name == "ValidateExternalMetadata")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ValidateExternalMetadata = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ValidateExternalMetadata");
+                ParseAttributeValue<bool>(attribute, "ValidateExternalMetadata", value => ValidateExternalMetadata = value);
                 return;
             }
 
@@ -114,7 +101,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (IsElement(child, "ErrorHandling", context))
             {
-                ErrorHandling = ParseSingleton(child, "ErrorHandling", context, elementName => new AstComponentErrorHandlingNode(this));
+                ErrorHandling = ParseSingleton<AstComponentErrorHandlingNode>(child, "ErrorHandling", context, elementName => new AstComponentErrorHandlingNode(this));
                 return;
             }
 
@@ -148,6 +135,46 @@ namespace Ixvatro.Languages.Biml.Transformation
                 list.Add(ErrorHandling);
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTransformationNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.LocaleId = LocaleId;
+            result.ValidateExternalMetadata = ValidateExternalMetadata;
+            result.ErrorHandling = DuplicateChild(ErrorHandling, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "LocaleId":
+                    return LocaleId;
+                case "ValidateExternalMetadata":
+                    return ValidateExternalMetadata;
+                case "ErrorHandling":
+                    return ErrorHandling;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "LocaleId", LocaleId, -1);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ValidateExternalMetadata", ValidateExternalMetadata, true);
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ErrorHandling", ErrorHandling);
         }
 
         public override bool StructureEquals(object value)
