@@ -600,7 +600,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine
             }
 
             // Close out our file.
-            consolidatedBimlFile.AppendLine(0, "</Biml>");
+            consolidatedBimlFile.AppendLine(0, "</{0}>", rootItem.RootItemXsdName);
 
             return consolidatedBimlFile.ToString();
         }

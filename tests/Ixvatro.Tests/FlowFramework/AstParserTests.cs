@@ -88,5 +88,22 @@ namespace Ixvatro.Tests.FlowFramework
             Assert.Contains("\"Parse\"", json);
             Assert.Contains("\"Emit\"", json);
         }
+
+        [Fact]
+        public void ConsolidatedFileOfRootItemsParsesBack()
+        {
+            var unboundReferences = new UnboundReferences();
+            var configuration = Parse(Workflow, unboundReferences);
+            unboundReferences.ResolveAll(configuration.SymbolTable);
+
+            var text = XmlEmitter.GetConsolidatedBimlFile(configuration, FlowModelNamespace, configuration.PhaseWorkflows);
+            var reparsedReferences = new UnboundReferences();
+            var reparsed = Parse(text, reparsedReferences);
+            reparsedReferences.ResolveAll(reparsed.SymbolTable);
+
+            var workflow = reparsed.PhaseWorkflows.Single();
+            Assert.Equal("Compile", workflow.Name);
+            Assert.Same(workflow.Phases[1], workflow.IRFlowVectors.Single().TargetPhase);
+        }
     }
 }
