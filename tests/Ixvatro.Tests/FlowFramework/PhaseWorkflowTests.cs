@@ -1,6 +1,8 @@
 using System.IO;
 using System.Linq;
 using Ixvatro.Flow.FlowFramework;
+using Ixvatro.Flow.FlowFramework.CoreModel.Workflow;
+using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.IR;
 using Ixvatro.Flow.FlowFramework.Engine.Kernel;
 using Ixvatro.Flow.FlowFramework.Validation;
@@ -67,6 +69,23 @@ namespace Ixvatro.Tests.FlowFramework
 
             var error = Assert.Single(reporter.Errors);
             Assert.Contains("supply CleanOutputFolderPhase as a predecessor", error.Message);
+        }
+
+        [Fact]
+        public void PhaseParametersAreEmittedAndParsedBack()
+        {
+            var configuration = (PhaseWorkflowConfiguration)AstParser.Parse(
+                "<PhaseWorkflowConfiguration xmlns=\"http://schemas.ixvatro.com/FlowModel.xsd\"><PhaseWorkflows><PhaseWorkflow Name=\"Build\"><Phases>" +
+                "<Phase Name=\"MessagePhase\"><Parameters><PhaseParameter Name=\"message\">Workflow done.</PhaseParameter></Parameters></Phase>" +
+                "</Phases></PhaseWorkflow></PhaseWorkflows></PhaseWorkflowConfiguration>",
+                "http://schemas.ixvatro.com/FlowModel.xsd", typeof(PhaseWorkflowConfiguration), true);
+
+            // EmitAllXml writes a fragment without the default namespace.
+            var reparsed = (PhaseWorkflowConfiguration)AstParser.Parse(configuration.EmitAllXml(), string.Empty, typeof(PhaseWorkflowConfiguration), true);
+
+            var parameter = reparsed.PhaseWorkflows.Single().Phases.Single().Parameters.Single();
+            Assert.Equal("message", parameter.Name);
+            Assert.Equal("Workflow done.", parameter.Value);
         }
     }
 }

@@ -366,6 +366,16 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel.Workflow {
                 builder.AppendLine("</{0}>", new object[] {elementName});
             }
         }
+        public override string GetSchemaLocalName()
+        {
+            // An item held in a phase's Parameters collection is written as "PhaseParameter"; any
+            // other placement uses the base naming.
+            if (XmlMapping.PropertyName == "Parameters")
+            {
+                return "PhaseParameter";
+            }
+            return base.GetSchemaLocalName();
+        }
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
