@@ -31,21 +31,35 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Metadata
 {
-    public partial class AstMetadataInstanceNode : AstNode
+    public partial class AstMetadataInstanceNode : AstNamedNode
     {
-        private string _metadataModel;
+        private AstMetadataModelNode _metadataModel;
         private int _metadataModelSetCount;
+        private VulcanCollection<AstMetadataItemEntityNode> _entities;
 
         public AstMetadataInstanceNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _entities = CreateCollection<AstMetadataItemEntityNode>("Entities");
         }
 
-        [AstXNameBinding("MetadataModel", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string MetadataModel
+        [AstXNameBinding("MetadataModelName", PropertyRole.Reference, SchemaType.Attribute, true)]
+        public AstMetadataModelNode MetadataModel
         {
             get { return _metadataModel; }
-            set { SetValue(ref _metadataModel, value, "MetadataModel", ref _metadataModelSetCount); }
+            set
+            {
+                SetReference(ref _metadataModel, value, "MetadataModel", ref _metadataModelSetCount);
+                OnMetadataModelChanged();
+            }
+        }
+
+        partial void OnMetadataModelChanged();
+
+        [AstXNameBinding("Entity", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstMetadataItemEntityNode> Entities
+        {
+            get { return _entities; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -60,19 +74,91 @@ namespace Ixvatro.Languages.Biml.Metadata
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            if (attribute.Name == "MetadataModel")
+            if (attribute.Name == "MetadataModelName")
             {
-                ParseAttributeValue<string>(attribute, "MetadataModel", value => MetadataModel = value);
+                AddUnboundReference("MetadataModel", attribute, context);
                 return;
             }
 
             base.ParseAttribute(attribute, context);
         }
 
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Entities", context))
+            {
+                ParseCollection<AstMetadataItemEntityNode>(child, Entities, context, elementName => elementName == "Entity" ? new AstMetadataItemEntityNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "MetadataModel")
+            {
+                AstMetadataModelNode referenceValue = LookupReference<AstMetadataModelNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    MetadataModel = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "MetadataModel")
+            {
+                MetadataModel = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "MetadataModel", MetadataModel, null);
+            EmitReferenceAttribute(builder, "MetadataModelName", MetadataModel);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Entities", Entities) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Entities.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_entities != null)
+            {
+                foreach (AstMetadataItemEntityNode item in _entities)
+                {
+                    list.Add(item);
+                }
+            }
+            return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (MetadataModel == null)
+            {
+                ReportRequired(validationReporter, "MetadataModel");
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -91,7 +177,8 @@ namespace Ixvatro.Languages.Biml.Metadata
                 throw new ArgumentException("Provided target node is not of the correct type.");
             }
 
-            result.MetadataModel = MetadataModel;
+            result.MetadataModel = DuplicateReference(MetadataModel, duplicateMapping);
+            DuplicateCollection(Entities, result.Entities, duplicateMapping);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -101,6 +188,8 @@ namespace Ixvatro.Languages.Biml.Metadata
             {
                 case "MetadataModel":
                     return MetadataModel;
+                case "Entities":
+                    return Entities;
                 default:
                     return base.GetPropertyValue(propertyName);
             }
@@ -110,7 +199,8 @@ namespace Ixvatro.Languages.Biml.Metadata
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MetadataModel", MetadataModel, null);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "MetadataModel", MetadataModel);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Entities", Entities);
         }
 
         public override bool StructureEquals(object value)
@@ -121,7 +211,8 @@ namespace Ixvatro.Languages.Biml.Metadata
                 return false;
             }
 
-            return Equals(MetadataModel, node.MetadataModel);
+            return ReferenceStructureEquals(MetadataModel, node.MetadataModel)
+                && CollectionStructureEquals(Entities, node.Entities);
         }
     }
 }
