@@ -4,6 +4,10 @@ namespace Ixvatro.Languages.Biml
 {
     public enum SsasNullProcessing
     {
-        Error
+        Error,
+        Automatic,
+        Preserve,
+        ZeroOrBlank,
+        UnknownMember
     }
 }

@@ -4,6 +4,8 @@ namespace Ixvatro.Languages.Biml
 {
     public enum TabularRelationshipCardinality
     {
-        OneToOne
+        OneToOne,
+        OneToMany,
+        ManyToOne
     }
 }

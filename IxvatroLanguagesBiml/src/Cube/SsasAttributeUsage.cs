@@ -4,6 +4,8 @@ namespace Ixvatro.Languages.Biml.Cube
 {
     public enum SsasAttributeUsage
     {
-        Key
+        Regular,
+        Key,
+        Parent
     }
 }

@@ -4,6 +4,7 @@ namespace Ixvatro.Languages.Biml.Cube
 {
     public enum SsasDimensionType
     {
+        Regular,
         Time
     }
 }

@@ -5,6 +5,8 @@ namespace Ixvatro.Languages.Biml.Cube
     public enum SsasOrderBy
     {
         AttributeKey,
-        AttributeName
+        AttributeName,
+        Key,
+        Name
     }
 }

@@ -10,7 +10,6 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
-using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
@@ -33,9 +32,36 @@ namespace Ixvatro.Languages.Biml.Dimension
 {
     public partial class AstAttributeNode : AstNamedNode
     {
+        private SsasAttributeUsage _usage = SsasAttributeUsage.Regular;
+        private int _usageSetCount;
+        private SsasOrderBy _orderBy = SsasOrderBy.AttributeKey;
+        private int _orderBySetCount;
+        private VulcanCollection<AstAttributeKeyColumnNode> _keyColumns;
+
         public AstAttributeNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _keyColumns = CreateCollection<AstAttributeKeyColumnNode>("KeyColumns");
+        }
+
+        [AstXNameBinding("Usage", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public SsasAttributeUsage Usage
+        {
+            get { return _usage; }
+            set { SetValue(ref _usage, value, "Usage", ref _usageSetCount); }
+        }
+
+        [AstXNameBinding("OrderBy", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public SsasOrderBy OrderBy
+        {
+            get { return _orderBy; }
+            set { SetValue(ref _orderBy, value, "OrderBy", ref _orderBySetCount); }
+        }
+
+        [AstXNameBinding("KeyColumn", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstAttributeKeyColumnNode> KeyColumns
+        {
+            get { return _keyColumns; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -48,10 +74,123 @@ namespace Ixvatro.Languages.Biml.Dimension
             return "Attribute";
         }
 
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "Usage")
+            {
+                ParseAttributeValue<SsasAttributeUsage>(attribute, "Usage", value => Usage = value);
+                return;
+            }
+
+            if (attribute.Name == "OrderBy")
+            {
+                ParseAttributeValue<SsasOrderBy>(attribute, "OrderBy", value => OrderBy = value);
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "KeyColumns", context))
+            {
+                ParseCollection<AstAttributeKeyColumnNode>(child, KeyColumns, context, elementName => elementName == "KeyColumn" ? new AstAttributeKeyColumnNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "Usage", Usage, SsasAttributeUsage.Regular);
+            EmitAttribute(builder, "OrderBy", OrderBy, SsasOrderBy.AttributeKey);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "KeyColumns", KeyColumns) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return KeyColumns.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_keyColumns != null)
+            {
+                foreach (AstAttributeKeyColumnNode item in _keyColumns)
+                {
+                    list.Add(item);
+                }
+            }
+            return list;
+        }
+
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
         {
             return new AstAttributeNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAttributeNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Usage = Usage;
+            result.OrderBy = OrderBy;
+            DuplicateCollection(KeyColumns, result.KeyColumns, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Usage":
+                    return Usage;
+                case "OrderBy":
+                    return OrderBy;
+                case "KeyColumns":
+                    return KeyColumns;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Usage", Usage, SsasAttributeUsage.Regular);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "OrderBy", OrderBy, SsasOrderBy.AttributeKey);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "KeyColumns", KeyColumns);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstAttributeNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(Usage, node.Usage)
+                && Equals(OrderBy, node.OrderBy)
+                && CollectionStructureEquals(KeyColumns, node.KeyColumns);
         }
     }
 }

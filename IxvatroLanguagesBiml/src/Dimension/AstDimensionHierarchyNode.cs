@@ -10,7 +10,6 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
-using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
@@ -50,7 +49,7 @@ namespace Ixvatro.Languages.Biml.Dimension
             set { SetValue(ref _isNaturalHierarchy, value, "IsNaturalHierarchy", ref _isNaturalHierarchySetCount); }
         }
 
-        [AstXNameBinding("DimensionHierarchyLevel", PropertyRole.Definition, SchemaType.Child, false)]
+        [AstXNameBinding("Level", PropertyRole.Definition, SchemaType.Child, false)]
         public VulcanCollection<AstDimensionHierarchyLevelNode> Levels
         {
             get { return _levels; }
@@ -63,7 +62,7 @@ namespace Ixvatro.Languages.Biml.Dimension
 
         public override string GetSchemaLocalName()
         {
-            return "DimensionHierarchy";
+            return "Hierarchy";
         }
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
@@ -81,7 +80,7 @@ namespace Ixvatro.Languages.Biml.Dimension
         {
             if (IsElement(child, "Levels", context))
             {
-                ParseCollection<AstDimensionHierarchyLevelNode>(child, Levels, context, elementName => elementName == "DimensionHierarchyLevel" ? new AstDimensionHierarchyLevelNode(this) : null);
+                ParseCollection<AstDimensionHierarchyLevelNode>(child, Levels, context, elementName => elementName == "Level" ? new AstDimensionHierarchyLevelNode(this) : null);
                 return;
             }
 

@@ -10,7 +10,6 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
-using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
@@ -33,18 +32,43 @@ namespace Ixvatro.Languages.Biml.Dimension
 {
     public partial class AstDimensionMetadataNode : AstNamedNode
     {
+        private SsasDimensionType _dimensionType = SsasDimensionType.Regular;
+        private int _dimensionTypeSetCount;
+        private VulcanCollection<AstAttributeNode> _attributes;
         private VulcanCollection<AstDimensionHierarchyNode> _attributeHierarchies;
+        private VulcanCollection<AstAttributeRelationshipNode> _relationships;
 
         public AstDimensionMetadataNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _attributes = CreateCollection<AstAttributeNode>("Attributes");
             _attributeHierarchies = CreateCollection<AstDimensionHierarchyNode>("AttributeHierarchies");
+            _relationships = CreateCollection<AstAttributeRelationshipNode>("Relationships");
         }
 
-        [AstXNameBinding("DimensionHierarchy", PropertyRole.Definition, SchemaType.Child, false)]
+        [AstXNameBinding("DimensionType", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public SsasDimensionType DimensionType
+        {
+            get { return _dimensionType; }
+            set { SetValue(ref _dimensionType, value, "DimensionType", ref _dimensionTypeSetCount); }
+        }
+
+        [AstXNameBinding("Attribute", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstAttributeNode> Attributes
+        {
+            get { return _attributes; }
+        }
+
+        [AstXNameBinding("Hierarchy", PropertyRole.Definition, SchemaType.Child, false)]
         public VulcanCollection<AstDimensionHierarchyNode> AttributeHierarchies
         {
             get { return _attributeHierarchies; }
+        }
+
+        [AstXNameBinding("Relationship", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstAttributeRelationshipNode> Relationships
+        {
+            get { return _relationships; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -54,38 +78,83 @@ namespace Ixvatro.Languages.Biml.Dimension
 
         public override string GetSchemaLocalName()
         {
-            return "DimensionMetadata";
+            return "Dimension";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "DimensionType")
+            {
+                ParseAttributeValue<SsasDimensionType>(attribute, "DimensionType", value => DimensionType = value);
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
         }
 
         protected override void ParseChild(XElement child, ParserContext context)
         {
+            if (IsElement(child, "Attributes", context))
+            {
+                ParseCollection<AstAttributeNode>(child, Attributes, context, elementName => elementName == "Attribute" ? new AstAttributeNode(this) : null);
+                return;
+            }
+
             if (IsElement(child, "AttributeHierarchies", context))
             {
-                ParseCollection<AstDimensionHierarchyNode>(child, AttributeHierarchies, context, elementName => elementName == "DimensionHierarchy" ? new AstDimensionHierarchyNode(this) : null);
+                ParseCollection<AstDimensionHierarchyNode>(child, AttributeHierarchies, context, elementName => elementName == "Hierarchy" ? new AstDimensionHierarchyNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "Relationships", context))
+            {
+                ParseCollection<AstAttributeRelationshipNode>(child, Relationships, context, elementName => elementName == "Relationship" ? new AstAttributeRelationshipNode(this) : null);
                 return;
             }
 
             base.ParseChild(child, context);
         }
 
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "DimensionType", DimensionType, SsasDimensionType.Regular);
+        }
+
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Attributes", Attributes) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "AttributeHierarchies", AttributeHierarchies) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Relationships", Relationships) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return AttributeHierarchies.Count > 0 || base.HasAnyBimlChildNodes();
+            return Attributes.Count > 0 || AttributeHierarchies.Count > 0 || Relationships.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_attributes != null)
+            {
+                foreach (AstAttributeNode item in _attributes)
+                {
+                    list.Add(item);
+                }
+            }
             if (_attributeHierarchies != null)
             {
                 foreach (AstDimensionHierarchyNode item in _attributeHierarchies)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_relationships != null)
+            {
+                foreach (AstAttributeRelationshipNode item in _relationships)
                 {
                     list.Add(item);
                 }
@@ -109,7 +178,10 @@ namespace Ixvatro.Languages.Biml.Dimension
                 throw new ArgumentException("Provided target node is not of the correct type.");
             }
 
+            result.DimensionType = DimensionType;
+            DuplicateCollection(Attributes, result.Attributes, duplicateMapping);
             DuplicateCollection(AttributeHierarchies, result.AttributeHierarchies, duplicateMapping);
+            DuplicateCollection(Relationships, result.Relationships, duplicateMapping);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -117,8 +189,14 @@ namespace Ixvatro.Languages.Biml.Dimension
         {
             switch (propertyName)
             {
+                case "DimensionType":
+                    return DimensionType;
+                case "Attributes":
+                    return Attributes;
                 case "AttributeHierarchies":
                     return AttributeHierarchies;
+                case "Relationships":
+                    return Relationships;
                 default:
                     return base.GetPropertyValue(propertyName);
             }
@@ -128,7 +206,10 @@ namespace Ixvatro.Languages.Biml.Dimension
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DimensionType", DimensionType, SsasDimensionType.Regular);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Attributes", Attributes);
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "AttributeHierarchies", AttributeHierarchies);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Relationships", Relationships);
         }
 
         public override bool StructureEquals(object value)
@@ -139,7 +220,10 @@ namespace Ixvatro.Languages.Biml.Dimension
                 return false;
             }
 
-            return CollectionStructureEquals(AttributeHierarchies, node.AttributeHierarchies);
+            return Equals(DimensionType, node.DimensionType)
+                && CollectionStructureEquals(Attributes, node.Attributes)
+                && CollectionStructureEquals(AttributeHierarchies, node.AttributeHierarchies)
+                && CollectionStructureEquals(Relationships, node.Relationships);
         }
     }
 }

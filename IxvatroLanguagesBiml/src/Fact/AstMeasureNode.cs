@@ -10,7 +10,6 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
-using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
@@ -31,14 +30,23 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Fact
 {
-    public partial class AstMeasureNode : AstNode
+    public partial class AstMeasureNode : AstNamedNode
     {
-        private SsasNullProcessing _nullProcessing;
+        private SsasAggregationFunction _aggregateFunction = SsasAggregationFunction.None;
+        private int _aggregateFunctionSetCount;
+        private SsasNullProcessing _nullProcessing = SsasNullProcessing.Error;
         private int _nullProcessingSetCount;
 
         public AstMeasureNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+        }
+
+        [AstXNameBinding("AggregateFunction", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public SsasAggregationFunction AggregateFunction
+        {
+            get { return _aggregateFunction; }
+            set { SetValue(ref _aggregateFunction, value, "AggregateFunction", ref _aggregateFunctionSetCount); }
         }
 
         [AstXNameBinding("NullProcessing", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -60,6 +68,12 @@ namespace Ixvatro.Languages.Biml.Fact
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
+            if (attribute.Name == "AggregateFunction")
+            {
+                ParseAttributeValue<SsasAggregationFunction>(attribute, "AggregateFunction", value => AggregateFunction = value);
+                return;
+            }
+
             if (attribute.Name == "NullProcessing")
             {
                 ParseAttributeValue<SsasNullProcessing>(attribute, "NullProcessing", value => NullProcessing = value);
@@ -72,7 +86,8 @@ namespace Ixvatro.Languages.Biml.Fact
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "NullProcessing", NullProcessing, default(SsasNullProcessing));
+            EmitAttribute(builder, "AggregateFunction", AggregateFunction, SsasAggregationFunction.None);
+            EmitAttribute(builder, "NullProcessing", NullProcessing, SsasNullProcessing.Error);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -91,6 +106,7 @@ namespace Ixvatro.Languages.Biml.Fact
                 throw new ArgumentException("Provided target node is not of the correct type.");
             }
 
+            result.AggregateFunction = AggregateFunction;
             result.NullProcessing = NullProcessing;
         }
 
@@ -99,6 +115,8 @@ namespace Ixvatro.Languages.Biml.Fact
         {
             switch (propertyName)
             {
+                case "AggregateFunction":
+                    return AggregateFunction;
                 case "NullProcessing":
                     return NullProcessing;
                 default:
@@ -110,7 +128,8 @@ namespace Ixvatro.Languages.Biml.Fact
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "NullProcessing", NullProcessing, default(SsasNullProcessing));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "AggregateFunction", AggregateFunction, SsasAggregationFunction.None);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "NullProcessing", NullProcessing, SsasNullProcessing.Error);
         }
 
         public override bool StructureEquals(object value)
@@ -121,7 +140,8 @@ namespace Ixvatro.Languages.Biml.Fact
                 return false;
             }
 
-            return Equals(NullProcessing, node.NullProcessing);
+            return Equals(AggregateFunction, node.AggregateFunction)
+                && Equals(NullProcessing, node.NullProcessing);
         }
     }
 }

@@ -10,7 +10,6 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
-using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
@@ -33,9 +32,18 @@ namespace Ixvatro.Languages.Biml.Principal
 {
     public partial class AstPrincipalNode : AstNamedNode
     {
+        private VulcanCollection<AstPermissionBaseNode> _permissions;
+
         public AstPrincipalNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _permissions = CreateCollection<AstPermissionBaseNode>("Permissions");
+        }
+
+        [AstXNameBinding("TabularModelPermission", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstPermissionBaseNode> Permissions
+        {
+            get { return _permissions; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -48,10 +56,89 @@ namespace Ixvatro.Languages.Biml.Principal
             return "Principal";
         }
 
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Permissions", context))
+            {
+                ParseCollection<AstPermissionBaseNode>(child, Permissions, context, elementName => elementName == "TabularModelPermission" ? new AstTabularModelPermissionNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Permissions", Permissions) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Permissions.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_permissions != null)
+            {
+                foreach (AstPermissionBaseNode item in _permissions)
+                {
+                    list.Add(item);
+                }
+            }
+            return list;
+        }
+
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
         {
             return new AstPrincipalNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstPrincipalNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            DuplicateCollection(Permissions, result.Permissions, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Permissions":
+                    return Permissions;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Permissions", Permissions);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstPrincipalNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return CollectionStructureEquals(Permissions, node.Permissions);
         }
     }
 }

@@ -10,7 +10,6 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
-using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
@@ -41,7 +40,7 @@ namespace Ixvatro.Languages.Biml.Tabular
             _relationships = CreateCollection<AstTabularSourcedRelationshipNode>("Relationships");
         }
 
-        [AstXNameBinding("TabularSourcedRelationship", PropertyRole.Definition, SchemaType.Child, false)]
+        [AstXNameBinding("Relationship", PropertyRole.Definition, SchemaType.Child, false)]
         public VulcanCollection<AstTabularSourcedRelationshipNode> Relationships
         {
             get { return _relationships; }
@@ -61,7 +60,7 @@ namespace Ixvatro.Languages.Biml.Tabular
         {
             if (IsElement(child, "Relationships", context))
             {
-                ParseCollection<AstTabularSourcedRelationshipNode>(child, Relationships, context, elementName => elementName == "TabularSourcedRelationship" ? new AstTabularSourcedRelationshipNode(this) : null);
+                ParseCollection<AstTabularSourcedRelationshipNode>(child, Relationships, context, elementName => elementName == "Relationship" ? new AstTabularSourcedRelationshipNode(this) : null);
                 return;
             }
 

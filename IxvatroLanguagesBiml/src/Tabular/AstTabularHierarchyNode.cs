@@ -10,7 +10,6 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
-using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
@@ -31,11 +30,20 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Tabular
 {
-    public partial class AstTabularHierarchyNode : AstNode
+    public partial class AstTabularHierarchyNode : AstNamedNode
     {
+        private VulcanCollection<AstTabularHierarchyLevelNode> _levels;
+
         public AstTabularHierarchyNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _levels = CreateCollection<AstTabularHierarchyLevelNode>("Levels");
+        }
+
+        [AstXNameBinding("Level", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstTabularHierarchyLevelNode> Levels
+        {
+            get { return _levels; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -45,13 +53,92 @@ namespace Ixvatro.Languages.Biml.Tabular
 
         public override string GetSchemaLocalName()
         {
-            return "TabularHierarchy";
+            return "Hierarchy";
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Levels", context))
+            {
+                ParseCollection<AstTabularHierarchyLevelNode>(child, Levels, context, elementName => elementName == "Level" ? new AstTabularHierarchyLevelNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Levels", Levels) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Levels.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_levels != null)
+            {
+                foreach (AstTabularHierarchyLevelNode item in _levels)
+                {
+                    list.Add(item);
+                }
+            }
+            return list;
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
         {
             return new AstTabularHierarchyNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTabularHierarchyNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            DuplicateCollection(Levels, result.Levels, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Levels":
+                    return Levels;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Levels", Levels);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstTabularHierarchyNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return CollectionStructureEquals(Levels, node.Levels);
         }
     }
 }

@@ -10,7 +10,6 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
-using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
@@ -34,17 +33,25 @@ namespace Ixvatro.Languages.Biml.Tabular
     public partial class AstTabularModelNode : AstNamedNode
     {
         private VulcanCollection<AstTabularPerspectiveNode> _perspectives;
+        private VulcanCollection<AstTabularMetadataReferenceNode> _tables;
 
         public AstTabularModelNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
             _perspectives = CreateCollection<AstTabularPerspectiveNode>("Perspectives");
+            _tables = CreateCollection<AstTabularMetadataReferenceNode>("Tables");
         }
 
         [AstXNameBinding("TabularPerspective", PropertyRole.Definition, SchemaType.Child, false)]
         public VulcanCollection<AstTabularPerspectiveNode> Perspectives
         {
             get { return _perspectives; }
+        }
+
+        [AstXNameBinding("Table", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstTabularMetadataReferenceNode> Tables
+        {
+            get { return _tables; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -65,6 +72,12 @@ namespace Ixvatro.Languages.Biml.Tabular
                 return;
             }
 
+            if (IsElement(child, "Tables", context))
+            {
+                ParseCollection<AstTabularMetadataReferenceNode>(child, Tables, context, elementName => elementName == "Table" ? new AstTabularMetadataReferenceNode(this) : null);
+                return;
+            }
+
             base.ParseChild(child, context);
         }
 
@@ -72,12 +85,13 @@ namespace Ixvatro.Languages.Biml.Tabular
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
             hasChildren = EmitCollection(builder, indentCount, "Perspectives", Perspectives) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Tables", Tables) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return Perspectives.Count > 0 || base.HasAnyBimlChildNodes();
+            return Perspectives.Count > 0 || Tables.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
@@ -86,6 +100,13 @@ namespace Ixvatro.Languages.Biml.Tabular
             if (_perspectives != null)
             {
                 foreach (AstTabularPerspectiveNode item in _perspectives)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_tables != null)
+            {
+                foreach (AstTabularMetadataReferenceNode item in _tables)
                 {
                     list.Add(item);
                 }
@@ -110,6 +131,7 @@ namespace Ixvatro.Languages.Biml.Tabular
             }
 
             DuplicateCollection(Perspectives, result.Perspectives, duplicateMapping);
+            DuplicateCollection(Tables, result.Tables, duplicateMapping);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -119,6 +141,8 @@ namespace Ixvatro.Languages.Biml.Tabular
             {
                 case "Perspectives":
                     return Perspectives;
+                case "Tables":
+                    return Tables;
                 default:
                     return base.GetPropertyValue(propertyName);
             }
@@ -129,6 +153,7 @@ namespace Ixvatro.Languages.Biml.Tabular
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Perspectives", Perspectives);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Tables", Tables);
         }
 
         public override bool StructureEquals(object value)
@@ -139,7 +164,8 @@ namespace Ixvatro.Languages.Biml.Tabular
                 return false;
             }
 
-            return CollectionStructureEquals(Perspectives, node.Perspectives);
+            return CollectionStructureEquals(Perspectives, node.Perspectives)
+                && CollectionStructureEquals(Tables, node.Tables);
         }
     }
 }

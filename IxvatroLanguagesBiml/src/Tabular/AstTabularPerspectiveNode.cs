@@ -10,7 +10,6 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
-using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
@@ -41,7 +40,7 @@ namespace Ixvatro.Languages.Biml.Tabular
             _tables = CreateCollection<AstTabularPerspectiveTableReferenceNode>("Tables");
         }
 
-        [AstXNameBinding("TabularPerspectiveTableReference", PropertyRole.Definition, SchemaType.Child, false)]
+        [AstXNameBinding("Table", PropertyRole.Definition, SchemaType.Child, false)]
         public VulcanCollection<AstTabularPerspectiveTableReferenceNode> Tables
         {
             get { return _tables; }
@@ -61,7 +60,7 @@ namespace Ixvatro.Languages.Biml.Tabular
         {
             if (IsElement(child, "Tables", context))
             {
-                ParseCollection<AstTabularPerspectiveTableReferenceNode>(child, Tables, context, elementName => elementName == "TabularPerspectiveTableReference" ? new AstTabularPerspectiveTableReferenceNode(this) : null);
+                ParseCollection<AstTabularPerspectiveTableReferenceNode>(child, Tables, context, elementName => elementName == "Table" ? new AstTabularPerspectiveTableReferenceNode(this) : null);
                 return;
             }
 

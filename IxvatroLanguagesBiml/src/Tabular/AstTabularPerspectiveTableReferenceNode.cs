@@ -10,7 +10,6 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
-using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
@@ -37,10 +36,12 @@ namespace Ixvatro.Languages.Biml.Tabular
         private int _includeAllColumnsSetCount;
         private AstTableNode _tabularTable;
         private int _tabularTableSetCount;
+        private VulcanCollection<AstTabularPerspectiveColumnReferenceNode> _columns;
 
         public AstTabularPerspectiveTableReferenceNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _columns = CreateCollection<AstTabularPerspectiveColumnReferenceNode>("Columns");
         }
 
         [AstXNameBinding("IncludeAllColumns", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -50,7 +51,7 @@ namespace Ixvatro.Languages.Biml.Tabular
             set { SetValue(ref _includeAllColumns, value, "IncludeAllColumns", ref _includeAllColumnsSetCount); }
         }
 
-        [AstXNameBinding("TabularTableName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        [AstXNameBinding("TabularTableName", PropertyRole.Reference, SchemaType.Attribute, true)]
         public AstTableNode TabularTable
         {
             get { return _tabularTable; }
@@ -63,6 +64,12 @@ namespace Ixvatro.Languages.Biml.Tabular
 
         partial void OnTabularTableChanged();
 
+        [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstTabularPerspectiveColumnReferenceNode> Columns
+        {
+            get { return _columns; }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstTabularPerspectiveTableReferenceNode"; }
@@ -70,7 +77,7 @@ namespace Ixvatro.Languages.Biml.Tabular
 
         public override string GetSchemaLocalName()
         {
-            return "TabularPerspectiveTableReference";
+            return "Table";
         }
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
@@ -88,6 +95,17 @@ namespace Ixvatro.Languages.Biml.Tabular
             }
 
             base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Columns", context))
+            {
+                ParseCollection<AstTabularPerspectiveColumnReferenceNode>(child, Columns, context, elementName => elementName == "Column" ? new AstTabularPerspectiveColumnReferenceNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
         }
 
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
@@ -123,6 +141,41 @@ namespace Ixvatro.Languages.Biml.Tabular
             EmitReferenceAttribute(builder, "TabularTableName", TabularTable);
         }
 
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Columns", Columns) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Columns.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_columns != null)
+            {
+                foreach (AstTabularPerspectiveColumnReferenceNode item in _columns)
+                {
+                    list.Add(item);
+                }
+            }
+            return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (TabularTable == null)
+            {
+                ReportRequired(validationReporter, "TabularTable");
+            }
+        }
+
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
         {
@@ -141,6 +194,7 @@ namespace Ixvatro.Languages.Biml.Tabular
 
             result.IncludeAllColumns = IncludeAllColumns;
             result.TabularTable = DuplicateReference(TabularTable, duplicateMapping);
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -152,6 +206,8 @@ namespace Ixvatro.Languages.Biml.Tabular
                     return IncludeAllColumns;
                 case "TabularTable":
                     return TabularTable;
+                case "Columns":
+                    return Columns;
                 default:
                     return base.GetPropertyValue(propertyName);
             }
@@ -163,6 +219,7 @@ namespace Ixvatro.Languages.Biml.Tabular
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IncludeAllColumns", IncludeAllColumns, default(bool));
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "TabularTable", TabularTable);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Columns", Columns);
         }
 
         public override bool StructureEquals(object value)
@@ -174,7 +231,8 @@ namespace Ixvatro.Languages.Biml.Tabular
             }
 
             return Equals(IncludeAllColumns, node.IncludeAllColumns)
-                && ReferenceStructureEquals(TabularTable, node.TabularTable);
+                && ReferenceStructureEquals(TabularTable, node.TabularTable)
+                && CollectionStructureEquals(Columns, node.Columns);
         }
     }
 }

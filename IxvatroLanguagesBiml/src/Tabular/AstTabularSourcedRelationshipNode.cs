@@ -10,7 +10,6 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
-using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
@@ -33,9 +32,11 @@ namespace Ixvatro.Languages.Biml.Tabular
 {
     public partial class AstTabularSourcedRelationshipNode : AstNode
     {
-        private TabularRelationshipCardinality _cardinality;
+        private AstTableColumnBaseNode _targetColumn;
+        private int _targetColumnSetCount;
+        private TabularRelationshipCardinality _cardinality = TabularRelationshipCardinality.OneToOne;
         private int _cardinalitySetCount;
-        private TabularRelationshipFilterDirection _filterDirection;
+        private TabularRelationshipFilterDirection _filterDirection = TabularRelationshipFilterDirection.OneDirection;
         private int _filterDirectionSetCount;
         private bool _rowLevelSecurity;
         private int _rowLevelSecuritySetCount;
@@ -44,6 +45,19 @@ namespace Ixvatro.Languages.Biml.Tabular
             : base(parentItem)
         {
         }
+
+        [AstXNameBinding("TargetColumnName", PropertyRole.Reference, SchemaType.Attribute, true)]
+        public AstTableColumnBaseNode TargetColumn
+        {
+            get { return _targetColumn; }
+            set
+            {
+                SetReference(ref _targetColumn, value, "TargetColumn", ref _targetColumnSetCount);
+                OnTargetColumnChanged();
+            }
+        }
+
+        partial void OnTargetColumnChanged();
 
         [AstXNameBinding("Cardinality", PropertyRole.Definition, SchemaType.Attribute, false)]
         public TabularRelationshipCardinality Cardinality
@@ -73,11 +87,17 @@ namespace Ixvatro.Languages.Biml.Tabular
 
         public override string GetSchemaLocalName()
         {
-            return "TabularSourcedRelationship";
+            return "Relationship";
         }
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
+            if (attribute.Name == "TargetColumnName")
+            {
+                AddUnboundReference("TargetColumn", attribute, context);
+                return;
+            }
+
             if (attribute.Name == "Cardinality")
             {
                 ParseAttributeValue<TabularRelationshipCardinality>(attribute, "Cardinality", value => Cardinality = value);
@@ -99,12 +119,49 @@ namespace Ixvatro.Languages.Biml.Tabular
             base.ParseAttribute(attribute, context);
         }
 
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "TargetColumn")
+            {
+                AstTableColumnBaseNode referenceValue = LookupReference<AstTableColumnBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    TargetColumn = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "TargetColumn")
+            {
+                TargetColumn = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "Cardinality", Cardinality, default(TabularRelationshipCardinality));
-            EmitAttribute(builder, "FilterDirection", FilterDirection, default(TabularRelationshipFilterDirection));
+            EmitReferenceAttribute(builder, "TargetColumnName", TargetColumn);
+            EmitAttribute(builder, "Cardinality", Cardinality, TabularRelationshipCardinality.OneToOne);
+            EmitAttribute(builder, "FilterDirection", FilterDirection, TabularRelationshipFilterDirection.OneDirection);
             EmitAttribute(builder, "RowLevelSecurity", RowLevelSecurity, default(bool));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (TargetColumn == null)
+            {
+                ReportRequired(validationReporter, "TargetColumn");
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -123,6 +180,7 @@ namespace Ixvatro.Languages.Biml.Tabular
                 throw new ArgumentException("Provided target node is not of the correct type.");
             }
 
+            result.TargetColumn = DuplicateReference(TargetColumn, duplicateMapping);
             result.Cardinality = Cardinality;
             result.FilterDirection = FilterDirection;
             result.RowLevelSecurity = RowLevelSecurity;
@@ -133,6 +191,8 @@ namespace Ixvatro.Languages.Biml.Tabular
         {
             switch (propertyName)
             {
+                case "TargetColumn":
+                    return TargetColumn;
                 case "Cardinality":
                     return Cardinality;
                 case "FilterDirection":
@@ -148,8 +208,9 @@ namespace Ixvatro.Languages.Biml.Tabular
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Cardinality", Cardinality, default(TabularRelationshipCardinality));
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FilterDirection", FilterDirection, default(TabularRelationshipFilterDirection));
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "TargetColumn", TargetColumn);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Cardinality", Cardinality, TabularRelationshipCardinality.OneToOne);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FilterDirection", FilterDirection, TabularRelationshipFilterDirection.OneDirection);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "RowLevelSecurity", RowLevelSecurity, default(bool));
         }
 
@@ -161,7 +222,8 @@ namespace Ixvatro.Languages.Biml.Tabular
                 return false;
             }
 
-            return Equals(Cardinality, node.Cardinality)
+            return ReferenceStructureEquals(TargetColumn, node.TargetColumn)
+                && Equals(Cardinality, node.Cardinality)
                 && Equals(FilterDirection, node.FilterDirection)
                 && Equals(RowLevelSecurity, node.RowLevelSecurity);
         }

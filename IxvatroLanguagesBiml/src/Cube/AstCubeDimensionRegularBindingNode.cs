@@ -10,11 +10,10 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
-using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
-using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.LogProvider;
@@ -29,16 +28,18 @@ using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
 
-namespace Ixvatro.Languages.Biml.Fact
+namespace Ixvatro.Languages.Biml.Cube
 {
-    public partial class AstCubeDimensionRegularBindingNode : AstNode
+    public partial class AstCubeDimensionRegularBindingNode : AstCubeDimensionBindingBaseNode
     {
         private AstAttributeNode _granularityAttribute;
         private int _granularityAttributeSetCount;
+        private VulcanCollection<AstCubeMeasureGroupColumnNode> _measureGroupColumns;
 
         public AstCubeDimensionRegularBindingNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _measureGroupColumns = CreateCollection<AstCubeMeasureGroupColumnNode>("MeasureGroupColumns");
         }
 
         [AstXNameBinding("GranularityAttributeName", PropertyRole.Reference, SchemaType.Attribute, false)]
@@ -54,6 +55,12 @@ namespace Ixvatro.Languages.Biml.Fact
 
         partial void OnGranularityAttributeChanged();
 
+        [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstCubeMeasureGroupColumnNode> MeasureGroupColumns
+        {
+            get { return _measureGroupColumns; }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstCubeDimensionRegularBindingNode"; }
@@ -61,7 +68,7 @@ namespace Ixvatro.Languages.Biml.Fact
 
         public override string GetSchemaLocalName()
         {
-            return "CubeDimensionRegularBinding";
+            return "RegularBinding";
         }
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
@@ -73,6 +80,17 @@ namespace Ixvatro.Languages.Biml.Fact
             }
 
             base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "MeasureGroupColumns", context))
+            {
+                ParseCollection<AstCubeMeasureGroupColumnNode>(child, MeasureGroupColumns, context, elementName => elementName == "Column" ? new AstCubeMeasureGroupColumnNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
         }
 
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
@@ -107,6 +125,31 @@ namespace Ixvatro.Languages.Biml.Fact
             EmitReferenceAttribute(builder, "GranularityAttributeName", GranularityAttribute);
         }
 
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "MeasureGroupColumns", MeasureGroupColumns) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return MeasureGroupColumns.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_measureGroupColumns != null)
+            {
+                foreach (AstCubeMeasureGroupColumnNode item in _measureGroupColumns)
+                {
+                    list.Add(item);
+                }
+            }
+            return list;
+        }
+
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
         {
@@ -124,6 +167,7 @@ namespace Ixvatro.Languages.Biml.Fact
             }
 
             result.GranularityAttribute = DuplicateReference(GranularityAttribute, duplicateMapping);
+            DuplicateCollection(MeasureGroupColumns, result.MeasureGroupColumns, duplicateMapping);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -133,6 +177,8 @@ namespace Ixvatro.Languages.Biml.Fact
             {
                 case "GranularityAttribute":
                     return GranularityAttribute;
+                case "MeasureGroupColumns":
+                    return MeasureGroupColumns;
                 default:
                     return base.GetPropertyValue(propertyName);
             }
@@ -143,6 +189,7 @@ namespace Ixvatro.Languages.Biml.Fact
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "GranularityAttribute", GranularityAttribute);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "MeasureGroupColumns", MeasureGroupColumns);
         }
 
         public override bool StructureEquals(object value)
@@ -153,7 +200,8 @@ namespace Ixvatro.Languages.Biml.Fact
                 return false;
             }
 
-            return ReferenceStructureEquals(GranularityAttribute, node.GranularityAttribute);
+            return ReferenceStructureEquals(GranularityAttribute, node.GranularityAttribute)
+                && CollectionStructureEquals(MeasureGroupColumns, node.MeasureGroupColumns);
         }
     }
 }

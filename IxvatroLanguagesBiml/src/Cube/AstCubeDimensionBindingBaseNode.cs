@@ -10,11 +10,10 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
-using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
-using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.LogProvider;
@@ -29,86 +28,100 @@ using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
 
-namespace Ixvatro.Languages.Biml.Fact
+namespace Ixvatro.Languages.Biml.Cube
 {
-    public partial class AstActionNode : AstNamedNode
+    public abstract partial class AstCubeDimensionBindingBaseNode : AstNode
     {
-        private string _target;
-        private int _targetSetCount;
-        private string _targetType;
-        private int _targetTypeSetCount;
+        private AstCubeDimensionNode _cubeDimension;
+        private int _cubeDimensionSetCount;
 
-        public AstActionNode(IFrameworkItem parentItem)
+        protected AstCubeDimensionBindingBaseNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
         }
 
-        [AstXNameBinding("Target", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string Target
+        [AstXNameBinding("CubeDimensionName", PropertyRole.Reference, SchemaType.Attribute, true)]
+        public AstCubeDimensionNode CubeDimension
         {
-            get { return _target; }
-            set { SetValue(ref _target, value, "Target", ref _targetSetCount); }
+            get { return _cubeDimension; }
+            set
+            {
+                SetReference(ref _cubeDimension, value, "CubeDimension", ref _cubeDimensionSetCount);
+                OnCubeDimensionChanged();
+            }
         }
 
-        [AstXNameBinding("TargetType", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string TargetType
-        {
-            get { return _targetType; }
-            set { SetValue(ref _targetType, value, "TargetType", ref _targetTypeSetCount); }
-        }
+        partial void OnCubeDimensionChanged();
 
         public static new string FriendlyTypeNameStatic
         {
-            get { return "AstActionNode"; }
-        }
-
-        public override string GetSchemaLocalName()
-        {
-            return "Action";
+            get { return "AstCubeDimensionBindingBaseNode"; }
         }
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            if (attribute.Name == "Target")
+            if (attribute.Name == "CubeDimensionName")
             {
-                ParseAttributeValue<string>(attribute, "Target", value => Target = value);
-                return;
-            }
-
-            if (attribute.Name == "TargetType")
-            {
-                ParseAttributeValue<string>(attribute, "TargetType", value => TargetType = value);
+                AddUnboundReference("CubeDimension", attribute, context);
                 return;
             }
 
             base.ParseAttribute(attribute, context);
         }
 
-        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
         {
-            base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "Target", Target, null);
-            EmitAttribute(builder, "TargetType", TargetType, null);
+            if (propertyName == "CubeDimension")
+            {
+                AstCubeDimensionNode referenceValue = LookupReference<AstCubeDimensionNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    CubeDimension = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
-        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        public override void ForceNull(string propertyName, int collectionIndex)
         {
-            return new AstActionNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+            if (propertyName == "CubeDimension")
+            {
+                CubeDimension = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitReferenceAttribute(builder, "CubeDimensionName", CubeDimension);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (CubeDimension == null)
+            {
+                ReportRequired(validationReporter, "CubeDimension");
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
         {
             base.DuplicateInto(targetItem, duplicateMapping);
-            var result = targetItem as AstActionNode;
+            var result = targetItem as AstCubeDimensionBindingBaseNode;
             if (result == null)
             {
                 throw new ArgumentException("Provided target node is not of the correct type.");
             }
 
-            result.Target = Target;
-            result.TargetType = TargetType;
+            result.CubeDimension = DuplicateReference(CubeDimension, duplicateMapping);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -116,10 +129,8 @@ namespace Ixvatro.Languages.Biml.Fact
         {
             switch (propertyName)
             {
-                case "Target":
-                    return Target;
-                case "TargetType":
-                    return TargetType;
+                case "CubeDimension":
+                    return CubeDimension;
                 default:
                     return base.GetPropertyValue(propertyName);
             }
@@ -129,20 +140,18 @@ namespace Ixvatro.Languages.Biml.Fact
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Target", Target, null);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TargetType", TargetType, null);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "CubeDimension", CubeDimension);
         }
 
         public override bool StructureEquals(object value)
         {
-            var node = value as AstActionNode;
+            var node = value as AstCubeDimensionBindingBaseNode;
             if (node == null || !base.StructureEquals(value))
             {
                 return false;
             }
 
-            return Equals(Target, node.Target)
-                && Equals(TargetType, node.TargetType);
+            return ReferenceStructureEquals(CubeDimension, node.CubeDimension);
         }
     }
 }

@@ -20,7 +20,6 @@ using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
-using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
@@ -29,29 +28,18 @@ using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
 
-namespace Ixvatro.Languages.Biml.AstExtensions
+namespace Ixvatro.Languages.Biml.Principal
 {
-    public partial class AstAttributeRelationshipNode : AstNamedNode
+    public abstract partial class AstPermissionBaseNode : AstNamedNode
     {
-        public AstAttributeRelationshipNode(IFrameworkItem parentItem)
+        protected AstPermissionBaseNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
         }
 
         public static new string FriendlyTypeNameStatic
         {
-            get { return "AstAttributeRelationshipNode"; }
-        }
-
-        public override string GetSchemaLocalName()
-        {
-            return "AttributeRelationship";
-        }
-
-        [EditorBrowsable(EditorBrowsableState.Advanced)]
-        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
-        {
-            return new AstAttributeRelationshipNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+            get { return "AstPermissionBaseNode"; }
         }
     }
 }

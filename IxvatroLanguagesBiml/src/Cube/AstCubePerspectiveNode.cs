@@ -10,11 +10,10 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
-using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
-using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.LogProvider;
@@ -29,29 +28,29 @@ using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
 
-namespace Ixvatro.Languages.Biml.Fact
+namespace Ixvatro.Languages.Biml.Cube
 {
-    public partial class AstCubeDimensionReferenceBindingNode : AstNode
+    public partial class AstCubePerspectiveNode : AstNamedNode
     {
-        public AstCubeDimensionReferenceBindingNode(IFrameworkItem parentItem)
+        public AstCubePerspectiveNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
         }
 
         public static new string FriendlyTypeNameStatic
         {
-            get { return "AstCubeDimensionReferenceBindingNode"; }
+            get { return "AstCubePerspectiveNode"; }
         }
 
         public override string GetSchemaLocalName()
         {
-            return "CubeDimensionReferenceBinding";
+            return "Perspective";
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
         {
-            return new AstCubeDimensionReferenceBindingNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+            return new AstCubePerspectiveNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
         }
     }
 }
