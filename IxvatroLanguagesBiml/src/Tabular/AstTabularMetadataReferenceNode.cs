@@ -32,26 +32,26 @@ namespace Ixvatro.Languages.Biml.Tabular
 {
     public partial class AstTabularMetadataReferenceNode : AstNode
     {
-        private AstTableNode _table;
-        private int _tableSetCount;
+        private AstTableNode _tabularTable;
+        private int _tabularTableSetCount;
 
         public AstTabularMetadataReferenceNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
         }
 
-        [AstXNameBinding("TableName", PropertyRole.Reference, SchemaType.Attribute, true)]
-        public AstTableNode Table
+        [AstXNameBinding("TabularTableName", PropertyRole.Reference, SchemaType.Attribute, true)]
+        public AstTableNode TabularTable
         {
-            get { return _table; }
+            get { return _tabularTable; }
             set
             {
-                SetReference(ref _table, value, "Table", ref _tableSetCount);
-                OnTableChanged();
+                SetReference(ref _tabularTable, value, "TabularTable", ref _tabularTableSetCount);
+                OnTabularTableChanged();
             }
         }
 
-        partial void OnTableChanged();
+        partial void OnTabularTableChanged();
 
         public static new string FriendlyTypeNameStatic
         {
@@ -65,9 +65,9 @@ namespace Ixvatro.Languages.Biml.Tabular
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            if (attribute.Name == "TableName")
+            if (attribute.Name == "TabularTableName")
             {
-                AddUnboundReference("Table", attribute, context);
+                AddUnboundReference("TabularTable", attribute, context);
                 return;
             }
 
@@ -76,12 +76,12 @@ namespace Ixvatro.Languages.Biml.Tabular
 
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
         {
-            if (propertyName == "Table")
+            if (propertyName == "TabularTable")
             {
                 AstTableNode referenceValue = LookupReference<AstTableNode>(symbolTable, value);
                 if (referenceValue != null)
                 {
-                    Table = referenceValue;
+                    TabularTable = referenceValue;
                     return true;
                 }
             }
@@ -92,9 +92,9 @@ namespace Ixvatro.Languages.Biml.Tabular
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void ForceNull(string propertyName, int collectionIndex)
         {
-            if (propertyName == "Table")
+            if (propertyName == "TabularTable")
             {
-                Table = null;
+                TabularTable = null;
             }
 
             base.ForceNull(propertyName, collectionIndex);
@@ -103,16 +103,16 @@ namespace Ixvatro.Languages.Biml.Tabular
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitReferenceAttribute(builder, "TableName", Table);
+            EmitReferenceAttribute(builder, "TabularTableName", TabularTable);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void Validate(ValidationReporter validationReporter)
         {
             base.Validate(validationReporter);
-            if (Table == null)
+            if (TabularTable == null)
             {
-                ReportRequired(validationReporter, "Table");
+                ReportRequired(validationReporter, "TabularTable");
             }
         }
 
@@ -132,7 +132,7 @@ namespace Ixvatro.Languages.Biml.Tabular
                 throw new ArgumentException("Provided target node is not of the correct type.");
             }
 
-            result.Table = DuplicateReference(Table, duplicateMapping);
+            result.TabularTable = DuplicateReference(TabularTable, duplicateMapping);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -140,8 +140,8 @@ namespace Ixvatro.Languages.Biml.Tabular
         {
             switch (propertyName)
             {
-                case "Table":
-                    return Table;
+                case "TabularTable":
+                    return TabularTable;
                 default:
                     return base.GetPropertyValue(propertyName);
             }
@@ -151,7 +151,7 @@ namespace Ixvatro.Languages.Biml.Tabular
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
-            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Table", Table);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "TabularTable", TabularTable);
         }
 
         public override bool StructureEquals(object value)
@@ -162,7 +162,7 @@ namespace Ixvatro.Languages.Biml.Tabular
                 return false;
             }
 
-            return ReferenceStructureEquals(Table, node.Table);
+            return ReferenceStructureEquals(TabularTable, node.TabularTable);
         }
     }
 }

@@ -34,6 +34,8 @@ namespace Ixvatro.Languages.Biml.Task
     {
         private AstVariableNode _variable;
         private int _variableSetCount;
+        private ParameterDirection _direction = ParameterDirection.Input;
+        private int _directionSetCount;
 
         public AstVariableParameterMappingNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -53,6 +55,13 @@ namespace Ixvatro.Languages.Biml.Task
 
         partial void OnVariableChanged();
 
+        [AstXNameBinding("Direction", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public ParameterDirection Direction
+        {
+            get { return _direction; }
+            set { SetValue(ref _direction, value, "Direction", ref _directionSetCount); }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstVariableParameterMappingNode"; }
@@ -68,6 +77,12 @@ namespace Ixvatro.Languages.Biml.Task
             if (attribute.Name == "VariableName")
             {
                 AddUnboundReference("Variable", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "Direction")
+            {
+                ParseAttributeValue<ParameterDirection>(attribute, "Direction", value => Direction = value);
                 return;
             }
 
@@ -104,6 +119,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             base.GetBimlAttributeFragment(builder);
             EmitReferenceAttribute(builder, "VariableName", Variable);
+            EmitAttribute(builder, "Direction", Direction, ParameterDirection.Input);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -123,6 +139,7 @@ namespace Ixvatro.Languages.Biml.Task
             }
 
             result.Variable = DuplicateReference(Variable, duplicateMapping);
+            result.Direction = Direction;
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -132,6 +149,8 @@ namespace Ixvatro.Languages.Biml.Task
             {
                 case "Variable":
                     return Variable;
+                case "Direction":
+                    return Direction;
                 default:
                     return base.GetPropertyValue(propertyName);
             }
@@ -142,6 +161,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Variable", Variable);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Direction", Direction, ParameterDirection.Input);
         }
 
         public override bool StructureEquals(object value)
@@ -152,7 +172,8 @@ namespace Ixvatro.Languages.Biml.Task
                 return false;
             }
 
-            return ReferenceStructureEquals(Variable, node.Variable);
+            return ReferenceStructureEquals(Variable, node.Variable)
+                && Equals(Direction, node.Direction);
         }
     }
 }

@@ -38,10 +38,12 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _errorRowDispositionSetCount;
         private TruncationRowDisposition _truncationRowDisposition = TruncationRowDisposition.FailComponent;
         private int _truncationRowDispositionSetCount;
+        private VulcanCollection<AstComponentErrorHandlingColumnNode> _columns;
 
         public AstComponentErrorHandlingInputNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _columns = CreateCollection<AstComponentErrorHandlingColumnNode>("Columns");
         }
 
         [AstXNameBinding("InputName", PropertyRole.Definition, SchemaType.Attribute, true)]
@@ -63,6 +65,12 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             get { return _truncationRowDisposition; }
             set { SetValue(ref _truncationRowDisposition, value, "TruncationRowDisposition", ref _truncationRowDispositionSetCount); }
+        }
+
+        [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstComponentErrorHandlingColumnNode> Columns
+        {
+            get { return _columns; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -98,12 +106,48 @@ namespace Ixvatro.Languages.Biml.Transformation
             base.ParseAttribute(attribute, context);
         }
 
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Columns", context))
+            {
+                ParseCollection<AstComponentErrorHandlingColumnNode>(child, Columns, context, elementName => elementName == "Column" ? new AstComponentErrorHandlingColumnNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "InputName", InputName, null);
             EmitAttribute(builder, "ErrorRowDisposition", ErrorRowDisposition, ErrorRowDisposition.FailComponent);
             EmitAttribute(builder, "TruncationRowDisposition", TruncationRowDisposition, TruncationRowDisposition.FailComponent);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Columns", Columns) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Columns.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_columns != null)
+            {
+                foreach (AstComponentErrorHandlingColumnNode item in _columns)
+                {
+                    list.Add(item);
+                }
+            }
+            return list;
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -135,6 +179,7 @@ namespace Ixvatro.Languages.Biml.Transformation
             result.InputName = InputName;
             result.ErrorRowDisposition = ErrorRowDisposition;
             result.TruncationRowDisposition = TruncationRowDisposition;
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -148,6 +193,8 @@ namespace Ixvatro.Languages.Biml.Transformation
                     return ErrorRowDisposition;
                 case "TruncationRowDisposition":
                     return TruncationRowDisposition;
+                case "Columns":
+                    return Columns;
                 default:
                     return base.GetPropertyValue(propertyName);
             }
@@ -160,6 +207,7 @@ namespace Ixvatro.Languages.Biml.Transformation
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "InputName", InputName, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ErrorRowDisposition", ErrorRowDisposition, ErrorRowDisposition.FailComponent);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TruncationRowDisposition", TruncationRowDisposition, TruncationRowDisposition.FailComponent);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Columns", Columns);
         }
 
         public override bool StructureEquals(object value)
@@ -172,7 +220,8 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             return Equals(InputName, node.InputName)
                 && Equals(ErrorRowDisposition, node.ErrorRowDisposition)
-                && Equals(TruncationRowDisposition, node.TruncationRowDisposition);
+                && Equals(TruncationRowDisposition, node.TruncationRowDisposition)
+                && CollectionStructureEquals(Columns, node.Columns);
         }
     }
 }

@@ -30,7 +30,7 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Transformation
 {
-    public partial class AstDataflowColumnMappingNode : AstNode
+    public partial class AstDataflowColumnMappingNode : AstNamedNode
     {
         private string _sourceColumn;
         private int _sourceColumnSetCount;

@@ -31,7 +31,7 @@ using SsisDataType = Ixvatro.Utility.DataType.SsisDataType;
 
 namespace Ixvatro.Languages.Biml.Transformation
 {
-    public partial class AstDataflowColumnOverrideNode : AstNode
+    public partial class AstDataflowColumnOverrideNode : AstNamedNode
     {
         private int _codePage;
         private int _codePageSetCount;

@@ -53,6 +53,8 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _uITypeEditorSetCount;
         private string _value;
         private int _valueSetCount;
+        private string _propertyName;
+        private int _propertyNameSetCount;
 
         public AstDataflowPropertyNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -129,6 +131,13 @@ namespace Ixvatro.Languages.Biml.Transformation
             set { SetValue(ref _value, value, "Value", ref _valueSetCount); }
         }
 
+        [AstXNameBinding("PropertyName", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string PropertyName
+        {
+            get { return _propertyName; }
+            set { SetValue(ref _propertyName, value, "PropertyName", ref _propertyNameSetCount); }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstDataflowPropertyNode"; }
@@ -201,6 +210,12 @@ namespace Ixvatro.Languages.Biml.Transformation
                 return;
             }
 
+            if (attribute.Name == "PropertyName")
+            {
+                ParseAttributeValue<string>(attribute, "PropertyName", value => PropertyName = value);
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
         }
 
@@ -217,6 +232,7 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "TypeConverter", TypeConverter, null);
             EmitAttribute(builder, "UITypeEditor", UITypeEditor, null);
             EmitAttribute(builder, "Value", Value, null);
+            EmitAttribute(builder, "PropertyName", PropertyName, null);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -245,6 +261,7 @@ namespace Ixvatro.Languages.Biml.Transformation
             result.TypeConverter = TypeConverter;
             result.UITypeEditor = UITypeEditor;
             result.Value = Value;
+            result.PropertyName = PropertyName;
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -272,6 +289,8 @@ namespace Ixvatro.Languages.Biml.Transformation
                     return UITypeEditor;
                 case "Value":
                     return Value;
+                case "PropertyName":
+                    return PropertyName;
                 default:
                     return base.GetPropertyValue(propertyName);
             }
@@ -291,6 +310,7 @@ namespace Ixvatro.Languages.Biml.Transformation
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TypeConverter", TypeConverter, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UITypeEditor", UITypeEditor, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Value", Value, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "PropertyName", PropertyName, null);
         }
 
         public override bool StructureEquals(object value)
@@ -310,7 +330,8 @@ namespace Ixvatro.Languages.Biml.Transformation
                 && Equals(TranslateValueToLineageId, node.TranslateValueToLineageId)
                 && Equals(TypeConverter, node.TypeConverter)
                 && Equals(UITypeEditor, node.UITypeEditor)
-                && Equals(Value, node.Value);
+                && Equals(Value, node.Value)
+                && Equals(PropertyName, node.PropertyName);
         }
     }
 }

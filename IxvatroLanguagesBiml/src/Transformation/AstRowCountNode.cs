@@ -34,8 +34,8 @@ namespace Ixvatro.Languages.Biml.Transformation
     {
         private AstDataflowOutputPathNode _outputPath;
         private int _outputPathSetCount;
-        private string _variableName;
-        private int _variableNameSetCount;
+        private AstVariableNode _variable;
+        private int _variableSetCount;
 
         public AstRowCountNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -50,12 +50,18 @@ namespace Ixvatro.Languages.Biml.Transformation
             set { SetChild(ref _outputPath, value, "OutputPath", ref _outputPathSetCount); }
         }
 
-        [AstXNameBinding("VariableName", PropertyRole.Definition, SchemaType.Attribute, true)]
-        public string VariableName
+        [AstXNameBinding("VariableName", PropertyRole.Reference, SchemaType.Attribute, true)]
+        public AstVariableNode Variable
         {
-            get { return _variableName; }
-            set { SetValue(ref _variableName, value, "VariableName", ref _variableNameSetCount); }
+            get { return _variable; }
+            set
+            {
+                SetReference(ref _variable, value, "Variable", ref _variableSetCount);
+                OnVariableChanged();
+            }
         }
+
+        partial void OnVariableChanged();
 
         public static new string FriendlyTypeNameStatic
         {
@@ -71,7 +77,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "VariableName")
             {
-                ParseAttributeValue<string>(attribute, "VariableName", value => VariableName = value);
+                AddUnboundReference("Variable", attribute, context);
                 return;
             }
 
@@ -88,19 +94,45 @@ namespace Ixvatro.Languages.Biml.Transformation
             return list;
         }
 
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "Variable")
+            {
+                AstVariableNode referenceValue = LookupReference<AstVariableNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    Variable = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "Variable")
+            {
+                Variable = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "VariableName", VariableName, null);
+            EmitReferenceAttribute(builder, "VariableName", Variable);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void Validate(ValidationReporter validationReporter)
         {
             base.Validate(validationReporter);
-            if (_variableNameSetCount < 1)
+            if (Variable == null)
             {
-                ReportRequired(validationReporter, "VariableName");
+                ReportRequired(validationReporter, "Variable");
             }
         }
 
@@ -121,7 +153,7 @@ namespace Ixvatro.Languages.Biml.Transformation
             }
 
             result.OutputPath = DuplicateChild(OutputPath, duplicateMapping);
-            result.VariableName = VariableName;
+            result.Variable = DuplicateReference(Variable, duplicateMapping);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -131,8 +163,8 @@ namespace Ixvatro.Languages.Biml.Transformation
             {
                 case "OutputPath":
                     return OutputPath;
-                case "VariableName":
-                    return VariableName;
+                case "Variable":
+                    return Variable;
                 default:
                     return base.GetPropertyValue(propertyName);
             }
@@ -142,7 +174,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "VariableName", VariableName, null);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Variable", Variable);
         }
 
         public override bool StructureEquals(object value)
@@ -154,7 +186,7 @@ namespace Ixvatro.Languages.Biml.Transformation
             }
 
             return ChildStructureEquals(OutputPath, node.OutputPath)
-                && Equals(VariableName, node.VariableName);
+                && ReferenceStructureEquals(Variable, node.Variable);
         }
     }
 }
