@@ -125,8 +125,8 @@ namespace Ixvatro.Languages.Biml
             get { return _projects; }
         }
 
-        [AstXNameBinding("ScriptComponentProject", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstComponentScriptProjectNode))]
         [AstXNameBinding("ScriptTaskProject", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTaskScriptProjectNode))]
+        [AstXNameBinding("ScriptComponentProject", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstComponentScriptProjectNode))]
         public VulcanCollection<AstScriptProjectNode> ScriptProjects
         {
             get { return _scriptProjects; }
@@ -300,10 +300,10 @@ namespace Ixvatro.Languages.Biml
         {
             switch (elementName)
             {
-                case "ScriptComponentProject":
-                    return new AstComponentScriptProjectNode(this);
                 case "ScriptTaskProject":
                     return new AstTaskScriptProjectNode(this);
+                case "ScriptComponentProject":
+                    return new AstComponentScriptProjectNode(this);
                 default:
                     return null;
             }

@@ -4,6 +4,8 @@ namespace Ixvatro.Languages.Biml
 {
     public enum ScriptProjectInputBufferColumnUsageType
     {
-        ReadOnly
+        ReadOnly,
+        ReadWrite,
+        Ignored
     }
 }

@@ -4,6 +4,7 @@ namespace Ixvatro.Languages.Biml
 {
     public enum ScriptProjectLanguage
     {
-        CSharp
+        CSharp,
+        VisualBasic
     }
 }

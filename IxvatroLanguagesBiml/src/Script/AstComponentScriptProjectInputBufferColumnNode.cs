@@ -31,12 +31,14 @@ using DbType = System.Data.DbType;
 
 namespace Ixvatro.Languages.Biml.Script
 {
-    public partial class AstComponentScriptProjectInputBufferColumnNode : AstNode
+    public partial class AstComponentScriptProjectInputBufferColumnNode : AstNamedNode
     {
-        private int _codePage;
-        private int _codePageSetCount;
+        private ScriptProjectInputBufferColumnUsageType _usageType = ScriptProjectInputBufferColumnUsageType.ReadOnly;
+        private int _usageTypeSetCount;
         private DbType _dataType = DbType.Int32;
         private int _dataTypeSetCount;
+        private int _codePage;
+        private int _codePageSetCount;
         private int _length;
         private int _lengthSetCount;
         private int _precision;
@@ -49,11 +51,11 @@ namespace Ixvatro.Languages.Biml.Script
         {
         }
 
-        [AstXNameBinding("CodePage", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public int CodePage
+        [AstXNameBinding("UsageType", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public ScriptProjectInputBufferColumnUsageType UsageType
         {
-            get { return _codePage; }
-            set { SetValue(ref _codePage, value, "CodePage", ref _codePageSetCount); }
+            get { return _usageType; }
+            set { SetValue(ref _usageType, value, "UsageType", ref _usageTypeSetCount); }
         }
 
         [AstXNameBinding("DataType", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -61,6 +63,13 @@ namespace Ixvatro.Languages.Biml.Script
         {
             get { return _dataType; }
             set { SetValue(ref _dataType, value, "DataType", ref _dataTypeSetCount); }
+        }
+
+        [AstXNameBinding("CodePage", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int CodePage
+        {
+            get { return _codePage; }
+            set { SetValue(ref _codePage, value, "CodePage", ref _codePageSetCount); }
         }
 
         [AstXNameBinding("Length", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -91,20 +100,26 @@ namespace Ixvatro.Languages.Biml.Script
 
         public override string GetSchemaLocalName()
         {
-            return "ComponentScriptProjectInputBufferColumn";
+            return "Column";
         }
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            if (attribute.Name == "CodePage")
+            if (attribute.Name == "UsageType")
             {
-                ParseAttributeValue<int>(attribute, "CodePage", value => CodePage = value);
+                ParseAttributeValue<ScriptProjectInputBufferColumnUsageType>(attribute, "UsageType", value => UsageType = value);
                 return;
             }
 
             if (attribute.Name == "DataType")
             {
                 ParseAttributeValue<DbType>(attribute, "DataType", value => DataType = value);
+                return;
+            }
+
+            if (attribute.Name == "CodePage")
+            {
+                ParseAttributeValue<int>(attribute, "CodePage", value => CodePage = value);
                 return;
             }
 
@@ -132,8 +147,9 @@ namespace Ixvatro.Languages.Biml.Script
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "CodePage", CodePage, default(int));
+            EmitAttribute(builder, "UsageType", UsageType, ScriptProjectInputBufferColumnUsageType.ReadOnly);
             EmitAttribute(builder, "DataType", DataType, DbType.Int32);
+            EmitAttribute(builder, "CodePage", CodePage, default(int));
             EmitAttribute(builder, "Length", Length, default(int));
             EmitAttribute(builder, "Precision", Precision, default(int));
             EmitAttribute(builder, "Scale", Scale, default(int));
@@ -155,8 +171,9 @@ namespace Ixvatro.Languages.Biml.Script
                 throw new ArgumentException("Provided target node is not of the correct type.");
             }
 
-            result.CodePage = CodePage;
+            result.UsageType = UsageType;
             result.DataType = DataType;
+            result.CodePage = CodePage;
             result.Length = Length;
             result.Precision = Precision;
             result.Scale = Scale;
@@ -167,10 +184,12 @@ namespace Ixvatro.Languages.Biml.Script
         {
             switch (propertyName)
             {
-                case "CodePage":
-                    return CodePage;
+                case "UsageType":
+                    return UsageType;
                 case "DataType":
                     return DataType;
+                case "CodePage":
+                    return CodePage;
                 case "Length":
                     return Length;
                 case "Precision":
@@ -186,8 +205,9 @@ namespace Ixvatro.Languages.Biml.Script
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CodePage", CodePage, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UsageType", UsageType, ScriptProjectInputBufferColumnUsageType.ReadOnly);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DataType", DataType, DbType.Int32);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CodePage", CodePage, default(int));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Length", Length, default(int));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Precision", Precision, default(int));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Scale", Scale, default(int));
@@ -201,8 +221,9 @@ namespace Ixvatro.Languages.Biml.Script
                 return false;
             }
 
-            return Equals(CodePage, node.CodePage)
+            return Equals(UsageType, node.UsageType)
                 && Equals(DataType, node.DataType)
+                && Equals(CodePage, node.CodePage)
                 && Equals(Length, node.Length)
                 && Equals(Precision, node.Precision)
                 && Equals(Scale, node.Scale);

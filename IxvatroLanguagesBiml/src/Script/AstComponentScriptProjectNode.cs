@@ -32,11 +32,9 @@ namespace Ixvatro.Languages.Biml.Script
 {
     public partial class AstComponentScriptProjectNode : AstScriptProjectNode
     {
+        private AstComponentScriptProjectInputBufferNode _inputBuffer;
+        private int _inputBufferSetCount;
         private VulcanCollection<AstComponentScriptProjectOutputBufferNode> _outputBuffers;
-        private ScriptProjectLanguage _scriptLanguage;
-        private int _scriptLanguageSetCount;
-        private int _targetFrameworkVersion;
-        private int _targetFrameworkVersionSetCount;
 
         public AstComponentScriptProjectNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -44,24 +42,17 @@ namespace Ixvatro.Languages.Biml.Script
             _outputBuffers = CreateCollection<AstComponentScriptProjectOutputBufferNode>("OutputBuffers");
         }
 
-        [AstXNameBinding("ComponentScriptProjectOutputBuffer", PropertyRole.Definition, SchemaType.Child, false)]
+        [AstXNameBinding("InputBuffer", PropertyRole.Definition, SchemaType.Child, false)]
+        public AstComponentScriptProjectInputBufferNode InputBuffer
+        {
+            get { return _inputBuffer; }
+            set { SetChild(ref _inputBuffer, value, "InputBuffer", ref _inputBufferSetCount); }
+        }
+
+        [AstXNameBinding("OutputBuffer", PropertyRole.Definition, SchemaType.Child, false)]
         public VulcanCollection<AstComponentScriptProjectOutputBufferNode> OutputBuffers
         {
             get { return _outputBuffers; }
-        }
-
-        [AstXNameBinding("ScriptLanguage", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public ScriptProjectLanguage ScriptLanguage
-        {
-            get { return _scriptLanguage; }
-            set { SetValue(ref _scriptLanguage, value, "ScriptLanguage", ref _scriptLanguageSetCount); }
-        }
-
-        [AstXNameBinding("TargetFrameworkVersion", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public int TargetFrameworkVersion
-        {
-            get { return _targetFrameworkVersion; }
-            set { SetValue(ref _targetFrameworkVersion, value, "TargetFrameworkVersion", ref _targetFrameworkVersionSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -74,56 +65,43 @@ namespace Ixvatro.Languages.Biml.Script
             return "ScriptComponentProject";
         }
 
-        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
-        {
-            if (attribute.Name == "ScriptLanguage")
-            {
-                ParseAttributeValue<ScriptProjectLanguage>(attribute, "ScriptLanguage", value => ScriptLanguage = value);
-                return;
-            }
-
-            if (attribute.Name == "TargetFrameworkVersion")
-            {
-                ParseAttributeValue<int>(attribute, "TargetFrameworkVersion", value => TargetFrameworkVersion = value);
-                return;
-            }
-
-            base.ParseAttribute(attribute, context);
-        }
-
         protected override void ParseChild(XElement child, ParserContext context)
         {
+            if (IsElement(child, "InputBuffer", context))
+            {
+                InputBuffer = ParseSingleton<AstComponentScriptProjectInputBufferNode>(child, "InputBuffer", context, elementName => new AstComponentScriptProjectInputBufferNode(this));
+                return;
+            }
+
             if (IsElement(child, "OutputBuffers", context))
             {
-                ParseCollection<AstComponentScriptProjectOutputBufferNode>(child, OutputBuffers, context, elementName => elementName == "ComponentScriptProjectOutputBuffer" ? new AstComponentScriptProjectOutputBufferNode(this) : null);
+                ParseCollection<AstComponentScriptProjectOutputBufferNode>(child, OutputBuffers, context, elementName => elementName == "OutputBuffer" ? new AstComponentScriptProjectOutputBufferNode(this) : null);
                 return;
             }
 
             base.ParseChild(child, context);
         }
 
-        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
-        {
-            base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "ScriptLanguage", ScriptLanguage, default(ScriptProjectLanguage));
-            EmitAttribute(builder, "TargetFrameworkVersion", TargetFrameworkVersion, default(int));
-        }
-
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitChild(builder, indentCount, InputBuffer) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "OutputBuffers", OutputBuffers) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return OutputBuffers.Count > 0 || base.HasAnyBimlChildNodes();
+            return InputBuffer != null || OutputBuffers.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (InputBuffer != null)
+            {
+                list.Add(InputBuffer);
+            }
             if (_outputBuffers != null)
             {
                 foreach (AstComponentScriptProjectOutputBufferNode item in _outputBuffers)
@@ -150,9 +128,8 @@ namespace Ixvatro.Languages.Biml.Script
                 throw new ArgumentException("Provided target node is not of the correct type.");
             }
 
+            result.InputBuffer = DuplicateChild(InputBuffer, duplicateMapping);
             DuplicateCollection(OutputBuffers, result.OutputBuffers, duplicateMapping);
-            result.ScriptLanguage = ScriptLanguage;
-            result.TargetFrameworkVersion = TargetFrameworkVersion;
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -160,12 +137,10 @@ namespace Ixvatro.Languages.Biml.Script
         {
             switch (propertyName)
             {
+                case "InputBuffer":
+                    return InputBuffer;
                 case "OutputBuffers":
                     return OutputBuffers;
-                case "ScriptLanguage":
-                    return ScriptLanguage;
-                case "TargetFrameworkVersion":
-                    return TargetFrameworkVersion;
                 default:
                     return base.GetPropertyValue(propertyName);
             }
@@ -175,9 +150,8 @@ namespace Ixvatro.Languages.Biml.Script
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "InputBuffer", InputBuffer);
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "OutputBuffers", OutputBuffers);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ScriptLanguage", ScriptLanguage, default(ScriptProjectLanguage));
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TargetFrameworkVersion", TargetFrameworkVersion, default(int));
         }
 
         public override bool StructureEquals(object value)
@@ -188,9 +162,8 @@ namespace Ixvatro.Languages.Biml.Script
                 return false;
             }
 
-            return CollectionStructureEquals(OutputBuffers, node.OutputBuffers)
-                && Equals(ScriptLanguage, node.ScriptLanguage)
-                && Equals(TargetFrameworkVersion, node.TargetFrameworkVersion);
+            return ChildStructureEquals(InputBuffer, node.InputBuffer)
+                && CollectionStructureEquals(OutputBuffers, node.OutputBuffers);
         }
     }
 }

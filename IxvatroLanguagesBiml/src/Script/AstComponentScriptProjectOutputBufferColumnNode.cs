@@ -27,17 +27,32 @@ using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
+using DbType = System.Data.DbType;
 
 namespace Ixvatro.Languages.Biml.Script
 {
-    public partial class AstComponentScriptProjectOutputBufferColumnNode : AstNode
+    public partial class AstComponentScriptProjectOutputBufferColumnNode : AstNamedNode
     {
         private string _scriptColumnName;
         private int _scriptColumnNameSetCount;
+        private DbType _dataType = DbType.Int32;
+        private int _dataTypeSetCount;
+        private int _codePage;
+        private int _codePageSetCount;
+        private int _length;
+        private int _lengthSetCount;
+        private int _precision;
+        private int _precisionSetCount;
+        private int _scale;
+        private int _scaleSetCount;
+        private int _sortKeyPosition;
+        private int _sortKeyPositionSetCount;
+        private List<ComparisonFlags> _comparisonFlags;
 
         public AstComponentScriptProjectOutputBufferColumnNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _comparisonFlags = new List<ComparisonFlags>();
         }
 
         [AstXNameBinding("ScriptColumnName", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -47,6 +62,54 @@ namespace Ixvatro.Languages.Biml.Script
             set { SetValue(ref _scriptColumnName, value, "ScriptColumnName", ref _scriptColumnNameSetCount); }
         }
 
+        [AstXNameBinding("DataType", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public DbType DataType
+        {
+            get { return _dataType; }
+            set { SetValue(ref _dataType, value, "DataType", ref _dataTypeSetCount); }
+        }
+
+        [AstXNameBinding("CodePage", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int CodePage
+        {
+            get { return _codePage; }
+            set { SetValue(ref _codePage, value, "CodePage", ref _codePageSetCount); }
+        }
+
+        [AstXNameBinding("Length", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int Length
+        {
+            get { return _length; }
+            set { SetValue(ref _length, value, "Length", ref _lengthSetCount); }
+        }
+
+        [AstXNameBinding("Precision", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int Precision
+        {
+            get { return _precision; }
+            set { SetValue(ref _precision, value, "Precision", ref _precisionSetCount); }
+        }
+
+        [AstXNameBinding("Scale", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int Scale
+        {
+            get { return _scale; }
+            set { SetValue(ref _scale, value, "Scale", ref _scaleSetCount); }
+        }
+
+        [AstXNameBinding("SortKeyPosition", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int SortKeyPosition
+        {
+            get { return _sortKeyPosition; }
+            set { SetValue(ref _sortKeyPosition, value, "SortKeyPosition", ref _sortKeyPositionSetCount); }
+        }
+
+        [AstXNameBinding("ComparisonFlag", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<ComparisonFlags> ComparisonFlags
+        {
+            get { return _comparisonFlags; }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstComponentScriptProjectOutputBufferColumnNode"; }
@@ -54,7 +117,7 @@ namespace Ixvatro.Languages.Biml.Script
 
         public override string GetSchemaLocalName()
         {
-            return "ComponentScriptProjectOutputBufferColumn";
+            return "Column";
         }
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
@@ -65,13 +128,84 @@ namespace Ixvatro.Languages.Biml.Script
                 return;
             }
 
+            if (attribute.Name == "DataType")
+            {
+                ParseAttributeValue<DbType>(attribute, "DataType", value => DataType = value);
+                return;
+            }
+
+            if (attribute.Name == "CodePage")
+            {
+                ParseAttributeValue<int>(attribute, "CodePage", value => CodePage = value);
+                return;
+            }
+
+            if (attribute.Name == "Length")
+            {
+                ParseAttributeValue<int>(attribute, "Length", value => Length = value);
+                return;
+            }
+
+            if (attribute.Name == "Precision")
+            {
+                ParseAttributeValue<int>(attribute, "Precision", value => Precision = value);
+                return;
+            }
+
+            if (attribute.Name == "Scale")
+            {
+                ParseAttributeValue<int>(attribute, "Scale", value => Scale = value);
+                return;
+            }
+
+            if (attribute.Name == "SortKeyPosition")
+            {
+                ParseAttributeValue<int>(attribute, "SortKeyPosition", value => SortKeyPosition = value);
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "ComparisonFlags", context))
+            {
+                ParseValueList(child, ComparisonFlags);
+                return;
+            }
+
+            base.ParseChild(child, context);
         }
 
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "ScriptColumnName", ScriptColumnName, null);
+            EmitAttribute(builder, "DataType", DataType, DbType.Int32);
+            EmitAttribute(builder, "CodePage", CodePage, default(int));
+            EmitAttribute(builder, "Length", Length, default(int));
+            EmitAttribute(builder, "Precision", Precision, default(int));
+            EmitAttribute(builder, "Scale", Scale, default(int));
+            EmitAttribute(builder, "SortKeyPosition", SortKeyPosition, default(int));
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitValueList(builder, indentCount, "ComparisonFlags", "ComparisonFlag", ComparisonFlags) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return ComparisonFlags.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            return list;
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -91,6 +225,14 @@ namespace Ixvatro.Languages.Biml.Script
             }
 
             result.ScriptColumnName = ScriptColumnName;
+            result.DataType = DataType;
+            result.CodePage = CodePage;
+            result.Length = Length;
+            result.Precision = Precision;
+            result.Scale = Scale;
+            result.SortKeyPosition = SortKeyPosition;
+            result.ComparisonFlags.Clear();
+            result.ComparisonFlags.AddRange(ComparisonFlags);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -100,6 +242,20 @@ namespace Ixvatro.Languages.Biml.Script
             {
                 case "ScriptColumnName":
                     return ScriptColumnName;
+                case "DataType":
+                    return DataType;
+                case "CodePage":
+                    return CodePage;
+                case "Length":
+                    return Length;
+                case "Precision":
+                    return Precision;
+                case "Scale":
+                    return Scale;
+                case "SortKeyPosition":
+                    return SortKeyPosition;
+                case "ComparisonFlags":
+                    return ComparisonFlags;
                 default:
                     return base.GetPropertyValue(propertyName);
             }
@@ -110,6 +266,13 @@ namespace Ixvatro.Languages.Biml.Script
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ScriptColumnName", ScriptColumnName, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DataType", DataType, DbType.Int32);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CodePage", CodePage, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Length", Length, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Precision", Precision, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Scale", Scale, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SortKeyPosition", SortKeyPosition, default(int));
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ComparisonFlags", ComparisonFlags);
         }
 
         public override bool StructureEquals(object value)
@@ -120,7 +283,14 @@ namespace Ixvatro.Languages.Biml.Script
                 return false;
             }
 
-            return Equals(ScriptColumnName, node.ScriptColumnName);
+            return Equals(ScriptColumnName, node.ScriptColumnName)
+                && Equals(DataType, node.DataType)
+                && Equals(CodePage, node.CodePage)
+                && Equals(Length, node.Length)
+                && Equals(Precision, node.Precision)
+                && Equals(Scale, node.Scale)
+                && Equals(SortKeyPosition, node.SortKeyPosition)
+                && System.Linq.Enumerable.SequenceEqual(ComparisonFlags, node.ComparisonFlags);
         }
     }
 }

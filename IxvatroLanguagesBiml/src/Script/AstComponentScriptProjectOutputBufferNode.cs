@@ -32,26 +32,20 @@ namespace Ixvatro.Languages.Biml.Script
 {
     public partial class AstComponentScriptProjectOutputBufferNode : AstNamedNode
     {
-        private VulcanCollection<AstComponentScriptProjectOutputBufferColumnNode> _columns;
         private string _scriptName;
         private int _scriptNameSetCount;
         private int _exclusionGroup;
         private int _exclusionGroupSetCount;
-        private bool _isSynchronous;
+        private bool _isSynchronous = true;
         private int _isSynchronousSetCount;
         private int _outputId;
         private int _outputIdSetCount;
+        private VulcanCollection<AstComponentScriptProjectOutputBufferColumnNode> _columns;
 
         public AstComponentScriptProjectOutputBufferNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
             _columns = CreateCollection<AstComponentScriptProjectOutputBufferColumnNode>("Columns");
-        }
-
-        [AstXNameBinding("ComponentScriptProjectOutputBufferColumn", PropertyRole.Definition, SchemaType.Child, false)]
-        public VulcanCollection<AstComponentScriptProjectOutputBufferColumnNode> Columns
-        {
-            get { return _columns; }
         }
 
         [AstXNameBinding("ScriptName", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -82,6 +76,12 @@ namespace Ixvatro.Languages.Biml.Script
             set { SetValue(ref _outputId, value, "OutputId", ref _outputIdSetCount); }
         }
 
+        [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstComponentScriptProjectOutputBufferColumnNode> Columns
+        {
+            get { return _columns; }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstComponentScriptProjectOutputBufferNode"; }
@@ -89,7 +89,7 @@ namespace Ixvatro.Languages.Biml.Script
 
         public override string GetSchemaLocalName()
         {
-            return "ComponentScriptProjectOutputBuffer";
+            return "OutputBuffer";
         }
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
@@ -125,7 +125,7 @@ namespace Ixvatro.Languages.Biml.Script
         {
             if (IsElement(child, "Columns", context))
             {
-                ParseCollection<AstComponentScriptProjectOutputBufferColumnNode>(child, Columns, context, elementName => elementName == "ComponentScriptProjectOutputBufferColumn" ? new AstComponentScriptProjectOutputBufferColumnNode(this) : null);
+                ParseCollection<AstComponentScriptProjectOutputBufferColumnNode>(child, Columns, context, elementName => elementName == "Column" ? new AstComponentScriptProjectOutputBufferColumnNode(this) : null);
                 return;
             }
 
@@ -137,7 +137,7 @@ namespace Ixvatro.Languages.Biml.Script
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "ScriptName", ScriptName, null);
             EmitAttribute(builder, "ExclusionGroup", ExclusionGroup, default(int));
-            EmitAttribute(builder, "IsSynchronous", IsSynchronous, default(bool));
+            EmitAttribute(builder, "IsSynchronous", IsSynchronous, true);
             EmitAttribute(builder, "OutputId", OutputId, default(int));
         }
 
@@ -182,11 +182,11 @@ namespace Ixvatro.Languages.Biml.Script
                 throw new ArgumentException("Provided target node is not of the correct type.");
             }
 
-            DuplicateCollection(Columns, result.Columns, duplicateMapping);
             result.ScriptName = ScriptName;
             result.ExclusionGroup = ExclusionGroup;
             result.IsSynchronous = IsSynchronous;
             result.OutputId = OutputId;
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -194,8 +194,6 @@ namespace Ixvatro.Languages.Biml.Script
         {
             switch (propertyName)
             {
-                case "Columns":
-                    return Columns;
                 case "ScriptName":
                     return ScriptName;
                 case "ExclusionGroup":
@@ -204,6 +202,8 @@ namespace Ixvatro.Languages.Biml.Script
                     return IsSynchronous;
                 case "OutputId":
                     return OutputId;
+                case "Columns":
+                    return Columns;
                 default:
                     return base.GetPropertyValue(propertyName);
             }
@@ -213,11 +213,11 @@ namespace Ixvatro.Languages.Biml.Script
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
-            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Columns", Columns);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ScriptName", ScriptName, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ExclusionGroup", ExclusionGroup, default(int));
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IsSynchronous", IsSynchronous, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IsSynchronous", IsSynchronous, true);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "OutputId", OutputId, default(int));
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Columns", Columns);
         }
 
         public override bool StructureEquals(object value)
@@ -228,11 +228,11 @@ namespace Ixvatro.Languages.Biml.Script
                 return false;
             }
 
-            return CollectionStructureEquals(Columns, node.Columns)
-                && Equals(ScriptName, node.ScriptName)
+            return Equals(ScriptName, node.ScriptName)
                 && Equals(ExclusionGroup, node.ExclusionGroup)
                 && Equals(IsSynchronous, node.IsSynchronous)
-                && Equals(OutputId, node.OutputId);
+                && Equals(OutputId, node.OutputId)
+                && CollectionStructureEquals(Columns, node.Columns);
         }
     }
 }

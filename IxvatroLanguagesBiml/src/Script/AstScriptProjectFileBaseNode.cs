@@ -42,14 +42,14 @@ namespace Ixvatro.Languages.Biml.Script
         {
         }
 
-        [AstXNameBinding("Path", PropertyRole.Definition, SchemaType.Attribute, false)]
+        [AstXNameBinding("Path", PropertyRole.Definition, SchemaType.Attribute, true)]
         public string Path
         {
             get { return _path; }
             set { SetValue(ref _path, value, "Path", ref _pathSetCount); }
         }
 
-        [AstXNameBinding("Text", PropertyRole.Definition, SchemaType.Attribute, false)]
+        [AstXNameBinding("__self", PropertyRole.Definition, SchemaType.Self, false)]
         public string Text
         {
             get { return _text; }
@@ -69,20 +69,41 @@ namespace Ixvatro.Languages.Biml.Script
                 return;
             }
 
-            if (attribute.Name == "Text")
-            {
-                ParseAttributeValue<string>(attribute, "Text", value => Text = value);
-                return;
-            }
-
             base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseSelf(XElement selfElement, ParserContext context)
+        {
+            Text = GetElementText(selfElement);
+            selfElement.AddAnnotation(this);
+            selfElement.AddAnnotation("Text");
+            base.ParseSelf(selfElement, context);
+        }
+
+        protected override string GetBimlText()
+        {
+            return Text;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Text != null || base.HasAnyBimlChildNodes();
         }
 
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "Path", Path, null);
-            EmitAttribute(builder, "Text", Text, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (_pathSetCount < 1)
+            {
+                ReportRequired(validationReporter, "Path");
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

@@ -51,7 +51,7 @@ namespace Ixvatro.Languages.Biml.Script
             set { SetValue(ref _namespace, value, "Namespace", ref _namespaceSetCount); }
         }
 
-        [AstXNameBinding("VariableName", PropertyRole.Definition, SchemaType.Attribute, false)]
+        [AstXNameBinding("VariableName", PropertyRole.Definition, SchemaType.Attribute, true)]
         public string VariableName
         {
             get { return _variableName; }
@@ -72,7 +72,7 @@ namespace Ixvatro.Languages.Biml.Script
 
         public override string GetSchemaLocalName()
         {
-            return "ScriptProjectVariableReference";
+            return "Variable";
         }
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
@@ -104,6 +104,16 @@ namespace Ixvatro.Languages.Biml.Script
             EmitAttribute(builder, "Namespace", Namespace, null);
             EmitAttribute(builder, "VariableName", VariableName, null);
             EmitAttribute(builder, "DataType", DataType, TypeCode.String);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (_variableNameSetCount < 1)
+            {
+                ReportRequired(validationReporter, "VariableName");
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

@@ -62,7 +62,7 @@ namespace Ixvatro.Languages.Biml.Task
         private int _rowTerminatorSetCount;
         private string _sortedData;
         private int _sortedDataSetCount;
-        private string _source;
+        private AstTaskResourceNode _source;
         private int _sourceSetCount;
         private string _tableLock;
         private int _tableLockSetCount;
@@ -219,11 +219,28 @@ namespace Ixvatro.Languages.Biml.Task
             set { SetValue(ref _sortedData, value, "SortedData", ref _sortedDataSetCount); }
         }
 
-        [AstXNameBinding("Source", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string Source
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDirectResourceNode))]
+        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
+        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExternalFileResourceNode))]
+        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileResourceNode))]
+        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
+        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
+        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPackageResourceNode))]
+        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPersistFileResourceNode))]
+        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstStringVariableResourceNode))]
+        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariableResourceNode))]
+        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariablesResourceNode))]
+        public AstTaskResourceNode Source
         {
             get { return _source; }
-            set { SetValue(ref _source, value, "Source", ref _sourceSetCount); }
+            set { SetChild(ref _source, value, "Source", ref _sourceSetCount); }
         }
 
         [AstXNameBinding("TableLock", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -330,12 +347,6 @@ namespace Ixvatro.Languages.Biml.Task
                 return;
             }
 
-            if (attribute.Name == "Source")
-            {
-                ParseAttributeValue<string>(attribute, "Source", value => Source = value);
-                return;
-            }
-
             if (attribute.Name == "TableLock")
             {
                 ParseAttributeValue<string>(attribute, "TableLock", value => TableLock = value);
@@ -362,6 +373,12 @@ namespace Ixvatro.Languages.Biml.Task
             if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
             {
                 FormatFile = ParseSingleton<AstTaskResourceNode>(child, "FormatFile", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
+            {
+                Source = ParseSingleton<AstTaskResourceNode>(child, "Source", context, CreateAstTaskResourceNodeItem);
                 return;
             }
 
@@ -455,7 +472,6 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "LastRow", LastRow, default(int));
             EmitAttribute(builder, "RowTerminator", RowTerminator, null);
             EmitAttribute(builder, "SortedData", SortedData, null);
-            EmitAttribute(builder, "Source", Source, null);
             EmitAttribute(builder, "TableLock", TableLock, null);
             EmitAttribute(builder, "MaximumErrors", MaximumErrors, default(int));
         }
@@ -465,12 +481,13 @@ namespace Ixvatro.Languages.Biml.Task
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
             hasChildren = EmitChild(builder, indentCount, Destination) || hasChildren;
             hasChildren = EmitChild(builder, indentCount, FormatFile) || hasChildren;
+            hasChildren = EmitChild(builder, indentCount, Source) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return Destination != null || FormatFile != null || base.HasAnyBimlChildNodes();
+            return Destination != null || FormatFile != null || Source != null || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
@@ -483,6 +500,10 @@ namespace Ixvatro.Languages.Biml.Task
             if (FormatFile != null)
             {
                 list.Add(FormatFile);
+            }
+            if (Source != null)
+            {
+                list.Add(Source);
             }
             return list;
         }
@@ -518,7 +539,7 @@ namespace Ixvatro.Languages.Biml.Task
             result.LastRow = LastRow;
             result.RowTerminator = RowTerminator;
             result.SortedData = SortedData;
-            result.Source = Source;
+            result.Source = DuplicateChild(Source, duplicateMapping);
             result.TableLock = TableLock;
             result.MaximumErrors = MaximumErrors;
         }
@@ -588,7 +609,7 @@ namespace Ixvatro.Languages.Biml.Task
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "LastRow", LastRow, default(int));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "RowTerminator", RowTerminator, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SortedData", SortedData, null);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Source", Source, null);
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Source", Source);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TableLock", TableLock, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MaximumErrors", MaximumErrors, default(int));
         }
@@ -616,7 +637,7 @@ namespace Ixvatro.Languages.Biml.Task
                 && Equals(LastRow, node.LastRow)
                 && Equals(RowTerminator, node.RowTerminator)
                 && Equals(SortedData, node.SortedData)
-                && Equals(Source, node.Source)
+                && ChildStructureEquals(Source, node.Source)
                 && Equals(TableLock, node.TableLock)
                 && Equals(MaximumErrors, node.MaximumErrors);
         }

@@ -63,7 +63,6 @@ namespace Ixvatro.Languages.Biml.Task
         [AstXNameBinding("HistoryCleanupTask", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHistoryCleanupTaskNode))]
         [AstXNameBinding("MaintenanceCleanupTask", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupTaskNode))]
         [AstXNameBinding("MessageQueueTask", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMessageQueueTaskNode))]
-        [AstXNameBinding("ScriptTask", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstScriptTaskNode))]
         [AstXNameBinding("SendMailTask", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstSendMailTaskNode))]
         [AstXNameBinding("TransferDatabaseTask", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTransferDatabaseTaskNode))]
         [AstXNameBinding("TransferErrorMessagesTask", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTransferErrorMessagesTaskNode))]
@@ -89,6 +88,7 @@ namespace Ixvatro.Languages.Biml.Task
         [AstXNameBinding("RetryContainerTask", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstRetryContainerTaskNode))]
         [AstXNameBinding("ShrinkDatabaseTask", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstShrinkDatabaseTaskNode))]
         [AstXNameBinding("UpdateStatisticsTask", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUpdateStatisticsTaskNode))]
+        [AstXNameBinding("Script", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstScriptTaskNode))]
         public VulcanCollection<AstTaskNode> Tasks
         {
             get { return _tasks; }
@@ -174,8 +174,6 @@ namespace Ixvatro.Languages.Biml.Task
                     return new AstMaintenanceCleanupTaskNode(this);
                 case "MessageQueueTask":
                     return new AstMessageQueueTaskNode(this);
-                case "ScriptTask":
-                    return new AstScriptTaskNode(this);
                 case "SendMailTask":
                     return new AstSendMailTaskNode(this);
                 case "TransferDatabaseTask":
@@ -226,6 +224,8 @@ namespace Ixvatro.Languages.Biml.Task
                     return new AstShrinkDatabaseTaskNode(this);
                 case "UpdateStatisticsTask":
                     return new AstUpdateStatisticsTaskNode(this);
+                case "Script":
+                    return new AstScriptTaskNode(this);
                 default:
                     return null;
             }

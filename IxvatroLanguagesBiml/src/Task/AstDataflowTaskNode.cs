@@ -123,15 +123,15 @@ namespace Ixvatro.Languages.Biml.Task
         [AstXNameBinding("OdbcSource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstOdbcSourceNode))]
         [AstXNameBinding("RawFileDestination", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstRawFileDestinationNode))]
         [AstXNameBinding("RawFileSource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstRawFileSourceNode))]
-        [AstXNameBinding("ScriptComponentDestination", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstScriptComponentDestinationNode))]
-        [AstXNameBinding("ScriptComponentSource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstScriptComponentSourceNode))]
-        [AstXNameBinding("ScriptComponentTransformation", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstScriptComponentTransformationNode))]
         [AstXNameBinding("TeradataDestination", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTeradataDestinationNode))]
         [AstXNameBinding("TeradataSource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTeradataSourceNode))]
         [AstXNameBinding("Unpivot", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnpivotNode))]
         [AstXNameBinding("XmlSource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstXmlSourceNode))]
         [AstXNameBinding("OleDbDestination", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstOleDbDestinationNode))]
         [AstXNameBinding("RowCount", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstRowCountNode))]
+        [AstXNameBinding("ScriptComponentSource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstScriptComponentSourceNode))]
+        [AstXNameBinding("ScriptComponentTransformation", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstScriptComponentTransformationNode))]
+        [AstXNameBinding("ScriptComponentDestination", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstScriptComponentDestinationNode))]
         public VulcanCollection<AstTransformationNode> Transformations
         {
             get { return _transformations; }
@@ -249,12 +249,6 @@ namespace Ixvatro.Languages.Biml.Task
                     return new AstRawFileDestinationNode(this);
                 case "RawFileSource":
                     return new AstRawFileSourceNode(this);
-                case "ScriptComponentDestination":
-                    return new AstScriptComponentDestinationNode(this);
-                case "ScriptComponentSource":
-                    return new AstScriptComponentSourceNode(this);
-                case "ScriptComponentTransformation":
-                    return new AstScriptComponentTransformationNode(this);
                 case "TeradataDestination":
                     return new AstTeradataDestinationNode(this);
                 case "TeradataSource":
@@ -267,6 +261,12 @@ namespace Ixvatro.Languages.Biml.Task
                     return new AstOleDbDestinationNode(this);
                 case "RowCount":
                     return new AstRowCountNode(this);
+                case "ScriptComponentSource":
+                    return new AstScriptComponentSourceNode(this);
+                case "ScriptComponentTransformation":
+                    return new AstScriptComponentTransformationNode(this);
+                case "ScriptComponentDestination":
+                    return new AstScriptComponentDestinationNode(this);
                 default:
                     return null;
             }

@@ -32,7 +32,7 @@ namespace Ixvatro.Languages.Biml.Task
 {
     public partial class AstScriptTaskNode : AstTaskNode
     {
-        private string _materializedScriptProject;
+        private AstTaskScriptProjectNode _materializedScriptProject;
         private int _materializedScriptProjectSetCount;
         private string _projectCoreName;
         private int _projectCoreNameSetCount;
@@ -46,12 +46,18 @@ namespace Ixvatro.Languages.Biml.Task
             _readWriteVariables = CreateCollection<AstVariableResourceNode>("ReadWriteVariables");
         }
 
-        [AstXNameBinding("MaterializedScriptProject", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string MaterializedScriptProject
+        [AstXNameBinding("MaterializedScriptProjectName", PropertyRole.Reference, SchemaType.Attribute, true)]
+        public AstTaskScriptProjectNode MaterializedScriptProject
         {
             get { return _materializedScriptProject; }
-            set { SetValue(ref _materializedScriptProject, value, "MaterializedScriptProject", ref _materializedScriptProjectSetCount); }
+            set
+            {
+                SetReference(ref _materializedScriptProject, value, "MaterializedScriptProject", ref _materializedScriptProjectSetCount);
+                OnMaterializedScriptProjectChanged();
+            }
         }
+
+        partial void OnMaterializedScriptProjectChanged();
 
         [AstXNameBinding("ProjectCoreName", PropertyRole.Definition, SchemaType.Attribute, false)]
         public string ProjectCoreName
@@ -79,14 +85,14 @@ namespace Ixvatro.Languages.Biml.Task
 
         public override string GetSchemaLocalName()
         {
-            return "ScriptTask";
+            return "Script";
         }
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            if (attribute.Name == "MaterializedScriptProject")
+            if (attribute.Name == "MaterializedScriptProjectName")
             {
-                ParseAttributeValue<string>(attribute, "MaterializedScriptProject", value => MaterializedScriptProject = value);
+                AddUnboundReference("MaterializedScriptProject", attribute, context);
                 return;
             }
 
@@ -116,10 +122,36 @@ namespace Ixvatro.Languages.Biml.Task
             base.ParseChild(child, context);
         }
 
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "MaterializedScriptProject")
+            {
+                AstTaskScriptProjectNode referenceValue = LookupReference<AstTaskScriptProjectNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    MaterializedScriptProject = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "MaterializedScriptProject")
+            {
+                MaterializedScriptProject = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "MaterializedScriptProject", MaterializedScriptProject, null);
+            EmitReferenceAttribute(builder, "MaterializedScriptProjectName", MaterializedScriptProject);
             EmitAttribute(builder, "ProjectCoreName", ProjectCoreName, null);
         }
 
@@ -157,6 +189,16 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (MaterializedScriptProject == null)
+            {
+                ReportRequired(validationReporter, "MaterializedScriptProject");
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
         {
             return new AstScriptTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
@@ -172,7 +214,7 @@ namespace Ixvatro.Languages.Biml.Task
                 throw new ArgumentException("Provided target node is not of the correct type.");
             }
 
-            result.MaterializedScriptProject = MaterializedScriptProject;
+            result.MaterializedScriptProject = DuplicateReference(MaterializedScriptProject, duplicateMapping);
             result.ProjectCoreName = ProjectCoreName;
             DuplicateCollection(ReadOnlyVariables, result.ReadOnlyVariables, duplicateMapping);
             DuplicateCollection(ReadWriteVariables, result.ReadWriteVariables, duplicateMapping);
@@ -200,7 +242,7 @@ namespace Ixvatro.Languages.Biml.Task
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MaterializedScriptProject", MaterializedScriptProject, null);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "MaterializedScriptProject", MaterializedScriptProject);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ProjectCoreName", ProjectCoreName, null);
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ReadOnlyVariables", ReadOnlyVariables);
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ReadWriteVariables", ReadWriteVariables);
@@ -214,7 +256,7 @@ namespace Ixvatro.Languages.Biml.Task
                 return false;
             }
 
-            return Equals(MaterializedScriptProject, node.MaterializedScriptProject)
+            return ReferenceStructureEquals(MaterializedScriptProject, node.MaterializedScriptProject)
                 && Equals(ProjectCoreName, node.ProjectCoreName)
                 && CollectionStructureEquals(ReadOnlyVariables, node.ReadOnlyVariables)
                 && CollectionStructureEquals(ReadWriteVariables, node.ReadWriteVariables);

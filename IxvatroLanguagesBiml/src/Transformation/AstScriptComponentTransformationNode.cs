@@ -32,46 +32,34 @@ namespace Ixvatro.Languages.Biml.Transformation
 {
     public partial class AstScriptComponentTransformationNode : AstSingleInTransformationNode
     {
-        private string _materializedScriptProject;
+        private AstComponentScriptProjectNode _materializedScriptProject;
         private int _materializedScriptProjectSetCount;
         private string _projectCoreName;
         private int _projectCoreNameSetCount;
-        private bool _readOnlyVariables;
-        private int _readOnlyVariablesSetCount;
-        private bool _readWriteVariables;
-        private int _readWriteVariablesSetCount;
 
         public AstScriptComponentTransformationNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
         }
 
-        [AstXNameBinding("MaterializedScriptProject", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string MaterializedScriptProject
+        [AstXNameBinding("MaterializedScriptProjectName", PropertyRole.Reference, SchemaType.Attribute, true)]
+        public AstComponentScriptProjectNode MaterializedScriptProject
         {
             get { return _materializedScriptProject; }
-            set { SetValue(ref _materializedScriptProject, value, "MaterializedScriptProject", ref _materializedScriptProjectSetCount); }
+            set
+            {
+                SetReference(ref _materializedScriptProject, value, "MaterializedScriptProject", ref _materializedScriptProjectSetCount);
+                OnMaterializedScriptProjectChanged();
+            }
         }
+
+        partial void OnMaterializedScriptProjectChanged();
 
         [AstXNameBinding("ProjectCoreName", PropertyRole.Definition, SchemaType.Attribute, false)]
         public string ProjectCoreName
         {
             get { return _projectCoreName; }
             set { SetValue(ref _projectCoreName, value, "ProjectCoreName", ref _projectCoreNameSetCount); }
-        }
-
-        [AstXNameBinding("ReadOnlyVariables", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool ReadOnlyVariables
-        {
-            get { return _readOnlyVariables; }
-            set { SetValue(ref _readOnlyVariables, value, "ReadOnlyVariables", ref _readOnlyVariablesSetCount); }
-        }
-
-        [AstXNameBinding("ReadWriteVariables", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool ReadWriteVariables
-        {
-            get { return _readWriteVariables; }
-            set { SetValue(ref _readWriteVariables, value, "ReadWriteVariables", ref _readWriteVariablesSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -86,9 +74,9 @@ namespace Ixvatro.Languages.Biml.Transformation
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            if (attribute.Name == "MaterializedScriptProject")
+            if (attribute.Name == "MaterializedScriptProjectName")
             {
-                ParseAttributeValue<string>(attribute, "MaterializedScriptProject", value => MaterializedScriptProject = value);
+                AddUnboundReference("MaterializedScriptProject", attribute, context);
                 return;
             }
 
@@ -98,28 +86,50 @@ namespace Ixvatro.Languages.Biml.Transformation
                 return;
             }
 
-            if (attribute.Name == "ReadOnlyVariables")
-            {
-                ParseAttributeValue<bool>(attribute, "ReadOnlyVariables", value => ReadOnlyVariables = value);
-                return;
-            }
-
-            if (attribute.Name == "ReadWriteVariables")
-            {
-                ParseAttributeValue<bool>(attribute, "ReadWriteVariables", value => ReadWriteVariables = value);
-                return;
-            }
-
             base.ParseAttribute(attribute, context);
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "MaterializedScriptProject")
+            {
+                AstComponentScriptProjectNode referenceValue = LookupReference<AstComponentScriptProjectNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    MaterializedScriptProject = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "MaterializedScriptProject")
+            {
+                MaterializedScriptProject = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
         }
 
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "MaterializedScriptProject", MaterializedScriptProject, null);
+            EmitReferenceAttribute(builder, "MaterializedScriptProjectName", MaterializedScriptProject);
             EmitAttribute(builder, "ProjectCoreName", ProjectCoreName, null);
-            EmitAttribute(builder, "ReadOnlyVariables", ReadOnlyVariables, default(bool));
-            EmitAttribute(builder, "ReadWriteVariables", ReadWriteVariables, default(bool));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (MaterializedScriptProject == null)
+            {
+                ReportRequired(validationReporter, "MaterializedScriptProject");
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -138,10 +148,8 @@ namespace Ixvatro.Languages.Biml.Transformation
                 throw new ArgumentException("Provided target node is not of the correct type.");
             }
 
-            result.MaterializedScriptProject = MaterializedScriptProject;
+            result.MaterializedScriptProject = DuplicateReference(MaterializedScriptProject, duplicateMapping);
             result.ProjectCoreName = ProjectCoreName;
-            result.ReadOnlyVariables = ReadOnlyVariables;
-            result.ReadWriteVariables = ReadWriteVariables;
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -153,10 +161,6 @@ namespace Ixvatro.Languages.Biml.Transformation
                     return MaterializedScriptProject;
                 case "ProjectCoreName":
                     return ProjectCoreName;
-                case "ReadOnlyVariables":
-                    return ReadOnlyVariables;
-                case "ReadWriteVariables":
-                    return ReadWriteVariables;
                 default:
                     return base.GetPropertyValue(propertyName);
             }
@@ -166,10 +170,8 @@ namespace Ixvatro.Languages.Biml.Transformation
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MaterializedScriptProject", MaterializedScriptProject, null);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "MaterializedScriptProject", MaterializedScriptProject);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ProjectCoreName", ProjectCoreName, null);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ReadOnlyVariables", ReadOnlyVariables, default(bool));
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ReadWriteVariables", ReadWriteVariables, default(bool));
         }
 
         public override bool StructureEquals(object value)
@@ -180,10 +182,8 @@ namespace Ixvatro.Languages.Biml.Transformation
                 return false;
             }
 
-            return Equals(MaterializedScriptProject, node.MaterializedScriptProject)
-                && Equals(ProjectCoreName, node.ProjectCoreName)
-                && Equals(ReadOnlyVariables, node.ReadOnlyVariables)
-                && Equals(ReadWriteVariables, node.ReadWriteVariables);
+            return ReferenceStructureEquals(MaterializedScriptProject, node.MaterializedScriptProject)
+                && Equals(ProjectCoreName, node.ProjectCoreName);
         }
     }
 }

@@ -22,23 +22,18 @@ using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
-using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
 using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
 
-namespace Ixvatro.Languages.Biml.Task
+namespace Ixvatro.Languages.Biml.Script
 {
     public partial class AstTaskScriptProjectNode : AstScriptProjectNode
     {
-        private string _entryPoint;
+        private string _entryPoint = "Main";
         private int _entryPointSetCount;
-        private VulcanCollection<AstScriptProjectFileBaseNode> _files;
-        private ScriptProjectLanguage _scriptLanguage;
-        private int _scriptLanguageSetCount;
-        private int _targetFrameworkVersion;
-        private int _targetFrameworkVersionSetCount;
         private int _vstaMajorVersion;
         private int _vstaMajorVersionSetCount;
         private int _vstaMinorVersion;
@@ -47,7 +42,6 @@ namespace Ixvatro.Languages.Biml.Task
         public AstTaskScriptProjectNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
-            _files = CreateCollection<AstScriptProjectFileBaseNode>("Files");
         }
 
         [AstXNameBinding("EntryPoint", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -55,25 +49,6 @@ namespace Ixvatro.Languages.Biml.Task
         {
             get { return _entryPoint; }
             set { SetValue(ref _entryPoint, value, "EntryPoint", ref _entryPointSetCount); }
-        }
-
-        public VulcanCollection<AstScriptProjectFileBaseNode> Files
-        {
-            get { return _files; }
-        }
-
-        [AstXNameBinding("ScriptLanguage", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public ScriptProjectLanguage ScriptLanguage
-        {
-            get { return _scriptLanguage; }
-            set { SetValue(ref _scriptLanguage, value, "ScriptLanguage", ref _scriptLanguageSetCount); }
-        }
-
-        [AstXNameBinding("TargetFrameworkVersion", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public int TargetFrameworkVersion
-        {
-            get { return _targetFrameworkVersion; }
-            set { SetValue(ref _targetFrameworkVersion, value, "TargetFrameworkVersion", ref _targetFrameworkVersionSetCount); }
         }
 
         [AstXNameBinding("VstaMajorVersion", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -108,18 +83,6 @@ namespace Ixvatro.Languages.Biml.Task
                 return;
             }
 
-            if (attribute.Name == "ScriptLanguage")
-            {
-                ParseAttributeValue<ScriptProjectLanguage>(attribute, "ScriptLanguage", value => ScriptLanguage = value);
-                return;
-            }
-
-            if (attribute.Name == "TargetFrameworkVersion")
-            {
-                ParseAttributeValue<int>(attribute, "TargetFrameworkVersion", value => TargetFrameworkVersion = value);
-                return;
-            }
-
             if (attribute.Name == "VstaMajorVersion")
             {
                 ParseAttributeValue<int>(attribute, "VstaMajorVersion", value => VstaMajorVersion = value);
@@ -135,50 +98,12 @@ namespace Ixvatro.Languages.Biml.Task
             base.ParseAttribute(attribute, context);
         }
 
-        protected override void ParseChild(XElement child, ParserContext context)
-        {
-            if (IsElement(child, "Files", context))
-            {
-                ParseCollection<AstScriptProjectFileBaseNode>(child, Files, context, elementName => null);
-                return;
-            }
-
-            base.ParseChild(child, context);
-        }
-
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "EntryPoint", EntryPoint, null);
-            EmitAttribute(builder, "ScriptLanguage", ScriptLanguage, default(ScriptProjectLanguage));
-            EmitAttribute(builder, "TargetFrameworkVersion", TargetFrameworkVersion, default(int));
+            EmitAttribute(builder, "EntryPoint", EntryPoint, "Main");
             EmitAttribute(builder, "VstaMajorVersion", VstaMajorVersion, default(int));
             EmitAttribute(builder, "VstaMinorVersion", VstaMinorVersion, default(int));
-        }
-
-        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
-        {
-            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
-            hasChildren = EmitCollection(builder, indentCount, "Files", Files) || hasChildren;
-            return hasChildren;
-        }
-
-        protected override bool HasAnyBimlChildNodes()
-        {
-            return Files.Count > 0 || base.HasAnyBimlChildNodes();
-        }
-
-        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
-        {
-            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            if (_files != null)
-            {
-                foreach (AstScriptProjectFileBaseNode item in _files)
-                {
-                    list.Add(item);
-                }
-            }
-            return list;
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -198,9 +123,6 @@ namespace Ixvatro.Languages.Biml.Task
             }
 
             result.EntryPoint = EntryPoint;
-            DuplicateCollection(Files, result.Files, duplicateMapping);
-            result.ScriptLanguage = ScriptLanguage;
-            result.TargetFrameworkVersion = TargetFrameworkVersion;
             result.VstaMajorVersion = VstaMajorVersion;
             result.VstaMinorVersion = VstaMinorVersion;
         }
@@ -212,12 +134,6 @@ namespace Ixvatro.Languages.Biml.Task
             {
                 case "EntryPoint":
                     return EntryPoint;
-                case "Files":
-                    return Files;
-                case "ScriptLanguage":
-                    return ScriptLanguage;
-                case "TargetFrameworkVersion":
-                    return TargetFrameworkVersion;
                 case "VstaMajorVersion":
                     return VstaMajorVersion;
                 case "VstaMinorVersion":
@@ -231,10 +147,7 @@ namespace Ixvatro.Languages.Biml.Task
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EntryPoint", EntryPoint, null);
-            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Files", Files);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ScriptLanguage", ScriptLanguage, default(ScriptProjectLanguage));
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TargetFrameworkVersion", TargetFrameworkVersion, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EntryPoint", EntryPoint, "Main");
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "VstaMajorVersion", VstaMajorVersion, default(int));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "VstaMinorVersion", VstaMinorVersion, default(int));
         }
@@ -248,9 +161,6 @@ namespace Ixvatro.Languages.Biml.Task
             }
 
             return Equals(EntryPoint, node.EntryPoint)
-                && CollectionStructureEquals(Files, node.Files)
-                && Equals(ScriptLanguage, node.ScriptLanguage)
-                && Equals(TargetFrameworkVersion, node.TargetFrameworkVersion)
                 && Equals(VstaMajorVersion, node.VstaMajorVersion)
                 && Equals(VstaMinorVersion, node.VstaMinorVersion);
         }

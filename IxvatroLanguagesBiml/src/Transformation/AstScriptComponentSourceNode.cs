@@ -25,10 +25,10 @@ using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
 using Ixvatro.Languages.Biml.Tabular;
-using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation.Destination;
 
-namespace Ixvatro.Languages.Biml.Task
+namespace Ixvatro.Languages.Biml.Transformation
 {
     public partial class AstScriptComponentSourceNode : AstSourceTransformationNode
     {
@@ -36,17 +36,13 @@ namespace Ixvatro.Languages.Biml.Task
         private int _materializedScriptProjectSetCount;
         private string _projectCoreName;
         private int _projectCoreNameSetCount;
-        private bool _readOnlyVariables;
-        private int _readOnlyVariablesSetCount;
-        private bool _readWriteVariables;
-        private int _readWriteVariablesSetCount;
 
         public AstScriptComponentSourceNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
         }
 
-        [AstXNameBinding("MaterializedScriptProjectName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        [AstXNameBinding("MaterializedScriptProjectName", PropertyRole.Reference, SchemaType.Attribute, true)]
         public AstComponentScriptProjectNode MaterializedScriptProject
         {
             get { return _materializedScriptProject; }
@@ -64,20 +60,6 @@ namespace Ixvatro.Languages.Biml.Task
         {
             get { return _projectCoreName; }
             set { SetValue(ref _projectCoreName, value, "ProjectCoreName", ref _projectCoreNameSetCount); }
-        }
-
-        [AstXNameBinding("ReadOnlyVariables", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool ReadOnlyVariables
-        {
-            get { return _readOnlyVariables; }
-            set { SetValue(ref _readOnlyVariables, value, "ReadOnlyVariables", ref _readOnlyVariablesSetCount); }
-        }
-
-        [AstXNameBinding("ReadWriteVariables", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool ReadWriteVariables
-        {
-            get { return _readWriteVariables; }
-            set { SetValue(ref _readWriteVariables, value, "ReadWriteVariables", ref _readWriteVariablesSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -101,18 +83,6 @@ namespace Ixvatro.Languages.Biml.Task
             if (attribute.Name == "ProjectCoreName")
             {
                 ParseAttributeValue<string>(attribute, "ProjectCoreName", value => ProjectCoreName = value);
-                return;
-            }
-
-            if (attribute.Name == "ReadOnlyVariables")
-            {
-                ParseAttributeValue<bool>(attribute, "ReadOnlyVariables", value => ReadOnlyVariables = value);
-                return;
-            }
-
-            if (attribute.Name == "ReadWriteVariables")
-            {
-                ParseAttributeValue<bool>(attribute, "ReadWriteVariables", value => ReadWriteVariables = value);
                 return;
             }
 
@@ -150,8 +120,16 @@ namespace Ixvatro.Languages.Biml.Task
             base.GetBimlAttributeFragment(builder);
             EmitReferenceAttribute(builder, "MaterializedScriptProjectName", MaterializedScriptProject);
             EmitAttribute(builder, "ProjectCoreName", ProjectCoreName, null);
-            EmitAttribute(builder, "ReadOnlyVariables", ReadOnlyVariables, default(bool));
-            EmitAttribute(builder, "ReadWriteVariables", ReadWriteVariables, default(bool));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (MaterializedScriptProject == null)
+            {
+                ReportRequired(validationReporter, "MaterializedScriptProject");
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -172,8 +150,6 @@ namespace Ixvatro.Languages.Biml.Task
 
             result.MaterializedScriptProject = DuplicateReference(MaterializedScriptProject, duplicateMapping);
             result.ProjectCoreName = ProjectCoreName;
-            result.ReadOnlyVariables = ReadOnlyVariables;
-            result.ReadWriteVariables = ReadWriteVariables;
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -185,10 +161,6 @@ namespace Ixvatro.Languages.Biml.Task
                     return MaterializedScriptProject;
                 case "ProjectCoreName":
                     return ProjectCoreName;
-                case "ReadOnlyVariables":
-                    return ReadOnlyVariables;
-                case "ReadWriteVariables":
-                    return ReadWriteVariables;
                 default:
                     return base.GetPropertyValue(propertyName);
             }
@@ -200,8 +172,6 @@ namespace Ixvatro.Languages.Biml.Task
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "MaterializedScriptProject", MaterializedScriptProject);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ProjectCoreName", ProjectCoreName, null);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ReadOnlyVariables", ReadOnlyVariables, default(bool));
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ReadWriteVariables", ReadWriteVariables, default(bool));
         }
 
         public override bool StructureEquals(object value)
@@ -213,9 +183,7 @@ namespace Ixvatro.Languages.Biml.Task
             }
 
             return ReferenceStructureEquals(MaterializedScriptProject, node.MaterializedScriptProject)
-                && Equals(ProjectCoreName, node.ProjectCoreName)
-                && Equals(ReadOnlyVariables, node.ReadOnlyVariables)
-                && Equals(ReadWriteVariables, node.ReadWriteVariables);
+                && Equals(ProjectCoreName, node.ProjectCoreName);
         }
     }
 }
