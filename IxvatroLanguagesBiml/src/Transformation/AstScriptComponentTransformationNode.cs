@@ -36,10 +36,14 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _materializedScriptProjectSetCount;
         private string _projectCoreName;
         private int _projectCoreNameSetCount;
+        private VulcanCollection<AstVariableResourceNode> _readOnlyVariables;
+        private VulcanCollection<AstVariableResourceNode> _readWriteVariables;
 
         public AstScriptComponentTransformationNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _readOnlyVariables = CreateCollection<AstVariableResourceNode>("ReadOnlyVariables");
+            _readWriteVariables = CreateCollection<AstVariableResourceNode>("ReadWriteVariables");
         }
 
         [AstXNameBinding("MaterializedScriptProjectName", PropertyRole.Reference, SchemaType.Attribute, true)]
@@ -60,6 +64,18 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             get { return _projectCoreName; }
             set { SetValue(ref _projectCoreName, value, "ProjectCoreName", ref _projectCoreNameSetCount); }
+        }
+
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstVariableResourceNode> ReadOnlyVariables
+        {
+            get { return _readOnlyVariables; }
+        }
+
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstVariableResourceNode> ReadWriteVariables
+        {
+            get { return _readWriteVariables; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -87,6 +103,23 @@ namespace Ixvatro.Languages.Biml.Transformation
             }
 
             base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "ReadOnlyVariables", context))
+            {
+                ParseCollection<AstVariableResourceNode>(child, ReadOnlyVariables, context, elementName => elementName == "VariableInput" ? new AstVariableResourceNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "ReadWriteVariables", context))
+            {
+                ParseCollection<AstVariableResourceNode>(child, ReadWriteVariables, context, elementName => elementName == "VariableInput" ? new AstVariableResourceNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
         }
 
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
@@ -122,6 +155,39 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "ProjectCoreName", ProjectCoreName, null);
         }
 
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "ReadOnlyVariables", ReadOnlyVariables) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "ReadWriteVariables", ReadWriteVariables) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return ReadOnlyVariables.Count > 0 || ReadWriteVariables.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_readOnlyVariables != null)
+            {
+                foreach (AstVariableResourceNode item in _readOnlyVariables)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_readWriteVariables != null)
+            {
+                foreach (AstVariableResourceNode item in _readWriteVariables)
+                {
+                    list.Add(item);
+                }
+            }
+            return list;
+        }
+
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void Validate(ValidationReporter validationReporter)
         {
@@ -150,6 +216,8 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             result.MaterializedScriptProject = DuplicateReference(MaterializedScriptProject, duplicateMapping);
             result.ProjectCoreName = ProjectCoreName;
+            DuplicateCollection(ReadOnlyVariables, result.ReadOnlyVariables, duplicateMapping);
+            DuplicateCollection(ReadWriteVariables, result.ReadWriteVariables, duplicateMapping);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -161,6 +229,10 @@ namespace Ixvatro.Languages.Biml.Transformation
                     return MaterializedScriptProject;
                 case "ProjectCoreName":
                     return ProjectCoreName;
+                case "ReadOnlyVariables":
+                    return ReadOnlyVariables;
+                case "ReadWriteVariables":
+                    return ReadWriteVariables;
                 default:
                     return base.GetPropertyValue(propertyName);
             }
@@ -172,6 +244,8 @@ namespace Ixvatro.Languages.Biml.Transformation
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "MaterializedScriptProject", MaterializedScriptProject);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ProjectCoreName", ProjectCoreName, null);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ReadOnlyVariables", ReadOnlyVariables);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ReadWriteVariables", ReadWriteVariables);
         }
 
         public override bool StructureEquals(object value)
@@ -183,7 +257,9 @@ namespace Ixvatro.Languages.Biml.Transformation
             }
 
             return ReferenceStructureEquals(MaterializedScriptProject, node.MaterializedScriptProject)
-                && Equals(ProjectCoreName, node.ProjectCoreName);
+                && Equals(ProjectCoreName, node.ProjectCoreName)
+                && CollectionStructureEquals(ReadOnlyVariables, node.ReadOnlyVariables)
+                && CollectionStructureEquals(ReadWriteVariables, node.ReadWriteVariables);
         }
     }
 }
