@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
@@ -107,7 +108,8 @@ namespace Ixvatro.Languages.Biml
             get { return _tables; }
         }
 
-        [AstXNameBinding("FlatFileFormat", PropertyRole.Definition, SchemaType.Child, false)]
+        [AstXNameBinding("FlatFileFormat", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileFormatNode))]
+        [AstXNameBinding("RawFileFormat", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstRawFileFormatNode))]
         public VulcanCollection<AstFileFormatBaseNode> FileFormats
         {
             get { return _fileFormats; }
@@ -196,7 +198,7 @@ namespace Ixvatro.Languages.Biml
 
             if (IsElement(child, "FileFormats", context))
             {
-                ParseCollection<AstFileFormatBaseNode>(child, FileFormats, context, elementName => elementName == "FlatFileFormat" ? new AstFlatFileFormatNode(this) : null);
+                ParseCollection<AstFileFormatBaseNode>(child, FileFormats, context, CreateAstFileFormatBaseNodeItem);
                 return;
             }
 
@@ -291,6 +293,19 @@ namespace Ixvatro.Languages.Biml
                     return new AstSqlServerDqsConnectionNode(this);
                 case "SqlServerManagementConnection":
                     return new AstSqlServerManagementConnectionNode(this);
+                default:
+                    return null;
+            }
+        }
+
+        private AstFileFormatBaseNode CreateAstFileFormatBaseNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "FlatFileFormat":
+                    return new AstFlatFileFormatNode(this);
+                case "RawFileFormat":
+                    return new AstRawFileFormatNode(this);
                 default:
                     return null;
             }

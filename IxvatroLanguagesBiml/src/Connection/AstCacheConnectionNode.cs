@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
@@ -34,7 +35,7 @@ namespace Ixvatro.Languages.Biml.Connection
     {
         private bool _persistFileConnection;
         private int _persistFileConnectionSetCount;
-        private AstFlatFileFormatNode _rawFileFormat;
+        private AstRawFileFormatNode _rawFileFormat;
         private int _rawFileFormatSetCount;
 
         public AstCacheConnectionNode(IFrameworkItem parentItem)
@@ -50,7 +51,7 @@ namespace Ixvatro.Languages.Biml.Connection
         }
 
         [AstXNameBinding("RawFileFormatName", PropertyRole.Reference, SchemaType.Attribute, false)]
-        public AstFlatFileFormatNode RawFileFormat
+        public AstRawFileFormatNode RawFileFormat
         {
             get { return _rawFileFormat; }
             set
@@ -93,7 +94,7 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (propertyName == "RawFileFormat")
             {
-                AstFlatFileFormatNode referenceValue = LookupReference<AstFlatFileFormatNode>(symbolTable, value);
+                AstRawFileFormatNode referenceValue = LookupReference<AstRawFileFormatNode>(symbolTable, value);
                 if (referenceValue != null)
                 {
                     RawFileFormat = referenceValue;

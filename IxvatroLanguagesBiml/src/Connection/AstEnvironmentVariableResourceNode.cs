@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
@@ -32,7 +33,7 @@ namespace Ixvatro.Languages.Biml.Connection
 {
     public partial class AstEnvironmentVariableResourceNode : AstTaskResourceNode
     {
-        private AstVariableNode _environmentVariable;
+        private string _environmentVariable;
         private int _environmentVariableSetCount;
 
         public AstEnvironmentVariableResourceNode(IFrameworkItem parentItem)
@@ -40,18 +41,12 @@ namespace Ixvatro.Languages.Biml.Connection
         {
         }
 
-        [AstXNameBinding("EnvironmentVariableName", PropertyRole.Reference, SchemaType.Attribute, false)]
-        public AstVariableNode EnvironmentVariable
+        [AstXNameBinding("EnvironmentVariable", PropertyRole.Definition, SchemaType.Attribute, true)]
+        public string EnvironmentVariable
         {
             get { return _environmentVariable; }
-            set
-            {
-                SetReference(ref _environmentVariable, value, "EnvironmentVariable", ref _environmentVariableSetCount);
-                OnEnvironmentVariableChanged();
-            }
+            set { SetValue(ref _environmentVariable, value, "EnvironmentVariable", ref _environmentVariableSetCount); }
         }
-
-        partial void OnEnvironmentVariableChanged();
 
         public static new string FriendlyTypeNameStatic
         {
@@ -65,45 +60,29 @@ namespace Ixvatro.Languages.Biml.Connection
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            if (attribute.Name == "EnvironmentVariableName")
+            if (attribute.Name == "EnvironmentVariable")
             {
-                AddUnboundReference("EnvironmentVariable", attribute, context);
+                ParseAttributeValue<string>(attribute, "EnvironmentVariable", value => EnvironmentVariable = value);
                 return;
             }
 
             base.ParseAttribute(attribute, context);
         }
 
-        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
-        {
-            if (propertyName == "EnvironmentVariable")
-            {
-                AstVariableNode referenceValue = LookupReference<AstVariableNode>(symbolTable, value);
-                if (referenceValue != null)
-                {
-                    EnvironmentVariable = referenceValue;
-                    return true;
-                }
-            }
-
-            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
-        }
-
-        [EditorBrowsable(EditorBrowsableState.Advanced)]
-        public override void ForceNull(string propertyName, int collectionIndex)
-        {
-            if (propertyName == "EnvironmentVariable")
-            {
-                EnvironmentVariable = null;
-            }
-
-            base.ForceNull(propertyName, collectionIndex);
-        }
-
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitReferenceAttribute(builder, "EnvironmentVariableName", EnvironmentVariable);
+            EmitAttribute(builder, "EnvironmentVariable", EnvironmentVariable, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (_environmentVariableSetCount < 1)
+            {
+                ReportRequired(validationReporter, "EnvironmentVariable");
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -122,7 +101,7 @@ namespace Ixvatro.Languages.Biml.Connection
                 throw new ArgumentException("Provided target node is not of the correct type.");
             }
 
-            result.EnvironmentVariable = DuplicateReference(EnvironmentVariable, duplicateMapping);
+            result.EnvironmentVariable = EnvironmentVariable;
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -141,7 +120,7 @@ namespace Ixvatro.Languages.Biml.Connection
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
-            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "EnvironmentVariable", EnvironmentVariable);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EnvironmentVariable", EnvironmentVariable, null);
         }
 
         public override bool StructureEquals(object value)
@@ -152,7 +131,7 @@ namespace Ixvatro.Languages.Biml.Connection
                 return false;
             }
 
-            return ReferenceStructureEquals(EnvironmentVariable, node.EnvironmentVariable);
+            return Equals(EnvironmentVariable, node.EnvironmentVariable);
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
@@ -27,24 +28,13 @@ using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
-using DbType = System.Data.DbType;
 
 namespace Ixvatro.Languages.Biml.Script
 {
-    public partial class AstComponentScriptProjectOutputBufferColumnNode : AstNamedNode
+    public partial class AstComponentScriptProjectOutputBufferColumnNode : AstDataflowColumnNode
     {
         private string _scriptColumnName;
         private int _scriptColumnNameSetCount;
-        private DbType _dataType = DbType.Int32;
-        private int _dataTypeSetCount;
-        private int _codePage;
-        private int _codePageSetCount;
-        private int _length;
-        private int _lengthSetCount;
-        private int _precision;
-        private int _precisionSetCount;
-        private int _scale;
-        private int _scaleSetCount;
         private int _sortKeyPosition;
         private int _sortKeyPositionSetCount;
         private List<ComparisonFlags> _comparisonFlags;
@@ -60,41 +50,6 @@ namespace Ixvatro.Languages.Biml.Script
         {
             get { return _scriptColumnName; }
             set { SetValue(ref _scriptColumnName, value, "ScriptColumnName", ref _scriptColumnNameSetCount); }
-        }
-
-        [AstXNameBinding("DataType", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public DbType DataType
-        {
-            get { return _dataType; }
-            set { SetValue(ref _dataType, value, "DataType", ref _dataTypeSetCount); }
-        }
-
-        [AstXNameBinding("CodePage", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public int CodePage
-        {
-            get { return _codePage; }
-            set { SetValue(ref _codePage, value, "CodePage", ref _codePageSetCount); }
-        }
-
-        [AstXNameBinding("Length", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public int Length
-        {
-            get { return _length; }
-            set { SetValue(ref _length, value, "Length", ref _lengthSetCount); }
-        }
-
-        [AstXNameBinding("Precision", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public int Precision
-        {
-            get { return _precision; }
-            set { SetValue(ref _precision, value, "Precision", ref _precisionSetCount); }
-        }
-
-        [AstXNameBinding("Scale", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public int Scale
-        {
-            get { return _scale; }
-            set { SetValue(ref _scale, value, "Scale", ref _scaleSetCount); }
         }
 
         [AstXNameBinding("SortKeyPosition", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -128,36 +83,6 @@ namespace Ixvatro.Languages.Biml.Script
                 return;
             }
 
-            if (attribute.Name == "DataType")
-            {
-                ParseAttributeValue<DbType>(attribute, "DataType", value => DataType = value);
-                return;
-            }
-
-            if (attribute.Name == "CodePage")
-            {
-                ParseAttributeValue<int>(attribute, "CodePage", value => CodePage = value);
-                return;
-            }
-
-            if (attribute.Name == "Length")
-            {
-                ParseAttributeValue<int>(attribute, "Length", value => Length = value);
-                return;
-            }
-
-            if (attribute.Name == "Precision")
-            {
-                ParseAttributeValue<int>(attribute, "Precision", value => Precision = value);
-                return;
-            }
-
-            if (attribute.Name == "Scale")
-            {
-                ParseAttributeValue<int>(attribute, "Scale", value => Scale = value);
-                return;
-            }
-
             if (attribute.Name == "SortKeyPosition")
             {
                 ParseAttributeValue<int>(attribute, "SortKeyPosition", value => SortKeyPosition = value);
@@ -182,11 +107,6 @@ namespace Ixvatro.Languages.Biml.Script
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "ScriptColumnName", ScriptColumnName, null);
-            EmitAttribute(builder, "DataType", DataType, DbType.Int32);
-            EmitAttribute(builder, "CodePage", CodePage, default(int));
-            EmitAttribute(builder, "Length", Length, default(int));
-            EmitAttribute(builder, "Precision", Precision, default(int));
-            EmitAttribute(builder, "Scale", Scale, default(int));
             EmitAttribute(builder, "SortKeyPosition", SortKeyPosition, default(int));
         }
 
@@ -225,11 +145,6 @@ namespace Ixvatro.Languages.Biml.Script
             }
 
             result.ScriptColumnName = ScriptColumnName;
-            result.DataType = DataType;
-            result.CodePage = CodePage;
-            result.Length = Length;
-            result.Precision = Precision;
-            result.Scale = Scale;
             result.SortKeyPosition = SortKeyPosition;
             result.ComparisonFlags.Clear();
             result.ComparisonFlags.AddRange(ComparisonFlags);
@@ -242,16 +157,6 @@ namespace Ixvatro.Languages.Biml.Script
             {
                 case "ScriptColumnName":
                     return ScriptColumnName;
-                case "DataType":
-                    return DataType;
-                case "CodePage":
-                    return CodePage;
-                case "Length":
-                    return Length;
-                case "Precision":
-                    return Precision;
-                case "Scale":
-                    return Scale;
                 case "SortKeyPosition":
                     return SortKeyPosition;
                 case "ComparisonFlags":
@@ -266,11 +171,6 @@ namespace Ixvatro.Languages.Biml.Script
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ScriptColumnName", ScriptColumnName, null);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DataType", DataType, DbType.Int32);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CodePage", CodePage, default(int));
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Length", Length, default(int));
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Precision", Precision, default(int));
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Scale", Scale, default(int));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SortKeyPosition", SortKeyPosition, default(int));
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ComparisonFlags", ComparisonFlags);
         }
@@ -284,11 +184,6 @@ namespace Ixvatro.Languages.Biml.Script
             }
 
             return Equals(ScriptColumnName, node.ScriptColumnName)
-                && Equals(DataType, node.DataType)
-                && Equals(CodePage, node.CodePage)
-                && Equals(Length, node.Length)
-                && Equals(Precision, node.Precision)
-                && Equals(Scale, node.Scale)
                 && Equals(SortKeyPosition, node.SortKeyPosition)
                 && System.Linq.Enumerable.SequenceEqual(ComparisonFlags, node.ComparisonFlags);
         }

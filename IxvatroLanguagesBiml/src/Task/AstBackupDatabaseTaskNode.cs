@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
@@ -34,7 +35,7 @@ namespace Ixvatro.Languages.Biml.Task
     {
         private BackupDatabaseTaskBackupAction _backupAction;
         private int _backupActionSetCount;
-        private string _backupCompressionOption;
+        private BackupDatabaseTaskBackupCompressionOption _backupCompressionOption = BackupDatabaseTaskBackupCompressionOption.Default;
         private int _backupCompressionOptionSetCount;
         private string _backupDestination;
         private int _backupDestinationSetCount;
@@ -78,7 +79,7 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [AstXNameBinding("BackupCompressionOption", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string BackupCompressionOption
+        public BackupDatabaseTaskBackupCompressionOption BackupCompressionOption
         {
             get { return _backupCompressionOption; }
             set { SetValue(ref _backupCompressionOption, value, "BackupCompressionOption", ref _backupCompressionOptionSetCount); }
@@ -206,7 +207,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "BackupCompressionOption")
             {
-                ParseAttributeValue<string>(attribute, "BackupCompressionOption", value => BackupCompressionOption = value);
+                ParseAttributeValue<BackupDatabaseTaskBackupCompressionOption>(attribute, "BackupCompressionOption", value => BackupCompressionOption = value);
                 return;
             }
 
@@ -332,7 +333,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "BackupAction", BackupAction, default(BackupDatabaseTaskBackupAction));
-            EmitAttribute(builder, "BackupCompressionOption", BackupCompressionOption, null);
+            EmitAttribute(builder, "BackupCompressionOption", BackupCompressionOption, BackupDatabaseTaskBackupCompressionOption.Default);
             EmitAttribute(builder, "BackupDestination", BackupDestination, null);
             EmitAttribute(builder, "BackupDeviceType", BackupDeviceType, default(BackupDatabaseTaskDevice));
             EmitAttribute(builder, "BackupTailLog", BackupTailLog, null);
@@ -449,7 +450,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BackupAction", BackupAction, default(BackupDatabaseTaskBackupAction));
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BackupCompressionOption", BackupCompressionOption, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BackupCompressionOption", BackupCompressionOption, BackupDatabaseTaskBackupCompressionOption.Default);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BackupDestination", BackupDestination, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BackupDeviceType", BackupDeviceType, default(BackupDatabaseTaskDevice));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BackupTailLog", BackupTailLog, null);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
@@ -76,7 +77,6 @@ namespace Ixvatro.Languages.Biml.Task
         [AstXNameBinding("ForEachAzureBlobLoop", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstForEachAzureBlobLoopNode))]
         [AstXNameBinding("ForEachFromVariableLoop", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstForEachFromVariableLoopNode))]
         [AstXNameBinding("ForEachHdfsLoop", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstForEachHdfsLoopNode))]
-        [AstXNameBinding("ForEachLoop", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstForEachLoopNode))]
         [AstXNameBinding("ForEachNodeListLoop", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstForEachNodeListLoopNode))]
         [AstXNameBinding("ForLoopContainerTask", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstForLoopContainerTaskNode))]
         [AstXNameBinding("AnalysisServicesProcessingTask", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAnalysisServicesProcessingTaskNode))]
@@ -200,8 +200,6 @@ namespace Ixvatro.Languages.Biml.Task
                     return new AstForEachFromVariableLoopNode(this);
                 case "ForEachHdfsLoop":
                     return new AstForEachHdfsLoopNode(this);
-                case "ForEachLoop":
-                    return new AstForEachLoopNode(this);
                 case "ForEachNodeListLoop":
                     return new AstForEachNodeListLoopNode(this);
                 case "ForLoopContainerTask":

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
@@ -34,8 +35,6 @@ namespace Ixvatro.Languages.Biml.Task
     {
         private AstConnectionBaseNode _connection;
         private int _connectionSetCount;
-        private string _directInput;
-        private int _directInputSetCount;
         private VulcanCollection<AstExecuteSqlParameterNode> _parameters;
         private string _sqlCommand;
         private int _sqlCommandSetCount;
@@ -58,13 +57,6 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         partial void OnConnectionChanged();
-
-        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false)]
-        public string DirectInput
-        {
-            get { return _directInput; }
-            set { SetValue(ref _directInput, value, "DirectInput", ref _directInputSetCount); }
-        }
 
         [AstXNameBinding("Parameter", PropertyRole.Definition, SchemaType.Child, false)]
         public VulcanCollection<AstExecuteSqlParameterNode> Parameters
@@ -108,14 +100,6 @@ namespace Ixvatro.Languages.Biml.Task
 
         protected override void ParseChild(XElement child, ParserContext context)
         {
-            if (IsElement(child, "DirectInput", context))
-            {
-                DirectInput = GetElementText(child);
-                child.AddAnnotation(this);
-                child.AddAnnotation("DirectInput");
-                return;
-            }
-
             if (IsElement(child, "Parameters", context))
             {
                 ParseCollection<AstExecuteSqlParameterNode>(child, Parameters, context, elementName => elementName == "Parameter" ? new AstExecuteSqlParameterNode(this) : null);
@@ -161,14 +145,13 @@ namespace Ixvatro.Languages.Biml.Task
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
-            hasChildren = EmitTextElement(builder, indentCount, "DirectInput", DirectInput) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "Parameters", Parameters) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return DirectInput != null || Parameters.Count > 0 || base.HasAnyBimlChildNodes();
+            return Parameters.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
@@ -211,7 +194,6 @@ namespace Ixvatro.Languages.Biml.Task
             }
 
             result.Connection = DuplicateReference(Connection, duplicateMapping);
-            result.DirectInput = DirectInput;
             DuplicateCollection(Parameters, result.Parameters, duplicateMapping);
             result.SqlCommand = SqlCommand;
         }
@@ -223,8 +205,6 @@ namespace Ixvatro.Languages.Biml.Task
             {
                 case "Connection":
                     return Connection;
-                case "DirectInput":
-                    return DirectInput;
                 case "Parameters":
                     return Parameters;
                 case "SqlCommand":
@@ -239,7 +219,6 @@ namespace Ixvatro.Languages.Biml.Task
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DirectInput", DirectInput, null);
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Parameters", Parameters);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SqlCommand", SqlCommand, null);
         }
@@ -253,7 +232,6 @@ namespace Ixvatro.Languages.Biml.Task
             }
 
             return ReferenceStructureEquals(Connection, node.Connection)
-                && Equals(DirectInput, node.DirectInput)
                 && CollectionStructureEquals(Parameters, node.Parameters)
                 && Equals(SqlCommand, node.SqlCommand);
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
@@ -30,11 +31,20 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Task
 {
-    public partial class AstForEachLoopNode : AstContainerTaskBaseNode
+    public abstract partial class AstForEachLoopNode : AstContainerTaskBaseNode
     {
-        public AstForEachLoopNode(IFrameworkItem parentItem)
+        private VulcanCollection<AstForEachVariableMappingNode> _variableMappings;
+
+        protected AstForEachLoopNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _variableMappings = CreateCollection<AstForEachVariableMappingNode>("VariableMappings");
+        }
+
+        [AstXNameBinding("VariableMapping", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstForEachVariableMappingNode> VariableMappings
+        {
+            get { return _variableMappings; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -42,15 +52,83 @@ namespace Ixvatro.Languages.Biml.Task
             get { return "AstForEachLoopNode"; }
         }
 
-        public override string GetSchemaLocalName()
+        protected override void ParseChild(XElement child, ParserContext context)
         {
-            return "ForEachLoop";
+            if (IsElement(child, "VariableMappings", context))
+            {
+                ParseCollection<AstForEachVariableMappingNode>(child, VariableMappings, context, elementName => elementName == "VariableMapping" ? new AstForEachVariableMappingNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "VariableMappings", VariableMappings) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return VariableMappings.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_variableMappings != null)
+            {
+                foreach (AstForEachVariableMappingNode item in _variableMappings)
+                {
+                    list.Add(item);
+                }
+            }
+            return list;
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
-        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
         {
-            return new AstForEachLoopNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstForEachLoopNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            DuplicateCollection(VariableMappings, result.VariableMappings, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "VariableMappings":
+                    return VariableMappings;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "VariableMappings", VariableMappings);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstForEachLoopNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return CollectionStructureEquals(VariableMappings, node.VariableMappings);
         }
     }
 }

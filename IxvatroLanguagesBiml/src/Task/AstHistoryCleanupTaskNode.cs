@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
@@ -34,7 +35,7 @@ namespace Ixvatro.Languages.Biml.Task
     {
         private AstConnectionBaseNode _connection;
         private int _connectionSetCount;
-        private string _olderThanTimeUnitType;
+        private TimeUnit _olderThanTimeUnitType = TimeUnit.Week;
         private int _olderThanTimeUnitTypeSetCount;
         private int _olderThanTimeUnits;
         private int _olderThanTimeUnitsSetCount;
@@ -66,7 +67,7 @@ namespace Ixvatro.Languages.Biml.Task
         partial void OnConnectionChanged();
 
         [AstXNameBinding("OlderThanTimeUnitType", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string OlderThanTimeUnitType
+        public TimeUnit OlderThanTimeUnitType
         {
             get { return _olderThanTimeUnitType; }
             set { SetValue(ref _olderThanTimeUnitType, value, "OlderThanTimeUnitType", ref _olderThanTimeUnitTypeSetCount); }
@@ -127,7 +128,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "OlderThanTimeUnitType")
             {
-                ParseAttributeValue<string>(attribute, "OlderThanTimeUnitType", value => OlderThanTimeUnitType = value);
+                ParseAttributeValue<TimeUnit>(attribute, "OlderThanTimeUnitType", value => OlderThanTimeUnitType = value);
                 return;
             }
 
@@ -194,7 +195,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             base.GetBimlAttributeFragment(builder);
             EmitReferenceAttribute(builder, "ConnectionName", Connection);
-            EmitAttribute(builder, "OlderThanTimeUnitType", OlderThanTimeUnitType, null);
+            EmitAttribute(builder, "OlderThanTimeUnitType", OlderThanTimeUnitType, TimeUnit.Week);
             EmitAttribute(builder, "OlderThanTimeUnits", OlderThanTimeUnits, default(int));
             EmitAttribute(builder, "RemoveBackupRestoreHistory", RemoveBackupRestoreHistory, default(bool));
             EmitAttribute(builder, "RemoveDBMaintenanceHistory", RemoveDBMaintenanceHistory, default(bool));
@@ -256,7 +257,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "OlderThanTimeUnitType", OlderThanTimeUnitType, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "OlderThanTimeUnitType", OlderThanTimeUnitType, TimeUnit.Week);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "OlderThanTimeUnits", OlderThanTimeUnits, default(int));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "RemoveBackupRestoreHistory", RemoveBackupRestoreHistory, default(bool));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "RemoveDBMaintenanceHistory", RemoveDBMaintenanceHistory, default(bool));

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
@@ -42,7 +43,7 @@ namespace Ixvatro.Languages.Biml.Task
         private int _fileResourceSetCount;
         private string _fileTypeSelected;
         private int _fileTypeSelectedSetCount;
-        private string _olderThanTimeUnitType;
+        private TimeUnit _olderThanTimeUnitType = TimeUnit.Week;
         private int _olderThanTimeUnitTypeSetCount;
         private int _olderThanTimeUnits;
         private int _olderThanTimeUnitsSetCount;
@@ -96,7 +97,7 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [AstXNameBinding("OlderThanTimeUnitType", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string OlderThanTimeUnitType
+        public TimeUnit OlderThanTimeUnitType
         {
             get { return _olderThanTimeUnitType; }
             set { SetValue(ref _olderThanTimeUnitType, value, "OlderThanTimeUnitType", ref _olderThanTimeUnitTypeSetCount); }
@@ -160,7 +161,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "OlderThanTimeUnitType")
             {
-                ParseAttributeValue<string>(attribute, "OlderThanTimeUnitType", value => OlderThanTimeUnitType = value);
+                ParseAttributeValue<TimeUnit>(attribute, "OlderThanTimeUnitType", value => OlderThanTimeUnitType = value);
                 return;
             }
 
@@ -213,7 +214,7 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "DeleteFromAllBricks", DeleteFromAllBricks, default(bool));
             EmitAttribute(builder, "FileResource", FileResource, null);
             EmitAttribute(builder, "FileTypeSelected", FileTypeSelected, null);
-            EmitAttribute(builder, "OlderThanTimeUnitType", OlderThanTimeUnitType, null);
+            EmitAttribute(builder, "OlderThanTimeUnitType", OlderThanTimeUnitType, TimeUnit.Week);
             EmitAttribute(builder, "OlderThanTimeUnits", OlderThanTimeUnits, default(int));
             EmitAttribute(builder, "ServerVersion", ServerVersion, default(int));
         }
@@ -279,7 +280,7 @@ namespace Ixvatro.Languages.Biml.Task
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DeleteFromAllBricks", DeleteFromAllBricks, default(bool));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FileResource", FileResource, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FileTypeSelected", FileTypeSelected, null);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "OlderThanTimeUnitType", OlderThanTimeUnitType, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "OlderThanTimeUnitType", OlderThanTimeUnitType, TimeUnit.Week);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "OlderThanTimeUnits", OlderThanTimeUnits, default(int));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ServerVersion", ServerVersion, default(int));
         }

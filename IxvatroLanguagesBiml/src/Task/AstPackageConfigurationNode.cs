@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
@@ -35,7 +36,7 @@ namespace Ixvatro.Languages.Biml.Task
         private VulcanCollection<AstConfigurationValueNode> _configurationValues;
         private AstConnectionBaseNode _connection;
         private int _connectionSetCount;
-        private string _target;
+        private AstTaskResourceNode _target;
         private int _targetSetCount;
 
         public AstPackageConfigurationNode(IFrameworkItem parentItem)
@@ -63,11 +64,28 @@ namespace Ixvatro.Languages.Biml.Task
 
         partial void OnConnectionChanged();
 
-        [AstXNameBinding("Target", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string Target
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstDirectResourceNode))]
+        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
+        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstExternalFileResourceNode))]
+        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstFlatFileResourceNode))]
+        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
+        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
+        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstPackageResourceNode))]
+        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstPersistFileResourceNode))]
+        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstStringVariableResourceNode))]
+        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstVariableResourceNode))]
+        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstVariablesResourceNode))]
+        public AstTaskResourceNode Target
         {
             get { return _target; }
-            set { SetValue(ref _target, value, "Target", ref _targetSetCount); }
+            set { SetChild(ref _target, value, "Target", ref _targetSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -88,12 +106,6 @@ namespace Ixvatro.Languages.Biml.Task
                 return;
             }
 
-            if (attribute.Name == "Target")
-            {
-                ParseAttributeValue<string>(attribute, "Target", value => Target = value);
-                return;
-            }
-
             base.ParseAttribute(attribute, context);
         }
 
@@ -105,7 +117,58 @@ namespace Ixvatro.Languages.Biml.Task
                 return;
             }
 
+            if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
+            {
+                Target = ParseSingleton<AstTaskResourceNode>(child, "Target", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
             base.ParseChild(child, context);
+        }
+
+        private AstTaskResourceNode CreateAstTaskResourceNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "TableResource":
+                    return new AstTableResourceNode(this);
+                case "DirectInput":
+                    return new AstDirectResourceNode(this);
+                case "EnvironmentVariableResource":
+                    return new AstEnvironmentVariableResourceNode(this);
+                case "ExternalFileResource":
+                    return new AstExternalFileResourceNode(this);
+                case "FileNameFromVariableResource":
+                    return new AstFileNameFromVariableResourceNode(this);
+                case "FileInput":
+                    return new AstFileResourceNode(this);
+                case "FlatFileResource":
+                    return new AstFlatFileResourceNode(this);
+                case "HadoopScriptResource":
+                    return new AstHadoopScriptResourceNode(this);
+                case "IndirectFileResource":
+                    return new AstIndirectFileResourceNode(this);
+                case "IndirectSqlServerResource":
+                    return new AstIndirectSqlServerResourceNode(this);
+                case "MaintenanceCleanupFolderTaskResource":
+                    return new AstMaintenanceCleanupFolderTaskResourceNode(this);
+                case "PackageResource":
+                    return new AstPackageResourceNode(this);
+                case "PersistFileResource":
+                    return new AstPersistFileResourceNode(this);
+                case "StringVariableResource":
+                    return new AstStringVariableResourceNode(this);
+                case "TableFromVariableResource":
+                    return new AstTableFromVariableResourceNode(this);
+                case "UnmanagedTableResource":
+                    return new AstUnmanagedTableResourceNode(this);
+                case "VariableInput":
+                    return new AstVariableResourceNode(this);
+                case "VariablesResource":
+                    return new AstVariablesResourceNode(this);
+                default:
+                    return null;
+            }
         }
 
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
@@ -138,19 +201,19 @@ namespace Ixvatro.Languages.Biml.Task
         {
             base.GetBimlAttributeFragment(builder);
             EmitReferenceAttribute(builder, "ConnectionName", Connection);
-            EmitAttribute(builder, "Target", Target, null);
         }
 
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
             hasChildren = EmitCollection(builder, indentCount, "ConfigurationValues", ConfigurationValues) || hasChildren;
+            hasChildren = EmitChild(builder, indentCount, Target) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return ConfigurationValues.Count > 0 || base.HasAnyBimlChildNodes();
+            return ConfigurationValues.Count > 0 || Target != null || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
@@ -163,7 +226,21 @@ namespace Ixvatro.Languages.Biml.Task
                     list.Add(item);
                 }
             }
+            if (Target != null)
+            {
+                list.Add(Target);
+            }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (Target == null)
+            {
+                ReportRequired(validationReporter, "Target");
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -184,7 +261,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             DuplicateCollection(ConfigurationValues, result.ConfigurationValues, duplicateMapping);
             result.Connection = DuplicateReference(Connection, duplicateMapping);
-            result.Target = Target;
+            result.Target = DuplicateChild(Target, duplicateMapping);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -209,7 +286,7 @@ namespace Ixvatro.Languages.Biml.Task
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ConfigurationValues", ConfigurationValues);
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Target", Target, null);
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Target", Target);
         }
 
         public override bool StructureEquals(object value)
@@ -222,7 +299,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             return CollectionStructureEquals(ConfigurationValues, node.ConfigurationValues)
                 && ReferenceStructureEquals(Connection, node.Connection)
-                && Equals(Target, node.Target);
+                && ChildStructureEquals(Target, node.Target);
         }
     }
 }

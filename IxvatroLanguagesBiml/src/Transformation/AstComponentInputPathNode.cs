@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
@@ -30,7 +31,7 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Transformation
 {
-    public partial class AstComponentInputPathNode : AstNamedNode
+    public partial class AstComponentInputPathNode : AstDataflowInputPathNode
     {
         private string _errorOrTruncationOperation;
         private int _errorOrTruncationOperationSetCount;
@@ -114,7 +115,7 @@ namespace Ixvatro.Languages.Biml.Transformation
 
         public override string GetSchemaLocalName()
         {
-            return "ComponentInputPath";
+            return "InputPath";
         }
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
@@ -30,7 +31,7 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Transformation
 {
-    public partial class AstComponentOutputPathNode : AstNode
+    public partial class AstComponentOutputPathNode : AstDataflowOutputPathNode
     {
         private string _errorOrTruncationOperation;
         private int _errorOrTruncationOperationSetCount;
@@ -38,8 +39,6 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _errorRowDispositionSetCount;
         private int _exclusionGroup;
         private int _exclusionGroupSetCount;
-        private bool _isErrorOutput;
-        private int _isErrorOutputSetCount;
         private VulcanCollection<AstDataflowOutputColumnNode> _outputColumns;
         private string _synchronousInput;
         private int _synchronousInputSetCount;
@@ -75,13 +74,6 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             get { return _exclusionGroup; }
             set { SetValue(ref _exclusionGroup, value, "ExclusionGroup", ref _exclusionGroupSetCount); }
-        }
-
-        [AstXNameBinding("IsErrorOutput", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool IsErrorOutput
-        {
-            get { return _isErrorOutput; }
-            set { SetValue(ref _isErrorOutput, value, "IsErrorOutput", ref _isErrorOutputSetCount); }
         }
 
         [AstXNameBinding("DataflowOutputColumn", PropertyRole.Definition, SchemaType.Child, false)]
@@ -123,7 +115,7 @@ namespace Ixvatro.Languages.Biml.Transformation
 
         public override string GetSchemaLocalName()
         {
-            return "ComponentOutputPath";
+            return "OutputPath";
         }
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
@@ -143,12 +135,6 @@ namespace Ixvatro.Languages.Biml.Transformation
             if (attribute.Name == "ExclusionGroup")
             {
                 ParseAttributeValue<int>(attribute, "ExclusionGroup", value => ExclusionGroup = value);
-                return;
-            }
-
-            if (attribute.Name == "IsErrorOutput")
-            {
-                ParseAttributeValue<bool>(attribute, "IsErrorOutput", value => IsErrorOutput = value);
                 return;
             }
 
@@ -196,7 +182,6 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "ErrorOrTruncationOperation", ErrorOrTruncationOperation, null);
             EmitAttribute(builder, "ErrorRowDisposition", ErrorRowDisposition, default(ErrorRowDisposition));
             EmitAttribute(builder, "ExclusionGroup", ExclusionGroup, default(int));
-            EmitAttribute(builder, "IsErrorOutput", IsErrorOutput, default(bool));
             EmitAttribute(builder, "SynchronousInput", SynchronousInput, null);
             EmitAttribute(builder, "TruncationRowDisposition", TruncationRowDisposition, default(TruncationRowDisposition));
         }
@@ -261,7 +246,6 @@ namespace Ixvatro.Languages.Biml.Transformation
             result.ErrorOrTruncationOperation = ErrorOrTruncationOperation;
             result.ErrorRowDisposition = ErrorRowDisposition;
             result.ExclusionGroup = ExclusionGroup;
-            result.IsErrorOutput = IsErrorOutput;
             DuplicateCollection(OutputColumns, result.OutputColumns, duplicateMapping);
             result.SynchronousInput = SynchronousInput;
             result.TruncationRowDisposition = TruncationRowDisposition;
@@ -280,8 +264,6 @@ namespace Ixvatro.Languages.Biml.Transformation
                     return ErrorRowDisposition;
                 case "ExclusionGroup":
                     return ExclusionGroup;
-                case "IsErrorOutput":
-                    return IsErrorOutput;
                 case "OutputColumns":
                     return OutputColumns;
                 case "SynchronousInput":
@@ -304,7 +286,6 @@ namespace Ixvatro.Languages.Biml.Transformation
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ErrorOrTruncationOperation", ErrorOrTruncationOperation, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ErrorRowDisposition", ErrorRowDisposition, default(ErrorRowDisposition));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ExclusionGroup", ExclusionGroup, default(int));
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IsErrorOutput", IsErrorOutput, default(bool));
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "OutputColumns", OutputColumns);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SynchronousInput", SynchronousInput, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TruncationRowDisposition", TruncationRowDisposition, default(TruncationRowDisposition));
@@ -323,7 +304,6 @@ namespace Ixvatro.Languages.Biml.Transformation
             return Equals(ErrorOrTruncationOperation, node.ErrorOrTruncationOperation)
                 && Equals(ErrorRowDisposition, node.ErrorRowDisposition)
                 && Equals(ExclusionGroup, node.ExclusionGroup)
-                && Equals(IsErrorOutput, node.IsErrorOutput)
                 && CollectionStructureEquals(OutputColumns, node.OutputColumns)
                 && Equals(SynchronousInput, node.SynchronousInput)
                 && Equals(TruncationRowDisposition, node.TruncationRowDisposition)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
@@ -103,13 +104,13 @@ namespace Ixvatro.Languages.Biml.Transformation
             get { return _customProperties; }
         }
 
-        [AstXNameBinding("ComponentInputPath", PropertyRole.Definition, SchemaType.Child, false)]
+        [AstXNameBinding("InputPath", PropertyRole.Definition, SchemaType.Child, false)]
         public VulcanCollection<AstComponentInputPathNode> InputPaths
         {
             get { return _inputPaths; }
         }
 
-        [AstXNameBinding("ComponentOutputPath", PropertyRole.Definition, SchemaType.Child, false)]
+        [AstXNameBinding("OutputPath", PropertyRole.Definition, SchemaType.Child, false)]
         public VulcanCollection<AstComponentOutputPathNode> OutputPaths
         {
             get { return _outputPaths; }
@@ -176,13 +177,13 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (IsElement(child, "InputPaths", context))
             {
-                ParseCollection<AstComponentInputPathNode>(child, InputPaths, context, elementName => elementName == "ComponentInputPath" ? new AstComponentInputPathNode(this) : null);
+                ParseCollection<AstComponentInputPathNode>(child, InputPaths, context, elementName => elementName == "InputPath" ? new AstComponentInputPathNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "OutputPaths", context))
             {
-                ParseCollection<AstComponentOutputPathNode>(child, OutputPaths, context, elementName => elementName == "ComponentOutputPath" ? new AstComponentOutputPathNode(this) : null);
+                ParseCollection<AstComponentOutputPathNode>(child, OutputPaths, context, elementName => elementName == "OutputPath" ? new AstComponentOutputPathNode(this) : null);
                 return;
             }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
@@ -92,7 +93,7 @@ namespace Ixvatro.Languages.Biml.Transformation
             get { return _customProperties; }
         }
 
-        [AstXNameBinding("ComponentOutputPath", PropertyRole.Definition, SchemaType.Child, false)]
+        [AstXNameBinding("OutputPath", PropertyRole.Definition, SchemaType.Child, false)]
         public VulcanCollection<AstComponentOutputPathNode> OutputPaths
         {
             get { return _outputPaths; }
@@ -153,7 +154,7 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (IsElement(child, "OutputPaths", context))
             {
-                ParseCollection<AstComponentOutputPathNode>(child, OutputPaths, context, elementName => elementName == "ComponentOutputPath" ? new AstComponentOutputPathNode(this) : null);
+                ParseCollection<AstComponentOutputPathNode>(child, OutputPaths, context, elementName => elementName == "OutputPath" ? new AstComponentOutputPathNode(this) : null);
                 return;
             }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
@@ -30,28 +31,12 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Transformation
 {
-    public partial class AstExcelSourceNode : AstSourceTransformationNode
+    public partial class AstExcelSourceNode : AstOleDbSourceNode
     {
-        private AstConnectionNode _connection;
-        private int _connectionSetCount;
-
         public AstExcelSourceNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
         }
-
-        [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, true)]
-        public AstConnectionNode Connection
-        {
-            get { return _connection; }
-            set
-            {
-                SetReference(ref _connection, value, "Connection", ref _connectionSetCount);
-                OnConnectionChanged();
-            }
-        }
-
-        partial void OnConnectionChanged();
 
         public static new string FriendlyTypeNameStatic
         {
@@ -63,106 +48,10 @@ namespace Ixvatro.Languages.Biml.Transformation
             return "ExcelSource";
         }
 
-        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
-        {
-            if (attribute.Name == "ConnectionName")
-            {
-                AddUnboundReference("Connection", attribute, context);
-                return;
-            }
-
-            base.ParseAttribute(attribute, context);
-        }
-
-        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
-        {
-            if (propertyName == "Connection")
-            {
-                AstConnectionNode referenceValue = LookupReference<AstConnectionNode>(symbolTable, value);
-                if (referenceValue != null)
-                {
-                    Connection = referenceValue;
-                    return true;
-                }
-            }
-
-            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
-        }
-
-        [EditorBrowsable(EditorBrowsableState.Advanced)]
-        public override void ForceNull(string propertyName, int collectionIndex)
-        {
-            if (propertyName == "Connection")
-            {
-                Connection = null;
-            }
-
-            base.ForceNull(propertyName, collectionIndex);
-        }
-
-        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
-        {
-            base.GetBimlAttributeFragment(builder);
-            EmitReferenceAttribute(builder, "ConnectionName", Connection);
-        }
-
-        [EditorBrowsable(EditorBrowsableState.Advanced)]
-        public override void Validate(ValidationReporter validationReporter)
-        {
-            base.Validate(validationReporter);
-            if (Connection == null)
-            {
-                ReportRequired(validationReporter, "Connection");
-            }
-        }
-
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
         {
             return new AstExcelSourceNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
-        }
-
-        [EditorBrowsable(EditorBrowsableState.Advanced)]
-        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
-        {
-            base.DuplicateInto(targetItem, duplicateMapping);
-            var result = targetItem as AstExcelSourceNode;
-            if (result == null)
-            {
-                throw new ArgumentException("Provided target node is not of the correct type.");
-            }
-
-            result.Connection = DuplicateReference(Connection, duplicateMapping);
-        }
-
-        [EditorBrowsable(EditorBrowsableState.Advanced)]
-        public override object GetPropertyValue(string propertyName)
-        {
-            switch (propertyName)
-            {
-                case "Connection":
-                    return Connection;
-                default:
-                    return base.GetPropertyValue(propertyName);
-            }
-        }
-
-        [EditorBrowsable(EditorBrowsableState.Advanced)]
-        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
-        {
-            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
-            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
-        }
-
-        public override bool StructureEquals(object value)
-        {
-            var node = value as AstExcelSourceNode;
-            if (node == null || !base.StructureEquals(value))
-            {
-                return false;
-            }
-
-            return ReferenceStructureEquals(Connection, node.Connection);
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
@@ -32,7 +33,7 @@ namespace Ixvatro.Languages.Biml.Transformation
 {
     public partial class AstRawFileDestinationNode : AstSingleInTransformationNode
     {
-        private AstFlatFileFormatNode _rawFileFormat;
+        private AstRawFileFormatNode _rawFileFormat;
         private int _rawFileFormatSetCount;
         private RawFileDestinationWriteOption _writeOption = RawFileDestinationWriteOption.CreateAlways;
         private int _writeOptionSetCount;
@@ -43,7 +44,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [AstXNameBinding("RawFileFormatName", PropertyRole.Reference, SchemaType.Attribute, false)]
-        public AstFlatFileFormatNode RawFileFormat
+        public AstRawFileFormatNode RawFileFormat
         {
             get { return _rawFileFormat; }
             set
@@ -93,7 +94,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (propertyName == "RawFileFormat")
             {
-                AstFlatFileFormatNode referenceValue = LookupReference<AstFlatFileFormatNode>(symbolTable, value);
+                AstRawFileFormatNode referenceValue = LookupReference<AstRawFileFormatNode>(symbolTable, value);
                 if (referenceValue != null)
                 {
                     RawFileFormat = referenceValue;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
@@ -34,7 +35,7 @@ namespace Ixvatro.Languages.Biml.Transformation
     {
         private AstDataflowOutputPathNode _outputPath;
         private int _outputPathSetCount;
-        private AstFlatFileFormatNode _rawFileFormat;
+        private AstRawFileFormatNode _rawFileFormat;
         private int _rawFileFormatSetCount;
         private AstTaskResourceNode _source;
         private int _sourceSetCount;
@@ -55,7 +56,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [AstXNameBinding("RawFileFormatName", PropertyRole.Reference, SchemaType.Attribute, false)]
-        public AstFlatFileFormatNode RawFileFormat
+        public AstRawFileFormatNode RawFileFormat
         {
             get { return _rawFileFormat; }
             set
@@ -184,7 +185,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (propertyName == "RawFileFormat")
             {
-                AstFlatFileFormatNode referenceValue = LookupReference<AstFlatFileFormatNode>(symbolTable, value);
+                AstRawFileFormatNode referenceValue = LookupReference<AstRawFileFormatNode>(symbolTable, value);
                 if (referenceValue != null)
                 {
                     RawFileFormat = referenceValue;

@@ -16,6 +16,27 @@ namespace Ixvatro.Languages.Biml.Transformation
         public static readonly AstDataflowInputPathNode ImplicitInputPath = new AstDataflowInputPathNode(null);
 
         /// <summary>
+        /// Components are not containers, so nothing can be dropped onto one.
+        /// </summary>
+        public bool CanDropItemOfType(System.Type draggedItemType)
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// Automatic layout may move the anchors where paths leave and enter a component.
+        /// </summary>
+        public bool CanAutoLayoutMoveSinkAnchors
+        {
+            get { return true; }
+        }
+
+        public bool CanAutoLayoutMoveSourceAnchors
+        {
+            get { return true; }
+        }
+
+        /// <summary>
         /// The component's inputs, in the order its definition holds them.
         /// </summary>
         public VulcanCollection<AstDataflowInputPathNode> DataflowInputs

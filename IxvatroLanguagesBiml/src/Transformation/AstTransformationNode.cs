@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
@@ -30,7 +31,7 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Transformation
 {
-    public abstract partial class AstTransformationNode : AstNamedNode, IScopeBoundary
+    public abstract partial class AstTransformationNode : AstNamedNode, IDataflowItem, IScopeBoundary
     {
         private int _localeId = -1;
         private int _localeIdSetCount;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
@@ -34,7 +35,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
     {
         private AstDataflowOutputPathNode _changingAttributePath;
         private int _changingAttributePathSetCount;
-        private VulcanCollection<AstCharacterMapColumnNode> _columns;
+        private VulcanCollection<AstSlowlyChangingDimensionColumnNode> _columns;
         private AstConnectionBaseNode _connection;
         private int _connectionSetCount;
         private string _currentRowWhere;
@@ -47,7 +48,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         private int _historicalAttributePathSetCount;
         private string _inferredMemberPath;
         private int _inferredMemberPathSetCount;
-        private AstFlatFileFormatNode _rawFileFormat;
+        private AstRawFileFormatNode _rawFileFormat;
         private int _rawFileFormatSetCount;
         private AstVariableNode _variable;
         private int _variableSetCount;
@@ -57,7 +58,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         public AstSlowlyChangingDimensionNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
-            _columns = CreateCollection<AstCharacterMapColumnNode>("Columns");
+            _columns = CreateCollection<AstSlowlyChangingDimensionColumnNode>("Columns");
         }
 
         [AstXNameBinding("ChangingAttributePathName", PropertyRole.Reference, SchemaType.Attribute, false)]
@@ -74,7 +75,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         partial void OnChangingAttributePathChanged();
 
         [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false)]
-        public VulcanCollection<AstCharacterMapColumnNode> Columns
+        public VulcanCollection<AstSlowlyChangingDimensionColumnNode> Columns
         {
             get { return _columns; }
         }
@@ -140,7 +141,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         }
 
         [AstXNameBinding("RawFileFormatName", PropertyRole.Reference, SchemaType.Attribute, false)]
-        public AstFlatFileFormatNode RawFileFormat
+        public AstRawFileFormatNode RawFileFormat
         {
             get { return _rawFileFormat; }
             set
@@ -251,7 +252,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         {
             if (IsElement(child, "Columns", context))
             {
-                ParseCollection<AstCharacterMapColumnNode>(child, Columns, context, elementName => elementName == "Column" ? new AstCharacterMapColumnNode(this) : null);
+                ParseCollection<AstSlowlyChangingDimensionColumnNode>(child, Columns, context, elementName => elementName == "Column" ? new AstSlowlyChangingDimensionColumnNode(this) : null);
                 return;
             }
 
@@ -302,7 +303,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
             if (propertyName == "RawFileFormat")
             {
-                AstFlatFileFormatNode referenceValue = LookupReference<AstFlatFileFormatNode>(symbolTable, value);
+                AstRawFileFormatNode referenceValue = LookupReference<AstRawFileFormatNode>(symbolTable, value);
                 if (referenceValue != null)
                 {
                     RawFileFormat = referenceValue;
@@ -391,7 +392,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
             if (_columns != null)
             {
-                foreach (AstCharacterMapColumnNode item in _columns)
+                foreach (AstSlowlyChangingDimensionColumnNode item in _columns)
                 {
                     list.Add(item);
                 }

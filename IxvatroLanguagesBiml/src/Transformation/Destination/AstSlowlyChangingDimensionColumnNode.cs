@@ -1,0 +1,158 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Dataflow;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Markup;
+using Ixvatro.Flow.FlowFramework.Model;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Utility.Collections;
+using Ixvatro.Utility.Common;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
+using Ixvatro.Languages.Biml.DataFactory;
+using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
+using Ixvatro.Languages.Biml.FileFormat;
+using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
+using Ixvatro.Languages.Biml.Metadata;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Languages.Biml.Principal;
+using Ixvatro.Languages.Biml.Project;
+using Ixvatro.Languages.Biml.Script;
+using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Languages.Biml.Tabular;
+using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.Transformation;
+
+namespace Ixvatro.Languages.Biml.Transformation.Destination
+{
+    public partial class AstSlowlyChangingDimensionColumnNode : AstNode
+    {
+        private string _sourceColumn;
+        private int _sourceColumnSetCount;
+        private ScdColumnMappingType _mappingType = ScdColumnMappingType.FixedAttribute;
+        private int _mappingTypeSetCount;
+
+        public AstSlowlyChangingDimensionColumnNode(IFrameworkItem parentItem)
+            : base(parentItem)
+        {
+        }
+
+        [AstXNameBinding("SourceColumn", PropertyRole.Definition, SchemaType.Attribute, true)]
+        public string SourceColumn
+        {
+            get { return _sourceColumn; }
+            set { SetValue(ref _sourceColumn, value, "SourceColumn", ref _sourceColumnSetCount); }
+        }
+
+        [AstXNameBinding("MappingType", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public ScdColumnMappingType MappingType
+        {
+            get { return _mappingType; }
+            set { SetValue(ref _mappingType, value, "MappingType", ref _mappingTypeSetCount); }
+        }
+
+        public static new string FriendlyTypeNameStatic
+        {
+            get { return "AstSlowlyChangingDimensionColumnNode"; }
+        }
+
+        public override string GetSchemaLocalName()
+        {
+            return "Column";
+        }
+
+        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        {
+            if (attribute.Name == "SourceColumn")
+            {
+                ParseAttributeValue<string>(attribute, "SourceColumn", value => SourceColumn = value);
+                return;
+            }
+
+            if (attribute.Name == "MappingType")
+            {
+                ParseAttributeValue<ScdColumnMappingType>(attribute, "MappingType", value => MappingType = value);
+                return;
+            }
+
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
+        {
+            base.GetBimlAttributeFragment(builder);
+            EmitAttribute(builder, "SourceColumn", SourceColumn, null);
+            EmitAttribute(builder, "MappingType", MappingType, ScdColumnMappingType.FixedAttribute);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (_sourceColumnSetCount < 1)
+            {
+                ReportRequired(validationReporter, "SourceColumn");
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstSlowlyChangingDimensionColumnNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstSlowlyChangingDimensionColumnNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.SourceColumn = SourceColumn;
+            result.MappingType = MappingType;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "SourceColumn":
+                    return SourceColumn;
+                case "MappingType":
+                    return MappingType;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SourceColumn", SourceColumn, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MappingType", MappingType, ScdColumnMappingType.FixedAttribute);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstSlowlyChangingDimensionColumnNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return Equals(SourceColumn, node.SourceColumn)
+                && Equals(MappingType, node.MappingType);
+        }
+    }
+}
