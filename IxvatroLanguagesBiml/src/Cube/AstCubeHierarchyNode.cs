@@ -33,26 +33,26 @@ namespace Ixvatro.Languages.Biml.Cube
 {
     public partial class AstCubeHierarchyNode : AstNamedNode
     {
-        private AstDimensionHierarchyNode _hierarchy;
-        private int _hierarchySetCount;
+        private AstDimensionHierarchyNode _dimensionHierarchy;
+        private int _dimensionHierarchySetCount;
 
         public AstCubeHierarchyNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
         }
 
-        [AstXNameBinding("HierarchyName", PropertyRole.Reference, SchemaType.Attribute, true)]
-        public AstDimensionHierarchyNode Hierarchy
+        [AstXNameBinding("DimensionHierarchyName", PropertyRole.Reference, SchemaType.Attribute, true)]
+        public AstDimensionHierarchyNode DimensionHierarchy
         {
-            get { return _hierarchy; }
+            get { return _dimensionHierarchy; }
             set
             {
-                SetReference(ref _hierarchy, value, "Hierarchy", ref _hierarchySetCount);
-                OnHierarchyChanged();
+                SetReference(ref _dimensionHierarchy, value, "DimensionHierarchy", ref _dimensionHierarchySetCount);
+                OnDimensionHierarchyChanged();
             }
         }
 
-        partial void OnHierarchyChanged();
+        partial void OnDimensionHierarchyChanged();
 
         public static new string FriendlyTypeNameStatic
         {
@@ -66,9 +66,9 @@ namespace Ixvatro.Languages.Biml.Cube
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            if (attribute.Name == "HierarchyName")
+            if (attribute.Name == "DimensionHierarchyName")
             {
-                AddUnboundReference("Hierarchy", attribute, context);
+                AddUnboundReference("DimensionHierarchy", attribute, context);
                 return;
             }
 
@@ -77,12 +77,12 @@ namespace Ixvatro.Languages.Biml.Cube
 
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
         {
-            if (propertyName == "Hierarchy")
+            if (propertyName == "DimensionHierarchy")
             {
                 AstDimensionHierarchyNode referenceValue = LookupReference<AstDimensionHierarchyNode>(symbolTable, value);
                 if (referenceValue != null)
                 {
-                    Hierarchy = referenceValue;
+                    DimensionHierarchy = referenceValue;
                     return true;
                 }
             }
@@ -93,9 +93,9 @@ namespace Ixvatro.Languages.Biml.Cube
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void ForceNull(string propertyName, int collectionIndex)
         {
-            if (propertyName == "Hierarchy")
+            if (propertyName == "DimensionHierarchy")
             {
-                Hierarchy = null;
+                DimensionHierarchy = null;
             }
 
             base.ForceNull(propertyName, collectionIndex);
@@ -104,16 +104,16 @@ namespace Ixvatro.Languages.Biml.Cube
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitReferenceAttribute(builder, "HierarchyName", Hierarchy);
+            EmitReferenceAttribute(builder, "DimensionHierarchyName", DimensionHierarchy);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void Validate(ValidationReporter validationReporter)
         {
             base.Validate(validationReporter);
-            if (Hierarchy == null)
+            if (DimensionHierarchy == null)
             {
-                ReportRequired(validationReporter, "Hierarchy");
+                ReportRequired(validationReporter, "DimensionHierarchy");
             }
         }
 
@@ -133,7 +133,7 @@ namespace Ixvatro.Languages.Biml.Cube
                 throw new ArgumentException("Provided target node is not of the correct type.");
             }
 
-            result.Hierarchy = DuplicateReference(Hierarchy, duplicateMapping);
+            result.DimensionHierarchy = DuplicateReference(DimensionHierarchy, duplicateMapping);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -141,8 +141,8 @@ namespace Ixvatro.Languages.Biml.Cube
         {
             switch (propertyName)
             {
-                case "Hierarchy":
-                    return Hierarchy;
+                case "DimensionHierarchy":
+                    return DimensionHierarchy;
                 default:
                     return base.GetPropertyValue(propertyName);
             }
@@ -152,7 +152,7 @@ namespace Ixvatro.Languages.Biml.Cube
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
-            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Hierarchy", Hierarchy);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "DimensionHierarchy", DimensionHierarchy);
         }
 
         public override bool StructureEquals(object value)
@@ -163,7 +163,7 @@ namespace Ixvatro.Languages.Biml.Cube
                 return false;
             }
 
-            return ReferenceStructureEquals(Hierarchy, node.Hierarchy);
+            return ReferenceStructureEquals(DimensionHierarchy, node.DimensionHierarchy);
         }
     }
 }

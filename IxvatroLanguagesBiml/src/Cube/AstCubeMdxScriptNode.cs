@@ -33,19 +33,18 @@ namespace Ixvatro.Languages.Biml.Cube
 {
     public partial class AstCubeMdxScriptNode : AstNamedNode
     {
-        private string _script;
-        private int _scriptSetCount;
+        private VulcanCollection<AstMdxScriptItemBaseNode> _mdxScriptItems;
 
         public AstCubeMdxScriptNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _mdxScriptItems = CreateCollection<AstMdxScriptItemBaseNode>("MdxScriptItems");
         }
 
-        [AstXNameBinding("__self", PropertyRole.Definition, SchemaType.Self, false)]
-        public string Script
+        [AstXNameBinding("CalculatedMember", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstMdxScriptItemBaseNode> MdxScriptItems
         {
-            get { return _script; }
-            set { SetValue(ref _script, value, "Script", ref _scriptSetCount); }
+            get { return _mdxScriptItems; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -58,22 +57,40 @@ namespace Ixvatro.Languages.Biml.Cube
             return "MdxScript";
         }
 
-        protected override void ParseSelf(XElement selfElement, ParserContext context)
+        protected override void ParseChild(XElement child, ParserContext context)
         {
-            Script = GetElementText(selfElement);
-            selfElement.AddAnnotation(this);
-            selfElement.AddAnnotation("Script");
-            base.ParseSelf(selfElement, context);
+            if (IsElement(child, "MdxScriptItems", context))
+            {
+                ParseCollection<AstMdxScriptItemBaseNode>(child, MdxScriptItems, context, elementName => elementName == "CalculatedMember" ? new AstCalculatedMemberNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
         }
 
-        protected override string GetBimlText()
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
         {
-            return Script;
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "MdxScriptItems", MdxScriptItems) || hasChildren;
+            return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return Script != null || base.HasAnyBimlChildNodes();
+            return MdxScriptItems.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_mdxScriptItems != null)
+            {
+                foreach (AstMdxScriptItemBaseNode item in _mdxScriptItems)
+                {
+                    list.Add(item);
+                }
+            }
+            return list;
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -92,7 +109,7 @@ namespace Ixvatro.Languages.Biml.Cube
                 throw new ArgumentException("Provided target node is not of the correct type.");
             }
 
-            result.Script = Script;
+            DuplicateCollection(MdxScriptItems, result.MdxScriptItems, duplicateMapping);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -100,8 +117,8 @@ namespace Ixvatro.Languages.Biml.Cube
         {
             switch (propertyName)
             {
-                case "Script":
-                    return Script;
+                case "MdxScriptItems":
+                    return MdxScriptItems;
                 default:
                     return base.GetPropertyValue(propertyName);
             }
@@ -111,7 +128,7 @@ namespace Ixvatro.Languages.Biml.Cube
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Script", Script, null);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "MdxScriptItems", MdxScriptItems);
         }
 
         public override bool StructureEquals(object value)
@@ -122,7 +139,7 @@ namespace Ixvatro.Languages.Biml.Cube
                 return false;
             }
 
-            return Equals(Script, node.Script);
+            return CollectionStructureEquals(MdxScriptItems, node.MdxScriptItems);
         }
     }
 }

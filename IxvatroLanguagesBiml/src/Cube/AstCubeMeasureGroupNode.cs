@@ -35,14 +35,16 @@ namespace Ixvatro.Languages.Biml.Cube
     {
         private AstMeasureGroupMetadataNode _fact;
         private int _factSetCount;
-        private VulcanCollection<AstMeasureNode> _measures;
-        private VulcanCollection<AstCubeDimensionBindingBaseNode> _dimensionBindings;
+        private VulcanCollection<AstCubeMeasureNode> _measures;
+        private VulcanCollection<AstCubeDimensionBindingBaseNode> _cubeDimensionBindings;
+        private VulcanCollection<AstCubePartitionNode> _partitions;
 
         public AstCubeMeasureGroupNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
-            _measures = CreateCollection<AstMeasureNode>("Measures");
-            _dimensionBindings = CreateCollection<AstCubeDimensionBindingBaseNode>("DimensionBindings");
+            _measures = CreateCollection<AstCubeMeasureNode>("Measures");
+            _cubeDimensionBindings = CreateCollection<AstCubeDimensionBindingBaseNode>("CubeDimensionBindings");
+            _partitions = CreateCollection<AstCubePartitionNode>("Partitions");
         }
 
         [AstXNameBinding("FactName", PropertyRole.Reference, SchemaType.Attribute, false)]
@@ -59,16 +61,22 @@ namespace Ixvatro.Languages.Biml.Cube
         partial void OnFactChanged();
 
         [AstXNameBinding("Measure", PropertyRole.Definition, SchemaType.Child, false)]
-        public VulcanCollection<AstMeasureNode> Measures
+        public VulcanCollection<AstCubeMeasureNode> Measures
         {
             get { return _measures; }
         }
 
         [AstXNameBinding("RegularBinding", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstCubeDimensionRegularBindingNode))]
         [AstXNameBinding("ReferenceBinding", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstCubeDimensionReferenceBindingNode))]
-        public VulcanCollection<AstCubeDimensionBindingBaseNode> DimensionBindings
+        public VulcanCollection<AstCubeDimensionBindingBaseNode> CubeDimensionBindings
         {
-            get { return _dimensionBindings; }
+            get { return _cubeDimensionBindings; }
+        }
+
+        [AstXNameBinding("Partition", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstCubePartitionNode> Partitions
+        {
+            get { return _partitions; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -96,13 +104,19 @@ namespace Ixvatro.Languages.Biml.Cube
         {
             if (IsElement(child, "Measures", context))
             {
-                ParseCollection<AstMeasureNode>(child, Measures, context, elementName => elementName == "Measure" ? new AstMeasureNode(this) : null);
+                ParseCollection<AstCubeMeasureNode>(child, Measures, context, elementName => elementName == "Measure" ? new AstCubeMeasureNode(this) : null);
                 return;
             }
 
-            if (IsElement(child, "DimensionBindings", context))
+            if (IsElement(child, "CubeDimensionBindings", context))
             {
-                ParseCollection<AstCubeDimensionBindingBaseNode>(child, DimensionBindings, context, CreateAstCubeDimensionBindingBaseNodeItem);
+                ParseCollection<AstCubeDimensionBindingBaseNode>(child, CubeDimensionBindings, context, CreateAstCubeDimensionBindingBaseNodeItem);
+                return;
+            }
+
+            if (IsElement(child, "Partitions", context))
+            {
+                ParseCollection<AstCubePartitionNode>(child, Partitions, context, elementName => elementName == "Partition" ? new AstCubePartitionNode(this) : null);
                 return;
             }
 
@@ -158,13 +172,14 @@ namespace Ixvatro.Languages.Biml.Cube
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
             hasChildren = EmitCollection(builder, indentCount, "Measures", Measures) || hasChildren;
-            hasChildren = EmitCollection(builder, indentCount, "DimensionBindings", DimensionBindings) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "CubeDimensionBindings", CubeDimensionBindings) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Partitions", Partitions) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return Measures.Count > 0 || DimensionBindings.Count > 0 || base.HasAnyBimlChildNodes();
+            return Measures.Count > 0 || CubeDimensionBindings.Count > 0 || Partitions.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
@@ -172,14 +187,21 @@ namespace Ixvatro.Languages.Biml.Cube
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
             if (_measures != null)
             {
-                foreach (AstMeasureNode item in _measures)
+                foreach (AstCubeMeasureNode item in _measures)
                 {
                     list.Add(item);
                 }
             }
-            if (_dimensionBindings != null)
+            if (_cubeDimensionBindings != null)
             {
-                foreach (AstCubeDimensionBindingBaseNode item in _dimensionBindings)
+                foreach (AstCubeDimensionBindingBaseNode item in _cubeDimensionBindings)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_partitions != null)
+            {
+                foreach (AstCubePartitionNode item in _partitions)
                 {
                     list.Add(item);
                 }
@@ -205,7 +227,8 @@ namespace Ixvatro.Languages.Biml.Cube
 
             result.Fact = DuplicateReference(Fact, duplicateMapping);
             DuplicateCollection(Measures, result.Measures, duplicateMapping);
-            DuplicateCollection(DimensionBindings, result.DimensionBindings, duplicateMapping);
+            DuplicateCollection(CubeDimensionBindings, result.CubeDimensionBindings, duplicateMapping);
+            DuplicateCollection(Partitions, result.Partitions, duplicateMapping);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -217,8 +240,10 @@ namespace Ixvatro.Languages.Biml.Cube
                     return Fact;
                 case "Measures":
                     return Measures;
-                case "DimensionBindings":
-                    return DimensionBindings;
+                case "CubeDimensionBindings":
+                    return CubeDimensionBindings;
+                case "Partitions":
+                    return Partitions;
                 default:
                     return base.GetPropertyValue(propertyName);
             }
@@ -230,7 +255,8 @@ namespace Ixvatro.Languages.Biml.Cube
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Fact", Fact);
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Measures", Measures);
-            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "DimensionBindings", DimensionBindings);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "CubeDimensionBindings", CubeDimensionBindings);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Partitions", Partitions);
         }
 
         public override bool StructureEquals(object value)
@@ -243,7 +269,8 @@ namespace Ixvatro.Languages.Biml.Cube
 
             return ReferenceStructureEquals(Fact, node.Fact)
                 && CollectionStructureEquals(Measures, node.Measures)
-                && CollectionStructureEquals(DimensionBindings, node.DimensionBindings);
+                && CollectionStructureEquals(CubeDimensionBindings, node.CubeDimensionBindings)
+                && CollectionStructureEquals(Partitions, node.Partitions);
         }
     }
 }

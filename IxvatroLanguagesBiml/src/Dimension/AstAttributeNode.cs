@@ -33,8 +33,12 @@ namespace Ixvatro.Languages.Biml.Dimension
 {
     public partial class AstAttributeNode : AstNamedNode
     {
-        private SsasAttributeUsage _usage = SsasAttributeUsage.Regular;
-        private int _usageSetCount;
+        private SsasAttributeUsage _attributeUsage = SsasAttributeUsage.Regular;
+        private int _attributeUsageSetCount;
+        private AstTableColumnBaseNode _nameColumn;
+        private int _nameColumnSetCount;
+        private AstAttributeNode _orderByAttribute;
+        private int _orderByAttributeSetCount;
         private SsasOrderBy _orderBy = SsasOrderBy.AttributeKey;
         private int _orderBySetCount;
         private VulcanCollection<AstAttributeKeyColumnNode> _keyColumns;
@@ -45,12 +49,38 @@ namespace Ixvatro.Languages.Biml.Dimension
             _keyColumns = CreateCollection<AstAttributeKeyColumnNode>("KeyColumns");
         }
 
-        [AstXNameBinding("Usage", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public SsasAttributeUsage Usage
+        [AstXNameBinding("AttributeUsage", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public SsasAttributeUsage AttributeUsage
         {
-            get { return _usage; }
-            set { SetValue(ref _usage, value, "Usage", ref _usageSetCount); }
+            get { return _attributeUsage; }
+            set { SetValue(ref _attributeUsage, value, "AttributeUsage", ref _attributeUsageSetCount); }
         }
+
+        [AstXNameBinding("NameColumnName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstTableColumnBaseNode NameColumn
+        {
+            get { return _nameColumn; }
+            set
+            {
+                SetReference(ref _nameColumn, value, "NameColumn", ref _nameColumnSetCount);
+                OnNameColumnChanged();
+            }
+        }
+
+        partial void OnNameColumnChanged();
+
+        [AstXNameBinding("OrderByAttributeName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstAttributeNode OrderByAttribute
+        {
+            get { return _orderByAttribute; }
+            set
+            {
+                SetReference(ref _orderByAttribute, value, "OrderByAttribute", ref _orderByAttributeSetCount);
+                OnOrderByAttributeChanged();
+            }
+        }
+
+        partial void OnOrderByAttributeChanged();
 
         [AstXNameBinding("OrderBy", PropertyRole.Definition, SchemaType.Attribute, false)]
         public SsasOrderBy OrderBy
@@ -77,9 +107,21 @@ namespace Ixvatro.Languages.Biml.Dimension
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            if (attribute.Name == "Usage")
+            if (attribute.Name == "AttributeUsage")
             {
-                ParseAttributeValue<SsasAttributeUsage>(attribute, "Usage", value => Usage = value);
+                ParseAttributeValue<SsasAttributeUsage>(attribute, "AttributeUsage", value => AttributeUsage = value);
+                return;
+            }
+
+            if (attribute.Name == "NameColumnName")
+            {
+                AddUnboundReference("NameColumn", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "OrderByAttributeName")
+            {
+                AddUnboundReference("OrderByAttribute", attribute, context);
                 return;
             }
 
@@ -103,10 +145,53 @@ namespace Ixvatro.Languages.Biml.Dimension
             base.ParseChild(child, context);
         }
 
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "NameColumn")
+            {
+                AstTableColumnBaseNode referenceValue = LookupReference<AstTableColumnBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    NameColumn = referenceValue;
+                    return true;
+                }
+            }
+
+            if (propertyName == "OrderByAttribute")
+            {
+                AstAttributeNode referenceValue = LookupReference<AstAttributeNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    OrderByAttribute = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "NameColumn")
+            {
+                NameColumn = null;
+            }
+
+            if (propertyName == "OrderByAttribute")
+            {
+                OrderByAttribute = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "Usage", Usage, SsasAttributeUsage.Regular);
+            EmitAttribute(builder, "AttributeUsage", AttributeUsage, SsasAttributeUsage.Regular);
+            EmitReferenceAttribute(builder, "NameColumnName", NameColumn);
+            EmitReferenceAttribute(builder, "OrderByAttributeName", OrderByAttribute);
             EmitAttribute(builder, "OrderBy", OrderBy, SsasOrderBy.AttributeKey);
         }
 
@@ -151,7 +236,9 @@ namespace Ixvatro.Languages.Biml.Dimension
                 throw new ArgumentException("Provided target node is not of the correct type.");
             }
 
-            result.Usage = Usage;
+            result.AttributeUsage = AttributeUsage;
+            result.NameColumn = DuplicateReference(NameColumn, duplicateMapping);
+            result.OrderByAttribute = DuplicateReference(OrderByAttribute, duplicateMapping);
             result.OrderBy = OrderBy;
             DuplicateCollection(KeyColumns, result.KeyColumns, duplicateMapping);
         }
@@ -161,8 +248,12 @@ namespace Ixvatro.Languages.Biml.Dimension
         {
             switch (propertyName)
             {
-                case "Usage":
-                    return Usage;
+                case "AttributeUsage":
+                    return AttributeUsage;
+                case "NameColumn":
+                    return NameColumn;
+                case "OrderByAttribute":
+                    return OrderByAttribute;
                 case "OrderBy":
                     return OrderBy;
                 case "KeyColumns":
@@ -176,7 +267,9 @@ namespace Ixvatro.Languages.Biml.Dimension
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Usage", Usage, SsasAttributeUsage.Regular);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "AttributeUsage", AttributeUsage, SsasAttributeUsage.Regular);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "NameColumn", NameColumn);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "OrderByAttribute", OrderByAttribute);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "OrderBy", OrderBy, SsasOrderBy.AttributeKey);
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "KeyColumns", KeyColumns);
         }
@@ -189,7 +282,9 @@ namespace Ixvatro.Languages.Biml.Dimension
                 return false;
             }
 
-            return Equals(Usage, node.Usage)
+            return Equals(AttributeUsage, node.AttributeUsage)
+                && ReferenceStructureEquals(NameColumn, node.NameColumn)
+                && ReferenceStructureEquals(OrderByAttribute, node.OrderByAttribute)
                 && Equals(OrderBy, node.OrderBy)
                 && CollectionStructureEquals(KeyColumns, node.KeyColumns);
         }

@@ -33,6 +33,8 @@ namespace Ixvatro.Languages.Biml.Fact
 {
     public partial class AstMeasureNode : AstNamedNode
     {
+        private AstTableColumnBaseNode _aggregateColumn;
+        private int _aggregateColumnSetCount;
         private SsasAggregationFunction _aggregateFunction = SsasAggregationFunction.None;
         private int _aggregateFunctionSetCount;
         private SsasNullProcessing _nullProcessing = SsasNullProcessing.Error;
@@ -42,6 +44,19 @@ namespace Ixvatro.Languages.Biml.Fact
             : base(parentItem)
         {
         }
+
+        [AstXNameBinding("AggregateColumnName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstTableColumnBaseNode AggregateColumn
+        {
+            get { return _aggregateColumn; }
+            set
+            {
+                SetReference(ref _aggregateColumn, value, "AggregateColumn", ref _aggregateColumnSetCount);
+                OnAggregateColumnChanged();
+            }
+        }
+
+        partial void OnAggregateColumnChanged();
 
         [AstXNameBinding("AggregateFunction", PropertyRole.Definition, SchemaType.Attribute, false)]
         public SsasAggregationFunction AggregateFunction
@@ -69,6 +84,12 @@ namespace Ixvatro.Languages.Biml.Fact
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
+            if (attribute.Name == "AggregateColumnName")
+            {
+                AddUnboundReference("AggregateColumn", attribute, context);
+                return;
+            }
+
             if (attribute.Name == "AggregateFunction")
             {
                 ParseAttributeValue<SsasAggregationFunction>(attribute, "AggregateFunction", value => AggregateFunction = value);
@@ -84,9 +105,36 @@ namespace Ixvatro.Languages.Biml.Fact
             base.ParseAttribute(attribute, context);
         }
 
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "AggregateColumn")
+            {
+                AstTableColumnBaseNode referenceValue = LookupReference<AstTableColumnBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    AggregateColumn = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "AggregateColumn")
+            {
+                AggregateColumn = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
+            EmitReferenceAttribute(builder, "AggregateColumnName", AggregateColumn);
             EmitAttribute(builder, "AggregateFunction", AggregateFunction, SsasAggregationFunction.None);
             EmitAttribute(builder, "NullProcessing", NullProcessing, SsasNullProcessing.Error);
         }
@@ -107,6 +155,7 @@ namespace Ixvatro.Languages.Biml.Fact
                 throw new ArgumentException("Provided target node is not of the correct type.");
             }
 
+            result.AggregateColumn = DuplicateReference(AggregateColumn, duplicateMapping);
             result.AggregateFunction = AggregateFunction;
             result.NullProcessing = NullProcessing;
         }
@@ -116,6 +165,8 @@ namespace Ixvatro.Languages.Biml.Fact
         {
             switch (propertyName)
             {
+                case "AggregateColumn":
+                    return AggregateColumn;
                 case "AggregateFunction":
                     return AggregateFunction;
                 case "NullProcessing":
@@ -129,6 +180,7 @@ namespace Ixvatro.Languages.Biml.Fact
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "AggregateColumn", AggregateColumn);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "AggregateFunction", AggregateFunction, SsasAggregationFunction.None);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "NullProcessing", NullProcessing, SsasNullProcessing.Error);
         }
@@ -141,7 +193,8 @@ namespace Ixvatro.Languages.Biml.Fact
                 return false;
             }
 
-            return Equals(AggregateFunction, node.AggregateFunction)
+            return ReferenceStructureEquals(AggregateColumn, node.AggregateColumn)
+                && Equals(AggregateFunction, node.AggregateFunction)
                 && Equals(NullProcessing, node.NullProcessing);
         }
     }

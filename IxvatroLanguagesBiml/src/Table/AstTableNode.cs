@@ -55,6 +55,10 @@ namespace Ixvatro.Languages.Biml.Table
         private VulcanCollection<AstTableIndexNode> _indexes;
         private VulcanCollection<AstCheckConstraintNode> _checkConstraints;
         private VulcanCollection<AstTableStaticSourceNode> _staticSources;
+        private bool _autoCreateSinglePartition = true;
+        private int _autoCreateSinglePartitionSetCount;
+        private VulcanCollection<AstTabularHierarchyNode> _hierarchies;
+        private VulcanCollection<AstTabularPartitionNode> _partitions;
 
         public AstTableNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -64,6 +68,8 @@ namespace Ixvatro.Languages.Biml.Table
             _indexes = CreateCollection<AstTableIndexNode>("Indexes");
             _checkConstraints = CreateCollection<AstCheckConstraintNode>("CheckConstraints");
             _staticSources = CreateCollection<AstTableStaticSourceNode>("StaticSources");
+            _hierarchies = CreateCollection<AstTabularHierarchyNode>("Hierarchies");
+            _partitions = CreateCollection<AstTabularPartitionNode>("Partitions");
         }
 
         [AstXNameBinding("SchemaName", PropertyRole.Reference, SchemaType.Attribute, true)]
@@ -176,6 +182,25 @@ namespace Ixvatro.Languages.Biml.Table
             get { return _staticSources; }
         }
 
+        [AstXNameBinding("AutoCreateSinglePartition", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool AutoCreateSinglePartition
+        {
+            get { return _autoCreateSinglePartition; }
+            set { SetValue(ref _autoCreateSinglePartition, value, "AutoCreateSinglePartition", ref _autoCreateSinglePartitionSetCount); }
+        }
+
+        [AstXNameBinding("Hierarchy", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstTabularHierarchyNode> Hierarchies
+        {
+            get { return _hierarchies; }
+        }
+
+        [AstXNameBinding("Partition", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstTabularPartitionNode> Partitions
+        {
+            get { return _partitions; }
+        }
+
         [Browsable(false)]
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         public VulcanCollection<IReferenceableItem> ImportedScopeChildren
@@ -233,6 +258,12 @@ namespace Ixvatro.Languages.Biml.Table
                 return;
             }
 
+            if (attribute.Name == "AutoCreateSinglePartition")
+            {
+                ParseAttributeValue<bool>(attribute, "AutoCreateSinglePartition", value => AutoCreateSinglePartition = value);
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
         }
 
@@ -277,6 +308,18 @@ namespace Ixvatro.Languages.Biml.Table
             if (IsElement(child, "StaticSources", context))
             {
                 ParseCollection<AstTableStaticSourceNode>(child, StaticSources, context, elementName => elementName == "StaticSource" ? new AstTableStaticSourceNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "Hierarchies", context))
+            {
+                ParseCollection<AstTabularHierarchyNode>(child, Hierarchies, context, elementName => elementName == "Hierarchy" ? new AstTabularHierarchyNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "Partitions", context))
+            {
+                ParseCollection<AstTabularPartitionNode>(child, Partitions, context, elementName => elementName == "Partition" ? new AstTabularPartitionNode(this) : null);
                 return;
             }
 
@@ -393,6 +436,7 @@ namespace Ixvatro.Languages.Biml.Table
             EmitAttribute(builder, "ExternalPartitionScheme", ExternalPartitionScheme, null);
             EmitReferenceAttribute(builder, "PartitionSchemeName", PartitionScheme);
             EmitReferenceAttribute(builder, "PartitionColumnName", PartitionColumn);
+            EmitAttribute(builder, "AutoCreateSinglePartition", AutoCreateSinglePartition, true);
         }
 
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
@@ -405,12 +449,14 @@ namespace Ixvatro.Languages.Biml.Table
             hasChildren = EmitCollection(builder, indentCount, "Indexes", Indexes) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "CheckConstraints", CheckConstraints) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "StaticSources", StaticSources) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Hierarchies", Hierarchies) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Partitions", Partitions) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return FileGroup != null || View != null || Columns.Count > 0 || Keys.Count > 0 || Indexes.Count > 0 || CheckConstraints.Count > 0 || StaticSources.Count > 0 || base.HasAnyBimlChildNodes();
+            return FileGroup != null || View != null || Columns.Count > 0 || Keys.Count > 0 || Indexes.Count > 0 || CheckConstraints.Count > 0 || StaticSources.Count > 0 || Hierarchies.Count > 0 || Partitions.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
@@ -459,6 +505,20 @@ namespace Ixvatro.Languages.Biml.Table
                     list.Add(item);
                 }
             }
+            if (_hierarchies != null)
+            {
+                foreach (AstTabularHierarchyNode item in _hierarchies)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_partitions != null)
+            {
+                foreach (AstTabularPartitionNode item in _partitions)
+                {
+                    list.Add(item);
+                }
+            }
             return list;
         }
 
@@ -501,6 +561,9 @@ namespace Ixvatro.Languages.Biml.Table
             DuplicateCollection(Indexes, result.Indexes, duplicateMapping);
             DuplicateCollection(CheckConstraints, result.CheckConstraints, duplicateMapping);
             DuplicateCollection(StaticSources, result.StaticSources, duplicateMapping);
+            result.AutoCreateSinglePartition = AutoCreateSinglePartition;
+            DuplicateCollection(Hierarchies, result.Hierarchies, duplicateMapping);
+            DuplicateCollection(Partitions, result.Partitions, duplicateMapping);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -534,6 +597,12 @@ namespace Ixvatro.Languages.Biml.Table
                     return CheckConstraints;
                 case "StaticSources":
                     return StaticSources;
+                case "AutoCreateSinglePartition":
+                    return AutoCreateSinglePartition;
+                case "Hierarchies":
+                    return Hierarchies;
+                case "Partitions":
+                    return Partitions;
                 default:
                     return base.GetPropertyValue(propertyName);
             }
@@ -556,6 +625,9 @@ namespace Ixvatro.Languages.Biml.Table
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Indexes", Indexes);
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "CheckConstraints", CheckConstraints);
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "StaticSources", StaticSources);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "AutoCreateSinglePartition", AutoCreateSinglePartition, true);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Hierarchies", Hierarchies);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Partitions", Partitions);
         }
 
         public override bool StructureEquals(object value)
@@ -578,7 +650,10 @@ namespace Ixvatro.Languages.Biml.Table
                 && CollectionStructureEquals(Keys, node.Keys)
                 && CollectionStructureEquals(Indexes, node.Indexes)
                 && CollectionStructureEquals(CheckConstraints, node.CheckConstraints)
-                && CollectionStructureEquals(StaticSources, node.StaticSources);
+                && CollectionStructureEquals(StaticSources, node.StaticSources)
+                && Equals(AutoCreateSinglePartition, node.AutoCreateSinglePartition)
+                && CollectionStructureEquals(Hierarchies, node.Hierarchies)
+                && CollectionStructureEquals(Partitions, node.Partitions);
         }
     }
 }

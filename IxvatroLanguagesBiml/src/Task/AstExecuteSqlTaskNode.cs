@@ -35,9 +35,9 @@ namespace Ixvatro.Languages.Biml.Task
     {
         private AstConnectionBaseNode _connection;
         private int _connectionSetCount;
-        private VulcanCollection<AstExecuteSqlParameterNode> _parameters;
-        private string _sqlCommand;
+        private AstTaskResourceNode _sqlCommand;
         private int _sqlCommandSetCount;
+        private VulcanCollection<AstExecuteSqlParameterNode> _parameters;
 
         public AstExecuteSqlTaskNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -58,17 +58,34 @@ namespace Ixvatro.Languages.Biml.Task
 
         partial void OnConnectionChanged();
 
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstDirectResourceNode))]
+        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
+        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstExternalFileResourceNode))]
+        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstFlatFileResourceNode))]
+        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
+        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
+        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstPackageResourceNode))]
+        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstPersistFileResourceNode))]
+        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstStringVariableResourceNode))]
+        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstVariableResourceNode))]
+        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstVariablesResourceNode))]
+        public AstTaskResourceNode SqlCommand
+        {
+            get { return _sqlCommand; }
+            set { SetChild(ref _sqlCommand, value, "SqlCommand", ref _sqlCommandSetCount); }
+        }
+
         [AstXNameBinding("Parameter", PropertyRole.Definition, SchemaType.Child, false)]
         public VulcanCollection<AstExecuteSqlParameterNode> Parameters
         {
             get { return _parameters; }
-        }
-
-        [AstXNameBinding("SqlCommand", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string SqlCommand
-        {
-            get { return _sqlCommand; }
-            set { SetValue(ref _sqlCommand, value, "SqlCommand", ref _sqlCommandSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -89,17 +106,17 @@ namespace Ixvatro.Languages.Biml.Task
                 return;
             }
 
-            if (attribute.Name == "SqlCommand")
-            {
-                ParseAttributeValue<string>(attribute, "SqlCommand", value => SqlCommand = value);
-                return;
-            }
-
             base.ParseAttribute(attribute, context);
         }
 
         protected override void ParseChild(XElement child, ParserContext context)
         {
+            if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
+            {
+                SqlCommand = ParseSingleton<AstTaskResourceNode>(child, "SqlCommand", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
             if (IsElement(child, "Parameters", context))
             {
                 ParseCollection<AstExecuteSqlParameterNode>(child, Parameters, context, elementName => elementName == "Parameter" ? new AstExecuteSqlParameterNode(this) : null);
@@ -107,6 +124,51 @@ namespace Ixvatro.Languages.Biml.Task
             }
 
             base.ParseChild(child, context);
+        }
+
+        private AstTaskResourceNode CreateAstTaskResourceNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "TableResource":
+                    return new AstTableResourceNode(this);
+                case "DirectInput":
+                    return new AstDirectResourceNode(this);
+                case "EnvironmentVariableResource":
+                    return new AstEnvironmentVariableResourceNode(this);
+                case "ExternalFileResource":
+                    return new AstExternalFileResourceNode(this);
+                case "FileNameFromVariableResource":
+                    return new AstFileNameFromVariableResourceNode(this);
+                case "FileInput":
+                    return new AstFileResourceNode(this);
+                case "FlatFileResource":
+                    return new AstFlatFileResourceNode(this);
+                case "HadoopScriptResource":
+                    return new AstHadoopScriptResourceNode(this);
+                case "IndirectFileResource":
+                    return new AstIndirectFileResourceNode(this);
+                case "IndirectSqlServerResource":
+                    return new AstIndirectSqlServerResourceNode(this);
+                case "MaintenanceCleanupFolderTaskResource":
+                    return new AstMaintenanceCleanupFolderTaskResourceNode(this);
+                case "PackageResource":
+                    return new AstPackageResourceNode(this);
+                case "PersistFileResource":
+                    return new AstPersistFileResourceNode(this);
+                case "StringVariableResource":
+                    return new AstStringVariableResourceNode(this);
+                case "TableFromVariableResource":
+                    return new AstTableFromVariableResourceNode(this);
+                case "UnmanagedTableResource":
+                    return new AstUnmanagedTableResourceNode(this);
+                case "VariableInput":
+                    return new AstVariableResourceNode(this);
+                case "VariablesResource":
+                    return new AstVariablesResourceNode(this);
+                default:
+                    return null;
+            }
         }
 
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
@@ -139,24 +201,28 @@ namespace Ixvatro.Languages.Biml.Task
         {
             base.GetBimlAttributeFragment(builder);
             EmitReferenceAttribute(builder, "ConnectionName", Connection);
-            EmitAttribute(builder, "SqlCommand", SqlCommand, null);
         }
 
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitChild(builder, indentCount, SqlCommand) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "Parameters", Parameters) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return Parameters.Count > 0 || base.HasAnyBimlChildNodes();
+            return SqlCommand != null || Parameters.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (SqlCommand != null)
+            {
+                list.Add(SqlCommand);
+            }
             if (_parameters != null)
             {
                 foreach (AstExecuteSqlParameterNode item in _parameters)
@@ -174,6 +240,10 @@ namespace Ixvatro.Languages.Biml.Task
             if (Connection == null)
             {
                 ReportRequired(validationReporter, "Connection");
+            }
+            if (SqlCommand == null)
+            {
+                ReportRequired(validationReporter, "SqlCommand");
             }
         }
 
@@ -194,8 +264,8 @@ namespace Ixvatro.Languages.Biml.Task
             }
 
             result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.SqlCommand = DuplicateChild(SqlCommand, duplicateMapping);
             DuplicateCollection(Parameters, result.Parameters, duplicateMapping);
-            result.SqlCommand = SqlCommand;
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -205,10 +275,10 @@ namespace Ixvatro.Languages.Biml.Task
             {
                 case "Connection":
                     return Connection;
-                case "Parameters":
-                    return Parameters;
                 case "SqlCommand":
                     return SqlCommand;
+                case "Parameters":
+                    return Parameters;
                 default:
                     return base.GetPropertyValue(propertyName);
             }
@@ -219,8 +289,8 @@ namespace Ixvatro.Languages.Biml.Task
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "SqlCommand", SqlCommand);
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Parameters", Parameters);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SqlCommand", SqlCommand, null);
         }
 
         public override bool StructureEquals(object value)
@@ -232,8 +302,8 @@ namespace Ixvatro.Languages.Biml.Task
             }
 
             return ReferenceStructureEquals(Connection, node.Connection)
-                && CollectionStructureEquals(Parameters, node.Parameters)
-                && Equals(SqlCommand, node.SqlCommand);
+                && ChildStructureEquals(SqlCommand, node.SqlCommand)
+                && CollectionStructureEquals(Parameters, node.Parameters);
         }
     }
 }

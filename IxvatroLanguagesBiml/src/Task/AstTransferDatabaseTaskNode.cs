@@ -49,10 +49,14 @@ namespace Ixvatro.Languages.Biml.Task
         private int _sourceDatabaseNameSetCount;
         private bool _takeDatabaseOffline;
         private int _takeDatabaseOfflineSetCount;
+        private VulcanCollection<AstTransferDatabaseFileNode> _sourceDatabaseFiles;
+        private VulcanCollection<AstTransferDatabaseFileNode> _destinationDatabaseFiles;
 
         public AstTransferDatabaseTaskNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _sourceDatabaseFiles = CreateCollection<AstTransferDatabaseFileNode>("SourceDatabaseFiles");
+            _destinationDatabaseFiles = CreateCollection<AstTransferDatabaseFileNode>("DestinationDatabaseFiles");
         }
 
         [AstXNameBinding("Action", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -123,6 +127,18 @@ namespace Ixvatro.Languages.Biml.Task
             set { SetValue(ref _takeDatabaseOffline, value, "TakeDatabaseOffline", ref _takeDatabaseOfflineSetCount); }
         }
 
+        [AstXNameBinding("TransferDatabaseFile", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstTransferDatabaseFileNode> SourceDatabaseFiles
+        {
+            get { return _sourceDatabaseFiles; }
+        }
+
+        [AstXNameBinding("TransferDatabaseFile", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstTransferDatabaseFileNode> DestinationDatabaseFiles
+        {
+            get { return _destinationDatabaseFiles; }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstTransferDatabaseTaskNode"; }
@@ -186,6 +202,23 @@ namespace Ixvatro.Languages.Biml.Task
             base.ParseAttribute(attribute, context);
         }
 
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "SourceDatabaseFiles", context))
+            {
+                ParseCollection<AstTransferDatabaseFileNode>(child, SourceDatabaseFiles, context, elementName => elementName == "TransferDatabaseFile" ? new AstTransferDatabaseFileNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "DestinationDatabaseFiles", context))
+            {
+                ParseCollection<AstTransferDatabaseFileNode>(child, DestinationDatabaseFiles, context, elementName => elementName == "TransferDatabaseFile" ? new AstTransferDatabaseFileNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
         {
             if (propertyName == "DestinationConnection")
@@ -240,6 +273,39 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "TakeDatabaseOffline", TakeDatabaseOffline, default(bool));
         }
 
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "SourceDatabaseFiles", SourceDatabaseFiles) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "DestinationDatabaseFiles", DestinationDatabaseFiles) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return SourceDatabaseFiles.Count > 0 || DestinationDatabaseFiles.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_sourceDatabaseFiles != null)
+            {
+                foreach (AstTransferDatabaseFileNode item in _sourceDatabaseFiles)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_destinationDatabaseFiles != null)
+            {
+                foreach (AstTransferDatabaseFileNode item in _destinationDatabaseFiles)
+                {
+                    list.Add(item);
+                }
+            }
+            return list;
+        }
+
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
         {
@@ -264,6 +330,8 @@ namespace Ixvatro.Languages.Biml.Task
             result.SourceConnection = DuplicateReference(SourceConnection, duplicateMapping);
             result.SourceDatabaseName = SourceDatabaseName;
             result.TakeDatabaseOffline = TakeDatabaseOffline;
+            DuplicateCollection(SourceDatabaseFiles, result.SourceDatabaseFiles, duplicateMapping);
+            DuplicateCollection(DestinationDatabaseFiles, result.DestinationDatabaseFiles, duplicateMapping);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -287,6 +355,10 @@ namespace Ixvatro.Languages.Biml.Task
                     return SourceDatabaseName;
                 case "TakeDatabaseOffline":
                     return TakeDatabaseOffline;
+                case "SourceDatabaseFiles":
+                    return SourceDatabaseFiles;
+                case "DestinationDatabaseFiles":
+                    return DestinationDatabaseFiles;
                 default:
                     return base.GetPropertyValue(propertyName);
             }
@@ -304,6 +376,8 @@ namespace Ixvatro.Languages.Biml.Task
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "SourceConnection", SourceConnection);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SourceDatabaseName", SourceDatabaseName, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TakeDatabaseOffline", TakeDatabaseOffline, default(bool));
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "SourceDatabaseFiles", SourceDatabaseFiles);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "DestinationDatabaseFiles", DestinationDatabaseFiles);
         }
 
         public override bool StructureEquals(object value)
@@ -321,7 +395,9 @@ namespace Ixvatro.Languages.Biml.Task
                 && Equals(ReattachSourceDatabase, node.ReattachSourceDatabase)
                 && ReferenceStructureEquals(SourceConnection, node.SourceConnection)
                 && Equals(SourceDatabaseName, node.SourceDatabaseName)
-                && Equals(TakeDatabaseOffline, node.TakeDatabaseOffline);
+                && Equals(TakeDatabaseOffline, node.TakeDatabaseOffline)
+                && CollectionStructureEquals(SourceDatabaseFiles, node.SourceDatabaseFiles)
+                && CollectionStructureEquals(DestinationDatabaseFiles, node.DestinationDatabaseFiles);
         }
     }
 }

@@ -35,7 +35,7 @@ namespace Ixvatro.Languages.Biml.Transformation
     {
         private AstDataflowOutputPathNode _outputPath;
         private int _outputPathSetCount;
-        private AstConnectionBaseNode _connection;
+        private AstCacheConnectionNode _connection;
         private int _connectionSetCount;
         private bool _treatDuplicateKeysAsError;
         private int _treatDuplicateKeysAsErrorSetCount;
@@ -56,7 +56,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
-        public AstConnectionBaseNode Connection
+        public AstCacheConnectionNode Connection
         {
             get { return _connection; }
             set
@@ -123,7 +123,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (propertyName == "Connection")
             {
-                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                AstCacheConnectionNode referenceValue = LookupReference<AstCacheConnectionNode>(symbolTable, value);
                 if (referenceValue != null)
                 {
                     Connection = referenceValue;
