@@ -75,7 +75,10 @@ namespace Ixvatro.Languages.Biml.Transformation
             set { SetValue(ref _treatDuplicateKeysAsError, value, "TreatDuplicateKeysAsError", ref _treatDuplicateKeysAsErrorSetCount); }
         }
 
-        [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false)]
+        [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDataflowColumnMappingNode))]
+        [AstXNameBinding("FuzzyGroupingColumnMapping", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFuzzyGroupingColumnMappingNode))]
+        [AstXNameBinding("FuzzyLookupColumnMapping", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFuzzyLookupColumnMappingNode))]
+        [AstXNameBinding("UnpivotColumn", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnpivotColumnNode))]
         public VulcanCollection<AstDataflowColumnMappingNode> Columns
         {
             get { return _columns; }
@@ -112,11 +115,28 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (IsElement(child, "Columns", context))
             {
-                ParseCollection<AstDataflowColumnMappingNode>(child, Columns, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
+                ParseCollection<AstDataflowColumnMappingNode>(child, Columns, context, CreateAstDataflowColumnMappingNodeItem);
                 return;
             }
 
             base.ParseChild(child, context);
+        }
+
+        private AstDataflowColumnMappingNode CreateAstDataflowColumnMappingNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "Column":
+                    return new AstDataflowColumnMappingNode(this);
+                case "FuzzyGroupingColumnMapping":
+                    return new AstFuzzyGroupingColumnMappingNode(this);
+                case "FuzzyLookupColumnMapping":
+                    return new AstFuzzyLookupColumnMappingNode(this);
+                case "UnpivotColumn":
+                    return new AstUnpivotColumnNode(this);
+                default:
+                    return null;
+            }
         }
 
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)

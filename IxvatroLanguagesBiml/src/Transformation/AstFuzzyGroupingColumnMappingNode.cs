@@ -31,7 +31,7 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Transformation
 {
-    public partial class AstFuzzyGroupingColumnMappingNode : AstNode
+    public partial class AstFuzzyGroupingColumnMappingNode : AstDataflowColumnMappingNode
     {
         private FuzzyGroupingMatchType _matchType;
         private int _matchTypeSetCount;
@@ -44,10 +44,6 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _groupOutputAliasSetCount;
         private string _similarityOutputAlias;
         private int _similarityOutputAliasSetCount;
-        private int _sortKeyPosition;
-        private int _sortKeyPositionSetCount;
-        private string _targetColumn;
-        private int _targetColumnSetCount;
 
         public AstFuzzyGroupingColumnMappingNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -96,20 +92,6 @@ namespace Ixvatro.Languages.Biml.Transformation
             set { SetValue(ref _similarityOutputAlias, value, "SimilarityOutputAlias", ref _similarityOutputAliasSetCount); }
         }
 
-        [AstXNameBinding("SortKeyPosition", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public int SortKeyPosition
-        {
-            get { return _sortKeyPosition; }
-            set { SetValue(ref _sortKeyPosition, value, "SortKeyPosition", ref _sortKeyPositionSetCount); }
-        }
-
-        [AstXNameBinding("TargetColumn", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string TargetColumn
-        {
-            get { return _targetColumn; }
-            set { SetValue(ref _targetColumn, value, "TargetColumn", ref _targetColumnSetCount); }
-        }
-
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstFuzzyGroupingColumnMappingNode"; }
@@ -152,18 +134,6 @@ namespace Ixvatro.Languages.Biml.Transformation
                 return;
             }
 
-            if (attribute.Name == "SortKeyPosition")
-            {
-                ParseAttributeValue<int>(attribute, "SortKeyPosition", value => SortKeyPosition = value);
-                return;
-            }
-
-            if (attribute.Name == "TargetColumn")
-            {
-                ParseAttributeValue<string>(attribute, "TargetColumn", value => TargetColumn = value);
-                return;
-            }
-
             base.ParseAttribute(attribute, context);
         }
 
@@ -186,8 +156,6 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "Numerals", Numerals, FuzzyGroupingTransformNumeralOption.Neither);
             EmitAttribute(builder, "GroupOutputAlias", GroupOutputAlias, null);
             EmitAttribute(builder, "SimilarityOutputAlias", SimilarityOutputAlias, null);
-            EmitAttribute(builder, "SortKeyPosition", SortKeyPosition, default(int));
-            EmitAttribute(builder, "TargetColumn", TargetColumn, null);
         }
 
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
@@ -231,8 +199,6 @@ namespace Ixvatro.Languages.Biml.Transformation
             result.Numerals = Numerals;
             result.GroupOutputAlias = GroupOutputAlias;
             result.SimilarityOutputAlias = SimilarityOutputAlias;
-            result.SortKeyPosition = SortKeyPosition;
-            result.TargetColumn = TargetColumn;
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -252,10 +218,6 @@ namespace Ixvatro.Languages.Biml.Transformation
                     return GroupOutputAlias;
                 case "SimilarityOutputAlias":
                     return SimilarityOutputAlias;
-                case "SortKeyPosition":
-                    return SortKeyPosition;
-                case "TargetColumn":
-                    return TargetColumn;
                 default:
                     return base.GetPropertyValue(propertyName);
             }
@@ -271,8 +233,6 @@ namespace Ixvatro.Languages.Biml.Transformation
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Numerals", Numerals, FuzzyGroupingTransformNumeralOption.Neither);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "GroupOutputAlias", GroupOutputAlias, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SimilarityOutputAlias", SimilarityOutputAlias, null);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SortKeyPosition", SortKeyPosition, default(int));
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TargetColumn", TargetColumn, null);
         }
 
         public override bool StructureEquals(object value)
@@ -288,9 +248,7 @@ namespace Ixvatro.Languages.Biml.Transformation
                 && System.Linq.Enumerable.SequenceEqual(ComparisonFlags, node.ComparisonFlags)
                 && Equals(Numerals, node.Numerals)
                 && Equals(GroupOutputAlias, node.GroupOutputAlias)
-                && Equals(SimilarityOutputAlias, node.SimilarityOutputAlias)
-                && Equals(SortKeyPosition, node.SortKeyPosition)
-                && Equals(TargetColumn, node.TargetColumn);
+                && Equals(SimilarityOutputAlias, node.SimilarityOutputAlias);
         }
     }
 }

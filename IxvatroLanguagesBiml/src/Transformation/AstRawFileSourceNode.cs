@@ -92,7 +92,10 @@ namespace Ixvatro.Languages.Biml.Transformation
             set { SetChild(ref _source, value, "Source", ref _sourceSetCount); }
         }
 
-        [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false)]
+        [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDataflowColumnMappingNode))]
+        [AstXNameBinding("FuzzyGroupingColumnMapping", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFuzzyGroupingColumnMappingNode))]
+        [AstXNameBinding("FuzzyLookupColumnMapping", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFuzzyLookupColumnMappingNode))]
+        [AstXNameBinding("UnpivotColumn", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnpivotColumnNode))]
         public VulcanCollection<AstDataflowColumnMappingNode> Columns
         {
             get { return _columns; }
@@ -129,7 +132,7 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (IsElement(child, "Columns", context))
             {
-                ParseCollection<AstDataflowColumnMappingNode>(child, Columns, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
+                ParseCollection<AstDataflowColumnMappingNode>(child, Columns, context, CreateAstDataflowColumnMappingNodeItem);
                 return;
             }
 
@@ -176,6 +179,23 @@ namespace Ixvatro.Languages.Biml.Transformation
                     return new AstVariableResourceNode(this);
                 case "VariablesResource":
                     return new AstVariablesResourceNode(this);
+                default:
+                    return null;
+            }
+        }
+
+        private AstDataflowColumnMappingNode CreateAstDataflowColumnMappingNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "Column":
+                    return new AstDataflowColumnMappingNode(this);
+                case "FuzzyGroupingColumnMapping":
+                    return new AstFuzzyGroupingColumnMappingNode(this);
+                case "FuzzyLookupColumnMapping":
+                    return new AstFuzzyLookupColumnMappingNode(this);
+                case "UnpivotColumn":
+                    return new AstUnpivotColumnNode(this);
                 default:
                     return null;
             }
