@@ -70,7 +70,8 @@ namespace Ixvatro.Languages.Biml.Cube
             get { return _cubeMeasureGroups; }
         }
 
-        [AstXNameBinding("Action", PropertyRole.Definition, SchemaType.Child, false)]
+        [AstXNameBinding("Action", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstActionNode))]
+        [AstXNameBinding("DrillThroughAction", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDrillThroughActionNode))]
         public VulcanCollection<AstActionNode> Actions
         {
             get { return _actions; }
@@ -125,7 +126,7 @@ namespace Ixvatro.Languages.Biml.Cube
 
             if (IsElement(child, "Actions", context))
             {
-                ParseCollection<AstActionNode>(child, Actions, context, elementName => elementName == "Action" ? new AstActionNode(this) : null);
+                ParseCollection<AstActionNode>(child, Actions, context, CreateAstActionNodeItem);
                 return;
             }
 
@@ -142,6 +143,19 @@ namespace Ixvatro.Languages.Biml.Cube
             }
 
             base.ParseChild(child, context);
+        }
+
+        private AstActionNode CreateAstActionNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "Action":
+                    return new AstActionNode(this);
+                case "DrillThroughAction":
+                    return new AstDrillThroughActionNode(this);
+                default:
+                    return null;
+            }
         }
 
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)

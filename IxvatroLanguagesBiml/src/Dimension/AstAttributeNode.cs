@@ -42,6 +42,8 @@ namespace Ixvatro.Languages.Biml.Dimension
         private SsasOrderBy _orderBy = SsasOrderBy.AttributeKey;
         private int _orderBySetCount;
         private VulcanCollection<AstAttributeKeyColumnNode> _keyColumns;
+        private bool _attributeHierarchyEnabled = true;
+        private int _attributeHierarchyEnabledSetCount;
 
         public AstAttributeNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -95,6 +97,13 @@ namespace Ixvatro.Languages.Biml.Dimension
             get { return _keyColumns; }
         }
 
+        [AstXNameBinding("AttributeHierarchyEnabled", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public bool AttributeHierarchyEnabled
+        {
+            get { return _attributeHierarchyEnabled; }
+            set { SetValue(ref _attributeHierarchyEnabled, value, "AttributeHierarchyEnabled", ref _attributeHierarchyEnabledSetCount); }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstAttributeNode"; }
@@ -128,6 +137,12 @@ namespace Ixvatro.Languages.Biml.Dimension
             if (attribute.Name == "OrderBy")
             {
                 ParseAttributeValue<SsasOrderBy>(attribute, "OrderBy", value => OrderBy = value);
+                return;
+            }
+
+            if (attribute.Name == "AttributeHierarchyEnabled")
+            {
+                ParseAttributeValue<bool>(attribute, "AttributeHierarchyEnabled", value => AttributeHierarchyEnabled = value);
                 return;
             }
 
@@ -193,6 +208,7 @@ namespace Ixvatro.Languages.Biml.Dimension
             EmitReferenceAttribute(builder, "NameColumnName", NameColumn);
             EmitReferenceAttribute(builder, "OrderByAttributeName", OrderByAttribute);
             EmitAttribute(builder, "OrderBy", OrderBy, SsasOrderBy.AttributeKey);
+            EmitAttribute(builder, "AttributeHierarchyEnabled", AttributeHierarchyEnabled, true);
         }
 
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
@@ -241,6 +257,7 @@ namespace Ixvatro.Languages.Biml.Dimension
             result.OrderByAttribute = DuplicateReference(OrderByAttribute, duplicateMapping);
             result.OrderBy = OrderBy;
             DuplicateCollection(KeyColumns, result.KeyColumns, duplicateMapping);
+            result.AttributeHierarchyEnabled = AttributeHierarchyEnabled;
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -258,6 +275,8 @@ namespace Ixvatro.Languages.Biml.Dimension
                     return OrderBy;
                 case "KeyColumns":
                     return KeyColumns;
+                case "AttributeHierarchyEnabled":
+                    return AttributeHierarchyEnabled;
                 default:
                     return base.GetPropertyValue(propertyName);
             }
@@ -272,6 +291,7 @@ namespace Ixvatro.Languages.Biml.Dimension
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "OrderByAttribute", OrderByAttribute);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "OrderBy", OrderBy, SsasOrderBy.AttributeKey);
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "KeyColumns", KeyColumns);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "AttributeHierarchyEnabled", AttributeHierarchyEnabled, true);
         }
 
         public override bool StructureEquals(object value)
@@ -286,7 +306,8 @@ namespace Ixvatro.Languages.Biml.Dimension
                 && ReferenceStructureEquals(NameColumn, node.NameColumn)
                 && ReferenceStructureEquals(OrderByAttribute, node.OrderByAttribute)
                 && Equals(OrderBy, node.OrderBy)
-                && CollectionStructureEquals(KeyColumns, node.KeyColumns);
+                && CollectionStructureEquals(KeyColumns, node.KeyColumns)
+                && Equals(AttributeHierarchyEnabled, node.AttributeHierarchyEnabled);
         }
     }
 }

@@ -31,28 +31,12 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Table
 {
-    public partial class AstTableKeyColumnNode : AstNode
+    public partial class AstTableKeyColumnNode : AstTableColumnReferenceNode
     {
-        private AstTableColumnBaseNode _column;
-        private int _columnSetCount;
-
         public AstTableKeyColumnNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
         }
-
-        [AstXNameBinding("ColumnName", PropertyRole.Reference, SchemaType.Attribute, true)]
-        public AstTableColumnBaseNode Column
-        {
-            get { return _column; }
-            set
-            {
-                SetReference(ref _column, value, "Column", ref _columnSetCount);
-                OnColumnChanged();
-            }
-        }
-
-        partial void OnColumnChanged();
 
         public static new string FriendlyTypeNameStatic
         {
@@ -64,106 +48,10 @@ namespace Ixvatro.Languages.Biml.Table
             return "Column";
         }
 
-        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
-        {
-            if (attribute.Name == "ColumnName")
-            {
-                AddUnboundReference("Column", attribute, context);
-                return;
-            }
-
-            base.ParseAttribute(attribute, context);
-        }
-
-        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
-        {
-            if (propertyName == "Column")
-            {
-                AstTableColumnBaseNode referenceValue = LookupReference<AstTableColumnBaseNode>(symbolTable, value);
-                if (referenceValue != null)
-                {
-                    Column = referenceValue;
-                    return true;
-                }
-            }
-
-            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
-        }
-
-        [EditorBrowsable(EditorBrowsableState.Advanced)]
-        public override void ForceNull(string propertyName, int collectionIndex)
-        {
-            if (propertyName == "Column")
-            {
-                Column = null;
-            }
-
-            base.ForceNull(propertyName, collectionIndex);
-        }
-
-        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
-        {
-            base.GetBimlAttributeFragment(builder);
-            EmitReferenceAttribute(builder, "ColumnName", Column);
-        }
-
-        [EditorBrowsable(EditorBrowsableState.Advanced)]
-        public override void Validate(ValidationReporter validationReporter)
-        {
-            base.Validate(validationReporter);
-            if (Column == null)
-            {
-                ReportRequired(validationReporter, "Column");
-            }
-        }
-
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
         {
             return new AstTableKeyColumnNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
-        }
-
-        [EditorBrowsable(EditorBrowsableState.Advanced)]
-        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
-        {
-            base.DuplicateInto(targetItem, duplicateMapping);
-            var result = targetItem as AstTableKeyColumnNode;
-            if (result == null)
-            {
-                throw new ArgumentException("Provided target node is not of the correct type.");
-            }
-
-            result.Column = DuplicateReference(Column, duplicateMapping);
-        }
-
-        [EditorBrowsable(EditorBrowsableState.Advanced)]
-        public override object GetPropertyValue(string propertyName)
-        {
-            switch (propertyName)
-            {
-                case "Column":
-                    return Column;
-                default:
-                    return base.GetPropertyValue(propertyName);
-            }
-        }
-
-        [EditorBrowsable(EditorBrowsableState.Advanced)]
-        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
-        {
-            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
-            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Column", Column);
-        }
-
-        public override bool StructureEquals(object value)
-        {
-            var node = value as AstTableKeyColumnNode;
-            if (node == null || !base.StructureEquals(value))
-            {
-                return false;
-            }
-
-            return ReferenceStructureEquals(Column, node.Column);
         }
     }
 }

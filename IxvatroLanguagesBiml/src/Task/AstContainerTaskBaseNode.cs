@@ -89,6 +89,7 @@ namespace Ixvatro.Languages.Biml.Task
         [AstXNameBinding("ShrinkDatabaseTask", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstShrinkDatabaseTaskNode))]
         [AstXNameBinding("UpdateStatisticsTask", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUpdateStatisticsTaskNode))]
         [AstXNameBinding("Script", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstScriptTaskNode))]
+        [AstXNameBinding("StagingContainer", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstStagingContainerTaskNode))]
         public VulcanCollection<AstTaskNode> Tasks
         {
             get { return _tasks; }
@@ -224,6 +225,8 @@ namespace Ixvatro.Languages.Biml.Task
                     return new AstUpdateStatisticsTaskNode(this);
                 case "Script":
                     return new AstScriptTaskNode(this);
+                case "StagingContainer":
+                    return new AstStagingContainerTaskNode(this);
                 default:
                     return null;
             }

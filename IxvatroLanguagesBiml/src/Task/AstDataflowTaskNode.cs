@@ -128,6 +128,7 @@ namespace Ixvatro.Languages.Biml.Task
         [AstXNameBinding("TeradataSource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTeradataSourceNode))]
         [AstXNameBinding("Unpivot", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnpivotNode))]
         [AstXNameBinding("XmlSource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstXmlSourceNode))]
+        [AstXNameBinding("Aggregate", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAggregateNode))]
         [AstXNameBinding("OleDbDestination", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstOleDbDestinationNode))]
         [AstXNameBinding("RowCount", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstRowCountNode))]
         [AstXNameBinding("ScriptComponentSource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstScriptComponentSourceNode))]
@@ -258,6 +259,8 @@ namespace Ixvatro.Languages.Biml.Task
                     return new AstUnpivotNode(this);
                 case "XmlSource":
                     return new AstXmlSourceNode(this);
+                case "Aggregate":
+                    return new AstAggregateNode(this);
                 case "OleDbDestination":
                     return new AstOleDbDestinationNode(this);
                 case "RowCount":

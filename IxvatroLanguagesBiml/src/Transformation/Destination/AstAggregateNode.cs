@@ -31,11 +31,20 @@ using Ixvatro.Languages.Biml.Transformation;
 
 namespace Ixvatro.Languages.Biml.Transformation.Destination
 {
-    public partial class AstAggregateNode : AstNode
+    public partial class AstAggregateNode : AstSingleInTransformationNode
     {
+        private VulcanCollection<AstAggregateOutputPath> _outputPaths;
+
         public AstAggregateNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _outputPaths = CreateCollection<AstAggregateOutputPath>("OutputPaths");
+        }
+
+        [AstXNameBinding("OutputPath", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstAggregateOutputPath> OutputPaths
+        {
+            get { return _outputPaths; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -48,10 +57,89 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             return "Aggregate";
         }
 
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "OutputPaths", context))
+            {
+                ParseCollection<AstAggregateOutputPath>(child, OutputPaths, context, elementName => elementName == "OutputPath" ? new AstAggregateOutputPath(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "OutputPaths", OutputPaths) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return OutputPaths.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_outputPaths != null)
+            {
+                foreach (AstAggregateOutputPath item in _outputPaths)
+                {
+                    list.Add(item);
+                }
+            }
+            return list;
+        }
+
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
         {
             return new AstAggregateNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAggregateNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            DuplicateCollection(OutputPaths, result.OutputPaths, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "OutputPaths":
+                    return OutputPaths;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "OutputPaths", OutputPaths);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstAggregateNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return CollectionStructureEquals(OutputPaths, node.OutputPaths);
         }
     }
 }
