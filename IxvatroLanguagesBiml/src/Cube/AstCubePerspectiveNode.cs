@@ -33,9 +33,50 @@ namespace Ixvatro.Languages.Biml.Cube
 {
     public partial class AstCubePerspectiveNode : AstNamedNode
     {
+        private VulcanCollection<AstCubePerspectiveReferenceNode> _actions;
+        private VulcanCollection<AstCubePerspectiveReferenceNode> _calculations;
+        private VulcanCollection<AstCubePerspectiveReferenceNode> _dimensions;
+        private VulcanCollection<AstCubePerspectiveReferenceNode> _kpis;
+        private VulcanCollection<AstCubePerspectiveReferenceNode> _measureGroups;
+
         public AstCubePerspectiveNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _actions = CreateCollection<AstCubePerspectiveReferenceNode>("Actions");
+            _calculations = CreateCollection<AstCubePerspectiveReferenceNode>("Calculations");
+            _dimensions = CreateCollection<AstCubePerspectiveReferenceNode>("Dimensions");
+            _kpis = CreateCollection<AstCubePerspectiveReferenceNode>("Kpis");
+            _measureGroups = CreateCollection<AstCubePerspectiveReferenceNode>("MeasureGroups");
+        }
+
+        [AstXNameBinding("Reference", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstCubePerspectiveReferenceNode> Actions
+        {
+            get { return _actions; }
+        }
+
+        [AstXNameBinding("Reference", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstCubePerspectiveReferenceNode> Calculations
+        {
+            get { return _calculations; }
+        }
+
+        [AstXNameBinding("Reference", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstCubePerspectiveReferenceNode> Dimensions
+        {
+            get { return _dimensions; }
+        }
+
+        [AstXNameBinding("Reference", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstCubePerspectiveReferenceNode> Kpis
+        {
+            get { return _kpis; }
+        }
+
+        [AstXNameBinding("Reference", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstCubePerspectiveReferenceNode> MeasureGroups
+        {
+            get { return _measureGroups; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -48,10 +89,165 @@ namespace Ixvatro.Languages.Biml.Cube
             return "Perspective";
         }
 
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Actions", context))
+            {
+                ParseCollection<AstCubePerspectiveReferenceNode>(child, Actions, context, elementName => elementName == "Reference" ? new AstCubePerspectiveReferenceNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "Calculations", context))
+            {
+                ParseCollection<AstCubePerspectiveReferenceNode>(child, Calculations, context, elementName => elementName == "Reference" ? new AstCubePerspectiveReferenceNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "Dimensions", context))
+            {
+                ParseCollection<AstCubePerspectiveReferenceNode>(child, Dimensions, context, elementName => elementName == "Reference" ? new AstCubePerspectiveReferenceNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "Kpis", context))
+            {
+                ParseCollection<AstCubePerspectiveReferenceNode>(child, Kpis, context, elementName => elementName == "Reference" ? new AstCubePerspectiveReferenceNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "MeasureGroups", context))
+            {
+                ParseCollection<AstCubePerspectiveReferenceNode>(child, MeasureGroups, context, elementName => elementName == "Reference" ? new AstCubePerspectiveReferenceNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Actions", Actions) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Calculations", Calculations) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Dimensions", Dimensions) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Kpis", Kpis) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "MeasureGroups", MeasureGroups) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Actions.Count > 0 || Calculations.Count > 0 || Dimensions.Count > 0 || Kpis.Count > 0 || MeasureGroups.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_actions != null)
+            {
+                foreach (AstCubePerspectiveReferenceNode item in _actions)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_calculations != null)
+            {
+                foreach (AstCubePerspectiveReferenceNode item in _calculations)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_dimensions != null)
+            {
+                foreach (AstCubePerspectiveReferenceNode item in _dimensions)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_kpis != null)
+            {
+                foreach (AstCubePerspectiveReferenceNode item in _kpis)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_measureGroups != null)
+            {
+                foreach (AstCubePerspectiveReferenceNode item in _measureGroups)
+                {
+                    list.Add(item);
+                }
+            }
+            return list;
+        }
+
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
         {
             return new AstCubePerspectiveNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstCubePerspectiveNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            DuplicateCollection(Actions, result.Actions, duplicateMapping);
+            DuplicateCollection(Calculations, result.Calculations, duplicateMapping);
+            DuplicateCollection(Dimensions, result.Dimensions, duplicateMapping);
+            DuplicateCollection(Kpis, result.Kpis, duplicateMapping);
+            DuplicateCollection(MeasureGroups, result.MeasureGroups, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Actions":
+                    return Actions;
+                case "Calculations":
+                    return Calculations;
+                case "Dimensions":
+                    return Dimensions;
+                case "Kpis":
+                    return Kpis;
+                case "MeasureGroups":
+                    return MeasureGroups;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Actions", Actions);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Calculations", Calculations);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Dimensions", Dimensions);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Kpis", Kpis);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "MeasureGroups", MeasureGroups);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstCubePerspectiveNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return CollectionStructureEquals(Actions, node.Actions)
+                && CollectionStructureEquals(Calculations, node.Calculations)
+                && CollectionStructureEquals(Dimensions, node.Dimensions)
+                && CollectionStructureEquals(Kpis, node.Kpis)
+                && CollectionStructureEquals(MeasureGroups, node.MeasureGroups);
         }
     }
 }
