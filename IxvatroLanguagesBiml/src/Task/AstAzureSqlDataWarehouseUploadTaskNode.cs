@@ -69,10 +69,12 @@ namespace Ixvatro.Languages.Biml.Task
         private int _tableSetCount;
         private AzureSqlDataWarehouseUploadTableDistribution _tableDistribution;
         private int _tableDistributionSetCount;
+        private VulcanCollection<AstAzureSqlDataWarehouseColumnMappingNode> _columnMappings;
 
         public AstAzureSqlDataWarehouseUploadTaskNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _columnMappings = CreateCollection<AstAzureSqlDataWarehouseColumnMappingNode>("ColumnMappings");
         }
 
         [AstXNameBinding("BlobContainer", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -213,6 +215,12 @@ namespace Ixvatro.Languages.Biml.Task
             set { SetValue(ref _tableDistribution, value, "TableDistribution", ref _tableDistributionSetCount); }
         }
 
+        [AstXNameBinding("ColumnMapping", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstAzureSqlDataWarehouseColumnMappingNode> ColumnMappings
+        {
+            get { return _columnMappings; }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstAzureSqlDataWarehouseUploadTaskNode"; }
@@ -336,6 +344,17 @@ namespace Ixvatro.Languages.Biml.Task
             base.ParseAttribute(attribute, context);
         }
 
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "ColumnMappings", context))
+            {
+                ParseCollection<AstAzureSqlDataWarehouseColumnMappingNode>(child, ColumnMappings, context, elementName => elementName == "ColumnMapping" ? new AstAzureSqlDataWarehouseColumnMappingNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
         {
             if (propertyName == "DataWarehouseConnection")
@@ -400,6 +419,31 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "TableDistribution", TableDistribution, default(AzureSqlDataWarehouseUploadTableDistribution));
         }
 
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "ColumnMappings", ColumnMappings) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return ColumnMappings.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_columnMappings != null)
+            {
+                foreach (AstAzureSqlDataWarehouseColumnMappingNode item in _columnMappings)
+                {
+                    list.Add(item);
+                }
+            }
+            return list;
+        }
+
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
         {
@@ -434,6 +478,7 @@ namespace Ixvatro.Languages.Biml.Task
             result.StorageConnection = DuplicateReference(StorageConnection, duplicateMapping);
             result.Table = Table;
             result.TableDistribution = TableDistribution;
+            DuplicateCollection(ColumnMappings, result.ColumnMappings, duplicateMapping);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -477,6 +522,8 @@ namespace Ixvatro.Languages.Biml.Task
                     return Table;
                 case "TableDistribution":
                     return TableDistribution;
+                case "ColumnMappings":
+                    return ColumnMappings;
                 default:
                     return base.GetPropertyValue(propertyName);
             }
@@ -504,6 +551,7 @@ namespace Ixvatro.Languages.Biml.Task
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "StorageConnection", StorageConnection);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Table", Table, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TableDistribution", TableDistribution, default(AzureSqlDataWarehouseUploadTableDistribution));
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ColumnMappings", ColumnMappings);
         }
 
         public override bool StructureEquals(object value)
@@ -531,7 +579,8 @@ namespace Ixvatro.Languages.Biml.Task
                 && Equals(SQL, node.SQL)
                 && ReferenceStructureEquals(StorageConnection, node.StorageConnection)
                 && Equals(Table, node.Table)
-                && Equals(TableDistribution, node.TableDistribution);
+                && Equals(TableDistribution, node.TableDistribution)
+                && CollectionStructureEquals(ColumnMappings, node.ColumnMappings);
         }
     }
 }

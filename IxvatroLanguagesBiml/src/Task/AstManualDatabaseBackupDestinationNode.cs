@@ -35,10 +35,12 @@ namespace Ixvatro.Languages.Biml.Task
     {
         private string _existingBackupsAction;
         private int _existingBackupsActionSetCount;
+        private VulcanCollection<AstManualDatabaseBackupDestinationItemNode> _destinations;
 
         public AstManualDatabaseBackupDestinationNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _destinations = CreateCollection<AstManualDatabaseBackupDestinationItemNode>("Destinations");
         }
 
         [AstXNameBinding("ExistingBackupsAction", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -46,6 +48,12 @@ namespace Ixvatro.Languages.Biml.Task
         {
             get { return _existingBackupsAction; }
             set { SetValue(ref _existingBackupsAction, value, "ExistingBackupsAction", ref _existingBackupsActionSetCount); }
+        }
+
+        [AstXNameBinding("Destination", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstManualDatabaseBackupDestinationItemNode> Destinations
+        {
+            get { return _destinations; }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -69,10 +77,46 @@ namespace Ixvatro.Languages.Biml.Task
             base.ParseAttribute(attribute, context);
         }
 
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Destinations", context))
+            {
+                ParseCollection<AstManualDatabaseBackupDestinationItemNode>(child, Destinations, context, elementName => elementName == "Destination" ? new AstManualDatabaseBackupDestinationItemNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "ExistingBackupsAction", ExistingBackupsAction, null);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Destinations", Destinations) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Destinations.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_destinations != null)
+            {
+                foreach (AstManualDatabaseBackupDestinationItemNode item in _destinations)
+                {
+                    list.Add(item);
+                }
+            }
+            return list;
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -92,6 +136,7 @@ namespace Ixvatro.Languages.Biml.Task
             }
 
             result.ExistingBackupsAction = ExistingBackupsAction;
+            DuplicateCollection(Destinations, result.Destinations, duplicateMapping);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -101,6 +146,8 @@ namespace Ixvatro.Languages.Biml.Task
             {
                 case "ExistingBackupsAction":
                     return ExistingBackupsAction;
+                case "Destinations":
+                    return Destinations;
                 default:
                     return base.GetPropertyValue(propertyName);
             }
@@ -111,6 +158,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ExistingBackupsAction", ExistingBackupsAction, null);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Destinations", Destinations);
         }
 
         public override bool StructureEquals(object value)
@@ -121,7 +169,8 @@ namespace Ixvatro.Languages.Biml.Task
                 return false;
             }
 
-            return Equals(ExistingBackupsAction, node.ExistingBackupsAction);
+            return Equals(ExistingBackupsAction, node.ExistingBackupsAction)
+                && CollectionStructureEquals(Destinations, node.Destinations);
         }
     }
 }
