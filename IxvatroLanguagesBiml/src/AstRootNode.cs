@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
@@ -9,7 +10,6 @@ using Ixvatro.Flow.FlowFramework.Model;
 using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
-using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
@@ -108,7 +108,8 @@ namespace Ixvatro.Languages.Biml
             get { return _tables; }
         }
 
-        [AstXNameBinding("FlatFileFormat", PropertyRole.Definition, SchemaType.Child, false)]
+        [AstXNameBinding("FlatFileFormat", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileFormatNode))]
+        [AstXNameBinding("RawFileFormat", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstRawFileFormatNode))]
         public VulcanCollection<AstFileFormatBaseNode> FileFormats
         {
             get { return _fileFormats; }
@@ -126,8 +127,8 @@ namespace Ixvatro.Languages.Biml
             get { return _projects; }
         }
 
-        [AstXNameBinding("ScriptComponentProject", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstComponentScriptProjectNode))]
         [AstXNameBinding("ScriptTaskProject", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTaskScriptProjectNode))]
+        [AstXNameBinding("ScriptComponentProject", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstComponentScriptProjectNode))]
         public VulcanCollection<AstScriptProjectNode> ScriptProjects
         {
             get { return _scriptProjects; }
@@ -197,7 +198,7 @@ namespace Ixvatro.Languages.Biml
 
             if (IsElement(child, "FileFormats", context))
             {
-                ParseCollection<AstFileFormatBaseNode>(child, FileFormats, context, elementName => elementName == "FlatFileFormat" ? new AstFlatFileFormatNode(this) : null);
+                ParseCollection<AstFileFormatBaseNode>(child, FileFormats, context, CreateAstFileFormatBaseNodeItem);
                 return;
             }
 
@@ -297,14 +298,27 @@ namespace Ixvatro.Languages.Biml
             }
         }
 
+        private AstFileFormatBaseNode CreateAstFileFormatBaseNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "FlatFileFormat":
+                    return new AstFlatFileFormatNode(this);
+                case "RawFileFormat":
+                    return new AstRawFileFormatNode(this);
+                default:
+                    return null;
+            }
+        }
+
         private AstScriptProjectNode CreateAstScriptProjectNodeItem(string elementName)
         {
             switch (elementName)
             {
-                case "ScriptComponentProject":
-                    return new AstComponentScriptProjectNode(this);
                 case "ScriptTaskProject":
                     return new AstTaskScriptProjectNode(this);
+                case "ScriptComponentProject":
+                    return new AstComponentScriptProjectNode(this);
                 default:
                     return null;
             }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
@@ -10,7 +11,6 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
-using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
@@ -31,14 +31,18 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Script
 {
-    public partial class AstComponentScriptProjectOutputBufferColumnNode : AstNode
+    public partial class AstComponentScriptProjectOutputBufferColumnNode : AstDataflowColumnNode
     {
         private string _scriptColumnName;
         private int _scriptColumnNameSetCount;
+        private int _sortKeyPosition;
+        private int _sortKeyPositionSetCount;
+        private List<ComparisonFlags> _comparisonFlags;
 
         public AstComponentScriptProjectOutputBufferColumnNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _comparisonFlags = new List<ComparisonFlags>();
         }
 
         [AstXNameBinding("ScriptColumnName", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -48,6 +52,19 @@ namespace Ixvatro.Languages.Biml.Script
             set { SetValue(ref _scriptColumnName, value, "ScriptColumnName", ref _scriptColumnNameSetCount); }
         }
 
+        [AstXNameBinding("SortKeyPosition", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public int SortKeyPosition
+        {
+            get { return _sortKeyPosition; }
+            set { SetValue(ref _sortKeyPosition, value, "SortKeyPosition", ref _sortKeyPositionSetCount); }
+        }
+
+        [AstXNameBinding("ComparisonFlag", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<ComparisonFlags> ComparisonFlags
+        {
+            get { return _comparisonFlags; }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstComponentScriptProjectOutputBufferColumnNode"; }
@@ -55,7 +72,7 @@ namespace Ixvatro.Languages.Biml.Script
 
         public override string GetSchemaLocalName()
         {
-            return "ComponentScriptProjectOutputBufferColumn";
+            return "Column";
         }
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
@@ -66,13 +83,49 @@ namespace Ixvatro.Languages.Biml.Script
                 return;
             }
 
+            if (attribute.Name == "SortKeyPosition")
+            {
+                ParseAttributeValue<int>(attribute, "SortKeyPosition", value => SortKeyPosition = value);
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "ComparisonFlags", context))
+            {
+                ParseValueList(child, ComparisonFlags);
+                return;
+            }
+
+            base.ParseChild(child, context);
         }
 
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "ScriptColumnName", ScriptColumnName, null);
+            EmitAttribute(builder, "SortKeyPosition", SortKeyPosition, default(int));
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitValueList(builder, indentCount, "ComparisonFlags", "ComparisonFlag", ComparisonFlags) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return ComparisonFlags.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            return list;
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -92,6 +145,9 @@ namespace Ixvatro.Languages.Biml.Script
             }
 
             result.ScriptColumnName = ScriptColumnName;
+            result.SortKeyPosition = SortKeyPosition;
+            result.ComparisonFlags.Clear();
+            result.ComparisonFlags.AddRange(ComparisonFlags);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -101,6 +157,10 @@ namespace Ixvatro.Languages.Biml.Script
             {
                 case "ScriptColumnName":
                     return ScriptColumnName;
+                case "SortKeyPosition":
+                    return SortKeyPosition;
+                case "ComparisonFlags":
+                    return ComparisonFlags;
                 default:
                     return base.GetPropertyValue(propertyName);
             }
@@ -111,6 +171,8 @@ namespace Ixvatro.Languages.Biml.Script
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ScriptColumnName", ScriptColumnName, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SortKeyPosition", SortKeyPosition, default(int));
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ComparisonFlags", ComparisonFlags);
         }
 
         public override bool StructureEquals(object value)
@@ -121,7 +183,9 @@ namespace Ixvatro.Languages.Biml.Script
                 return false;
             }
 
-            return Equals(ScriptColumnName, node.ScriptColumnName);
+            return Equals(ScriptColumnName, node.ScriptColumnName)
+                && Equals(SortKeyPosition, node.SortKeyPosition)
+                && System.Linq.Enumerable.SequenceEqual(ComparisonFlags, node.ComparisonFlags);
         }
     }
 }

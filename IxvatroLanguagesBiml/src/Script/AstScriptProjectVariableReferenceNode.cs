@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
@@ -10,7 +11,6 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
-using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
@@ -52,7 +52,7 @@ namespace Ixvatro.Languages.Biml.Script
             set { SetValue(ref _namespace, value, "Namespace", ref _namespaceSetCount); }
         }
 
-        [AstXNameBinding("VariableName", PropertyRole.Definition, SchemaType.Attribute, false)]
+        [AstXNameBinding("VariableName", PropertyRole.Definition, SchemaType.Attribute, true)]
         public string VariableName
         {
             get { return _variableName; }
@@ -73,7 +73,7 @@ namespace Ixvatro.Languages.Biml.Script
 
         public override string GetSchemaLocalName()
         {
-            return "ScriptProjectVariableReference";
+            return "Variable";
         }
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
@@ -105,6 +105,16 @@ namespace Ixvatro.Languages.Biml.Script
             EmitAttribute(builder, "Namespace", Namespace, null);
             EmitAttribute(builder, "VariableName", VariableName, null);
             EmitAttribute(builder, "DataType", DataType, TypeCode.String);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (_variableNameSetCount < 1)
+            {
+                ReportRequired(validationReporter, "VariableName");
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

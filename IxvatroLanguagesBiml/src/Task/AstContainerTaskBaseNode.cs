@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
@@ -10,7 +11,6 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
-using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
@@ -64,7 +64,6 @@ namespace Ixvatro.Languages.Biml.Task
         [AstXNameBinding("HistoryCleanupTask", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHistoryCleanupTaskNode))]
         [AstXNameBinding("MaintenanceCleanupTask", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupTaskNode))]
         [AstXNameBinding("MessageQueueTask", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMessageQueueTaskNode))]
-        [AstXNameBinding("ScriptTask", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstScriptTaskNode))]
         [AstXNameBinding("SendMailTask", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstSendMailTaskNode))]
         [AstXNameBinding("TransferDatabaseTask", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTransferDatabaseTaskNode))]
         [AstXNameBinding("TransferErrorMessagesTask", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTransferErrorMessagesTaskNode))]
@@ -78,7 +77,6 @@ namespace Ixvatro.Languages.Biml.Task
         [AstXNameBinding("ForEachAzureBlobLoop", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstForEachAzureBlobLoopNode))]
         [AstXNameBinding("ForEachFromVariableLoop", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstForEachFromVariableLoopNode))]
         [AstXNameBinding("ForEachHdfsLoop", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstForEachHdfsLoopNode))]
-        [AstXNameBinding("ForEachLoop", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstForEachLoopNode))]
         [AstXNameBinding("ForEachNodeListLoop", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstForEachNodeListLoopNode))]
         [AstXNameBinding("ForLoopContainerTask", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstForLoopContainerTaskNode))]
         [AstXNameBinding("AnalysisServicesProcessingTask", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAnalysisServicesProcessingTaskNode))]
@@ -90,6 +88,8 @@ namespace Ixvatro.Languages.Biml.Task
         [AstXNameBinding("RetryContainerTask", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstRetryContainerTaskNode))]
         [AstXNameBinding("ShrinkDatabaseTask", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstShrinkDatabaseTaskNode))]
         [AstXNameBinding("UpdateStatisticsTask", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUpdateStatisticsTaskNode))]
+        [AstXNameBinding("Script", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstScriptTaskNode))]
+        [AstXNameBinding("StagingContainer", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstStagingContainerTaskNode))]
         public VulcanCollection<AstTaskNode> Tasks
         {
             get { return _tasks; }
@@ -175,8 +175,6 @@ namespace Ixvatro.Languages.Biml.Task
                     return new AstMaintenanceCleanupTaskNode(this);
                 case "MessageQueueTask":
                     return new AstMessageQueueTaskNode(this);
-                case "ScriptTask":
-                    return new AstScriptTaskNode(this);
                 case "SendMailTask":
                     return new AstSendMailTaskNode(this);
                 case "TransferDatabaseTask":
@@ -203,8 +201,6 @@ namespace Ixvatro.Languages.Biml.Task
                     return new AstForEachFromVariableLoopNode(this);
                 case "ForEachHdfsLoop":
                     return new AstForEachHdfsLoopNode(this);
-                case "ForEachLoop":
-                    return new AstForEachLoopNode(this);
                 case "ForEachNodeListLoop":
                     return new AstForEachNodeListLoopNode(this);
                 case "ForLoopContainerTask":
@@ -227,6 +223,10 @@ namespace Ixvatro.Languages.Biml.Task
                     return new AstShrinkDatabaseTaskNode(this);
                 case "UpdateStatisticsTask":
                     return new AstUpdateStatisticsTaskNode(this);
+                case "Script":
+                    return new AstScriptTaskNode(this);
+                case "StagingContainer":
+                    return new AstStagingContainerTaskNode(this);
                 default:
                     return null;
             }

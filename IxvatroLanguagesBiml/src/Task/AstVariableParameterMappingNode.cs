@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
@@ -10,7 +11,6 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
-using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
@@ -35,6 +35,8 @@ namespace Ixvatro.Languages.Biml.Task
     {
         private AstVariableNode _variable;
         private int _variableSetCount;
+        private ParameterDirection _direction = ParameterDirection.Input;
+        private int _directionSetCount;
 
         public AstVariableParameterMappingNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -54,6 +56,13 @@ namespace Ixvatro.Languages.Biml.Task
 
         partial void OnVariableChanged();
 
+        [AstXNameBinding("Direction", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public ParameterDirection Direction
+        {
+            get { return _direction; }
+            set { SetValue(ref _direction, value, "Direction", ref _directionSetCount); }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstVariableParameterMappingNode"; }
@@ -69,6 +78,12 @@ namespace Ixvatro.Languages.Biml.Task
             if (attribute.Name == "VariableName")
             {
                 AddUnboundReference("Variable", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "Direction")
+            {
+                ParseAttributeValue<ParameterDirection>(attribute, "Direction", value => Direction = value);
                 return;
             }
 
@@ -105,6 +120,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             base.GetBimlAttributeFragment(builder);
             EmitReferenceAttribute(builder, "VariableName", Variable);
+            EmitAttribute(builder, "Direction", Direction, ParameterDirection.Input);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -124,6 +140,7 @@ namespace Ixvatro.Languages.Biml.Task
             }
 
             result.Variable = DuplicateReference(Variable, duplicateMapping);
+            result.Direction = Direction;
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -133,6 +150,8 @@ namespace Ixvatro.Languages.Biml.Task
             {
                 case "Variable":
                     return Variable;
+                case "Direction":
+                    return Direction;
                 default:
                     return base.GetPropertyValue(propertyName);
             }
@@ -143,6 +162,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Variable", Variable);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Direction", Direction, ParameterDirection.Input);
         }
 
         public override bool StructureEquals(object value)
@@ -153,7 +173,8 @@ namespace Ixvatro.Languages.Biml.Task
                 return false;
             }
 
-            return ReferenceStructureEquals(Variable, node.Variable);
+            return ReferenceStructureEquals(Variable, node.Variable)
+                && Equals(Direction, node.Direction);
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
@@ -10,7 +11,6 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
-using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
@@ -33,8 +33,6 @@ namespace Ixvatro.Languages.Biml.Transformation
 {
     public partial class AstFuzzyLookupColumnMappingNode : AstDataflowColumnMappingNode
     {
-        private bool _isUsed;
-        private int _isUsedSetCount;
         private bool _matchTypeExact;
         private int _matchTypeExactSetCount;
         private string _minSimilarity;
@@ -43,23 +41,12 @@ namespace Ixvatro.Languages.Biml.Transformation
         private List<FuzzyLookupTransformExtendedComparisonOptions> _extendedComparisonFlags;
         private bool _passThrough;
         private int _passThroughSetCount;
-        private int _sortKeyPosition;
-        private int _sortKeyPositionSetCount;
-        private string _targetColumn;
-        private int _targetColumnSetCount;
 
         public AstFuzzyLookupColumnMappingNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
             _comparisonFlags = new List<ComparisonFlags>();
             _extendedComparisonFlags = new List<FuzzyLookupTransformExtendedComparisonOptions>();
-        }
-
-        [AstXNameBinding("IsUsed", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool IsUsed
-        {
-            get { return _isUsed; }
-            set { SetValue(ref _isUsed, value, "IsUsed", ref _isUsedSetCount); }
         }
 
         [AstXNameBinding("MatchTypeExact", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -95,20 +82,6 @@ namespace Ixvatro.Languages.Biml.Transformation
             set { SetValue(ref _passThrough, value, "PassThrough", ref _passThroughSetCount); }
         }
 
-        [AstXNameBinding("SortKeyPosition", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public int SortKeyPosition
-        {
-            get { return _sortKeyPosition; }
-            set { SetValue(ref _sortKeyPosition, value, "SortKeyPosition", ref _sortKeyPositionSetCount); }
-        }
-
-        [AstXNameBinding("TargetColumn", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string TargetColumn
-        {
-            get { return _targetColumn; }
-            set { SetValue(ref _targetColumn, value, "TargetColumn", ref _targetColumnSetCount); }
-        }
-
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstFuzzyLookupColumnMappingNode"; }
@@ -121,12 +94,6 @@ namespace Ixvatro.Languages.Biml.Transformation
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            if (attribute.Name == "IsUsed")
-            {
-                ParseAttributeValue<bool>(attribute, "IsUsed", value => IsUsed = value);
-                return;
-            }
-
             if (attribute.Name == "MatchTypeExact")
             {
                 ParseAttributeValue<bool>(attribute, "MatchTypeExact", value => MatchTypeExact = value);
@@ -142,18 +109,6 @@ namespace Ixvatro.Languages.Biml.Transformation
             if (attribute.Name == "PassThrough")
             {
                 ParseAttributeValue<bool>(attribute, "PassThrough", value => PassThrough = value);
-                return;
-            }
-
-            if (attribute.Name == "SortKeyPosition")
-            {
-                ParseAttributeValue<int>(attribute, "SortKeyPosition", value => SortKeyPosition = value);
-                return;
-            }
-
-            if (attribute.Name == "TargetColumn")
-            {
-                ParseAttributeValue<string>(attribute, "TargetColumn", value => TargetColumn = value);
                 return;
             }
 
@@ -180,12 +135,9 @@ namespace Ixvatro.Languages.Biml.Transformation
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "IsUsed", IsUsed, default(bool));
             EmitAttribute(builder, "MatchTypeExact", MatchTypeExact, default(bool));
             EmitAttribute(builder, "MinSimilarity", MinSimilarity, null);
             EmitAttribute(builder, "PassThrough", PassThrough, default(bool));
-            EmitAttribute(builder, "SortKeyPosition", SortKeyPosition, default(int));
-            EmitAttribute(builder, "TargetColumn", TargetColumn, null);
         }
 
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
@@ -223,7 +175,6 @@ namespace Ixvatro.Languages.Biml.Transformation
                 throw new ArgumentException("Provided target node is not of the correct type.");
             }
 
-            result.IsUsed = IsUsed;
             result.MatchTypeExact = MatchTypeExact;
             result.MinSimilarity = MinSimilarity;
             result.ComparisonFlags.Clear();
@@ -231,8 +182,6 @@ namespace Ixvatro.Languages.Biml.Transformation
             result.ExtendedComparisonFlags.Clear();
             result.ExtendedComparisonFlags.AddRange(ExtendedComparisonFlags);
             result.PassThrough = PassThrough;
-            result.SortKeyPosition = SortKeyPosition;
-            result.TargetColumn = TargetColumn;
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -240,8 +189,6 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             switch (propertyName)
             {
-                case "IsUsed":
-                    return IsUsed;
                 case "MatchTypeExact":
                     return MatchTypeExact;
                 case "MinSimilarity":
@@ -252,10 +199,6 @@ namespace Ixvatro.Languages.Biml.Transformation
                     return ExtendedComparisonFlags;
                 case "PassThrough":
                     return PassThrough;
-                case "SortKeyPosition":
-                    return SortKeyPosition;
-                case "TargetColumn":
-                    return TargetColumn;
                 default:
                     return base.GetPropertyValue(propertyName);
             }
@@ -265,14 +208,11 @@ namespace Ixvatro.Languages.Biml.Transformation
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IsUsed", IsUsed, default(bool));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MatchTypeExact", MatchTypeExact, default(bool));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MinSimilarity", MinSimilarity, null);
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ComparisonFlags", ComparisonFlags);
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ExtendedComparisonFlags", ExtendedComparisonFlags);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "PassThrough", PassThrough, default(bool));
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SortKeyPosition", SortKeyPosition, default(int));
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TargetColumn", TargetColumn, null);
         }
 
         public override bool StructureEquals(object value)
@@ -283,14 +223,11 @@ namespace Ixvatro.Languages.Biml.Transformation
                 return false;
             }
 
-            return Equals(IsUsed, node.IsUsed)
-                && Equals(MatchTypeExact, node.MatchTypeExact)
+            return Equals(MatchTypeExact, node.MatchTypeExact)
                 && Equals(MinSimilarity, node.MinSimilarity)
                 && System.Linq.Enumerable.SequenceEqual(ComparisonFlags, node.ComparisonFlags)
                 && System.Linq.Enumerable.SequenceEqual(ExtendedComparisonFlags, node.ExtendedComparisonFlags)
-                && Equals(PassThrough, node.PassThrough)
-                && Equals(SortKeyPosition, node.SortKeyPosition)
-                && Equals(TargetColumn, node.TargetColumn);
+                && Equals(PassThrough, node.PassThrough);
         }
     }
 }

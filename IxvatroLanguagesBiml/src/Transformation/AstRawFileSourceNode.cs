@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
@@ -10,7 +11,6 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
-using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
@@ -35,7 +35,7 @@ namespace Ixvatro.Languages.Biml.Transformation
     {
         private AstDataflowOutputPathNode _outputPath;
         private int _outputPathSetCount;
-        private AstFlatFileFormatNode _rawFileFormat;
+        private AstRawFileFormatNode _rawFileFormat;
         private int _rawFileFormatSetCount;
         private AstTaskResourceNode _source;
         private int _sourceSetCount;
@@ -56,7 +56,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [AstXNameBinding("RawFileFormatName", PropertyRole.Reference, SchemaType.Attribute, false)]
-        public AstFlatFileFormatNode RawFileFormat
+        public AstRawFileFormatNode RawFileFormat
         {
             get { return _rawFileFormat; }
             set
@@ -92,7 +92,10 @@ namespace Ixvatro.Languages.Biml.Transformation
             set { SetChild(ref _source, value, "Source", ref _sourceSetCount); }
         }
 
-        [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false)]
+        [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDataflowColumnMappingNode))]
+        [AstXNameBinding("FuzzyGroupingColumnMapping", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFuzzyGroupingColumnMappingNode))]
+        [AstXNameBinding("FuzzyLookupColumnMapping", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFuzzyLookupColumnMappingNode))]
+        [AstXNameBinding("UnpivotColumn", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnpivotColumnNode))]
         public VulcanCollection<AstDataflowColumnMappingNode> Columns
         {
             get { return _columns; }
@@ -129,7 +132,7 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (IsElement(child, "Columns", context))
             {
-                ParseCollection<AstDataflowColumnMappingNode>(child, Columns, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
+                ParseCollection<AstDataflowColumnMappingNode>(child, Columns, context, CreateAstDataflowColumnMappingNodeItem);
                 return;
             }
 
@@ -181,11 +184,28 @@ namespace Ixvatro.Languages.Biml.Transformation
             }
         }
 
+        private AstDataflowColumnMappingNode CreateAstDataflowColumnMappingNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "Column":
+                    return new AstDataflowColumnMappingNode(this);
+                case "FuzzyGroupingColumnMapping":
+                    return new AstFuzzyGroupingColumnMappingNode(this);
+                case "FuzzyLookupColumnMapping":
+                    return new AstFuzzyLookupColumnMappingNode(this);
+                case "UnpivotColumn":
+                    return new AstUnpivotColumnNode(this);
+                default:
+                    return null;
+            }
+        }
+
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
         {
             if (propertyName == "RawFileFormat")
             {
-                AstFlatFileFormatNode referenceValue = LookupReference<AstFlatFileFormatNode>(symbolTable, value);
+                AstRawFileFormatNode referenceValue = LookupReference<AstRawFileFormatNode>(symbolTable, value);
                 if (referenceValue != null)
                 {
                     RawFileFormat = referenceValue;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
@@ -10,7 +11,6 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
-using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
@@ -33,26 +33,32 @@ namespace Ixvatro.Languages.Biml.Transformation
 {
     public partial class AstScriptComponentTransformationNode : AstSingleInTransformationNode
     {
-        private string _materializedScriptProject;
+        private AstComponentScriptProjectNode _materializedScriptProject;
         private int _materializedScriptProjectSetCount;
         private string _projectCoreName;
         private int _projectCoreNameSetCount;
-        private bool _readOnlyVariables;
-        private int _readOnlyVariablesSetCount;
-        private bool _readWriteVariables;
-        private int _readWriteVariablesSetCount;
+        private VulcanCollection<AstVariableResourceNode> _readOnlyVariables;
+        private VulcanCollection<AstVariableResourceNode> _readWriteVariables;
 
         public AstScriptComponentTransformationNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _readOnlyVariables = CreateCollection<AstVariableResourceNode>("ReadOnlyVariables");
+            _readWriteVariables = CreateCollection<AstVariableResourceNode>("ReadWriteVariables");
         }
 
-        [AstXNameBinding("MaterializedScriptProject", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string MaterializedScriptProject
+        [AstXNameBinding("MaterializedScriptProjectName", PropertyRole.Reference, SchemaType.Attribute, true)]
+        public AstComponentScriptProjectNode MaterializedScriptProject
         {
             get { return _materializedScriptProject; }
-            set { SetValue(ref _materializedScriptProject, value, "MaterializedScriptProject", ref _materializedScriptProjectSetCount); }
+            set
+            {
+                SetReference(ref _materializedScriptProject, value, "MaterializedScriptProject", ref _materializedScriptProjectSetCount);
+                OnMaterializedScriptProjectChanged();
+            }
         }
+
+        partial void OnMaterializedScriptProjectChanged();
 
         [AstXNameBinding("ProjectCoreName", PropertyRole.Definition, SchemaType.Attribute, false)]
         public string ProjectCoreName
@@ -61,18 +67,16 @@ namespace Ixvatro.Languages.Biml.Transformation
             set { SetValue(ref _projectCoreName, value, "ProjectCoreName", ref _projectCoreNameSetCount); }
         }
 
-        [AstXNameBinding("ReadOnlyVariables", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool ReadOnlyVariables
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstVariableResourceNode> ReadOnlyVariables
         {
             get { return _readOnlyVariables; }
-            set { SetValue(ref _readOnlyVariables, value, "ReadOnlyVariables", ref _readOnlyVariablesSetCount); }
         }
 
-        [AstXNameBinding("ReadWriteVariables", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool ReadWriteVariables
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstVariableResourceNode> ReadWriteVariables
         {
             get { return _readWriteVariables; }
-            set { SetValue(ref _readWriteVariables, value, "ReadWriteVariables", ref _readWriteVariablesSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -87,9 +91,9 @@ namespace Ixvatro.Languages.Biml.Transformation
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            if (attribute.Name == "MaterializedScriptProject")
+            if (attribute.Name == "MaterializedScriptProjectName")
             {
-                ParseAttributeValue<string>(attribute, "MaterializedScriptProject", value => MaterializedScriptProject = value);
+                AddUnboundReference("MaterializedScriptProject", attribute, context);
                 return;
             }
 
@@ -99,28 +103,100 @@ namespace Ixvatro.Languages.Biml.Transformation
                 return;
             }
 
-            if (attribute.Name == "ReadOnlyVariables")
-            {
-                ParseAttributeValue<bool>(attribute, "ReadOnlyVariables", value => ReadOnlyVariables = value);
-                return;
-            }
-
-            if (attribute.Name == "ReadWriteVariables")
-            {
-                ParseAttributeValue<bool>(attribute, "ReadWriteVariables", value => ReadWriteVariables = value);
-                return;
-            }
-
             base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "ReadOnlyVariables", context))
+            {
+                ParseCollection<AstVariableResourceNode>(child, ReadOnlyVariables, context, elementName => elementName == "VariableInput" ? new AstVariableResourceNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "ReadWriteVariables", context))
+            {
+                ParseCollection<AstVariableResourceNode>(child, ReadWriteVariables, context, elementName => elementName == "VariableInput" ? new AstVariableResourceNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "MaterializedScriptProject")
+            {
+                AstComponentScriptProjectNode referenceValue = LookupReference<AstComponentScriptProjectNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    MaterializedScriptProject = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "MaterializedScriptProject")
+            {
+                MaterializedScriptProject = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
         }
 
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "MaterializedScriptProject", MaterializedScriptProject, null);
+            EmitReferenceAttribute(builder, "MaterializedScriptProjectName", MaterializedScriptProject);
             EmitAttribute(builder, "ProjectCoreName", ProjectCoreName, null);
-            EmitAttribute(builder, "ReadOnlyVariables", ReadOnlyVariables, default(bool));
-            EmitAttribute(builder, "ReadWriteVariables", ReadWriteVariables, default(bool));
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "ReadOnlyVariables", ReadOnlyVariables) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "ReadWriteVariables", ReadWriteVariables) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return ReadOnlyVariables.Count > 0 || ReadWriteVariables.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_readOnlyVariables != null)
+            {
+                foreach (AstVariableResourceNode item in _readOnlyVariables)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_readWriteVariables != null)
+            {
+                foreach (AstVariableResourceNode item in _readWriteVariables)
+                {
+                    list.Add(item);
+                }
+            }
+            return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (MaterializedScriptProject == null)
+            {
+                ReportRequired(validationReporter, "MaterializedScriptProject");
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -139,10 +215,10 @@ namespace Ixvatro.Languages.Biml.Transformation
                 throw new ArgumentException("Provided target node is not of the correct type.");
             }
 
-            result.MaterializedScriptProject = MaterializedScriptProject;
+            result.MaterializedScriptProject = DuplicateReference(MaterializedScriptProject, duplicateMapping);
             result.ProjectCoreName = ProjectCoreName;
-            result.ReadOnlyVariables = ReadOnlyVariables;
-            result.ReadWriteVariables = ReadWriteVariables;
+            DuplicateCollection(ReadOnlyVariables, result.ReadOnlyVariables, duplicateMapping);
+            DuplicateCollection(ReadWriteVariables, result.ReadWriteVariables, duplicateMapping);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -167,10 +243,10 @@ namespace Ixvatro.Languages.Biml.Transformation
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MaterializedScriptProject", MaterializedScriptProject, null);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "MaterializedScriptProject", MaterializedScriptProject);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ProjectCoreName", ProjectCoreName, null);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ReadOnlyVariables", ReadOnlyVariables, default(bool));
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ReadWriteVariables", ReadWriteVariables, default(bool));
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ReadOnlyVariables", ReadOnlyVariables);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ReadWriteVariables", ReadWriteVariables);
         }
 
         public override bool StructureEquals(object value)
@@ -181,10 +257,10 @@ namespace Ixvatro.Languages.Biml.Transformation
                 return false;
             }
 
-            return Equals(MaterializedScriptProject, node.MaterializedScriptProject)
+            return ReferenceStructureEquals(MaterializedScriptProject, node.MaterializedScriptProject)
                 && Equals(ProjectCoreName, node.ProjectCoreName)
-                && Equals(ReadOnlyVariables, node.ReadOnlyVariables)
-                && Equals(ReadWriteVariables, node.ReadWriteVariables);
+                && CollectionStructureEquals(ReadOnlyVariables, node.ReadOnlyVariables)
+                && CollectionStructureEquals(ReadWriteVariables, node.ReadWriteVariables);
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
@@ -10,7 +11,6 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
-using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
@@ -35,8 +35,6 @@ namespace Ixvatro.Languages.Biml.Transformation
     {
         private string _pivotKeyValue;
         private int _pivotKeyValueSetCount;
-        private int _sortKeyPosition;
-        private int _sortKeyPositionSetCount;
 
         public AstUnpivotColumnNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -48,13 +46,6 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             get { return _pivotKeyValue; }
             set { SetValue(ref _pivotKeyValue, value, "PivotKeyValue", ref _pivotKeyValueSetCount); }
-        }
-
-        [AstXNameBinding("SortKeyPosition", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public int SortKeyPosition
-        {
-            get { return _sortKeyPosition; }
-            set { SetValue(ref _sortKeyPosition, value, "SortKeyPosition", ref _sortKeyPositionSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -75,12 +66,6 @@ namespace Ixvatro.Languages.Biml.Transformation
                 return;
             }
 
-            if (attribute.Name == "SortKeyPosition")
-            {
-                ParseAttributeValue<int>(attribute, "SortKeyPosition", value => SortKeyPosition = value);
-                return;
-            }
-
             base.ParseAttribute(attribute, context);
         }
 
@@ -88,7 +73,6 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "PivotKeyValue", PivotKeyValue, null);
-            EmitAttribute(builder, "SortKeyPosition", SortKeyPosition, default(int));
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -108,7 +92,6 @@ namespace Ixvatro.Languages.Biml.Transformation
             }
 
             result.PivotKeyValue = PivotKeyValue;
-            result.SortKeyPosition = SortKeyPosition;
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -118,8 +101,6 @@ namespace Ixvatro.Languages.Biml.Transformation
             {
                 case "PivotKeyValue":
                     return PivotKeyValue;
-                case "SortKeyPosition":
-                    return SortKeyPosition;
                 default:
                     return base.GetPropertyValue(propertyName);
             }
@@ -130,7 +111,6 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "PivotKeyValue", PivotKeyValue, null);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SortKeyPosition", SortKeyPosition, default(int));
         }
 
         public override bool StructureEquals(object value)
@@ -141,8 +121,7 @@ namespace Ixvatro.Languages.Biml.Transformation
                 return false;
             }
 
-            return Equals(PivotKeyValue, node.PivotKeyValue)
-                && Equals(SortKeyPosition, node.SortKeyPosition);
+            return Equals(PivotKeyValue, node.PivotKeyValue);
         }
     }
 }
