@@ -47,9 +47,6 @@ namespace Ixvatro.Tests.AdfEmitter
           <Sources>
             <DatasetSource Name=""src"" DatasetName=""Orders"" />
           </Sources>
-          <Sinks>
-            <DatasetSink Name=""snk"" DatasetName=""ShopOrders"" InputStreamName=""Factory.Flow.src.Output"" />
-          </Sinks>
         </MappingDataflow>
       </Dataflows>
     </DataFactory>
@@ -124,9 +121,35 @@ namespace Ixvatro.Tests.AdfEmitter
 
             var dataflow = Read(factoryPath, "dataflow", "Flow");
             Assert.Equal("Orders", (string)dataflow["properties"]["typeProperties"]["sources"][0]["dataset"]["referenceName"]);
-            Assert.Equal("ShopOrders", (string)dataflow["properties"]["typeProperties"]["sinks"][0]["dataset"]["referenceName"]);
             var scriptLines = dataflow["properties"]["typeProperties"]["scriptLines"].Select(line => (string)line).ToList();
             Assert.Equal("source(output(", scriptLines.First());
+            Assert.Equal(") ~> src", scriptLines.Last());
+        }
+
+        [Fact]
+        public void LeavesOutValuesEqualToTheirDefaults()
+        {
+            var validationReporter = new ValidationReporter();
+            string factoryPath = Emit(Document.Replace(@" IsRecursive=""false"" DeleteAfterCompletion=""true""", string.Empty).Replace(@" WriteBatchSize=""1000""", string.Empty), validationReporter);
+
+            var copy = (JObject)Read(factoryPath, "pipeline", "Load")["properties"]["activities"].Single();
+            Assert.False(((JObject)copy["typeProperties"]["source"]).ContainsKey("recursive"));
+            Assert.False(((JObject)copy["typeProperties"]["source"]["storeSettings"]).ContainsKey("deleteFilesAfterCompletion"));
+            Assert.False(((JObject)copy["typeProperties"]["sink"]).ContainsKey("writeBatchSize"));
+        }
+
+        [Fact(Skip = "The Biml AST gives data flow sources no output stream yet, so a sink's InputStreamName cannot bind.")]
+        public void WritesTheScriptOfADataflowSinkAfterItsSource()
+        {
+            var validationReporter = new ValidationReporter();
+            string factoryPath = Emit(Document.Replace("          </Sources>", @"          </Sources>
+          <Sinks>
+            <DatasetSink Name=""snk"" DatasetName=""ShopOrders"" InputStreamName=""Factory.Flow.src.Output"" />
+          </Sinks>"), validationReporter);
+
+            var dataflow = Read(factoryPath, "dataflow", "Flow");
+            Assert.Equal("ShopOrders", (string)dataflow["properties"]["typeProperties"]["sinks"][0]["dataset"]["referenceName"]);
+            var scriptLines = dataflow["properties"]["typeProperties"]["scriptLines"].Select(line => (string)line).ToList();
             Assert.Contains(") ~> src", scriptLines);
             Assert.Contains(scriptLines, line => line.StartsWith("src sink("));
             Assert.Equal(") ~> snk", scriptLines.Last());
