@@ -2,3 +2,7 @@
 // its namespace one type, so those using directives compile (the project's NamespaceFixer pattern).
 namespace Ixvatro.BimlStudio.Visualization { class NamespaceFixer { } }
 namespace Ixvatro.BimlStudio.Visualization.Styling { class NamespaceFixer { } }
+namespace Ixvatro.BimlStudio.Visualization.Schema { class NamespaceFixer { } }
+namespace Ixvatro.BimlStudio.Visualization.Styling.Rules { class NamespaceFixer { } }
+namespace Ixvatro.BimlStudio.Engine { class NamespaceFixer { } }
+namespace Ixvatro.BimlStudio.WebServer { class NamespaceFixer { } }

@@ -16,7 +16,7 @@ namespace Ixvatro.BimlStudio.ViewModels
     /// <summary>
     /// The open project's compiled model (stand-in: holds the root node the host sets).
     /// </summary>
-    public class AstEngineViewModel
+    public partial class AstEngineViewModel
     {
         private static readonly AstEngineViewModel _instance = new AstEngineViewModel();
 
@@ -56,7 +56,7 @@ namespace Ixvatro.BimlStudio.ViewModels.LogicalView
     /// <summary>
     /// The logical-view item of a bundle file.
     /// </summary>
-    public class BundleFileViewModel : ViewModelBase
+    public partial class BundleFileViewModel : ViewModelBase
     {
         public BundleFileViewModel(BundleFile bundleFile, ViewModelBase treeParent)
             : base(treeParent)

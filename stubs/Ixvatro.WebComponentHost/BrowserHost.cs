@@ -226,3 +226,25 @@ namespace Ixvatro.WebComponentHost.Server.FileSystems
         Stream GetSyntheticResourceStream(string resourceName);
     }
 }
+
+namespace Ixvatro.WebComponentHost.Server
+{
+    using Ixvatro.WebComponentHost.Wrappers.Server;
+
+    /// <summary>
+    /// Connects a page's host events to the public methods of <typeparamref name="T"/> (stand-in: keeps the pair;
+    /// the stand-in browser raises no host events).
+    /// </summary>
+    public class HostEventHandler<T>
+    {
+        public HostEventHandler(T target, EventListenerHost eventListenerHost)
+        {
+            Target = target;
+            EventListenerHost = eventListenerHost;
+        }
+
+        public T Target { get; private set; }
+
+        public EventListenerHost EventListenerHost { get; private set; }
+    }
+}

@@ -105,7 +105,7 @@ namespace Ixvatro.BimlStudio.ViewModels.Documentation
                 var table = AstEngineViewModel.GetInstance().AstRootNode.Tables.FirstOrDefault();
                 if (table != null)
                 {
-                    centralTableScopedName = table.SchemaName + "." + table.Name;
+                    centralTableScopedName = table.Schema.Name + "." + table.Name;
                 }
 
                 // This replaces whatever value was computed from the first table.
