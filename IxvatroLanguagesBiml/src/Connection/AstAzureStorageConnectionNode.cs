@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -97,66 +98,31 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (attribute.Name == "Account")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Account = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Account");
+                ParseAttributeValue<string>(attribute, "Account", value => Account = value);
                 return;
             }
 
             if (attribute.Name == "AccountKey")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AccountKey = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AccountKey");
+                ParseAttributeValue<string>(attribute, "AccountKey", value => AccountKey = value);
                 return;
             }
 
             if (attribute.Name == "UseDeveloperStorage")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UseDeveloperStorage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UseDeveloperStorage");
+                ParseAttributeValue<bool>(attribute, "UseDeveloperStorage", value => UseDeveloperStorage = value);
                 return;
             }
 
             if (attribute.Name == "UseHttps")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UseHttps = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UseHttps");
+                ParseAttributeValue<bool>(attribute, "UseHttps", value => UseHttps = value);
                 return;
             }
 
             if (attribute.Name == "StorageDomain")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    StorageDomain = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("StorageDomain");
+                ParseAttributeValue<string>(attribute, "StorageDomain", value => StorageDomain = value);
                 return;
             }
 
@@ -171,6 +137,60 @@ namespace Ixvatro.Languages.Biml.Connection
             EmitAttribute(builder, "UseDeveloperStorage", UseDeveloperStorage, default(bool));
             EmitAttribute(builder, "UseHttps", UseHttps, default(bool));
             EmitAttribute(builder, "StorageDomain", StorageDomain, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstAzureStorageConnectionNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAzureStorageConnectionNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Account = Account;
+            result.AccountKey = AccountKey;
+            result.UseDeveloperStorage = UseDeveloperStorage;
+            result.UseHttps = UseHttps;
+            result.StorageDomain = StorageDomain;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Account":
+                    return Account;
+                case "AccountKey":
+                    return AccountKey;
+                case "UseDeveloperStorage":
+                    return UseDeveloperStorage;
+                case "UseHttps":
+                    return UseHttps;
+                case "StorageDomain":
+                    return StorageDomain;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Account", Account, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "AccountKey", AccountKey, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UseDeveloperStorage", UseDeveloperStorage, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UseHttps", UseHttps, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "StorageDomain", StorageDomain, null);
         }
 
         public override bool StructureEquals(object value)

@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -30,7 +31,7 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.DataFactory
 {
-    public partial class AstAdfAvroFormatNode : AstNode
+    public partial class AstAdfAvroFormatNode : AstAdfFormatBaseNode
     {
         public AstAdfAvroFormatNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -44,7 +45,13 @@ namespace Ixvatro.Languages.Biml.DataFactory
 
         public override string GetSchemaLocalName()
         {
-            return "AdfAvroFormat";
+            return "AvroFormat";
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstAdfAvroFormatNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
         }
     }
 }

@@ -17,6 +17,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -30,11 +31,32 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.DataFactory
 {
-    public partial class AstAdfFormatCompressionDatasetBaseNode : AstNode
+    public abstract partial class AstAdfFormatCompressionDatasetBaseNode : AstAdfDatasetBaseNode
     {
-        public AstAdfFormatCompressionDatasetBaseNode(IFrameworkItem parentItem)
+        private AstAdfFormatBaseNode _format;
+        private int _formatSetCount;
+        private AstAdfFileCompressionNode _compression;
+        private int _compressionSetCount;
+
+        protected AstAdfFormatCompressionDatasetBaseNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+        }
+
+        [AstXNameBinding("TextFormat", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAdfTextFormatNode))]
+        [AstXNameBinding("DelimitedTextFormat", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAdfDelimitedTextFormatNode))]
+        [AstXNameBinding("AvroFormat", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAdfAvroFormatNode))]
+        public AstAdfFormatBaseNode Format
+        {
+            get { return _format; }
+            set { SetChild(ref _format, value, "Format", ref _formatSetCount); }
+        }
+
+        [AstXNameBinding("Compression", PropertyRole.Definition, SchemaType.Child, false)]
+        public AstAdfFileCompressionNode Compression
+        {
+            get { return _compression; }
+            set { SetChild(ref _compression, value, "Compression", ref _compressionSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -42,9 +64,111 @@ namespace Ixvatro.Languages.Biml.DataFactory
             get { return "AstAdfFormatCompressionDatasetBaseNode"; }
         }
 
-        public override string GetSchemaLocalName()
+        protected override void ParseChild(XElement child, ParserContext context)
         {
-            return "AdfFormatCompressionDatasetBase";
+            if (IsElement(child, "TextFormat", context) || IsElement(child, "DelimitedTextFormat", context) || IsElement(child, "AvroFormat", context))
+            {
+                Format = ParseSingleton<AstAdfFormatBaseNode>(child, "Format", context, CreateAstAdfFormatBaseNodeItem);
+                return;
+            }
+
+            if (IsElement(child, "Compression", context))
+            {
+                Compression = ParseSingleton<AstAdfFileCompressionNode>(child, "Compression", context, elementName => new AstAdfFileCompressionNode(this));
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        private AstAdfFormatBaseNode CreateAstAdfFormatBaseNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "TextFormat":
+                    return new AstAdfTextFormatNode(this);
+                case "DelimitedTextFormat":
+                    return new AstAdfDelimitedTextFormatNode(this);
+                case "AvroFormat":
+                    return new AstAdfAvroFormatNode(this);
+                default:
+                    return null;
+            }
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitChild(builder, indentCount, Format) || hasChildren;
+            hasChildren = EmitChild(builder, indentCount, Compression) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Format != null || Compression != null || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (Format != null)
+            {
+                list.Add(Format);
+            }
+            if (Compression != null)
+            {
+                list.Add(Compression);
+            }
+            return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAdfFormatCompressionDatasetBaseNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Format = DuplicateChild(Format, duplicateMapping);
+            result.Compression = DuplicateChild(Compression, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Format":
+                    return Format;
+                case "Compression":
+                    return Compression;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Format", Format);
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Compression", Compression);
+        }
+
+        public override bool StructureEquals(object value)
+        {
+            var node = value as AstAdfFormatCompressionDatasetBaseNode;
+            if (node == null || !base.StructureEquals(value))
+            {
+                return false;
+            }
+
+            return ChildStructureEquals(Format, node.Format)
+                && ChildStructureEquals(Compression, node.Compression);
         }
     }
 }

@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -96,53 +97,25 @@ namespace Ixvatro.Languages.Biml.Script
         {
             if (attribute.Name == "ScriptName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ScriptName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ScriptName");
+                ParseAttributeValue<string>(attribute, "ScriptName", value => ScriptName = value);
                 return;
             }
 
             if (attribute.Name == "ExclusionGroup")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ExclusionGroup = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ExclusionGroup");
+                ParseAttributeValue<int>(attribute, "ExclusionGroup", value => ExclusionGroup = value);
                 return;
             }
 
             if (attribute.Name == "IsSynchronous")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsSynchronous = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsSynchronous");
+                ParseAttributeValue<bool>(attribute, "IsSynchronous", value => IsSynchronous = value);
                 return;
             }
 
             if (attribute.Name == "OutputId")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    OutputId = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("OutputId");
+                ParseAttributeValue<int>(attribute, "OutputId", value => OutputId = value);
                 return;
             }
 
@@ -153,7 +126,7 @@ namespace Ixvatro.Languages.Biml.Script
         {
             if (IsElement(child, "Columns", context))
             {
-                ParseCollection(child, Columns, context, elementName => elementName == "ComponentScriptProjectOutputBufferColumn" ? new AstComponentScriptProjectOutputBufferColumnNode(this) : null);
+                ParseCollection<AstComponentScriptProjectOutputBufferColumnNode>(child, Columns, context, elementName => elementName == "ComponentScriptProjectOutputBufferColumn" ? new AstComponentScriptProjectOutputBufferColumnNode(this) : null);
                 return;
             }
 
@@ -192,6 +165,60 @@ namespace Ixvatro.Languages.Biml.Script
                 }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstComponentScriptProjectOutputBufferNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstComponentScriptProjectOutputBufferNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+            result.ScriptName = ScriptName;
+            result.ExclusionGroup = ExclusionGroup;
+            result.IsSynchronous = IsSynchronous;
+            result.OutputId = OutputId;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Columns":
+                    return Columns;
+                case "ScriptName":
+                    return ScriptName;
+                case "ExclusionGroup":
+                    return ExclusionGroup;
+                case "IsSynchronous":
+                    return IsSynchronous;
+                case "OutputId":
+                    return OutputId;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Columns", Columns);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ScriptName", ScriptName, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ExclusionGroup", ExclusionGroup, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IsSynchronous", IsSynchronous, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "OutputId", OutputId, default(int));
         }
 
         public override bool StructureEquals(object value)

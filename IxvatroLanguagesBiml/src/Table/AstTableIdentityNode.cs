@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -70,27 +71,13 @@ namespace Ixvatro.Languages.Biml.Table
         {
             if (attribute.Name == "Seed")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Seed = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Seed");
+                ParseAttributeValue<int>(attribute, "Seed", value => Seed = value);
                 return;
             }
 
             if (attribute.Name == "Increment")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Increment = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Increment");
+                ParseAttributeValue<int>(attribute, "Increment", value => Increment = value);
                 return;
             }
 
@@ -102,6 +89,48 @@ namespace Ixvatro.Languages.Biml.Table
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "Seed", Seed, 1);
             EmitAttribute(builder, "Increment", Increment, 1);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstTableIdentityNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTableIdentityNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Seed = Seed;
+            result.Increment = Increment;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Seed":
+                    return Seed;
+                case "Increment":
+                    return Increment;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Seed", Seed, 1);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Increment", Increment, 1);
         }
 
         public override bool StructureEquals(object value)

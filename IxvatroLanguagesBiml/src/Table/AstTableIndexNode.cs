@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -113,66 +114,31 @@ namespace Ixvatro.Languages.Biml.Table
         {
             if (attribute.Name == "Clustered")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Clustered = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Clustered");
+                ParseAttributeValue<bool>(attribute, "Clustered", value => Clustered = value);
                 return;
             }
 
             if (attribute.Name == "Unique")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Unique = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Unique");
+                ParseAttributeValue<bool>(attribute, "Unique", value => Unique = value);
                 return;
             }
 
             if (attribute.Name == "IgnoreDupKey")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IgnoreDupKey = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IgnoreDupKey");
+                ParseAttributeValue<bool>(attribute, "IgnoreDupKey", value => IgnoreDupKey = value);
                 return;
             }
 
             if (attribute.Name == "FillFactor")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FillFactor = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FillFactor");
+                ParseAttributeValue<int>(attribute, "FillFactor", value => FillFactor = value);
                 return;
             }
 
             if (attribute.Name == "FilterPredicate")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FilterPredicate = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FilterPredicate");
+                ParseAttributeValue<string>(attribute, "FilterPredicate", value => FilterPredicate = value);
                 return;
             }
 
@@ -183,13 +149,13 @@ namespace Ixvatro.Languages.Biml.Table
         {
             if (IsElement(child, "Columns", context))
             {
-                ParseCollection(child, Columns, context, elementName => elementName == "Column" ? new AstTableIndexColumnNode(this) : null);
+                ParseCollection<AstTableIndexColumnNode>(child, Columns, context, elementName => elementName == "Column" ? new AstTableIndexColumnNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "Includes", context))
             {
-                ParseCollection(child, Includes, context, elementName => elementName == "Include" ? new AstTableIndexLeafNode(this) : null);
+                ParseCollection<AstTableIndexLeafNode>(child, Includes, context, elementName => elementName == "Include" ? new AstTableIndexLeafNode(this) : null);
                 return;
             }
 
@@ -237,6 +203,68 @@ namespace Ixvatro.Languages.Biml.Table
                 }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstTableIndexNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTableIndexNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Clustered = Clustered;
+            result.Unique = Unique;
+            result.IgnoreDupKey = IgnoreDupKey;
+            result.FillFactor = FillFactor;
+            result.FilterPredicate = FilterPredicate;
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+            DuplicateCollection(Includes, result.Includes, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Clustered":
+                    return Clustered;
+                case "Unique":
+                    return Unique;
+                case "IgnoreDupKey":
+                    return IgnoreDupKey;
+                case "FillFactor":
+                    return FillFactor;
+                case "FilterPredicate":
+                    return FilterPredicate;
+                case "Columns":
+                    return Columns;
+                case "Includes":
+                    return Includes;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Clustered", Clustered, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Unique", Unique, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IgnoreDupKey", IgnoreDupKey, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FillFactor", FillFactor, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FilterPredicate", FilterPredicate, null);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Columns", Columns);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Includes", Includes);
         }
 
         public override bool StructureEquals(object value)

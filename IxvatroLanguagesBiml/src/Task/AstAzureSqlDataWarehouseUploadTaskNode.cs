@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -226,66 +227,31 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "BlobContainer")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BlobContainer = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BlobContainer");
+                ParseAttributeValue<string>(attribute, "BlobContainer", value => BlobContainer = value);
                 return;
             }
 
             if (attribute.Name == "BlobDirectory")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BlobDirectory = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BlobDirectory");
+                ParseAttributeValue<string>(attribute, "BlobDirectory", value => BlobDirectory = value);
                 return;
             }
 
             if (attribute.Name == "ColumnDelimiter")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ColumnDelimiter = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ColumnDelimiter");
+                ParseAttributeValue<string>(attribute, "ColumnDelimiter", value => ColumnDelimiter = value);
                 return;
             }
 
             if (attribute.Name == "CompressionLevel")
             {
-                AzureSqlDataWarehouseFileCompressionLevel value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CompressionLevel = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CompressionLevel");
+                ParseAttributeValue<AzureSqlDataWarehouseFileCompressionLevel>(attribute, "CompressionLevel", value => CompressionLevel = value);
                 return;
             }
 
             if (attribute.Name == "CompressionType")
             {
-                AzureSqlDataWarehouseFileCompressionType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CompressionType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CompressionType");
+                ParseAttributeValue<AzureSqlDataWarehouseFileCompressionType>(attribute, "CompressionType", value => CompressionType = value);
                 return;
             }
 
@@ -297,118 +263,55 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "FileFilter")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FileFilter = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FileFilter");
+                ParseAttributeValue<string>(attribute, "FileFilter", value => FileFilter = value);
                 return;
             }
 
             if (attribute.Name == "FirstRowAsHeader")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FirstRowAsHeader = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FirstRowAsHeader");
+                ParseAttributeValue<string>(attribute, "FirstRowAsHeader", value => FirstRowAsHeader = value);
                 return;
             }
 
             if (attribute.Name == "HashColumn")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    HashColumn = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("HashColumn");
+                ParseAttributeValue<bool>(attribute, "HashColumn", value => HashColumn = value);
                 return;
             }
 
             if (attribute.Name == "IsNewTable")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsNewTable = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsNewTable");
+                ParseAttributeValue<bool>(attribute, "IsNewTable", value => IsNewTable = value);
                 return;
             }
 
             if (attribute.Name == "IsRecursive")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsRecursive = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsRecursive");
+                ParseAttributeValue<bool>(attribute, "IsRecursive", value => IsRecursive = value);
                 return;
             }
 
             if (attribute.Name == "LocalDirectory")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    LocalDirectory = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("LocalDirectory");
+                ParseAttributeValue<string>(attribute, "LocalDirectory", value => LocalDirectory = value);
                 return;
             }
 
             if (attribute.Name == "RetainFiles")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    RetainFiles = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("RetainFiles");
+                ParseAttributeValue<bool>(attribute, "RetainFiles", value => RetainFiles = value);
                 return;
             }
 
             if (attribute.Name == "RowDelimiter")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    RowDelimiter = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("RowDelimiter");
+                ParseAttributeValue<string>(attribute, "RowDelimiter", value => RowDelimiter = value);
                 return;
             }
 
             if (attribute.Name == "SQL")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SQL = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SQL");
+                ParseAttributeValue<string>(attribute, "SQL", value => SQL = value);
                 return;
             }
 
@@ -420,27 +323,13 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "Table")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Table = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Table");
+                ParseAttributeValue<string>(attribute, "Table", value => Table = value);
                 return;
             }
 
             if (attribute.Name == "TableDistribution")
             {
-                AzureSqlDataWarehouseUploadTableDistribution value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TableDistribution = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TableDistribution");
+                ParseAttributeValue<AzureSqlDataWarehouseUploadTableDistribution>(attribute, "TableDistribution", value => TableDistribution = value);
                 return;
             }
 
@@ -509,6 +398,112 @@ namespace Ixvatro.Languages.Biml.Task
             EmitReferenceAttribute(builder, "StorageConnectionName", StorageConnection);
             EmitAttribute(builder, "Table", Table, null);
             EmitAttribute(builder, "TableDistribution", TableDistribution, default(AzureSqlDataWarehouseUploadTableDistribution));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstAzureSqlDataWarehouseUploadTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAzureSqlDataWarehouseUploadTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.BlobContainer = BlobContainer;
+            result.BlobDirectory = BlobDirectory;
+            result.ColumnDelimiter = ColumnDelimiter;
+            result.CompressionLevel = CompressionLevel;
+            result.CompressionType = CompressionType;
+            result.DataWarehouseConnection = DuplicateReference(DataWarehouseConnection, duplicateMapping);
+            result.FileFilter = FileFilter;
+            result.FirstRowAsHeader = FirstRowAsHeader;
+            result.HashColumn = HashColumn;
+            result.IsNewTable = IsNewTable;
+            result.IsRecursive = IsRecursive;
+            result.LocalDirectory = LocalDirectory;
+            result.RetainFiles = RetainFiles;
+            result.RowDelimiter = RowDelimiter;
+            result.SQL = SQL;
+            result.StorageConnection = DuplicateReference(StorageConnection, duplicateMapping);
+            result.Table = Table;
+            result.TableDistribution = TableDistribution;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "BlobContainer":
+                    return BlobContainer;
+                case "BlobDirectory":
+                    return BlobDirectory;
+                case "ColumnDelimiter":
+                    return ColumnDelimiter;
+                case "CompressionLevel":
+                    return CompressionLevel;
+                case "CompressionType":
+                    return CompressionType;
+                case "DataWarehouseConnection":
+                    return DataWarehouseConnection;
+                case "FileFilter":
+                    return FileFilter;
+                case "FirstRowAsHeader":
+                    return FirstRowAsHeader;
+                case "HashColumn":
+                    return HashColumn;
+                case "IsNewTable":
+                    return IsNewTable;
+                case "IsRecursive":
+                    return IsRecursive;
+                case "LocalDirectory":
+                    return LocalDirectory;
+                case "RetainFiles":
+                    return RetainFiles;
+                case "RowDelimiter":
+                    return RowDelimiter;
+                case "SQL":
+                    return SQL;
+                case "StorageConnection":
+                    return StorageConnection;
+                case "Table":
+                    return Table;
+                case "TableDistribution":
+                    return TableDistribution;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BlobContainer", BlobContainer, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BlobDirectory", BlobDirectory, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ColumnDelimiter", ColumnDelimiter, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CompressionLevel", CompressionLevel, default(AzureSqlDataWarehouseFileCompressionLevel));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CompressionType", CompressionType, default(AzureSqlDataWarehouseFileCompressionType));
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "DataWarehouseConnection", DataWarehouseConnection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FileFilter", FileFilter, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FirstRowAsHeader", FirstRowAsHeader, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "HashColumn", HashColumn, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IsNewTable", IsNewTable, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IsRecursive", IsRecursive, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "LocalDirectory", LocalDirectory, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "RetainFiles", RetainFiles, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "RowDelimiter", RowDelimiter, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SQL", SQL, null);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "StorageConnection", StorageConnection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Table", Table, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TableDistribution", TableDistribution, default(AzureSqlDataWarehouseUploadTableDistribution));
         }
 
         public override bool StructureEquals(object value)

@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -254,40 +255,19 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "BatchSize")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BatchSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BatchSize");
+                ParseAttributeValue<int>(attribute, "BatchSize", value => BatchSize = value);
                 return;
             }
 
             if (attribute.Name == "CheckConstraints")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CheckConstraints = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CheckConstraints");
+                ParseAttributeValue<bool>(attribute, "CheckConstraints", value => CheckConstraints = value);
                 return;
             }
 
             if (attribute.Name == "CodePage")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CodePage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CodePage");
+                ParseAttributeValue<int>(attribute, "CodePage", value => CodePage = value);
                 return;
             }
 
@@ -299,157 +279,73 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "DataFileType")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DataFileType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DataFileType");
+                ParseAttributeValue<string>(attribute, "DataFileType", value => DataFileType = value);
                 return;
             }
 
             if (attribute.Name == "FieldTerminator")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FieldTerminator = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FieldTerminator");
+                ParseAttributeValue<string>(attribute, "FieldTerminator", value => FieldTerminator = value);
                 return;
             }
 
             if (attribute.Name == "FireTriggers")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FireTriggers = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FireTriggers");
+                ParseAttributeValue<bool>(attribute, "FireTriggers", value => FireTriggers = value);
                 return;
             }
 
             if (attribute.Name == "FirstRow")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FirstRow = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FirstRow");
+                ParseAttributeValue<int>(attribute, "FirstRow", value => FirstRow = value);
                 return;
             }
 
             if (attribute.Name == "KeepIdentity")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    KeepIdentity = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("KeepIdentity");
+                ParseAttributeValue<bool>(attribute, "KeepIdentity", value => KeepIdentity = value);
                 return;
             }
 
             if (attribute.Name == "KeepNulls")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    KeepNulls = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("KeepNulls");
+                ParseAttributeValue<bool>(attribute, "KeepNulls", value => KeepNulls = value);
                 return;
             }
 
             if (attribute.Name == "LastRow")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    LastRow = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("LastRow");
+                ParseAttributeValue<int>(attribute, "LastRow", value => LastRow = value);
                 return;
             }
 
             if (attribute.Name == "RowTerminator")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    RowTerminator = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("RowTerminator");
+                ParseAttributeValue<string>(attribute, "RowTerminator", value => RowTerminator = value);
                 return;
             }
 
             if (attribute.Name == "SortedData")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SortedData = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SortedData");
+                ParseAttributeValue<string>(attribute, "SortedData", value => SortedData = value);
                 return;
             }
 
             if (attribute.Name == "Source")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Source = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Source");
+                ParseAttributeValue<string>(attribute, "Source", value => Source = value);
                 return;
             }
 
             if (attribute.Name == "TableLock")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TableLock = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TableLock");
+                ParseAttributeValue<string>(attribute, "TableLock", value => TableLock = value);
                 return;
             }
 
             if (attribute.Name == "MaximumErrors")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MaximumErrors = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MaximumErrors");
+                ParseAttributeValue<int>(attribute, "MaximumErrors", value => MaximumErrors = value);
                 return;
             }
 
@@ -460,13 +356,13 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
             {
-                Destination = ParseSingleton(child, "Destination", context, CreateAstTaskResourceNodeItem);
+                Destination = ParseSingleton<AstTaskResourceNode>(child, "Destination", context, CreateAstTaskResourceNodeItem);
                 return;
             }
 
             if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
             {
-                FormatFile = ParseSingleton(child, "FormatFile", context, CreateAstTaskResourceNodeItem);
+                FormatFile = ParseSingleton<AstTaskResourceNode>(child, "FormatFile", context, CreateAstTaskResourceNodeItem);
                 return;
             }
 
@@ -590,6 +486,112 @@ namespace Ixvatro.Languages.Biml.Task
                 list.Add(FormatFile);
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstBulkInsertTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstBulkInsertTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.BatchSize = BatchSize;
+            result.CheckConstraints = CheckConstraints;
+            result.CodePage = CodePage;
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.DataFileType = DataFileType;
+            result.Destination = DuplicateChild(Destination, duplicateMapping);
+            result.FieldTerminator = FieldTerminator;
+            result.FireTriggers = FireTriggers;
+            result.FirstRow = FirstRow;
+            result.FormatFile = DuplicateChild(FormatFile, duplicateMapping);
+            result.KeepIdentity = KeepIdentity;
+            result.KeepNulls = KeepNulls;
+            result.LastRow = LastRow;
+            result.RowTerminator = RowTerminator;
+            result.SortedData = SortedData;
+            result.Source = Source;
+            result.TableLock = TableLock;
+            result.MaximumErrors = MaximumErrors;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "BatchSize":
+                    return BatchSize;
+                case "CheckConstraints":
+                    return CheckConstraints;
+                case "CodePage":
+                    return CodePage;
+                case "Connection":
+                    return Connection;
+                case "DataFileType":
+                    return DataFileType;
+                case "Destination":
+                    return Destination;
+                case "FieldTerminator":
+                    return FieldTerminator;
+                case "FireTriggers":
+                    return FireTriggers;
+                case "FirstRow":
+                    return FirstRow;
+                case "FormatFile":
+                    return FormatFile;
+                case "KeepIdentity":
+                    return KeepIdentity;
+                case "KeepNulls":
+                    return KeepNulls;
+                case "LastRow":
+                    return LastRow;
+                case "RowTerminator":
+                    return RowTerminator;
+                case "SortedData":
+                    return SortedData;
+                case "Source":
+                    return Source;
+                case "TableLock":
+                    return TableLock;
+                case "MaximumErrors":
+                    return MaximumErrors;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BatchSize", BatchSize, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CheckConstraints", CheckConstraints, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CodePage", CodePage, default(int));
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DataFileType", DataFileType, null);
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Destination", Destination);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FieldTerminator", FieldTerminator, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FireTriggers", FireTriggers, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FirstRow", FirstRow, default(int));
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "FormatFile", FormatFile);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "KeepIdentity", KeepIdentity, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "KeepNulls", KeepNulls, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "LastRow", LastRow, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "RowTerminator", RowTerminator, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SortedData", SortedData, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Source", Source, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TableLock", TableLock, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MaximumErrors", MaximumErrors, default(int));
         }
 
         public override bool StructureEquals(object value)

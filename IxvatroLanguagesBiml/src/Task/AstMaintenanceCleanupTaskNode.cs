@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -130,14 +131,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "AgeBased")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AgeBased = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AgeBased");
+                ParseAttributeValue<bool>(attribute, "AgeBased", value => AgeBased = value);
                 return;
             }
 
@@ -149,79 +143,37 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "DeleteFromAllBricks")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DeleteFromAllBricks = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DeleteFromAllBricks");
+                ParseAttributeValue<bool>(attribute, "DeleteFromAllBricks", value => DeleteFromAllBricks = value);
                 return;
             }
 
             if (attribute.Name == "FileResource")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FileResource = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FileResource");
+                ParseAttributeValue<string>(attribute, "FileResource", value => FileResource = value);
                 return;
             }
 
             if (attribute.Name == "FileTypeSelected")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FileTypeSelected = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FileTypeSelected");
+                ParseAttributeValue<string>(attribute, "FileTypeSelected", value => FileTypeSelected = value);
                 return;
             }
 
             if (attribute.Name == "OlderThanTimeUnitType")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    OlderThanTimeUnitType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("OlderThanTimeUnitType");
+                ParseAttributeValue<string>(attribute, "OlderThanTimeUnitType", value => OlderThanTimeUnitType = value);
                 return;
             }
 
             if (attribute.Name == "OlderThanTimeUnits")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    OlderThanTimeUnits = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("OlderThanTimeUnits");
+                ParseAttributeValue<int>(attribute, "OlderThanTimeUnits", value => OlderThanTimeUnits = value);
                 return;
             }
 
             if (attribute.Name == "ServerVersion")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ServerVersion = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ServerVersion");
+                ParseAttributeValue<int>(attribute, "ServerVersion", value => ServerVersion = value);
                 return;
             }
 
@@ -265,6 +217,72 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "OlderThanTimeUnitType", OlderThanTimeUnitType, null);
             EmitAttribute(builder, "OlderThanTimeUnits", OlderThanTimeUnits, default(int));
             EmitAttribute(builder, "ServerVersion", ServerVersion, default(int));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstMaintenanceCleanupTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstMaintenanceCleanupTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.AgeBased = AgeBased;
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.DeleteFromAllBricks = DeleteFromAllBricks;
+            result.FileResource = FileResource;
+            result.FileTypeSelected = FileTypeSelected;
+            result.OlderThanTimeUnitType = OlderThanTimeUnitType;
+            result.OlderThanTimeUnits = OlderThanTimeUnits;
+            result.ServerVersion = ServerVersion;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "AgeBased":
+                    return AgeBased;
+                case "Connection":
+                    return Connection;
+                case "DeleteFromAllBricks":
+                    return DeleteFromAllBricks;
+                case "FileResource":
+                    return FileResource;
+                case "FileTypeSelected":
+                    return FileTypeSelected;
+                case "OlderThanTimeUnitType":
+                    return OlderThanTimeUnitType;
+                case "OlderThanTimeUnits":
+                    return OlderThanTimeUnits;
+                case "ServerVersion":
+                    return ServerVersion;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "AgeBased", AgeBased, default(bool));
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DeleteFromAllBricks", DeleteFromAllBricks, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FileResource", FileResource, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FileTypeSelected", FileTypeSelected, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "OlderThanTimeUnitType", OlderThanTimeUnitType, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "OlderThanTimeUnits", OlderThanTimeUnits, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ServerVersion", ServerVersion, default(int));
         }
 
         public override bool StructureEquals(object value)

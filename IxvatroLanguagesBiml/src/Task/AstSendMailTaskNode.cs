@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -172,53 +173,25 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "BccLine")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BccLine = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BccLine");
+                ParseAttributeValue<string>(attribute, "BccLine", value => BccLine = value);
                 return;
             }
 
             if (attribute.Name == "CCLine")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CCLine = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CCLine");
+                ParseAttributeValue<string>(attribute, "CCLine", value => CCLine = value);
                 return;
             }
 
             if (attribute.Name == "FromLine")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FromLine = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FromLine");
+                ParseAttributeValue<string>(attribute, "FromLine", value => FromLine = value);
                 return;
             }
 
             if (attribute.Name == "Priority")
             {
-                SendMailTaskPriority value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Priority = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Priority");
+                ParseAttributeValue<SendMailTaskPriority>(attribute, "Priority", value => Priority = value);
                 return;
             }
 
@@ -230,27 +203,13 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "Subject")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Subject = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Subject");
+                ParseAttributeValue<string>(attribute, "Subject", value => Subject = value);
                 return;
             }
 
             if (attribute.Name == "ToLine")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ToLine = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ToLine");
+                ParseAttributeValue<string>(attribute, "ToLine", value => ToLine = value);
                 return;
             }
 
@@ -261,13 +220,13 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
             {
-                Source = ParseSingleton(child, "Source", context, CreateAstTaskResourceNodeItem);
+                Source = ParseSingleton<AstTaskResourceNode>(child, "Source", context, CreateAstTaskResourceNodeItem);
                 return;
             }
 
             if (IsElement(child, "FileAttachments", context))
             {
-                ParseCollection(child, FileAttachments, context, CreateAstTaskResourceNodeItem);
+                ParseCollection<AstTaskResourceNode>(child, FileAttachments, context, CreateAstTaskResourceNodeItem);
                 return;
             }
 
@@ -385,6 +344,76 @@ namespace Ixvatro.Languages.Biml.Task
                 }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstSendMailTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstSendMailTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.BccLine = BccLine;
+            result.CCLine = CCLine;
+            result.FromLine = FromLine;
+            result.Priority = Priority;
+            result.SmtpConnection = DuplicateReference(SmtpConnection, duplicateMapping);
+            result.Source = DuplicateChild(Source, duplicateMapping);
+            result.Subject = Subject;
+            result.ToLine = ToLine;
+            DuplicateCollection(FileAttachments, result.FileAttachments, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "BccLine":
+                    return BccLine;
+                case "CCLine":
+                    return CCLine;
+                case "FromLine":
+                    return FromLine;
+                case "Priority":
+                    return Priority;
+                case "SmtpConnection":
+                    return SmtpConnection;
+                case "Source":
+                    return Source;
+                case "Subject":
+                    return Subject;
+                case "ToLine":
+                    return ToLine;
+                case "FileAttachments":
+                    return FileAttachments;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BccLine", BccLine, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CCLine", CCLine, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FromLine", FromLine, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Priority", Priority, default(SendMailTaskPriority));
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "SmtpConnection", SmtpConnection);
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Source", Source);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Subject", Subject, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ToLine", ToLine, null);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "FileAttachments", FileAttachments);
         }
 
         public override bool StructureEquals(object value)

@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -70,27 +71,13 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "EventType")
             {
-                EventType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EventType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EventType");
+                ParseAttributeValue<EventType>(attribute, "EventType", value => EventType = value);
                 return;
             }
 
             if (attribute.Name == "Language")
             {
-                TaskScriptLanguageType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Language = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Language");
+                ParseAttributeValue<TaskScriptLanguageType>(attribute, "Language", value => Language = value);
                 return;
             }
 
@@ -102,6 +89,48 @@ namespace Ixvatro.Languages.Biml.Task
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "EventType", EventType, EventType.OnError);
             EmitAttribute(builder, "Language", Language, default(TaskScriptLanguageType));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstTaskEventHandlerNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTaskEventHandlerNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.EventType = EventType;
+            result.Language = Language;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "EventType":
+                    return EventType;
+                case "Language":
+                    return Language;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EventType", EventType, EventType.OnError);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Language", Language, default(TaskScriptLanguageType));
         }
 
         public override bool StructureEquals(object value)

@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -125,14 +126,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "CopySids")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopySids = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopySids");
+                ParseAttributeValue<bool>(attribute, "CopySids", value => CopySids = value);
                 return;
             }
 
@@ -144,14 +138,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "LoginsToTransfer")
             {
-                TransferLoginsTaskLoginsToTransfer value;
-                if (TryParseValue(attribute, out value))
-                {
-                    LoginsToTransfer = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("LoginsToTransfer");
+                ParseAttributeValue<TransferLoginsTaskLoginsToTransfer>(attribute, "LoginsToTransfer", value => LoginsToTransfer = value);
                 return;
             }
 
@@ -163,14 +150,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "IfObjectExists")
             {
-                TransferTaskObjectExistsOption value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IfObjectExists = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IfObjectExists");
+                ParseAttributeValue<TransferTaskObjectExistsOption>(attribute, "IfObjectExists", value => IfObjectExists = value);
                 return;
             }
 
@@ -262,6 +242,70 @@ namespace Ixvatro.Languages.Biml.Task
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstTransferLoginsTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTransferLoginsTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.CopySids = CopySids;
+            result.DestinationConnection = DuplicateReference(DestinationConnection, duplicateMapping);
+            result.LoginsToTransfer = LoginsToTransfer;
+            result.SourceConnection = DuplicateReference(SourceConnection, duplicateMapping);
+            result.IfObjectExists = IfObjectExists;
+            result.Databases.Clear();
+            result.Databases.AddRange(Databases);
+            result.Logins.Clear();
+            result.Logins.AddRange(Logins);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "CopySids":
+                    return CopySids;
+                case "DestinationConnection":
+                    return DestinationConnection;
+                case "LoginsToTransfer":
+                    return LoginsToTransfer;
+                case "SourceConnection":
+                    return SourceConnection;
+                case "IfObjectExists":
+                    return IfObjectExists;
+                case "Databases":
+                    return Databases;
+                case "Logins":
+                    return Logins;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopySids", CopySids, default(bool));
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "DestinationConnection", DestinationConnection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "LoginsToTransfer", LoginsToTransfer, default(TransferLoginsTaskLoginsToTransfer));
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "SourceConnection", SourceConnection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IfObjectExists", IfObjectExists, TransferTaskObjectExistsOption.Fail);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Databases", Databases);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Logins", Logins);
         }
 
         public override bool StructureEquals(object value)

@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -271,118 +272,55 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "DiffAlgorithm")
             {
-                XmlTaskDiffAlgorithm value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DiffAlgorithm = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DiffAlgorithm");
+                ParseAttributeValue<XmlTaskDiffAlgorithm>(attribute, "DiffAlgorithm", value => DiffAlgorithm = value);
                 return;
             }
 
             if (attribute.Name == "FailOnDifference")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FailOnDifference = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FailOnDifference");
+                ParseAttributeValue<bool>(attribute, "FailOnDifference", value => FailOnDifference = value);
                 return;
             }
 
             if (attribute.Name == "FailOnValidationFail")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FailOnValidationFail = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FailOnValidationFail");
+                ParseAttributeValue<bool>(attribute, "FailOnValidationFail", value => FailOnValidationFail = value);
                 return;
             }
 
             if (attribute.Name == "OperationType")
             {
-                XmlTaskOperationType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    OperationType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("OperationType");
+                ParseAttributeValue<XmlTaskOperationType>(attribute, "OperationType", value => OperationType = value);
                 return;
             }
 
             if (attribute.Name == "OverwriteDestination")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    OverwriteDestination = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("OverwriteDestination");
+                ParseAttributeValue<bool>(attribute, "OverwriteDestination", value => OverwriteDestination = value);
                 return;
             }
 
             if (attribute.Name == "PutResultInOneNode")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PutResultInOneNode = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PutResultInOneNode");
+                ParseAttributeValue<bool>(attribute, "PutResultInOneNode", value => PutResultInOneNode = value);
                 return;
             }
 
             if (attribute.Name == "SaveOperationResult")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SaveOperationResult = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SaveOperationResult");
+                ParseAttributeValue<bool>(attribute, "SaveOperationResult", value => SaveOperationResult = value);
                 return;
             }
 
             if (attribute.Name == "ValidationType")
             {
-                XmlTaskValidationType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ValidationType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ValidationType");
+                ParseAttributeValue<XmlTaskValidationType>(attribute, "ValidationType", value => ValidationType = value);
                 return;
             }
 
             if (attribute.Name == "XPathOperation")
             {
-                XmlTaskXPathOperation value;
-                if (TryParseValue(attribute, out value))
-                {
-                    XPathOperation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("XPathOperation");
+                ParseAttributeValue<XmlTaskXPathOperation>(attribute, "XPathOperation", value => XPathOperation = value);
                 return;
             }
 
@@ -393,31 +331,31 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
             {
-                Destination = ParseSingleton(child, "Destination", context, CreateAstTaskResourceNodeItem);
+                Destination = ParseSingleton<AstTaskResourceNode>(child, "Destination", context, CreateAstTaskResourceNodeItem);
                 return;
             }
 
             if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
             {
-                DiffGramDestination = ParseSingleton(child, "DiffGramDestination", context, CreateAstTaskResourceNodeItem);
+                DiffGramDestination = ParseSingleton<AstTaskResourceNode>(child, "DiffGramDestination", context, CreateAstTaskResourceNodeItem);
                 return;
             }
 
             if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
             {
-                MergeXPathSource = ParseSingleton(child, "MergeXPathSource", context, CreateAstTaskResourceNodeItem);
+                MergeXPathSource = ParseSingleton<AstTaskResourceNode>(child, "MergeXPathSource", context, CreateAstTaskResourceNodeItem);
                 return;
             }
 
             if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
             {
-                SecondOperand = ParseSingleton(child, "SecondOperand", context, CreateAstTaskResourceNodeItem);
+                SecondOperand = ParseSingleton<AstTaskResourceNode>(child, "SecondOperand", context, CreateAstTaskResourceNodeItem);
                 return;
             }
 
             if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
             {
-                Source = ParseSingleton(child, "Source", context, CreateAstTaskResourceNodeItem);
+                Source = ParseSingleton<AstTaskResourceNode>(child, "Source", context, CreateAstTaskResourceNodeItem);
                 return;
             }
 
@@ -530,6 +468,101 @@ namespace Ixvatro.Languages.Biml.Task
                 list.Add(Source);
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstXmlTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstXmlTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Destination = DuplicateChild(Destination, duplicateMapping);
+            result.DiffAlgorithm = DiffAlgorithm;
+            result.DiffGramDestination = DuplicateChild(DiffGramDestination, duplicateMapping);
+            result.FailOnDifference = FailOnDifference;
+            result.FailOnValidationFail = FailOnValidationFail;
+            result.MergeXPathSource = DuplicateChild(MergeXPathSource, duplicateMapping);
+            result.OperationType = OperationType;
+            result.OverwriteDestination = OverwriteDestination;
+            result.PutResultInOneNode = PutResultInOneNode;
+            result.SaveOperationResult = SaveOperationResult;
+            result.SecondOperand = DuplicateChild(SecondOperand, duplicateMapping);
+            result.Source = DuplicateChild(Source, duplicateMapping);
+            result.ValidationType = ValidationType;
+            result.XPathOperation = XPathOperation;
+            result.DiffOptions.Clear();
+            result.DiffOptions.AddRange(DiffOptions);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Destination":
+                    return Destination;
+                case "DiffAlgorithm":
+                    return DiffAlgorithm;
+                case "DiffGramDestination":
+                    return DiffGramDestination;
+                case "FailOnDifference":
+                    return FailOnDifference;
+                case "FailOnValidationFail":
+                    return FailOnValidationFail;
+                case "MergeXPathSource":
+                    return MergeXPathSource;
+                case "OperationType":
+                    return OperationType;
+                case "OverwriteDestination":
+                    return OverwriteDestination;
+                case "PutResultInOneNode":
+                    return PutResultInOneNode;
+                case "SaveOperationResult":
+                    return SaveOperationResult;
+                case "SecondOperand":
+                    return SecondOperand;
+                case "Source":
+                    return Source;
+                case "ValidationType":
+                    return ValidationType;
+                case "XPathOperation":
+                    return XPathOperation;
+                case "DiffOptions":
+                    return DiffOptions;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Destination", Destination);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DiffAlgorithm", DiffAlgorithm, default(XmlTaskDiffAlgorithm));
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "DiffGramDestination", DiffGramDestination);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FailOnDifference", FailOnDifference, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FailOnValidationFail", FailOnValidationFail, default(bool));
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "MergeXPathSource", MergeXPathSource);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "OperationType", OperationType, default(XmlTaskOperationType));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "OverwriteDestination", OverwriteDestination, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "PutResultInOneNode", PutResultInOneNode, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SaveOperationResult", SaveOperationResult, default(bool));
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "SecondOperand", SecondOperand);
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Source", Source);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ValidationType", ValidationType, default(XmlTaskValidationType));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "XPathOperation", XPathOperation, default(XmlTaskXPathOperation));
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "DiffOptions", DiffOptions);
         }
 
         public override bool StructureEquals(object value)

@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -100,14 +101,7 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "TreatDuplicateKeysAsError")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TreatDuplicateKeysAsError = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TreatDuplicateKeysAsError");
+                ParseAttributeValue<bool>(attribute, "TreatDuplicateKeysAsError", value => TreatDuplicateKeysAsError = value);
                 return;
             }
 
@@ -118,7 +112,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (IsElement(child, "Columns", context))
             {
-                ParseCollection(child, Columns, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
+                ParseCollection<AstDataflowColumnMappingNode>(child, Columns, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
                 return;
             }
 
@@ -185,6 +179,55 @@ namespace Ixvatro.Languages.Biml.Transformation
                 list.Add(_outputPath);
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstCacheTransformNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstCacheTransformNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.OutputPath = DuplicateChild(OutputPath, duplicateMapping);
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.TreatDuplicateKeysAsError = TreatDuplicateKeysAsError;
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "OutputPath":
+                    return OutputPath;
+                case "Connection":
+                    return Connection;
+                case "TreatDuplicateKeysAsError":
+                    return TreatDuplicateKeysAsError;
+                case "Columns":
+                    return Columns;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TreatDuplicateKeysAsError", TreatDuplicateKeysAsError, default(bool));
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Columns", Columns);
         }
 
         public override bool StructureEquals(object value)

@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -30,7 +31,7 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Transformation
 {
-    public partial class AstCharacterMapColumnNode : AstNode
+    public partial class AstCharacterMapColumnNode : AstDataflowColumnMappingNode
     {
         private string _sourceColumn;
         private int _sourceColumnSetCount;
@@ -105,66 +106,31 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "SourceColumn")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SourceColumn = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SourceColumn");
+                ParseAttributeValue<string>(attribute, "SourceColumn", value => SourceColumn = value);
                 return;
             }
 
             if (attribute.Name == "TargetColumn")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TargetColumn = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TargetColumn");
+                ParseAttributeValue<string>(attribute, "TargetColumn", value => TargetColumn = value);
                 return;
             }
 
             if (attribute.Name == "Operation")
             {
-                CharacterMappingOptions value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Operation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Operation");
+                ParseAttributeValue<CharacterMappingOptions>(attribute, "Operation", value => Operation = value);
                 return;
             }
 
             if (attribute.Name == "MappingType")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MappingType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MappingType");
+                ParseAttributeValue<string>(attribute, "MappingType", value => MappingType = value);
                 return;
             }
 
             if (attribute.Name == "ReplaceExisting")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ReplaceExisting = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ReplaceExisting");
+                ParseAttributeValue<bool>(attribute, "ReplaceExisting", value => ReplaceExisting = value);
                 return;
             }
 
@@ -208,6 +174,65 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstCharacterMapColumnNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstCharacterMapColumnNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.SourceColumn = SourceColumn;
+            result.TargetColumn = TargetColumn;
+            result.Operation = Operation;
+            result.MappingType = MappingType;
+            result.ReplaceExisting = ReplaceExisting;
+            result.MappingOptions.Clear();
+            result.MappingOptions.AddRange(MappingOptions);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "SourceColumn":
+                    return SourceColumn;
+                case "TargetColumn":
+                    return TargetColumn;
+                case "Operation":
+                    return Operation;
+                case "MappingType":
+                    return MappingType;
+                case "ReplaceExisting":
+                    return ReplaceExisting;
+                case "MappingOptions":
+                    return MappingOptions;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SourceColumn", SourceColumn, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TargetColumn", TargetColumn, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Operation", Operation, CharacterMappingOptions.None);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MappingType", MappingType, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ReplaceExisting", ReplaceExisting, default(bool));
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "MappingOptions", MappingOptions);
         }
 
         public override bool StructureEquals(object value)

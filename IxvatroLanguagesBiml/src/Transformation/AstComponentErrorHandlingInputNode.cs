@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -79,40 +80,19 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "InputName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    InputName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("InputName");
+                ParseAttributeValue<string>(attribute, "InputName", value => InputName = value);
                 return;
             }
 
             if (attribute.Name == "ErrorRowDisposition")
             {
-                ErrorRowDisposition value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ErrorRowDisposition = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ErrorRowDisposition");
+                ParseAttributeValue<ErrorRowDisposition>(attribute, "ErrorRowDisposition", value => ErrorRowDisposition = value);
                 return;
             }
 
             if (attribute.Name == "TruncationRowDisposition")
             {
-                TruncationRowDisposition value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TruncationRowDisposition = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TruncationRowDisposition");
+                ParseAttributeValue<TruncationRowDisposition>(attribute, "TruncationRowDisposition", value => TruncationRowDisposition = value);
                 return;
             }
 
@@ -135,6 +115,52 @@ namespace Ixvatro.Languages.Biml.Transformation
             {
                 ReportRequired(validationReporter, "InputName");
             }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstComponentErrorHandlingInputNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstComponentErrorHandlingInputNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.InputName = InputName;
+            result.ErrorRowDisposition = ErrorRowDisposition;
+            result.TruncationRowDisposition = TruncationRowDisposition;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "InputName":
+                    return InputName;
+                case "ErrorRowDisposition":
+                    return ErrorRowDisposition;
+                case "TruncationRowDisposition":
+                    return TruncationRowDisposition;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "InputName", InputName, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ErrorRowDisposition", ErrorRowDisposition, ErrorRowDisposition.FailComponent);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TruncationRowDisposition", TruncationRowDisposition, TruncationRowDisposition.FailComponent);
         }
 
         public override bool StructureEquals(object value)

@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -218,14 +219,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "AutoPassThroughInputColumns")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AutoPassThroughInputColumns = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AutoPassThroughInputColumns");
+                ParseAttributeValue<bool>(attribute, "AutoPassThroughInputColumns", value => AutoPassThroughInputColumns = value);
                 return;
             }
 
@@ -237,131 +231,61 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "CopyReferenceTable")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CopyReferenceTable = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CopyReferenceTable");
+                ParseAttributeValue<bool>(attribute, "CopyReferenceTable", value => CopyReferenceTable = value);
                 return;
             }
 
             if (attribute.Name == "DropExistingIndex")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DropExistingIndex = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DropExistingIndex");
+                ParseAttributeValue<bool>(attribute, "DropExistingIndex", value => DropExistingIndex = value);
                 return;
             }
 
             if (attribute.Name == "Exhaustive")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Exhaustive = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Exhaustive");
+                ParseAttributeValue<string>(attribute, "Exhaustive", value => Exhaustive = value);
                 return;
             }
 
             if (attribute.Name == "MatchIndexName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MatchIndexName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MatchIndexName");
+                ParseAttributeValue<string>(attribute, "MatchIndexName", value => MatchIndexName = value);
                 return;
             }
 
             if (attribute.Name == "MatchIndexOptions")
             {
-                FuzzyLookupTransformMatchIndexOption value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MatchIndexOptions = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MatchIndexOptions");
+                ParseAttributeValue<FuzzyLookupTransformMatchIndexOption>(attribute, "MatchIndexOptions", value => MatchIndexOptions = value);
                 return;
             }
 
             if (attribute.Name == "MaxMemoryUsage")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MaxMemoryUsage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MaxMemoryUsage");
+                ParseAttributeValue<string>(attribute, "MaxMemoryUsage", value => MaxMemoryUsage = value);
                 return;
             }
 
             if (attribute.Name == "MinSimilarity")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MinSimilarity = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MinSimilarity");
+                ParseAttributeValue<string>(attribute, "MinSimilarity", value => MinSimilarity = value);
                 return;
             }
 
             if (attribute.Name == "WarmCaches")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    WarmCaches = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("WarmCaches");
+                ParseAttributeValue<bool>(attribute, "WarmCaches", value => WarmCaches = value);
                 return;
             }
 
             if (attribute.Name == "Delimiters")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Delimiters = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Delimiters");
+                ParseAttributeValue<string>(attribute, "Delimiters", value => Delimiters = value);
                 return;
             }
 
             if (attribute.Name == "MaxOutputMatches")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MaxOutputMatches = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MaxOutputMatches");
+                ParseAttributeValue<int>(attribute, "MaxOutputMatches", value => MaxOutputMatches = value);
                 return;
             }
 
@@ -372,19 +296,19 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
             {
-                ReferenceTable = ParseSingleton(child, "ReferenceTable", context, CreateAstTaskResourceNodeItem);
+                ReferenceTable = ParseSingleton<AstTaskResourceNode>(child, "ReferenceTable", context, CreateAstTaskResourceNodeItem);
                 return;
             }
 
             if (IsElement(child, "Inputs", context))
             {
-                ParseCollection(child, Inputs, context, elementName => elementName == "FuzzyLookupColumnMapping" ? new AstFuzzyLookupColumnMappingNode(this) : null);
+                ParseCollection<AstFuzzyLookupColumnMappingNode>(child, Inputs, context, elementName => elementName == "FuzzyLookupColumnMapping" ? new AstFuzzyLookupColumnMappingNode(this) : null);
                 return;
             }
 
             if (IsElement(child, "Outputs", context))
             {
-                ParseCollection(child, Outputs, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
+                ParseCollection<AstDataflowColumnMappingNode>(child, Outputs, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
                 return;
             }
 
@@ -519,6 +443,103 @@ namespace Ixvatro.Languages.Biml.Transformation
                 list.Add(_outputPath);
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstFuzzyLookupNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstFuzzyLookupNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.OutputPath = DuplicateChild(OutputPath, duplicateMapping);
+            result.AutoPassThroughInputColumns = AutoPassThroughInputColumns;
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.CopyReferenceTable = CopyReferenceTable;
+            result.DropExistingIndex = DropExistingIndex;
+            result.Exhaustive = Exhaustive;
+            result.MatchIndexName = MatchIndexName;
+            result.MatchIndexOptions = MatchIndexOptions;
+            result.MaxMemoryUsage = MaxMemoryUsage;
+            result.MinSimilarity = MinSimilarity;
+            result.ReferenceTable = DuplicateChild(ReferenceTable, duplicateMapping);
+            result.WarmCaches = WarmCaches;
+            result.Delimiters = Delimiters;
+            result.MaxOutputMatches = MaxOutputMatches;
+            DuplicateCollection(Inputs, result.Inputs, duplicateMapping);
+            DuplicateCollection(Outputs, result.Outputs, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "OutputPath":
+                    return OutputPath;
+                case "AutoPassThroughInputColumns":
+                    return AutoPassThroughInputColumns;
+                case "Connection":
+                    return Connection;
+                case "CopyReferenceTable":
+                    return CopyReferenceTable;
+                case "DropExistingIndex":
+                    return DropExistingIndex;
+                case "Exhaustive":
+                    return Exhaustive;
+                case "MatchIndexName":
+                    return MatchIndexName;
+                case "MatchIndexOptions":
+                    return MatchIndexOptions;
+                case "MaxMemoryUsage":
+                    return MaxMemoryUsage;
+                case "MinSimilarity":
+                    return MinSimilarity;
+                case "ReferenceTable":
+                    return ReferenceTable;
+                case "WarmCaches":
+                    return WarmCaches;
+                case "Delimiters":
+                    return Delimiters;
+                case "MaxOutputMatches":
+                    return MaxOutputMatches;
+                case "Inputs":
+                    return Inputs;
+                case "Outputs":
+                    return Outputs;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "AutoPassThroughInputColumns", AutoPassThroughInputColumns, default(bool));
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopyReferenceTable", CopyReferenceTable, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DropExistingIndex", DropExistingIndex, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Exhaustive", Exhaustive, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MatchIndexName", MatchIndexName, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MatchIndexOptions", MatchIndexOptions, default(FuzzyLookupTransformMatchIndexOption));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MaxMemoryUsage", MaxMemoryUsage, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MinSimilarity", MinSimilarity, null);
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ReferenceTable", ReferenceTable);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "WarmCaches", WarmCaches, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Delimiters", Delimiters, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MaxOutputMatches", MaxOutputMatches, 1);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Inputs", Inputs);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Outputs", Outputs);
         }
 
         public override bool StructureEquals(object value)

@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -139,105 +140,49 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "Height")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Height = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Height");
+                ParseAttributeValue<string>(attribute, "Height", value => Height = value);
                 return;
             }
 
             if (attribute.Name == "Text")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Text = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Text");
+                ParseAttributeValue<string>(attribute, "Text", value => Text = value);
                 return;
             }
 
             if (attribute.Name == "Width")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Width = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Width");
+                ParseAttributeValue<string>(attribute, "Width", value => Width = value);
                 return;
             }
 
             if (attribute.Name == "X")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    X = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("X");
+                ParseAttributeValue<string>(attribute, "X", value => X = value);
                 return;
             }
 
             if (attribute.Name == "Y")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Y = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Y");
+                ParseAttributeValue<string>(attribute, "Y", value => Y = value);
                 return;
             }
 
             if (attribute.Name == "FontFamily")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FontFamily = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FontFamily");
+                ParseAttributeValue<string>(attribute, "FontFamily", value => FontFamily = value);
                 return;
             }
 
             if (attribute.Name == "FontSize")
             {
-                double value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FontSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FontSize");
+                ParseAttributeValue<double>(attribute, "FontSize", value => FontSize = value);
                 return;
             }
 
             if (attribute.Name == "FontStyle")
             {
-                FontStyle value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FontStyle = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FontStyle");
+                ParseAttributeValue<FontStyle>(attribute, "FontStyle", value => FontStyle = value);
                 return;
             }
 
@@ -255,6 +200,72 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "FontFamily", FontFamily, "Tahoma");
             EmitAttribute(builder, "FontSize", FontSize, 11);
             EmitAttribute(builder, "FontStyle", FontStyle, FontStyle.Regular);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstSsisAnnotationNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstSsisAnnotationNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Height = Height;
+            result.Text = Text;
+            result.Width = Width;
+            result.X = X;
+            result.Y = Y;
+            result.FontFamily = FontFamily;
+            result.FontSize = FontSize;
+            result.FontStyle = FontStyle;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Height":
+                    return Height;
+                case "Text":
+                    return Text;
+                case "Width":
+                    return Width;
+                case "X":
+                    return X;
+                case "Y":
+                    return Y;
+                case "FontFamily":
+                    return FontFamily;
+                case "FontSize":
+                    return FontSize;
+                case "FontStyle":
+                    return FontStyle;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Height", Height, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Text", Text, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Width", Width, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "X", X, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Y", Y, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FontFamily", FontFamily, "Tahoma");
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FontSize", FontSize, 11);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FontStyle", FontStyle, FontStyle.Regular);
         }
 
         public override bool StructureEquals(object value)

@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -42,7 +43,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _bufferMaxSizeSetCount;
         private TeradataBufferMode _bufferMode;
         private int _bufferModeSetCount;
-        private AstConnectionBaseNode _connection;
+        private AstConnectionNode _connection;
         private int _connectionSetCount;
         private int _defaultCodePage;
         private int _defaultCodePageSetCount;
@@ -108,7 +109,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
-        public AstConnectionBaseNode Connection
+        public AstConnectionNode Connection
         {
             get { return _connection; }
             set
@@ -220,40 +221,19 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "BlockSize")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BlockSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BlockSize");
+                ParseAttributeValue<int>(attribute, "BlockSize", value => BlockSize = value);
                 return;
             }
 
             if (attribute.Name == "BufferMaxSize")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BufferMaxSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BufferMaxSize");
+                ParseAttributeValue<int>(attribute, "BufferMaxSize", value => BufferMaxSize = value);
                 return;
             }
 
             if (attribute.Name == "BufferMode")
             {
-                TeradataBufferMode value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BufferMode = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BufferMode");
+                ParseAttributeValue<TeradataBufferMode>(attribute, "BufferMode", value => BufferMode = value);
                 return;
             }
 
@@ -265,105 +245,49 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "DefaultCodePage")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DefaultCodePage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DefaultCodePage");
+                ParseAttributeValue<int>(attribute, "DefaultCodePage", value => DefaultCodePage = value);
                 return;
             }
 
             if (attribute.Name == "DetailedTracingFile")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DetailedTracingFile = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DetailedTracingFile");
+                ParseAttributeValue<string>(attribute, "DetailedTracingFile", value => DetailedTracingFile = value);
                 return;
             }
 
             if (attribute.Name == "DetailedTracingLevel")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DetailedTracingLevel = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DetailedTracingLevel");
+                ParseAttributeValue<int>(attribute, "DetailedTracingLevel", value => DetailedTracingLevel = value);
                 return;
             }
 
             if (attribute.Name == "MaximumSessionCount")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MaximumSessionCount = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MaximumSessionCount");
+                ParseAttributeValue<int>(attribute, "MaximumSessionCount", value => MaximumSessionCount = value);
                 return;
             }
 
             if (attribute.Name == "MinimumSessionCount")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MinimumSessionCount = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MinimumSessionCount");
+                ParseAttributeValue<int>(attribute, "MinimumSessionCount", value => MinimumSessionCount = value);
                 return;
             }
 
             if (attribute.Name == "QueryBandSessionInfo")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    QueryBandSessionInfo = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("QueryBandSessionInfo");
+                ParseAttributeValue<string>(attribute, "QueryBandSessionInfo", value => QueryBandSessionInfo = value);
                 return;
             }
 
             if (attribute.Name == "UseDataEncryption")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UseDataEncryption = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UseDataEncryption");
+                ParseAttributeValue<bool>(attribute, "UseDataEncryption", value => UseDataEncryption = value);
                 return;
             }
 
             if (attribute.Name == "UseExtendedStringColumnsAllocation")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UseExtendedStringColumnsAllocation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UseExtendedStringColumnsAllocation");
+                ParseAttributeValue<bool>(attribute, "UseExtendedStringColumnsAllocation", value => UseExtendedStringColumnsAllocation = value);
                 return;
             }
 
@@ -374,13 +298,13 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
             {
-                Query = ParseSingleton(child, "Query", context, CreateAstTaskResourceNodeItem);
+                Query = ParseSingleton<AstTaskResourceNode>(child, "Query", context, CreateAstTaskResourceNodeItem);
                 return;
             }
 
             if (IsElement(child, "Columns", context))
             {
-                ParseCollection(child, Columns, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
+                ParseCollection<AstDataflowColumnMappingNode>(child, Columns, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
                 return;
             }
 
@@ -436,7 +360,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (propertyName == "Connection")
             {
-                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                AstConnectionNode referenceValue = LookupReference<AstConnectionNode>(symbolTable, value);
                 if (referenceValue != null)
                 {
                     Connection = referenceValue;
@@ -511,6 +435,102 @@ namespace Ixvatro.Languages.Biml.Transformation
                 list.Add(_outputPath);
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstTeradataSourceNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTeradataSourceNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ErrorPath = DuplicateChild(ErrorPath, duplicateMapping);
+            result.OutputPath = DuplicateChild(OutputPath, duplicateMapping);
+            result.BlockSize = BlockSize;
+            result.BufferMaxSize = BufferMaxSize;
+            result.BufferMode = BufferMode;
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.DefaultCodePage = DefaultCodePage;
+            result.DetailedTracingFile = DetailedTracingFile;
+            result.DetailedTracingLevel = DetailedTracingLevel;
+            result.MaximumSessionCount = MaximumSessionCount;
+            result.MinimumSessionCount = MinimumSessionCount;
+            result.Query = DuplicateChild(Query, duplicateMapping);
+            result.QueryBandSessionInfo = QueryBandSessionInfo;
+            result.UseDataEncryption = UseDataEncryption;
+            result.UseExtendedStringColumnsAllocation = UseExtendedStringColumnsAllocation;
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ErrorPath":
+                    return ErrorPath;
+                case "OutputPath":
+                    return OutputPath;
+                case "BlockSize":
+                    return BlockSize;
+                case "BufferMaxSize":
+                    return BufferMaxSize;
+                case "BufferMode":
+                    return BufferMode;
+                case "Connection":
+                    return Connection;
+                case "DefaultCodePage":
+                    return DefaultCodePage;
+                case "DetailedTracingFile":
+                    return DetailedTracingFile;
+                case "DetailedTracingLevel":
+                    return DetailedTracingLevel;
+                case "MaximumSessionCount":
+                    return MaximumSessionCount;
+                case "MinimumSessionCount":
+                    return MinimumSessionCount;
+                case "Query":
+                    return Query;
+                case "QueryBandSessionInfo":
+                    return QueryBandSessionInfo;
+                case "UseDataEncryption":
+                    return UseDataEncryption;
+                case "UseExtendedStringColumnsAllocation":
+                    return UseExtendedStringColumnsAllocation;
+                case "Columns":
+                    return Columns;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BlockSize", BlockSize, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BufferMaxSize", BufferMaxSize, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BufferMode", BufferMode, default(TeradataBufferMode));
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DefaultCodePage", DefaultCodePage, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DetailedTracingFile", DetailedTracingFile, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DetailedTracingLevel", DetailedTracingLevel, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MaximumSessionCount", MaximumSessionCount, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MinimumSessionCount", MinimumSessionCount, default(int));
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Query", Query);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "QueryBandSessionInfo", QueryBandSessionInfo, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UseDataEncryption", UseDataEncryption, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UseExtendedStringColumnsAllocation", UseExtendedStringColumnsAllocation, default(bool));
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Columns", Columns);
         }
 
         public override bool StructureEquals(object value)

@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -30,7 +31,7 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Transformation
 {
-    public partial class AstUnpivotColumnNode : AstNode
+    public partial class AstUnpivotColumnNode : AstDataflowColumnMappingNode
     {
         private string _pivotKeyValue;
         private int _pivotKeyValueSetCount;
@@ -70,27 +71,13 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "PivotKeyValue")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PivotKeyValue = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PivotKeyValue");
+                ParseAttributeValue<string>(attribute, "PivotKeyValue", value => PivotKeyValue = value);
                 return;
             }
 
             if (attribute.Name == "SortKeyPosition")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SortKeyPosition = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SortKeyPosition");
+                ParseAttributeValue<int>(attribute, "SortKeyPosition", value => SortKeyPosition = value);
                 return;
             }
 
@@ -102,6 +89,48 @@ namespace Ixvatro.Languages.Biml.Transformation
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "PivotKeyValue", PivotKeyValue, null);
             EmitAttribute(builder, "SortKeyPosition", SortKeyPosition, default(int));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstUnpivotColumnNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstUnpivotColumnNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.PivotKeyValue = PivotKeyValue;
+            result.SortKeyPosition = SortKeyPosition;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "PivotKeyValue":
+                    return PivotKeyValue;
+                case "SortKeyPosition":
+                    return SortKeyPosition;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "PivotKeyValue", PivotKeyValue, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SortKeyPosition", SortKeyPosition, default(int));
         }
 
         public override bool StructureEquals(object value)

@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -144,105 +145,49 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "AutoPassThrough")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AutoPassThrough = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AutoPassThrough");
+                ParseAttributeValue<bool>(attribute, "AutoPassThrough", value => AutoPassThrough = value);
                 return;
             }
 
             if (attribute.Name == "PivotKeyValueColumnCodePage")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PivotKeyValueColumnCodePage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PivotKeyValueColumnCodePage");
+                ParseAttributeValue<int>(attribute, "PivotKeyValueColumnCodePage", value => PivotKeyValueColumnCodePage = value);
                 return;
             }
 
             if (attribute.Name == "PivotKeyValueColumnDataType")
             {
-                DbType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PivotKeyValueColumnDataType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PivotKeyValueColumnDataType");
+                ParseAttributeValue<DbType>(attribute, "PivotKeyValueColumnDataType", value => PivotKeyValueColumnDataType = value);
                 return;
             }
 
             if (attribute.Name == "PivotKeyValueColumnLength")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PivotKeyValueColumnLength = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PivotKeyValueColumnLength");
+                ParseAttributeValue<int>(attribute, "PivotKeyValueColumnLength", value => PivotKeyValueColumnLength = value);
                 return;
             }
 
             if (attribute.Name == "PivotKeyValueColumnName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PivotKeyValueColumnName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PivotKeyValueColumnName");
+                ParseAttributeValue<string>(attribute, "PivotKeyValueColumnName", value => PivotKeyValueColumnName = value);
                 return;
             }
 
             if (attribute.Name == "PivotKeyValueColumnPrecision")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PivotKeyValueColumnPrecision = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PivotKeyValueColumnPrecision");
+                ParseAttributeValue<int>(attribute, "PivotKeyValueColumnPrecision", value => PivotKeyValueColumnPrecision = value);
                 return;
             }
 
             if (attribute.Name == "PivotKeyValueColumnScale")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PivotKeyValueColumnScale = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PivotKeyValueColumnScale");
+                ParseAttributeValue<int>(attribute, "PivotKeyValueColumnScale", value => PivotKeyValueColumnScale = value);
                 return;
             }
 
             if (attribute.Name == "PivotKeyValueColumnSsisDataTypeOverride")
             {
-                SsisDataType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PivotKeyValueColumnSsisDataTypeOverride = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PivotKeyValueColumnSsisDataTypeOverride");
+                ParseAttributeValue<SsisDataType>(attribute, "PivotKeyValueColumnSsisDataTypeOverride", value => PivotKeyValueColumnSsisDataTypeOverride = value);
                 return;
             }
 
@@ -253,7 +198,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (IsElement(child, "Columns", context))
             {
-                ParseCollection(child, Columns, context, elementName => elementName == "UnpivotColumn" ? new AstUnpivotColumnNode(this) : null);
+                ParseCollection<AstUnpivotColumnNode>(child, Columns, context, elementName => elementName == "UnpivotColumn" ? new AstUnpivotColumnNode(this) : null);
                 return;
             }
 
@@ -300,6 +245,79 @@ namespace Ixvatro.Languages.Biml.Transformation
                 list.Add(_outputPath);
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstUnpivotNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstUnpivotNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.OutputPath = DuplicateChild(OutputPath, duplicateMapping);
+            result.AutoPassThrough = AutoPassThrough;
+            result.PivotKeyValueColumnCodePage = PivotKeyValueColumnCodePage;
+            result.PivotKeyValueColumnDataType = PivotKeyValueColumnDataType;
+            result.PivotKeyValueColumnLength = PivotKeyValueColumnLength;
+            result.PivotKeyValueColumnName = PivotKeyValueColumnName;
+            result.PivotKeyValueColumnPrecision = PivotKeyValueColumnPrecision;
+            result.PivotKeyValueColumnScale = PivotKeyValueColumnScale;
+            result.PivotKeyValueColumnSsisDataTypeOverride = PivotKeyValueColumnSsisDataTypeOverride;
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "OutputPath":
+                    return OutputPath;
+                case "AutoPassThrough":
+                    return AutoPassThrough;
+                case "PivotKeyValueColumnCodePage":
+                    return PivotKeyValueColumnCodePage;
+                case "PivotKeyValueColumnDataType":
+                    return PivotKeyValueColumnDataType;
+                case "PivotKeyValueColumnLength":
+                    return PivotKeyValueColumnLength;
+                case "PivotKeyValueColumnName":
+                    return PivotKeyValueColumnName;
+                case "PivotKeyValueColumnPrecision":
+                    return PivotKeyValueColumnPrecision;
+                case "PivotKeyValueColumnScale":
+                    return PivotKeyValueColumnScale;
+                case "PivotKeyValueColumnSsisDataTypeOverride":
+                    return PivotKeyValueColumnSsisDataTypeOverride;
+                case "Columns":
+                    return Columns;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "AutoPassThrough", AutoPassThrough, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "PivotKeyValueColumnCodePage", PivotKeyValueColumnCodePage, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "PivotKeyValueColumnDataType", PivotKeyValueColumnDataType, DbType.String);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "PivotKeyValueColumnLength", PivotKeyValueColumnLength, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "PivotKeyValueColumnName", PivotKeyValueColumnName, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "PivotKeyValueColumnPrecision", PivotKeyValueColumnPrecision, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "PivotKeyValueColumnScale", PivotKeyValueColumnScale, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "PivotKeyValueColumnSsisDataTypeOverride", PivotKeyValueColumnSsisDataTypeOverride, default(SsisDataType));
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Columns", Columns);
         }
 
         public override bool StructureEquals(object value)

@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -105,40 +106,19 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "XmlIntegerMapping")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    XmlIntegerMapping = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("XmlIntegerMapping");
+                ParseAttributeValue<string>(attribute, "XmlIntegerMapping", value => XmlIntegerMapping = value);
                 return;
             }
 
             if (attribute.Name == "XmlSchemaDataSet")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    XmlSchemaDataSet = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("XmlSchemaDataSet");
+                ParseAttributeValue<string>(attribute, "XmlSchemaDataSet", value => XmlSchemaDataSet = value);
                 return;
             }
 
             if (attribute.Name == "XmlSchemaDefinition")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    XmlSchemaDefinition = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("XmlSchemaDefinition");
+                ParseAttributeValue<string>(attribute, "XmlSchemaDefinition", value => XmlSchemaDefinition = value);
                 return;
             }
 
@@ -149,7 +129,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
             {
-                XmlDataSource = ParseSingleton(child, "XmlDataSource", context, CreateAstTaskResourceNodeItem);
+                XmlDataSource = ParseSingleton<AstTaskResourceNode>(child, "XmlDataSource", context, CreateAstTaskResourceNodeItem);
                 return;
             }
 
@@ -229,6 +209,56 @@ namespace Ixvatro.Languages.Biml.Transformation
                 list.Add(XmlDataSource);
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstXmlSourceNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstXmlSourceNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.XmlDataSource = DuplicateChild(XmlDataSource, duplicateMapping);
+            result.XmlIntegerMapping = XmlIntegerMapping;
+            result.XmlSchemaDataSet = XmlSchemaDataSet;
+            result.XmlSchemaDefinition = XmlSchemaDefinition;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "XmlDataSource":
+                    return XmlDataSource;
+                case "XmlIntegerMapping":
+                    return XmlIntegerMapping;
+                case "XmlSchemaDataSet":
+                    return XmlSchemaDataSet;
+                case "XmlSchemaDefinition":
+                    return XmlSchemaDefinition;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "XmlDataSource", XmlDataSource);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "XmlIntegerMapping", XmlIntegerMapping, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "XmlSchemaDataSet", XmlSchemaDataSet, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "XmlSchemaDefinition", XmlSchemaDefinition, null);
         }
 
         public override bool StructureEquals(object value)

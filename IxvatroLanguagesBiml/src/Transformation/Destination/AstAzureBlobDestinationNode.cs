@@ -18,6 +18,7 @@ using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
@@ -120,53 +121,25 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         {
             if (attribute.Name == "Blob")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Blob = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Blob");
+                ParseAttributeValue<string>(attribute, "Blob", value => Blob = value);
                 return;
             }
 
             if (attribute.Name == "BlobContainer")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BlobContainer = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BlobContainer");
+                ParseAttributeValue<string>(attribute, "BlobContainer", value => BlobContainer = value);
                 return;
             }
 
             if (attribute.Name == "CompressFile")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CompressFile = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CompressFile");
+                ParseAttributeValue<string>(attribute, "CompressFile", value => CompressFile = value);
                 return;
             }
 
             if (attribute.Name == "Compression")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Compression = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Compression");
+                ParseAttributeValue<bool>(attribute, "Compression", value => Compression = value);
                 return;
             }
 
@@ -178,14 +151,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
             if (attribute.Name == "Format")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Format = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Format");
+                ParseAttributeValue<string>(attribute, "Format", value => Format = value);
                 return;
             }
 
@@ -196,7 +162,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         {
             if (IsElement(child, "Columns", context))
             {
-                ParseCollection(child, Columns, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
+                ParseCollection<AstDataflowColumnMappingNode>(child, Columns, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
                 return;
             }
 
@@ -263,6 +229,68 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
                 }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstAzureBlobDestinationNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAzureBlobDestinationNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Blob = Blob;
+            result.BlobContainer = BlobContainer;
+            result.CompressFile = CompressFile;
+            result.Compression = Compression;
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.Format = Format;
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Blob":
+                    return Blob;
+                case "BlobContainer":
+                    return BlobContainer;
+                case "CompressFile":
+                    return CompressFile;
+                case "Compression":
+                    return Compression;
+                case "Connection":
+                    return Connection;
+                case "Format":
+                    return Format;
+                case "Columns":
+                    return Columns;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
+        {
+            base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Blob", Blob, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BlobContainer", BlobContainer, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CompressFile", CompressFile, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Compression", Compression, default(bool));
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Format", Format, null);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Columns", Columns);
         }
 
         public override bool StructureEquals(object value)
