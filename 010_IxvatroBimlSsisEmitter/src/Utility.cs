@@ -25,6 +25,7 @@ using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.SsisGrammar;
 using Ixvatro.Stubs.SourceMetadata;
+using Ixvatro.Utility.Database.Specification;
 using Ixvatro.Utility.DataType;
 using Ixvatro.Utility.Encryption;
 
@@ -480,7 +481,14 @@ namespace Ixvatro.Biml.SsisEmitter
                     Scale = typeInformation.Scale,
                     CodePage = typeInformation.CodePage,
                 };
-                externalColumns.Add(new ExternalColumnInfo(columnNode, typeInformation.SsisDataType, null));
+                // The column's type as the source reports it, as a schema query would describe it.
+                var columnTypeSpecification = new ColumnTypeSpecification(null, sourceColumn.Name, externalColumns.Count, null, 0, false,
+                    sourceColumn.Length, sourceColumn.Precision, sourceColumn.Scale, true, false, false, false, false, false, false, null, null)
+                {
+                    DataType = sourceColumn.DbType,
+                    RawLength = sourceColumn.Length,
+                };
+                externalColumns.Add(new ExternalColumnInfo(columnNode, typeInformation.SsisDataType, columnTypeSpecification));
             }
 
             return externalColumns;
