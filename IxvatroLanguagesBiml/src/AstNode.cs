@@ -485,6 +485,22 @@ namespace Ixvatro.Languages.Biml
         }
 
         /// <summary>
+        /// Sets a property from its attribute and ties the attribute to the node and property. A
+        /// text that does not convert leaves the property unset.
+        /// </summary>
+        protected void ParseAttributeValue<T>(XAttribute attribute, string propertyName, Action<T> setter)
+        {
+            T value;
+            if (TryParseValue(attribute, out value))
+            {
+                setter(value);
+            }
+
+            attribute.AddAnnotation(this);
+            attribute.AddAnnotation(propertyName);
+        }
+
+        /// <summary>
         /// Reads an attribute into a value of the property's type. Enumerations accept any of
         /// their member names; a text that does not convert leaves the property unset.
         /// </summary>
@@ -712,10 +728,88 @@ namespace Ixvatro.Languages.Biml
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            return propertyName == "Annotations" ? Annotations : base.GetPropertyValue(propertyName);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void GetJson(StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Annotations", Annotations);
+        }
+
+        /// <summary>
+        /// The copy of a reference: a referenced node that is copied along is replaced by its
+        /// copy, any other keeps pointing at the original.
+        /// </summary>
+        protected static T DuplicateReference<T>(T value, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping) where T : class
+        {
+            IFrameworkItem duplicate;
+            var item = value as IFrameworkItem;
+            return item != null && duplicateMapping.TryGetValue(item, out duplicate) ? (T)duplicate : value;
+        }
+
+        protected static T DuplicateChild<T>(T value, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping) where T : AstNode
+        {
+            if (value == null)
+            {
+                return null;
+            }
+
+            var duplicate = (T)duplicateMapping[value];
+            value.DuplicateInto(duplicate, duplicateMapping);
+            return duplicate;
+        }
+
+        /// <summary>
+        /// Each copy is added to the target collection before its own contents are copied into
+        /// it.
+        /// </summary>
+        protected static void DuplicateCollection<T>(VulcanCollection<T> source, VulcanCollection<T> target, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping) where T : AstNode
+        {
+            foreach (T item in source)
+            {
+                var duplicate = (T)duplicateMapping[item];
+                target.Add(duplicate);
+                item.DuplicateInto(duplicate, duplicateMapping);
+            }
+        }
+
+        public override IFrameworkItem Duplicate()
+        {
+            return Duplicate(ParentItem);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem Duplicate(Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            return Duplicate(ParentItem, duplicateMapping);
+        }
+
+        public override IFrameworkItem Duplicate(IFrameworkItem parentItem)
+        {
+            return Duplicate(parentItem, new Dictionary<IFrameworkItem, IFrameworkItem>());
+        }
+
+        /// <summary>
+        /// Copies the node and everything it defines under the new parent. References between
+        /// copied nodes point at the copies.
+        /// </summary>
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem Duplicate(IFrameworkItem parentItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            SymbolTable.GetSourceToDuplicateDefinitionMappings(this, parentItem, duplicateMapping);
+            DuplicateInto(duplicateMapping[this], duplicateMapping);
+            return duplicateMapping[this];
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            DuplicateCollection(Annotations, ((AstNode)targetItem).Annotations, duplicateMapping);
         }
 
         protected void ReportRequired(ValidationReporter validationReporter, string propertyName)

@@ -62,14 +62,7 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (attribute.Name == "Provider")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Provider = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Provider");
+                ParseAttributeValue<string>(attribute, "Provider", value => Provider = value);
                 return;
             }
 
@@ -80,6 +73,37 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "Provider", Provider, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstAdoNetConnectionNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAdoNetConnectionNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Provider = Provider;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Provider":
+                    return Provider;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

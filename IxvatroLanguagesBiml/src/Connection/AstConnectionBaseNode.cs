@@ -83,40 +83,19 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (attribute.Name == "ConnectionString")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ConnectionString = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ConnectionString");
+                ParseAttributeValue<string>(attribute, "ConnectionString", value => ConnectionString = value);
                 return;
             }
 
             if (attribute.Name == "CreateInProject")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CreateInProject = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CreateInProject");
+                ParseAttributeValue<bool>(attribute, "CreateInProject", value => CreateInProject = value);
                 return;
             }
 
             if (attribute.Name == "DelayValidation")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DelayValidation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DelayValidation");
+                ParseAttributeValue<bool>(attribute, "DelayValidation", value => DelayValidation = value);
                 return;
             }
 
@@ -165,6 +144,40 @@ namespace Ixvatro.Languages.Biml.Connection
                 }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstConnectionBaseNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ConnectionString = ConnectionString;
+            result.CreateInProject = CreateInProject;
+            result.DelayValidation = DelayValidation;
+            DuplicateCollection(Expressions, result.Expressions, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ConnectionString":
+                    return ConnectionString;
+                case "CreateInProject":
+                    return CreateInProject;
+                case "DelayValidation":
+                    return DelayValidation;
+                case "Expressions":
+                    return Expressions;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

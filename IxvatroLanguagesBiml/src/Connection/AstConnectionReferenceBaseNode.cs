@@ -86,14 +86,7 @@ namespace Ixvatro.Languages.Biml.Connection
 
             if (attribute.Name == "Id")
             {
-                Guid value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Id = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Id");
+                ParseAttributeValue<Guid>(attribute, "Id", value => Id = value);
                 return;
             }
 
@@ -176,6 +169,37 @@ namespace Ixvatro.Languages.Biml.Connection
             if (Connection == null)
             {
                 ReportRequired(validationReporter, "Connection");
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstConnectionReferenceBaseNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.Id = Id;
+            DuplicateCollection(Expressions, result.Expressions, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Connection":
+                    return Connection;
+                case "Id":
+                    return Id;
+                case "Expressions":
+                    return Expressions;
+                default:
+                    return base.GetPropertyValue(propertyName);
             }
         }
 

@@ -66,27 +66,13 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (attribute.Name == "RetainSameConnection")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    RetainSameConnection = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("RetainSameConnection");
+                ParseAttributeValue<bool>(attribute, "RetainSameConnection", value => RetainSameConnection = value);
                 return;
             }
 
             if (attribute.Name == "AnalysisMetadata")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AnalysisMetadata = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AnalysisMetadata");
+                ParseAttributeValue<string>(attribute, "AnalysisMetadata", value => AnalysisMetadata = value);
                 return;
             }
 
@@ -98,6 +84,34 @@ namespace Ixvatro.Languages.Biml.Connection
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "RetainSameConnection", RetainSameConnection, default(bool));
             EmitAttribute(builder, "AnalysisMetadata", AnalysisMetadata, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstDbConnectionNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.RetainSameConnection = RetainSameConnection;
+            result.AnalysisMetadata = AnalysisMetadata;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "RetainSameConnection":
+                    return RetainSameConnection;
+                case "AnalysisMetadata":
+                    return AnalysisMetadata;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

@@ -80,40 +80,19 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (attribute.Name == "FilePath")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FilePath = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FilePath");
+                ParseAttributeValue<string>(attribute, "FilePath", value => FilePath = value);
                 return;
             }
 
             if (attribute.Name == "FileUsageType")
             {
-                FileUsageType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FileUsageType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FileUsageType");
+                ParseAttributeValue<FileUsageType>(attribute, "FileUsageType", value => FileUsageType = value);
                 return;
             }
 
             if (attribute.Name == "HasMultipleFiles")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    HasMultipleFiles = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("HasMultipleFiles");
+                ParseAttributeValue<bool>(attribute, "HasMultipleFiles", value => HasMultipleFiles = value);
                 return;
             }
 
@@ -135,6 +114,43 @@ namespace Ixvatro.Languages.Biml.Connection
             if (_filePathSetCount < 1)
             {
                 ReportRequired(validationReporter, "FilePath");
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstFileConnectionNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstFileConnectionNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.FilePath = FilePath;
+            result.FileUsageType = FileUsageType;
+            result.HasMultipleFiles = HasMultipleFiles;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "FilePath":
+                    return FilePath;
+                case "FileUsageType":
+                    return FileUsageType;
+                case "HasMultipleFiles":
+                    return HasMultipleFiles;
+                default:
+                    return base.GetPropertyValue(propertyName);
             }
         }
 

@@ -86,14 +86,7 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (attribute.Name == "FilePath")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FilePath = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FilePath");
+                ParseAttributeValue<string>(attribute, "FilePath", value => FilePath = value);
                 return;
             }
 
@@ -105,14 +98,7 @@ namespace Ixvatro.Languages.Biml.Connection
 
             if (attribute.Name == "HasMultipleFiles")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    HasMultipleFiles = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("HasMultipleFiles");
+                ParseAttributeValue<bool>(attribute, "HasMultipleFiles", value => HasMultipleFiles = value);
                 return;
             }
 
@@ -164,6 +150,43 @@ namespace Ixvatro.Languages.Biml.Connection
             if (FileFormat == null)
             {
                 ReportRequired(validationReporter, "FileFormat");
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstFlatFileConnectionNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstFlatFileConnectionNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.FilePath = FilePath;
+            result.FileFormat = DuplicateReference(FileFormat, duplicateMapping);
+            result.HasMultipleFiles = HasMultipleFiles;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "FilePath":
+                    return FilePath;
+                case "FileFormat":
+                    return FileFormat;
+                case "HasMultipleFiles":
+                    return HasMultipleFiles;
+                default:
+                    return base.GetPropertyValue(propertyName);
             }
         }
 

@@ -62,14 +62,7 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             if (attribute.Name == "IsDatabaseCharSetUnicode")
             {
-                AutomaticBoolean value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsDatabaseCharSetUnicode = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsDatabaseCharSetUnicode");
+                ParseAttributeValue<AutomaticBoolean>(attribute, "IsDatabaseCharSetUnicode", value => IsDatabaseCharSetUnicode = value);
                 return;
             }
 
@@ -80,6 +73,37 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "IsDatabaseCharSetUnicode", IsDatabaseCharSetUnicode, AutomaticBoolean.Default);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstOracleConnectionNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstOracleConnectionNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.IsDatabaseCharSetUnicode = IsDatabaseCharSetUnicode;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "IsDatabaseCharSetUnicode":
+                    return IsDatabaseCharSetUnicode;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

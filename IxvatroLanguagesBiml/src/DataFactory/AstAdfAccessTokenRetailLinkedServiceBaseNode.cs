@@ -66,14 +66,7 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             if (attribute.Name == "AccessToken")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AccessToken = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AccessToken");
+                ParseAttributeValue<string>(attribute, "AccessToken", value => AccessToken = value);
                 return;
             }
 
@@ -117,6 +110,34 @@ namespace Ixvatro.Languages.Biml.DataFactory
                 list.Add(AccessTokenKVS);
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAdfAccessTokenRetailLinkedServiceBaseNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.AccessToken = AccessToken;
+            result.AccessTokenKVS = DuplicateChild(AccessTokenKVS, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "AccessToken":
+                    return AccessToken;
+                case "AccessTokenKVS":
+                    return AccessTokenKVS;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

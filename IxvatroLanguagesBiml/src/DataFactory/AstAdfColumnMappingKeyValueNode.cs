@@ -71,27 +71,13 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             if (attribute.Name == "SourceColumn")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SourceColumn = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SourceColumn");
+                ParseAttributeValue<string>(attribute, "SourceColumn", value => SourceColumn = value);
                 return;
             }
 
             if (attribute.Name == "SinkColumn")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SinkColumn = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SinkColumn");
+                ParseAttributeValue<string>(attribute, "SinkColumn", value => SinkColumn = value);
                 return;
             }
 
@@ -116,6 +102,40 @@ namespace Ixvatro.Languages.Biml.DataFactory
             if (_sinkColumnSetCount < 1)
             {
                 ReportRequired(validationReporter, "SinkColumn");
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstAdfColumnMappingKeyValueNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAdfColumnMappingKeyValueNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.SourceColumn = SourceColumn;
+            result.SinkColumn = SinkColumn;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "SourceColumn":
+                    return SourceColumn;
+                case "SinkColumn":
+                    return SinkColumn;
+                default:
+                    return base.GetPropertyValue(propertyName);
             }
         }
 

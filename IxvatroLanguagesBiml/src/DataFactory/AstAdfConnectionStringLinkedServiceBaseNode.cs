@@ -66,14 +66,7 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             if (attribute.Name == "ConnectionString")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ConnectionString = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ConnectionString");
+                ParseAttributeValue<string>(attribute, "ConnectionString", value => ConnectionString = value);
                 return;
             }
 
@@ -117,6 +110,34 @@ namespace Ixvatro.Languages.Biml.DataFactory
                 list.Add(ConnectionStringKVS);
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAdfConnectionStringLinkedServiceBaseNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ConnectionString = ConnectionString;
+            result.ConnectionStringKVS = DuplicateChild(ConnectionStringKVS, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ConnectionString":
+                    return ConnectionString;
+                case "ConnectionStringKVS":
+                    return ConnectionStringKVS;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

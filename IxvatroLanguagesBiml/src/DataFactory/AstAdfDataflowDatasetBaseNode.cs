@@ -127,53 +127,25 @@ namespace Ixvatro.Languages.Biml.DataFactory
 
             if (attribute.Name == "BatchSize")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BatchSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BatchSize");
+                ParseAttributeValue<int>(attribute, "BatchSize", value => BatchSize = value);
                 return;
             }
 
             if (attribute.Name == "AllowSchemaDrift")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AllowSchemaDrift = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AllowSchemaDrift");
+                ParseAttributeValue<bool>(attribute, "AllowSchemaDrift", value => AllowSchemaDrift = value);
                 return;
             }
 
             if (attribute.Name == "ValidateSchema")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ValidateSchema = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ValidateSchema");
+                ParseAttributeValue<bool>(attribute, "ValidateSchema", value => ValidateSchema = value);
                 return;
             }
 
             if (attribute.Name == "PartitionOption")
             {
-                AdfDataflowPartitionOption value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PartitionOption = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PartitionOption");
+                ParseAttributeValue<AdfDataflowPartitionOption>(attribute, "PartitionOption", value => PartitionOption = value);
                 return;
             }
 
@@ -270,6 +242,49 @@ namespace Ixvatro.Languages.Biml.DataFactory
             if (Dataset == null)
             {
                 ReportRequired(validationReporter, "Dataset");
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAdfDataflowDatasetBaseNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Dataset = DuplicateReference(Dataset, duplicateMapping);
+            result.BatchSize = BatchSize;
+            result.AllowSchemaDrift = AllowSchemaDrift;
+            result.ValidateSchema = ValidateSchema;
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+            result.PartitionSettings = DuplicateChild(PartitionSettings, duplicateMapping);
+            result.PartitionOption = PartitionOption;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Dataset":
+                    return Dataset;
+                case "BatchSize":
+                    return BatchSize;
+                case "AllowSchemaDrift":
+                    return AllowSchemaDrift;
+                case "ValidateSchema":
+                    return ValidateSchema;
+                case "Columns":
+                    return Columns;
+                case "PartitionSettings":
+                    return PartitionSettings;
+                case "PartitionOption":
+                    return PartitionOption;
+                default:
+                    return base.GetPropertyValue(propertyName);
             }
         }
 

@@ -161,92 +161,43 @@ namespace Ixvatro.Languages.Biml.DataFactory
 
             if (attribute.Name == "AllowDelete")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AllowDelete = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AllowDelete");
+                ParseAttributeValue<bool>(attribute, "AllowDelete", value => AllowDelete = value);
                 return;
             }
 
             if (attribute.Name == "AllowInsert")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AllowInsert = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AllowInsert");
+                ParseAttributeValue<bool>(attribute, "AllowInsert", value => AllowInsert = value);
                 return;
             }
 
             if (attribute.Name == "AllowUpdate")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AllowUpdate = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AllowUpdate");
+                ParseAttributeValue<bool>(attribute, "AllowUpdate", value => AllowUpdate = value);
                 return;
             }
 
             if (attribute.Name == "AllowUpsert")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AllowUpsert = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AllowUpsert");
+                ParseAttributeValue<bool>(attribute, "AllowUpsert", value => AllowUpsert = value);
                 return;
             }
 
             if (attribute.Name == "TableAction")
             {
-                AdfDataflowSinkTableAction value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TableAction = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TableAction");
+                ParseAttributeValue<AdfDataflowSinkTableAction>(attribute, "TableAction", value => TableAction = value);
                 return;
             }
 
             if (attribute.Name == "SkipDuplicateInputColumns")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SkipDuplicateInputColumns = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SkipDuplicateInputColumns");
+                ParseAttributeValue<bool>(attribute, "SkipDuplicateInputColumns", value => SkipDuplicateInputColumns = value);
                 return;
             }
 
             if (attribute.Name == "SkipDuplicateOutputColumns")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SkipDuplicateOutputColumns = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SkipDuplicateOutputColumns");
+                ParseAttributeValue<bool>(attribute, "SkipDuplicateOutputColumns", value => SkipDuplicateOutputColumns = value);
                 return;
             }
 
@@ -349,6 +300,69 @@ namespace Ixvatro.Languages.Biml.DataFactory
             if (InputStream == null)
             {
                 ReportRequired(validationReporter, "InputStream");
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstAdfDataflowDatasetSinkNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAdfDataflowDatasetSinkNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.InputStream = DuplicateReference(InputStream, duplicateMapping);
+            result.AllowDelete = AllowDelete;
+            result.AllowInsert = AllowInsert;
+            result.AllowUpdate = AllowUpdate;
+            result.AllowUpsert = AllowUpsert;
+            result.TableAction = TableAction;
+            result.SkipDuplicateInputColumns = SkipDuplicateInputColumns;
+            result.SkipDuplicateOutputColumns = SkipDuplicateOutputColumns;
+            DuplicateCollection(ColumnMappings, result.ColumnMappings, duplicateMapping);
+            result.PreSqlScripts.Clear();
+            result.PreSqlScripts.AddRange(PreSqlScripts);
+            result.PostSqlScripts.Clear();
+            result.PostSqlScripts.AddRange(PostSqlScripts);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "InputStream":
+                    return InputStream;
+                case "AllowDelete":
+                    return AllowDelete;
+                case "AllowInsert":
+                    return AllowInsert;
+                case "AllowUpdate":
+                    return AllowUpdate;
+                case "AllowUpsert":
+                    return AllowUpsert;
+                case "TableAction":
+                    return TableAction;
+                case "SkipDuplicateInputColumns":
+                    return SkipDuplicateInputColumns;
+                case "SkipDuplicateOutputColumns":
+                    return SkipDuplicateOutputColumns;
+                case "ColumnMappings":
+                    return ColumnMappings;
+                case "PreSqlScripts":
+                    return PreSqlScripts;
+                case "PostSqlScripts":
+                    return PostSqlScripts;
+                default:
+                    return base.GetPropertyValue(propertyName);
             }
         }
 

@@ -94,53 +94,25 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             if (attribute.Name == "InferDriftedColumnTypes")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    InferDriftedColumnTypes = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("InferDriftedColumnTypes");
+                ParseAttributeValue<bool>(attribute, "InferDriftedColumnTypes", value => InferDriftedColumnTypes = value);
                 return;
             }
 
             if (attribute.Name == "IsolationLevel")
             {
-                AdfDataflowSourceIsolationLevel value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsolationLevel = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsolationLevel");
+                ParseAttributeValue<AdfDataflowSourceIsolationLevel>(attribute, "IsolationLevel", value => IsolationLevel = value);
                 return;
             }
 
             if (attribute.Name == "RowsLimit")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    RowsLimit = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("RowsLimit");
+                ParseAttributeValue<int>(attribute, "RowsLimit", value => RowsLimit = value);
                 return;
             }
 
             if (attribute.Name == "Query")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Query = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Query");
+                ParseAttributeValue<string>(attribute, "Query", value => Query = value);
                 return;
             }
 
@@ -154,6 +126,46 @@ namespace Ixvatro.Languages.Biml.DataFactory
             EmitAttribute(builder, "IsolationLevel", IsolationLevel, AdfDataflowSourceIsolationLevel.None);
             EmitAttribute(builder, "RowsLimit", RowsLimit, default(int));
             EmitAttribute(builder, "Query", Query, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstAdfDataflowDatasetSourceNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAdfDataflowDatasetSourceNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.InferDriftedColumnTypes = InferDriftedColumnTypes;
+            result.IsolationLevel = IsolationLevel;
+            result.RowsLimit = RowsLimit;
+            result.Query = Query;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "InferDriftedColumnTypes":
+                    return InferDriftedColumnTypes;
+                case "IsolationLevel":
+                    return IsolationLevel;
+                case "RowsLimit":
+                    return RowsLimit;
+                case "Query":
+                    return Query;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

@@ -80,40 +80,19 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             if (attribute.Name == "Expression")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Expression = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Expression");
+                ParseAttributeValue<string>(attribute, "Expression", value => Expression = value);
                 return;
             }
 
             if (attribute.Name == "Direction")
             {
-                AdfDataflowWindowSortDirection value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Direction = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Direction");
+                ParseAttributeValue<AdfDataflowWindowSortDirection>(attribute, "Direction", value => Direction = value);
                 return;
             }
 
             if (attribute.Name == "IsNullsFirst")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsNullsFirst = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsNullsFirst");
+                ParseAttributeValue<bool>(attribute, "IsNullsFirst", value => IsNullsFirst = value);
                 return;
             }
 
@@ -126,6 +105,43 @@ namespace Ixvatro.Languages.Biml.DataFactory
             EmitAttribute(builder, "Expression", Expression, null);
             EmitAttribute(builder, "Direction", Direction, AdfDataflowWindowSortDirection.Ascending);
             EmitAttribute(builder, "IsNullsFirst", IsNullsFirst, default(bool));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstAdfDataflowWindowSortColumnNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAdfDataflowWindowSortColumnNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Expression = Expression;
+            result.Direction = Direction;
+            result.IsNullsFirst = IsNullsFirst;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Expression":
+                    return Expression;
+                case "Direction":
+                    return Direction;
+                case "IsNullsFirst":
+                    return IsNullsFirst;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

@@ -62,14 +62,7 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             if (attribute.Name == "DeleteAfterCompletion")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DeleteAfterCompletion = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DeleteAfterCompletion");
+                ParseAttributeValue<bool>(attribute, "DeleteAfterCompletion", value => DeleteAfterCompletion = value);
                 return;
             }
 
@@ -80,6 +73,31 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "DeleteAfterCompletion", DeleteAfterCompletion, default(bool));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAdfDeleteAfterCompletionSourceBaseNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.DeleteAfterCompletion = DeleteAfterCompletion;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "DeleteAfterCompletion":
+                    return DeleteAfterCompletion;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

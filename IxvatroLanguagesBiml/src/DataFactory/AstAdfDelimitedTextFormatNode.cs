@@ -71,27 +71,13 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             if (attribute.Name == "ColumnDelimiter")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ColumnDelimiter = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ColumnDelimiter");
+                ParseAttributeValue<string>(attribute, "ColumnDelimiter", value => ColumnDelimiter = value);
                 return;
             }
 
             if (attribute.Name == "FirstRowAsHeader")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FirstRowAsHeader = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FirstRowAsHeader");
+                ParseAttributeValue<bool>(attribute, "FirstRowAsHeader", value => FirstRowAsHeader = value);
                 return;
             }
 
@@ -103,6 +89,40 @@ namespace Ixvatro.Languages.Biml.DataFactory
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "ColumnDelimiter", ColumnDelimiter, null);
             EmitAttribute(builder, "FirstRowAsHeader", FirstRowAsHeader, default(bool));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstAdfDelimitedTextFormatNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAdfDelimitedTextFormatNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ColumnDelimiter = ColumnDelimiter;
+            result.FirstRowAsHeader = FirstRowAsHeader;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ColumnDelimiter":
+                    return ColumnDelimiter;
+                case "FirstRowAsHeader":
+                    return FirstRowAsHeader;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

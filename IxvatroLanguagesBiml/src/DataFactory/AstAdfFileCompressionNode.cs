@@ -71,27 +71,13 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             if (attribute.Name == "CompressionType")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CompressionType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CompressionType");
+                ParseAttributeValue<string>(attribute, "CompressionType", value => CompressionType = value);
                 return;
             }
 
             if (attribute.Name == "Level")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Level = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Level");
+                ParseAttributeValue<string>(attribute, "Level", value => Level = value);
                 return;
             }
 
@@ -112,6 +98,40 @@ namespace Ixvatro.Languages.Biml.DataFactory
             if (_compressionTypeSetCount < 1)
             {
                 ReportRequired(validationReporter, "CompressionType");
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstAdfFileCompressionNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAdfFileCompressionNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.CompressionType = CompressionType;
+            result.Level = Level;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "CompressionType":
+                    return CompressionType;
+                case "Level":
+                    return Level;
+                default:
+                    return base.GetPropertyValue(propertyName);
             }
         }
 

@@ -76,27 +76,13 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             if (attribute.Name == "FolderPath")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FolderPath = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FolderPath");
+                ParseAttributeValue<string>(attribute, "FolderPath", value => FolderPath = value);
                 return;
             }
 
             if (attribute.Name == "File")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    File = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("File");
+                ParseAttributeValue<string>(attribute, "File", value => File = value);
                 return;
             }
 
@@ -108,6 +94,34 @@ namespace Ixvatro.Languages.Biml.DataFactory
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "FolderPath", FolderPath, null);
             EmitAttribute(builder, "File", File, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAdfFilePathDatasetBaseNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.FolderPath = FolderPath;
+            result.File = File;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "FolderPath":
+                    return FolderPath;
+                case "File":
+                    return File;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

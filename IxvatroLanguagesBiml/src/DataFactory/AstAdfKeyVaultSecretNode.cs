@@ -92,27 +92,13 @@ namespace Ixvatro.Languages.Biml.DataFactory
 
             if (attribute.Name == "SecretName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SecretName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SecretName");
+                ParseAttributeValue<string>(attribute, "SecretName", value => SecretName = value);
                 return;
             }
 
             if (attribute.Name == "SecretVersion")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SecretVersion = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SecretVersion");
+                ParseAttributeValue<string>(attribute, "SecretVersion", value => SecretVersion = value);
                 return;
             }
 
@@ -164,6 +150,43 @@ namespace Ixvatro.Languages.Biml.DataFactory
             if (_secretNameSetCount < 1)
             {
                 ReportRequired(validationReporter, "SecretName");
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstAdfKeyVaultSecretNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAdfKeyVaultSecretNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.LinkedService = DuplicateReference(LinkedService, duplicateMapping);
+            result.SecretName = SecretName;
+            result.SecretVersion = SecretVersion;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "LinkedService":
+                    return LinkedService;
+                case "SecretName":
+                    return SecretName;
+                case "SecretVersion":
+                    return SecretVersion;
+                default:
+                    return base.GetPropertyValue(propertyName);
             }
         }
 

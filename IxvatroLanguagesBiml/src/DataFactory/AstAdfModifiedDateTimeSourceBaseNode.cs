@@ -66,27 +66,13 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             if (attribute.Name == "ModifiedDateTimeStart")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ModifiedDateTimeStart = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ModifiedDateTimeStart");
+                ParseAttributeValue<string>(attribute, "ModifiedDateTimeStart", value => ModifiedDateTimeStart = value);
                 return;
             }
 
             if (attribute.Name == "ModifiedDateTimeEnd")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ModifiedDateTimeEnd = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ModifiedDateTimeEnd");
+                ParseAttributeValue<string>(attribute, "ModifiedDateTimeEnd", value => ModifiedDateTimeEnd = value);
                 return;
             }
 
@@ -98,6 +84,34 @@ namespace Ixvatro.Languages.Biml.DataFactory
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "ModifiedDateTimeStart", ModifiedDateTimeStart, null);
             EmitAttribute(builder, "ModifiedDateTimeEnd", ModifiedDateTimeEnd, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAdfModifiedDateTimeSourceBaseNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ModifiedDateTimeStart = ModifiedDateTimeStart;
+            result.ModifiedDateTimeEnd = ModifiedDateTimeEnd;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ModifiedDateTimeStart":
+                    return ModifiedDateTimeStart;
+                case "ModifiedDateTimeEnd":
+                    return ModifiedDateTimeEnd;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

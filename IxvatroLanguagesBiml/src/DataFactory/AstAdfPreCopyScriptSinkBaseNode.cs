@@ -57,14 +57,7 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             if (attribute.Name == "PreCopyScript")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PreCopyScript = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PreCopyScript");
+                ParseAttributeValue<string>(attribute, "PreCopyScript", value => PreCopyScript = value);
                 return;
             }
 
@@ -75,6 +68,31 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "PreCopyScript", PreCopyScript, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAdfPreCopyScriptSinkBaseNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.PreCopyScript = PreCopyScript;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "PreCopyScript":
+                    return PreCopyScript;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

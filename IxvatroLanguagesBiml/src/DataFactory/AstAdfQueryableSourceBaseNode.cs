@@ -57,14 +57,7 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             if (attribute.Name == "Query")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Query = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Query");
+                ParseAttributeValue<string>(attribute, "Query", value => Query = value);
                 return;
             }
 
@@ -75,6 +68,31 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "Query", Query, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAdfQueryableSourceBaseNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Query = Query;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Query":
+                    return Query;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

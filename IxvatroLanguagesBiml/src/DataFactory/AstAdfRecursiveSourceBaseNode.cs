@@ -62,14 +62,7 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             if (attribute.Name == "IsRecursive")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsRecursive = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsRecursive");
+                ParseAttributeValue<bool>(attribute, "IsRecursive", value => IsRecursive = value);
                 return;
             }
 
@@ -80,6 +73,31 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "IsRecursive", IsRecursive, true);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAdfRecursiveSourceBaseNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.IsRecursive = IsRecursive;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "IsRecursive":
+                    return IsRecursive;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

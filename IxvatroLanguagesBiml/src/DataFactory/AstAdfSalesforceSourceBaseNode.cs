@@ -57,14 +57,7 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             if (attribute.Name == "ReadBehavior")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ReadBehavior = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ReadBehavior");
+                ParseAttributeValue<string>(attribute, "ReadBehavior", value => ReadBehavior = value);
                 return;
             }
 
@@ -75,6 +68,31 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "ReadBehavior", ReadBehavior, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAdfSalesforceSourceBaseNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ReadBehavior = ReadBehavior;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ReadBehavior":
+                    return ReadBehavior;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

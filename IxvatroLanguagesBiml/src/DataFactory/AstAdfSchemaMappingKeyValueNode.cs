@@ -71,27 +71,13 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             if (attribute.Name == "SourceValue")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SourceValue = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SourceValue");
+                ParseAttributeValue<string>(attribute, "SourceValue", value => SourceValue = value);
                 return;
             }
 
             if (attribute.Name == "SinkValue")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SinkValue = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SinkValue");
+                ParseAttributeValue<string>(attribute, "SinkValue", value => SinkValue = value);
                 return;
             }
 
@@ -116,6 +102,40 @@ namespace Ixvatro.Languages.Biml.DataFactory
             if (_sinkValueSetCount < 1)
             {
                 ReportRequired(validationReporter, "SinkValue");
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstAdfSchemaMappingKeyValueNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAdfSchemaMappingKeyValueNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.SourceValue = SourceValue;
+            result.SinkValue = SinkValue;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "SourceValue":
+                    return SourceValue;
+                case "SinkValue":
+                    return SinkValue;
+                default:
+                    return base.GetPropertyValue(propertyName);
             }
         }
 

@@ -71,14 +71,7 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             if (attribute.Name == "Password")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Password = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Password");
+                ParseAttributeValue<string>(attribute, "Password", value => Password = value);
                 return;
             }
 
@@ -122,6 +115,40 @@ namespace Ixvatro.Languages.Biml.DataFactory
                 list.Add(PasswordKVS);
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstAdfSnowflakeLegacyLinkedServiceNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAdfSnowflakeLegacyLinkedServiceNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Password = Password;
+            result.PasswordKVS = DuplicateChild(PasswordKVS, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Password":
+                    return Password;
+                case "PasswordKVS":
+                    return PasswordKVS;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

@@ -134,118 +134,55 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             if (attribute.Name == "ColumnDelimiter")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ColumnDelimiter = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ColumnDelimiter");
+                ParseAttributeValue<string>(attribute, "ColumnDelimiter", value => ColumnDelimiter = value);
                 return;
             }
 
             if (attribute.Name == "RowDelimiter")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    RowDelimiter = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("RowDelimiter");
+                ParseAttributeValue<string>(attribute, "RowDelimiter", value => RowDelimiter = value);
                 return;
             }
 
             if (attribute.Name == "EscapeChar")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EscapeChar = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EscapeChar");
+                ParseAttributeValue<string>(attribute, "EscapeChar", value => EscapeChar = value);
                 return;
             }
 
             if (attribute.Name == "QuoteChar")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    QuoteChar = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("QuoteChar");
+                ParseAttributeValue<string>(attribute, "QuoteChar", value => QuoteChar = value);
                 return;
             }
 
             if (attribute.Name == "NullValue")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    NullValue = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("NullValue");
+                ParseAttributeValue<string>(attribute, "NullValue", value => NullValue = value);
                 return;
             }
 
             if (attribute.Name == "Encoding")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Encoding = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Encoding");
+                ParseAttributeValue<string>(attribute, "Encoding", value => Encoding = value);
                 return;
             }
 
             if (attribute.Name == "FirstRowAsHeader")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FirstRowAsHeader = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FirstRowAsHeader");
+                ParseAttributeValue<bool>(attribute, "FirstRowAsHeader", value => FirstRowAsHeader = value);
                 return;
             }
 
             if (attribute.Name == "SkipLineCount")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SkipLineCount = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SkipLineCount");
+                ParseAttributeValue<int>(attribute, "SkipLineCount", value => SkipLineCount = value);
                 return;
             }
 
             if (attribute.Name == "TreatEmptyAsNull")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TreatEmptyAsNull = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TreatEmptyAsNull");
+                ParseAttributeValue<bool>(attribute, "TreatEmptyAsNull", value => TreatEmptyAsNull = value);
                 return;
             }
 
@@ -264,6 +201,61 @@ namespace Ixvatro.Languages.Biml.DataFactory
             EmitAttribute(builder, "FirstRowAsHeader", FirstRowAsHeader, default(bool));
             EmitAttribute(builder, "SkipLineCount", SkipLineCount, default(int));
             EmitAttribute(builder, "TreatEmptyAsNull", TreatEmptyAsNull, default(bool));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstAdfTextFormatNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAdfTextFormatNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ColumnDelimiter = ColumnDelimiter;
+            result.RowDelimiter = RowDelimiter;
+            result.EscapeChar = EscapeChar;
+            result.QuoteChar = QuoteChar;
+            result.NullValue = NullValue;
+            result.Encoding = Encoding;
+            result.FirstRowAsHeader = FirstRowAsHeader;
+            result.SkipLineCount = SkipLineCount;
+            result.TreatEmptyAsNull = TreatEmptyAsNull;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ColumnDelimiter":
+                    return ColumnDelimiter;
+                case "RowDelimiter":
+                    return RowDelimiter;
+                case "EscapeChar":
+                    return EscapeChar;
+                case "QuoteChar":
+                    return QuoteChar;
+                case "NullValue":
+                    return NullValue;
+                case "Encoding":
+                    return Encoding;
+                case "FirstRowAsHeader":
+                    return FirstRowAsHeader;
+                case "SkipLineCount":
+                    return SkipLineCount;
+                case "TreatEmptyAsNull":
+                    return TreatEmptyAsNull;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

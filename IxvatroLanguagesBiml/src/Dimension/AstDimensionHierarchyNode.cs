@@ -70,14 +70,7 @@ namespace Ixvatro.Languages.Biml.Dimension
         {
             if (attribute.Name == "IsNaturalHierarchy")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsNaturalHierarchy = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsNaturalHierarchy");
+                ParseAttributeValue<bool>(attribute, "IsNaturalHierarchy", value => IsNaturalHierarchy = value);
                 return;
             }
 
@@ -124,6 +117,40 @@ namespace Ixvatro.Languages.Biml.Dimension
                 }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstDimensionHierarchyNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstDimensionHierarchyNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.IsNaturalHierarchy = IsNaturalHierarchy;
+            DuplicateCollection(Levels, result.Levels, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "IsNaturalHierarchy":
+                    return IsNaturalHierarchy;
+                case "Levels":
+                    return Levels;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

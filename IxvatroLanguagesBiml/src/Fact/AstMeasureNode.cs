@@ -62,14 +62,7 @@ namespace Ixvatro.Languages.Biml.Fact
         {
             if (attribute.Name == "NullProcessing")
             {
-                SsasNullProcessing value;
-                if (TryParseValue(attribute, out value))
-                {
-                    NullProcessing = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("NullProcessing");
+                ParseAttributeValue<SsasNullProcessing>(attribute, "NullProcessing", value => NullProcessing = value);
                 return;
             }
 
@@ -80,6 +73,37 @@ namespace Ixvatro.Languages.Biml.Fact
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "NullProcessing", NullProcessing, default(SsasNullProcessing));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstMeasureNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstMeasureNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.NullProcessing = NullProcessing;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "NullProcessing":
+                    return NullProcessing;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

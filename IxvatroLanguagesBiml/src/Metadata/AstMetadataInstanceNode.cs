@@ -62,14 +62,7 @@ namespace Ixvatro.Languages.Biml.Metadata
         {
             if (attribute.Name == "MetadataModel")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MetadataModel = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MetadataModel");
+                ParseAttributeValue<string>(attribute, "MetadataModel", value => MetadataModel = value);
                 return;
             }
 
@@ -80,6 +73,37 @@ namespace Ixvatro.Languages.Biml.Metadata
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "MetadataModel", MetadataModel, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstMetadataInstanceNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstMetadataInstanceNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.MetadataModel = MetadataModel;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "MetadataModel":
+                    return MetadataModel;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

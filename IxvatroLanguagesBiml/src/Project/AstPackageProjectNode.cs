@@ -95,27 +95,13 @@ namespace Ixvatro.Languages.Biml.Project
         {
             if (attribute.Name == "ProtectionLevel")
             {
-                ProtectionLevel value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ProtectionLevel = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ProtectionLevel");
+                ParseAttributeValue<ProtectionLevel>(attribute, "ProtectionLevel", value => ProtectionLevel = value);
                 return;
             }
 
             if (attribute.Name == "ProjectFileName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ProjectFileName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ProjectFileName");
+                ParseAttributeValue<string>(attribute, "ProjectFileName", value => ProjectFileName = value);
                 return;
             }
 
@@ -191,6 +177,49 @@ namespace Ixvatro.Languages.Biml.Project
                 }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstPackageProjectNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstPackageProjectNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ProtectionLevel = ProtectionLevel;
+            result.ProjectFileName = ProjectFileName;
+            DuplicateCollection(Packages, result.Packages, duplicateMapping);
+            DuplicateCollection(Connections, result.Connections, duplicateMapping);
+            DuplicateCollection(Parameters, result.Parameters, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ProtectionLevel":
+                    return ProtectionLevel;
+                case "ProjectFileName":
+                    return ProjectFileName;
+                case "Packages":
+                    return Packages;
+                case "Connections":
+                    return Connections;
+                case "Parameters":
+                    return Parameters;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

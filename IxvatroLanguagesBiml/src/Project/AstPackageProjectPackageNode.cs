@@ -83,14 +83,7 @@ namespace Ixvatro.Languages.Biml.Project
 
             if (attribute.Name == "IsStartupObject")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsStartupObject = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsStartupObject");
+                ParseAttributeValue<bool>(attribute, "IsStartupObject", value => IsStartupObject = value);
                 return;
             }
 
@@ -137,6 +130,40 @@ namespace Ixvatro.Languages.Biml.Project
             if (Package == null)
             {
                 ReportRequired(validationReporter, "Package");
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstPackageProjectPackageNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstPackageProjectPackageNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Package = DuplicateReference(Package, duplicateMapping);
+            result.IsStartupObject = IsStartupObject;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Package":
+                    return Package;
+                case "IsStartupObject":
+                    return IsStartupObject;
+                default:
+                    return base.GetPropertyValue(propertyName);
             }
         }
 

@@ -79,27 +79,13 @@ namespace Ixvatro.Languages.Biml.Script
         {
             if (attribute.Name == "ScriptLanguage")
             {
-                ScriptProjectLanguage value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ScriptLanguage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ScriptLanguage");
+                ParseAttributeValue<ScriptProjectLanguage>(attribute, "ScriptLanguage", value => ScriptLanguage = value);
                 return;
             }
 
             if (attribute.Name == "TargetFrameworkVersion")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TargetFrameworkVersion = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TargetFrameworkVersion");
+                ParseAttributeValue<int>(attribute, "TargetFrameworkVersion", value => TargetFrameworkVersion = value);
                 return;
             }
 
@@ -147,6 +133,43 @@ namespace Ixvatro.Languages.Biml.Script
                 }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstComponentScriptProjectNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstComponentScriptProjectNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            DuplicateCollection(OutputBuffers, result.OutputBuffers, duplicateMapping);
+            result.ScriptLanguage = ScriptLanguage;
+            result.TargetFrameworkVersion = TargetFrameworkVersion;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "OutputBuffers":
+                    return OutputBuffers;
+                case "ScriptLanguage":
+                    return ScriptLanguage;
+                case "TargetFrameworkVersion":
+                    return TargetFrameworkVersion;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

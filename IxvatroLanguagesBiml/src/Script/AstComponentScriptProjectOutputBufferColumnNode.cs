@@ -62,14 +62,7 @@ namespace Ixvatro.Languages.Biml.Script
         {
             if (attribute.Name == "ScriptColumnName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ScriptColumnName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ScriptColumnName");
+                ParseAttributeValue<string>(attribute, "ScriptColumnName", value => ScriptColumnName = value);
                 return;
             }
 
@@ -80,6 +73,37 @@ namespace Ixvatro.Languages.Biml.Script
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "ScriptColumnName", ScriptColumnName, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstComponentScriptProjectOutputBufferColumnNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstComponentScriptProjectOutputBufferColumnNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ScriptColumnName = ScriptColumnName;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ScriptColumnName":
+                    return ScriptColumnName;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

@@ -66,27 +66,13 @@ namespace Ixvatro.Languages.Biml.Script
         {
             if (attribute.Name == "Path")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Path = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Path");
+                ParseAttributeValue<string>(attribute, "Path", value => Path = value);
                 return;
             }
 
             if (attribute.Name == "Text")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Text = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Text");
+                ParseAttributeValue<string>(attribute, "Text", value => Text = value);
                 return;
             }
 
@@ -98,6 +84,34 @@ namespace Ixvatro.Languages.Biml.Script
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "Path", Path, null);
             EmitAttribute(builder, "Text", Text, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstScriptProjectFileBaseNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Path = Path;
+            result.Text = Text;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Path":
+                    return Path;
+                case "Text":
+                    return Text;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

@@ -70,14 +70,7 @@ namespace Ixvatro.Languages.Biml.Table
         {
             if (attribute.Name == "IsDefault")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsDefault = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsDefault");
+                ParseAttributeValue<bool>(attribute, "IsDefault", value => IsDefault = value);
                 return;
             }
 
@@ -124,6 +117,40 @@ namespace Ixvatro.Languages.Biml.Table
                 }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstDatabaseFileGroupNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstDatabaseFileGroupNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.IsDefault = IsDefault;
+            DuplicateCollection(Files, result.Files, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "IsDefault":
+                    return IsDefault;
+                case "Files":
+                    return Files;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

@@ -62,14 +62,7 @@ namespace Ixvatro.Languages.Biml.Table
         {
             if (attribute.Name == "FileGroup")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FileGroup = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FileGroup");
+                ParseAttributeValue<string>(attribute, "FileGroup", value => FileGroup = value);
                 return;
             }
 
@@ -89,6 +82,37 @@ namespace Ixvatro.Languages.Biml.Table
             if (_fileGroupSetCount < 1)
             {
                 ReportRequired(validationReporter, "FileGroup");
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstExternalDatabaseFileGroupResourceNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstExternalDatabaseFileGroupResourceNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.FileGroup = FileGroup;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "FileGroup":
+                    return FileGroup;
+                default:
+                    return base.GetPropertyValue(propertyName);
             }
         }
 

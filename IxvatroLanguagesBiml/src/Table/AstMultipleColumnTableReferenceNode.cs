@@ -83,14 +83,7 @@ namespace Ixvatro.Languages.Biml.Table
 
             if (attribute.Name == "MultipleColumnTableReferenceGroupName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MultipleColumnTableReferenceGroupName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MultipleColumnTableReferenceGroupName");
+                ParseAttributeValue<string>(attribute, "MultipleColumnTableReferenceGroupName", value => MultipleColumnTableReferenceGroupName = value);
                 return;
             }
 
@@ -137,6 +130,40 @@ namespace Ixvatro.Languages.Biml.Table
             if (ForeignColumn == null)
             {
                 ReportRequired(validationReporter, "ForeignColumn");
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstMultipleColumnTableReferenceNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstMultipleColumnTableReferenceNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ForeignColumn = DuplicateReference(ForeignColumn, duplicateMapping);
+            result.MultipleColumnTableReferenceGroupName = MultipleColumnTableReferenceGroupName;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ForeignColumn":
+                    return ForeignColumn;
+                case "MultipleColumnTableReferenceGroupName":
+                    return MultipleColumnTableReferenceGroupName;
+                default:
+                    return base.GetPropertyValue(propertyName);
             }
         }
 

@@ -107,66 +107,31 @@ namespace Ixvatro.Languages.Biml.Table
         {
             if (attribute.Name == "DataType")
             {
-                DbType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DataType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DataType");
+                ParseAttributeValue<DbType>(attribute, "DataType", value => DataType = value);
                 return;
             }
 
             if (attribute.Name == "Length")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Length = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Length");
+                ParseAttributeValue<int>(attribute, "Length", value => Length = value);
                 return;
             }
 
             if (attribute.Name == "Precision")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Precision = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Precision");
+                ParseAttributeValue<int>(attribute, "Precision", value => Precision = value);
                 return;
             }
 
             if (attribute.Name == "Scale")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Scale = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Scale");
+                ParseAttributeValue<int>(attribute, "Scale", value => Scale = value);
                 return;
             }
 
             if (attribute.Name == "BoundarySide")
             {
-                BoundarySide value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BoundarySide = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BoundarySide");
+                ParseAttributeValue<BoundarySide>(attribute, "BoundarySide", value => BoundarySide = value);
                 return;
             }
 
@@ -217,6 +182,52 @@ namespace Ixvatro.Languages.Biml.Table
                 }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstPartitionFunctionNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstPartitionFunctionNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.DataType = DataType;
+            result.Length = Length;
+            result.Precision = Precision;
+            result.Scale = Scale;
+            result.BoundarySide = BoundarySide;
+            DuplicateCollection(BoundaryValues, result.BoundaryValues, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "DataType":
+                    return DataType;
+                case "Length":
+                    return Length;
+                case "Precision":
+                    return Precision;
+                case "Scale":
+                    return Scale;
+                case "BoundarySide":
+                    return BoundarySide;
+                case "BoundaryValues":
+                    return BoundaryValues;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

@@ -91,14 +91,7 @@ namespace Ixvatro.Languages.Biml.Table
 
             if (attribute.Name == "SingleFilegroup")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SingleFilegroup = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SingleFilegroup");
+                ParseAttributeValue<bool>(attribute, "SingleFilegroup", value => SingleFilegroup = value);
                 return;
             }
 
@@ -181,6 +174,43 @@ namespace Ixvatro.Languages.Biml.Table
             if (PartitionFunction == null)
             {
                 ReportRequired(validationReporter, "PartitionFunction");
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstPartitionSchemeNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstPartitionSchemeNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.PartitionFunction = DuplicateReference(PartitionFunction, duplicateMapping);
+            result.SingleFilegroup = SingleFilegroup;
+            DuplicateCollection(Filegroups, result.Filegroups, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "PartitionFunction":
+                    return PartitionFunction;
+                case "SingleFilegroup":
+                    return SingleFilegroup;
+                case "Filegroups":
+                    return Filegroups;
+                default:
+                    return base.GetPropertyValue(propertyName);
             }
         }
 

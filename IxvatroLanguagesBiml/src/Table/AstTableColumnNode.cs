@@ -62,14 +62,7 @@ namespace Ixvatro.Languages.Biml.Table
         {
             if (attribute.Name == "IsSsasNamedCalculation")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsSsasNamedCalculation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsSsasNamedCalculation");
+                ParseAttributeValue<bool>(attribute, "IsSsasNamedCalculation", value => IsSsasNamedCalculation = value);
                 return;
             }
 
@@ -80,6 +73,37 @@ namespace Ixvatro.Languages.Biml.Table
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "IsSsasNamedCalculation", IsSsasNamedCalculation, default(bool));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstTableColumnNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTableColumnNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.IsSsasNamedCalculation = IsSsasNamedCalculation;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "IsSsasNamedCalculation":
+                    return IsSsasNamedCalculation;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

@@ -66,27 +66,13 @@ namespace Ixvatro.Languages.Biml.Table
         {
             if (attribute.Name == "ForeignKeyConstraintMode")
             {
-                ForeignKeyConstraintMode value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ForeignKeyConstraintMode = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ForeignKeyConstraintMode");
+                ParseAttributeValue<ForeignKeyConstraintMode>(attribute, "ForeignKeyConstraintMode", value => ForeignKeyConstraintMode = value);
                 return;
             }
 
             if (attribute.Name == "ForeignKeyNameOverride")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ForeignKeyNameOverride = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ForeignKeyNameOverride");
+                ParseAttributeValue<string>(attribute, "ForeignKeyNameOverride", value => ForeignKeyNameOverride = value);
                 return;
             }
 
@@ -98,6 +84,34 @@ namespace Ixvatro.Languages.Biml.Table
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "ForeignKeyConstraintMode", ForeignKeyConstraintMode, ForeignKeyConstraintMode.CreateAndCheck);
             EmitAttribute(builder, "ForeignKeyNameOverride", ForeignKeyNameOverride, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTableColumnTableReferenceBaseNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ForeignKeyConstraintMode = ForeignKeyConstraintMode;
+            result.ForeignKeyNameOverride = ForeignKeyNameOverride;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ForeignKeyConstraintMode":
+                    return ForeignKeyConstraintMode;
+                case "ForeignKeyNameOverride":
+                    return ForeignKeyNameOverride;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

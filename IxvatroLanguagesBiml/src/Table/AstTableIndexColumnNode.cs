@@ -83,14 +83,7 @@ namespace Ixvatro.Languages.Biml.Table
 
             if (attribute.Name == "SortOrder")
             {
-                SortOrder value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SortOrder = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SortOrder");
+                ParseAttributeValue<SortOrder>(attribute, "SortOrder", value => SortOrder = value);
                 return;
             }
 
@@ -137,6 +130,40 @@ namespace Ixvatro.Languages.Biml.Table
             if (Column == null)
             {
                 ReportRequired(validationReporter, "Column");
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstTableIndexColumnNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTableIndexColumnNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Column = DuplicateReference(Column, duplicateMapping);
+            result.SortOrder = SortOrder;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Column":
+                    return Column;
+                case "SortOrder":
+                    return SortOrder;
+                default:
+                    return base.GetPropertyValue(propertyName);
             }
         }
 

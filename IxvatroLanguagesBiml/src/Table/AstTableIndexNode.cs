@@ -114,66 +114,31 @@ namespace Ixvatro.Languages.Biml.Table
         {
             if (attribute.Name == "Clustered")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Clustered = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Clustered");
+                ParseAttributeValue<bool>(attribute, "Clustered", value => Clustered = value);
                 return;
             }
 
             if (attribute.Name == "Unique")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Unique = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Unique");
+                ParseAttributeValue<bool>(attribute, "Unique", value => Unique = value);
                 return;
             }
 
             if (attribute.Name == "IgnoreDupKey")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IgnoreDupKey = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IgnoreDupKey");
+                ParseAttributeValue<bool>(attribute, "IgnoreDupKey", value => IgnoreDupKey = value);
                 return;
             }
 
             if (attribute.Name == "FillFactor")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FillFactor = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FillFactor");
+                ParseAttributeValue<int>(attribute, "FillFactor", value => FillFactor = value);
                 return;
             }
 
             if (attribute.Name == "FilterPredicate")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FilterPredicate = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FilterPredicate");
+                ParseAttributeValue<string>(attribute, "FilterPredicate", value => FilterPredicate = value);
                 return;
             }
 
@@ -238,6 +203,55 @@ namespace Ixvatro.Languages.Biml.Table
                 }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstTableIndexNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTableIndexNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Clustered = Clustered;
+            result.Unique = Unique;
+            result.IgnoreDupKey = IgnoreDupKey;
+            result.FillFactor = FillFactor;
+            result.FilterPredicate = FilterPredicate;
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+            DuplicateCollection(Includes, result.Includes, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Clustered":
+                    return Clustered;
+                case "Unique":
+                    return Unique;
+                case "IgnoreDupKey":
+                    return IgnoreDupKey;
+                case "FillFactor":
+                    return FillFactor;
+                case "FilterPredicate":
+                    return FilterPredicate;
+                case "Columns":
+                    return Columns;
+                case "Includes":
+                    return Includes;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

@@ -65,14 +65,7 @@ namespace Ixvatro.Languages.Biml.Table
         {
             if (attribute.Name == "Clustered")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Clustered = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Clustered");
+                ParseAttributeValue<bool>(attribute, "Clustered", value => Clustered = value);
                 return;
             }
 
@@ -119,6 +112,34 @@ namespace Ixvatro.Languages.Biml.Table
                 }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTableKeyBaseNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Clustered = Clustered;
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Clustered":
+                    return Clustered;
+                case "Columns":
+                    return Columns;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

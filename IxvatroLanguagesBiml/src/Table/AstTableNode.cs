@@ -205,40 +205,19 @@ namespace Ixvatro.Languages.Biml.Table
 
             if (attribute.Name == "FriendlyName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FriendlyName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FriendlyName");
+                ParseAttributeValue<string>(attribute, "FriendlyName", value => FriendlyName = value);
                 return;
             }
 
             if (attribute.Name == "CompressionType")
             {
-                TableCompressionType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CompressionType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CompressionType");
+                ParseAttributeValue<TableCompressionType>(attribute, "CompressionType", value => CompressionType = value);
                 return;
             }
 
             if (attribute.Name == "ExternalPartitionScheme")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ExternalPartitionScheme = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ExternalPartitionScheme");
+                ParseAttributeValue<string>(attribute, "ExternalPartitionScheme", value => ExternalPartitionScheme = value);
                 return;
             }
 
@@ -490,6 +469,73 @@ namespace Ixvatro.Languages.Biml.Table
             if (Schema == null)
             {
                 ReportRequired(validationReporter, "Schema");
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstTableNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTableNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Schema = DuplicateReference(Schema, duplicateMapping);
+            result.FriendlyName = FriendlyName;
+            result.CompressionType = CompressionType;
+            result.ExternalPartitionScheme = ExternalPartitionScheme;
+            result.PartitionScheme = DuplicateReference(PartitionScheme, duplicateMapping);
+            result.PartitionColumn = DuplicateReference(PartitionColumn, duplicateMapping);
+            result.FileGroup = DuplicateChild(FileGroup, duplicateMapping);
+            result.View = DuplicateChild(View, duplicateMapping);
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+            DuplicateCollection(Keys, result.Keys, duplicateMapping);
+            DuplicateCollection(Indexes, result.Indexes, duplicateMapping);
+            DuplicateCollection(CheckConstraints, result.CheckConstraints, duplicateMapping);
+            DuplicateCollection(StaticSources, result.StaticSources, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Schema":
+                    return Schema;
+                case "FriendlyName":
+                    return FriendlyName;
+                case "CompressionType":
+                    return CompressionType;
+                case "ExternalPartitionScheme":
+                    return ExternalPartitionScheme;
+                case "PartitionScheme":
+                    return PartitionScheme;
+                case "PartitionColumn":
+                    return PartitionColumn;
+                case "FileGroup":
+                    return FileGroup;
+                case "View":
+                    return View;
+                case "Columns":
+                    return Columns;
+                case "Keys":
+                    return Keys;
+                case "Indexes":
+                    return Indexes;
+                case "CheckConstraints":
+                    return CheckConstraints;
+                case "StaticSources":
+                    return StaticSources;
+                default:
+                    return base.GetPropertyValue(propertyName);
             }
         }
 

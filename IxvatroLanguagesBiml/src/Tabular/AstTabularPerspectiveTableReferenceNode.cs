@@ -77,14 +77,7 @@ namespace Ixvatro.Languages.Biml.Tabular
         {
             if (attribute.Name == "IncludeAllColumns")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IncludeAllColumns = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IncludeAllColumns");
+                ParseAttributeValue<bool>(attribute, "IncludeAllColumns", value => IncludeAllColumns = value);
                 return;
             }
 
@@ -128,6 +121,40 @@ namespace Ixvatro.Languages.Biml.Tabular
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "IncludeAllColumns", IncludeAllColumns, default(bool));
             EmitReferenceAttribute(builder, "TabularTableName", TabularTable);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstTabularPerspectiveTableReferenceNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTabularPerspectiveTableReferenceNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.IncludeAllColumns = IncludeAllColumns;
+            result.TabularTable = DuplicateReference(TabularTable, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "IncludeAllColumns":
+                    return IncludeAllColumns;
+                case "TabularTable":
+                    return TabularTable;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

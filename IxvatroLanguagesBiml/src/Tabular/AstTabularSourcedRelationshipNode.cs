@@ -80,40 +80,19 @@ namespace Ixvatro.Languages.Biml.Tabular
         {
             if (attribute.Name == "Cardinality")
             {
-                TabularRelationshipCardinality value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Cardinality = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Cardinality");
+                ParseAttributeValue<TabularRelationshipCardinality>(attribute, "Cardinality", value => Cardinality = value);
                 return;
             }
 
             if (attribute.Name == "FilterDirection")
             {
-                TabularRelationshipFilterDirection value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FilterDirection = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FilterDirection");
+                ParseAttributeValue<TabularRelationshipFilterDirection>(attribute, "FilterDirection", value => FilterDirection = value);
                 return;
             }
 
             if (attribute.Name == "RowLevelSecurity")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    RowLevelSecurity = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("RowLevelSecurity");
+                ParseAttributeValue<bool>(attribute, "RowLevelSecurity", value => RowLevelSecurity = value);
                 return;
             }
 
@@ -126,6 +105,43 @@ namespace Ixvatro.Languages.Biml.Tabular
             EmitAttribute(builder, "Cardinality", Cardinality, default(TabularRelationshipCardinality));
             EmitAttribute(builder, "FilterDirection", FilterDirection, default(TabularRelationshipFilterDirection));
             EmitAttribute(builder, "RowLevelSecurity", RowLevelSecurity, default(bool));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstTabularSourcedRelationshipNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTabularSourcedRelationshipNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Cardinality = Cardinality;
+            result.FilterDirection = FilterDirection;
+            result.RowLevelSecurity = RowLevelSecurity;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Cardinality":
+                    return Cardinality;
+                case "FilterDirection":
+                    return FilterDirection;
+                case "RowLevelSecurity":
+                    return RowLevelSecurity;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

@@ -80,40 +80,19 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "BackupFileExtension")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BackupFileExtension = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BackupFileExtension");
+                ParseAttributeValue<string>(attribute, "BackupFileExtension", value => BackupFileExtension = value);
                 return;
             }
 
             if (attribute.Name == "CreateSubfolder")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CreateSubfolder = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CreateSubfolder");
+                ParseAttributeValue<bool>(attribute, "CreateSubfolder", value => CreateSubfolder = value);
                 return;
             }
 
             if (attribute.Name == "Folder")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Folder = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Folder");
+                ParseAttributeValue<string>(attribute, "Folder", value => Folder = value);
                 return;
             }
 
@@ -126,6 +105,43 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "BackupFileExtension", BackupFileExtension, null);
             EmitAttribute(builder, "CreateSubfolder", CreateSubfolder, default(bool));
             EmitAttribute(builder, "Folder", Folder, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstAutomaticDatabaseBackupDestinationNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAutomaticDatabaseBackupDestinationNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.BackupFileExtension = BackupFileExtension;
+            result.CreateSubfolder = CreateSubfolder;
+            result.Folder = Folder;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "BackupFileExtension":
+                    return BackupFileExtension;
+                case "CreateSubfolder":
+                    return CreateSubfolder;
+                case "Folder":
+                    return Folder;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

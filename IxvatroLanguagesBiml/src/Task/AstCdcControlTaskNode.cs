@@ -187,53 +187,25 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "AutomaticStatePersistence")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AutomaticStatePersistence = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AutomaticStatePersistence");
+                ParseAttributeValue<bool>(attribute, "AutomaticStatePersistence", value => AutomaticStatePersistence = value);
                 return;
             }
 
             if (attribute.Name == "CdcStartLsn")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CdcStartLsn = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CdcStartLsn");
+                ParseAttributeValue<string>(attribute, "CdcStartLsn", value => CdcStartLsn = value);
                 return;
             }
 
             if (attribute.Name == "ChangeDetectionRetryInterval")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ChangeDetectionRetryInterval = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ChangeDetectionRetryInterval");
+                ParseAttributeValue<int>(attribute, "ChangeDetectionRetryInterval", value => ChangeDetectionRetryInterval = value);
                 return;
             }
 
             if (attribute.Name == "ChangeDetectionTimeout")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ChangeDetectionTimeout = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ChangeDetectionTimeout");
+                ParseAttributeValue<int>(attribute, "ChangeDetectionTimeout", value => ChangeDetectionTimeout = value);
                 return;
             }
 
@@ -245,14 +217,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "ControlOperation")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ControlOperation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ControlOperation");
+                ParseAttributeValue<string>(attribute, "ControlOperation", value => ControlOperation = value);
                 return;
             }
 
@@ -264,14 +229,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "StateName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    StateName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("StateName");
+                ParseAttributeValue<string>(attribute, "StateName", value => StateName = value);
                 return;
             }
 
@@ -283,14 +241,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "Timeout")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Timeout = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Timeout");
+                ParseAttributeValue<int>(attribute, "Timeout", value => Timeout = value);
                 return;
             }
 
@@ -444,6 +395,67 @@ namespace Ixvatro.Languages.Biml.Task
                 list.Add(StateTable);
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstCdcControlTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstCdcControlTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.AutomaticStatePersistence = AutomaticStatePersistence;
+            result.CdcStartLsn = CdcStartLsn;
+            result.ChangeDetectionRetryInterval = ChangeDetectionRetryInterval;
+            result.ChangeDetectionTimeout = ChangeDetectionTimeout;
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.ControlOperation = ControlOperation;
+            result.StateConnection = DuplicateReference(StateConnection, duplicateMapping);
+            result.StateName = StateName;
+            result.StateTable = DuplicateChild(StateTable, duplicateMapping);
+            result.StateVariable = DuplicateReference(StateVariable, duplicateMapping);
+            result.Timeout = Timeout;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "AutomaticStatePersistence":
+                    return AutomaticStatePersistence;
+                case "CdcStartLsn":
+                    return CdcStartLsn;
+                case "ChangeDetectionRetryInterval":
+                    return ChangeDetectionRetryInterval;
+                case "ChangeDetectionTimeout":
+                    return ChangeDetectionTimeout;
+                case "Connection":
+                    return Connection;
+                case "ControlOperation":
+                    return ControlOperation;
+                case "StateConnection":
+                    return StateConnection;
+                case "StateName":
+                    return StateName;
+                case "StateTable":
+                    return StateTable;
+                case "StateVariable":
+                    return StateVariable;
+                case "Timeout":
+                    return Timeout;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

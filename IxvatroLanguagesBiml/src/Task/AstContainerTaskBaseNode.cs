@@ -111,14 +111,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "ConstraintMode")
             {
-                ContainerConstraintMode value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ConstraintMode = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ConstraintMode");
+                ParseAttributeValue<ContainerConstraintMode>(attribute, "ConstraintMode", value => ConstraintMode = value);
                 return;
             }
 
@@ -268,6 +261,34 @@ namespace Ixvatro.Languages.Biml.Task
                 }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstContainerTaskBaseNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            DuplicateCollection(Tasks, result.Tasks, duplicateMapping);
+            result.ConstraintMode = ConstraintMode;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Tasks":
+                    return Tasks;
+                case "ConstraintMode":
+                    return ConstraintMode;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

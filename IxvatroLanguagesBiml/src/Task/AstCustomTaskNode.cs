@@ -80,40 +80,19 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "CreationName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CreationName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CreationName");
+                ParseAttributeValue<string>(attribute, "CreationName", value => CreationName = value);
                 return;
             }
 
             if (attribute.Name == "ObjectData")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ObjectData = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ObjectData");
+                ParseAttributeValue<string>(attribute, "ObjectData", value => ObjectData = value);
                 return;
             }
 
             if (attribute.Name == "TaskContact")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TaskContact = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TaskContact");
+                ParseAttributeValue<string>(attribute, "TaskContact", value => TaskContact = value);
                 return;
             }
 
@@ -126,6 +105,43 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "CreationName", CreationName, null);
             EmitAttribute(builder, "ObjectData", ObjectData, null);
             EmitAttribute(builder, "TaskContact", TaskContact, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstCustomTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstCustomTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.CreationName = CreationName;
+            result.ObjectData = ObjectData;
+            result.TaskContact = TaskContact;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "CreationName":
+                    return CreationName;
+                case "ObjectData":
+                    return ObjectData;
+                case "TaskContact":
+                    return TaskContact;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

@@ -86,14 +86,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "AgentJob")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AgentJob = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AgentJob");
+                ParseAttributeValue<bool>(attribute, "AgentJob", value => AgentJob = value);
                 return;
             }
 
@@ -105,14 +98,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "ServerVersion")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ServerVersion = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ServerVersion");
+                ParseAttributeValue<int>(attribute, "ServerVersion", value => ServerVersion = value);
                 return;
             }
 
@@ -151,6 +137,43 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "AgentJob", AgentJob, default(bool));
             EmitReferenceAttribute(builder, "ConnectionName", Connection);
             EmitAttribute(builder, "ServerVersion", ServerVersion, default(int));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstExecuteSqlServerAgentJobTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstExecuteSqlServerAgentJobTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.AgentJob = AgentJob;
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.ServerVersion = ServerVersion;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "AgentJob":
+                    return AgentJob;
+                case "Connection":
+                    return Connection;
+                case "ServerVersion":
+                    return ServerVersion;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

@@ -100,14 +100,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "SqlCommand")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SqlCommand = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SqlCommand");
+                ParseAttributeValue<string>(attribute, "SqlCommand", value => SqlCommand = value);
                 return;
             }
 
@@ -199,6 +192,46 @@ namespace Ixvatro.Languages.Biml.Task
             if (Connection == null)
             {
                 ReportRequired(validationReporter, "Connection");
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstExecuteSqlTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstExecuteSqlTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.DirectInput = DirectInput;
+            DuplicateCollection(Parameters, result.Parameters, duplicateMapping);
+            result.SqlCommand = SqlCommand;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Connection":
+                    return Connection;
+                case "DirectInput":
+                    return DirectInput;
+                case "Parameters":
+                    return Parameters;
+                case "SqlCommand":
+                    return SqlCommand;
+                default:
+                    return base.GetPropertyValue(propertyName);
             }
         }
 

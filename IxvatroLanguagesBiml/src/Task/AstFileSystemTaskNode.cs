@@ -114,14 +114,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "Operation")
             {
-                FileSystemTaskOperation value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Operation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Operation");
+                ParseAttributeValue<FileSystemTaskOperation>(attribute, "Operation", value => Operation = value);
                 return;
             }
 
@@ -221,6 +214,43 @@ namespace Ixvatro.Languages.Biml.Task
                 list.Add(Destination);
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstFileSystemTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstFileSystemTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Operation = Operation;
+            result.Source = DuplicateChild(Source, duplicateMapping);
+            result.Destination = DuplicateChild(Destination, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Operation":
+                    return Operation;
+                case "Source":
+                    return Source;
+                case "Destination":
+                    return Destination;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

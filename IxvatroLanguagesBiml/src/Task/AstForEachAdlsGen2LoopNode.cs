@@ -92,27 +92,13 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "FolderPath")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FolderPath = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FolderPath");
+                ParseAttributeValue<string>(attribute, "FolderPath", value => FolderPath = value);
                 return;
             }
 
             if (attribute.Name == "SearchRecursively")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SearchRecursively = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SearchRecursively");
+                ParseAttributeValue<bool>(attribute, "SearchRecursively", value => SearchRecursively = value);
                 return;
             }
 
@@ -151,6 +137,43 @@ namespace Ixvatro.Languages.Biml.Task
             EmitReferenceAttribute(builder, "ConnectionName", Connection);
             EmitAttribute(builder, "FolderPath", FolderPath, null);
             EmitAttribute(builder, "SearchRecursively", SearchRecursively, default(bool));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstForEachAdlsGen2LoopNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstForEachAdlsGen2LoopNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.FolderPath = FolderPath;
+            result.SearchRecursively = SearchRecursively;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Connection":
+                    return Connection;
+                case "FolderPath":
+                    return FolderPath;
+                case "SearchRecursively":
+                    return SearchRecursively;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

@@ -149,27 +149,13 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "EnumerationType")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EnumerationType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EnumerationType");
+                ParseAttributeValue<string>(attribute, "EnumerationType", value => EnumerationType = value);
                 return;
             }
 
             if (attribute.Name == "InnerElementType")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    InnerElementType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("InnerElementType");
+                ParseAttributeValue<string>(attribute, "InnerElementType", value => InnerElementType = value);
                 return;
             }
 
@@ -281,6 +267,49 @@ namespace Ixvatro.Languages.Biml.Task
                 list.Add(Source);
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstForEachNodeListLoopNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstForEachNodeListLoopNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.EnumerationType = EnumerationType;
+            result.InnerElementType = InnerElementType;
+            result.InnerXPathSource = DuplicateChild(InnerXPathSource, duplicateMapping);
+            result.OuterXPathSource = DuplicateChild(OuterXPathSource, duplicateMapping);
+            result.Source = DuplicateChild(Source, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "EnumerationType":
+                    return EnumerationType;
+                case "InnerElementType":
+                    return InnerElementType;
+                case "InnerXPathSource":
+                    return InnerXPathSource;
+                case "OuterXPathSource":
+                    return OuterXPathSource;
+                case "Source":
+                    return Source;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

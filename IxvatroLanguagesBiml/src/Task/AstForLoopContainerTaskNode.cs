@@ -80,40 +80,19 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "CountingExpression")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CountingExpression = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CountingExpression");
+                ParseAttributeValue<string>(attribute, "CountingExpression", value => CountingExpression = value);
                 return;
             }
 
             if (attribute.Name == "InitializerExpression")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    InitializerExpression = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("InitializerExpression");
+                ParseAttributeValue<string>(attribute, "InitializerExpression", value => InitializerExpression = value);
                 return;
             }
 
             if (attribute.Name == "LoopTestExpression")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    LoopTestExpression = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("LoopTestExpression");
+                ParseAttributeValue<string>(attribute, "LoopTestExpression", value => LoopTestExpression = value);
                 return;
             }
 
@@ -126,6 +105,43 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "CountingExpression", CountingExpression, null);
             EmitAttribute(builder, "InitializerExpression", InitializerExpression, null);
             EmitAttribute(builder, "LoopTestExpression", LoopTestExpression, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstForLoopContainerTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstForLoopContainerTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.CountingExpression = CountingExpression;
+            result.InitializerExpression = InitializerExpression;
+            result.LoopTestExpression = LoopTestExpression;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "CountingExpression":
+                    return CountingExpression;
+                case "InitializerExpression":
+                    return InitializerExpression;
+                case "LoopTestExpression":
+                    return LoopTestExpression;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

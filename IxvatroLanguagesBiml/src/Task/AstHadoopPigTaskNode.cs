@@ -92,27 +92,13 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "Source")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Source = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Source");
+                ParseAttributeValue<string>(attribute, "Source", value => Source = value);
                 return;
             }
 
             if (attribute.Name == "TimeoutInMinutes")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TimeoutInMinutes = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TimeoutInMinutes");
+                ParseAttributeValue<int>(attribute, "TimeoutInMinutes", value => TimeoutInMinutes = value);
                 return;
             }
 
@@ -151,6 +137,43 @@ namespace Ixvatro.Languages.Biml.Task
             EmitReferenceAttribute(builder, "ConnectionName", Connection);
             EmitAttribute(builder, "Source", Source, null);
             EmitAttribute(builder, "TimeoutInMinutes", TimeoutInMinutes, default(int));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstHadoopPigTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstHadoopPigTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.Source = Source;
+            result.TimeoutInMinutes = TimeoutInMinutes;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Connection":
+                    return Connection;
+                case "Source":
+                    return Source;
+                case "TimeoutInMinutes":
+                    return TimeoutInMinutes;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

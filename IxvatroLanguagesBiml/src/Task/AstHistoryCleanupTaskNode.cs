@@ -128,79 +128,37 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "OlderThanTimeUnitType")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    OlderThanTimeUnitType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("OlderThanTimeUnitType");
+                ParseAttributeValue<string>(attribute, "OlderThanTimeUnitType", value => OlderThanTimeUnitType = value);
                 return;
             }
 
             if (attribute.Name == "OlderThanTimeUnits")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    OlderThanTimeUnits = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("OlderThanTimeUnits");
+                ParseAttributeValue<int>(attribute, "OlderThanTimeUnits", value => OlderThanTimeUnits = value);
                 return;
             }
 
             if (attribute.Name == "RemoveBackupRestoreHistory")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    RemoveBackupRestoreHistory = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("RemoveBackupRestoreHistory");
+                ParseAttributeValue<bool>(attribute, "RemoveBackupRestoreHistory", value => RemoveBackupRestoreHistory = value);
                 return;
             }
 
             if (attribute.Name == "RemoveDBMaintenanceHistory")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    RemoveDBMaintenanceHistory = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("RemoveDBMaintenanceHistory");
+                ParseAttributeValue<bool>(attribute, "RemoveDBMaintenanceHistory", value => RemoveDBMaintenanceHistory = value);
                 return;
             }
 
             if (attribute.Name == "RemoveSqlAgentHistory")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    RemoveSqlAgentHistory = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("RemoveSqlAgentHistory");
+                ParseAttributeValue<bool>(attribute, "RemoveSqlAgentHistory", value => RemoveSqlAgentHistory = value);
                 return;
             }
 
             if (attribute.Name == "ServerVersion")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ServerVersion = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ServerVersion");
+                ParseAttributeValue<int>(attribute, "ServerVersion", value => ServerVersion = value);
                 return;
             }
 
@@ -243,6 +201,55 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "RemoveDBMaintenanceHistory", RemoveDBMaintenanceHistory, default(bool));
             EmitAttribute(builder, "RemoveSqlAgentHistory", RemoveSqlAgentHistory, default(bool));
             EmitAttribute(builder, "ServerVersion", ServerVersion, default(int));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstHistoryCleanupTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstHistoryCleanupTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.OlderThanTimeUnitType = OlderThanTimeUnitType;
+            result.OlderThanTimeUnits = OlderThanTimeUnits;
+            result.RemoveBackupRestoreHistory = RemoveBackupRestoreHistory;
+            result.RemoveDBMaintenanceHistory = RemoveDBMaintenanceHistory;
+            result.RemoveSqlAgentHistory = RemoveSqlAgentHistory;
+            result.ServerVersion = ServerVersion;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Connection":
+                    return Connection;
+                case "OlderThanTimeUnitType":
+                    return OlderThanTimeUnitType;
+                case "OlderThanTimeUnits":
+                    return OlderThanTimeUnits;
+                case "RemoveBackupRestoreHistory":
+                    return RemoveBackupRestoreHistory;
+                case "RemoveDBMaintenanceHistory":
+                    return RemoveDBMaintenanceHistory;
+                case "RemoveSqlAgentHistory":
+                    return RemoveSqlAgentHistory;
+                case "ServerVersion":
+                    return ServerVersion;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

@@ -70,14 +70,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "EventType")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EventType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EventType");
+                ParseAttributeValue<string>(attribute, "EventType", value => EventType = value);
                 return;
             }
 
@@ -126,6 +119,41 @@ namespace Ixvatro.Languages.Biml.Task
             if (_eventTypeSetCount < 1)
             {
                 ReportRequired(validationReporter, "EventType");
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstLogEventNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstLogEventNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.EventType = EventType;
+            result.EventColumns.Clear();
+            result.EventColumns.AddRange(EventColumns);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "EventType":
+                    return EventType;
+                case "EventColumns":
+                    return EventColumns;
+                default:
+                    return base.GetPropertyValue(propertyName);
             }
         }
 

@@ -80,40 +80,19 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "FileExtension")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FileExtension = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FileExtension");
+                ParseAttributeValue<string>(attribute, "FileExtension", value => FileExtension = value);
                 return;
             }
 
             if (attribute.Name == "Folder")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Folder = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Folder");
+                ParseAttributeValue<string>(attribute, "Folder", value => Folder = value);
                 return;
             }
 
             if (attribute.Name == "IncludeFirstLevelSubfolders")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IncludeFirstLevelSubfolders = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IncludeFirstLevelSubfolders");
+                ParseAttributeValue<bool>(attribute, "IncludeFirstLevelSubfolders", value => IncludeFirstLevelSubfolders = value);
                 return;
             }
 
@@ -126,6 +105,43 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "FileExtension", FileExtension, null);
             EmitAttribute(builder, "Folder", Folder, null);
             EmitAttribute(builder, "IncludeFirstLevelSubfolders", IncludeFirstLevelSubfolders, default(bool));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstMaintenanceCleanupFolderTaskResourceNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstMaintenanceCleanupFolderTaskResourceNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.FileExtension = FileExtension;
+            result.Folder = Folder;
+            result.IncludeFirstLevelSubfolders = IncludeFirstLevelSubfolders;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "FileExtension":
+                    return FileExtension;
+                case "Folder":
+                    return Folder;
+                case "IncludeFirstLevelSubfolders":
+                    return IncludeFirstLevelSubfolders;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

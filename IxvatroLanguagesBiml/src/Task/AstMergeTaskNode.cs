@@ -62,14 +62,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "UnspecifiedColumnDefaultUsageType")
             {
-                MergeColumnUsage value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UnspecifiedColumnDefaultUsageType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UnspecifiedColumnDefaultUsageType");
+                ParseAttributeValue<MergeColumnUsage>(attribute, "UnspecifiedColumnDefaultUsageType", value => UnspecifiedColumnDefaultUsageType = value);
                 return;
             }
 
@@ -80,6 +73,37 @@ namespace Ixvatro.Languages.Biml.Task
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "UnspecifiedColumnDefaultUsageType", UnspecifiedColumnDefaultUsageType, default(MergeColumnUsage));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstMergeTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstMergeTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.UnspecifiedColumnDefaultUsageType = UnspecifiedColumnDefaultUsageType;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "UnspecifiedColumnDefaultUsageType":
+                    return UnspecifiedColumnDefaultUsageType;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

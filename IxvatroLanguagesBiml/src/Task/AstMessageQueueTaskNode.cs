@@ -210,40 +210,19 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "DataFileOverWritable")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DataFileOverWritable = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DataFileOverWritable");
+                ParseAttributeValue<bool>(attribute, "DataFileOverWritable", value => DataFileOverWritable = value);
                 return;
             }
 
             if (attribute.Name == "EncryptionAlgorithm")
             {
-                MessageQueueTaskEncryptionAlgorithm value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EncryptionAlgorithm = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EncryptionAlgorithm");
+                ParseAttributeValue<MessageQueueTaskEncryptionAlgorithm>(attribute, "EncryptionAlgorithm", value => EncryptionAlgorithm = value);
                 return;
             }
 
             if (attribute.Name == "ErrorIfMessageTimeout")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ErrorIfMessageTimeout = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ErrorIfMessageTimeout");
+                ParseAttributeValue<bool>(attribute, "ErrorIfMessageTimeout", value => ErrorIfMessageTimeout = value);
                 return;
             }
 
@@ -255,92 +234,43 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "ReceiveMessageFromPackageFilter")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ReceiveMessageFromPackageFilter = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ReceiveMessageFromPackageFilter");
+                ParseAttributeValue<string>(attribute, "ReceiveMessageFromPackageFilter", value => ReceiveMessageFromPackageFilter = value);
                 return;
             }
 
             if (attribute.Name == "ReceiveMessageTimeout")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ReceiveMessageTimeout = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ReceiveMessageTimeout");
+                ParseAttributeValue<int>(attribute, "ReceiveMessageTimeout", value => ReceiveMessageTimeout = value);
                 return;
             }
 
             if (attribute.Name == "RemoveFromQueue")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    RemoveFromQueue = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("RemoveFromQueue");
+                ParseAttributeValue<bool>(attribute, "RemoveFromQueue", value => RemoveFromQueue = value);
                 return;
             }
 
             if (attribute.Name == "StringCompareType")
             {
-                MessageQueueTaskStringCompareType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    StringCompareType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("StringCompareType");
+                ParseAttributeValue<MessageQueueTaskStringCompareType>(attribute, "StringCompareType", value => StringCompareType = value);
                 return;
             }
 
             if (attribute.Name == "StringCompareValue")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    StringCompareValue = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("StringCompareValue");
+                ParseAttributeValue<string>(attribute, "StringCompareValue", value => StringCompareValue = value);
                 return;
             }
 
             if (attribute.Name == "Use2000Format")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Use2000Format = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Use2000Format");
+                ParseAttributeValue<bool>(attribute, "Use2000Format", value => Use2000Format = value);
                 return;
             }
 
             if (attribute.Name == "UseEncryption")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UseEncryption = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UseEncryption");
+                ParseAttributeValue<bool>(attribute, "UseEncryption", value => UseEncryption = value);
                 return;
             }
 
@@ -476,6 +406,73 @@ namespace Ixvatro.Languages.Biml.Task
                 list.Add(SendMessage);
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstMessageQueueTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstMessageQueueTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.DataFileOverWritable = DataFileOverWritable;
+            result.EncryptionAlgorithm = EncryptionAlgorithm;
+            result.ErrorIfMessageTimeout = ErrorIfMessageTimeout;
+            result.MsmqConnection = DuplicateReference(MsmqConnection, duplicateMapping);
+            result.ReceiveMessage = DuplicateChild(ReceiveMessage, duplicateMapping);
+            result.ReceiveMessageFromPackageFilter = ReceiveMessageFromPackageFilter;
+            result.ReceiveMessageTimeout = ReceiveMessageTimeout;
+            result.RemoveFromQueue = RemoveFromQueue;
+            result.SendMessage = DuplicateChild(SendMessage, duplicateMapping);
+            result.StringCompareType = StringCompareType;
+            result.StringCompareValue = StringCompareValue;
+            result.Use2000Format = Use2000Format;
+            result.UseEncryption = UseEncryption;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "DataFileOverWritable":
+                    return DataFileOverWritable;
+                case "EncryptionAlgorithm":
+                    return EncryptionAlgorithm;
+                case "ErrorIfMessageTimeout":
+                    return ErrorIfMessageTimeout;
+                case "MsmqConnection":
+                    return MsmqConnection;
+                case "ReceiveMessage":
+                    return ReceiveMessage;
+                case "ReceiveMessageFromPackageFilter":
+                    return ReceiveMessageFromPackageFilter;
+                case "ReceiveMessageTimeout":
+                    return ReceiveMessageTimeout;
+                case "RemoveFromQueue":
+                    return RemoveFromQueue;
+                case "SendMessage":
+                    return SendMessage;
+                case "StringCompareType":
+                    return StringCompareType;
+                case "StringCompareValue":
+                    return StringCompareValue;
+                case "Use2000Format":
+                    return Use2000Format;
+                case "UseEncryption":
+                    return UseEncryption;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

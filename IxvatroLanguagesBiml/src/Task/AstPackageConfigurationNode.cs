@@ -91,14 +91,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "Target")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Target = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Target");
+                ParseAttributeValue<string>(attribute, "Target", value => Target = value);
                 return;
             }
 
@@ -172,6 +165,43 @@ namespace Ixvatro.Languages.Biml.Task
                 }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstPackageConfigurationNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstPackageConfigurationNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            DuplicateCollection(ConfigurationValues, result.ConfigurationValues, duplicateMapping);
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.Target = Target;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ConfigurationValues":
+                    return ConfigurationValues;
+                case "Connection":
+                    return Connection;
+                case "Target":
+                    return Target;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

@@ -98,66 +98,31 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "DataType")
             {
-                TypeCode value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DataType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DataType");
+                ParseAttributeValue<TypeCode>(attribute, "DataType", value => DataType = value);
                 return;
             }
 
             if (attribute.Name == "IsRequired")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsRequired = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsRequired");
+                ParseAttributeValue<bool>(attribute, "IsRequired", value => IsRequired = value);
                 return;
             }
 
             if (attribute.Name == "IsSensitive")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsSensitive = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsSensitive");
+                ParseAttributeValue<bool>(attribute, "IsSensitive", value => IsSensitive = value);
                 return;
             }
 
             if (attribute.Name == "Value")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Value = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Value");
+                ParseAttributeValue<string>(attribute, "Value", value => Value = value);
                 return;
             }
 
             if (attribute.Name == "IncludeInDebugDump")
             {
-                IncludeInDebugDump value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IncludeInDebugDump = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IncludeInDebugDump");
+                ParseAttributeValue<IncludeInDebugDump>(attribute, "IncludeInDebugDump", value => IncludeInDebugDump = value);
                 return;
             }
 
@@ -172,6 +137,49 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "IsSensitive", IsSensitive, default(bool));
             EmitAttribute(builder, "Value", Value, null);
             EmitAttribute(builder, "IncludeInDebugDump", IncludeInDebugDump, IncludeInDebugDump.Default);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstParameterNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstParameterNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.DataType = DataType;
+            result.IsRequired = IsRequired;
+            result.IsSensitive = IsSensitive;
+            result.Value = Value;
+            result.IncludeInDebugDump = IncludeInDebugDump;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "DataType":
+                    return DataType;
+                case "IsRequired":
+                    return IsRequired;
+                case "IsSensitive":
+                    return IsSensitive;
+                case "Value":
+                    return Value;
+                case "IncludeInDebugDump":
+                    return IncludeInDebugDump;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

@@ -71,27 +71,13 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "DatabaseSelectionMode")
             {
-                MaintenancePlanDatabaseSelectionMode value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DatabaseSelectionMode = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DatabaseSelectionMode");
+                ParseAttributeValue<MaintenancePlanDatabaseSelectionMode>(attribute, "DatabaseSelectionMode", value => DatabaseSelectionMode = value);
                 return;
             }
 
             if (attribute.Name == "ObjectSelectionMode")
             {
-                MaintenancePlanObjectSelectionMode value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ObjectSelectionMode = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ObjectSelectionMode");
+                ParseAttributeValue<MaintenancePlanObjectSelectionMode>(attribute, "ObjectSelectionMode", value => ObjectSelectionMode = value);
                 return;
             }
 
@@ -103,6 +89,40 @@ namespace Ixvatro.Languages.Biml.Task
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "DatabaseSelectionMode", DatabaseSelectionMode, default(MaintenancePlanDatabaseSelectionMode));
             EmitAttribute(builder, "ObjectSelectionMode", ObjectSelectionMode, default(MaintenancePlanObjectSelectionMode));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstReorganizeIndexTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstReorganizeIndexTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.DatabaseSelectionMode = DatabaseSelectionMode;
+            result.ObjectSelectionMode = ObjectSelectionMode;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "DatabaseSelectionMode":
+                    return DatabaseSelectionMode;
+                case "ObjectSelectionMode":
+                    return ObjectSelectionMode;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

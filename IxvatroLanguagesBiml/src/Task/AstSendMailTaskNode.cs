@@ -173,53 +173,25 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "BccLine")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BccLine = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BccLine");
+                ParseAttributeValue<string>(attribute, "BccLine", value => BccLine = value);
                 return;
             }
 
             if (attribute.Name == "CCLine")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CCLine = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CCLine");
+                ParseAttributeValue<string>(attribute, "CCLine", value => CCLine = value);
                 return;
             }
 
             if (attribute.Name == "FromLine")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FromLine = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FromLine");
+                ParseAttributeValue<string>(attribute, "FromLine", value => FromLine = value);
                 return;
             }
 
             if (attribute.Name == "Priority")
             {
-                SendMailTaskPriority value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Priority = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Priority");
+                ParseAttributeValue<SendMailTaskPriority>(attribute, "Priority", value => Priority = value);
                 return;
             }
 
@@ -231,27 +203,13 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "Subject")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Subject = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Subject");
+                ParseAttributeValue<string>(attribute, "Subject", value => Subject = value);
                 return;
             }
 
             if (attribute.Name == "ToLine")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ToLine = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ToLine");
+                ParseAttributeValue<string>(attribute, "ToLine", value => ToLine = value);
                 return;
             }
 
@@ -386,6 +344,61 @@ namespace Ixvatro.Languages.Biml.Task
                 }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstSendMailTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstSendMailTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.BccLine = BccLine;
+            result.CCLine = CCLine;
+            result.FromLine = FromLine;
+            result.Priority = Priority;
+            result.SmtpConnection = DuplicateReference(SmtpConnection, duplicateMapping);
+            result.Source = DuplicateChild(Source, duplicateMapping);
+            result.Subject = Subject;
+            result.ToLine = ToLine;
+            DuplicateCollection(FileAttachments, result.FileAttachments, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "BccLine":
+                    return BccLine;
+                case "CCLine":
+                    return CCLine;
+                case "FromLine":
+                    return FromLine;
+                case "Priority":
+                    return Priority;
+                case "SmtpConnection":
+                    return SmtpConnection;
+                case "Source":
+                    return Source;
+                case "Subject":
+                    return Subject;
+                case "ToLine":
+                    return ToLine;
+                case "FileAttachments":
+                    return FileAttachments;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

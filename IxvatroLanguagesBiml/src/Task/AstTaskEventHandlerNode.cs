@@ -71,27 +71,13 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "EventType")
             {
-                EventType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EventType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EventType");
+                ParseAttributeValue<EventType>(attribute, "EventType", value => EventType = value);
                 return;
             }
 
             if (attribute.Name == "Language")
             {
-                TaskScriptLanguageType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Language = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Language");
+                ParseAttributeValue<TaskScriptLanguageType>(attribute, "Language", value => Language = value);
                 return;
             }
 
@@ -103,6 +89,40 @@ namespace Ixvatro.Languages.Biml.Task
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "EventType", EventType, EventType.OnError);
             EmitAttribute(builder, "Language", Language, default(TaskScriptLanguageType));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstTaskEventHandlerNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTaskEventHandlerNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.EventType = EventType;
+            result.Language = Language;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "EventType":
+                    return EventType;
+                case "Language":
+                    return Language;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

@@ -219,144 +219,67 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "DelayValidation")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DelayValidation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DelayValidation");
+                ParseAttributeValue<bool>(attribute, "DelayValidation", value => DelayValidation = value);
                 return;
             }
 
             if (attribute.Name == "Disabled")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Disabled = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Disabled");
+                ParseAttributeValue<bool>(attribute, "Disabled", value => Disabled = value);
                 return;
             }
 
             if (attribute.Name == "LoggingMode")
             {
-                LoggingMode value;
-                if (TryParseValue(attribute, out value))
-                {
-                    LoggingMode = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("LoggingMode");
+                ParseAttributeValue<LoggingMode>(attribute, "LoggingMode", value => LoggingMode = value);
                 return;
             }
 
             if (attribute.Name == "DisableEventHandlers")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DisableEventHandlers = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DisableEventHandlers");
+                ParseAttributeValue<bool>(attribute, "DisableEventHandlers", value => DisableEventHandlers = value);
                 return;
             }
 
             if (attribute.Name == "FailPackageOnFailure")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FailPackageOnFailure = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FailPackageOnFailure");
+                ParseAttributeValue<bool>(attribute, "FailPackageOnFailure", value => FailPackageOnFailure = value);
                 return;
             }
 
             if (attribute.Name == "FailParentOnFailure")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FailParentOnFailure = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FailParentOnFailure");
+                ParseAttributeValue<bool>(attribute, "FailParentOnFailure", value => FailParentOnFailure = value);
                 return;
             }
 
             if (attribute.Name == "ForceExecutionResult")
             {
-                ForceExecutionResult value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ForceExecutionResult = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ForceExecutionResult");
+                ParseAttributeValue<ForceExecutionResult>(attribute, "ForceExecutionResult", value => ForceExecutionResult = value);
                 return;
             }
 
             if (attribute.Name == "IsolationLevel")
             {
-                TransactionIsolationLevel value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsolationLevel = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsolationLevel");
+                ParseAttributeValue<TransactionIsolationLevel>(attribute, "IsolationLevel", value => IsolationLevel = value);
                 return;
             }
 
             if (attribute.Name == "TransactionOption")
             {
-                TransactionOption value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TransactionOption = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TransactionOption");
+                ParseAttributeValue<TransactionOption>(attribute, "TransactionOption", value => TransactionOption = value);
                 return;
             }
 
             if (attribute.Name == "LocaleId")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    LocaleId = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("LocaleId");
+                ParseAttributeValue<int>(attribute, "LocaleId", value => LocaleId = value);
                 return;
             }
 
             if (attribute.Name == "MaximumErrorCount")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MaximumErrorCount = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MaximumErrorCount");
+                ParseAttributeValue<int>(attribute, "MaximumErrorCount", value => MaximumErrorCount = value);
                 return;
             }
 
@@ -503,6 +426,82 @@ namespace Ixvatro.Languages.Biml.Task
                 list.Add(_outputPath);
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.OutputPath = DuplicateChild(OutputPath, duplicateMapping);
+            DuplicateCollection(LogEvents, result.LogEvents, duplicateMapping);
+            result.DelayValidation = DelayValidation;
+            result.Disabled = Disabled;
+            result.LoggingMode = LoggingMode;
+            DuplicateCollection(Variables, result.Variables, duplicateMapping);
+            DuplicateCollection(Expressions, result.Expressions, duplicateMapping);
+            result.PrecedenceConstraints = DuplicateChild(PrecedenceConstraints, duplicateMapping);
+            DuplicateCollection(Events, result.Events, duplicateMapping);
+            result.DisableEventHandlers = DisableEventHandlers;
+            result.FailPackageOnFailure = FailPackageOnFailure;
+            result.FailParentOnFailure = FailParentOnFailure;
+            result.ForceExecutionResult = ForceExecutionResult;
+            result.IsolationLevel = IsolationLevel;
+            result.TransactionOption = TransactionOption;
+            result.LocaleId = LocaleId;
+            result.MaximumErrorCount = MaximumErrorCount;
+            DuplicateCollection(LogProviders, result.LogProviders, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "OutputPath":
+                    return OutputPath;
+                case "LogEvents":
+                    return LogEvents;
+                case "DelayValidation":
+                    return DelayValidation;
+                case "Disabled":
+                    return Disabled;
+                case "LoggingMode":
+                    return LoggingMode;
+                case "Variables":
+                    return Variables;
+                case "Expressions":
+                    return Expressions;
+                case "PrecedenceConstraints":
+                    return PrecedenceConstraints;
+                case "Events":
+                    return Events;
+                case "DisableEventHandlers":
+                    return DisableEventHandlers;
+                case "FailPackageOnFailure":
+                    return FailPackageOnFailure;
+                case "FailParentOnFailure":
+                    return FailParentOnFailure;
+                case "ForceExecutionResult":
+                    return ForceExecutionResult;
+                case "IsolationLevel":
+                    return IsolationLevel;
+                case "TransactionOption":
+                    return TransactionOption;
+                case "LocaleId":
+                    return LocaleId;
+                case "MaximumErrorCount":
+                    return MaximumErrorCount;
+                case "LogProviders":
+                    return LogProviders;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

@@ -137,92 +137,43 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "EvaluationOperation")
             {
-                TaskEvaluationOperationType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EvaluationOperation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EvaluationOperation");
+                ParseAttributeValue<TaskEvaluationOperationType>(attribute, "EvaluationOperation", value => EvaluationOperation = value);
                 return;
             }
 
             if (attribute.Name == "EvaluationValue")
             {
-                TaskEvaluationOperationValue value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EvaluationValue = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EvaluationValue");
+                ParseAttributeValue<TaskEvaluationOperationValue>(attribute, "EvaluationValue", value => EvaluationValue = value);
                 return;
             }
 
             if (attribute.Name == "Expression")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Expression = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Expression");
+                ParseAttributeValue<string>(attribute, "Expression", value => Expression = value);
                 return;
             }
 
             if (attribute.Name == "SsisObjectName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SsisObjectName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SsisObjectName");
+                ParseAttributeValue<string>(attribute, "SsisObjectName", value => SsisObjectName = value);
                 return;
             }
 
             if (attribute.Name == "PathAnnotation")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PathAnnotation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PathAnnotation");
+                ParseAttributeValue<string>(attribute, "PathAnnotation", value => PathAnnotation = value);
                 return;
             }
 
             if (attribute.Name == "PipelinePathRefId")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PipelinePathRefId = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PipelinePathRefId");
+                ParseAttributeValue<string>(attribute, "PipelinePathRefId", value => PipelinePathRefId = value);
                 return;
             }
 
             if (attribute.Name == "SsisName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SsisName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SsisName");
+                ParseAttributeValue<string>(attribute, "SsisName", value => SsisName = value);
                 return;
             }
 
@@ -275,6 +226,58 @@ namespace Ixvatro.Languages.Biml.Task
             if (OutputPath == null)
             {
                 ReportRequired(validationReporter, "OutputPath");
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstTaskflowInputPathNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTaskflowInputPathNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.OutputPath = DuplicateReference(OutputPath, duplicateMapping);
+            result.EvaluationOperation = EvaluationOperation;
+            result.EvaluationValue = EvaluationValue;
+            result.Expression = Expression;
+            result.SsisObjectName = SsisObjectName;
+            result.PathAnnotation = PathAnnotation;
+            result.PipelinePathRefId = PipelinePathRefId;
+            result.SsisName = SsisName;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "OutputPath":
+                    return OutputPath;
+                case "EvaluationOperation":
+                    return EvaluationOperation;
+                case "EvaluationValue":
+                    return EvaluationValue;
+                case "Expression":
+                    return Expression;
+                case "SsisObjectName":
+                    return SsisObjectName;
+                case "PathAnnotation":
+                    return PathAnnotation;
+                case "PipelinePathRefId":
+                    return PipelinePathRefId;
+                case "SsisName":
+                    return SsisName;
+                default:
+                    return base.GetPropertyValue(propertyName);
             }
         }
 

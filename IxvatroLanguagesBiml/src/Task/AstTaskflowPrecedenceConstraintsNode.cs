@@ -70,14 +70,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "LogicalType")
             {
-                LogicalOperationType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    LogicalType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("LogicalType");
+                ParseAttributeValue<LogicalOperationType>(attribute, "LogicalType", value => LogicalType = value);
                 return;
             }
 
@@ -124,6 +117,40 @@ namespace Ixvatro.Languages.Biml.Task
                 }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstTaskflowPrecedenceConstraintsNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTaskflowPrecedenceConstraintsNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.LogicalType = LogicalType;
+            DuplicateCollection(Inputs, result.Inputs, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "LogicalType":
+                    return LogicalType;
+                case "Inputs":
+                    return Inputs;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

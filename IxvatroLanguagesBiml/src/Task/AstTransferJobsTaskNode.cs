@@ -115,14 +115,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "EnableJobsAtDestination")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EnableJobsAtDestination = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EnableJobsAtDestination");
+                ParseAttributeValue<bool>(attribute, "EnableJobsAtDestination", value => EnableJobsAtDestination = value);
                 return;
             }
 
@@ -134,14 +127,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "IfObjectExists")
             {
-                TransferTaskObjectExistsOption value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IfObjectExists = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IfObjectExists");
+                ParseAttributeValue<TransferTaskObjectExistsOption>(attribute, "IfObjectExists", value => IfObjectExists = value);
                 return;
             }
 
@@ -225,6 +211,50 @@ namespace Ixvatro.Languages.Biml.Task
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstTransferJobsTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTransferJobsTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.DestinationConnection = DuplicateReference(DestinationConnection, duplicateMapping);
+            result.EnableJobsAtDestination = EnableJobsAtDestination;
+            result.SourceConnection = DuplicateReference(SourceConnection, duplicateMapping);
+            result.IfObjectExists = IfObjectExists;
+            result.Jobs.Clear();
+            result.Jobs.AddRange(Jobs);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "DestinationConnection":
+                    return DestinationConnection;
+                case "EnableJobsAtDestination":
+                    return EnableJobsAtDestination;
+                case "SourceConnection":
+                    return SourceConnection;
+                case "IfObjectExists":
+                    return IfObjectExists;
+                case "Jobs":
+                    return Jobs;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

@@ -112,14 +112,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "IfObjectExists")
             {
-                TransferTaskObjectExistsOption value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IfObjectExists = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IfObjectExists");
+                ParseAttributeValue<TransferTaskObjectExistsOption>(attribute, "IfObjectExists", value => IfObjectExists = value);
                 return;
             }
 
@@ -202,6 +195,47 @@ namespace Ixvatro.Languages.Biml.Task
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstTransferMasterStoredProceduresTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTransferMasterStoredProceduresTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.DestinationConnection = DuplicateReference(DestinationConnection, duplicateMapping);
+            result.SourceConnection = DuplicateReference(SourceConnection, duplicateMapping);
+            result.IfObjectExists = IfObjectExists;
+            result.StoredProcedures.Clear();
+            result.StoredProcedures.AddRange(StoredProcedures);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "DestinationConnection":
+                    return DestinationConnection;
+                case "SourceConnection":
+                    return SourceConnection;
+                case "IfObjectExists":
+                    return IfObjectExists;
+                case "StoredProcedures":
+                    return StoredProcedures;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

@@ -62,14 +62,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "Table")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Table = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Table");
+                ParseAttributeValue<string>(attribute, "Table", value => Table = value);
                 return;
             }
 
@@ -80,6 +73,37 @@ namespace Ixvatro.Languages.Biml.Task
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "Table", Table, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstUnmanagedTableResourceNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstUnmanagedTableResourceNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Table = Table;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Table":
+                    return Table;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

@@ -272,118 +272,55 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "DiffAlgorithm")
             {
-                XmlTaskDiffAlgorithm value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DiffAlgorithm = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DiffAlgorithm");
+                ParseAttributeValue<XmlTaskDiffAlgorithm>(attribute, "DiffAlgorithm", value => DiffAlgorithm = value);
                 return;
             }
 
             if (attribute.Name == "FailOnDifference")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FailOnDifference = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FailOnDifference");
+                ParseAttributeValue<bool>(attribute, "FailOnDifference", value => FailOnDifference = value);
                 return;
             }
 
             if (attribute.Name == "FailOnValidationFail")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FailOnValidationFail = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FailOnValidationFail");
+                ParseAttributeValue<bool>(attribute, "FailOnValidationFail", value => FailOnValidationFail = value);
                 return;
             }
 
             if (attribute.Name == "OperationType")
             {
-                XmlTaskOperationType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    OperationType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("OperationType");
+                ParseAttributeValue<XmlTaskOperationType>(attribute, "OperationType", value => OperationType = value);
                 return;
             }
 
             if (attribute.Name == "OverwriteDestination")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    OverwriteDestination = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("OverwriteDestination");
+                ParseAttributeValue<bool>(attribute, "OverwriteDestination", value => OverwriteDestination = value);
                 return;
             }
 
             if (attribute.Name == "PutResultInOneNode")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PutResultInOneNode = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PutResultInOneNode");
+                ParseAttributeValue<bool>(attribute, "PutResultInOneNode", value => PutResultInOneNode = value);
                 return;
             }
 
             if (attribute.Name == "SaveOperationResult")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SaveOperationResult = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SaveOperationResult");
+                ParseAttributeValue<bool>(attribute, "SaveOperationResult", value => SaveOperationResult = value);
                 return;
             }
 
             if (attribute.Name == "ValidationType")
             {
-                XmlTaskValidationType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ValidationType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ValidationType");
+                ParseAttributeValue<XmlTaskValidationType>(attribute, "ValidationType", value => ValidationType = value);
                 return;
             }
 
             if (attribute.Name == "XPathOperation")
             {
-                XmlTaskXPathOperation value;
-                if (TryParseValue(attribute, out value))
-                {
-                    XPathOperation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("XPathOperation");
+                ParseAttributeValue<XmlTaskXPathOperation>(attribute, "XPathOperation", value => XPathOperation = value);
                 return;
             }
 
@@ -531,6 +468,80 @@ namespace Ixvatro.Languages.Biml.Task
                 list.Add(Source);
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstXmlTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstXmlTaskNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Destination = DuplicateChild(Destination, duplicateMapping);
+            result.DiffAlgorithm = DiffAlgorithm;
+            result.DiffGramDestination = DuplicateChild(DiffGramDestination, duplicateMapping);
+            result.FailOnDifference = FailOnDifference;
+            result.FailOnValidationFail = FailOnValidationFail;
+            result.MergeXPathSource = DuplicateChild(MergeXPathSource, duplicateMapping);
+            result.OperationType = OperationType;
+            result.OverwriteDestination = OverwriteDestination;
+            result.PutResultInOneNode = PutResultInOneNode;
+            result.SaveOperationResult = SaveOperationResult;
+            result.SecondOperand = DuplicateChild(SecondOperand, duplicateMapping);
+            result.Source = DuplicateChild(Source, duplicateMapping);
+            result.ValidationType = ValidationType;
+            result.XPathOperation = XPathOperation;
+            result.DiffOptions.Clear();
+            result.DiffOptions.AddRange(DiffOptions);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Destination":
+                    return Destination;
+                case "DiffAlgorithm":
+                    return DiffAlgorithm;
+                case "DiffGramDestination":
+                    return DiffGramDestination;
+                case "FailOnDifference":
+                    return FailOnDifference;
+                case "FailOnValidationFail":
+                    return FailOnValidationFail;
+                case "MergeXPathSource":
+                    return MergeXPathSource;
+                case "OperationType":
+                    return OperationType;
+                case "OverwriteDestination":
+                    return OverwriteDestination;
+                case "PutResultInOneNode":
+                    return PutResultInOneNode;
+                case "SaveOperationResult":
+                    return SaveOperationResult;
+                case "SecondOperand":
+                    return SecondOperand;
+                case "Source":
+                    return Source;
+                case "ValidationType":
+                    return ValidationType;
+                case "XPathOperation":
+                    return XPathOperation;
+                case "DiffOptions":
+                    return DiffOptions;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

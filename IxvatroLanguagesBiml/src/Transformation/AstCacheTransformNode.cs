@@ -101,14 +101,7 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "TreatDuplicateKeysAsError")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TreatDuplicateKeysAsError = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TreatDuplicateKeysAsError");
+                ParseAttributeValue<bool>(attribute, "TreatDuplicateKeysAsError", value => TreatDuplicateKeysAsError = value);
                 return;
             }
 
@@ -186,6 +179,46 @@ namespace Ixvatro.Languages.Biml.Transformation
                 list.Add(_outputPath);
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstCacheTransformNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstCacheTransformNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.OutputPath = DuplicateChild(OutputPath, duplicateMapping);
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.TreatDuplicateKeysAsError = TreatDuplicateKeysAsError;
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "OutputPath":
+                    return OutputPath;
+                case "Connection":
+                    return Connection;
+                case "TreatDuplicateKeysAsError":
+                    return TreatDuplicateKeysAsError;
+                case "Columns":
+                    return Columns;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

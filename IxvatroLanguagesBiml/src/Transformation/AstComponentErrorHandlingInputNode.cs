@@ -80,40 +80,19 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "InputName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    InputName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("InputName");
+                ParseAttributeValue<string>(attribute, "InputName", value => InputName = value);
                 return;
             }
 
             if (attribute.Name == "ErrorRowDisposition")
             {
-                ErrorRowDisposition value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ErrorRowDisposition = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ErrorRowDisposition");
+                ParseAttributeValue<ErrorRowDisposition>(attribute, "ErrorRowDisposition", value => ErrorRowDisposition = value);
                 return;
             }
 
             if (attribute.Name == "TruncationRowDisposition")
             {
-                TruncationRowDisposition value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TruncationRowDisposition = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TruncationRowDisposition");
+                ParseAttributeValue<TruncationRowDisposition>(attribute, "TruncationRowDisposition", value => TruncationRowDisposition = value);
                 return;
             }
 
@@ -135,6 +114,43 @@ namespace Ixvatro.Languages.Biml.Transformation
             if (_inputNameSetCount < 1)
             {
                 ReportRequired(validationReporter, "InputName");
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstComponentErrorHandlingInputNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstComponentErrorHandlingInputNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.InputName = InputName;
+            result.ErrorRowDisposition = ErrorRowDisposition;
+            result.TruncationRowDisposition = TruncationRowDisposition;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "InputName":
+                    return InputName;
+                case "ErrorRowDisposition":
+                    return ErrorRowDisposition;
+                case "TruncationRowDisposition":
+                    return TruncationRowDisposition;
+                default:
+                    return base.GetPropertyValue(propertyName);
             }
         }
 

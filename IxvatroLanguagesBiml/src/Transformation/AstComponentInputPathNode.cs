@@ -122,66 +122,31 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "ErrorOrTruncationOperation")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ErrorOrTruncationOperation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ErrorOrTruncationOperation");
+                ParseAttributeValue<string>(attribute, "ErrorOrTruncationOperation", value => ErrorOrTruncationOperation = value);
                 return;
             }
 
             if (attribute.Name == "ErrorRowDisposition")
             {
-                ErrorRowDisposition value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ErrorRowDisposition = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ErrorRowDisposition");
+                ParseAttributeValue<ErrorRowDisposition>(attribute, "ErrorRowDisposition", value => ErrorRowDisposition = value);
                 return;
             }
 
             if (attribute.Name == "HasSideEffects")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    HasSideEffects = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("HasSideEffects");
+                ParseAttributeValue<bool>(attribute, "HasSideEffects", value => HasSideEffects = value);
                 return;
             }
 
             if (attribute.Name == "Identifier")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Identifier = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Identifier");
+                ParseAttributeValue<string>(attribute, "Identifier", value => Identifier = value);
                 return;
             }
 
             if (attribute.Name == "TruncationRowDisposition")
             {
-                TruncationRowDisposition value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TruncationRowDisposition = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TruncationRowDisposition");
+                ParseAttributeValue<TruncationRowDisposition>(attribute, "TruncationRowDisposition", value => TruncationRowDisposition = value);
                 return;
             }
 
@@ -260,6 +225,58 @@ namespace Ixvatro.Languages.Biml.Transformation
                 }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstComponentInputPathNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstComponentInputPathNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ErrorOrTruncationOperation = ErrorOrTruncationOperation;
+            result.ErrorRowDisposition = ErrorRowDisposition;
+            result.HasSideEffects = HasSideEffects;
+            result.Identifier = Identifier;
+            DuplicateCollection(InputColumns, result.InputColumns, duplicateMapping);
+            result.TruncationRowDisposition = TruncationRowDisposition;
+            DuplicateCollection(CustomProperties, result.CustomProperties, duplicateMapping);
+            DuplicateCollection(ExternalColumns, result.ExternalColumns, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ErrorOrTruncationOperation":
+                    return ErrorOrTruncationOperation;
+                case "ErrorRowDisposition":
+                    return ErrorRowDisposition;
+                case "HasSideEffects":
+                    return HasSideEffects;
+                case "Identifier":
+                    return Identifier;
+                case "InputColumns":
+                    return InputColumns;
+                case "TruncationRowDisposition":
+                    return TruncationRowDisposition;
+                case "CustomProperties":
+                    return CustomProperties;
+                case "ExternalColumns":
+                    return ExternalColumns;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

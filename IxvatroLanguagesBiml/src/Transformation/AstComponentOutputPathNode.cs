@@ -131,79 +131,37 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "ErrorOrTruncationOperation")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ErrorOrTruncationOperation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ErrorOrTruncationOperation");
+                ParseAttributeValue<string>(attribute, "ErrorOrTruncationOperation", value => ErrorOrTruncationOperation = value);
                 return;
             }
 
             if (attribute.Name == "ErrorRowDisposition")
             {
-                ErrorRowDisposition value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ErrorRowDisposition = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ErrorRowDisposition");
+                ParseAttributeValue<ErrorRowDisposition>(attribute, "ErrorRowDisposition", value => ErrorRowDisposition = value);
                 return;
             }
 
             if (attribute.Name == "ExclusionGroup")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ExclusionGroup = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ExclusionGroup");
+                ParseAttributeValue<int>(attribute, "ExclusionGroup", value => ExclusionGroup = value);
                 return;
             }
 
             if (attribute.Name == "IsErrorOutput")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsErrorOutput = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsErrorOutput");
+                ParseAttributeValue<bool>(attribute, "IsErrorOutput", value => IsErrorOutput = value);
                 return;
             }
 
             if (attribute.Name == "SynchronousInput")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SynchronousInput = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SynchronousInput");
+                ParseAttributeValue<string>(attribute, "SynchronousInput", value => SynchronousInput = value);
                 return;
             }
 
             if (attribute.Name == "TruncationRowDisposition")
             {
-                TruncationRowDisposition value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TruncationRowDisposition = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TruncationRowDisposition");
+                ParseAttributeValue<TruncationRowDisposition>(attribute, "TruncationRowDisposition", value => TruncationRowDisposition = value);
                 return;
             }
 
@@ -283,6 +241,61 @@ namespace Ixvatro.Languages.Biml.Transformation
                 }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstComponentOutputPathNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstComponentOutputPathNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ErrorOrTruncationOperation = ErrorOrTruncationOperation;
+            result.ErrorRowDisposition = ErrorRowDisposition;
+            result.ExclusionGroup = ExclusionGroup;
+            result.IsErrorOutput = IsErrorOutput;
+            DuplicateCollection(OutputColumns, result.OutputColumns, duplicateMapping);
+            result.SynchronousInput = SynchronousInput;
+            result.TruncationRowDisposition = TruncationRowDisposition;
+            DuplicateCollection(CustomProperties, result.CustomProperties, duplicateMapping);
+            DuplicateCollection(ExternalColumns, result.ExternalColumns, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ErrorOrTruncationOperation":
+                    return ErrorOrTruncationOperation;
+                case "ErrorRowDisposition":
+                    return ErrorRowDisposition;
+                case "ExclusionGroup":
+                    return ExclusionGroup;
+                case "IsErrorOutput":
+                    return IsErrorOutput;
+                case "OutputColumns":
+                    return OutputColumns;
+                case "SynchronousInput":
+                    return SynchronousInput;
+                case "TruncationRowDisposition":
+                    return TruncationRowDisposition;
+                case "CustomProperties":
+                    return CustomProperties;
+                case "ExternalColumns":
+                    return ExternalColumns;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

@@ -130,66 +130,31 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "ComponentClassId")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ComponentClassId = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ComponentClassId");
+                ParseAttributeValue<string>(attribute, "ComponentClassId", value => ComponentClassId = value);
                 return;
             }
 
             if (attribute.Name == "ComponentTypeName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ComponentTypeName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ComponentTypeName");
+                ParseAttributeValue<string>(attribute, "ComponentTypeName", value => ComponentTypeName = value);
                 return;
             }
 
             if (attribute.Name == "ContactInfo")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ContactInfo = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ContactInfo");
+                ParseAttributeValue<string>(attribute, "ContactInfo", value => ContactInfo = value);
                 return;
             }
 
             if (attribute.Name == "UsesDispositions")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UsesDispositions = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UsesDispositions");
+                ParseAttributeValue<bool>(attribute, "UsesDispositions", value => UsesDispositions = value);
                 return;
             }
 
             if (attribute.Name == "Version")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Version = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Version");
+                ParseAttributeValue<int>(attribute, "Version", value => Version = value);
                 return;
             }
 
@@ -282,6 +247,61 @@ namespace Ixvatro.Languages.Biml.Transformation
                 }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstCustomComponentNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstCustomComponentNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ComponentClassId = ComponentClassId;
+            result.ComponentTypeName = ComponentTypeName;
+            result.ContactInfo = ContactInfo;
+            result.UsesDispositions = UsesDispositions;
+            result.Version = Version;
+            DuplicateCollection(Connections, result.Connections, duplicateMapping);
+            DuplicateCollection(CustomProperties, result.CustomProperties, duplicateMapping);
+            DuplicateCollection(InputPaths, result.InputPaths, duplicateMapping);
+            DuplicateCollection(OutputPaths, result.OutputPaths, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ComponentClassId":
+                    return ComponentClassId;
+                case "ComponentTypeName":
+                    return ComponentTypeName;
+                case "ContactInfo":
+                    return ContactInfo;
+                case "UsesDispositions":
+                    return UsesDispositions;
+                case "Version":
+                    return Version;
+                case "Connections":
+                    return Connections;
+                case "CustomProperties":
+                    return CustomProperties;
+                case "InputPaths":
+                    return InputPaths;
+                case "OutputPaths":
+                    return OutputPaths;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

@@ -71,27 +71,13 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "IsErrorOutput")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    IsErrorOutput = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("IsErrorOutput");
+                ParseAttributeValue<bool>(attribute, "IsErrorOutput", value => IsErrorOutput = value);
                 return;
             }
 
             if (attribute.Name == "PipelinePathRefId")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PipelinePathRefId = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PipelinePathRefId");
+                ParseAttributeValue<string>(attribute, "PipelinePathRefId", value => PipelinePathRefId = value);
                 return;
             }
 
@@ -103,6 +89,40 @@ namespace Ixvatro.Languages.Biml.Transformation
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "IsErrorOutput", IsErrorOutput, default(bool));
             EmitAttribute(builder, "PipelinePathRefId", PipelinePathRefId, null);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstDataflowOutputPathNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstDataflowOutputPathNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.IsErrorOutput = IsErrorOutput;
+            result.PipelinePathRefId = PipelinePathRefId;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "IsErrorOutput":
+                    return IsErrorOutput;
+                case "PipelinePathRefId":
+                    return PipelinePathRefId;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

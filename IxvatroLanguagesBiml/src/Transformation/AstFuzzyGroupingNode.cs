@@ -155,92 +155,43 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "Exhaustive")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Exhaustive = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Exhaustive");
+                ParseAttributeValue<string>(attribute, "Exhaustive", value => Exhaustive = value);
                 return;
             }
 
             if (attribute.Name == "InputKeyColumnName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    InputKeyColumnName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("InputKeyColumnName");
+                ParseAttributeValue<string>(attribute, "InputKeyColumnName", value => InputKeyColumnName = value);
                 return;
             }
 
             if (attribute.Name == "MaxMemoryUsage")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MaxMemoryUsage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MaxMemoryUsage");
+                ParseAttributeValue<int>(attribute, "MaxMemoryUsage", value => MaxMemoryUsage = value);
                 return;
             }
 
             if (attribute.Name == "MinSimilarity")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MinSimilarity = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MinSimilarity");
+                ParseAttributeValue<string>(attribute, "MinSimilarity", value => MinSimilarity = value);
                 return;
             }
 
             if (attribute.Name == "OutputKeyColumnName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    OutputKeyColumnName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("OutputKeyColumnName");
+                ParseAttributeValue<string>(attribute, "OutputKeyColumnName", value => OutputKeyColumnName = value);
                 return;
             }
 
             if (attribute.Name == "SimilarityScoreColumnName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SimilarityScoreColumnName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SimilarityScoreColumnName");
+                ParseAttributeValue<string>(attribute, "SimilarityScoreColumnName", value => SimilarityScoreColumnName = value);
                 return;
             }
 
             if (attribute.Name == "Delimiters")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Delimiters = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Delimiters");
+                ParseAttributeValue<string>(attribute, "Delimiters", value => Delimiters = value);
                 return;
             }
 
@@ -324,6 +275,64 @@ namespace Ixvatro.Languages.Biml.Transformation
                 list.Add(_outputPath);
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstFuzzyGroupingNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstFuzzyGroupingNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.OutputPath = DuplicateChild(OutputPath, duplicateMapping);
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.Exhaustive = Exhaustive;
+            result.InputKeyColumnName = InputKeyColumnName;
+            result.MaxMemoryUsage = MaxMemoryUsage;
+            result.MinSimilarity = MinSimilarity;
+            result.OutputKeyColumnName = OutputKeyColumnName;
+            result.SimilarityScoreColumnName = SimilarityScoreColumnName;
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+            result.Delimiters = Delimiters;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "OutputPath":
+                    return OutputPath;
+                case "Connection":
+                    return Connection;
+                case "Exhaustive":
+                    return Exhaustive;
+                case "InputKeyColumnName":
+                    return InputKeyColumnName;
+                case "MaxMemoryUsage":
+                    return MaxMemoryUsage;
+                case "MinSimilarity":
+                    return MinSimilarity;
+                case "OutputKeyColumnName":
+                    return OutputKeyColumnName;
+                case "SimilarityScoreColumnName":
+                    return SimilarityScoreColumnName;
+                case "Columns":
+                    return Columns;
+                case "Delimiters":
+                    return Delimiters;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

@@ -62,14 +62,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "JoinType")
             {
-                MergeJoinTransformJoinType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    JoinType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("JoinType");
+                ParseAttributeValue<MergeJoinTransformJoinType>(attribute, "JoinType", value => JoinType = value);
                 return;
             }
 
@@ -80,6 +73,37 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "JoinType", JoinType, default(MergeJoinTransformJoinType));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstMergeJoinNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstMergeJoinNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.JoinType = JoinType;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "JoinType":
+                    return JoinType;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

@@ -163,40 +163,19 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "CommandTimeout")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CommandTimeout = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CommandTimeout");
+                ParseAttributeValue<int>(attribute, "CommandTimeout", value => CommandTimeout = value);
                 return;
             }
 
             if (attribute.Name == "DefaultCodePage")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DefaultCodePage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DefaultCodePage");
+                ParseAttributeValue<int>(attribute, "DefaultCodePage", value => DefaultCodePage = value);
                 return;
             }
 
             if (attribute.Name == "AlwaysUseDefaultCodePage")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AlwaysUseDefaultCodePage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AlwaysUseDefaultCodePage");
+                ParseAttributeValue<bool>(attribute, "AlwaysUseDefaultCodePage", value => AlwaysUseDefaultCodePage = value);
                 return;
             }
 
@@ -359,6 +338,61 @@ namespace Ixvatro.Languages.Biml.Transformation
             if (Connection == null)
             {
                 ReportRequired(validationReporter, "Connection");
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstOleDbSourceNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstOleDbSourceNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.OutputPath = DuplicateChild(OutputPath, duplicateMapping);
+            result.ErrorPath = DuplicateChild(ErrorPath, duplicateMapping);
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.Query = DuplicateChild(Query, duplicateMapping);
+            result.CommandTimeout = CommandTimeout;
+            result.DefaultCodePage = DefaultCodePage;
+            result.AlwaysUseDefaultCodePage = AlwaysUseDefaultCodePage;
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+            DuplicateCollection(Parameters, result.Parameters, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "OutputPath":
+                    return OutputPath;
+                case "ErrorPath":
+                    return ErrorPath;
+                case "Connection":
+                    return Connection;
+                case "Query":
+                    return Query;
+                case "CommandTimeout":
+                    return CommandTimeout;
+                case "DefaultCodePage":
+                    return DefaultCodePage;
+                case "AlwaysUseDefaultCodePage":
+                    return AlwaysUseDefaultCodePage;
+                case "Columns":
+                    return Columns;
+                case "Parameters":
+                    return Parameters;
+                default:
+                    return base.GetPropertyValue(propertyName);
             }
         }
 

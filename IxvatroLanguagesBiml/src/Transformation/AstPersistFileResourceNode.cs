@@ -71,14 +71,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "FileName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    FileName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("FileName");
+                ParseAttributeValue<string>(attribute, "FileName", value => FileName = value);
                 return;
             }
 
@@ -116,6 +109,40 @@ namespace Ixvatro.Languages.Biml.Transformation
             if (_fileNameSetCount < 1)
             {
                 ReportRequired(validationReporter, "FileName");
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstPersistFileResourceNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstPersistFileResourceNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.FileName = FileName;
+            result.Body = Body;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "FileName":
+                    return FileName;
+                case "Body":
+                    return Body;
+                default:
+                    return base.GetPropertyValue(propertyName);
             }
         }
 

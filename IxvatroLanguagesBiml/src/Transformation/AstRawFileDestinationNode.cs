@@ -83,14 +83,7 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "WriteOption")
             {
-                RawFileDestinationWriteOption value;
-                if (TryParseValue(attribute, out value))
-                {
-                    WriteOption = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("WriteOption");
+                ParseAttributeValue<RawFileDestinationWriteOption>(attribute, "WriteOption", value => WriteOption = value);
                 return;
             }
 
@@ -128,6 +121,40 @@ namespace Ixvatro.Languages.Biml.Transformation
             base.GetBimlAttributeFragment(builder);
             EmitReferenceAttribute(builder, "RawFileFormatName", RawFileFormat);
             EmitAttribute(builder, "WriteOption", WriteOption, RawFileDestinationWriteOption.CreateAlways);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstRawFileDestinationNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstRawFileDestinationNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.RawFileFormat = DuplicateReference(RawFileFormat, duplicateMapping);
+            result.WriteOption = WriteOption;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "RawFileFormat":
+                    return RawFileFormat;
+                case "WriteOption":
+                    return WriteOption;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

@@ -72,14 +72,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "VariableName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    VariableName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("VariableName");
+                ParseAttributeValue<string>(attribute, "VariableName", value => VariableName = value);
                 return;
             }
 
@@ -109,6 +102,40 @@ namespace Ixvatro.Languages.Biml.Transformation
             if (_variableNameSetCount < 1)
             {
                 ReportRequired(validationReporter, "VariableName");
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstRowCountNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstRowCountNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.OutputPath = DuplicateChild(OutputPath, duplicateMapping);
+            result.VariableName = VariableName;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "OutputPath":
+                    return OutputPath;
+                case "VariableName":
+                    return VariableName;
+                default:
+                    return base.GetPropertyValue(propertyName);
             }
         }
 

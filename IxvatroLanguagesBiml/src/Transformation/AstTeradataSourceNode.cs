@@ -221,40 +221,19 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "BlockSize")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BlockSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BlockSize");
+                ParseAttributeValue<int>(attribute, "BlockSize", value => BlockSize = value);
                 return;
             }
 
             if (attribute.Name == "BufferMaxSize")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BufferMaxSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BufferMaxSize");
+                ParseAttributeValue<int>(attribute, "BufferMaxSize", value => BufferMaxSize = value);
                 return;
             }
 
             if (attribute.Name == "BufferMode")
             {
-                TeradataBufferMode value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BufferMode = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BufferMode");
+                ParseAttributeValue<TeradataBufferMode>(attribute, "BufferMode", value => BufferMode = value);
                 return;
             }
 
@@ -266,105 +245,49 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "DefaultCodePage")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DefaultCodePage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DefaultCodePage");
+                ParseAttributeValue<int>(attribute, "DefaultCodePage", value => DefaultCodePage = value);
                 return;
             }
 
             if (attribute.Name == "DetailedTracingFile")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DetailedTracingFile = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DetailedTracingFile");
+                ParseAttributeValue<string>(attribute, "DetailedTracingFile", value => DetailedTracingFile = value);
                 return;
             }
 
             if (attribute.Name == "DetailedTracingLevel")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DetailedTracingLevel = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DetailedTracingLevel");
+                ParseAttributeValue<int>(attribute, "DetailedTracingLevel", value => DetailedTracingLevel = value);
                 return;
             }
 
             if (attribute.Name == "MaximumSessionCount")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MaximumSessionCount = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MaximumSessionCount");
+                ParseAttributeValue<int>(attribute, "MaximumSessionCount", value => MaximumSessionCount = value);
                 return;
             }
 
             if (attribute.Name == "MinimumSessionCount")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MinimumSessionCount = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MinimumSessionCount");
+                ParseAttributeValue<int>(attribute, "MinimumSessionCount", value => MinimumSessionCount = value);
                 return;
             }
 
             if (attribute.Name == "QueryBandSessionInfo")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    QueryBandSessionInfo = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("QueryBandSessionInfo");
+                ParseAttributeValue<string>(attribute, "QueryBandSessionInfo", value => QueryBandSessionInfo = value);
                 return;
             }
 
             if (attribute.Name == "UseDataEncryption")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UseDataEncryption = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UseDataEncryption");
+                ParseAttributeValue<bool>(attribute, "UseDataEncryption", value => UseDataEncryption = value);
                 return;
             }
 
             if (attribute.Name == "UseExtendedStringColumnsAllocation")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UseExtendedStringColumnsAllocation = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UseExtendedStringColumnsAllocation");
+                ParseAttributeValue<bool>(attribute, "UseExtendedStringColumnsAllocation", value => UseExtendedStringColumnsAllocation = value);
                 return;
             }
 
@@ -512,6 +435,82 @@ namespace Ixvatro.Languages.Biml.Transformation
                 list.Add(_outputPath);
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstTeradataSourceNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTeradataSourceNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ErrorPath = DuplicateChild(ErrorPath, duplicateMapping);
+            result.OutputPath = DuplicateChild(OutputPath, duplicateMapping);
+            result.BlockSize = BlockSize;
+            result.BufferMaxSize = BufferMaxSize;
+            result.BufferMode = BufferMode;
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.DefaultCodePage = DefaultCodePage;
+            result.DetailedTracingFile = DetailedTracingFile;
+            result.DetailedTracingLevel = DetailedTracingLevel;
+            result.MaximumSessionCount = MaximumSessionCount;
+            result.MinimumSessionCount = MinimumSessionCount;
+            result.Query = DuplicateChild(Query, duplicateMapping);
+            result.QueryBandSessionInfo = QueryBandSessionInfo;
+            result.UseDataEncryption = UseDataEncryption;
+            result.UseExtendedStringColumnsAllocation = UseExtendedStringColumnsAllocation;
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ErrorPath":
+                    return ErrorPath;
+                case "OutputPath":
+                    return OutputPath;
+                case "BlockSize":
+                    return BlockSize;
+                case "BufferMaxSize":
+                    return BufferMaxSize;
+                case "BufferMode":
+                    return BufferMode;
+                case "Connection":
+                    return Connection;
+                case "DefaultCodePage":
+                    return DefaultCodePage;
+                case "DetailedTracingFile":
+                    return DetailedTracingFile;
+                case "DetailedTracingLevel":
+                    return DetailedTracingLevel;
+                case "MaximumSessionCount":
+                    return MaximumSessionCount;
+                case "MinimumSessionCount":
+                    return MinimumSessionCount;
+                case "Query":
+                    return Query;
+                case "QueryBandSessionInfo":
+                    return QueryBandSessionInfo;
+                case "UseDataEncryption":
+                    return UseDataEncryption;
+                case "UseExtendedStringColumnsAllocation":
+                    return UseExtendedStringColumnsAllocation;
+                case "Columns":
+                    return Columns;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

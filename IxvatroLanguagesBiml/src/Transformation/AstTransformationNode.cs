@@ -84,27 +84,13 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "LocaleId")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    LocaleId = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("LocaleId");
+                ParseAttributeValue<int>(attribute, "LocaleId", value => LocaleId = value);
                 return;
             }
 
             if (attribute.Name == "ValidateExternalMetadata")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ValidateExternalMetadata = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ValidateExternalMetadata");
+                ParseAttributeValue<bool>(attribute, "ValidateExternalMetadata", value => ValidateExternalMetadata = value);
                 return;
             }
 
@@ -149,6 +135,37 @@ namespace Ixvatro.Languages.Biml.Transformation
                 list.Add(ErrorHandling);
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstTransformationNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.LocaleId = LocaleId;
+            result.ValidateExternalMetadata = ValidateExternalMetadata;
+            result.ErrorHandling = DuplicateChild(ErrorHandling, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "LocaleId":
+                    return LocaleId;
+                case "ValidateExternalMetadata":
+                    return ValidateExternalMetadata;
+                case "ErrorHandling":
+                    return ErrorHandling;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

@@ -71,27 +71,13 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "PivotKeyValue")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PivotKeyValue = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PivotKeyValue");
+                ParseAttributeValue<string>(attribute, "PivotKeyValue", value => PivotKeyValue = value);
                 return;
             }
 
             if (attribute.Name == "SortKeyPosition")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    SortKeyPosition = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("SortKeyPosition");
+                ParseAttributeValue<int>(attribute, "SortKeyPosition", value => SortKeyPosition = value);
                 return;
             }
 
@@ -103,6 +89,40 @@ namespace Ixvatro.Languages.Biml.Transformation
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "PivotKeyValue", PivotKeyValue, null);
             EmitAttribute(builder, "SortKeyPosition", SortKeyPosition, default(int));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstUnpivotColumnNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstUnpivotColumnNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.PivotKeyValue = PivotKeyValue;
+            result.SortKeyPosition = SortKeyPosition;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "PivotKeyValue":
+                    return PivotKeyValue;
+                case "SortKeyPosition":
+                    return SortKeyPosition;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

@@ -145,105 +145,49 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "AutoPassThrough")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AutoPassThrough = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AutoPassThrough");
+                ParseAttributeValue<bool>(attribute, "AutoPassThrough", value => AutoPassThrough = value);
                 return;
             }
 
             if (attribute.Name == "PivotKeyValueColumnCodePage")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PivotKeyValueColumnCodePage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PivotKeyValueColumnCodePage");
+                ParseAttributeValue<int>(attribute, "PivotKeyValueColumnCodePage", value => PivotKeyValueColumnCodePage = value);
                 return;
             }
 
             if (attribute.Name == "PivotKeyValueColumnDataType")
             {
-                DbType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PivotKeyValueColumnDataType = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PivotKeyValueColumnDataType");
+                ParseAttributeValue<DbType>(attribute, "PivotKeyValueColumnDataType", value => PivotKeyValueColumnDataType = value);
                 return;
             }
 
             if (attribute.Name == "PivotKeyValueColumnLength")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PivotKeyValueColumnLength = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PivotKeyValueColumnLength");
+                ParseAttributeValue<int>(attribute, "PivotKeyValueColumnLength", value => PivotKeyValueColumnLength = value);
                 return;
             }
 
             if (attribute.Name == "PivotKeyValueColumnName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PivotKeyValueColumnName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PivotKeyValueColumnName");
+                ParseAttributeValue<string>(attribute, "PivotKeyValueColumnName", value => PivotKeyValueColumnName = value);
                 return;
             }
 
             if (attribute.Name == "PivotKeyValueColumnPrecision")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PivotKeyValueColumnPrecision = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PivotKeyValueColumnPrecision");
+                ParseAttributeValue<int>(attribute, "PivotKeyValueColumnPrecision", value => PivotKeyValueColumnPrecision = value);
                 return;
             }
 
             if (attribute.Name == "PivotKeyValueColumnScale")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PivotKeyValueColumnScale = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PivotKeyValueColumnScale");
+                ParseAttributeValue<int>(attribute, "PivotKeyValueColumnScale", value => PivotKeyValueColumnScale = value);
                 return;
             }
 
             if (attribute.Name == "PivotKeyValueColumnSsisDataTypeOverride")
             {
-                SsisDataType value;
-                if (TryParseValue(attribute, out value))
-                {
-                    PivotKeyValueColumnSsisDataTypeOverride = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("PivotKeyValueColumnSsisDataTypeOverride");
+                ParseAttributeValue<SsisDataType>(attribute, "PivotKeyValueColumnSsisDataTypeOverride", value => PivotKeyValueColumnSsisDataTypeOverride = value);
                 return;
             }
 
@@ -301,6 +245,64 @@ namespace Ixvatro.Languages.Biml.Transformation
                 list.Add(_outputPath);
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstUnpivotNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstUnpivotNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.OutputPath = DuplicateChild(OutputPath, duplicateMapping);
+            result.AutoPassThrough = AutoPassThrough;
+            result.PivotKeyValueColumnCodePage = PivotKeyValueColumnCodePage;
+            result.PivotKeyValueColumnDataType = PivotKeyValueColumnDataType;
+            result.PivotKeyValueColumnLength = PivotKeyValueColumnLength;
+            result.PivotKeyValueColumnName = PivotKeyValueColumnName;
+            result.PivotKeyValueColumnPrecision = PivotKeyValueColumnPrecision;
+            result.PivotKeyValueColumnScale = PivotKeyValueColumnScale;
+            result.PivotKeyValueColumnSsisDataTypeOverride = PivotKeyValueColumnSsisDataTypeOverride;
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "OutputPath":
+                    return OutputPath;
+                case "AutoPassThrough":
+                    return AutoPassThrough;
+                case "PivotKeyValueColumnCodePage":
+                    return PivotKeyValueColumnCodePage;
+                case "PivotKeyValueColumnDataType":
+                    return PivotKeyValueColumnDataType;
+                case "PivotKeyValueColumnLength":
+                    return PivotKeyValueColumnLength;
+                case "PivotKeyValueColumnName":
+                    return PivotKeyValueColumnName;
+                case "PivotKeyValueColumnPrecision":
+                    return PivotKeyValueColumnPrecision;
+                case "PivotKeyValueColumnScale":
+                    return PivotKeyValueColumnScale;
+                case "PivotKeyValueColumnSsisDataTypeOverride":
+                    return PivotKeyValueColumnSsisDataTypeOverride;
+                case "Columns":
+                    return Columns;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

@@ -106,40 +106,19 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "XmlIntegerMapping")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    XmlIntegerMapping = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("XmlIntegerMapping");
+                ParseAttributeValue<string>(attribute, "XmlIntegerMapping", value => XmlIntegerMapping = value);
                 return;
             }
 
             if (attribute.Name == "XmlSchemaDataSet")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    XmlSchemaDataSet = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("XmlSchemaDataSet");
+                ParseAttributeValue<string>(attribute, "XmlSchemaDataSet", value => XmlSchemaDataSet = value);
                 return;
             }
 
             if (attribute.Name == "XmlSchemaDefinition")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    XmlSchemaDefinition = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("XmlSchemaDefinition");
+                ParseAttributeValue<string>(attribute, "XmlSchemaDefinition", value => XmlSchemaDefinition = value);
                 return;
             }
 
@@ -230,6 +209,46 @@ namespace Ixvatro.Languages.Biml.Transformation
                 list.Add(XmlDataSource);
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstXmlSourceNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstXmlSourceNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.XmlDataSource = DuplicateChild(XmlDataSource, duplicateMapping);
+            result.XmlIntegerMapping = XmlIntegerMapping;
+            result.XmlSchemaDataSet = XmlSchemaDataSet;
+            result.XmlSchemaDefinition = XmlSchemaDefinition;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "XmlDataSource":
+                    return XmlDataSource;
+                case "XmlIntegerMapping":
+                    return XmlIntegerMapping;
+                case "XmlSchemaDataSet":
+                    return XmlSchemaDataSet;
+                case "XmlSchemaDefinition":
+                    return XmlSchemaDefinition;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

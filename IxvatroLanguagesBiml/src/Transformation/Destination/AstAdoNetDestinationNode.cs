@@ -128,40 +128,19 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
             if (attribute.Name == "BatchSize")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BatchSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BatchSize");
+                ParseAttributeValue<int>(attribute, "BatchSize", value => BatchSize = value);
                 return;
             }
 
             if (attribute.Name == "Timeout")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Timeout = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Timeout");
+                ParseAttributeValue<int>(attribute, "Timeout", value => Timeout = value);
                 return;
             }
 
             if (attribute.Name == "UseFastLoadIfAvailable")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UseFastLoadIfAvailable = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UseFastLoadIfAvailable");
+                ParseAttributeValue<bool>(attribute, "UseFastLoadIfAvailable", value => UseFastLoadIfAvailable = value);
                 return;
             }
 
@@ -261,6 +240,55 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             if (Connection == null)
             {
                 ReportRequired(validationReporter, "Connection");
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstAdoNetDestinationNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAdoNetDestinationNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.Destination = DuplicateChild(Destination, duplicateMapping);
+            result.BatchSize = BatchSize;
+            result.Timeout = Timeout;
+            result.UseFastLoadIfAvailable = UseFastLoadIfAvailable;
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+            result.ErrorPath = DuplicateChild(ErrorPath, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Connection":
+                    return Connection;
+                case "Destination":
+                    return Destination;
+                case "BatchSize":
+                    return BatchSize;
+                case "Timeout":
+                    return Timeout;
+                case "UseFastLoadIfAvailable":
+                    return UseFastLoadIfAvailable;
+                case "Columns":
+                    return Columns;
+                case "ErrorPath":
+                    return ErrorPath;
+                default:
+                    return base.GetPropertyValue(propertyName);
             }
         }
 

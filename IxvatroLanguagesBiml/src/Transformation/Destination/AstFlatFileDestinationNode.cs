@@ -109,40 +109,19 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
             if (attribute.Name == "Overwrite")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Overwrite = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Overwrite");
+                ParseAttributeValue<bool>(attribute, "Overwrite", value => Overwrite = value);
                 return;
             }
 
             if (attribute.Name == "Header")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Header = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Header");
+                ParseAttributeValue<string>(attribute, "Header", value => Header = value);
                 return;
             }
 
             if (attribute.Name == "EscapeQualifier")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EscapeQualifier = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EscapeQualifier");
+                ParseAttributeValue<string>(attribute, "EscapeQualifier", value => EscapeQualifier = value);
                 return;
             }
 
@@ -227,6 +206,49 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             if (Connection == null)
             {
                 ReportRequired(validationReporter, "Connection");
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstFlatFileDestinationNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstFlatFileDestinationNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.Overwrite = Overwrite;
+            result.Header = Header;
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+            result.EscapeQualifier = EscapeQualifier;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "Connection":
+                    return Connection;
+                case "Overwrite":
+                    return Overwrite;
+                case "Header":
+                    return Header;
+                case "Columns":
+                    return Columns;
+                case "EscapeQualifier":
+                    return EscapeQualifier;
+                default:
+                    return base.GetPropertyValue(propertyName);
             }
         }
 

@@ -189,40 +189,19 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         {
             if (attribute.Name == "BatchSize")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BatchSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BatchSize");
+                ParseAttributeValue<int>(attribute, "BatchSize", value => BatchSize = value);
                 return;
             }
 
             if (attribute.Name == "BindCharColumnAs")
             {
-                OdbcCharColumnMapping value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BindCharColumnAs = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BindCharColumnAs");
+                ParseAttributeValue<OdbcCharColumnMapping>(attribute, "BindCharColumnAs", value => BindCharColumnAs = value);
                 return;
             }
 
             if (attribute.Name == "BindNumericAs")
             {
-                OdbcNumericMapping value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BindNumericAs = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BindNumericAs");
+                ParseAttributeValue<OdbcNumericMapping>(attribute, "BindNumericAs", value => BindNumericAs = value);
                 return;
             }
 
@@ -234,14 +213,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
             if (attribute.Name == "DefaultCodePage")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DefaultCodePage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DefaultCodePage");
+                ParseAttributeValue<int>(attribute, "DefaultCodePage", value => DefaultCodePage = value);
                 return;
             }
 
@@ -253,53 +225,25 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
             if (attribute.Name == "LobChunkSize")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    LobChunkSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("LobChunkSize");
+                ParseAttributeValue<int>(attribute, "LobChunkSize", value => LobChunkSize = value);
                 return;
             }
 
             if (attribute.Name == "Timeout")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    Timeout = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("Timeout");
+                ParseAttributeValue<int>(attribute, "Timeout", value => Timeout = value);
                 return;
             }
 
             if (attribute.Name == "TransactionSize")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TransactionSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TransactionSize");
+                ParseAttributeValue<int>(attribute, "TransactionSize", value => TransactionSize = value);
                 return;
             }
 
             if (attribute.Name == "UseBatch")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UseBatch = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UseBatch");
+                ParseAttributeValue<bool>(attribute, "UseBatch", value => UseBatch = value);
                 return;
             }
 
@@ -452,6 +396,70 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
                 }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstOdbcDestinationNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstOdbcDestinationNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.BatchSize = BatchSize;
+            result.BindCharColumnAs = BindCharColumnAs;
+            result.BindNumericAs = BindNumericAs;
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.DefaultCodePage = DefaultCodePage;
+            result.Destination = DuplicateChild(Destination, duplicateMapping);
+            result.ErrorOutput = DuplicateReference(ErrorOutput, duplicateMapping);
+            result.LobChunkSize = LobChunkSize;
+            result.Timeout = Timeout;
+            result.TransactionSize = TransactionSize;
+            result.UseBatch = UseBatch;
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "BatchSize":
+                    return BatchSize;
+                case "BindCharColumnAs":
+                    return BindCharColumnAs;
+                case "BindNumericAs":
+                    return BindNumericAs;
+                case "Connection":
+                    return Connection;
+                case "DefaultCodePage":
+                    return DefaultCodePage;
+                case "Destination":
+                    return Destination;
+                case "ErrorOutput":
+                    return ErrorOutput;
+                case "LobChunkSize":
+                    return LobChunkSize;
+                case "Timeout":
+                    return Timeout;
+                case "TransactionSize":
+                    return TransactionSize;
+                case "UseBatch":
+                    return UseBatch;
+                case "Columns":
+                    return Columns;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

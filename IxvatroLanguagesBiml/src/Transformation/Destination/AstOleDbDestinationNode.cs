@@ -208,131 +208,61 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
             if (attribute.Name == "UseFastLoadIfAvailable")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    UseFastLoadIfAvailable = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("UseFastLoadIfAvailable");
+                ParseAttributeValue<bool>(attribute, "UseFastLoadIfAvailable", value => UseFastLoadIfAvailable = value);
                 return;
             }
 
             if (attribute.Name == "BatchSize")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    BatchSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("BatchSize");
+                ParseAttributeValue<int>(attribute, "BatchSize", value => BatchSize = value);
                 return;
             }
 
             if (attribute.Name == "MaximumInsertCommitSize")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MaximumInsertCommitSize = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MaximumInsertCommitSize");
+                ParseAttributeValue<int>(attribute, "MaximumInsertCommitSize", value => MaximumInsertCommitSize = value);
                 return;
             }
 
             if (attribute.Name == "CheckConstraints")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CheckConstraints = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CheckConstraints");
+                ParseAttributeValue<bool>(attribute, "CheckConstraints", value => CheckConstraints = value);
                 return;
             }
 
             if (attribute.Name == "KeepIdentity")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    KeepIdentity = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("KeepIdentity");
+                ParseAttributeValue<bool>(attribute, "KeepIdentity", value => KeepIdentity = value);
                 return;
             }
 
             if (attribute.Name == "KeepNulls")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    KeepNulls = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("KeepNulls");
+                ParseAttributeValue<bool>(attribute, "KeepNulls", value => KeepNulls = value);
                 return;
             }
 
             if (attribute.Name == "TableLock")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    TableLock = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("TableLock");
+                ParseAttributeValue<bool>(attribute, "TableLock", value => TableLock = value);
                 return;
             }
 
             if (attribute.Name == "CommandTimeout")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CommandTimeout = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CommandTimeout");
+                ParseAttributeValue<int>(attribute, "CommandTimeout", value => CommandTimeout = value);
                 return;
             }
 
             if (attribute.Name == "DefaultCodePage")
             {
-                int value;
-                if (TryParseValue(attribute, out value))
-                {
-                    DefaultCodePage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("DefaultCodePage");
+                ParseAttributeValue<int>(attribute, "DefaultCodePage", value => DefaultCodePage = value);
                 return;
             }
 
             if (attribute.Name == "AlwaysUseDefaultCodePage")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    AlwaysUseDefaultCodePage = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("AlwaysUseDefaultCodePage");
+                ParseAttributeValue<bool>(attribute, "AlwaysUseDefaultCodePage", value => AlwaysUseDefaultCodePage = value);
                 return;
             }
 
@@ -488,6 +418,76 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             if (ExternalTableOutput == null)
             {
                 ReportRequired(validationReporter, "ExternalTableOutput");
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstOleDbDestinationNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstOleDbDestinationNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ErrorPath = DuplicateChild(ErrorPath, duplicateMapping);
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.ExternalTableOutput = DuplicateChild(ExternalTableOutput, duplicateMapping);
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+            result.UseFastLoadIfAvailable = UseFastLoadIfAvailable;
+            result.BatchSize = BatchSize;
+            result.MaximumInsertCommitSize = MaximumInsertCommitSize;
+            result.CheckConstraints = CheckConstraints;
+            result.KeepIdentity = KeepIdentity;
+            result.KeepNulls = KeepNulls;
+            result.TableLock = TableLock;
+            result.CommandTimeout = CommandTimeout;
+            result.DefaultCodePage = DefaultCodePage;
+            result.AlwaysUseDefaultCodePage = AlwaysUseDefaultCodePage;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ErrorPath":
+                    return ErrorPath;
+                case "Connection":
+                    return Connection;
+                case "ExternalTableOutput":
+                    return ExternalTableOutput;
+                case "Columns":
+                    return Columns;
+                case "UseFastLoadIfAvailable":
+                    return UseFastLoadIfAvailable;
+                case "BatchSize":
+                    return BatchSize;
+                case "MaximumInsertCommitSize":
+                    return MaximumInsertCommitSize;
+                case "CheckConstraints":
+                    return CheckConstraints;
+                case "KeepIdentity":
+                    return KeepIdentity;
+                case "KeepNulls":
+                    return KeepNulls;
+                case "TableLock":
+                    return TableLock;
+                case "CommandTimeout":
+                    return CommandTimeout;
+                case "DefaultCodePage":
+                    return DefaultCodePage;
+                case "AlwaysUseDefaultCodePage":
+                    return AlwaysUseDefaultCodePage;
+                default:
+                    return base.GetPropertyValue(propertyName);
             }
         }
 

@@ -89,53 +89,25 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         {
             if (attribute.Name == "MaterializedScriptProject")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    MaterializedScriptProject = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("MaterializedScriptProject");
+                ParseAttributeValue<string>(attribute, "MaterializedScriptProject", value => MaterializedScriptProject = value);
                 return;
             }
 
             if (attribute.Name == "ProjectCoreName")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ProjectCoreName = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ProjectCoreName");
+                ParseAttributeValue<string>(attribute, "ProjectCoreName", value => ProjectCoreName = value);
                 return;
             }
 
             if (attribute.Name == "ReadOnlyVariables")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ReadOnlyVariables = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ReadOnlyVariables");
+                ParseAttributeValue<bool>(attribute, "ReadOnlyVariables", value => ReadOnlyVariables = value);
                 return;
             }
 
             if (attribute.Name == "ReadWriteVariables")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    ReadWriteVariables = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("ReadWriteVariables");
+                ParseAttributeValue<bool>(attribute, "ReadWriteVariables", value => ReadWriteVariables = value);
                 return;
             }
 
@@ -149,6 +121,46 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             EmitAttribute(builder, "ProjectCoreName", ProjectCoreName, null);
             EmitAttribute(builder, "ReadOnlyVariables", ReadOnlyVariables, default(bool));
             EmitAttribute(builder, "ReadWriteVariables", ReadWriteVariables, default(bool));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstScriptComponentDestinationNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstScriptComponentDestinationNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.MaterializedScriptProject = MaterializedScriptProject;
+            result.ProjectCoreName = ProjectCoreName;
+            result.ReadOnlyVariables = ReadOnlyVariables;
+            result.ReadWriteVariables = ReadWriteVariables;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "MaterializedScriptProject":
+                    return MaterializedScriptProject;
+                case "ProjectCoreName":
+                    return ProjectCoreName;
+                case "ReadOnlyVariables":
+                    return ReadOnlyVariables;
+                case "ReadWriteVariables":
+                    return ReadWriteVariables;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

@@ -199,27 +199,13 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
             if (attribute.Name == "CurrentRowWhere")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    CurrentRowWhere = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("CurrentRowWhere");
+                ParseAttributeValue<string>(attribute, "CurrentRowWhere", value => CurrentRowWhere = value);
                 return;
             }
 
             if (attribute.Name == "EnableInferredMember")
             {
-                bool value;
-                if (TryParseValue(attribute, out value))
-                {
-                    EnableInferredMember = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("EnableInferredMember");
+                ParseAttributeValue<bool>(attribute, "EnableInferredMember", value => EnableInferredMember = value);
                 return;
             }
 
@@ -237,14 +223,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
             if (attribute.Name == "InferredMemberPath")
             {
-                string value;
-                if (TryParseValue(attribute, out value))
-                {
-                    InferredMemberPath = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("InferredMemberPath");
+                ParseAttributeValue<string>(attribute, "InferredMemberPath", value => InferredMemberPath = value);
                 return;
             }
 
@@ -262,14 +241,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
             if (attribute.Name == "WriteOption")
             {
-                RawFileDestinationWriteOption value;
-                if (TryParseValue(attribute, out value))
-                {
-                    WriteOption = value;
-                }
-
-                attribute.AddAnnotation(this);
-                attribute.AddAnnotation("WriteOption");
+                ParseAttributeValue<RawFileDestinationWriteOption>(attribute, "WriteOption", value => WriteOption = value);
                 return;
             }
 
@@ -426,6 +398,67 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
                 }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
+        {
+            return new AstSlowlyChangingDimensionNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstSlowlyChangingDimensionNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.ChangingAttributePath = DuplicateReference(ChangingAttributePath, duplicateMapping);
+            DuplicateCollection(Columns, result.Columns, duplicateMapping);
+            result.Connection = DuplicateReference(Connection, duplicateMapping);
+            result.CurrentRowWhere = CurrentRowWhere;
+            result.EnableInferredMember = EnableInferredMember;
+            result.FixedAttributePath = DuplicateReference(FixedAttributePath, duplicateMapping);
+            result.HistoricalAttributePath = DuplicateReference(HistoricalAttributePath, duplicateMapping);
+            result.InferredMemberPath = InferredMemberPath;
+            result.RawFileFormat = DuplicateReference(RawFileFormat, duplicateMapping);
+            result.Variable = DuplicateReference(Variable, duplicateMapping);
+            result.WriteOption = WriteOption;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override object GetPropertyValue(string propertyName)
+        {
+            switch (propertyName)
+            {
+                case "ChangingAttributePath":
+                    return ChangingAttributePath;
+                case "Columns":
+                    return Columns;
+                case "Connection":
+                    return Connection;
+                case "CurrentRowWhere":
+                    return CurrentRowWhere;
+                case "EnableInferredMember":
+                    return EnableInferredMember;
+                case "FixedAttributePath":
+                    return FixedAttributePath;
+                case "HistoricalAttributePath":
+                    return HistoricalAttributePath;
+                case "InferredMemberPath":
+                    return InferredMemberPath;
+                case "RawFileFormat":
+                    return RawFileFormat;
+                case "Variable":
+                    return Variable;
+                case "WriteOption":
+                    return WriteOption;
+                default:
+                    return base.GetPropertyValue(propertyName);
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
