@@ -10,8 +10,8 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
-using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
 using Ixvatro.Languages.Biml.Fact;
@@ -22,36 +22,35 @@ using Ixvatro.Languages.Biml.Metadata;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Principal;
 using Ixvatro.Languages.Biml.Project;
-using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
 using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
 
-namespace Ixvatro.Languages.Biml.Cube
+namespace Ixvatro.Languages.Biml.Script
 {
-    public partial class AstMeasureGroupMetadataNode : AstNode
+    public partial class AstScriptProjectFileNode : AstScriptProjectFileBaseNode
     {
-        public AstMeasureGroupMetadataNode(IFrameworkItem parentItem)
+        public AstScriptProjectFileNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
         }
 
         public static new string FriendlyTypeNameStatic
         {
-            get { return "AstMeasureGroupMetadataNode"; }
+            get { return "AstScriptProjectFileNode"; }
         }
 
         public override string GetSchemaLocalName()
         {
-            return "MeasureGroupMetadata";
+            return "File";
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
         {
-            return new AstMeasureGroupMetadataNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+            return new AstScriptProjectFileNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
         }
     }
 }
