@@ -204,6 +204,8 @@ namespace Ixvatro.Biml.SsisEmitter.Model
 	public enum SsisLoggingMode
 	{
 		Inherit = 0,
+		// The Biml name of Inherit; EnumTranslator converts by name.
+		UseParentSetting = Inherit,
 		Enabled = 1,
 		Disabled = 2
 	}
