@@ -86,9 +86,12 @@ namespace Ixvatro.Languages.Biml.Transformation
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstConditionalSplitOutputPathNode item in _outputPaths)
+            if (_outputPaths != null)
             {
-                list.Add(item);
+                foreach (AstConditionalSplitOutputPathNode item in _outputPaths)
+                {
+                    list.Add(item);
+                }
             }
             if (_defaultOutputPath != null)
             {

@@ -86,9 +86,12 @@ namespace Ixvatro.Languages.Biml.Transformation
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
-            foreach (AstDerivedColumnNode item in _columns)
+            if (_columns != null)
             {
-                list.Add(item);
+                foreach (AstDerivedColumnNode item in _columns)
+                {
+                    list.Add(item);
+                }
             }
             if (_outputPath != null)
             {
