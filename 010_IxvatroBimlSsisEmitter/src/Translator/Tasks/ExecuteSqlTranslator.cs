@@ -53,9 +53,9 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Tasks
                     taskData.Add(new XAttribute(SQLTask + "ResultType", EnumTranslator.ConvertToString(SsisExecuteSqlResultSetType.ResultSetType_None)));
                 }
 
-                // The statement is the DirectInput text, or the SqlCommand attribute when there is
-                // none.
-                taskData.Add(new XAttribute(SQLTask + "SqlStatementSource", node.DirectInput ?? node.SqlCommand ?? string.Empty));
+                // The statement is the DirectInput text of the SQL command.
+                var directInput = node.SqlCommand as AstDirectResourceNode;
+                taskData.Add(new XAttribute(SQLTask + "SqlStatementSource", directInput?.Body ?? string.Empty));
                 taskData.Add(new XAttribute(XNamespace.Xmlns + "SQLTask", SQLTask.NamespaceName));
 
                 sqlTask.ObjectData = new UnencodedXml(taskData);
