@@ -1,0 +1,148 @@
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Ixvatro.Biml.SsisEmitter;
+using Ixvatro.Flow.FlowFramework;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Engine.IR;
+using Ixvatro.Flow.FlowFramework.Engine.Kernel;
+using Ixvatro.Flow.FlowFramework.Files;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Stubs.SourceMetadata;
+using Xunit;
+
+namespace Ixvatro.Tests.SsisEmitter
+{
+    public class SsisTranslatorPhaseTests
+    {
+        private static readonly XNamespace Dts = "www.microsoft.com/SqlServer/Dts";
+
+        private const string Document = @"<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd"">
+  <Connections>
+    <OleDbConnection Name=""Src"" ConnectionString=""Provider=SQLNCLI11;Server=localhost;Database=Sales;Integrated Security=SSPI;"" />
+  </Connections>
+  <Packages>
+    <Package Name=""Load"" ConstraintMode=""Parallel"" PackageFileName=""Load.dtsx"" ProjectFileName=""Load.dtproj"">
+      <Connections>
+        <Connection ConnectionName=""Src"" />
+      </Connections>
+      <Variables>
+        <Variable Name=""RowLimit"" DataType=""Int32"">10</Variable>
+      </Variables>
+      <Tasks>
+        <Container Name=""Seq"" ConstraintMode=""Linear"">
+          <Tasks>
+            <ExecuteSQL Name=""Truncate"" ConnectionName=""Src"">
+              <DirectInput>TRUNCATE TABLE dbo.Target</DirectInput>
+            </ExecuteSQL>
+            <ExpressionTask Name=""SetLimit"" Expression=""@[User::RowLimit] = 20"" />
+          </Tasks>
+        </Container>
+        <Dataflow Name=""Copy"">
+          <PrecedenceConstraints>
+            <Inputs>
+              <Input OutputPathName=""Seq.Output"" />
+            </Inputs>
+          </PrecedenceConstraints>
+          <Transformations>
+            <OleDbSource Name=""Read"" ConnectionName=""Src"">
+              <DirectInput>SELECT Id, Name FROM dbo.Customer</DirectInput>
+            </OleDbSource>
+            <DerivedColumns Name=""Derive"">
+              <InputPath Name=""Input"" OutputPathName=""Read.Output"" />
+              <Columns>
+                <Column Name=""Doubled"" DataType=""Int32"">[COLUMN] * 2</Column>
+              </Columns>
+            </DerivedColumns>
+            <ConditionalSplit Name=""Split"">
+              <InputPath Name=""Input"" OutputPathName=""Derive.Output"" />
+              <OutputPaths>
+                <OutputPath Name=""Big"">
+                  <Expression>Doubled &gt; @[User::RowLimit]</Expression>
+                </OutputPath>
+              </OutputPaths>
+            </ConditionalSplit>
+            <OleDbDestination Name=""Write"" ConnectionName=""Src"">
+              <InputPath Name=""Input"" OutputPathName=""Split.Big"" />
+              <UnmanagedTableResource Table=""[dbo].[Target]"" />
+            </OleDbDestination>
+          </Transformations>
+        </Dataflow>
+      </Tasks>
+    </Package>
+  </Packages>
+</Biml>";
+
+        /// <summary>
+        /// Parses and binds the document, then runs the SSIS emission phase over it the way the
+        /// compiler's workflow does; returns the reporter and the written package.
+        /// </summary>
+        private static ValidationReporter Emit(string column, SsisVersion version, string targetPath)
+        {
+            SourceColumnCatalog.AddTable("dbo.Customer", new[]
+            {
+                new SourceColumn { Name = "Id", DbType = DbType.Int32 },
+                new SourceColumn { Name = "Name", DbType = DbType.String, Length = 50 },
+            });
+            SourceColumnCatalog.AddTable("dbo.Target", new[] { new SourceColumn { Name = "Id", DbType = DbType.Int32 } });
+
+            var rootNode = new AstRootNode(null);
+            var bimlFile = new BimlFile(XmlIRDocumentType.Source) { StaticText = Document.Replace("COLUMN", column) };
+            bimlFile.FilePath = "PLACEHOLDER";
+            var unboundReferences = new UnboundReferences();
+            AstParser.ParseDocument(bimlFile, rootNode, unboundReferences, new LanguageSettings(AstNode.BimlXmlNamespace, typeof(AstRootNode)));
+            unboundReferences.ResolveAll(rootNode.SymbolTable);
+
+            var reporter = new ValidationReporter();
+            var runnableContext = new RunnableContext(reporter);
+            var ir = new AstIR(new XmlIR(runnableContext, null), typeof(AstNode), typeof(AstRootNode), runnableContext, null, null) { RootItem = rootNode };
+            ir.CompilerSettings["TargetPath"] = targetPath;
+            ir.CompilerSettings["SsisVersion"] = version;
+            ir.CompilerSettings["SsisDeploymentModel"] = SsisDeploymentModel.Project;
+            new SsisTranslatorPhase("Ssis", runnableContext).Execute(ir);
+            return reporter;
+        }
+
+        private static string NewFolder()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        [Theory]
+        [InlineData(SsisVersion.Ssis2012)]
+        [InlineData(SsisVersion.Ssis2008)]
+        public void WritesThePackageWithItsTasksComponentsPathsAndExpressions(SsisVersion version)
+        {
+            string folder = NewFolder();
+            ValidationReporter reporter = Emit("Id", version, folder);
+
+            Assert.False(reporter.HasErrors);
+            string packagePath = Directory.GetFiles(folder, "*.dtsx", SearchOption.AllDirectories).Single();
+            XDocument package = XDocument.Load(packagePath);
+            string[] taskTypes = package.Descendants(Dts + "Executable").Select(e => (string)e.Attribute(Dts + "ExecutableType") ?? string.Empty).ToArray();
+            Assert.Contains(taskTypes, type => type.Contains("ExecuteSQLTask"));
+            Assert.Contains(taskTypes, type => type == "STOCK:SEQUENCE");
+            Assert.Equal(new[] { "Read", "Derive", "Split", "Write" }, package.Descendants("component").Select(c => (string)c.Attribute("name")));
+            Assert.Equal(3, package.Descendants("path").Count());
+            Assert.Single(package.Descendants(Dts + "PrecedenceConstraint"));
+            string derived = package.Descendants("property").Single(p => (string)p.Attribute("name") == "Expression" && p.Parent.Parent.Name == "outputColumn").Value;
+            Assert.StartsWith("#", derived);
+            Assert.EndsWith(" * 2", derived);
+            Assert.NotEmpty(Directory.GetFiles(folder, "*.dtproj", SearchOption.AllDirectories));
+        }
+
+        [Fact]
+        public void ReportsAnExpressionColumnTheInputDoesNotHave()
+        {
+            ValidationReporter reporter = Emit("Missing", SsisVersion.Ssis2012, NewFolder());
+
+            Assert.Contains(reporter.ValidationItems, item => item.Severity == Severity.Error && item.Message.Contains("'Missing'"));
+        }
+    }
+}
