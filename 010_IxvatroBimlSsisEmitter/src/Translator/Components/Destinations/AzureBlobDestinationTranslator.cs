@@ -110,7 +110,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Destinations
 
                 component.connections.Add(ComponentTranslator.CreateConnection(node.Connection, "Azure Storage", "Connection Manager for Azure Storage", component, context));
 
-                Input input = ComponentTranslator.TranslateInput(node.InputPath, component, context: context);
+                Input input = ComponentTranslator.TranslateInput(node.InputPath, component, string.Empty, context);
                 input.ExternalMetadataColumns.IsUsed = true.ToString();
 
                 IEnumerable<OutputColumn> upstreamColumns = context.DataflowManager.GetAvailableOutputColumns(input);

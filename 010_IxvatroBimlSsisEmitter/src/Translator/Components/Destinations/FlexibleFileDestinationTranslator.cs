@@ -103,7 +103,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Destinations
 
                 component.connections.Add(ComponentTranslator.CreateConnection(node.Connection, "ConnectionManager", "Connection Manager name", component, context));
 
-                Input input = ComponentTranslator.TranslateInput(node.InputPath, component, context: context);
+                Input input = ComponentTranslator.TranslateInput(node.InputPath, component, string.Empty, context);
                 // External metadata is marked as used because the mapped columns below are bound
                 // to external columns.
                 input.ExternalMetadataColumns.IsUsed = true.ToString();
