@@ -32,7 +32,7 @@ using SsisDataType = Ixvatro.Utility.DataType.SsisDataType;
 
 namespace Ixvatro.Languages.Biml.Transformation
 {
-    public partial class AstDataflowColumnOverrideNode : AstNamedNode
+    public partial class AstDataflowColumnOverrideNode : AstDataflowColumnNode
     {
         private int _codePage;
         private int _codePageSetCount;
