@@ -188,7 +188,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components
             return TranslateOutput(outputPathNode, parentItem, context, isErrorOutput, 0, null);
         }
 
-        public static Output TranslateOutput(AstDataflowOutputPathNode outputPathNode, IFrameworkItem parentItem, Ixvatro.Biml.SsisEmitter.IR.Context context, bool isErrorOutput, int exclusionGroup, Input input)
+        public static Output TranslateOutput(AstDataflowOutputPathNode outputPathNode, IFrameworkItem parentItem, Ixvatro.Biml.SsisEmitter.IR.Context context, bool isErrorOutput, int exclusionGroup, Input input = null)
         {
             // "0" is written as the synchronous input id when no input is given. Otherwise it is
             // the input's RefId on Denali and later, or its numeric ID on earlier versions. The
