@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
@@ -10,7 +11,6 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
-using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
@@ -31,14 +31,38 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Fact
 {
-    public partial class AstMeasureNode : AstNode
+    public partial class AstMeasureNode : AstNamedNode
     {
-        private SsasNullProcessing _nullProcessing;
+        private AstTableColumnBaseNode _aggregateColumn;
+        private int _aggregateColumnSetCount;
+        private SsasAggregationFunction _aggregateFunction = SsasAggregationFunction.None;
+        private int _aggregateFunctionSetCount;
+        private SsasNullProcessing _nullProcessing = SsasNullProcessing.Error;
         private int _nullProcessingSetCount;
 
         public AstMeasureNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+        }
+
+        [AstXNameBinding("AggregateColumnName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstTableColumnBaseNode AggregateColumn
+        {
+            get { return _aggregateColumn; }
+            set
+            {
+                SetReference(ref _aggregateColumn, value, "AggregateColumn", ref _aggregateColumnSetCount);
+                OnAggregateColumnChanged();
+            }
+        }
+
+        partial void OnAggregateColumnChanged();
+
+        [AstXNameBinding("AggregateFunction", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public SsasAggregationFunction AggregateFunction
+        {
+            get { return _aggregateFunction; }
+            set { SetValue(ref _aggregateFunction, value, "AggregateFunction", ref _aggregateFunctionSetCount); }
         }
 
         [AstXNameBinding("NullProcessing", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -60,6 +84,18 @@ namespace Ixvatro.Languages.Biml.Fact
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
+            if (attribute.Name == "AggregateColumnName")
+            {
+                AddUnboundReference("AggregateColumn", attribute, context);
+                return;
+            }
+
+            if (attribute.Name == "AggregateFunction")
+            {
+                ParseAttributeValue<SsasAggregationFunction>(attribute, "AggregateFunction", value => AggregateFunction = value);
+                return;
+            }
+
             if (attribute.Name == "NullProcessing")
             {
                 ParseAttributeValue<SsasNullProcessing>(attribute, "NullProcessing", value => NullProcessing = value);
@@ -69,10 +105,38 @@ namespace Ixvatro.Languages.Biml.Fact
             base.ParseAttribute(attribute, context);
         }
 
+        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        {
+            if (propertyName == "AggregateColumn")
+            {
+                AstTableColumnBaseNode referenceValue = LookupReference<AstTableColumnBaseNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    AggregateColumn = referenceValue;
+                    return true;
+                }
+            }
+
+            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void ForceNull(string propertyName, int collectionIndex)
+        {
+            if (propertyName == "AggregateColumn")
+            {
+                AggregateColumn = null;
+            }
+
+            base.ForceNull(propertyName, collectionIndex);
+        }
+
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "NullProcessing", NullProcessing, default(SsasNullProcessing));
+            EmitReferenceAttribute(builder, "AggregateColumnName", AggregateColumn);
+            EmitAttribute(builder, "AggregateFunction", AggregateFunction, SsasAggregationFunction.None);
+            EmitAttribute(builder, "NullProcessing", NullProcessing, SsasNullProcessing.Error);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -91,6 +155,8 @@ namespace Ixvatro.Languages.Biml.Fact
                 throw new ArgumentException("Provided target node is not of the correct type.");
             }
 
+            result.AggregateColumn = DuplicateReference(AggregateColumn, duplicateMapping);
+            result.AggregateFunction = AggregateFunction;
             result.NullProcessing = NullProcessing;
         }
 
@@ -99,6 +165,10 @@ namespace Ixvatro.Languages.Biml.Fact
         {
             switch (propertyName)
             {
+                case "AggregateColumn":
+                    return AggregateColumn;
+                case "AggregateFunction":
+                    return AggregateFunction;
                 case "NullProcessing":
                     return NullProcessing;
                 default:
@@ -110,7 +180,9 @@ namespace Ixvatro.Languages.Biml.Fact
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "NullProcessing", NullProcessing, default(SsasNullProcessing));
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "AggregateColumn", AggregateColumn);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "AggregateFunction", AggregateFunction, SsasAggregationFunction.None);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "NullProcessing", NullProcessing, SsasNullProcessing.Error);
         }
 
         public override bool StructureEquals(object value)
@@ -121,7 +193,9 @@ namespace Ixvatro.Languages.Biml.Fact
                 return false;
             }
 
-            return Equals(NullProcessing, node.NullProcessing);
+            return ReferenceStructureEquals(AggregateColumn, node.AggregateColumn)
+                && Equals(AggregateFunction, node.AggregateFunction)
+                && Equals(NullProcessing, node.NullProcessing);
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
@@ -10,7 +11,6 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
-using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
@@ -41,7 +41,7 @@ namespace Ixvatro.Languages.Biml.Tabular
             _tables = CreateCollection<AstTabularPerspectiveTableReferenceNode>("Tables");
         }
 
-        [AstXNameBinding("TabularPerspectiveTableReference", PropertyRole.Definition, SchemaType.Child, false)]
+        [AstXNameBinding("Table", PropertyRole.Definition, SchemaType.Child, false)]
         public VulcanCollection<AstTabularPerspectiveTableReferenceNode> Tables
         {
             get { return _tables; }
@@ -61,7 +61,7 @@ namespace Ixvatro.Languages.Biml.Tabular
         {
             if (IsElement(child, "Tables", context))
             {
-                ParseCollection<AstTabularPerspectiveTableReferenceNode>(child, Tables, context, elementName => elementName == "TabularPerspectiveTableReference" ? new AstTabularPerspectiveTableReferenceNode(this) : null);
+                ParseCollection<AstTabularPerspectiveTableReferenceNode>(child, Tables, context, elementName => elementName == "Table" ? new AstTabularPerspectiveTableReferenceNode(this) : null);
                 return;
             }
 

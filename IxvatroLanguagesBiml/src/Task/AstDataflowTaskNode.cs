@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
@@ -10,7 +11,6 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
-using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
@@ -124,15 +124,16 @@ namespace Ixvatro.Languages.Biml.Task
         [AstXNameBinding("OdbcSource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstOdbcSourceNode))]
         [AstXNameBinding("RawFileDestination", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstRawFileDestinationNode))]
         [AstXNameBinding("RawFileSource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstRawFileSourceNode))]
-        [AstXNameBinding("ScriptComponentDestination", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstScriptComponentDestinationNode))]
-        [AstXNameBinding("ScriptComponentSource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstScriptComponentSourceNode))]
-        [AstXNameBinding("ScriptComponentTransformation", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstScriptComponentTransformationNode))]
         [AstXNameBinding("TeradataDestination", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTeradataDestinationNode))]
         [AstXNameBinding("TeradataSource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTeradataSourceNode))]
         [AstXNameBinding("Unpivot", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnpivotNode))]
         [AstXNameBinding("XmlSource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstXmlSourceNode))]
+        [AstXNameBinding("Aggregate", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAggregateNode))]
         [AstXNameBinding("OleDbDestination", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstOleDbDestinationNode))]
         [AstXNameBinding("RowCount", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstRowCountNode))]
+        [AstXNameBinding("ScriptComponentSource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstScriptComponentSourceNode))]
+        [AstXNameBinding("ScriptComponentTransformation", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstScriptComponentTransformationNode))]
+        [AstXNameBinding("ScriptComponentDestination", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstScriptComponentDestinationNode))]
         public VulcanCollection<AstTransformationNode> Transformations
         {
             get { return _transformations; }
@@ -250,12 +251,6 @@ namespace Ixvatro.Languages.Biml.Task
                     return new AstRawFileDestinationNode(this);
                 case "RawFileSource":
                     return new AstRawFileSourceNode(this);
-                case "ScriptComponentDestination":
-                    return new AstScriptComponentDestinationNode(this);
-                case "ScriptComponentSource":
-                    return new AstScriptComponentSourceNode(this);
-                case "ScriptComponentTransformation":
-                    return new AstScriptComponentTransformationNode(this);
                 case "TeradataDestination":
                     return new AstTeradataDestinationNode(this);
                 case "TeradataSource":
@@ -264,10 +259,18 @@ namespace Ixvatro.Languages.Biml.Task
                     return new AstUnpivotNode(this);
                 case "XmlSource":
                     return new AstXmlSourceNode(this);
+                case "Aggregate":
+                    return new AstAggregateNode(this);
                 case "OleDbDestination":
                     return new AstOleDbDestinationNode(this);
                 case "RowCount":
                     return new AstRowCountNode(this);
+                case "ScriptComponentSource":
+                    return new AstScriptComponentSourceNode(this);
+                case "ScriptComponentTransformation":
+                    return new AstScriptComponentTransformationNode(this);
+                case "ScriptComponentDestination":
+                    return new AstScriptComponentDestinationNode(this);
                 default:
                     return null;
             }

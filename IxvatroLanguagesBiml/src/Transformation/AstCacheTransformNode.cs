@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
@@ -10,7 +11,6 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
-using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
@@ -35,7 +35,7 @@ namespace Ixvatro.Languages.Biml.Transformation
     {
         private AstDataflowOutputPathNode _outputPath;
         private int _outputPathSetCount;
-        private AstConnectionBaseNode _connection;
+        private AstCacheConnectionNode _connection;
         private int _connectionSetCount;
         private bool _treatDuplicateKeysAsError;
         private int _treatDuplicateKeysAsErrorSetCount;
@@ -56,7 +56,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
-        public AstConnectionBaseNode Connection
+        public AstCacheConnectionNode Connection
         {
             get { return _connection; }
             set
@@ -75,7 +75,10 @@ namespace Ixvatro.Languages.Biml.Transformation
             set { SetValue(ref _treatDuplicateKeysAsError, value, "TreatDuplicateKeysAsError", ref _treatDuplicateKeysAsErrorSetCount); }
         }
 
-        [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false)]
+        [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDataflowColumnMappingNode))]
+        [AstXNameBinding("FuzzyGroupingColumnMapping", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFuzzyGroupingColumnMappingNode))]
+        [AstXNameBinding("FuzzyLookupColumnMapping", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFuzzyLookupColumnMappingNode))]
+        [AstXNameBinding("UnpivotColumn", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnpivotColumnNode))]
         public VulcanCollection<AstDataflowColumnMappingNode> Columns
         {
             get { return _columns; }
@@ -112,18 +115,35 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (IsElement(child, "Columns", context))
             {
-                ParseCollection<AstDataflowColumnMappingNode>(child, Columns, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
+                ParseCollection<AstDataflowColumnMappingNode>(child, Columns, context, CreateAstDataflowColumnMappingNodeItem);
                 return;
             }
 
             base.ParseChild(child, context);
         }
 
+        private AstDataflowColumnMappingNode CreateAstDataflowColumnMappingNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "Column":
+                    return new AstDataflowColumnMappingNode(this);
+                case "FuzzyGroupingColumnMapping":
+                    return new AstFuzzyGroupingColumnMappingNode(this);
+                case "FuzzyLookupColumnMapping":
+                    return new AstFuzzyLookupColumnMappingNode(this);
+                case "UnpivotColumn":
+                    return new AstUnpivotColumnNode(this);
+                default:
+                    return null;
+            }
+        }
+
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
         {
             if (propertyName == "Connection")
             {
-                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                AstCacheConnectionNode referenceValue = LookupReference<AstCacheConnectionNode>(symbolTable, value);
                 if (referenceValue != null)
                 {
                     Connection = referenceValue;

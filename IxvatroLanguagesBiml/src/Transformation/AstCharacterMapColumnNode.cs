@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
@@ -10,7 +11,6 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
-using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
@@ -33,10 +33,6 @@ namespace Ixvatro.Languages.Biml.Transformation
 {
     public partial class AstCharacterMapColumnNode : AstDataflowColumnMappingNode
     {
-        private string _sourceColumn;
-        private int _sourceColumnSetCount;
-        private string _targetColumn;
-        private int _targetColumnSetCount;
         private CharacterMappingOptions _operation = CharacterMappingOptions.None;
         private int _operationSetCount;
         private string _mappingType;
@@ -49,20 +45,6 @@ namespace Ixvatro.Languages.Biml.Transformation
             : base(parentItem)
         {
             _mappingOptions = new List<CharacterMappingOptions>();
-        }
-
-        [AstXNameBinding("SourceColumn", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string SourceColumn
-        {
-            get { return _sourceColumn; }
-            set { SetValue(ref _sourceColumn, value, "SourceColumn", ref _sourceColumnSetCount); }
-        }
-
-        [AstXNameBinding("TargetColumn", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string TargetColumn
-        {
-            get { return _targetColumn; }
-            set { SetValue(ref _targetColumn, value, "TargetColumn", ref _targetColumnSetCount); }
         }
 
         [AstXNameBinding("Operation", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -104,18 +86,6 @@ namespace Ixvatro.Languages.Biml.Transformation
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            if (attribute.Name == "SourceColumn")
-            {
-                ParseAttributeValue<string>(attribute, "SourceColumn", value => SourceColumn = value);
-                return;
-            }
-
-            if (attribute.Name == "TargetColumn")
-            {
-                ParseAttributeValue<string>(attribute, "TargetColumn", value => TargetColumn = value);
-                return;
-            }
-
             if (attribute.Name == "Operation")
             {
                 ParseAttributeValue<CharacterMappingOptions>(attribute, "Operation", value => Operation = value);
@@ -151,8 +121,6 @@ namespace Ixvatro.Languages.Biml.Transformation
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "SourceColumn", SourceColumn, null);
-            EmitAttribute(builder, "TargetColumn", TargetColumn, null);
             EmitAttribute(builder, "Operation", Operation, CharacterMappingOptions.None);
             EmitAttribute(builder, "MappingType", MappingType, null);
             EmitAttribute(builder, "ReplaceExisting", ReplaceExisting, default(bool));
@@ -192,8 +160,6 @@ namespace Ixvatro.Languages.Biml.Transformation
                 throw new ArgumentException("Provided target node is not of the correct type.");
             }
 
-            result.SourceColumn = SourceColumn;
-            result.TargetColumn = TargetColumn;
             result.Operation = Operation;
             result.MappingType = MappingType;
             result.ReplaceExisting = ReplaceExisting;
@@ -206,10 +172,6 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             switch (propertyName)
             {
-                case "SourceColumn":
-                    return SourceColumn;
-                case "TargetColumn":
-                    return TargetColumn;
                 case "Operation":
                     return Operation;
                 case "MappingType":
@@ -227,8 +189,6 @@ namespace Ixvatro.Languages.Biml.Transformation
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SourceColumn", SourceColumn, null);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TargetColumn", TargetColumn, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Operation", Operation, CharacterMappingOptions.None);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MappingType", MappingType, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ReplaceExisting", ReplaceExisting, default(bool));
@@ -243,9 +203,7 @@ namespace Ixvatro.Languages.Biml.Transformation
                 return false;
             }
 
-            return Equals(SourceColumn, node.SourceColumn)
-                && Equals(TargetColumn, node.TargetColumn)
-                && Equals(Operation, node.Operation)
+            return Equals(Operation, node.Operation)
                 && Equals(MappingType, node.MappingType)
                 && Equals(ReplaceExisting, node.ReplaceExisting)
                 && System.Linq.Enumerable.SequenceEqual(MappingOptions, node.MappingOptions);

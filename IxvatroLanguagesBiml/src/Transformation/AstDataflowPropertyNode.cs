@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
@@ -10,7 +11,6 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
-using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
@@ -54,6 +54,8 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _uITypeEditorSetCount;
         private string _value;
         private int _valueSetCount;
+        private string _propertyName;
+        private int _propertyNameSetCount;
 
         public AstDataflowPropertyNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -130,6 +132,13 @@ namespace Ixvatro.Languages.Biml.Transformation
             set { SetValue(ref _value, value, "Value", ref _valueSetCount); }
         }
 
+        [AstXNameBinding("PropertyName", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string PropertyName
+        {
+            get { return _propertyName; }
+            set { SetValue(ref _propertyName, value, "PropertyName", ref _propertyNameSetCount); }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstDataflowPropertyNode"; }
@@ -202,6 +211,12 @@ namespace Ixvatro.Languages.Biml.Transformation
                 return;
             }
 
+            if (attribute.Name == "PropertyName")
+            {
+                ParseAttributeValue<string>(attribute, "PropertyName", value => PropertyName = value);
+                return;
+            }
+
             base.ParseAttribute(attribute, context);
         }
 
@@ -218,6 +233,7 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "TypeConverter", TypeConverter, null);
             EmitAttribute(builder, "UITypeEditor", UITypeEditor, null);
             EmitAttribute(builder, "Value", Value, null);
+            EmitAttribute(builder, "PropertyName", PropertyName, null);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -246,6 +262,7 @@ namespace Ixvatro.Languages.Biml.Transformation
             result.TypeConverter = TypeConverter;
             result.UITypeEditor = UITypeEditor;
             result.Value = Value;
+            result.PropertyName = PropertyName;
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -273,6 +290,8 @@ namespace Ixvatro.Languages.Biml.Transformation
                     return UITypeEditor;
                 case "Value":
                     return Value;
+                case "PropertyName":
+                    return PropertyName;
                 default:
                     return base.GetPropertyValue(propertyName);
             }
@@ -292,6 +311,7 @@ namespace Ixvatro.Languages.Biml.Transformation
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TypeConverter", TypeConverter, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UITypeEditor", UITypeEditor, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Value", Value, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "PropertyName", PropertyName, null);
         }
 
         public override bool StructureEquals(object value)
@@ -311,7 +331,8 @@ namespace Ixvatro.Languages.Biml.Transformation
                 && Equals(TranslateValueToLineageId, node.TranslateValueToLineageId)
                 && Equals(TypeConverter, node.TypeConverter)
                 && Equals(UITypeEditor, node.UITypeEditor)
-                && Equals(Value, node.Value);
+                && Equals(Value, node.Value)
+                && Equals(PropertyName, node.PropertyName);
         }
     }
 }

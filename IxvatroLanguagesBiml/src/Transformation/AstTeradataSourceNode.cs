@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
@@ -10,7 +11,6 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
-using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
@@ -201,7 +201,10 @@ namespace Ixvatro.Languages.Biml.Transformation
             set { SetValue(ref _useExtendedStringColumnsAllocation, value, "UseExtendedStringColumnsAllocation", ref _useExtendedStringColumnsAllocationSetCount); }
         }
 
-        [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false)]
+        [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDataflowColumnMappingNode))]
+        [AstXNameBinding("FuzzyGroupingColumnMapping", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFuzzyGroupingColumnMappingNode))]
+        [AstXNameBinding("FuzzyLookupColumnMapping", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFuzzyLookupColumnMappingNode))]
+        [AstXNameBinding("UnpivotColumn", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnpivotColumnNode))]
         public VulcanCollection<AstDataflowColumnMappingNode> Columns
         {
             get { return _columns; }
@@ -304,7 +307,7 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (IsElement(child, "Columns", context))
             {
-                ParseCollection<AstDataflowColumnMappingNode>(child, Columns, context, elementName => elementName == "Column" ? new AstDataflowColumnMappingNode(this) : null);
+                ParseCollection<AstDataflowColumnMappingNode>(child, Columns, context, CreateAstDataflowColumnMappingNodeItem);
                 return;
             }
 
@@ -351,6 +354,23 @@ namespace Ixvatro.Languages.Biml.Transformation
                     return new AstVariableResourceNode(this);
                 case "VariablesResource":
                     return new AstVariablesResourceNode(this);
+                default:
+                    return null;
+            }
+        }
+
+        private AstDataflowColumnMappingNode CreateAstDataflowColumnMappingNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "Column":
+                    return new AstDataflowColumnMappingNode(this);
+                case "FuzzyGroupingColumnMapping":
+                    return new AstFuzzyGroupingColumnMappingNode(this);
+                case "FuzzyLookupColumnMapping":
+                    return new AstFuzzyLookupColumnMappingNode(this);
+                case "UnpivotColumn":
+                    return new AstUnpivotColumnNode(this);
                 default:
                     return null;
             }

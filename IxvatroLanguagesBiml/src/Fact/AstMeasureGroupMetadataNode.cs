@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
@@ -10,7 +11,6 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
-using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
@@ -31,99 +31,85 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Fact
 {
-    public partial class AstCubeDimensionRegularBindingNode : AstNode
+    public partial class AstMeasureGroupMetadataNode : AstNamedNode
     {
-        private AstAttributeNode _granularityAttribute;
-        private int _granularityAttributeSetCount;
+        private VulcanCollection<AstMeasureNode> _measures;
 
-        public AstCubeDimensionRegularBindingNode(IFrameworkItem parentItem)
+        public AstMeasureGroupMetadataNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _measures = CreateCollection<AstMeasureNode>("Measures");
         }
 
-        [AstXNameBinding("GranularityAttributeName", PropertyRole.Reference, SchemaType.Attribute, false)]
-        public AstAttributeNode GranularityAttribute
+        [AstXNameBinding("Measure", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstMeasureNode> Measures
         {
-            get { return _granularityAttribute; }
-            set
-            {
-                SetReference(ref _granularityAttribute, value, "GranularityAttribute", ref _granularityAttributeSetCount);
-                OnGranularityAttributeChanged();
-            }
+            get { return _measures; }
         }
-
-        partial void OnGranularityAttributeChanged();
 
         public static new string FriendlyTypeNameStatic
         {
-            get { return "AstCubeDimensionRegularBindingNode"; }
+            get { return "AstMeasureGroupMetadataNode"; }
         }
 
         public override string GetSchemaLocalName()
         {
-            return "CubeDimensionRegularBinding";
+            return "MeasureGroup";
         }
 
-        protected override void ParseAttribute(XAttribute attribute, ParserContext context)
+        protected override void ParseChild(XElement child, ParserContext context)
         {
-            if (attribute.Name == "GranularityAttributeName")
+            if (IsElement(child, "Measures", context))
             {
-                AddUnboundReference("GranularityAttribute", attribute, context);
+                ParseCollection<AstMeasureNode>(child, Measures, context, elementName => elementName == "Measure" ? new AstMeasureNode(this) : null);
                 return;
             }
 
-            base.ParseAttribute(attribute, context);
+            base.ParseChild(child, context);
         }
 
-        protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
         {
-            if (propertyName == "GranularityAttribute")
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Measures", Measures) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Measures.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_measures != null)
             {
-                AstAttributeNode referenceValue = LookupReference<AstAttributeNode>(symbolTable, value);
-                if (referenceValue != null)
+                foreach (AstMeasureNode item in _measures)
                 {
-                    GranularityAttribute = referenceValue;
-                    return true;
+                    list.Add(item);
                 }
             }
-
-            return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
-        }
-
-        [EditorBrowsable(EditorBrowsableState.Advanced)]
-        public override void ForceNull(string propertyName, int collectionIndex)
-        {
-            if (propertyName == "GranularityAttribute")
-            {
-                GranularityAttribute = null;
-            }
-
-            base.ForceNull(propertyName, collectionIndex);
-        }
-
-        protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
-        {
-            base.GetBimlAttributeFragment(builder);
-            EmitReferenceAttribute(builder, "GranularityAttributeName", GranularityAttribute);
+            return list;
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
         {
-            return new AstCubeDimensionRegularBindingNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+            return new AstMeasureGroupMetadataNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
         {
             base.DuplicateInto(targetItem, duplicateMapping);
-            var result = targetItem as AstCubeDimensionRegularBindingNode;
+            var result = targetItem as AstMeasureGroupMetadataNode;
             if (result == null)
             {
                 throw new ArgumentException("Provided target node is not of the correct type.");
             }
 
-            result.GranularityAttribute = DuplicateReference(GranularityAttribute, duplicateMapping);
+            DuplicateCollection(Measures, result.Measures, duplicateMapping);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -131,8 +117,8 @@ namespace Ixvatro.Languages.Biml.Fact
         {
             switch (propertyName)
             {
-                case "GranularityAttribute":
-                    return GranularityAttribute;
+                case "Measures":
+                    return Measures;
                 default:
                     return base.GetPropertyValue(propertyName);
             }
@@ -142,18 +128,18 @@ namespace Ixvatro.Languages.Biml.Fact
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
-            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "GranularityAttribute", GranularityAttribute);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Measures", Measures);
         }
 
         public override bool StructureEquals(object value)
         {
-            var node = value as AstCubeDimensionRegularBindingNode;
+            var node = value as AstMeasureGroupMetadataNode;
             if (node == null || !base.StructureEquals(value))
             {
                 return false;
             }
 
-            return ReferenceStructureEquals(GranularityAttribute, node.GranularityAttribute);
+            return CollectionStructureEquals(Measures, node.Measures);
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
@@ -10,11 +11,11 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
-using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Languages.Biml.Dimension;
+using Ixvatro.Languages.Biml.Fact;
 using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Languages.Biml.Layout;
 using Ixvatro.Languages.Biml.LogProvider;
@@ -25,33 +26,32 @@ using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
 using Ixvatro.Languages.Biml.Tabular;
-using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
 
-namespace Ixvatro.Languages.Biml.Fact
+namespace Ixvatro.Languages.Biml.Task
 {
-    public partial class AstCubeDimensionReferenceBindingNode : AstNode
+    public partial class AstStagingContainerTaskNode : AstContainerTaskBaseNode
     {
-        public AstCubeDimensionReferenceBindingNode(IFrameworkItem parentItem)
+        public AstStagingContainerTaskNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
         }
 
         public static new string FriendlyTypeNameStatic
         {
-            get { return "AstCubeDimensionReferenceBindingNode"; }
+            get { return "AstStagingContainerTaskNode"; }
         }
 
         public override string GetSchemaLocalName()
         {
-            return "CubeDimensionReferenceBinding";
+            return "StagingContainer";
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override IFrameworkItem DuplicateHusk(IFrameworkItem parentItem)
         {
-            return new AstCubeDimensionReferenceBindingNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
+            return new AstStagingContainerTaskNode(parentItem) { XmlMapping = { PropertyName = XmlMapping.PropertyName, XmlElementName = XmlMapping.XmlElementName } };
         }
     }
 }

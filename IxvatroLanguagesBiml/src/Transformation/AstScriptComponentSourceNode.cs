@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Linq;
+using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
 using Ixvatro.Flow.FlowFramework.Markup;
@@ -10,7 +11,6 @@ using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Utility.Collections;
 using Ixvatro.Utility.Common;
 using Ixvatro.Languages.Biml;
-using Ixvatro.Languages.Biml.AstExtensions;
 using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Languages.Biml.Cube;
 using Ixvatro.Languages.Biml.DataFactory;
@@ -26,10 +26,10 @@ using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Script;
 using Ixvatro.Languages.Biml.Table;
 using Ixvatro.Languages.Biml.Tabular;
-using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation.Destination;
 
-namespace Ixvatro.Languages.Biml.Task
+namespace Ixvatro.Languages.Biml.Transformation
 {
     public partial class AstScriptComponentSourceNode : AstSourceTransformationNode
     {
@@ -37,17 +37,17 @@ namespace Ixvatro.Languages.Biml.Task
         private int _materializedScriptProjectSetCount;
         private string _projectCoreName;
         private int _projectCoreNameSetCount;
-        private bool _readOnlyVariables;
-        private int _readOnlyVariablesSetCount;
-        private bool _readWriteVariables;
-        private int _readWriteVariablesSetCount;
+        private VulcanCollection<AstVariableResourceNode> _readOnlyVariables;
+        private VulcanCollection<AstVariableResourceNode> _readWriteVariables;
 
         public AstScriptComponentSourceNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _readOnlyVariables = CreateCollection<AstVariableResourceNode>("ReadOnlyVariables");
+            _readWriteVariables = CreateCollection<AstVariableResourceNode>("ReadWriteVariables");
         }
 
-        [AstXNameBinding("MaterializedScriptProjectName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        [AstXNameBinding("MaterializedScriptProjectName", PropertyRole.Reference, SchemaType.Attribute, true)]
         public AstComponentScriptProjectNode MaterializedScriptProject
         {
             get { return _materializedScriptProject; }
@@ -67,18 +67,16 @@ namespace Ixvatro.Languages.Biml.Task
             set { SetValue(ref _projectCoreName, value, "ProjectCoreName", ref _projectCoreNameSetCount); }
         }
 
-        [AstXNameBinding("ReadOnlyVariables", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool ReadOnlyVariables
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstVariableResourceNode> ReadOnlyVariables
         {
             get { return _readOnlyVariables; }
-            set { SetValue(ref _readOnlyVariables, value, "ReadOnlyVariables", ref _readOnlyVariablesSetCount); }
         }
 
-        [AstXNameBinding("ReadWriteVariables", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool ReadWriteVariables
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstVariableResourceNode> ReadWriteVariables
         {
             get { return _readWriteVariables; }
-            set { SetValue(ref _readWriteVariables, value, "ReadWriteVariables", ref _readWriteVariablesSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -105,19 +103,24 @@ namespace Ixvatro.Languages.Biml.Task
                 return;
             }
 
-            if (attribute.Name == "ReadOnlyVariables")
-            {
-                ParseAttributeValue<bool>(attribute, "ReadOnlyVariables", value => ReadOnlyVariables = value);
-                return;
-            }
-
-            if (attribute.Name == "ReadWriteVariables")
-            {
-                ParseAttributeValue<bool>(attribute, "ReadWriteVariables", value => ReadWriteVariables = value);
-                return;
-            }
-
             base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "ReadOnlyVariables", context))
+            {
+                ParseCollection<AstVariableResourceNode>(child, ReadOnlyVariables, context, elementName => elementName == "VariableInput" ? new AstVariableResourceNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "ReadWriteVariables", context))
+            {
+                ParseCollection<AstVariableResourceNode>(child, ReadWriteVariables, context, elementName => elementName == "VariableInput" ? new AstVariableResourceNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
         }
 
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
@@ -151,8 +154,49 @@ namespace Ixvatro.Languages.Biml.Task
             base.GetBimlAttributeFragment(builder);
             EmitReferenceAttribute(builder, "MaterializedScriptProjectName", MaterializedScriptProject);
             EmitAttribute(builder, "ProjectCoreName", ProjectCoreName, null);
-            EmitAttribute(builder, "ReadOnlyVariables", ReadOnlyVariables, default(bool));
-            EmitAttribute(builder, "ReadWriteVariables", ReadWriteVariables, default(bool));
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "ReadOnlyVariables", ReadOnlyVariables) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "ReadWriteVariables", ReadWriteVariables) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return ReadOnlyVariables.Count > 0 || ReadWriteVariables.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_readOnlyVariables != null)
+            {
+                foreach (AstVariableResourceNode item in _readOnlyVariables)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_readWriteVariables != null)
+            {
+                foreach (AstVariableResourceNode item in _readWriteVariables)
+                {
+                    list.Add(item);
+                }
+            }
+            return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (MaterializedScriptProject == null)
+            {
+                ReportRequired(validationReporter, "MaterializedScriptProject");
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -173,8 +217,8 @@ namespace Ixvatro.Languages.Biml.Task
 
             result.MaterializedScriptProject = DuplicateReference(MaterializedScriptProject, duplicateMapping);
             result.ProjectCoreName = ProjectCoreName;
-            result.ReadOnlyVariables = ReadOnlyVariables;
-            result.ReadWriteVariables = ReadWriteVariables;
+            DuplicateCollection(ReadOnlyVariables, result.ReadOnlyVariables, duplicateMapping);
+            DuplicateCollection(ReadWriteVariables, result.ReadWriteVariables, duplicateMapping);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -201,8 +245,8 @@ namespace Ixvatro.Languages.Biml.Task
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "MaterializedScriptProject", MaterializedScriptProject);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ProjectCoreName", ProjectCoreName, null);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ReadOnlyVariables", ReadOnlyVariables, default(bool));
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ReadWriteVariables", ReadWriteVariables, default(bool));
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ReadOnlyVariables", ReadOnlyVariables);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ReadWriteVariables", ReadWriteVariables);
         }
 
         public override bool StructureEquals(object value)
@@ -215,8 +259,8 @@ namespace Ixvatro.Languages.Biml.Task
 
             return ReferenceStructureEquals(MaterializedScriptProject, node.MaterializedScriptProject)
                 && Equals(ProjectCoreName, node.ProjectCoreName)
-                && Equals(ReadOnlyVariables, node.ReadOnlyVariables)
-                && Equals(ReadWriteVariables, node.ReadWriteVariables);
+                && CollectionStructureEquals(ReadOnlyVariables, node.ReadOnlyVariables)
+                && CollectionStructureEquals(ReadWriteVariables, node.ReadWriteVariables);
         }
     }
 }
