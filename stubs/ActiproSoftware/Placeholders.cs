@@ -8,4 +8,3 @@ namespace ActiproSoftware.Text.Outlining.Implementation { internal class Namespa
 namespace ActiproSoftware.Text.Parsing.Implementation { internal class NamespaceFixer { } }
 namespace ActiproSoftware.Text.Scopes { internal class NamespaceFixer { } }
 namespace ActiproSoftware.Text.Scopes.Implementation { internal class NamespaceFixer { } }
-namespace ActiproSoftware.Text.Tagging { internal class NamespaceFixer { } }

@@ -4,8 +4,12 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Collections.Generic;
+using System.Windows.Input;
 using ActiproSoftware.Text;
 using ActiproSoftware.Text.Implementation;
+using ActiproSoftware.Text.Tagging;
+using ActiproSoftware.Text.Tagging.Implementation;
 
 namespace ActiproSoftware.Windows.Controls.SyntaxEditor
 {
@@ -56,14 +60,78 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
         }
     }
 
+    public class EditorViewSelectionEventArgs : EventArgs
+    {
+        public EditorViewSelectionEventArgs(IEditorView view)
+        {
+            View = view;
+        }
+
+        public IEditorView View { get; private set; }
+    }
+
     /// <summary>
-    /// A view of the editor's document.
+    /// A view of a document's text.
     /// </summary>
-    public interface IEditorView
+    public interface ITextView
     {
         SyntaxEditor SyntaxEditor { get; }
 
+        /// <summary>
+        /// Returns an aggregator of the tags of type <typeparamref name="T"/> of the view's document.
+        /// </summary>
+        ITagAggregator<T> CreateTagAggregator<T>() where T : ITag;
+    }
+
+    /// <summary>
+    /// Where a point of a view lies in its document.
+    /// </summary>
+    public interface IHitTestResult
+    {
+        IEditorView View { get; }
+
+        ITextSnapshot Snapshot { get; }
+
+        int Offset { get; }
+
+        ITextSnapshotReader GetReader();
+    }
+
+    /// <summary>
+    /// Told about mouse input in the views of a language's documents.
+    /// </summary>
+    public interface IEditorViewMouseInputEventSink
+    {
+        void NotifyMouseDown(IEditorView view, MouseButtonEventArgs e);
+
+        void NotifyMouseEnter(IEditorView view, MouseEventArgs e);
+
+        void NotifyMouseHover(IEditorView view, MouseEventArgs e);
+
+        void NotifyMouseLeave(IEditorView view, MouseEventArgs e);
+
+        void NotifyMouseMove(IEditorView view, MouseEventArgs e);
+
+        void NotifyMouseUp(IEditorView view, MouseButtonEventArgs e);
+
+        void NotifyMouseWheel(IEditorView view, MouseWheelEventArgs e);
+    }
+
+    /// <summary>
+    /// A view of the editor's document.
+    /// </summary>
+    public interface IEditorView : ITextView
+    {
+        event EventHandler<EditorViewSelectionEventArgs> SelectionChanged;
+
         EditorViewSelection Selection { get; }
+
+        string SelectedText { get; }
+
+        /// <summary>
+        /// Gets the element that shows the view.
+        /// </summary>
+        FrameworkElement VisualElement { get; }
 
         /// <summary>
         /// Gets the view's IntelliPrompt (completion) access.
@@ -135,6 +203,17 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
             ActiveView = new EditorView(this);
             Document.TextChanged += OnDocumentTextChanged;
             TextBox.TextChanged += OnTextBoxTextChanged;
+            TextBox.PreviewMouseDown += (sender, e) => GetMouseInputEventSink()?.NotifyMouseDown(ActiveView, e);
+            TextBox.PreviewMouseUp += (sender, e) => GetMouseInputEventSink()?.NotifyMouseUp(ActiveView, e);
+            TextBox.MouseMove += (sender, e) => GetMouseInputEventSink()?.NotifyMouseMove(ActiveView, e);
+        }
+
+        /// <summary>
+        /// The mouse input sink registered on the document's language, if any.
+        /// </summary>
+        private IEditorViewMouseInputEventSink GetMouseInputEventSink()
+        {
+            return Document.Language == null ? null : Document.Language.GetService<IEditorViewMouseInputEventSink>();
         }
 
         /// <summary>
@@ -187,6 +266,16 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
         }
 
         /// <summary>
+        /// Returns where <paramref name="point"/> (relative to the view's element) lies in the document, or null when it
+        /// is outside the text.
+        /// </summary>
+        public IHitTestResult HitTest(Point point)
+        {
+            int offset = TextBox.GetCharacterIndexFromPoint(point, true);
+            return offset < 0 ? null : new HitTestResult(ActiveView, Document.CurrentSnapshot, offset);
+        }
+
+        /// <summary>
         /// Shows document changes made in code and raises DocumentTextChanged.
         /// </summary>
         private void OnDocumentTextChanged(object sender, TextSnapshotChangedEventArgs e)
@@ -212,6 +301,27 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
             DocumentTextChanged?.Invoke(this, new EditorSnapshotChangedEventArgs(e));
         }
 
+        private sealed class HitTestResult : IHitTestResult
+        {
+            public HitTestResult(IEditorView view, ITextSnapshot snapshot, int offset)
+            {
+                View = view;
+                Snapshot = snapshot;
+                Offset = offset;
+            }
+
+            public IEditorView View { get; private set; }
+
+            public ITextSnapshot Snapshot { get; private set; }
+
+            public int Offset { get; private set; }
+
+            public ITextSnapshotReader GetReader()
+            {
+                return Snapshot.GetReader(Offset);
+            }
+        }
+
         private sealed class EditorView : IEditorView
         {
             public EditorView(SyntaxEditor editor)
@@ -219,6 +329,24 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
                 SyntaxEditor = editor;
                 Selection = new EditorViewSelection(editor);
                 IntelliPrompt = new ViewIntelliPrompt(this);
+                editor.TextBox.SelectionChanged += (sender, e) => SelectionChanged?.Invoke(this, new EditorViewSelectionEventArgs(this));
+            }
+
+            public event EventHandler<EditorViewSelectionEventArgs> SelectionChanged;
+
+            public string SelectedText
+            {
+                get { return SyntaxEditor.TextBox.SelectedText; }
+            }
+
+            public FrameworkElement VisualElement
+            {
+                get { return SyntaxEditor.TextBox; }
+            }
+
+            public ITagAggregator<T> CreateTagAggregator<T>() where T : ITag
+            {
+                return SyntaxEditor.Document.CreateTagAggregator<T>();
             }
 
             public SyntaxEditor SyntaxEditor { get; private set; }

@@ -110,6 +110,15 @@ namespace ActiproSoftware.Text
         string GetSubstring(TextRange textRange);
 
         /// <summary>
+        /// The whole range of the snapshot.
+        /// </summary>
+        TextRange TextRange { get; }
+
+        ITextSnapshotReader GetReader(int offset);
+
+        ITextSnapshotReader GetReader(TextPosition position);
+
+        /// <summary>
         /// The word (letters, digits, underscore) around the offset, or the single other character at it.
         /// </summary>
         string GetWordText(int offset);
@@ -325,6 +334,21 @@ namespace ActiproSoftware.Text.Implementation
             int start = Math.Max(0, Math.Min(textRange.StartOffset, Length));
             int end = Math.Max(start, Math.Min(textRange.EndOffset, Length));
             return Text.Substring(start, end - start);
+        }
+
+        public TextRange TextRange
+        {
+            get { return new TextRange(0, Length); }
+        }
+
+        public ITextSnapshotReader GetReader(int offset)
+        {
+            return new TextSnapshotReader(this, offset);
+        }
+
+        public ITextSnapshotReader GetReader(TextPosition position)
+        {
+            return GetReader(PositionToOffset(position));
         }
 
         public string GetWordText(int offset)
