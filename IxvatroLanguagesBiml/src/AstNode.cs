@@ -295,7 +295,7 @@ namespace Ixvatro.Languages.Biml
 
         protected VulcanCollection<T> CreateCollection<T>(string propertyName)
         {
-            return new VulcanCollection<T> { ParentItem = this, PropertyName = propertyName };
+            return new VulcanCollection<T> { ParentItem = this, PropertyName = propertyName, IndexerPropertyName = typeof(INamedItem).IsAssignableFrom(typeof(T)) ? "Name" : null };
         }
 
         /// <summary>
