@@ -2,3 +2,4 @@
 namespace Ixvatro.Flow.FlowFramework.Schema { class NamespaceFixer { } }
 namespace Ixvatro.Modeling { class NamespaceFixer { } }
 namespace Ixvatro.Languages.Biml.Validators { class NamespaceFixer { } }
+namespace Ixvatro.Languages.Biml.AstExtensions { class NamespaceFixer { } }
