@@ -113,7 +113,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Tasks
                 foreach (var column in node.ColumnMappings)
                 {
                     sourceColumns.Append(column.SourceColumn + "\n");
-                    sourceColumnTypes.Append(column.SourceDataType.ToOleDbType().ToString() + "\n");
+                    sourceColumnTypes.Append(DataTypeConversion.ToOleDbType(column.SourceDataType).ToString() + "\n");
                     sourceColumnWidths.Append(column.SourceLength.ToString() + "\n");
                     sourceColumnPrecisions.Append(column.SourcePrecision.ToString() + "\n");
                     sourceColumnScales.Append(column.SourceScale.ToString() + "\n");
@@ -131,7 +131,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Tasks
                     }
                     else
                     {
-                        destinationColumnTypes.Append(column.TargetDataType.ToOleDbType().ToString() + "\n");
+                        destinationColumnTypes.Append(DataTypeConversion.ToOleDbType(column.TargetDataType).ToString() + "\n");
                         destinationColumnWidths.Append(column.TargetLength.ToString() + "\n");
                         destinationColumnPrecisions.Append(column.TargetPrecision.ToString() + "\n");
                         destinationColumnScales.Append(column.TargetScale.ToString() + "\n");
