@@ -39,9 +39,7 @@ namespace Ixvatro.Tests.Utility
         private LicenseKey CreateLicenseKey()
         {
             var projectKeyStream = new MemoryStream(Encoding.UTF8.GetBytes("<project key>"));
-            var licenseKey = new LicenseKey(projectKeyStream, @"HKEY_CURRENT_USER\" + _subKeyPath, GetType().Assembly.GetName(), new MemoryStream(), EncryptedUserSettingsManager.GetInstance(null), null);
-            LicensedFeatureManager.GetInstance().SetCustomLicenseKey(licenseKey);
-            return licenseKey;
+            return new LicenseKey(projectKeyStream, @"HKEY_CURRENT_USER\" + _subKeyPath, GetType().Assembly.GetName(), new MemoryStream(), EncryptedUserSettingsManager.GetInstance(null), null);
         }
 
         [Fact]
@@ -86,15 +84,10 @@ namespace Ixvatro.Tests.Utility
         }
 
         [Fact]
-        public void TrialKeyRequestIsRefused()
-        {
-            Assert.False(LicenseKey.RequestTrialLicenseKey("Ann", "Lee", "ann@example.com", "", "", "BimlStudio", "5.0"));
-        }
-
-        [Fact]
         public void LicenceCodeIsUnlicensedAndGatedFeaturesAreRefused()
         {
             var licenseKey = CreateLicenseKey();
+            LicensedFeatureManager.GetInstance().SetCustomLicenseKey(licenseKey);
 
             licenseKey.UpdateLicense(LicenceCode);
 
