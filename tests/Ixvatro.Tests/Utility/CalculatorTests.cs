@@ -7,21 +7,19 @@ namespace Ixvatro.Tests.Utility
     public class CalculatorTests
     {
         [Fact]
-        public void OperateAddsUnderBothNames()
+        public void OperateAdds()
         {
             var calculator = new Calculator<int>(default(Int32Calc));
 
             Assert.Equal(5, calculator.Operate(CalculatorOperation.Add, 2, 3, 0));
-            Assert.Equal(5, calculator.Operate(CalculatorOperation.Addition, 2, 3, 0));
         }
 
         [Fact]
-        public void OperateRoundsToTheArgumentDigitsUnderBothNames()
+        public void OperateRoundsToTheArgumentDigits()
         {
             var calculator = new Calculator<double>(default(DoubleCalc));
 
             Assert.Equal(2.35, calculator.Operate(CalculatorOperation.Round, 2.346, 0, 2), 10);
-            Assert.Equal(2.35, calculator.Operate(CalculatorOperation.ArithmeticRound, 2.346, 0, 2), 10);
         }
 
         [Fact]
