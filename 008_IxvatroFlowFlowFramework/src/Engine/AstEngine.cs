@@ -325,7 +325,8 @@ namespace Ixvatro.Flow.FlowFramework.Engine
                 // ParentAstNode never takes part in undo. Other properties are excluded by
                 // AstUndoIneligiblePropertyAttribute.
                 if (singletonAction.PropertyName.Equals("ParentAstNode")) return false;
-                PropertyInfo piInfo = singletonAction.FrameworkItem.GetType().GetProperty(singletonAction.PropertyName);
+                // A property that a derived node hides with a narrower type is named twice; either one carries the attribute.
+                PropertyInfo piInfo = singletonAction.FrameworkItem.GetType().GetProperties().First(property => property.Name == singletonAction.PropertyName);
                 return CustomAttributeProvider.Global.GetAttribute<AstUndoIneligiblePropertyAttribute>(piInfo, true).Count == 0;
             }
             // Actions that are not singleton actions, including collection actions, are always
