@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Ixvatro.Biml.CoreLowerer.Capabilities;
+using Ixvatro.Flow.FlowFramework;
 using Ixvatro.Flow.FlowFramework.Engine.IR;
 using Ixvatro.Flow.FlowFramework.Engine.Kernel;
 using Ixvatro.Languages.Biml;
@@ -46,7 +47,17 @@ namespace Ixvatro.Biml.CoreLowerer
 
             foreach (AstDatabaseNode databaseNode in rootNode.Databases.Where(item => item.Connection != null).ToList())
             {
-                rootNode.Packages.Add(LowerDatabase(rootNode, databaseNode));
+                // The server-level connection string comes from the connection's schema provider,
+                // which may not load here (OLE DB outside Windows): the database then gets no
+                // package, with a warning, and the compilation goes on.
+                try
+                {
+                    rootNode.Packages.Add(LowerDatabase(rootNode, databaseNode));
+                }
+                catch (Exception ex)
+                {
+                    RunnableContext?.ValidationReporter.Report(Name, databaseNode, Severity.Warning, "No package creates database {0}: {1}", databaseNode.Name, ex.Message);
+                }
             }
 
             foreach (AstTableNode tableNode in rootNode.Tables.Where(item => item.Connection != null).ToList())
