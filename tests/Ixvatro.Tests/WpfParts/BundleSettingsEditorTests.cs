@@ -18,7 +18,7 @@ namespace Ixvatro.Tests.WpfParts
         private const string Manifest =
             "<Bundle xmlns=\"http://schemas.ixvatro.com/Bundle.xsd\" MetadataModelName=\"Model\">" +
             "<SettingCategories><Category Name=\"Connection\"><Settings>" +
-            "<StringSetting Name=\"Server\">localhost</StringSetting>" +
+            "<StringSetting Name=\"Schema\">dbo</StringSetting>" +
             "<BooleanSetting Name=\"UseSsl\">false</BooleanSetting>" +
             "</Settings></Category></SettingCategories>" +
             "</Bundle>";
@@ -47,14 +47,14 @@ namespace Ixvatro.Tests.WpfParts
             browser.Load("http://WebComponentHost/FlexSettings.html");
 
             Assert.Contains("GlobalEnvironment.Settings.setInitialData([{\"Name\":\"Connection\",\"Collapsed\":false,\"Categories\":[],\"Settings\":[" +
-                "{\"Name\":\"Server\",\"DisplayName\":", browser.ExecutedScripts[0]);
-            Assert.Contains("\"Type\":\"string\",\"Value\":\"localhost\",\"Options\":null}", browser.ExecutedScripts[0]);
+                "{\"Name\":\"Schema\",\"DisplayName\":", browser.ExecutedScripts[0]);
+            Assert.Contains("\"Type\":\"string\",\"Value\":\"dbo\",\"Options\":null}", browser.ExecutedScripts[0]);
             Assert.Contains("\"Type\":\"boolean\",\"Value\":false,", browser.ExecutedScripts[0]);
             Assert.Equal("GlobalEnvironment.onHostInitialization();", browser.ExecutedScripts[browser.ExecutedScripts.Count - 1]);
 
-            browser.RaiseJavascriptEvent("GlobalEnvironment.Settings.model", "notifyServer", "{\"Name\":\"server\",\"Value\":\"db01\"}");
+            browser.RaiseJavascriptEvent("GlobalEnvironment.Settings.model", "notifyServer", "{\"Name\":\"schema\",\"Value\":\"stage\"}");
 
-            Assert.Equal("db01", ((BundleStringSetting)bundle.Settings[0]).Value);
+            Assert.Equal("stage", ((BundleStringSetting)bundle.Settings[0]).Value);
         }
     }
 }
