@@ -3,7 +3,7 @@ namespace Ixvatro.Utility.LicenseKeys
     using System.Runtime.Serialization;
 
     /// <summary>
-    /// One setting of a licensed feature, e.g. FeatureName "BimlFlex.bimlb", Key "FeatureMode",
+    /// One setting of a licensed feature, e.g. the bundle feature LicenseKey reads: Key "FeatureMode",
     /// Value "Licensed". Description is the text shown in the account's feature list.
     /// </summary>
     [DataContract]

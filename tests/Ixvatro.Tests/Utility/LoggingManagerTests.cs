@@ -13,7 +13,7 @@ namespace Ixvatro.Tests.Utility
         {
             var loggingManager = new LoggingManager(LoggingMode.List) { IsEnabled = true };
 
-            var start = loggingManager.LogStart(false, "Build", "project.mst");
+            var start = loggingManager.LogStart(false, "Build", "project.xml");
             loggingManager.Log("Build", "compiling");
             start.LogEnd();
 
