@@ -8,6 +8,16 @@ using Xunit;
 
 namespace Ixvatro.Tests.FlowFramework
 {
+    /// <summary>
+    /// The engine listens to the property changes of every node in the process, so its tests run
+    /// alone rather than beside tests that parse their own documents.
+    /// </summary>
+    [CollectionDefinition("AstEngine", DisableParallelization = true)]
+    public class AstEngineCollection
+    {
+    }
+
+    [Collection("AstEngine")]
     public class AstEngineTests
     {
         private const string SettingsNamespace = "http://schemas.ixvatro.com/Settings.xsd";
