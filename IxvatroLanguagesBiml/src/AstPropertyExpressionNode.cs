@@ -35,7 +35,7 @@ namespace Ixvatro.Languages.Biml
     {
         private string _externalProperty;
         private int _externalPropertySetCount;
-        private string _property;
+        private AstPropertyExpressionProperty _property;
         private int _propertySetCount;
         private string _expression;
         private int _expressionSetCount;
@@ -53,7 +53,7 @@ namespace Ixvatro.Languages.Biml
         }
 
         [AstXNameBinding("Property", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string Property
+        public AstPropertyExpressionProperty Property
         {
             get { return _property; }
             set { SetValue(ref _property, value, "Property", ref _propertySetCount); }
@@ -86,7 +86,7 @@ namespace Ixvatro.Languages.Biml
 
             if (attribute.Name == "Property")
             {
-                ParseAttributeValue<string>(attribute, "Property", value => Property = value);
+                ParseAttributeValue<string>(attribute, "Property", value => Property = new AstPropertyExpressionProperty(this, value));
                 return;
             }
 
@@ -115,7 +115,7 @@ namespace Ixvatro.Languages.Biml
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "ExternalProperty", ExternalProperty, null);
-            EmitAttribute(builder, "Property", Property, null);
+            EmitAttribute(builder, "Property", Property?.Name, null);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -135,7 +135,7 @@ namespace Ixvatro.Languages.Biml
             }
 
             result.ExternalProperty = ExternalProperty;
-            result.Property = Property;
+            result.Property = Property == null ? null : new AstPropertyExpressionProperty(result, Property.Name);
             result.Expression = Expression;
         }
 
@@ -160,7 +160,7 @@ namespace Ixvatro.Languages.Biml
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ExternalProperty", ExternalProperty, null);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Property", Property, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Property", Property?.Name, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Expression", Expression, null);
         }
 
@@ -173,7 +173,7 @@ namespace Ixvatro.Languages.Biml
             }
 
             return Equals(ExternalProperty, node.ExternalProperty)
-                && Equals(Property, node.Property)
+                && Equals(Property?.Name, node.Property?.Name)
                 && Equals(Expression, node.Expression);
         }
     }

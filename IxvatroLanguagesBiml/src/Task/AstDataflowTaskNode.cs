@@ -133,6 +133,8 @@ namespace Ixvatro.Languages.Biml.Task
         [AstXNameBinding("RowCount", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstRowCountNode))]
         [AstXNameBinding("ScriptComponentSource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstScriptComponentSourceNode))]
         [AstXNameBinding("ScriptComponentTransformation", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstScriptComponentTransformationNode))]
+        [AstXNameBinding("DerivedColumns", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDerivedColumnsNode))]
+        [AstXNameBinding("ConditionalSplit", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstConditionalSplitNode))]
         [AstXNameBinding("ScriptComponentDestination", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstScriptComponentDestinationNode))]
         public VulcanCollection<AstTransformationNode> Transformations
         {
@@ -213,6 +215,10 @@ namespace Ixvatro.Languages.Biml.Task
             {
                 case "OleDbSource":
                     return new AstOleDbSourceNode(this);
+                case "DerivedColumns":
+                    return new AstDerivedColumnsNode(this);
+                case "ConditionalSplit":
+                    return new AstConditionalSplitNode(this);
                 case "CharacterMap":
                     return new AstCharacterMapNode(this);
                 case "UnionAll":

@@ -33,16 +33,16 @@ namespace Ixvatro.Languages.Biml.Task
 {
     public abstract partial class AstForEachLoopNode : AstContainerTaskBaseNode
     {
-        private VulcanCollection<AstForEachVariableMappingNode> _variableMappings;
+        private VulcanCollection<AstVariableParameterMappingNode> _variableMappings;
 
         protected AstForEachLoopNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
-            _variableMappings = CreateCollection<AstForEachVariableMappingNode>("VariableMappings");
+            _variableMappings = CreateCollection<AstVariableParameterMappingNode>("VariableMappings");
         }
 
         [AstXNameBinding("VariableMapping", PropertyRole.Definition, SchemaType.Child, false)]
-        public VulcanCollection<AstForEachVariableMappingNode> VariableMappings
+        public VulcanCollection<AstVariableParameterMappingNode> VariableMappings
         {
             get { return _variableMappings; }
         }
@@ -56,7 +56,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (IsElement(child, "VariableMappings", context))
             {
-                ParseCollection<AstForEachVariableMappingNode>(child, VariableMappings, context, elementName => elementName == "VariableMapping" ? new AstForEachVariableMappingNode(this) : null);
+                ParseCollection<AstVariableParameterMappingNode>(child, VariableMappings, context, elementName => elementName == "VariableMapping" ? new AstVariableParameterMappingNode(this) : null);
                 return;
             }
 
@@ -80,7 +80,7 @@ namespace Ixvatro.Languages.Biml.Task
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
             if (_variableMappings != null)
             {
-                foreach (AstForEachVariableMappingNode item in _variableMappings)
+                foreach (AstVariableParameterMappingNode item in _variableMappings)
                 {
                     list.Add(item);
                 }

@@ -34,7 +34,7 @@ namespace Ixvatro.Languages.Biml.Task
     public partial class AstPackageConfigurationNode : AstNamedNode
     {
         private VulcanCollection<AstConfigurationValueNode> _configurationValues;
-        private AstConnectionBaseNode _connection;
+        private AstOleDbConnectionNode _connection;
         private int _connectionSetCount;
         private AstTaskResourceNode _target;
         private int _targetSetCount;
@@ -52,7 +52,7 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
-        public AstConnectionBaseNode Connection
+        public AstOleDbConnectionNode Connection
         {
             get { return _connection; }
             set
@@ -175,7 +175,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (propertyName == "Connection")
             {
-                AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
+                AstOleDbConnectionNode referenceValue = LookupReference<AstOleDbConnectionNode>(symbolTable, value);
                 if (referenceValue != null)
                 {
                     Connection = referenceValue;

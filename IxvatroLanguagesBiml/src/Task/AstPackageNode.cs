@@ -221,14 +221,14 @@ namespace Ixvatro.Languages.Biml.Task
         [AstXNameBinding("PackageFileName", PropertyRole.Definition, SchemaType.Attribute, false)]
         public string PackageFileName
         {
-            get { return _packageFileName; }
+            get { return _packageFileName ?? Name + ".dtsx"; }
             set { SetValue(ref _packageFileName, value, "PackageFileName", ref _packageFileNameSetCount); }
         }
 
         [AstXNameBinding("ProjectFileName", PropertyRole.Definition, SchemaType.Attribute, false)]
         public string ProjectFileName
         {
-            get { return _projectFileName; }
+            get { return _projectFileName ?? Name + ".dtproj"; }
             set { SetValue(ref _projectFileName, value, "ProjectFileName", ref _projectFileNameSetCount); }
         }
 
@@ -441,8 +441,8 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "SuppressConfigurationWarnings", SuppressConfigurationWarnings, default(bool));
             EmitAttribute(builder, "SsisPackageType", SsisPackageType, null);
             EmitAttribute(builder, "SsisVersionComments", SsisVersionComments, null);
-            EmitAttribute(builder, "PackageFileName", PackageFileName, null);
-            EmitAttribute(builder, "ProjectFileName", ProjectFileName, null);
+            EmitAttribute(builder, "PackageFileName", _packageFileName, null);
+            EmitAttribute(builder, "ProjectFileName", _projectFileName, null);
         }
 
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
@@ -528,8 +528,8 @@ namespace Ixvatro.Languages.Biml.Task
             result.SuppressConfigurationWarnings = SuppressConfigurationWarnings;
             result.SsisPackageType = SsisPackageType;
             result.SsisVersionComments = SsisVersionComments;
-            result.PackageFileName = PackageFileName;
-            result.ProjectFileName = ProjectFileName;
+            result._packageFileName = _packageFileName;
+            result._projectFileName = _projectFileName;
             DuplicateCollection(Connections, result.Connections, duplicateMapping);
             DuplicateCollection(PackageConfigurations, result.PackageConfigurations, duplicateMapping);
             DuplicateCollection(RelatedFiles, result.RelatedFiles, duplicateMapping);

@@ -34,8 +34,6 @@ namespace Ixvatro.Languages.Biml.Transformation
 {
     public partial class AstDataflowColumnOverrideNode : AstDataflowColumnNode
     {
-        private int _codePage;
-        private int _codePageSetCount;
         private int _comparisonFlags;
         private int _comparisonFlagsSetCount;
         private string _description;
@@ -48,14 +46,8 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _isErrorRowDispositionExplicitlySetSetCount;
         private bool _isTruncationRowDispositionExplicitlySet;
         private int _isTruncationRowDispositionExplicitlySetSetCount;
-        private int _length;
-        private int _lengthSetCount;
         private string _outputAlias;
         private int _outputAliasSetCount;
-        private int _precision;
-        private int _precisionSetCount;
-        private int _scale;
-        private int _scaleSetCount;
         private int _sortKeyPosition;
         private int _sortKeyPositionSetCount;
         private int _specialFlags;
@@ -70,13 +62,6 @@ namespace Ixvatro.Languages.Biml.Transformation
             : base(parentItem)
         {
             _properties = CreateCollection<AstDataflowPropertyNode>("Properties");
-        }
-
-        [AstXNameBinding("CodePage", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public int CodePage
-        {
-            get { return _codePage; }
-            set { SetValue(ref _codePage, value, "CodePage", ref _codePageSetCount); }
         }
 
         [AstXNameBinding("ComparisonFlags", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -121,32 +106,11 @@ namespace Ixvatro.Languages.Biml.Transformation
             set { SetValue(ref _isTruncationRowDispositionExplicitlySet, value, "IsTruncationRowDispositionExplicitlySet", ref _isTruncationRowDispositionExplicitlySetSetCount); }
         }
 
-        [AstXNameBinding("Length", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public int Length
-        {
-            get { return _length; }
-            set { SetValue(ref _length, value, "Length", ref _lengthSetCount); }
-        }
-
         [AstXNameBinding("OutputAlias", PropertyRole.Definition, SchemaType.Attribute, false)]
         public string OutputAlias
         {
             get { return _outputAlias; }
             set { SetValue(ref _outputAlias, value, "OutputAlias", ref _outputAliasSetCount); }
-        }
-
-        [AstXNameBinding("Precision", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public int Precision
-        {
-            get { return _precision; }
-            set { SetValue(ref _precision, value, "Precision", ref _precisionSetCount); }
-        }
-
-        [AstXNameBinding("Scale", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public int Scale
-        {
-            get { return _scale; }
-            set { SetValue(ref _scale, value, "Scale", ref _scaleSetCount); }
         }
 
         [AstXNameBinding("SortKeyPosition", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -195,12 +159,6 @@ namespace Ixvatro.Languages.Biml.Transformation
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            if (attribute.Name == "CodePage")
-            {
-                ParseAttributeValue<int>(attribute, "CodePage", value => CodePage = value);
-                return;
-            }
-
             if (attribute.Name == "ComparisonFlags")
             {
                 ParseAttributeValue<int>(attribute, "ComparisonFlags", value => ComparisonFlags = value);
@@ -237,27 +195,9 @@ namespace Ixvatro.Languages.Biml.Transformation
                 return;
             }
 
-            if (attribute.Name == "Length")
-            {
-                ParseAttributeValue<int>(attribute, "Length", value => Length = value);
-                return;
-            }
-
             if (attribute.Name == "OutputAlias")
             {
                 ParseAttributeValue<string>(attribute, "OutputAlias", value => OutputAlias = value);
-                return;
-            }
-
-            if (attribute.Name == "Precision")
-            {
-                ParseAttributeValue<int>(attribute, "Precision", value => Precision = value);
-                return;
-            }
-
-            if (attribute.Name == "Scale")
-            {
-                ParseAttributeValue<int>(attribute, "Scale", value => Scale = value);
                 return;
             }
 
@@ -302,17 +242,13 @@ namespace Ixvatro.Languages.Biml.Transformation
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "CodePage", CodePage, default(int));
             EmitAttribute(builder, "ComparisonFlags", ComparisonFlags, default(int));
             EmitAttribute(builder, "Description", Description, null);
             EmitAttribute(builder, "ErrorOrTruncationOperation", ErrorOrTruncationOperation, null);
             EmitAttribute(builder, "ErrorRowDisposition", ErrorRowDisposition, default(ErrorRowDisposition));
             EmitAttribute(builder, "IsErrorRowDispositionExplicitlySet", IsErrorRowDispositionExplicitlySet, default(bool));
             EmitAttribute(builder, "IsTruncationRowDispositionExplicitlySet", IsTruncationRowDispositionExplicitlySet, default(bool));
-            EmitAttribute(builder, "Length", Length, default(int));
             EmitAttribute(builder, "OutputAlias", OutputAlias, null);
-            EmitAttribute(builder, "Precision", Precision, default(int));
-            EmitAttribute(builder, "Scale", Scale, default(int));
             EmitAttribute(builder, "SortKeyPosition", SortKeyPosition, default(int));
             EmitAttribute(builder, "SpecialFlags", SpecialFlags, default(int));
             EmitAttribute(builder, "TruncationRowDisposition", TruncationRowDisposition, default(TruncationRowDisposition));
@@ -360,17 +296,13 @@ namespace Ixvatro.Languages.Biml.Transformation
                 throw new ArgumentException("Provided target node is not of the correct type.");
             }
 
-            result.CodePage = CodePage;
             result.ComparisonFlags = ComparisonFlags;
             result.Description = Description;
             result.ErrorOrTruncationOperation = ErrorOrTruncationOperation;
             result.ErrorRowDisposition = ErrorRowDisposition;
             result.IsErrorRowDispositionExplicitlySet = IsErrorRowDispositionExplicitlySet;
             result.IsTruncationRowDispositionExplicitlySet = IsTruncationRowDispositionExplicitlySet;
-            result.Length = Length;
             result.OutputAlias = OutputAlias;
-            result.Precision = Precision;
-            result.Scale = Scale;
             result.SortKeyPosition = SortKeyPosition;
             result.SpecialFlags = SpecialFlags;
             result.TruncationRowDisposition = TruncationRowDisposition;
@@ -383,8 +315,6 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             switch (propertyName)
             {
-                case "CodePage":
-                    return CodePage;
                 case "ComparisonFlags":
                     return ComparisonFlags;
                 case "Description":
@@ -397,14 +327,8 @@ namespace Ixvatro.Languages.Biml.Transformation
                     return IsErrorRowDispositionExplicitlySet;
                 case "IsTruncationRowDispositionExplicitlySet":
                     return IsTruncationRowDispositionExplicitlySet;
-                case "Length":
-                    return Length;
                 case "OutputAlias":
                     return OutputAlias;
-                case "Precision":
-                    return Precision;
-                case "Scale":
-                    return Scale;
                 case "SortKeyPosition":
                     return SortKeyPosition;
                 case "SpecialFlags":
@@ -424,17 +348,13 @@ namespace Ixvatro.Languages.Biml.Transformation
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CodePage", CodePage, default(int));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ComparisonFlags", ComparisonFlags, default(int));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Description", Description, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ErrorOrTruncationOperation", ErrorOrTruncationOperation, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ErrorRowDisposition", ErrorRowDisposition, default(ErrorRowDisposition));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IsErrorRowDispositionExplicitlySet", IsErrorRowDispositionExplicitlySet, default(bool));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IsTruncationRowDispositionExplicitlySet", IsTruncationRowDispositionExplicitlySet, default(bool));
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Length", Length, default(int));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "OutputAlias", OutputAlias, null);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Precision", Precision, default(int));
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Scale", Scale, default(int));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SortKeyPosition", SortKeyPosition, default(int));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SpecialFlags", SpecialFlags, default(int));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TruncationRowDisposition", TruncationRowDisposition, default(TruncationRowDisposition));
@@ -450,17 +370,13 @@ namespace Ixvatro.Languages.Biml.Transformation
                 return false;
             }
 
-            return Equals(CodePage, node.CodePage)
-                && Equals(ComparisonFlags, node.ComparisonFlags)
+            return Equals(ComparisonFlags, node.ComparisonFlags)
                 && Equals(Description, node.Description)
                 && Equals(ErrorOrTruncationOperation, node.ErrorOrTruncationOperation)
                 && Equals(ErrorRowDisposition, node.ErrorRowDisposition)
                 && Equals(IsErrorRowDispositionExplicitlySet, node.IsErrorRowDispositionExplicitlySet)
                 && Equals(IsTruncationRowDispositionExplicitlySet, node.IsTruncationRowDispositionExplicitlySet)
-                && Equals(Length, node.Length)
                 && Equals(OutputAlias, node.OutputAlias)
-                && Equals(Precision, node.Precision)
-                && Equals(Scale, node.Scale)
                 && Equals(SortKeyPosition, node.SortKeyPosition)
                 && Equals(SpecialFlags, node.SpecialFlags)
                 && Equals(TruncationRowDisposition, node.TruncationRowDisposition)

@@ -29,7 +29,7 @@ using Ixvatro.Languages.Biml.Tabular;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation.Destination;
 
-namespace Ixvatro.Languages.Biml.Transformation
+namespace Ixvatro.Languages.Biml.Transformation.Destination
 {
     public partial class AstRawFileDestinationNode : AstSingleInTransformationNode
     {
