@@ -39,13 +39,13 @@ namespace Ixvatro.Languages.Biml.Task
         private int _blobDirectorySetCount;
         private AstConnectionBaseNode _connection;
         private int _connectionSetCount;
-        private string _endTimeRange;
+        private DateTime _endTimeRange;
         private int _endTimeRangeSetCount;
         private string _fileFilter;
         private int _fileFilterSetCount;
         private string _localDirectory;
         private int _localDirectorySetCount;
-        private string _startTimeRange;
+        private DateTime _startTimeRange;
         private int _startTimeRangeSetCount;
 
         public AstAzureBlobDownloadTaskNode(IFrameworkItem parentItem)
@@ -81,7 +81,7 @@ namespace Ixvatro.Languages.Biml.Task
         partial void OnConnectionChanged();
 
         [AstXNameBinding("EndTimeRange", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string EndTimeRange
+        public DateTime EndTimeRange
         {
             get { return _endTimeRange; }
             set { SetValue(ref _endTimeRange, value, "EndTimeRange", ref _endTimeRangeSetCount); }
@@ -102,7 +102,7 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [AstXNameBinding("StartTimeRange", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string StartTimeRange
+        public DateTime StartTimeRange
         {
             get { return _startTimeRange; }
             set { SetValue(ref _startTimeRange, value, "StartTimeRange", ref _startTimeRangeSetCount); }
@@ -140,7 +140,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "EndTimeRange")
             {
-                ParseAttributeValue<string>(attribute, "EndTimeRange", value => EndTimeRange = value);
+                ParseAttributeValue<DateTime>(attribute, "EndTimeRange", value => EndTimeRange = value);
                 return;
             }
 
@@ -158,7 +158,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "StartTimeRange")
             {
-                ParseAttributeValue<string>(attribute, "StartTimeRange", value => StartTimeRange = value);
+                ParseAttributeValue<DateTime>(attribute, "StartTimeRange", value => StartTimeRange = value);
                 return;
             }
 
@@ -197,10 +197,10 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "BlobContainer", BlobContainer, null);
             EmitAttribute(builder, "BlobDirectory", BlobDirectory, null);
             EmitReferenceAttribute(builder, "ConnectionName", Connection);
-            EmitAttribute(builder, "EndTimeRange", EndTimeRange, null);
+            EmitAttribute(builder, "EndTimeRange", EndTimeRange, default(DateTime));
             EmitAttribute(builder, "FileFilter", FileFilter, null);
             EmitAttribute(builder, "LocalDirectory", LocalDirectory, null);
-            EmitAttribute(builder, "StartTimeRange", StartTimeRange, null);
+            EmitAttribute(builder, "StartTimeRange", StartTimeRange, default(DateTime));
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -259,10 +259,10 @@ namespace Ixvatro.Languages.Biml.Task
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BlobContainer", BlobContainer, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BlobDirectory", BlobDirectory, null);
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EndTimeRange", EndTimeRange, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EndTimeRange", EndTimeRange, default(DateTime));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FileFilter", FileFilter, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "LocalDirectory", LocalDirectory, null);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "StartTimeRange", StartTimeRange, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "StartTimeRange", StartTimeRange, default(DateTime));
         }
 
         public override bool StructureEquals(object value)

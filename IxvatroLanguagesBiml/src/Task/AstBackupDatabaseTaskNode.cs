@@ -49,7 +49,7 @@ namespace Ixvatro.Languages.Biml.Task
         private int _copyOnlyBackupSetCount;
         private MaintenancePlanDatabaseSelectionMode _databaseSelectionMode;
         private int _databaseSelectionModeSetCount;
-        private string _expireDate;
+        private DateTime _expireDate;
         private int _expireDateSetCount;
         private bool _ignoreDatabasesInNotOnlineState;
         private int _ignoreDatabasesInNotOnlineStateSetCount;
@@ -134,7 +134,7 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [AstXNameBinding("ExpireDate", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string ExpireDate
+        public DateTime ExpireDate
         {
             get { return _expireDate; }
             set { SetValue(ref _expireDate, value, "ExpireDate", ref _expireDateSetCount); }
@@ -249,7 +249,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "ExpireDate")
             {
-                ParseAttributeValue<string>(attribute, "ExpireDate", value => ExpireDate = value);
+                ParseAttributeValue<DateTime>(attribute, "ExpireDate", value => ExpireDate = value);
                 return;
             }
 
@@ -340,7 +340,7 @@ namespace Ixvatro.Languages.Biml.Task
             EmitReferenceAttribute(builder, "ConnectionName", Connection);
             EmitAttribute(builder, "CopyOnlyBackup", CopyOnlyBackup, default(bool));
             EmitAttribute(builder, "DatabaseSelectionMode", DatabaseSelectionMode, default(MaintenancePlanDatabaseSelectionMode));
-            EmitAttribute(builder, "ExpireDate", ExpireDate, null);
+            EmitAttribute(builder, "ExpireDate", ExpireDate, default(DateTime));
             EmitAttribute(builder, "IgnoreDatabasesInNotOnlineState", IgnoreDatabasesInNotOnlineState, default(bool));
             EmitAttribute(builder, "IgnoreReplicaType", IgnoreReplicaType, null);
             EmitAttribute(builder, "RetainDays", RetainDays, default(int));
@@ -457,7 +457,7 @@ namespace Ixvatro.Languages.Biml.Task
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopyOnlyBackup", CopyOnlyBackup, default(bool));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DatabaseSelectionMode", DatabaseSelectionMode, default(MaintenancePlanDatabaseSelectionMode));
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ExpireDate", ExpireDate, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ExpireDate", ExpireDate, default(DateTime));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IgnoreDatabasesInNotOnlineState", IgnoreDatabasesInNotOnlineState, default(bool));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IgnoreReplicaType", IgnoreReplicaType, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "RetainDays", RetainDays, default(int));

@@ -41,7 +41,7 @@ namespace Ixvatro.Languages.Biml.Task
         private int _codePageSetCount;
         private AstConnectionBaseNode _connection;
         private int _connectionSetCount;
-        private string _dataFileType;
+        private BulkInsertTaskDataFileType _dataFileType;
         private int _dataFileTypeSetCount;
         private AstTaskResourceNode _destination;
         private int _destinationSetCount;
@@ -65,7 +65,7 @@ namespace Ixvatro.Languages.Biml.Task
         private int _sortedDataSetCount;
         private AstTaskResourceNode _source;
         private int _sourceSetCount;
-        private string _tableLock;
+        private bool _tableLock;
         private int _tableLockSetCount;
         private int _maximumErrors;
         private int _maximumErrorsSetCount;
@@ -110,7 +110,7 @@ namespace Ixvatro.Languages.Biml.Task
         partial void OnConnectionChanged();
 
         [AstXNameBinding("DataFileType", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string DataFileType
+        public BulkInsertTaskDataFileType DataFileType
         {
             get { return _dataFileType; }
             set { SetValue(ref _dataFileType, value, "DataFileType", ref _dataFileTypeSetCount); }
@@ -245,7 +245,7 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [AstXNameBinding("TableLock", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string TableLock
+        public bool TableLock
         {
             get { return _tableLock; }
             set { SetValue(ref _tableLock, value, "TableLock", ref _tableLockSetCount); }
@@ -296,7 +296,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "DataFileType")
             {
-                ParseAttributeValue<string>(attribute, "DataFileType", value => DataFileType = value);
+                ParseAttributeValue<BulkInsertTaskDataFileType>(attribute, "DataFileType", value => DataFileType = value);
                 return;
             }
 
@@ -350,7 +350,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "TableLock")
             {
-                ParseAttributeValue<string>(attribute, "TableLock", value => TableLock = value);
+                ParseAttributeValue<bool>(attribute, "TableLock", value => TableLock = value);
                 return;
             }
 
@@ -464,7 +464,7 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "CheckConstraints", CheckConstraints, default(bool));
             EmitAttribute(builder, "CodePage", CodePage, default(int));
             EmitReferenceAttribute(builder, "ConnectionName", Connection);
-            EmitAttribute(builder, "DataFileType", DataFileType, null);
+            EmitAttribute(builder, "DataFileType", DataFileType, default(BulkInsertTaskDataFileType));
             EmitAttribute(builder, "FieldTerminator", FieldTerminator, null);
             EmitAttribute(builder, "FireTriggers", FireTriggers, default(bool));
             EmitAttribute(builder, "FirstRow", FirstRow, default(int));
@@ -473,7 +473,7 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "LastRow", LastRow, default(int));
             EmitAttribute(builder, "RowTerminator", RowTerminator, null);
             EmitAttribute(builder, "SortedData", SortedData, null);
-            EmitAttribute(builder, "TableLock", TableLock, null);
+            EmitAttribute(builder, "TableLock", TableLock, default(bool));
             EmitAttribute(builder, "MaximumErrors", MaximumErrors, default(int));
         }
 
@@ -599,7 +599,7 @@ namespace Ixvatro.Languages.Biml.Task
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CheckConstraints", CheckConstraints, default(bool));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CodePage", CodePage, default(int));
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DataFileType", DataFileType, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DataFileType", DataFileType, default(BulkInsertTaskDataFileType));
             AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Destination", Destination);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FieldTerminator", FieldTerminator, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FireTriggers", FireTriggers, default(bool));
@@ -611,7 +611,7 @@ namespace Ixvatro.Languages.Biml.Task
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "RowTerminator", RowTerminator, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SortedData", SortedData, null);
             AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Source", Source);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TableLock", TableLock, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TableLock", TableLock, default(bool));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MaximumErrors", MaximumErrors, default(int));
         }
 

@@ -43,7 +43,7 @@ namespace Ixvatro.Languages.Biml.Task
         private int _changeDetectionTimeoutSetCount;
         private AstConnectionBaseNode _connection;
         private int _connectionSetCount;
-        private string _controlOperation;
+        private CdcControlOperation _controlOperation;
         private int _controlOperationSetCount;
         private AstConnectionBaseNode _stateConnection;
         private int _stateConnectionSetCount;
@@ -103,7 +103,7 @@ namespace Ixvatro.Languages.Biml.Task
         partial void OnConnectionChanged();
 
         [AstXNameBinding("ControlOperation", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string ControlOperation
+        public CdcControlOperation ControlOperation
         {
             get { return _controlOperation; }
             set { SetValue(ref _controlOperation, value, "ControlOperation", ref _controlOperationSetCount); }
@@ -217,7 +217,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "ControlOperation")
             {
-                ParseAttributeValue<string>(attribute, "ControlOperation", value => ControlOperation = value);
+                ParseAttributeValue<CdcControlOperation>(attribute, "ControlOperation", value => ControlOperation = value);
                 return;
             }
 
@@ -368,7 +368,7 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "ChangeDetectionRetryInterval", ChangeDetectionRetryInterval, default(int));
             EmitAttribute(builder, "ChangeDetectionTimeout", ChangeDetectionTimeout, default(int));
             EmitReferenceAttribute(builder, "ConnectionName", Connection);
-            EmitAttribute(builder, "ControlOperation", ControlOperation, null);
+            EmitAttribute(builder, "ControlOperation", ControlOperation, default(CdcControlOperation));
             EmitReferenceAttribute(builder, "StateConnectionName", StateConnection);
             EmitAttribute(builder, "StateName", StateName, null);
             EmitReferenceAttribute(builder, "StateVariableName", StateVariable);
@@ -467,7 +467,7 @@ namespace Ixvatro.Languages.Biml.Task
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ChangeDetectionRetryInterval", ChangeDetectionRetryInterval, default(int));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ChangeDetectionTimeout", ChangeDetectionTimeout, default(int));
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ControlOperation", ControlOperation, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ControlOperation", ControlOperation, default(CdcControlOperation));
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "StateConnection", StateConnection);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "StateName", StateName, null);
             AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "StateTable", StateTable);

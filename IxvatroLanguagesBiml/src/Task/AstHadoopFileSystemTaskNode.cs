@@ -43,7 +43,7 @@ namespace Ixvatro.Languages.Biml.Task
         private int _hadoopConnectionSetCount;
         private bool _isRecursive;
         private int _isRecursiveSetCount;
-        private string _operation;
+        private HadoopFileSystemOperationType _operation;
         private int _operationSetCount;
         private bool _overwriteDestination;
         private int _overwriteDestinationSetCount;
@@ -107,7 +107,7 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [AstXNameBinding("Operation", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string Operation
+        public HadoopFileSystemOperationType Operation
         {
             get { return _operation; }
             set { SetValue(ref _operation, value, "Operation", ref _operationSetCount); }
@@ -190,7 +190,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "Operation")
             {
-                ParseAttributeValue<string>(attribute, "Operation", value => Operation = value);
+                ParseAttributeValue<HadoopFileSystemOperationType>(attribute, "Operation", value => Operation = value);
                 return;
             }
 
@@ -270,7 +270,7 @@ namespace Ixvatro.Languages.Biml.Task
             EmitReferenceAttribute(builder, "FileConnectionName", FileConnection);
             EmitReferenceAttribute(builder, "HadoopConnectionName", HadoopConnection);
             EmitAttribute(builder, "IsRecursive", IsRecursive, default(bool));
-            EmitAttribute(builder, "Operation", Operation, null);
+            EmitAttribute(builder, "Operation", Operation, default(HadoopFileSystemOperationType));
             EmitAttribute(builder, "OverwriteDestination", OverwriteDestination, default(bool));
             EmitAttribute(builder, "SourceFilePath", SourceFilePath, null);
             EmitAttribute(builder, "SourceHadoopFileType", SourceHadoopFileType, null);
@@ -344,7 +344,7 @@ namespace Ixvatro.Languages.Biml.Task
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "FileConnection", FileConnection);
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "HadoopConnection", HadoopConnection);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IsRecursive", IsRecursive, default(bool));
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Operation", Operation, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Operation", Operation, default(HadoopFileSystemOperationType));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "OverwriteDestination", OverwriteDestination, default(bool));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SourceFilePath", SourceFilePath, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SourceHadoopFileType", SourceHadoopFileType, null);

@@ -41,7 +41,7 @@ namespace Ixvatro.Languages.Biml.Task
         private int _deleteFromAllBricksSetCount;
         private string _fileResource;
         private int _fileResourceSetCount;
-        private string _fileTypeSelected;
+        private MaintenanceCleanupTaskFileType _fileTypeSelected;
         private int _fileTypeSelectedSetCount;
         private TimeUnit _olderThanTimeUnitType = TimeUnit.Week;
         private int _olderThanTimeUnitTypeSetCount;
@@ -90,7 +90,7 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [AstXNameBinding("FileTypeSelected", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string FileTypeSelected
+        public MaintenanceCleanupTaskFileType FileTypeSelected
         {
             get { return _fileTypeSelected; }
             set { SetValue(ref _fileTypeSelected, value, "FileTypeSelected", ref _fileTypeSelectedSetCount); }
@@ -155,7 +155,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "FileTypeSelected")
             {
-                ParseAttributeValue<string>(attribute, "FileTypeSelected", value => FileTypeSelected = value);
+                ParseAttributeValue<MaintenanceCleanupTaskFileType>(attribute, "FileTypeSelected", value => FileTypeSelected = value);
                 return;
             }
 
@@ -213,7 +213,7 @@ namespace Ixvatro.Languages.Biml.Task
             EmitReferenceAttribute(builder, "ConnectionName", Connection);
             EmitAttribute(builder, "DeleteFromAllBricks", DeleteFromAllBricks, default(bool));
             EmitAttribute(builder, "FileResource", FileResource, null);
-            EmitAttribute(builder, "FileTypeSelected", FileTypeSelected, null);
+            EmitAttribute(builder, "FileTypeSelected", FileTypeSelected, default(MaintenanceCleanupTaskFileType));
             EmitAttribute(builder, "OlderThanTimeUnitType", OlderThanTimeUnitType, TimeUnit.Week);
             EmitAttribute(builder, "OlderThanTimeUnits", OlderThanTimeUnits, default(int));
             EmitAttribute(builder, "ServerVersion", ServerVersion, default(int));
@@ -279,7 +279,7 @@ namespace Ixvatro.Languages.Biml.Task
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DeleteFromAllBricks", DeleteFromAllBricks, default(bool));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FileResource", FileResource, null);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FileTypeSelected", FileTypeSelected, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FileTypeSelected", FileTypeSelected, default(MaintenanceCleanupTaskFileType));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "OlderThanTimeUnitType", OlderThanTimeUnitType, TimeUnit.Week);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "OlderThanTimeUnits", OlderThanTimeUnits, default(int));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ServerVersion", ServerVersion, default(int));

@@ -33,7 +33,7 @@ namespace Ixvatro.Languages.Biml.Task
 {
     public partial class AstManualDatabaseBackupDestinationNode : AstNode
     {
-        private string _existingBackupsAction;
+        private BackupDatabaseTaskBackupFilesExist _existingBackupsAction;
         private int _existingBackupsActionSetCount;
         private VulcanCollection<AstManualDatabaseBackupDestinationItemNode> _destinations;
 
@@ -44,7 +44,7 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [AstXNameBinding("ExistingBackupsAction", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string ExistingBackupsAction
+        public BackupDatabaseTaskBackupFilesExist ExistingBackupsAction
         {
             get { return _existingBackupsAction; }
             set { SetValue(ref _existingBackupsAction, value, "ExistingBackupsAction", ref _existingBackupsActionSetCount); }
@@ -70,7 +70,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "ExistingBackupsAction")
             {
-                ParseAttributeValue<string>(attribute, "ExistingBackupsAction", value => ExistingBackupsAction = value);
+                ParseAttributeValue<BackupDatabaseTaskBackupFilesExist>(attribute, "ExistingBackupsAction", value => ExistingBackupsAction = value);
                 return;
             }
 
@@ -91,7 +91,7 @@ namespace Ixvatro.Languages.Biml.Task
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "ExistingBackupsAction", ExistingBackupsAction, null);
+            EmitAttribute(builder, "ExistingBackupsAction", ExistingBackupsAction, default(BackupDatabaseTaskBackupFilesExist));
         }
 
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
@@ -157,7 +157,7 @@ namespace Ixvatro.Languages.Biml.Task
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ExistingBackupsAction", ExistingBackupsAction, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ExistingBackupsAction", ExistingBackupsAction, default(BackupDatabaseTaskBackupFilesExist));
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Destinations", Destinations);
         }
 

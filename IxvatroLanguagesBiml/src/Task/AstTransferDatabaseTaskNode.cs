@@ -33,13 +33,13 @@ namespace Ixvatro.Languages.Biml.Task
 {
     public partial class AstTransferDatabaseTaskNode : AstTaskNode
     {
-        private string _action;
+        private TransferDatabaseTaskAction _action;
         private int _actionSetCount;
         private AstConnectionBaseNode _destinationConnection;
         private int _destinationConnectionSetCount;
         private string _destinationDatabaseName;
         private int _destinationDatabaseNameSetCount;
-        private string _destinationOverwrite;
+        private bool _destinationOverwrite;
         private int _destinationOverwriteSetCount;
         private bool _reattachSourceDatabase;
         private int _reattachSourceDatabaseSetCount;
@@ -60,7 +60,7 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [AstXNameBinding("Action", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string Action
+        public TransferDatabaseTaskAction Action
         {
             get { return _action; }
             set { SetValue(ref _action, value, "Action", ref _actionSetCount); }
@@ -87,7 +87,7 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [AstXNameBinding("DestinationOverwrite", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string DestinationOverwrite
+        public bool DestinationOverwrite
         {
             get { return _destinationOverwrite; }
             set { SetValue(ref _destinationOverwrite, value, "DestinationOverwrite", ref _destinationOverwriteSetCount); }
@@ -153,7 +153,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "Action")
             {
-                ParseAttributeValue<string>(attribute, "Action", value => Action = value);
+                ParseAttributeValue<TransferDatabaseTaskAction>(attribute, "Action", value => Action = value);
                 return;
             }
 
@@ -171,7 +171,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "DestinationOverwrite")
             {
-                ParseAttributeValue<string>(attribute, "DestinationOverwrite", value => DestinationOverwrite = value);
+                ParseAttributeValue<bool>(attribute, "DestinationOverwrite", value => DestinationOverwrite = value);
                 return;
             }
 
@@ -263,10 +263,10 @@ namespace Ixvatro.Languages.Biml.Task
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "Action", Action, null);
+            EmitAttribute(builder, "Action", Action, default(TransferDatabaseTaskAction));
             EmitReferenceAttribute(builder, "DestinationConnectionName", DestinationConnection);
             EmitAttribute(builder, "DestinationDatabaseName", DestinationDatabaseName, null);
-            EmitAttribute(builder, "DestinationOverwrite", DestinationOverwrite, null);
+            EmitAttribute(builder, "DestinationOverwrite", DestinationOverwrite, default(bool));
             EmitAttribute(builder, "ReattachSourceDatabase", ReattachSourceDatabase, default(bool));
             EmitReferenceAttribute(builder, "SourceConnectionName", SourceConnection);
             EmitAttribute(builder, "SourceDatabaseName", SourceDatabaseName, null);
@@ -368,10 +368,10 @@ namespace Ixvatro.Languages.Biml.Task
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Action", Action, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Action", Action, default(TransferDatabaseTaskAction));
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "DestinationConnection", DestinationConnection);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DestinationDatabaseName", DestinationDatabaseName, null);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DestinationOverwrite", DestinationOverwrite, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DestinationOverwrite", DestinationOverwrite, default(bool));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ReattachSourceDatabase", ReattachSourceDatabase, default(bool));
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "SourceConnection", SourceConnection);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SourceDatabaseName", SourceDatabaseName, null);

@@ -95,7 +95,7 @@ namespace Ixvatro.Languages.Biml.Task
         private int _destinationTranslateCharSetCount;
         private bool _dropObjectsFirst;
         private int _dropObjectsFirstSetCount;
-        private string _existingData;
+        private TransferSqlServerObjectTaskExistingDataOption _existingData;
         private int _existingDataSetCount;
         private bool _generateScriptsInUnicode;
         private int _generateScriptsInUnicodeSetCount;
@@ -379,7 +379,7 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [AstXNameBinding("ExistingData", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string ExistingData
+        public TransferSqlServerObjectTaskExistingDataOption ExistingData
         {
             get { return _existingData; }
             set { SetValue(ref _existingData, value, "ExistingData", ref _existingDataSetCount); }
@@ -747,7 +747,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "ExistingData")
             {
-                ParseAttributeValue<string>(attribute, "ExistingData", value => ExistingData = value);
+                ParseAttributeValue<TransferSqlServerObjectTaskExistingDataOption>(attribute, "ExistingData", value => ExistingData = value);
                 return;
             }
 
@@ -1002,7 +1002,7 @@ namespace Ixvatro.Languages.Biml.Task
             EmitReferenceAttribute(builder, "DestinationDatabaseName", DestinationDatabase);
             EmitAttribute(builder, "DestinationTranslateChar", DestinationTranslateChar, default(bool));
             EmitAttribute(builder, "DropObjectsFirst", DropObjectsFirst, default(bool));
-            EmitAttribute(builder, "ExistingData", ExistingData, null);
+            EmitAttribute(builder, "ExistingData", ExistingData, default(TransferSqlServerObjectTaskExistingDataOption));
             EmitAttribute(builder, "GenerateScriptsInUnicode", GenerateScriptsInUnicode, default(bool));
             EmitAttribute(builder, "IncludeDependentObjects", IncludeDependentObjects, default(bool));
             EmitAttribute(builder, "IncludeExtendedProperties", IncludeExtendedProperties, default(bool));
@@ -1284,7 +1284,7 @@ namespace Ixvatro.Languages.Biml.Task
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "DestinationDatabase", DestinationDatabase);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DestinationTranslateChar", DestinationTranslateChar, default(bool));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DropObjectsFirst", DropObjectsFirst, default(bool));
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ExistingData", ExistingData, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ExistingData", ExistingData, default(TransferSqlServerObjectTaskExistingDataOption));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "GenerateScriptsInUnicode", GenerateScriptsInUnicode, default(bool));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IncludeDependentObjects", IncludeDependentObjects, default(bool));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IncludeExtendedProperties", IncludeExtendedProperties, default(bool));

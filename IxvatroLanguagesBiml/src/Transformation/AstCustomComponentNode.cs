@@ -33,7 +33,7 @@ namespace Ixvatro.Languages.Biml.Transformation
 {
     public partial class AstCustomComponentNode : AstSingleInTransformationNode
     {
-        private string _componentClassId;
+        private Guid _componentClassId;
         private int _componentClassIdSetCount;
         private string _componentTypeName;
         private int _componentTypeNameSetCount;
@@ -58,7 +58,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [AstXNameBinding("ComponentClassId", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string ComponentClassId
+        public Guid ComponentClassId
         {
             get { return _componentClassId; }
             set { SetValue(ref _componentClassId, value, "ComponentClassId", ref _componentClassIdSetCount); }
@@ -130,7 +130,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "ComponentClassId")
             {
-                ParseAttributeValue<string>(attribute, "ComponentClassId", value => ComponentClassId = value);
+                ParseAttributeValue<Guid>(attribute, "ComponentClassId", value => ComponentClassId = value);
                 return;
             }
 
@@ -193,7 +193,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "ComponentClassId", ComponentClassId, null);
+            EmitAttribute(builder, "ComponentClassId", ComponentClassId, default(Guid));
             EmitAttribute(builder, "ComponentTypeName", ComponentTypeName, null);
             EmitAttribute(builder, "ContactInfo", ContactInfo, null);
             EmitAttribute(builder, "UsesDispositions", UsesDispositions, default(bool));
@@ -308,7 +308,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ComponentClassId", ComponentClassId, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ComponentClassId", ComponentClassId, default(Guid));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ComponentTypeName", ComponentTypeName, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ContactInfo", ContactInfo, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UsesDispositions", UsesDispositions, default(bool));

@@ -34,7 +34,7 @@ namespace Ixvatro.Languages.Biml.Transformation
 {
     public partial class AstDataflowPropertyNode : AstNamedNode
     {
-        private string _containsId;
+        private bool _containsId;
         private int _containsIdSetCount;
         private DbType _dataType = DbType.Int32;
         private int _dataTypeSetCount;
@@ -46,7 +46,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _lineageIdListSeparatorSetCount;
         private bool _supportsExpression;
         private int _supportsExpressionSetCount;
-        private string _translateValueToLineageId;
+        private bool _translateValueToLineageId;
         private int _translateValueToLineageIdSetCount;
         private string _typeConverter;
         private int _typeConverterSetCount;
@@ -63,7 +63,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [AstXNameBinding("ContainsId", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string ContainsId
+        public bool ContainsId
         {
             get { return _containsId; }
             set { SetValue(ref _containsId, value, "ContainsId", ref _containsIdSetCount); }
@@ -105,7 +105,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [AstXNameBinding("TranslateValueToLineageId", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string TranslateValueToLineageId
+        public bool TranslateValueToLineageId
         {
             get { return _translateValueToLineageId; }
             set { SetValue(ref _translateValueToLineageId, value, "TranslateValueToLineageId", ref _translateValueToLineageIdSetCount); }
@@ -153,7 +153,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "ContainsId")
             {
-                ParseAttributeValue<string>(attribute, "ContainsId", value => ContainsId = value);
+                ParseAttributeValue<bool>(attribute, "ContainsId", value => ContainsId = value);
                 return;
             }
 
@@ -189,7 +189,7 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "TranslateValueToLineageId")
             {
-                ParseAttributeValue<string>(attribute, "TranslateValueToLineageId", value => TranslateValueToLineageId = value);
+                ParseAttributeValue<bool>(attribute, "TranslateValueToLineageId", value => TranslateValueToLineageId = value);
                 return;
             }
 
@@ -223,13 +223,13 @@ namespace Ixvatro.Languages.Biml.Transformation
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "ContainsId", ContainsId, null);
+            EmitAttribute(builder, "ContainsId", ContainsId, default(bool));
             EmitAttribute(builder, "DataType", DataType, DbType.Int32);
             EmitAttribute(builder, "Description", Description, null);
             EmitAttribute(builder, "IsArray", IsArray, default(bool));
             EmitAttribute(builder, "LineageIdListSeparator", LineageIdListSeparator, null);
             EmitAttribute(builder, "SupportsExpression", SupportsExpression, default(bool));
-            EmitAttribute(builder, "TranslateValueToLineageId", TranslateValueToLineageId, null);
+            EmitAttribute(builder, "TranslateValueToLineageId", TranslateValueToLineageId, default(bool));
             EmitAttribute(builder, "TypeConverter", TypeConverter, null);
             EmitAttribute(builder, "UITypeEditor", UITypeEditor, null);
             EmitAttribute(builder, "Value", Value, null);
@@ -301,13 +301,13 @@ namespace Ixvatro.Languages.Biml.Transformation
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ContainsId", ContainsId, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ContainsId", ContainsId, default(bool));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DataType", DataType, DbType.Int32);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Description", Description, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IsArray", IsArray, default(bool));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "LineageIdListSeparator", LineageIdListSeparator, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SupportsExpression", SupportsExpression, default(bool));
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TranslateValueToLineageId", TranslateValueToLineageId, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TranslateValueToLineageId", TranslateValueToLineageId, default(bool));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TypeConverter", TypeConverter, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UITypeEditor", UITypeEditor, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Value", Value, null);

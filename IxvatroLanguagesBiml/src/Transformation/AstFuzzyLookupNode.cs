@@ -49,7 +49,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _matchIndexNameSetCount;
         private FuzzyLookupTransformMatchIndexOption _matchIndexOptions;
         private int _matchIndexOptionsSetCount;
-        private string _maxMemoryUsage;
+        private int? _maxMemoryUsage;
         private int _maxMemoryUsageSetCount;
         private string _minSimilarity;
         private int _minSimilaritySetCount;
@@ -135,7 +135,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [AstXNameBinding("MaxMemoryUsage", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string MaxMemoryUsage
+        public int? MaxMemoryUsage
         {
             get { return _maxMemoryUsage; }
             set { SetValue(ref _maxMemoryUsage, value, "MaxMemoryUsage", ref _maxMemoryUsageSetCount); }
@@ -264,7 +264,7 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "MaxMemoryUsage")
             {
-                ParseAttributeValue<string>(attribute, "MaxMemoryUsage", value => MaxMemoryUsage = value);
+                ParseAttributeValue<int?>(attribute, "MaxMemoryUsage", value => MaxMemoryUsage = value);
                 return;
             }
 
@@ -416,7 +416,7 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "Exhaustive", Exhaustive, null);
             EmitAttribute(builder, "MatchIndexName", MatchIndexName, null);
             EmitAttribute(builder, "MatchIndexOptions", MatchIndexOptions, default(FuzzyLookupTransformMatchIndexOption));
-            EmitAttribute(builder, "MaxMemoryUsage", MaxMemoryUsage, null);
+            EmitAttribute(builder, "MaxMemoryUsage", MaxMemoryUsage, default(int?));
             EmitAttribute(builder, "MinSimilarity", MinSimilarity, null);
             EmitAttribute(builder, "WarmCaches", WarmCaches, default(bool));
             EmitAttribute(builder, "Delimiters", Delimiters, null);
@@ -552,7 +552,7 @@ namespace Ixvatro.Languages.Biml.Transformation
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Exhaustive", Exhaustive, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MatchIndexName", MatchIndexName, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MatchIndexOptions", MatchIndexOptions, default(FuzzyLookupTransformMatchIndexOption));
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MaxMemoryUsage", MaxMemoryUsage, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MaxMemoryUsage", MaxMemoryUsage, default(int?));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MinSimilarity", MinSimilarity, null);
             AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ReferenceTable", ReferenceTable);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "WarmCaches", WarmCaches, default(bool));
