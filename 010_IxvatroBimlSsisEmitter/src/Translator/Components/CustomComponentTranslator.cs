@@ -175,12 +175,12 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components
                         dataTypeInformation.SsisDataType = columnNode.SsisDataTypeOverride;
                     }
 
-                    AstDataflowColumnNode dataflowColumnOverrideNode = Utility.GetDataflowColumnOverrideNode(node, outputNode, columnNode.Name);
+                    AstDataflowColumnOverrideNode dataflowColumnOverrideNode = Utility.GetDataflowColumnOverrideNode(node, outputNode, columnNode.Name);
 
                     // A set SortOrder negates the position: SortPosition 2 becomes -2, while with
                     // None it stays 2. Comparison flags are OR-ed, so flags 1 and 4 give 5, and no
                     // flags give 0.
-                    OutputColumn column = ComponentTranslator.CreateOutputColumn(dataflowColumnOverrideNode, output, columnNode.Name, columnNode.CombineAnnotations(AnnotationType.Inner), dataTypeInformation, columnNode.SortOrder == SortOrder.None ? columnNode.SortPosition : columnNode.SortPosition * -1, columnNode.ComparisonFlags.Aggregate(0, (current, currentFlag) => current | (int)currentFlag), 0, columnNode.ErrorOrTruncationOperation ?? string.Empty, EnumTranslator.Convert<ErrorRowDisposition, SsisRowDisposition>(columnNode.ErrorRowDisposition), EnumTranslator.Convert<TruncationRowDisposition, SsisRowDisposition>(columnNode.TruncationRowDisposition), GetExternalMetadataColumn(context, columnNode.ExternalMetadataColumn, output.ExternalMetadataColumns.Columns), 0, context);
+                    OutputColumn column = ComponentTranslator.CreateOutputColumn(dataflowColumnOverrideNode, output, columnNode.Name, columnNode.CombineAnnotations(AnnotationType.Inner), dataTypeInformation, columnNode.SortOrder == Ixvatro.Languages.Biml.Table.SortOrder.None ? columnNode.SortPosition : columnNode.SortPosition * -1, columnNode.ComparisonFlags.Aggregate(0, (current, currentFlag) => current | (int)currentFlag), 0, columnNode.ErrorOrTruncationOperation ?? string.Empty, EnumTranslator.Convert<ErrorRowDisposition, SsisRowDisposition>(columnNode.ErrorRowDisposition), EnumTranslator.Convert<TruncationRowDisposition, SsisRowDisposition>(columnNode.TruncationRowDisposition), GetExternalMetadataColumn(context, columnNode.ExternalMetadataColumn, output.ExternalMetadataColumns.Columns), 0, context);
                     ProcessProperties(columnNode.CustomProperties, context, column, input);
 
                     output.outputColumns.Add(column);
@@ -304,7 +304,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components
                     // translated above. The description falls back to the inner annotations.
                     var property = ComponentTranslator.CreatePropertyNode(propertyProvider, 
                         propertyNode.Name, 
-                        propertyNode.DataType, 
+                        propertyNode.DataType.ToString(), 
                         "default", 
                         propertyNode.IsArray, 
                         propertyValue ?? string.Empty,

@@ -8,6 +8,7 @@ using Ixvatro.Biml.SsisEmitter.Translator.PlugIns;
 using Ixvatro.Flow.FlowFramework.Model;
 using Ixvatro.Languages.Biml;
 using Ixvatro.Languages.Biml.Task;
+using Ixvatro.Languages.Biml.FileFormat;
 using Ixvatro.Utility.Logging;
 using Ixvatro.Utility.Xml;
 using System.Text;
