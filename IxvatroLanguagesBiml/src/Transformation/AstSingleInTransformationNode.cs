@@ -57,7 +57,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (IsElement(child, "InputPath", context))
             {
-                InputPath = ParseSingleton<AstDataflowInputPathNode>(child, "InputPath", context, elementName => new AstDataflowInputPathNode(this));
+                InputPath = ParseSingleton<AstDataflowInputPathNode>(child, "InputPath", context, elementName => new AstDataflowInputPathNode(this) { Name = "Input" });
                 return;
             }
 

@@ -11,7 +11,7 @@ namespace Ixvatro.Tests.Utility
 
     using Microsoft.Win32;
 
-    using Stubs.LicensingServer;
+    using global::Stubs.LicensingServer;
 
     using Xunit;
 
