@@ -253,7 +253,7 @@ namespace Ixvatro.Languages.Biml
         /// Reads a list of plain values, one per child element's text; a text that does not
         /// convert to the item type is skipped.
         /// </summary>
-        protected static void ParseValueList<T>(XElement listElement, List<T> list)
+        protected static void ParseValueList<T>(XElement listElement, IList<T> list)
         {
             foreach (XElement element in listElement.Elements())
             {
@@ -265,7 +265,7 @@ namespace Ixvatro.Languages.Biml
             }
         }
 
-        protected static bool EmitValueList<T>(CulturedStringBuilder builder, int indentCount, string wrapperName, string itemName, List<T> list)
+        protected static bool EmitValueList<T>(CulturedStringBuilder builder, int indentCount, string wrapperName, string itemName, IList<T> list)
         {
             if (list.Count == 0)
             {

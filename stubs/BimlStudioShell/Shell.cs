@@ -1,13 +1,18 @@
 // Stand-ins for the BimlStudio application shell, which is not in this code, written from the callers in
 // 005_IxvatroBimlStudio (WebComponentSyncManager, BundleSettingsEditorViewModel, WebEditor, OdataSourceEditor,
 // MSBuildProjectSubsetProcessExitedEventArgs). They hold only the members those callers use.
+using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media;
 using ActiproSoftware.Windows.Controls.Docking;
 using Ixvatro.BimlStudio.Editors;
 using Ixvatro.BimlStudio.ViewModels;
 using Ixvatro.Flow.FlowFramework.Files;
+using Ixvatro.Flow.FlowFramework.Markup;
 using Ixvatro.Languages.Biml;
 using Ixvatro.Windows.Controls.ViewModel;
 
@@ -39,7 +44,62 @@ namespace Ixvatro.BimlStudio.ViewModels
             AstNode = astNode;
         }
 
+        /// <summary>
+        /// A node's own view model: it becomes the node's PropertyChangeNotificationTarget, so the CreateViewModel
+        /// factories find it again instead of wrapping the node twice.
+        /// </summary>
+        public AstNodeViewModel(AstNode astNode, ViewModelBase logicalParent, ViewModelBase treeParent)
+            : this(astNode, treeParent)
+        {
+            LogicalParent = logicalParent;
+            astNode.PropertyChangeNotificationTarget = this;
+        }
+
         public AstNode AstNode { get; private set; }
+
+        public ViewModelBase LogicalParent { get; private set; }
+
+        public virtual ImageSource Icon16
+        {
+            get { return null; }
+        }
+
+        /// <summary>
+        /// The view model a loaded language extension maps to the node's type (FlowLanguageExtensionViewModelMapping on
+        /// a class with a (node, logicalParent, treeParent) constructor), or null when none does.
+        /// </summary>
+        public static AstNodeViewModel CreateLanguageExtensionViewModel(AstNode astNode, ViewModelBase logicalParent, ViewModelBase treeParent)
+        {
+            foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                if (assembly.IsDynamic)
+                {
+                    continue;
+                }
+
+                Type[] types;
+                try
+                {
+                    types = assembly.GetTypes();
+                }
+                catch (ReflectionTypeLoadException e)
+                {
+                    types = e.Types.Where(t => t != null).ToArray();
+                }
+
+                foreach (Type type in types)
+                {
+                    if (typeof(AstNodeViewModel).IsAssignableFrom(type) && !type.IsAbstract
+                        && type.GetCustomAttributes(typeof(FlowLanguageExtensionViewModelMappingAttribute), false)
+                               .Cast<FlowLanguageExtensionViewModelMappingAttribute>().Any(a => a.ModelType == astNode.GetType()))
+                    {
+                        return (AstNodeViewModel)Activator.CreateInstance(type, astNode, logicalParent, treeParent);
+                    }
+                }
+            }
+
+            return null;
+        }
     }
 
     /// <summary>

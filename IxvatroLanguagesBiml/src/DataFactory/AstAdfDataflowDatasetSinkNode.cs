@@ -50,15 +50,15 @@ namespace Ixvatro.Languages.Biml.DataFactory
         private bool _skipDuplicateOutputColumns;
         private int _skipDuplicateOutputColumnsSetCount;
         private VulcanCollection<AstAdfColumnMappingKeyValueNode> _columnMappings;
-        private List<string> _preSqlScripts;
-        private List<string> _postSqlScripts;
+        private System.Collections.ObjectModel.ObservableCollection<string> _preSqlScripts;
+        private System.Collections.ObjectModel.ObservableCollection<string> _postSqlScripts;
 
         public AstAdfDataflowDatasetSinkNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
             _columnMappings = CreateCollection<AstAdfColumnMappingKeyValueNode>("ColumnMappings");
-            _preSqlScripts = new List<string>();
-            _postSqlScripts = new List<string>();
+            _preSqlScripts = new System.Collections.ObjectModel.ObservableCollection<string>();
+            _postSqlScripts = new System.Collections.ObjectModel.ObservableCollection<string>();
         }
 
         [AstXNameBinding("InputStreamName", PropertyRole.Reference, SchemaType.Attribute, true)]
@@ -130,13 +130,13 @@ namespace Ixvatro.Languages.Biml.DataFactory
         }
 
         [AstXNameBinding("PreSqlScript", PropertyRole.Definition, SchemaType.Child, false)]
-        public List<string> PreSqlScripts
+        public System.Collections.ObjectModel.ObservableCollection<string> PreSqlScripts
         {
             get { return _preSqlScripts; }
         }
 
         [AstXNameBinding("PostSqlScript", PropertyRole.Definition, SchemaType.Child, false)]
-        public List<string> PostSqlScripts
+        public System.Collections.ObjectModel.ObservableCollection<string> PostSqlScripts
         {
             get { return _postSqlScripts; }
         }
@@ -329,9 +329,9 @@ namespace Ixvatro.Languages.Biml.DataFactory
             result.SkipDuplicateOutputColumns = SkipDuplicateOutputColumns;
             DuplicateCollection(ColumnMappings, result.ColumnMappings, duplicateMapping);
             result.PreSqlScripts.Clear();
-            result.PreSqlScripts.AddRange(PreSqlScripts);
+            foreach (string script in PreSqlScripts) result.PreSqlScripts.Add(script);
             result.PostSqlScripts.Clear();
-            result.PostSqlScripts.AddRange(PostSqlScripts);
+            foreach (string script in PostSqlScripts) result.PostSqlScripts.Add(script);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

@@ -33,7 +33,7 @@ namespace Ixvatro.Languages.Biml.DataFactory
 {
     public abstract partial class AstAdfSalesforceSourceBaseNode : AstAdfQueryableSourceBaseNode
     {
-        private string _readBehavior;
+        private AdfReadBehavior _readBehavior = AdfReadBehavior.Query;
         private int _readBehaviorSetCount;
 
         protected AstAdfSalesforceSourceBaseNode(IFrameworkItem parentItem)
@@ -42,7 +42,7 @@ namespace Ixvatro.Languages.Biml.DataFactory
         }
 
         [AstXNameBinding("ReadBehavior", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string ReadBehavior
+        public AdfReadBehavior ReadBehavior
         {
             get { return _readBehavior; }
             set { SetValue(ref _readBehavior, value, "ReadBehavior", ref _readBehaviorSetCount); }
@@ -57,7 +57,7 @@ namespace Ixvatro.Languages.Biml.DataFactory
         {
             if (attribute.Name == "ReadBehavior")
             {
-                ParseAttributeValue<string>(attribute, "ReadBehavior", value => ReadBehavior = value);
+                ParseAttributeValue<AdfReadBehavior>(attribute, "ReadBehavior", value => ReadBehavior = value);
                 return;
             }
 
@@ -67,7 +67,7 @@ namespace Ixvatro.Languages.Biml.DataFactory
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "ReadBehavior", ReadBehavior, null);
+            EmitAttribute(builder, "ReadBehavior", ReadBehavior, AdfReadBehavior.Query);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -99,7 +99,7 @@ namespace Ixvatro.Languages.Biml.DataFactory
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ReadBehavior", ReadBehavior, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ReadBehavior", ReadBehavior, AdfReadBehavior.Query);
         }
 
         public override bool StructureEquals(object value)

@@ -1,0 +1,10 @@
+using System;
+
+namespace Ixvatro.Languages.Biml.DataFactory
+{
+    public enum AdfReadBehavior
+    {
+        Query,
+        QueryAll
+    }
+}
