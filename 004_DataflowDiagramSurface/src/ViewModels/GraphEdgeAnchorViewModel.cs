@@ -56,6 +56,24 @@ namespace DataflowDiagramSurface.ViewModels
             get { return this.Position.Y; }
             set { System.Console.WriteLine(value); }
         }
+
+        /// <summary>
+        /// The anchor's canvas position (Left, Top); like Left and Top it follows Position and a set stores nothing.
+        /// </summary>
+        public Point PositionCalc
+        {
+            get { return new Point(this.Left, this.Top); }
+            set { }
+        }
+
+        protected override void OnPropertyChanged(string propertyName)
+        {
+            base.OnPropertyChanged(propertyName);
+            if (propertyName == "Position")
+            {
+                base.OnPropertyChanged("PositionCalc");
+            }
+        }
         public int ZIndex
         {
             get

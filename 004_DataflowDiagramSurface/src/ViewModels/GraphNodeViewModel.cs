@@ -121,6 +121,28 @@ namespace DataflowDiagramSurface.ViewModels
         {
             get { return new Rect(this.Left, this.Top, this.Width, this.Height); }
         }
+
+        /// <summary>
+        /// The node's canvas position (Left, Top), as one value for the surface's list box item.
+        /// </summary>
+        public Point PositionCalc
+        {
+            get { return new Point(this.Left, this.Top); }
+            set
+            {
+                this.Left = value.X;
+                this.Top = value.Y;
+            }
+        }
+
+        protected override void OnPropertyChanged(string propertyName)
+        {
+            base.OnPropertyChanged(propertyName);
+            if (propertyName == "Left" || propertyName == "Top")
+            {
+                base.OnPropertyChanged("PositionCalc");
+            }
+        }
         
         private bool _hasSelectedEdge;
         public bool HasSelectedEdge

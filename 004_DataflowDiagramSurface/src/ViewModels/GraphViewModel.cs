@@ -52,6 +52,7 @@ namespace DataflowDiagramSurface.ViewModels
             this.Edges = new ObservableCollection<GraphEdgeViewModel<T>>();
             this.Items = new ObservableCollection<GraphItemViewModel>();
             this.Containers = new ObservableCollection<GraphViewModel<T>>();
+            this.Graph.SubGraphViewModels = this.Items;
 
             foreach (var graphNode in this.Graph.Nodes)
             {

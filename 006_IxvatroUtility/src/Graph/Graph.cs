@@ -20,6 +20,9 @@ namespace Ixvatro.Utility.Graph
 
         public GraphEdgeCollection<T> Edges { get; private set; }
 
+        /// <summary>The view models of this graph's items (set by the graph view model that shows it).</summary>
+        public System.Collections.IEnumerable SubGraphViewModels { get; set; }
+
         /// <summary>
         /// The nodes without incoming edges.
         /// </summary>
