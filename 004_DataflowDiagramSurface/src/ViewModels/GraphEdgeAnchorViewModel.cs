@@ -36,6 +36,7 @@ namespace DataflowDiagramSurface.ViewModels
         private void GraphEdgeAnchor_IndexChanged(object sender, EventArgs e)
         {
             OnPropertyChanged("Position");
+            OnPropertyChanged("PositionCalc");
         }
 
         public object Item
@@ -64,15 +65,6 @@ namespace DataflowDiagramSurface.ViewModels
         {
             get { return new Point(this.Left, this.Top); }
             set { }
-        }
-
-        protected override void OnPropertyChanged(string propertyName)
-        {
-            base.OnPropertyChanged(propertyName);
-            if (propertyName == "Position")
-            {
-                base.OnPropertyChanged("PositionCalc");
-            }
         }
         public int ZIndex
         {
@@ -105,11 +97,13 @@ namespace DataflowDiagramSurface.ViewModels
                 case "EdgeSourceAnchors":
                     OnPropertyChanged("Left");
                     OnPropertyChanged("Position");
+                    OnPropertyChanged("PositionCalc");
                     break;
                 case "Height":
                 case "Top":
                     OnPropertyChanged("Top");
                     OnPropertyChanged("Position");
+                    OnPropertyChanged("PositionCalc");
                     break;
                 case "ZIndex":
                     OnPropertyChanged("ZIndex");

@@ -111,6 +111,7 @@ namespace DataflowDiagramSurface.ViewModels
             {
                 OnPropertyChanged("Top");
                 OnPropertyChanged("Position");
+                OnPropertyChanged("PositionCalc");
             }
         }
 

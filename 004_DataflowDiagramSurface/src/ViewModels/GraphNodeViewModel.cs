@@ -63,6 +63,7 @@ namespace DataflowDiagramSurface.ViewModels
                 this._left = value;
                 this.OnPropertyChanged("Left");
                 this.OnPropertyChanged("Bounds");
+                this.OnPropertyChanged("PositionCalc");
             }
         }
 
@@ -76,6 +77,7 @@ namespace DataflowDiagramSurface.ViewModels
                 this._top = value;
                 this.OnPropertyChanged("Top");
                 this.OnPropertyChanged("Bounds");
+                this.OnPropertyChanged("PositionCalc");
             }
         }
 
@@ -132,15 +134,6 @@ namespace DataflowDiagramSurface.ViewModels
             {
                 this.Left = value.X;
                 this.Top = value.Y;
-            }
-        }
-
-        protected override void OnPropertyChanged(string propertyName)
-        {
-            base.OnPropertyChanged(propertyName);
-            if (propertyName == "Left" || propertyName == "Top")
-            {
-                base.OnPropertyChanged("PositionCalc");
             }
         }
         
