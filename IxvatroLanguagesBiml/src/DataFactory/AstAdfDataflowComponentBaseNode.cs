@@ -33,14 +33,51 @@ namespace Ixvatro.Languages.Biml.DataFactory
 {
     public abstract partial class AstAdfDataflowComponentBaseNode : AstNamedNode
     {
+        private AstAdfDataflowOutputStreamNode _outputStream;
+        private int _outputStreamSetCount;
+
         protected AstAdfDataflowComponentBaseNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            OutputStream = new AstAdfDataflowOutputStreamNode(this) { Name = "Output" };
         }
 
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstAdfDataflowComponentBaseNode"; }
+        }
+
+        /// <summary>
+        /// The stream a sink's InputStreamName names; the emitter writes the component that owns
+        /// it as the sink's input.
+        /// </summary>
+        public AstAdfDataflowOutputStreamNode OutputStream
+        {
+            get { return _outputStream; }
+            set { SetChild(ref _outputStream, value, "OutputStream", ref _outputStreamSetCount); }
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_outputStream != null)
+            {
+                list.Add(_outputStream);
+            }
+            return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping)
+        {
+            base.DuplicateInto(targetItem, duplicateMapping);
+            var result = targetItem as AstAdfDataflowComponentBaseNode;
+            if (result == null)
+            {
+                throw new ArgumentException("Provided target node is not of the correct type.");
+            }
+
+            result.OutputStream = DuplicateChild(OutputStream, duplicateMapping);
         }
     }
 }
