@@ -1,4 +1,4 @@
-// Stand-ins for the parts of the BimlStudio application shell that the documentation previews (schema, lineage and
+// Stand-ins for the parts of the editor application shell that the documentation previews (schema, lineage and
 // reference documentation) use: the project manager and project view model, template items, the Biml template
 // loader and the lineage page's selection. Written from the callers in 005 ViewModels/Documentation; only the
 // members they use.

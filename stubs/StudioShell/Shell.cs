@@ -1,4 +1,4 @@
-// Stand-ins for the BimlStudio application shell, which is not in this code, written from the callers in
+// Stand-ins for the editor application shell, which is not in this code, written from the callers in
 // 005_IxvatroBimlStudio (WebComponentSyncManager, BundleSettingsEditorViewModel, WebEditor, OdataSourceEditor,
 // MSBuildProjectSubsetProcessExitedEventArgs). They hold only the members those callers use.
 using System.Collections.Generic;
