@@ -24,8 +24,8 @@ namespace Ixvatro.Tests.WindowsControls
             File.WriteAllText(FeedPath,
                 "<Products>" +
                 "<Product Name=\"OtherProduct\"><Version>9.0.0.0</Version><FriendlyVersion>9</FriendlyVersion></Product>" +
-                "<Product Name=\"BimlStudio\"><Version>2.5.0.0</Version><FriendlyVersion>2.5</FriendlyVersion>" +
-                "<URL>http://downloads.test/BimlStudio-2.5.msi</URL><Subtitle>Faster builds</Subtitle><Content>Release notes</Content>" +
+                "<Product Name=\"Studio\"><Version>2.5.0.0</Version><FriendlyVersion>2.5</FriendlyVersion>" +
+                "<URL>http://downloads.test/Studio-2.5.msi</URL><Subtitle>Faster builds</Subtitle><Content>Release notes</Content>" +
                 "<PublishDate>2026-11-01</PublishDate></Product>" +
                 "</Products>");
             WebRequest.RegisterPrefix(FeedAddress, new LocalFeed());
@@ -57,7 +57,7 @@ namespace Ixvatro.Tests.WindowsControls
                 manager.UpdateCheckComplete += onComplete;
                 try
                 {
-                    manager.CheckForUpdate("BimlStudio", localVersion, (string)null, VersionUpdateManagerAction.Event, true);
+                    manager.CheckForUpdate("Studio", localVersion, (string)null, VersionUpdateManagerAction.Event, true);
                     Assert.True(completed.Wait(TimeSpan.FromSeconds(30)));
                 }
                 finally
@@ -82,7 +82,7 @@ namespace Ixvatro.Tests.WindowsControls
             var manager = VersionUpdateManager.GetInstance();
             Assert.Equal(new Version(2, 5, 0, 0), manager.CurrentOnlineVersion);
             Assert.Equal("2.5", manager.CurrentOnlineFriendlyVersion);
-            Assert.Equal("http://downloads.test/BimlStudio-2.5.msi", manager.DownloadUrl);
+            Assert.Equal("http://downloads.test/Studio-2.5.msi", manager.DownloadUrl);
             Assert.Equal("Faster builds", manager.Subtitle);
             Assert.Equal(new DateTime(2026, 11, 1), manager.UpdatePublishDate);
         }

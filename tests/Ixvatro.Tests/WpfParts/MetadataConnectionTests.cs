@@ -54,35 +54,35 @@ namespace Ixvatro.Tests.WpfParts
         public void ParsesASqlLoginAndBuildsItBackWithoutTheUnrememberedPassword()
         {
             var provider = new SettingsProvider();
-            provider.Values["Database"] = "BimlFlex";
+            provider.Values["Database"] = "Metadata";
             var viewModel = CreateViewModel(provider);
 
-            viewModel.LoadValuesFromConnectionString("Server=db01;Uid=loader;Pwd=secret;Integrated Security=false", "BimlFlex");
+            viewModel.LoadValuesFromConnectionString("Server=db01;Uid=loader;Pwd=secret;Integrated Security=false", "Metadata");
 
             Assert.Equal("db01", viewModel.Server);
             Assert.Equal("loader", viewModel.UserName);
             Assert.Equal(SqlServerAuthenticationType.SqlServerAuthentication, viewModel.Authentication);
             Assert.Equal("db01", provider.Values["Server"]);
-            Assert.Equal("Data Source=db01;Initial Catalog=BimlFlex;User ID=loader", viewModel.GetConnectionString());
+            Assert.Equal("Data Source=db01;Initial Catalog=Metadata;User ID=loader", viewModel.GetConnectionString());
 
             viewModel.RememberPassword = true;
-            Assert.Equal("Data Source=db01;Initial Catalog=BimlFlex;User ID=loader;Password=secret", viewModel.GetConnectionString());
+            Assert.Equal("Data Source=db01;Initial Catalog=Metadata;User ID=loader;Password=secret", viewModel.GetConnectionString());
         }
 
         [Fact]
         public void MapsAuthenticationValuesAndWritesWindowsAuthenticationAsSspi()
         {
             var provider = new SettingsProvider();
-            provider.Values["Database"] = "BimlFlex";
+            provider.Values["Database"] = "Metadata";
             var viewModel = CreateViewModel(provider);
 
             Assert.Equal(SqlServerAuthenticationType.AadPasswordAuthentication, viewModel.GetSqlAuthTypeFromConnectionStringPropertyValue("active directory password"));
             Assert.Equal(SqlServerAuthenticationType.SqlServerAuthentication, viewModel.GetSqlAuthTypeFromConnectionStringPropertyValue("false"));
 
-            viewModel.LoadValuesFromConnectionString("Data Source=db02;Trusted_Connection=yes", "BimlFlex");
+            viewModel.LoadValuesFromConnectionString("Data Source=db02;Trusted_Connection=yes", "Metadata");
 
             Assert.Equal(SqlServerAuthenticationType.WindowsAuthentication, viewModel.Authentication);
-            Assert.Equal("Data Source=db02;Initial Catalog=BimlFlex;Integrated Security=SSPI", viewModel.GetConnectionString());
+            Assert.Equal("Data Source=db02;Initial Catalog=Metadata;Integrated Security=SSPI", viewModel.GetConnectionString());
         }
     }
 }
