@@ -105,8 +105,8 @@ namespace Ixvatro.Tests.Validator
         {
             var reporter = Validate(Tables.Replace(@"<Column ColumnName=""Id"" />", @"<Column ColumnName=""Nope"" />"));
 
-            ValidationItem error = Assert.Single(reporter.Errors);
-            Assert.Equal(ValidationCode.ErrorCouldNotResolveReference, error.ValidationCode);
+            ValidationItem error = Assert.Single(reporter.Errors, item => item.ValidationCode == ValidationCode.ErrorCouldNotResolveReference);
+            Assert.Equal("Column", error.PropertyName);
             Assert.Contains("'Nope'", error.Message);
         }
 
