@@ -119,5 +119,22 @@ namespace Ixvatro.Tests.Validator
             Assert.Equal(ValidationCode.BothInputAndOutputSpecified, warning.ValidationCode);
             Assert.Contains("Character Map \"Upper\"", warning.Message);
         }
+
+        [Fact]
+        public void ReportsACubeMeasureGroupWithoutAFact()
+        {
+            var reporter = Validate(Tables.Replace("  <Packages>", @"  <Cubes>
+    <Cube Name=""Sales"" DatabaseName=""SalesOlap"">
+      <CubeMeasureGroups>
+        <MeasureGroup Name=""Orders"" />
+      </CubeMeasureGroups>
+    </Cube>
+  </Cubes>
+  <Packages>"));
+
+            ValidationItem warning = Assert.Single(reporter.Warnings);
+            Assert.Equal(ValidationCode.ValidationIssueDetected, warning.ValidationCode);
+            Assert.Equal("Measure group Orders in cube Sales has no associated fact table.", warning.Message);
+        }
     }
 }
