@@ -136,5 +136,18 @@ namespace Ixvatro.Tests.Validator
             Assert.Equal(ValidationCode.ValidationIssueDetected, warning.ValidationCode);
             Assert.Equal("Measure group Orders in cube Sales has no associated fact table.", warning.Message);
         }
+
+        [Fact]
+        public void CountsTheParametersOfAnExecuteSqlQuery()
+        {
+            var reporter = Validate(Tables.Replace(@"        <Dataflow Name=""Copy"">", @"        <ExecuteSQL Name=""Find"" ConnectionName=""Src"">
+          <DirectInput>SELECT * FROM dbo.Customer WHERE Id = ?</DirectInput>
+        </ExecuteSQL>
+        <Dataflow Name=""Copy"">"));
+
+            ValidationItem item = Assert.Single(reporter.ValidationItems);
+            Assert.Equal("SqlCommand", item.PropertyName);
+            Assert.Equal("The Execute SQL task query has 1 parameters but the Execute SQL task has 0 parameters.", item.Message);
+        }
     }
 }
