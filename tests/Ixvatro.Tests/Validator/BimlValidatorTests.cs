@@ -105,8 +105,8 @@ namespace Ixvatro.Tests.Validator
         {
             var reporter = Validate(Tables.Replace(@"<Column ColumnName=""Id"" />", @"<Column ColumnName=""Nope"" />"));
 
-            ValidationItem error = Assert.Single(reporter.Errors);
-            Assert.Equal(ValidationCode.ErrorCouldNotResolveReference, error.ValidationCode);
+            ValidationItem error = Assert.Single(reporter.Errors, item => item.ValidationCode == ValidationCode.ErrorCouldNotResolveReference);
+            Assert.Equal("Column", error.PropertyName);
             Assert.Contains("'Nope'", error.Message);
         }
 
@@ -118,6 +118,36 @@ namespace Ixvatro.Tests.Validator
             ValidationItem warning = Assert.Single(reporter.Warnings);
             Assert.Equal(ValidationCode.BothInputAndOutputSpecified, warning.ValidationCode);
             Assert.Contains("Character Map \"Upper\"", warning.Message);
+        }
+
+        [Fact]
+        public void ReportsACubeMeasureGroupWithoutAFact()
+        {
+            var reporter = Validate(Tables.Replace("  <Packages>", @"  <Cubes>
+    <Cube Name=""Sales"" DatabaseName=""SalesOlap"">
+      <CubeMeasureGroups>
+        <MeasureGroup Name=""Orders"" />
+      </CubeMeasureGroups>
+    </Cube>
+  </Cubes>
+  <Packages>"));
+
+            ValidationItem warning = Assert.Single(reporter.Warnings);
+            Assert.Equal(ValidationCode.ValidationIssueDetected, warning.ValidationCode);
+            Assert.Equal("Measure group Orders in cube Sales has no associated fact table.", warning.Message);
+        }
+
+        [Fact]
+        public void CountsTheParametersOfAnExecuteSqlQuery()
+        {
+            var reporter = Validate(Tables.Replace(@"        <Dataflow Name=""Copy"">", @"        <ExecuteSQL Name=""Find"" ConnectionName=""Src"">
+          <DirectInput>SELECT * FROM dbo.Customer WHERE Id = ?</DirectInput>
+        </ExecuteSQL>
+        <Dataflow Name=""Copy"">"));
+
+            ValidationItem item = Assert.Single(reporter.ValidationItems);
+            Assert.Equal("SqlCommand", item.PropertyName);
+            Assert.Equal("The Execute SQL task query has 1 parameters but the Execute SQL task has 0 parameters.", item.Message);
         }
     }
 }
