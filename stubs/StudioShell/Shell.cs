@@ -51,13 +51,10 @@ namespace Ixvatro.BimlStudio.ViewModels
         public AstNodeViewModel(AstNode astNode, ViewModelBase logicalParent, ViewModelBase treeParent)
             : this(astNode, treeParent)
         {
-            LogicalParent = logicalParent;
             astNode.PropertyChangeNotificationTarget = this;
         }
 
         public AstNode AstNode { get; private set; }
-
-        public ViewModelBase LogicalParent { get; private set; }
 
         public virtual ImageSource Icon16
         {
