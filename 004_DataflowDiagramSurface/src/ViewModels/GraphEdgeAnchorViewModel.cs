@@ -36,6 +36,7 @@ namespace DataflowDiagramSurface.ViewModels
         private void GraphEdgeAnchor_IndexChanged(object sender, EventArgs e)
         {
             OnPropertyChanged("Position");
+            OnPropertyChanged("PositionCalc");
         }
 
         public object Item
@@ -55,6 +56,15 @@ namespace DataflowDiagramSurface.ViewModels
         {
             get { return this.Position.Y; }
             set { System.Console.WriteLine(value); }
+        }
+
+        /// <summary>
+        /// The anchor's canvas position (Left, Top); like Left and Top it follows Position and a set stores nothing.
+        /// </summary>
+        public Point PositionCalc
+        {
+            get { return new Point(this.Left, this.Top); }
+            set { }
         }
         public int ZIndex
         {
@@ -87,11 +97,13 @@ namespace DataflowDiagramSurface.ViewModels
                 case "EdgeSourceAnchors":
                     OnPropertyChanged("Left");
                     OnPropertyChanged("Position");
+                    OnPropertyChanged("PositionCalc");
                     break;
                 case "Height":
                 case "Top":
                     OnPropertyChanged("Top");
                     OnPropertyChanged("Position");
+                    OnPropertyChanged("PositionCalc");
                     break;
                 case "ZIndex":
                     OnPropertyChanged("ZIndex");

@@ -63,6 +63,7 @@ namespace DataflowDiagramSurface.ViewModels
                 this._left = value;
                 this.OnPropertyChanged("Left");
                 this.OnPropertyChanged("Bounds");
+                this.OnPropertyChanged("PositionCalc");
             }
         }
 
@@ -76,6 +77,7 @@ namespace DataflowDiagramSurface.ViewModels
                 this._top = value;
                 this.OnPropertyChanged("Top");
                 this.OnPropertyChanged("Bounds");
+                this.OnPropertyChanged("PositionCalc");
             }
         }
 
@@ -120,6 +122,19 @@ namespace DataflowDiagramSurface.ViewModels
         public Rect Bounds
         {
             get { return new Rect(this.Left, this.Top, this.Width, this.Height); }
+        }
+
+        /// <summary>
+        /// The node's canvas position (Left, Top), as one value for the surface's list box item.
+        /// </summary>
+        public Point PositionCalc
+        {
+            get { return new Point(this.Left, this.Top); }
+            set
+            {
+                this.Left = value.X;
+                this.Top = value.Y;
+            }
         }
         
         private bool _hasSelectedEdge;
