@@ -59,7 +59,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         private int _detailedTracingLevelSetCount;
         private AstDataflowOutputPathNode _errorOutput;
         private int _errorOutputSetCount;
-        private AstTableNode _errorTable;
+        private string _errorTable;
         private int _errorTableSetCount;
         private int _maximumErrorCount;
         private int _maximumErrorCountSetCount;
@@ -69,7 +69,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         private int _minimumSessionCountSetCount;
         private string _queryBandSessionInfo;
         private int _queryBandSessionInfoSetCount;
-        private string _replicationOverride;
+        private int _replicationOverride;
         private int _replicationOverrideSetCount;
         private bool _useDataEncryption;
         private int _useDataEncryptionSetCount;
@@ -207,18 +207,12 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
         partial void OnErrorOutputChanged();
 
-        [AstXNameBinding("ErrorTableName", PropertyRole.Reference, SchemaType.Attribute, false)]
-        public AstTableNode ErrorTable
+        [AstXNameBinding("ErrorTableName", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string ErrorTable
         {
             get { return _errorTable; }
-            set
-            {
-                SetReference(ref _errorTable, value, "ErrorTable", ref _errorTableSetCount);
-                OnErrorTableChanged();
-            }
+            set { SetValue(ref _errorTable, value, "ErrorTable", ref _errorTableSetCount); }
         }
-
-        partial void OnErrorTableChanged();
 
         [AstXNameBinding("MaximumErrorCount", PropertyRole.Definition, SchemaType.Attribute, false)]
         public int MaximumErrorCount
@@ -249,7 +243,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         }
 
         [AstXNameBinding("ReplicationOverride", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string ReplicationOverride
+        public int ReplicationOverride
         {
             get { return _replicationOverride; }
             set { SetValue(ref _replicationOverride, value, "ReplicationOverride", ref _replicationOverrideSetCount); }
@@ -378,7 +372,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
             if (attribute.Name == "ErrorTableName")
             {
-                AddUnboundReference("ErrorTable", attribute, context);
+                ParseAttributeValue<string>(attribute, "ErrorTableName", value => ErrorTable = value);
                 return;
             }
 
@@ -408,7 +402,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
             if (attribute.Name == "ReplicationOverride")
             {
-                ParseAttributeValue<string>(attribute, "ReplicationOverride", value => ReplicationOverride = value);
+                ParseAttributeValue<int>(attribute, "ReplicationOverride", value => ReplicationOverride = value);
                 return;
             }
 
@@ -540,16 +534,6 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
                 }
             }
 
-            if (propertyName == "ErrorTable")
-            {
-                AstTableNode referenceValue = LookupReference<AstTableNode>(symbolTable, value);
-                if (referenceValue != null)
-                {
-                    ErrorTable = referenceValue;
-                    return true;
-                }
-            }
-
             return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
         }
 
@@ -564,11 +548,6 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             if (propertyName == "ErrorOutput")
             {
                 ErrorOutput = null;
-            }
-
-            if (propertyName == "ErrorTable")
-            {
-                ErrorTable = null;
             }
 
             base.ForceNull(propertyName, collectionIndex);
@@ -589,12 +568,12 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             EmitAttribute(builder, "DetailedTracingFile", DetailedTracingFile, null);
             EmitAttribute(builder, "DetailedTracingLevel", DetailedTracingLevel, default(int));
             EmitReferenceAttribute(builder, "ErrorOutputName", ErrorOutput);
-            EmitReferenceAttribute(builder, "ErrorTableName", ErrorTable);
+            EmitAttribute(builder, "ErrorTableName", ErrorTable, null);
             EmitAttribute(builder, "MaximumErrorCount", MaximumErrorCount, default(int));
             EmitAttribute(builder, "MaximumSessionCount", MaximumSessionCount, default(int));
             EmitAttribute(builder, "MinimumSessionCount", MinimumSessionCount, default(int));
             EmitAttribute(builder, "QueryBandSessionInfo", QueryBandSessionInfo, null);
-            EmitAttribute(builder, "ReplicationOverride", ReplicationOverride, null);
+            EmitAttribute(builder, "ReplicationOverride", ReplicationOverride, default(int));
             EmitAttribute(builder, "UseDataEncryption", UseDataEncryption, default(bool));
             EmitAttribute(builder, "UseExtendedStringColumnsAllocation", UseExtendedStringColumnsAllocation, default(bool));
             EmitAttribute(builder, "UseFastLoadIfAvailable", UseFastLoadIfAvailable, default(bool));
@@ -660,7 +639,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             result.DetailedTracingFile = DetailedTracingFile;
             result.DetailedTracingLevel = DetailedTracingLevel;
             result.ErrorOutput = DuplicateReference(ErrorOutput, duplicateMapping);
-            result.ErrorTable = DuplicateReference(ErrorTable, duplicateMapping);
+            result.ErrorTable = ErrorTable;
             result.MaximumErrorCount = MaximumErrorCount;
             result.MaximumSessionCount = MaximumSessionCount;
             result.MinimumSessionCount = MinimumSessionCount;
@@ -748,12 +727,12 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DetailedTracingFile", DetailedTracingFile, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DetailedTracingLevel", DetailedTracingLevel, default(int));
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "ErrorOutput", ErrorOutput);
-            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "ErrorTable", ErrorTable);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ErrorTable", ErrorTable, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MaximumErrorCount", MaximumErrorCount, default(int));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MaximumSessionCount", MaximumSessionCount, default(int));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MinimumSessionCount", MinimumSessionCount, default(int));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "QueryBandSessionInfo", QueryBandSessionInfo, null);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ReplicationOverride", ReplicationOverride, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ReplicationOverride", ReplicationOverride, default(int));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UseDataEncryption", UseDataEncryption, default(bool));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UseExtendedStringColumnsAllocation", UseExtendedStringColumnsAllocation, default(bool));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UseFastLoadIfAvailable", UseFastLoadIfAvailable, default(bool));
@@ -782,7 +761,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
                 && Equals(DetailedTracingFile, node.DetailedTracingFile)
                 && Equals(DetailedTracingLevel, node.DetailedTracingLevel)
                 && ReferenceStructureEquals(ErrorOutput, node.ErrorOutput)
-                && ReferenceStructureEquals(ErrorTable, node.ErrorTable)
+                && Equals(ErrorTable, node.ErrorTable)
                 && Equals(MaximumErrorCount, node.MaximumErrorCount)
                 && Equals(MaximumSessionCount, node.MaximumSessionCount)
                 && Equals(MinimumSessionCount, node.MinimumSessionCount)
