@@ -65,7 +65,7 @@ namespace Ixvatro.Languages.Biml.Task
         private int _sQLSetCount;
         private AstConnectionBaseNode _storageConnection;
         private int _storageConnectionSetCount;
-        private string _table;
+        private AstTaskResourceNode _table;
         private int _tableSetCount;
         private AzureSqlDataWarehouseUploadTableDistribution _tableDistribution;
         private int _tableDistributionSetCount;
@@ -201,11 +201,12 @@ namespace Ixvatro.Languages.Biml.Task
 
         partial void OnStorageConnectionChanged();
 
-        [AstXNameBinding("Table", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string Table
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        public AstTaskResourceNode Table
         {
             get { return _table; }
-            set { SetValue(ref _table, value, "Table", ref _tableSetCount); }
+            set { SetChild(ref _table, value, "Table", ref _tableSetCount); }
         }
 
         [AstXNameBinding("TableDistribution", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -329,12 +330,6 @@ namespace Ixvatro.Languages.Biml.Task
                 return;
             }
 
-            if (attribute.Name == "Table")
-            {
-                ParseAttributeValue<string>(attribute, "Table", value => Table = value);
-                return;
-            }
-
             if (attribute.Name == "TableDistribution")
             {
                 ParseAttributeValue<AzureSqlDataWarehouseUploadTableDistribution>(attribute, "TableDistribution", value => TableDistribution = value);
@@ -352,7 +347,26 @@ namespace Ixvatro.Languages.Biml.Task
                 return;
             }
 
+            if (IsElement(child, "TableResource", context) || IsElement(child, "UnmanagedTableResource", context))
+            {
+                Table = ParseSingleton<AstTaskResourceNode>(child, "Table", context, CreateTableItem);
+                return;
+            }
+
             base.ParseChild(child, context);
+        }
+
+        private AstTaskResourceNode CreateTableItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "TableResource":
+                    return new AstTableResourceNode(this);
+                case "UnmanagedTableResource":
+                    return new AstUnmanagedTableResourceNode(this);
+                default:
+                    return null;
+            }
         }
 
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
@@ -415,7 +429,6 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "RowDelimiter", RowDelimiter, null);
             EmitAttribute(builder, "SQL", SQL, null);
             EmitReferenceAttribute(builder, "StorageConnectionName", StorageConnection);
-            EmitAttribute(builder, "Table", Table, null);
             EmitAttribute(builder, "TableDistribution", TableDistribution, default(AzureSqlDataWarehouseUploadTableDistribution));
         }
 
@@ -423,12 +436,13 @@ namespace Ixvatro.Languages.Biml.Task
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
             hasChildren = EmitCollection(builder, indentCount, "ColumnMappings", ColumnMappings) || hasChildren;
+            hasChildren = EmitChild(builder, indentCount, Table) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return ColumnMappings.Count > 0 || base.HasAnyBimlChildNodes();
+            return Table != null || ColumnMappings.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
@@ -440,6 +454,10 @@ namespace Ixvatro.Languages.Biml.Task
                 {
                     list.Add(item);
                 }
+            }
+            if (Table != null)
+            {
+                list.Add(Table);
             }
             return list;
         }
@@ -476,7 +494,7 @@ namespace Ixvatro.Languages.Biml.Task
             result.RowDelimiter = RowDelimiter;
             result.SQL = SQL;
             result.StorageConnection = DuplicateReference(StorageConnection, duplicateMapping);
-            result.Table = Table;
+            result.Table = DuplicateChild(Table, duplicateMapping);
             result.TableDistribution = TableDistribution;
             DuplicateCollection(ColumnMappings, result.ColumnMappings, duplicateMapping);
         }
@@ -549,7 +567,7 @@ namespace Ixvatro.Languages.Biml.Task
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "RowDelimiter", RowDelimiter, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SQL", SQL, null);
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "StorageConnection", StorageConnection);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Table", Table, null);
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Table", Table);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TableDistribution", TableDistribution, default(AzureSqlDataWarehouseUploadTableDistribution));
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ColumnMappings", ColumnMappings);
         }
@@ -578,7 +596,7 @@ namespace Ixvatro.Languages.Biml.Task
                 && Equals(RowDelimiter, node.RowDelimiter)
                 && Equals(SQL, node.SQL)
                 && ReferenceStructureEquals(StorageConnection, node.StorageConnection)
-                && Equals(Table, node.Table)
+                && ChildStructureEquals(Table, node.Table)
                 && Equals(TableDistribution, node.TableDistribution)
                 && CollectionStructureEquals(ColumnMappings, node.ColumnMappings);
         }

@@ -37,7 +37,7 @@ namespace Ixvatro.Languages.Biml.Task
         private int _backupActionSetCount;
         private BackupDatabaseTaskBackupCompressionOption _backupCompressionOption = BackupDatabaseTaskBackupCompressionOption.Default;
         private int _backupCompressionOptionSetCount;
-        private string _backupDestination;
+        private AstNode _backupDestination;
         private int _backupDestinationSetCount;
         private BackupDatabaseTaskDevice _backupDeviceType;
         private int _backupDeviceTypeSetCount;
@@ -85,11 +85,12 @@ namespace Ixvatro.Languages.Biml.Task
             set { SetValue(ref _backupCompressionOption, value, "BackupCompressionOption", ref _backupCompressionOptionSetCount); }
         }
 
-        [AstXNameBinding("BackupDestination", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string BackupDestination
+        [AstXNameBinding("AutomaticDatabaseBackupDestination", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAutomaticDatabaseBackupDestinationNode))]
+        [AstXNameBinding("ManualDatabaseBackupDestination", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstManualDatabaseBackupDestinationNode))]
+        public AstNode BackupDestination
         {
             get { return _backupDestination; }
-            set { SetValue(ref _backupDestination, value, "BackupDestination", ref _backupDestinationSetCount); }
+            set { SetChild(ref _backupDestination, value, "BackupDestination", ref _backupDestinationSetCount); }
         }
 
         [AstXNameBinding("BackupDeviceType", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -211,12 +212,6 @@ namespace Ixvatro.Languages.Biml.Task
                 return;
             }
 
-            if (attribute.Name == "BackupDestination")
-            {
-                ParseAttributeValue<string>(attribute, "BackupDestination", value => BackupDestination = value);
-                return;
-            }
-
             if (attribute.Name == "BackupDeviceType")
             {
                 ParseAttributeValue<BackupDatabaseTaskDevice>(attribute, "BackupDeviceType", value => BackupDeviceType = value);
@@ -300,7 +295,26 @@ namespace Ixvatro.Languages.Biml.Task
                 return;
             }
 
+            if (IsElement(child, "AutomaticDatabaseBackupDestination", context) || IsElement(child, "ManualDatabaseBackupDestination", context))
+            {
+                BackupDestination = ParseSingleton<AstNode>(child, "BackupDestination", context, CreateBackupDestinationItem);
+                return;
+            }
+
             base.ParseChild(child, context);
+        }
+
+        private AstNode CreateBackupDestinationItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "AutomaticDatabaseBackupDestination":
+                    return new AstAutomaticDatabaseBackupDestinationNode(this);
+                case "ManualDatabaseBackupDestination":
+                    return new AstManualDatabaseBackupDestinationNode(this);
+                default:
+                    return null;
+            }
         }
 
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
@@ -334,7 +348,6 @@ namespace Ixvatro.Languages.Biml.Task
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "BackupAction", BackupAction, default(BackupDatabaseTaskBackupAction));
             EmitAttribute(builder, "BackupCompressionOption", BackupCompressionOption, BackupDatabaseTaskBackupCompressionOption.Default);
-            EmitAttribute(builder, "BackupDestination", BackupDestination, null);
             EmitAttribute(builder, "BackupDeviceType", BackupDeviceType, default(BackupDatabaseTaskDevice));
             EmitAttribute(builder, "BackupTailLog", BackupTailLog, null);
             EmitReferenceAttribute(builder, "ConnectionName", Connection);
@@ -353,17 +366,22 @@ namespace Ixvatro.Languages.Biml.Task
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
             hasChildren = EmitValueList(builder, indentCount, "Databases", "Databas", Databases) || hasChildren;
             hasChildren = EmitValueList(builder, indentCount, "FilegroupsFiles", "FilegroupsFile", FilegroupsFiles) || hasChildren;
+            hasChildren = EmitChild(builder, indentCount, BackupDestination) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return Databases.Count > 0 || FilegroupsFiles.Count > 0 || base.HasAnyBimlChildNodes();
+            return BackupDestination != null || Databases.Count > 0 || FilegroupsFiles.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (BackupDestination != null)
+            {
+                list.Add(BackupDestination);
+            }
             return list;
         }
 
@@ -385,7 +403,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             result.BackupAction = BackupAction;
             result.BackupCompressionOption = BackupCompressionOption;
-            result.BackupDestination = BackupDestination;
+            result.BackupDestination = DuplicateChild(BackupDestination, duplicateMapping);
             result.BackupDeviceType = BackupDeviceType;
             result.BackupTailLog = BackupTailLog;
             result.Connection = DuplicateReference(Connection, duplicateMapping);
@@ -451,7 +469,7 @@ namespace Ixvatro.Languages.Biml.Task
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BackupAction", BackupAction, default(BackupDatabaseTaskBackupAction));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BackupCompressionOption", BackupCompressionOption, BackupDatabaseTaskBackupCompressionOption.Default);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BackupDestination", BackupDestination, null);
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "BackupDestination", BackupDestination);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BackupDeviceType", BackupDeviceType, default(BackupDatabaseTaskDevice));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BackupTailLog", BackupTailLog, null);
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
@@ -477,7 +495,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             return Equals(BackupAction, node.BackupAction)
                 && Equals(BackupCompressionOption, node.BackupCompressionOption)
-                && Equals(BackupDestination, node.BackupDestination)
+                && ChildStructureEquals(BackupDestination, node.BackupDestination)
                 && Equals(BackupDeviceType, node.BackupDeviceType)
                 && Equals(BackupTailLog, node.BackupTailLog)
                 && ReferenceStructureEquals(Connection, node.Connection)

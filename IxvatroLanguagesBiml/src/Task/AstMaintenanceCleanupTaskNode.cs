@@ -39,7 +39,7 @@ namespace Ixvatro.Languages.Biml.Task
         private int _connectionSetCount;
         private bool _deleteFromAllBricks;
         private int _deleteFromAllBricksSetCount;
-        private string _fileResource;
+        private AstTaskResourceNode _fileResource;
         private int _fileResourceSetCount;
         private MaintenanceCleanupTaskFileType _fileTypeSelected;
         private int _fileTypeSelectedSetCount;
@@ -82,11 +82,12 @@ namespace Ixvatro.Languages.Biml.Task
             set { SetValue(ref _deleteFromAllBricks, value, "DeleteFromAllBricks", ref _deleteFromAllBricksSetCount); }
         }
 
-        [AstXNameBinding("FileResource", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string FileResource
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        public AstTaskResourceNode FileResource
         {
             get { return _fileResource; }
-            set { SetValue(ref _fileResource, value, "FileResource", ref _fileResourceSetCount); }
+            set { SetChild(ref _fileResource, value, "FileResource", ref _fileResourceSetCount); }
         }
 
         [AstXNameBinding("FileTypeSelected", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -147,12 +148,6 @@ namespace Ixvatro.Languages.Biml.Task
                 return;
             }
 
-            if (attribute.Name == "FileResource")
-            {
-                ParseAttributeValue<string>(attribute, "FileResource", value => FileResource = value);
-                return;
-            }
-
             if (attribute.Name == "FileTypeSelected")
             {
                 ParseAttributeValue<MaintenanceCleanupTaskFileType>(attribute, "FileTypeSelected", value => FileTypeSelected = value);
@@ -206,17 +201,62 @@ namespace Ixvatro.Languages.Biml.Task
             base.ForceNull(propertyName, collectionIndex);
         }
 
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "FileInput", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context))
+            {
+                FileResource = ParseSingleton<AstTaskResourceNode>(child, "FileResource", context, CreateFileResourceItem);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        private AstTaskResourceNode CreateFileResourceItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "FileInput":
+                    return new AstFileResourceNode(this);
+                case "MaintenanceCleanupFolderTaskResource":
+                    return new AstMaintenanceCleanupFolderTaskResourceNode(this);
+                default:
+                    return null;
+            }
+        }
+
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "AgeBased", AgeBased, default(bool));
             EmitReferenceAttribute(builder, "ConnectionName", Connection);
             EmitAttribute(builder, "DeleteFromAllBricks", DeleteFromAllBricks, default(bool));
-            EmitAttribute(builder, "FileResource", FileResource, null);
             EmitAttribute(builder, "FileTypeSelected", FileTypeSelected, default(MaintenanceCleanupTaskFileType));
             EmitAttribute(builder, "OlderThanTimeUnitType", OlderThanTimeUnitType, TimeUnit.Week);
             EmitAttribute(builder, "OlderThanTimeUnits", OlderThanTimeUnits, default(int));
             EmitAttribute(builder, "ServerVersion", ServerVersion, default(int));
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitChild(builder, indentCount, FileResource) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return FileResource != null || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (FileResource != null)
+            {
+                list.Add(FileResource);
+            }
+            return list;
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -238,7 +278,7 @@ namespace Ixvatro.Languages.Biml.Task
             result.AgeBased = AgeBased;
             result.Connection = DuplicateReference(Connection, duplicateMapping);
             result.DeleteFromAllBricks = DeleteFromAllBricks;
-            result.FileResource = FileResource;
+            result.FileResource = DuplicateChild(FileResource, duplicateMapping);
             result.FileTypeSelected = FileTypeSelected;
             result.OlderThanTimeUnitType = OlderThanTimeUnitType;
             result.OlderThanTimeUnits = OlderThanTimeUnits;
@@ -278,7 +318,7 @@ namespace Ixvatro.Languages.Biml.Task
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "AgeBased", AgeBased, default(bool));
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DeleteFromAllBricks", DeleteFromAllBricks, default(bool));
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FileResource", FileResource, null);
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "FileResource", FileResource);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FileTypeSelected", FileTypeSelected, default(MaintenanceCleanupTaskFileType));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "OlderThanTimeUnitType", OlderThanTimeUnitType, TimeUnit.Week);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "OlderThanTimeUnits", OlderThanTimeUnits, default(int));
@@ -296,7 +336,7 @@ namespace Ixvatro.Languages.Biml.Task
             return Equals(AgeBased, node.AgeBased)
                 && ReferenceStructureEquals(Connection, node.Connection)
                 && Equals(DeleteFromAllBricks, node.DeleteFromAllBricks)
-                && Equals(FileResource, node.FileResource)
+                && ChildStructureEquals(FileResource, node.FileResource)
                 && Equals(FileTypeSelected, node.FileTypeSelected)
                 && Equals(OlderThanTimeUnitType, node.OlderThanTimeUnitType)
                 && Equals(OlderThanTimeUnits, node.OlderThanTimeUnits)
