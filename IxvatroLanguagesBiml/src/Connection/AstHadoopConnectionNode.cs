@@ -33,9 +33,9 @@ namespace Ixvatro.Languages.Biml.Connection
 {
     public partial class AstHadoopConnectionNode : AstConnectionBaseNode
     {
-        private string _webHCat;
+        private AstHadoopCredentialNode _webHCat;
         private int _webHCatSetCount;
-        private string _webHDFS;
+        private AstHadoopCredentialNode _webHDFS;
         private int _webHDFSSetCount;
 
         public AstHadoopConnectionNode(IFrameworkItem parentItem)
@@ -43,18 +43,18 @@ namespace Ixvatro.Languages.Biml.Connection
         {
         }
 
-        [AstXNameBinding("WebHCat", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string WebHCat
+        [AstXNameBinding("WebHCat", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopCredentialNode))]
+        public AstHadoopCredentialNode WebHCat
         {
             get { return _webHCat; }
-            set { SetValue(ref _webHCat, value, "WebHCat", ref _webHCatSetCount); }
+            set { SetChild(ref _webHCat, value, "WebHCat", ref _webHCatSetCount); }
         }
 
-        [AstXNameBinding("WebHDFS", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string WebHDFS
+        [AstXNameBinding("WebHDFS", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopCredentialNode))]
+        public AstHadoopCredentialNode WebHDFS
         {
             get { return _webHDFS; }
-            set { SetValue(ref _webHDFS, value, "WebHDFS", ref _webHDFSSetCount); }
+            set { SetChild(ref _webHDFS, value, "WebHDFS", ref _webHDFSSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -69,26 +69,78 @@ namespace Ixvatro.Languages.Biml.Connection
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            if (attribute.Name == "WebHCat")
-            {
-                ParseAttributeValue<string>(attribute, "WebHCat", value => WebHCat = value);
-                return;
-            }
-
-            if (attribute.Name == "WebHDFS")
-            {
-                ParseAttributeValue<string>(attribute, "WebHDFS", value => WebHDFS = value);
-                return;
-            }
-
             base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "WebHCat", context))
+            {
+                WebHCat = ParseSingleton<AstHadoopCredentialNode>(child, "WebHCat", context, CreateWebHCatItem);
+                return;
+            }
+
+            if (IsElement(child, "WebHDFS", context))
+            {
+                WebHDFS = ParseSingleton<AstHadoopCredentialNode>(child, "WebHDFS", context, CreateWebHDFSItem);
+                return;
+            }
+
+            base.ParseChild(child, context);
+        }
+
+        private AstHadoopCredentialNode CreateWebHDFSItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "WebHDFS":
+                    return new AstHadoopCredentialNode(this);
+                default:
+                    return null;
+            }
+        }
+
+        private AstHadoopCredentialNode CreateWebHCatItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "WebHCat":
+                    return new AstHadoopCredentialNode(this);
+                default:
+                    return null;
+            }
         }
 
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "WebHCat", WebHCat, null);
-            EmitAttribute(builder, "WebHDFS", WebHDFS, null);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitChild(builder, indentCount, WebHCat) || hasChildren;
+            hasChildren = EmitChild(builder, indentCount, WebHDFS) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return WebHDFS != null || WebHCat != null || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (WebHCat != null)
+            {
+                list.Add(WebHCat);
+            }
+            if (WebHDFS != null)
+            {
+                list.Add(WebHDFS);
+            }
+            return list;
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -107,8 +159,8 @@ namespace Ixvatro.Languages.Biml.Connection
                 throw new ArgumentException("Provided target node is not of the correct type.");
             }
 
-            result.WebHCat = WebHCat;
-            result.WebHDFS = WebHDFS;
+            result.WebHCat = DuplicateChild(WebHCat, duplicateMapping);
+            result.WebHDFS = DuplicateChild(WebHDFS, duplicateMapping);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -129,8 +181,8 @@ namespace Ixvatro.Languages.Biml.Connection
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "WebHCat", WebHCat, null);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "WebHDFS", WebHDFS, null);
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "WebHCat", WebHCat);
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "WebHDFS", WebHDFS);
         }
 
         public override bool StructureEquals(object value)
@@ -141,8 +193,8 @@ namespace Ixvatro.Languages.Biml.Connection
                 return false;
             }
 
-            return Equals(WebHCat, node.WebHCat)
-                && Equals(WebHDFS, node.WebHDFS);
+            return ChildStructureEquals(WebHCat, node.WebHCat)
+                && ChildStructureEquals(WebHDFS, node.WebHDFS);
         }
     }
 }
