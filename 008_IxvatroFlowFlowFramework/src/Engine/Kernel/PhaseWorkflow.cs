@@ -104,6 +104,12 @@ namespace Ixvatro.Flow.FlowFramework.Engine.Kernel
 
             foreach (Phase phase in order)
             {
+                // Errors end the workflow: a later phase would emit output from an invalid tree.
+                if (_runnableContext.ValidationReporter.HasErrors)
+                {
+                    break;
+                }
+
                 IPhase runnablePhase = _runnablePhases[phase];
                 List<Phase> predecessors = _predecessors[phase];
                 var predecessorIRs = new Collection<IIR>(predecessors.Where(results.ContainsKey).Select(predecessor => results[predecessor]).ToList());
