@@ -138,7 +138,7 @@ namespace Ixvatro.Tests.AdfEmitter
             Assert.False(((JObject)copy["typeProperties"]["sink"]).ContainsKey("writeBatchSize"));
         }
 
-        [Fact(Skip = "The Biml AST gives data flow sources no output stream yet, so a sink's InputStreamName cannot bind.")]
+        [Fact]
         public void WritesTheScriptOfADataflowSinkAfterItsSource()
         {
             var validationReporter = new ValidationReporter();
@@ -152,7 +152,7 @@ namespace Ixvatro.Tests.AdfEmitter
             var scriptLines = dataflow["properties"]["typeProperties"]["scriptLines"].Select(line => (string)line).ToList();
             Assert.Contains(") ~> src", scriptLines);
             Assert.Contains(scriptLines, line => line.StartsWith("src sink("));
-            Assert.Equal(") ~> snk", scriptLines.Last());
+            Assert.Equal("format: 'table') ~> snk", scriptLines.Last());
         }
     }
 }
