@@ -35,7 +35,7 @@ namespace Ixvatro.Languages.Biml.Connection
     {
         private bool _retainSameConnection;
         private int _retainSameConnectionSetCount;
-        private string _analysisMetadata;
+        private AstAnalysisMetadataNode _analysisMetadata;
         private int _analysisMetadataSetCount;
 
         protected AstDbConnectionNode(IFrameworkItem parentItem)
@@ -50,11 +50,11 @@ namespace Ixvatro.Languages.Biml.Connection
             set { SetValue(ref _retainSameConnection, value, "RetainSameConnection", ref _retainSameConnectionSetCount); }
         }
 
-        [AstXNameBinding("AnalysisMetadata", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string AnalysisMetadata
+        [AstXNameBinding("AnalysisMetadata", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAnalysisMetadataNode))]
+        public AstAnalysisMetadataNode AnalysisMetadata
         {
             get { return _analysisMetadata; }
-            set { SetValue(ref _analysisMetadata, value, "AnalysisMetadata", ref _analysisMetadataSetCount); }
+            set { SetChild(ref _analysisMetadata, value, "AnalysisMetadata", ref _analysisMetadataSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -70,20 +70,57 @@ namespace Ixvatro.Languages.Biml.Connection
                 return;
             }
 
-            if (attribute.Name == "AnalysisMetadata")
+            base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "AnalysisMetadata", context))
             {
-                ParseAttributeValue<string>(attribute, "AnalysisMetadata", value => AnalysisMetadata = value);
+                AnalysisMetadata = ParseSingleton<AstAnalysisMetadataNode>(child, "AnalysisMetadata", context, CreateAnalysisMetadataItem);
                 return;
             }
 
-            base.ParseAttribute(attribute, context);
+            base.ParseChild(child, context);
+        }
+
+        private AstAnalysisMetadataNode CreateAnalysisMetadataItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "AnalysisMetadata":
+                    return new AstAnalysisMetadataNode(this);
+                default:
+                    return null;
+            }
         }
 
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "RetainSameConnection", RetainSameConnection, default(bool));
-            EmitAttribute(builder, "AnalysisMetadata", AnalysisMetadata, null);
+        }
+
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitChild(builder, indentCount, AnalysisMetadata) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return AnalysisMetadata != null || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (AnalysisMetadata != null)
+            {
+                list.Add(AnalysisMetadata);
+            }
+            return list;
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -97,7 +134,7 @@ namespace Ixvatro.Languages.Biml.Connection
             }
 
             result.RetainSameConnection = RetainSameConnection;
-            result.AnalysisMetadata = AnalysisMetadata;
+            result.AnalysisMetadata = DuplicateChild(AnalysisMetadata, duplicateMapping);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -119,7 +156,7 @@ namespace Ixvatro.Languages.Biml.Connection
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "RetainSameConnection", RetainSameConnection, default(bool));
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "AnalysisMetadata", AnalysisMetadata, null);
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "AnalysisMetadata", AnalysisMetadata);
         }
 
         public override bool StructureEquals(object value)
@@ -131,7 +168,7 @@ namespace Ixvatro.Languages.Biml.Connection
             }
 
             return Equals(RetainSameConnection, node.RetainSameConnection)
-                && Equals(AnalysisMetadata, node.AnalysisMetadata);
+                && ChildStructureEquals(AnalysisMetadata, node.AnalysisMetadata);
         }
     }
 }

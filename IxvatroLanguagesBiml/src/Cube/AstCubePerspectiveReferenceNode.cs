@@ -35,10 +35,16 @@ namespace Ixvatro.Languages.Biml.Cube
     {
         private AstNamedNode _target;
         private int _targetSetCount;
+        private VulcanCollection<AstCubePerspectiveReferenceNode> _attributes;
+        private VulcanCollection<AstCubePerspectiveReferenceNode> _hierarchies;
+        private VulcanCollection<AstCubePerspectiveReferenceNode> _measures;
 
         public AstCubePerspectiveReferenceNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _attributes = CreateCollection<AstCubePerspectiveReferenceNode>("Attributes");
+            _hierarchies = CreateCollection<AstCubePerspectiveReferenceNode>("Hierarchies");
+            _measures = CreateCollection<AstCubePerspectiveReferenceNode>("Measures");
         }
 
         [AstXNameBinding("TargetName", PropertyRole.Reference, SchemaType.Attribute, true)]
@@ -53,6 +59,24 @@ namespace Ixvatro.Languages.Biml.Cube
         }
 
         partial void OnTargetChanged();
+
+        [AstXNameBinding("Reference", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstCubePerspectiveReferenceNode> Attributes
+        {
+            get { return _attributes; }
+        }
+
+        [AstXNameBinding("Reference", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstCubePerspectiveReferenceNode> Hierarchies
+        {
+            get { return _hierarchies; }
+        }
+
+        [AstXNameBinding("Reference", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstCubePerspectiveReferenceNode> Measures
+        {
+            get { return _measures; }
+        }
 
         public static new string FriendlyTypeNameStatic
         {
@@ -73,6 +97,29 @@ namespace Ixvatro.Languages.Biml.Cube
             }
 
             base.ParseAttribute(attribute, context);
+        }
+
+        protected override void ParseChild(XElement child, ParserContext context)
+        {
+            if (IsElement(child, "Attributes", context))
+            {
+                ParseCollection<AstCubePerspectiveReferenceNode>(child, Attributes, context, elementName => elementName == "Reference" ? new AstCubePerspectiveReferenceNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "Hierarchies", context))
+            {
+                ParseCollection<AstCubePerspectiveReferenceNode>(child, Hierarchies, context, elementName => elementName == "Reference" ? new AstCubePerspectiveReferenceNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "Measures", context))
+            {
+                ParseCollection<AstCubePerspectiveReferenceNode>(child, Measures, context, elementName => elementName == "Reference" ? new AstCubePerspectiveReferenceNode(this) : null);
+                return;
+            }
+
+            base.ParseChild(child, context);
         }
 
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
@@ -107,6 +154,47 @@ namespace Ixvatro.Languages.Biml.Cube
             EmitReferenceAttribute(builder, "TargetName", Target);
         }
 
+        protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
+        {
+            bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitCollection(builder, indentCount, "Attributes", Attributes) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Hierarchies", Hierarchies) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Measures", Measures) || hasChildren;
+            return hasChildren;
+        }
+
+        protected override bool HasAnyBimlChildNodes()
+        {
+            return Attributes.Count > 0 || Hierarchies.Count > 0 || Measures.Count > 0 || base.HasAnyBimlChildNodes();
+        }
+
+        public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
+        {
+            VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_attributes != null)
+            {
+                foreach (AstCubePerspectiveReferenceNode item in _attributes)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_hierarchies != null)
+            {
+                foreach (AstCubePerspectiveReferenceNode item in _hierarchies)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_measures != null)
+            {
+                foreach (AstCubePerspectiveReferenceNode item in _measures)
+                {
+                    list.Add(item);
+                }
+            }
+            return list;
+        }
+
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void Validate(ValidationReporter validationReporter)
         {
@@ -134,6 +222,9 @@ namespace Ixvatro.Languages.Biml.Cube
             }
 
             result.Target = DuplicateReference(Target, duplicateMapping);
+            DuplicateCollection(Attributes, result.Attributes, duplicateMapping);
+            DuplicateCollection(Hierarchies, result.Hierarchies, duplicateMapping);
+            DuplicateCollection(Measures, result.Measures, duplicateMapping);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -143,6 +234,12 @@ namespace Ixvatro.Languages.Biml.Cube
             {
                 case "Target":
                     return Target;
+                case "Attributes":
+                    return Attributes;
+                case "Hierarchies":
+                    return Hierarchies;
+                case "Measures":
+                    return Measures;
                 default:
                     return base.GetPropertyValue(propertyName);
             }
@@ -153,6 +250,9 @@ namespace Ixvatro.Languages.Biml.Cube
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Target", Target);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Attributes", Attributes);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Hierarchies", Hierarchies);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Measures", Measures);
         }
 
         public override bool StructureEquals(object value)
@@ -163,7 +263,10 @@ namespace Ixvatro.Languages.Biml.Cube
                 return false;
             }
 
-            return ReferenceStructureEquals(Target, node.Target);
+            return ReferenceStructureEquals(Target, node.Target)
+                && CollectionStructureEquals(Attributes, node.Attributes)
+                && CollectionStructureEquals(Hierarchies, node.Hierarchies)
+                && CollectionStructureEquals(Measures, node.Measures);
         }
     }
 }

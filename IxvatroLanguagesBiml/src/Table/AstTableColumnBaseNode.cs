@@ -32,7 +32,7 @@ using DbType = System.Data.DbType;
 
 namespace Ixvatro.Languages.Biml.Table
 {
-    public abstract partial class AstTableColumnBaseNode : AstNamedNode
+    public abstract partial class AstTableColumnBaseNode : AstTabularColumnBaseNode
     {
         private DbType _dataType = DbType.Int32;
         private int _dataTypeSetCount;
@@ -68,12 +68,10 @@ namespace Ixvatro.Languages.Biml.Table
         private int _friendlyNameSetCount;
         private AstCheckConstraintNode _checkConstraint;
         private int _checkConstraintSetCount;
-        private VulcanCollection<AstTabularSourcedRelationshipNode> _relationships;
 
         protected AstTableColumnBaseNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
-            _relationships = CreateCollection<AstTabularSourcedRelationshipNode>("Relationships");
         }
 
         [AstXNameBinding("DataType", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -195,12 +193,6 @@ namespace Ixvatro.Languages.Biml.Table
             set { SetChild(ref _checkConstraint, value, "CheckConstraint", ref _checkConstraintSetCount); }
         }
 
-        [AstXNameBinding("Relationship", PropertyRole.Definition, SchemaType.Child, false)]
-        public VulcanCollection<AstTabularSourcedRelationshipNode> Relationships
-        {
-            get { return _relationships; }
-        }
-
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstTableColumnBaseNode"; }
@@ -315,12 +307,6 @@ namespace Ixvatro.Languages.Biml.Table
                 return;
             }
 
-            if (IsElement(child, "Relationships", context))
-            {
-                ParseCollection<AstTabularSourcedRelationshipNode>(child, Relationships, context, elementName => elementName == "Relationship" ? new AstTabularSourcedRelationshipNode(this) : null);
-                return;
-            }
-
             base.ParseChild(child, context);
         }
 
@@ -349,13 +335,12 @@ namespace Ixvatro.Languages.Biml.Table
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
             hasChildren = EmitChild(builder, indentCount, CheckConstraint) || hasChildren;
-            hasChildren = EmitCollection(builder, indentCount, "Relationships", Relationships) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return CheckConstraint != null || Relationships.Count > 0 || base.HasAnyBimlChildNodes();
+            return CheckConstraint != null || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
@@ -364,13 +349,6 @@ namespace Ixvatro.Languages.Biml.Table
             if (CheckConstraint != null)
             {
                 list.Add(CheckConstraint);
-            }
-            if (_relationships != null)
-            {
-                foreach (AstTabularSourcedRelationshipNode item in _relationships)
-                {
-                    list.Add(item);
-                }
             }
             return list;
         }
@@ -402,7 +380,6 @@ namespace Ixvatro.Languages.Biml.Table
             result.ScdType = ScdType;
             result.FriendlyName = FriendlyName;
             result.CheckConstraint = DuplicateChild(CheckConstraint, duplicateMapping);
-            DuplicateCollection(Relationships, result.Relationships, duplicateMapping);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -444,8 +421,6 @@ namespace Ixvatro.Languages.Biml.Table
                     return FriendlyName;
                 case "CheckConstraint":
                     return CheckConstraint;
-                case "Relationships":
-                    return Relationships;
                 default:
                     return base.GetPropertyValue(propertyName);
             }
@@ -472,7 +447,6 @@ namespace Ixvatro.Languages.Biml.Table
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ScdType", ScdType, ScdType.Update);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FriendlyName", FriendlyName, null);
             AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "CheckConstraint", CheckConstraint);
-            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Relationships", Relationships);
         }
 
         public override bool StructureEquals(object value)
@@ -499,8 +473,7 @@ namespace Ixvatro.Languages.Biml.Table
                 && Equals(IdentityIncrement, node.IdentityIncrement)
                 && Equals(ScdType, node.ScdType)
                 && Equals(FriendlyName, node.FriendlyName)
-                && ChildStructureEquals(CheckConstraint, node.CheckConstraint)
-                && CollectionStructureEquals(Relationships, node.Relationships);
+                && ChildStructureEquals(CheckConstraint, node.CheckConstraint);
         }
     }
 }

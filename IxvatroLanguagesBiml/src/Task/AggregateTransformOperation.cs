@@ -4,6 +4,13 @@ namespace Ixvatro.Languages.Biml.Task
 {
     public enum AggregateTransformOperation
     {
-        CountAll
+        GroupBy,
+        Count,
+        CountAll,
+        CountDistinct,
+        Sum,
+        Average,
+        Minimum,
+        Maximum
     }
 }

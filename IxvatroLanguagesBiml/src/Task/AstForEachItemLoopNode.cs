@@ -31,7 +31,7 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Task
 {
-    public partial class AstForEachItemLoopNode : AstNode
+    public partial class AstForEachItemLoopNode : AstForEachLoopNode
     {
         private VulcanCollection<AstForEachItemLoopRowNode> _rows;
 

@@ -4,6 +4,10 @@ namespace Ixvatro.Languages.Biml.Task
 {
     public enum SsasImpersonationMode
     {
-        ImpersonateAccount
+        Default,
+        ImpersonateAccount,
+        ImpersonateCurrentUser,
+        ImpersonateServiceAccount,
+        ImpersonateUnattendedAccount
     }
 }

@@ -33,19 +33,16 @@ namespace Ixvatro.Languages.Biml.Transformation
 {
     public partial class AstAggregateOutputPath : AstNamedNode
     {
-        private VulcanCollection<AstDataflowColumnMappingNode> _columns;
+        private VulcanCollection<AstAggregateColumnNode> _columns;
 
         public AstAggregateOutputPath(IFrameworkItem parentItem)
             : base(parentItem)
         {
-            _columns = CreateCollection<AstDataflowColumnMappingNode>("Columns");
+            _columns = CreateCollection<AstAggregateColumnNode>("Columns");
         }
 
-        [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDataflowColumnMappingNode))]
-        [AstXNameBinding("FuzzyGroupingColumnMapping", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFuzzyGroupingColumnMappingNode))]
-        [AstXNameBinding("FuzzyLookupColumnMapping", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFuzzyLookupColumnMappingNode))]
-        [AstXNameBinding("UnpivotColumn", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnpivotColumnNode))]
-        public VulcanCollection<AstDataflowColumnMappingNode> Columns
+        [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAggregateColumnNode))]
+        public VulcanCollection<AstAggregateColumnNode> Columns
         {
             get { return _columns; }
         }
@@ -64,25 +61,19 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (IsElement(child, "Columns", context))
             {
-                ParseCollection<AstDataflowColumnMappingNode>(child, Columns, context, CreateAstDataflowColumnMappingNodeItem);
+                ParseCollection<AstAggregateColumnNode>(child, Columns, context, CreateAstAggregateColumnNodeItem);
                 return;
             }
 
             base.ParseChild(child, context);
         }
 
-        private AstDataflowColumnMappingNode CreateAstDataflowColumnMappingNodeItem(string elementName)
+        private AstAggregateColumnNode CreateAstAggregateColumnNodeItem(string elementName)
         {
             switch (elementName)
             {
                 case "Column":
-                    return new AstDataflowColumnMappingNode(this);
-                case "FuzzyGroupingColumnMapping":
-                    return new AstFuzzyGroupingColumnMappingNode(this);
-                case "FuzzyLookupColumnMapping":
-                    return new AstFuzzyLookupColumnMappingNode(this);
-                case "UnpivotColumn":
-                    return new AstUnpivotColumnNode(this);
+                    return new AstAggregateColumnNode(this);
                 default:
                     return null;
             }
@@ -105,7 +96,7 @@ namespace Ixvatro.Languages.Biml.Transformation
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
             if (_columns != null)
             {
-                foreach (AstDataflowColumnMappingNode item in _columns)
+                foreach (AstAggregateColumnNode item in _columns)
                 {
                     list.Add(item);
                 }

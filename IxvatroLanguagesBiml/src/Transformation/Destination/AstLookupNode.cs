@@ -31,7 +31,7 @@ using Ixvatro.Languages.Biml.Transformation;
 
 namespace Ixvatro.Languages.Biml.Transformation.Destination
 {
-    public partial class AstLookupNode : AstNode
+    public partial class AstLookupNode : AstTransformationNode
     {
         private AstConnectionBaseNode _connection;
         private int _connectionSetCount;

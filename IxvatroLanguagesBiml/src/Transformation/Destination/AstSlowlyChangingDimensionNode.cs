@@ -31,7 +31,7 @@ using Ixvatro.Languages.Biml.Transformation;
 
 namespace Ixvatro.Languages.Biml.Transformation.Destination
 {
-    public partial class AstSlowlyChangingDimensionNode : AstNamedNode
+    public partial class AstSlowlyChangingDimensionNode : AstTransformationNode
     {
         private AstDataflowOutputPathNode _changingAttributePath;
         private int _changingAttributePathSetCount;
@@ -46,7 +46,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         private int _fixedAttributePathSetCount;
         private AstDataflowOutputPathNode _historicalAttributePath;
         private int _historicalAttributePathSetCount;
-        private string _inferredMemberPath;
+        private AstDataflowOutputPathNode _inferredMemberPath;
         private int _inferredMemberPathSetCount;
         private AstRawFileFormatNode _rawFileFormat;
         private int _rawFileFormatSetCount;
@@ -133,12 +133,18 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
         partial void OnHistoricalAttributePathChanged();
 
-        [AstXNameBinding("InferredMemberPath", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string InferredMemberPath
+        [AstXNameBinding("InferredMemberPathName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstDataflowOutputPathNode InferredMemberPath
         {
             get { return _inferredMemberPath; }
-            set { SetValue(ref _inferredMemberPath, value, "InferredMemberPath", ref _inferredMemberPathSetCount); }
+            set
+            {
+                SetReference(ref _inferredMemberPath, value, "InferredMemberPath", ref _inferredMemberPathSetCount);
+                OnInferredMemberPathChanged();
+            }
         }
+
+        partial void OnInferredMemberPathChanged();
 
         [AstXNameBinding("RawFileFormatName", PropertyRole.Reference, SchemaType.Attribute, false)]
         public AstRawFileFormatNode RawFileFormat
@@ -221,9 +227,9 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
                 return;
             }
 
-            if (attribute.Name == "InferredMemberPath")
+            if (attribute.Name == "InferredMemberPathName")
             {
-                ParseAttributeValue<string>(attribute, "InferredMemberPath", value => InferredMemberPath = value);
+                AddUnboundReference("InferredMemberPath", attribute, context);
                 return;
             }
 
@@ -291,6 +297,16 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
                 }
             }
 
+            if (propertyName == "InferredMemberPath")
+            {
+                AstDataflowOutputPathNode referenceValue = LookupReference<AstDataflowOutputPathNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    InferredMemberPath = referenceValue;
+                    return true;
+                }
+            }
+
             if (propertyName == "HistoricalAttributePath")
             {
                 AstDataflowOutputPathNode referenceValue = LookupReference<AstDataflowOutputPathNode>(symbolTable, value);
@@ -347,6 +363,11 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
                 HistoricalAttributePath = null;
             }
 
+            if (propertyName == "InferredMemberPath")
+            {
+                InferredMemberPath = null;
+            }
+
             if (propertyName == "RawFileFormat")
             {
                 RawFileFormat = null;
@@ -369,7 +390,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             EmitAttribute(builder, "EnableInferredMember", EnableInferredMember, default(bool));
             EmitReferenceAttribute(builder, "FixedAttributePathName", FixedAttributePath);
             EmitReferenceAttribute(builder, "HistoricalAttributePathName", HistoricalAttributePath);
-            EmitAttribute(builder, "InferredMemberPath", InferredMemberPath, null);
+            EmitReferenceAttribute(builder, "InferredMemberPathName", InferredMemberPath);
             EmitReferenceAttribute(builder, "RawFileFormatName", RawFileFormat);
             EmitReferenceAttribute(builder, "VariableName", Variable);
             EmitAttribute(builder, "WriteOption", WriteOption, default(RawFileDestinationWriteOption));
@@ -423,7 +444,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             result.EnableInferredMember = EnableInferredMember;
             result.FixedAttributePath = DuplicateReference(FixedAttributePath, duplicateMapping);
             result.HistoricalAttributePath = DuplicateReference(HistoricalAttributePath, duplicateMapping);
-            result.InferredMemberPath = InferredMemberPath;
+            result.InferredMemberPath = DuplicateReference(InferredMemberPath, duplicateMapping);
             result.RawFileFormat = DuplicateReference(RawFileFormat, duplicateMapping);
             result.Variable = DuplicateReference(Variable, duplicateMapping);
             result.WriteOption = WriteOption;
@@ -472,7 +493,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EnableInferredMember", EnableInferredMember, default(bool));
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "FixedAttributePath", FixedAttributePath);
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "HistoricalAttributePath", HistoricalAttributePath);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "InferredMemberPath", InferredMemberPath, null);
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "InferredMemberPath", InferredMemberPath);
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "RawFileFormat", RawFileFormat);
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Variable", Variable);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "WriteOption", WriteOption, default(RawFileDestinationWriteOption));
@@ -493,7 +514,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
                 && Equals(EnableInferredMember, node.EnableInferredMember)
                 && ReferenceStructureEquals(FixedAttributePath, node.FixedAttributePath)
                 && ReferenceStructureEquals(HistoricalAttributePath, node.HistoricalAttributePath)
-                && Equals(InferredMemberPath, node.InferredMemberPath)
+                && ReferenceStructureEquals(InferredMemberPath, node.InferredMemberPath)
                 && ReferenceStructureEquals(RawFileFormat, node.RawFileFormat)
                 && ReferenceStructureEquals(Variable, node.Variable)
                 && Equals(WriteOption, node.WriteOption);

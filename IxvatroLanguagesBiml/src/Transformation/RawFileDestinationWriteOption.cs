@@ -1,6 +1,6 @@
 using System;
 
-namespace Ixvatro.Languages.Biml
+namespace Ixvatro.Languages.Biml.Transformation
 {
     public enum RawFileDestinationWriteOption
     {
