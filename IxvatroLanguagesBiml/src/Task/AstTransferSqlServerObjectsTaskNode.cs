@@ -111,16 +111,6 @@ namespace Ixvatro.Languages.Biml.Task
         private int _sourceTranslateCharSetCount;
         private bool _useCollation;
         private int _useCollationSetCount;
-        private bool _userDefinedAggregates;
-        private int _userDefinedAggregatesSetCount;
-        private bool _userDefinedDataTypes;
-        private int _userDefinedDataTypesSetCount;
-        private bool _userDefinedFunctions;
-        private int _userDefinedFunctionsSetCount;
-        private bool _userDefinedTypes;
-        private int _userDefinedTypesSetCount;
-        private bool _users;
-        private int _usersSetCount;
         private List<string> _defaults;
         private List<string> _logins;
         private List<string> _partitionFunctions;
@@ -130,6 +120,11 @@ namespace Ixvatro.Languages.Biml.Task
         private List<string> _sqlAssemblies;
         private List<string> _storedProcedures;
         private List<string> _tables;
+        private List<string> _userDefinedAggregates;
+        private List<string> _userDefinedDataTypes;
+        private List<string> _userDefinedFunctions;
+        private List<string> _userDefinedTypes;
+        private List<string> _users;
         private List<string> _views;
         private List<string> _xmlSchemaCollections;
 
@@ -145,6 +140,11 @@ namespace Ixvatro.Languages.Biml.Task
             _sqlAssemblies = new List<string>();
             _storedProcedures = new List<string>();
             _tables = new List<string>();
+            _userDefinedAggregates = new List<string>();
+            _userDefinedDataTypes = new List<string>();
+            _userDefinedFunctions = new List<string>();
+            _userDefinedTypes = new List<string>();
+            _users = new List<string>();
             _views = new List<string>();
             _xmlSchemaCollections = new List<string>();
         }
@@ -446,41 +446,6 @@ namespace Ixvatro.Languages.Biml.Task
             set { SetValue(ref _useCollation, value, "UseCollation", ref _useCollationSetCount); }
         }
 
-        [AstXNameBinding("UserDefinedAggregates", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool UserDefinedAggregates
-        {
-            get { return _userDefinedAggregates; }
-            set { SetValue(ref _userDefinedAggregates, value, "UserDefinedAggregates", ref _userDefinedAggregatesSetCount); }
-        }
-
-        [AstXNameBinding("UserDefinedDataTypes", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool UserDefinedDataTypes
-        {
-            get { return _userDefinedDataTypes; }
-            set { SetValue(ref _userDefinedDataTypes, value, "UserDefinedDataTypes", ref _userDefinedDataTypesSetCount); }
-        }
-
-        [AstXNameBinding("UserDefinedFunctions", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool UserDefinedFunctions
-        {
-            get { return _userDefinedFunctions; }
-            set { SetValue(ref _userDefinedFunctions, value, "UserDefinedFunctions", ref _userDefinedFunctionsSetCount); }
-        }
-
-        [AstXNameBinding("UserDefinedTypes", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool UserDefinedTypes
-        {
-            get { return _userDefinedTypes; }
-            set { SetValue(ref _userDefinedTypes, value, "UserDefinedTypes", ref _userDefinedTypesSetCount); }
-        }
-
-        [AstXNameBinding("Users", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool Users
-        {
-            get { return _users; }
-            set { SetValue(ref _users, value, "Users", ref _usersSetCount); }
-        }
-
         [AstXNameBinding("Default", PropertyRole.Definition, SchemaType.Child, false)]
         public List<string> Defaults
         {
@@ -533,6 +498,36 @@ namespace Ixvatro.Languages.Biml.Task
         public List<string> Tables
         {
             get { return _tables; }
+        }
+
+        [AstXNameBinding("UserDefinedAggregate", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<string> UserDefinedAggregates
+        {
+            get { return _userDefinedAggregates; }
+        }
+
+        [AstXNameBinding("UserDefinedDataType", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<string> UserDefinedDataTypes
+        {
+            get { return _userDefinedDataTypes; }
+        }
+
+        [AstXNameBinding("UserDefinedFunction", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<string> UserDefinedFunctions
+        {
+            get { return _userDefinedFunctions; }
+        }
+
+        [AstXNameBinding("UserDefinedType", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<string> UserDefinedTypes
+        {
+            get { return _userDefinedTypes; }
+        }
+
+        [AstXNameBinding("User", PropertyRole.Definition, SchemaType.Child, false)]
+        public List<string> Users
+        {
+            get { return _users; }
         }
 
         [AstXNameBinding("View", PropertyRole.Definition, SchemaType.Child, false)]
@@ -793,36 +788,6 @@ namespace Ixvatro.Languages.Biml.Task
                 return;
             }
 
-            if (attribute.Name == "UserDefinedAggregates")
-            {
-                ParseAttributeValue<bool>(attribute, "UserDefinedAggregates", value => UserDefinedAggregates = value);
-                return;
-            }
-
-            if (attribute.Name == "UserDefinedDataTypes")
-            {
-                ParseAttributeValue<bool>(attribute, "UserDefinedDataTypes", value => UserDefinedDataTypes = value);
-                return;
-            }
-
-            if (attribute.Name == "UserDefinedFunctions")
-            {
-                ParseAttributeValue<bool>(attribute, "UserDefinedFunctions", value => UserDefinedFunctions = value);
-                return;
-            }
-
-            if (attribute.Name == "UserDefinedTypes")
-            {
-                ParseAttributeValue<bool>(attribute, "UserDefinedTypes", value => UserDefinedTypes = value);
-                return;
-            }
-
-            if (attribute.Name == "Users")
-            {
-                ParseAttributeValue<bool>(attribute, "Users", value => Users = value);
-                return;
-            }
-
             base.ParseAttribute(attribute, context);
         }
 
@@ -879,6 +844,36 @@ namespace Ixvatro.Languages.Biml.Task
             if (IsElement(child, "Tables", context))
             {
                 ParseValueList(child, Tables);
+                return;
+            }
+
+            if (IsElement(child, "UserDefinedAggregates", context))
+            {
+                ParseValueList(child, UserDefinedAggregates);
+                return;
+            }
+
+            if (IsElement(child, "UserDefinedDataTypes", context))
+            {
+                ParseValueList(child, UserDefinedDataTypes);
+                return;
+            }
+
+            if (IsElement(child, "UserDefinedFunctions", context))
+            {
+                ParseValueList(child, UserDefinedFunctions);
+                return;
+            }
+
+            if (IsElement(child, "UserDefinedTypes", context))
+            {
+                ParseValueList(child, UserDefinedTypes);
+                return;
+            }
+
+            if (IsElement(child, "Users", context))
+            {
+                ParseValueList(child, Users);
                 return;
             }
 
@@ -1010,11 +1005,6 @@ namespace Ixvatro.Languages.Biml.Task
             EmitReferenceAttribute(builder, "SourceDatabaseName", SourceDatabase);
             EmitAttribute(builder, "SourceTranslateChar", SourceTranslateChar, default(bool));
             EmitAttribute(builder, "UseCollation", UseCollation, default(bool));
-            EmitAttribute(builder, "UserDefinedAggregates", UserDefinedAggregates, default(bool));
-            EmitAttribute(builder, "UserDefinedDataTypes", UserDefinedDataTypes, default(bool));
-            EmitAttribute(builder, "UserDefinedFunctions", UserDefinedFunctions, default(bool));
-            EmitAttribute(builder, "UserDefinedTypes", UserDefinedTypes, default(bool));
-            EmitAttribute(builder, "Users", Users, default(bool));
         }
 
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
@@ -1029,6 +1019,11 @@ namespace Ixvatro.Languages.Biml.Task
             hasChildren = EmitValueList(builder, indentCount, "SqlAssemblies", "SqlAssembly", SqlAssemblies) || hasChildren;
             hasChildren = EmitValueList(builder, indentCount, "StoredProcedures", "StoredProcedure", StoredProcedures) || hasChildren;
             hasChildren = EmitValueList(builder, indentCount, "Tables", "Table", Tables) || hasChildren;
+            hasChildren = EmitValueList(builder, indentCount, "UserDefinedAggregates", "UserDefinedAggregate", UserDefinedAggregates) || hasChildren;
+            hasChildren = EmitValueList(builder, indentCount, "UserDefinedDataTypes", "UserDefinedDataType", UserDefinedDataTypes) || hasChildren;
+            hasChildren = EmitValueList(builder, indentCount, "UserDefinedFunctions", "UserDefinedFunction", UserDefinedFunctions) || hasChildren;
+            hasChildren = EmitValueList(builder, indentCount, "UserDefinedTypes", "UserDefinedType", UserDefinedTypes) || hasChildren;
+            hasChildren = EmitValueList(builder, indentCount, "Users", "User", Users) || hasChildren;
             hasChildren = EmitValueList(builder, indentCount, "Views", "View", Views) || hasChildren;
             hasChildren = EmitValueList(builder, indentCount, "XmlSchemaCollections", "XmlSchemaCollection", XmlSchemaCollections) || hasChildren;
             return hasChildren;
@@ -1036,7 +1031,7 @@ namespace Ixvatro.Languages.Biml.Task
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return Defaults.Count > 0 || Logins.Count > 0 || PartitionFunctions.Count > 0 || PartitionSchemes.Count > 0 || Rules.Count > 0 || Schemas.Count > 0 || SqlAssemblies.Count > 0 || StoredProcedures.Count > 0 || Tables.Count > 0 || Views.Count > 0 || XmlSchemaCollections.Count > 0 || base.HasAnyBimlChildNodes();
+            return Defaults.Count > 0 || Logins.Count > 0 || PartitionFunctions.Count > 0 || PartitionSchemes.Count > 0 || Rules.Count > 0 || Schemas.Count > 0 || SqlAssemblies.Count > 0 || StoredProcedures.Count > 0 || Tables.Count > 0 || UserDefinedAggregates.Count > 0 || UserDefinedDataTypes.Count > 0 || UserDefinedFunctions.Count > 0 || UserDefinedTypes.Count > 0 || Users.Count > 0 || Views.Count > 0 || XmlSchemaCollections.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
@@ -1100,11 +1095,6 @@ namespace Ixvatro.Languages.Biml.Task
             result.SourceDatabase = DuplicateReference(SourceDatabase, duplicateMapping);
             result.SourceTranslateChar = SourceTranslateChar;
             result.UseCollation = UseCollation;
-            result.UserDefinedAggregates = UserDefinedAggregates;
-            result.UserDefinedDataTypes = UserDefinedDataTypes;
-            result.UserDefinedFunctions = UserDefinedFunctions;
-            result.UserDefinedTypes = UserDefinedTypes;
-            result.Users = Users;
             result.Defaults.Clear();
             result.Defaults.AddRange(Defaults);
             result.Logins.Clear();
@@ -1123,6 +1113,16 @@ namespace Ixvatro.Languages.Biml.Task
             result.StoredProcedures.AddRange(StoredProcedures);
             result.Tables.Clear();
             result.Tables.AddRange(Tables);
+            result.UserDefinedAggregates.Clear();
+            result.UserDefinedAggregates.AddRange(UserDefinedAggregates);
+            result.UserDefinedDataTypes.Clear();
+            result.UserDefinedDataTypes.AddRange(UserDefinedDataTypes);
+            result.UserDefinedFunctions.Clear();
+            result.UserDefinedFunctions.AddRange(UserDefinedFunctions);
+            result.UserDefinedTypes.Clear();
+            result.UserDefinedTypes.AddRange(UserDefinedTypes);
+            result.Users.Clear();
+            result.Users.AddRange(Users);
             result.Views.Clear();
             result.Views.AddRange(Views);
             result.XmlSchemaCollections.Clear();
@@ -1212,16 +1212,6 @@ namespace Ixvatro.Languages.Biml.Task
                     return SourceTranslateChar;
                 case "UseCollation":
                     return UseCollation;
-                case "UserDefinedAggregates":
-                    return UserDefinedAggregates;
-                case "UserDefinedDataTypes":
-                    return UserDefinedDataTypes;
-                case "UserDefinedFunctions":
-                    return UserDefinedFunctions;
-                case "UserDefinedTypes":
-                    return UserDefinedTypes;
-                case "Users":
-                    return Users;
                 case "Defaults":
                     return Defaults;
                 case "Logins":
@@ -1240,6 +1230,16 @@ namespace Ixvatro.Languages.Biml.Task
                     return StoredProcedures;
                 case "Tables":
                     return Tables;
+                case "UserDefinedAggregates":
+                    return UserDefinedAggregates;
+                case "UserDefinedDataTypes":
+                    return UserDefinedDataTypes;
+                case "UserDefinedFunctions":
+                    return UserDefinedFunctions;
+                case "UserDefinedTypes":
+                    return UserDefinedTypes;
+                case "Users":
+                    return Users;
                 case "Views":
                     return Views;
                 case "XmlSchemaCollections":
@@ -1292,11 +1292,6 @@ namespace Ixvatro.Languages.Biml.Task
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "SourceDatabase", SourceDatabase);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SourceTranslateChar", SourceTranslateChar, default(bool));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UseCollation", UseCollation, default(bool));
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UserDefinedAggregates", UserDefinedAggregates, default(bool));
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UserDefinedDataTypes", UserDefinedDataTypes, default(bool));
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UserDefinedFunctions", UserDefinedFunctions, default(bool));
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UserDefinedTypes", UserDefinedTypes, default(bool));
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Users", Users, default(bool));
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Defaults", Defaults);
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Logins", Logins);
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "PartitionFunctions", PartitionFunctions);
@@ -1306,6 +1301,11 @@ namespace Ixvatro.Languages.Biml.Task
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "SqlAssemblies", SqlAssemblies);
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "StoredProcedures", StoredProcedures);
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Tables", Tables);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "UserDefinedAggregates", UserDefinedAggregates);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "UserDefinedDataTypes", UserDefinedDataTypes);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "UserDefinedFunctions", UserDefinedFunctions);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "UserDefinedTypes", UserDefinedTypes);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Users", Users);
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Views", Views);
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "XmlSchemaCollections", XmlSchemaCollections);
         }
@@ -1357,11 +1357,6 @@ namespace Ixvatro.Languages.Biml.Task
                 && ReferenceStructureEquals(SourceDatabase, node.SourceDatabase)
                 && Equals(SourceTranslateChar, node.SourceTranslateChar)
                 && Equals(UseCollation, node.UseCollation)
-                && Equals(UserDefinedAggregates, node.UserDefinedAggregates)
-                && Equals(UserDefinedDataTypes, node.UserDefinedDataTypes)
-                && Equals(UserDefinedFunctions, node.UserDefinedFunctions)
-                && Equals(UserDefinedTypes, node.UserDefinedTypes)
-                && Equals(Users, node.Users)
                 && System.Linq.Enumerable.SequenceEqual(Defaults, node.Defaults)
                 && System.Linq.Enumerable.SequenceEqual(Logins, node.Logins)
                 && System.Linq.Enumerable.SequenceEqual(PartitionFunctions, node.PartitionFunctions)
@@ -1371,6 +1366,11 @@ namespace Ixvatro.Languages.Biml.Task
                 && System.Linq.Enumerable.SequenceEqual(SqlAssemblies, node.SqlAssemblies)
                 && System.Linq.Enumerable.SequenceEqual(StoredProcedures, node.StoredProcedures)
                 && System.Linq.Enumerable.SequenceEqual(Tables, node.Tables)
+                && System.Linq.Enumerable.SequenceEqual(UserDefinedAggregates, node.UserDefinedAggregates)
+                && System.Linq.Enumerable.SequenceEqual(UserDefinedDataTypes, node.UserDefinedDataTypes)
+                && System.Linq.Enumerable.SequenceEqual(UserDefinedFunctions, node.UserDefinedFunctions)
+                && System.Linq.Enumerable.SequenceEqual(UserDefinedTypes, node.UserDefinedTypes)
+                && System.Linq.Enumerable.SequenceEqual(Users, node.Users)
                 && System.Linq.Enumerable.SequenceEqual(Views, node.Views)
                 && System.Linq.Enumerable.SequenceEqual(XmlSchemaCollections, node.XmlSchemaCollections);
         }
