@@ -37,13 +37,13 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         private int _blobSetCount;
         private string _blobContainer;
         private int _blobContainerSetCount;
-        private string _compressFile;
+        private bool _compressFile;
         private int _compressFileSetCount;
-        private bool _compression;
+        private AstAzureBlobCompressionNode _compression;
         private int _compressionSetCount;
         private AstConnectionBaseNode _connection;
         private int _connectionSetCount;
-        private string _format;
+        private AstAdfFormatBaseNode _format;
         private int _formatSetCount;
         private VulcanCollection<AstDataflowColumnMappingNode> _columns;
 
@@ -68,17 +68,17 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         }
 
         [AstXNameBinding("CompressFile", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string CompressFile
+        public bool CompressFile
         {
             get { return _compressFile; }
             set { SetValue(ref _compressFile, value, "CompressFile", ref _compressFileSetCount); }
         }
 
-        [AstXNameBinding("Compression", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool Compression
+        [AstXNameBinding("Compression", PropertyRole.Definition, SchemaType.Child, false)]
+        public AstAzureBlobCompressionNode Compression
         {
             get { return _compression; }
-            set { SetValue(ref _compression, value, "Compression", ref _compressionSetCount); }
+            set { SetChild(ref _compression, value, "Compression", ref _compressionSetCount); }
         }
 
         [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
@@ -94,11 +94,13 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
         partial void OnConnectionChanged();
 
-        [AstXNameBinding("Format", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string Format
+        [AstXNameBinding("TextFormat", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAdfTextFormatNode))]
+        [AstXNameBinding("DelimitedTextFormat", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAdfDelimitedTextFormatNode))]
+        [AstXNameBinding("AvroFormat", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAdfAvroFormatNode))]
+        public AstAdfFormatBaseNode Format
         {
             get { return _format; }
-            set { SetValue(ref _format, value, "Format", ref _formatSetCount); }
+            set { SetChild(ref _format, value, "Format", ref _formatSetCount); }
         }
 
         [AstXNameBinding("Column", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDataflowColumnMappingNode))]
@@ -136,13 +138,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
             if (attribute.Name == "CompressFile")
             {
-                ParseAttributeValue<string>(attribute, "CompressFile", value => CompressFile = value);
-                return;
-            }
-
-            if (attribute.Name == "Compression")
-            {
-                ParseAttributeValue<bool>(attribute, "Compression", value => Compression = value);
+                ParseAttributeValue<bool>(attribute, "CompressFile", value => CompressFile = value);
                 return;
             }
 
@@ -152,17 +148,23 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
                 return;
             }
 
-            if (attribute.Name == "Format")
-            {
-                ParseAttributeValue<string>(attribute, "Format", value => Format = value);
-                return;
-            }
-
             base.ParseAttribute(attribute, context);
         }
 
         protected override void ParseChild(XElement child, ParserContext context)
         {
+            if (IsElement(child, "Compression", context))
+            {
+                Compression = ParseSingleton<AstAzureBlobCompressionNode>(child, "Compression", context, elementName => new AstAzureBlobCompressionNode(this));
+                return;
+            }
+
+            if (IsElement(child, "TextFormat", context) || IsElement(child, "DelimitedTextFormat", context) || IsElement(child, "AvroFormat", context))
+            {
+                Format = ParseSingleton<AstAdfFormatBaseNode>(child, "Format", context, CreateAstAdfFormatBaseNodeItem);
+                return;
+            }
+
             if (IsElement(child, "Columns", context))
             {
                 ParseCollection<AstDataflowColumnMappingNode>(child, Columns, context, CreateAstDataflowColumnMappingNodeItem);
@@ -170,6 +172,21 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             }
 
             base.ParseChild(child, context);
+        }
+
+        private AstAdfFormatBaseNode CreateAstAdfFormatBaseNodeItem(string elementName)
+        {
+            switch (elementName)
+            {
+                case "TextFormat":
+                    return new AstAdfTextFormatNode(this);
+                case "DelimitedTextFormat":
+                    return new AstAdfDelimitedTextFormatNode(this);
+                case "AvroFormat":
+                    return new AstAdfAvroFormatNode(this);
+                default:
+                    return null;
+            }
         }
 
         private AstDataflowColumnMappingNode CreateAstDataflowColumnMappingNodeItem(string elementName)
@@ -220,27 +237,35 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "Blob", Blob, null);
             EmitAttribute(builder, "BlobContainer", BlobContainer, null);
-            EmitAttribute(builder, "CompressFile", CompressFile, null);
-            EmitAttribute(builder, "Compression", Compression, default(bool));
+            EmitAttribute(builder, "CompressFile", CompressFile, default(bool));
             EmitReferenceAttribute(builder, "ConnectionName", Connection);
-            EmitAttribute(builder, "Format", Format, null);
         }
 
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitChild(builder, indentCount, Compression) || hasChildren;
+            hasChildren = EmitChild(builder, indentCount, Format) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "Columns", Columns) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return Columns.Count > 0 || base.HasAnyBimlChildNodes();
+            return Compression != null || Format != null || Columns.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (Compression != null)
+            {
+                list.Add(Compression);
+            }
+            if (Format != null)
+            {
+                list.Add(Format);
+            }
             if (_columns != null)
             {
                 foreach (AstDataflowColumnMappingNode item in _columns)
@@ -270,9 +295,9 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             result.Blob = Blob;
             result.BlobContainer = BlobContainer;
             result.CompressFile = CompressFile;
-            result.Compression = Compression;
+            result.Compression = DuplicateChild(Compression, duplicateMapping);
             result.Connection = DuplicateReference(Connection, duplicateMapping);
-            result.Format = Format;
+            result.Format = DuplicateChild(Format, duplicateMapping);
             DuplicateCollection(Columns, result.Columns, duplicateMapping);
         }
 
@@ -306,10 +331,10 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Blob", Blob, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BlobContainer", BlobContainer, null);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CompressFile", CompressFile, null);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Compression", Compression, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CompressFile", CompressFile, default(bool));
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Compression", Compression);
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Format", Format, null);
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Format", Format);
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Columns", Columns);
         }
 
@@ -324,9 +349,9 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             return Equals(Blob, node.Blob)
                 && Equals(BlobContainer, node.BlobContainer)
                 && Equals(CompressFile, node.CompressFile)
-                && Equals(Compression, node.Compression)
+                && ChildStructureEquals(Compression, node.Compression)
                 && ReferenceStructureEquals(Connection, node.Connection)
-                && Equals(Format, node.Format)
+                && ChildStructureEquals(Format, node.Format)
                 && CollectionStructureEquals(Columns, node.Columns);
         }
     }
