@@ -35,17 +35,17 @@ namespace Ixvatro.Languages.Biml.Transformation
     {
         private string _columnDelimiter;
         private int _columnDelimiterSetCount;
-        private bool _compressionCodec;
+        private FlexibleFileCompressionCodec _compressionCodec;
         private int _compressionCodecSetCount;
-        private bool _compressionLevel;
+        private int _compressionLevel;
         private int _compressionLevelSetCount;
         private string _encoding;
         private int _encodingSetCount;
         private string _escapeChar;
         private int _escapeCharSetCount;
-        private string _fileType;
+        private FlexibleFileType _fileType;
         private int _fileTypeSetCount;
-        private string _firstRowAsHeader;
+        private bool _firstRowAsHeader;
         private int _firstRowAsHeaderSetCount;
         private string _nullValue;
         private int _nullValueSetCount;
@@ -53,7 +53,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _quoteCharSetCount;
         private string _rowDelimiter;
         private int _rowDelimiterSetCount;
-        private bool _skipLineCount;
+        private int _skipLineCount;
         private int _skipLineCountSetCount;
         private bool _treatEmptyAsNull;
         private int _treatEmptyAsNullSetCount;
@@ -73,14 +73,14 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [AstXNameBinding("CompressionCodec", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool CompressionCodec
+        public FlexibleFileCompressionCodec CompressionCodec
         {
             get { return _compressionCodec; }
             set { SetValue(ref _compressionCodec, value, "CompressionCodec", ref _compressionCodecSetCount); }
         }
 
         [AstXNameBinding("CompressionLevel", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool CompressionLevel
+        public int CompressionLevel
         {
             get { return _compressionLevel; }
             set { SetValue(ref _compressionLevel, value, "CompressionLevel", ref _compressionLevelSetCount); }
@@ -101,14 +101,14 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [AstXNameBinding("FileType", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string FileType
+        public FlexibleFileType FileType
         {
             get { return _fileType; }
             set { SetValue(ref _fileType, value, "FileType", ref _fileTypeSetCount); }
         }
 
         [AstXNameBinding("FirstRowAsHeader", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string FirstRowAsHeader
+        public bool FirstRowAsHeader
         {
             get { return _firstRowAsHeader; }
             set { SetValue(ref _firstRowAsHeader, value, "FirstRowAsHeader", ref _firstRowAsHeaderSetCount); }
@@ -136,7 +136,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [AstXNameBinding("SkipLineCount", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool SkipLineCount
+        public int SkipLineCount
         {
             get { return _skipLineCount; }
             set { SetValue(ref _skipLineCount, value, "SkipLineCount", ref _skipLineCountSetCount); }
@@ -176,13 +176,13 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "CompressionCodec")
             {
-                ParseAttributeValue<bool>(attribute, "CompressionCodec", value => CompressionCodec = value);
+                ParseAttributeValue<FlexibleFileCompressionCodec>(attribute, "CompressionCodec", value => CompressionCodec = value);
                 return;
             }
 
             if (attribute.Name == "CompressionLevel")
             {
-                ParseAttributeValue<bool>(attribute, "CompressionLevel", value => CompressionLevel = value);
+                ParseAttributeValue<int>(attribute, "CompressionLevel", value => CompressionLevel = value);
                 return;
             }
 
@@ -200,13 +200,13 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "FileType")
             {
-                ParseAttributeValue<string>(attribute, "FileType", value => FileType = value);
+                ParseAttributeValue<FlexibleFileType>(attribute, "FileType", value => FileType = value);
                 return;
             }
 
             if (attribute.Name == "FirstRowAsHeader")
             {
-                ParseAttributeValue<string>(attribute, "FirstRowAsHeader", value => FirstRowAsHeader = value);
+                ParseAttributeValue<bool>(attribute, "FirstRowAsHeader", value => FirstRowAsHeader = value);
                 return;
             }
 
@@ -230,7 +230,7 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             if (attribute.Name == "SkipLineCount")
             {
-                ParseAttributeValue<bool>(attribute, "SkipLineCount", value => SkipLineCount = value);
+                ParseAttributeValue<int>(attribute, "SkipLineCount", value => SkipLineCount = value);
                 return;
             }
 
@@ -253,16 +253,16 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "ColumnDelimiter", ColumnDelimiter, null);
-            EmitAttribute(builder, "CompressionCodec", CompressionCodec, default(bool));
-            EmitAttribute(builder, "CompressionLevel", CompressionLevel, default(bool));
+            EmitAttribute(builder, "CompressionCodec", CompressionCodec, default(FlexibleFileCompressionCodec));
+            EmitAttribute(builder, "CompressionLevel", CompressionLevel, default(int));
             EmitAttribute(builder, "Encoding", Encoding, null);
             EmitAttribute(builder, "EscapeChar", EscapeChar, null);
-            EmitAttribute(builder, "FileType", FileType, null);
-            EmitAttribute(builder, "FirstRowAsHeader", FirstRowAsHeader, null);
+            EmitAttribute(builder, "FileType", FileType, default(FlexibleFileType));
+            EmitAttribute(builder, "FirstRowAsHeader", FirstRowAsHeader, default(bool));
             EmitAttribute(builder, "NullValue", NullValue, null);
             EmitAttribute(builder, "QuoteChar", QuoteChar, null);
             EmitAttribute(builder, "RowDelimiter", RowDelimiter, null);
-            EmitAttribute(builder, "SkipLineCount", SkipLineCount, default(bool));
+            EmitAttribute(builder, "SkipLineCount", SkipLineCount, default(int));
             EmitAttribute(builder, "TreatEmptyAsNull", TreatEmptyAsNull, default(bool));
             EmitAttribute(builder, "UseCompression", UseCompression, default(bool));
         }
@@ -339,16 +339,16 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ColumnDelimiter", ColumnDelimiter, null);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CompressionCodec", CompressionCodec, default(bool));
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CompressionLevel", CompressionLevel, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CompressionCodec", CompressionCodec, default(FlexibleFileCompressionCodec));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CompressionLevel", CompressionLevel, default(int));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Encoding", Encoding, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EscapeChar", EscapeChar, null);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FileType", FileType, null);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FirstRowAsHeader", FirstRowAsHeader, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FileType", FileType, default(FlexibleFileType));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FirstRowAsHeader", FirstRowAsHeader, default(bool));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "NullValue", NullValue, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "QuoteChar", QuoteChar, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "RowDelimiter", RowDelimiter, null);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SkipLineCount", SkipLineCount, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SkipLineCount", SkipLineCount, default(int));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TreatEmptyAsNull", TreatEmptyAsNull, default(bool));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UseCompression", UseCompression, default(bool));
         }

@@ -37,7 +37,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         private int _connectionSetCount;
         private string _file;
         private int _fileSetCount;
-        private AstFlatFileFormatNode _fileFormat;
+        private AstDataflowCloudComponentFileFormatNode _fileFormat;
         private int _fileFormatSetCount;
         private string _folderPath;
         private int _folderPathSetCount;
@@ -69,18 +69,12 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             set { SetValue(ref _file, value, "File", ref _fileSetCount); }
         }
 
-        [AstXNameBinding("FileFormatName", PropertyRole.Reference, SchemaType.Attribute, false)]
-        public AstFlatFileFormatNode FileFormat
+        [AstXNameBinding("FileFormat", PropertyRole.Definition, SchemaType.Child, false)]
+        public AstDataflowCloudComponentFileFormatNode FileFormat
         {
             get { return _fileFormat; }
-            set
-            {
-                SetReference(ref _fileFormat, value, "FileFormat", ref _fileFormatSetCount);
-                OnFileFormatChanged();
-            }
+            set { SetChild(ref _fileFormat, value, "FileFormat", ref _fileFormatSetCount); }
         }
-
-        partial void OnFileFormatChanged();
 
         [AstXNameBinding("FolderPath", PropertyRole.Definition, SchemaType.Attribute, false)]
         public string FolderPath
@@ -122,12 +116,6 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
                 return;
             }
 
-            if (attribute.Name == "FileFormatName")
-            {
-                AddUnboundReference("FileFormat", attribute, context);
-                return;
-            }
-
             if (attribute.Name == "FolderPath")
             {
                 ParseAttributeValue<string>(attribute, "FolderPath", value => FolderPath = value);
@@ -139,6 +127,12 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
         protected override void ParseChild(XElement child, ParserContext context)
         {
+            if (IsElement(child, "FileFormat", context))
+            {
+                FileFormat = ParseSingleton<AstDataflowCloudComponentFileFormatNode>(child, "FileFormat", context, elementName => new AstDataflowCloudComponentFileFormatNode(this));
+                return;
+            }
+
             if (IsElement(child, "Columns", context))
             {
                 ParseCollection<AstDataflowColumnMappingNode>(child, Columns, context, CreateAstDataflowColumnMappingNodeItem);
@@ -177,16 +171,6 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
                 }
             }
 
-            if (propertyName == "FileFormat")
-            {
-                AstFlatFileFormatNode referenceValue = LookupReference<AstFlatFileFormatNode>(symbolTable, value);
-                if (referenceValue != null)
-                {
-                    FileFormat = referenceValue;
-                    return true;
-                }
-            }
-
             return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
         }
 
@@ -198,11 +182,6 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
                 Connection = null;
             }
 
-            if (propertyName == "FileFormat")
-            {
-                FileFormat = null;
-            }
-
             base.ForceNull(propertyName, collectionIndex);
         }
 
@@ -211,25 +190,29 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             base.GetBimlAttributeFragment(builder);
             EmitReferenceAttribute(builder, "ConnectionName", Connection);
             EmitAttribute(builder, "File", File, null);
-            EmitReferenceAttribute(builder, "FileFormatName", FileFormat);
             EmitAttribute(builder, "FolderPath", FolderPath, null);
         }
 
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
+            hasChildren = EmitChild(builder, indentCount, FileFormat) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "Columns", Columns) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return Columns.Count > 0 || base.HasAnyBimlChildNodes();
+            return FileFormat != null || Columns.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (FileFormat != null)
+            {
+                list.Add(FileFormat);
+            }
             if (_columns != null)
             {
                 foreach (AstDataflowColumnMappingNode item in _columns)
@@ -258,7 +241,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
             result.Connection = DuplicateReference(Connection, duplicateMapping);
             result.File = File;
-            result.FileFormat = DuplicateReference(FileFormat, duplicateMapping);
+            result.FileFormat = DuplicateChild(FileFormat, duplicateMapping);
             result.FolderPath = FolderPath;
             DuplicateCollection(Columns, result.Columns, duplicateMapping);
         }
@@ -289,7 +272,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "File", File, null);
-            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "FileFormat", FileFormat);
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "FileFormat", FileFormat);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FolderPath", FolderPath, null);
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Columns", Columns);
         }
@@ -304,7 +287,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
             return ReferenceStructureEquals(Connection, node.Connection)
                 && Equals(File, node.File)
-                && ReferenceStructureEquals(FileFormat, node.FileFormat)
+                && ChildStructureEquals(FileFormat, node.FileFormat)
                 && Equals(FolderPath, node.FolderPath)
                 && CollectionStructureEquals(Columns, node.Columns);
         }

@@ -1,0 +1,13 @@
+using System;
+
+namespace Ixvatro.Languages.Biml.Transformation
+{
+    public enum FlexibleFileCompressionCodec
+    {
+        None,
+        GZip,
+        Deflate,
+        BZip2,
+        Snappy
+    }
+}
