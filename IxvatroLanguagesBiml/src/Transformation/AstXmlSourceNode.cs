@@ -35,11 +35,9 @@ namespace Ixvatro.Languages.Biml.Transformation
     {
         private AstTaskResourceNode _xmlDataSource;
         private int _xmlDataSourceSetCount;
-        private string _xmlIntegerMapping;
+        private XmlSourceIntegerMapping _xmlIntegerMapping;
         private int _xmlIntegerMappingSetCount;
-        private string _xmlSchemaDataSet;
-        private int _xmlSchemaDataSetSetCount;
-        private string _xmlSchemaDefinition;
+        private AstTaskResourceNode _xmlSchemaDefinition;
         private int _xmlSchemaDefinitionSetCount;
 
         public AstXmlSourceNode(IFrameworkItem parentItem)
@@ -72,24 +70,17 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [AstXNameBinding("XmlIntegerMapping", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string XmlIntegerMapping
+        public XmlSourceIntegerMapping XmlIntegerMapping
         {
             get { return _xmlIntegerMapping; }
             set { SetValue(ref _xmlIntegerMapping, value, "XmlIntegerMapping", ref _xmlIntegerMappingSetCount); }
         }
 
-        [AstXNameBinding("XmlSchemaDataSet", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string XmlSchemaDataSet
-        {
-            get { return _xmlSchemaDataSet; }
-            set { SetValue(ref _xmlSchemaDataSet, value, "XmlSchemaDataSet", ref _xmlSchemaDataSetSetCount); }
-        }
-
-        [AstXNameBinding("XmlSchemaDefinition", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string XmlSchemaDefinition
+        [AstXNameBinding("XmlSchemaDefinition", PropertyRole.Definition, SchemaType.Child, false)]
+        public AstTaskResourceNode XmlSchemaDefinition
         {
             get { return _xmlSchemaDefinition; }
-            set { SetValue(ref _xmlSchemaDefinition, value, "XmlSchemaDefinition", ref _xmlSchemaDefinitionSetCount); }
+            set { SetChild(ref _xmlSchemaDefinition, value, "XmlSchemaDefinition", ref _xmlSchemaDefinitionSetCount); }
         }
 
         public static new string FriendlyTypeNameStatic
@@ -106,19 +97,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (attribute.Name == "XmlIntegerMapping")
             {
-                ParseAttributeValue<string>(attribute, "XmlIntegerMapping", value => XmlIntegerMapping = value);
-                return;
-            }
-
-            if (attribute.Name == "XmlSchemaDataSet")
-            {
-                ParseAttributeValue<string>(attribute, "XmlSchemaDataSet", value => XmlSchemaDataSet = value);
-                return;
-            }
-
-            if (attribute.Name == "XmlSchemaDefinition")
-            {
-                ParseAttributeValue<string>(attribute, "XmlSchemaDefinition", value => XmlSchemaDefinition = value);
+                ParseAttributeValue<XmlSourceIntegerMapping>(attribute, "XmlIntegerMapping", value => XmlIntegerMapping = value);
                 return;
             }
 
@@ -130,6 +109,18 @@ namespace Ixvatro.Languages.Biml.Transformation
             if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
             {
                 XmlDataSource = ParseSingleton<AstTaskResourceNode>(child, "XmlDataSource", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            // The schema takes the same resource elements as the data source, so it is wrapped in
+            // an XmlSchemaDefinition element.
+            if (IsElement(child, "XmlSchemaDefinition", context))
+            {
+                foreach (XElement resource in child.Elements())
+                {
+                    XmlSchemaDefinition = ParseSingleton<AstTaskResourceNode>(resource, "XmlSchemaDefinition", context, CreateAstTaskResourceNodeItem);
+                }
+
                 return;
             }
 
@@ -184,21 +175,27 @@ namespace Ixvatro.Languages.Biml.Transformation
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "XmlIntegerMapping", XmlIntegerMapping, null);
-            EmitAttribute(builder, "XmlSchemaDataSet", XmlSchemaDataSet, null);
-            EmitAttribute(builder, "XmlSchemaDefinition", XmlSchemaDefinition, null);
+            EmitAttribute(builder, "XmlIntegerMapping", XmlIntegerMapping, default(XmlSourceIntegerMapping));
         }
 
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
             hasChildren = EmitChild(builder, indentCount, XmlDataSource) || hasChildren;
+            if (XmlSchemaDefinition != null)
+            {
+                builder.AppendLine(indentCount, "<XmlSchemaDefinition>");
+                EmitChild(builder, indentCount + 1, XmlSchemaDefinition);
+                builder.AppendLine(indentCount, "</XmlSchemaDefinition>");
+                hasChildren = true;
+            }
+
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return XmlDataSource != null || base.HasAnyBimlChildNodes();
+            return XmlDataSource != null || XmlSchemaDefinition != null || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
@@ -207,6 +204,10 @@ namespace Ixvatro.Languages.Biml.Transformation
             if (XmlDataSource != null)
             {
                 list.Add(XmlDataSource);
+            }
+            if (XmlSchemaDefinition != null)
+            {
+                list.Add(XmlSchemaDefinition);
             }
             return list;
         }
@@ -229,8 +230,7 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             result.XmlDataSource = DuplicateChild(XmlDataSource, duplicateMapping);
             result.XmlIntegerMapping = XmlIntegerMapping;
-            result.XmlSchemaDataSet = XmlSchemaDataSet;
-            result.XmlSchemaDefinition = XmlSchemaDefinition;
+            result.XmlSchemaDefinition = DuplicateChild(XmlSchemaDefinition, duplicateMapping);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -242,8 +242,6 @@ namespace Ixvatro.Languages.Biml.Transformation
                     return XmlDataSource;
                 case "XmlIntegerMapping":
                     return XmlIntegerMapping;
-                case "XmlSchemaDataSet":
-                    return XmlSchemaDataSet;
                 case "XmlSchemaDefinition":
                     return XmlSchemaDefinition;
                 default:
@@ -256,9 +254,8 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
             AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "XmlDataSource", XmlDataSource);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "XmlIntegerMapping", XmlIntegerMapping, null);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "XmlSchemaDataSet", XmlSchemaDataSet, null);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "XmlSchemaDefinition", XmlSchemaDefinition, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "XmlIntegerMapping", XmlIntegerMapping, default(XmlSourceIntegerMapping));
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "XmlSchemaDefinition", XmlSchemaDefinition);
         }
 
         public override bool StructureEquals(object value)
@@ -271,8 +268,7 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             return ChildStructureEquals(XmlDataSource, node.XmlDataSource)
                 && Equals(XmlIntegerMapping, node.XmlIntegerMapping)
-                && Equals(XmlSchemaDataSet, node.XmlSchemaDataSet)
-                && Equals(XmlSchemaDefinition, node.XmlSchemaDefinition);
+                && ChildStructureEquals(XmlSchemaDefinition, node.XmlSchemaDefinition);
         }
     }
 }
