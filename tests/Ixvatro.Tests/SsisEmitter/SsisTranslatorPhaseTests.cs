@@ -81,7 +81,7 @@ namespace Ixvatro.Tests.SsisEmitter
         /// Parses and binds the document, then runs the SSIS emission phase over it the way the
         /// compiler's workflow does; returns the reporter and the written package.
         /// </summary>
-        private static ValidationReporter Emit(string column, SsisVersion version, string targetPath)
+        private static ValidationReporter Emit(string column, SsisVersion version, string targetPath, ValidationReporter reporter = null)
         {
             SourceColumnCatalog.AddTable("dbo.Customer", new[]
             {
@@ -97,7 +97,7 @@ namespace Ixvatro.Tests.SsisEmitter
             AstParser.ParseDocument(bimlFile, rootNode, unboundReferences, new LanguageSettings(AstNode.BimlXmlNamespace, typeof(AstRootNode)));
             unboundReferences.ResolveAll(rootNode.SymbolTable);
 
-            var reporter = new ValidationReporter();
+            reporter = reporter ?? new ValidationReporter();
             var runnableContext = new RunnableContext(reporter);
             var ir = new AstIR(new XmlIR(runnableContext, null), typeof(AstNode), typeof(AstRootNode), runnableContext, null, null) { RootItem = rootNode };
             ir.CompilerSettings["TargetPath"] = targetPath;
@@ -140,9 +140,12 @@ namespace Ixvatro.Tests.SsisEmitter
         [Fact]
         public void ReportsAnExpressionColumnTheInputDoesNotHave()
         {
-            ValidationReporter reporter = Emit("Missing", SsisVersion.Ssis2012, NewFolder());
+            string folder = NewFolder();
+            var reporter = new ValidationReporter();
+            Assert.Throws<AlreadyReportedValidationException>(() => Emit("Missing", SsisVersion.Ssis2012, folder, reporter));
 
             Assert.Contains(reporter.ValidationItems, item => item.Severity == Severity.Error && item.Message.Contains("'Missing'"));
+            Assert.Empty(Directory.GetFiles(folder, "*", SearchOption.AllDirectories));
         }
     }
 }

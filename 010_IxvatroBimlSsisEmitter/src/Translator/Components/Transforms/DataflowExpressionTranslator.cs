@@ -75,7 +75,9 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Transforms
                         context.RunnableContext.ValidationReporter.Report(node, propertyName, Severity.Error, ValidationCode.BimlCompiler,
                             string.Format(CultureInfo.InvariantCulture, "The expression of {0} refers to column '{1}', which is not in the input of the component.", node is Languages.Biml.AstNamedNode namedNode ? namedNode.Name : node.GetType().Name, name),
                             "Correct the column name, or make the column available on the component's input path.");
-                        builder.Append(expression, index, end - index);
+
+                        // The package is not written with an expression that names no column.
+                        throw new AlreadyReportedValidationException();
                     }
                     else
                     {
