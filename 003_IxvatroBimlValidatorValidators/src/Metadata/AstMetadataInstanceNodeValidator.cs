@@ -56,7 +56,7 @@ namespace Ixvatro.Biml.Validator.Validators.Metadata
                                 var referencedAssemblies = new[]
                                 {
                                     typeof(Uri).Assembly.Location,
-                                    typeof(EventSchemaTraceListener).Assembly.Location,
+                                    typeof(System.Linq.Enumerable).Assembly.Location, // System.Core (Mono's lacks EventSchemaTraceListener)
                                     typeof(System.Data.DataRow).Assembly.Location, // System.Data
                                     typeof(XmlDocument).Assembly.Location, // System.Xml
                                     typeof(System.Xml.Linq.XDocument).Assembly.Location, // System.Xml.Linq

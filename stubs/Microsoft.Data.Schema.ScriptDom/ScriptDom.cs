@@ -11,7 +11,7 @@ namespace Microsoft.Data.Schema.ScriptDom
     /// <summary>
     /// One error found by the T-SQL parser.
     /// </summary>
-    internal sealed class ParseError
+    public sealed class ParseError
     {
         internal ParseError(string message)
         {
@@ -27,7 +27,7 @@ namespace Microsoft.Data.Schema.ScriptDom.Sql
     /// <summary>
     /// The SQL Server 2008 T-SQL parser.
     /// </summary>
-    internal class TSql100Parser
+    public class TSql100Parser
     {
         private static readonly Regex QuotedToken = new Regex("near '(.*)'");
 
