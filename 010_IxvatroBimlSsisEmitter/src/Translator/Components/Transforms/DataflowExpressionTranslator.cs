@@ -37,7 +37,18 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Transforms
             }
 
             var parsedExpression = new Expression(expression);
-            foreach (SsisColumn identifier in parsedExpression.ParseIdentifiers())
+            IEnumerable<SsisColumn> identifiers;
+            try
+            {
+                identifiers = parsedExpression.ParseIdentifiers();
+            }
+            catch (ExpressionSyntaxException e)
+            {
+                context.RunnableContext.ValidationReporter.Report(node, propertyName, Severity.Error, ValidationCode.BimlCompiler, e.Message, "Correct the syntax of the expression.");
+                throw new AlreadyReportedValidationException(e);
+            }
+
+            foreach (SsisColumn identifier in identifiers)
             {
                 OutputColumn column = evaluationContext.Columns.ContainsKey(identifier.QualifiedName) ? FindColumn(columns, identifier.Name) : null;
                 if (column == null)
