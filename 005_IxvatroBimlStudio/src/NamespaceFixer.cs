@@ -5,7 +5,7 @@ namespace Ixvatro.BimlStudio.Visualization.Styling { class NamespaceFixer { } }
 namespace Ixvatro.BimlStudio.Visualization.Schema { class NamespaceFixer { } }
 namespace Ixvatro.BimlStudio.Visualization.Styling.Rules { class NamespaceFixer { } }
 namespace Ixvatro.BimlStudio.Engine { class NamespaceFixer { } }
-namespace Ixvatro.BimlStudio.WebServer { class NamespaceFixer { } }
+namespace Ixvatro.BimlStudio.ViewModels.DataflowView { class NamespaceFixer { } }
 namespace Ixvatro.Windows.KeyBinding { class NamespaceFixer { } }
 namespace Ixvatro.Windows.Controls.Common { class NamespaceFixer { } }
 namespace Ixvatro.Windows.Controls.Editors { class NamespaceFixer { } }
