@@ -17,6 +17,7 @@ namespace Ixvatro.Tests.WpfParts
     /// 005: the web editors' sync manager applies the page's JSON change events to the Biml model and pushes model
     /// changes to the page as script calls. The browser is the stand-in host, which records scripts.
     /// </summary>
+    [Collection("AstEngineViewModel")]
     public class WebComponentSyncManagerTests
     {
         private const string Document = @"<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd"">
