@@ -7,9 +7,11 @@ namespace Ixvatro.Tests.WindowsControls
     using Xunit;
 
     /// <summary>
-    /// ParserManager shows its input and output as formatted XML. (Its compile call runs on a worker thread that
-    /// talks to the UI through Dispatcher.Invoke/BeginInvoke; Mono's dispatcher does not run invokes posted into a
-    /// pushed frame, so that path is followed through the code, not run here.)
+    /// ParserManager shows its input and output as formatted XML. (Its compile call is not run here: Mono 6.8's
+    /// WindowsBase has no working synchronous Dispatcher.Invoke. Invoke(Action) is missing, so the worker thread fails
+    /// to JIT and its MissingMethodException ends the process once a ParserManager is built; Invoke(Delegate, object[])
+    /// and BeginInvoke(Delegate, object[]) throw NotImplementedException; Invoke(DispatcherPriority, Delegate) runs the
+    /// delegate but never returns to its caller.)
     /// </summary>
     public class ParserManagerTests
     {
