@@ -44,7 +44,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         [AstXNameBinding("InputPath", PropertyRole.Definition, SchemaType.Child, false)]
         public AstDataflowInputPathNode InputPath
         {
-            get { return _inputPath; }
+            get { return _inputPath ?? ImplicitInput(); }
             set { SetChild(ref _inputPath, value, "InputPath", ref _inputPathSetCount); }
         }
 
@@ -67,13 +67,13 @@ namespace Ixvatro.Languages.Biml.Transformation
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
-            hasChildren = EmitChild(builder, indentCount, InputPath) || hasChildren;
+            hasChildren = EmitChild(builder, indentCount, _inputPath) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return InputPath != null || base.HasAnyBimlChildNodes();
+            return _inputPath != null || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
@@ -96,7 +96,7 @@ namespace Ixvatro.Languages.Biml.Transformation
                 throw new ArgumentException("Provided target node is not of the correct type.");
             }
 
-            result.InputPath = DuplicateChild(InputPath, duplicateMapping);
+            result.InputPath = DuplicateChild(_inputPath, duplicateMapping);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -126,7 +126,7 @@ namespace Ixvatro.Languages.Biml.Transformation
                 return false;
             }
 
-            return ChildStructureEquals(InputPath, node.InputPath);
+            return ChildStructureEquals(_inputPath, node._inputPath);
         }
     }
 }

@@ -50,3 +50,41 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
     }
 }
+
+namespace Ixvatro.Languages.Biml.Transformation
+{
+    using Ixvatro.Languages.Biml.Task;
+
+    public abstract partial class AstSingleInTransformationNode
+    {
+        private AstDataflowInputPathNode _implicitInputPath;
+
+        /// <summary>
+        /// The input of a component whose InputPath is not written out: it reads the default output
+        /// ("Output", or "Default" for a split) of the component before it in the data flow, or
+        /// null when there is none. It is not emitted as Biml.
+        /// </summary>
+        private AstDataflowInputPathNode ImplicitInput()
+        {
+            var dataflow = ParentItem as AstDataflowTaskNode;
+            int index = dataflow == null ? -1 : dataflow.Transformations.IndexOf(this);
+            if (index < 1)
+            {
+                return null;
+            }
+
+            var output = dataflow.Transformations[index - 1].DataflowOutputs.FirstOrDefault(o => o.Name == "Output" || o.Name == "Default");
+            if (output == null)
+            {
+                return null;
+            }
+
+            if (_implicitInputPath == null || _implicitInputPath.OutputPath != output)
+            {
+                _implicitInputPath = new AstDataflowInputPathNode(this) { Name = "Input", OutputPath = output };
+            }
+
+            return _implicitInputPath;
+        }
+    }
+}

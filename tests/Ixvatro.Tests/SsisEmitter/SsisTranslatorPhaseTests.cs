@@ -53,7 +53,6 @@ namespace Ixvatro.Tests.SsisEmitter
               <DirectInput>SELECT Id, Name FROM dbo.Customer</DirectInput>
             </OleDbSource>
             <DerivedColumns Name=""Derive"">
-              <InputPath Name=""Input"" OutputPathName=""Read.Output"" />
               <Columns>
                 <Column Name=""Doubled"" DataType=""Int32"">[COLUMN] * 2</Column>
               </Columns>
