@@ -35,7 +35,7 @@ namespace Ixvatro.Languages.Biml.Script
     {
         private string _scriptName;
         private int _scriptNameSetCount;
-        private string _inputId;
+        private int _inputId;
         private int _inputIdSetCount;
         private VulcanCollection<AstComponentScriptProjectInputBufferColumnNode> _columns;
 
@@ -53,7 +53,7 @@ namespace Ixvatro.Languages.Biml.Script
         }
 
         [AstXNameBinding("InputId", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string InputId
+        public int InputId
         {
             get { return _inputId; }
             set { SetValue(ref _inputId, value, "InputId", ref _inputIdSetCount); }
@@ -85,7 +85,7 @@ namespace Ixvatro.Languages.Biml.Script
 
             if (attribute.Name == "InputId")
             {
-                ParseAttributeValue<string>(attribute, "InputId", value => InputId = value);
+                ParseAttributeValue<int>(attribute, "InputId", value => InputId = value);
                 return;
             }
 
@@ -107,7 +107,7 @@ namespace Ixvatro.Languages.Biml.Script
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "ScriptName", ScriptName, null);
-            EmitAttribute(builder, "InputId", InputId, null);
+            EmitAttribute(builder, "InputId", InputId, default(int));
         }
 
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
@@ -177,7 +177,7 @@ namespace Ixvatro.Languages.Biml.Script
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ScriptName", ScriptName, null);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "InputId", InputId, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "InputId", InputId, default(int));
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Columns", Columns);
         }
 

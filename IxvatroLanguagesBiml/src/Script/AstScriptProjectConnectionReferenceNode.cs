@@ -35,7 +35,7 @@ namespace Ixvatro.Languages.Biml.Script
     {
         private AstConnectionBaseNode _connection;
         private int _connectionSetCount;
-        private string _connectionManagerId;
+        private int _connectionManagerId;
         private int _connectionManagerIdSetCount;
 
         public AstScriptProjectConnectionReferenceNode(IFrameworkItem parentItem)
@@ -57,7 +57,7 @@ namespace Ixvatro.Languages.Biml.Script
         partial void OnConnectionChanged();
 
         [AstXNameBinding("ConnectionManagerId", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string ConnectionManagerId
+        public int ConnectionManagerId
         {
             get { return _connectionManagerId; }
             set { SetValue(ref _connectionManagerId, value, "ConnectionManagerId", ref _connectionManagerIdSetCount); }
@@ -83,7 +83,7 @@ namespace Ixvatro.Languages.Biml.Script
 
             if (attribute.Name == "ConnectionManagerId")
             {
-                ParseAttributeValue<string>(attribute, "ConnectionManagerId", value => ConnectionManagerId = value);
+                ParseAttributeValue<int>(attribute, "ConnectionManagerId", value => ConnectionManagerId = value);
                 return;
             }
 
@@ -120,7 +120,7 @@ namespace Ixvatro.Languages.Biml.Script
         {
             base.GetBimlAttributeFragment(builder);
             EmitReferenceAttribute(builder, "ConnectionName", Connection);
-            EmitAttribute(builder, "ConnectionManagerId", ConnectionManagerId, null);
+            EmitAttribute(builder, "ConnectionManagerId", ConnectionManagerId, default(int));
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -172,7 +172,7 @@ namespace Ixvatro.Languages.Biml.Script
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ConnectionManagerId", ConnectionManagerId, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ConnectionManagerId", ConnectionManagerId, default(int));
         }
 
         public override bool StructureEquals(object value)
