@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.ComponentModel;
 using System.Xml.Linq;
 using Ixvatro.Flow.FlowFramework.Dataflow;
@@ -45,10 +46,13 @@ namespace Ixvatro.Languages.Biml.Script
             _columns = CreateCollection<AstComponentScriptProjectInputBufferColumnNode>("Columns");
         }
 
+        /// <summary>
+        /// The name the generated code uses: the Name without its white space unless one is given.
+        /// </summary>
         [AstXNameBinding("ScriptName", PropertyRole.Definition, SchemaType.Attribute, false)]
         public string ScriptName
         {
-            get { return _scriptName; }
+            get { return _scriptName ?? (Name == null ? null : string.Concat(Name.Where(c => !char.IsWhiteSpace(c)))); }
             set { SetValue(ref _scriptName, value, "ScriptName", ref _scriptNameSetCount); }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.ComponentModel;
 using System.Xml.Linq;
 using Ixvatro.Flow.FlowFramework.Dataflow;
@@ -45,10 +46,13 @@ namespace Ixvatro.Languages.Biml.Script
             _comparisonFlags = new List<ComparisonFlags>();
         }
 
+        /// <summary>
+        /// The name the generated code uses: the Name without its white space unless one is given.
+        /// </summary>
         [AstXNameBinding("ScriptColumnName", PropertyRole.Definition, SchemaType.Attribute, false)]
         public string ScriptColumnName
         {
-            get { return _scriptColumnName; }
+            get { return _scriptColumnName ?? (Name == null ? null : string.Concat(Name.Where(c => !char.IsWhiteSpace(c)))); }
             set { SetValue(ref _scriptColumnName, value, "ScriptColumnName", ref _scriptColumnNameSetCount); }
         }
 

@@ -186,6 +186,13 @@ namespace Ixvatro.Languages.Biml.Transformation
                     list.Add(item);
                 }
             }
+            if (_outputPaths != null)
+            {
+                foreach (AstDataflowOutputPathNode item in _outputPaths)
+                {
+                    list.Add(item);
+                }
+            }
             return list;
         }
 
