@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.ComponentModel;
 using System.Xml.Linq;
 using Ixvatro.Flow.FlowFramework.Dataflow;
@@ -35,7 +36,7 @@ namespace Ixvatro.Languages.Biml.Script
     {
         private string _scriptName;
         private int _scriptNameSetCount;
-        private string _inputId;
+        private int _inputId;
         private int _inputIdSetCount;
         private VulcanCollection<AstComponentScriptProjectInputBufferColumnNode> _columns;
 
@@ -45,15 +46,18 @@ namespace Ixvatro.Languages.Biml.Script
             _columns = CreateCollection<AstComponentScriptProjectInputBufferColumnNode>("Columns");
         }
 
+        /// <summary>
+        /// The name the generated code uses: the Name without its white space unless one is given.
+        /// </summary>
         [AstXNameBinding("ScriptName", PropertyRole.Definition, SchemaType.Attribute, false)]
         public string ScriptName
         {
-            get { return _scriptName; }
+            get { return _scriptName ?? (Name == null ? null : string.Concat(Name.Where(c => !char.IsWhiteSpace(c)))); }
             set { SetValue(ref _scriptName, value, "ScriptName", ref _scriptNameSetCount); }
         }
 
         [AstXNameBinding("InputId", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string InputId
+        public int InputId
         {
             get { return _inputId; }
             set { SetValue(ref _inputId, value, "InputId", ref _inputIdSetCount); }
@@ -85,7 +89,7 @@ namespace Ixvatro.Languages.Biml.Script
 
             if (attribute.Name == "InputId")
             {
-                ParseAttributeValue<string>(attribute, "InputId", value => InputId = value);
+                ParseAttributeValue<int>(attribute, "InputId", value => InputId = value);
                 return;
             }
 
@@ -107,7 +111,7 @@ namespace Ixvatro.Languages.Biml.Script
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "ScriptName", ScriptName, null);
-            EmitAttribute(builder, "InputId", InputId, null);
+            EmitAttribute(builder, "InputId", InputId, default(int));
         }
 
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
@@ -177,7 +181,7 @@ namespace Ixvatro.Languages.Biml.Script
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ScriptName", ScriptName, null);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "InputId", InputId, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "InputId", InputId, default(int));
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Columns", Columns);
         }
 
