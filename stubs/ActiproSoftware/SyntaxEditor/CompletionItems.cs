@@ -49,6 +49,11 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt
         Affected,
         Always
     }
+}
+
+namespace ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt.Implementation
+{
+    using ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt;
 
     /// <summary>
     /// Images common to completion lists.
@@ -57,18 +62,27 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt
     {
         FolderClosed,
         FolderOpened,
-        Document
+        Document,
+        Enumeration,
+        Namespace,
+        ProcessInstruction,
+        PropertyPublic
     }
-}
-
-namespace ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt.Implementation
-{
-    using ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt;
 
     public class CompletionItem : ICompletionItem
     {
         public CompletionItem(string text, IImageSourceProvider imageSourceProvider)
             : this(text, imageSourceProvider, null, null, null, null)
+        {
+        }
+
+        public CompletionItem(string text, IImageSourceProvider imageSourceProvider, IContentProvider descriptionProvider)
+            : this(text, imageSourceProvider, descriptionProvider, null, null, null)
+        {
+        }
+
+        public CompletionItem(string text, IImageSourceProvider imageSourceProvider, IContentProvider descriptionProvider, string autoCompletePreText, string autoCompletePostText)
+            : this(text, imageSourceProvider, descriptionProvider, autoCompletePreText, autoCompletePostText, null)
         {
         }
 

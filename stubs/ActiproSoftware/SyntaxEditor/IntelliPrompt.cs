@@ -4,6 +4,7 @@
 // is opened over a range of the view. The stand-in shows no popup; it records that the session is open.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using ActiproSoftware.Text;
 using ActiproSoftware.Text.Utility;
 
@@ -19,6 +20,16 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt
         IEnumerable<Ordering> Orderings { get; }
 
         bool RequestSession(IEditorView view, bool canCommitWithoutPopup);
+    }
+
+    /// <summary>
+    /// A session of a list or tooltip opened in a view.
+    /// </summary>
+    public interface ICompletionSession
+    {
+        IEditorView View { get; }
+
+        bool IsOpen { get; }
     }
 
     /// <summary>
@@ -68,12 +79,70 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt.Implementa
     /// <summary>
     /// A completion list session.
     /// </summary>
-    public partial class CompletionSession
+    public partial class CompletionSession : ICompletionSession
     {
         public CompletionSession()
         {
             AllowedCharacters = new HashSet<char>();
             CanCommitWithoutPopup = true;
+            ItemMatchers = new List<ICompletionItemMatcher> { new StartsWithCompletionItemMatcher() };
+        }
+
+        /// <summary>
+        /// Gets or sets whether items the typed text matches no matcher of are hidden.
+        /// </summary>
+        public bool CanFilterUnmatchedItems { get; set; }
+
+        /// <summary>
+        /// Gets the matchers that test items against the typed text, in order; the first is a starts-with matcher.
+        /// </summary>
+        public IList<ICompletionItemMatcher> ItemMatchers { get; private set; }
+
+        /// <summary>
+        /// Sorts the items by text.
+        /// </summary>
+        public void SortItems()
+        {
+            SortItems(Comparer<ICompletionItem>.Create((x, y) => string.Compare(x.Text, y.Text, StringComparison.CurrentCultureIgnoreCase)));
+        }
+
+        public void SortItems(IComparer<ICompletionItem> comparer)
+        {
+            var sorted = Items.OrderBy(item => (ICompletionItem)item, comparer).ToList();
+            Items.Clear();
+            foreach (var item in sorted)
+            {
+                Items.Add(item);
+            }
+        }
+
+        /// <summary>
+        /// Opens the session at the caret, over the word before it.
+        /// </summary>
+        public void Open(IEditorView view)
+        {
+            int caret = view.SyntaxEditor.Caret.Offset;
+            string text = view.SyntaxEditor.Document.CurrentSnapshot.Text;
+            int start = caret;
+            while (start > 0 && (char.IsLetterOrDigit(text[start - 1]) || text[start - 1] == '_'))
+            {
+                start--;
+            }
+
+            Open(view, new TextRange(start, caret));
+        }
+
+        private sealed class StartsWithCompletionItemMatcher : ICompletionItemMatcher
+        {
+            public string Key
+            {
+                get { return "StartsWith"; }
+            }
+
+            public bool IsMatch(ICompletionItem item, string typedText)
+            {
+                return item != null && item.Text != null && item.Text.StartsWith(typedText ?? string.Empty, StringComparison.CurrentCultureIgnoreCase);
+            }
         }
 
         public CompletionMatchOptions MatchOptions { get; set; }

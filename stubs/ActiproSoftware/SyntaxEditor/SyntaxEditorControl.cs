@@ -16,7 +16,7 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
     /// <summary>
     /// The document edited by a SyntaxEditor.
     /// </summary>
-    public class EditorDocument : CodeDocument
+    public class EditorDocument : CodeDocument, IEditorDocument
     {
     }
 
@@ -26,8 +26,25 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
     public class EditorSnapshotChangedEventArgs : TextSnapshotChangedEventArgs
     {
         public EditorSnapshotChangedEventArgs(TextSnapshotChangedEventArgs e)
-            : base(e.OldSnapshot, e.NewSnapshot, e.ChangeType, e.ChangedSnapshotRange, e.TypedText)
+            : base(e.OldSnapshot, e.NewSnapshot, e.ChangeType, e.ChangedSnapshotRange, e.TypedText, e.TextChange)
         {
+        }
+
+        /// <summary>
+        /// Gets whether the typed text is one word character that starts a word.
+        /// </summary>
+        public bool IsTypedWordStart
+        {
+            get
+            {
+                int offset = ChangedSnapshotRange.StartOffset;
+                return TypedText != null && TypedText.Length == 1 && IsWordCharacter(TypedText[0]) && (offset == 0 || !IsWordCharacter(NewSnapshot.Text[offset - 1]));
+            }
+        }
+
+        private static bool IsWordCharacter(char character)
+        {
+            return char.IsLetterOrDigit(character) || character == '_';
         }
     }
 
@@ -137,6 +154,13 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
         /// Gets the view's IntelliPrompt (completion) access.
         /// </summary>
         ViewIntelliPrompt IntelliPrompt { get; }
+
+        ITextSnapshot CurrentSnapshot { get; }
+
+        /// <summary>
+        /// Returns a reader of the current snapshot at the caret.
+        /// </summary>
+        ITextSnapshotReader GetReader();
     }
 
     /// <summary>
@@ -201,6 +225,7 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
             Document = new EditorDocument();
             Caret = new EditorCaret(this);
             ActiveView = new EditorView(this);
+            Document.TextChanging += OnDocumentTextChanging;
             Document.TextChanged += OnDocumentTextChanged;
             TextBox.TextChanged += OnTextBoxTextChanged;
             TextBox.PreviewMouseDown += (sender, e) => GetMouseInputEventSink()?.NotifyMouseDown(ActiveView, e);
@@ -220,6 +245,11 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
         /// Raised after the document's text changed, from typing or from code.
         /// </summary>
         public event EventHandler<EditorSnapshotChangedEventArgs> DocumentTextChanged;
+
+        /// <summary>
+        /// Raised before a change of the document's text; a handler may cancel it.
+        /// </summary>
+        public event EventHandler<EditorSnapshotChangingEventArgs> DocumentTextChanging;
 
         public EditorDocument Document { get; private set; }
 
@@ -258,10 +288,15 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
                 return;
             }
 
-            foreach (TextChange change in e.Changes)
+            foreach (System.Windows.Controls.TextChange change in e.Changes)
             {
                 string inserted = TextBox.Text.Substring(change.Offset, change.AddedLength);
-                Document.ApplyChange(TextChangeTypes.Typing, new TextRange(change.Offset, change.Offset + change.RemovedLength), inserted, inserted);
+                var changeType = inserted == "\n" || inserted == "\r\n" ? TextChangeTypes.Enter : TextChangeTypes.Typing;
+                if (!Document.ApplyChange(changeType, new TextRange(change.Offset, change.Offset + change.RemovedLength), inserted, inserted))
+                {
+                    ShowDocumentText();
+                    return;
+                }
             }
         }
 
@@ -280,10 +315,41 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
         /// </summary>
         private void OnDocumentTextChanged(object sender, TextSnapshotChangedEventArgs e)
         {
+            ShowDocumentText();
+            var args = new EditorSnapshotChangedEventArgs(e);
+            DocumentTextChanged?.Invoke(this, args);
+            foreach (var sink in GetTextChangeEventSinks())
+            {
+                sink.NotifyDocumentTextChanged(this, args);
+            }
+        }
+
+        /// <summary>
+        /// Raises DocumentTextChanging and tells the language's sinks; a handler that sets Cancel stops the change.
+        /// </summary>
+        private void OnDocumentTextChanging(object sender, TextSnapshotChangingEventArgs e)
+        {
+            var args = new EditorSnapshotChangingEventArgs(e);
+            DocumentTextChanging?.Invoke(this, args);
+            foreach (var sink in GetTextChangeEventSinks())
+            {
+                sink.NotifyDocumentTextChanging(this, args);
+            }
+
+            e.Cancel = args.Cancel;
+        }
+
+        private IEnumerable<IEditorDocumentTextChangeEventSink> GetTextChangeEventSinks()
+        {
+            return Document.Language == null ? new IEditorDocumentTextChangeEventSink[0] : Document.Language.GetServices<IEditorDocumentTextChangeEventSink>();
+        }
+
+        private void ShowDocumentText()
+        {
             _updating = true;
             try
             {
-                string text = e.NewSnapshot.Text;
+                string text = Document.CurrentSnapshot.Text;
                 if (TextBox.Text != text)
                 {
                     int caret = TextBox.CaretIndex;
@@ -297,8 +363,6 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
             {
                 _updating = false;
             }
-
-            DocumentTextChanged?.Invoke(this, new EditorSnapshotChangedEventArgs(e));
         }
 
         private sealed class HitTestResult : IHitTestResult
@@ -354,6 +418,16 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
             public EditorViewSelection Selection { get; private set; }
 
             public ViewIntelliPrompt IntelliPrompt { get; private set; }
+
+            public ITextSnapshot CurrentSnapshot
+            {
+                get { return SyntaxEditor.Document.CurrentSnapshot; }
+            }
+
+            public ITextSnapshotReader GetReader()
+            {
+                return CurrentSnapshot.GetReader(SyntaxEditor.Caret.Offset);
+            }
         }
     }
 }

@@ -123,7 +123,7 @@ namespace ActiproSoftware.Text.Tagging.Implementation
     /// Base of a tagger of a document. A tagger attaches itself to its document until it is closed, so the
     /// document's aggregators see its tags.
     /// </summary>
-    public abstract class TaggerBase<T> : ITagger<T> where T : ITag
+    public abstract class TaggerBase<T> : ITagger<T>, IClosableTagger where T : ITag
     {
         protected TaggerBase(string key, IEnumerable<Ordering> orderings, ICodeDocument document)
             : this(key, orderings, document, false)
@@ -168,6 +168,14 @@ namespace ActiproSoftware.Text.Tagging.Implementation
         {
             TagsChanged?.Invoke(this, e);
         }
+    }
+
+    /// <summary>
+    /// A tagger that can be detached from its document.
+    /// </summary>
+    internal interface IClosableTagger
+    {
+        void Close();
     }
 
     /// <summary>

@@ -25,7 +25,7 @@ namespace Ixvatro.Windows.Controls.AstFramework.SyntaxEditor
     /// and directives and comments by the directive lexer. It is used only through the shared
     /// instance.
     /// </summary>
-    public class BimlScriptSyntaxLanguage : SyntaxLanguage
+    public partial class BimlScriptSyntaxLanguage : SyntaxLanguage
     {
         private readonly ILexer _xmlLexer;
         private readonly DotNetSyntaxLanguageBase _dotNetSyntaxLanguageBase;

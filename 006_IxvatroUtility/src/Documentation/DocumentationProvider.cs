@@ -8,9 +8,10 @@ namespace Ixvatro.Utility.Documentation
 {
     /// <summary>
     /// Reads member summaries from a compiler-generated XML documentation file (the Ixvatro.Utility.Documentation
-    /// namespace names it and does not define it; the node view model's Documentation is its caller).
+    /// namespace names it and does not define it; 004's node view model Documentation and 011's BimlScript quick info
+    /// call it).
     /// </summary>
-    internal static class DocumentationProvider
+    public static class DocumentationProvider
     {
         private static readonly Dictionary<string, XDocument> _documents = new Dictionary<string, XDocument>();
 
