@@ -309,7 +309,8 @@ namespace ActiproSoftware.Text.Languages.DotNet.Implementation
         private readonly Dictionary<string, IClassificationType> _types = new Dictionary<string, IClassificationType>();
 
         /// <summary>
-        /// Registers all types in the ambient registry (types already registered are reused).
+        /// Registers all types in the ambient registry, without a style of their own (types already registered are
+        /// reused).
         /// </summary>
         public void RegisterAll()
         {
@@ -322,7 +323,7 @@ namespace ActiproSoftware.Text.Languages.DotNet.Implementation
                     if (type == null)
                     {
                         type = new ClassificationType(key);
-                        registry.Register(type, new HighlightingStyle());
+                        registry.Register(type, null);
                     }
 
                     _types[key] = type;

@@ -320,7 +320,8 @@ namespace ActiproSoftware.Text.Languages.Xml.Implementation
         }
 
         /// <summary>
-        /// The type registered under the key, registered (with a default style) on first use.
+        /// The type registered under the key, registered on first use without a style of its own (the editor stand-in
+        /// draws no colours).
         /// </summary>
         private IClassificationType Get(string key, string description)
         {
@@ -330,7 +331,7 @@ namespace ActiproSoftware.Text.Languages.Xml.Implementation
                 if (type == null)
                 {
                     type = new ClassificationType(key, description);
-                    _registry.Register(type, new HighlightingStyle());
+                    _registry.Register(type, null);
                 }
 
                 return type;
