@@ -1,6 +1,6 @@
 // Stand-in for the completion items, filters and matchers of the editor controls library
 // (ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt and .Implementation), written from the callers in 011
-// (file-path completion, item comparer, contains-text matcher).
+// (file-path and directive completion, item comparer, contains-text matcher).
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;

@@ -1,7 +1,8 @@
 // Stand-in for the completion lists of the editor controls library
 // (ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt and .Implementation), written from the callers in 011
-// (the T-SQL completion provider): a provider is asked for a session at the caret; a session collects its options and
-// is opened over a range of the view. The stand-in shows no popup; it records that the session is open.
+// (the T-SQL and BimlScript completion providers): a provider is asked for a session at the caret; a session collects
+// its options, matchers and sorted items and is opened over a range of the view. The stand-in shows no popup; it
+// records that the session is open.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,7 @@
 // Stand-in for the SyntaxEditor control of the editor controls library (ActiproSoftware.Windows.Controls.SyntaxEditor),
 // written from its callers in 011: a code editor that edits a document, with a caret, an active view and its selection,
-// and a DocumentTextChanged event telling what was typed. The stand-in edits the document's text in a text box.
+// and DocumentTextChanging/DocumentTextChanged events telling what is typed, also told to the language's text change
+// sinks (completion, parameter info, indent). The stand-in edits the document's text in a text box.
 using System;
 using System.Windows;
 using System.Windows.Controls;

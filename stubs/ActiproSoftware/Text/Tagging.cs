@@ -1,7 +1,7 @@
 // Stand-in for the tagging framework of the editor controls library (ActiproSoftware.Text.Tagging and
-// .Implementation), written from the callers in 011 (selection highlight and file-path taggers): a tagger attached to a
-// document yields tags over ranges of a snapshot; an aggregator collects the tags of one type from the document's
-// taggers.
+// .Implementation), written from the callers in 011 (selection highlight, file-path, code-block and parse-error
+// taggers): a tagger attached to a document yields tags over ranges of a snapshot; an aggregator collects the tags of
+// one type from the document's taggers.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,7 +1,9 @@
 // Stand-in for the text model of the editor controls library (ActiproSoftware.Text and ActiproSoftware.Text.Implementation:
 // positions, ranges, snapshots, documents), written from the callers in 011 (the T-SQL completion provider, the
-// BimlScript block auto-complete behaviour and the SyntaxEditor stand-in). A snapshot is an immutable copy of a
-// document's text; a document hands out a new snapshot on every change.
+// BimlScript block auto-complete behaviour, text formatter, indent provider, parser and matching-tag behaviour, and the
+// SyntaxEditor stand-in). A snapshot is an immutable copy of a document's text; a document hands out a new snapshot on
+// every change, which is a set of queued operations that a TextChanging handler may cancel. A document in a language
+// gets the taggers its language's providers make and the parse data its parser makes after each change.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,5 +1,6 @@
 // Stand-in for the tokens of the editor controls library (ActiproSoftware.Text.Lexing), written from the callers in 011
-// (the BimlScript XML token and token readers): a token is a classified range of a snapshot.
+// (the BimlScript XML token and token readers, lexical scopes, structure matcher): a token is a classified range of a
+// snapshot; a mergable token also tells which lexer (of a language merging several) read it.
 using ActiproSoftware.Text.Lexing;
 
 namespace ActiproSoftware.Text.Lexing
