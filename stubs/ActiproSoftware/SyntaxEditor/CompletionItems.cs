@@ -1,6 +1,6 @@
 // Stand-in for the completion items, filters and matchers of the editor controls library
 // (ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt and .Implementation), written from the callers in 011
-// (file-path completion, item comparer, contains-text matcher).
+// (file-path and directive completion, item comparer, contains-text matcher).
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
@@ -49,6 +49,11 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt
         Affected,
         Always
     }
+}
+
+namespace ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt.Implementation
+{
+    using ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt;
 
     /// <summary>
     /// Images common to completion lists.
@@ -57,18 +62,27 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt
     {
         FolderClosed,
         FolderOpened,
-        Document
+        Document,
+        Enumeration,
+        Namespace,
+        ProcessInstruction,
+        PropertyPublic
     }
-}
-
-namespace ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt.Implementation
-{
-    using ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt;
 
     public class CompletionItem : ICompletionItem
     {
         public CompletionItem(string text, IImageSourceProvider imageSourceProvider)
             : this(text, imageSourceProvider, null, null, null, null)
+        {
+        }
+
+        public CompletionItem(string text, IImageSourceProvider imageSourceProvider, IContentProvider descriptionProvider)
+            : this(text, imageSourceProvider, descriptionProvider, null, null, null)
+        {
+        }
+
+        public CompletionItem(string text, IImageSourceProvider imageSourceProvider, IContentProvider descriptionProvider, string autoCompletePreText, string autoCompletePostText)
+            : this(text, imageSourceProvider, descriptionProvider, autoCompletePreText, autoCompletePostText, null)
         {
         }
 
