@@ -39,10 +39,12 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _xmlIntegerMappingSetCount;
         private AstTaskResourceNode _xmlSchemaDefinition;
         private int _xmlSchemaDefinitionSetCount;
+        private VulcanCollection<AstDataflowOutputPathNode> _outputPaths;
 
         public AstXmlSourceNode(IFrameworkItem parentItem)
             : base(parentItem)
         {
+            _outputPaths = CreateCollection<AstDataflowOutputPathNode>("OutputPaths");
         }
 
         [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
@@ -83,6 +85,16 @@ namespace Ixvatro.Languages.Biml.Transformation
             set { SetChild(ref _xmlSchemaDefinition, value, "XmlSchemaDefinition", ref _xmlSchemaDefinitionSetCount); }
         }
 
+        /// <summary>
+        /// The component's outputs, one per table of the schema definition, named after the table
+        /// (an error output after the table plus "Error").
+        /// </summary>
+        [AstXNameBinding("OutputPath", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstDataflowOutputPathNode> OutputPaths
+        {
+            get { return _outputPaths; }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstXmlSourceNode"; }
@@ -121,6 +133,12 @@ namespace Ixvatro.Languages.Biml.Transformation
                     XmlSchemaDefinition = ParseSingleton<AstTaskResourceNode>(resource, "XmlSchemaDefinition", context, CreateAstTaskResourceNodeItem);
                 }
 
+                return;
+            }
+
+            if (IsElement(child, "OutputPaths", context))
+            {
+                ParseCollection<AstDataflowOutputPathNode>(child, OutputPaths, context, elementName => elementName == "OutputPath" ? new AstDataflowOutputPathNode(this) : null);
                 return;
             }
 
@@ -190,12 +208,13 @@ namespace Ixvatro.Languages.Biml.Transformation
                 hasChildren = true;
             }
 
+            hasChildren = EmitCollection(builder, indentCount, "OutputPaths", OutputPaths) || hasChildren;
             return hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return XmlDataSource != null || XmlSchemaDefinition != null || base.HasAnyBimlChildNodes();
+            return XmlDataSource != null || XmlSchemaDefinition != null || OutputPaths.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
@@ -208,6 +227,13 @@ namespace Ixvatro.Languages.Biml.Transformation
             if (XmlSchemaDefinition != null)
             {
                 list.Add(XmlSchemaDefinition);
+            }
+            if (_outputPaths != null)
+            {
+                foreach (AstDataflowOutputPathNode item in _outputPaths)
+                {
+                    list.Add(item);
+                }
             }
             return list;
         }
@@ -231,6 +257,7 @@ namespace Ixvatro.Languages.Biml.Transformation
             result.XmlDataSource = DuplicateChild(XmlDataSource, duplicateMapping);
             result.XmlIntegerMapping = XmlIntegerMapping;
             result.XmlSchemaDefinition = DuplicateChild(XmlSchemaDefinition, duplicateMapping);
+            DuplicateCollection(OutputPaths, result.OutputPaths, duplicateMapping);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
