@@ -61,6 +61,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             : base(parentItem)
         {
             _columns = CreateCollection<AstDataflowColumnMappingNode>("Columns");
+            ErrorOutput = new AstDataflowOutputPathNode(this) { Name = "Error" };
         }
 
         [AstXNameBinding("BatchSize", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -128,13 +129,13 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             set { SetChild(ref _destination, value, "Destination", ref _destinationSetCount); }
         }
 
-        [AstXNameBinding("ErrorOutputName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        [AstXNameBinding("ErrorOutput", PropertyRole.Definition, SchemaType.Child, false)]
         public AstDataflowOutputPathNode ErrorOutput
         {
             get { return _errorOutput; }
             set
             {
-                SetReference(ref _errorOutput, value, "ErrorOutput", ref _errorOutputSetCount);
+                SetChild(ref _errorOutput, value, "ErrorOutput", ref _errorOutputSetCount);
                 OnErrorOutputChanged();
             }
         }
@@ -217,12 +218,6 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             if (attribute.Name == "DefaultCodePage")
             {
                 ParseAttributeValue<int>(attribute, "DefaultCodePage", value => DefaultCodePage = value);
-                return;
-            }
-
-            if (attribute.Name == "ErrorOutputName")
-            {
-                AddUnboundReference("ErrorOutput", attribute, context);
                 return;
             }
 
@@ -344,16 +339,6 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
                 }
             }
 
-            if (propertyName == "ErrorOutput")
-            {
-                AstDataflowOutputPathNode referenceValue = LookupReference<AstDataflowOutputPathNode>(symbolTable, value);
-                if (referenceValue != null)
-                {
-                    ErrorOutput = referenceValue;
-                    return true;
-                }
-            }
-
             return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
         }
 
@@ -363,11 +348,6 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             if (propertyName == "Connection")
             {
                 Connection = null;
-            }
-
-            if (propertyName == "ErrorOutput")
-            {
-                ErrorOutput = null;
             }
 
             base.ForceNull(propertyName, collectionIndex);
@@ -381,7 +361,6 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             EmitAttribute(builder, "BindNumericAs", BindNumericAs, default(OdbcNumericMapping));
             EmitReferenceAttribute(builder, "ConnectionName", Connection);
             EmitAttribute(builder, "DefaultCodePage", DefaultCodePage, default(int));
-            EmitReferenceAttribute(builder, "ErrorOutputName", ErrorOutput);
             EmitAttribute(builder, "LobChunkSize", LobChunkSize, default(int));
             EmitAttribute(builder, "Timeout", Timeout, default(int));
             EmitAttribute(builder, "TransactionSize", TransactionSize, default(int));
@@ -404,6 +383,10 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_errorOutput != null)
+            {
+                list.Add(_errorOutput);
+            }
             if (Destination != null)
             {
                 list.Add(Destination);
@@ -440,7 +423,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             result.Connection = DuplicateReference(Connection, duplicateMapping);
             result.DefaultCodePage = DefaultCodePage;
             result.Destination = DuplicateChild(Destination, duplicateMapping);
-            result.ErrorOutput = DuplicateReference(ErrorOutput, duplicateMapping);
+            result.ErrorOutput = DuplicateChild(ErrorOutput, duplicateMapping);
             result.LobChunkSize = LobChunkSize;
             result.Timeout = Timeout;
             result.TransactionSize = TransactionSize;
@@ -492,7 +475,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DefaultCodePage", DefaultCodePage, default(int));
             AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Destination", Destination);
-            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "ErrorOutput", ErrorOutput);
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ErrorOutput", ErrorOutput);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "LobChunkSize", LobChunkSize, default(int));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Timeout", Timeout, default(int));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TransactionSize", TransactionSize, default(int));
@@ -514,7 +497,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
                 && ReferenceStructureEquals(Connection, node.Connection)
                 && Equals(DefaultCodePage, node.DefaultCodePage)
                 && ChildStructureEquals(Destination, node.Destination)
-                && ReferenceStructureEquals(ErrorOutput, node.ErrorOutput)
+                && ChildStructureEquals(ErrorOutput, node.ErrorOutput)
                 && Equals(LobChunkSize, node.LobChunkSize)
                 && Equals(Timeout, node.Timeout)
                 && Equals(TransactionSize, node.TransactionSize)

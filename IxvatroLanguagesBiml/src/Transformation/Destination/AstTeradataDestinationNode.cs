@@ -85,6 +85,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             : base(parentItem)
         {
             _columns = CreateCollection<AstDataflowColumnMappingNode>("Columns");
+            ErrorOutput = new AstDataflowOutputPathNode(this) { Name = "Error" };
         }
 
         [AstXNameBinding("AlwaysDropErrorTable", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -194,13 +195,13 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             set { SetValue(ref _detailedTracingLevel, value, "DetailedTracingLevel", ref _detailedTracingLevelSetCount); }
         }
 
-        [AstXNameBinding("ErrorOutputName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        [AstXNameBinding("ErrorOutput", PropertyRole.Definition, SchemaType.Child, false)]
         public AstDataflowOutputPathNode ErrorOutput
         {
             get { return _errorOutput; }
             set
             {
-                SetReference(ref _errorOutput, value, "ErrorOutput", ref _errorOutputSetCount);
+                SetChild(ref _errorOutput, value, "ErrorOutput", ref _errorOutputSetCount);
                 OnErrorOutputChanged();
             }
         }
@@ -364,12 +365,6 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
                 return;
             }
 
-            if (attribute.Name == "ErrorOutputName")
-            {
-                AddUnboundReference("ErrorOutput", attribute, context);
-                return;
-            }
-
             if (attribute.Name == "ErrorTableName")
             {
                 ParseAttributeValue<string>(attribute, "ErrorTableName", value => ErrorTable = value);
@@ -524,16 +519,6 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
                 }
             }
 
-            if (propertyName == "ErrorOutput")
-            {
-                AstDataflowOutputPathNode referenceValue = LookupReference<AstDataflowOutputPathNode>(symbolTable, value);
-                if (referenceValue != null)
-                {
-                    ErrorOutput = referenceValue;
-                    return true;
-                }
-            }
-
             return base.BindReference(symbolTable, propertyName, addToHeadOfCollectionByDefault, value, index, disableXObjectRebinding);
         }
 
@@ -543,11 +528,6 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             if (propertyName == "Connection")
             {
                 Connection = null;
-            }
-
-            if (propertyName == "ErrorOutput")
-            {
-                ErrorOutput = null;
             }
 
             base.ForceNull(propertyName, collectionIndex);
@@ -567,7 +547,6 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             EmitAttribute(builder, "DefaultCodePage", DefaultCodePage, default(int));
             EmitAttribute(builder, "DetailedTracingFile", DetailedTracingFile, null);
             EmitAttribute(builder, "DetailedTracingLevel", DetailedTracingLevel, default(int));
-            EmitReferenceAttribute(builder, "ErrorOutputName", ErrorOutput);
             EmitAttribute(builder, "ErrorTableName", ErrorTable, null);
             EmitAttribute(builder, "MaximumErrorCount", MaximumErrorCount, default(int));
             EmitAttribute(builder, "MaximumSessionCount", MaximumSessionCount, default(int));
@@ -596,6 +575,10 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
+            if (_errorOutput != null)
+            {
+                list.Add(_errorOutput);
+            }
             if (Destination != null)
             {
                 list.Add(Destination);
@@ -638,7 +621,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             result.Destination = DuplicateChild(Destination, duplicateMapping);
             result.DetailedTracingFile = DetailedTracingFile;
             result.DetailedTracingLevel = DetailedTracingLevel;
-            result.ErrorOutput = DuplicateReference(ErrorOutput, duplicateMapping);
+            result.ErrorOutput = DuplicateChild(ErrorOutput, duplicateMapping);
             result.ErrorTable = ErrorTable;
             result.MaximumErrorCount = MaximumErrorCount;
             result.MaximumSessionCount = MaximumSessionCount;
@@ -726,7 +709,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Destination", Destination);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DetailedTracingFile", DetailedTracingFile, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DetailedTracingLevel", DetailedTracingLevel, default(int));
-            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "ErrorOutput", ErrorOutput);
+            AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ErrorOutput", ErrorOutput);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ErrorTable", ErrorTable, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MaximumErrorCount", MaximumErrorCount, default(int));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MaximumSessionCount", MaximumSessionCount, default(int));
@@ -760,7 +743,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
                 && ChildStructureEquals(Destination, node.Destination)
                 && Equals(DetailedTracingFile, node.DetailedTracingFile)
                 && Equals(DetailedTracingLevel, node.DetailedTracingLevel)
-                && ReferenceStructureEquals(ErrorOutput, node.ErrorOutput)
+                && ChildStructureEquals(ErrorOutput, node.ErrorOutput)
                 && Equals(ErrorTable, node.ErrorTable)
                 && Equals(MaximumErrorCount, node.MaximumErrorCount)
                 && Equals(MaximumSessionCount, node.MaximumSessionCount)
