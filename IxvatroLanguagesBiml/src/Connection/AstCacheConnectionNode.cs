@@ -33,7 +33,7 @@ namespace Ixvatro.Languages.Biml.Connection
 {
     public partial class AstCacheConnectionNode : AstConnectionBaseNode
     {
-        private bool _persistFileConnection;
+        private AstFileConnectionNode _persistFileConnection;
         private int _persistFileConnectionSetCount;
         private AstRawFileFormatNode _rawFileFormat;
         private int _rawFileFormatSetCount;
@@ -43,11 +43,20 @@ namespace Ixvatro.Languages.Biml.Connection
         {
         }
 
-        [AstXNameBinding("PersistFileConnection", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool PersistFileConnection
+        [AstXNameBinding("PersistFileConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        public AstFileConnectionNode PersistFileConnection
         {
             get { return _persistFileConnection; }
-            set { SetValue(ref _persistFileConnection, value, "PersistFileConnection", ref _persistFileConnectionSetCount); }
+            set { SetReference(ref _persistFileConnection, value, "PersistFileConnection", ref _persistFileConnectionSetCount); }
+        }
+
+        /// <summary>
+        /// A cache kept in a file takes the path of its persist file connection as its connection
+        /// string.
+        /// </summary>
+        public override string RenderedConnectionString
+        {
+            get { return PersistFileConnection != null ? PersistFileConnection.RenderedConnectionString : ConnectionString; }
         }
 
         [AstXNameBinding("RawFileFormatName", PropertyRole.Reference, SchemaType.Attribute, false)]
@@ -75,9 +84,9 @@ namespace Ixvatro.Languages.Biml.Connection
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            if (attribute.Name == "PersistFileConnection")
+            if (attribute.Name == "PersistFileConnectionName")
             {
-                ParseAttributeValue<bool>(attribute, "PersistFileConnection", value => PersistFileConnection = value);
+                AddUnboundReference("PersistFileConnection", attribute, context);
                 return;
             }
 
@@ -92,6 +101,16 @@ namespace Ixvatro.Languages.Biml.Connection
 
         protected override bool BindReference(SymbolTable symbolTable, string propertyName, bool addToHeadOfCollectionByDefault, string value, int index, bool disableXObjectRebinding)
         {
+            if (propertyName == "PersistFileConnection")
+            {
+                AstFileConnectionNode referenceValue = LookupReference<AstFileConnectionNode>(symbolTable, value);
+                if (referenceValue != null)
+                {
+                    PersistFileConnection = referenceValue;
+                    return true;
+                }
+            }
+
             if (propertyName == "RawFileFormat")
             {
                 AstRawFileFormatNode referenceValue = LookupReference<AstRawFileFormatNode>(symbolTable, value);
@@ -108,6 +127,11 @@ namespace Ixvatro.Languages.Biml.Connection
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void ForceNull(string propertyName, int collectionIndex)
         {
+            if (propertyName == "PersistFileConnection")
+            {
+                PersistFileConnection = null;
+            }
+
             if (propertyName == "RawFileFormat")
             {
                 RawFileFormat = null;
@@ -119,7 +143,7 @@ namespace Ixvatro.Languages.Biml.Connection
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "PersistFileConnection", PersistFileConnection, default(bool));
+            EmitReferenceAttribute(builder, "PersistFileConnectionName", PersistFileConnection);
             EmitReferenceAttribute(builder, "RawFileFormatName", RawFileFormat);
         }
 
@@ -139,7 +163,7 @@ namespace Ixvatro.Languages.Biml.Connection
                 throw new ArgumentException("Provided target node is not of the correct type.");
             }
 
-            result.PersistFileConnection = PersistFileConnection;
+            result.PersistFileConnection = DuplicateReference(PersistFileConnection, duplicateMapping);
             result.RawFileFormat = DuplicateReference(RawFileFormat, duplicateMapping);
         }
 
@@ -161,7 +185,7 @@ namespace Ixvatro.Languages.Biml.Connection
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "PersistFileConnection", PersistFileConnection, default(bool));
+            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "PersistFileConnection", PersistFileConnection);
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "RawFileFormat", RawFileFormat);
         }
 
@@ -173,7 +197,7 @@ namespace Ixvatro.Languages.Biml.Connection
                 return false;
             }
 
-            return Equals(PersistFileConnection, node.PersistFileConnection)
+            return ReferenceStructureEquals(PersistFileConnection, node.PersistFileConnection)
                 && ReferenceStructureEquals(RawFileFormat, node.RawFileFormat);
         }
     }
