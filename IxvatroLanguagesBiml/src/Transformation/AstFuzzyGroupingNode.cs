@@ -39,15 +39,15 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _connectionSetCount;
         private string _exhaustive;
         private int _exhaustiveSetCount;
-        private string _inputKeyColumnName;
+        private string _inputKeyColumnName = "_key_in";
         private int _inputKeyColumnNameSetCount;
         private int _maxMemoryUsage;
         private int _maxMemoryUsageSetCount;
         private string _minSimilarity;
         private int _minSimilaritySetCount;
-        private string _outputKeyColumnName;
+        private string _outputKeyColumnName = "_key_out";
         private int _outputKeyColumnNameSetCount;
-        private string _similarityScoreColumnName;
+        private string _similarityScoreColumnName = "_score";
         private int _similarityScoreColumnNameSetCount;
         private VulcanCollection<AstFuzzyGroupingColumnMappingNode> _columns;
         private string _delimiters;
@@ -240,11 +240,11 @@ namespace Ixvatro.Languages.Biml.Transformation
             base.GetBimlAttributeFragment(builder);
             EmitReferenceAttribute(builder, "ConnectionName", Connection);
             EmitAttribute(builder, "Exhaustive", Exhaustive, null);
-            EmitAttribute(builder, "InputKeyColumnName", InputKeyColumnName, null);
+            EmitAttribute(builder, "InputKeyColumnName", InputKeyColumnName, "_key_in");
             EmitAttribute(builder, "MaxMemoryUsage", MaxMemoryUsage, default(int));
             EmitAttribute(builder, "MinSimilarity", MinSimilarity, null);
-            EmitAttribute(builder, "OutputKeyColumnName", OutputKeyColumnName, null);
-            EmitAttribute(builder, "SimilarityScoreColumnName", SimilarityScoreColumnName, null);
+            EmitAttribute(builder, "OutputKeyColumnName", OutputKeyColumnName, "_key_out");
+            EmitAttribute(builder, "SimilarityScoreColumnName", SimilarityScoreColumnName, "_score");
             EmitAttribute(builder, "Delimiters", Delimiters, null);
         }
 
@@ -341,11 +341,11 @@ namespace Ixvatro.Languages.Biml.Transformation
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Exhaustive", Exhaustive, null);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "InputKeyColumnName", InputKeyColumnName, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "InputKeyColumnName", InputKeyColumnName, "_key_in");
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MaxMemoryUsage", MaxMemoryUsage, default(int));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MinSimilarity", MinSimilarity, null);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "OutputKeyColumnName", OutputKeyColumnName, null);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SimilarityScoreColumnName", SimilarityScoreColumnName, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "OutputKeyColumnName", OutputKeyColumnName, "_key_out");
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SimilarityScoreColumnName", SimilarityScoreColumnName, "_score");
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Columns", Columns);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Delimiters", Delimiters, null);
         }

@@ -130,7 +130,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Transforms
                 {
                     // Without an alias the clean column is named after the target, e.g. target
                     // "City" gives "City_clean".
-                    string outputAlias = mappedColumn.GroupOutputAlias.IsNullOrWhiteSpace() ? mappedColumn.TargetColumn + "_clean" : mappedColumn.GroupOutputAlias;
+                    string outputAlias = mappedColumn.GroupOutputAlias.IsNullOrWhiteSpace() ? target + "_clean" : mappedColumn.GroupOutputAlias;
 
                     OutputColumn clean = ComponentTranslator.CreateOutputColumnFromExisting(output, outputAlias, column, context, sortKeyPosition, "0");
                     // Clean columns are type 6 and point back to the input column through its
@@ -144,7 +144,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Transforms
                     {
                         // Without an alias the score column is prefixed, e.g. target "City" gives
                         // "_Similarity_City".
-                        string outputAliasS = mappedColumn.SimilarityOutputAlias.IsNullOrWhiteSpace() ? "_Similarity_" + mappedColumn.TargetColumn : mappedColumn.SimilarityOutputAlias;
+                        string outputAliasS = mappedColumn.SimilarityOutputAlias.IsNullOrWhiteSpace() ? "_Similarity_" + target : mappedColumn.SimilarityOutputAlias;
 
                         OutputColumn similarity = ComponentTranslator.CreateOutputColumn(
                             Utility.GetDataflowColumnOverrideNode(node, node.OutputPath, outputAliasS),
