@@ -50,7 +50,7 @@ namespace Ixvatro.Languages.Biml.Transformation
         private string _similarityScoreColumnName = "_score";
         private int _similarityScoreColumnNameSetCount;
         private VulcanCollection<AstFuzzyGroupingColumnMappingNode> _columns;
-        private string _delimiters;
+        private string _delimiters = AstFuzzyLookupNode.DefaultDelimiters;
         private int _delimitersSetCount;
 
         public AstFuzzyGroupingNode(IFrameworkItem parentItem)
@@ -245,7 +245,7 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "MinSimilarity", MinSimilarity, null);
             EmitAttribute(builder, "OutputKeyColumnName", OutputKeyColumnName, "_key_out");
             EmitAttribute(builder, "SimilarityScoreColumnName", SimilarityScoreColumnName, "_score");
-            EmitAttribute(builder, "Delimiters", Delimiters, null);
+            EmitAttribute(builder, "Delimiters", Delimiters, AstFuzzyLookupNode.DefaultDelimiters);
         }
 
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
@@ -347,7 +347,7 @@ namespace Ixvatro.Languages.Biml.Transformation
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "OutputKeyColumnName", OutputKeyColumnName, "_key_out");
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SimilarityScoreColumnName", SimilarityScoreColumnName, "_score");
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Columns", Columns);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Delimiters", Delimiters, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Delimiters", Delimiters, AstFuzzyLookupNode.DefaultDelimiters);
         }
 
         public override bool StructureEquals(object value)

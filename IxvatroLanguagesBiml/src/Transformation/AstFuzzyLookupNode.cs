@@ -57,7 +57,12 @@ namespace Ixvatro.Languages.Biml.Transformation
         private int _referenceTableSetCount;
         private bool _warmCaches;
         private int _warmCachesSetCount;
-        private string _delimiters;
+        /// <summary>
+        /// The white-space and punctuation characters that separate tokens when none are given.
+        /// </summary>
+        public const string DefaultDelimiters = " \t\r\n,.;:-\"'&/\\@!?()<>[]{}|#*^%";
+
+        private string _delimiters = DefaultDelimiters;
         private int _delimitersSetCount;
         private int _maxOutputMatches = 1;
         private int _maxOutputMatchesSetCount;
@@ -419,7 +424,7 @@ namespace Ixvatro.Languages.Biml.Transformation
             EmitAttribute(builder, "MaxMemoryUsage", MaxMemoryUsage, default(int?));
             EmitAttribute(builder, "MinSimilarity", MinSimilarity, null);
             EmitAttribute(builder, "WarmCaches", WarmCaches, default(bool));
-            EmitAttribute(builder, "Delimiters", Delimiters, null);
+            EmitAttribute(builder, "Delimiters", Delimiters, DefaultDelimiters);
             EmitAttribute(builder, "MaxOutputMatches", MaxOutputMatches, 1);
         }
 
@@ -556,7 +561,7 @@ namespace Ixvatro.Languages.Biml.Transformation
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MinSimilarity", MinSimilarity, null);
             AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ReferenceTable", ReferenceTable);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "WarmCaches", WarmCaches, default(bool));
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Delimiters", Delimiters, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Delimiters", Delimiters, DefaultDelimiters);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MaxOutputMatches", MaxOutputMatches, 1);
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Inputs", Inputs);
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Outputs", Outputs);

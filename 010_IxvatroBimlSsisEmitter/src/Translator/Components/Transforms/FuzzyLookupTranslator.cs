@@ -191,7 +191,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Transforms
                     {
                         context.RunnableContext.ValidationReporter.Report(item.Mapping, "PassThrough", Severity.Warning, ValidationCode.FuzzyLookupInvalidPassThrough, "PassThrough cannot be false for a column with MatchTypeExact=\"false\"", "Set PassThrough=\"true\" or MatchTypeExact=\"true\"");
                     }
-                    string similarityColumnName = "_Similarity_" + item.Mapping.TargetColumn;
+                    string similarityColumnName = "_Similarity_" + item.Target;
                     OutputColumn outputColumn = ComponentTranslator.CreateOutputColumn(Utility.GetDataflowColumnOverrideNode(node, node.OutputPath, similarityColumnName), output, similarityColumnName, 0, 0, 0, SsisDataType.DT_R4, 0, sortKey, string.Empty, SsisRowDisposition.NotUsed, SsisRowDisposition.NotUsed, context);
                     outputColumn.Description = string.Format(CultureInfo.InvariantCulture, "Column-level similarity score for fuzzy join on column \"{0}\".", item.Target);
                     // Linked to the input column's lineage ID so the score is tied to that join
