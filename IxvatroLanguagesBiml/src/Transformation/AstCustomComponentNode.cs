@@ -31,7 +31,7 @@ using Ixvatro.Languages.Biml.Transformation.Destination;
 
 namespace Ixvatro.Languages.Biml.Transformation
 {
-    public partial class AstCustomComponentNode : AstSingleInTransformationNode
+    public partial class AstCustomComponentNode : AstTransformationNode
     {
         private Guid _componentClassId;
         private int _componentClassIdSetCount;
