@@ -16,6 +16,14 @@ namespace Ixvatro.Languages.Biml.Transformation
             get { return _outputPaths ?? (_outputPaths = CreateCollection<AstDataflowOutputPathNode>("OutputPaths")); }
         }
 
+        /// <summary>
+        /// The script component's input is named after its project's input buffer.
+        /// </summary>
+        protected override string ImplicitInputName
+        {
+            get { return MaterializedScriptProject?.InputBuffer?.Name ?? base.ImplicitInputName; }
+        }
+
         partial void OnMaterializedScriptProjectChanged()
         {
             OutputPaths.Clear();

@@ -79,12 +79,20 @@ namespace Ixvatro.Languages.Biml.Transformation
                 return null;
             }
 
-            if (_implicitInputPath == null || _implicitInputPath.OutputPath != output)
+            if (_implicitInputPath == null || _implicitInputPath.OutputPath != output || _implicitInputPath.Name != ImplicitInputName)
             {
-                _implicitInputPath = new AstDataflowInputPathNode(this) { Name = "Input", OutputPath = output };
+                _implicitInputPath = new AstDataflowInputPathNode(this) { Name = ImplicitInputName, OutputPath = output };
             }
 
             return _implicitInputPath;
+        }
+
+        /// <summary>
+        /// The name of the input the component emits, which the implicit input takes.
+        /// </summary>
+        protected virtual string ImplicitInputName
+        {
+            get { return "Input"; }
         }
     }
 }

@@ -79,6 +79,14 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             get { return _readWriteVariables; }
         }
 
+        /// <summary>
+        /// The script component's input is named after its project's input buffer.
+        /// </summary>
+        protected override string ImplicitInputName
+        {
+            get { return MaterializedScriptProject?.InputBuffer?.Name ?? base.ImplicitInputName; }
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstScriptComponentDestinationNode"; }
