@@ -1,0 +1,133 @@
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Ixvatro.Biml.SsisEmitter;
+using Ixvatro.Flow.FlowFramework;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Engine.IR;
+using Ixvatro.Flow.FlowFramework.Engine.Kernel;
+using Ixvatro.Flow.FlowFramework.Files;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Platform;
+using Ixvatro.Stubs.SourceMetadata;
+using Xunit;
+
+namespace Ixvatro.Tests.SsisEmitter
+{
+    public class ComponentTranslatorTests
+    {
+        private const string Schema = @"<xs:schema xmlns:xs=""http://www.w3.org/2001/XMLSchema"">
+  <xs:element name=""Orders""><xs:complexType><xs:sequence>
+    <xs:element name=""Order"" maxOccurs=""unbounded""><xs:complexType><xs:sequence>
+      <xs:element name=""Id"" type=""xs:int"" /><xs:element name=""Name"" type=""xs:string"" />
+    </xs:sequence></xs:complexType></xs:element>
+  </xs:sequence></xs:complexType></xs:element>
+</xs:schema>";
+
+        private const string Document = @"<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd"">
+  <Connections>
+    <OleDbConnection Name=""Src"" ConnectionString=""Provider=SQLNCLI11;Server=localhost;Database=Sales;Integrated Security=SSPI;"" />
+    <OdbcConnection Name=""Od"" ConnectionString=""Driver={SQL Server};Server=localhost;Database=Sales;"" />
+    <FileConnection Name=""Xsd"" FilePath=""FOLDER/data.xsd"" />
+    <FileConnection Name=""CacheFile"" FilePath=""FOLDER/c.caw"" />
+    <CacheConnection Name=""Cc"" RawFileFormatName=""CacheFmt"" PersistFileConnectionName=""CacheFile"" />
+  </Connections>
+  <FileFormats>
+    <RawFileFormat Name=""CacheFmt""><Columns><CacheColumn Name=""Id"" DataType=""Int32"" IndexPosition=""1"" /></Columns></RawFileFormat>
+  </FileFormats>
+  <ScriptProjects>
+    <ScriptComponentProject Name=""DestProject"">
+      <InputBuffer Name=""Input0""><Columns><Column Name=""Id"" DataType=""Int32"" /></Columns></InputBuffer>
+      <Files><File Path=""main.cs"">public class ScriptMain : UserComponent { }</File></Files>
+    </ScriptComponentProject>
+  </ScriptProjects>
+  <Packages>
+    <Package Name=""Load"" ConstraintMode=""Linear"">
+      <Connections>
+        <Connection ConnectionName=""Src"" /><Connection ConnectionName=""Od"" /><Connection ConnectionName=""Xsd"" /><Connection ConnectionName=""Cc"" /><Connection ConnectionName=""CacheFile"" />
+      </Connections>
+      <Tasks>
+        <Dataflow Name=""Flow"">
+          <Transformations>
+            <XmlSource Name=""ReadXml"">
+              <FileInput FileConnectionName=""Xsd"" />
+              <XmlSchemaDefinition><FileInput FileConnectionName=""Xsd"" /></XmlSchemaDefinition>
+              <OutputPaths><OutputPath Name=""Order"" /></OutputPaths>
+            </XmlSource>
+            <OdbcDestination Name=""WriteOdbc"" ConnectionName=""Od""><InputPath OutputPathName=""ReadXml.Order"" /><UnmanagedTableResource Table=""dbo.Target"" /></OdbcDestination>
+            <OleDbSource Name=""Read"" ConnectionName=""Src""><DirectInput>SELECT Id, Name FROM dbo.Customer</DirectInput></OleDbSource>
+            <BalancedDataDistributor Name=""Spread""><OutputPaths><OutputPath Name=""Output1"" /></OutputPaths></BalancedDataDistributor>
+            <FuzzyGrouping Name=""Group"" ConnectionName=""Src""><InputPath OutputPathName=""Spread.Output1"" /><Columns><FuzzyGroupingColumnMapping SourceColumn=""Name"" MatchType=""FuzzyMatch"" /></Columns></FuzzyGrouping>
+            <FuzzyLookup Name=""Match"" ConnectionName=""Src"" AutoPassThroughInputColumns=""true"">
+              <UnmanagedTableResource Table=""dbo.Customer"" />
+              <Inputs><FuzzyLookupColumnMapping SourceColumn=""Name"" PassThrough=""true"" /></Inputs>
+            </FuzzyLookup>
+            <CacheTransform Name=""Keep"" ConnectionName=""Cc"" />
+            <CustomComponentSource Name=""Make"" ComponentTypeName=""My.Source, My"">
+              <OutputPaths><OutputPath Name=""Output""><OutputColumns><DataflowOutputColumn Name=""Id"" DataType=""Int32"" /></OutputColumns></OutputPath></OutputPaths>
+            </CustomComponentSource>
+            <CustomComponent Name=""Pass"" ComponentTypeName=""My.Pass, My"">
+              <InputPaths><InputPath Name=""In"" Identifier=""In"" OutputPathName=""Make.Output""><InputColumns><ComponentInputColumn SourceColumn=""Id"" /></InputColumns></InputPath></InputPaths>
+              <OutputPaths><OutputPath Name=""Output"" SynchronousInput=""In"" /></OutputPaths>
+            </CustomComponent>
+            <ScriptComponentDestination Name=""Sink"" ProjectCoreName=""SC_Sink"" MaterializedScriptProjectName=""DestProject"" />
+          </Transformations>
+        </Dataflow>
+      </Tasks>
+    </Package>
+  </Packages>
+</Biml>";
+
+        /// <summary>
+        /// Compiles one data flow holding the components whose Biml the language now carries to
+        /// their translators (XML source outputs, the ODBC destination's error output, version
+        /// numbers, fuzzy defaults, cache files, custom and script inputs) and checks each lands.
+        /// </summary>
+        [Fact]
+        public void EmitsEachComponentWithTheValuesItsBimlGives()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "data.xsd"), Schema);
+            SourceColumnCatalog.AddTable("dbo.Customer", new[]
+            {
+                new SourceColumn { Name = "Id", DbType = DbType.Int32 },
+                new SourceColumn { Name = "Name", DbType = DbType.String, Length = 50 },
+            });
+            SourceColumnCatalog.AddTable("dbo.Target", new[] { new SourceColumn { Name = "Id", DbType = DbType.Int32 } });
+
+            var rootNode = new AstRootNode(null);
+            var bimlFile = new BimlFile(XmlIRDocumentType.Source) { StaticText = Document.Replace("FOLDER", folder), FilePath = "PLACEHOLDER" };
+            var unboundReferences = new UnboundReferences();
+            AstParser.ParseDocument(bimlFile, rootNode, unboundReferences, new LanguageSettings(AstNode.BimlXmlNamespace, typeof(AstRootNode)));
+            unboundReferences.ResolveAll(rootNode.SymbolTable);
+            var reporter = new ValidationReporter();
+            var runnableContext = new RunnableContext(reporter);
+            var ir = new AstIR(new XmlIR(runnableContext, null), typeof(AstNode), typeof(AstRootNode), runnableContext, null, null) { RootItem = rootNode };
+            ir.CompilerSettings["TargetPath"] = folder;
+            ir.CompilerSettings["SsisVersion"] = SsisVersion.Ssis2012;
+            ir.CompilerSettings["SsisDeploymentModel"] = SsisDeploymentModel.Project;
+            new SsisTranslatorPhase("Ssis", runnableContext).Execute(ir);
+
+            Assert.False(reporter.HasErrors);
+            XDocument package = XDocument.Load(Directory.GetFiles(folder, "*.dtsx", SearchOption.AllDirectories).Single());
+            XElement Component(string name) => package.Descendants("component").Single(c => (string)c.Attribute("name") == name);
+            string[] Columns(XElement parent, string kind) => parent.Descendants(kind).Select(c => (string)c.Attribute(kind == "inputColumn" ? "cachedName" : "name")).ToArray();
+
+            Assert.Equal(new[] { "Id", "Name" }, Columns(Component("ReadXml").Descendants("output").Single(o => (string)o.Attribute("name") == "Order"), "outputColumn"));
+            Assert.Contains(Component("WriteOdbc").Descendants("output"), o => (string)o.Attribute("name") == "Error");
+            Assert.Equal(new[] { "Id", "Name" }, Columns(Component("Group").Element("inputs"), "inputColumn"));
+            Assert.Contains("_key_in", Columns(Component("Group"), "outputColumn"));
+            Assert.Contains("Name_clean", Columns(Component("Group"), "outputColumn"));
+            Assert.NotEmpty(Component("Match").Descendants("property").Single(p => (string)p.Attribute("name") == "Delimiters").Value);
+            Assert.Equal(Path.Combine(folder, "c.caw"), (string)package.Descendants().Single(e => (string)e.Attribute(XName.Get("ObjectName", "www.microsoft.com/SqlServer/Dts")) == "Cc")
+                .Descendants().Single(e => e.Attribute(XName.Get("UseFile", "www.microsoft.com/SqlServer/Dts")) != null).Attribute(XName.Get("ConnectionString", "www.microsoft.com/SqlServer/Dts")));
+            string[] ends = package.Descendants("path").Select(p => (string)p.Attribute("endId")).ToArray();
+            Assert.DoesNotContain("0", ends);
+            Assert.Contains(@"Package\Flow\Sink.Inputs[Input0]", ends);
+        }
+    }
+}
