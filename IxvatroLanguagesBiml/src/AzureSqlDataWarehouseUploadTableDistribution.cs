@@ -4,6 +4,7 @@ namespace Ixvatro.Languages.Biml
 {
     public enum AzureSqlDataWarehouseUploadTableDistribution
     {
-        RoundRobin
+        RoundRobin,
+        Hash
     }
 }

@@ -4,6 +4,8 @@ namespace Ixvatro.Languages.Biml
 {
     public enum BackupDatabaseTaskDevice
     {
-        Disk
+        Disk,
+        Tape,
+        Url
     }
 }

@@ -4,6 +4,9 @@ namespace Ixvatro.Languages.Biml
 {
     public enum MaintenancePlanDatabaseSelectionMode
     {
-        All
+        All,
+        System,
+        User,
+        Specific
     }
 }

@@ -4,6 +4,7 @@ namespace Ixvatro.Languages.Biml
 {
     public enum MessageQueueTaskEncryptionAlgorithm
     {
-        RC2
+        RC2,
+        RC4
     }
 }

@@ -4,6 +4,8 @@ namespace Ixvatro.Languages.Biml
 {
     public enum SendMailTaskPriority
     {
-        Normal
+        Normal,
+        High,
+        Low
     }
 }

@@ -5,6 +5,7 @@ namespace Ixvatro.Languages.Biml
     public enum TransferLoginsTaskLoginsToTransfer
     {
         All,
-        SelectedLogins
+        SelectedLogins,
+        AllLoginsFromSelectedDatabases
     }
 }

@@ -4,6 +4,8 @@ namespace Ixvatro.Languages.Biml
 {
     public enum XmlTaskDiffAlgorithm
     {
-        Auto
+        Auto,
+        Fast,
+        Precise
     }
 }

@@ -1,10 +1,21 @@
 using System;
+using Ixvatro.Flow.FlowFramework.Markup;
 
 namespace Ixvatro.Languages.Biml
 {
     public enum XmlTaskOperationType
     {
+        [EnumFriendlyValue("Merge")]
         Merge,
-        ValidateXml
+        [EnumFriendlyValue("Validate")]
+        ValidateXml,
+        [EnumFriendlyValue("XSLT")]
+        Xslt,
+        [EnumFriendlyValue("XPATH")]
+        XPath,
+        [EnumFriendlyValue("Diff")]
+        Diff,
+        [EnumFriendlyValue("Patch")]
+        Patch
     }
 }

@@ -1,9 +1,14 @@
 using System;
+using Ixvatro.Flow.FlowFramework.Markup;
 
 namespace Ixvatro.Languages.Biml
 {
     public enum XmlTaskValidationType
     {
-        None
+        None,
+        [EnumFriendlyValue("DTD")]
+        Dtd,
+        [EnumFriendlyValue("XSD")]
+        Xsd
     }
 }

@@ -4,6 +4,8 @@ namespace Ixvatro.Languages.Biml
 {
     public enum XmlTaskXPathOperation
     {
-        EvaluateXPath
+        EvaluateXPath,
+        NodeList,
+        Values
     }
 }

@@ -41,7 +41,7 @@ namespace Ixvatro.Languages.Biml.Task
         private int _backupDestinationSetCount;
         private BackupDatabaseTaskDevice _backupDeviceType;
         private int _backupDeviceTypeSetCount;
-        private string _backupTailLog;
+        private bool _backupTailLog;
         private int _backupTailLogSetCount;
         private AstConnectionBaseNode _connection;
         private int _connectionSetCount;
@@ -101,7 +101,7 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [AstXNameBinding("BackupTailLog", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string BackupTailLog
+        public bool BackupTailLog
         {
             get { return _backupTailLog; }
             set { SetValue(ref _backupTailLog, value, "BackupTailLog", ref _backupTailLogSetCount); }
@@ -220,7 +220,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "BackupTailLog")
             {
-                ParseAttributeValue<string>(attribute, "BackupTailLog", value => BackupTailLog = value);
+                ParseAttributeValue<bool>(attribute, "BackupTailLog", value => BackupTailLog = value);
                 return;
             }
 
@@ -349,7 +349,7 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "BackupAction", BackupAction, default(BackupDatabaseTaskBackupAction));
             EmitAttribute(builder, "BackupCompressionOption", BackupCompressionOption, BackupDatabaseTaskBackupCompressionOption.Default);
             EmitAttribute(builder, "BackupDeviceType", BackupDeviceType, default(BackupDatabaseTaskDevice));
-            EmitAttribute(builder, "BackupTailLog", BackupTailLog, null);
+            EmitAttribute(builder, "BackupTailLog", BackupTailLog, default(bool));
             EmitReferenceAttribute(builder, "ConnectionName", Connection);
             EmitAttribute(builder, "CopyOnlyBackup", CopyOnlyBackup, default(bool));
             EmitAttribute(builder, "DatabaseSelectionMode", DatabaseSelectionMode, default(MaintenancePlanDatabaseSelectionMode));
@@ -471,7 +471,7 @@ namespace Ixvatro.Languages.Biml.Task
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BackupCompressionOption", BackupCompressionOption, BackupDatabaseTaskBackupCompressionOption.Default);
             AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "BackupDestination", BackupDestination);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BackupDeviceType", BackupDeviceType, default(BackupDatabaseTaskDevice));
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BackupTailLog", BackupTailLog, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BackupTailLog", BackupTailLog, default(bool));
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopyOnlyBackup", CopyOnlyBackup, default(bool));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DatabaseSelectionMode", DatabaseSelectionMode, default(MaintenancePlanDatabaseSelectionMode));

@@ -4,6 +4,9 @@ namespace Ixvatro.Languages.Biml.Task
 {
     public enum BulkInsertTaskDataFileType
     {
-        Char
+        Char,
+        Native,
+        WideChar,
+        WideNative
     }
 }

@@ -4,6 +4,11 @@ namespace Ixvatro.Languages.Biml.Task
 {
     public enum CdcControlOperation
     {
-        MarkInitialLoadStart
+        MarkInitialLoadStart,
+        MarkInitialLoadEnd,
+        MarkCdcStart,
+        GetProcessingRange,
+        MarkProcessedRange,
+        ResetCdcState
     }
 }

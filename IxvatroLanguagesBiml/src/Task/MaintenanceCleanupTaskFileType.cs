@@ -4,6 +4,7 @@ namespace Ixvatro.Languages.Biml.Task
 {
     public enum MaintenanceCleanupTaskFileType
     {
-        AllFiles
+        AllFiles,
+        TextReports
     }
 }

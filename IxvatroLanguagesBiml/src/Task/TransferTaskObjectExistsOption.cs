@@ -4,6 +4,8 @@ namespace Ixvatro.Languages.Biml.Task
 {
     public enum TransferTaskObjectExistsOption
     {
-        Fail
+        Fail,
+        Overwrite,
+        Skip
     }
 }
