@@ -55,7 +55,7 @@ namespace Ixvatro.Languages.Biml.Task
         private int _ignoreDatabasesInNotOnlineStateSetCount;
         private string _ignoreReplicaType;
         private int _ignoreReplicaTypeSetCount;
-        private int _retainDays;
+        private int _retainDays = -1;
         private int _retainDaysSetCount;
         private int _serverVersion;
         private int _serverVersionSetCount;
@@ -356,7 +356,7 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "ExpireDate", ExpireDate, default(DateTime));
             EmitAttribute(builder, "IgnoreDatabasesInNotOnlineState", IgnoreDatabasesInNotOnlineState, default(bool));
             EmitAttribute(builder, "IgnoreReplicaType", IgnoreReplicaType, null);
-            EmitAttribute(builder, "RetainDays", RetainDays, default(int));
+            EmitAttribute(builder, "RetainDays", RetainDays, -1);
             EmitAttribute(builder, "ServerVersion", ServerVersion, default(int));
             EmitAttribute(builder, "VerifyIntegrity", VerifyIntegrity, default(bool));
         }
@@ -478,7 +478,7 @@ namespace Ixvatro.Languages.Biml.Task
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ExpireDate", ExpireDate, default(DateTime));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IgnoreDatabasesInNotOnlineState", IgnoreDatabasesInNotOnlineState, default(bool));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IgnoreReplicaType", IgnoreReplicaType, null);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "RetainDays", RetainDays, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "RetainDays", RetainDays, -1);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ServerVersion", ServerVersion, default(int));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "VerifyIntegrity", VerifyIntegrity, default(bool));
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Databases", Databases);

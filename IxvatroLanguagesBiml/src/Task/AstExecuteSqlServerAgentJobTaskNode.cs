@@ -33,7 +33,7 @@ namespace Ixvatro.Languages.Biml.Task
 {
     public partial class AstExecuteSqlServerAgentJobTaskNode : AstTaskNode
     {
-        private bool _agentJob;
+        private string _agentJob;
         private int _agentJobSetCount;
         private AstConnectionBaseNode _connection;
         private int _connectionSetCount;
@@ -46,7 +46,7 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [AstXNameBinding("AgentJob", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public bool AgentJob
+        public string AgentJob
         {
             get { return _agentJob; }
             set { SetValue(ref _agentJob, value, "AgentJob", ref _agentJobSetCount); }
@@ -86,7 +86,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "AgentJob")
             {
-                ParseAttributeValue<bool>(attribute, "AgentJob", value => AgentJob = value);
+                ParseAttributeValue<string>(attribute, "AgentJob", value => AgentJob = value);
                 return;
             }
 
@@ -134,7 +134,7 @@ namespace Ixvatro.Languages.Biml.Task
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "AgentJob", AgentJob, default(bool));
+            EmitAttribute(builder, "AgentJob", AgentJob, null);
             EmitReferenceAttribute(builder, "ConnectionName", Connection);
             EmitAttribute(builder, "ServerVersion", ServerVersion, default(int));
         }
@@ -180,7 +180,7 @@ namespace Ixvatro.Languages.Biml.Task
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "AgentJob", AgentJob, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "AgentJob", AgentJob, null);
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ServerVersion", ServerVersion, default(int));
         }

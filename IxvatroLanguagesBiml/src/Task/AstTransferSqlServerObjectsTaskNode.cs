@@ -89,7 +89,7 @@ namespace Ixvatro.Languages.Biml.Task
         private int _copyTriggersSetCount;
         private AstConnectionBaseNode _destinationConnection;
         private int _destinationConnectionSetCount;
-        private AstDatabaseNode _destinationDatabase;
+        private string _destinationDatabase;
         private int _destinationDatabaseSetCount;
         private bool _destinationTranslateChar;
         private int _destinationTranslateCharSetCount;
@@ -105,7 +105,7 @@ namespace Ixvatro.Languages.Biml.Task
         private int _includeExtendedPropertiesSetCount;
         private AstConnectionBaseNode _sourceConnection;
         private int _sourceConnectionSetCount;
-        private AstDatabaseNode _sourceDatabase;
+        private string _sourceDatabase;
         private int _sourceDatabaseSetCount;
         private bool _sourceTranslateChar;
         private int _sourceTranslateCharSetCount;
@@ -351,13 +351,13 @@ namespace Ixvatro.Languages.Biml.Task
 
         partial void OnDestinationConnectionChanged();
 
-        [AstXNameBinding("DestinationDatabaseName", PropertyRole.Reference, SchemaType.Attribute, false)]
-        public AstDatabaseNode DestinationDatabase
+        [AstXNameBinding("DestinationDatabaseName", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string DestinationDatabase
         {
             get { return _destinationDatabase; }
             set
             {
-                SetReference(ref _destinationDatabase, value, "DestinationDatabase", ref _destinationDatabaseSetCount);
+                SetValue(ref _destinationDatabase, value, "DestinationDatabase", ref _destinationDatabaseSetCount);
                 OnDestinationDatabaseChanged();
             }
         }
@@ -419,13 +419,13 @@ namespace Ixvatro.Languages.Biml.Task
 
         partial void OnSourceConnectionChanged();
 
-        [AstXNameBinding("SourceDatabaseName", PropertyRole.Reference, SchemaType.Attribute, false)]
-        public AstDatabaseNode SourceDatabase
+        [AstXNameBinding("SourceDatabaseName", PropertyRole.Definition, SchemaType.Attribute, false)]
+        public string SourceDatabase
         {
             get { return _sourceDatabase; }
             set
             {
-                SetReference(ref _sourceDatabase, value, "SourceDatabase", ref _sourceDatabaseSetCount);
+                SetValue(ref _sourceDatabase, value, "SourceDatabase", ref _sourceDatabaseSetCount);
                 OnSourceDatabaseChanged();
             }
         }
@@ -724,7 +724,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "DestinationDatabaseName")
             {
-                AddUnboundReference("DestinationDatabase", attribute, context);
+                ParseAttributeValue<string>(attribute, "DestinationDatabase", value => DestinationDatabase = value);
                 return;
             }
 
@@ -772,7 +772,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "SourceDatabaseName")
             {
-                AddUnboundReference("SourceDatabase", attribute, context);
+                ParseAttributeValue<string>(attribute, "SourceDatabase", value => SourceDatabase = value);
                 return;
             }
 
@@ -904,32 +904,12 @@ namespace Ixvatro.Languages.Biml.Task
                 }
             }
 
-            if (propertyName == "DestinationDatabase")
-            {
-                AstDatabaseNode referenceValue = LookupReference<AstDatabaseNode>(symbolTable, value);
-                if (referenceValue != null)
-                {
-                    DestinationDatabase = referenceValue;
-                    return true;
-                }
-            }
-
             if (propertyName == "SourceConnection")
             {
                 AstConnectionBaseNode referenceValue = LookupReference<AstConnectionBaseNode>(symbolTable, value);
                 if (referenceValue != null)
                 {
                     SourceConnection = referenceValue;
-                    return true;
-                }
-            }
-
-            if (propertyName == "SourceDatabase")
-            {
-                AstDatabaseNode referenceValue = LookupReference<AstDatabaseNode>(symbolTable, value);
-                if (referenceValue != null)
-                {
-                    SourceDatabase = referenceValue;
                     return true;
                 }
             }
@@ -945,19 +925,9 @@ namespace Ixvatro.Languages.Biml.Task
                 DestinationConnection = null;
             }
 
-            if (propertyName == "DestinationDatabase")
-            {
-                DestinationDatabase = null;
-            }
-
             if (propertyName == "SourceConnection")
             {
                 SourceConnection = null;
-            }
-
-            if (propertyName == "SourceDatabase")
-            {
-                SourceDatabase = null;
             }
 
             base.ForceNull(propertyName, collectionIndex);
@@ -994,7 +964,7 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "CopySqlServerLogins", CopySqlServerLogins, default(bool));
             EmitAttribute(builder, "CopyTriggers", CopyTriggers, default(bool));
             EmitReferenceAttribute(builder, "DestinationConnectionName", DestinationConnection);
-            EmitReferenceAttribute(builder, "DestinationDatabaseName", DestinationDatabase);
+            EmitAttribute(builder, "DestinationDatabaseName", DestinationDatabase, null);
             EmitAttribute(builder, "DestinationTranslateChar", DestinationTranslateChar, default(bool));
             EmitAttribute(builder, "DropObjectsFirst", DropObjectsFirst, default(bool));
             EmitAttribute(builder, "ExistingData", ExistingData, default(TransferSqlServerObjectTaskExistingDataOption));
@@ -1002,7 +972,7 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "IncludeDependentObjects", IncludeDependentObjects, default(bool));
             EmitAttribute(builder, "IncludeExtendedProperties", IncludeExtendedProperties, default(bool));
             EmitReferenceAttribute(builder, "SourceConnectionName", SourceConnection);
-            EmitReferenceAttribute(builder, "SourceDatabaseName", SourceDatabase);
+            EmitAttribute(builder, "SourceDatabaseName", SourceDatabase, null);
             EmitAttribute(builder, "SourceTranslateChar", SourceTranslateChar, default(bool));
             EmitAttribute(builder, "UseCollation", UseCollation, default(bool));
         }
@@ -1084,7 +1054,7 @@ namespace Ixvatro.Languages.Biml.Task
             result.CopySqlServerLogins = CopySqlServerLogins;
             result.CopyTriggers = CopyTriggers;
             result.DestinationConnection = DuplicateReference(DestinationConnection, duplicateMapping);
-            result.DestinationDatabase = DuplicateReference(DestinationDatabase, duplicateMapping);
+            result.DestinationDatabase = DestinationDatabase;
             result.DestinationTranslateChar = DestinationTranslateChar;
             result.DropObjectsFirst = DropObjectsFirst;
             result.ExistingData = ExistingData;
@@ -1092,7 +1062,7 @@ namespace Ixvatro.Languages.Biml.Task
             result.IncludeDependentObjects = IncludeDependentObjects;
             result.IncludeExtendedProperties = IncludeExtendedProperties;
             result.SourceConnection = DuplicateReference(SourceConnection, duplicateMapping);
-            result.SourceDatabase = DuplicateReference(SourceDatabase, duplicateMapping);
+            result.SourceDatabase = SourceDatabase;
             result.SourceTranslateChar = SourceTranslateChar;
             result.UseCollation = UseCollation;
             result.Defaults.Clear();
@@ -1281,7 +1251,7 @@ namespace Ixvatro.Languages.Biml.Task
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopySqlServerLogins", CopySqlServerLogins, default(bool));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopyTriggers", CopyTriggers, default(bool));
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "DestinationConnection", DestinationConnection);
-            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "DestinationDatabase", DestinationDatabase);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DestinationDatabase", DestinationDatabase, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DestinationTranslateChar", DestinationTranslateChar, default(bool));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DropObjectsFirst", DropObjectsFirst, default(bool));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ExistingData", ExistingData, default(TransferSqlServerObjectTaskExistingDataOption));
@@ -1289,7 +1259,7 @@ namespace Ixvatro.Languages.Biml.Task
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IncludeDependentObjects", IncludeDependentObjects, default(bool));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IncludeExtendedProperties", IncludeExtendedProperties, default(bool));
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "SourceConnection", SourceConnection);
-            AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "SourceDatabase", SourceDatabase);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SourceDatabase", SourceDatabase, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SourceTranslateChar", SourceTranslateChar, default(bool));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "UseCollation", UseCollation, default(bool));
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Defaults", Defaults);
@@ -1346,7 +1316,7 @@ namespace Ixvatro.Languages.Biml.Task
                 && Equals(CopySqlServerLogins, node.CopySqlServerLogins)
                 && Equals(CopyTriggers, node.CopyTriggers)
                 && ReferenceStructureEquals(DestinationConnection, node.DestinationConnection)
-                && ReferenceStructureEquals(DestinationDatabase, node.DestinationDatabase)
+                && Equals(DestinationDatabase, node.DestinationDatabase)
                 && Equals(DestinationTranslateChar, node.DestinationTranslateChar)
                 && Equals(DropObjectsFirst, node.DropObjectsFirst)
                 && Equals(ExistingData, node.ExistingData)
@@ -1354,7 +1324,7 @@ namespace Ixvatro.Languages.Biml.Task
                 && Equals(IncludeDependentObjects, node.IncludeDependentObjects)
                 && Equals(IncludeExtendedProperties, node.IncludeExtendedProperties)
                 && ReferenceStructureEquals(SourceConnection, node.SourceConnection)
-                && ReferenceStructureEquals(SourceDatabase, node.SourceDatabase)
+                && Equals(SourceDatabase, node.SourceDatabase)
                 && Equals(SourceTranslateChar, node.SourceTranslateChar)
                 && Equals(UseCollation, node.UseCollation)
                 && System.Linq.Enumerable.SequenceEqual(Defaults, node.Defaults)
