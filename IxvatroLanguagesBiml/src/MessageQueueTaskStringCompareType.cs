@@ -4,9 +4,9 @@ namespace Ixvatro.Languages.Biml
 {
     public enum MessageQueueTaskStringCompareType
     {
+        None,
         Contains,
         Exact,
-        IgnoreCase,
-        None
+        IgnoreCase
     }
 }

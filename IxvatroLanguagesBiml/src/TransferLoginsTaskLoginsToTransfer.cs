@@ -4,8 +4,8 @@ namespace Ixvatro.Languages.Biml
 {
     public enum TransferLoginsTaskLoginsToTransfer
     {
-        All,
         SelectedLogins,
+        All,
         AllLoginsFromSelectedDatabases
     }
 }

@@ -34,9 +34,9 @@ namespace Ixvatro.Languages.Biml.Task
 {
     public partial class AstForEachNodeListLoopNode : AstForEachLoopNode
     {
-        private string _enumerationType;
+        private ForEachNodeListLoopEnumerationType _enumerationType;
         private int _enumerationTypeSetCount;
-        private string _innerElementType;
+        private ForEachNodeListLoopInnerElementType _innerElementType;
         private int _innerElementTypeSetCount;
         private AstTaskResourceNode _innerXPathSource;
         private int _innerXPathSourceSetCount;
@@ -51,14 +51,14 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [AstXNameBinding("EnumerationType", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string EnumerationType
+        public ForEachNodeListLoopEnumerationType EnumerationType
         {
             get { return _enumerationType; }
             set { SetValue(ref _enumerationType, value, "EnumerationType", ref _enumerationTypeSetCount); }
         }
 
         [AstXNameBinding("InnerElementType", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string InnerElementType
+        public ForEachNodeListLoopInnerElementType InnerElementType
         {
             get { return _innerElementType; }
             set { SetValue(ref _innerElementType, value, "InnerElementType", ref _innerElementTypeSetCount); }
@@ -150,13 +150,13 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "EnumerationType")
             {
-                ParseAttributeValue<string>(attribute, "EnumerationType", value => EnumerationType = value);
+                ParseAttributeValue<ForEachNodeListLoopEnumerationType>(attribute, "EnumerationType", value => EnumerationType = value);
                 return;
             }
 
             if (attribute.Name == "InnerElementType")
             {
-                ParseAttributeValue<string>(attribute, "InnerElementType", value => InnerElementType = value);
+                ParseAttributeValue<ForEachNodeListLoopInnerElementType>(attribute, "InnerElementType", value => InnerElementType = value);
                 return;
             }
 
@@ -254,8 +254,8 @@ namespace Ixvatro.Languages.Biml.Task
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "EnumerationType", EnumerationType, null);
-            EmitAttribute(builder, "InnerElementType", InnerElementType, null);
+            EmitAttribute(builder, "EnumerationType", EnumerationType, default(ForEachNodeListLoopEnumerationType));
+            EmitAttribute(builder, "InnerElementType", InnerElementType, default(ForEachNodeListLoopInnerElementType));
         }
 
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
@@ -337,8 +337,8 @@ namespace Ixvatro.Languages.Biml.Task
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EnumerationType", EnumerationType, null);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "InnerElementType", InnerElementType, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EnumerationType", EnumerationType, default(ForEachNodeListLoopEnumerationType));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "InnerElementType", InnerElementType, default(ForEachNodeListLoopInnerElementType));
             AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "InnerXPathSource", InnerXPathSource);
             AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "OuterXPathSource", OuterXPathSource);
             AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Source", Source);
