@@ -53,7 +53,7 @@ namespace Ixvatro.Languages.Biml.Task
         private int _expireDateSetCount;
         private bool _ignoreDatabasesInNotOnlineState;
         private int _ignoreDatabasesInNotOnlineStateSetCount;
-        private string _ignoreReplicaType;
+        private bool _ignoreReplicaType;
         private int _ignoreReplicaTypeSetCount;
         private int _retainDays = -1;
         private int _retainDaysSetCount;
@@ -149,7 +149,7 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [AstXNameBinding("IgnoreReplicaType", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string IgnoreReplicaType
+        public bool IgnoreReplicaType
         {
             get { return _ignoreReplicaType; }
             set { SetValue(ref _ignoreReplicaType, value, "IgnoreReplicaType", ref _ignoreReplicaTypeSetCount); }
@@ -256,7 +256,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "IgnoreReplicaType")
             {
-                ParseAttributeValue<string>(attribute, "IgnoreReplicaType", value => IgnoreReplicaType = value);
+                ParseAttributeValue<bool>(attribute, "IgnoreReplicaType", value => IgnoreReplicaType = value);
                 return;
             }
 
@@ -355,7 +355,7 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "DatabaseSelectionMode", DatabaseSelectionMode, default(MaintenancePlanDatabaseSelectionMode));
             EmitAttribute(builder, "ExpireDate", ExpireDate, default(DateTime));
             EmitAttribute(builder, "IgnoreDatabasesInNotOnlineState", IgnoreDatabasesInNotOnlineState, default(bool));
-            EmitAttribute(builder, "IgnoreReplicaType", IgnoreReplicaType, null);
+            EmitAttribute(builder, "IgnoreReplicaType", IgnoreReplicaType, default(bool));
             EmitAttribute(builder, "RetainDays", RetainDays, -1);
             EmitAttribute(builder, "ServerVersion", ServerVersion, default(int));
             EmitAttribute(builder, "VerifyIntegrity", VerifyIntegrity, default(bool));
@@ -477,7 +477,7 @@ namespace Ixvatro.Languages.Biml.Task
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DatabaseSelectionMode", DatabaseSelectionMode, default(MaintenancePlanDatabaseSelectionMode));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ExpireDate", ExpireDate, default(DateTime));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IgnoreDatabasesInNotOnlineState", IgnoreDatabasesInNotOnlineState, default(bool));
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IgnoreReplicaType", IgnoreReplicaType, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IgnoreReplicaType", IgnoreReplicaType, default(bool));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "RetainDays", RetainDays, -1);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ServerVersion", ServerVersion, default(int));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "VerifyIntegrity", VerifyIntegrity, default(bool));

@@ -36,7 +36,7 @@ namespace Ixvatro.Languages.Biml.Task
     {
         private int _batchSize;
         private int _batchSizeSetCount;
-        private bool _checkConstraints;
+        private bool _checkConstraints = true;
         private int _checkConstraintsSetCount;
         private int _codePage;
         private int _codePageSetCount;
@@ -50,7 +50,7 @@ namespace Ixvatro.Languages.Biml.Task
         private int _fieldTerminatorSetCount;
         private bool _fireTriggers;
         private int _fireTriggersSetCount;
-        private int _firstRow;
+        private int _firstRow = 1;
         private int _firstRowSetCount;
         private AstTaskResourceNode _formatFile;
         private int _formatFileSetCount;
@@ -482,13 +482,13 @@ namespace Ixvatro.Languages.Biml.Task
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "BatchSize", BatchSize, default(int));
-            EmitAttribute(builder, "CheckConstraints", CheckConstraints, default(bool));
+            EmitAttribute(builder, "CheckConstraints", CheckConstraints, true);
             EmitAttribute(builder, "CodePage", CodePage, default(int));
             EmitReferenceAttribute(builder, "ConnectionName", Connection);
             EmitAttribute(builder, "DataFileType", DataFileType, default(BulkInsertTaskDataFileType));
             EmitAttribute(builder, "FieldTerminator", FieldTerminator, null);
             EmitAttribute(builder, "FireTriggers", FireTriggers, default(bool));
-            EmitAttribute(builder, "FirstRow", FirstRow, default(int));
+            EmitAttribute(builder, "FirstRow", FirstRow, 1);
             EmitAttribute(builder, "KeepIdentity", KeepIdentity, default(bool));
             EmitAttribute(builder, "KeepNulls", KeepNulls, default(bool));
             EmitAttribute(builder, "LastRow", LastRow, default(int));
@@ -617,14 +617,14 @@ namespace Ixvatro.Languages.Biml.Task
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BatchSize", BatchSize, default(int));
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CheckConstraints", CheckConstraints, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CheckConstraints", CheckConstraints, true);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CodePage", CodePage, default(int));
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DataFileType", DataFileType, default(BulkInsertTaskDataFileType));
             AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Destination", Destination);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FieldTerminator", FieldTerminator, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FireTriggers", FireTriggers, default(bool));
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FirstRow", FirstRow, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FirstRow", FirstRow, 1);
             AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "FormatFile", FormatFile);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "KeepIdentity", KeepIdentity, default(bool));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "KeepNulls", KeepNulls, default(bool));
