@@ -17,6 +17,7 @@ using Xunit;
 
 namespace Ixvatro.Tests.SsisEmitter
 {
+    [Collection("SsisEmitter")]
     public class SsisTranslatorPhaseTests
     {
         private static readonly XNamespace Dts = "www.microsoft.com/SqlServer/Dts";

@@ -1,0 +1,95 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Ixvatro.Biml.SsisEmitter;
+using Ixvatro.Flow.FlowFramework;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Engine.IR;
+using Ixvatro.Flow.FlowFramework.Engine.Kernel;
+using Ixvatro.Flow.FlowFramework.Files;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Platform;
+using Xunit;
+
+namespace Ixvatro.Tests.SsisEmitter
+{
+    [Collection("SsisEmitter")]
+    public class TaskTranslatorTests
+    {
+        private const string Document = @"<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd"">
+  <Connections>
+    <CustomSsisConnection Name=""Smtp"" CreationName=""SMTP"" ConnectionString=""SmtpServer=localhost;"" />
+    <CustomSsisConnection Name=""Mq"" CreationName=""MSMQ"" ConnectionString=""localhost\private$\q"" />
+    <AdoNetConnection Name=""Ado"" Provider=""System.Data.SqlClient.SqlConnection, System.Data, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089"" ConnectionString=""Data Source=localhost;Initial Catalog=Sales;Integrated Security=True;"" />
+    <OleDbConnection Name=""Ole"" ConnectionString=""Provider=SQLNCLI11;Server=localhost;Database=Sales;Integrated Security=SSPI;"" />
+    <SqlServerManagementConnection Name=""Smo"" ConnectionString=""SqlServerName=localhost;UseWindowsAuthentication=True;UserName=;"" />
+    <FileConnection Name=""Data"" FilePath=""C:\data\in.xml"" />
+  </Connections>
+  <Packages>
+    <Package Name=""Tasks"" ConstraintMode=""Parallel"">
+      <Connections>
+        <Connection ConnectionName=""Smtp"" /><Connection ConnectionName=""Mq"" /><Connection ConnectionName=""Ado"" />
+        <Connection ConnectionName=""Ole"" /><Connection ConnectionName=""Smo"" /><Connection ConnectionName=""Data"" />
+      </Connections>
+      <Variables><Variable Name=""State"" DataType=""String"">s</Variable></Variables>
+      <Tasks>
+        <SendMailTask Name=""Mail"" SmtpConnectionName=""Smtp"" Priority=""High""><DirectInput>Body</DirectInput></SendMailTask>
+        <BackupDatabaseTask Name=""Backup"" ConnectionName=""Ado"" DatabaseSelectionMode=""Specific"">
+          <Databases><Database>Sales</Database></Databases>
+        </BackupDatabaseTask>
+        <BulkInsertTask Name=""Bulk"" ConnectionName=""Ole"" DataFileType=""Native"">
+          <Source><FileInput FileConnectionName=""Data"" /></Source>
+          <Destination><UnmanagedTableResource Table=""[dbo].[Target]"" /></Destination>
+        </BulkInsertTask>
+        <MessageQueueTask Name=""Send"" MsmqConnectionName=""Mq""><SendMessage><DirectInput>hello</DirectInput></SendMessage></MessageQueueTask>
+        <XmlTask Name=""Diff"" OperationType=""Diff""><Source><FileInput FileConnectionName=""Data"" /></Source></XmlTask>
+        <ExecuteSqlServerAgentJobTask Name=""Agent"" ConnectionName=""Ado"" AgentJob=""Nightly"" />
+        <TransferSqlServerObjectsTask Name=""Objects"" SourceConnectionName=""Smo"" DestinationConnectionName=""Smo"" SourceDatabaseName=""Sales"" DestinationDatabaseName=""Copy"" />
+        <TransferErrorMessagesTask Name=""Messages"" SourceConnectionName=""Smo"" DestinationConnectionName=""Smo"" IfObjectExists=""Skip"" />
+        <CdcControlTask Name=""Cdc"" ConnectionName=""Ado"" ControlOperation=""GetProcessingRange"" StateVariableName=""Tasks.State"" />
+        <ForEachNodeListLoop Name=""Nodes""><Source><FileInput FileConnectionName=""Data"" /></Source></ForEachNodeListLoop>
+      </Tasks>
+    </Package>
+  </Packages>
+</Biml>";
+
+        [Theory]
+        [InlineData(SsisVersion.Ssis2012)]
+        [InlineData(SsisVersion.Ssis2016)]
+        public void WritesTheTaskDataEachTaskKindIsGiven(SsisVersion version)
+        {
+            var rootNode = new AstRootNode(null);
+            var bimlFile = new BimlFile(XmlIRDocumentType.Source) { StaticText = Document, FilePath = "PLACEHOLDER" };
+            var unboundReferences = new UnboundReferences();
+            AstParser.ParseDocument(bimlFile, rootNode, unboundReferences, new LanguageSettings(AstNode.BimlXmlNamespace, typeof(AstRootNode)));
+            unboundReferences.ResolveAll(rootNode.SymbolTable);
+
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            var runnableContext = new RunnableContext(new ValidationReporter());
+            var ir = new AstIR(new XmlIR(runnableContext, null), typeof(AstNode), typeof(AstRootNode), runnableContext, null, null) { RootItem = rootNode };
+            ir.CompilerSettings["TargetPath"] = folder;
+            ir.CompilerSettings["SsisVersion"] = version;
+            ir.CompilerSettings["SsisDeploymentModel"] = SsisDeploymentModel.Project;
+            new SsisTranslatorPhase("Ssis", runnableContext).Execute(ir);
+
+            XDocument package = XDocument.Load(Directory.GetFiles(folder, "*.dtsx", SearchOption.AllDirectories).Single());
+            Func<string, string[]> values = name => package.Descendants().Attributes().Where(a => a.Name.LocalName == name).Select(a => a.Value).ToArray();
+            Assert.Contains("High", values("Priority"));
+            Assert.Contains("False", values("UseExpiration"), StringComparer.OrdinalIgnoreCase);
+            Assert.Contains("4", values("DatabaseSelectionType"));
+            Assert.NotEmpty(values("SourceConnectionName").Single());
+            Assert.Contains("DTSBulkInsert_DataFileType_Native", values("DataFileType"));
+            Assert.Contains("hello", values("StringMessage"));
+            Assert.Empty(values("StringCompareType"));
+            Assert.Contains("Diff", values("OperationType"));
+            Assert.Contains("Nightly", values("AgentJobID"));
+            Assert.Contains("Sales", values("SourceDatabase"));
+            Assert.Contains("Skip", values("IfObjectExists"));
+            Assert.Contains("GetProcessingRange", values("TaskOperation"));
+            Assert.Contains("Navigator", values("EnumerationType"));
+        }
+    }
+}
