@@ -19,6 +19,7 @@ using Xunit;
 
 namespace Ixvatro.Tests.SsisEmitter
 {
+    [Collection("SsisEmitter")]
     public class ScriptTranslatorTests
     {
         private const string Document = @"<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd"">
