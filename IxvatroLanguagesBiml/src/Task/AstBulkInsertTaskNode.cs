@@ -501,9 +501,9 @@ namespace Ixvatro.Languages.Biml.Task
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
-            hasChildren = EmitChild(builder, indentCount, Destination) || hasChildren;
-            hasChildren = EmitChild(builder, indentCount, FormatFile) || hasChildren;
-            hasChildren = EmitChild(builder, indentCount, Source) || hasChildren;
+            hasChildren = EmitWrappedChild(builder, indentCount, "Destination", Destination) || hasChildren;
+            hasChildren = EmitWrappedChild(builder, indentCount, "FormatFile", FormatFile) || hasChildren;
+            hasChildren = EmitWrappedChild(builder, indentCount, "Source", Source) || hasChildren;
             return hasChildren;
         }
 

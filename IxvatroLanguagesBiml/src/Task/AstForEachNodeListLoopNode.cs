@@ -261,9 +261,9 @@ namespace Ixvatro.Languages.Biml.Task
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
-            hasChildren = EmitChild(builder, indentCount, InnerXPathSource) || hasChildren;
-            hasChildren = EmitChild(builder, indentCount, OuterXPathSource) || hasChildren;
-            hasChildren = EmitChild(builder, indentCount, Source) || hasChildren;
+            hasChildren = EmitWrappedChild(builder, indentCount, "InnerXPathSource", InnerXPathSource) || hasChildren;
+            hasChildren = EmitWrappedChild(builder, indentCount, "OuterXPathSource", OuterXPathSource) || hasChildren;
+            hasChildren = EmitWrappedChild(builder, indentCount, "Source", Source) || hasChildren;
             return hasChildren;
         }
 

@@ -399,8 +399,8 @@ namespace Ixvatro.Languages.Biml.Task
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
-            hasChildren = EmitChild(builder, indentCount, ReceiveMessage) || hasChildren;
-            hasChildren = EmitChild(builder, indentCount, SendMessage) || hasChildren;
+            hasChildren = EmitWrappedChild(builder, indentCount, "ReceiveMessage", ReceiveMessage) || hasChildren;
+            hasChildren = EmitWrappedChild(builder, indentCount, "SendMessage", SendMessage) || hasChildren;
             return hasChildren;
         }
 

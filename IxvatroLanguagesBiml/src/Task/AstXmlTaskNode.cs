@@ -463,11 +463,11 @@ namespace Ixvatro.Languages.Biml.Task
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
-            hasChildren = EmitChild(builder, indentCount, Destination) || hasChildren;
-            hasChildren = EmitChild(builder, indentCount, DiffGramDestination) || hasChildren;
-            hasChildren = EmitChild(builder, indentCount, MergeXPathSource) || hasChildren;
-            hasChildren = EmitChild(builder, indentCount, SecondOperand) || hasChildren;
-            hasChildren = EmitChild(builder, indentCount, Source) || hasChildren;
+            hasChildren = EmitWrappedChild(builder, indentCount, "Destination", Destination) || hasChildren;
+            hasChildren = EmitWrappedChild(builder, indentCount, "DiffGramDestination", DiffGramDestination) || hasChildren;
+            hasChildren = EmitWrappedChild(builder, indentCount, "MergeXPathSource", MergeXPathSource) || hasChildren;
+            hasChildren = EmitWrappedChild(builder, indentCount, "SecondOperand", SecondOperand) || hasChildren;
+            hasChildren = EmitWrappedChild(builder, indentCount, "Source", Source) || hasChildren;
             hasChildren = EmitValueList(builder, indentCount, "DiffOptions", "DiffOption", DiffOptions) || hasChildren;
             return hasChildren;
         }
