@@ -115,9 +115,10 @@ namespace Ixvatro.Flow.FlowFramework.Phases
             }
 
             // BimlScript files are expanded into the same root, after the plain documents they
-            // may refer to.
+            // may refer to, whose references are bound first so the templates read them bound.
             if (astIR.BimlFiles.Any(bimlFile => bimlFile.HasTemplate))
             {
+                astIR.UnboundReferences.ResolveAll(astIR.RootItem.SymbolTable);
                 Transformer.ApplyAllTemplates(null, false, astIR.BimlFiles, _rootItemType, astIR.RootItem, _standardAssemblyReferences, _standardImports,
                     RunnableContext.ValidationReporter, _defaultXmlNamespace, astIR.UnboundReferences, null, null, null, null);
             }
