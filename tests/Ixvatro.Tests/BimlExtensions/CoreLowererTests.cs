@@ -41,6 +41,7 @@ namespace Ixvatro.Tests.BimlExtensions
             var tasks = tablePackage.Tasks.Cast<AstExecuteSqlTaskNode>().ToList();
             Assert.Equal(new[] { "Create Region", "Load Regions" }, tasks.Select(item => item.Name));
             Assert.Same(connection, tasks[0].Connection);
+            Assert.Same(connection, tablePackage.Connections.Single().Connection);
             Assert.StartsWith("CREATE TABLE [dbo].[Region]", tasks[0].DirectInput);
             Assert.Contains("INSERT INTO [dbo].[Region] ([RegionId]) VALUES (1)", tasks[1].DirectInput);
 

@@ -80,7 +80,7 @@ namespace Ixvatro.Biml.CoreLowerer
             Tag(serverConnection);
             rootNode.Connections.Add(serverConnection);
 
-            var packageNode = CreatePackage(databaseNode.Name);
+            var packageNode = CreatePackage(databaseNode.Name, serverConnection);
             packageNode.Tasks.Add(CreateExecuteSql("Create " + databaseNode.Name, serverConnection, DatabaseToPackageLowerer.EmitDatabaseScript(databaseNode)));
             return packageNode;
         }
@@ -90,7 +90,7 @@ namespace Ixvatro.Biml.CoreLowerer
         /// </summary>
         private static AstPackageNode LowerTable(AstTableNode tableNode)
         {
-            var packageNode = CreatePackage(TableToPackageLowerer.NameCleaner(tableNode.SchemaQualifiedName));
+            var packageNode = CreatePackage(TableToPackageLowerer.NameCleaner(tableNode.SchemaQualifiedName), tableNode.Connection);
             packageNode.Tasks.Add(CreateExecuteSql("Create " + tableNode.Name, tableNode.Connection, TableToPackageLowerer.EmitTableScript(tableNode)));
 
             bool hasIdentity = tableNode.Columns.Any(item => item.IsIdentityColumn);
@@ -102,9 +102,14 @@ namespace Ixvatro.Biml.CoreLowerer
             return packageNode;
         }
 
-        private static AstPackageNode CreatePackage(string name)
+        /// <summary>
+        /// The package lists the connection its tasks use, as the SSIS emitter writes only the
+        /// connections a package lists.
+        /// </summary>
+        private static AstPackageNode CreatePackage(string name, AstConnectionBaseNode connectionNode)
         {
             var packageNode = new AstPackageNode(null) { Name = name, ConstraintMode = ContainerConstraintMode.Linear };
+            packageNode.Connections.Add(new AstConnectionReferenceNode(null) { Connection = connectionNode });
             Tag(packageNode);
             return packageNode;
         }
