@@ -4,7 +4,8 @@ namespace Ixvatro.Languages.Biml
 {
     public enum TransferLoginsTaskLoginsToTransfer
     {
+        SelectedLogins,
         All,
-        SelectedLogins
+        AllLoginsFromSelectedDatabases
     }
 }

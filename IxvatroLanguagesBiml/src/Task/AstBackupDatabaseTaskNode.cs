@@ -41,7 +41,7 @@ namespace Ixvatro.Languages.Biml.Task
         private int _backupDestinationSetCount;
         private BackupDatabaseTaskDevice _backupDeviceType;
         private int _backupDeviceTypeSetCount;
-        private string _backupTailLog;
+        private bool _backupTailLog;
         private int _backupTailLogSetCount;
         private AstConnectionBaseNode _connection;
         private int _connectionSetCount;
@@ -53,9 +53,9 @@ namespace Ixvatro.Languages.Biml.Task
         private int _expireDateSetCount;
         private bool _ignoreDatabasesInNotOnlineState;
         private int _ignoreDatabasesInNotOnlineStateSetCount;
-        private string _ignoreReplicaType;
+        private bool _ignoreReplicaType;
         private int _ignoreReplicaTypeSetCount;
-        private int _retainDays;
+        private int _retainDays = -1;
         private int _retainDaysSetCount;
         private int _serverVersion;
         private int _serverVersionSetCount;
@@ -101,7 +101,7 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [AstXNameBinding("BackupTailLog", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string BackupTailLog
+        public bool BackupTailLog
         {
             get { return _backupTailLog; }
             set { SetValue(ref _backupTailLog, value, "BackupTailLog", ref _backupTailLogSetCount); }
@@ -149,7 +149,7 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [AstXNameBinding("IgnoreReplicaType", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string IgnoreReplicaType
+        public bool IgnoreReplicaType
         {
             get { return _ignoreReplicaType; }
             set { SetValue(ref _ignoreReplicaType, value, "IgnoreReplicaType", ref _ignoreReplicaTypeSetCount); }
@@ -220,7 +220,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "BackupTailLog")
             {
-                ParseAttributeValue<string>(attribute, "BackupTailLog", value => BackupTailLog = value);
+                ParseAttributeValue<bool>(attribute, "BackupTailLog", value => BackupTailLog = value);
                 return;
             }
 
@@ -256,7 +256,7 @@ namespace Ixvatro.Languages.Biml.Task
 
             if (attribute.Name == "IgnoreReplicaType")
             {
-                ParseAttributeValue<string>(attribute, "IgnoreReplicaType", value => IgnoreReplicaType = value);
+                ParseAttributeValue<bool>(attribute, "IgnoreReplicaType", value => IgnoreReplicaType = value);
                 return;
             }
 
@@ -349,14 +349,14 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "BackupAction", BackupAction, default(BackupDatabaseTaskBackupAction));
             EmitAttribute(builder, "BackupCompressionOption", BackupCompressionOption, BackupDatabaseTaskBackupCompressionOption.Default);
             EmitAttribute(builder, "BackupDeviceType", BackupDeviceType, default(BackupDatabaseTaskDevice));
-            EmitAttribute(builder, "BackupTailLog", BackupTailLog, null);
+            EmitAttribute(builder, "BackupTailLog", BackupTailLog, default(bool));
             EmitReferenceAttribute(builder, "ConnectionName", Connection);
             EmitAttribute(builder, "CopyOnlyBackup", CopyOnlyBackup, default(bool));
             EmitAttribute(builder, "DatabaseSelectionMode", DatabaseSelectionMode, default(MaintenancePlanDatabaseSelectionMode));
             EmitAttribute(builder, "ExpireDate", ExpireDate, default(DateTime));
             EmitAttribute(builder, "IgnoreDatabasesInNotOnlineState", IgnoreDatabasesInNotOnlineState, default(bool));
-            EmitAttribute(builder, "IgnoreReplicaType", IgnoreReplicaType, null);
-            EmitAttribute(builder, "RetainDays", RetainDays, default(int));
+            EmitAttribute(builder, "IgnoreReplicaType", IgnoreReplicaType, default(bool));
+            EmitAttribute(builder, "RetainDays", RetainDays, -1);
             EmitAttribute(builder, "ServerVersion", ServerVersion, default(int));
             EmitAttribute(builder, "VerifyIntegrity", VerifyIntegrity, default(bool));
         }
@@ -471,14 +471,14 @@ namespace Ixvatro.Languages.Biml.Task
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BackupCompressionOption", BackupCompressionOption, BackupDatabaseTaskBackupCompressionOption.Default);
             AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "BackupDestination", BackupDestination);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BackupDeviceType", BackupDeviceType, default(BackupDatabaseTaskDevice));
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BackupTailLog", BackupTailLog, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BackupTailLog", BackupTailLog, default(bool));
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopyOnlyBackup", CopyOnlyBackup, default(bool));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DatabaseSelectionMode", DatabaseSelectionMode, default(MaintenancePlanDatabaseSelectionMode));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ExpireDate", ExpireDate, default(DateTime));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IgnoreDatabasesInNotOnlineState", IgnoreDatabasesInNotOnlineState, default(bool));
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IgnoreReplicaType", IgnoreReplicaType, null);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "RetainDays", RetainDays, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IgnoreReplicaType", IgnoreReplicaType, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "RetainDays", RetainDays, -1);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ServerVersion", ServerVersion, default(int));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "VerifyIntegrity", VerifyIntegrity, default(bool));
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Databases", Databases);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Xml.Linq;
 using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
@@ -35,7 +36,7 @@ namespace Ixvatro.Languages.Biml.Task
     {
         private int _batchSize;
         private int _batchSizeSetCount;
-        private bool _checkConstraints;
+        private bool _checkConstraints = true;
         private int _checkConstraintsSetCount;
         private int _codePage;
         private int _codePageSetCount;
@@ -49,7 +50,7 @@ namespace Ixvatro.Languages.Biml.Task
         private int _fieldTerminatorSetCount;
         private bool _fireTriggers;
         private int _fireTriggersSetCount;
-        private int _firstRow;
+        private int _firstRow = 1;
         private int _firstRowSetCount;
         private AstTaskResourceNode _formatFile;
         private int _formatFileSetCount;
@@ -365,6 +366,26 @@ namespace Ixvatro.Languages.Biml.Task
 
         protected override void ParseChild(XElement child, ParserContext context)
         {
+            // These properties share their element names, so each is also read from a wrapper element
+            // named after the property.
+            if (IsElement(child, "Destination", context))
+            {
+                Destination = ParseSingleton<AstTaskResourceNode>(child.Elements().First(), "Destination", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            if (IsElement(child, "FormatFile", context))
+            {
+                FormatFile = ParseSingleton<AstTaskResourceNode>(child.Elements().First(), "FormatFile", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            if (IsElement(child, "Source", context))
+            {
+                Source = ParseSingleton<AstTaskResourceNode>(child.Elements().First(), "Source", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
             if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
             {
                 Destination = ParseSingleton<AstTaskResourceNode>(child, "Destination", context, CreateAstTaskResourceNodeItem);
@@ -461,13 +482,13 @@ namespace Ixvatro.Languages.Biml.Task
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "BatchSize", BatchSize, default(int));
-            EmitAttribute(builder, "CheckConstraints", CheckConstraints, default(bool));
+            EmitAttribute(builder, "CheckConstraints", CheckConstraints, true);
             EmitAttribute(builder, "CodePage", CodePage, default(int));
             EmitReferenceAttribute(builder, "ConnectionName", Connection);
             EmitAttribute(builder, "DataFileType", DataFileType, default(BulkInsertTaskDataFileType));
             EmitAttribute(builder, "FieldTerminator", FieldTerminator, null);
             EmitAttribute(builder, "FireTriggers", FireTriggers, default(bool));
-            EmitAttribute(builder, "FirstRow", FirstRow, default(int));
+            EmitAttribute(builder, "FirstRow", FirstRow, 1);
             EmitAttribute(builder, "KeepIdentity", KeepIdentity, default(bool));
             EmitAttribute(builder, "KeepNulls", KeepNulls, default(bool));
             EmitAttribute(builder, "LastRow", LastRow, default(int));
@@ -480,9 +501,9 @@ namespace Ixvatro.Languages.Biml.Task
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
-            hasChildren = EmitChild(builder, indentCount, Destination) || hasChildren;
-            hasChildren = EmitChild(builder, indentCount, FormatFile) || hasChildren;
-            hasChildren = EmitChild(builder, indentCount, Source) || hasChildren;
+            hasChildren = EmitWrappedChild(builder, indentCount, "Destination", Destination) || hasChildren;
+            hasChildren = EmitWrappedChild(builder, indentCount, "FormatFile", FormatFile) || hasChildren;
+            hasChildren = EmitWrappedChild(builder, indentCount, "Source", Source) || hasChildren;
             return hasChildren;
         }
 
@@ -596,14 +617,14 @@ namespace Ixvatro.Languages.Biml.Task
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "BatchSize", BatchSize, default(int));
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CheckConstraints", CheckConstraints, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CheckConstraints", CheckConstraints, true);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CodePage", CodePage, default(int));
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "Connection", Connection);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DataFileType", DataFileType, default(BulkInsertTaskDataFileType));
             AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Destination", Destination);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FieldTerminator", FieldTerminator, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FireTriggers", FireTriggers, default(bool));
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FirstRow", FirstRow, default(int));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FirstRow", FirstRow, 1);
             AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "FormatFile", FormatFile);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "KeepIdentity", KeepIdentity, default(bool));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "KeepNulls", KeepNulls, default(bool));

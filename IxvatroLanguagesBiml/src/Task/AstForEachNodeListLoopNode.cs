@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Xml.Linq;
 using Ixvatro.Flow.FlowFramework.Dataflow;
 using Ixvatro.Flow.FlowFramework.Engine;
@@ -33,9 +34,9 @@ namespace Ixvatro.Languages.Biml.Task
 {
     public partial class AstForEachNodeListLoopNode : AstForEachLoopNode
     {
-        private string _enumerationType;
+        private ForEachNodeListLoopEnumerationType _enumerationType;
         private int _enumerationTypeSetCount;
-        private string _innerElementType;
+        private ForEachNodeListLoopInnerElementType _innerElementType;
         private int _innerElementTypeSetCount;
         private AstTaskResourceNode _innerXPathSource;
         private int _innerXPathSourceSetCount;
@@ -50,14 +51,14 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [AstXNameBinding("EnumerationType", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string EnumerationType
+        public ForEachNodeListLoopEnumerationType EnumerationType
         {
             get { return _enumerationType; }
             set { SetValue(ref _enumerationType, value, "EnumerationType", ref _enumerationTypeSetCount); }
         }
 
         [AstXNameBinding("InnerElementType", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public string InnerElementType
+        public ForEachNodeListLoopInnerElementType InnerElementType
         {
             get { return _innerElementType; }
             set { SetValue(ref _innerElementType, value, "InnerElementType", ref _innerElementTypeSetCount); }
@@ -149,13 +150,13 @@ namespace Ixvatro.Languages.Biml.Task
         {
             if (attribute.Name == "EnumerationType")
             {
-                ParseAttributeValue<string>(attribute, "EnumerationType", value => EnumerationType = value);
+                ParseAttributeValue<ForEachNodeListLoopEnumerationType>(attribute, "EnumerationType", value => EnumerationType = value);
                 return;
             }
 
             if (attribute.Name == "InnerElementType")
             {
-                ParseAttributeValue<string>(attribute, "InnerElementType", value => InnerElementType = value);
+                ParseAttributeValue<ForEachNodeListLoopInnerElementType>(attribute, "InnerElementType", value => InnerElementType = value);
                 return;
             }
 
@@ -164,6 +165,26 @@ namespace Ixvatro.Languages.Biml.Task
 
         protected override void ParseChild(XElement child, ParserContext context)
         {
+            // These properties share their element names, so each is also read from a wrapper element
+            // named after the property.
+            if (IsElement(child, "InnerXPathSource", context))
+            {
+                InnerXPathSource = ParseSingleton<AstTaskResourceNode>(child.Elements().First(), "InnerXPathSource", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            if (IsElement(child, "OuterXPathSource", context))
+            {
+                OuterXPathSource = ParseSingleton<AstTaskResourceNode>(child.Elements().First(), "OuterXPathSource", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
+            if (IsElement(child, "Source", context))
+            {
+                Source = ParseSingleton<AstTaskResourceNode>(child.Elements().First(), "Source", context, CreateAstTaskResourceNodeItem);
+                return;
+            }
+
             if (IsElement(child, "TableResource", context) || IsElement(child, "DirectInput", context) || IsElement(child, "EnvironmentVariableResource", context) || IsElement(child, "ExternalFileResource", context) || IsElement(child, "FileNameFromVariableResource", context) || IsElement(child, "FileInput", context) || IsElement(child, "FlatFileResource", context) || IsElement(child, "HadoopScriptResource", context) || IsElement(child, "IndirectFileResource", context) || IsElement(child, "IndirectSqlServerResource", context) || IsElement(child, "MaintenanceCleanupFolderTaskResource", context) || IsElement(child, "PackageResource", context) || IsElement(child, "PersistFileResource", context) || IsElement(child, "StringVariableResource", context) || IsElement(child, "TableFromVariableResource", context) || IsElement(child, "UnmanagedTableResource", context) || IsElement(child, "VariableInput", context) || IsElement(child, "VariablesResource", context))
             {
                 InnerXPathSource = ParseSingleton<AstTaskResourceNode>(child, "InnerXPathSource", context, CreateAstTaskResourceNodeItem);
@@ -233,16 +254,16 @@ namespace Ixvatro.Languages.Biml.Task
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "EnumerationType", EnumerationType, null);
-            EmitAttribute(builder, "InnerElementType", InnerElementType, null);
+            EmitAttribute(builder, "EnumerationType", EnumerationType, default(ForEachNodeListLoopEnumerationType));
+            EmitAttribute(builder, "InnerElementType", InnerElementType, default(ForEachNodeListLoopInnerElementType));
         }
 
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
-            hasChildren = EmitChild(builder, indentCount, InnerXPathSource) || hasChildren;
-            hasChildren = EmitChild(builder, indentCount, OuterXPathSource) || hasChildren;
-            hasChildren = EmitChild(builder, indentCount, Source) || hasChildren;
+            hasChildren = EmitWrappedChild(builder, indentCount, "InnerXPathSource", InnerXPathSource) || hasChildren;
+            hasChildren = EmitWrappedChild(builder, indentCount, "OuterXPathSource", OuterXPathSource) || hasChildren;
+            hasChildren = EmitWrappedChild(builder, indentCount, "Source", Source) || hasChildren;
             return hasChildren;
         }
 
@@ -316,8 +337,8 @@ namespace Ixvatro.Languages.Biml.Task
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EnumerationType", EnumerationType, null);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "InnerElementType", InnerElementType, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EnumerationType", EnumerationType, default(ForEachNodeListLoopEnumerationType));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "InnerElementType", InnerElementType, default(ForEachNodeListLoopInnerElementType));
             AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "InnerXPathSource", InnerXPathSource);
             AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "OuterXPathSource", OuterXPathSource);
             AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Source", Source);
