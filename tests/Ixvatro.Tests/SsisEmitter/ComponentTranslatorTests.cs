@@ -17,6 +17,7 @@ using Xunit;
 
 namespace Ixvatro.Tests.SsisEmitter
 {
+    [Collection("SsisEmitter")]
     public class ComponentTranslatorTests
     {
         private const string Schema = @"<xs:schema xmlns:xs=""http://www.w3.org/2001/XMLSchema"">
