@@ -2,7 +2,6 @@
 // source query (what a SchemaOnly execution of the query would return). It answers from a local
 // catalog of table columns instead of a server.
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
@@ -32,7 +31,7 @@ namespace Ixvatro.Stubs.SourceMetadata
     /// </summary>
     public static class SourceColumnCatalog
     {
-        private static readonly ConcurrentDictionary<string, List<SourceColumn>> Tables = new ConcurrentDictionary<string, List<SourceColumn>>(StringComparer.OrdinalIgnoreCase);
+        private static readonly Dictionary<string, List<SourceColumn>> Tables = new Dictionary<string, List<SourceColumn>>(StringComparer.OrdinalIgnoreCase);
         private static readonly Regex FromClause = new Regex(@"\bFROM\s+(?<table>(\[[^\]]+\]|[\w$#]+)(\s*\.\s*(\[[^\]]+\]|[\w$#]+))*)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
         /// <summary>
