@@ -32,7 +32,10 @@ namespace Ixvatro.Languages.Biml.Table
             }
         }
 
-        private AstTableColumnBaseNode ReferencedColumn
+        /// <summary>
+        /// The key column a reference column points to; null for any other column.
+        /// </summary>
+        public AstTableColumnBaseNode ReferencedColumn
         {
             get
             {

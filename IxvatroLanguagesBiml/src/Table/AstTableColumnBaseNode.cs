@@ -60,7 +60,7 @@ namespace Ixvatro.Languages.Biml.Table
         private int _readOnlySetCount;
         private int _identitySeed = 1;
         private int _identitySeedSetCount;
-        private int _identityIncrement = 1;
+        private int _identityIncrement;
         private int _identityIncrementSetCount;
         private ScdType _scdType = ScdType.Update;
         private int _scdTypeSetCount;
@@ -326,7 +326,7 @@ namespace Ixvatro.Languages.Biml.Table
             EmitAttribute(builder, "Computed", Computed, null);
             EmitAttribute(builder, "ReadOnly", ReadOnly, default(bool));
             EmitAttribute(builder, "IdentitySeed", IdentitySeed, 1);
-            EmitAttribute(builder, "IdentityIncrement", IdentityIncrement, 1);
+            EmitAttribute(builder, "IdentityIncrement", IdentityIncrement, default(int));
             EmitAttribute(builder, "ScdType", ScdType, ScdType.Update);
             EmitAttribute(builder, "FriendlyName", FriendlyName, null);
         }
@@ -443,7 +443,7 @@ namespace Ixvatro.Languages.Biml.Table
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Computed", Computed, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ReadOnly", ReadOnly, default(bool));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IdentitySeed", IdentitySeed, 1);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IdentityIncrement", IdentityIncrement, 1);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "IdentityIncrement", IdentityIncrement, default(int));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ScdType", ScdType, ScdType.Update);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FriendlyName", FriendlyName, null);
             AppendJsonChild(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "CheckConstraint", CheckConstraint);

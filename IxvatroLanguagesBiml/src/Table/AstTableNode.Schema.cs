@@ -54,16 +54,16 @@ namespace Ixvatro.Languages.Biml.Table
         }
 
         /// <summary>
-        /// The key that identifies a row: the primary key, else the first unique key, else the
-        /// identity; null for a table with none of these.
+        /// The key that identifies a row: the primary key, else the identity (also a PRIMARY KEY
+        /// in T-SQL), else the first unique key; null for a table with none of these.
         /// </summary>
         public AstTableKeyBaseNode PreferredKey
         {
             get
             {
                 return (AstTableKeyBaseNode)Keys.OfType<AstTablePrimaryKeyNode>().FirstOrDefault()
-                    ?? (AstTableKeyBaseNode)Keys.OfType<AstTableUniqueKeyNode>().FirstOrDefault()
-                    ?? Keys.OfType<AstTableIdentityNode>().FirstOrDefault();
+                    ?? (AstTableKeyBaseNode)Keys.OfType<AstTableIdentityNode>().FirstOrDefault()
+                    ?? Keys.OfType<AstTableUniqueKeyNode>().FirstOrDefault();
             }
         }
 

@@ -25,7 +25,7 @@ namespace Ixvatro.Biml.CoreLowerer.Capabilities{
         }
         /// <summary>
         /// Emits the CREATE DATABASE statement, then filegroup and file clauses, then partition
-        /// schemes and functions.
+        /// functions and the schemes that use them.
         /// </summary>
         public static string EmitDatabaseScript(AstDatabaseNode databaseNode, SqlServerVersion sqlServerVersion) {
             DatabaseTSqlEmitter emitter = new DatabaseTSqlEmitter(databaseNode.Name, sqlServerVersion);
@@ -43,7 +43,7 @@ namespace Ixvatro.Biml.CoreLowerer.Capabilities{
                 if (primaryGroup != null) {
                     script.Append(EmitFileGroupFiles(primaryGroup));
                 }
-                foreach (AstDatabaseFileGroupNode fileGroup in databaseNode.FileGroups.Where(i => string.Equals(i.Name, "PRIMARY", StringComparison.OrdinalIgnoreCase) == false)) {
+                foreach (AstDatabaseFileGroupNode fileGroup in databaseNode.FileGroups.Where(i => string.Equals(i.Name, "PRIMARY", StringComparison.OrdinalIgnoreCase) == false && string.Equals(i.Name, "LOG", StringComparison.OrdinalIgnoreCase) == false)) {
                     script.AppendLine(string.Format(CultureInfo.InvariantCulture, " ,FILEGROUP {0}", fileGroup.Name));
                     script.Append(EmitFileGroupFiles(fileGroup));
                 }
@@ -64,14 +64,14 @@ namespace Ixvatro.Biml.CoreLowerer.Capabilities{
                 }
             }
 
-            if (databaseNode.PartitionSchemes.Count > 0) {
-                foreach (AstPartitionSchemeNode partitionScheme in databaseNode.PartitionSchemes) {
-                    script.Append(EmitPartitionSchemeScript(partitionScheme, sqlServerVersion));
-                }
-            }
             if (databaseNode.PartitionFunctions.Count > 0) {
                 foreach (AstPartitionFunctionNode partitionFunction in databaseNode.PartitionFunctions) {
                     script.Append(EmitPartitionFunctionScript(partitionFunction, sqlServerVersion));
+                }
+            }
+            if (databaseNode.PartitionSchemes.Count > 0) {
+                foreach (AstPartitionSchemeNode partitionScheme in databaseNode.PartitionSchemes) {
+                    script.Append(EmitPartitionSchemeScript(partitionScheme, sqlServerVersion));
                 }
             }
 

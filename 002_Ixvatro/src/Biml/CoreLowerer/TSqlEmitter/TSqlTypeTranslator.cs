@@ -9,14 +9,23 @@ namespace Ixvatro.Biml.CoreLowerer.TSqlEmitter
     /// </summary>
     public static class TSqlTypeTranslator
     {
+        /// <summary>
+        /// A reference column has the type of the key column it points to.
+        /// </summary>
         public static string Translate(AstTableColumnBaseNode column)
         {
+            if (column.ReferencedColumn != null)
+            {
+                return Translate(column.ReferencedColumn);
+            }
+
             return Translate(column.DataType, column.Length, column.Precision, column.Scale, column.CustomType);
         }
 
         /// <summary>
         /// A custom type is written as it is ("variant" being sql_variant). A length of -1 gives
-        /// (max), a length of 0 the bare type; a precision or scale of 0 or less gives the bare type.
+        /// (max), a length of 0 the bare type; a precision of 0 or less, or a fraction scale below 0
+        /// (unset), gives the bare type.
         /// </summary>
         public static string Translate(DbType dataType, int length, int precision, int scale, string customType)
         {
@@ -103,7 +112,7 @@ namespace Ixvatro.Biml.CoreLowerer.TSqlEmitter
 
         private static string WithFraction(string typeName, int scale)
         {
-            return scale > 0 && scale <= 7 ? string.Format(CultureInfo.InvariantCulture, "{0}({1})", typeName, scale) : typeName;
+            return scale >= 0 && scale <= 7 ? string.Format(CultureInfo.InvariantCulture, "{0}({1})", typeName, scale) : typeName;
         }
     }
 }

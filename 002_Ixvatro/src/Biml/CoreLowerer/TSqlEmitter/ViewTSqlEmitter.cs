@@ -33,7 +33,7 @@ namespace Ixvatro.Biml.CoreLowerer.TSqlEmitter
          {
             // Index statements are collected separately and appended after the CREATE VIEW text,
             // because an index on a view can only be created once the view exists.
-            constraintTsqlEmitter.AppendIndex(astTableNode.Name, indexNode);
+            constraintTsqlEmitter.AppendIndex(astTableNode.SchemaQualifiedName, indexNode);
          }
 
 
