@@ -102,7 +102,7 @@ namespace Ixvatro.Tests.BimlExtensions
 
             Assert.StartsWith("CREATE VIEW [dbo].[Orders] WITH SCHEMABINDING", script);
             Assert.Contains("AS\nSELECT OrderId FROM dbo.OrderBase", script.Replace("\r\n", "\n"));
-            Assert.Contains("CREATE UNIQUE NONCLUSTERED INDEX [IX_Orders_Status] ON Orders", script);
+            Assert.Contains("CREATE UNIQUE NONCLUSTERED INDEX [IX_Orders_Status] ON [dbo].[Orders]", script);
         }
 
         [Fact]
