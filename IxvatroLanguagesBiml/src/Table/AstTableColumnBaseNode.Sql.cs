@@ -65,12 +65,18 @@ namespace Ixvatro.Languages.Biml.Table
         }
 
         /// <summary>
-        /// True when an identity key of the table holds this column.
+        /// True when the column has an identity increment of its own (0 is unset, as the schema
+        /// importer writes 1 for auto-increment columns) or an identity key of the table holds it.
         /// </summary>
         public bool IsIdentityColumn
         {
             get
             {
+                if (IdentityIncrement != 0)
+                {
+                    return true;
+                }
+
                 var table = FirstParent<AstTableNode>();
                 if (table == null)
                 {

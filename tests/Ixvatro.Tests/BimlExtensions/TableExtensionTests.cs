@@ -48,7 +48,9 @@ namespace Ixvatro.Tests.BimlExtensions
         <TableReference Name=""RegionId"" TableName=""Stage.dbo.Region"" />
         <MultipleColumnTableReference Name=""Country"" ForeignColumnName=""Stage.dbo.Region.Country"" MultipleColumnTableReferenceGroupName=""RG"" />
         <Column Name=""At"" DataType=""Time"" Scale=""0"" />
+        <Column Name=""SaleId"" IdentitySeed=""10"" IdentityIncrement=""5"" />
       </Columns>
+      <Keys><PrimaryKey Name=""PK_Sale""><Columns><Column ColumnName=""SaleId"" /></Columns></PrimaryKey></Keys>
     </Table>
     <Table Name=""RegionView"" SchemaName=""Stage.dbo"">
       <View ViewType=""Indexed""><SelectSql>SELECT Rid FROM dbo.Region</SelectSql></View>
@@ -74,6 +76,7 @@ namespace Ixvatro.Tests.BimlExtensions
         [InlineData("Sale", "FOREIGN KEY ([RegionId]) REFERENCES [dbo].[Region] ([Rid])")]
         [InlineData("Sale", "<Country,nchar(2),>")]
         [InlineData("Sale", "[At] time(0) NOT NULL")]
+        [InlineData("Sale", "[SaleId] int IDENTITY(10,5) NOT NULL")]
         [InlineData("RegionView", "INDEX [IX_RV] ON [dbo].[RegionView]")]
         [InlineData("Stage", "FILENAME='/s2.ndf'\n )\n LOG ON")]
         [InlineData("Stage", "DEFAULT;\nCREATE PARTITION FUNCTION")]
