@@ -31,10 +31,15 @@ namespace Ixvatro.Biml.AdfEmitter.Translators.Dataflow
 
         /// <summary>
         /// The partitioning of the stream, written after the last option with its own leading
-        /// comma; the current partitioning writes nothing.
+        /// comma, unless the last option already ends with one; the current partitioning writes nothing.
         /// </summary>
         internal static void AddPartitionSettings(this StringBuilder sb, AstAdfDataflowPartitionSettingsNode settings, AdfDataflowPartitionOption option)
         {
+            if (option != AdfDataflowPartitionOption.None && sb.ToString().TrimEnd().EndsWith(","))
+            {
+                sb.Length = sb.ToString().TrimEnd().Length - 1;
+            }
+
             switch (option)
             {
                 case AdfDataflowPartitionOption.SinglePartition:

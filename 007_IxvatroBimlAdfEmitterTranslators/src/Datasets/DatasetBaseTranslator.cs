@@ -44,6 +44,13 @@ namespace Ixvatro.Biml.AdfEmitter.Translators.Datasets
                 format.Properties.AddSimple("firstRowAsHeader", textFormat.FirstRowAsHeader);
             }
 
+            var delimitedTextFormat = formatNode as AstAdfDelimitedTextFormatNode;
+            if (delimitedTextFormat != null)
+            {
+                format.Properties.AddSimple("columnDelimiter", delimitedTextFormat.ColumnDelimiter);
+                format.Properties.AddSimple("firstRowAsHeader", delimitedTextFormat.FirstRowAsHeader);
+            }
+
             dataset.Properties.TypeProperties.Add(format);
         }
 

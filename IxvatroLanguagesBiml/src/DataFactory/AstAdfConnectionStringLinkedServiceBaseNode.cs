@@ -75,6 +75,14 @@ namespace Ixvatro.Languages.Biml.DataFactory
 
         protected override void ParseChild(XElement child, ParserContext context)
         {
+            // A derived linked service may read the bare element for a secret of its own, so the
+            // connection string's secret is also read from a wrapper element named after the property.
+            if (IsElement(child, "ConnectionStringKVS", context))
+            {
+                ConnectionStringKVS = ParseSingleton<AstAdfKeyVaultSecretNode>(System.Linq.Enumerable.First(child.Elements()), "ConnectionStringKVS", context, elementName => new AstAdfKeyVaultSecretNode(this));
+                return;
+            }
+
             if (IsElement(child, "KeyVaultSecret", context))
             {
                 ConnectionStringKVS = ParseSingleton<AstAdfKeyVaultSecretNode>(child, "ConnectionStringKVS", context, elementName => new AstAdfKeyVaultSecretNode(this));
