@@ -154,5 +154,25 @@ namespace Ixvatro.Tests.AdfEmitter
             Assert.Contains(scriptLines, line => line.StartsWith("src sink("));
             Assert.Equal("format: 'table') ~> snk", scriptLines.Last());
         }
+
+        [Fact]
+        public void WritesTheConnectionStringSecretDelimitedTextFormatAndPartitioningOfAQuerySource()
+        {
+            var validationReporter = new ValidationReporter();
+            string factoryPath = Emit(Document
+                .Replace(@"<KeyVaultSecret LinkedServiceName=""Shop"" SecretName=""snow-password"" />", @"<ConnectionStringKVS><KeyVaultSecret LinkedServiceName=""Shop"" SecretName=""snow-connection"" /></ConnectionStringKVS>")
+                .Replace(@"<TextFormat ColumnDelimiter="","" FirstRowAsHeader=""true"" />", @"<DelimitedTextFormat ColumnDelimiter=""|"" FirstRowAsHeader=""true"" />")
+                .Replace(@"DatasetName=""Orders"" />", @"DatasetName=""Orders"" Query=""select 1"" PartitionOption=""SinglePartition"" />"), validationReporter);
+
+            var snowflake = Read(factoryPath, "linkedService", "Snow");
+            Assert.Equal("snow-connection", (string)snowflake["properties"]["typeProperties"]["connectionString"]["secretName"]);
+
+            var format = Read(factoryPath, "dataset", "Orders")["properties"]["typeProperties"]["format"];
+            Assert.Equal("|", (string)format["columnDelimiter"]);
+            Assert.True((bool)format["firstRowAsHeader"]);
+
+            var scriptLines = Read(factoryPath, "dataflow", "Flow")["properties"]["typeProperties"]["scriptLines"].Select(line => (string)line).ToList();
+            Assert.Equal("partitionBy('single')) ~> src", scriptLines[scriptLines.IndexOf("format: 'query',") + 1]);
+        }
     }
 }
