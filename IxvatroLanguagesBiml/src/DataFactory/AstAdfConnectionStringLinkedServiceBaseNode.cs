@@ -101,7 +101,13 @@ namespace Ixvatro.Languages.Biml.DataFactory
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
-            hasChildren = EmitChild(builder, indentCount, ConnectionStringKVS) || hasChildren;
+            if (ConnectionStringKVS != null)
+            {
+                builder.AppendLine(indentCount, "<ConnectionStringKVS>");
+                EmitChild(builder, indentCount + 1, ConnectionStringKVS);
+                builder.AppendLine(indentCount, "</ConnectionStringKVS>");
+                hasChildren = true;
+            }
             return hasChildren;
         }
 
