@@ -75,6 +75,14 @@ namespace Ixvatro.Languages.Biml.DataFactory
 
         protected override void ParseChild(XElement child, ParserContext context)
         {
+            // A derived linked service may read the bare element for a secret of its own, so the
+            // connection string's secret is also read from a wrapper element named after the property.
+            if (IsElement(child, "ConnectionStringKVS", context))
+            {
+                ConnectionStringKVS = ParseSingleton<AstAdfKeyVaultSecretNode>(System.Linq.Enumerable.First(child.Elements()), "ConnectionStringKVS", context, elementName => new AstAdfKeyVaultSecretNode(this));
+                return;
+            }
+
             if (IsElement(child, "KeyVaultSecret", context))
             {
                 ConnectionStringKVS = ParseSingleton<AstAdfKeyVaultSecretNode>(child, "ConnectionStringKVS", context, elementName => new AstAdfKeyVaultSecretNode(this));
@@ -93,7 +101,13 @@ namespace Ixvatro.Languages.Biml.DataFactory
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
-            hasChildren = EmitChild(builder, indentCount, ConnectionStringKVS) || hasChildren;
+            if (ConnectionStringKVS != null)
+            {
+                builder.AppendLine(indentCount, "<ConnectionStringKVS>");
+                EmitChild(builder, indentCount + 1, ConnectionStringKVS);
+                builder.AppendLine(indentCount, "</ConnectionStringKVS>");
+                hasChildren = true;
+            }
             return hasChildren;
         }
 
