@@ -74,6 +74,7 @@ namespace Ixvatro.Languages.Biml.Task
         [AstXNameBinding("XmlTask", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstXmlTaskNode))]
         [AstXNameBinding("ForEachAdlsGen2Loop", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstForEachAdlsGen2LoopNode))]
         [AstXNameBinding("ForEachAdlsLoop", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstForEachAdlsLoopNode))]
+        [AstXNameBinding("ForEachItemLoop", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstForEachItemLoopNode))]
         [AstXNameBinding("ForEachAzureBlobLoop", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstForEachAzureBlobLoopNode))]
         [AstXNameBinding("ForEachFromVariableLoop", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstForEachFromVariableLoopNode))]
         [AstXNameBinding("ForEachHdfsLoop", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstForEachHdfsLoopNode))]
@@ -195,6 +196,8 @@ namespace Ixvatro.Languages.Biml.Task
                     return new AstForEachAdlsGen2LoopNode(this);
                 case "ForEachAdlsLoop":
                     return new AstForEachAdlsLoopNode(this);
+                case "ForEachItemLoop":
+                    return new AstForEachItemLoopNode(this);
                 case "ForEachAzureBlobLoop":
                     return new AstForEachAzureBlobLoopNode(this);
                 case "ForEachFromVariableLoop":

@@ -35,7 +35,7 @@ namespace Ixvatro.Languages.Biml.Transformation
     {
         private AstComponentScriptProjectNode _materializedScriptProject;
         private int _materializedScriptProjectSetCount;
-        private string _projectCoreName;
+        private string _projectCoreName = "SC_" + Guid.NewGuid().ToString("N");
         private int _projectCoreNameSetCount;
         private VulcanCollection<AstVariableResourceNode> _readOnlyVariables;
         private VulcanCollection<AstVariableResourceNode> _readWriteVariables;
