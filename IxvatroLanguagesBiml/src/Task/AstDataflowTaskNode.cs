@@ -131,6 +131,8 @@ namespace Ixvatro.Languages.Biml.Task
         [AstXNameBinding("Aggregate", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstAggregateNode))]
         [AstXNameBinding("OleDbDestination", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstOleDbDestinationNode))]
         [AstXNameBinding("RowCount", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstRowCountNode))]
+        [AstXNameBinding("Lookup", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstLookupNode))]
+        [AstXNameBinding("SlowlyChangingDimension", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstSlowlyChangingDimensionNode))]
         [AstXNameBinding("ScriptComponentSource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstScriptComponentSourceNode))]
         [AstXNameBinding("ScriptComponentTransformation", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstScriptComponentTransformationNode))]
         [AstXNameBinding("DerivedColumns", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDerivedColumnsNode))]
@@ -271,6 +273,10 @@ namespace Ixvatro.Languages.Biml.Task
                     return new AstOleDbDestinationNode(this);
                 case "RowCount":
                     return new AstRowCountNode(this);
+                case "Lookup":
+                    return new AstLookupNode(this);
+                case "SlowlyChangingDimension":
+                    return new AstSlowlyChangingDimensionNode(this);
                 case "ScriptComponentSource":
                     return new AstScriptComponentSourceNode(this);
                 case "ScriptComponentTransformation":
