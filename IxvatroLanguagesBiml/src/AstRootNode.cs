@@ -42,6 +42,9 @@ namespace Ixvatro.Languages.Biml
         private VulcanCollection<AstProjectBaseNode> _projects;
         private VulcanCollection<AstScriptProjectNode> _scriptProjects;
         private VulcanCollection<AstCubeNode> _cubes;
+        private VulcanCollection<AstDimensionMetadataNode> _dimensions;
+        private VulcanCollection<AstMeasureGroupMetadataNode> _facts;
+        private VulcanCollection<AstMetadataModelNode> _metadataModels;
         private VulcanCollection<AstPrincipalNode> _principals;
         private VulcanCollection<AstAdfDataFactoryNode> _dataFactories;
         private VulcanCollection<AstTabularModelNode> _tabularModels;
@@ -59,6 +62,9 @@ namespace Ixvatro.Languages.Biml
             _projects = CreateCollection<AstProjectBaseNode>("Projects");
             _scriptProjects = CreateCollection<AstScriptProjectNode>("ScriptProjects");
             _cubes = CreateCollection<AstCubeNode>("Cubes");
+            _dimensions = CreateCollection<AstDimensionMetadataNode>("Dimensions");
+            _facts = CreateCollection<AstMeasureGroupMetadataNode>("Facts");
+            _metadataModels = CreateCollection<AstMetadataModelNode>("MetadataModels");
             _principals = CreateCollection<AstPrincipalNode>("Principals");
             _dataFactories = CreateCollection<AstAdfDataFactoryNode>("DataFactories");
             _tabularModels = CreateCollection<AstTabularModelNode>("TabularModels");
@@ -138,6 +144,24 @@ namespace Ixvatro.Languages.Biml
         public VulcanCollection<AstCubeNode> Cubes
         {
             get { return _cubes; }
+        }
+
+        [AstXNameBinding("Dimension", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstDimensionMetadataNode> Dimensions
+        {
+            get { return _dimensions; }
+        }
+
+        [AstXNameBinding("MeasureGroup", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstMeasureGroupMetadataNode> Facts
+        {
+            get { return _facts; }
+        }
+
+        [AstXNameBinding("MetadataModel", PropertyRole.Definition, SchemaType.Child, false)]
+        public VulcanCollection<AstMetadataModelNode> MetadataModels
+        {
+            get { return _metadataModels; }
         }
 
         [AstXNameBinding("Principal", PropertyRole.Definition, SchemaType.Child, false)]
@@ -223,6 +247,24 @@ namespace Ixvatro.Languages.Biml
             if (IsElement(child, "Cubes", context))
             {
                 ParseCollection<AstCubeNode>(child, Cubes, context, elementName => elementName == "Cube" ? new AstCubeNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "Dimensions", context))
+            {
+                ParseCollection<AstDimensionMetadataNode>(child, Dimensions, context, elementName => elementName == "Dimension" ? new AstDimensionMetadataNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "Facts", context))
+            {
+                ParseCollection<AstMeasureGroupMetadataNode>(child, Facts, context, elementName => elementName == "MeasureGroup" ? new AstMeasureGroupMetadataNode(this) : null);
+                return;
+            }
+
+            if (IsElement(child, "MetadataModels", context))
+            {
+                ParseCollection<AstMetadataModelNode>(child, MetadataModels, context, elementName => elementName == "MetadataModel" ? new AstMetadataModelNode(this) : null);
                 return;
             }
 
@@ -336,6 +378,9 @@ namespace Ixvatro.Languages.Biml
             hasChildren = EmitCollection(builder, indentCount, "Projects", Projects) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "ScriptProjects", ScriptProjects) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "Cubes", Cubes) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Dimensions", Dimensions) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "Facts", Facts) || hasChildren;
+            hasChildren = EmitCollection(builder, indentCount, "MetadataModels", MetadataModels) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "Principals", Principals) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "DataFactories", DataFactories) || hasChildren;
             hasChildren = EmitCollection(builder, indentCount, "TabularModels", TabularModels) || hasChildren;
@@ -344,7 +389,7 @@ namespace Ixvatro.Languages.Biml
 
         protected override bool HasAnyBimlChildNodes()
         {
-            return Connections.Count > 0 || Databases.Count > 0 || Schemas.Count > 0 || Tables.Count > 0 || FileFormats.Count > 0 || Packages.Count > 0 || Projects.Count > 0 || ScriptProjects.Count > 0 || Cubes.Count > 0 || Principals.Count > 0 || DataFactories.Count > 0 || TabularModels.Count > 0 || base.HasAnyBimlChildNodes();
+            return Connections.Count > 0 || Databases.Count > 0 || Schemas.Count > 0 || Tables.Count > 0 || FileFormats.Count > 0 || Packages.Count > 0 || Projects.Count > 0 || ScriptProjects.Count > 0 || Cubes.Count > 0 || Dimensions.Count > 0 || Facts.Count > 0 || MetadataModels.Count > 0 || Principals.Count > 0 || DataFactories.Count > 0 || TabularModels.Count > 0 || base.HasAnyBimlChildNodes();
         }
 
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
@@ -413,6 +458,27 @@ namespace Ixvatro.Languages.Biml
                     list.Add(item);
                 }
             }
+            if (_dimensions != null)
+            {
+                foreach (AstDimensionMetadataNode item in _dimensions)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_facts != null)
+            {
+                foreach (AstMeasureGroupMetadataNode item in _facts)
+                {
+                    list.Add(item);
+                }
+            }
+            if (_metadataModels != null)
+            {
+                foreach (AstMetadataModelNode item in _metadataModels)
+                {
+                    list.Add(item);
+                }
+            }
             if (_principals != null)
             {
                 foreach (AstPrincipalNode item in _principals)
@@ -462,6 +528,9 @@ namespace Ixvatro.Languages.Biml
             DuplicateCollection(Projects, result.Projects, duplicateMapping);
             DuplicateCollection(ScriptProjects, result.ScriptProjects, duplicateMapping);
             DuplicateCollection(Cubes, result.Cubes, duplicateMapping);
+            DuplicateCollection(Dimensions, result.Dimensions, duplicateMapping);
+            DuplicateCollection(Facts, result.Facts, duplicateMapping);
+            DuplicateCollection(MetadataModels, result.MetadataModels, duplicateMapping);
             DuplicateCollection(Principals, result.Principals, duplicateMapping);
             DuplicateCollection(DataFactories, result.DataFactories, duplicateMapping);
             DuplicateCollection(TabularModels, result.TabularModels, duplicateMapping);
@@ -490,6 +559,12 @@ namespace Ixvatro.Languages.Biml
                     return ScriptProjects;
                 case "Cubes":
                     return Cubes;
+                case "Dimensions":
+                    return Dimensions;
+                case "Facts":
+                    return Facts;
+                case "MetadataModels":
+                    return MetadataModels;
                 case "Principals":
                     return Principals;
                 case "DataFactories":
@@ -514,6 +589,9 @@ namespace Ixvatro.Languages.Biml
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Projects", Projects);
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "ScriptProjects", ScriptProjects);
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Cubes", Cubes);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Dimensions", Dimensions);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Facts", Facts);
+            AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "MetadataModels", MetadataModels);
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Principals", Principals);
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "DataFactories", DataFactories);
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "TabularModels", TabularModels);
@@ -536,6 +614,9 @@ namespace Ixvatro.Languages.Biml
                 && CollectionStructureEquals(Projects, node.Projects)
                 && CollectionStructureEquals(ScriptProjects, node.ScriptProjects)
                 && CollectionStructureEquals(Cubes, node.Cubes)
+                && CollectionStructureEquals(Dimensions, node.Dimensions)
+                && CollectionStructureEquals(Facts, node.Facts)
+                && CollectionStructureEquals(MetadataModels, node.MetadataModels)
                 && CollectionStructureEquals(Principals, node.Principals)
                 && CollectionStructureEquals(DataFactories, node.DataFactories)
                 && CollectionStructureEquals(TabularModels, node.TabularModels);

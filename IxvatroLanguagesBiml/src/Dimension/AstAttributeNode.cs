@@ -39,7 +39,7 @@ namespace Ixvatro.Languages.Biml.Dimension
         private int _nameColumnSetCount;
         private AstAttributeNode _orderByAttribute;
         private int _orderByAttributeSetCount;
-        private SsasOrderBy _orderBy = SsasOrderBy.AttributeKey;
+        private SsasOrderBy _orderBy = SsasOrderBy.Key;
         private int _orderBySetCount;
         private VulcanCollection<AstAttributeKeyColumnNode> _keyColumns;
         private bool _attributeHierarchyEnabled = true;
@@ -207,7 +207,7 @@ namespace Ixvatro.Languages.Biml.Dimension
             EmitAttribute(builder, "AttributeUsage", AttributeUsage, SsasAttributeUsage.Regular);
             EmitReferenceAttribute(builder, "NameColumnName", NameColumn);
             EmitReferenceAttribute(builder, "OrderByAttributeName", OrderByAttribute);
-            EmitAttribute(builder, "OrderBy", OrderBy, SsasOrderBy.AttributeKey);
+            EmitAttribute(builder, "OrderBy", OrderBy, SsasOrderBy.Key);
             EmitAttribute(builder, "AttributeHierarchyEnabled", AttributeHierarchyEnabled, true);
         }
 
@@ -289,7 +289,7 @@ namespace Ixvatro.Languages.Biml.Dimension
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "AttributeUsage", AttributeUsage, SsasAttributeUsage.Regular);
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "NameColumn", NameColumn);
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "OrderByAttribute", OrderByAttribute);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "OrderBy", OrderBy, SsasOrderBy.AttributeKey);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "OrderBy", OrderBy, SsasOrderBy.Key);
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "KeyColumns", KeyColumns);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "AttributeHierarchyEnabled", AttributeHierarchyEnabled, true);
         }

@@ -37,7 +37,7 @@ namespace Ixvatro.Languages.Biml.Fact
         private int _aggregateColumnSetCount;
         private SsasAggregationFunction _aggregateFunction = SsasAggregationFunction.None;
         private int _aggregateFunctionSetCount;
-        private SsasNullProcessing _nullProcessing = SsasNullProcessing.Error;
+        private SsasNullProcessing _nullProcessing = SsasNullProcessing.Automatic;
         private int _nullProcessingSetCount;
 
         public AstMeasureNode(IFrameworkItem parentItem)
@@ -136,7 +136,7 @@ namespace Ixvatro.Languages.Biml.Fact
             base.GetBimlAttributeFragment(builder);
             EmitReferenceAttribute(builder, "AggregateColumnName", AggregateColumn);
             EmitAttribute(builder, "AggregateFunction", AggregateFunction, SsasAggregationFunction.None);
-            EmitAttribute(builder, "NullProcessing", NullProcessing, SsasNullProcessing.Error);
+            EmitAttribute(builder, "NullProcessing", NullProcessing, SsasNullProcessing.Automatic);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -182,7 +182,7 @@ namespace Ixvatro.Languages.Biml.Fact
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "AggregateColumn", AggregateColumn);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "AggregateFunction", AggregateFunction, SsasAggregationFunction.None);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "NullProcessing", NullProcessing, SsasNullProcessing.Error);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "NullProcessing", NullProcessing, SsasNullProcessing.Automatic);
         }
 
         public override bool StructureEquals(object value)
