@@ -35,7 +35,7 @@ namespace Ixvatro.Languages.Biml.Tabular
     {
         private AstTableColumnBaseNode _targetColumn;
         private int _targetColumnSetCount;
-        private TabularRelationshipCardinality _cardinality = TabularRelationshipCardinality.OneToOne;
+        private TabularRelationshipCardinality _cardinality = TabularRelationshipCardinality.ManyToOne;
         private int _cardinalitySetCount;
         private TabularRelationshipFilterDirection _filterDirection = TabularRelationshipFilterDirection.OneDirection;
         private int _filterDirectionSetCount;
@@ -150,7 +150,7 @@ namespace Ixvatro.Languages.Biml.Tabular
         {
             base.GetBimlAttributeFragment(builder);
             EmitReferenceAttribute(builder, "TargetColumnName", TargetColumn);
-            EmitAttribute(builder, "Cardinality", Cardinality, TabularRelationshipCardinality.OneToOne);
+            EmitAttribute(builder, "Cardinality", Cardinality, TabularRelationshipCardinality.ManyToOne);
             EmitAttribute(builder, "FilterDirection", FilterDirection, TabularRelationshipFilterDirection.OneDirection);
             EmitAttribute(builder, "RowLevelSecurity", RowLevelSecurity, default(bool));
         }
@@ -210,7 +210,7 @@ namespace Ixvatro.Languages.Biml.Tabular
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "TargetColumn", TargetColumn);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Cardinality", Cardinality, TabularRelationshipCardinality.OneToOne);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Cardinality", Cardinality, TabularRelationshipCardinality.ManyToOne);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "FilterDirection", FilterDirection, TabularRelationshipFilterDirection.OneDirection);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "RowLevelSecurity", RowLevelSecurity, default(bool));
         }
