@@ -25,7 +25,7 @@ namespace Ixvatro.Biml.Validator.Validators.Task
         /// </summary>
         public static void Validate(ValidationReporter validationReporter, AstTransformationNode astTransformationNode)
         {
-            if (RegExTaskName.IsMatch(astTransformationNode.Name))
+            if (astTransformationNode.Name != null && RegExTaskName.IsMatch(astTransformationNode.Name))
             {
                 string message =
                     string.Format(
