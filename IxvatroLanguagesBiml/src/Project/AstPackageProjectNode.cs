@@ -59,7 +59,7 @@ namespace Ixvatro.Languages.Biml.Project
         [AstXNameBinding("ProjectFileName", PropertyRole.Definition, SchemaType.Attribute, false)]
         public string ProjectFileName
         {
-            get { return _projectFileName; }
+            get { return _projectFileName ?? Name + ".dtproj"; }
             set { SetValue(ref _projectFileName, value, "ProjectFileName", ref _projectFileNameSetCount); }
         }
 
@@ -135,7 +135,7 @@ namespace Ixvatro.Languages.Biml.Project
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "ProtectionLevel", ProtectionLevel, ProtectionLevel.EncryptSensitiveWithUserKey);
-            EmitAttribute(builder, "ProjectFileName", ProjectFileName, null);
+            EmitAttribute(builder, "ProjectFileName", _projectFileName, null);
         }
 
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
@@ -227,7 +227,7 @@ namespace Ixvatro.Languages.Biml.Project
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ProtectionLevel", ProtectionLevel, ProtectionLevel.EncryptSensitiveWithUserKey);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ProjectFileName", ProjectFileName, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ProjectFileName", _projectFileName, null);
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Packages", Packages);
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Connections", Connections);
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Parameters", Parameters);

@@ -35,7 +35,7 @@ namespace Ixvatro.Languages.Biml.Task
     {
         private TypeCode _dataType = TypeCode.String;
         private int _dataTypeSetCount;
-        private string _namespace;
+        private string _namespace = "User";
         private int _namespaceSetCount;
         private string _value;
         private int _valueSetCount;
@@ -235,7 +235,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             base.GetBimlAttributeFragment(builder);
             EmitAttribute(builder, "DataType", DataType, TypeCode.String);
-            EmitAttribute(builder, "Namespace", Namespace, null);
+            EmitAttribute(builder, "Namespace", Namespace, "User");
             EmitAttribute(builder, "EvaluateAsExpression", EvaluateAsExpression, default(bool));
             EmitAttribute(builder, "ReadOnly", ReadOnly, default(bool));
             EmitAttribute(builder, "RaiseChangedEvent", RaiseChangedEvent, default(bool));
@@ -312,7 +312,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DataType", DataType, TypeCode.String);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Namespace", Namespace, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Namespace", Namespace, "User");
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Value", Value, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "EvaluateAsExpression", EvaluateAsExpression, default(bool));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ReadOnly", ReadOnly, default(bool));
