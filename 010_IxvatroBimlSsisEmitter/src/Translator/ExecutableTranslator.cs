@@ -1,6 +1,7 @@
 using System.Linq;
 using Ixvatro.Biml.SsisEmitter.IR;
 using Ixvatro.Biml.SsisEmitter.Model.ControlFlow;
+using Ixvatro.Biml.SsisEmitter.Model.Interfaces;
 using Ixvatro.Biml.SsisEmitter.Model.Interfaces.ControlFlow;
 using Ixvatro.Biml.SsisEmitter.Translator.Components;
 using Ixvatro.Biml.SsisEmitter.Translator.Containers;
@@ -8,6 +9,7 @@ using Ixvatro.Flow.FlowFramework;
 using Ixvatro.Flow.FlowFramework.Model;
 using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.LogProvider;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Utility.Collections;
@@ -93,6 +95,16 @@ namespace Ixvatro.Biml.SsisEmitter.Translator
             {
                 executable.Properties.Add(Utility.CreateProperty(context, executable, "Disabled", taskNode.Disabled));
                 executable.Properties.Add(Utility.CreateProperty(context, executable, "DelayValidation", taskNode.DelayValidation));
+                executable.Properties.Add(Utility.CreateProperty(context, executable, "DisableEventHandlers", taskNode.DisableEventHandlers));
+                executable.Properties.Add(Utility.CreateProperty(context, executable, "FailPackageOnFailure", taskNode.FailPackageOnFailure));
+                executable.Properties.Add(Utility.CreateProperty(context, executable, "FailParentOnFailure", taskNode.FailParentOnFailure));
+                executable.Properties.Add(Utility.CreateProperty(context, executable, "MaxErrorCount", taskNode.MaximumErrorCount));
+
+                // The Biml enumerations carry the SSIS numbers (ForceExecutionResult None is -1,
+                // TransactionOption Required is 2, IsolationLevel Serializable is 1048576).
+                executable.Properties.Add(Utility.CreateProperty(context, executable, "ForceExecutionResult", (int)taskNode.ForceExecutionResult));
+                executable.Properties.Add(Utility.CreateProperty(context, executable, "TransactionOption", (int)taskNode.TransactionOption));
+                executable.Properties.Add(Utility.CreateProperty(context, executable, "ISOLevel", (int)taskNode.IsolationLevel));
 
                 // Variables declared in the System namespace are emitted only when they differ from
                 // their defaults (see VariableTranslator.ProcessCollection).
@@ -106,6 +118,22 @@ namespace Ixvatro.Biml.SsisEmitter.Translator
                 foreach (IVariable variable in VariableTranslator.ProcessCollection(userVariables, systemVariables, executable, context))
                 {
                     executable.Variables.Add((Variable)variable);
+                }
+
+                // The package defines the log providers; its tasks select them by name (see
+                // LoggingOptionsTranslator), so they are added before any logging options.
+                if (executable is IPackage package)
+                {
+                    foreach (AstLogProviderBaseNode providerNode in taskNode.LogProviders)
+                    {
+                        LogProvider logProvider = LogProvider.CreateLogProvider(executable, context);
+                        logProvider.Properties.Add(Utility.CreateProperty(context, logProvider, "ObjectName", providerNode.Name));
+                        logProvider.Properties.Add(Utility.CreateProperty(context, logProvider, "DTSID", Utility.CreateSsisFormattedGuid()));
+                        logProvider.Properties.Add(Utility.CreateProperty(context, logProvider, "CreationName", context.VersionResource.GetString(providerNode.GetType().Name)));
+                        logProvider.Properties.Add(Utility.CreateProperty(context, logProvider, "ConfigString", providerNode.Connection?.Name ?? string.Empty));
+                        logProvider.Properties.Add(Utility.CreateProperty(context, logProvider, "Description", providerNode.CombineAnnotations(AnnotationType.Description) ?? string.Empty));
+                        package.LogProviders.Add(logProvider);
+                    }
                 }
 
                 executable.LoggingOptions = LoggingOptionsTranslator.TranslateTaskNode(taskNode, executable, context);
