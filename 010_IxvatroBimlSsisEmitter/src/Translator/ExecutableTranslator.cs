@@ -152,6 +152,24 @@ namespace Ixvatro.Biml.SsisEmitter.Translator
             if (node is AstContainerTaskBaseNode containerNode && executable is IContainer container)
             {
                 ContainerTranslator.ToSsisModel(container, containerNode, context, designerContainer);
+
+                // In Linear mode each task runs after the one before it succeeds; a task that
+                // names its own inputs keeps only those.
+                if (containerNode.ConstraintMode == ContainerConstraintMode.Linear)
+                {
+                    for (int i = 1; i < containerNode.Tasks.Count; i++)
+                    {
+                        AstTaskNode task = containerNode.Tasks[i];
+                        if (task.PrecedenceConstraints != null && task.PrecedenceConstraints.Inputs.Count > 0)
+                        {
+                            continue;
+                        }
+
+                        var constraintsNode = new AstTaskflowPrecedenceConstraintsNode(task);
+                        var inputNode = new AstTaskflowInputPathNode(constraintsNode) { OutputPath = containerNode.Tasks[i - 1].OutputPath };
+                        container.PrecedenceConstraints.Add(PrecedenceConstraintTranslator.ToSsisModel(constraintsNode, inputNode, container, context) as PrecedenceConstraint);
+                    }
+                }
             }
 
             return executable;

@@ -130,7 +130,7 @@ namespace Ixvatro.Tests.SsisEmitter
             Assert.Contains(taskTypes, type => type == "STOCK:SEQUENCE");
             Assert.Equal(new[] { "Read", "Derive", "Split", "Write" }, package.Descendants("component").Select(c => (string)c.Attribute("name")));
             Assert.Equal(3, package.Descendants("path").Count());
-            Assert.Single(package.Descendants(Dts + "PrecedenceConstraint"));
+            Assert.Equal(2, package.Descendants(Dts + "PrecedenceConstraint").Count());
             string derived = package.Descendants("property").Single(p => (string)p.Attribute("name") == "Expression" && p.Parent.Parent.Name == "outputColumn").Value;
             Assert.StartsWith("#", derived);
             Assert.EndsWith(" * 2", derived);
