@@ -47,7 +47,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator
 
             if (creationName.IsNullOrWhiteSpace())
             {
-                context.RunnableContext.ValidationReporter.Report(node, Severity.Warning, "The task type {0} could not be found in the resource file when looking up the ID.", node.GetType().Name);
+                context.RunnableContext.ValidationReporter.Report(node, Severity.Warning, "The task type {0} could not be found in the resource file when looking up the ID.", (object)node.GetType().Name);
             }
 
             executable.ExecutableType = creationName;
