@@ -1,0 +1,78 @@
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Ixvatro.Biml.SsisEmitter;
+using Ixvatro.Flow.FlowFramework;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Engine.IR;
+using Ixvatro.Flow.FlowFramework.Engine.Kernel;
+using Ixvatro.Flow.FlowFramework.Files;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Platform;
+using Xunit;
+
+namespace Ixvatro.Tests.SsisEmitter
+{
+    [Collection("SsisEmitter")]
+    public class PackageTranslatorTests
+    {
+        private static readonly XNamespace Dts = "www.microsoft.com/SqlServer/Dts";
+
+        private const string Document = @"<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd"">
+  <Connections>
+    <FileConnection Name=""LogFile"" FilePath=""C:\log\run.txt"" />
+  </Connections>
+  <Packages>
+    <Package Name=""Run"" ConstraintMode=""Linear"" LoggingMode=""Enabled"">
+      <Connections><Connection ConnectionName=""LogFile"" /></Connections>
+      <Variables>
+        <Variable Name=""Limit"" DataType=""Int32"">10</Variable>
+        <Variable Name=""Label"" DataType=""String"" EvaluateAsExpression=""true"">""n"" + (DT_WSTR,10)@[User::Limit]</Variable>
+      </Variables>
+      <LogProviders><TextLogProvider Name=""Text"" ConnectionName=""LogFile"" /></LogProviders>
+      <Tasks>
+        <Container Name=""First"" TransactionOption=""Required"" IsolationLevel=""ReadCommitted"" />
+        <Container Name=""Second"" />
+      </Tasks>
+    </Package>
+  </Packages>
+  <Projects>
+    <PackageProject Name=""Nightly""><Packages><Package PackageName=""Run"" /></Packages></PackageProject>
+  </Projects>
+</Biml>";
+
+        [Fact]
+        public void WritesVariableExpressionsTaskSettingsLogProvidersLinearConstraintsAndTheIspac()
+        {
+            var rootNode = new AstRootNode(null);
+            var bimlFile = new BimlFile(XmlIRDocumentType.Source) { StaticText = Document, FilePath = "PLACEHOLDER" };
+            var unboundReferences = new UnboundReferences();
+            AstParser.ParseDocument(bimlFile, rootNode, unboundReferences, new LanguageSettings(AstNode.BimlXmlNamespace, typeof(AstRootNode)));
+            unboundReferences.ResolveAll(rootNode.SymbolTable);
+
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            var reporter = new ValidationReporter();
+            var runnableContext = new RunnableContext(reporter);
+            var ir = new AstIR(new XmlIR(runnableContext, null), typeof(AstNode), typeof(AstRootNode), runnableContext, null, null) { RootItem = rootNode };
+            ir.CompilerSettings["TargetPath"] = folder;
+            ir.CompilerSettings["SsisVersion"] = SsisVersion.Ssis2012;
+            ir.CompilerSettings["SsisDeploymentModel"] = SsisDeploymentModel.Project;
+            new SsisTranslatorPhase("Ssis", runnableContext).Execute(ir);
+
+            Assert.False(reporter.HasErrors);
+            Assert.True(File.Exists(Path.Combine(folder, "Nightly", "bin", "Nightly.ispac")));
+            XDocument package = XDocument.Load(Directory.GetFiles(folder, "*.dtsx", SearchOption.AllDirectories).Single());
+            Assert.Equal("n10", package.Descendants(Dts + "Variable").Single(v => (string)v.Attribute(Dts + "ObjectName") == "Label").Element(Dts + "VariableValue").Value);
+            XElement first = package.Descendants(Dts + "Executable").Single(e => (string)e.Attribute(Dts + "ObjectName") == "First");
+            Assert.Equal("2", (string)first.Attribute(Dts + "TransactionOption"));
+            Assert.Equal("4096", (string)first.Attribute(Dts + "ISOLevel"));
+            string providerId = (string)package.Descendants(Dts + "LogProvider").Single().Attribute(Dts + "DTSID");
+            Assert.Equal(providerId, (string)package.Descendants(Dts + "SelectedLogProvider").Single().Attribute(Dts + "InstanceID"));
+            XElement constraint = package.Descendants(Dts + "PrecedenceConstraint").Single();
+            Assert.Equal(@"Package\First", (string)constraint.Attribute(Dts + "From"));
+            Assert.Equal(@"Package\Second", (string)constraint.Attribute(Dts + "To"));
+        }
+    }
+}
