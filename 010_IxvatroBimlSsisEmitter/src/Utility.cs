@@ -176,6 +176,14 @@ namespace Ixvatro.Biml.SsisEmitter
                 return null;
             }
 
+            // A Biml delimiter name stands for its characters: CRLF gives "_x000D__x000A_".
+            var names = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+            {
+                { "Comma", "," }, { "CR", "\r" }, { "CRLF", "\r\n" }, { "LF", "\n" }, { "Semicolon", ";" }, { "Tab", "\t" }, { "VerticalBar", "|" },
+            };
+            names.TryGetValue(delimiter, out string characters);
+            delimiter = characters ?? delimiter;
+
             var builder = new StringBuilder();
             foreach (char character in delimiter)
             {
