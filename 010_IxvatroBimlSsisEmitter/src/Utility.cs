@@ -88,7 +88,8 @@ namespace Ixvatro.Biml.SsisEmitter
 
         /// <summary>
         /// Formats a value as SSIS stores it. Booleans are -1/0 before the 2012 format and True/False
-        /// from it on; dates use the designer's month/day/year form; everything else is written with
+        /// from it on; dates use the designer's month/day/year form; enumerations by member name (callers
+        /// cast to int where SSIS wants the number); everything else is written with
         /// the invariant culture.
         /// </summary>
         public static string ConvertValue(object value, SsisVersion ssisVersion)
@@ -107,7 +108,7 @@ namespace Ixvatro.Biml.SsisEmitter
                 case DateTime dateValue:
                     return dateValue.ToString("M/d/yyyy h:mm:ss tt", CultureInfo.InvariantCulture);
                 case Enum enumValue:
-                    return Convert.ToInt64(enumValue, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
+                    return enumValue.ToString();
                 case IFormattable formattable:
                     return formattable.ToString(null, CultureInfo.InvariantCulture);
                 default:
