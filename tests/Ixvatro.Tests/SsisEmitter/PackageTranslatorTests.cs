@@ -23,10 +23,14 @@ namespace Ixvatro.Tests.SsisEmitter
         private const string Document = @"<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd"">
   <Connections>
     <FileConnection Name=""LogFile"" FilePath=""C:\log\run.txt"" />
+    <FlatFileConnection Name=""Rows"" FilePath=""C:\in\rows.csv"" FileFormatName=""RowFormat"" />
   </Connections>
+  <FileFormats>
+    <FlatFileFormat Name=""RowFormat""><Columns><Column Name=""Id"" DataType=""Int32"" Delimiter=""CRLF"" /></Columns></FlatFileFormat>
+  </FileFormats>
   <Packages>
     <Package Name=""Run"" ConstraintMode=""Linear"" LoggingMode=""Enabled"">
-      <Connections><Connection ConnectionName=""LogFile"" /></Connections>
+      <Connections><Connection ConnectionName=""LogFile"" /><Connection ConnectionName=""Rows"" /></Connections>
       <Variables>
         <Variable Name=""Limit"" DataType=""Int32"">10</Variable>
         <Variable Name=""Label"" DataType=""String"" EvaluateAsExpression=""true"">""n"" + (DT_WSTR,10)@[User::Limit]</Variable>
@@ -44,7 +48,7 @@ namespace Ixvatro.Tests.SsisEmitter
 </Biml>";
 
         [Fact]
-        public void WritesVariableExpressionsTaskSettingsLogProvidersLinearConstraintsAndTheIspac()
+        public void WritesVariableExpressionsTaskSettingsLogProvidersLinearConstraintsFlatFileFormatAndTheIspac()
         {
             var rootNode = new AstRootNode(null);
             var bimlFile = new BimlFile(XmlIRDocumentType.Source) { StaticText = Document, FilePath = "PLACEHOLDER" };
@@ -70,6 +74,9 @@ namespace Ixvatro.Tests.SsisEmitter
             Assert.Equal("4096", (string)first.Attribute(Dts + "ISOLevel"));
             string providerId = (string)package.Descendants(Dts + "LogProvider").Single().Attribute(Dts + "DTSID");
             Assert.Equal(providerId, (string)package.Descendants(Dts + "SelectedLogProvider").Single().Attribute(Dts + "InstanceID"));
+            XElement flatFile = package.Descendants(Dts + "ConnectionManager").Single(c => (string)c.Attribute(Dts + "Format") != null);
+            Assert.Equal("Delimited", (string)flatFile.Attribute(Dts + "Format"));
+            Assert.Equal("_x000D__x000A_", (string)flatFile.Descendants(Dts + "FlatFileColumn").Single().Attribute(Dts + "ColumnDelimiter"));
             XElement constraint = package.Descendants(Dts + "PrecedenceConstraint").Single();
             Assert.Equal(@"Package\First", (string)constraint.Attribute(Dts + "From"));
             Assert.Equal(@"Package\Second", (string)constraint.Attribute(Dts + "To"));
