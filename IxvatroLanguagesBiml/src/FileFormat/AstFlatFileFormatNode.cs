@@ -49,7 +49,7 @@ namespace Ixvatro.Languages.Biml.FileFormat
         private int _dataRowsToSkipSetCount;
         private string _rowDelimiter;
         private int _rowDelimiterSetCount;
-        private string _headerRowDelimiter;
+        private string _headerRowDelimiter = "CRLF";
         private int _headerRowDelimiterSetCount;
         private string _locale;
         private int _localeSetCount;
@@ -243,7 +243,7 @@ namespace Ixvatro.Languages.Biml.FileFormat
             EmitAttribute(builder, "HeaderRowsToSkip", HeaderRowsToSkip, default(int));
             EmitAttribute(builder, "DataRowsToSkip", DataRowsToSkip, default(int));
             EmitAttribute(builder, "RowDelimiter", RowDelimiter, null);
-            EmitAttribute(builder, "HeaderRowDelimiter", HeaderRowDelimiter, null);
+            EmitAttribute(builder, "HeaderRowDelimiter", HeaderRowDelimiter, "CRLF");
             EmitAttribute(builder, "Locale", Locale, null);
         }
 
@@ -345,7 +345,7 @@ namespace Ixvatro.Languages.Biml.FileFormat
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "HeaderRowsToSkip", HeaderRowsToSkip, default(int));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "DataRowsToSkip", DataRowsToSkip, default(int));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "RowDelimiter", RowDelimiter, null);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "HeaderRowDelimiter", HeaderRowDelimiter, null);
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "HeaderRowDelimiter", HeaderRowDelimiter, "CRLF");
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Locale", Locale, null);
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "Columns", Columns);
         }
