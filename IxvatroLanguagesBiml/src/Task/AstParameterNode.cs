@@ -129,6 +129,20 @@ namespace Ixvatro.Languages.Biml.Task
             base.ParseAttribute(attribute, context);
         }
 
+        /// <summary>
+        /// The value may also be written as the element's text, as a variable's is.
+        /// </summary>
+        protected override void ParseSelf(XElement selfElement, ParserContext context)
+        {
+            string text = GetElementText(selfElement);
+            if (text.Length > 0)
+            {
+                Value = text;
+            }
+
+            base.ParseSelf(selfElement, context);
+        }
+
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);

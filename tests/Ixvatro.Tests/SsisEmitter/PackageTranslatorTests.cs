@@ -31,6 +31,7 @@ namespace Ixvatro.Tests.SsisEmitter
   <Packages>
     <Package Name=""Run"" ConstraintMode=""Linear"" LoggingMode=""Enabled"">
       <Connections><Connection ConnectionName=""LogFile"" /><Connection ConnectionName=""Rows"" /></Connections>
+      <Parameters><Parameter Name=""Runs"" DataType=""Int32"">3</Parameter></Parameters>
       <Variables>
         <Variable Name=""Limit"" DataType=""Int32"">10</Variable>
         <Variable Name=""Label"" DataType=""String"" EvaluateAsExpression=""true"">""n"" + (DT_WSTR,10)@[User::Limit]</Variable>
@@ -69,6 +70,7 @@ namespace Ixvatro.Tests.SsisEmitter
             Assert.True(File.Exists(Path.Combine(folder, "Nightly", "bin", "Nightly.ispac")));
             XDocument package = XDocument.Load(Directory.GetFiles(folder, "*.dtsx", SearchOption.AllDirectories).Single());
             Assert.Equal("n10", package.Descendants(Dts + "Variable").Single(v => (string)v.Attribute(Dts + "ObjectName") == "Label").Element(Dts + "VariableValue").Value);
+            Assert.Equal("3", package.Descendants(Dts + "PackageParameter").Single().Element(Dts + "Property").Value);
             XElement first = package.Descendants(Dts + "Executable").Single(e => (string)e.Attribute(Dts + "ObjectName") == "First");
             Assert.Equal("2", (string)first.Attribute(Dts + "TransactionOption"));
             Assert.Equal("4096", (string)first.Attribute(Dts + "ISOLevel"));
