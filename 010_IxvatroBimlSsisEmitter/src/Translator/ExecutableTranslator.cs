@@ -154,20 +154,26 @@ namespace Ixvatro.Biml.SsisEmitter.Translator
                 ContainerTranslator.ToSsisModel(container, containerNode, context, designerContainer);
 
                 // In Linear mode each task runs after the one before it succeeds; a task that
-                // names its own inputs keeps only those.
+                // names its own inputs keeps only those. Tasks left out for want of a translator
+                // are passed over, so the chain joins the tasks on either side.
                 if (containerNode.ConstraintMode == ContainerConstraintMode.Linear)
                 {
-                    for (int i = 1; i < containerNode.Tasks.Count; i++)
+                    AstTaskNode previous = null;
+                    foreach (AstTaskNode task in containerNode.Tasks)
                     {
-                        AstTaskNode task = containerNode.Tasks[i];
-                        if (task.PrecedenceConstraints != null && task.PrecedenceConstraints.Inputs.Count > 0)
+                        if (string.IsNullOrEmpty(container.GetExecutableId(task.SsisSafeName)))
                         {
                             continue;
                         }
 
-                        var constraintsNode = new AstTaskflowPrecedenceConstraintsNode(task);
-                        var inputNode = new AstTaskflowInputPathNode(constraintsNode) { OutputPath = containerNode.Tasks[i - 1].OutputPath };
-                        container.PrecedenceConstraints.Add(PrecedenceConstraintTranslator.ToSsisModel(constraintsNode, inputNode, container, context) as PrecedenceConstraint);
+                        if (previous != null && (task.PrecedenceConstraints == null || task.PrecedenceConstraints.Inputs.Count == 0))
+                        {
+                            var constraintsNode = new AstTaskflowPrecedenceConstraintsNode(task);
+                            var inputNode = new AstTaskflowInputPathNode(constraintsNode) { OutputPath = previous.OutputPath };
+                            container.PrecedenceConstraints.Add(PrecedenceConstraintTranslator.ToSsisModel(constraintsNode, inputNode, container, context) as PrecedenceConstraint);
+                        }
+
+                        previous = task;
                     }
                 }
             }
