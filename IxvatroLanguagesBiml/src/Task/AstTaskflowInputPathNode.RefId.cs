@@ -4,7 +4,7 @@ namespace Ixvatro.Languages.Biml.Task
     {
         /// <summary>
         /// The SSIS reference path of the precedence constraint: the path of the container that
-        /// holds it and the constraint name, as "Package.PrecedenceConstraints[Constraint]".
+        /// holds it and the constraint name, as "Package.PrecedenceConstraints[Constraint Load]".
         /// </summary>
         public string RefId
         {
@@ -13,8 +13,21 @@ namespace Ixvatro.Languages.Biml.Task
                 var task = FirstParent<AstTaskNode>();
                 var container = task == null ? null : task.FirstParent<AstTaskNode>();
                 string containerRefId = container == null ? "Package" : container.RefId;
-                return containerRefId + ".PrecedenceConstraints[" + (string.IsNullOrEmpty(SsisObjectName) ? "Constraint" : SsisObjectName) + "]";
+                return containerRefId + ".PrecedenceConstraints[" + SsisObjectName + "]";
             }
+        }
+
+        /// <summary>
+        /// The name of a constraint that names none: "Constraint" and the task it leads to, with the
+        /// input's position after the first, so the constraints of one container keep distinct names
+        /// and reference ids. It is not emitted as Biml.
+        /// </summary>
+        private string DefaultSsisObjectName()
+        {
+            var task = FirstParent<AstTaskNode>();
+            var constraints = ParentItem as AstTaskflowPrecedenceConstraintsNode;
+            int index = constraints == null ? -1 : constraints.Inputs.IndexOf(this);
+            return task == null ? "Constraint" : "Constraint " + task.Name + (index > 0 ? " " + index : string.Empty);
         }
     }
 }

@@ -92,7 +92,7 @@ namespace Ixvatro.Languages.Biml.Task
         [AstXNameBinding("SsisObjectName", PropertyRole.Definition, SchemaType.Attribute, false)]
         public string SsisObjectName
         {
-            get { return _ssisObjectName; }
+            get { return _ssisObjectName ?? DefaultSsisObjectName(); }
             set { SetValue(ref _ssisObjectName, value, "SsisObjectName", ref _ssisObjectNameSetCount); }
         }
 
@@ -213,7 +213,7 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "EvaluationOperation", EvaluationOperation, TaskEvaluationOperationType.Constraint);
             EmitAttribute(builder, "EvaluationValue", EvaluationValue, TaskEvaluationOperationValue.Success);
             EmitAttribute(builder, "Expression", Expression, null);
-            EmitAttribute(builder, "SsisObjectName", SsisObjectName, null);
+            EmitAttribute(builder, "SsisObjectName", _ssisObjectName, null);
             EmitAttribute(builder, "PathAnnotation", PathAnnotation, null);
             EmitAttribute(builder, "PipelinePathRefId", PipelinePathRefId, null);
             EmitAttribute(builder, "SsisName", SsisName, null);
@@ -249,7 +249,7 @@ namespace Ixvatro.Languages.Biml.Task
             result.EvaluationOperation = EvaluationOperation;
             result.EvaluationValue = EvaluationValue;
             result.Expression = Expression;
-            result.SsisObjectName = SsisObjectName;
+            result.SsisObjectName = _ssisObjectName;
             result.PathAnnotation = PathAnnotation;
             result.PipelinePathRefId = PipelinePathRefId;
             result.SsisName = SsisName;
@@ -307,7 +307,7 @@ namespace Ixvatro.Languages.Biml.Task
                 && Equals(EvaluationOperation, node.EvaluationOperation)
                 && Equals(EvaluationValue, node.EvaluationValue)
                 && Equals(Expression, node.Expression)
-                && Equals(SsisObjectName, node.SsisObjectName)
+                && Equals(_ssisObjectName, node._ssisObjectName)
                 && Equals(PathAnnotation, node.PathAnnotation)
                 && Equals(PipelinePathRefId, node.PipelinePathRefId)
                 && Equals(SsisName, node.SsisName);

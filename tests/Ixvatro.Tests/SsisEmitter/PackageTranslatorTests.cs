@@ -40,6 +40,7 @@ namespace Ixvatro.Tests.SsisEmitter
       <Tasks>
         <Container Name=""First"" TransactionOption=""Required"" IsolationLevel=""ReadCommitted"" />
         <Container Name=""Second"" />
+        <Container Name=""Third"" />
       </Tasks>
     </Package>
   </Packages>
@@ -79,7 +80,9 @@ namespace Ixvatro.Tests.SsisEmitter
             XElement flatFile = package.Descendants(Dts + "ConnectionManager").Single(c => (string)c.Attribute(Dts + "Format") != null);
             Assert.Equal("Delimited", (string)flatFile.Attribute(Dts + "Format"));
             Assert.Equal("_x000D__x000A_", (string)flatFile.Descendants(Dts + "FlatFileColumn").Single().Attribute(Dts + "ColumnDelimiter"));
-            XElement constraint = package.Descendants(Dts + "PrecedenceConstraint").Single();
+            var constraints = package.Descendants(Dts + "PrecedenceConstraint").ToList();
+            Assert.Equal(2, constraints.Select(c => (string)c.Attribute(Dts + "refId")).Distinct().Count());
+            XElement constraint = constraints[0];
             Assert.Equal(@"Package\First", (string)constraint.Attribute(Dts + "From"));
             Assert.Equal(@"Package\Second", (string)constraint.Attribute(Dts + "To"));
         }
