@@ -1,15 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
-using Ixvatro.Biml.SsisEmitter;
-using Ixvatro.Flow.FlowFramework;
-using Ixvatro.Flow.FlowFramework.Engine;
-using Ixvatro.Flow.FlowFramework.Engine.Binding;
-using Ixvatro.Flow.FlowFramework.Engine.IR;
-using Ixvatro.Flow.FlowFramework.Engine.Kernel;
-using Ixvatro.Flow.FlowFramework.Files;
 using Ixvatro.Flow.FlowFramework.Validation;
-using Ixvatro.Languages.Biml;
 using Ixvatro.Languages.Biml.Platform;
 using Xunit;
 
@@ -52,20 +44,9 @@ namespace Ixvatro.Tests.SsisEmitter
         [Fact]
         public void WritesVariableExpressionsTaskSettingsLogProvidersLinearConstraintsFlatFileFormatAndTheIspac()
         {
-            var rootNode = new AstRootNode(null);
-            var bimlFile = new BimlFile(XmlIRDocumentType.Source) { StaticText = Document, FilePath = "PLACEHOLDER" };
-            var unboundReferences = new UnboundReferences();
-            AstParser.ParseDocument(bimlFile, rootNode, unboundReferences, new LanguageSettings(AstNode.BimlXmlNamespace, typeof(AstRootNode)));
-            unboundReferences.ResolveAll(rootNode.SymbolTable);
-
             string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             var reporter = new ValidationReporter();
-            var runnableContext = new RunnableContext(reporter);
-            var ir = new AstIR(new XmlIR(runnableContext, null), typeof(AstNode), typeof(AstRootNode), runnableContext, null, null) { RootItem = rootNode };
-            ir.CompilerSettings["TargetPath"] = folder;
-            ir.CompilerSettings["SsisVersion"] = SsisVersion.Ssis2012;
-            ir.CompilerSettings["SsisDeploymentModel"] = SsisDeploymentModel.Project;
-            new SsisTranslatorPhase("Ssis", runnableContext).Execute(ir);
+            SsisEmission.Emit(Document, SsisVersion.Ssis2012, folder, reporter);
 
             Assert.False(reporter.HasErrors);
             Assert.True(File.Exists(Path.Combine(folder, "Nightly", "bin", "Nightly.ispac")));

@@ -3,13 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
-using Ixvatro.Biml.SsisEmitter;
 using Ixvatro.Flow.FlowFramework;
-using Ixvatro.Flow.FlowFramework.Engine;
-using Ixvatro.Flow.FlowFramework.Engine.Binding;
-using Ixvatro.Flow.FlowFramework.Engine.IR;
-using Ixvatro.Flow.FlowFramework.Engine.Kernel;
-using Ixvatro.Flow.FlowFramework.Files;
 using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Languages.Biml;
 using Ixvatro.Languages.Biml.Platform;
@@ -99,26 +93,9 @@ namespace Ixvatro.Tests.SsisEmitter
   </Packages>
 </Biml>";
 
-        /// <summary>
-        /// Parses and binds the document and runs the SSIS emission phase over it as the
-        /// compiler's workflow does; returns the root node, the reporter and the output folder.
-        /// </summary>
         private static AstRootNode Emit(string expression, ValidationReporter reporter, string folder)
         {
-            var rootNode = new AstRootNode(null);
-            var bimlFile = new BimlFile(XmlIRDocumentType.Source) { StaticText = Document.Replace("EXPRESSION", expression) };
-            bimlFile.FilePath = "PLACEHOLDER";
-            var unboundReferences = new UnboundReferences();
-            AstParser.ParseDocument(bimlFile, rootNode, unboundReferences, new LanguageSettings(AstNode.BimlXmlNamespace, typeof(AstRootNode)));
-            unboundReferences.ResolveAll(rootNode.SymbolTable);
-
-            var runnableContext = new RunnableContext(reporter);
-            var ir = new AstIR(new XmlIR(runnableContext, null), typeof(AstNode), typeof(AstRootNode), runnableContext, null, null) { RootItem = rootNode };
-            ir.CompilerSettings["TargetPath"] = folder;
-            ir.CompilerSettings["SsisVersion"] = SsisVersion.Ssis2012;
-            ir.CompilerSettings["SsisDeploymentModel"] = SsisDeploymentModel.Project;
-            new SsisTranslatorPhase("Ssis", runnableContext).Execute(ir);
-            return rootNode;
+            return SsisEmission.Emit(Document.Replace("EXPRESSION", expression), SsisVersion.Ssis2012, folder, reporter);
         }
 
         private static string NewFolder()

@@ -2,15 +2,8 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
-using Ixvatro.Biml.SsisEmitter;
 using Ixvatro.Flow.FlowFramework;
-using Ixvatro.Flow.FlowFramework.Engine;
-using Ixvatro.Flow.FlowFramework.Engine.Binding;
-using Ixvatro.Flow.FlowFramework.Engine.IR;
-using Ixvatro.Flow.FlowFramework.Engine.Kernel;
-using Ixvatro.Flow.FlowFramework.Files;
 using Ixvatro.Flow.FlowFramework.Validation;
-using Ixvatro.Languages.Biml;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Stubs.SourceMetadata;
 using Xunit;
@@ -90,20 +83,8 @@ namespace Ixvatro.Tests.SsisEmitter
             });
             SourceColumnCatalog.AddTable("dbo.Target", new[] { new SourceColumn { Name = "Id", DbType = DbType.Int32 } });
 
-            var rootNode = new AstRootNode(null);
-            var bimlFile = new BimlFile(XmlIRDocumentType.Source) { StaticText = Document.Replace("COLUMN", column) };
-            bimlFile.FilePath = "PLACEHOLDER";
-            var unboundReferences = new UnboundReferences();
-            AstParser.ParseDocument(bimlFile, rootNode, unboundReferences, new LanguageSettings(AstNode.BimlXmlNamespace, typeof(AstRootNode)));
-            unboundReferences.ResolveAll(rootNode.SymbolTable);
-
             reporter = reporter ?? new ValidationReporter();
-            var runnableContext = new RunnableContext(reporter);
-            var ir = new AstIR(new XmlIR(runnableContext, null), typeof(AstNode), typeof(AstRootNode), runnableContext, null, null) { RootItem = rootNode };
-            ir.CompilerSettings["TargetPath"] = targetPath;
-            ir.CompilerSettings["SsisVersion"] = version;
-            ir.CompilerSettings["SsisDeploymentModel"] = SsisDeploymentModel.Project;
-            new SsisTranslatorPhase("Ssis", runnableContext).Execute(ir);
+            SsisEmission.Emit(Document.Replace("COLUMN", column), version, targetPath, reporter);
             return reporter;
         }
 

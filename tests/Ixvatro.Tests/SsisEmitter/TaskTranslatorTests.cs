@@ -2,15 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
-using Ixvatro.Biml.SsisEmitter;
-using Ixvatro.Flow.FlowFramework;
-using Ixvatro.Flow.FlowFramework.Engine;
-using Ixvatro.Flow.FlowFramework.Engine.Binding;
-using Ixvatro.Flow.FlowFramework.Engine.IR;
-using Ixvatro.Flow.FlowFramework.Engine.Kernel;
-using Ixvatro.Flow.FlowFramework.Files;
 using Ixvatro.Flow.FlowFramework.Validation;
-using Ixvatro.Languages.Biml;
 using Ixvatro.Languages.Biml.Platform;
 using Xunit;
 
@@ -61,19 +53,8 @@ namespace Ixvatro.Tests.SsisEmitter
         [InlineData(SsisVersion.Ssis2016)]
         public void WritesTheTaskDataEachTaskKindIsGiven(SsisVersion version)
         {
-            var rootNode = new AstRootNode(null);
-            var bimlFile = new BimlFile(XmlIRDocumentType.Source) { StaticText = Document, FilePath = "PLACEHOLDER" };
-            var unboundReferences = new UnboundReferences();
-            AstParser.ParseDocument(bimlFile, rootNode, unboundReferences, new LanguageSettings(AstNode.BimlXmlNamespace, typeof(AstRootNode)));
-            unboundReferences.ResolveAll(rootNode.SymbolTable);
-
             string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            var runnableContext = new RunnableContext(new ValidationReporter());
-            var ir = new AstIR(new XmlIR(runnableContext, null), typeof(AstNode), typeof(AstRootNode), runnableContext, null, null) { RootItem = rootNode };
-            ir.CompilerSettings["TargetPath"] = folder;
-            ir.CompilerSettings["SsisVersion"] = version;
-            ir.CompilerSettings["SsisDeploymentModel"] = SsisDeploymentModel.Project;
-            new SsisTranslatorPhase("Ssis", runnableContext).Execute(ir);
+            SsisEmission.Emit(Document, version, folder, new ValidationReporter());
 
             XDocument package = XDocument.Load(Directory.GetFiles(folder, "*.dtsx", SearchOption.AllDirectories).Single());
             Func<string, string[]> values = name => package.Descendants().Attributes().Where(a => a.Name.LocalName == name).Select(a => a.Value).ToArray();
