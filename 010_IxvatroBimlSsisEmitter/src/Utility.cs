@@ -167,6 +167,14 @@ namespace Ixvatro.Biml.SsisEmitter
         }
 
         /// <summary>
+        /// The characters a Biml delimiter name stands for: CRLF gives "_x000D__x000A_".
+        /// </summary>
+        private static readonly Dictionary<string, string> DelimiterCharacters = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+        {
+            { "Comma", "," }, { "CR", "\r" }, { "CRLF", "\r\n" }, { "LF", "\n" }, { "Semicolon", ";" }, { "Tab", "\t" }, { "VerticalBar", "|" },
+        };
+
+        /// <summary>
         /// Writes a flat file delimiter as the connection manager stores it. Control characters
         /// become _x000D_ style escapes; before the 2012 format the whole text is escaped this way.
         /// </summary>
@@ -177,12 +185,7 @@ namespace Ixvatro.Biml.SsisEmitter
                 return null;
             }
 
-            // A Biml delimiter name stands for its characters: CRLF gives "_x000D__x000A_".
-            var names = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
-            {
-                { "Comma", "," }, { "CR", "\r" }, { "CRLF", "\r\n" }, { "LF", "\n" }, { "Semicolon", ";" }, { "Tab", "\t" }, { "VerticalBar", "|" },
-            };
-            names.TryGetValue(delimiter, out string characters);
+            DelimiterCharacters.TryGetValue(delimiter, out string characters);
             delimiter = characters ?? delimiter;
 
             var builder = new StringBuilder();

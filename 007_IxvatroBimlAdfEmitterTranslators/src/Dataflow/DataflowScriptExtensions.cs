@@ -35,9 +35,13 @@ namespace Ixvatro.Biml.AdfEmitter.Translators.Dataflow
         /// </summary>
         internal static void AddPartitionSettings(this StringBuilder sb, AstAdfDataflowPartitionSettingsNode settings, AdfDataflowPartitionOption option)
         {
-            if (option != AdfDataflowPartitionOption.None && sb.ToString().TrimEnd().EndsWith(","))
+            if (option != AdfDataflowPartitionOption.None)
             {
-                sb.Length = sb.ToString().TrimEnd().Length - 1;
+                string text = sb.ToString().TrimEnd();
+                if (text.EndsWith(","))
+                {
+                    sb.Length = text.Length - 1;
+                }
             }
 
             switch (option)
