@@ -623,6 +623,23 @@ namespace Ixvatro.Languages.Biml
         }
 
         /// <summary>
+        /// Writes a child inside a wrapper element named after its property, the form the parser
+        /// reads for children that share their element names with other properties.
+        /// </summary>
+        protected static bool EmitWrappedChild(CulturedStringBuilder builder, int indentCount, string wrapperName, AstNode child)
+        {
+            if (child == null)
+            {
+                return false;
+            }
+
+            builder.AppendLine(indentCount, "<" + wrapperName + ">");
+            EmitChild(builder, indentCount + 1, child);
+            builder.AppendLine(indentCount, "</" + wrapperName + ">");
+            return true;
+        }
+
+        /// <summary>
         /// Writes a non-empty collection inside its wrapper element.
         /// </summary>
         protected static bool EmitCollection<T>(CulturedStringBuilder builder, int indentCount, string wrapperName, VulcanCollection<T> collection) where T : AstNode

@@ -101,14 +101,7 @@ namespace Ixvatro.Languages.Biml.DataFactory
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
         {
             bool hasChildren = base.GetBimlChildFragment(builder, indentCount);
-            if (ConnectionStringKVS != null)
-            {
-                builder.AppendLine(indentCount, "<ConnectionStringKVS>");
-                EmitChild(builder, indentCount + 1, ConnectionStringKVS);
-                builder.AppendLine(indentCount, "</ConnectionStringKVS>");
-                hasChildren = true;
-            }
-            return hasChildren;
+            return EmitWrappedChild(builder, indentCount, "ConnectionStringKVS", ConnectionStringKVS) || hasChildren;
         }
 
         protected override bool HasAnyBimlChildNodes()
