@@ -83,6 +83,18 @@ namespace Ixvatro.Biml.SsisEmitter.Properties {
             }
         }
         
+        internal static string ErrorExternalColumnMappedTwice {
+            get {
+                return ResourceManager.GetString("ErrorExternalColumnMappedTwice", resourceCulture);
+            }
+        }
+        
+        internal static string ErrorExternalColumnMappedTwiceRecommendation {
+            get {
+                return ResourceManager.GetString("ErrorExternalColumnMappedTwiceRecommendation", resourceCulture);
+            }
+        }
+        
         internal static string ErrorExternalColumnNotFound {
             get {
                 return ResourceManager.GetString("ErrorExternalColumnNotFound", resourceCulture);

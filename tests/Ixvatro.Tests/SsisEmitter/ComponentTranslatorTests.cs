@@ -112,5 +112,66 @@ namespace Ixvatro.Tests.SsisEmitter
             Assert.DoesNotContain("0", ends);
             Assert.Contains(@"Package\Flow\Sink.Inputs[Input0]", ends);
         }
+
+        private const string MappingDocument = @"<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd"">
+  <Connections>
+    <OleDbConnection Name=""Src"" ConnectionString=""Provider=SQLNCLI11;Server=localhost;Database=Sales;Integrated Security=SSPI;"" />
+  </Connections>
+  <Packages>
+    <Package Name=""Map"">
+      <Connections><Connection ConnectionName=""Src"" /></Connections>
+      <Tasks>
+        <Dataflow Name=""Flow"">
+          <Transformations>
+            <OleDbSource Name=""Read"" ConnectionName=""Src""><DirectInput>SELECT Id, Name FROM dbo.Customer</DirectInput></OleDbSource>
+            COMPONENTS
+          </Transformations>
+        </Dataflow>
+      </Tasks>
+    </Package>
+  </Packages>
+</Biml>";
+
+        private const string Destination = @"<OleDbDestination Name=""Write"" ConnectionName=""Src""><UnmanagedTableResource Table=""dbo.Customer"" /></OleDbDestination>";
+
+        private static ValidationReporter EmitMapping(string components, string folder)
+        {
+            SourceColumnCatalog.AddTable("dbo.Customer", new[]
+            {
+                new SourceColumn { Name = "Id", DbType = DbType.Int32 },
+                new SourceColumn { Name = "Name", DbType = DbType.String, Length = 50 },
+            });
+            var reporter = new ValidationReporter();
+            SsisEmission.Emit(MappingDocument.Replace("COMPONENTS", components), SsisVersion.Ssis2012, folder, reporter);
+            return reporter;
+        }
+
+        /// <summary>
+        /// The OLE DB destination's error output is synchronous with its input, so redirected rows
+        /// keep the input's columns.
+        /// </summary>
+        [Fact]
+        public void WritesTheOleDbDestinationErrorOutputSynchronousWithItsInput()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Assert.False(EmitMapping(Destination, folder).HasErrors);
+
+            XElement write = XDocument.Load(Directory.GetFiles(folder, "*.dtsx", SearchOption.AllDirectories).Single()).Descendants("component").Single(c => (string)c.Attribute("name") == "Write");
+            Assert.Equal((string)write.Descendants("input").Single().Attribute("refId"), (string)write.Descendants("output").Single().Attribute("synchronousInputId"));
+        }
+
+        /// <summary>
+        /// An Unpivot mapping whose source column is not on the input, and two upstream columns of
+        /// one name that meet one external column, are errors.
+        /// </summary>
+        [Theory]
+        [InlineData(@"<Unpivot Name=""Flip"" PivotKeyValueColumnName=""Key"" PivotKeyValueColumnDataType=""String"" PivotKeyValueColumnLength=""10""><Columns><UnpivotColumn SourceColumn=""Nope"" TargetColumn=""Value"" PivotKeyValue=""N"" /></Columns></Unpivot>", "Could not find source column 'Nope'")]
+        [InlineData(@"<DerivedColumns Name=""Again""><Columns><Column Name=""Name"" DataType=""String"" Length=""50"">""x""</Column></Columns></DerivedColumns>" + Destination, "External column 'Name'")]
+        public void ReportsMappingsThatMissOrRepeatAColumn(string components, string error)
+        {
+            ValidationReporter reporter = EmitMapping(components, Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()));
+
+            Assert.Contains(reporter.Errors, item => item.Message.Contains(error));
+        }
     }
 }

@@ -67,5 +67,27 @@ namespace Ixvatro.Tests.SsisEmitter
             Assert.Equal(@"Package\First", (string)constraint.Attribute(Dts + "From"));
             Assert.Equal(@"Package\Second", (string)constraint.Attribute(Dts + "To"));
         }
+
+        /// <summary>
+        /// On 2012 an event handler is named within its parent's EventHandlers, so a container of
+        /// the same name and its tasks keep ids of their own.
+        /// </summary>
+        [Fact]
+        public void NamesAnEventHandlerApartFromAContainerOfTheSameName()
+        {
+            const string biml = @"<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd""><Packages><Package Name=""P"">
+  <Variables><Variable Name=""V"" DataType=""Int32"">0</Variable></Variables>
+  <Tasks><Container Name=""OnError""><Tasks><ExpressionTask Name=""A"" Expression=""@[User::V] = 1"" /></Tasks></Container></Tasks>
+  <Events><Event Name=""OnError"" EventType=""OnError""><Tasks><ExpressionTask Name=""A"" Expression=""@[User::V] = 1"" /></Tasks></Event></Events>
+</Package></Packages></Biml>";
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            var reporter = new ValidationReporter();
+            SsisEmission.Emit(biml, SsisVersion.Ssis2012, folder, reporter);
+
+            Assert.False(reporter.HasErrors);
+            string[] ids = XDocument.Load(Directory.GetFiles(folder, "*.dtsx", SearchOption.AllDirectories).Single()).Descendants().Select(e => (string)e.Attribute(Dts + "refId")).Where(id => id != null).ToArray();
+            Assert.Equal(ids.Length, ids.Distinct().Count());
+            Assert.Contains(@"Package.EventHandlers[OnError]\A", ids);
+        }
     }
 }

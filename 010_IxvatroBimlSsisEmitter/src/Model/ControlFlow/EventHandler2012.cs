@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using Ixvatro.Biml.SsisEmitter.Model.Interfaces.ControlFlow;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
@@ -23,6 +24,19 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
         public override string GetSchemaLocalName()
         {
             return "DTS:EventHandler";
+        }
+
+        /// <summary>
+        /// The handler is named within its parent's EventHandlers collection, e.g.
+        /// Package.EventHandlers[OnError], so it never shares an id with a task of the same name.
+        /// </summary>
+        public override string RefId
+        {
+            get
+            {
+                var parent = ParentItem as PropertyProvider;
+                return parent == null ? Name : string.Format(CultureInfo.CurrentCulture, "{0}.EventHandlers[{1}]", parent.RefId, Name);
+            }
         }
 
         public override IFrameworkItem Duplicate()

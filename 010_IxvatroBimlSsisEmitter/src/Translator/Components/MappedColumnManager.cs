@@ -1,9 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Ixvatro.Biml.SsisEmitter.IR;
 using Ixvatro.Biml.SsisEmitter.Model;
 using Ixvatro.Biml.SsisEmitter.Model.Dataflow;
+using Ixvatro.Biml.SsisEmitter.Properties;
+using Ixvatro.Flow.FlowFramework;
+using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Languages.Biml;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Utility.DataType;
@@ -129,8 +133,9 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components
         /// Pairs each column with its mapping (matched on SourceColumn), its target name (the
         /// mapping's TargetColumn, or the column's own name) and the external metadata column: the
         /// column itself when it is one, otherwise the external column named like the target.
-        /// Columns mapped with IsUsed false are left out. With processOutputMappings set, a mapping
-        /// whose source column is not among the columns is reported as an error. Without
+        /// Columns mapped with IsUsed false are left out. A mapping whose source column is not among
+        /// the columns, and an external column that two columns map onto, are reported as errors
+        /// (processOutputMappings does not change that). Without
         /// shouldHandleProperties the mappings' IsUsed and TargetColumn are not applied.
         /// </summary>
         public IEnumerable<ProcessedMapping<TColumn, TMapping>> ProcessMappedColumns<TColumn>(IEnumerable<TColumn> columns, bool shouldHandleProperties = true, bool processOutputMappings = true)
@@ -167,12 +172,15 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components
                 }
             }
 
-            if (processOutputMappings)
+            foreach (TMapping mapping in _mappings.Where(item => !matchedMappings.Contains(item) && item.IsUsed))
             {
-                foreach (TMapping mapping in _mappings.Where(item => !matchedMappings.Contains(item) && item.IsUsed))
-                {
-                    ComponentTranslator.AddLineageColumnNotFoundError(_context, _node, mapping);
-                }
+                ComponentTranslator.AddLineageColumnNotFoundError(_context, _node, mapping);
+            }
+
+            // Two columns (e.g. two upstream columns of one name) mapped onto one external column.
+            foreach (var group in result.Where(item => item.ExternalMetadataColumn != null && !(item.Column is ExternalMetadataColumn)).GroupBy(item => item.ExternalMetadataColumn).Where(group => group.Count() > 1))
+            {
+                _context.RunnableContext.ValidationReporter.Report(_node, "Columns", Severity.Error, ValidationCode.BimlCompiler, string.Format(CultureInfo.InvariantCulture, Resources.ErrorExternalColumnMappedTwice, group.Key.Name, _node.Name, _node.GetType()), Resources.ErrorExternalColumnMappedTwiceRecommendation);
             }
 
             return result;

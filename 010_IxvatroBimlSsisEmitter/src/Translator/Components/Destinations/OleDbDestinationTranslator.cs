@@ -80,7 +80,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Destinations
                 input.ErrorRowDisposition = SsisRowDisposition.FailComponent;
                 input.TruncationRowDisposition = SsisRowDisposition.NotUsed;
 
-                var errorOutput = ComponentTranslator.TranslateOutput(node.ErrorPath, component, context, true);
+                var errorOutput = ComponentTranslator.TranslateOutput(node.ErrorPath, component, context, true, 1, input);
 
                 ProcessInputColumns(node, context, component, destination, input);
 
