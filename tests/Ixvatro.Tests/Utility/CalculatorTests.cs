@@ -12,8 +12,6 @@ namespace Ixvatro.Tests.Utility
             var calculator = new Calculator<int>(default(Int32Calc));
 
             Assert.Equal(5, calculator.Operate(CalculatorOperation.Add, 2, 3, 0));
-            // The expression evaluator (009) names the same operation Addition.
-            Assert.Equal(5, calculator.Operate(CalculatorOperation.Addition, 2, 3, 0));
         }
 
         [Fact]

@@ -94,8 +94,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.ConnectionManagers
             StringBuilder sb = new StringBuilder();
             using (XmlWriter xmlWriter = System.Xml.XmlWriter.Create(sb, new System.Xml.XmlWriterSettings() { ConformanceLevel = ConformanceLevel.Fragment }))
             {
-                // writeIfDefault makes the key appear even when it holds its default value. It is
-                // also written encrypted.
+                // The key is written as a sensitive parameter; a key that is not given has no value.
                 ConnectionManagerTranslator.WriteConnectionParameter(xmlWriter, connectionManager, "AccountKey", node.AccountKey, isSensitive: true);
                 ConnectionManagerTranslator.WriteConnectionParameter(xmlWriter, connectionManager, "AccountName", node.Account);
                 ConnectionManagerTranslator.WriteConnectionParameter(xmlWriter, connectionManager, "ConnectionString", node.RenderedConnectionString);

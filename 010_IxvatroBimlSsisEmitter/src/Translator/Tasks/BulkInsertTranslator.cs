@@ -46,7 +46,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Tasks
 
                 var executable = ExecutableTranslator.TranslateTaskNode(node, parentItem, context);
 
-                // The source is resolved with DelayValidation from Ssis2014 on and with
+                // The source is resolved with ReturnName from Ssis2014 on and with
                 // ReturnValue before that. The destination uses the default return type.
                 var source = TaskResourceTranslator.ToTaskSource(context, node.Source, executable, context.SsisVersion >= Context.PackageVersion.Ssis2014 ? ObjectReturnType.ReturnName : ObjectReturnType.ReturnValue);
                 var destination = TaskResourceTranslator.ToTaskSource(context, node.Destination, executable);
