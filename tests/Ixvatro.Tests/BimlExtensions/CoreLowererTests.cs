@@ -52,5 +52,25 @@ namespace Ixvatro.Tests.BimlExtensions
             Assert.Contains("server=localhost", serverConnection.ConnectionString.ToLowerInvariant());
             Assert.Contains(root.Connections, item => item == serverConnection);
         }
+
+        [Theory]
+        [InlineData(true, "Provider=SQLNCLI11;Data Source=localhost;Initial Catalog=Dw;Integrated Security=SSPI;")]
+        [InlineData(false, "Data Source=localhost;Initial Catalog=Dw;Integrated Security=True;")]
+        public void AnOleDbOrAdoNetSqlServerDatabaseGetsItsPackageUnderMono(bool oleDb, string connectionString)
+        {
+            var root = new AstRootNode(null);
+            AstDbConnectionNode connection = oleDb
+                ? (AstDbConnectionNode)new AstOleDbConnectionNode(null) { Name = "Dw", ConnectionString = connectionString }
+                : new AstAdoNetConnectionNode(null) { Name = "Dw", Provider = "System.Data.SqlClient", ConnectionString = connectionString };
+            root.Connections.Add(connection);
+            root.Databases.Add(new AstDatabaseNode(null) { Name = "Dw", Connection = connection });
+            var ir = new AstIR(new XmlIR(null, null), typeof(AstNode), typeof(AstRootNode), null, null, null) { RootItem = root };
+
+            new CoreLowererPhase("Lower", null).Execute(ir);
+
+            var serverConnection = (AstDbConnectionNode)((AstExecuteSqlTaskNode)root.Packages.Single(item => item.Name == "Dw").Tasks.Single()).Connection;
+            Assert.DoesNotContain("catalog", serverConnection.ConnectionString.ToLowerInvariant());
+            Assert.Contains("data source=localhost", serverConnection.ConnectionString.ToLowerInvariant());
+        }
     }
 }

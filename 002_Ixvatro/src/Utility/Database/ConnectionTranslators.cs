@@ -1,15 +1,16 @@
 namespace Ixvatro.Utility.Database
 {
-    using System.Data.OleDb;
+    using System.Data.Common;
     using Microsoft.Data.SqlClient;
 
     public static class ConnectionTranslators
     {
-        public static SqlConnectionStringBuilder TranslateOleDbConnectionToSqlConnection(OleDbConnectionStringBuilder oleDbBuilder)
+        public static SqlConnectionStringBuilder TranslateOleDbConnectionToSqlConnection(DbConnectionStringBuilder oleDbBuilder)
         {
             // Only SQL Native Client providers are translated, and any other provider gives null.
             // Contains is case-sensitive.
-            if (!oleDbBuilder.Provider.Contains("SQLNCLI"))
+            object provider;
+            if (!oleDbBuilder.TryGetValue("Provider", out provider) || !provider.ToString().Contains("SQLNCLI"))
                 return null;
 
             var sqlBuilder = new SqlConnectionStringBuilder();

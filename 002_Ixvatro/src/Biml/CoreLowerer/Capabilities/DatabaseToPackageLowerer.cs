@@ -148,9 +148,10 @@ namespace Ixvatro.Biml.CoreLowerer.Capabilities{
             DbConnectionStringBuilder connectionStringBuilder = factory != null ? factory.CreateConnectionStringBuilder() : new DbConnectionStringBuilder();
             if (connectionNode is AstOleDbConnectionNode) {
                 // The SQL client builder rejects OLE DB keywords such as Provider, so OLE DB
-                // connections on a SQL client provider are parsed with the OLE DB builder instead.
+                // connections on a SQL client provider are parsed with the base builder instead,
+                // which reads the same keys (Mono does not implement the OLE DB builder).
                 if ((factory as SqlClientFactory) != null || (factory as System.Data.SqlClient.SqlClientFactory) != null) {
-                    connectionStringBuilder = new OleDbConnectionStringBuilder();
+                    connectionStringBuilder = new DbConnectionStringBuilder();
                 }
             }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.Common;
 using System.Data.OleDb;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
@@ -29,10 +30,12 @@ namespace Ixvatro.Utility.Database.Providers
         {
             // There's a weird quirk that SQLNCLI11 returns different
             // (and not always larger!) types then System.Data.SqlClient
-            var oleDbBuilder = new OleDbConnectionStringBuilder(connectionString);
+            // The base builder reads the OLE DB keys (Mono does not implement the OLE DB one).
+            var oleDbBuilder = new DbConnectionStringBuilder { ConnectionString = connectionString };
+            object provider;
             // Only a string naming a SQLNCLI provider is translated. If the translation returns
             // null, the original string is kept unchanged.
-            if (oleDbBuilder.Provider.ToUpperInvariant().Contains("SQLNCLI"))
+            if (oleDbBuilder.TryGetValue("Provider", out provider) && provider.ToString().ToUpperInvariant().Contains("SQLNCLI"))
             {
                 // We want to convert this connection string into a SQL Client one!
                 SqlConnectionStringBuilder sqlBuilder = ConnectionTranslators.TranslateOleDbConnectionToSqlConnection(oleDbBuilder);

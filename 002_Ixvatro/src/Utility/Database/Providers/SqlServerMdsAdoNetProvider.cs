@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.Common;
 using System.Data.OleDb;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
@@ -37,12 +38,13 @@ namespace Ixvatro.Utility.Database.Providers
         public SqlServerMdsAdoNetProvider(string connectionString, string adoNetProvider, ConsumerType dataTypeTarget)
             : base(connectionString, adoNetProvider, dataTypeTarget)
         {
-            // The string is first read as an OLE DB connection string. Only a SQL Native Client
-            // provider is translated to a SqlClient string. If the translation returns null, the
-            // original string is kept.
-            OleDbConnectionStringBuilder builder = new OleDbConnectionStringBuilder(connectionString);
+            // The string is first read for its OLE DB keys (with the base builder: Mono does not
+            // implement the OLE DB one). Only a SQL Native Client provider is translated to a
+            // SqlClient string. If the translation returns null, the original string is kept.
+            DbConnectionStringBuilder builder = new DbConnectionStringBuilder { ConnectionString = connectionString };
+            object provider;
 
-            if (builder.Provider.ToUpperInvariant().Contains("SQLNCLI"))
+            if (builder.TryGetValue("Provider", out provider) && provider.ToString().ToUpperInvariant().Contains("SQLNCLI"))
             {
                 var sqlConnectionStringBuilder = ConnectionTranslators.TranslateOleDbConnectionToSqlConnection(builder);
                 if (sqlConnectionStringBuilder != null)

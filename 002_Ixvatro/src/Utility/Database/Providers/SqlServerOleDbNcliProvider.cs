@@ -3,6 +3,7 @@ namespace Ixvatro.Utility.Database.Providers
     using System;
     using System.Collections.Generic;
     using System.Data;
+    using System.Data.Common;
     using System.Data.OleDb;
     using System.Globalization;
     using System.Linq;
@@ -24,8 +25,9 @@ namespace Ixvatro.Utility.Database.Providers
             : base(connectionString, adoNetProvider, dataTypeTarget)
         {
             // Converts the OLE DB connection string to a SqlClient one. When the translation
-            // returns null, the original string is used as is.
-            var newConnectionString = ConnectionTranslators.TranslateOleDbConnectionToSqlConnection(new OleDbConnectionStringBuilder(connectionString));
+            // returns null, the original string is used as is. The base builder reads the same
+            // keys as the OLE DB one, which Mono does not implement.
+            var newConnectionString = ConnectionTranslators.TranslateOleDbConnectionToSqlConnection(new DbConnectionStringBuilder { ConnectionString = connectionString });
 
             if (newConnectionString != null)
             {
