@@ -20,6 +20,9 @@ namespace Ixvatro.Tests.BimlExtensions
             var connection = new AstOdbcConnectionNode(null) { Name = "Sales", ConnectionString = "Driver={ODBC Driver 18 for SQL Server};Server=localhost;Database=Sales;Trusted_Connection=yes" };
             root.Connections.Add(connection);
             var database = new AstDatabaseNode(null) { Name = "Sales", Connection = connection };
+            var function = new AstPartitionFunctionNode(null) { Name = "pfYear", DataType = DbType.Int32 };
+            function.BoundaryValues.Add(new AstPartitionFunctionBoundaryValueNode(null) { Value = "2020" });
+            database.PartitionFunctions.Add(function);
             root.Databases.Add(database);
             var schema = new AstSchemaNode(null) { Name = "dbo", Database = database };
             root.Schemas.Add(schema);
@@ -36,7 +39,8 @@ namespace Ixvatro.Tests.BimlExtensions
 
             new CoreLowererPhase("Lower", null).Execute(ir);
 
-            var tablePackage = root.Packages.Single(item => item.Name == "dbo_Region");
+            // Named after the database too, so dbo.Region of another database gets its own package.
+            var tablePackage = root.Packages.Single(item => item.Name == "Sales_dbo_Region");
             Assert.Equal(ContainerConstraintMode.Linear, tablePackage.ConstraintMode);
             var tasks = tablePackage.Tasks.Cast<AstExecuteSqlTaskNode>().ToList();
             Assert.Equal(new[] { "Create Region", "Load Regions" }, tasks.Select(item => item.Name));
@@ -45,12 +49,18 @@ namespace Ixvatro.Tests.BimlExtensions
             Assert.StartsWith("CREATE TABLE [dbo].[Region]", tasks[0].DirectInput);
             Assert.Contains("INSERT INTO [dbo].[Region] ([RegionId]) VALUES (1)", tasks[1].DirectInput);
 
-            var createDatabase = (AstExecuteSqlTaskNode)root.Packages.Single(item => item.Name == "Sales").Tasks.Single();
+            var databaseTasks = root.Packages.Single(item => item.Name == "Sales").Tasks.Cast<AstExecuteSqlTaskNode>().ToList();
+            var createDatabase = databaseTasks[0];
             Assert.StartsWith("CREATE DATABASE Sales", createDatabase.DirectInput);
             var serverConnection = (AstDbConnectionNode)createDatabase.Connection;
             Assert.DoesNotContain("database", serverConnection.ConnectionString.ToLowerInvariant());
             Assert.Contains("server=localhost", serverConnection.ConnectionString.ToLowerInvariant());
             Assert.Contains(root.Connections, item => item == serverConnection);
+
+            // The partition function is made in the new database, on its own connection.
+            Assert.DoesNotContain("PARTITION", createDatabase.DirectInput);
+            Assert.Same(connection, databaseTasks[1].Connection);
+            Assert.StartsWith("CREATE PARTITION FUNCTION pfYear", databaseTasks[1].DirectInput);
         }
 
         [Theory]

@@ -6,6 +6,7 @@ using Ixvatro.Flow.FlowFramework.Engine.IR;
 using Ixvatro.Flow.FlowFramework.Engine.Kernel;
 using Ixvatro.Languages.Biml;
 using Ixvatro.Languages.Biml.Connection;
+using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Table;
 using Ixvatro.Languages.Biml.Task;
 
@@ -70,7 +71,8 @@ namespace Ixvatro.Biml.CoreLowerer
 
         /// <summary>
         /// CREATE DATABASE cannot run inside the database it creates, so the package gets its own
-        /// connection, of the same kind, to the server alone.
+        /// connection, of the same kind, to the server alone. The partition functions and schemes
+        /// are made in the current database, so they follow on the database's own connection.
         /// </summary>
         private static AstPackageNode LowerDatabase(AstRootNode rootNode, AstDatabaseNode databaseNode)
         {
@@ -81,16 +83,24 @@ namespace Ixvatro.Biml.CoreLowerer
             rootNode.Connections.Add(serverConnection);
 
             var packageNode = CreatePackage(databaseNode.Name, serverConnection);
-            packageNode.Tasks.Add(CreateExecuteSql("Create " + databaseNode.Name, serverConnection, DatabaseToPackageLowerer.EmitDatabaseScript(databaseNode)));
+            packageNode.Tasks.Add(CreateExecuteSql("Create " + databaseNode.Name, serverConnection, DatabaseToPackageLowerer.EmitDatabaseCreationScript(databaseNode, SqlServerVersion.Sql2016)));
+            if (databaseNode.PartitionFunctions.Count > 0 || databaseNode.PartitionSchemes.Count > 0)
+            {
+                packageNode.Connections.Add(new AstConnectionReferenceNode(null) { Connection = databaseNode.Connection });
+                packageNode.Tasks.Add(CreateExecuteSql("Partition " + databaseNode.Name, databaseNode.Connection, DatabaseToPackageLowerer.EmitDatabasePartitionScript(databaseNode, SqlServerVersion.Sql2016)));
+            }
+
             return packageNode;
         }
 
         /// <summary>
         /// The tasks run one after another: the table is created before its rows are inserted.
+        /// The package is named after the database, schema and table (Sales_dbo_Customer), so
+        /// tables of the same name in two databases get packages of their own.
         /// </summary>
         private static AstPackageNode LowerTable(AstTableNode tableNode)
         {
-            var packageNode = CreatePackage(TableToPackageLowerer.NameCleaner(tableNode.SchemaQualifiedName), tableNode.Connection);
+            var packageNode = CreatePackage(TableToPackageLowerer.NameCleaner(tableNode.ScopedName), tableNode.Connection);
             packageNode.Tasks.Add(CreateExecuteSql("Create " + tableNode.Name, tableNode.Connection, TableToPackageLowerer.EmitTableScript(tableNode)));
 
             bool hasIdentity = tableNode.Columns.Any(item => item.IsIdentityColumn);

@@ -28,6 +28,13 @@ namespace Ixvatro.Biml.CoreLowerer.Capabilities{
         /// functions and the schemes that use them.
         /// </summary>
         public static string EmitDatabaseScript(AstDatabaseNode databaseNode, SqlServerVersion sqlServerVersion) {
+            return EmitDatabaseCreationScript(databaseNode, sqlServerVersion) + EmitDatabasePartitionScript(databaseNode, sqlServerVersion);
+        }
+        /// <summary>
+        /// Emits the CREATE DATABASE statement with its filegroup and file clauses, which run on a
+        /// connection to the server.
+        /// </summary>
+        public static string EmitDatabaseCreationScript(AstDatabaseNode databaseNode, SqlServerVersion sqlServerVersion) {
             DatabaseTSqlEmitter emitter = new DatabaseTSqlEmitter(databaseNode.Name, sqlServerVersion);
 
             StringBuilder script = new StringBuilder(emitter.Emit());
@@ -64,6 +71,14 @@ namespace Ixvatro.Biml.CoreLowerer.Capabilities{
                 }
             }
 
+            return script.ToString();
+        }
+        /// <summary>
+        /// Emits the partition functions and the schemes that use them, which are made in the
+        /// database the connection is in, so they run on a connection to the database itself.
+        /// </summary>
+        public static string EmitDatabasePartitionScript(AstDatabaseNode databaseNode, SqlServerVersion sqlServerVersion) {
+            var script = new StringBuilder();
             if (databaseNode.PartitionFunctions.Count > 0) {
                 foreach (AstPartitionFunctionNode partitionFunction in databaseNode.PartitionFunctions) {
                     script.Append(EmitPartitionFunctionScript(partitionFunction, sqlServerVersion));
