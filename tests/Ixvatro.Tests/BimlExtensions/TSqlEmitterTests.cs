@@ -63,22 +63,26 @@ namespace Ixvatro.Tests.BimlExtensions
         }
 
         [Fact]
-        public void CreationScriptLeavesOutDefaultsAndSql2005GetsNoCompressionOrFilter()
+        public void CreationScriptLeavesOutDefaultsAndForeignKeysAndSql2005GetsNoCompressionOrFilter()
         {
             string script = TableToPackageLowerer.EmitTableCreationScript(Orders(), SqlServerVersion.Sql2005);
 
             Assert.DoesNotContain("DEFAULT", script);
+            Assert.DoesNotContain("FOREIGN KEY", script);
             Assert.DoesNotContain("DATA_COMPRESSION", script);
             Assert.DoesNotContain("WHERE", script);
             Assert.Contains("CONSTRAINT [PK_Orders] PRIMARY KEY", script);
         }
 
         [Fact]
-        public void StaticSourceRowsBecomeInsertsBetweenIdentityInsertSwitches()
+        public void OnlyStaticSourceRowsThatGiveTheIdentityGoBetweenIdentityInsertSwitches()
         {
             var table = Orders();
             var source = new AstTableStaticSourceNode(null) { Name = "Seed" };
             var row = new AstTableStaticSourceRowNode(null);
+            row.ColumnValues.Add(new AstTableStaticSourceColumnValueNode(null) { Column = table.Columns[1], Value = "'New'" });
+            source.Rows.Add(row);
+            row = new AstTableStaticSourceRowNode(null);
             row.ColumnValues.Add(new AstTableStaticSourceColumnValueNode(null) { Column = table.Columns[0], Value = "1" });
             row.ColumnValues.Add(new AstTableStaticSourceColumnValueNode(null) { Column = table.Columns[1], Value = "'Open'" });
             source.Rows.Add(row);
@@ -86,6 +90,7 @@ namespace Ixvatro.Tests.BimlExtensions
             string script = TableToPackageLowerer.GetStaticSourceInsertStatements(table.SchemaQualifiedName, true, source);
 
             Assert.Equal(
+                "INSERT INTO [dbo].[Orders] ([Status]) VALUES ('New')\r\n" +
                 "\r\nSET IDENTITY_INSERT [dbo].[Orders] ON\r\n" +
                 "INSERT INTO [dbo].[Orders] ([OrderId],[Status]) VALUES (1,'Open')\r\n" +
                 "\r\nSET IDENTITY_INSERT [dbo].[Orders] OFF\r\n",

@@ -204,8 +204,9 @@ namespace Ixvatro.Biml.CoreLowerer.Capabilities
 
 			var multipleColumnReferencesByGroup = new Dictionary<string, List<AstMultipleColumnTableReferenceNode>>();
 
-			// ProcessForeignKeys is not called here, so composite foreign keys are left out of the
-			// creation script. Single-column references are still appended inside ProcessColumns.
+			// ProcessForeignKeys is not called here, and the single-column references that
+			// ProcessColumns collects are not written in CreateOnly mode: the foreign keys come
+			// from the constraint script.
 			ProcessColumns(tableNode, tableEmitter, multipleColumnReferencesByGroup);
 
 			foreach (AstTableKeyBaseNode key in tableNode.AllMergedKeys)

@@ -22,16 +22,20 @@ namespace Ixvatro.Biml.CoreLowerer.TSqlEmitter
             var template = new CoreLowererTemplatePlatformEmitter("SimpleInsert");
             var returnValue = new System.Text.StringBuilder();
 
-            if (IdentityInsert)
-            {
-                // Explicit identity values fail unless this precedes every row; the surrounding
-                // newlines keep it a separate statement.
-                returnValue.AppendFormat("{1}SET IDENTITY_INSERT {0} ON{1}", QualifiedTableName, Environment.NewLine);
-            }
-
-            // With no rows and identity insert on, only the ON and OFF statements are emitted.
+            // Explicit identity values fail unless IDENTITY_INSERT is on, and a row that leaves
+            // the identity column out fails while it is on: the switch is turned on before each
+            // run of rows that give the identity column and off after it. The surrounding
+            // newlines keep it a separate statement.
+            bool identityInsertOn = false;
             foreach (var row in StaticSource.Rows)
             {
+                bool givesIdentity = IdentityInsert && row.ColumnValues.Any(arg => arg.Column.IsIdentityColumn);
+                if (givesIdentity != identityInsertOn)
+                {
+                    returnValue.AppendFormat("{1}SET IDENTITY_INSERT {0} {2}{1}", QualifiedTableName, Environment.NewLine, givesIdentity ? "ON" : "OFF");
+                    identityInsertOn = givesIdentity;
+                }
+
                 template.Map("Table", QualifiedTableName);
                 // Columns and values come from the same sequence in the same order, so position N
                 // in each list pairs up.
@@ -41,7 +45,7 @@ namespace Ixvatro.Biml.CoreLowerer.TSqlEmitter
                 returnValue.Append(template.Emit()).AppendLine();
             }
 
-            if (IdentityInsert)
+            if (identityInsertOn)
             {
                 // SQL Server lets only one table per session have IDENTITY_INSERT on, so it is
                 // switched off after the last row.

@@ -7,8 +7,8 @@ namespace Ixvatro.Biml.CoreLowerer.TSqlEmitter
     /// <summary>
     /// Writes a table's script from what its column and constraint emitters collected: the CREATE
     /// TABLE statement with its keys and check constraints, then the default constraints, foreign
-    /// keys and indexes. CreateOnly leaves out the defaults; ConstraintsOnly leaves out the CREATE
-    /// TABLE statement.
+    /// keys and indexes. CreateOnly leaves out the defaults and foreign keys; ConstraintsOnly
+    /// leaves out the CREATE TABLE statement.
     /// </summary>
     public class TableTSqlEmitter
     {
@@ -56,9 +56,9 @@ namespace Ixvatro.Biml.CoreLowerer.TSqlEmitter
             if (TableEmissionMode != TableEmissionMode.CreateOnly)
             {
                 script.Append(ConstraintsEmitter.Defaults);
+                script.Append(ConstraintsEmitter.ForeignKeys);
             }
 
-            script.Append(ConstraintsEmitter.ForeignKeys);
             script.Append(ConstraintsEmitter.Indexes);
 
             return script.ToString();
