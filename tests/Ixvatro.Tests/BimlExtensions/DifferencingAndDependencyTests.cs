@@ -45,6 +45,33 @@ namespace Ixvatro.Tests.BimlExtensions
         }
 
         [Fact]
+        public void DroppingTwoMiddleColumnsNamesBothAndAltersNone()
+        {
+            var oldTable = new AstTableNode(null) { Name = "Customer" };
+            var newTable = new AstTableNode(null) { Name = "Customer" };
+            foreach (var name in new[] { "Id", "Phone", "Fax", "Name" })
+            {
+                oldTable.Columns.Add(new AstTableColumnNode(null) { Name = name, DataType = DbType.Int32 });
+            }
+
+            newTable.Columns.Add(new AstTableColumnNode(null) { Name = "Id", DataType = DbType.Int32 });
+            newTable.Columns.Add(new AstTableColumnNode(null) { Name = "Name", DataType = DbType.Int32 });
+
+            AlterTableDifference difference = oldTable.Compare(newTable);
+
+            Assert.Equal(new[] { "Phone", "Fax" }, difference.DropColumns.Select(item => item.Name));
+            Assert.Empty(difference.AlterColumns);
+        }
+
+        [Fact]
+        public void TopologicalSortByASingleRelationStopsAtARootsNullRelation()
+        {
+            var sorted = DependencyAnalysis.TopologicalSort(new[] { "OrderLine", "Order" }, item => item.EndsWith("Line") ? "Order" : null);
+
+            Assert.Equal(new[] { "Order", "OrderLine" }, sorted);
+        }
+
+        [Fact]
         public void TopologicalSortPutsEveryTableAfterTheTablesItsForeignKeysReference()
         {
             var customer = Table("Customer");

@@ -111,11 +111,11 @@ namespace Ixvatro.Tests.BimlExtensions
         }
 
         [Fact]
-        public void DatabaseScriptHasItsFileGroupsThenPartitionSchemesAndFunctions()
+        public void DatabaseScriptHasItsFileGroupsThenPartitionFunctionsAndSchemes()
         {
             var database = new AstDatabaseNode(null) { Name = "Sales" };
             var primary = new AstDatabaseFileGroupNode(null) { Name = "PRIMARY" };
-            primary.Files.Add(new AstDatabaseFileNode(null) { Name = "Sales_Data", FilePath = "/data/sales.mdf" });
+            primary.Files.Add(new AstDatabaseFileNode(null) { Name = "Sales_Data", FilePath = "/data/sales.mdf", Size = "50MB", MaximumSize = "UNLIMITED", FileGrowth = "10%" });
             database.FileGroups.Add(primary);
             var function = new AstPartitionFunctionNode(null) { Name = "pfYear", DataType = DbType.Int32, BoundarySide = BoundarySide.Right };
             function.BoundaryValues.Add(new AstPartitionFunctionBoundaryValueNode(null) { Value = "2020" });
@@ -127,7 +127,7 @@ namespace Ixvatro.Tests.BimlExtensions
 
             string script = DatabaseToPackageLowerer.EmitDatabaseScript(database).Replace("\r\n", "\n");
 
-            Assert.StartsWith("CREATE DATABASE Sales\nON PRIMARY\n( NAME='Sales_Data'\n,FILENAME='/data/sales.mdf'\n )\n", script);
+            Assert.StartsWith("CREATE DATABASE Sales\nON PRIMARY\n( NAME='Sales_Data'\n,FILENAME='/data/sales.mdf'\n,SIZE=50MB\n,MAXSIZE=UNLIMITED\n,FILEGROWTH=10%\n )\n", script);
             Assert.Contains("CREATE PARTITION SCHEME psYear AS PARTITION pfYear ALL TO ([PRIMARY])", script);
             Assert.Contains("CREATE PARTITION FUNCTION pfYear(int) AS RANGE RIGHT FOR VALUES (2020,2021)", script);
         }

@@ -93,8 +93,8 @@ namespace Ixvatro.Biml.CoreLowerer.Capabilities{
             return script.ToString();
         }
         /// <summary>
-        /// Each property is optional and written only when non-empty; values are emitted as quoted
-        /// string literals.
+        /// Each property is optional and written only when non-empty; the name and path are
+        /// emitted as quoted string literals, the sizes as written (50MB, UNLIMITED, 10%).
         /// </summary>
         private static string EmitFileGroupFile(AstDatabaseFileNode file) {
             var scriptBuilder = new StringBuilder();
@@ -107,13 +107,13 @@ namespace Ixvatro.Biml.CoreLowerer.Capabilities{
                 scriptBuilder.AppendLine(string.Format(CultureInfo.InvariantCulture, ",FILENAME='{0}'", file.FilePath));
             }
             if (!String.IsNullOrEmpty(file.Size)) {
-                scriptBuilder.AppendLine(string.Format(CultureInfo.InvariantCulture, ",SIZE='{0}'", file.Size));
+                scriptBuilder.AppendLine(string.Format(CultureInfo.InvariantCulture, ",SIZE={0}", file.Size));
             }
             if (!String.IsNullOrEmpty(file.MaximumSize)) {
-                scriptBuilder.AppendLine(string.Format(CultureInfo.InvariantCulture, ",MAXSIZE='{0}'", file.MaximumSize));
+                scriptBuilder.AppendLine(string.Format(CultureInfo.InvariantCulture, ",MAXSIZE={0}", file.MaximumSize));
             }
             if (!String.IsNullOrEmpty(file.FileGrowth)) {
-                scriptBuilder.AppendLine(string.Format(CultureInfo.InvariantCulture, ",FILEGROWTH='{0}'", file.FileGrowth));
+                scriptBuilder.AppendLine(string.Format(CultureInfo.InvariantCulture, ",FILEGROWTH={0}", file.FileGrowth));
             }
             scriptBuilder.AppendLine(" )");
             return scriptBuilder.ToString();

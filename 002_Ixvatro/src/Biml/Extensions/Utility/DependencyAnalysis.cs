@@ -47,8 +47,8 @@ namespace Ixvatro.Biml.Extensions.Utility
                                                     HashSet<T> visitedList,
                                                     Func<T, T> relationPropertyFunc)
         {
-            // Has the node been visited before?
-            if (!visitedList.Contains(node))
+            // Has the node been visited before? A root's null relation is no node to visit.
+            if (node != null && !visitedList.Contains(node))
             {
                 // If not, mark as visited and recursively process the node referenced from its relation to guarantee all it refers to will be after it in the list.
                 visitedList.Add(node);

@@ -32,11 +32,11 @@ namespace Ixvatro.Biml.Extensions.Database.Differencing
                     currentCount--;
                 }
 
-                // Drops old columns while they do not match. currentIdx does not advance in this
-                // loop, so the same old column is added each time.
+                // Drops old columns while they do not match, moving on to the next old column
+                // each time, so the new column is compared with the old one of its name.
                 while (currentCount < 0 && (currentIdx >= oldTable.Columns.Count || oldTable.Columns[currentIdx].Name != column.Name))
                 {
-                    alterTableDifference.DropColumns.Add(oldTable.Columns[currentIdx]);
+                    alterTableDifference.DropColumns.Add(oldTable.Columns[currentIdx++]);
                     currentCount++;
                 }
 
@@ -52,11 +52,10 @@ namespace Ixvatro.Biml.Extensions.Database.Differencing
                 currentIdx++;
             }
 
-            // Any old columns left after the new list ends are recorded as dropped. currentIdx
-            // does not advance here either.
+            // Any old columns left after the new list ends are recorded as dropped.
             while (currentCount < 0)
             {
-                alterTableDifference.DropColumns.Add(oldTable.Columns[currentIdx]);
+                alterTableDifference.DropColumns.Add(oldTable.Columns[currentIdx++]);
                 currentCount++;
             }
         }
