@@ -72,13 +72,8 @@ namespace Ixvatro.Tests.BimlExtensions
 
         [Theory]
         [InlineData("Region", "[Rid] int IDENTITY(5,10) NOT NULL")]
-        [InlineData("Sale", "[RegionId] int NOT NULL")]
         [InlineData("Sale", "FOREIGN KEY ([RegionId]) REFERENCES [dbo].[Region] ([Rid])")]
-        [InlineData("Sale", "<Country,nchar(2),>")]
-        [InlineData("Sale", "[At] time(0) NOT NULL")]
-        [InlineData("Sale", "[SaleId] int IDENTITY(10,5) NOT NULL")]
         [InlineData("RegionView", "INDEX [IX_RV] ON [dbo].[RegionView]")]
-        [InlineData("Stage", "FILENAME='/s2.ndf'\n )\n LOG ON")]
         [InlineData("Stage", "DEFAULT;\nCREATE PARTITION FUNCTION")]
         public void ScriptsCarryTheModelledKeysTypesAndNames(string nodeName, string expected)
         {

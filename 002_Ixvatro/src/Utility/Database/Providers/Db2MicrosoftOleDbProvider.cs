@@ -874,7 +874,7 @@ namespace Ixvatro.Utility.Database.Providers
                     case OleDbType.LongVarChar:
                         ssisDataType = SsisDataType.AnsiStringLong;
                         break;
-                    // Bounded wide-character types map to String, while the long wide-character
+                    // Bounded wide-character types map to WString, while the long wide-character
                     // type maps to Text.
                     case OleDbType.VarWChar:
                         ssisDataType = SsisDataType.WString;
