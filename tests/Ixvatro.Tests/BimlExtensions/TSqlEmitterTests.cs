@@ -63,22 +63,26 @@ namespace Ixvatro.Tests.BimlExtensions
         }
 
         [Fact]
-        public void CreationScriptLeavesOutDefaultsAndSql2005GetsNoCompressionOrFilter()
+        public void CreationScriptLeavesOutDefaultsAndForeignKeysAndSql2005GetsNoCompressionOrFilter()
         {
             string script = TableToPackageLowerer.EmitTableCreationScript(Orders(), SqlServerVersion.Sql2005);
 
             Assert.DoesNotContain("DEFAULT", script);
+            Assert.DoesNotContain("FOREIGN KEY", script);
             Assert.DoesNotContain("DATA_COMPRESSION", script);
             Assert.DoesNotContain("WHERE", script);
             Assert.Contains("CONSTRAINT [PK_Orders] PRIMARY KEY", script);
         }
 
         [Fact]
-        public void StaticSourceRowsBecomeInsertsBetweenIdentityInsertSwitches()
+        public void OnlyStaticSourceRowsThatGiveTheIdentityGoBetweenIdentityInsertSwitches()
         {
             var table = Orders();
             var source = new AstTableStaticSourceNode(null) { Name = "Seed" };
             var row = new AstTableStaticSourceRowNode(null);
+            row.ColumnValues.Add(new AstTableStaticSourceColumnValueNode(null) { Column = table.Columns[1], Value = "'New'" });
+            source.Rows.Add(row);
+            row = new AstTableStaticSourceRowNode(null);
             row.ColumnValues.Add(new AstTableStaticSourceColumnValueNode(null) { Column = table.Columns[0], Value = "1" });
             row.ColumnValues.Add(new AstTableStaticSourceColumnValueNode(null) { Column = table.Columns[1], Value = "'Open'" });
             source.Rows.Add(row);
@@ -86,6 +90,7 @@ namespace Ixvatro.Tests.BimlExtensions
             string script = TableToPackageLowerer.GetStaticSourceInsertStatements(table.SchemaQualifiedName, true, source);
 
             Assert.Equal(
+                "INSERT INTO [dbo].[Orders] ([Status]) VALUES ('New')\r\n" +
                 "\r\nSET IDENTITY_INSERT [dbo].[Orders] ON\r\n" +
                 "INSERT INTO [dbo].[Orders] ([OrderId],[Status]) VALUES (1,'Open')\r\n" +
                 "\r\nSET IDENTITY_INSERT [dbo].[Orders] OFF\r\n",
@@ -106,11 +111,11 @@ namespace Ixvatro.Tests.BimlExtensions
         }
 
         [Fact]
-        public void DatabaseScriptHasItsFileGroupsThenPartitionSchemesAndFunctions()
+        public void DatabaseScriptHasItsFileGroupsThenPartitionFunctionsAndSchemes()
         {
             var database = new AstDatabaseNode(null) { Name = "Sales" };
             var primary = new AstDatabaseFileGroupNode(null) { Name = "PRIMARY" };
-            primary.Files.Add(new AstDatabaseFileNode(null) { Name = "Sales_Data", FilePath = "/data/sales.mdf" });
+            primary.Files.Add(new AstDatabaseFileNode(null) { Name = "Sales_Data", FilePath = "/data/sales.mdf", Size = "50MB", MaximumSize = "UNLIMITED", FileGrowth = "10%" });
             database.FileGroups.Add(primary);
             var function = new AstPartitionFunctionNode(null) { Name = "pfYear", DataType = DbType.Int32, BoundarySide = BoundarySide.Right };
             function.BoundaryValues.Add(new AstPartitionFunctionBoundaryValueNode(null) { Value = "2020" });
@@ -122,7 +127,7 @@ namespace Ixvatro.Tests.BimlExtensions
 
             string script = DatabaseToPackageLowerer.EmitDatabaseScript(database).Replace("\r\n", "\n");
 
-            Assert.StartsWith("CREATE DATABASE Sales\nON PRIMARY\n( NAME='Sales_Data'\n,FILENAME='/data/sales.mdf'\n )\n", script);
+            Assert.StartsWith("CREATE DATABASE Sales\nON PRIMARY\n( NAME='Sales_Data'\n,FILENAME='/data/sales.mdf'\n,SIZE=50MB\n,MAXSIZE=UNLIMITED\n,FILEGROWTH=10%\n )\n", script);
             Assert.Contains("CREATE PARTITION SCHEME psYear AS PARTITION pfYear ALL TO ([PRIMARY])", script);
             Assert.Contains("CREATE PARTITION FUNCTION pfYear(int) AS RANGE RIGHT FOR VALUES (2020,2021)", script);
         }

@@ -28,6 +28,13 @@ namespace Ixvatro.Biml.CoreLowerer.Capabilities{
         /// functions and the schemes that use them.
         /// </summary>
         public static string EmitDatabaseScript(AstDatabaseNode databaseNode, SqlServerVersion sqlServerVersion) {
+            return EmitDatabaseCreationScript(databaseNode, sqlServerVersion) + EmitDatabasePartitionScript(databaseNode, sqlServerVersion);
+        }
+        /// <summary>
+        /// Emits the CREATE DATABASE statement with its filegroup and file clauses, which run on a
+        /// connection to the server.
+        /// </summary>
+        public static string EmitDatabaseCreationScript(AstDatabaseNode databaseNode, SqlServerVersion sqlServerVersion) {
             DatabaseTSqlEmitter emitter = new DatabaseTSqlEmitter(databaseNode.Name, sqlServerVersion);
 
             StringBuilder script = new StringBuilder(emitter.Emit());
@@ -64,6 +71,14 @@ namespace Ixvatro.Biml.CoreLowerer.Capabilities{
                 }
             }
 
+            return script.ToString();
+        }
+        /// <summary>
+        /// Emits the partition functions and the schemes that use them, which are made in the
+        /// database the connection is in, so they run on a connection to the database itself.
+        /// </summary>
+        public static string EmitDatabasePartitionScript(AstDatabaseNode databaseNode, SqlServerVersion sqlServerVersion) {
+            var script = new StringBuilder();
             if (databaseNode.PartitionFunctions.Count > 0) {
                 foreach (AstPartitionFunctionNode partitionFunction in databaseNode.PartitionFunctions) {
                     script.Append(EmitPartitionFunctionScript(partitionFunction, sqlServerVersion));
@@ -78,8 +93,8 @@ namespace Ixvatro.Biml.CoreLowerer.Capabilities{
             return script.ToString();
         }
         /// <summary>
-        /// Each property is optional and written only when non-empty; values are emitted as quoted
-        /// string literals.
+        /// Each property is optional and written only when non-empty; the name and path are
+        /// emitted as quoted string literals, the sizes as written (50MB, UNLIMITED, 10%).
         /// </summary>
         private static string EmitFileGroupFile(AstDatabaseFileNode file) {
             var scriptBuilder = new StringBuilder();
@@ -92,13 +107,13 @@ namespace Ixvatro.Biml.CoreLowerer.Capabilities{
                 scriptBuilder.AppendLine(string.Format(CultureInfo.InvariantCulture, ",FILENAME='{0}'", file.FilePath));
             }
             if (!String.IsNullOrEmpty(file.Size)) {
-                scriptBuilder.AppendLine(string.Format(CultureInfo.InvariantCulture, ",SIZE='{0}'", file.Size));
+                scriptBuilder.AppendLine(string.Format(CultureInfo.InvariantCulture, ",SIZE={0}", file.Size));
             }
             if (!String.IsNullOrEmpty(file.MaximumSize)) {
-                scriptBuilder.AppendLine(string.Format(CultureInfo.InvariantCulture, ",MAXSIZE='{0}'", file.MaximumSize));
+                scriptBuilder.AppendLine(string.Format(CultureInfo.InvariantCulture, ",MAXSIZE={0}", file.MaximumSize));
             }
             if (!String.IsNullOrEmpty(file.FileGrowth)) {
-                scriptBuilder.AppendLine(string.Format(CultureInfo.InvariantCulture, ",FILEGROWTH='{0}'", file.FileGrowth));
+                scriptBuilder.AppendLine(string.Format(CultureInfo.InvariantCulture, ",FILEGROWTH={0}", file.FileGrowth));
             }
             scriptBuilder.AppendLine(" )");
             return scriptBuilder.ToString();
@@ -148,9 +163,10 @@ namespace Ixvatro.Biml.CoreLowerer.Capabilities{
             DbConnectionStringBuilder connectionStringBuilder = factory != null ? factory.CreateConnectionStringBuilder() : new DbConnectionStringBuilder();
             if (connectionNode is AstOleDbConnectionNode) {
                 // The SQL client builder rejects OLE DB keywords such as Provider, so OLE DB
-                // connections on a SQL client provider are parsed with the OLE DB builder instead.
+                // connections on a SQL client provider are parsed with the base builder instead,
+                // which reads the same keys (Mono does not implement the OLE DB builder).
                 if ((factory as SqlClientFactory) != null || (factory as System.Data.SqlClient.SqlClientFactory) != null) {
-                    connectionStringBuilder = new OleDbConnectionStringBuilder();
+                    connectionStringBuilder = new DbConnectionStringBuilder();
                 }
             }
 
