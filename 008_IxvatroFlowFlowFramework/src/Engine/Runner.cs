@@ -55,12 +55,31 @@ namespace Ixvatro.Flow.FlowFramework.Engine
                 }
             }
 
-            // A relative workflow path is resolved against the current directory.
-            var phaseWorkflowLoader = new PhaseWorkflowLoader(Path.GetFullPath(WorkflowPath), runnableContext);
-            // A null, empty or whitespace name falls back to the loader's default workflow.
-            var workflowName = WorkflowName.IsNullOrWhiteSpace() ? phaseWorkflowLoader.DefaultWorkflowName : WorkflowName;
-            
-            var phaseWorkflow = phaseWorkflowLoader.PhaseWorkflowsByName[workflowName];
+            // A relative workflow path is resolved against the current directory. A missing workflow
+            // file is reported like a missing source, and nothing runs.
+            var workflowPath = Path.GetFullPath(WorkflowPath);
+            if (!File.Exists(workflowPath))
+            {
+                runnableContext.ValidationReporter.Report(Severity.Error, Resources.FileNotFound, workflowPath);
+                return null;
+            }
+
+            // A null, empty or whitespace name falls back to the loader's default workflow; the
+            // loader reports a file that names none. Only the named workflow is built.
+            var workflowName = WorkflowName.IsNullOrWhiteSpace() ? null : WorkflowName;
+            var phaseWorkflowLoader = new PhaseWorkflowLoader(workflowPath, workflowName, runnableContext);
+            workflowName = workflowName ?? phaseWorkflowLoader.DefaultWorkflowName;
+
+            PhaseWorkflow phaseWorkflow;
+            if (workflowName == null || !phaseWorkflowLoader.PhaseWorkflowsByName.TryGetValue(workflowName, out phaseWorkflow))
+            {
+                if (workflowName != null)
+                {
+                    runnableContext.ValidationReporter.Report(Severity.Error, Resources.ErrorWorkflowNameNotFound, workflowName, workflowPath);
+                }
+
+                return null;
+            }
 
             var baseIr = phaseWorkflow.ExecutePhaseWorkflowGraph(xmlIr);
 

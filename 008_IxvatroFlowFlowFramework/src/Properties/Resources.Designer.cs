@@ -215,7 +215,7 @@ namespace Ixvatro.Flow.FlowFramework.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Attempting to lookup the phase {0} : {1}, but a situation was discovered where the friendly name was not found..
+        ///   Looks up a localized string similar to Attempting to lookup the phase {0}, but a situation was discovered where the friendly name was not found..
         /// </summary>
         internal static string ErrorSpecifiedPhaseNameNotFound {
             get {
@@ -238,6 +238,15 @@ namespace Ixvatro.Flow.FlowFramework.Properties {
         internal static string ErrorWorkflowCycleDetected {
             get {
                 return ResourceManager.GetString("ErrorWorkflowCycleDetected", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The workflow {0} is not defined in {1}..
+        /// </summary>
+        internal static string ErrorWorkflowNameNotFound {
+            get {
+                return ResourceManager.GetString("ErrorWorkflowNameNotFound", resourceCulture);
             }
         }
         
