@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Reflection;
+using Ixvatro.Flow.FlowFramework;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Kernel;
 using Ixvatro.Flow.FlowFramework.Utility;
@@ -18,7 +21,25 @@ namespace Ixvatro.BimlCompiler
     {
         private const string Usage =
             "Usage: IxvatroBimlCompiler [-o outputFolder] [-w workflowFile] [-n workflowName] [-x schemaFile]\n" +
-            "                           [-s Setting=Value]... [-i includeFile]... [-t templateFile]... sourceFile...";
+            "                           [-s Setting=Value]... [-i includeFile]... [-t templateFile]... sourceFile...\n" +
+            "SsisVersion is Ssis2012 unless a -s SsisVersion=Value gives another.";
+
+        // The settings the phases read in a given type (010 SsisTranslatorPhase, 008 BasicPhase,
+        // FrameworkTransformerPhase and BimlScriptPrecompiledAssemblyPackageGeneratorPhase).
+        private static readonly Dictionary<string, Type> SettingTypes = new Dictionary<string, Type>
+        {
+            { "SsisVersion", typeof(SsisVersion) },
+            { "SsisDeploymentModel", typeof(SsisDeploymentModel) },
+            { "SsisEncryptionPassword", typeof(string) },
+            { "SsisExternalColumnsQueryTimeout", typeof(int) },
+            { "CleanOutputFolder", typeof(bool) },
+            { "BuildOnly", typeof(string[]) },
+            { "DisabledCompilerPhases", typeof(string) },
+            { "TransformationScriptSettings", typeof(string) },
+            { "TransformationScriptResourceAssembly", typeof(string) },
+            { "TransformationScriptBundle", typeof(string) },
+            { "TargetBimlScriptPrecompiledAssemblyPackagePath", typeof(string) },
+        };
 
         public static int Main(string[] args)
         {
@@ -51,7 +72,7 @@ namespace Ixvatro.BimlCompiler
                             return 2;
                         }
 
-                        settings[value.Substring(0, separator)] = ParseSettingValue(value.Substring(separator + 1));
+                        settings[value.Substring(0, separator)] = value.Substring(separator + 1);
                         i++;
                         break;
                     default: sources.Add(args[i]); break;
@@ -64,26 +85,36 @@ namespace Ixvatro.BimlCompiler
                 return 2;
             }
 
-            Directory.CreateDirectory(outputFolder);
-            settings["TargetPath"] = Path.GetFullPath(outputFolder);
-
-            // The SSIS emitter reads its version and deployment model as the Biml language's enums
-            // (e.g. -s SsisVersion=Ssis2012 -s SsisDeploymentModel=Project).
-            foreach (Type enumType in new[] { typeof(SsisVersion), typeof(SsisDeploymentModel) })
-            {
-                if (settings.ContainsKey(enumType.Name))
-                {
-                    settings[enumType.Name] = Enum.Parse(enumType, settings[enumType.Name].ToString(), true);
-                }
-            }
-
             var validationReporter = new ValidationReporter();
-            try
+            foreach (string name in new List<string>(settings.Keys))
             {
-                new Runner(xsdPath, workflowPath, workflowName).Run(new RunnableContext(validationReporter), sources, includes, templates, settings);
+                settings[name] = ParseSettingValue(name, (string)settings[name], validationReporter);
             }
-            catch (AlreadyReportedValidationException)
+
+            // The SSIS emitter requires a version from its host.
+            if (!settings.ContainsKey("SsisVersion"))
             {
+                settings["SsisVersion"] = SsisVersion.Ssis2012;
+            }
+
+            if (!validationReporter.HasErrors)
+            {
+                Directory.CreateDirectory(outputFolder);
+                settings["TargetPath"] = Path.GetFullPath(outputFolder);
+                try
+                {
+                    new Runner(xsdPath, workflowPath, workflowName).Run(new RunnableContext(validationReporter), sources, includes, templates, settings);
+                }
+                catch (AlreadyReportedValidationException)
+                {
+                }
+                catch (Exception exception)
+                {
+                    // Anything else a phase throws (the licence gate's UnlicensedFeatureAccessException
+                    // among them, or a phase constructor's exception inside a TargetInvocationException)
+                    // ends the run as an error with its message, after the items reported so far.
+                    validationReporter.Report(Severity.Error, ((exception as TargetInvocationException)?.InnerException ?? exception).Message);
+                }
             }
 
             new ConsoleTracer().TraceAll(validationReporter);
@@ -91,10 +122,37 @@ namespace Ixvatro.BimlCompiler
         }
 
         /// <summary>
-        /// "true"/"false" become booleans and whole numbers integers; any other text stays text.
+        /// A setting of SettingTypes becomes its type (BuildOnly a list split at commas and semicolons);
+        /// a value that cannot be is reported. Of any other setting "true"/"false" become booleans and
+        /// whole numbers integers; any other text stays text.
         /// </summary>
-        private static object ParseSettingValue(string text)
+        private static object ParseSettingValue(string name, string text, ValidationReporter validationReporter)
         {
+            Type type;
+            if (SettingTypes.TryGetValue(name, out type))
+            {
+                if (type == typeof(string[]))
+                {
+                    return text.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries);
+                }
+
+                try
+                {
+                    object typedValue = type.IsEnum ? Enum.Parse(type, text, true) : Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+                    if (!type.IsEnum || Enum.IsDefined(type, typedValue))
+                    {
+                        return typedValue;
+                    }
+                }
+                catch (Exception exception) when (exception is ArgumentException || exception is FormatException || exception is OverflowException)
+                {
+                }
+
+                validationReporter.Report(Severity.Error, type.IsEnum ? "Compiler setting {0} cannot be {1}; it takes one of {2}." : "Compiler setting {0} cannot be {1}; it is read as {2}.",
+                    name, text, type.IsEnum ? string.Join(", ", Enum.GetNames(type)) : type.Name);
+                return text;
+            }
+
             bool booleanValue;
             if (bool.TryParse(text, out booleanValue))
             {
