@@ -1,0 +1,94 @@
+using System;
+using System.IO;
+using System.Linq;
+using Ixvatro.BimlCompiler;
+using Xunit;
+
+namespace Ixvatro.Tests.Compiler
+{
+    /// <summary>
+    /// The command-line start as a user runs it: Program.Main over a Biml file in a temporary
+    /// folder, with the workflow and schema beside the program; its printed items and exit code.
+    /// </summary>
+    public class ProgramTests : IDisposable
+    {
+        private const string EmptyPackage =
+            "<Biml xmlns=\"http://schemas.ixvatro.com/biml.xsd\"><Packages><Package Name=\"Empty\" /></Packages></Biml>";
+
+        private const string BlobDownload =
+            "<Biml xmlns=\"http://schemas.ixvatro.com/biml.xsd\"><Packages><Package Name=\"Blob\"><Tasks>" +
+            "<AzureBlobDownloadTask Name=\"Download\" BlobContainer=\"c\" LocalDirectory=\"d\" /></Tasks></Package></Packages></Biml>";
+
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+
+        public ProgramTests()
+        {
+            Directory.CreateDirectory(_folder);
+            // The program's own workflow with one phase renamed, and without its default workflow name.
+            string workflow = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Workflows", "BimlCompiler.xml"));
+            File.WriteAllText(Path.Combine(_folder, "unknownphase.xml"), workflow.Replace("AdfEmitterPhase", "NoSuchPhase"));
+            File.WriteAllText(Path.Combine(_folder, "nodefault.xml"), workflow.Replace(" DefaultPhaseWorkflowName=\"Compile\"", string.Empty));
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_folder, true);
+        }
+
+        /// <summary>
+        /// Runs the start with the arguments ("{0}" is the temporary folder) over the Biml text and
+        /// returns the exit code and the printed lines.
+        /// </summary>
+        private Tuple<int, string[]> Run(string biml, string arguments)
+        {
+            string source = Path.Combine(_folder, "my.biml");
+            File.WriteAllText(source, biml);
+            var output = new StringWriter();
+            TextWriter console = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                string[] args = string.Format(arguments, _folder).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                int exitCode = Program.Main(args.Concat(new[] { "-o", Path.Combine(_folder, "out"), source }).ToArray());
+                return Tuple.Create(exitCode, output.ToString().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries));
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+        }
+
+        // Issue 18: no -s SsisVersion writes the package; a phase's exception (here the licence gate)
+        // is printed after the items reported before it; a workflow's unknown phase is reported by name.
+        [Theory]
+        [InlineData(EmptyPackage, "", 0, "1/1 Emitting Package Empty", "Message:ErrorGeneric : : Compilation finished.")]
+        [InlineData(BlobDownload, "", 1, "1/1 Emitting Package Blob", "Error:ErrorGeneric : : The feature AzureBlobDownload is not enabled by the current license. Use CustomTask syntax or acquire an upgraded license key.")]
+        [InlineData(EmptyPackage, "-w {0}/unknownphase.xml", 1, "Attempting to lookup the phase NoSuchPhase,", "Error:ErrorGeneric : : A constructor for NoSuchPhase with the specified parameters could not be found.")]
+        public void StartRunsWithoutSettingsAndPrintsWhatStoppedIt(string biml, string arguments, int exitCode, string earlierItem, string lastLine)
+        {
+            var result = Run(biml, arguments);
+
+            Assert.Equal(exitCode, result.Item1);
+            Assert.Contains(result.Item2, line => line.Contains(earlierItem));
+            Assert.Equal(lastLine, result.Item2.Last().TrimEnd());
+            Assert.Equal(exitCode == 0, File.Exists(Path.Combine(_folder, "out", "Empty.dtsx")));
+        }
+
+        // Issue 28: each setting in the type the phases read it as, a value not of it and an unknown
+        // member reported with the setting; an unknown, missing default or missing workflow reported.
+        [Theory]
+        [InlineData("-s SsisEncryptionPassword=1234 -s CleanOutputFolder=true -s SsisDeploymentModel=project", 0, "Message:ErrorGeneric : : Compilation finished.")]
+        [InlineData("-s CleanOutputFolder=yes", 1, "Error:ErrorGeneric : : Compiler setting CleanOutputFolder cannot be yes; it is read as Boolean.")]
+        [InlineData("-s SsisVersion=Ssis2099", 1, "Error:ErrorGeneric : : Compiler setting SsisVersion cannot be Ssis2099; it takes one of Ssis2005, SQL2005,")]
+        [InlineData("-n NoSuchWorkflow", 1, "Error:ErrorGeneric : : The workflow NoSuchWorkflow is not defined in ")]
+        [InlineData("-w {0}/nodefault.xml", 1, "Error:ErrorGeneric : : Invalid except step default name was discovered.")]
+        [InlineData("-w {0}/missing.xml", 1, "Error:ErrorGeneric : : Could not find the specified file: {0}/missing.xml.")]
+        public void SettingsAndWorkflowNamesAUserGetsWrongAreReported(string arguments, int exitCode, string lastLine)
+        {
+            var result = Run(EmptyPackage, arguments);
+
+            Assert.Equal(exitCode, result.Item1);
+            Assert.StartsWith(string.Format(lastLine, _folder), result.Item2.Last());
+        }
+    }
+}
