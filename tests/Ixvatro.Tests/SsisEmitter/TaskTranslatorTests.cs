@@ -72,5 +72,50 @@ namespace Ixvatro.Tests.SsisEmitter
             Assert.Contains("GetProcessingRange", values("TaskOperation"));
             Assert.Contains("Navigator", values("EnumerationType"));
         }
+
+        private const string ExecuteSqlDocument = @"<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd"">
+  <Connections>
+    <OleDbConnection Name=""Ole"" ConnectionString=""Provider=SQLNCLI11;Server=localhost;Database=Sales;Integrated Security=SSPI;"" />
+    <FileConnection Name=""Script"" FilePath=""C:\sql\load.sql"" />
+  </Connections>
+  <Packages>
+    <Package Name=""Sql"" ConstraintMode=""Parallel"">
+      <Connections><Connection ConnectionName=""Ole"" /><Connection ConnectionName=""Script"" /></Connections>
+      <Variables>
+        <Variable Name=""Id"" DataType=""Int32"">1</Variable>
+        <Variable Name=""Result"" DataType=""String"" />
+        <Variable Name=""Query"" DataType=""String"">SELECT 1</Variable>
+      </Variables>
+      <Tasks>
+        <ExecuteSQL Name=""Bound"" ConnectionName=""Ole"">
+          <DirectInput>EXEC dbo.Load ?, ? OUTPUT</DirectInput>
+          <Parameters>
+            <Parameter Name=""0"" VariableName=""User.Id"" DataType=""Int32"" />
+            <Parameter Name=""1"" VariableName=""User.Result"" Direction=""Output"" DataType=""String"" Length=""50"" />
+          </Parameters>
+        </ExecuteSQL>
+        <ExecuteSQL Name=""FromVariable"" ConnectionName=""Ole""><VariableInput VariableName=""Sql.Query"" /></ExecuteSQL>
+        <ExecuteSQL Name=""FromFile"" ConnectionName=""Ole""><FileInput FileConnectionName=""Script"" /></ExecuteSQL>
+      </Tasks>
+    </Package>
+  </Packages>
+</Biml>";
+
+        [Theory]
+        [InlineData(SsisVersion.Ssis2012)]
+        [InlineData(SsisVersion.Ssis2008)]
+        public void WritesTheExecuteSqlParameterBindingsAndStatementSource(SsisVersion version)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            SsisEmission.Emit(ExecuteSqlDocument, version, folder, new ValidationReporter());
+
+            XNamespace sqlTask = "www.microsoft.com/sqlserver/dts/tasks/sqltask";
+            XElement[] tasks = XDocument.Load(Directory.GetFiles(folder, "*.dtsx", SearchOption.AllDirectories).Single()).Descendants(sqlTask + "SqlTaskData").ToArray();
+            Assert.Equal(new[] { "0|User::Id|Input|3|-1", "1|User::Result|Output|130|50" }, tasks[0].Elements(sqlTask + "ParameterBinding").Select(b =>
+                string.Join("|", new[] { "ParameterName", "DtsVariableName", "ParameterDirection", "DataType", "ParameterSize" }.Select(name => (string)b.Attribute(sqlTask + name)))));
+            Assert.Equal(new[] { "User::Query", "Variable" }, new[] { (string)tasks[1].Attribute(sqlTask + "SqlStatementSource"), (string)tasks[1].Attribute(sqlTask + "SqlStmtSourceType") });
+            Assert.Equal("FileConnection", (string)tasks[2].Attribute(sqlTask + "SqlStmtSourceType"));
+            Assert.True(Guid.TryParse((string)tasks[2].Attribute(sqlTask + "SqlStatementSource"), out _));
+        }
     }
 }
