@@ -47,6 +47,22 @@ namespace Ixvatro.Tests.Validator
             Assert.Contains(expected, item.Message);
         }
 
+        /// <summary>
+        /// The query's placeholders are counted one by one: two parameters match it, a third is
+        /// reported.
+        /// </summary>
+        [Theory]
+        [InlineData(2, null)]
+        [InlineData(3, "The Execute SQL task query has 2 parameters but the Execute SQL task has 3 parameters.")]
+        public void CountsEachPlaceholderOfTheExecuteSqlQuery(int parameterCount, string expected)
+        {
+            string parameters = string.Concat(Enumerable.Range(0, parameterCount).Select(i => string.Format(@"<Parameter Name=""{0}"" VariableName=""User.V"" />", i)));
+            string task = @"<ExecuteSQL Name=""Insert"" ConnectionName=""Src""><DirectInput>INSERT INTO dbo.A (Id, B) VALUES (?, ?)</DirectInput><Parameters>" + parameters + "</Parameters></ExecuteSQL>";
+
+            string[] messages = Validate(Head + string.Format(Package, task) + "</Biml>").ValidationItems.Where(i => i.Severity != Severity.Info).Select(i => i.Message).ToArray();
+            Assert.Equal(expected == null ? new string[0] : new[] { expected }, messages);
+        }
+
         private static ValidationReporter Validate(string biml)
         {
             var rootNode = new AstRootNode(null);
