@@ -10,6 +10,7 @@ using System.Text.RegularExpressions;
 using System.Xml;
 using System.Xml.Linq;
 using System.Xml.Xsl;
+using Antlr.Runtime.Tree;
 using Ixvatro.Biml.SsisEmitter.IR;
 using Ixvatro.Biml.SsisEmitter.Model.ControlFlow;
 using Ixvatro.Biml.SsisEmitter.Model.Dataflow;
@@ -23,6 +24,7 @@ using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Project;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Languages.Biml.Transformation;
+using Ixvatro.Languages.ANTLR;
 using Ixvatro.Languages.SsisGrammar;
 using Ixvatro.Stubs.SourceMetadata;
 using Ixvatro.Utility.Database.Specification;
@@ -379,19 +381,70 @@ namespace Ixvatro.Biml.SsisEmitter
 
         /// <summary>
         /// Evaluates a variable's expression against the variables and parameters of its package and
-        /// returns the value.
+        /// returns the value. An expression that reads a System variable is evaluated by SSIS when
+        /// the package runs; until then the variable holds its type's default.
         /// </summary>
         public static object EvaluateVariableExpression(AstVariableNode variableNode, Context context)
         {
-            return new Expression(variableNode.Value).Evaluate(CreateEvaluationContext(variableNode, context)).Value;
+            var expression = new Expression(variableNode.Value);
+            EvaluationContext evaluationContext = CreateEvaluationContext(variableNode, context);
+            return ReadsSystemVariable(expression, evaluationContext, new HashSet<string>())
+                ? DataTypeConversion.CalculateDefaultValue(variableNode.DataType)
+                : expression.Evaluate(evaluationContext).Value;
         }
 
         /// <summary>
         /// Evaluates a property expression against the variables and parameters in scope of its task.
+        /// Gives no result for an expression that reads a System variable, which SSIS evaluates when
+        /// the package runs. An expression that does not parse or evaluate is reported at its node.
         /// </summary>
-        public static EvaluationResult EvaluatePropertyExpression(AstPropertyExpressionNode propertyExpressionNode, AstTaskNode taskNode, Context context)
+        public static EvaluationResult? EvaluatePropertyExpression(AstPropertyExpressionNode propertyExpressionNode, AstTaskNode taskNode, Context context)
         {
-            return new Expression(propertyExpressionNode.Expression).Evaluate(CreateEvaluationContext((Languages.Biml.AstNode)taskNode ?? propertyExpressionNode, context));
+            try
+            {
+                var expression = new Expression(propertyExpressionNode.Expression);
+                EvaluationContext evaluationContext = CreateEvaluationContext((Languages.Biml.AstNode)taskNode ?? propertyExpressionNode, context);
+                return ReadsSystemVariable(expression, evaluationContext, new HashSet<string>()) ? null : expression.Evaluate(evaluationContext);
+            }
+            catch (ExpressionSyntaxException e)
+            {
+                context.RunnableContext.ValidationReporter.Report(propertyExpressionNode, "Expression", Severity.Error, ValidationCode.BimlCompiler, GetExpressionErrorMessage(e), "Correct the expression.");
+                throw new AlreadyReportedValidationException(e);
+            }
+        }
+
+        /// <summary>
+        /// The exception's message followed by the lexer and parser errors that an
+        /// ExpressionSyntaxException carries in Data, e.g. "line 1:4 no viable alternative at
+        /// input '&lt;EOF&gt;'".
+        /// </summary>
+        public static string GetExpressionErrorMessage(Exception exception)
+        {
+            string[] errors = exception.Data.Keys.Cast<object>().Select(key => key.ToString()).ToArray();
+            return errors.Length == 0 ? exception.Message : exception.Message + ": " + string.Join("; ", errors);
+        }
+
+        /// <summary>
+        /// Whether the expression reads a System variable the package does not declare, itself or
+        /// through the expressions of the variables it reads: such a variable has a value only
+        /// when the package runs.
+        /// </summary>
+        private static bool ReadsSystemVariable(Expression expression, EvaluationContext evaluationContext, ISet<string> visited)
+        {
+            foreach (ITree node in ANTLRTreeNavigator.Search(expression.Parse()).Where(item => item.Type == SsisGrammarParser.SSIS_VARIABLE))
+            {
+                // Named as the evaluator names it: "User::Count", "System::PackageName".
+                string name = (node.GetChild(0).Type == SsisGrammarLexer.USER ? "User" : node.GetChild(0).Text) + "::" + node.GetChild(1).Text;
+                SsisVariable variable;
+                if (evaluationContext.Variables.TryGetValue(name, out variable)
+                    ? variable.Expression != null && visited.Add(name) && ReadsSystemVariable(variable.Expression, evaluationContext, visited)
+                    : name.StartsWith("System::", StringComparison.OrdinalIgnoreCase))
+                {
+                    return true;
+                }
+            }
+
+            return false;
         }
 
         private static EvaluationContext CreateEvaluationContext(Languages.Biml.AstNode node, Context context)
@@ -413,7 +466,7 @@ namespace Ixvatro.Biml.SsisEmitter
         /// </summary>
         public static void HandleEmitterException(Context context, Languages.Biml.AstNode node, Exception exception, int lineNumber, int linePosition)
         {
-            string message = string.Format(CultureInfo.InvariantCulture, "An error occurred while emitting SSIS: {0}", exception.Message);
+            string message = string.Format(CultureInfo.InvariantCulture, "An error occurred while emitting SSIS: {0}", exception is ExpressionSyntaxException ? GetExpressionErrorMessage(exception) : exception.Message);
             const string recommendation = "Review the item and its property values.";
             if (node != null)
             {

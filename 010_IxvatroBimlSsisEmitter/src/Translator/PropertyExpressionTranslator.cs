@@ -30,12 +30,13 @@ namespace Ixvatro.Biml.SsisEmitter.Translator
             string propertyName = astPropertyExpressionNode.Property != null ? astPropertyExpressionNode.Property.Name : astPropertyExpressionNode.ExternalProperty;
 
             // The expression is evaluated only to learn its result type; the emitted value is the
-            // raw expression text, not this result.
-            Languages.SsisGrammar.EvaluationResult evalResult = Utility.EvaluatePropertyExpression(astPropertyExpressionNode, astTaskNode, context);
+            // raw expression text, not this result. An expression SSIS evaluates only at run time
+            // gives no result.
+            Languages.SsisGrammar.EvaluationResult? evalResult = Utility.EvaluatePropertyExpression(astPropertyExpressionNode, astTaskNode, context);
 
             // The type check runs only for bound properties. A mismatch is only a warning, and the
             // expression is still emitted unchanged.
-            if (astPropertyExpressionNode.Property != null && astPropertyExpressionNode.Property.DataType != Utility.ConvertToTypeCode(evalResult.SsisDataType))
+            if (evalResult.HasValue && astPropertyExpressionNode.Property != null && astPropertyExpressionNode.Property.DataType != Utility.ConvertToTypeCode(evalResult.Value.SsisDataType))
             {
                 context.RunnableContext.ValidationReporter.Report(astPropertyExpressionNode, Severity.Warning, "The assigned expression for property {0} of task {1} does not evaluate to the proper data type ({2}). Please review the expression.",
                     astPropertyExpressionNode.Property.Name, astPropertyExpressionNode.FirstParent<AstTaskNode>().Name, astPropertyExpressionNode.Property.DataType);

@@ -76,6 +76,11 @@ namespace Ixvatro.Tests.SsisEmitter
         /// </summary>
         private static ValidationReporter Emit(string column, SsisVersion version, string targetPath, ValidationReporter reporter = null)
         {
+            return EmitDocument(Document.Replace("COLUMN", column), version, targetPath, reporter);
+        }
+
+        private static ValidationReporter EmitDocument(string biml, SsisVersion version, string targetPath, ValidationReporter reporter)
+        {
             SourceColumnCatalog.AddTable("dbo.Customer", new[]
             {
                 new SourceColumn { Name = "Id", DbType = DbType.Int32 },
@@ -84,7 +89,7 @@ namespace Ixvatro.Tests.SsisEmitter
             SourceColumnCatalog.AddTable("dbo.Target", new[] { new SourceColumn { Name = "Id", DbType = DbType.Int32 } });
 
             reporter = reporter ?? new ValidationReporter();
-            SsisEmission.Emit(Document.Replace("COLUMN", column), version, targetPath, reporter);
+            SsisEmission.Emit(biml, version, targetPath, reporter);
             return reporter;
         }
 
@@ -127,6 +132,61 @@ namespace Ixvatro.Tests.SsisEmitter
 
             Assert.Contains(reporter.ValidationItems, item => item.Severity == Severity.Error && item.Message.Contains("'Missing'"));
             Assert.Empty(Directory.GetFiles(folder, "*", SearchOption.AllDirectories));
+        }
+
+        private const string ExpressionDocument = @"<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd"">
+  <Connections>
+    <OleDbConnection Name=""Src"" ConnectionString=""Provider=SQLNCLI11;Server=localhost;Database=Sales;Integrated Security=SSPI;"" />
+  </Connections>
+  <Packages>
+    <Package Name=""Expr"" ConstraintMode=""Parallel"">
+      <Connections><Connection ConnectionName=""Src"" /></Connections>
+      <Variables><Variable Name=""Label"" DataType=""String"" EvaluateAsExpression=""true"">""Package "" + @[System::PackageName]</Variable></Variables>
+      <Tasks>
+        <ExecuteSQL Name=""Run"" ConnectionName=""Src"">
+          <DirectInput>SELECT 1</DirectInput>
+          <Expressions><Expression ExternalProperty=""SqlStatementSource"">""SELECT '"" + @[User::Label] + ""'""</Expression></Expressions>
+        </ExecuteSQL>
+        <Dataflow Name=""Flow"">
+          <Transformations>
+            <OleDbSource Name=""Read"" ConnectionName=""Src""><DirectInput>SELECT Id FROM dbo.Customer</DirectInput></OleDbSource>
+            <DerivedColumns Name=""Derive""><Columns><Column Name=""Doubled"" DataType=""Int32"">[Id] * 2</Column></Columns></DerivedColumns>
+          </Transformations>
+        </Dataflow>
+      </Tasks>
+    </Package>
+  </Packages>
+</Biml>";
+
+        /// <summary>
+        /// A variable expression over a System variable, and a property expression over that
+        /// variable, are written for SSIS to evaluate when the package runs.
+        /// </summary>
+        [Fact]
+        public void WritesExpressionsOverSystemVariablesForRunTime()
+        {
+            string folder = NewFolder();
+            Assert.False(EmitDocument(ExpressionDocument, SsisVersion.Ssis2012, folder, null).HasErrors);
+
+            XDocument package = XDocument.Load(Directory.GetFiles(folder, "*.dtsx", SearchOption.AllDirectories).Single());
+            Assert.Equal("\"Package \" + @[System::PackageName]", (string)package.Descendants(Dts + "Variable").Single().Attribute(Dts + "Expression"));
+            Assert.Equal("\"SELECT '\" + @[User::Label] + \"'\"", package.Descendants(Dts + "PropertyExpression").Single(e => (string)e.Attribute(Dts + "Name") == "SqlStatementSource").Value);
+        }
+
+        /// <summary>
+        /// A syntax error in a variable, property or dataflow expression stops the build with the
+        /// parser's own account of it.
+        /// </summary>
+        [Theory]
+        [InlineData("@[System::PackageName]")]
+        [InlineData("@[User::Label] + \"'\"")]
+        [InlineData("[Id] * 2")]
+        public void ReportsAnExpressionSyntaxErrorWithTheParsersDetail(string expression)
+        {
+            var reporter = new ValidationReporter();
+            Assert.Throws<AlreadyReportedValidationException>(() => EmitDocument(ExpressionDocument.Replace(expression, expression + " +"), SsisVersion.Ssis2012, NewFolder(), reporter));
+
+            Assert.Contains(reporter.ValidationItems, item => item.Severity == Severity.Error && item.Message.Contains("no viable alternative at input '<EOF>'"));
         }
     }
 }

@@ -44,7 +44,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Transforms
             }
             catch (ExpressionSyntaxException e)
             {
-                context.RunnableContext.ValidationReporter.Report(node, propertyName, Severity.Error, ValidationCode.BimlCompiler, e.Message, "Correct the syntax of the expression.");
+                context.RunnableContext.ValidationReporter.Report(node, propertyName, Severity.Error, ValidationCode.BimlCompiler, Utility.GetExpressionErrorMessage(e), "Correct the syntax of the expression.");
                 throw new AlreadyReportedValidationException(e);
             }
 
