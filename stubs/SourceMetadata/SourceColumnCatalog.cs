@@ -1,13 +1,16 @@
 // Stand-in for the source database server that the SSIS emitter asks for the column metadata of a
 // source query (what a SchemaOnly execution of the query would return). It answers from a local
-// catalog of table columns instead of a server.
+// catalog of table columns instead of a server, reading the query with the T-SQL parser of the
+// Microsoft.SqlServer.TransactSql.ScriptDom package.
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Text.RegularExpressions;
+using Microsoft.SqlServer.TransactSql.ScriptDom;
 
 namespace Ixvatro.Stubs.SourceMetadata
 {
@@ -32,7 +35,6 @@ namespace Ixvatro.Stubs.SourceMetadata
     public static class SourceColumnCatalog
     {
         private static readonly Dictionary<string, List<SourceColumn>> Tables = new Dictionary<string, List<SourceColumn>>(StringComparer.OrdinalIgnoreCase);
-        private static readonly Regex FromClause = new Regex(@"\bFROM\s+(?<table>(\[[^\]]+\]|[\w$#]+)(\s*\.\s*(\[[^\]]+\]|[\w$#]+))*)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
         /// <summary>
         /// Declares the columns of a table, as a database would hold them.
@@ -43,15 +45,159 @@ namespace Ixvatro.Stubs.SourceMetadata
         }
 
         /// <summary>
-        /// The columns a query returns: those of the table it reads from (the first FROM clause), or
-        /// of the table itself when the query is a bare table name. An unknown table gives no columns.
+        /// The columns a query returns, as the server describes its first result: the select list
+        /// of its first SELECT, where a column is looked up in the tables of the FROM clause and
+        /// takes its alias, * gives every column of those tables (t.* those of t), COUNT an Int32
+        /// and any other expression the type of the first column it reads. A bare table name gives
+        /// the table's columns. An unknown table, or an expression that reads no column, gives
+        /// none.
         /// </summary>
         public static IList<SourceColumn> GetColumns(string connectionString, string sql, int? timeout)
         {
             LoadFile();
-            Match match = FromClause.Match(sql ?? string.Empty);
-            string table = Normalize(match.Success ? match.Groups["table"].Value : sql);
-            return Tables.TryGetValue(table, out List<SourceColumn> columns) ? columns : new List<SourceColumn>();
+            QuerySpecification query = FirstQuery(Parse(sql ?? string.Empty));
+            if (query == null)
+            {
+                return FindTable(Normalize(sql)) ?? new List<SourceColumn>();
+            }
+
+            var tables = new List<KeyValuePair<string, List<SourceColumn>>>();
+            foreach (TableReference reference in query.FromClause?.TableReferences ?? new List<TableReference>())
+            {
+                AddTables(reference, tables);
+            }
+
+            var result = new List<SourceColumn>();
+            foreach (SelectElement element in query.SelectElements)
+            {
+                if (element is SelectStarExpression star)
+                {
+                    string qualifier = star.Qualifier?.Identifiers.Last().Value;
+                    result.AddRange(tables.Where(table => qualifier == null || string.Equals(table.Key, qualifier, StringComparison.OrdinalIgnoreCase)).SelectMany(table => table.Value));
+                }
+                else if (element is SelectScalarExpression scalar && Describe(scalar.Expression, tables) is SourceColumn column)
+                {
+                    result.Add(scalar.ColumnName == null ? column : Named(column, scalar.ColumnName.Value));
+                }
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// Parses the text. An OLE DB placeholder (?) is no T-SQL: as the server describes a query
+        /// with parameters, each is read as a variable. Null when the text does not parse.
+        /// </summary>
+        private static TSqlFragment Parse(string sql)
+        {
+            var text = new StringBuilder(sql);
+            while (true)
+            {
+                TSqlFragment fragment = new TSql160Parser(true).Parse(new StringReader(text.ToString()), out IList<ParseError> errors);
+                int offset = errors.Count > 0 ? errors[0].Offset : -1;
+                if (offset < 0 || offset >= text.Length || text[offset] != '?')
+                {
+                    return errors.Count == 0 ? fragment : null;
+                }
+
+                text.Remove(offset, 1).Insert(offset, " @P ");
+            }
+        }
+
+        /// <summary>
+        /// The query of the first SELECT statement; of a UNION and the like, its first query,
+        /// which names the result's columns.
+        /// </summary>
+        private static QuerySpecification FirstQuery(TSqlFragment fragment)
+        {
+            QueryExpression expression = (fragment as TSqlScript)?.Batches.SelectMany(batch => batch.Statements).OfType<SelectStatement>().FirstOrDefault()?.QueryExpression;
+            while (expression is QueryParenthesisExpression || expression is BinaryQueryExpression)
+            {
+                expression = (expression as QueryParenthesisExpression)?.QueryExpression ?? ((BinaryQueryExpression)expression).FirstQueryExpression;
+            }
+
+            return expression as QuerySpecification;
+        }
+
+        /// <summary>
+        /// The catalog tables a FROM clause item reads, each under the name the query calls it by
+        /// (its alias, or else its own name), joins included.
+        /// </summary>
+        private static void AddTables(TableReference reference, List<KeyValuePair<string, List<SourceColumn>>> tables)
+        {
+            if (reference is NamedTableReference named)
+            {
+                List<SourceColumn> columns = FindTable(string.Join(".", named.SchemaObject.Identifiers.Select(identifier => identifier.Value)));
+                if (columns != null)
+                {
+                    tables.Add(new KeyValuePair<string, List<SourceColumn>>(named.Alias?.Value ?? named.SchemaObject.BaseIdentifier.Value, columns));
+                }
+            }
+            else if (reference is JoinTableReference join)
+            {
+                AddTables(join.FirstTableReference, tables);
+                AddTables(join.SecondTableReference, tables);
+            }
+            else if (reference is JoinParenthesisTableReference parenthesis)
+            {
+                AddTables(parenthesis.Join, tables);
+            }
+        }
+
+        /// <summary>
+        /// The column a select list expression gives, named as the server names it before any
+        /// alias: a column by its own name, anything else without a name.
+        /// </summary>
+        private static SourceColumn Describe(ScalarExpression expression, List<KeyValuePair<string, List<SourceColumn>>> tables)
+        {
+            if (expression is ColumnReferenceExpression reference && reference.ColumnType == ColumnType.Regular)
+            {
+                IList<Identifier> parts = reference.MultiPartIdentifier.Identifiers;
+                string qualifier = parts.Count > 1 ? parts[parts.Count - 2].Value : null;
+                return tables.Where(table => qualifier == null || string.Equals(table.Key, qualifier, StringComparison.OrdinalIgnoreCase))
+                    .SelectMany(table => table.Value)
+                    .FirstOrDefault(column => string.Equals(column.Name, parts[parts.Count - 1].Value, StringComparison.OrdinalIgnoreCase));
+            }
+
+            string function = (expression as FunctionCall)?.FunctionName.Value.ToUpperInvariant();
+            if (function == "COUNT" || function == "COUNT_BIG")
+            {
+                return new SourceColumn { Name = string.Empty, DbType = function == "COUNT" ? DbType.Int32 : DbType.Int64 };
+            }
+
+            var reads = new ColumnReferences();
+            expression.Accept(reads);
+            SourceColumn first = reads.Found.Select(column => Describe(column, tables)).FirstOrDefault(column => column != null);
+            return first == null ? null : Named(first, string.Empty);
+        }
+
+        private static SourceColumn Named(SourceColumn column, string name)
+        {
+            return new SourceColumn { Name = name, DbType = column.DbType, Length = column.Length, Precision = column.Precision, Scale = column.Scale, CodePage = column.CodePage };
+        }
+
+        /// <summary>
+        /// The table's columns, looked up by its name as written or by its last parts: "Customer"
+        /// or "Sales.dbo.Customer" finds dbo.Customer.
+        /// </summary>
+        private static List<SourceColumn> FindTable(string tableName)
+        {
+            if (Tables.TryGetValue(tableName, out List<SourceColumn> columns))
+            {
+                return columns;
+            }
+
+            return Tables.FirstOrDefault(table => table.Key.EndsWith("." + tableName, StringComparison.OrdinalIgnoreCase) || tableName.EndsWith("." + table.Key, StringComparison.OrdinalIgnoreCase)).Value;
+        }
+
+        private sealed class ColumnReferences : TSqlFragmentVisitor
+        {
+            public List<ColumnReferenceExpression> Found { get; } = new List<ColumnReferenceExpression>();
+
+            public override void Visit(ColumnReferenceExpression node)
+            {
+                Found.Add(node);
+            }
         }
 
         private static void LoadFile()

@@ -112,5 +112,40 @@ namespace Ixvatro.Tests.SsisEmitter
             Assert.DoesNotContain("0", ends);
             Assert.Contains(@"Package\Flow\Sink.Inputs[Input0]", ends);
         }
+
+        /// <summary>
+        /// The source database describes the query's own select list: a named column, an aliased
+        /// aggregate, and a join's column with the other table's *.
+        /// </summary>
+        [Theory]
+        [InlineData("SELECT Id FROM dbo.Customer", "Id:i4")]
+        [InlineData("SELECT COUNT(*) AS N FROM dbo.Customer", "N:i4")]
+        [InlineData("SELECT c.Name, o.* FROM dbo.Customer AS c INNER JOIN [dbo].[Orders] o ON o.CustomerId = c.Id", "Name:wstr,OrderId:i4,CustomerId:i4,Total:numeric")]
+        public void GivesAnOleDbSourceTheColumnsItsQueryReturns(string query, string columns)
+        {
+            SourceColumnCatalog.AddTable("dbo.Customer", new[]
+            {
+                new SourceColumn { Name = "Id", DbType = DbType.Int32 },
+                new SourceColumn { Name = "Name", DbType = DbType.String, Length = 50 },
+                new SourceColumn { Name = "Email", DbType = DbType.String, Length = 100 },
+            });
+            SourceColumnCatalog.AddTable("dbo.Orders", new[]
+            {
+                new SourceColumn { Name = "OrderId", DbType = DbType.Int32 },
+                new SourceColumn { Name = "CustomerId", DbType = DbType.Int32 },
+                new SourceColumn { Name = "Total", DbType = DbType.Decimal, Precision = 18, Scale = 2 },
+            });
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            SsisEmission.Emit(@"<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd"">
+  <Connections><OleDbConnection Name=""Src"" ConnectionString=""Provider=SQLNCLI11;Server=localhost;Database=Sales;Integrated Security=SSPI;"" /></Connections>
+  <Packages><Package Name=""Read""><Connections><Connection ConnectionName=""Src"" /></Connections><Tasks><Dataflow Name=""Flow""><Transformations>
+    <OleDbSource Name=""Query"" ConnectionName=""Src""><DirectInput>" + query + @"</DirectInput></OleDbSource>
+  </Transformations></Dataflow></Tasks></Package></Packages>
+</Biml>", SsisVersion.Ssis2012, folder, new ValidationReporter());
+
+            XDocument package = XDocument.Load(Directory.GetFiles(folder, "*.dtsx", SearchOption.AllDirectories).Single());
+            XElement output = package.Descendants("output").Single(o => (string)o.Attribute("isErrorOut") != "true");
+            Assert.Equal(columns, string.Join(",", output.Descendants("outputColumn").Select(c => (string)c.Attribute("name") + ":" + (string)c.Attribute("dataType"))));
+        }
     }
 }
