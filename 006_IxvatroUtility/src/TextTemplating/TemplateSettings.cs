@@ -17,7 +17,7 @@ namespace Ixvatro.Utility.TextTemplating
     /// </summary>
     public class TemplateSettings
     {
-        private const string GeneratedNamespace = "Ixvatro.GeneratedTemplates";
+        private const string GeneratedNamespace = "Ixvatro.Utility.TextTemplating";
 
         private static readonly Dictionary<string, CodeDomProvider> _codeDomProviders = new Dictionary<string, CodeDomProvider>();
 

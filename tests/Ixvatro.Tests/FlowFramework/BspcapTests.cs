@@ -1,7 +1,14 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Ixvatro.Flow.FlowFramework.BimlScriptPrecompiledAssemblyPackages;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Binding;
+using Ixvatro.Flow.FlowFramework.Engine.IR;
+using Ixvatro.Flow.FlowFramework.Engine.Kernel;
 using Ixvatro.Flow.FlowFramework.Files;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Languages.Biml;
 using Xunit;
 
 namespace Ixvatro.Tests.FlowFramework
@@ -45,6 +52,51 @@ namespace Ixvatro.Tests.FlowFramework
 
             Assert.True(root.HasBimlFile(packagedFile));
             Assert.False(root.HasBimlFile(changedFile));
+        }
+        [Fact]
+        public void PackageWrittenByTheGeneratorPhaseRunsLikeItsSourceTemplates()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            string parameters =
+                "<PhaseParameter Name=\"defaultXmlNamespace\">http://schemas.ixvatro.com/biml.xsd</PhaseParameter>" +
+                "<PhaseParameter Name=\"languageAssemblyName\">Ixvatro.Languages.Biml.dll</PhaseParameter>" +
+                "<PhaseParameter Name=\"baseItemTypeName\">Ixvatro.Languages.Biml.AstNode</PhaseParameter>" +
+                "<PhaseParameter Name=\"rootItemTypeName\">Ixvatro.Languages.Biml.AstRootNode</PhaseParameter>" +
+                "<PhaseParameter Name=\"standardAssemblyReferences\">System;System.Core;System.Xml;System.Xml.Linq;Ixvatro.Biml.Extensions.dll</PhaseParameter>" +
+                "<PhaseParameter Name=\"standardImports\">null</PhaseParameter>";
+            string workflow = Path.Combine(folder, "workflow.xml");
+            File.WriteAllText(workflow,
+                "<PhaseWorkflowConfiguration xmlns=\"http://schemas.ixvatro.com/FlowModel.xsd\" DefaultPhaseWorkflowName=\"Compile\"><PhaseWorkflows>" +
+                "<PhaseWorkflow Name=\"Precompile\"><Phases><Phase Name=\"BimlScriptPrecompiledAssemblyPackageGeneratorPhase\" WorkflowUniqueName=\"Generate\"><Parameters>" + parameters + "</Parameters></Phase></Phases></PhaseWorkflow>" +
+                "<PhaseWorkflow Name=\"Compile\"><Phases><Phase Name=\"XmlToAstParserPhase\" WorkflowUniqueName=\"Parse\"><Parameters>" + parameters + "</Parameters></Phase></Phases></PhaseWorkflow>" +
+                "</PhaseWorkflows></PhaseWorkflowConfiguration>");
+            File.WriteAllText(Path.Combine(folder, "Helper.cs"), "public static class Helper { public static string PackageName(int index) { return \"Load\" + index; } }");
+            var sources = new[] { Path.Combine(folder, "A.biml"), Path.Combine(folder, "B.biml") };
+            File.WriteAllText(sources[0], @"<#@ code file=""Helper.cs"" #>
+<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd""><Packages>
+<# for (int i = 1; i <= 2; i++) { #><Package Name=""<#= Helper.PackageName(i) #>"" /><# } #>
+</Packages></Biml>");
+            File.WriteAllText(sources[1], @"<#@ template tier=""2"" #>
+<#@ import namespace=""System.Linq"" #>
+<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd""><Packages>
+<# foreach (var package in RootNode.Packages.ToList()) { #><Package Name=""<#= package.Name #>Copy"" /><# } #>
+</Packages></Biml>");
+            string bspcapPath = Path.Combine(folder, "Scripts.bspcap");
+
+            var reporter = new ValidationReporter();
+            var settings = new Dictionary<string, object> { { "TargetBimlScriptPrecompiledAssemblyPackagePath", bspcapPath } };
+            var precompiled = (AstIR)new Runner(Path.Combine(folder, "none.xsd"), workflow, "Precompile").Run(new RunnableContext(reporter), sources, null, null, settings);
+            // The transformer runs the templates from the package the phase wrote, as a project
+            // that opens the package does.
+            Transformer.ApplyAllTemplates(new BimlScriptPrecompiledAssemblyPackageFile(bspcapPath).BspcapRoot, false, precompiled.BimlFiles, typeof(AstRootNode), precompiled.RootItem,
+                null, null, reporter, AstNode.BimlXmlNamespace, new UnboundReferences(), null, null, null, null);
+            var compiled = (AstIR)new Runner(Path.Combine(folder, "none.xsd"), workflow, "Compile").Run(new RunnableContext(reporter), sources, null, null);
+            Directory.Delete(folder, true);
+
+            Assert.Empty(reporter.Errors.Select(e => e.Message));
+            Assert.Equal(new[] { "Load1", "Load2", "Load1Copy", "Load2Copy" }, ((AstRootNode)precompiled.RootItem).Packages.Select(p => p.Name));
+            Assert.Equal(((AstRootNode)compiled.RootItem).GetBiml(), ((AstRootNode)precompiled.RootItem).GetBiml());
         }
     }
 }
