@@ -30,16 +30,7 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
     public enum BundleFileEntryVisibility
     {
         Public,
-        Internal,
-        /// <summary>
-        /// Listed in the bundle's file category collections.
-        /// </summary>
-        Visible,
-        /// <summary>
-        /// Built with the bundle but not listed.
-        /// </summary>
-        BuildOnly,
-        Hidden
+        Internal
     }
     /// <summary>
     /// Live is the zero value, which is what an entry without a BuildAction attribute holds, and

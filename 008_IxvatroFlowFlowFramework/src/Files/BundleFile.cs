@@ -491,16 +491,15 @@ namespace Ixvatro.Flow.FlowFramework.Files {
         }
 
         /// <summary>
-        /// Only Visible entries go into the category collection. BuildOnly and Hidden entries are
+        /// Only Public entries (the default) go into the category collection. Internal entries are
         /// still added to Files and the mappings by the caller.
         /// </summary>
         private void AddToCollection<T>(ObservableCollection<T> collection, T item, BundleFileEntryVisibility visibility) {
             switch (visibility) {
-                case BundleFileEntryVisibility.Visible:
+                case BundleFileEntryVisibility.Public:
                     collection.Add(item);
                     break;
-                case BundleFileEntryVisibility.BuildOnly:
-                case BundleFileEntryVisibility.Hidden:
+                case BundleFileEntryVisibility.Internal:
                 default:
                     break;
             }
