@@ -107,7 +107,7 @@ namespace Ixvatro.Languages.Biml.Task
             set { SetValue(ref _backupTailLog, value, "BackupTailLog", ref _backupTailLogSetCount); }
         }
 
-        [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, true)]
         public AstConnectionBaseNode Connection
         {
             get { return _connection; }
@@ -383,6 +383,16 @@ namespace Ixvatro.Languages.Biml.Task
                 list.Add(BackupDestination);
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (Connection == null)
+            {
+                ReportRequired(validationReporter, "Connection");
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

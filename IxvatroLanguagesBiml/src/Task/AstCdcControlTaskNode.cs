@@ -89,7 +89,7 @@ namespace Ixvatro.Languages.Biml.Task
             set { SetValue(ref _changeDetectionTimeout, value, "ChangeDetectionTimeout", ref _changeDetectionTimeoutSetCount); }
         }
 
-        [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, true)]
         public AstConnectionBaseNode Connection
         {
             get { return _connection; }
@@ -153,7 +153,7 @@ namespace Ixvatro.Languages.Biml.Task
             set { SetChild(ref _stateTable, value, "StateTable", ref _stateTableSetCount); }
         }
 
-        [AstXNameBinding("StateVariableName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        [AstXNameBinding("StateVariableName", PropertyRole.Reference, SchemaType.Attribute, true)]
         public AstVariableNode StateVariable
         {
             get { return _stateVariable; }
@@ -395,6 +395,20 @@ namespace Ixvatro.Languages.Biml.Task
                 list.Add(StateTable);
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (Connection == null)
+            {
+                ReportRequired(validationReporter, "Connection");
+            }
+            if (StateVariable == null)
+            {
+                ReportRequired(validationReporter, "StateVariable");
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

@@ -41,7 +41,7 @@ namespace Ixvatro.Languages.Biml.Task
         {
         }
 
-        [AstXNameBinding("VariableName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        [AstXNameBinding("VariableName", PropertyRole.Reference, SchemaType.Attribute, true)]
         public AstVariableNode Variable
         {
             get { return _variable; }
@@ -105,6 +105,16 @@ namespace Ixvatro.Languages.Biml.Task
         {
             base.GetBimlAttributeFragment(builder);
             EmitReferenceAttribute(builder, "VariableName", Variable);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (Variable == null)
+            {
+                ReportRequired(validationReporter, "Variable");
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

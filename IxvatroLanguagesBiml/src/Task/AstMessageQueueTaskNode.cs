@@ -87,7 +87,7 @@ namespace Ixvatro.Languages.Biml.Task
             set { SetValue(ref _errorIfMessageTimeout, value, "ErrorIfMessageTimeout", ref _errorIfMessageTimeoutSetCount); }
         }
 
-        [AstXNameBinding("MsmqConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        [AstXNameBinding("MsmqConnectionName", PropertyRole.Reference, SchemaType.Attribute, true)]
         public AstConnectionBaseNode MsmqConnection
         {
             get { return _msmqConnection; }
@@ -421,6 +421,16 @@ namespace Ixvatro.Languages.Biml.Task
                 list.Add(SendMessage);
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (MsmqConnection == null)
+            {
+                ReportRequired(validationReporter, "MsmqConnection");
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

@@ -64,24 +64,24 @@ namespace Ixvatro.Languages.Biml.Task
 
         partial void OnConnectionChanged();
 
-        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstTableResourceNode))]
-        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstDirectResourceNode))]
-        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
-        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstExternalFileResourceNode))]
-        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
-        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstFileResourceNode))]
-        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstFlatFileResourceNode))]
-        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
-        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
-        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
-        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
-        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstPackageResourceNode))]
-        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstPersistFileResourceNode))]
-        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstStringVariableResourceNode))]
-        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
-        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
-        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstVariableResourceNode))]
-        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, true, SubtypeOverride = typeof(AstVariablesResourceNode))]
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("DirectInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstDirectResourceNode))]
+        [AstXNameBinding("EnvironmentVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstEnvironmentVariableResourceNode))]
+        [AstXNameBinding("ExternalFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstExternalFileResourceNode))]
+        [AstXNameBinding("FileNameFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileNameFromVariableResourceNode))]
+        [AstXNameBinding("FileInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFileResourceNode))]
+        [AstXNameBinding("FlatFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstFlatFileResourceNode))]
+        [AstXNameBinding("HadoopScriptResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstHadoopScriptResourceNode))]
+        [AstXNameBinding("IndirectFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectFileResourceNode))]
+        [AstXNameBinding("IndirectSqlServerResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstIndirectSqlServerResourceNode))]
+        [AstXNameBinding("MaintenanceCleanupFolderTaskResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstMaintenanceCleanupFolderTaskResourceNode))]
+        [AstXNameBinding("PackageResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPackageResourceNode))]
+        [AstXNameBinding("PersistFileResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstPersistFileResourceNode))]
+        [AstXNameBinding("StringVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstStringVariableResourceNode))]
+        [AstXNameBinding("TableFromVariableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableFromVariableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        [AstXNameBinding("VariableInput", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariableResourceNode))]
+        [AstXNameBinding("VariablesResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstVariablesResourceNode))]
         public AstTaskResourceNode Target
         {
             get { return _target; }
@@ -231,16 +231,6 @@ namespace Ixvatro.Languages.Biml.Task
                 list.Add(Target);
             }
             return list;
-        }
-
-        [EditorBrowsable(EditorBrowsableState.Advanced)]
-        public override void Validate(ValidationReporter validationReporter)
-        {
-            base.Validate(validationReporter);
-            if (Target == null)
-            {
-                ReportRequired(validationReporter, "Target");
-            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

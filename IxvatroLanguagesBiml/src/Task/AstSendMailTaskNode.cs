@@ -85,7 +85,7 @@ namespace Ixvatro.Languages.Biml.Task
             set { SetValue(ref _priority, value, "Priority", ref _prioritySetCount); }
         }
 
-        [AstXNameBinding("SmtpConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        [AstXNameBinding("SmtpConnectionName", PropertyRole.Reference, SchemaType.Attribute, true)]
         public AstConnectionBaseNode SmtpConnection
         {
             get { return _smtpConnection; }
@@ -344,6 +344,16 @@ namespace Ixvatro.Languages.Biml.Task
                 }
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (SmtpConnection == null)
+            {
+                ReportRequired(validationReporter, "SmtpConnection");
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

@@ -49,7 +49,7 @@ namespace Ixvatro.Languages.Biml.Task
             _jobs = new List<string>();
         }
 
-        [AstXNameBinding("DestinationConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        [AstXNameBinding("DestinationConnectionName", PropertyRole.Reference, SchemaType.Attribute, true)]
         public AstConnectionBaseNode DestinationConnection
         {
             get { return _destinationConnection; }
@@ -69,7 +69,7 @@ namespace Ixvatro.Languages.Biml.Task
             set { SetValue(ref _enableJobsAtDestination, value, "EnableJobsAtDestination", ref _enableJobsAtDestinationSetCount); }
         }
 
-        [AstXNameBinding("SourceConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        [AstXNameBinding("SourceConnectionName", PropertyRole.Reference, SchemaType.Attribute, true)]
         public AstConnectionBaseNode SourceConnection
         {
             get { return _sourceConnection; }
@@ -211,6 +211,20 @@ namespace Ixvatro.Languages.Biml.Task
         {
             VulcanCollection<IFrameworkItem> list = base.DefinedAstNodes();
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (SourceConnection == null)
+            {
+                ReportRequired(validationReporter, "SourceConnection");
+            }
+            if (DestinationConnection == null)
+            {
+                ReportRequired(validationReporter, "DestinationConnection");
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

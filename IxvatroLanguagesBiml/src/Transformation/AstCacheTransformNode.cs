@@ -55,7 +55,7 @@ namespace Ixvatro.Languages.Biml.Transformation
             set { SetChild(ref _outputPath, value, "OutputPath", ref _outputPathSetCount); }
         }
 
-        [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, false)]
+        [AstXNameBinding("ConnectionName", PropertyRole.Reference, SchemaType.Attribute, true)]
         public AstCacheConnectionNode Connection
         {
             get { return _connection; }
@@ -199,6 +199,16 @@ namespace Ixvatro.Languages.Biml.Transformation
                 list.Add(_outputPath);
             }
             return list;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void Validate(ValidationReporter validationReporter)
+        {
+            base.Validate(validationReporter);
+            if (Connection == null)
+            {
+                ReportRequired(validationReporter, "Connection");
+            }
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
