@@ -47,7 +47,7 @@ namespace Ixvatro.Languages.Biml.Task
         private int _sourceConnectionSetCount;
         private string _sourceDatabaseName;
         private int _sourceDatabaseNameSetCount;
-        private bool _takeDatabaseOffline;
+        private bool _takeDatabaseOffline = true;
         private int _takeDatabaseOfflineSetCount;
         private VulcanCollection<AstTransferDatabaseFileNode> _sourceDatabaseFiles;
         private VulcanCollection<AstTransferDatabaseFileNode> _destinationDatabaseFiles;
@@ -270,7 +270,7 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "ReattachSourceDatabase", ReattachSourceDatabase, default(bool));
             EmitReferenceAttribute(builder, "SourceConnectionName", SourceConnection);
             EmitAttribute(builder, "SourceDatabaseName", SourceDatabaseName, null);
-            EmitAttribute(builder, "TakeDatabaseOffline", TakeDatabaseOffline, default(bool));
+            EmitAttribute(builder, "TakeDatabaseOffline", TakeDatabaseOffline, true);
         }
 
         protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount)
@@ -375,7 +375,7 @@ namespace Ixvatro.Languages.Biml.Task
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ReattachSourceDatabase", ReattachSourceDatabase, default(bool));
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "SourceConnection", SourceConnection);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "SourceDatabaseName", SourceDatabaseName, null);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TakeDatabaseOffline", TakeDatabaseOffline, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "TakeDatabaseOffline", TakeDatabaseOffline, true);
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "SourceDatabaseFiles", SourceDatabaseFiles);
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "DestinationDatabaseFiles", DestinationDatabaseFiles);
         }

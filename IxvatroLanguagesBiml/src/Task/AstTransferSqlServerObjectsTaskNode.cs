@@ -81,7 +81,7 @@ namespace Ixvatro.Languages.Biml.Task
         private int _copyObjectLevelPermissionsSetCount;
         private bool _copyPrimaryKeys;
         private int _copyPrimaryKeysSetCount;
-        private bool _copySchema;
+        private bool _copySchema = true;
         private int _copySchemaSetCount;
         private bool _copySqlServerLogins;
         private int _copySqlServerLoginsSetCount;
@@ -960,7 +960,7 @@ namespace Ixvatro.Languages.Biml.Task
             EmitAttribute(builder, "CopyIndexes", CopyIndexes, default(bool));
             EmitAttribute(builder, "CopyObjectLevelPermissions", CopyObjectLevelPermissions, default(bool));
             EmitAttribute(builder, "CopyPrimaryKeys", CopyPrimaryKeys, default(bool));
-            EmitAttribute(builder, "CopySchema", CopySchema, default(bool));
+            EmitAttribute(builder, "CopySchema", CopySchema, true);
             EmitAttribute(builder, "CopySqlServerLogins", CopySqlServerLogins, default(bool));
             EmitAttribute(builder, "CopyTriggers", CopyTriggers, default(bool));
             EmitReferenceAttribute(builder, "DestinationConnectionName", DestinationConnection);
@@ -1247,7 +1247,7 @@ namespace Ixvatro.Languages.Biml.Task
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopyIndexes", CopyIndexes, default(bool));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopyObjectLevelPermissions", CopyObjectLevelPermissions, default(bool));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopyPrimaryKeys", CopyPrimaryKeys, default(bool));
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopySchema", CopySchema, default(bool));
+            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopySchema", CopySchema, true);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopySqlServerLogins", CopySqlServerLogins, default(bool));
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "CopyTriggers", CopyTriggers, default(bool));
             AppendJsonReference(builder, ref includeLeadingComma, camelCaseNames, includeNullValues, "DestinationConnection", DestinationConnection);
