@@ -143,7 +143,8 @@ namespace Ixvatro.Languages.Biml.Transformation
         public override void Validate(ValidationReporter validationReporter)
         {
             base.Validate(validationReporter);
-            if (OutputPath == null)
+            // The implicit input with no output to follow is reported by its component's data flow.
+            if (OutputPath == null && this != AstTransformationNode.ImplicitInputPath)
             {
                 ReportRequired(validationReporter, "OutputPath");
             }

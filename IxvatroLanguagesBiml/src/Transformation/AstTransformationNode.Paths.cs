@@ -10,8 +10,8 @@ namespace Ixvatro.Languages.Biml.Transformation
     public abstract partial class AstTransformationNode
     {
         /// <summary>
-        /// Stands for an input that is not written out and so follows the previous component's
-        /// default output. It belongs to no component and never has an output path.
+        /// Stands for an input that is not written out where no previous component's default
+        /// output is there to follow. It belongs to no component and never has an output path.
         /// </summary>
         public static readonly AstDataflowInputPathNode ImplicitInputPath = new AstDataflowInputPathNode(null);
 
@@ -58,25 +58,23 @@ namespace Ixvatro.Languages.Biml.Transformation
     public abstract partial class AstSingleInTransformationNode
     {
         private AstDataflowInputPathNode _implicitInputPath;
+        private bool _inputPathNamedByDefault;
 
         /// <summary>
         /// The input of a component whose InputPath is not written out: it reads the default output
-        /// ("Output", or "Default" for a split) of the component before it in the data flow, or
-        /// null when there is none. It is not emitted as Biml.
+        /// (the first that is neither an error output nor a split's condition, whatever its name) of
+        /// the component before it in the data flow, or is ImplicitInputPath when there is none, so
+        /// the input is reported as unassigned. It is not emitted as Biml.
         /// </summary>
         private AstDataflowInputPathNode ImplicitInput()
         {
             var dataflow = ParentItem as AstDataflowTaskNode;
             int index = dataflow == null ? -1 : dataflow.Transformations.IndexOf(this);
-            if (index < 1)
-            {
-                return null;
-            }
-
-            var output = dataflow.Transformations[index - 1].DataflowOutputs.FirstOrDefault(o => o.Name == "Output" || o.Name == "Default");
+            var output = index < 1 ? null : dataflow.Transformations[index - 1].DataflowOutputs
+                .FirstOrDefault(o => !o.IsErrorOutput && o.Name != "Error" && !(o is AstConditionalSplitOutputPathNode));
             if (output == null)
             {
-                return null;
+                return ImplicitInputPath;
             }
 
             if (_implicitInputPath == null || _implicitInputPath.OutputPath != output || _implicitInputPath.Name != ImplicitInputName)
@@ -93,6 +91,18 @@ namespace Ixvatro.Languages.Biml.Transformation
         protected virtual string ImplicitInputName
         {
             get { return "Input"; }
+        }
+
+        /// <summary>
+        /// Gives an InputPath written without a Name the name of the input the component emits,
+        /// once that is known (a script component's, after its project is bound).
+        /// </summary>
+        protected void NameDefaultInputPath()
+        {
+            if (_inputPathNamedByDefault && _inputPath != null)
+            {
+                _inputPath.Name = ImplicitInputName;
+            }
         }
     }
 }
