@@ -8,7 +8,8 @@ namespace Ixvatro.Languages.Biml.Script
 {
     /// <summary>
     /// The wrappers a script component's user code derives from and reads its rows through:
-    /// BufferWrapper holds one typed class per buffer, ComponentWrapper the UserComponent that
+    /// BufferWrapper holds one typed class per buffer (the input's also holds the columns of the
+    /// synchronous outputs, which share its rows), ComponentWrapper the UserComponent that
     /// hands the pipeline's buffers (matched by the input and output IDs the translator wrote back)
     /// to the user's overrides.
     /// </summary>
@@ -37,7 +38,8 @@ namespace Ixvatro.Languages.Biml.Script
             builder.AppendLine("using Microsoft.SqlServer.Dts.Pipeline;");
             if (InputBuffer != null)
             {
-                AppendBufferClass(builder, BufferName(InputBuffer.ScriptName, InputBuffer.Name), InputBuffer.Columns.Select(column => new ScriptColumn(column.Name, column.DataType, column.UsageType == ScriptProjectInputBufferColumnUsageType.ReadOnly)));
+                AppendBufferClass(builder, BufferName(InputBuffer.ScriptName, InputBuffer.Name), InputBuffer.Columns.Select(column => new ScriptColumn(column.Name, column.DataType, column.UsageType == ScriptProjectInputBufferColumnUsageType.ReadOnly))
+                    .Concat(OutputBuffers.Where(output => output.IsSynchronous).SelectMany(output => output.Columns).Select(column => new ScriptColumn(string.IsNullOrEmpty(column.ScriptColumnName) ? column.Name : column.ScriptColumnName, column.DataType, false))));
             }
 
             foreach (var output in OutputBuffers)

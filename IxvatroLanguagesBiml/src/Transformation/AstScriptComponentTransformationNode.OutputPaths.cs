@@ -26,6 +26,7 @@ namespace Ixvatro.Languages.Biml.Transformation
 
         partial void OnMaterializedScriptProjectChanged()
         {
+            NameDefaultInputPath();
             OutputPaths.Clear();
             if (MaterializedScriptProject != null)
             {

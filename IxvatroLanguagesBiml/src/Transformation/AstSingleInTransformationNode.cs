@@ -57,7 +57,8 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             if (IsElement(child, "InputPath", context))
             {
-                InputPath = ParseSingleton<AstDataflowInputPathNode>(child, "InputPath", context, elementName => new AstDataflowInputPathNode(this) { Name = "Input" });
+                InputPath = ParseSingleton<AstDataflowInputPathNode>(child, "InputPath", context, elementName => new AstDataflowInputPathNode(this) { Name = ImplicitInputName });
+                _inputPathNamedByDefault = child.Attribute("Name") == null;
                 return;
             }
 

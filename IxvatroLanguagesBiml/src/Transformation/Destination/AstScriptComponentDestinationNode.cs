@@ -87,6 +87,11 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             get { return MaterializedScriptProject?.InputBuffer?.Name ?? base.ImplicitInputName; }
         }
 
+        partial void OnMaterializedScriptProjectChanged()
+        {
+            NameDefaultInputPath();
+        }
+
         public static new string FriendlyTypeNameStatic
         {
             get { return "AstScriptComponentDestinationNode"; }
