@@ -2,10 +2,13 @@ using System;
 
 namespace Ixvatro.Languages.Biml
 {
+    /// <summary>
+    /// FuzzyMatch comes first and so is the default, as the emitter takes a column that names none.
+    /// </summary>
     public enum FuzzyGroupingMatchType
     {
-        ExactMatch,
         FuzzyMatch,
+        ExactMatch,
         PassThrough
     }
 }

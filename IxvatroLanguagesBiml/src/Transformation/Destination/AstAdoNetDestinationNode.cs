@@ -35,7 +35,7 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
     {
         private AstAdoNetConnectionNode _connection;
         private int _connectionSetCount;
-        private AstTableResourceNode _destination;
+        private AstTaskResourceNode _destination;
         private int _destinationSetCount;
         private int _batchSize;
         private int _batchSizeSetCount;
@@ -67,8 +67,9 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
 
         partial void OnConnectionChanged();
 
-        [AstXNameBinding("Destination", PropertyRole.Definition, SchemaType.Child, false)]
-        public AstTableResourceNode Destination
+        [AstXNameBinding("TableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstTableResourceNode))]
+        [AstXNameBinding("UnmanagedTableResource", PropertyRole.Definition, SchemaType.Child, false, SubtypeOverride = typeof(AstUnmanagedTableResourceNode))]
+        public AstTaskResourceNode Destination
         {
             get { return _destination; }
             set { SetChild(ref _destination, value, "Destination", ref _destinationSetCount); }
@@ -155,6 +156,12 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
             if (IsElement(child, "TableResource", context))
             {
                 Destination = ParseSingleton<AstTableResourceNode>(child, "Destination", context, elementName => new AstTableResourceNode(this));
+                return;
+            }
+
+            if (IsElement(child, "UnmanagedTableResource", context))
+            {
+                Destination = ParseSingleton<AstUnmanagedTableResourceNode>(child, "Destination", context, elementName => new AstUnmanagedTableResourceNode(this));
                 return;
             }
 
