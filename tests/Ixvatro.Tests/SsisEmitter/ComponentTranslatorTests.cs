@@ -24,6 +24,7 @@ namespace Ixvatro.Tests.SsisEmitter
   <Connections>
     <OleDbConnection Name=""Src"" ConnectionString=""Provider=SQLNCLI11;Server=localhost;Database=Sales;Integrated Security=SSPI;"" />
     <OdbcConnection Name=""Od"" ConnectionString=""Driver={SQL Server};Server=localhost;Database=Sales;"" />
+    <AdoNetConnection Name=""Ado"" Provider=""System.Data.SqlClient.SqlConnection, System.Data, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089"" ConnectionString=""Data Source=localhost;Initial Catalog=Sales;Integrated Security=True;"" />
     <FileConnection Name=""Xsd"" FilePath=""FOLDER/data.xsd"" />
     <FileConnection Name=""CacheFile"" FilePath=""FOLDER/c.caw"" />
     <CacheConnection Name=""Cc"" RawFileFormatName=""CacheFmt"" PersistFileConnectionName=""CacheFile"" />
@@ -40,7 +41,7 @@ namespace Ixvatro.Tests.SsisEmitter
   <Packages>
     <Package Name=""Load"" ConstraintMode=""Linear"">
       <Connections>
-        <Connection ConnectionName=""Src"" /><Connection ConnectionName=""Od"" /><Connection ConnectionName=""Xsd"" /><Connection ConnectionName=""Cc"" /><Connection ConnectionName=""CacheFile"" />
+        <Connection ConnectionName=""Src"" /><Connection ConnectionName=""Od"" /><Connection ConnectionName=""Xsd"" /><Connection ConnectionName=""Cc"" /><Connection ConnectionName=""CacheFile"" /><Connection ConnectionName=""Ado"" />
       </Connections>
       <Tasks>
         <Dataflow Name=""Flow"">
@@ -52,13 +53,14 @@ namespace Ixvatro.Tests.SsisEmitter
             </XmlSource>
             <OdbcDestination Name=""WriteOdbc"" ConnectionName=""Od""><InputPath OutputPathName=""ReadXml.Order"" /><UnmanagedTableResource Table=""dbo.Target"" /></OdbcDestination>
             <OleDbSource Name=""Read"" ConnectionName=""Src""><DirectInput>SELECT Id, Name FROM dbo.Customer</DirectInput></OleDbSource>
-            <BalancedDataDistributor Name=""Spread""><OutputPaths><OutputPath Name=""Output1"" /></OutputPaths></BalancedDataDistributor>
-            <FuzzyGrouping Name=""Group"" ConnectionName=""Src""><InputPath OutputPathName=""Spread.Output1"" /><Columns><FuzzyGroupingColumnMapping SourceColumn=""Name"" MatchType=""FuzzyMatch"" /></Columns></FuzzyGrouping>
+            <BalancedDataDistributor Name=""Spread""><OutputPaths><OutputPath Name=""Output1"" /><OutputPath Name=""Output2"" /></OutputPaths></BalancedDataDistributor>
+            <FuzzyGrouping Name=""Group"" ConnectionName=""Src""><InputPath OutputPathName=""Spread.Output1"" /><Columns><FuzzyGroupingColumnMapping SourceColumn=""Id"" MatchType=""ExactMatch"" /><FuzzyGroupingColumnMapping SourceColumn=""Name"" /></Columns></FuzzyGrouping>
             <FuzzyLookup Name=""Match"" ConnectionName=""Src"" AutoPassThroughInputColumns=""true"">
               <UnmanagedTableResource Table=""dbo.Customer"" />
               <Inputs><FuzzyLookupColumnMapping SourceColumn=""Name"" PassThrough=""true"" /></Inputs>
             </FuzzyLookup>
             <CacheTransform Name=""Keep"" ConnectionName=""Cc"" />
+            <AdoNetDestination Name=""WriteAdo"" ConnectionName=""Ado""><InputPath OutputPathName=""Spread.Output2"" /><UnmanagedTableResource Table=""dbo.Target"" /></AdoNetDestination>
             <CustomComponentSource Name=""Make"" ComponentTypeName=""My.Source, My"">
               <OutputPaths><OutputPath Name=""Output""><OutputColumns><DataflowOutputColumn Name=""Id"" DataType=""Int32"" /></OutputColumns></OutputPath></OutputPaths>
             </CustomComponentSource>
@@ -77,7 +79,8 @@ namespace Ixvatro.Tests.SsisEmitter
         /// <summary>
         /// Compiles one data flow holding the components whose Biml the language now carries to
         /// their translators (XML source outputs, the ODBC destination's error output, version
-        /// numbers, fuzzy defaults, cache files, custom and script inputs) and checks each lands.
+        /// numbers, fuzzy defaults and match types, cache files, custom and script inputs, the ADO.NET
+        /// destination's unmanaged table) and checks each lands.
         /// </summary>
         [Fact]
         public void EmitsEachComponentWithTheValuesItsBimlGives()
@@ -105,12 +108,54 @@ namespace Ixvatro.Tests.SsisEmitter
             Assert.Equal(new[] { "Id", "Name" }, Columns(Component("Group").Element("inputs"), "inputColumn"));
             Assert.Contains("_key_in", Columns(Component("Group"), "outputColumn"));
             Assert.Contains("Name_clean", Columns(Component("Group"), "outputColumn"));
+            string GroupProperty(string column, string name) => Component("Group").Descendants("inputColumn").Single(c => (string)c.Attribute("cachedName") == column)
+                .Descendants("property").Single(p => (string)p.Attribute("name") == name).Value;
+            Assert.Equal(new[] { "1", "0", "2" }, new[] { GroupProperty("Id", "ExactFuzzy"), GroupProperty("Id", "LeadingTrailingNumeralsSignificant"), GroupProperty("Name", "ExactFuzzy") });
+            Assert.Equal(new[] { "Id" }, Columns(Component("WriteAdo"), "externalMetadataColumn"));
             Assert.NotEmpty(Component("Match").Descendants("property").Single(p => (string)p.Attribute("name") == "Delimiters").Value);
             Assert.Equal(Path.Combine(folder, "c.caw"), (string)package.Descendants().Single(e => (string)e.Attribute(XName.Get("ObjectName", "www.microsoft.com/SqlServer/Dts")) == "Cc")
                 .Descendants().Single(e => e.Attribute(XName.Get("UseFile", "www.microsoft.com/SqlServer/Dts")) != null).Attribute(XName.Get("ConnectionString", "www.microsoft.com/SqlServer/Dts")));
             string[] ends = package.Descendants("path").Select(p => (string)p.Attribute("endId")).ToArray();
             Assert.DoesNotContain("0", ends);
             Assert.Contains(@"Package\Flow\Sink.Inputs[Input0]", ends);
+        }
+
+        /// <summary>
+        /// A component without an InputPath follows the previous component's default output
+        /// whatever its name (a script source's "Output 0"); with no previous component its input
+        /// is reported as unassigned (both ended in a NullReferenceException).
+        /// </summary>
+        [Fact]
+        public void TakesTheImplicitInputFromThePreviousDefaultOutputOrReportsNone()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            var reporter = new ValidationReporter();
+            SsisEmission.Emit(@"<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd"">
+  <ScriptProjects>
+    <ScriptComponentProject Name=""SourceProject"">
+      <OutputBuffers><OutputBuffer Name=""Output 0""><Columns><Column Name=""Id"" DataType=""Int32"" /></Columns></OutputBuffer></OutputBuffers>
+      <Files><File Path=""main.cs"">public class ScriptMain : UserComponent { }</File></Files>
+    </ScriptComponentProject>
+  </ScriptProjects>
+  <Packages>
+    <Package Name=""Implicit"">
+      <Tasks>
+        <Dataflow Name=""Follows""><Transformations>
+          <ScriptComponentSource Name=""Make"" ProjectCoreName=""SC_Make"" MaterializedScriptProjectName=""SourceProject"" />
+          <DerivedColumns Name=""Add""><Columns><Column Name=""Two"" DataType=""Int32"">[Id] * 2</Column></Columns></DerivedColumns>
+        </Transformations></Dataflow>
+        <Dataflow Name=""Alone""><Transformations>
+          <DerivedColumns Name=""Add""><Columns><Column Name=""Two"" DataType=""Int32"">2</Column></Columns></DerivedColumns>
+        </Transformations></Dataflow>
+      </Tasks>
+    </Package>
+  </Packages>
+</Biml>", SsisVersion.Ssis2012, folder, reporter);
+
+            Assert.Equal(new[] { "Component Add of type AstDerivedColumnsNode in Dataflow Alone does not have all inputs assigned." }, reporter.Errors.Select(e => e.Message));
+            XElement path = XDocument.Load(Directory.GetFiles(folder, "*.dtsx", SearchOption.AllDirectories).Single()).Descendants("path").Single();
+            Assert.Equal(@"Package\Follows\Make.Outputs[Output 0]", (string)path.Attribute("startId"));
+            Assert.Equal(@"Package\Follows\Add.Inputs[Input]", (string)path.Attribute("endId"));
         }
     }
 }

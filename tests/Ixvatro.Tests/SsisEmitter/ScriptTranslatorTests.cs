@@ -63,14 +63,18 @@ namespace Ixvatro.Tests.SsisEmitter
         </Columns>
       </InputBuffer>
       <OutputBuffers>
-        <OutputBuffer Name=""Output0"" IsSynchronous=""true"" />
+        <OutputBuffer Name=""Output0"" IsSynchronous=""true"">
+          <Columns>
+            <Column Name=""Doubled"" DataType=""Int32"" />
+          </Columns>
+        </OutputBuffer>
       </OutputBuffers>
       <Files>
         <File Path=""main.cs"">public class ScriptMain : UserComponent
 {
     public override void Input0_ProcessInputRow(Input0Buffer Row)
     {
-        Row.Id = Row.Id * 2;
+        Row.Doubled = Row.Id * 2;
     }
 }</File>
       </Files>
@@ -84,7 +88,7 @@ namespace Ixvatro.Tests.SsisEmitter
           <Transformations>
             <ScriptComponentSource Name=""Make"" ProjectCoreName=""SC_Make"" MaterializedScriptProjectName=""SourceProject"" />
             <ScriptComponentTransformation Name=""Double"" ProjectCoreName=""SC_Double"" MaterializedScriptProjectName=""DoubleProject"">
-              <InputPath Name=""Input0"" OutputPathName=""Make.Output 0"" />
+              <InputPath OutputPathName=""Make.Output 0"" />
             </ScriptComponentTransformation>
           </Transformations>
         </Dataflow>
@@ -138,7 +142,7 @@ namespace Ixvatro.Tests.SsisEmitter
             XDocument package = EmitPackage(out AstRootNode rootNode);
 
             Assert.Equal(new[] { "Make", "Double" }, package.Descendants("component").Select(c => (string)c.Attribute("name")));
-            Assert.Single(package.Descendants("path"));
+            Assert.Equal(@"Package\Flow\Double.Inputs[Input0]", (string)package.Descendants("path").Single().Attribute("endId"));
             XElement binaryCode = package.Descendants("property").Single(p => (string)p.Attribute("name") == "BinaryCode" && (string)p.Parent.Parent.Attribute("name") == "Make");
             Type scriptMain = Assembly.Load(Convert.FromBase64String(binaryCode.Descendants("arrayElement").Last().Value)).GetType("ScriptMain");
             int outputId = rootNode.ScriptProjects.OfType<AstComponentScriptProjectNode>().Single(p => p.Name == "SourceProject").OutputBuffers[0].OutputId;

@@ -1,4 +1,5 @@
 using Ixvatro.Biml.SsisEmitter;
+using Ixvatro.Biml.Validator;
 using Ixvatro.Flow.FlowFramework;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
@@ -19,18 +20,34 @@ namespace Ixvatro.Tests.SsisEmitter
         /// </summary>
         public static AstRootNode Emit(string biml, SsisVersion version, string folder, ValidationReporter reporter)
         {
-            var rootNode = new AstRootNode(null);
-            var bimlFile = new BimlFile(XmlIRDocumentType.Source) { StaticText = biml, FilePath = "PLACEHOLDER" };
-            var unboundReferences = new UnboundReferences();
-            AstParser.ParseDocument(bimlFile, rootNode, unboundReferences, new LanguageSettings(AstNode.BimlXmlNamespace, typeof(AstRootNode)));
-            unboundReferences.ResolveAll(rootNode.SymbolTable);
-
+            AstRootNode rootNode = Parse(biml);
             var runnableContext = new RunnableContext(reporter);
             var ir = new AstIR(new XmlIR(runnableContext, null), typeof(AstNode), typeof(AstRootNode), runnableContext, null, null) { RootItem = rootNode };
             ir.CompilerSettings["TargetPath"] = folder;
             ir.CompilerSettings["SsisVersion"] = version;
             ir.CompilerSettings["SsisDeploymentModel"] = SsisDeploymentModel.Project;
             new SsisTranslatorPhase("Ssis", runnableContext).Execute(ir);
+            return rootNode;
+        }
+
+        /// <summary>
+        /// Parses and binds the Biml document, then runs the validation phase over it, as the
+        /// compiler's workflow does before anything is emitted.
+        /// </summary>
+        public static void Validate(string biml, ValidationReporter reporter)
+        {
+            var runnableContext = new RunnableContext(reporter);
+            var ir = new AstIR(new XmlIR(runnableContext, null), typeof(AstNode), typeof(AstRootNode), runnableContext, null, null) { RootItem = Parse(biml) };
+            new BimlValidatorPhase("Validate", runnableContext).Execute(ir);
+        }
+
+        private static AstRootNode Parse(string biml)
+        {
+            var rootNode = new AstRootNode(null);
+            var bimlFile = new BimlFile(XmlIRDocumentType.Source) { StaticText = biml, FilePath = "PLACEHOLDER" };
+            var unboundReferences = new UnboundReferences();
+            AstParser.ParseDocument(bimlFile, rootNode, unboundReferences, new LanguageSettings(AstNode.BimlXmlNamespace, typeof(AstRootNode)));
+            unboundReferences.ResolveAll(rootNode.SymbolTable);
             return rootNode;
         }
     }

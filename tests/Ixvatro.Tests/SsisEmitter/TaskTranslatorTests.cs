@@ -40,6 +40,7 @@ namespace Ixvatro.Tests.SsisEmitter
         <XmlTask Name=""Diff"" OperationType=""Diff""><Source><FileInput FileConnectionName=""Data"" /></Source></XmlTask>
         <ExecuteSqlServerAgentJobTask Name=""Agent"" ConnectionName=""Ado"" AgentJob=""Nightly"" />
         <TransferSqlServerObjectsTask Name=""Objects"" SourceConnectionName=""Smo"" DestinationConnectionName=""Smo"" SourceDatabaseName=""Sales"" DestinationDatabaseName=""Copy"" />
+        <TransferDatabaseTask Name=""Db"" SourceConnectionName=""Smo"" DestinationConnectionName=""Smo"" SourceDatabaseName=""Sales"" DestinationDatabaseName=""Copy"" />
         <TransferErrorMessagesTask Name=""Messages"" SourceConnectionName=""Smo"" DestinationConnectionName=""Smo"" IfObjectExists=""Skip"" />
         <CdcControlTask Name=""Cdc"" ConnectionName=""Ado"" ControlOperation=""GetProcessingRange"" StateVariableName=""Tasks.State"" />
         <ForEachNodeListLoop Name=""Nodes""><Source><FileInput FileConnectionName=""Data"" /></Source></ForEachNodeListLoop>
@@ -71,6 +72,69 @@ namespace Ixvatro.Tests.SsisEmitter
             Assert.Contains("Skip", values("IfObjectExists"));
             Assert.Contains("GetProcessingRange", values("TaskOperation"));
             Assert.Contains("Navigator", values("EnumerationType"));
+            Assert.Empty(values("CopySchema"));
+            Assert.Empty(values("Method"));
+            Assert.DoesNotContain(string.Empty, values("FieldTerminator").Concat(values("RowTerminator")));
+        }
+
+        private const string Required = @"<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd"">
+  <Connections>
+    <AdoNetConnection Name=""Ado"" Provider=""System.Data.SqlClient.SqlConnection, System.Data, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089"" ConnectionString=""Data Source=localhost;Initial Catalog=Sales;Integrated Security=True;"" />
+    <SqlServerManagementConnection Name=""Smo"" ConnectionString=""SqlServerName=localhost;UseWindowsAuthentication=True;UserName=;"" />
+  </Connections>
+  <Packages>
+    <Package Name=""P"">
+      <PackageConfigurations><PackageConfiguration Name=""Cfg"" /></PackageConfigurations>
+      <Tasks>TASK</Tasks>
+    </Package>
+  </Packages>
+</Biml>";
+
+        /// <summary>
+        /// Each reference a translator reads without a check is reported as required when left
+        /// out (they ended in a NullReferenceException); a configuration without a target, which
+        /// the emitter writes to a file of its name, is not.
+        /// </summary>
+        [Theory]
+        [InlineData(@"<ForEachFromVariableLoop Name=""Loop"" />", "Variable")]
+        [InlineData(@"<CdcControlTask Name=""Cdc"" ConnectionName=""Ado"" />", "StateVariable")]
+        [InlineData(@"<SendMailTask Name=""Mail""><DirectInput>Body</DirectInput></SendMailTask>", "SmtpConnection")]
+        [InlineData(@"<BackupDatabaseTask Name=""Backup"" />", "Connection")]
+        [InlineData(@"<MessageQueueTask Name=""Send"" />", "MsmqConnection")]
+        [InlineData(@"<TransferJobsTask Name=""Jobs"" DestinationConnectionName=""Smo"" />", "SourceConnection")]
+        [InlineData(@"<Dataflow Name=""Flow""><Transformations><CacheTransform Name=""Keep"" /></Transformations></Dataflow>", "Connection")]
+        [InlineData(@"<Container Name=""Empty"" />", null)]
+        public void ReportsAsRequiredEachReferenceItsTranslatorReads(string task, string property)
+        {
+            var reporter = new ValidationReporter();
+            SsisEmission.Validate(Required.Replace("TASK", task), reporter);
+
+            string[] required = reporter.Errors.Where(e => e.ValidationCode == ValidationCode.ErrorRequiredPropertyNotSpecified).Select(e => e.PropertyName).ToArray();
+            Assert.Equal(property == null ? new string[0] : new[] { property }, required);
+        }
+
+        /// <summary>
+        /// Connections given by their own attributes render the connection string their
+        /// translators write and read (it was empty for HDInsight and null for DQS).
+        /// </summary>
+        [Fact]
+        public void RendersTheConnectionStringOfConnectionsGivenByAttributes()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            SsisEmission.Emit(@"<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd"">
+  <Connections>
+    <HDInsightConnection Name=""Hdi"" Cluster=""c.azurehdinsight.net"" Username=""admin"" />
+    <SqlServerDqsConnection Name=""Dqs"" Server=""dqs01"" />
+  </Connections>
+  <Packages><Package Name=""P""><Connections><Connection ConnectionName=""Hdi"" /><Connection ConnectionName=""Dqs"" /></Connections></Package></Packages>
+</Biml>", SsisVersion.Ssis2012, folder, new ValidationReporter());
+
+            XNamespace ssis = "www.microsoft.com/SqlServer/SSIS";
+            XDocument project = XDocument.Load(Directory.GetFiles(folder, "*.dtproj", SearchOption.AllDirectories).Single());
+            Func<string, string> parameter = name => project.Descendants(ssis + "Parameter").Single(p => (string)p.Attribute(ssis + "Name") == name)
+                .Descendants(ssis + "Property").Single(p => (string)p.Attribute(ssis + "Name") == "Value").Value;
+            Assert.Equal("ClusterDnsName=c.azurehdinsight.net;Username=admin;", parameter("CM.Hdi.ConnectionString"));
+            Assert.Equal("Data Source=dqs01;Initial Catalog=DQS_MAIN;Integrated Security=True;", parameter("CM.Dqs.ConnectionString"));
         }
     }
 }
