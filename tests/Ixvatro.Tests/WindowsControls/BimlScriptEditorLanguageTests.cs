@@ -52,5 +52,19 @@ namespace Ixvatro.Tests.WindowsControls
 
             Assert.Equal(new[] { ">\n<Packages>\n<Package />\n</Packages>\n</Biml", ">\n<Package />\n</Packages" }, folds);
         }
+
+        [Theory]
+        [InlineData("<Packages>")]
+        [InlineData("</Packages>")]
+        public void StructureMatcherPairsStartAndEndTagFromEitherSide(string caretAt)
+        {
+            const string text = "<Biml><Packages><Package /></Packages></Biml>";
+            var snapshot = CreateDocument(text).CurrentSnapshot;
+
+            var results = new BimlScriptStructureMatcher().Match(new TextSnapshotOffset(snapshot, text.IndexOf(caretAt)), null).Results
+                .Select(result => result.SnapshotRange.Text).ToList();
+
+            Assert.Equal(new[] { "<Packages", ">", "</Packages>" }, results);
+        }
     }
 }

@@ -1,9 +1,12 @@
 namespace Ixvatro.Windows.Controls.AstFramework.SyntaxEditor
 {
+    using ActiproSoftware.Text.Languages.Xml.Implementation;
+
     /// <summary>
-    /// Ids of the C# lexer's tokens that the structure matcher pairs: brackets and multiline comments (the ids the
-    /// indent provider and text formatter name as well), and the XML tags, CDATA, comments, doctypes, processing
-    /// instructions and whitespace markers of XML documentation comments.
+    /// Ids of the tokens that the structure matcher pairs: the C# lexer's brackets and multiline comments (the ids the
+    /// indent provider and text formatter name as well), and the XML lexer's tags, CDATA, comments and processing
+    /// instructions, which the BimlScript language lexes with the XML lexer. The XML lexer has no doctype or
+    /// whitespace-marker tokens, so those ids are taken apart from every lexer's and never match.
     /// </summary>
     public enum CSharpTokenType
     {
@@ -14,21 +17,21 @@ namespace Ixvatro.Windows.Controls.AstFramework.SyntaxEditor
         CloseParenthesis = 10005,
         OpenSquareBrace = 10006,
         CloseSquareBrace = 10007,
-        StartXmlTagBegin = 10200,
-        StartXmlTagMiddle,
-        StartXmlTagEnd,
-        EndXmlTagBegin,
-        EndXmlTagMiddle,
-        EndXmlTagEnd,
-        BeginXmlCData,
-        EndXmlCData,
-        BeginXmlComment,
-        EndXmlComment,
-        BeginXmlDoctype,
+        StartXmlTagBegin = XmlTokenId.StartTagStartDelimiter,
+        StartXmlTagMiddle = XmlTokenId.StartTagName,
+        StartXmlTagEnd = XmlTokenId.StartTagEndDelimiter,
+        EndXmlTagBegin = XmlTokenId.EndTagStartDelimiter,
+        EndXmlTagMiddle = XmlTokenId.EndTagName,
+        EndXmlTagEnd = XmlTokenId.EndTagEndDelimiter,
+        BeginXmlCData = XmlTokenId.CDataStartDelimiter,
+        EndXmlCData = XmlTokenId.CDataEndDelimiter,
+        BeginXmlComment = XmlTokenId.CommentStartDelimiter,
+        EndXmlComment = XmlTokenId.CommentEndDelimiter,
+        BeginXmlDoctype = 10206,
         EndXmlDoctype,
-        BeginXmlPI,
-        EndXmlPI,
-        BeginXmlWhitespace,
+        BeginXmlPI = XmlTokenId.ProcessingInstructionStartDelimiter,
+        EndXmlPI = XmlTokenId.ProcessingInstructionEndDelimiter,
+        BeginXmlWhitespace = 10208,
         EndXmlWhitespace
     }
 }
