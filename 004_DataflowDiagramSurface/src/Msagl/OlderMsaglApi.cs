@@ -105,11 +105,13 @@ namespace Microsoft.Msagl
 namespace Microsoft.Msagl.Splines
 {
     /// <summary>
-    /// An axis-aligned ellipse with half-axes a (along x) and b (along y) around a center.
+    /// An axis-aligned ellipse with half-axes a (along x) and b (along y) around a center. The older API took a
+    /// zero-size ellipse (the auto layout's dummy node); the current layout cannot trace one (its edge routing
+    /// normalizes the zero axes and throws), so a half-axis below one unit is given as one unit.
     /// </summary>
     public class Ellipse : Core.Geometry.Curves.Ellipse
     {
-        public Ellipse(double a, double b, Point center) : base(a, b, center)
+        public Ellipse(double a, double b, Point center) : base(System.Math.Max(a, 1), System.Math.Max(b, 1), center)
         {
         }
     }

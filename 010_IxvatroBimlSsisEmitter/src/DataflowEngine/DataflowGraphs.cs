@@ -12,8 +12,10 @@ namespace Ixvatro.Biml.DataflowEngine.DataflowGraphs
 {
     /// <summary>
     /// The transformations of a data flow task as a graph: one node per transformation and one edge
-    /// per data flow path, from the transformation owning the output to the one reading it. Graphs
-    /// are built once per task and kept until Cleanup.
+    /// per data flow path, from the transformation owning the output to the one reading it, labelled
+    /// with the output path's name and carrying the output path and the input path as its source and
+    /// sink data. The task is the graph's root container. Graphs are built once per task and kept
+    /// until Cleanup.
     /// </summary>
     public class TransformationDataflowGraph : DataflowGraph
     {
@@ -23,6 +25,7 @@ namespace Ixvatro.Biml.DataflowEngine.DataflowGraphs
             : base(new DefaultGraphManager<IDataflowItem>())
         {
             DataflowTaskNode = dataflowTaskNode;
+            RootContainer = dataflowTaskNode;
 
             foreach (AstTransformationNode transformation in dataflowTaskNode.Transformations)
             {
@@ -36,7 +39,7 @@ namespace Ixvatro.Biml.DataflowEngine.DataflowGraphs
                     var upstream = inputPath.OutputPath?.Transformation;
                     if (upstream != null && FindNode(upstream) != null)
                     {
-                        AddEdge(upstream, transformation);
+                        AddEdge(upstream, transformation, inputPath.OutputPath.Name, inputPath.OutputPath, inputPath);
                     }
                 }
             }
@@ -87,8 +90,10 @@ namespace Ixvatro.Biml.DataflowEngine.DataflowGraphs
 
     /// <summary>
     /// The tasks of a container as a graph: one node per task and one edge per precedence
-    /// constraint. A data flow task stands in the graph as its TransformationDataflowGraph and a
-    /// container as its own TaskDataflowGraph. Graphs are built once per container and kept until
+    /// constraint, labelled with its evaluation value and carrying the upstream task's output path
+    /// and the constraint's input as its source and sink data. A data flow task stands in the graph
+    /// as its TransformationDataflowGraph and a container as its own TaskDataflowGraph. The
+    /// container is the graph's root container. Graphs are built once per container and kept until
     /// Cleanup.
     /// </summary>
     public class TaskDataflowGraph : DataflowGraph
@@ -99,6 +104,7 @@ namespace Ixvatro.Biml.DataflowEngine.DataflowGraphs
             : base(new DefaultGraphManager<IDataflowItem>())
         {
             ContainerNode = containerNode;
+            RootContainer = containerNode;
             var items = new Dictionary<AstTaskNode, IDataflowItem>();
 
             foreach (AstTaskNode task in containerNode.Tasks)
@@ -107,12 +113,9 @@ namespace Ixvatro.Biml.DataflowEngine.DataflowGraphs
                     ? TransformationDataflowGraph.GetDataflowGraph(dataflowTask)
                     : task is AstContainerTaskBaseNode container
                         ? GetDataflowGraph(container)
-                        : task as IDataflowItem;
-                if (item != null)
-                {
-                    items[task] = item;
-                    AddNode(item);
-                }
+                        : (IDataflowItem)task;
+                items[task] = item;
+                AddNode(item);
             }
 
             foreach (AstTaskNode task in containerNode.Tasks.Where(item => item.PrecedenceConstraints != null))
@@ -122,7 +125,7 @@ namespace Ixvatro.Biml.DataflowEngine.DataflowGraphs
                     var upstreamTask = inputPath.OutputPath?.FirstParent<AstTaskNode>();
                     if (upstreamTask != null && items.TryGetValue(upstreamTask, out IDataflowItem source) && items.TryGetValue(task, out IDataflowItem sink))
                     {
-                        AddEdge(source, sink);
+                        AddEdge(source, sink, inputPath.EvaluationValue.ToString(), inputPath.OutputPath, inputPath);
                     }
                 }
             }
