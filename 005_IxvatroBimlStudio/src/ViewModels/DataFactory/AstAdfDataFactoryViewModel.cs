@@ -1,3 +1,4 @@
+using System.Collections.Specialized;
 using System.ComponentModel;
 using Ixvatro.Languages.Biml.DataFactory;
 using Ixvatro.Windows.Controls.ViewModel;
@@ -5,7 +6,8 @@ using Ixvatro.Windows.Controls.ViewModel;
 namespace Ixvatro.BimlStudio.ViewModels.DataFactory
 {
     /// <summary>
-    /// A ViewModel representing a Biml element - <see cref="AstAdfDataFactoryNode"/>.
+    /// A ViewModel representing a Biml element - <see cref="AstAdfDataFactoryNode"/>. Its linked services, datasets,
+    /// pipelines and triggers are shown in a group each, which follows the changes of its collection.
     /// </summary>
     public class AstAdfDataFactoryViewModel : AstNodeViewModel
     {
@@ -29,6 +31,22 @@ namespace Ixvatro.BimlStudio.ViewModels.DataFactory
         private void InitializeViewModel(AstAdfDataFactoryNode astAdfDataFactoryNode, ViewModelBase logicalParent)
         {
             AstAdfDataFactoryNode = astAdfDataFactoryNode;
+            AstAdfDataFactoryNodeLinkedServicesViewModelGroup = new AstAdfDataFactoryNodeLinkedServicesViewModelGroup(astAdfDataFactoryNode, this, this);
+            AstAdfDataFactoryNodeDatasetsViewModelGroup = new AstAdfDataFactoryNodeDatasetsViewModelGroup(astAdfDataFactoryNode, this, this);
+            AstAdfDataFactoryNodePipelinesViewModelGroup = new AstAdfDataFactoryNodePipelinesViewModelGroup(astAdfDataFactoryNode, this, this);
+            AstAdfDataFactoryNodeTriggersViewModelGroup = new AstAdfDataFactoryNodeTriggersViewModelGroup(astAdfDataFactoryNode, this, this);
+        }
+
+        /// <summary>
+        /// A change of one of the node's collections is passed on to every group; each group takes only its own.
+        /// </summary>
+        public override void NotifyCollectionPropertyChanged(object sender, string propertyName, NotifyCollectionChangedEventArgs e)
+        {
+            AstAdfDataFactoryNodeLinkedServicesViewModelGroup.NotifyCollectionPropertyChanged(sender, propertyName, e);
+            AstAdfDataFactoryNodeDatasetsViewModelGroup.NotifyCollectionPropertyChanged(sender, propertyName, e);
+            AstAdfDataFactoryNodePipelinesViewModelGroup.NotifyCollectionPropertyChanged(sender, propertyName, e);
+            AstAdfDataFactoryNodeTriggersViewModelGroup.NotifyCollectionPropertyChanged(sender, propertyName, e);
+            base.NotifyCollectionPropertyChanged(sender, propertyName, e);
         }
 
         /// <summary>
@@ -36,5 +54,17 @@ namespace Ixvatro.BimlStudio.ViewModels.DataFactory
         /// </summary>
         [Browsable(false)]
         public AstAdfDataFactoryNode AstAdfDataFactoryNode { get; private set; }
+
+        [Browsable(false)]
+        public AstAdfDataFactoryNodeLinkedServicesViewModelGroup AstAdfDataFactoryNodeLinkedServicesViewModelGroup { get; private set; }
+
+        [Browsable(false)]
+        public AstAdfDataFactoryNodeDatasetsViewModelGroup AstAdfDataFactoryNodeDatasetsViewModelGroup { get; private set; }
+
+        [Browsable(false)]
+        public AstAdfDataFactoryNodePipelinesViewModelGroup AstAdfDataFactoryNodePipelinesViewModelGroup { get; private set; }
+
+        [Browsable(false)]
+        public AstAdfDataFactoryNodeTriggersViewModelGroup AstAdfDataFactoryNodeTriggersViewModelGroup { get; private set; }
     }
 }
