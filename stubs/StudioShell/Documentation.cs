@@ -135,13 +135,23 @@ namespace Ixvatro.BimlStudio.Managers
 
 namespace Ixvatro.BimlStudio.BimlTemplates
 {
+    using Ixvatro.BimlStudio.ViewModels;
+    using Ixvatro.Utility.TextTemplating;
+
     /// <summary>
-    /// Stand-in for the shell's BimlScript template expansion (an engine run the shell owns): it returns the
-    /// template's text unexpanded, from the embedded resource, the bundle or the file; an empty string when none
-    /// is found.
+    /// Stand-in for the shell's template loader: it finds the template's text (the embedded resource, the bundle's
+    /// file or the project file; an empty string when none is found) and hands its BimlScript to the compiler's
+    /// expansion (Transformer) against the open project's root node, the custom parameters being the template's
+    /// properties.
     /// </summary>
     public static class BimlTemplateLoader
     {
+        /// <summary>
+        /// The assemblies a project's BimlScript references, as the compiler's workflow (Workflows/BimlCompiler.xml)
+        /// gives them to its parse phase.
+        /// </summary>
+        private static readonly string[] StandardAssemblyReferences = { "System", "System.Core", "System.Data", "System.Xml", "System.Xml.Linq", "Ixvatro.Biml.Extensions.dll" };
+
         public static string ExpandTemplateFromResource(object templateHost, string path, IDictionary<string, object> customTemplateParameters)
         {
             return ExpandTemplateFromEmbeddedResource(templateHost, Assembly.GetExecutingAssembly(), path, customTemplateParameters);
@@ -151,7 +161,7 @@ namespace Ixvatro.BimlStudio.BimlTemplates
         {
             using (Stream stream = resourceAssembly.GetManifestResourceStream(resourceName.Replace('/', '.')))
             {
-                return stream == null ? string.Empty : new StreamReader(stream).ReadToEnd();
+                return stream == null ? string.Empty : Expand(new StreamReader(stream).ReadToEnd(), resourceName, null, null, null, customTemplateParameters);
             }
         }
 
@@ -161,7 +171,7 @@ namespace Ixvatro.BimlStudio.BimlTemplates
             {
                 if (bimlFile.FilePath == path)
                 {
-                    return bimlFile.Text;
+                    return Expand(bimlFile.Text, path, bundleFile.AllBimlFiles, bundleFile, bimlScriptPrecompiledAssemblyPackageRoot, customTemplateParameters);
                 }
             }
 
@@ -170,7 +180,24 @@ namespace Ixvatro.BimlStudio.BimlTemplates
 
         public static string ExpandTemplate(BimlFile bimlFile, BspcapRoot bimlScriptPrecompiledAssemblyPackageRoot, IDictionary<string, object> customTemplateParameters)
         {
-            return bimlFile.Text;
+            return Expand(bimlFile.Text, bimlFile.FilePath, AstEngineViewModel.GetInstance().BimlFileManager?.BimlFiles, bimlFile.ParentBundleFile, bimlScriptPrecompiledAssemblyPackageRoot, customTemplateParameters);
+        }
+
+        /// <summary>
+        /// The template's output: text without code nuggets as it is, and an empty string when the template has
+        /// errors (as the compiler's own CallBimlScript gives).
+        /// </summary>
+        private static string Expand(string text, string path, IEnumerable<BimlFile> bimlFiles, BundleFile bundleFile, BspcapRoot bimlScriptPrecompiledAssemblyPackageRoot, IDictionary<string, object> customTemplateParameters)
+        {
+            object rootNode = AstEngineViewModel.GetInstance().AstRootNode;
+            TemplatingResults results = Transformer.GetExpandedTemplate(bimlFiles, bundleFile, bimlScriptPrecompiledAssemblyPackageRoot, null, text, path, rootNode, rootNode,
+                StandardAssemblyReferences, null, customTemplateParameters == null ? null : new Dictionary<string, object>(customTemplateParameters));
+            if (results == null)
+            {
+                return text;
+            }
+
+            return results.Errors.HasErrors ? string.Empty : results.CompiledTemplate.Run(out TranslatedTextMappings mappings);
         }
     }
 }
