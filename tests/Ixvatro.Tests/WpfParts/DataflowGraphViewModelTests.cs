@@ -16,7 +16,8 @@ using Xunit;
 namespace Ixvatro.Tests.WpfParts
 {
     /// <summary>
-    /// 004: the diagram's graph view model mirrors its dataflow graph (no visual involved).
+    /// 004: the diagram's graph view model mirrors its dataflow graph (no visual involved), the dataflow graphs 010 builds
+    /// for a package and a data flow, and the auto layout's MSAGL graph.
     /// </summary>
     public class DataflowGraphViewModelTests
     {
