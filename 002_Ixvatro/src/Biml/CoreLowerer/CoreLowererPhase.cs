@@ -4,6 +4,7 @@ using Ixvatro.Biml.CoreLowerer.Capabilities;
 using Ixvatro.Flow.FlowFramework;
 using Ixvatro.Flow.FlowFramework.Engine.IR;
 using Ixvatro.Flow.FlowFramework.Engine.Kernel;
+using Ixvatro.Flow.FlowFramework.Files;
 using Ixvatro.Languages.Biml;
 using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Languages.Biml.Table;
@@ -13,7 +14,8 @@ namespace Ixvatro.Biml.CoreLowerer
 {
     /// <summary>
     /// Lowers the Biml databases and tables of the AST into packages, so the SSIS emitter that
-    /// follows in the workflow writes them: a database with a connection gets a package that
+    /// follows in the workflow writes them (those of included files are only referenced, as their
+    /// packages are, and get none): a database with a connection gets a package that
     /// creates it through a server-level connection, and a table with a connection gets a package
     /// that creates it and then inserts the rows of its static sources. Every node made here is
     /// tagged _CreatedByLowerer.
@@ -45,7 +47,7 @@ namespace Ixvatro.Biml.CoreLowerer
                 return predecessorIR;
             }
 
-            foreach (AstDatabaseNode databaseNode in rootNode.Databases.Where(item => item.Connection != null).ToList())
+            foreach (AstDatabaseNode databaseNode in rootNode.Databases.Where(item => item.Connection != null && IsFromSource(item)).ToList())
             {
                 // The server-level connection string comes from the connection's schema provider,
                 // which may not load here (OLE DB outside Windows): the database then gets no
@@ -60,7 +62,7 @@ namespace Ixvatro.Biml.CoreLowerer
                 }
             }
 
-            foreach (AstTableNode tableNode in rootNode.Tables.Where(item => item.Connection != null).ToList())
+            foreach (AstTableNode tableNode in rootNode.Tables.Where(item => item.Connection != null && IsFromSource(item)).ToList())
             {
                 rootNode.Packages.Add(LowerTable(tableNode));
             }
@@ -117,6 +119,11 @@ namespace Ixvatro.Biml.CoreLowerer
         private static AstExecuteSqlTaskNode CreateExecuteSql(string name, AstConnectionBaseNode connectionNode, string sql)
         {
             return new AstExecuteSqlTaskNode(null) { Name = name, Connection = connectionNode, DirectInput = sql };
+        }
+
+        private static bool IsFromSource(AstNode node)
+        {
+            return node.BimlFile == null || node.BimlFile.EmitType == XmlIRDocumentType.Source;
         }
 
         private static void Tag(AstNode node)
