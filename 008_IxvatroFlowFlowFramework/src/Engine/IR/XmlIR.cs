@@ -55,11 +55,17 @@ namespace Ixvatro.Flow.FlowFramework.Engine.IR
 
         public IDictionary<string, object> CompilerSettings { get; set; }
 
+        /// <summary>
+        /// The file's template directives are read as for a file given its text, so a
+        /// <c>global</c> directive makes it a global include.
+        /// </summary>
         public void AddXml(string path, XmlIRDocumentType documentType, bool cacheDocument)
         {
-            AddXml(cacheDocument
+            var bimlFile = cacheDocument
                 ? new BimlFile(documentType, path, true, XDocument.Load(path, LoadOptions.PreserveWhitespace | LoadOptions.SetLineInfo))
-                : new BimlFile(documentType, path, true, false, true, true));
+                : new BimlFile(documentType, path, true, false, true, true);
+            bimlFile.ComputeTemplateProperties(bimlFile.Text);
+            AddXml(bimlFile);
         }
 
         public void AddXml(BimlFile bimlFile)
