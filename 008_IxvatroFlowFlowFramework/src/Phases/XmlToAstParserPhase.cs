@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml;
+using System.Xml.Schema;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.IR;
 using Ixvatro.Flow.FlowFramework.Engine.Kernel;
@@ -98,12 +100,25 @@ namespace Ixvatro.Flow.FlowFramework.Phases
             astIR.DefaultXmlNamespace = _defaultXmlNamespace;
             astIR.RootItem.ForceDisableIncrementalChangeTracking = _forceDisableIncrementalChangeTracking;
 
+            // The documents are checked against the schema the start names, when that file exists;
+            // BimlScript files are checked as they expand.
+            XmlSchemaSet schemaSet = null;
+            if (File.Exists(xmlInput.XsdPath))
+            {
+                schemaSet = new XmlSchemaSet();
+                schemaSet.Add(null, xmlInput.XsdPath);
+            }
+
             var languageSettings = new LanguageSettings(_defaultXmlNamespace, _baseItemType) { ForceDisableIncrementalChangeTracking = _forceDisableIncrementalChangeTracking };
             foreach (var bimlFile in astIR.BimlFiles.Where(bimlFile => !bimlFile.HasTemplate && bimlFile.EmitType != XmlIRDocumentType.Template))
             {
                 try
                 {
                     AstParser.ParseDocument(bimlFile, astIR.RootItem, astIR.UnboundReferences, languageSettings);
+                    if (schemaSet != null)
+                    {
+                        BimlFileValidator.Validate(RunnableContext.ValidationReporter, bimlFile, schemaSet);
+                    }
                 }
                 catch (XmlException e)
                 {
@@ -120,7 +135,7 @@ namespace Ixvatro.Flow.FlowFramework.Phases
             {
                 astIR.UnboundReferences.ResolveAll(astIR.RootItem.SymbolTable);
                 Transformer.ApplyAllTemplates(null, false, astIR.BimlFiles, _rootItemType, astIR.RootItem, _standardAssemblyReferences, _standardImports,
-                    RunnableContext.ValidationReporter, _defaultXmlNamespace, astIR.UnboundReferences, null, null, null, null);
+                    RunnableContext.ValidationReporter, _defaultXmlNamespace, astIR.UnboundReferences, null, schemaSet, null, null);
             }
 
             astIR.UnboundReferences.ResolveAll(astIR.RootItem.SymbolTable);

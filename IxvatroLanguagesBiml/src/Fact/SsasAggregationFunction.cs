@@ -11,6 +11,7 @@ namespace Ixvatro.Languages.Biml.Fact
         FirstNonEmpty,
         LastChild,
         LastNonEmpty,
-        None
+        None,
+        Sum
     }
 }
