@@ -165,6 +165,16 @@ namespace Ixvatro.Languages.Biml
             base.ParseChild(child, context);
         }
 
+        /// <summary>
+        /// The node's mapping takes its element's line and position, so what is reported on the
+        /// node names the line of its element.
+        /// </summary>
+        protected override void ParseSelf(XElement selfElement, ParserContext context)
+        {
+            XmlMapping = new XmlMapping(selfElement, XmlMapping.PropertyName, XmlMapping.FlowFile) { MappingProvider = this, Index = XmlMapping.Index, XmlElementName = XmlMapping.XmlElementName };
+            base.ParseSelf(selfElement, context);
+        }
+
         public override VulcanCollection<IFrameworkItem> DefinedAstNodes()
         {
             var list = base.DefinedAstNodes();
