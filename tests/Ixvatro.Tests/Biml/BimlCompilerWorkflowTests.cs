@@ -1,0 +1,149 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Ixvatro.Flow.FlowFramework.Engine;
+using Ixvatro.Flow.FlowFramework.Engine.Kernel;
+using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Platform;
+using Xunit;
+
+namespace Ixvatro.Tests.Biml
+{
+    /// <summary>
+    /// The command-line compiler's workflow (parse against biml.xsd, check, lower, emit SSIS and
+    /// Data Factory files), run through Runner over files made for each case.
+    /// </summary>
+    public class BimlCompilerWorkflowTests : IDisposable
+    {
+        private const string Workflow =
+            "<PhaseWorkflowConfiguration xmlns=\"http://schemas.ixvatro.com/FlowModel.xsd\" DefaultPhaseWorkflowName=\"Compile\"><PhaseWorkflows><PhaseWorkflow Name=\"Compile\"><Phases>" +
+            "<Phase Name=\"XmlToAstParserPhase\" WorkflowUniqueName=\"Parse\"><Parameters>" +
+            "<PhaseParameter Name=\"defaultXmlNamespace\">http://schemas.ixvatro.com/biml.xsd</PhaseParameter>" +
+            "<PhaseParameter Name=\"languageAssemblyName\">Ixvatro.Languages.Biml.dll</PhaseParameter>" +
+            "<PhaseParameter Name=\"baseItemTypeName\">Ixvatro.Languages.Biml.AstNode</PhaseParameter>" +
+            "<PhaseParameter Name=\"rootItemTypeName\">Ixvatro.Languages.Biml.AstRootNode</PhaseParameter>" +
+            "<PhaseParameter Name=\"standardAssemblyReferences\">System;System.Core;System.Data;System.Xml;System.Xml.Linq;Ixvatro.Biml.Extensions.dll</PhaseParameter>" +
+            "<PhaseParameter Name=\"standardImports\">null</PhaseParameter>" +
+            "</Parameters></Phase>" +
+            "<Phase Name=\"BimlValidatorPhase\" WorkflowUniqueName=\"Validate\" /><Phase Name=\"CoreLowererPhase\" WorkflowUniqueName=\"Lower\" />" +
+            "<Phase Name=\"SsisTranslatorPhase\" WorkflowUniqueName=\"Ssis\" /><Phase Name=\"AdfEmitterPhase\" WorkflowUniqueName=\"Adf\" /></Phases><IRFlowVectors>" +
+            "<IRFlowVector SourcePhaseName=\"XmlToAstParserPhase\" TargetPhaseName=\"BimlValidatorPhase\" /><IRFlowVector SourcePhaseName=\"BimlValidatorPhase\" TargetPhaseName=\"CoreLowererPhase\" />" +
+            "<IRFlowVector SourcePhaseName=\"CoreLowererPhase\" TargetPhaseName=\"SsisTranslatorPhase\" /><IRFlowVector SourcePhaseName=\"SsisTranslatorPhase\" TargetPhaseName=\"AdfEmitterPhase\" />" +
+            "</IRFlowVectors></PhaseWorkflow></PhaseWorkflows></PhaseWorkflowConfiguration>";
+
+        private readonly string _folder;
+
+        public BimlCompilerWorkflowTests()
+        {
+            _folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(Path.Combine(_folder, "out"));
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_folder, true);
+        }
+
+        private string Write(string name, string text)
+        {
+            string path = Path.Combine(_folder, name);
+            File.WriteAllText(path, text);
+            return path;
+        }
+
+        /// <summary>
+        /// Compiles the files into the out folder with the schema beside the language, as the
+        /// compiler does with -s SsisVersion=Ssis2012 -s SsisDeploymentModel=Project.
+        /// </summary>
+        private ValidationReporter Compile(string[] sources, string[] includes)
+        {
+            var reporter = new ValidationReporter();
+            var settings = new Dictionary<string, object> { { "TargetPath", Path.Combine(_folder, "out") }, { "SsisVersion", SsisVersion.Ssis2012 }, { "SsisDeploymentModel", SsisDeploymentModel.Project } };
+            new Runner(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "biml.xsd"), Write("workflow.xml", Workflow), null).Run(new RunnableContext(reporter), sources, includes, null, settings);
+            return reporter;
+        }
+
+        [Fact]
+        public void IncludeFileIsReadButNothingIsWrittenForIt()
+        {
+            string include = Write("include.biml", @"<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd"">
+  <Connections><OleDbConnection Name=""Src"" ConnectionString=""Provider=SQLNCLI11;Server=.;Database=Sales"" /></Connections>
+  <Databases><Database Name=""Sales"" ConnectionName=""Src"" /></Databases>
+  <Schemas><Schema Name=""dbo"" DatabaseName=""Sales"" /></Schemas>
+  <Tables><Table Name=""Customer"" SchemaName=""Sales.dbo""><Columns><Column Name=""Id"" /></Columns></Table></Tables>
+  <Packages><Package Name=""IncludedOnly"" /></Packages>
+</Biml>");
+            string source = Write("source.biml", @"<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd"">
+  <Packages>
+<# foreach (var table in RootNode.Tables) { #>
+    <Package Name=""Load_<#= table.Name #>"">
+      <Tasks><ExecuteSQL Name=""Truncate"" ConnectionName=""Src""><DirectInput>TRUNCATE TABLE <#= table.SchemaQualifiedName #></DirectInput></ExecuteSQL></Tasks>
+    </Package>
+<# } #>
+  </Packages>
+</Biml>");
+
+            ValidationReporter reporter = Compile(new[] { source }, new[] { include });
+
+            Assert.Empty(reporter.Errors.Select(e => e.Message));
+            Assert.Equal(new[] { "Load_Customer.dtsx" }, Directory.GetFiles(Path.Combine(_folder, "out"), "*.dtsx").Select(Path.GetFileName));
+            Assert.True(File.Exists(Path.Combine(_folder, "out", "Load_Customer.dtproj")));
+        }
+
+        [Fact]
+        public void MisspellingsAreErrorsWithTheirLines()
+        {
+            string source = Write("source.biml", @"<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd"">
+  <Connections>
+    <OleDbConnection Name=""Src"" ConnectionString=""Provider=SQLNCLI11;Server=.;Database=Sales"" Colour=""Red"" />
+  </Connections>
+  <Packages>
+    <Package Name=""A"" ConstraintMode=""Sideways"">
+      <Tasks>
+        <ExecuteSql Name=""Truncate"" ConnectionName=""Src"" />
+      </Tasks>
+    </Package>
+    <Package Name=""B"" ProtectionLevel=""Bogus"" ConstraintMode=""linear"" DelayValidation=""True"" />
+    <Pakage Name=""C"" />
+  </Packages>
+</Biml>");
+            string template = Write("template.biml", @"<#@ template tier=""2"" #>
+<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd"">
+  <Packages>
+<# foreach (var connection in RootNode.Connections) { #>
+    <Pakage Name=""Load_<#= connection.Name #>"" />
+<# } #>
+  </Packages>
+</Biml>");
+
+            ValidationReporter reporter = Compile(new[] { source, template }, null);
+
+            Assert.Equal(
+                new[] { "source.biml:3", "source.biml:6", "source.biml:8", "source.biml:11", "source.biml:12", "template.biml:5" },
+                reporter.Errors.OrderBy(e => e.FilePath).ThenBy(e => e.Line).Select(e => Path.GetFileName(e.FilePath) + ":" + e.Line));
+        }
+
+        [Fact]
+        public void UnresolvedReferenceNamesTheLineOfItsElement()
+        {
+            string source = Write("source.biml", @"<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd"">
+  <Packages>
+    <Package Name=""A"">
+      <Tasks>
+        <ExecuteSQL Name=""Truncate"" ConnectionName=""Missing"">
+          <DirectInput>TRUNCATE TABLE dbo.Staging</DirectInput>
+        </ExecuteSQL>
+      </Tasks>
+    </Package>
+  </Packages>
+</Biml>");
+
+            ValidationItem error = Assert.Single(Compile(new[] { source }, null).Errors);
+
+            Assert.Equal(ValidationCode.ErrorCouldNotResolveReference, error.ValidationCode);
+            Assert.Equal(5, error.Line);
+        }
+    }
+}
