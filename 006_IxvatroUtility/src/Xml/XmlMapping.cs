@@ -49,7 +49,9 @@ namespace Ixvatro.Utility.Xml
         {
             get
             {
-                return ComputedXPath;
+                // A mapping made from an element keeps the absolute path it was given; one made
+                // for a provider follows its parent's path.
+                return MappingProvider == null ? _xpath : ComputedXPath;
             }
             set
             {
