@@ -140,6 +140,25 @@ namespace Ixvatro.Languages.Biml
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstAnnotationNode)frameworkItem;
+            AnnotationType = node.AnnotationType;
+            Tag = node.Tag;
+            Text = node.Text;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "AnnotationType", AnnotationType);
+            EmitAttributeXml(propertyName, "Tag", Tag);
+            EmitTextXml(propertyName, "Text", Text);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

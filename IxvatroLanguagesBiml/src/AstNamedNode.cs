@@ -632,6 +632,36 @@ namespace Ixvatro.Languages.Biml
             ((AstNamedNode)targetItem).Name = Name;
         }
 
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            Name = ((AstNamedNode)frameworkItem).Name;
+        }
+
+        /// <summary>
+        /// A new scoped name is written into the markup of every node that refers to this one.
+        /// </summary>
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForAction(Ixvatro.Flow.FlowFramework.Engine.Actions.AstEnginePropertyAction action)
+        {
+            base.EmitXmlForAction(action);
+            if (action.PropertyName == "ScopedName" && XmlMapping.IsMappingComplete)
+            {
+                foreach (FrameworkItemReference reference in References.ToList())
+                {
+                    reference.ReferencingItem.EmitXmlForProperty(reference.PropertyName, reference.CollectionIndex);
+                }
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "Name", Name);
+        }
+
         public static string NameDefaultValue
         {
             get { return null; }

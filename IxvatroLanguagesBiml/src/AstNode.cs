@@ -829,6 +829,368 @@ namespace Ixvatro.Languages.Biml
             DuplicateCollection(Annotations, ((AstNode)targetItem).Annotations, duplicateMapping);
         }
 
+        /// <summary>
+        /// Takes over the state of a node of the same type parsed elsewhere: the project engine's
+        /// parse of one file, or the output of a RootMerge template. Each node type merges its own
+        /// properties and collections in its MergeFrom; this level re-points the source's
+        /// attributes at this node and merges the annotations. References still unbound on the
+        /// source move to this node (the framework base), so the binder sets them here. A node type
+        /// whose Validate asks whether a property was supplied takes the source's count with it.
+        /// </summary>
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var element = XmlMapping.GetXObject() as XElement;
+            if (element != null)
+            {
+                foreach (XAttribute attribute in element.Attributes().Where(a => a.Annotation<IFrameworkItem>() == frameworkItem))
+                {
+                    attribute.RemoveAnnotations<IFrameworkItem>();
+                    attribute.AddAnnotation(this);
+                }
+            }
+
+            var node = (AstNode)frameworkItem;
+            MergeCollection(Annotations, node.Annotations, this is IRootItem ? node.BimlFile : null, unboundReferences, mergeBoundXObjects);
+        }
+
+        /// <summary>
+        /// The node that takes a source child's state: the current child when it has the source's
+        /// type, otherwise a new node of that type under this node. Null when the source has none.
+        /// </summary>
+        protected T MergeChild<T>(T target, T source, UnboundReferences unboundReferences, bool mergeBoundXObjects) where T : AstNode
+        {
+            if (source == null)
+            {
+                return null;
+            }
+
+            if (target == null || target.GetType() != source.GetType())
+            {
+                target = (T)InstantiateForMerge(source.GetType(), this, source.BimlFile, ForceDisableIncrementalChangeTracking);
+            }
+
+            target.MergeFrom(source, unboundReferences, mergeBoundXObjects);
+            return target;
+        }
+
+        protected void MergeCollection<T>(VulcanCollection<T> target, VulcanCollection<T> source, UnboundReferences unboundReferences, bool mergeBoundXObjects) where T : AstNode
+        {
+            MergeCollection(target, source, null, unboundReferences, mergeBoundXObjects);
+        }
+
+        /// <summary>
+        /// Brings a collection in line with the source's, in order: each source item merges into
+        /// the item in its place (a new one when the type differs). While the source has more items,
+        /// one is inserted where the names differ; while it has fewer, items are removed there,
+        /// and what is left over goes at the end. With a file, only that file's items take part and
+        /// the others keep their places: a root collection holds the items of every file.
+        /// </summary>
+        protected void MergeCollection<T>(VulcanCollection<T> target, VulcanCollection<T> source, Ixvatro.Flow.FlowFramework.Files.BimlFile bimlFile, UnboundReferences unboundReferences, bool mergeBoundXObjects) where T : AstNode
+        {
+            Func<int, int> skipOtherFiles = index =>
+            {
+                while (bimlFile != null && index < target.Count && target[index].BimlFile != bimlFile)
+                {
+                    index++;
+                }
+
+                return index;
+            };
+            Func<int, T, bool> isOtherItem = (index, sourceItem) => index >= target.Count || !String.Equals(NameOf(target[index]), NameOf(sourceItem), StringComparison.Ordinal);
+
+            int surplus = source.Count - target.Count(item => bimlFile == null || item.BimlFile == bimlFile);
+            int targetIndex = skipOtherFiles(0);
+            foreach (T sourceItem in source)
+            {
+                if (surplus > 0 && isOtherItem(targetIndex, sourceItem))
+                {
+                    target.Insert(targetIndex, MergeChild(null, sourceItem, unboundReferences, mergeBoundXObjects));
+                    surplus--;
+                }
+                else
+                {
+                    for (; surplus < 0 && isOtherItem(targetIndex, sourceItem); surplus++)
+                    {
+                        target.RemoveAt(targetIndex);
+                        targetIndex = skipOtherFiles(targetIndex);
+                    }
+
+                    T item = MergeChild(target[targetIndex], sourceItem, unboundReferences, mergeBoundXObjects);
+                    if (item != target[targetIndex])
+                    {
+                        target[targetIndex] = item;
+                    }
+                }
+
+                targetIndex = skipOtherFiles(targetIndex + 1);
+            }
+
+            for (; surplus < 0; surplus++)
+            {
+                target.RemoveAt(targetIndex);
+                targetIndex = skipOtherFiles(targetIndex);
+            }
+        }
+
+        private static string NameOf(AstNode node)
+        {
+            var namedItem = node as INamedItem;
+            return namedItem == null ? null : namedItem.Name;
+        }
+
+        /// <summary>
+        /// Writes a change back into the element the node was parsed from: a property through the
+        /// node type's EmitXmlForProperty, a collection change here for every collection.
+        /// </summary>
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForAction(Ixvatro.Flow.FlowFramework.Engine.Actions.AstEnginePropertyAction action)
+        {
+            base.EmitXmlForAction(action);
+            var collectionAction = action as Ixvatro.Flow.FlowFramework.Engine.Actions.AstEngineCollectionAction;
+            if (collectionAction == null)
+            {
+                EmitXmlForProperty(action.PropertyName, -1);
+                return;
+            }
+
+            XElement element = GetMappedElement();
+            var collection = GetPropertyValue(action.PropertyName) as System.Collections.IList;
+            if (element == null || !(collection is IEnumerable<AstNode>))
+            {
+                return;
+            }
+
+            XElement listElement = element.Element(XName.Get(action.PropertyName, BimlXmlNamespace));
+            switch (collectionAction.ActionType)
+            {
+                case Ixvatro.Flow.FlowFramework.Engine.Actions.ActionType.CollectionAdd:
+                    listElement = XmlEmitter.GetListElement(XmlMapping, BimlFile, action.PropertyName, BimlXmlNamespace, collection.Count, collectionAction.NewItems.Count);
+                    for (int i = 0; i < collectionAction.NewItems.Count; i++)
+                    {
+                        AddItemXml(listElement, collectionAction.NewStartingIndex + i, (AstNode)collection[collectionAction.NewStartingIndex + i], action.PropertyName);
+                    }
+
+                    break;
+                case Ixvatro.Flow.FlowFramework.Engine.Actions.ActionType.CollectionRemove:
+                    for (int i = 0; i < collectionAction.OldItems.Count; i++)
+                    {
+                        RemoveXml(XmlEmitter.GetTargetCollectionXElement(listElement, collectionAction.OldStartingIndex, true));
+                    }
+
+                    if (collection.Count == 0)
+                    {
+                        RemoveXml(listElement);
+                    }
+
+                    break;
+                case Ixvatro.Flow.FlowFramework.Engine.Actions.ActionType.CollectionClear:
+                    RemoveXml(listElement);
+                    break;
+                case Ixvatro.Flow.FlowFramework.Engine.Actions.ActionType.CollectionMove:
+                    RemoveXml(XmlEmitter.GetTargetCollectionXElement(listElement, collectionAction.OldStartingIndex, true));
+                    AddItemXml(listElement, collectionAction.NewStartingIndex, (AstNode)collection[collectionAction.NewStartingIndex], action.PropertyName);
+                    break;
+                case Ixvatro.Flow.FlowFramework.Engine.Actions.ActionType.CollectionReplace:
+                    EmitXmlForProperty(action.PropertyName, collectionAction.NewStartingIndex);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// The item of a collection at the index is written again in its place; the node types
+        /// write their other properties after this.
+        /// </summary>
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            XElement element = GetMappedElement();
+            var collection = GetPropertyValue(propertyName) as System.Collections.IList;
+            if (element != null && collection is IEnumerable<AstNode> && index >= 0 && index < collection.Count)
+            {
+                XElement listElement = element.Element(XName.Get(propertyName, BimlXmlNamespace));
+                RemoveXml(XmlEmitter.GetTargetCollectionXElement(listElement, index, true));
+                AddItemXml(listElement, index, (AstNode)collection[index], propertyName);
+            }
+        }
+
+        /// <summary>
+        /// The element the node was parsed from, once its mapping is complete; null before that
+        /// or for a node without markup.
+        /// </summary>
+        private XElement GetMappedElement()
+        {
+            return XmlMapping.IsMappingComplete ? XmlMapping.GetXObject() as XElement : null;
+        }
+
+        /// <summary>
+        /// The node's Biml as an element of the Biml namespace, indented for its place.
+        /// </summary>
+        private static XElement RenderXml(AstNode node, int indentCount)
+        {
+            var builder = new CulturedStringBuilder();
+            node.GetBimlFragment(builder, indentCount, true);
+            XElement element = XElement.Parse(builder.ToString().Trim(), LoadOptions.PreserveWhitespace);
+            element.Attribute("xmlns")?.Remove();
+            return element;
+        }
+
+        private void AddItemXml(XElement listElement, int index, AstNode item, string propertyName)
+        {
+            if (listElement == null)
+            {
+                return;
+            }
+
+            XElement targetElement = XmlEmitter.GetTargetCollectionXElement(listElement, index, false);
+            int indentCount = targetElement != null ? XmlEmitter.GetLeftIndexCount(targetElement) : XmlEmitter.GetLeftIndexCount(listElement) + 1;
+            XElement newElement = RenderXml(item, indentCount);
+            if (targetElement == null)
+            {
+                listElement.Add(new XText(CulturedStringBuilder.GetIndent(indentCount, listElement.Value)), newElement, new XText(Environment.NewLine + CulturedStringBuilder.GetIndent(indentCount - 1)));
+            }
+            else if (index == 0)
+            {
+                targetElement.AddBeforeSelf(newElement, new XText(Environment.NewLine + CulturedStringBuilder.GetIndent(indentCount)));
+            }
+            else
+            {
+                targetElement.AddAfterSelf(new XText(Environment.NewLine + CulturedStringBuilder.GetIndent(indentCount)), newElement);
+            }
+
+            item.XmlMapping = new XmlMapping(newElement, propertyName, BimlFile);
+        }
+
+        /// <summary>
+        /// Removes an element with the whitespace that leads to it.
+        /// </summary>
+        private static void RemoveXml(XElement element)
+        {
+            if (element == null)
+            {
+                return;
+            }
+
+            var whitespace = element.PreviousNode as XText;
+            while (whitespace != null && String.IsNullOrWhiteSpace(whitespace.Value))
+            {
+                var previous = whitespace.PreviousNode as XText;
+                whitespace.Remove();
+                whitespace = previous;
+            }
+
+            element.Remove();
+        }
+
+        /// <summary>
+        /// Puts a property's element in place of the old one (removing it when there is no new
+        /// one), or after the last child when there was none.
+        /// </summary>
+        private static void ReplaceXml(XElement element, XElement oldElement, XElement newElement)
+        {
+            if (oldElement != null && newElement != null)
+            {
+                oldElement.ReplaceWith(newElement);
+            }
+            else if (oldElement != null)
+            {
+                RemoveXml(oldElement);
+            }
+            else if (newElement != null)
+            {
+                bool usesTabSpacing = XmlEmitter.UsesTabSpacing(element);
+                XElement lastElement = element.Elements().LastOrDefault();
+                if (lastElement != null)
+                {
+                    lastElement.AddAfterSelf(XmlEmitter.GetLeftPadding(lastElement, 0, true, usesTabSpacing), newElement);
+                }
+                else
+                {
+                    element.Add(XmlEmitter.GetLeftPadding(element, 1, true, usesTabSpacing), newElement, XmlEmitter.GetLeftPadding(element, 0, true, usesTabSpacing));
+                }
+            }
+        }
+
+        /// <summary>
+        /// The helpers below write one property of a node type back into its element when the
+        /// property named is the changed one. An attribute or element is removed for a null value.
+        /// </summary>
+        protected void EmitAttributeXml(string changedPropertyName, string propertyName, object value)
+        {
+            EmitAttributeXml(changedPropertyName, propertyName, propertyName, value);
+        }
+
+        protected void EmitAttributeXml(string changedPropertyName, string propertyName, string attributeName, object value)
+        {
+            XElement element = changedPropertyName == propertyName ? GetMappedElement() : null;
+            if (element != null)
+            {
+                element.SetAttributeValue(attributeName, value == null ? null : FormatValue(value));
+            }
+        }
+
+        protected void EmitReferenceXml(string changedPropertyName, string propertyName, string attributeName, IReferenceableItem value)
+        {
+            EmitAttributeXml(changedPropertyName, propertyName, attributeName, value == null ? null : value.ScopedName);
+        }
+
+        /// <summary>
+        /// A child is found among the elements by the element names its property binds.
+        /// </summary>
+        protected void EmitChildXml(string changedPropertyName, string propertyName, AstNode child)
+        {
+            XElement element = changedPropertyName == propertyName ? GetMappedElement() : null;
+            if (element != null)
+            {
+                var names = GetType().GetProperties().Where(p => p.Name == propertyName).SelectMany(p => p.GetCustomAttributes(typeof(AstXNameBindingAttribute), true).Cast<AstXNameBindingAttribute>()).Select(b => XName.Get(b.Name, BimlXmlNamespace)).ToList();
+                ReplaceXml(element, element.Elements().FirstOrDefault(e => names.Contains(e.Name)), child == null ? null : RenderXml(child, XmlEmitter.GetLeftIndexCount(element) + 1));
+            }
+        }
+
+        protected void EmitWrappedChildXml(string changedPropertyName, string propertyName, AstNode child)
+        {
+            XElement element = changedPropertyName == propertyName ? GetMappedElement() : null;
+            if (element != null)
+            {
+                XName wrapperName = XName.Get(propertyName, BimlXmlNamespace);
+                ReplaceXml(element, element.Element(wrapperName), child == null ? null : new XElement(wrapperName, RenderXml(child, XmlEmitter.GetLeftIndexCount(element) + 1)));
+            }
+        }
+
+        protected void EmitTextElementXml(string changedPropertyName, string propertyName, string text)
+        {
+            XElement element = changedPropertyName == propertyName ? GetMappedElement() : null;
+            if (element != null)
+            {
+                XName name = XName.Get(propertyName, BimlXmlNamespace);
+                ReplaceXml(element, element.Element(name), text == null ? null : new XElement(name, text));
+            }
+        }
+
+        protected void EmitValueListXml<T>(string changedPropertyName, string propertyName, string itemName, IList<T> list)
+        {
+            XElement element = changedPropertyName == propertyName ? GetMappedElement() : null;
+            if (element != null)
+            {
+                XName name = XName.Get(propertyName, BimlXmlNamespace);
+                ReplaceXml(element, element.Element(name), list.Count == 0 ? null : new XElement(name, list.Select(item => new XElement(XName.Get(itemName, BimlXmlNamespace), FormatValue(item)))));
+            }
+        }
+
+        /// <summary>
+        /// The node's own text, for node types whose value is the element text.
+        /// </summary>
+        protected void EmitTextXml(string changedPropertyName, string propertyName, string text)
+        {
+            XElement element = changedPropertyName == propertyName ? GetMappedElement() : null;
+            if (element != null)
+            {
+                XmlEmitter.ReplaceDirectChildText(element, text ?? String.Empty);
+            }
+        }
+
         protected void ReportRequired(ValidationReporter validationReporter, string propertyName)
         {
             validationReporter.Report(

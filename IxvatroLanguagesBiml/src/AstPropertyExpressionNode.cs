@@ -140,6 +140,25 @@ namespace Ixvatro.Languages.Biml
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstPropertyExpressionNode)frameworkItem;
+            ExternalProperty = node.ExternalProperty;
+            Property = node.Property == null ? null : new AstPropertyExpressionProperty(this, node.Property.Name);
+            Expression = node.Expression;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "ExternalProperty", ExternalProperty);
+            EmitAttributeXml(propertyName, "Property", Property?.Name);
+            EmitTextXml(propertyName, "Expression", Expression);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -537,6 +537,28 @@ namespace Ixvatro.Languages.Biml
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstRootNode)frameworkItem;
+            MergeCollection(Connections, node.Connections, node.BimlFile, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Databases, node.Databases, node.BimlFile, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Schemas, node.Schemas, node.BimlFile, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Tables, node.Tables, node.BimlFile, unboundReferences, mergeBoundXObjects);
+            MergeCollection(FileFormats, node.FileFormats, node.BimlFile, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Packages, node.Packages, node.BimlFile, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Projects, node.Projects, node.BimlFile, unboundReferences, mergeBoundXObjects);
+            MergeCollection(ScriptProjects, node.ScriptProjects, node.BimlFile, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Cubes, node.Cubes, node.BimlFile, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Dimensions, node.Dimensions, node.BimlFile, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Facts, node.Facts, node.BimlFile, unboundReferences, mergeBoundXObjects);
+            MergeCollection(MetadataModels, node.MetadataModels, node.BimlFile, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Principals, node.Principals, node.BimlFile, unboundReferences, mergeBoundXObjects);
+            MergeCollection(DataFactories, node.DataFactories, node.BimlFile, unboundReferences, mergeBoundXObjects);
+            MergeCollection(TabularModels, node.TabularModels, node.BimlFile, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -133,6 +133,25 @@ namespace Ixvatro.Languages.Biml.Connection
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstAnalysisMetadataNode)frameworkItem;
+            IsolationLevel = node.IsolationLevel;
+            AccountToImpersonate = node.AccountToImpersonate;
+            ImpersonationMode = node.ImpersonationMode;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "IsolationLevel", IsolationLevel);
+            EmitAttributeXml(propertyName, "AccountToImpersonate", AccountToImpersonate);
+            EmitAttributeXml(propertyName, "ImpersonationMode", ImpersonationMode);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -180,6 +180,31 @@ namespace Ixvatro.Languages.Biml.Connection
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstAzureDataLakeStoreConnectionNode)frameworkItem;
+            Authentication = node.Authentication;
+            Host = node.Host;
+            Password = node.Password;
+            SecretKey = node.SecretKey;
+            Tenant = node.Tenant;
+            Username = node.Username;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "Authentication", Authentication);
+            EmitAttributeXml(propertyName, "Host", Host);
+            EmitAttributeXml(propertyName, "Password", Password);
+            EmitAttributeXml(propertyName, "SecretKey", SecretKey);
+            EmitAttributeXml(propertyName, "Tenant", Tenant);
+            EmitAttributeXml(propertyName, "Username", Username);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

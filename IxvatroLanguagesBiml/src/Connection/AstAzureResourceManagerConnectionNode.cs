@@ -146,6 +146,27 @@ namespace Ixvatro.Languages.Biml.Connection
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstAzureResourceManagerConnectionNode)frameworkItem;
+            ApplicationId = node.ApplicationId;
+            ApplicationKey = node.ApplicationKey;
+            Environment = node.Environment;
+            TenantId = node.TenantId;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "ApplicationId", ApplicationId);
+            EmitAttributeXml(propertyName, "ApplicationKey", ApplicationKey);
+            EmitAttributeXml(propertyName, "Environment", Environment);
+            EmitAttributeXml(propertyName, "TenantId", TenantId);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

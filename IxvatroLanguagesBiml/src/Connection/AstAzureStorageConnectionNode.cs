@@ -163,6 +163,29 @@ namespace Ixvatro.Languages.Biml.Connection
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstAzureStorageConnectionNode)frameworkItem;
+            Account = node.Account;
+            AccountKey = node.AccountKey;
+            UseDeveloperStorage = node.UseDeveloperStorage;
+            UseHttps = node.UseHttps;
+            StorageDomain = node.StorageDomain;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "Account", Account);
+            EmitAttributeXml(propertyName, "AccountKey", AccountKey);
+            EmitAttributeXml(propertyName, "UseDeveloperStorage", UseDeveloperStorage);
+            EmitAttributeXml(propertyName, "UseHttps", UseHttps);
+            EmitAttributeXml(propertyName, "StorageDomain", StorageDomain);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

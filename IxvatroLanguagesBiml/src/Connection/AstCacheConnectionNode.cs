@@ -168,6 +168,23 @@ namespace Ixvatro.Languages.Biml.Connection
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstCacheConnectionNode)frameworkItem;
+            PersistFileConnection = node.PersistFileConnection;
+            RawFileFormat = node.RawFileFormat;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitReferenceXml(propertyName, "PersistFileConnection", "PersistFileConnectionName", PersistFileConnection);
+            EmitReferenceXml(propertyName, "RawFileFormat", "RawFileFormatName", RawFileFormat);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -163,6 +163,26 @@ namespace Ixvatro.Languages.Biml.Connection
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstConnectionBaseNode)frameworkItem;
+            ConnectionString = node.ConnectionString;
+            CreateInProject = node.CreateInProject;
+            DelayValidation = node.DelayValidation;
+            MergeCollection(Expressions, node.Expressions, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "ConnectionString", ConnectionString);
+            EmitAttributeXml(propertyName, "CreateInProject", CreateInProject);
+            EmitAttributeXml(propertyName, "DelayValidation", DelayValidation);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -95,6 +95,21 @@ namespace Ixvatro.Languages.Biml.Connection
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstConnectionReferenceNode)frameworkItem;
+            RetainSameConnection = node.RetainSameConnection;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "RetainSameConnection", RetainSameConnection);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

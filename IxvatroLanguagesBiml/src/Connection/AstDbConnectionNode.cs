@@ -138,6 +138,23 @@ namespace Ixvatro.Languages.Biml.Connection
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstDbConnectionNode)frameworkItem;
+            RetainSameConnection = node.RetainSameConnection;
+            AnalysisMetadata = MergeChild(AnalysisMetadata, node.AnalysisMetadata, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "RetainSameConnection", RetainSameConnection);
+            EmitChildXml(propertyName, "AnalysisMetadata", AnalysisMetadata);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -139,6 +139,26 @@ namespace Ixvatro.Languages.Biml.Connection
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstFileConnectionNode)frameworkItem;
+            FilePath = node.FilePath;
+            _filePathSetCount = node._filePathSetCount;
+            FileUsageType = node.FileUsageType;
+            HasMultipleFiles = node.HasMultipleFiles;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "FilePath", FilePath);
+            EmitAttributeXml(propertyName, "FileUsageType", FileUsageType);
+            EmitAttributeXml(propertyName, "HasMultipleFiles", HasMultipleFiles);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -175,6 +175,26 @@ namespace Ixvatro.Languages.Biml.Connection
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstFlatFileConnectionNode)frameworkItem;
+            FilePath = node.FilePath;
+            _filePathSetCount = node._filePathSetCount;
+            FileFormat = node.FileFormat;
+            HasMultipleFiles = node.HasMultipleFiles;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "FilePath", FilePath);
+            EmitReferenceXml(propertyName, "FileFormat", "FileFormatName", FileFormat);
+            EmitAttributeXml(propertyName, "HasMultipleFiles", HasMultipleFiles);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -164,6 +164,23 @@ namespace Ixvatro.Languages.Biml.Connection
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstHadoopConnectionNode)frameworkItem;
+            WebHCat = MergeChild(WebHCat, node.WebHCat, unboundReferences, mergeBoundXObjects);
+            WebHDFS = MergeChild(WebHDFS, node.WebHDFS, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitChildXml(propertyName, "WebHCat", WebHCat);
+            EmitChildXml(propertyName, "WebHDFS", WebHDFS);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

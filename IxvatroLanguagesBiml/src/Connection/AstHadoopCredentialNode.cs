@@ -116,6 +116,23 @@ namespace Ixvatro.Languages.Biml.Connection
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstHadoopCredentialNode)frameworkItem;
+            Authentication = node.Authentication;
+            Password = node.Password;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "Authentication", Authentication);
+            EmitAttributeXml(propertyName, "Password", Password);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -146,6 +146,27 @@ namespace Ixvatro.Languages.Biml.Connection
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstODataConnectionNode)frameworkItem;
+            Authentication = node.Authentication;
+            DocumentLocation = node.DocumentLocation;
+            Password = node.Password;
+            Username = node.Username;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "Authentication", Authentication);
+            EmitAttributeXml(propertyName, "DocumentLocation", DocumentLocation);
+            EmitAttributeXml(propertyName, "Password", Password);
+            EmitAttributeXml(propertyName, "Username", Username);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -129,6 +129,25 @@ namespace Ixvatro.Languages.Biml.Connection
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstSqlServerDqsConnectionNode)frameworkItem;
+            Qualifier = node.Qualifier;
+            Server = node.Server;
+            TargetServerVersion = node.TargetServerVersion;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "Qualifier", Qualifier);
+            EmitAttributeXml(propertyName, "Server", Server);
+            EmitAttributeXml(propertyName, "TargetServerVersion", TargetServerVersion);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -197,6 +197,33 @@ namespace Ixvatro.Languages.Biml.Connection
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstSqlServerPdwConnectionNode)frameworkItem;
+            Qualifier = node.Qualifier;
+            StagingDatabase = node.StagingDatabase;
+            LoaderPort = node.LoaderPort;
+            EncryptData = node.EncryptData;
+            HostNameInCertificate = node.HostNameInCertificate;
+            UseSystemCertificateStore = node.UseSystemCertificateStore;
+            VerifyServerCertificate = node.VerifyServerCertificate;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "Qualifier", Qualifier);
+            EmitAttributeXml(propertyName, "StagingDatabase", StagingDatabase);
+            EmitAttributeXml(propertyName, "LoaderPort", LoaderPort);
+            EmitAttributeXml(propertyName, "EncryptData", EncryptData);
+            EmitAttributeXml(propertyName, "HostNameInCertificate", HostNameInCertificate);
+            EmitAttributeXml(propertyName, "UseSystemCertificateStore", UseSystemCertificateStore);
+            EmitAttributeXml(propertyName, "VerifyServerCertificate", VerifyServerCertificate);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

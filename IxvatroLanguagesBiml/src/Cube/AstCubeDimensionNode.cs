@@ -205,6 +205,23 @@ namespace Ixvatro.Languages.Biml.Cube
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstCubeDimensionNode)frameworkItem;
+            Dimension = node.Dimension;
+            MergeCollection(Attributes, node.Attributes, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Hierarchies, node.Hierarchies, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitReferenceXml(propertyName, "Dimension", "DimensionName", Dimension);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

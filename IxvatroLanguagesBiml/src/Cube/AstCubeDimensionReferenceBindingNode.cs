@@ -165,6 +165,23 @@ namespace Ixvatro.Languages.Biml.Cube
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstCubeDimensionReferenceBindingNode)frameworkItem;
+            IntermediateCubeDimension = node.IntermediateCubeDimension;
+            IntermediateAttribute = node.IntermediateAttribute;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitReferenceXml(propertyName, "IntermediateCubeDimension", "IntermediateCubeDimensionName", IntermediateCubeDimension);
+            EmitReferenceXml(propertyName, "IntermediateAttribute", "IntermediateAttributeName", IntermediateAttribute);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

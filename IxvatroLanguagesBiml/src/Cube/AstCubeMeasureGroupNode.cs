@@ -232,6 +232,24 @@ namespace Ixvatro.Languages.Biml.Cube
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstCubeMeasureGroupNode)frameworkItem;
+            Fact = node.Fact;
+            MergeCollection(Measures, node.Measures, unboundReferences, mergeBoundXObjects);
+            MergeCollection(CubeDimensionBindings, node.CubeDimensionBindings, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Partitions, node.Partitions, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitReferenceXml(propertyName, "Fact", "FactName", Fact);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -246,6 +246,26 @@ namespace Ixvatro.Languages.Biml.Cube
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstCubeNode)frameworkItem;
+            DatabaseName = node.DatabaseName;
+            MergeCollection(CubeDimensions, node.CubeDimensions, unboundReferences, mergeBoundXObjects);
+            MergeCollection(CubeMeasureGroups, node.CubeMeasureGroups, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Actions, node.Actions, unboundReferences, mergeBoundXObjects);
+            MergeCollection(MdxScripts, node.MdxScripts, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Perspectives, node.Perspectives, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "DatabaseName", DatabaseName);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

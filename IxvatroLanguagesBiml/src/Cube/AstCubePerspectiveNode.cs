@@ -205,6 +205,18 @@ namespace Ixvatro.Languages.Biml.Cube
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstCubePerspectiveNode)frameworkItem;
+            MergeCollection(Actions, node.Actions, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Calculations, node.Calculations, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Dimensions, node.Dimensions, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Kpis, node.Kpis, unboundReferences, mergeBoundXObjects);
+            MergeCollection(MeasureGroups, node.MeasureGroups, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

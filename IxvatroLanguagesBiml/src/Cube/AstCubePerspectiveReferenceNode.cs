@@ -228,6 +228,24 @@ namespace Ixvatro.Languages.Biml.Cube
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstCubePerspectiveReferenceNode)frameworkItem;
+            Target = node.Target;
+            MergeCollection(Attributes, node.Attributes, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Hierarchies, node.Hierarchies, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Measures, node.Measures, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitReferenceXml(propertyName, "Target", "TargetName", Target);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -127,6 +127,23 @@ namespace Ixvatro.Languages.Biml.DataFactory
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstAdfAccessTokenRetailLinkedServiceBaseNode)frameworkItem;
+            AccessToken = node.AccessToken;
+            AccessTokenKVS = MergeChild(AccessTokenKVS, node.AccessTokenKVS, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "AccessToken", AccessToken);
+            EmitChildXml(propertyName, "AccessTokenKVS", AccessTokenKVS);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

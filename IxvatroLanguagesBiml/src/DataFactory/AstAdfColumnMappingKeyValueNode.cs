@@ -126,6 +126,25 @@ namespace Ixvatro.Languages.Biml.DataFactory
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstAdfColumnMappingKeyValueNode)frameworkItem;
+            SourceColumn = node.SourceColumn;
+            _sourceColumnSetCount = node._sourceColumnSetCount;
+            SinkColumn = node.SinkColumn;
+            _sinkColumnSetCount = node._sinkColumnSetCount;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "SourceColumn", SourceColumn);
+            EmitAttributeXml(propertyName, "SinkColumn", SinkColumn);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -256,6 +256,18 @@ namespace Ixvatro.Languages.Biml.DataFactory
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstAdfDataFactoryNode)frameworkItem;
+            MergeCollection(LinkedServices, node.LinkedServices, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Datasets, node.Datasets, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Dataflows, node.Dataflows, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Pipelines, node.Pipelines, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Triggers, node.Triggers, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

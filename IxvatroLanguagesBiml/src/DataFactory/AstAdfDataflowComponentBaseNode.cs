@@ -79,5 +79,13 @@ namespace Ixvatro.Languages.Biml.DataFactory
 
             result.OutputStream = DuplicateChild(OutputStream, duplicateMapping);
         }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstAdfDataflowComponentBaseNode)frameworkItem;
+            OutputStream = MergeChild(OutputStream, node.OutputStream, unboundReferences, mergeBoundXObjects);
+        }
     }
 }

@@ -265,6 +265,32 @@ namespace Ixvatro.Languages.Biml.DataFactory
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstAdfDataflowDatasetBaseNode)frameworkItem;
+            Dataset = node.Dataset;
+            BatchSize = node.BatchSize;
+            AllowSchemaDrift = node.AllowSchemaDrift;
+            ValidateSchema = node.ValidateSchema;
+            MergeCollection(Columns, node.Columns, unboundReferences, mergeBoundXObjects);
+            PartitionSettings = MergeChild(PartitionSettings, node.PartitionSettings, unboundReferences, mergeBoundXObjects);
+            PartitionOption = node.PartitionOption;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitReferenceXml(propertyName, "Dataset", "DatasetName", Dataset);
+            EmitAttributeXml(propertyName, "BatchSize", BatchSize);
+            EmitAttributeXml(propertyName, "AllowSchemaDrift", AllowSchemaDrift);
+            EmitAttributeXml(propertyName, "ValidateSchema", ValidateSchema);
+            EmitAttributeXml(propertyName, "PartitionOption", PartitionOption);
+            EmitChildXml(propertyName, "PartitionSettings", PartitionSettings);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

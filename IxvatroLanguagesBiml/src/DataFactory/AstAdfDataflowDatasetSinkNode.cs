@@ -335,6 +335,42 @@ namespace Ixvatro.Languages.Biml.DataFactory
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstAdfDataflowDatasetSinkNode)frameworkItem;
+            InputStream = node.InputStream;
+            AllowDelete = node.AllowDelete;
+            AllowInsert = node.AllowInsert;
+            AllowUpdate = node.AllowUpdate;
+            AllowUpsert = node.AllowUpsert;
+            TableAction = node.TableAction;
+            SkipDuplicateInputColumns = node.SkipDuplicateInputColumns;
+            SkipDuplicateOutputColumns = node.SkipDuplicateOutputColumns;
+            MergeCollection(ColumnMappings, node.ColumnMappings, unboundReferences, mergeBoundXObjects);
+            PreSqlScripts.Clear();
+            foreach (string script in node.PreSqlScripts) PreSqlScripts.Add(script);
+            PostSqlScripts.Clear();
+            foreach (string script in node.PostSqlScripts) PostSqlScripts.Add(script);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitReferenceXml(propertyName, "InputStream", "InputStreamName", InputStream);
+            EmitAttributeXml(propertyName, "AllowDelete", AllowDelete);
+            EmitAttributeXml(propertyName, "AllowInsert", AllowInsert);
+            EmitAttributeXml(propertyName, "AllowUpdate", AllowUpdate);
+            EmitAttributeXml(propertyName, "AllowUpsert", AllowUpsert);
+            EmitAttributeXml(propertyName, "TableAction", TableAction);
+            EmitAttributeXml(propertyName, "SkipDuplicateInputColumns", SkipDuplicateInputColumns);
+            EmitAttributeXml(propertyName, "SkipDuplicateOutputColumns", SkipDuplicateOutputColumns);
+            EmitValueListXml(propertyName, "PreSqlScripts", "PreSqlScript", PreSqlScripts);
+            EmitValueListXml(propertyName, "PostSqlScripts", "PostSqlScript", PostSqlScripts);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -151,6 +151,27 @@ namespace Ixvatro.Languages.Biml.DataFactory
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstAdfDataflowDatasetSourceNode)frameworkItem;
+            InferDriftedColumnTypes = node.InferDriftedColumnTypes;
+            IsolationLevel = node.IsolationLevel;
+            RowsLimit = node.RowsLimit;
+            Query = node.Query;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "InferDriftedColumnTypes", InferDriftedColumnTypes);
+            EmitAttributeXml(propertyName, "IsolationLevel", IsolationLevel);
+            EmitAttributeXml(propertyName, "RowsLimit", RowsLimit);
+            EmitAttributeXml(propertyName, "Query", Query);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -129,6 +129,25 @@ namespace Ixvatro.Languages.Biml.DataFactory
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstAdfDataflowWindowSortColumnNode)frameworkItem;
+            Expression = node.Expression;
+            Direction = node.Direction;
+            IsNullsFirst = node.IsNullsFirst;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "Expression", Expression);
+            EmitAttributeXml(propertyName, "Direction", Direction);
+            EmitAttributeXml(propertyName, "IsNullsFirst", IsNullsFirst);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

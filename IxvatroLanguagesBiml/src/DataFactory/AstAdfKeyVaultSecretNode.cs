@@ -175,6 +175,26 @@ namespace Ixvatro.Languages.Biml.DataFactory
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstAdfKeyVaultSecretNode)frameworkItem;
+            LinkedService = node.LinkedService;
+            SecretName = node.SecretName;
+            _secretNameSetCount = node._secretNameSetCount;
+            SecretVersion = node.SecretVersion;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitReferenceXml(propertyName, "LinkedService", "LinkedServiceName", LinkedService);
+            EmitAttributeXml(propertyName, "SecretName", SecretName);
+            EmitAttributeXml(propertyName, "SecretVersion", SecretVersion);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -101,6 +101,23 @@ namespace Ixvatro.Languages.Biml.DataFactory
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstAdfModifiedDateTimeSourceBaseNode)frameworkItem;
+            ModifiedDateTimeStart = node.ModifiedDateTimeStart;
+            ModifiedDateTimeEnd = node.ModifiedDateTimeEnd;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "ModifiedDateTimeStart", ModifiedDateTimeStart);
+            EmitAttributeXml(propertyName, "ModifiedDateTimeEnd", ModifiedDateTimeEnd);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -126,6 +126,25 @@ namespace Ixvatro.Languages.Biml.DataFactory
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstAdfSchemaMappingKeyValueNode)frameworkItem;
+            SourceValue = node.SourceValue;
+            _sourceValueSetCount = node._sourceValueSetCount;
+            SinkValue = node.SinkValue;
+            _sinkValueSetCount = node._sinkValueSetCount;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "SourceValue", SourceValue);
+            EmitAttributeXml(propertyName, "SinkValue", SinkValue);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -231,6 +231,37 @@ namespace Ixvatro.Languages.Biml.DataFactory
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstAdfTextFormatNode)frameworkItem;
+            ColumnDelimiter = node.ColumnDelimiter;
+            RowDelimiter = node.RowDelimiter;
+            EscapeChar = node.EscapeChar;
+            QuoteChar = node.QuoteChar;
+            NullValue = node.NullValue;
+            Encoding = node.Encoding;
+            FirstRowAsHeader = node.FirstRowAsHeader;
+            SkipLineCount = node.SkipLineCount;
+            TreatEmptyAsNull = node.TreatEmptyAsNull;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "ColumnDelimiter", ColumnDelimiter);
+            EmitAttributeXml(propertyName, "RowDelimiter", RowDelimiter);
+            EmitAttributeXml(propertyName, "EscapeChar", EscapeChar);
+            EmitAttributeXml(propertyName, "QuoteChar", QuoteChar);
+            EmitAttributeXml(propertyName, "NullValue", NullValue);
+            EmitAttributeXml(propertyName, "Encoding", Encoding);
+            EmitAttributeXml(propertyName, "FirstRowAsHeader", FirstRowAsHeader);
+            EmitAttributeXml(propertyName, "SkipLineCount", SkipLineCount);
+            EmitAttributeXml(propertyName, "TreatEmptyAsNull", TreatEmptyAsNull);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -159,6 +159,16 @@ namespace Ixvatro.Languages.Biml.DataFactory
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstAdfWebActivityBodyNode)frameworkItem;
+            MergeCollection(LinkedServices, node.LinkedServices, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Datasets, node.Datasets, unboundReferences, mergeBoundXObjects);
+            MergeCollection(KeyValues, node.KeyValues, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

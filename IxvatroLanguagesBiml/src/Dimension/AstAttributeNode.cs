@@ -261,6 +261,30 @@ namespace Ixvatro.Languages.Biml.Dimension
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstAttributeNode)frameworkItem;
+            AttributeUsage = node.AttributeUsage;
+            NameColumn = node.NameColumn;
+            OrderByAttribute = node.OrderByAttribute;
+            OrderBy = node.OrderBy;
+            MergeCollection(KeyColumns, node.KeyColumns, unboundReferences, mergeBoundXObjects);
+            AttributeHierarchyEnabled = node.AttributeHierarchyEnabled;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "AttributeUsage", AttributeUsage);
+            EmitReferenceXml(propertyName, "NameColumn", "NameColumnName", NameColumn);
+            EmitReferenceXml(propertyName, "OrderByAttribute", "OrderByAttributeName", OrderByAttribute);
+            EmitAttributeXml(propertyName, "OrderBy", OrderBy);
+            EmitAttributeXml(propertyName, "AttributeHierarchyEnabled", AttributeHierarchyEnabled);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -179,6 +179,23 @@ namespace Ixvatro.Languages.Biml.Dimension
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstAttributeRelationshipNode)frameworkItem;
+            ParentAttribute = node.ParentAttribute;
+            ChildAttribute = node.ChildAttribute;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitReferenceXml(propertyName, "ParentAttribute", "ParentAttributeName", ParentAttribute);
+            EmitReferenceXml(propertyName, "ChildAttribute", "ChildAttributeName", ChildAttribute);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -186,6 +186,24 @@ namespace Ixvatro.Languages.Biml.Dimension
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstDimensionMetadataNode)frameworkItem;
+            DimensionType = node.DimensionType;
+            MergeCollection(Attributes, node.Attributes, unboundReferences, mergeBoundXObjects);
+            MergeCollection(AttributeHierarchies, node.AttributeHierarchies, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Relationships, node.Relationships, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "DimensionType", DimensionType);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

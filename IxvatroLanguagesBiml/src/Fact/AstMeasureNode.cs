@@ -161,6 +161,25 @@ namespace Ixvatro.Languages.Biml.Fact
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstMeasureNode)frameworkItem;
+            AggregateColumn = node.AggregateColumn;
+            AggregateFunction = node.AggregateFunction;
+            NullProcessing = node.NullProcessing;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitReferenceXml(propertyName, "AggregateColumn", "AggregateColumnName", AggregateColumn);
+            EmitAttributeXml(propertyName, "AggregateFunction", AggregateFunction);
+            EmitAttributeXml(propertyName, "NullProcessing", NullProcessing);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -250,6 +250,39 @@ namespace Ixvatro.Languages.Biml.FileFormat
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstFlatFileColumnNode)frameworkItem;
+            DataType = node.DataType;
+            Length = node.Length;
+            Precision = node.Precision;
+            Scale = node.Scale;
+            Delimiter = node.Delimiter;
+            ColumnType = node.ColumnType;
+            InputLength = node.InputLength;
+            MaximumWidth = node.MaximumWidth;
+            TextQualified = node.TextQualified;
+            SsisDataTypeOverride = node.SsisDataTypeOverride;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "DataType", DataType);
+            EmitAttributeXml(propertyName, "Length", Length);
+            EmitAttributeXml(propertyName, "Precision", Precision);
+            EmitAttributeXml(propertyName, "Scale", Scale);
+            EmitAttributeXml(propertyName, "Delimiter", Delimiter);
+            EmitAttributeXml(propertyName, "ColumnType", ColumnType);
+            EmitAttributeXml(propertyName, "InputLength", InputLength);
+            EmitAttributeXml(propertyName, "MaximumWidth", MaximumWidth);
+            EmitAttributeXml(propertyName, "TextQualified", TextQualified);
+            EmitAttributeXml(propertyName, "SsisDataTypeOverride", SsisDataTypeOverride);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

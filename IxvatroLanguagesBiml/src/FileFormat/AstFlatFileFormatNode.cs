@@ -302,6 +302,40 @@ namespace Ixvatro.Languages.Biml.FileFormat
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstFlatFileFormatNode)frameworkItem;
+            CodePage = node.CodePage;
+            IsUnicode = node.IsUnicode;
+            FlatFileType = node.FlatFileType;
+            TextQualifier = node.TextQualifier;
+            ColumnNamesInFirstDataRow = node.ColumnNamesInFirstDataRow;
+            HeaderRowsToSkip = node.HeaderRowsToSkip;
+            DataRowsToSkip = node.DataRowsToSkip;
+            RowDelimiter = node.RowDelimiter;
+            HeaderRowDelimiter = node.HeaderRowDelimiter;
+            Locale = node.Locale;
+            MergeCollection(Columns, node.Columns, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "CodePage", CodePage);
+            EmitAttributeXml(propertyName, "IsUnicode", IsUnicode);
+            EmitAttributeXml(propertyName, "FlatFileType", FlatFileType);
+            EmitAttributeXml(propertyName, "TextQualifier", TextQualifier);
+            EmitAttributeXml(propertyName, "ColumnNamesInFirstDataRow", ColumnNamesInFirstDataRow);
+            EmitAttributeXml(propertyName, "HeaderRowsToSkip", HeaderRowsToSkip);
+            EmitAttributeXml(propertyName, "DataRowsToSkip", DataRowsToSkip);
+            EmitAttributeXml(propertyName, "RowDelimiter", RowDelimiter);
+            EmitAttributeXml(propertyName, "HeaderRowDelimiter", HeaderRowDelimiter);
+            EmitAttributeXml(propertyName, "Locale", Locale);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

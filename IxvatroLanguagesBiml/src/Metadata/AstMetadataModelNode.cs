@@ -136,6 +136,15 @@ namespace Ixvatro.Languages.Biml.Metadata
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstMetadataModelNode)frameworkItem;
+            MergeCollection(Entities, node.Entities, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Properties, node.Properties, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

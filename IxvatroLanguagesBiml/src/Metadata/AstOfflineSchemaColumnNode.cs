@@ -470,6 +470,65 @@ namespace Ixvatro.Languages.Biml.Metadata
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstOfflineSchemaColumnNode)frameworkItem;
+            Computed = node.Computed;
+            CustomType = node.CustomType;
+            DataType = node.DataType;
+            Default = node.Default;
+            DoNotEmitOutputColumn = node.DoNotEmitOutputColumn;
+            IdentityIncrement = node.IdentityIncrement;
+            IsKey = node.IsKey;
+            IsLong = node.IsLong;
+            IsNullable = node.IsNullable;
+            IsReadOnly = node.IsReadOnly;
+            IsRowVersion = node.IsRowVersion;
+            IsUnique = node.IsUnique;
+            Length = node.Length;
+            Ordinal = node.Ordinal;
+            Precision = node.Precision;
+            ProviderType = node.ProviderType;
+            RawDataType = node.RawDataType;
+            RawDataTypeId = node.RawDataTypeId;
+            RawLength = node.RawLength;
+            RawPrecision = node.RawPrecision;
+            RawScale = node.RawScale;
+            Scale = node.Scale;
+            SizeInBytes = node.SizeInBytes;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "Computed", Computed);
+            EmitAttributeXml(propertyName, "CustomType", CustomType);
+            EmitAttributeXml(propertyName, "DataType", DataType);
+            EmitAttributeXml(propertyName, "Default", Default);
+            EmitAttributeXml(propertyName, "DoNotEmitOutputColumn", DoNotEmitOutputColumn);
+            EmitAttributeXml(propertyName, "IdentityIncrement", IdentityIncrement);
+            EmitAttributeXml(propertyName, "IsKey", IsKey);
+            EmitAttributeXml(propertyName, "IsLong", IsLong);
+            EmitAttributeXml(propertyName, "IsNullable", IsNullable);
+            EmitAttributeXml(propertyName, "IsReadOnly", IsReadOnly);
+            EmitAttributeXml(propertyName, "IsRowVersion", IsRowVersion);
+            EmitAttributeXml(propertyName, "IsUnique", IsUnique);
+            EmitAttributeXml(propertyName, "Length", Length);
+            EmitAttributeXml(propertyName, "Ordinal", Ordinal);
+            EmitAttributeXml(propertyName, "Precision", Precision);
+            EmitAttributeXml(propertyName, "ProviderType", ProviderType);
+            EmitAttributeXml(propertyName, "RawDataType", RawDataType);
+            EmitAttributeXml(propertyName, "RawDataTypeId", RawDataTypeId);
+            EmitAttributeXml(propertyName, "RawLength", RawLength);
+            EmitAttributeXml(propertyName, "RawPrecision", RawPrecision);
+            EmitAttributeXml(propertyName, "RawScale", RawScale);
+            EmitAttributeXml(propertyName, "Scale", Scale);
+            EmitAttributeXml(propertyName, "SizeInBytes", SizeInBytes);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

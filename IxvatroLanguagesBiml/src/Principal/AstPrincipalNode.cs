@@ -113,6 +113,14 @@ namespace Ixvatro.Languages.Biml.Principal
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstPrincipalNode)frameworkItem;
+            MergeCollection(Permissions, node.Permissions, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

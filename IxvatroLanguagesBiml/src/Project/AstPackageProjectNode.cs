@@ -203,6 +203,26 @@ namespace Ixvatro.Languages.Biml.Project
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstPackageProjectNode)frameworkItem;
+            ProtectionLevel = node.ProtectionLevel;
+            ProjectFileName = node.ProjectFileName;
+            MergeCollection(Packages, node.Packages, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Connections, node.Connections, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Parameters, node.Parameters, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "ProtectionLevel", ProtectionLevel);
+            EmitAttributeXml(propertyName, "ProjectFileName", _projectFileName);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

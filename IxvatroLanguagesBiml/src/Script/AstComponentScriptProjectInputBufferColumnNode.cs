@@ -181,6 +181,31 @@ namespace Ixvatro.Languages.Biml.Script
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstComponentScriptProjectInputBufferColumnNode)frameworkItem;
+            UsageType = node.UsageType;
+            DataType = node.DataType;
+            CodePage = node.CodePage;
+            Length = node.Length;
+            Precision = node.Precision;
+            Scale = node.Scale;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "UsageType", UsageType);
+            EmitAttributeXml(propertyName, "DataType", DataType);
+            EmitAttributeXml(propertyName, "CodePage", CodePage);
+            EmitAttributeXml(propertyName, "Length", Length);
+            EmitAttributeXml(propertyName, "Precision", Precision);
+            EmitAttributeXml(propertyName, "Scale", Scale);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

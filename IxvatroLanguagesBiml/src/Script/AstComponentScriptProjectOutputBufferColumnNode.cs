@@ -155,6 +155,26 @@ namespace Ixvatro.Languages.Biml.Script
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstComponentScriptProjectOutputBufferColumnNode)frameworkItem;
+            ScriptColumnName = node.ScriptColumnName;
+            SortKeyPosition = node.SortKeyPosition;
+            ComparisonFlags.Clear();
+            ComparisonFlags.AddRange(node.ComparisonFlags);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "ScriptColumnName", ScriptColumnName);
+            EmitAttributeXml(propertyName, "SortKeyPosition", SortKeyPosition);
+            EmitValueListXml(propertyName, "ComparisonFlags", "ComparisonFlag", ComparisonFlags);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -195,6 +195,28 @@ namespace Ixvatro.Languages.Biml.Script
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstComponentScriptProjectOutputBufferNode)frameworkItem;
+            ScriptName = node.ScriptName;
+            ExclusionGroup = node.ExclusionGroup;
+            IsSynchronous = node.IsSynchronous;
+            OutputId = node.OutputId;
+            MergeCollection(Columns, node.Columns, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "ScriptName", ScriptName);
+            EmitAttributeXml(propertyName, "ExclusionGroup", ExclusionGroup);
+            EmitAttributeXml(propertyName, "IsSynchronous", IsSynchronous);
+            EmitAttributeXml(propertyName, "OutputId", OutputId);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

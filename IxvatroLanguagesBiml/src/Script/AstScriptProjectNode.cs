@@ -238,6 +238,28 @@ namespace Ixvatro.Languages.Biml.Script
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstScriptProjectNode)frameworkItem;
+            ScriptLanguage = node.ScriptLanguage;
+            TargetFrameworkVersion = node.TargetFrameworkVersion;
+            MergeCollection(ReadOnlyVariables, node.ReadOnlyVariables, unboundReferences, mergeBoundXObjects);
+            MergeCollection(ReadWriteVariables, node.ReadWriteVariables, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Connections, node.Connections, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Files, node.Files, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Settings, node.Settings, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "ScriptLanguage", ScriptLanguage);
+            EmitAttributeXml(propertyName, "TargetFrameworkVersion", TargetFrameworkVersion);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

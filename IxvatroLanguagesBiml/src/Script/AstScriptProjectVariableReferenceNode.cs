@@ -139,6 +139,26 @@ namespace Ixvatro.Languages.Biml.Script
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstScriptProjectVariableReferenceNode)frameworkItem;
+            Namespace = node.Namespace;
+            VariableName = node.VariableName;
+            _variableNameSetCount = node._variableNameSetCount;
+            DataType = node.DataType;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "Namespace", Namespace);
+            EmitAttributeXml(propertyName, "VariableName", VariableName);
+            EmitAttributeXml(propertyName, "DataType", DataType);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

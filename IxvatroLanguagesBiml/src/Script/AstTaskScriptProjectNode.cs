@@ -129,6 +129,25 @@ namespace Ixvatro.Languages.Biml.Script
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstTaskScriptProjectNode)frameworkItem;
+            EntryPoint = node.EntryPoint;
+            VstaMajorVersion = node.VstaMajorVersion;
+            VstaMinorVersion = node.VstaMinorVersion;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "EntryPoint", EntryPoint);
+            EmitAttributeXml(propertyName, "VstaMajorVersion", VstaMajorVersion);
+            EmitAttributeXml(propertyName, "VstaMinorVersion", VstaMinorVersion);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -146,6 +146,27 @@ namespace Ixvatro.Languages.Biml.Table
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstDatabaseFileNode)frameworkItem;
+            FilePath = node.FilePath;
+            Size = node.Size;
+            MaximumSize = node.MaximumSize;
+            FileGrowth = node.FileGrowth;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "FilePath", FilePath);
+            EmitAttributeXml(propertyName, "Size", Size);
+            EmitAttributeXml(propertyName, "MaximumSize", MaximumSize);
+            EmitAttributeXml(propertyName, "FileGrowth", FileGrowth);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

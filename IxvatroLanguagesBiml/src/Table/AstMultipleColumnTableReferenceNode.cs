@@ -154,6 +154,23 @@ namespace Ixvatro.Languages.Biml.Table
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstMultipleColumnTableReferenceNode)frameworkItem;
+            ForeignColumn = node.ForeignColumn;
+            MultipleColumnTableReferenceGroupName = node.MultipleColumnTableReferenceGroupName;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitReferenceXml(propertyName, "ForeignColumn", "ForeignColumnName", ForeignColumn);
+            EmitAttributeXml(propertyName, "MultipleColumnTableReferenceGroupName", MultipleColumnTableReferenceGroupName);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -199,6 +199,24 @@ namespace Ixvatro.Languages.Biml.Table
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstPartitionSchemeNode)frameworkItem;
+            PartitionFunction = node.PartitionFunction;
+            SingleFilegroup = node.SingleFilegroup;
+            MergeCollection(Filegroups, node.Filegroups, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitReferenceXml(propertyName, "PartitionFunction", "PartitionFunctionName", PartitionFunction);
+            EmitAttributeXml(propertyName, "SingleFilegroup", SingleFilegroup);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -101,6 +101,23 @@ namespace Ixvatro.Languages.Biml.Table
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstTableColumnTableReferenceBaseNode)frameworkItem;
+            ForeignKeyConstraintMode = node.ForeignKeyConstraintMode;
+            ForeignKeyNameOverride = node.ForeignKeyNameOverride;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "ForeignKeyConstraintMode", ForeignKeyConstraintMode);
+            EmitAttributeXml(propertyName, "ForeignKeyNameOverride", ForeignKeyNameOverride);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

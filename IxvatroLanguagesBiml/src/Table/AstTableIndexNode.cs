@@ -231,6 +231,31 @@ namespace Ixvatro.Languages.Biml.Table
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstTableIndexNode)frameworkItem;
+            Clustered = node.Clustered;
+            Unique = node.Unique;
+            IgnoreDupKey = node.IgnoreDupKey;
+            FillFactor = node.FillFactor;
+            FilterPredicate = node.FilterPredicate;
+            MergeCollection(Columns, node.Columns, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Includes, node.Includes, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "Clustered", Clustered);
+            EmitAttributeXml(propertyName, "Unique", Unique);
+            EmitAttributeXml(propertyName, "IgnoreDupKey", IgnoreDupKey);
+            EmitAttributeXml(propertyName, "FillFactor", FillFactor);
+            EmitAttributeXml(propertyName, "FilterPredicate", FilterPredicate);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

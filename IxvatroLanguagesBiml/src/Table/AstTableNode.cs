@@ -567,6 +567,44 @@ namespace Ixvatro.Languages.Biml.Table
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstTableNode)frameworkItem;
+            Schema = node.Schema;
+            FriendlyName = node.FriendlyName;
+            CompressionType = node.CompressionType;
+            ExternalPartitionScheme = node.ExternalPartitionScheme;
+            PartitionScheme = node.PartitionScheme;
+            PartitionColumn = node.PartitionColumn;
+            FileGroup = MergeChild(FileGroup, node.FileGroup, unboundReferences, mergeBoundXObjects);
+            View = MergeChild(View, node.View, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Columns, node.Columns, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Keys, node.Keys, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Indexes, node.Indexes, unboundReferences, mergeBoundXObjects);
+            MergeCollection(CheckConstraints, node.CheckConstraints, unboundReferences, mergeBoundXObjects);
+            MergeCollection(StaticSources, node.StaticSources, unboundReferences, mergeBoundXObjects);
+            AutoCreateSinglePartition = node.AutoCreateSinglePartition;
+            MergeCollection(Hierarchies, node.Hierarchies, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Partitions, node.Partitions, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitReferenceXml(propertyName, "Schema", "SchemaName", Schema);
+            EmitAttributeXml(propertyName, "FriendlyName", FriendlyName);
+            EmitAttributeXml(propertyName, "CompressionType", CompressionType);
+            EmitAttributeXml(propertyName, "ExternalPartitionScheme", ExternalPartitionScheme);
+            EmitReferenceXml(propertyName, "PartitionScheme", "PartitionSchemeName", PartitionScheme);
+            EmitReferenceXml(propertyName, "PartitionColumn", "PartitionColumnName", PartitionColumn);
+            EmitAttributeXml(propertyName, "AutoCreateSinglePartition", AutoCreateSinglePartition);
+            EmitChildXml(propertyName, "FileGroup", FileGroup);
+            EmitChildXml(propertyName, "View", View);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -204,6 +204,31 @@ namespace Ixvatro.Languages.Biml.Table
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstViewNode)frameworkItem;
+            SelectSql = node.SelectSql;
+            ViewType = node.ViewType;
+            EnableCheckOption = node.EnableCheckOption;
+            EnableEncryption = node.EnableEncryption;
+            EnableSchemaBinding = node.EnableSchemaBinding;
+            EnableViewMetadata = node.EnableViewMetadata;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "ViewType", ViewType);
+            EmitAttributeXml(propertyName, "EnableCheckOption", EnableCheckOption);
+            EmitAttributeXml(propertyName, "EnableEncryption", EnableEncryption);
+            EmitAttributeXml(propertyName, "EnableSchemaBinding", EnableSchemaBinding);
+            EmitAttributeXml(propertyName, "EnableViewMetadata", EnableViewMetadata);
+            EmitTextElementXml(propertyName, "SelectSql", SelectSql);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -199,6 +199,24 @@ namespace Ixvatro.Languages.Biml.Tabular
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstTabularPerspectiveTableReferenceNode)frameworkItem;
+            IncludeAllColumns = node.IncludeAllColumns;
+            TabularTable = node.TabularTable;
+            MergeCollection(Columns, node.Columns, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "IncludeAllColumns", IncludeAllColumns);
+            EmitReferenceXml(propertyName, "TabularTable", "TabularTableName", TabularTable);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -188,6 +188,27 @@ namespace Ixvatro.Languages.Biml.Tabular
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstTabularSourcedRelationshipNode)frameworkItem;
+            TargetColumn = node.TargetColumn;
+            Cardinality = node.Cardinality;
+            FilterDirection = node.FilterDirection;
+            RowLevelSecurity = node.RowLevelSecurity;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitReferenceXml(propertyName, "TargetColumn", "TargetColumnName", TargetColumn);
+            EmitAttributeXml(propertyName, "Cardinality", Cardinality);
+            EmitAttributeXml(propertyName, "FilterDirection", FilterDirection);
+            EmitAttributeXml(propertyName, "RowLevelSecurity", RowLevelSecurity);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

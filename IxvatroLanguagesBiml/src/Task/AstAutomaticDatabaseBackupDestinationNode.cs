@@ -129,6 +129,25 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstAutomaticDatabaseBackupDestinationNode)frameworkItem;
+            BackupFileExtension = node.BackupFileExtension;
+            CreateSubfolder = node.CreateSubfolder;
+            Folder = node.Folder;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "BackupFileExtension", BackupFileExtension);
+            EmitAttributeXml(propertyName, "CreateSubfolder", CreateSubfolder);
+            EmitAttributeXml(propertyName, "Folder", Folder);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -229,6 +229,33 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstAzureBlobDownloadTaskNode)frameworkItem;
+            BlobContainer = node.BlobContainer;
+            BlobDirectory = node.BlobDirectory;
+            Connection = node.Connection;
+            EndTimeRange = node.EndTimeRange;
+            FileFilter = node.FileFilter;
+            LocalDirectory = node.LocalDirectory;
+            StartTimeRange = node.StartTimeRange;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "BlobContainer", BlobContainer);
+            EmitAttributeXml(propertyName, "BlobDirectory", BlobDirectory);
+            EmitReferenceXml(propertyName, "Connection", "ConnectionName", Connection);
+            EmitAttributeXml(propertyName, "EndTimeRange", EndTimeRange);
+            EmitAttributeXml(propertyName, "FileFilter", FileFilter);
+            EmitAttributeXml(propertyName, "LocalDirectory", LocalDirectory);
+            EmitAttributeXml(propertyName, "StartTimeRange", StartTimeRange);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -258,6 +258,40 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstAzureSqlDataWarehouseColumnMappingNode)frameworkItem;
+            SourceColumn = node.SourceColumn;
+            _sourceColumnSetCount = node._sourceColumnSetCount;
+            SourceDataType = node.SourceDataType;
+            SourceLength = node.SourceLength;
+            SourcePrecision = node.SourcePrecision;
+            SourceScale = node.SourceScale;
+            TargetColumn = node.TargetColumn;
+            TargetDataType = node.TargetDataType;
+            TargetLength = node.TargetLength;
+            TargetPrecision = node.TargetPrecision;
+            TargetScale = node.TargetScale;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "SourceColumn", SourceColumn);
+            EmitAttributeXml(propertyName, "SourceDataType", SourceDataType);
+            EmitAttributeXml(propertyName, "SourceLength", SourceLength);
+            EmitAttributeXml(propertyName, "SourcePrecision", SourcePrecision);
+            EmitAttributeXml(propertyName, "SourceScale", SourceScale);
+            EmitAttributeXml(propertyName, "TargetColumn", TargetColumn);
+            EmitAttributeXml(propertyName, "TargetDataType", TargetDataType);
+            EmitAttributeXml(propertyName, "TargetLength", TargetLength);
+            EmitAttributeXml(propertyName, "TargetPrecision", TargetPrecision);
+            EmitAttributeXml(propertyName, "TargetScale", TargetScale);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

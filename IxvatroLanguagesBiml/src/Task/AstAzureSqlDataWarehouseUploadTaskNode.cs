@@ -500,6 +500,56 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstAzureSqlDataWarehouseUploadTaskNode)frameworkItem;
+            BlobContainer = node.BlobContainer;
+            BlobDirectory = node.BlobDirectory;
+            ColumnDelimiter = node.ColumnDelimiter;
+            CompressionLevel = node.CompressionLevel;
+            CompressionType = node.CompressionType;
+            DataWarehouseConnection = node.DataWarehouseConnection;
+            FileFilter = node.FileFilter;
+            FirstRowAsHeader = node.FirstRowAsHeader;
+            HashColumn = node.HashColumn;
+            IsNewTable = node.IsNewTable;
+            IsRecursive = node.IsRecursive;
+            LocalDirectory = node.LocalDirectory;
+            RetainFiles = node.RetainFiles;
+            RowDelimiter = node.RowDelimiter;
+            SQL = node.SQL;
+            StorageConnection = node.StorageConnection;
+            Table = MergeChild(Table, node.Table, unboundReferences, mergeBoundXObjects);
+            TableDistribution = node.TableDistribution;
+            MergeCollection(ColumnMappings, node.ColumnMappings, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "BlobContainer", BlobContainer);
+            EmitAttributeXml(propertyName, "BlobDirectory", BlobDirectory);
+            EmitAttributeXml(propertyName, "ColumnDelimiter", ColumnDelimiter);
+            EmitAttributeXml(propertyName, "CompressionLevel", CompressionLevel);
+            EmitAttributeXml(propertyName, "CompressionType", CompressionType);
+            EmitReferenceXml(propertyName, "DataWarehouseConnection", "DataWarehouseConnectionName", DataWarehouseConnection);
+            EmitAttributeXml(propertyName, "FileFilter", FileFilter);
+            EmitAttributeXml(propertyName, "FirstRowAsHeader", FirstRowAsHeader);
+            EmitAttributeXml(propertyName, "HashColumn", HashColumn);
+            EmitAttributeXml(propertyName, "IsNewTable", IsNewTable);
+            EmitAttributeXml(propertyName, "IsRecursive", IsRecursive);
+            EmitAttributeXml(propertyName, "LocalDirectory", LocalDirectory);
+            EmitAttributeXml(propertyName, "RetainFiles", RetainFiles);
+            EmitAttributeXml(propertyName, "RowDelimiter", RowDelimiter);
+            EmitAttributeXml(propertyName, "SQL", SQL);
+            EmitReferenceXml(propertyName, "StorageConnection", "StorageConnectionName", StorageConnection);
+            EmitAttributeXml(propertyName, "TableDistribution", TableDistribution);
+            EmitChildXml(propertyName, "Table", Table);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -422,6 +422,53 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstBackupDatabaseTaskNode)frameworkItem;
+            BackupAction = node.BackupAction;
+            BackupCompressionOption = node.BackupCompressionOption;
+            BackupDestination = MergeChild(BackupDestination, node.BackupDestination, unboundReferences, mergeBoundXObjects);
+            BackupDeviceType = node.BackupDeviceType;
+            BackupTailLog = node.BackupTailLog;
+            Connection = node.Connection;
+            CopyOnlyBackup = node.CopyOnlyBackup;
+            DatabaseSelectionMode = node.DatabaseSelectionMode;
+            ExpireDate = node.ExpireDate;
+            IgnoreDatabasesInNotOnlineState = node.IgnoreDatabasesInNotOnlineState;
+            IgnoreReplicaType = node.IgnoreReplicaType;
+            RetainDays = node.RetainDays;
+            ServerVersion = node.ServerVersion;
+            VerifyIntegrity = node.VerifyIntegrity;
+            Databases.Clear();
+            Databases.AddRange(node.Databases);
+            FilegroupsFiles.Clear();
+            FilegroupsFiles.AddRange(node.FilegroupsFiles);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "BackupAction", BackupAction);
+            EmitAttributeXml(propertyName, "BackupCompressionOption", BackupCompressionOption);
+            EmitAttributeXml(propertyName, "BackupDeviceType", BackupDeviceType);
+            EmitAttributeXml(propertyName, "BackupTailLog", BackupTailLog);
+            EmitReferenceXml(propertyName, "Connection", "ConnectionName", Connection);
+            EmitAttributeXml(propertyName, "CopyOnlyBackup", CopyOnlyBackup);
+            EmitAttributeXml(propertyName, "DatabaseSelectionMode", DatabaseSelectionMode);
+            EmitAttributeXml(propertyName, "ExpireDate", ExpireDate);
+            EmitAttributeXml(propertyName, "IgnoreDatabasesInNotOnlineState", IgnoreDatabasesInNotOnlineState);
+            EmitAttributeXml(propertyName, "IgnoreReplicaType", IgnoreReplicaType);
+            EmitAttributeXml(propertyName, "RetainDays", RetainDays);
+            EmitAttributeXml(propertyName, "ServerVersion", ServerVersion);
+            EmitAttributeXml(propertyName, "VerifyIntegrity", VerifyIntegrity);
+            EmitValueListXml(propertyName, "Databases", "Databas", Databases);
+            EmitValueListXml(propertyName, "FilegroupsFiles", "FilegroupsFile", FilegroupsFiles);
+            EmitChildXml(propertyName, "BackupDestination", BackupDestination);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

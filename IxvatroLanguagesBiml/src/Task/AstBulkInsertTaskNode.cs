@@ -567,6 +567,55 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstBulkInsertTaskNode)frameworkItem;
+            BatchSize = node.BatchSize;
+            CheckConstraints = node.CheckConstraints;
+            CodePage = node.CodePage;
+            Connection = node.Connection;
+            DataFileType = node.DataFileType;
+            Destination = MergeChild(Destination, node.Destination, unboundReferences, mergeBoundXObjects);
+            FieldTerminator = node.FieldTerminator;
+            FireTriggers = node.FireTriggers;
+            FirstRow = node.FirstRow;
+            FormatFile = MergeChild(FormatFile, node.FormatFile, unboundReferences, mergeBoundXObjects);
+            KeepIdentity = node.KeepIdentity;
+            KeepNulls = node.KeepNulls;
+            LastRow = node.LastRow;
+            RowTerminator = node.RowTerminator;
+            SortedData = node.SortedData;
+            Source = MergeChild(Source, node.Source, unboundReferences, mergeBoundXObjects);
+            TableLock = node.TableLock;
+            MaximumErrors = node.MaximumErrors;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "BatchSize", BatchSize);
+            EmitAttributeXml(propertyName, "CheckConstraints", CheckConstraints);
+            EmitAttributeXml(propertyName, "CodePage", CodePage);
+            EmitReferenceXml(propertyName, "Connection", "ConnectionName", Connection);
+            EmitAttributeXml(propertyName, "DataFileType", DataFileType);
+            EmitAttributeXml(propertyName, "FieldTerminator", FieldTerminator);
+            EmitAttributeXml(propertyName, "FireTriggers", FireTriggers);
+            EmitAttributeXml(propertyName, "FirstRow", FirstRow);
+            EmitAttributeXml(propertyName, "KeepIdentity", KeepIdentity);
+            EmitAttributeXml(propertyName, "KeepNulls", KeepNulls);
+            EmitAttributeXml(propertyName, "LastRow", LastRow);
+            EmitAttributeXml(propertyName, "RowTerminator", RowTerminator);
+            EmitAttributeXml(propertyName, "SortedData", SortedData);
+            EmitAttributeXml(propertyName, "TableLock", TableLock);
+            EmitAttributeXml(propertyName, "MaximumErrors", MaximumErrors);
+            EmitWrappedChildXml(propertyName, "Destination", Destination);
+            EmitWrappedChildXml(propertyName, "FormatFile", FormatFile);
+            EmitWrappedChildXml(propertyName, "Source", Source);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -427,6 +427,41 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstCdcControlTaskNode)frameworkItem;
+            AutomaticStatePersistence = node.AutomaticStatePersistence;
+            CdcStartLsn = node.CdcStartLsn;
+            ChangeDetectionRetryInterval = node.ChangeDetectionRetryInterval;
+            ChangeDetectionTimeout = node.ChangeDetectionTimeout;
+            Connection = node.Connection;
+            ControlOperation = node.ControlOperation;
+            StateConnection = node.StateConnection;
+            StateName = node.StateName;
+            StateTable = MergeChild(StateTable, node.StateTable, unboundReferences, mergeBoundXObjects);
+            StateVariable = node.StateVariable;
+            Timeout = node.Timeout;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "AutomaticStatePersistence", AutomaticStatePersistence);
+            EmitAttributeXml(propertyName, "CdcStartLsn", CdcStartLsn);
+            EmitAttributeXml(propertyName, "ChangeDetectionRetryInterval", ChangeDetectionRetryInterval);
+            EmitAttributeXml(propertyName, "ChangeDetectionTimeout", ChangeDetectionTimeout);
+            EmitReferenceXml(propertyName, "Connection", "ConnectionName", Connection);
+            EmitAttributeXml(propertyName, "ControlOperation", ControlOperation);
+            EmitReferenceXml(propertyName, "StateConnection", "StateConnectionName", StateConnection);
+            EmitAttributeXml(propertyName, "StateName", StateName);
+            EmitReferenceXml(propertyName, "StateVariable", "StateVariableName", StateVariable);
+            EmitAttributeXml(propertyName, "Timeout", Timeout);
+            EmitChildXml(propertyName, "StateTable", StateTable);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -234,6 +234,32 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstCheckDatabaseIntegrityTaskNode)frameworkItem;
+            Connection = node.Connection;
+            DatabaseSelectionMode = node.DatabaseSelectionMode;
+            IgnoreDatabasesInNotOnlineState = node.IgnoreDatabasesInNotOnlineState;
+            IncludeIndexes = node.IncludeIndexes;
+            ServerVersion = node.ServerVersion;
+            Databases.Clear();
+            Databases.AddRange(node.Databases);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitReferenceXml(propertyName, "Connection", "ConnectionName", Connection);
+            EmitAttributeXml(propertyName, "DatabaseSelectionMode", DatabaseSelectionMode);
+            EmitAttributeXml(propertyName, "IgnoreDatabasesInNotOnlineState", IgnoreDatabasesInNotOnlineState);
+            EmitAttributeXml(propertyName, "IncludeIndexes", IncludeIndexes);
+            EmitAttributeXml(propertyName, "ServerVersion", ServerVersion);
+            EmitValueListXml(propertyName, "Databases", "Databas", Databases);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

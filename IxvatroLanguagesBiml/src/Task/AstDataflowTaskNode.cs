@@ -352,6 +352,34 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstDataflowTaskNode)frameworkItem;
+            DefaultBufferMaxRows = node.DefaultBufferMaxRows;
+            DefaultBufferSize = node.DefaultBufferSize;
+            EngineThreads = node.EngineThreads;
+            AutoAdjustBufferSize = node.AutoAdjustBufferSize;
+            RunInOptimizedMode = node.RunInOptimizedMode;
+            BlobTempStoragePath = node.BlobTempStoragePath;
+            BufferTempStoragePath = node.BufferTempStoragePath;
+            MergeCollection(Transformations, node.Transformations, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "DefaultBufferMaxRows", DefaultBufferMaxRows);
+            EmitAttributeXml(propertyName, "DefaultBufferSize", DefaultBufferSize);
+            EmitAttributeXml(propertyName, "EngineThreads", EngineThreads);
+            EmitAttributeXml(propertyName, "AutoAdjustBufferSize", AutoAdjustBufferSize);
+            EmitAttributeXml(propertyName, "RunInOptimizedMode", RunInOptimizedMode);
+            EmitAttributeXml(propertyName, "BlobTempStoragePath", BlobTempStoragePath);
+            EmitAttributeXml(propertyName, "BufferTempStoragePath", BufferTempStoragePath);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -178,6 +178,27 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstExecuteTSqlStatementTaskNode)frameworkItem;
+            Connection = node.Connection;
+            ServerVersion = node.ServerVersion;
+            SqlStatement = node.SqlStatement;
+            Timeout = node.Timeout;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitReferenceXml(propertyName, "Connection", "ConnectionName", Connection);
+            EmitAttributeXml(propertyName, "ServerVersion", ServerVersion);
+            EmitAttributeXml(propertyName, "SqlStatement", SqlStatement);
+            EmitAttributeXml(propertyName, "Timeout", Timeout);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

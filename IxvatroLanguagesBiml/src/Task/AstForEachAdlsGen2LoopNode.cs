@@ -161,6 +161,25 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstForEachAdlsGen2LoopNode)frameworkItem;
+            Connection = node.Connection;
+            FolderPath = node.FolderPath;
+            SearchRecursively = node.SearchRecursively;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitReferenceXml(propertyName, "Connection", "ConnectionName", Connection);
+            EmitAttributeXml(propertyName, "FolderPath", FolderPath);
+            EmitAttributeXml(propertyName, "SearchRecursively", SearchRecursively);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

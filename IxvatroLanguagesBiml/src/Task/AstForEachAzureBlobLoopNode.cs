@@ -239,6 +239,33 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstForEachAzureBlobLoopNode)frameworkItem;
+            BlobPath = node.BlobPath;
+            Connection = node.Connection;
+            Container = node.Container;
+            FileNamePattern = node.FileNamePattern;
+            SearchRecursively = node.SearchRecursively;
+            TimeRangeFrom = node.TimeRangeFrom;
+            TimeRangeTo = node.TimeRangeTo;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "BlobPath", BlobPath);
+            EmitReferenceXml(propertyName, "Connection", "ConnectionName", Connection);
+            EmitAttributeXml(propertyName, "Container", Container);
+            EmitAttributeXml(propertyName, "FileNamePattern", FileNamePattern);
+            EmitAttributeXml(propertyName, "SearchRecursively", SearchRecursively);
+            EmitAttributeXml(propertyName, "TimeRangeFrom", TimeRangeFrom);
+            EmitAttributeXml(propertyName, "TimeRangeTo", TimeRangeTo);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

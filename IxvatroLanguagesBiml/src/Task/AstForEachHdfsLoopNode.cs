@@ -195,6 +195,29 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstForEachHdfsLoopNode)frameworkItem;
+            Connection = node.Connection;
+            FileNamePattern = node.FileNamePattern;
+            FolderPath = node.FolderPath;
+            SearchRecursively = node.SearchRecursively;
+            UseFullyQualifiedFileName = node.UseFullyQualifiedFileName;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitReferenceXml(propertyName, "Connection", "ConnectionName", Connection);
+            EmitAttributeXml(propertyName, "FileNamePattern", FileNamePattern);
+            EmitAttributeXml(propertyName, "FolderPath", FolderPath);
+            EmitAttributeXml(propertyName, "SearchRecursively", SearchRecursively);
+            EmitAttributeXml(propertyName, "UseFullyQualifiedFileName", UseFullyQualifiedFileName);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

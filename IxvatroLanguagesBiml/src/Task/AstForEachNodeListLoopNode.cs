@@ -314,6 +314,29 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstForEachNodeListLoopNode)frameworkItem;
+            EnumerationType = node.EnumerationType;
+            InnerElementType = node.InnerElementType;
+            InnerXPathSource = MergeChild(InnerXPathSource, node.InnerXPathSource, unboundReferences, mergeBoundXObjects);
+            OuterXPathSource = MergeChild(OuterXPathSource, node.OuterXPathSource, unboundReferences, mergeBoundXObjects);
+            Source = MergeChild(Source, node.Source, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "EnumerationType", EnumerationType);
+            EmitAttributeXml(propertyName, "InnerElementType", InnerElementType);
+            EmitWrappedChildXml(propertyName, "InnerXPathSource", InnerXPathSource);
+            EmitWrappedChildXml(propertyName, "OuterXPathSource", OuterXPathSource);
+            EmitWrappedChildXml(propertyName, "Source", Source);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

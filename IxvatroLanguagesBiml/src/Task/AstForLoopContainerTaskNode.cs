@@ -129,6 +129,25 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstForLoopContainerTaskNode)frameworkItem;
+            CountingExpression = node.CountingExpression;
+            InitializerExpression = node.InitializerExpression;
+            LoopTestExpression = node.LoopTestExpression;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "CountingExpression", CountingExpression);
+            EmitAttributeXml(propertyName, "InitializerExpression", InitializerExpression);
+            EmitAttributeXml(propertyName, "LoopTestExpression", LoopTestExpression);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -306,6 +306,39 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstHadoopFileSystemTaskNode)frameworkItem;
+            DestinationFilePath = node.DestinationFilePath;
+            DestinationHadoopFileType = node.DestinationHadoopFileType;
+            FileConnection = node.FileConnection;
+            HadoopConnection = node.HadoopConnection;
+            IsRecursive = node.IsRecursive;
+            Operation = node.Operation;
+            OverwriteDestination = node.OverwriteDestination;
+            SourceFilePath = node.SourceFilePath;
+            SourceHadoopFileType = node.SourceHadoopFileType;
+            TimeoutInMinutes = node.TimeoutInMinutes;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "DestinationFilePath", DestinationFilePath);
+            EmitAttributeXml(propertyName, "DestinationHadoopFileType", DestinationHadoopFileType);
+            EmitReferenceXml(propertyName, "FileConnection", "FileConnectionName", FileConnection);
+            EmitReferenceXml(propertyName, "HadoopConnection", "HadoopConnectionName", HadoopConnection);
+            EmitAttributeXml(propertyName, "IsRecursive", IsRecursive);
+            EmitAttributeXml(propertyName, "Operation", Operation);
+            EmitAttributeXml(propertyName, "OverwriteDestination", OverwriteDestination);
+            EmitAttributeXml(propertyName, "SourceFilePath", SourceFilePath);
+            EmitAttributeXml(propertyName, "SourceHadoopFileType", SourceHadoopFileType);
+            EmitAttributeXml(propertyName, "TimeoutInMinutes", TimeoutInMinutes);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

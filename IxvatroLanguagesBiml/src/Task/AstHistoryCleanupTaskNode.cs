@@ -229,6 +229,33 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstHistoryCleanupTaskNode)frameworkItem;
+            Connection = node.Connection;
+            OlderThanTimeUnitType = node.OlderThanTimeUnitType;
+            OlderThanTimeUnits = node.OlderThanTimeUnits;
+            RemoveBackupRestoreHistory = node.RemoveBackupRestoreHistory;
+            RemoveDBMaintenanceHistory = node.RemoveDBMaintenanceHistory;
+            RemoveSqlAgentHistory = node.RemoveSqlAgentHistory;
+            ServerVersion = node.ServerVersion;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitReferenceXml(propertyName, "Connection", "ConnectionName", Connection);
+            EmitAttributeXml(propertyName, "OlderThanTimeUnitType", OlderThanTimeUnitType);
+            EmitAttributeXml(propertyName, "OlderThanTimeUnits", OlderThanTimeUnits);
+            EmitAttributeXml(propertyName, "RemoveBackupRestoreHistory", RemoveBackupRestoreHistory);
+            EmitAttributeXml(propertyName, "RemoveDBMaintenanceHistory", RemoveDBMaintenanceHistory);
+            EmitAttributeXml(propertyName, "RemoveSqlAgentHistory", RemoveSqlAgentHistory);
+            EmitAttributeXml(propertyName, "ServerVersion", ServerVersion);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

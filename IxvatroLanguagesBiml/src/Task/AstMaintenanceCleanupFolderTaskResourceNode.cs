@@ -129,6 +129,25 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstMaintenanceCleanupFolderTaskResourceNode)frameworkItem;
+            FileExtension = node.FileExtension;
+            Folder = node.Folder;
+            IncludeFirstLevelSubfolders = node.IncludeFirstLevelSubfolders;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "FileExtension", FileExtension);
+            EmitAttributeXml(propertyName, "Folder", Folder);
+            EmitAttributeXml(propertyName, "IncludeFirstLevelSubfolders", IncludeFirstLevelSubfolders);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

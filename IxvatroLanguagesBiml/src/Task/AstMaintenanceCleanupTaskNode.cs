@@ -286,6 +286,35 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstMaintenanceCleanupTaskNode)frameworkItem;
+            AgeBased = node.AgeBased;
+            Connection = node.Connection;
+            DeleteFromAllBricks = node.DeleteFromAllBricks;
+            FileResource = MergeChild(FileResource, node.FileResource, unboundReferences, mergeBoundXObjects);
+            FileTypeSelected = node.FileTypeSelected;
+            OlderThanTimeUnitType = node.OlderThanTimeUnitType;
+            OlderThanTimeUnits = node.OlderThanTimeUnits;
+            ServerVersion = node.ServerVersion;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "AgeBased", AgeBased);
+            EmitReferenceXml(propertyName, "Connection", "ConnectionName", Connection);
+            EmitAttributeXml(propertyName, "DeleteFromAllBricks", DeleteFromAllBricks);
+            EmitAttributeXml(propertyName, "FileTypeSelected", FileTypeSelected);
+            EmitAttributeXml(propertyName, "OlderThanTimeUnitType", OlderThanTimeUnitType);
+            EmitAttributeXml(propertyName, "OlderThanTimeUnits", OlderThanTimeUnits);
+            EmitAttributeXml(propertyName, "ServerVersion", ServerVersion);
+            EmitChildXml(propertyName, "FileResource", FileResource);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -455,6 +455,45 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstMessageQueueTaskNode)frameworkItem;
+            DataFileOverWritable = node.DataFileOverWritable;
+            EncryptionAlgorithm = node.EncryptionAlgorithm;
+            ErrorIfMessageTimeout = node.ErrorIfMessageTimeout;
+            MsmqConnection = node.MsmqConnection;
+            ReceiveMessage = MergeChild(ReceiveMessage, node.ReceiveMessage, unboundReferences, mergeBoundXObjects);
+            ReceiveMessageFromPackageFilter = node.ReceiveMessageFromPackageFilter;
+            ReceiveMessageTimeout = node.ReceiveMessageTimeout;
+            RemoveFromQueue = node.RemoveFromQueue;
+            SendMessage = MergeChild(SendMessage, node.SendMessage, unboundReferences, mergeBoundXObjects);
+            StringCompareType = node.StringCompareType;
+            StringCompareValue = node.StringCompareValue;
+            Use2000Format = node.Use2000Format;
+            UseEncryption = node.UseEncryption;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "DataFileOverWritable", DataFileOverWritable);
+            EmitAttributeXml(propertyName, "EncryptionAlgorithm", EncryptionAlgorithm);
+            EmitAttributeXml(propertyName, "ErrorIfMessageTimeout", ErrorIfMessageTimeout);
+            EmitReferenceXml(propertyName, "MsmqConnection", "MsmqConnectionName", MsmqConnection);
+            EmitAttributeXml(propertyName, "ReceiveMessageFromPackageFilter", ReceiveMessageFromPackageFilter);
+            EmitAttributeXml(propertyName, "ReceiveMessageTimeout", ReceiveMessageTimeout);
+            EmitAttributeXml(propertyName, "RemoveFromQueue", RemoveFromQueue);
+            EmitAttributeXml(propertyName, "StringCompareType", StringCompareType);
+            EmitAttributeXml(propertyName, "StringCompareValue", StringCompareValue);
+            EmitAttributeXml(propertyName, "Use2000Format", Use2000Format);
+            EmitAttributeXml(propertyName, "UseEncryption", UseEncryption);
+            EmitWrappedChildXml(propertyName, "ReceiveMessage", ReceiveMessage);
+            EmitWrappedChildXml(propertyName, "SendMessage", SendMessage);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

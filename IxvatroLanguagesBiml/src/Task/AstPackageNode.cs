@@ -537,6 +537,63 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstPackageNode)frameworkItem;
+            ProtectionLevel = node.ProtectionLevel;
+            PackagePassword = node.PackagePassword;
+            VersionMajor = node.VersionMajor;
+            VersionMinor = node.VersionMinor;
+            VersionBuild = node.VersionBuild;
+            VersionGuid = node.VersionGuid;
+            CreatorName = node.CreatorName;
+            CreatorComputerName = node.CreatorComputerName;
+            CreationDate = node.CreationDate;
+            MaxConcurrentExecutables = node.MaxConcurrentExecutables;
+            PriorityClass = node.PriorityClass;
+            CheckpointUsage = node.CheckpointUsage;
+            SaveCheckpoints = node.SaveCheckpoints;
+            CheckpointFileName = node.CheckpointFileName;
+            DisablePackageConfigurations = node.DisablePackageConfigurations;
+            SuppressConfigurationWarnings = node.SuppressConfigurationWarnings;
+            SsisPackageType = node.SsisPackageType;
+            SsisVersionComments = node.SsisVersionComments;
+            _packageFileName = node._packageFileName;
+            _projectFileName = node._projectFileName;
+            MergeCollection(Connections, node.Connections, unboundReferences, mergeBoundXObjects);
+            MergeCollection(PackageConfigurations, node.PackageConfigurations, unboundReferences, mergeBoundXObjects);
+            MergeCollection(RelatedFiles, node.RelatedFiles, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Parameters, node.Parameters, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "ProtectionLevel", ProtectionLevel);
+            EmitAttributeXml(propertyName, "PackagePassword", PackagePassword);
+            EmitAttributeXml(propertyName, "VersionMajor", VersionMajor);
+            EmitAttributeXml(propertyName, "VersionMinor", VersionMinor);
+            EmitAttributeXml(propertyName, "VersionBuild", VersionBuild);
+            EmitAttributeXml(propertyName, "VersionGuid", VersionGuid);
+            EmitAttributeXml(propertyName, "CreatorName", CreatorName);
+            EmitAttributeXml(propertyName, "CreatorComputerName", CreatorComputerName);
+            EmitAttributeXml(propertyName, "CreationDate", CreationDate);
+            EmitAttributeXml(propertyName, "MaxConcurrentExecutables", MaxConcurrentExecutables);
+            EmitAttributeXml(propertyName, "PriorityClass", PriorityClass);
+            EmitAttributeXml(propertyName, "CheckpointUsage", CheckpointUsage);
+            EmitAttributeXml(propertyName, "SaveCheckpoints", SaveCheckpoints);
+            EmitAttributeXml(propertyName, "CheckpointFileName", CheckpointFileName);
+            EmitAttributeXml(propertyName, "DisablePackageConfigurations", DisablePackageConfigurations);
+            EmitAttributeXml(propertyName, "SuppressConfigurationWarnings", SuppressConfigurationWarnings);
+            EmitAttributeXml(propertyName, "SsisPackageType", SsisPackageType);
+            EmitAttributeXml(propertyName, "SsisVersionComments", SsisVersionComments);
+            EmitAttributeXml(propertyName, "PackageFileName", _packageFileName);
+            EmitAttributeXml(propertyName, "ProjectFileName", _projectFileName);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -177,6 +177,29 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstParameterNode)frameworkItem;
+            DataType = node.DataType;
+            IsRequired = node.IsRequired;
+            IsSensitive = node.IsSensitive;
+            Value = node.Value;
+            IncludeInDebugDump = node.IncludeInDebugDump;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "DataType", DataType);
+            EmitAttributeXml(propertyName, "IsRequired", IsRequired);
+            EmitAttributeXml(propertyName, "IsSensitive", IsSensitive);
+            EmitAttributeXml(propertyName, "Value", Value);
+            EmitAttributeXml(propertyName, "IncludeInDebugDump", IncludeInDebugDump);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

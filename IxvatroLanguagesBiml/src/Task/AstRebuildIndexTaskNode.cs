@@ -112,6 +112,23 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstRebuildIndexTaskNode)frameworkItem;
+            DatabaseSelectionMode = node.DatabaseSelectionMode;
+            ObjectSelectionMode = node.ObjectSelectionMode;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "DatabaseSelectionMode", DatabaseSelectionMode);
+            EmitAttributeXml(propertyName, "ObjectSelectionMode", ObjectSelectionMode);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

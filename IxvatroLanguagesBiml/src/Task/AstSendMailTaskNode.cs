@@ -374,6 +374,36 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstSendMailTaskNode)frameworkItem;
+            BccLine = node.BccLine;
+            CCLine = node.CCLine;
+            FromLine = node.FromLine;
+            Priority = node.Priority;
+            SmtpConnection = node.SmtpConnection;
+            Source = MergeChild(Source, node.Source, unboundReferences, mergeBoundXObjects);
+            Subject = node.Subject;
+            ToLine = node.ToLine;
+            MergeCollection(FileAttachments, node.FileAttachments, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "BccLine", BccLine);
+            EmitAttributeXml(propertyName, "CCLine", CCLine);
+            EmitAttributeXml(propertyName, "FromLine", FromLine);
+            EmitAttributeXml(propertyName, "Priority", Priority);
+            EmitReferenceXml(propertyName, "SmtpConnection", "SmtpConnectionName", SmtpConnection);
+            EmitAttributeXml(propertyName, "Subject", Subject);
+            EmitAttributeXml(propertyName, "ToLine", ToLine);
+            EmitChildXml(propertyName, "Source", Source);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -459,6 +459,49 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstTaskNode)frameworkItem;
+            OutputPath = MergeChild(OutputPath, node.OutputPath, unboundReferences, mergeBoundXObjects);
+            MergeCollection(LogEvents, node.LogEvents, unboundReferences, mergeBoundXObjects);
+            DelayValidation = node.DelayValidation;
+            Disabled = node.Disabled;
+            LoggingMode = node.LoggingMode;
+            MergeCollection(Variables, node.Variables, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Expressions, node.Expressions, unboundReferences, mergeBoundXObjects);
+            PrecedenceConstraints = MergeChild(PrecedenceConstraints, node.PrecedenceConstraints, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Events, node.Events, unboundReferences, mergeBoundXObjects);
+            DisableEventHandlers = node.DisableEventHandlers;
+            FailPackageOnFailure = node.FailPackageOnFailure;
+            FailParentOnFailure = node.FailParentOnFailure;
+            ForceExecutionResult = node.ForceExecutionResult;
+            IsolationLevel = node.IsolationLevel;
+            TransactionOption = node.TransactionOption;
+            LocaleId = node.LocaleId;
+            MaximumErrorCount = node.MaximumErrorCount;
+            MergeCollection(LogProviders, node.LogProviders, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "DelayValidation", DelayValidation);
+            EmitAttributeXml(propertyName, "Disabled", Disabled);
+            EmitAttributeXml(propertyName, "LoggingMode", LoggingMode);
+            EmitAttributeXml(propertyName, "DisableEventHandlers", DisableEventHandlers);
+            EmitAttributeXml(propertyName, "FailPackageOnFailure", FailPackageOnFailure);
+            EmitAttributeXml(propertyName, "FailParentOnFailure", FailParentOnFailure);
+            EmitAttributeXml(propertyName, "ForceExecutionResult", ForceExecutionResult);
+            EmitAttributeXml(propertyName, "IsolationLevel", IsolationLevel);
+            EmitAttributeXml(propertyName, "TransactionOption", TransactionOption);
+            EmitAttributeXml(propertyName, "LocaleId", LocaleId);
+            EmitAttributeXml(propertyName, "MaximumErrorCount", MaximumErrorCount);
+            EmitChildXml(propertyName, "PrecedenceConstraints", PrecedenceConstraints);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

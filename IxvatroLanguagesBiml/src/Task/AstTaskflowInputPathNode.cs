@@ -256,6 +256,35 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstTaskflowInputPathNode)frameworkItem;
+            OutputPath = node.OutputPath;
+            EvaluationOperation = node.EvaluationOperation;
+            EvaluationValue = node.EvaluationValue;
+            Expression = node.Expression;
+            SsisObjectName = node._ssisObjectName;
+            PathAnnotation = node.PathAnnotation;
+            PipelinePathRefId = node.PipelinePathRefId;
+            SsisName = node.SsisName;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitReferenceXml(propertyName, "OutputPath", "OutputPathName", OutputPath);
+            EmitAttributeXml(propertyName, "EvaluationOperation", EvaluationOperation);
+            EmitAttributeXml(propertyName, "EvaluationValue", EvaluationValue);
+            EmitAttributeXml(propertyName, "Expression", Expression);
+            EmitAttributeXml(propertyName, "SsisObjectName", _ssisObjectName);
+            EmitAttributeXml(propertyName, "PathAnnotation", PathAnnotation);
+            EmitAttributeXml(propertyName, "PipelinePathRefId", PipelinePathRefId);
+            EmitAttributeXml(propertyName, "SsisName", SsisName);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -335,6 +335,37 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstTransferDatabaseTaskNode)frameworkItem;
+            Action = node.Action;
+            DestinationConnection = node.DestinationConnection;
+            DestinationDatabaseName = node.DestinationDatabaseName;
+            DestinationOverwrite = node.DestinationOverwrite;
+            ReattachSourceDatabase = node.ReattachSourceDatabase;
+            SourceConnection = node.SourceConnection;
+            SourceDatabaseName = node.SourceDatabaseName;
+            TakeDatabaseOffline = node.TakeDatabaseOffline;
+            MergeCollection(SourceDatabaseFiles, node.SourceDatabaseFiles, unboundReferences, mergeBoundXObjects);
+            MergeCollection(DestinationDatabaseFiles, node.DestinationDatabaseFiles, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "Action", Action);
+            EmitReferenceXml(propertyName, "DestinationConnection", "DestinationConnectionName", DestinationConnection);
+            EmitAttributeXml(propertyName, "DestinationDatabaseName", DestinationDatabaseName);
+            EmitAttributeXml(propertyName, "DestinationOverwrite", DestinationOverwrite);
+            EmitAttributeXml(propertyName, "ReattachSourceDatabase", ReattachSourceDatabase);
+            EmitReferenceXml(propertyName, "SourceConnection", "SourceConnectionName", SourceConnection);
+            EmitAttributeXml(propertyName, "SourceDatabaseName", SourceDatabaseName);
+            EmitAttributeXml(propertyName, "TakeDatabaseOffline", TakeDatabaseOffline);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

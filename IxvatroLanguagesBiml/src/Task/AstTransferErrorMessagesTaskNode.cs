@@ -238,6 +238,31 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstTransferErrorMessagesTaskNode)frameworkItem;
+            DestinationConnection = node.DestinationConnection;
+            SourceConnection = node.SourceConnection;
+            IfObjectExists = node.IfObjectExists;
+            ErrorMessages.Clear();
+            ErrorMessages.AddRange(node.ErrorMessages);
+            ErrorMessageLanguages.Clear();
+            ErrorMessageLanguages.AddRange(node.ErrorMessageLanguages);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitReferenceXml(propertyName, "DestinationConnection", "DestinationConnectionName", DestinationConnection);
+            EmitReferenceXml(propertyName, "SourceConnection", "SourceConnectionName", SourceConnection);
+            EmitAttributeXml(propertyName, "IfObjectExists", IfObjectExists);
+            EmitValueListXml(propertyName, "ErrorMessages", "ErrorMessage", ErrorMessages);
+            EmitValueListXml(propertyName, "ErrorMessageLanguages", "ErrorMessageLanguage", ErrorMessageLanguages);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

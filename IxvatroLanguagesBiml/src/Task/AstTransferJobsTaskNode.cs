@@ -238,6 +238,30 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstTransferJobsTaskNode)frameworkItem;
+            DestinationConnection = node.DestinationConnection;
+            EnableJobsAtDestination = node.EnableJobsAtDestination;
+            SourceConnection = node.SourceConnection;
+            IfObjectExists = node.IfObjectExists;
+            Jobs.Clear();
+            Jobs.AddRange(node.Jobs);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitReferenceXml(propertyName, "DestinationConnection", "DestinationConnectionName", DestinationConnection);
+            EmitAttributeXml(propertyName, "EnableJobsAtDestination", EnableJobsAtDestination);
+            EmitReferenceXml(propertyName, "SourceConnection", "SourceConnectionName", SourceConnection);
+            EmitAttributeXml(propertyName, "IfObjectExists", IfObjectExists);
+            EmitValueListXml(propertyName, "Jobs", "Job", Jobs);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

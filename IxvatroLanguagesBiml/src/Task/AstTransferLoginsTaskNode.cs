@@ -272,6 +272,35 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstTransferLoginsTaskNode)frameworkItem;
+            CopySids = node.CopySids;
+            DestinationConnection = node.DestinationConnection;
+            LoginsToTransfer = node.LoginsToTransfer;
+            SourceConnection = node.SourceConnection;
+            IfObjectExists = node.IfObjectExists;
+            Databases.Clear();
+            Databases.AddRange(node.Databases);
+            Logins.Clear();
+            Logins.AddRange(node.Logins);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "CopySids", CopySids);
+            EmitReferenceXml(propertyName, "DestinationConnection", "DestinationConnectionName", DestinationConnection);
+            EmitAttributeXml(propertyName, "LoginsToTransfer", LoginsToTransfer);
+            EmitReferenceXml(propertyName, "SourceConnection", "SourceConnectionName", SourceConnection);
+            EmitAttributeXml(propertyName, "IfObjectExists", IfObjectExists);
+            EmitValueListXml(propertyName, "Databases", "Databas", Databases);
+            EmitValueListXml(propertyName, "Logins", "Login", Logins);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

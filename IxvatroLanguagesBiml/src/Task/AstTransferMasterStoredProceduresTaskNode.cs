@@ -221,6 +221,28 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstTransferMasterStoredProceduresTaskNode)frameworkItem;
+            DestinationConnection = node.DestinationConnection;
+            SourceConnection = node.SourceConnection;
+            IfObjectExists = node.IfObjectExists;
+            StoredProcedures.Clear();
+            StoredProcedures.AddRange(node.StoredProcedures);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitReferenceXml(propertyName, "DestinationConnection", "DestinationConnectionName", DestinationConnection);
+            EmitReferenceXml(propertyName, "SourceConnection", "SourceConnectionName", SourceConnection);
+            EmitAttributeXml(propertyName, "IfObjectExists", IfObjectExists);
+            EmitValueListXml(propertyName, "StoredProcedures", "StoredProcedure", StoredProcedures);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

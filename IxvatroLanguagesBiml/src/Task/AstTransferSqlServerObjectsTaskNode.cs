@@ -1100,6 +1100,145 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstTransferSqlServerObjectsTaskNode)frameworkItem;
+            CopyAllDefaults = node.CopyAllDefaults;
+            CopyAllDriObjects = node.CopyAllDriObjects;
+            CopyAllObjects = node.CopyAllObjects;
+            CopyAllPartitionFunctions = node.CopyAllPartitionFunctions;
+            CopyAllPartitionSchemes = node.CopyAllPartitionSchemes;
+            CopyAllRules = node.CopyAllRules;
+            CopyAllSchemas = node.CopyAllSchemas;
+            CopyAllSqlAssemblies = node.CopyAllSqlAssemblies;
+            CopyAllStoredProcedures = node.CopyAllStoredProcedures;
+            CopyAllTables = node.CopyAllTables;
+            CopyAllUserDefinedAggregates = node.CopyAllUserDefinedAggregates;
+            CopyAllUserDefinedDataTypes = node.CopyAllUserDefinedDataTypes;
+            CopyAllUserDefinedFunctions = node.CopyAllUserDefinedFunctions;
+            CopyAllUserDefinedTypes = node.CopyAllUserDefinedTypes;
+            CopyAllViews = node.CopyAllViews;
+            CopyAllXmlSchemaCollections = node.CopyAllXmlSchemaCollections;
+            CopyData = node.CopyData;
+            CopyDatabaseRoles = node.CopyDatabaseRoles;
+            CopyDatabaseUsers = node.CopyDatabaseUsers;
+            CopyForeignKeys = node.CopyForeignKeys;
+            CopyFullTextIndexes = node.CopyFullTextIndexes;
+            CopyIndexes = node.CopyIndexes;
+            CopyObjectLevelPermissions = node.CopyObjectLevelPermissions;
+            CopyPrimaryKeys = node.CopyPrimaryKeys;
+            CopySchema = node.CopySchema;
+            CopySqlServerLogins = node.CopySqlServerLogins;
+            CopyTriggers = node.CopyTriggers;
+            DestinationConnection = node.DestinationConnection;
+            DestinationDatabase = node.DestinationDatabase;
+            DestinationTranslateChar = node.DestinationTranslateChar;
+            DropObjectsFirst = node.DropObjectsFirst;
+            ExistingData = node.ExistingData;
+            GenerateScriptsInUnicode = node.GenerateScriptsInUnicode;
+            IncludeDependentObjects = node.IncludeDependentObjects;
+            IncludeExtendedProperties = node.IncludeExtendedProperties;
+            SourceConnection = node.SourceConnection;
+            SourceDatabase = node.SourceDatabase;
+            SourceTranslateChar = node.SourceTranslateChar;
+            UseCollation = node.UseCollation;
+            Defaults.Clear();
+            Defaults.AddRange(node.Defaults);
+            Logins.Clear();
+            Logins.AddRange(node.Logins);
+            PartitionFunctions.Clear();
+            PartitionFunctions.AddRange(node.PartitionFunctions);
+            PartitionSchemes.Clear();
+            PartitionSchemes.AddRange(node.PartitionSchemes);
+            Rules.Clear();
+            Rules.AddRange(node.Rules);
+            Schemas.Clear();
+            Schemas.AddRange(node.Schemas);
+            SqlAssemblies.Clear();
+            SqlAssemblies.AddRange(node.SqlAssemblies);
+            StoredProcedures.Clear();
+            StoredProcedures.AddRange(node.StoredProcedures);
+            Tables.Clear();
+            Tables.AddRange(node.Tables);
+            UserDefinedAggregates.Clear();
+            UserDefinedAggregates.AddRange(node.UserDefinedAggregates);
+            UserDefinedDataTypes.Clear();
+            UserDefinedDataTypes.AddRange(node.UserDefinedDataTypes);
+            UserDefinedFunctions.Clear();
+            UserDefinedFunctions.AddRange(node.UserDefinedFunctions);
+            UserDefinedTypes.Clear();
+            UserDefinedTypes.AddRange(node.UserDefinedTypes);
+            Users.Clear();
+            Users.AddRange(node.Users);
+            Views.Clear();
+            Views.AddRange(node.Views);
+            XmlSchemaCollections.Clear();
+            XmlSchemaCollections.AddRange(node.XmlSchemaCollections);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "CopyAllDefaults", CopyAllDefaults);
+            EmitAttributeXml(propertyName, "CopyAllDriObjects", CopyAllDriObjects);
+            EmitAttributeXml(propertyName, "CopyAllObjects", CopyAllObjects);
+            EmitAttributeXml(propertyName, "CopyAllPartitionFunctions", CopyAllPartitionFunctions);
+            EmitAttributeXml(propertyName, "CopyAllPartitionSchemes", CopyAllPartitionSchemes);
+            EmitAttributeXml(propertyName, "CopyAllRules", CopyAllRules);
+            EmitAttributeXml(propertyName, "CopyAllSchemas", CopyAllSchemas);
+            EmitAttributeXml(propertyName, "CopyAllSqlAssemblies", CopyAllSqlAssemblies);
+            EmitAttributeXml(propertyName, "CopyAllStoredProcedures", CopyAllStoredProcedures);
+            EmitAttributeXml(propertyName, "CopyAllTables", CopyAllTables);
+            EmitAttributeXml(propertyName, "CopyAllUserDefinedAggregates", CopyAllUserDefinedAggregates);
+            EmitAttributeXml(propertyName, "CopyAllUserDefinedDataTypes", CopyAllUserDefinedDataTypes);
+            EmitAttributeXml(propertyName, "CopyAllUserDefinedFunctions", CopyAllUserDefinedFunctions);
+            EmitAttributeXml(propertyName, "CopyAllUserDefinedTypes", CopyAllUserDefinedTypes);
+            EmitAttributeXml(propertyName, "CopyAllViews", CopyAllViews);
+            EmitAttributeXml(propertyName, "CopyAllXmlSchemaCollections", CopyAllXmlSchemaCollections);
+            EmitAttributeXml(propertyName, "CopyData", CopyData);
+            EmitAttributeXml(propertyName, "CopyDatabaseRoles", CopyDatabaseRoles);
+            EmitAttributeXml(propertyName, "CopyDatabaseUsers", CopyDatabaseUsers);
+            EmitAttributeXml(propertyName, "CopyForeignKeys", CopyForeignKeys);
+            EmitAttributeXml(propertyName, "CopyFullTextIndexes", CopyFullTextIndexes);
+            EmitAttributeXml(propertyName, "CopyIndexes", CopyIndexes);
+            EmitAttributeXml(propertyName, "CopyObjectLevelPermissions", CopyObjectLevelPermissions);
+            EmitAttributeXml(propertyName, "CopyPrimaryKeys", CopyPrimaryKeys);
+            EmitAttributeXml(propertyName, "CopySchema", CopySchema);
+            EmitAttributeXml(propertyName, "CopySqlServerLogins", CopySqlServerLogins);
+            EmitAttributeXml(propertyName, "CopyTriggers", CopyTriggers);
+            EmitReferenceXml(propertyName, "DestinationConnection", "DestinationConnectionName", DestinationConnection);
+            EmitAttributeXml(propertyName, "DestinationDatabase", "DestinationDatabaseName", DestinationDatabase);
+            EmitAttributeXml(propertyName, "DestinationTranslateChar", DestinationTranslateChar);
+            EmitAttributeXml(propertyName, "DropObjectsFirst", DropObjectsFirst);
+            EmitAttributeXml(propertyName, "ExistingData", ExistingData);
+            EmitAttributeXml(propertyName, "GenerateScriptsInUnicode", GenerateScriptsInUnicode);
+            EmitAttributeXml(propertyName, "IncludeDependentObjects", IncludeDependentObjects);
+            EmitAttributeXml(propertyName, "IncludeExtendedProperties", IncludeExtendedProperties);
+            EmitReferenceXml(propertyName, "SourceConnection", "SourceConnectionName", SourceConnection);
+            EmitAttributeXml(propertyName, "SourceDatabase", "SourceDatabaseName", SourceDatabase);
+            EmitAttributeXml(propertyName, "SourceTranslateChar", SourceTranslateChar);
+            EmitAttributeXml(propertyName, "UseCollation", UseCollation);
+            EmitValueListXml(propertyName, "Defaults", "Default", Defaults);
+            EmitValueListXml(propertyName, "Logins", "Login", Logins);
+            EmitValueListXml(propertyName, "PartitionFunctions", "PartitionFunction", PartitionFunctions);
+            EmitValueListXml(propertyName, "PartitionSchemes", "PartitionScheme", PartitionSchemes);
+            EmitValueListXml(propertyName, "Rules", "Rule", Rules);
+            EmitValueListXml(propertyName, "Schemas", "Schema", Schemas);
+            EmitValueListXml(propertyName, "SqlAssemblies", "SqlAssembly", SqlAssemblies);
+            EmitValueListXml(propertyName, "StoredProcedures", "StoredProcedure", StoredProcedures);
+            EmitValueListXml(propertyName, "Tables", "Table", Tables);
+            EmitValueListXml(propertyName, "UserDefinedAggregates", "UserDefinedAggregate", UserDefinedAggregates);
+            EmitValueListXml(propertyName, "UserDefinedDataTypes", "UserDefinedDataType", UserDefinedDataTypes);
+            EmitValueListXml(propertyName, "UserDefinedFunctions", "UserDefinedFunction", UserDefinedFunctions);
+            EmitValueListXml(propertyName, "UserDefinedTypes", "UserDefinedType", UserDefinedTypes);
+            EmitValueListXml(propertyName, "Users", "User", Users);
+            EmitValueListXml(propertyName, "Views", "View", Views);
+            EmitValueListXml(propertyName, "XmlSchemaCollections", "XmlSchemaCollection", XmlSchemaCollections);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -151,6 +151,26 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstUpdateStatisticsTaskNode)frameworkItem;
+            DatabaseSelectionMode = node.DatabaseSelectionMode;
+            ObjectSelectionMode = node.ObjectSelectionMode;
+            Objects.Clear();
+            Objects.AddRange(node.Objects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "DatabaseSelectionMode", DatabaseSelectionMode);
+            EmitAttributeXml(propertyName, "ObjectSelectionMode", ObjectSelectionMode);
+            EmitValueListXml(propertyName, "Objects", "Object", Objects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

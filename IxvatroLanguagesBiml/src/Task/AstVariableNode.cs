@@ -276,6 +276,41 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstVariableNode)frameworkItem;
+            DataType = node.DataType;
+            Namespace = node.Namespace;
+            Value = node.Value;
+            EvaluateAsExpression = node.EvaluateAsExpression;
+            ReadOnly = node.ReadOnly;
+            RaiseChangedEvent = node.RaiseChangedEvent;
+            IncludeInDebugDump = node.IncludeInDebugDump;
+            InheritFromPackageParentConfigurationString = node.InheritFromPackageParentConfigurationString;
+            Id = node.Id;
+            IsSystemVariable = node.IsSystemVariable;
+            VariableValue = node.VariableValue;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "DataType", DataType);
+            EmitAttributeXml(propertyName, "Namespace", Namespace);
+            EmitAttributeXml(propertyName, "EvaluateAsExpression", EvaluateAsExpression);
+            EmitAttributeXml(propertyName, "ReadOnly", ReadOnly);
+            EmitAttributeXml(propertyName, "RaiseChangedEvent", RaiseChangedEvent);
+            EmitAttributeXml(propertyName, "IncludeInDebugDump", IncludeInDebugDump);
+            EmitAttributeXml(propertyName, "InheritFromPackageParentConfigurationString", InheritFromPackageParentConfigurationString);
+            EmitAttributeXml(propertyName, "Id", Id);
+            EmitAttributeXml(propertyName, "IsSystemVariable", IsSystemVariable);
+            EmitAttributeXml(propertyName, "VariableValue", VariableValue);
+            EmitTextXml(propertyName, "Value", Value);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -538,6 +538,50 @@ namespace Ixvatro.Languages.Biml.Task
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstXmlTaskNode)frameworkItem;
+            Destination = MergeChild(Destination, node.Destination, unboundReferences, mergeBoundXObjects);
+            DiffAlgorithm = node.DiffAlgorithm;
+            DiffGramDestination = MergeChild(DiffGramDestination, node.DiffGramDestination, unboundReferences, mergeBoundXObjects);
+            FailOnDifference = node.FailOnDifference;
+            FailOnValidationFail = node.FailOnValidationFail;
+            MergeXPathSource = MergeChild(MergeXPathSource, node.MergeXPathSource, unboundReferences, mergeBoundXObjects);
+            OperationType = node.OperationType;
+            OverwriteDestination = node.OverwriteDestination;
+            PutResultInOneNode = node.PutResultInOneNode;
+            SaveOperationResult = node.SaveOperationResult;
+            SecondOperand = MergeChild(SecondOperand, node.SecondOperand, unboundReferences, mergeBoundXObjects);
+            Source = MergeChild(Source, node.Source, unboundReferences, mergeBoundXObjects);
+            ValidationType = node.ValidationType;
+            XPathOperation = node.XPathOperation;
+            DiffOptions.Clear();
+            DiffOptions.AddRange(node.DiffOptions);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "DiffAlgorithm", DiffAlgorithm);
+            EmitAttributeXml(propertyName, "FailOnDifference", FailOnDifference);
+            EmitAttributeXml(propertyName, "FailOnValidationFail", FailOnValidationFail);
+            EmitAttributeXml(propertyName, "OperationType", OperationType);
+            EmitAttributeXml(propertyName, "OverwriteDestination", OverwriteDestination);
+            EmitAttributeXml(propertyName, "PutResultInOneNode", PutResultInOneNode);
+            EmitAttributeXml(propertyName, "SaveOperationResult", SaveOperationResult);
+            EmitAttributeXml(propertyName, "ValidationType", ValidationType);
+            EmitAttributeXml(propertyName, "XPathOperation", XPathOperation);
+            EmitWrappedChildXml(propertyName, "Destination", Destination);
+            EmitWrappedChildXml(propertyName, "DiffGramDestination", DiffGramDestination);
+            EmitWrappedChildXml(propertyName, "MergeXPathSource", MergeXPathSource);
+            EmitWrappedChildXml(propertyName, "SecondOperand", SecondOperand);
+            EmitWrappedChildXml(propertyName, "Source", Source);
+            EmitValueListXml(propertyName, "DiffOptions", "DiffOption", DiffOptions);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

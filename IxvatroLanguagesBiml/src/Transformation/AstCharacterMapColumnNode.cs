@@ -168,6 +168,28 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstCharacterMapColumnNode)frameworkItem;
+            Operation = node.Operation;
+            MappingType = node.MappingType;
+            ReplaceExisting = node.ReplaceExisting;
+            MappingOptions.Clear();
+            MappingOptions.AddRange(node.MappingOptions);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "Operation", Operation);
+            EmitAttributeXml(propertyName, "MappingType", MappingType);
+            EmitAttributeXml(propertyName, "ReplaceExisting", ReplaceExisting);
+            EmitValueListXml(propertyName, "MappingOptions", "MappingOption", MappingOptions);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

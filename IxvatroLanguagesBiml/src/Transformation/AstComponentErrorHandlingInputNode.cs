@@ -184,6 +184,27 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstComponentErrorHandlingInputNode)frameworkItem;
+            InputName = node.InputName;
+            _inputNameSetCount = node._inputNameSetCount;
+            ErrorRowDisposition = node.ErrorRowDisposition;
+            TruncationRowDisposition = node.TruncationRowDisposition;
+            MergeCollection(Columns, node.Columns, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "InputName", InputName);
+            EmitAttributeXml(propertyName, "ErrorRowDisposition", ErrorRowDisposition);
+            EmitAttributeXml(propertyName, "TruncationRowDisposition", TruncationRowDisposition);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

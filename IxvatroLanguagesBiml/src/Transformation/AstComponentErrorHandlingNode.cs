@@ -180,6 +180,25 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstComponentErrorHandlingNode)frameworkItem;
+            ErrorRowDisposition = node.ErrorRowDisposition;
+            TruncationRowDisposition = node.TruncationRowDisposition;
+            MergeCollection(Inputs, node.Inputs, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Outputs, node.Outputs, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "ErrorRowDisposition", ErrorRowDisposition);
+            EmitAttributeXml(propertyName, "TruncationRowDisposition", TruncationRowDisposition);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

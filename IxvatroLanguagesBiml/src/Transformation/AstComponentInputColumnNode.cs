@@ -377,6 +377,46 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstComponentInputColumnNode)frameworkItem;
+            CodePage = node.CodePage;
+            DataType = node.DataType;
+            ErrorOrTruncationOperation = node.ErrorOrTruncationOperation;
+            ErrorRowDisposition = node.ErrorRowDisposition;
+            Length = node.Length;
+            Precision = node.Precision;
+            Scale = node.Scale;
+            SortOrder = node.SortOrder;
+            SortPosition = node.SortPosition;
+            TruncationRowDisposition = node.TruncationRowDisposition;
+            UsageType = node.UsageType;
+            SourceColumn = node.SourceColumn;
+            ExternalMetadataColumn = node.ExternalMetadataColumn;
+            MergeCollection(CustomProperties, node.CustomProperties, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "CodePage", CodePage);
+            EmitAttributeXml(propertyName, "DataType", DataType);
+            EmitAttributeXml(propertyName, "ErrorOrTruncationOperation", ErrorOrTruncationOperation);
+            EmitAttributeXml(propertyName, "ErrorRowDisposition", ErrorRowDisposition);
+            EmitAttributeXml(propertyName, "Length", Length);
+            EmitAttributeXml(propertyName, "Precision", Precision);
+            EmitAttributeXml(propertyName, "Scale", Scale);
+            EmitAttributeXml(propertyName, "SortOrder", SortOrder);
+            EmitAttributeXml(propertyName, "SortPosition", SortPosition);
+            EmitAttributeXml(propertyName, "TruncationRowDisposition", TruncationRowDisposition);
+            EmitAttributeXml(propertyName, "UsageType", UsageType);
+            EmitAttributeXml(propertyName, "SourceColumn", SourceColumn);
+            EmitReferenceXml(propertyName, "ExternalMetadataColumn", "ExternalMetadataColumnName", ExternalMetadataColumn);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -254,6 +254,32 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstComponentOutputPathNode)frameworkItem;
+            ErrorOrTruncationOperation = node.ErrorOrTruncationOperation;
+            ErrorRowDisposition = node.ErrorRowDisposition;
+            ExclusionGroup = node.ExclusionGroup;
+            MergeCollection(OutputColumns, node.OutputColumns, unboundReferences, mergeBoundXObjects);
+            SynchronousInput = node.SynchronousInput;
+            TruncationRowDisposition = node.TruncationRowDisposition;
+            MergeCollection(CustomProperties, node.CustomProperties, unboundReferences, mergeBoundXObjects);
+            MergeCollection(ExternalColumns, node.ExternalColumns, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "ErrorOrTruncationOperation", ErrorOrTruncationOperation);
+            EmitAttributeXml(propertyName, "ErrorRowDisposition", ErrorRowDisposition);
+            EmitAttributeXml(propertyName, "ExclusionGroup", ExclusionGroup);
+            EmitAttributeXml(propertyName, "SynchronousInput", SynchronousInput);
+            EmitAttributeXml(propertyName, "TruncationRowDisposition", TruncationRowDisposition);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

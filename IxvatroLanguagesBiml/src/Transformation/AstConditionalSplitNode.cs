@@ -116,5 +116,15 @@ namespace Ixvatro.Languages.Biml.Transformation
                 && ChildStructureEquals(ErrorPath, node.ErrorPath)
                 && CollectionStructureEquals(OutputPaths, node.OutputPaths);
         }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstConditionalSplitNode)frameworkItem;
+            DefaultOutputPath = MergeChild(DefaultOutputPath, node.DefaultOutputPath, unboundReferences, mergeBoundXObjects);
+            ErrorPath = MergeChild(ErrorPath, node.ErrorPath, unboundReferences, mergeBoundXObjects);
+            MergeCollection(OutputPaths, node.OutputPaths, unboundReferences, mergeBoundXObjects);
+        }
     }
 }

@@ -76,5 +76,20 @@ namespace Ixvatro.Languages.Biml.Transformation
 
             return Equals(Expression, node.Expression);
         }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstConditionalSplitOutputPathNode)frameworkItem;
+            Expression = node.Expression;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitTextElementXml(propertyName, "Expression", Expression);
+        }
     }
 }

@@ -277,6 +277,33 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstCustomComponentNode)frameworkItem;
+            ComponentClassId = node.ComponentClassId;
+            ComponentTypeName = node.ComponentTypeName;
+            ContactInfo = node.ContactInfo;
+            UsesDispositions = node.UsesDispositions;
+            Version = node.Version;
+            MergeCollection(Connections, node.Connections, unboundReferences, mergeBoundXObjects);
+            MergeCollection(CustomProperties, node.CustomProperties, unboundReferences, mergeBoundXObjects);
+            MergeCollection(InputPaths, node.InputPaths, unboundReferences, mergeBoundXObjects);
+            MergeCollection(OutputPaths, node.OutputPaths, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "ComponentClassId", ComponentClassId);
+            EmitAttributeXml(propertyName, "ComponentTypeName", ComponentTypeName);
+            EmitAttributeXml(propertyName, "ContactInfo", ContactInfo);
+            EmitAttributeXml(propertyName, "UsesDispositions", UsesDispositions);
+            EmitAttributeXml(propertyName, "Version", Version);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

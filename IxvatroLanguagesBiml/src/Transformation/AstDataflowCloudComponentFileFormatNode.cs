@@ -299,6 +299,45 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstDataflowCloudComponentFileFormatNode)frameworkItem;
+            ColumnDelimiter = node.ColumnDelimiter;
+            CompressionCodec = node.CompressionCodec;
+            CompressionLevel = node.CompressionLevel;
+            Encoding = node.Encoding;
+            EscapeChar = node.EscapeChar;
+            FileType = node.FileType;
+            FirstRowAsHeader = node.FirstRowAsHeader;
+            NullValue = node.NullValue;
+            QuoteChar = node.QuoteChar;
+            RowDelimiter = node.RowDelimiter;
+            SkipLineCount = node.SkipLineCount;
+            TreatEmptyAsNull = node.TreatEmptyAsNull;
+            UseCompression = node.UseCompression;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "ColumnDelimiter", ColumnDelimiter);
+            EmitAttributeXml(propertyName, "CompressionCodec", CompressionCodec);
+            EmitAttributeXml(propertyName, "CompressionLevel", CompressionLevel);
+            EmitAttributeXml(propertyName, "Encoding", Encoding);
+            EmitAttributeXml(propertyName, "EscapeChar", EscapeChar);
+            EmitAttributeXml(propertyName, "FileType", FileType);
+            EmitAttributeXml(propertyName, "FirstRowAsHeader", FirstRowAsHeader);
+            EmitAttributeXml(propertyName, "NullValue", NullValue);
+            EmitAttributeXml(propertyName, "QuoteChar", QuoteChar);
+            EmitAttributeXml(propertyName, "RowDelimiter", RowDelimiter);
+            EmitAttributeXml(propertyName, "SkipLineCount", SkipLineCount);
+            EmitAttributeXml(propertyName, "TreatEmptyAsNull", TreatEmptyAsNull);
+            EmitAttributeXml(propertyName, "UseCompression", UseCompression);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -190,6 +190,32 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstDataflowColumnMappingNode)frameworkItem;
+            SourceColumn = node.SourceColumn;
+            _sourceColumnSetCount = node._sourceColumnSetCount;
+            TargetColumn = node.TargetColumn;
+            IsUsed = node.IsUsed;
+            SortKeyPosition = node.SortKeyPosition;
+            Mapping = node.Mapping;
+            Target = node.Target;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "SourceColumn", SourceColumn);
+            EmitAttributeXml(propertyName, "TargetColumn", TargetColumn);
+            EmitAttributeXml(propertyName, "IsUsed", IsUsed);
+            EmitAttributeXml(propertyName, "SortKeyPosition", SortKeyPosition);
+            EmitAttributeXml(propertyName, "Mapping", Mapping);
+            EmitAttributeXml(propertyName, "Target", Target);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

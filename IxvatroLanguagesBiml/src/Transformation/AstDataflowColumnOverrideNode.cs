@@ -311,6 +311,42 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstDataflowColumnOverrideNode)frameworkItem;
+            ComparisonFlags = node.ComparisonFlags;
+            Description = node.Description;
+            ErrorOrTruncationOperation = node.ErrorOrTruncationOperation;
+            ErrorRowDisposition = node.ErrorRowDisposition;
+            IsErrorRowDispositionExplicitlySet = node.IsErrorRowDispositionExplicitlySet;
+            IsTruncationRowDispositionExplicitlySet = node.IsTruncationRowDispositionExplicitlySet;
+            OutputAlias = node.OutputAlias;
+            SortKeyPosition = node.SortKeyPosition;
+            SpecialFlags = node.SpecialFlags;
+            TruncationRowDisposition = node.TruncationRowDisposition;
+            SsisDataTypeOverride = node.SsisDataTypeOverride;
+            MergeCollection(Properties, node.Properties, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "ComparisonFlags", ComparisonFlags);
+            EmitAttributeXml(propertyName, "Description", Description);
+            EmitAttributeXml(propertyName, "ErrorOrTruncationOperation", ErrorOrTruncationOperation);
+            EmitAttributeXml(propertyName, "ErrorRowDisposition", ErrorRowDisposition);
+            EmitAttributeXml(propertyName, "IsErrorRowDispositionExplicitlySet", IsErrorRowDispositionExplicitlySet);
+            EmitAttributeXml(propertyName, "IsTruncationRowDispositionExplicitlySet", IsTruncationRowDispositionExplicitlySet);
+            EmitAttributeXml(propertyName, "OutputAlias", OutputAlias);
+            EmitAttributeXml(propertyName, "SortKeyPosition", SortKeyPosition);
+            EmitAttributeXml(propertyName, "SpecialFlags", SpecialFlags);
+            EmitAttributeXml(propertyName, "TruncationRowDisposition", TruncationRowDisposition);
+            EmitAttributeXml(propertyName, "SsisDataTypeOverride", SsisDataTypeOverride);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

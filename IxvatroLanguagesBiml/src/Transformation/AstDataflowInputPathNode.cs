@@ -171,6 +171,25 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstDataflowInputPathNode)frameworkItem;
+            OutputPath = node.OutputPath;
+            PathAnnotation = node.PathAnnotation;
+            PipelinePathRefId = node.PipelinePathRefId;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitReferenceXml(propertyName, "OutputPath", "OutputPathName", OutputPath);
+            EmitAttributeXml(propertyName, "PathAnnotation", PathAnnotation);
+            EmitAttributeXml(propertyName, "PipelinePathRefId", PipelinePathRefId);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

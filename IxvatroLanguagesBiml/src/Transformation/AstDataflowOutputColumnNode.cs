@@ -378,6 +378,47 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstDataflowOutputColumnNode)frameworkItem;
+            CodePage = node.CodePage;
+            DataType = node.DataType;
+            ErrorOrTruncationOperation = node.ErrorOrTruncationOperation;
+            ErrorRowDisposition = node.ErrorRowDisposition;
+            Length = node.Length;
+            Precision = node.Precision;
+            Scale = node.Scale;
+            SortOrder = node.SortOrder;
+            SortPosition = node.SortPosition;
+            SsisDataTypeOverride = node.SsisDataTypeOverride;
+            TruncationRowDisposition = node.TruncationRowDisposition;
+            MergeCollection(CustomProperties, node.CustomProperties, unboundReferences, mergeBoundXObjects);
+            ExternalMetadataColumn = node.ExternalMetadataColumn;
+            ComparisonFlags.Clear();
+            ComparisonFlags.AddRange(node.ComparisonFlags);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "CodePage", CodePage);
+            EmitAttributeXml(propertyName, "DataType", DataType);
+            EmitAttributeXml(propertyName, "ErrorOrTruncationOperation", ErrorOrTruncationOperation);
+            EmitAttributeXml(propertyName, "ErrorRowDisposition", ErrorRowDisposition);
+            EmitAttributeXml(propertyName, "Length", Length);
+            EmitAttributeXml(propertyName, "Precision", Precision);
+            EmitAttributeXml(propertyName, "Scale", Scale);
+            EmitAttributeXml(propertyName, "SortOrder", SortOrder);
+            EmitAttributeXml(propertyName, "SortPosition", SortPosition);
+            EmitAttributeXml(propertyName, "SsisDataTypeOverride", SsisDataTypeOverride);
+            EmitAttributeXml(propertyName, "TruncationRowDisposition", TruncationRowDisposition);
+            EmitReferenceXml(propertyName, "ExternalMetadataColumn", "ExternalMetadataColumnName", ExternalMetadataColumn);
+            EmitValueListXml(propertyName, "ComparisonFlags", "ComparisonFlag", ComparisonFlags);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

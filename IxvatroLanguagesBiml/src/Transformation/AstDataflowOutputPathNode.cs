@@ -112,6 +112,23 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstDataflowOutputPathNode)frameworkItem;
+            IsErrorOutput = node.IsErrorOutput;
+            PipelinePathRefId = node.PipelinePathRefId;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "IsErrorOutput", IsErrorOutput);
+            EmitAttributeXml(propertyName, "PipelinePathRefId", PipelinePathRefId);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

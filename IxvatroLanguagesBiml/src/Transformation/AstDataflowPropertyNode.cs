@@ -266,6 +266,41 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstDataflowPropertyNode)frameworkItem;
+            ContainsId = node.ContainsId;
+            DataType = node.DataType;
+            Description = node.Description;
+            IsArray = node.IsArray;
+            LineageIdListSeparator = node.LineageIdListSeparator;
+            SupportsExpression = node.SupportsExpression;
+            TranslateValueToLineageId = node.TranslateValueToLineageId;
+            TypeConverter = node.TypeConverter;
+            UITypeEditor = node.UITypeEditor;
+            Value = node.Value;
+            PropertyName = node.PropertyName;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "ContainsId", ContainsId);
+            EmitAttributeXml(propertyName, "DataType", DataType);
+            EmitAttributeXml(propertyName, "Description", Description);
+            EmitAttributeXml(propertyName, "IsArray", IsArray);
+            EmitAttributeXml(propertyName, "LineageIdListSeparator", LineageIdListSeparator);
+            EmitAttributeXml(propertyName, "SupportsExpression", SupportsExpression);
+            EmitAttributeXml(propertyName, "TranslateValueToLineageId", TranslateValueToLineageId);
+            EmitAttributeXml(propertyName, "TypeConverter", TypeConverter);
+            EmitAttributeXml(propertyName, "UITypeEditor", UITypeEditor);
+            EmitAttributeXml(propertyName, "Value", Value);
+            EmitAttributeXml(propertyName, "PropertyName", PropertyName);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -180,5 +180,32 @@ namespace Ixvatro.Languages.Biml.Transformation
                 && Equals(CodePage, node.CodePage)
                 && Equals(ReplaceExisting, node.ReplaceExisting);
         }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstDerivedColumnNode)frameworkItem;
+            Expression = node.Expression;
+            DataType = node.DataType;
+            Length = node.Length;
+            Precision = node.Precision;
+            Scale = node.Scale;
+            CodePage = node.CodePage;
+            ReplaceExisting = node.ReplaceExisting;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "DataType", DataType);
+            EmitAttributeXml(propertyName, "Length", Length);
+            EmitAttributeXml(propertyName, "Precision", Precision);
+            EmitAttributeXml(propertyName, "Scale", Scale);
+            EmitAttributeXml(propertyName, "CodePage", CodePage);
+            EmitAttributeXml(propertyName, "ReplaceExisting", ReplaceExisting);
+            EmitTextXml(propertyName, "Expression", Expression);
+        }
     }
 }

@@ -116,5 +116,15 @@ namespace Ixvatro.Languages.Biml.Transformation
                 && ChildStructureEquals(ErrorPath, node.ErrorPath)
                 && CollectionStructureEquals(Columns, node.Columns);
         }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstDerivedColumnsNode)frameworkItem;
+            OutputPath = MergeChild(OutputPath, node.OutputPath, unboundReferences, mergeBoundXObjects);
+            ErrorPath = MergeChild(ErrorPath, node.ErrorPath, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Columns, node.Columns, unboundReferences, mergeBoundXObjects);
+        }
     }
 }

@@ -207,6 +207,34 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstDqsCleansingColumnMappingNode)frameworkItem;
+            ColumnName = node.ColumnName;
+            _columnNameSetCount = node._columnNameSetCount;
+            Domain = node.Domain;
+            SourceAlias = node.SourceAlias;
+            OutputAlias = node.OutputAlias;
+            ConfidenceAlias = node.ConfidenceAlias;
+            ReasonAlias = node.ReasonAlias;
+            StatusAlias = node.StatusAlias;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "ColumnName", ColumnName);
+            EmitAttributeXml(propertyName, "Domain", Domain);
+            EmitAttributeXml(propertyName, "SourceAlias", SourceAlias);
+            EmitAttributeXml(propertyName, "OutputAlias", OutputAlias);
+            EmitAttributeXml(propertyName, "ConfidenceAlias", ConfidenceAlias);
+            EmitAttributeXml(propertyName, "ReasonAlias", ReasonAlias);
+            EmitAttributeXml(propertyName, "StatusAlias", StatusAlias);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

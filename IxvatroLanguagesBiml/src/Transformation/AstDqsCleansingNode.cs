@@ -304,6 +304,36 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstDqsCleansingNode)frameworkItem;
+            ErrorPath = MergeChild(ErrorPath, node.ErrorPath, unboundReferences, mergeBoundXObjects);
+            OutputPath = MergeChild(OutputPath, node.OutputPath, unboundReferences, mergeBoundXObjects);
+            Connection = node.Connection;
+            EnableAppendedDataColumn = node.EnableAppendedDataColumn;
+            EnableConfidenceColumn = node.EnableConfidenceColumn;
+            EnableReasonColumn = node.EnableReasonColumn;
+            EncryptConnection = node.EncryptConnection;
+            KnowledgeBase = node.KnowledgeBase;
+            StandardizeOutput = node.StandardizeOutput;
+            MergeCollection(Columns, node.Columns, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitReferenceXml(propertyName, "Connection", "ConnectionName", Connection);
+            EmitAttributeXml(propertyName, "EnableAppendedDataColumn", EnableAppendedDataColumn);
+            EmitAttributeXml(propertyName, "EnableConfidenceColumn", EnableConfidenceColumn);
+            EmitAttributeXml(propertyName, "EnableReasonColumn", EnableReasonColumn);
+            EmitAttributeXml(propertyName, "EncryptConnection", EncryptConnection);
+            EmitAttributeXml(propertyName, "KnowledgeBase", KnowledgeBase);
+            EmitAttributeXml(propertyName, "StandardizeOutput", StandardizeOutput);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -202,6 +202,32 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstFuzzyGroupingColumnMappingNode)frameworkItem;
+            MatchType = node.MatchType;
+            MinSimilarity = node.MinSimilarity;
+            ComparisonFlags.Clear();
+            ComparisonFlags.AddRange(node.ComparisonFlags);
+            Numerals = node.Numerals;
+            GroupOutputAlias = node.GroupOutputAlias;
+            SimilarityOutputAlias = node.SimilarityOutputAlias;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "MatchType", MatchType);
+            EmitAttributeXml(propertyName, "MinSimilarity", MinSimilarity);
+            EmitAttributeXml(propertyName, "Numerals", Numerals);
+            EmitAttributeXml(propertyName, "GroupOutputAlias", GroupOutputAlias);
+            EmitAttributeXml(propertyName, "SimilarityOutputAlias", SimilarityOutputAlias);
+            EmitValueListXml(propertyName, "ComparisonFlags", "ComparisonFlag", ComparisonFlags);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -306,6 +306,37 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstFuzzyGroupingNode)frameworkItem;
+            OutputPath = MergeChild(OutputPath, node.OutputPath, unboundReferences, mergeBoundXObjects);
+            Connection = node.Connection;
+            Exhaustive = node.Exhaustive;
+            InputKeyColumnName = node.InputKeyColumnName;
+            MaxMemoryUsage = node.MaxMemoryUsage;
+            MinSimilarity = node.MinSimilarity;
+            OutputKeyColumnName = node.OutputKeyColumnName;
+            SimilarityScoreColumnName = node.SimilarityScoreColumnName;
+            MergeCollection(Columns, node.Columns, unboundReferences, mergeBoundXObjects);
+            Delimiters = node.Delimiters;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitReferenceXml(propertyName, "Connection", "ConnectionName", Connection);
+            EmitAttributeXml(propertyName, "Exhaustive", Exhaustive);
+            EmitAttributeXml(propertyName, "InputKeyColumnName", InputKeyColumnName);
+            EmitAttributeXml(propertyName, "MaxMemoryUsage", MaxMemoryUsage);
+            EmitAttributeXml(propertyName, "MinSimilarity", MinSimilarity);
+            EmitAttributeXml(propertyName, "OutputKeyColumnName", OutputKeyColumnName);
+            EmitAttributeXml(propertyName, "SimilarityScoreColumnName", SimilarityScoreColumnName);
+            EmitAttributeXml(propertyName, "Delimiters", Delimiters);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

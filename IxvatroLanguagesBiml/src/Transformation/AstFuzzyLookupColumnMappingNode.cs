@@ -185,6 +185,31 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstFuzzyLookupColumnMappingNode)frameworkItem;
+            MatchTypeExact = node.MatchTypeExact;
+            MinSimilarity = node.MinSimilarity;
+            ComparisonFlags.Clear();
+            ComparisonFlags.AddRange(node.ComparisonFlags);
+            ExtendedComparisonFlags.Clear();
+            ExtendedComparisonFlags.AddRange(node.ExtendedComparisonFlags);
+            PassThrough = node.PassThrough;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "MatchTypeExact", MatchTypeExact);
+            EmitAttributeXml(propertyName, "MinSimilarity", MinSimilarity);
+            EmitAttributeXml(propertyName, "PassThrough", PassThrough);
+            EmitValueListXml(propertyName, "ComparisonFlags", "ComparisonFlag", ComparisonFlags);
+            EmitValueListXml(propertyName, "ExtendedComparisonFlags", "ExtendedComparisonFlag", ExtendedComparisonFlags);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

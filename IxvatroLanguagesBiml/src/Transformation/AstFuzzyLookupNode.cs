@@ -505,6 +505,48 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstFuzzyLookupNode)frameworkItem;
+            OutputPath = MergeChild(OutputPath, node.OutputPath, unboundReferences, mergeBoundXObjects);
+            AutoPassThroughInputColumns = node.AutoPassThroughInputColumns;
+            Connection = node.Connection;
+            CopyReferenceTable = node.CopyReferenceTable;
+            DropExistingIndex = node.DropExistingIndex;
+            Exhaustive = node.Exhaustive;
+            MatchIndexName = node.MatchIndexName;
+            MatchIndexOptions = node.MatchIndexOptions;
+            MaxMemoryUsage = node.MaxMemoryUsage;
+            MinSimilarity = node.MinSimilarity;
+            ReferenceTable = MergeChild(ReferenceTable, node.ReferenceTable, unboundReferences, mergeBoundXObjects);
+            WarmCaches = node.WarmCaches;
+            Delimiters = node.Delimiters;
+            MaxOutputMatches = node.MaxOutputMatches;
+            MergeCollection(Inputs, node.Inputs, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Outputs, node.Outputs, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "AutoPassThroughInputColumns", AutoPassThroughInputColumns);
+            EmitReferenceXml(propertyName, "Connection", "ConnectionName", Connection);
+            EmitAttributeXml(propertyName, "CopyReferenceTable", CopyReferenceTable);
+            EmitAttributeXml(propertyName, "DropExistingIndex", DropExistingIndex);
+            EmitAttributeXml(propertyName, "Exhaustive", Exhaustive);
+            EmitAttributeXml(propertyName, "MatchIndexName", MatchIndexName);
+            EmitAttributeXml(propertyName, "MatchIndexOptions", MatchIndexOptions);
+            EmitAttributeXml(propertyName, "MaxMemoryUsage", MaxMemoryUsage);
+            EmitAttributeXml(propertyName, "MinSimilarity", MinSimilarity);
+            EmitAttributeXml(propertyName, "WarmCaches", WarmCaches);
+            EmitAttributeXml(propertyName, "Delimiters", Delimiters);
+            EmitAttributeXml(propertyName, "MaxOutputMatches", MaxOutputMatches);
+            EmitChildXml(propertyName, "ReferenceTable", ReferenceTable);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -441,6 +441,42 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstOdbcSourceNode)frameworkItem;
+            OutputPath = MergeChild(OutputPath, node.OutputPath, unboundReferences, mergeBoundXObjects);
+            BatchSize = node.BatchSize;
+            CommandTimeout = node.CommandTimeout;
+            Connection = node.Connection;
+            DefaultCodePage = node.DefaultCodePage;
+            ExposeCharColumnsAsUnicode = node.ExposeCharColumnsAsUnicode;
+            LobChunkSize = node.LobChunkSize;
+            Query = MergeChild(Query, node.Query, unboundReferences, mergeBoundXObjects);
+            UseBatch = node.UseBatch;
+            MergeCollection(Columns, node.Columns, unboundReferences, mergeBoundXObjects);
+            BindCharColumnAs = node.BindCharColumnAs;
+            BindNumericAs = node.BindNumericAs;
+            ErrorPath = MergeChild(ErrorPath, node.ErrorPath, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "BatchSize", BatchSize);
+            EmitAttributeXml(propertyName, "CommandTimeout", CommandTimeout);
+            EmitReferenceXml(propertyName, "Connection", "ConnectionName", Connection);
+            EmitAttributeXml(propertyName, "DefaultCodePage", DefaultCodePage);
+            EmitAttributeXml(propertyName, "ExposeCharColumnsAsUnicode", ExposeCharColumnsAsUnicode);
+            EmitAttributeXml(propertyName, "LobChunkSize", LobChunkSize);
+            EmitAttributeXml(propertyName, "UseBatch", UseBatch);
+            EmitAttributeXml(propertyName, "BindCharColumnAs", BindCharColumnAs);
+            EmitAttributeXml(propertyName, "BindNumericAs", BindNumericAs);
+            EmitChildXml(propertyName, "Query", Query);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

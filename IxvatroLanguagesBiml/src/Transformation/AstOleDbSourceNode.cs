@@ -389,6 +389,33 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstOleDbSourceNode)frameworkItem;
+            OutputPath = MergeChild(OutputPath, node.OutputPath, unboundReferences, mergeBoundXObjects);
+            ErrorPath = MergeChild(ErrorPath, node.ErrorPath, unboundReferences, mergeBoundXObjects);
+            Connection = node.Connection;
+            Query = MergeChild(Query, node.Query, unboundReferences, mergeBoundXObjects);
+            CommandTimeout = node.CommandTimeout;
+            DefaultCodePage = node.DefaultCodePage;
+            AlwaysUseDefaultCodePage = node.AlwaysUseDefaultCodePage;
+            MergeCollection(Columns, node.Columns, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Parameters, node.Parameters, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitReferenceXml(propertyName, "Connection", "ConnectionName", Connection);
+            EmitAttributeXml(propertyName, "CommandTimeout", CommandTimeout);
+            EmitAttributeXml(propertyName, "DefaultCodePage", DefaultCodePage);
+            EmitAttributeXml(propertyName, "AlwaysUseDefaultCodePage", AlwaysUseDefaultCodePage);
+            EmitChildXml(propertyName, "Query", Query);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -229,6 +229,25 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstScriptComponentTransformationNode)frameworkItem;
+            MaterializedScriptProject = node.MaterializedScriptProject;
+            ProjectCoreName = node.ProjectCoreName;
+            MergeCollection(ReadOnlyVariables, node.ReadOnlyVariables, unboundReferences, mergeBoundXObjects);
+            MergeCollection(ReadWriteVariables, node.ReadWriteVariables, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitReferenceXml(propertyName, "MaterializedScriptProject", "MaterializedScriptProjectName", MaterializedScriptProject);
+            EmitAttributeXml(propertyName, "ProjectCoreName", ProjectCoreName);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

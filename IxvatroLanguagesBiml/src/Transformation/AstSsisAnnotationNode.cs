@@ -229,6 +229,35 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstSsisAnnotationNode)frameworkItem;
+            Height = node.Height;
+            Text = node.Text;
+            Width = node.Width;
+            X = node.X;
+            Y = node.Y;
+            FontFamily = node.FontFamily;
+            FontSize = node.FontSize;
+            FontStyle = node.FontStyle;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "Height", Height);
+            EmitAttributeXml(propertyName, "Text", Text);
+            EmitAttributeXml(propertyName, "Width", Width);
+            EmitAttributeXml(propertyName, "X", X);
+            EmitAttributeXml(propertyName, "Y", Y);
+            EmitAttributeXml(propertyName, "FontFamily", FontFamily);
+            EmitAttributeXml(propertyName, "FontSize", FontSize);
+            EmitAttributeXml(propertyName, "FontStyle", FontStyle);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -492,6 +492,48 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstTeradataSourceNode)frameworkItem;
+            ErrorPath = MergeChild(ErrorPath, node.ErrorPath, unboundReferences, mergeBoundXObjects);
+            OutputPath = MergeChild(OutputPath, node.OutputPath, unboundReferences, mergeBoundXObjects);
+            BlockSize = node.BlockSize;
+            BufferMaxSize = node.BufferMaxSize;
+            BufferMode = node.BufferMode;
+            Connection = node.Connection;
+            DefaultCodePage = node.DefaultCodePage;
+            DetailedTracingFile = node.DetailedTracingFile;
+            DetailedTracingLevel = node.DetailedTracingLevel;
+            MaximumSessionCount = node.MaximumSessionCount;
+            MinimumSessionCount = node.MinimumSessionCount;
+            Query = MergeChild(Query, node.Query, unboundReferences, mergeBoundXObjects);
+            QueryBandSessionInfo = node.QueryBandSessionInfo;
+            UseDataEncryption = node.UseDataEncryption;
+            UseExtendedStringColumnsAllocation = node.UseExtendedStringColumnsAllocation;
+            MergeCollection(Columns, node.Columns, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "BlockSize", BlockSize);
+            EmitAttributeXml(propertyName, "BufferMaxSize", BufferMaxSize);
+            EmitAttributeXml(propertyName, "BufferMode", BufferMode);
+            EmitReferenceXml(propertyName, "Connection", "ConnectionName", Connection);
+            EmitAttributeXml(propertyName, "DefaultCodePage", DefaultCodePage);
+            EmitAttributeXml(propertyName, "DetailedTracingFile", DetailedTracingFile);
+            EmitAttributeXml(propertyName, "DetailedTracingLevel", DetailedTracingLevel);
+            EmitAttributeXml(propertyName, "MaximumSessionCount", MaximumSessionCount);
+            EmitAttributeXml(propertyName, "MinimumSessionCount", MinimumSessionCount);
+            EmitAttributeXml(propertyName, "QueryBandSessionInfo", QueryBandSessionInfo);
+            EmitAttributeXml(propertyName, "UseDataEncryption", UseDataEncryption);
+            EmitAttributeXml(propertyName, "UseExtendedStringColumnsAllocation", UseExtendedStringColumnsAllocation);
+            EmitChildXml(propertyName, "Query", Query);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

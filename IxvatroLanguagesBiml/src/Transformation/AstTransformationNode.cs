@@ -153,6 +153,25 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstTransformationNode)frameworkItem;
+            LocaleId = node.LocaleId;
+            ValidateExternalMetadata = node.ValidateExternalMetadata;
+            ErrorHandling = MergeChild(ErrorHandling, node.ErrorHandling, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "LocaleId", LocaleId);
+            EmitAttributeXml(propertyName, "ValidateExternalMetadata", ValidateExternalMetadata);
+            EmitChildXml(propertyName, "ErrorHandling", ErrorHandling);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

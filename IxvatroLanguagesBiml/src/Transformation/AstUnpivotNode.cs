@@ -276,6 +276,37 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstUnpivotNode)frameworkItem;
+            OutputPath = MergeChild(OutputPath, node.OutputPath, unboundReferences, mergeBoundXObjects);
+            AutoPassThrough = node.AutoPassThrough;
+            PivotKeyValueColumnCodePage = node.PivotKeyValueColumnCodePage;
+            PivotKeyValueColumnDataType = node.PivotKeyValueColumnDataType;
+            PivotKeyValueColumnLength = node.PivotKeyValueColumnLength;
+            PivotKeyValueColumnName = node.PivotKeyValueColumnName;
+            PivotKeyValueColumnPrecision = node.PivotKeyValueColumnPrecision;
+            PivotKeyValueColumnScale = node.PivotKeyValueColumnScale;
+            PivotKeyValueColumnSsisDataTypeOverride = node.PivotKeyValueColumnSsisDataTypeOverride;
+            MergeCollection(Columns, node.Columns, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "AutoPassThrough", AutoPassThrough);
+            EmitAttributeXml(propertyName, "PivotKeyValueColumnCodePage", PivotKeyValueColumnCodePage);
+            EmitAttributeXml(propertyName, "PivotKeyValueColumnDataType", PivotKeyValueColumnDataType);
+            EmitAttributeXml(propertyName, "PivotKeyValueColumnLength", PivotKeyValueColumnLength);
+            EmitAttributeXml(propertyName, "PivotKeyValueColumnName", PivotKeyValueColumnName);
+            EmitAttributeXml(propertyName, "PivotKeyValueColumnPrecision", PivotKeyValueColumnPrecision);
+            EmitAttributeXml(propertyName, "PivotKeyValueColumnScale", PivotKeyValueColumnScale);
+            EmitAttributeXml(propertyName, "PivotKeyValueColumnSsisDataTypeOverride", PivotKeyValueColumnSsisDataTypeOverride);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -261,6 +261,26 @@ namespace Ixvatro.Languages.Biml.Transformation
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstXmlSourceNode)frameworkItem;
+            XmlDataSource = MergeChild(XmlDataSource, node.XmlDataSource, unboundReferences, mergeBoundXObjects);
+            XmlIntegerMapping = node.XmlIntegerMapping;
+            XmlSchemaDefinition = MergeChild(XmlSchemaDefinition, node.XmlSchemaDefinition, unboundReferences, mergeBoundXObjects);
+            MergeCollection(OutputPaths, node.OutputPaths, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "XmlIntegerMapping", XmlIntegerMapping);
+            EmitChildXml(propertyName, "XmlDataSource", XmlDataSource);
+            EmitWrappedChildXml(propertyName, "XmlSchemaDefinition", XmlSchemaDefinition);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -289,6 +289,31 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstAdoNetDestinationNode)frameworkItem;
+            Connection = node.Connection;
+            Destination = MergeChild(Destination, node.Destination, unboundReferences, mergeBoundXObjects);
+            BatchSize = node.BatchSize;
+            Timeout = node.Timeout;
+            UseFastLoadIfAvailable = node.UseFastLoadIfAvailable;
+            MergeCollection(Columns, node.Columns, unboundReferences, mergeBoundXObjects);
+            ErrorPath = MergeChild(ErrorPath, node.ErrorPath, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitReferenceXml(propertyName, "Connection", "ConnectionName", Connection);
+            EmitAttributeXml(propertyName, "BatchSize", BatchSize);
+            EmitAttributeXml(propertyName, "Timeout", Timeout);
+            EmitAttributeXml(propertyName, "UseFastLoadIfAvailable", UseFastLoadIfAvailable);
+            EmitChildXml(propertyName, "Destination", Destination);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

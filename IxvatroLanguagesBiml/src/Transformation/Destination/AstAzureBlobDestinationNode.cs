@@ -302,6 +302,32 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstAzureBlobDestinationNode)frameworkItem;
+            Blob = node.Blob;
+            BlobContainer = node.BlobContainer;
+            CompressFile = node.CompressFile;
+            Compression = MergeChild(Compression, node.Compression, unboundReferences, mergeBoundXObjects);
+            Connection = node.Connection;
+            Format = MergeChild(Format, node.Format, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Columns, node.Columns, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "Blob", Blob);
+            EmitAttributeXml(propertyName, "BlobContainer", BlobContainer);
+            EmitAttributeXml(propertyName, "CompressFile", CompressFile);
+            EmitReferenceXml(propertyName, "Connection", "ConnectionName", Connection);
+            EmitChildXml(propertyName, "Compression", Compression);
+            EmitChildXml(propertyName, "Format", Format);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -253,6 +253,28 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstFlatFileDestinationNode)frameworkItem;
+            Connection = node.Connection;
+            Overwrite = node.Overwrite;
+            Header = node.Header;
+            MergeCollection(Columns, node.Columns, unboundReferences, mergeBoundXObjects);
+            EscapeQualifier = node.EscapeQualifier;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitReferenceXml(propertyName, "Connection", "ConnectionName", Connection);
+            EmitAttributeXml(propertyName, "Overwrite", Overwrite);
+            EmitAttributeXml(propertyName, "Header", Header);
+            EmitAttributeXml(propertyName, "EscapeQualifier", EscapeQualifier);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -432,6 +432,41 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstOdbcDestinationNode)frameworkItem;
+            BatchSize = node.BatchSize;
+            BindCharColumnAs = node.BindCharColumnAs;
+            BindNumericAs = node.BindNumericAs;
+            Connection = node.Connection;
+            DefaultCodePage = node.DefaultCodePage;
+            Destination = MergeChild(Destination, node.Destination, unboundReferences, mergeBoundXObjects);
+            ErrorOutput = MergeChild(ErrorOutput, node.ErrorOutput, unboundReferences, mergeBoundXObjects);
+            LobChunkSize = node.LobChunkSize;
+            Timeout = node.Timeout;
+            TransactionSize = node.TransactionSize;
+            UseBatch = node.UseBatch;
+            MergeCollection(Columns, node.Columns, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "BatchSize", BatchSize);
+            EmitAttributeXml(propertyName, "BindCharColumnAs", BindCharColumnAs);
+            EmitAttributeXml(propertyName, "BindNumericAs", BindNumericAs);
+            EmitReferenceXml(propertyName, "Connection", "ConnectionName", Connection);
+            EmitAttributeXml(propertyName, "DefaultCodePage", DefaultCodePage);
+            EmitAttributeXml(propertyName, "LobChunkSize", LobChunkSize);
+            EmitAttributeXml(propertyName, "Timeout", Timeout);
+            EmitAttributeXml(propertyName, "TransactionSize", TransactionSize);
+            EmitAttributeXml(propertyName, "UseBatch", UseBatch);
+            EmitChildXml(propertyName, "Destination", Destination);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

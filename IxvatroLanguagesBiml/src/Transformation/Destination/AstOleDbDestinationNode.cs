@@ -474,6 +474,45 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstOleDbDestinationNode)frameworkItem;
+            ErrorPath = MergeChild(ErrorPath, node.ErrorPath, unboundReferences, mergeBoundXObjects);
+            Connection = node.Connection;
+            ExternalTableOutput = MergeChild(ExternalTableOutput, node.ExternalTableOutput, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Columns, node.Columns, unboundReferences, mergeBoundXObjects);
+            UseFastLoadIfAvailable = node.UseFastLoadIfAvailable;
+            BatchSize = node.BatchSize;
+            MaximumInsertCommitSize = node.MaximumInsertCommitSize;
+            CheckConstraints = node.CheckConstraints;
+            KeepIdentity = node.KeepIdentity;
+            KeepNulls = node.KeepNulls;
+            TableLock = node.TableLock;
+            CommandTimeout = node.CommandTimeout;
+            DefaultCodePage = node.DefaultCodePage;
+            AlwaysUseDefaultCodePage = node.AlwaysUseDefaultCodePage;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitReferenceXml(propertyName, "Connection", "ConnectionName", Connection);
+            EmitAttributeXml(propertyName, "UseFastLoadIfAvailable", UseFastLoadIfAvailable);
+            EmitAttributeXml(propertyName, "BatchSize", BatchSize);
+            EmitAttributeXml(propertyName, "MaximumInsertCommitSize", MaximumInsertCommitSize);
+            EmitAttributeXml(propertyName, "CheckConstraints", CheckConstraints);
+            EmitAttributeXml(propertyName, "KeepIdentity", KeepIdentity);
+            EmitAttributeXml(propertyName, "KeepNulls", KeepNulls);
+            EmitAttributeXml(propertyName, "TableLock", TableLock);
+            EmitAttributeXml(propertyName, "CommandTimeout", CommandTimeout);
+            EmitAttributeXml(propertyName, "DefaultCodePage", DefaultCodePage);
+            EmitAttributeXml(propertyName, "AlwaysUseDefaultCodePage", AlwaysUseDefaultCodePage);
+            EmitChildXml(propertyName, "ExternalTableOutput", ExternalTableOutput);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -451,6 +451,40 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstSlowlyChangingDimensionNode)frameworkItem;
+            ChangingAttributePath = node.ChangingAttributePath;
+            MergeCollection(Columns, node.Columns, unboundReferences, mergeBoundXObjects);
+            Connection = node.Connection;
+            CurrentRowWhere = node.CurrentRowWhere;
+            EnableInferredMember = node.EnableInferredMember;
+            FixedAttributePath = node.FixedAttributePath;
+            HistoricalAttributePath = node.HistoricalAttributePath;
+            InferredMemberPath = node.InferredMemberPath;
+            RawFileFormat = node.RawFileFormat;
+            Variable = node.Variable;
+            WriteOption = node.WriteOption;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitReferenceXml(propertyName, "ChangingAttributePath", "ChangingAttributePathName", ChangingAttributePath);
+            EmitReferenceXml(propertyName, "Connection", "ConnectionName", Connection);
+            EmitAttributeXml(propertyName, "CurrentRowWhere", CurrentRowWhere);
+            EmitAttributeXml(propertyName, "EnableInferredMember", EnableInferredMember);
+            EmitReferenceXml(propertyName, "FixedAttributePath", "FixedAttributePathName", FixedAttributePath);
+            EmitReferenceXml(propertyName, "HistoricalAttributePath", "HistoricalAttributePathName", HistoricalAttributePath);
+            EmitReferenceXml(propertyName, "InferredMemberPath", "InferredMemberPathName", InferredMemberPath);
+            EmitReferenceXml(propertyName, "RawFileFormat", "RawFileFormatName", RawFileFormat);
+            EmitReferenceXml(propertyName, "Variable", "VariableName", Variable);
+            EmitAttributeXml(propertyName, "WriteOption", WriteOption);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)

@@ -636,6 +636,65 @@ namespace Ixvatro.Languages.Biml.Transformation.Destination
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
+        {
+            base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
+            var node = (AstTeradataDestinationNode)frameworkItem;
+            AlwaysDropErrorTable = node.AlwaysDropErrorTable;
+            ArraySupport = node.ArraySupport;
+            BlockSize = node.BlockSize;
+            BufferCount = node.BufferCount;
+            BufferMaxSize = node.BufferMaxSize;
+            BufferMode = node.BufferMode;
+            BufferSize = node.BufferSize;
+            Connection = node.Connection;
+            DefaultCodePage = node.DefaultCodePage;
+            Destination = MergeChild(Destination, node.Destination, unboundReferences, mergeBoundXObjects);
+            DetailedTracingFile = node.DetailedTracingFile;
+            DetailedTracingLevel = node.DetailedTracingLevel;
+            ErrorOutput = MergeChild(ErrorOutput, node.ErrorOutput, unboundReferences, mergeBoundXObjects);
+            ErrorTable = node.ErrorTable;
+            MaximumErrorCount = node.MaximumErrorCount;
+            MaximumSessionCount = node.MaximumSessionCount;
+            MinimumSessionCount = node.MinimumSessionCount;
+            QueryBandSessionInfo = node.QueryBandSessionInfo;
+            ReplicationOverride = node.ReplicationOverride;
+            UseDataEncryption = node.UseDataEncryption;
+            UseExtendedStringColumnsAllocation = node.UseExtendedStringColumnsAllocation;
+            UseFastLoadIfAvailable = node.UseFastLoadIfAvailable;
+            UseRobustRestart = node.UseRobustRestart;
+            MergeCollection(Columns, node.Columns, unboundReferences, mergeBoundXObjects);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void EmitXmlForProperty(string propertyName, int index)
+        {
+            base.EmitXmlForProperty(propertyName, index);
+            EmitAttributeXml(propertyName, "AlwaysDropErrorTable", AlwaysDropErrorTable);
+            EmitAttributeXml(propertyName, "ArraySupport", ArraySupport);
+            EmitAttributeXml(propertyName, "BlockSize", BlockSize);
+            EmitAttributeXml(propertyName, "BufferCount", BufferCount);
+            EmitAttributeXml(propertyName, "BufferMaxSize", BufferMaxSize);
+            EmitAttributeXml(propertyName, "BufferMode", BufferMode);
+            EmitAttributeXml(propertyName, "BufferSize", BufferSize);
+            EmitReferenceXml(propertyName, "Connection", "ConnectionName", Connection);
+            EmitAttributeXml(propertyName, "DefaultCodePage", DefaultCodePage);
+            EmitAttributeXml(propertyName, "DetailedTracingFile", DetailedTracingFile);
+            EmitAttributeXml(propertyName, "DetailedTracingLevel", DetailedTracingLevel);
+            EmitAttributeXml(propertyName, "ErrorTable", "ErrorTableName", ErrorTable);
+            EmitAttributeXml(propertyName, "MaximumErrorCount", MaximumErrorCount);
+            EmitAttributeXml(propertyName, "MaximumSessionCount", MaximumSessionCount);
+            EmitAttributeXml(propertyName, "MinimumSessionCount", MinimumSessionCount);
+            EmitAttributeXml(propertyName, "QueryBandSessionInfo", QueryBandSessionInfo);
+            EmitAttributeXml(propertyName, "ReplicationOverride", ReplicationOverride);
+            EmitAttributeXml(propertyName, "UseDataEncryption", UseDataEncryption);
+            EmitAttributeXml(propertyName, "UseExtendedStringColumnsAllocation", UseExtendedStringColumnsAllocation);
+            EmitAttributeXml(propertyName, "UseFastLoadIfAvailable", UseFastLoadIfAvailable);
+            EmitAttributeXml(propertyName, "UseRobustRestart", UseRobustRestart);
+            EmitChildXml(propertyName, "Destination", Destination);
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override object GetPropertyValue(string propertyName)
         {
             switch (propertyName)
