@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Ixvatro.Biml.Validator.Validators.Annotation;
 using Ixvatro.Biml.Validator.Validators.Connection;
 using Ixvatro.Biml.Validator.Validators.Cube;
@@ -34,7 +35,8 @@ namespace Ixvatro.Biml.Validator
     /// Runs the node validators over a Biml tree: every node defined under the root checks itself
     /// and is handed to the validators of its type, and the checks that span the whole tree (annotations, the cubes'
     /// database name) run once. As the program's IAstValidator it validates the tree of its
-    /// AstEngine and keeps the items found for the engine to merge.
+    /// AstEngine, adds the references its file manager could not bind and each file's BimlScript
+    /// errors, and keeps the items found for the engine to merge.
     /// </summary>
     public class BimlValidator : IAstValidator
     {
@@ -58,8 +60,9 @@ namespace Ixvatro.Biml.Validator
         public ValidationReporter ValidationReporter { get; private set; }
 
         /// <summary>
-        /// Validates the engine's tree into a fresh reporter, so items fixed since the last pass
-        /// are gone. An engine without a Biml root gives an empty reporter.
+        /// Validates the engine's tree and the references left unbound into a fresh reporter, so
+        /// items fixed since the last pass are gone. An engine without a Biml root gives an empty
+        /// reporter.
         /// </summary>
         public void ValidateAst()
         {
@@ -68,14 +71,19 @@ namespace Ixvatro.Biml.Validator
             if (rootNode != null)
             {
                 Validate(validationReporter, rootNode);
+                if (AstEngine.BimlFileManager != null)
+                {
+                    UnboundReferencesValidator.Validate(validationReporter, AstEngine.BimlFileManager.UnboundReferences);
+                }
             }
 
             ValidationReporter = validationReporter;
         }
 
         /// <summary>
-        /// Validates the tree and publishes the items. AllValidationItems is replaced under its
-        /// own lock, which the engine holds while it merges the items.
+        /// Validates the tree, adds each file's BimlScript errors and publishes the items.
+        /// AllValidationItems is replaced under its own lock, which the engine holds while it
+        /// merges the items.
         /// </summary>
         public void ValidateAll()
         {
@@ -83,6 +91,13 @@ namespace Ixvatro.Biml.Validator
             try
             {
                 ValidateAst();
+                if (AstEngine != null && AstEngine.BimlFileManager != null)
+                {
+                    foreach (var bimlFile in AstEngine.BimlFileManager.BimlFiles.ToList())
+                    {
+                        ValidationReporter.Report(bimlFile.TemplateExpansionValidationReporter);
+                    }
+                }
 
                 lock (AllValidationItems)
                 {
