@@ -17,8 +17,17 @@ namespace Ixvatro.Tests.Biml
     /// </summary>
     public class BimlScriptCompileTests
     {
-        [Fact]
-        public void TemplateReadsThePlainFilesWithTheirReferencesBound()
+        private const string Environment = @"<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd"">
+  <Connections><OleDbConnection Name=""Src"" ConnectionString=""Provider=SQLNCLI11;Server=.;Database=Sales"" /></Connections>
+  <Databases><Database Name=""Sales"" ConnectionName=""Src"" /></Databases>
+  <Schemas><Schema Name=""dbo"" DatabaseName=""Sales"" /></Schemas>
+  <Tables><Table Name=""Customer"" SchemaName=""Sales.dbo""><Columns><Column Name=""Id"" DataType=""Int32"" /></Columns></Table></Tables>
+</Biml>";
+
+        /// <summary>
+        /// Runs the compiler's parse phase over a plain environment file and a BimlScript file.
+        /// </summary>
+        private static AstRootNode Parse(ValidationReporter reporter, string template)
         {
             string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(folder);
@@ -34,14 +43,20 @@ namespace Ixvatro.Tests.Biml
                 "<PhaseParameter Name=\"standardImports\">null</PhaseParameter>" +
                 "</Parameters></Phase></Phases></PhaseWorkflow></PhaseWorkflows></PhaseWorkflowConfiguration>");
             string environment = Path.Combine(folder, "environment.biml");
-            File.WriteAllText(environment, @"<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd"">
-  <Connections><OleDbConnection Name=""Src"" ConnectionString=""Provider=SQLNCLI11;Server=.;Database=Sales"" /></Connections>
-  <Databases><Database Name=""Sales"" ConnectionName=""Src"" /></Databases>
-  <Schemas><Schema Name=""dbo"" DatabaseName=""Sales"" /></Schemas>
-  <Tables><Table Name=""Customer"" SchemaName=""Sales.dbo""><Columns><Column Name=""Id"" DataType=""Int32"" /></Columns></Table></Tables>
-</Biml>");
+            File.WriteAllText(environment, Environment);
             string packages = Path.Combine(folder, "packages.biml");
-            File.WriteAllText(packages, @"<#@ template tier=""2"" #>
+            File.WriteAllText(packages, template);
+
+            var astIR = Assert.IsType<AstIR>(new Runner(Path.Combine(folder, "none.xsd"), workflow, null).Run(new RunnableContext(reporter), new[] { environment, packages }, null, null));
+            Directory.Delete(folder, true);
+            return (AstRootNode)astIR.RootItem;
+        }
+
+        [Fact]
+        public void TemplateReadsThePlainFilesWithTheirReferencesBound()
+        {
+            var reporter = new ValidationReporter();
+            var root = Parse(reporter, @"<#@ template tier=""2"" #>
 <Biml xmlns=""http://schemas.ixvatro.com/biml.xsd"">
   <Packages>
 <# foreach (var table in RootNode.Tables) { #>
@@ -52,14 +67,43 @@ namespace Ixvatro.Tests.Biml
   </Packages>
 </Biml>");
 
-            var reporter = new ValidationReporter();
-            var astIR = Assert.IsType<AstIR>(new Runner(Path.Combine(folder, "none.xsd"), workflow, null).Run(new RunnableContext(reporter), new[] { environment, packages }, null, null));
-            Directory.Delete(folder, true);
-
             Assert.Empty(reporter.Errors.Select(e => e.Message));
-            AstPackageNode package = Assert.Single(((AstRootNode)astIR.RootItem).Packages);
+            AstPackageNode package = Assert.Single(root.Packages);
             Assert.Equal("Truncate_Customer", package.Name);
             Assert.Equal("TRUNCATE TABLE [dbo].[Customer]", ((AstExecuteSqlTaskNode)package.Tasks.Single()).DirectInput);
+        }
+
+        /// <summary>
+        /// A RootMerge template's output is merged into the root: it ends up with the packages a
+        /// RootAdd template adds, their references bound to the other file's nodes.
+        /// </summary>
+        [Fact]
+        public void RootMergeTemplateMergesThePackagesRootAddAdds()
+        {
+            const string Template = @"<#@ template mergemode=""{0}"" #>
+<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd"">
+  <Packages>
+<# foreach (var name in new[] {{ ""A"", ""B"" }}) {{ #>
+    <Package Name=""Load_<#= name #>"">
+      <Tasks>
+        <ExecuteSQL Name=""Truncate"" ConnectionName=""Src""><DirectInput>TRUNCATE TABLE dbo.<#= name #></DirectInput></ExecuteSQL>
+        <ExecuteSQL Name=""Count"" ConnectionName=""Src""><DirectInput>SELECT COUNT(*) FROM dbo.<#= name #></DirectInput>
+          <PrecedenceConstraints><Inputs><Input OutputPathName=""Truncate.Output"" /></Inputs></PrecedenceConstraints></ExecuteSQL>
+      </Tasks>
+    </Package>
+<# }} #>
+  </Packages>
+</Biml>";
+            var reporter = new ValidationReporter();
+            var added = Parse(reporter, string.Format(Template, "RootAdd"));
+            var merged = Parse(reporter, string.Format(Template, "RootMerge"));
+
+            Assert.Empty(reporter.Errors.Select(e => e.Message));
+            Assert.Equal(new[] { "Load_A", "Load_B" }, merged.Packages.Select(package => package.Name));
+            Assert.Equal(added.Packages.Select(package => package.GetBiml()), merged.Packages.Select(package => package.GetBiml()));
+            var tasks = merged.Packages[1].Tasks;
+            Assert.Same(merged.Connections.Single(), ((AstExecuteSqlTaskNode)tasks[1]).Connection);
+            Assert.Same(tasks[0].OutputPath, tasks[1].PrecedenceConstraints.Inputs.Single().OutputPath);
         }
     }
 }

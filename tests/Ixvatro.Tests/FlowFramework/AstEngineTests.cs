@@ -1,9 +1,13 @@
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Xml.Linq;
+using Ixvatro.Biml.Validator;
+using Ixvatro.Flow.FlowFramework;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Settings;
 using Ixvatro.Flow.FlowFramework.Validation;
+using Ixvatro.Languages.Biml.Task;
 using Xunit;
 
 namespace Ixvatro.Tests.FlowFramework
@@ -21,6 +25,7 @@ namespace Ixvatro.Tests.FlowFramework
     public class AstEngineTests
     {
         private const string SettingsNamespace = "http://schemas.ixvatro.com/Settings.xsd";
+        private const string BimlNamespace = "http://schemas.ixvatro.com/biml.xsd";
 
         private static string SettingsFile(string settings)
         {
@@ -70,6 +75,86 @@ namespace Ixvatro.Tests.FlowFramework
                 var error = Assert.Single(validator.ValidationItems);
                 Assert.Same(added, error.InvalidItem);
                 Assert.Equal(ValidationCode.ErrorRequiredPropertyNotSpecified, error.ValidationCode);
+            }
+            finally
+            {
+                engine.Shutdown();
+                engine.RemoveValidatorAndEventHandlers();
+                AstEngine.AstValidator = null;
+                Directory.Delete(folder, true);
+            }
+        }
+
+        private static string PackagesFile(string packageName, string connectionName)
+        {
+            return "<Biml xmlns=\"" + BimlNamespace + "\"><Packages><Package Name=\"" + packageName + "\"><Tasks>" +
+                "<ExecuteSQL Name=\"Run\" ConnectionName=\"" + connectionName + "\"><DirectInput>SELECT 1</DirectInput></ExecuteSQL></Tasks></Package></Packages></Biml>";
+        }
+
+        /// <summary>
+        /// The engine on two Biml files (the connection in one, the package that uses it in the
+        /// other) with 003's validator, as the editor runs them: the files' nodes are merged into
+        /// its root, an edit is followed, and a property set on a node is written into its element.
+        /// </summary>
+        [Fact]
+        public void EngineMergesTwoBimlFilesAndFollowsAnEditToOne()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            string connections = Path.Combine(folder, "connections.biml");
+            string packages = Path.Combine(folder, "packages.biml");
+            File.WriteAllText(connections, "<Biml xmlns=\"" + BimlNamespace + "\"><Connections><OleDbConnection Name=\"Src\" ConnectionString=\"Provider=SQLNCLI11;Server=.;\" /></Connections></Biml>");
+            File.WriteAllText(packages, PackagesFile("Load", "Src"));
+
+            var validator = new BimlValidator();
+            var engine = new AstEngine();
+            validator.AstEngine = engine;
+            AstEngine.AstValidator = validator;
+            try
+            {
+                engine.Initialize(null, BimlNamespace, null, typeof(Ixvatro.Languages.Biml.AstNode), typeof(Ixvatro.Languages.Biml.AstRootNode));
+                engine.CreateNewBimlFileManager(Thread.CurrentThread, null, new[] { connections, packages }, null, null, null);
+                var manager = engine.BimlFileManager;
+                manager.Suspend = true;
+                manager.RefreshAll();
+                manager.ProcessParserQueue();
+                validator.ValidateAll();
+
+                var root = (Ixvatro.Languages.Biml.AstRootNode)engine.RootItem;
+                var package = Assert.Single(root.Packages);
+                var task = (AstExecuteSqlTaskNode)Assert.Single(package.Tasks);
+                Assert.Same(Assert.Single(root.Connections), task.Connection);
+                Assert.Empty(validator.ValidationItems);
+
+                // The package is renamed and the task points at a connection no file defines.
+                var packagesFile = manager.BimlFiles.Single(file => file.FilePath == packages);
+                packagesFile.Text = PackagesFile("Stage", "Missing");
+                manager.ProcessParserQueue();
+                validator.ValidateAll();
+
+                Assert.Same(package, Assert.Single(root.Packages));
+                Assert.Equal("Stage", package.Name);
+                Assert.Null(task.Connection);
+                Assert.Contains(validator.ValidationItems, item => item.InvalidItem == task && item.ValidationCode == ValidationCode.ErrorCouldNotResolveReference);
+
+                // A BimlScript error is reported once the file is saved; undoing the edits clears
+                // the reports.
+                packagesFile.Text = "<#@ template #><# int count = \"none\"; #>" + PackagesFile("Load", "Src");
+                packagesFile.Save();
+                manager.ProcessParserQueue();
+                validator.ValidateAll();
+                Assert.Contains(validator.ValidationItems, item => item.Severity == Severity.Error && item.FilePath == packages && item.InvalidItem == null);
+
+                packagesFile.Text = PackagesFile("Load", "Src");
+                manager.ProcessParserQueue();
+                validator.ValidateAll();
+                Assert.Equal("Load", package.Name);
+                Assert.Same(root.Connections[0], task.Connection);
+                Assert.Empty(validator.ValidationItems);
+
+                // The editor's change to a node is written back into the element it came from.
+                task.Disabled = true;
+                Assert.Equal("true", packagesFile.XDocument.Descendants(XName.Get("ExecuteSQL", BimlNamespace)).Single().Attribute("Disabled").Value);
             }
             finally
             {
