@@ -17,11 +17,27 @@ namespace Ixvatro.Tests.Biml
     /// </summary>
     public class BimlScriptCompileTests
     {
+        private const string Environment = @"<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd"">
+  <Connections><OleDbConnection Name=""Src"" ConnectionString=""Provider=SQLNCLI11;Server=.;Database=Sales"" /></Connections>
+  <Databases><Database Name=""Sales"" ConnectionName=""Src"" /></Databases>
+  <Schemas><Schema Name=""dbo"" DatabaseName=""Sales"" /></Schemas>
+  <Tables><Table Name=""Customer"" SchemaName=""Sales.dbo""><Columns><Column Name=""Id"" DataType=""Int32"" /></Columns></Table></Tables>
+</Biml>";
+
         /// <summary>
-        /// Runs the compiler's parse phase over the files, with no schema.
+        /// Runs the compiler's parse phase, with no schema, over the texts written as files in
+        /// their order.
         /// </summary>
-        private static AstIR Parse(string folder, ValidationReporter reporter, params string[] sources)
+        private static AstRootNode Parse(ValidationReporter reporter, params string[] texts)
         {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            string[] sources = texts.Select((text, index) => Path.Combine(folder, "file" + index + ".biml")).ToArray();
+            for (int i = 0; i < texts.Length; i++)
+            {
+                File.WriteAllText(sources[i], texts[i]);
+            }
+
             string workflow = Path.Combine(folder, "workflow.xml");
             File.WriteAllText(workflow,
                 "<PhaseWorkflowConfiguration xmlns=\"http://schemas.ixvatro.com/FlowModel.xsd\" DefaultPhaseWorkflowName=\"Compile\"><PhaseWorkflows><PhaseWorkflow Name=\"Compile\"><Phases>" +
@@ -33,23 +49,16 @@ namespace Ixvatro.Tests.Biml
                 "<PhaseParameter Name=\"standardAssemblyReferences\">System;System.Core;System.Xml;System.Xml.Linq;Ixvatro.Biml.Extensions.dll</PhaseParameter>" +
                 "<PhaseParameter Name=\"standardImports\">null</PhaseParameter>" +
                 "</Parameters></Phase></Phases></PhaseWorkflow></PhaseWorkflows></PhaseWorkflowConfiguration>");
-            return Assert.IsType<AstIR>(new Runner(Path.Combine(folder, "none.xsd"), workflow, null).Run(new RunnableContext(reporter), sources, null, null));
+            var astIR = Assert.IsType<AstIR>(new Runner(Path.Combine(folder, "none.xsd"), workflow, null).Run(new RunnableContext(reporter), sources, null, null));
+            Directory.Delete(folder, true);
+            return (AstRootNode)astIR.RootItem;
         }
 
         [Fact]
         public void TemplateReadsThePlainFilesWithTheirReferencesBound()
         {
-            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            Directory.CreateDirectory(folder);
-            string environment = Path.Combine(folder, "environment.biml");
-            File.WriteAllText(environment, @"<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd"">
-  <Connections><OleDbConnection Name=""Src"" ConnectionString=""Provider=SQLNCLI11;Server=.;Database=Sales"" /></Connections>
-  <Databases><Database Name=""Sales"" ConnectionName=""Src"" /></Databases>
-  <Schemas><Schema Name=""dbo"" DatabaseName=""Sales"" /></Schemas>
-  <Tables><Table Name=""Customer"" SchemaName=""Sales.dbo""><Columns><Column Name=""Id"" DataType=""Int32"" /></Columns></Table></Tables>
-</Biml>");
-            string packages = Path.Combine(folder, "packages.biml");
-            File.WriteAllText(packages, @"<#@ template tier=""2"" #>
+            var reporter = new ValidationReporter();
+            var root = Parse(reporter, Environment, @"<#@ template tier=""2"" #>
 <Biml xmlns=""http://schemas.ixvatro.com/biml.xsd"">
   <Packages>
 <# foreach (var table in RootNode.Tables) { #>
@@ -60,12 +69,8 @@ namespace Ixvatro.Tests.Biml
   </Packages>
 </Biml>");
 
-            var reporter = new ValidationReporter();
-            AstIR astIR = Parse(folder, reporter, environment, packages);
-            Directory.Delete(folder, true);
-
             Assert.Empty(reporter.Errors.Select(e => e.Message));
-            AstPackageNode package = Assert.Single(((AstRootNode)astIR.RootItem).Packages);
+            AstPackageNode package = Assert.Single(root.Packages);
             Assert.Equal("Truncate_Customer", package.Name);
             Assert.Equal("TRUNCATE TABLE [dbo].[Customer]", ((AstExecuteSqlTaskNode)package.Tasks.Single()).DirectInput);
         }
@@ -73,22 +78,47 @@ namespace Ixvatro.Tests.Biml
         [Fact]
         public void GlobalIncludeFileIsIncludedInTheTemplates()
         {
-            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            Directory.CreateDirectory(folder);
-            string global = Path.Combine(folder, "global.biml");
-            File.WriteAllText(global, @"<#@ global order=""1"" location=""top"" #>
-<#+ string Prefix() { return ""Stage_""; } #>");
-            string packages = Path.Combine(folder, "packages.biml");
-            File.WriteAllText(packages, @"<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd"">
+            var reporter = new ValidationReporter();
+            var root = Parse(reporter, @"<#@ global order=""1"" location=""top"" #>
+<#+ string Prefix() { return ""Stage_""; } #>", @"<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd"">
   <Packages><Package Name=""<#= Prefix() #>Load"" /></Packages>
 </Biml>");
 
+            Assert.Empty(reporter.Errors.Select(e => e.Message));
+            Assert.Equal("Stage_Load", Assert.Single(root.Packages).Name);
+        }
+
+        /// <summary>
+        /// A RootMerge template's output is merged into the root: it ends up with the packages a
+        /// RootAdd template adds, their references bound to the other file's nodes.
+        /// </summary>
+        [Fact]
+        public void RootMergeTemplateMergesThePackagesRootAddAdds()
+        {
+            const string Template = @"<#@ template mergemode=""{0}"" #>
+<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd"">
+  <Packages>
+<# foreach (var name in new[] {{ ""A"", ""B"" }}) {{ #>
+    <Package Name=""Load_<#= name #>"">
+      <Tasks>
+        <ExecuteSQL Name=""Truncate"" ConnectionName=""Src""><DirectInput>TRUNCATE TABLE dbo.<#= name #></DirectInput></ExecuteSQL>
+        <ExecuteSQL Name=""Count"" ConnectionName=""Src""><DirectInput>SELECT COUNT(*) FROM dbo.<#= name #></DirectInput>
+          <PrecedenceConstraints><Inputs><Input OutputPathName=""Truncate.Output"" /></Inputs></PrecedenceConstraints></ExecuteSQL>
+      </Tasks>
+    </Package>
+<# }} #>
+  </Packages>
+</Biml>";
             var reporter = new ValidationReporter();
-            AstIR astIR = Parse(folder, reporter, global, packages);
-            Directory.Delete(folder, true);
+            var added = Parse(reporter, Environment, string.Format(Template, "RootAdd"));
+            var merged = Parse(reporter, Environment, string.Format(Template, "RootMerge"));
 
             Assert.Empty(reporter.Errors.Select(e => e.Message));
-            Assert.Equal("Stage_Load", Assert.Single(((AstRootNode)astIR.RootItem).Packages).Name);
+            Assert.Equal(new[] { "Load_A", "Load_B" }, merged.Packages.Select(package => package.Name));
+            Assert.Equal(added.Packages.Select(package => package.GetBiml()), merged.Packages.Select(package => package.GetBiml()));
+            var tasks = merged.Packages[1].Tasks;
+            Assert.Same(merged.Connections.Single(), ((AstExecuteSqlTaskNode)tasks[1]).Connection);
+            Assert.Same(tasks[0].OutputPath, tasks[1].PrecedenceConstraints.Inputs.Single().OutputPath);
         }
     }
 }
