@@ -106,6 +106,7 @@ namespace Ixvatro.Languages.Biml.Transformation
             base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
             var node = (AstSingleInTransformationNode)frameworkItem;
             InputPath = MergeChild(_inputPath, node._inputPath, unboundReferences, mergeBoundXObjects);
+            _inputPathNamedByDefault = node._inputPathNamedByDefault;
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
