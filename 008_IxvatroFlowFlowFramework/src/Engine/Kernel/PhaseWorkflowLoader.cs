@@ -17,7 +17,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine.Kernel
         private const string PhaseWorkflowNamespace = "http://schemas.ixvatro.com/FlowModel.xsd";
 
         /// <summary>
-        /// Builds every workflow of the file.
+        /// Builds the workflow the file names as its default.
         /// </summary>
         public PhaseWorkflowLoader(string workflowPath, RunnableContext runnableContext)
             : this(workflowPath, null, runnableContext)
@@ -25,7 +25,8 @@ namespace Ixvatro.Flow.FlowFramework.Engine.Kernel
         }
 
         /// <summary>
-        /// Builds only the named workflow, or every workflow when the name is null or empty.
+        /// Builds only the named workflow, or the file's default one when the name is null or empty
+        /// (every workflow when the file names no default, which is reported).
         /// </summary>
         public PhaseWorkflowLoader(string workflowPath, string workflowName, RunnableContext runnableContext)
         {
@@ -44,6 +45,8 @@ namespace Ixvatro.Flow.FlowFramework.Engine.Kernel
             {
                 runnableContext.ValidationReporter.Report(Severity.Error, Resources.ErrorInvalidWorkflowDefaultName);
             }
+
+            workflowName = string.IsNullOrEmpty(workflowName) ? DefaultWorkflowName : workflowName;
 
             var phasePluginLoader = new PhasePluginLoader(runnableContext);
             foreach (CoreModel.Workflow.PhaseWorkflow workflowModel in configuration.PhaseWorkflows)
