@@ -233,7 +233,8 @@ namespace Ixvatro.Flow.FlowFramework.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Cycle detected during topological sorting. The items in the cycle are as follows \\n{0}..
+        ///   Looks up a localized string similar to Cycle detected during topological sorting. The items in the cycle are as follows
+        ///{0}..
         /// </summary>
         internal static string ErrorWorkflowCycleDetected {
             get {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Xml.Linq;
@@ -352,8 +353,10 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel.Workflow {
         {
             if (propertyName == "SourcePhase")
             {
-                // Only a Phase in scope can bind; anything else falls through to the base.
-                Phase referenceValue = symbolTable.ScopedSearch(value, this, typeof(Phase), false) as Phase;
+                // A phase of this workflow with that WorkflowUniqueName binds first, then a Phase in
+                // scope by name (its type); anything else falls through to the base.
+                Phase referenceValue = FirstParent<PhaseWorkflow>()?.Phases.FirstOrDefault(phase => phase.WorkflowUniqueName == value)
+                    ?? symbolTable.ScopedSearch(value, this, typeof(Phase), false) as Phase;
                 if (referenceValue != null)
                 {
                     SourcePhase = referenceValue;
@@ -362,8 +365,10 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel.Workflow {
             }
             if (propertyName == "TargetPhase")
             {
-                // Only a Phase in scope can bind; anything else falls through to the base.
-                Phase referenceValue = symbolTable.ScopedSearch(value, this, typeof(Phase), false) as Phase;
+                // A phase of this workflow with that WorkflowUniqueName binds first, then a Phase in
+                // scope by name (its type); anything else falls through to the base.
+                Phase referenceValue = FirstParent<PhaseWorkflow>()?.Phases.FirstOrDefault(phase => phase.WorkflowUniqueName == value)
+                    ?? symbolTable.ScopedSearch(value, this, typeof(Phase), false) as Phase;
                 if (referenceValue != null)
                 {
                     TargetPhase = referenceValue;
