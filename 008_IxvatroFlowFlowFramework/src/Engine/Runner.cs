@@ -55,6 +55,14 @@ namespace Ixvatro.Flow.FlowFramework.Engine
                 }
             }
 
+            // A schema path that names no file is reported like a missing source, and nothing runs;
+            // an empty one checks the documents against no schema.
+            if (!string.IsNullOrEmpty(XsdPath) && !File.Exists(XsdPath))
+            {
+                runnableContext.ValidationReporter.Report(Severity.Error, Resources.FileNotFound, XsdPath);
+                return null;
+            }
+
             // A relative workflow path is resolved against the current directory. A missing workflow
             // file is reported like a missing source, and nothing runs.
             var workflowPath = Path.GetFullPath(WorkflowPath);

@@ -49,7 +49,7 @@ namespace Ixvatro.Tests.Biml
                 "<PhaseParameter Name=\"standardAssemblyReferences\">System;System.Core;System.Xml;System.Xml.Linq;Ixvatro.Biml.Extensions.dll</PhaseParameter>" +
                 "<PhaseParameter Name=\"standardImports\">null</PhaseParameter>" +
                 "</Parameters></Phase></Phases></PhaseWorkflow></PhaseWorkflows></PhaseWorkflowConfiguration>");
-            var astIR = Assert.IsType<AstIR>(new Runner(Path.Combine(folder, "none.xsd"), workflow, null).Run(new RunnableContext(reporter), sources, null, null));
+            var astIR = Assert.IsType<AstIR>(new Runner(string.Empty, workflow, null).Run(new RunnableContext(reporter), sources, null, null));
             Directory.Delete(folder, true);
             return (AstRootNode)astIR.RootItem;
         }

@@ -86,12 +86,12 @@ namespace Ixvatro.Tests.FlowFramework
 
             var reporter = new ValidationReporter();
             var settings = new Dictionary<string, object> { { "TargetBimlScriptPrecompiledAssemblyPackagePath", bspcapPath } };
-            var precompiled = (AstIR)new Runner(Path.Combine(folder, "none.xsd"), workflow, "Precompile").Run(new RunnableContext(reporter), sources, null, null, settings);
+            var precompiled = (AstIR)new Runner(string.Empty, workflow, "Precompile").Run(new RunnableContext(reporter), sources, null, null, settings);
             // The transformer runs the templates from the package the phase wrote, as a project
             // that opens the package does.
             Transformer.ApplyAllTemplates(new BimlScriptPrecompiledAssemblyPackageFile(bspcapPath).BspcapRoot, false, precompiled.BimlFiles, typeof(AstRootNode), precompiled.RootItem,
                 null, null, reporter, AstNode.BimlXmlNamespace, new UnboundReferences(), null, null, null, null);
-            var compiled = (AstIR)new Runner(Path.Combine(folder, "none.xsd"), workflow, "Compile").Run(new RunnableContext(reporter), sources, null, null);
+            var compiled = (AstIR)new Runner(string.Empty, workflow, "Compile").Run(new RunnableContext(reporter), sources, null, null);
             Directory.Delete(folder, true);
 
             Assert.Empty(reporter.Errors.Select(e => e.Message));

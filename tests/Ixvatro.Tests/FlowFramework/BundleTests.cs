@@ -105,7 +105,7 @@ namespace Ixvatro.Tests.FlowFramework
 
             var reporter = new ValidationReporter();
             var settings = new Dictionary<string, object> { { "TransformationScriptBundle", bundlePath }, { "TransformationScriptSettings", "Framework/Settings.bimlfx" } };
-            var astIR = (AstIR)new Runner(Path.Combine(folder, "none.xsd"), workflow, null).Run(new RunnableContext(reporter), new[] { source }, null, null, settings);
+            var astIR = (AstIR)new Runner(string.Empty, workflow, null).Run(new RunnableContext(reporter), new[] { source }, null, null, settings);
             Directory.Delete(folder, true);
 
             Assert.Equal(!listed, reporter.Errors.Any(e => e.Message.StartsWith("Could not load Transformation Script Settings")));

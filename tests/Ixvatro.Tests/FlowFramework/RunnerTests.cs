@@ -47,7 +47,7 @@ namespace Ixvatro.Tests.FlowFramework
         {
             string sourcePath = Path.Combine(_folder, "source.xml");
             File.WriteAllText(sourcePath, source);
-            return new Runner(Path.Combine(_folder, "none.xsd"), _workflowPath, null).Run(new RunnableContext(reporter), new[] { sourcePath }, null, null);
+            return new Runner(string.Empty, _workflowPath, null).Run(new RunnableContext(reporter), new[] { sourcePath }, null, null);
         }
 
         [Fact]
