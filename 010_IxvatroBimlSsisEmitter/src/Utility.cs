@@ -406,7 +406,7 @@ namespace Ixvatro.Biml.SsisEmitter
                 EvaluationContext evaluationContext = CreateEvaluationContext((Languages.Biml.AstNode)taskNode ?? propertyExpressionNode, context);
                 return ReadsSystemVariable(expression, evaluationContext, new HashSet<string>()) ? null : expression.Evaluate(evaluationContext);
             }
-            catch (ExpressionSyntaxException e)
+            catch (Exception e)
             {
                 context.RunnableContext.ValidationReporter.Report(propertyExpressionNode, "Expression", Severity.Error, ValidationCode.BimlCompiler, GetExpressionErrorMessage(e), "Correct the expression.");
                 throw new AlreadyReportedValidationException(e);
