@@ -24,10 +24,17 @@ namespace Ixvatro.Tests.Compiler
         public ProgramTests()
         {
             Directory.CreateDirectory(_folder);
-            // The program's own workflow with one phase renamed, and without its default workflow name.
+            // The program's own workflow with one phase renamed; without its default workflow name; with a
+            // second workflow whose MessagePhase parameter is misspelt; with a second MessagePhase at the
+            // start, the vectors naming the two by their WorkflowUniqueName and the others by type.
             string workflow = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Workflows", "BimlCompiler.xml"));
             File.WriteAllText(Path.Combine(_folder, "unknownphase.xml"), workflow.Replace("AdfEmitterPhase", "NoSuchPhase"));
             File.WriteAllText(Path.Combine(_folder, "nodefault.xml"), workflow.Replace(" DefaultPhaseWorkflowName=\"Compile\"", string.Empty));
+            File.WriteAllText(Path.Combine(_folder, "twoworkflows.xml"), workflow.Replace("</PhaseWorkflows>",
+                "<PhaseWorkflow Name=\"Messages\"><Phases><Phase Name=\"MessagePhase\"><Parameters><PhaseParameter Name=\"mesage\">Hello.</PhaseParameter></Parameters></Phase></Phases></PhaseWorkflow></PhaseWorkflows>"));
+            File.WriteAllText(Path.Combine(_folder, "twomessages.xml"), workflow
+                .Replace("<Phase Name=\"XmlToAstParserPhase\"", "<Phase Name=\"MessagePhase\" WorkflowUniqueName=\"Start\"><Parameters><PhaseParameter Name=\"message\">Compilation starting.</PhaseParameter></Parameters></Phase><Phase Name=\"XmlToAstParserPhase\"")
+                .Replace("TargetPhaseName=\"MessagePhase\"", "TargetPhaseName=\"Done\" /><IRFlowVector SourcePhaseName=\"Start\" TargetPhaseName=\"XmlToAstParserPhase\""));
         }
 
         public void Dispose()
@@ -83,12 +90,42 @@ namespace Ixvatro.Tests.Compiler
         [InlineData("-n NoSuchWorkflow", 1, "Error:ErrorGeneric : : The workflow NoSuchWorkflow is not defined in ")]
         [InlineData("-w {0}/nodefault.xml", 1, "Error:ErrorGeneric : : Invalid except step default name was discovered.")]
         [InlineData("-w {0}/missing.xml", 1, "Error:ErrorGeneric : : Could not find the specified file: {0}/missing.xml.")]
+        [InlineData("-x {0}/missing.xsd", 1, "Error:ErrorGeneric : : Could not find the specified file: {0}/missing.xsd.")]
+        [InlineData("-w {0}/twoworkflows.xml", 0, "Message:ErrorGeneric : : Compilation finished.")]
         public void SettingsAndWorkflowNamesAUserGetsWrongAreReported(string arguments, int exitCode, string lastLine)
         {
             var result = Run(EmptyPackage, arguments);
 
             Assert.Equal(exitCode, result.Item1);
             Assert.StartsWith(string.Format(lastLine, _folder), result.Item2.Last());
+        }
+
+        // Two phases of one type, joined by vectors that name them by their WorkflowUniqueName, run
+        // first and last around the emitted package.
+        [Fact]
+        public void VectorsJoinTwoPhasesOfOneTypeByTheirWorkflowUniqueNames()
+        {
+            var result = Run(EmptyPackage, "-w {0}/twomessages.xml");
+
+            Assert.Equal(0, result.Item1);
+            Assert.Equal("Message:ErrorGeneric : : Compilation starting.", result.Item2.First().TrimEnd());
+            Assert.Contains(result.Item2, line => line.Contains("1/1 Emitting Package Empty"));
+            Assert.Equal("Message:ErrorGeneric : : Compilation finished.", result.Item2.Last().TrimEnd());
+        }
+
+        // A property expression whose operands the operator does not take is reported on its element
+        // with its line.
+        [Fact]
+        public void PropertyExpressionThatDoesNotEvaluateIsReportedOnItsElement()
+        {
+            var result = Run(
+                "<Biml xmlns=\"http://schemas.ixvatro.com/biml.xsd\"><Packages><Package Name=\"Run\">\n" +
+                "<Variables><Variable Name=\"Count\" DataType=\"Int32\">3</Variable></Variables><Tasks><Container Name=\"Seq\">\n" +
+                "<Expressions><Expression ExternalProperty=\"Description\">\"Run \" + @[User::Count]</Expression></Expressions>\n" +
+                "</Container></Tasks></Package></Packages></Biml>", "");
+
+            Assert.Equal(1, result.Item1);
+            Assert.Matches(@"AstPropertyExpressionNode: .*my\.biml Line:3 .*Operator \(Add\) is not supported on operands of type UnicodeString and DbInt32", result.Item2.Last());
         }
     }
 }

@@ -58,7 +58,7 @@ namespace Ixvatro.Tests.FlowFramework
             var output = loader.PhaseWorkflowsByName["Build"].ExecutePhaseWorkflowGraph(new XmlIR(new RunnableContext(reporter), null));
 
             Assert.Empty(output);
-            Assert.Contains("Cycle detected", Assert.Single(reporter.Errors).Message);
+            Assert.Equal("Cycle detected during topological sorting. The items in the cycle are as follows\nMessagePhase\nCleanOutputFolderPhase.", Assert.Single(reporter.Errors).Message);
         }
 
         [Fact]
