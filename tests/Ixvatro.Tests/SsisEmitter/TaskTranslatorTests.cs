@@ -181,5 +181,20 @@ namespace Ixvatro.Tests.SsisEmitter
             Assert.Equal("FileConnection", (string)tasks[2].Attribute(sqlTask + "SqlStmtSourceType"));
             Assert.True(Guid.TryParse((string)tasks[2].Attribute(sqlTask + "SqlStatementSource"), out _));
         }
+
+        /// <summary>
+        /// Bulk insert terminators named in capitals, as flat file delimiters take them, are
+        /// written in the task's brace form.
+        /// </summary>
+        [Fact]
+        public void WritesBulkInsertTerminatorsNamedInCapitalsInBraces()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            SsisEmission.Emit(Document.Replace(@"DataFileType=""Native"">", @"DataFileType=""Native"" RowTerminator=""LF"" FieldTerminator=""CRLF"">"), SsisVersion.Ssis2012, folder, new ValidationReporter());
+
+            XNamespace bulk = "www.microsoft.com/sqlserver/dts/tasks/bulkinserttask";
+            XElement data = XDocument.Load(Directory.GetFiles(folder, "*.dtsx", SearchOption.AllDirectories).Single()).Descendants(bulk + "BulkInsertTaskData").Single();
+            Assert.Equal(new[] { "{LF}", "{CR}{LF}" }, new[] { (string)data.Attribute(bulk + "RowTerminator"), (string)data.Attribute(bulk + "FieldTerminator") });
+        }
     }
 }

@@ -114,7 +114,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Tasks
         }
 
         /// <summary>
-        /// Null or whitespace gives an empty string. Names that parse as a Delimiter map to the
+        /// Null or whitespace gives an empty string. Names that parse as a Delimiter, in any case, map to the
         /// task's display text, for example Comma to "Comma {,}". Anything else is returned as
         /// given.
         /// </summary>
@@ -125,7 +125,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Tasks
                 return string.Empty;
             }
 
-            if (delimiter.TryParse(false, out Delimiter possibleEnumMatch))
+            if (delimiter.TryParse(true, out Delimiter possibleEnumMatch))
             {
                 switch (possibleEnumMatch)
                 {
