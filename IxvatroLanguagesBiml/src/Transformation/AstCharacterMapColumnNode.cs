@@ -33,8 +33,6 @@ namespace Ixvatro.Languages.Biml.Transformation
 {
     public partial class AstCharacterMapColumnNode : AstDataflowColumnMappingNode
     {
-        private CharacterMappingOptions _operation = CharacterMappingOptions.None;
-        private int _operationSetCount;
         private string _mappingType;
         private int _mappingTypeSetCount;
         private bool _replaceExisting;
@@ -45,13 +43,6 @@ namespace Ixvatro.Languages.Biml.Transformation
             : base(parentItem)
         {
             _mappingOptions = new List<CharacterMappingOptions>();
-        }
-
-        [AstXNameBinding("Operation", PropertyRole.Definition, SchemaType.Attribute, false)]
-        public CharacterMappingOptions Operation
-        {
-            get { return _operation; }
-            set { SetValue(ref _operation, value, "Operation", ref _operationSetCount); }
         }
 
         [AstXNameBinding("MappingType", PropertyRole.Definition, SchemaType.Attribute, false)]
@@ -86,12 +77,6 @@ namespace Ixvatro.Languages.Biml.Transformation
 
         protected override void ParseAttribute(XAttribute attribute, ParserContext context)
         {
-            if (attribute.Name == "Operation")
-            {
-                ParseAttributeValue<CharacterMappingOptions>(attribute, "Operation", value => Operation = value);
-                return;
-            }
-
             if (attribute.Name == "MappingType")
             {
                 ParseAttributeValue<string>(attribute, "MappingType", value => MappingType = value);
@@ -121,7 +106,6 @@ namespace Ixvatro.Languages.Biml.Transformation
         protected override void GetBimlAttributeFragment(CulturedStringBuilder builder)
         {
             base.GetBimlAttributeFragment(builder);
-            EmitAttribute(builder, "Operation", Operation, CharacterMappingOptions.None);
             EmitAttribute(builder, "MappingType", MappingType, null);
             EmitAttribute(builder, "ReplaceExisting", ReplaceExisting, default(bool));
         }
@@ -160,7 +144,6 @@ namespace Ixvatro.Languages.Biml.Transformation
                 throw new ArgumentException("Provided target node is not of the correct type.");
             }
 
-            result.Operation = Operation;
             result.MappingType = MappingType;
             result.ReplaceExisting = ReplaceExisting;
             result.MappingOptions.Clear();
@@ -172,7 +155,6 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
             var node = (AstCharacterMapColumnNode)frameworkItem;
-            Operation = node.Operation;
             MappingType = node.MappingType;
             ReplaceExisting = node.ReplaceExisting;
             MappingOptions.Clear();
@@ -183,7 +165,6 @@ namespace Ixvatro.Languages.Biml.Transformation
         public override void EmitXmlForProperty(string propertyName, int index)
         {
             base.EmitXmlForProperty(propertyName, index);
-            EmitAttributeXml(propertyName, "Operation", Operation);
             EmitAttributeXml(propertyName, "MappingType", MappingType);
             EmitAttributeXml(propertyName, "ReplaceExisting", ReplaceExisting);
             EmitValueListXml(propertyName, "MappingOptions", "MappingOption", MappingOptions);
@@ -194,8 +175,6 @@ namespace Ixvatro.Languages.Biml.Transformation
         {
             switch (propertyName)
             {
-                case "Operation":
-                    return Operation;
                 case "MappingType":
                     return MappingType;
                 case "ReplaceExisting":
@@ -211,7 +190,6 @@ namespace Ixvatro.Languages.Biml.Transformation
         public override void GetJson(System.Text.StringBuilder builder, Dictionary<string, string> overrideProperties, ref bool includeLeadingComma, bool includeGuid, bool includeScopedName, bool camelCaseNames, bool includeObjectType, bool includeDefaultValues, bool includeNullValues, bool includeEmptyCollections)
         {
             base.GetJson(builder, overrideProperties, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections);
-            AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "Operation", Operation, CharacterMappingOptions.None);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "MappingType", MappingType, null);
             AppendJsonValue(builder, ref includeLeadingComma, camelCaseNames, includeDefaultValues, includeNullValues, "ReplaceExisting", ReplaceExisting, default(bool));
             AppendJsonCollection(builder, ref includeLeadingComma, includeGuid, includeScopedName, camelCaseNames, includeObjectType, includeDefaultValues, includeNullValues, includeEmptyCollections, "MappingOptions", MappingOptions);
@@ -225,8 +203,7 @@ namespace Ixvatro.Languages.Biml.Transformation
                 return false;
             }
 
-            return Equals(Operation, node.Operation)
-                && Equals(MappingType, node.MappingType)
+            return Equals(MappingType, node.MappingType)
                 && Equals(ReplaceExisting, node.ReplaceExisting)
                 && System.Linq.Enumerable.SequenceEqual(MappingOptions, node.MappingOptions);
         }

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
 using Ixvatro.Biml.Validator;
 using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Flow.FlowFramework.Engine.Binding;
@@ -48,7 +51,7 @@ namespace Ixvatro.Tests.Validator
             <CharacterMap Name=""Upper"">
               <InputPath OutputPathName=""Read.Output"" />
               <Columns>
-                <Column SourceColumn=""Name"" TargetColumn=""UpperName"" Operation=""Uppercase"" />
+                <Column SourceColumn=""Name"" TargetColumn=""UpperName""><MappingOptions><MappingOption>Uppercase</MappingOption></MappingOptions></Column>
               </Columns>
             </CharacterMap>
           </Transformations>
@@ -148,6 +151,27 @@ namespace Ixvatro.Tests.Validator
             ValidationItem item = Assert.Single(reporter.ValidationItems);
             Assert.Equal("SqlCommand", item.PropertyName);
             Assert.Equal("The Execute SQL task query has 1 parameters but the Execute SQL task has 0 parameters.", item.Message);
+        }
+
+        /// <summary>
+        /// A character map column takes its operations as MappingOptions: an Operation attribute
+        /// is a schema error on its line when the compiler reads the file.
+        /// </summary>
+        [Fact]
+        public void ReportsACharacterMapColumnOperationAttributeOnItsLine()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            string source = Path.Combine(folder, "my.biml");
+            File.WriteAllText(source, Tables.Replace(@"TargetColumn=""UpperName"">", @"TargetColumn=""UpperName"" Operation=""Uppercase"">"));
+            var reporter = new ValidationReporter();
+            string program = AppDomain.CurrentDomain.BaseDirectory;
+            new Runner(Path.Combine(program, "biml.xsd"), Path.Combine(program, "Workflows", "BimlCompiler.xml"), null)
+                .Run(new RunnableContext(reporter), new[] { source }, null, null, new Dictionary<string, object> { { "TargetPath", folder } });
+
+            ValidationItem error = Assert.Single(reporter.Errors);
+            Assert.Equal(37, error.Line);
+            Assert.Contains("'Operation'", error.Message);
         }
     }
 }
