@@ -1,7 +1,10 @@
 // Stand-in for the source database server that the SSIS emitter asks for the column metadata of a
 // source query (what a SchemaOnly execution of the query would return). It answers from a local
 // catalog of table columns instead of a server, reading the query with the T-SQL parser of the
-// Microsoft.SqlServer.TransactSql.ScriptDom package.
+// Microsoft.SqlServer.TransactSql.ScriptDom package. Every item of the select list is a column: a
+// table column with its catalog type, a CAST or CONVERT with the type it names, COUNT an Int32;
+// any other expression takes the type of the first catalog column it reads, or, when it reads
+// none (GETDATE(), a literal), a Unicode string of 4000 characters.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -47,10 +50,9 @@ namespace Ixvatro.Stubs.SourceMetadata
         /// <summary>
         /// The columns a query returns, as the server describes its first result: the select list
         /// of its first SELECT, where a column is looked up in the tables of the FROM clause and
-        /// takes its alias, * gives every column of those tables (t.* those of t), COUNT an Int32
-        /// and any other expression the type of the first column it reads. A bare table name gives
-        /// the table's columns. An unknown table, or an expression that reads no column, gives
-        /// none.
+        /// takes its alias, * gives every column of those tables (t.* those of t), and any other
+        /// item is typed as the file's header says. A bare table name gives the table's columns.
+        /// A column the catalog does not hold gives none.
         /// </summary>
         public static IList<SourceColumn> GetColumns(string connectionString, string sql, int? timeout)
         {
@@ -159,6 +161,11 @@ namespace Ixvatro.Stubs.SourceMetadata
                     .FirstOrDefault(column => string.Equals(column.Name, parts[parts.Count - 1].Value, StringComparison.OrdinalIgnoreCase));
             }
 
+            if (((expression as CastCall)?.DataType ?? (expression as ConvertCall)?.DataType) is SqlDataTypeReference type && SqlTypes.TryGetValue(type.SqlDataTypeOption, out DbType dbType))
+            {
+                return Typed(dbType, type);
+            }
+
             string function = (expression as FunctionCall)?.FunctionName.Value.ToUpperInvariant();
             if (function == "COUNT" || function == "COUNT_BIG")
             {
@@ -168,7 +175,57 @@ namespace Ixvatro.Stubs.SourceMetadata
             var reads = new ColumnReferences();
             expression.Accept(reads);
             SourceColumn first = reads.Found.Select(column => Describe(column, tables)).FirstOrDefault(column => column != null);
-            return first == null ? null : Named(first, string.Empty);
+            return first == null ? new SourceColumn { Name = string.Empty, DbType = DbType.String, Length = 4000 } : Named(first, string.Empty);
+        }
+
+        /// <summary>
+        /// The DbType the server describes a column of each SQL type as.
+        /// </summary>
+        private static readonly Dictionary<SqlDataTypeOption, DbType> SqlTypes = new Dictionary<SqlDataTypeOption, DbType>
+        {
+            { SqlDataTypeOption.BigInt, DbType.Int64 }, { SqlDataTypeOption.Int, DbType.Int32 }, { SqlDataTypeOption.SmallInt, DbType.Int16 }, { SqlDataTypeOption.TinyInt, DbType.Byte },
+            { SqlDataTypeOption.Bit, DbType.Boolean }, { SqlDataTypeOption.Decimal, DbType.Decimal }, { SqlDataTypeOption.Numeric, DbType.Decimal },
+            { SqlDataTypeOption.Money, DbType.Currency }, { SqlDataTypeOption.SmallMoney, DbType.Currency }, { SqlDataTypeOption.Float, DbType.Double }, { SqlDataTypeOption.Real, DbType.Single },
+            { SqlDataTypeOption.Date, DbType.Date }, { SqlDataTypeOption.DateTime, DbType.DateTime }, { SqlDataTypeOption.SmallDateTime, DbType.DateTime },
+            { SqlDataTypeOption.DateTime2, DbType.DateTime2 }, { SqlDataTypeOption.DateTimeOffset, DbType.DateTimeOffset }, { SqlDataTypeOption.Time, DbType.Time },
+            { SqlDataTypeOption.Char, DbType.AnsiStringFixedLength }, { SqlDataTypeOption.VarChar, DbType.AnsiString }, { SqlDataTypeOption.Text, DbType.AnsiString },
+            { SqlDataTypeOption.NChar, DbType.StringFixedLength }, { SqlDataTypeOption.NVarChar, DbType.String }, { SqlDataTypeOption.NText, DbType.String },
+            { SqlDataTypeOption.Binary, DbType.Binary }, { SqlDataTypeOption.VarBinary, DbType.Binary }, { SqlDataTypeOption.Image, DbType.Binary },
+            { SqlDataTypeOption.UniqueIdentifier, DbType.Guid }, { SqlDataTypeOption.Sql_Variant, DbType.Object },
+        };
+
+        /// <summary>
+        /// A column of the SQL type a CAST or CONVERT names. A string or binary type takes its
+        /// length, 30 when none is given (as CAST and CONVERT take it) and 0 for MAX, text, ntext
+        /// and image; a decimal its precision and scale (18 and 0 when not given); a time type
+        /// its scale (7 when not given).
+        /// </summary>
+        private static SourceColumn Typed(DbType dbType, SqlDataTypeReference type)
+        {
+            int Parameter(int index, int missing) => index >= type.Parameters.Count ? missing : int.TryParse(type.Parameters[index].Value, NumberStyles.None, CultureInfo.InvariantCulture, out int value) ? value : 0;
+            var column = new SourceColumn { Name = string.Empty, DbType = dbType };
+            switch (dbType)
+            {
+                case DbType.AnsiString:
+                case DbType.AnsiStringFixedLength:
+                case DbType.String:
+                case DbType.StringFixedLength:
+                case DbType.Binary:
+                    bool isLong = type.SqlDataTypeOption == SqlDataTypeOption.Text || type.SqlDataTypeOption == SqlDataTypeOption.NText || type.SqlDataTypeOption == SqlDataTypeOption.Image;
+                    column.Length = Parameter(0, isLong ? 0 : 30);
+                    break;
+                case DbType.Decimal:
+                    column.Precision = Parameter(0, 18);
+                    column.Scale = Parameter(1, 0);
+                    break;
+                case DbType.DateTime2:
+                case DbType.DateTimeOffset:
+                case DbType.Time:
+                    column.Scale = Parameter(0, 7);
+                    break;
+            }
+
+            return column;
         }
 
         private static SourceColumn Named(SourceColumn column, string name)
