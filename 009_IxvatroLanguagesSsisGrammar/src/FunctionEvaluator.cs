@@ -879,9 +879,81 @@ namespace Ixvatro.Languages.SsisGrammar
             var startDate = args.Item2[1].ToDateTime();
             var endDate = args.Item2[2].ToDateTime();
 
-            // Subtracts the extracted part of each date. For example, DATEDIFF("MONTH", 15 Jan, 2
-            // Mar) is 3 - 1 = 2.
-            return new EvaluationResult(ExtractDatePart(datePart, endDate) - ExtractDatePart(datePart, startDate), SsisDataType.Int32);
+            return new EvaluationResult(CountDatePartBoundaries(datePart, startDate, endDate), SsisDataType.Int32);
+        }
+
+        /// <summary>
+        /// Counts the part's boundaries crossed from startDate to endDate, negative when endDate is
+        /// earlier. For example, DATEDIFF("MONTH", 31 Jan 2020, 1 Mar 2021) is 14 and
+        /// DATEDIFF("DAY", 1 Jan 23:59, 2 Jan 00:01) is 1. A week starts on Sunday; day-of-year and
+        /// weekday count days.
+        /// </summary>
+        private static int CountDatePartBoundaries(string datePart, DateTime startDate, DateTime endDate)
+        {
+            long unit;
+            switch (datePart.ToUpperInvariant())
+            {
+                case "YEAR":
+                case "YY":
+                case "YYYY":
+                    return endDate.Year - startDate.Year;
+
+                case "QUARTER":
+                case "QQ":
+                case "Q":
+                    return (endDate.Year - startDate.Year) * 4 + ExtractDatePart(datePart, endDate) - ExtractDatePart(datePart, startDate);
+
+                case "MONTH":
+                case "MM":
+                case "M":
+                    return (endDate.Year - startDate.Year) * 12 + endDate.Month - startDate.Month;
+
+                case "WEEK":
+                case "WK":
+                case "WW":
+                    // Day 0 of the ticks (1 Jan 0001) is a Monday, so day + 1 counts whole weeks
+                    // from the Sunday before it.
+                    return (int)((endDate.Ticks / TimeSpan.TicksPerDay + 1) / 7 - (startDate.Ticks / TimeSpan.TicksPerDay + 1) / 7);
+
+                case "DAYOFYEAR":
+                case "DY":
+                case "Y":
+                case "DAY":
+                case "DD":
+                case "D":
+                case "WEEKDAY":
+                case "DW":
+                case "W":
+                    unit = TimeSpan.TicksPerDay;
+                    break;
+
+                case "HOUR":
+                case "HH":
+                    unit = TimeSpan.TicksPerHour;
+                    break;
+
+                case "MINUTE":
+                case "MI":
+                case "N":
+                    unit = TimeSpan.TicksPerMinute;
+                    break;
+
+                case "SECOND":
+                case "SS":
+                case "S":
+                    unit = TimeSpan.TicksPerSecond;
+                    break;
+
+                case "MILLISECOND":
+                case "MS":
+                    unit = TimeSpan.TicksPerMillisecond;
+                    break;
+
+                default:
+                    throw new NotSupportedException(string.Format(CultureInfo.InvariantCulture, "DatePart {0} is not a supported DatePart", datePart));
+            }
+
+            return (int)(endDate.Ticks / unit - startDate.Ticks / unit);
         }
 
         private static int ExtractDatePart(string datePart, DateTime date)

@@ -24,6 +24,9 @@ namespace Ixvatro.Tests.SsisGrammar
         [InlineData("UPPER(\"abc\")", "ABC", SsisDataType.DT_WSTR)]
         [InlineData("SUBSTRING(\"abcdef\", 2, 3)", "bcd", SsisDataType.DT_WSTR)]
         [InlineData("DATEADD(\"day\", 1, (DT_DBTIMESTAMP)\"2020-01-31\")", "2020-02-01 00:00:00", SsisDataType.DT_DBTIMESTAMP)]
+        [InlineData("DATEDIFF(\"dd\", (DT_DBTIMESTAMP)\"2020-01-01\", (DT_DBTIMESTAMP)\"2020-03-01\")", "60", SsisDataType.DT_I4)]
+        [InlineData("DATEDIFF(\"mm\", (DT_DBTIMESTAMP)\"2020-01-15\", (DT_DBTIMESTAMP)\"2021-03-01\")", "14", SsisDataType.DT_I4)]
+        [InlineData("DATEDIFF(\"wk\", (DT_DBTIMESTAMP)\"2019-12-28\", (DT_DBTIMESTAMP)\"2020-01-05\")", "2", SsisDataType.DT_I4)]
         public void CastsAndFunctionsGiveSsisResultsAndTypes(string text, string expected, SsisDataType expectedType)
         {
             var result = new Expression(text).Evaluate();
