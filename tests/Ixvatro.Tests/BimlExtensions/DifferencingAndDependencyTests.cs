@@ -63,6 +63,32 @@ namespace Ixvatro.Tests.BimlExtensions
             Assert.Empty(difference.AlterColumns);
         }
 
+        // An inserted column is added alone, and a column dropped while another is added is a drop
+        // and an add, not a rename.
+        [Theory]
+        [InlineData("Id,Currency,Amount,Note", "Currency", "")]
+        [InlineData("Id,Currency,Note", "Currency", "Amount")]
+        public void ComparingPairsEachNewColumnWithTheOldColumnOfItsName(string newColumns, string added, string dropped)
+        {
+            var oldTable = new AstTableNode(null) { Name = "Invoice" };
+            var newTable = new AstTableNode(null) { Name = "Invoice" };
+            foreach (var name in new[] { "Id", "Amount", "Note" })
+            {
+                oldTable.Columns.Add(new AstTableColumnNode(null) { Name = name });
+            }
+
+            foreach (var name in newColumns.Split(','))
+            {
+                newTable.Columns.Add(new AstTableColumnNode(null) { Name = name });
+            }
+
+            AlterTableDifference difference = oldTable.Compare(newTable);
+
+            Assert.Equal(added, string.Join(",", difference.AddColumns.Select(item => item.Name)));
+            Assert.Equal(dropped, string.Join(",", difference.DropColumns.Select(item => item.Name)));
+            Assert.Empty(difference.AlterColumns);
+        }
+
         [Fact]
         public void TopologicalSortByASingleRelationStopsAtARootsNullRelation()
         {

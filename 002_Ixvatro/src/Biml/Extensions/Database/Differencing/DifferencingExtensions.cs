@@ -1,5 +1,6 @@
 namespace Ixvatro.Biml.Extensions.Database.Differencing
 {
+    using System.Linq;
     using Ixvatro.Languages.Biml.Table;
 
     public static class DifferencingExtensions
@@ -16,47 +17,30 @@ namespace Ixvatro.Biml.Extensions.Database.Differencing
 
         private static void CompareColumns(AstTableNode oldTable, AstTableNode newTable, AlterTableDifference alterTableDifference)
         {
-            // A positive value is the number of columns still to report as added, and a negative
-            // value the number still to report as dropped. For example, 5 new and 3 old columns
-            // start at 2.
-            int currentCount = newTable.Columns.Count - oldTable.Columns.Count;
-            int currentIdx = 0;
+            // Old columns whose name no new column has are recorded as dropped, in their old order.
+            foreach (var oldColumn in oldTable.Columns)
+            {
+                if (!newTable.Columns.Any(item => item.Name == oldColumn.Name))
+                    alterTableDifference.DropColumns.Add(oldColumn);
+            }
+
             foreach (var column in newTable.Columns)
             {
-                // A new column counts as added only while additions are pending and the old column
-                // at the same position differs by name. Positions are not shifted, so after an
-                // insert the later columns are compared against different old columns.
-                if (currentCount > 0 && (currentIdx >= oldTable.Columns.Count || oldTable.Columns[currentIdx].Name != column.Name))
+                // Each new column is compared with the old column of its name, wherever either
+                // stands; one whose name no old column has is recorded as added.
+                var oldColumn = oldTable.Columns.FirstOrDefault(item => item.Name == column.Name);
+                if (oldColumn == null)
                 {
                     alterTableDifference.AddColumns.Add(column);
-                    currentCount--;
                 }
-
-                // Drops old columns while they do not match, moving on to the next old column
-                // each time, so the new column is compared with the old one of its name.
-                while (currentCount < 0 && (currentIdx >= oldTable.Columns.Count || oldTable.Columns[currentIdx].Name != column.Name))
+                else if (oldColumn.GetType() == column.GetType())
                 {
-                    alterTableDifference.DropColumns.Add(oldTable.Columns[currentIdx++]);
-                    currentCount++;
-                }
-
-                // An old and new column pair is compared only when both are the same concrete node
-                // type. A column appended past the end of the old list has no pair.
-                if (currentIdx < oldTable.Columns.Count && oldTable.Columns[currentIdx].GetType() == column.GetType())
-                {
-                    var alterColumnDifference = oldTable.Columns[currentIdx].Compare(column);
+                    // An old and new column pair is compared only when both are the same concrete
+                    // node type.
+                    var alterColumnDifference = oldColumn.Compare(column);
                     if (alterColumnDifference !=  null &&alterColumnDifference.HasDifferences)
                         alterTableDifference.AlterColumns.Add(alterColumnDifference);
                 }
-
-                currentIdx++;
-            }
-
-            // Any old columns left after the new list ends are recorded as dropped.
-            while (currentCount < 0)
-            {
-                alterTableDifference.DropColumns.Add(oldTable.Columns[currentIdx++]);
-                currentCount++;
             }
         }
 
