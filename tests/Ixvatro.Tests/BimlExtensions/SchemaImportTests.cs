@@ -25,6 +25,8 @@ namespace Ixvatro.Tests.BimlExtensions
 
         private const string CreateOrders = "CREATE TABLE orders (id bigint PRIMARY KEY, customer_id int NOT NULL, amount decimal(10,2), FOREIGN KEY (customer_id) REFERENCES customer(id))";
 
+        private const string CreateOrdersIndex = "CREATE INDEX ix_orders_customer ON orders (customer_id)";
+
         private static string Setting(string name, string fallback)
         {
             return Environment.GetEnvironmentVariable(name) ?? fallback;
@@ -69,6 +71,8 @@ namespace Ixvatro.Tests.BimlExtensions
             var reference = Assert.IsType<AstTableColumnTableReferenceNode>(orders.Columns[1]);
             Assert.Equal("customer_id", reference.Name);
             Assert.Equal("customer", reference.Table.Name);
+            var index = orders.Indexes.Single(item => item.Name == "ix_orders_customer");
+            Assert.Equal(new[] { "customer_id" }, index.Columns.Select(item => item.Column.Name));
         }
 
         [Fact]
@@ -77,7 +81,7 @@ namespace Ixvatro.Tests.BimlExtensions
             string host = Setting("IXVATRO_PG_HOST", "localhost"), user = Setting("IXVATRO_PG_USER", "postgres"), password = Setting("IXVATRO_PG_PASSWORD", "postgres");
             string server = string.Format("Host={0};Username={1};Password={2}", host, user, password);
             Run(new NpgsqlConnection(server + ";Database=postgres"), "DROP DATABASE IF EXISTS " + Database + " WITH (FORCE)", "CREATE DATABASE " + Database);
-            Run(new NpgsqlConnection(server + ";Database=" + Database), CreateCustomer, CreateOrders);
+            Run(new NpgsqlConnection(server + ";Database=" + Database), CreateCustomer, CreateOrders, CreateOrdersIndex);
 
             var connection = new AstOleDbConnectionNode(null)
             {
@@ -94,7 +98,7 @@ namespace Ixvatro.Tests.BimlExtensions
             string host = Setting("IXVATRO_MARIADB_HOST", "localhost"), user = Setting("IXVATRO_MARIADB_USER", "ixvatro"), password = Setting("IXVATRO_MARIADB_PASSWORD", "ixvatro");
             string server = string.Format("Server={0};User ID={1};Password={2}", host, user, password);
             Run(new MySqlConnection(server), "DROP DATABASE IF EXISTS " + Database, "CREATE DATABASE " + Database);
-            Run(new MySqlConnection(server + ";Database=" + Database), CreateCustomer, CreateOrders);
+            Run(new MySqlConnection(server + ";Database=" + Database), CreateCustomer, CreateOrders, CreateOrdersIndex);
 
             // The provider name is the invariant name the MySQL provider is registered under (the
             // test project's App.config registers MySqlConnector's factory for it).

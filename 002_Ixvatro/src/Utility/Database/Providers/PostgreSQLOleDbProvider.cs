@@ -8,6 +8,7 @@ using System.Text;
 using Npgsql;
 using Ixvatro.Utility.Database.Specification;
 using Ixvatro.Utility.Extensions;
+using Ixvatro.Utility.Logging;
 
 namespace Ixvatro.Utility.Database.Providers
 {
@@ -89,6 +90,80 @@ namespace Ixvatro.Utility.Database.Providers
             @"    JOIN pg_index ixr ON ixr.INDEXRELID = ixp.relfilenode" + GetWhereClause(includedSchemas, includedTables, "ix.SCHEMANAME", "ix.TABLENAME");
 
             return sql;
+        }
+        protected override string RetrieveIndexColumnsSql(string schemaName, string tableName, string indexName)
+        {
+            // The names are the parameters schema, table and index that RetrieveIndexColumnsList
+            // binds. Rows come in index key order, included columns after the key columns.
+            return @"SELECT " +
+                    @"      i.relname AS INDEX_NAME " +
+                    @"    , CASE WHEN k.ord > ix.indnkeyatts THEN 1 ELSE 0 END AS COLUMN_IS_INCLUDED " +
+                    @"    , a.attname AS COLUMN_NAME " +
+                    @"    , t.relname AS TABLE_NAME " +
+                    @"    , n.nspname AS SCHEMA_NAME " +
+                    @"    , CASE WHEN (ix.indoption[k.ord - 1] & 1) = 1 THEN 0 ELSE 1 END AS COLUMN_IS_ASC " +
+                    @"    FROM pg_index ix" +
+                    @"    JOIN pg_class i ON i.oid = ix.indexrelid" +
+                    @"    JOIN pg_class t ON t.oid = ix.indrelid" +
+                    @"    JOIN pg_namespace n ON n.oid = t.relnamespace" +
+                    @"    CROSS JOIN LATERAL unnest(ix.indkey) WITH ORDINALITY AS k(attnum, ord)" +
+                    @"    JOIN pg_attribute a ON a.attrelid = t.oid AND a.attnum = k.attnum" +
+                    @"    WHERE n.nspname = @schema AND t.relname = @table AND i.relname = @index" +
+                    @"    ORDER BY k.ord";
+        }
+        public override IEnumerable<IndexColumnTypeSpecification> RetrieveIndexColumnsList(string schemaName, string tableName, string indexName, int? timeOut)
+        {
+            CheckConnection();
+
+            List<IndexColumnTypeSpecification> columns = new List<IndexColumnTypeSpecification>();
+            bool closeConnection = false;
+            LogEvent logStart = null;
+
+            try
+            {
+                if (Connection.State != ConnectionState.Open)
+                {
+                    Open();
+                    closeConnection = true;
+                }
+
+                using (IDbCommand command = CreateCommand(RetrieveIndexColumnsSql(schemaName, tableName, indexName), timeOut))
+                {
+                    // Parameters are named without a prefix, as the base class names "schema" and
+                    // "table"; the SQL refers to them as @schema, @table and @index.
+                    foreach (var parameter in new[] { Tuple.Create("schema", schemaName), Tuple.Create("table", tableName), Tuple.Create("index", indexName) })
+                    {
+                        IDbDataParameter dbParameter = command.CreateParameter();
+                        dbParameter.ParameterName = parameter.Item1;
+                        dbParameter.DbType = DbType.String;
+                        dbParameter.Value = parameter.Item2;
+                        command.Parameters.Add(dbParameter);
+                    }
+
+                    logStart = LoggingManager.TryDefaultLogStart(command);
+                    using (IDataReader reader = command.ExecuteReader())
+                    {
+                        while (reader.Read())
+                        {
+                            columns.Add(new IndexColumnTypeSpecification(
+                                reader["COLUMN_NAME"].ToString(),
+                                DatabaseHelpers.SafeConvertBoolean(reader["COLUMN_IS_INCLUDED"]),
+                                DatabaseHelpers.SafeConvertBoolean(reader["COLUMN_IS_ASC"])));
+                        }
+                    }
+                }
+            }
+            finally
+            {
+                logStart.LogEnd();
+
+                if (closeConnection && Connection.State != ConnectionState.Closed)
+                {
+                    Connection.Close();
+                }
+            }
+
+            return columns;
         }
         protected override string RetrieveViewSql(IEnumerable<string> includedSchemas, IEnumerable<string> includedTables)
         {
