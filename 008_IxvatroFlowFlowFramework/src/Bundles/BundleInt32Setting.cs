@@ -54,6 +54,42 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
 		}
 
 		#endregion
+
+		#region ISetting Methods
+
+		/// <summary>
+		/// Base handling runs first. An int is used directly and a string goes through
+		/// int.TryParse with the invariant culture. Any other type, or an unparsable string, leaves
+		/// Value unchanged.
+		/// </summary>
+		public override void SetValue(object value)
+		{
+			base.SetValue(value);
+
+			if (value is int i)
+			{
+				Value = i;
+				return;
+			}
+
+			if (value is string str && int.TryParse(str, NumberStyles.Integer, CultureInfo.InvariantCulture, out int parsed))
+				Value = parsed;
+		}
+
+		public override object GetValue()
+		{
+			return Value;
+		}
+
+		/// <summary>
+		/// Invariant-culture digits, a valid JSON number.
+		/// </summary>
+		public override string GetJsonValue()
+		{
+			return Value.ToString(CultureInfo.InvariantCulture);
+		}
+
+		#endregion
 		#region Properties
 
 		// Properties

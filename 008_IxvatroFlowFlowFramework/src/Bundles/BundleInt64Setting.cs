@@ -55,6 +55,38 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
             }
             // END USER CODE
         }
+        /// <summary>
+        /// Sets the value of this setting. Base handling runs first. A long or an int (as a saved
+        /// settings file gives a number that fits one) is used directly and a string goes through
+        /// long.TryParse with the invariant culture. Any other type, or an unparsable string,
+        /// leaves Value unchanged.
+        /// </summary>
+        public override void SetValue(object value)
+        {
+            base.SetValue(value);
+            if (value is long || value is int)
+            {
+                Value = Convert.ToInt64(value, CultureInfo.InvariantCulture);
+                return;
+            }
+
+            if (value is string str && long.TryParse(str, NumberStyles.Integer, CultureInfo.InvariantCulture, out long parsed))
+                Value = parsed;
+        }
+
+        /// <summary>
+        /// Gets the value of this setting.
+        /// </summary>
+        public override object GetValue()
+        {
+            return Value;
+        }
+
+        public override string GetJsonValue()
+        {
+            // Invariant-culture digits, a valid JSON number.
+            return Value.ToString(CultureInfo.InvariantCulture);
+        }
         ///<summary>
         ///The primitive value this bundle setting represents.
         ///</summary>

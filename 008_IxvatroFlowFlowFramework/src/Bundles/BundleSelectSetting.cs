@@ -33,6 +33,39 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
             this.InitializeAstNode();
         }
 
+        #region ISetting Methods
+
+        /// <summary>
+        /// The selected value, as last given to SetValue.
+        /// </summary>
+        private string _value;
+
+        /// <summary>
+        /// Sets the value of this setting. Null stays null; any other object is stored as its
+        /// ToString text.
+        /// </summary>
+        public override void SetValue(object value)
+        {
+            base.SetValue(value);
+            this._value = value == null ? null : value.ToString();
+        }
+
+        /// <summary>
+        /// Gets the value of this setting. An unset or null value reads as an empty string.
+        /// </summary>
+        public override object GetValue()
+        {
+            return this._value ?? string.Empty;
+        }
+
+        public override string GetJsonValue()
+        {
+            // A quoted, escaped JSON string; an unset value gives "".
+            return new System.Web.Script.Serialization.JavaScriptSerializer().Serialize(this.GetValue());
+        }
+
+        #endregion
+
         #region Properties
 
         private BundleSelectSettingDataBoundOptions _dataBoundOptions;

@@ -9,6 +9,7 @@ using Ixvatro.Flow.FlowFramework.Engine.Kernel;
 using Ixvatro.Flow.FlowFramework.Files;
 using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Languages.Biml;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Ixvatro.Tests.FlowFramework
@@ -21,6 +22,9 @@ namespace Ixvatro.Tests.FlowFramework
             "<SettingCategories><Category Name=\"Connection\"><Settings>" +
             "<StringSetting Name=\"Server\">localhost</StringSetting>" +
             "<StringSetting Name=\"Schema\">dbo</StringSetting>" +
+            "<Int32Setting Name=\"Retries\">4</Int32Setting>" +
+            "<Int64Setting Name=\"MaxRows\">5000000000</Int64Setting>" +
+            "<SelectSetting Name=\"Mode\"><PermittedValue Value=\"Full\" /><PermittedValue Value=\"Delta\" /></SelectSetting>" +
             "</Settings></Category></SettingCategories>" +
             "</Bundle>";
 
@@ -51,7 +55,7 @@ namespace Ixvatro.Tests.FlowFramework
             var bimlFile = Assert.Single(bundle.BimlFiles);
             Assert.Contains("<Biml", bimlFile.Text);
             Assert.Equal("class Helper {}", ((GenericFile)bundle.GetFile(bundle.BundleRoot.Files.Last())).StaticText);
-            Assert.Equal(new[] { "Server", "Schema" }, bundle.Settings.Select(i => i.Name));
+            Assert.Equal(new[] { "Server", "Schema", "Retries", "MaxRows", "Mode" }, bundle.Settings.Select(i => i.Name));
         }
 
         [Fact]
@@ -59,6 +63,8 @@ namespace Ixvatro.Tests.FlowFramework
         {
             var bundle = new BundleFile(BuildBundle());
             ((BundleStringSetting)bundle.Settings[1]).Value = "stage";
+            // The select setting gets its value as the settings editor hands over a changed one.
+            bundle.Settings[4].SetValue("Delta");
 
             bundle.SettingsFilePath = Path.GetTempFileName();
             bundle.SaveSettings();
@@ -66,6 +72,9 @@ namespace Ixvatro.Tests.FlowFramework
             var saved = File.ReadAllText(bundle.SettingsFilePath);
             Assert.Contains("\"Name\": \"Schema\",", saved);
             Assert.Contains("\"Value\": \"stage\"", saved);
+            // The Int32, Int64 and select settings give their values, and the file is valid JSON.
+            Assert.Equal(new object[] { 4, 5000000000L, "Delta" }, bundle.Settings.Skip(2).Select(i => i.GetValue()));
+            Assert.Equal(new object[] { 4L, 5000000000L, "Delta" }, JArray.Parse(saved).Skip(2).Select(i => ((JValue)i["Value"]).Value));
         }
         [Theory]
         [InlineData("", true)]
