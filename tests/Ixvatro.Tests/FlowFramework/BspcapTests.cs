@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using Ixvatro.Biml.Validator;
 using Ixvatro.Flow.FlowFramework.BimlScriptPrecompiledAssemblyPackages;
 using Ixvatro.Flow.FlowFramework.Engine;
-using Ixvatro.Flow.FlowFramework.Engine.Binding;
-using Ixvatro.Flow.FlowFramework.Engine.IR;
 using Ixvatro.Flow.FlowFramework.Engine.Kernel;
 using Ixvatro.Flow.FlowFramework.Files;
 using Ixvatro.Flow.FlowFramework.Validation;
@@ -13,6 +13,7 @@ using Xunit;
 
 namespace Ixvatro.Tests.FlowFramework
 {
+    [Collection("AstEngine")]
     public class BspcapTests
     {
         [Fact]
@@ -53,8 +54,15 @@ namespace Ixvatro.Tests.FlowFramework
             Assert.True(root.HasBimlFile(packagedFile));
             Assert.False(root.HasBimlFile(changedFile));
         }
+
+        /// <summary>
+        /// The generator phase packages a template with a code file and a tier-2 template; the
+        /// engine opened on the package and the two files runs their templates from the package, as
+        /// a project that opens it does (the code file is gone by then, so a compile from the source
+        /// would fail).
+        /// </summary>
         [Fact]
-        public void PackageWrittenByTheGeneratorPhaseRunsLikeItsSourceTemplates()
+        public void EngineRunsTheTemplatesOfThePackageTheGeneratorPhaseWrote()
         {
             string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(folder);
@@ -67,9 +75,8 @@ namespace Ixvatro.Tests.FlowFramework
                 "<PhaseParameter Name=\"standardImports\">null</PhaseParameter>";
             string workflow = Path.Combine(folder, "workflow.xml");
             File.WriteAllText(workflow,
-                "<PhaseWorkflowConfiguration xmlns=\"http://schemas.ixvatro.com/FlowModel.xsd\" DefaultPhaseWorkflowName=\"Compile\"><PhaseWorkflows>" +
+                "<PhaseWorkflowConfiguration xmlns=\"http://schemas.ixvatro.com/FlowModel.xsd\" DefaultPhaseWorkflowName=\"Precompile\"><PhaseWorkflows>" +
                 "<PhaseWorkflow Name=\"Precompile\"><Phases><Phase Name=\"BimlScriptPrecompiledAssemblyPackageGeneratorPhase\" WorkflowUniqueName=\"Generate\"><Parameters>" + parameters + "</Parameters></Phase></Phases></PhaseWorkflow>" +
-                "<PhaseWorkflow Name=\"Compile\"><Phases><Phase Name=\"XmlToAstParserPhase\" WorkflowUniqueName=\"Parse\"><Parameters>" + parameters + "</Parameters></Phase></Phases></PhaseWorkflow>" +
                 "</PhaseWorkflows></PhaseWorkflowConfiguration>");
             File.WriteAllText(Path.Combine(folder, "Helper.cs"), "public static class Helper { public static string PackageName(int index) { return \"Load\" + index; } }");
             var sources = new[] { Path.Combine(folder, "A.biml"), Path.Combine(folder, "B.biml") };
@@ -86,17 +93,35 @@ namespace Ixvatro.Tests.FlowFramework
 
             var reporter = new ValidationReporter();
             var settings = new Dictionary<string, object> { { "TargetBimlScriptPrecompiledAssemblyPackagePath", bspcapPath } };
-            var precompiled = (AstIR)new Runner(Path.Combine(folder, "none.xsd"), workflow, "Precompile").Run(new RunnableContext(reporter), sources, null, null, settings);
-            // The transformer runs the templates from the package the phase wrote, as a project
-            // that opens the package does.
-            Transformer.ApplyAllTemplates(new BimlScriptPrecompiledAssemblyPackageFile(bspcapPath).BspcapRoot, false, precompiled.BimlFiles, typeof(AstRootNode), precompiled.RootItem,
-                null, null, reporter, AstNode.BimlXmlNamespace, new UnboundReferences(), null, null, null, null);
-            var compiled = (AstIR)new Runner(Path.Combine(folder, "none.xsd"), workflow, "Compile").Run(new RunnableContext(reporter), sources, null, null);
-            Directory.Delete(folder, true);
+            new Runner(Path.Combine(folder, "none.xsd"), workflow, "Precompile").Run(new RunnableContext(reporter), sources, null, null, settings);
+            File.Delete(Path.Combine(folder, "Helper.cs"));
 
-            Assert.Empty(reporter.Errors.Select(e => e.Message));
-            Assert.Equal(new[] { "Load1", "Load2", "Load1Copy", "Load2Copy" }, ((AstRootNode)precompiled.RootItem).Packages.Select(p => p.Name));
-            Assert.Equal(((AstRootNode)compiled.RootItem).GetBiml(), ((AstRootNode)precompiled.RootItem).GetBiml());
+            var validator = new BimlValidator();
+            var engine = new AstEngine();
+            validator.AstEngine = engine;
+            AstEngine.AstValidator = validator;
+            try
+            {
+                engine.Initialize(null, AstNode.BimlXmlNamespace, null, typeof(AstNode), typeof(AstRootNode));
+                engine.CreateNewBimlFileManager(Thread.CurrentThread, null, new[] { new BimlScriptPrecompiledAssemblyPackageFile(bspcapPath) }, new BimlFile[0],
+                    sources.Select(source => new BimlFile(XmlIRDocumentType.Source, source)), null, null, new[] { "System", "System.Core", "System.Xml", "System.Xml.Linq", "Ixvatro.Biml.Extensions.dll" }, null);
+                var manager = engine.BimlFileManager;
+                manager.Suspend = true;
+                manager.RefreshAll();
+                manager.ProcessParserQueue();
+                validator.ValidateAll();
+
+                Assert.Empty(reporter.Errors.Select(e => e.Message));
+                Assert.Empty(validator.ValidationItems.Select(item => item.Message));
+                Assert.Equal(new[] { "Load1", "Load2", "Load1Copy", "Load2Copy" }, ((AstRootNode)engine.RootItem).Packages.Select(p => p.Name));
+            }
+            finally
+            {
+                engine.Shutdown();
+                engine.RemoveValidatorAndEventHandlers();
+                AstEngine.AstValidator = null;
+                Directory.Delete(folder, true);
+            }
         }
     }
 }
