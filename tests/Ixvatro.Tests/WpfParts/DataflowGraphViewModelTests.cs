@@ -16,8 +16,8 @@ using Xunit;
 namespace Ixvatro.Tests.WpfParts
 {
     /// <summary>
-    /// 004: the diagram's graph view model mirrors its dataflow graph (no visual involved), the dataflow graphs 010 builds
-    /// for a package and a data flow, and the auto layout's MSAGL graph.
+    /// 004: the diagram's graph view model mirrors its dataflow graph and lays it out (no visual involved), and the
+    /// dataflow graphs 010 builds for a package and a data flow.
     /// </summary>
     public class DataflowGraphViewModelTests
     {
@@ -165,29 +165,6 @@ namespace Ixvatro.Tests.WpfParts
 
             Assert.Equal(new[] { "Output", "Output", "Big", "Default" }, graph.Edges.Select(edge => edge.Label));
             Assert.All(graph.Edges, edge => Assert.Same(((AstDataflowInputPathNode)edge.SinkData).OutputPath, edge.SourceData));
-        }
-
-        /// <summary>
-        /// The auto layout hands MSAGL a zero-size node ahead of a data flow's components (their edge view models
-        /// need WPF, which Mono lacks, so the layout graph is given as GraphViewModel builds it).
-        /// </summary>
-        [Fact]
-        public void AutoLayoutGraphOfFiveComponentsAndFourPathsLaysOut()
-        {
-            var geometryGraph = new Microsoft.Msagl.GeometryGraph();
-            geometryGraph.AddNode(new Microsoft.Msagl.Node("__IXVATRO_DUMMY_NODE0", new Microsoft.Msagl.Splines.Ellipse(0, 0, new Microsoft.Msagl.Point())));
-            var nodes = Enumerable.Range(0, 5).Select(i => new Microsoft.Msagl.Node("Component" + i, new Microsoft.Msagl.Splines.Ellipse(60, 30, new Microsoft.Msagl.Point()))).ToList();
-            nodes.ForEach(geometryGraph.AddNode);
-            foreach (var path in new[] { Tuple.Create(0, 1), Tuple.Create(1, 2), Tuple.Create(2, 3), Tuple.Create(2, 4) })
-            {
-                geometryGraph.AddEdge(new Microsoft.Msagl.Edge(nodes[path.Item1], nodes[path.Item2]) { Weight = 1 });
-            }
-
-            geometryGraph.LayoutAlgorithmSettings = new Microsoft.Msagl.Layout.Layered.SugiyamaLayoutSettings();
-            geometryGraph.CalculateLayout();
-
-            Assert.True(nodes[0].Center.Y > nodes[1].Center.Y && nodes[1].Center.Y > nodes[2].Center.Y && nodes[2].Center.Y > nodes[3].Center.Y);
-            Assert.NotEqual(nodes[3].Center, nodes[4].Center);
         }
     }
 }
