@@ -58,7 +58,7 @@ namespace Ixvatro.Tests.Compiler
             }
         }
 
-        // Issue 18: no -s SsisVersion writes the package; a phase's exception (here the licence gate)
+        // Without -s SsisVersion the package is written; a phase's exception (here the licence gate)
         // is printed after the items reported before it; a workflow's unknown phase is reported by name.
         [Theory]
         [InlineData(EmptyPackage, "", 0, "1/1 Emitting Package Empty", "Message:ErrorGeneric : : Compilation finished.")]
@@ -74,8 +74,9 @@ namespace Ixvatro.Tests.Compiler
             Assert.Equal(exitCode == 0, File.Exists(Path.Combine(_folder, "out", "Empty.dtsx")));
         }
 
-        // Issue 28: each setting in the type the phases read it as, a value not of it and an unknown
-        // member reported with the setting; an unknown, missing default or missing workflow reported.
+        // Each setting is taken in the type the phases read it as, a value not of it or an unknown
+        // member is reported with the setting; an unknown workflow, a workflow file without a default
+        // workflow name and a missing workflow file are reported.
         [Theory]
         [InlineData("-s SsisEncryptionPassword=1234 -s CleanOutputFolder=true -s SsisDeploymentModel=project", 0, "Message:ErrorGeneric : : Compilation finished.")]
         [InlineData("-s CleanOutputFolder=yes", 1, "Error:ErrorGeneric : : Compiler setting CleanOutputFolder cannot be yes; it is read as Boolean.")]

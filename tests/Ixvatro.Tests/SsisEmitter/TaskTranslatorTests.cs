@@ -92,8 +92,8 @@ namespace Ixvatro.Tests.SsisEmitter
 
         /// <summary>
         /// Each reference a translator reads without a check is reported as required when left
-        /// out (they ended in a NullReferenceException); a configuration without a target, which
-        /// the emitter writes to a file of its name, is not.
+        /// out; a configuration without a target, which the emitter writes to a file of its name,
+        /// is not.
         /// </summary>
         [Theory]
         [InlineData(@"<ForEachFromVariableLoop Name=""Loop"" />", "Variable")]
@@ -114,8 +114,8 @@ namespace Ixvatro.Tests.SsisEmitter
         }
 
         /// <summary>
-        /// Connections given by their own attributes render the connection string their
-        /// translators write and read (it was empty for HDInsight and null for DQS).
+        /// Connections given by their own attributes (HDInsight, DQS) render the connection string
+        /// their translators write and read.
         /// </summary>
         [Fact]
         public void RendersTheConnectionStringOfConnectionsGivenByAttributes()
