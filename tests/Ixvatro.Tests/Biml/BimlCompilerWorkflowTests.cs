@@ -17,22 +17,6 @@ namespace Ixvatro.Tests.Biml
     /// </summary>
     public class BimlCompilerWorkflowTests : IDisposable
     {
-        private const string Workflow =
-            "<PhaseWorkflowConfiguration xmlns=\"http://schemas.ixvatro.com/FlowModel.xsd\" DefaultPhaseWorkflowName=\"Compile\"><PhaseWorkflows><PhaseWorkflow Name=\"Compile\"><Phases>" +
-            "<Phase Name=\"XmlToAstParserPhase\" WorkflowUniqueName=\"Parse\"><Parameters>" +
-            "<PhaseParameter Name=\"defaultXmlNamespace\">http://schemas.ixvatro.com/biml.xsd</PhaseParameter>" +
-            "<PhaseParameter Name=\"languageAssemblyName\">Ixvatro.Languages.Biml.dll</PhaseParameter>" +
-            "<PhaseParameter Name=\"baseItemTypeName\">Ixvatro.Languages.Biml.AstNode</PhaseParameter>" +
-            "<PhaseParameter Name=\"rootItemTypeName\">Ixvatro.Languages.Biml.AstRootNode</PhaseParameter>" +
-            "<PhaseParameter Name=\"standardAssemblyReferences\">System;System.Core;System.Data;System.Xml;System.Xml.Linq;Ixvatro.Biml.Extensions.dll</PhaseParameter>" +
-            "<PhaseParameter Name=\"standardImports\">null</PhaseParameter>" +
-            "</Parameters></Phase>" +
-            "<Phase Name=\"BimlValidatorPhase\" WorkflowUniqueName=\"Validate\" /><Phase Name=\"CoreLowererPhase\" WorkflowUniqueName=\"Lower\" />" +
-            "<Phase Name=\"SsisTranslatorPhase\" WorkflowUniqueName=\"Ssis\" /><Phase Name=\"AdfEmitterPhase\" WorkflowUniqueName=\"Adf\" /></Phases><IRFlowVectors>" +
-            "<IRFlowVector SourcePhaseName=\"XmlToAstParserPhase\" TargetPhaseName=\"BimlValidatorPhase\" /><IRFlowVector SourcePhaseName=\"BimlValidatorPhase\" TargetPhaseName=\"CoreLowererPhase\" />" +
-            "<IRFlowVector SourcePhaseName=\"CoreLowererPhase\" TargetPhaseName=\"SsisTranslatorPhase\" /><IRFlowVector SourcePhaseName=\"SsisTranslatorPhase\" TargetPhaseName=\"AdfEmitterPhase\" />" +
-            "</IRFlowVectors></PhaseWorkflow></PhaseWorkflows></PhaseWorkflowConfiguration>";
-
         private readonly string _folder;
 
         public BimlCompilerWorkflowTests()
@@ -54,14 +38,14 @@ namespace Ixvatro.Tests.Biml
         }
 
         /// <summary>
-        /// Compiles the files into the out folder with the schema beside the language, as the
-        /// compiler does with -s SsisVersion=Ssis2012 -s SsisDeploymentModel=Project.
+        /// Compiles the files into the out folder with the compiler's workflow and schema beside the
+        /// program, as the compiler does with -s SsisVersion=Ssis2012 -s SsisDeploymentModel=Project.
         /// </summary>
         private ValidationReporter Compile(string[] sources, string[] includes)
         {
             var reporter = new ValidationReporter();
             var settings = new Dictionary<string, object> { { "TargetPath", Path.Combine(_folder, "out") }, { "SsisVersion", SsisVersion.Ssis2012 }, { "SsisDeploymentModel", SsisDeploymentModel.Project } };
-            new Runner(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "biml.xsd"), Write("workflow.xml", Workflow), null).Run(new RunnableContext(reporter), sources, includes, null, settings);
+            new Runner(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "biml.xsd"), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Workflows", "BimlCompiler.xml"), null).Run(new RunnableContext(reporter), sources, includes, null, settings);
             return reporter;
         }
 
