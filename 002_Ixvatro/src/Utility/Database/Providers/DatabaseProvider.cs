@@ -244,6 +244,13 @@ namespace Ixvatro.Utility.Database.Providers
             return "SELECT 1 WHERE 1=0";
         }
 
+        /// <summary>
+        /// Binds the names that the SQL from RetrieveIndexColumnsSql takes as parameters; by default it takes none.
+        /// </summary>
+        protected virtual void AddIndexColumnsParameters(IDbCommand command, string schemaName, string tableName, string indexName)
+        {
+        }
+
         public virtual IEnumerable<IndexColumnTypeSpecification> RetrieveIndexColumnsList(
             string schemaName,
             string tableName,
@@ -267,6 +274,7 @@ namespace Ixvatro.Utility.Database.Providers
                 // Execute the query
                 using (IDbCommand command = CreateCommand(RetrieveIndexColumnsSql(schemaName, tableName, indexName), timeOut))
                 {
+                    AddIndexColumnsParameters(command, schemaName, tableName, indexName);
                     logStart = LoggingManager.TryDefaultLogStart(command);
                     using (IDataReader reader = command.ExecuteReader())
                     {

@@ -8,7 +8,6 @@ using System.Text;
 using Npgsql;
 using Ixvatro.Utility.Database.Specification;
 using Ixvatro.Utility.Extensions;
-using Ixvatro.Utility.Logging;
 
 namespace Ixvatro.Utility.Database.Providers
 {
@@ -93,7 +92,7 @@ namespace Ixvatro.Utility.Database.Providers
         }
         protected override string RetrieveIndexColumnsSql(string schemaName, string tableName, string indexName)
         {
-            // The names are the parameters schema, table and index that RetrieveIndexColumnsList
+            // The names are the parameters schema, table and index that AddIndexColumnsParameters
             // binds. Rows come in index key order, included columns after the key columns.
             return @"SELECT " +
                     @"      i.relname AS INDEX_NAME " +
@@ -111,59 +110,18 @@ namespace Ixvatro.Utility.Database.Providers
                     @"    WHERE n.nspname = @schema AND t.relname = @table AND i.relname = @index" +
                     @"    ORDER BY k.ord";
         }
-        public override IEnumerable<IndexColumnTypeSpecification> RetrieveIndexColumnsList(string schemaName, string tableName, string indexName, int? timeOut)
+        protected override void AddIndexColumnsParameters(IDbCommand command, string schemaName, string tableName, string indexName)
         {
-            CheckConnection();
-
-            List<IndexColumnTypeSpecification> columns = new List<IndexColumnTypeSpecification>();
-            bool closeConnection = false;
-            LogEvent logStart = null;
-
-            try
+            // Parameters are named without a prefix, as the base class names "schema" and "table";
+            // the SQL refers to them as @schema, @table and @index.
+            foreach (var parameter in new[] { Tuple.Create("schema", schemaName), Tuple.Create("table", tableName), Tuple.Create("index", indexName) })
             {
-                if (Connection.State != ConnectionState.Open)
-                {
-                    Open();
-                    closeConnection = true;
-                }
-
-                using (IDbCommand command = CreateCommand(RetrieveIndexColumnsSql(schemaName, tableName, indexName), timeOut))
-                {
-                    // Parameters are named without a prefix, as the base class names "schema" and
-                    // "table"; the SQL refers to them as @schema, @table and @index.
-                    foreach (var parameter in new[] { Tuple.Create("schema", schemaName), Tuple.Create("table", tableName), Tuple.Create("index", indexName) })
-                    {
-                        IDbDataParameter dbParameter = command.CreateParameter();
-                        dbParameter.ParameterName = parameter.Item1;
-                        dbParameter.DbType = DbType.String;
-                        dbParameter.Value = parameter.Item2;
-                        command.Parameters.Add(dbParameter);
-                    }
-
-                    logStart = LoggingManager.TryDefaultLogStart(command);
-                    using (IDataReader reader = command.ExecuteReader())
-                    {
-                        while (reader.Read())
-                        {
-                            columns.Add(new IndexColumnTypeSpecification(
-                                reader["COLUMN_NAME"].ToString(),
-                                DatabaseHelpers.SafeConvertBoolean(reader["COLUMN_IS_INCLUDED"]),
-                                DatabaseHelpers.SafeConvertBoolean(reader["COLUMN_IS_ASC"])));
-                        }
-                    }
-                }
+                IDbDataParameter dbParameter = command.CreateParameter();
+                dbParameter.ParameterName = parameter.Item1;
+                dbParameter.DbType = DbType.String;
+                dbParameter.Value = parameter.Item2;
+                command.Parameters.Add(dbParameter);
             }
-            finally
-            {
-                logStart.LogEnd();
-
-                if (closeConnection && Connection.State != ConnectionState.Closed)
-                {
-                    Connection.Close();
-                }
-            }
-
-            return columns;
         }
         protected override string RetrieveViewSql(IEnumerable<string> includedSchemas, IEnumerable<string> includedTables)
         {
