@@ -234,7 +234,8 @@ namespace Ixvatro.Utility.Files
         /// Order: a bundle-prefixed path is returned as is, without checking that it exists. Then
         /// come the expanded path, basePath, the folder of relativeAssembly, the parent bundle and
         /// the working directory, and the first hit wins. Any exception, including one from a null
-        /// ambiguousPath, returns null without a report.
+        /// ambiguousPath, returns null without a report. A path found as given is returned in full,
+        /// so a relative one does not depend on the working directory of whoever reads it later.
         /// </summary>
         public static string GetAmbiguousFilePath(string reportIdentifier, string basePath, Assembly relativeAssembly, 
             IBundleFile parentBundleFile, string ambiguousPath, IReporter reporter)
@@ -249,7 +250,7 @@ namespace Ixvatro.Utility.Files
                 if (ambiguousPath.StartsWith(BundlePathPrefix))
                     return ambiguousPath;
                 else if (File.Exists(expandedPath))
-                    return expandedPath;
+                    return Path.GetFullPath(expandedPath);
 
                 // Collects one ", path relative to ..." fragment per location tried. The fragments
                 // continue the fixed list in the suggestion text.

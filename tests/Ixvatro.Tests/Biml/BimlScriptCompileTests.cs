@@ -89,6 +89,28 @@ namespace Ixvatro.Tests.Biml
         }
 
         /// <summary>
+        /// A C# error in a file a template includes, or in a template it calls, named by a path
+        /// relative to the working folder, is reported on that file's own path and line.
+        /// </summary>
+        [Fact]
+        public void ErrorInAnIncludedOrCalledFileNamesThatFileAndItsLine()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "helpers.bimlinc"), "<#+\nstring Helper()\n{\n    int x = 1;\n    return undefinedThing;\n}\n#>");
+            File.WriteAllText(Path.Combine(folder, "callee.biml"), "<#@ property name=\"PackageName\" type=\"String\" #>\n<Package Name=\"<#= PackageName #>\" />\n<# var z = missingName; #>");
+            string relativeFolder = Uri.UnescapeDataString(new Uri(System.Environment.CurrentDirectory + "/").MakeRelativeUri(new Uri(folder + "/")).ToString());
+            var reporter = new ValidationReporter();
+            Parse(reporter,
+                "<#@ include file=\"" + relativeFolder + "helpers.bimlinc\" #>\n<Biml xmlns=\"http://schemas.ixvatro.com/biml.xsd\">\n  <Packages><Package Name=\"<#= Helper() #>\" /></Packages>\n</Biml>",
+                "<Biml xmlns=\"http://schemas.ixvatro.com/biml.xsd\">\n  <Packages><#= CallBimlScript(\"" + relativeFolder + "callee.biml\", \"Load\") #></Packages>\n</Biml>");
+            Directory.Delete(folder, true);
+
+            Assert.Equal(new[] { Path.Combine(folder, "callee.biml") + ":3", Path.Combine(folder, "helpers.bimlinc") + ":5" },
+                reporter.Errors.Select(error => error.FilePath + ":" + error.Line).OrderBy(text => text));
+        }
+
+        /// <summary>
         /// A RootMerge template's output is merged into the root: it ends up with the packages a
         /// RootAdd template adds, their references bound to the other file's nodes.
         /// </summary>
