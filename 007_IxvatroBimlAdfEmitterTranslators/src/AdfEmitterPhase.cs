@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Ixvatro.Biml.AdfEmitter.IR;
 using Ixvatro.Biml.AdfEmitter.Model;
 using Ixvatro.Biml.AdfEmitter.Translators.Dataflow;
@@ -9,6 +10,7 @@ using Ixvatro.Biml.AdfEmitter.Translators.Pipelines;
 using Ixvatro.Flow.FlowFramework;
 using Ixvatro.Flow.FlowFramework.Engine.IR;
 using Ixvatro.Flow.FlowFramework.Engine.Kernel;
+using Ixvatro.Flow.FlowFramework.Files;
 using Ixvatro.Flow.FlowFramework.Validation;
 using Ixvatro.Languages.Biml;
 using Ixvatro.Languages.Biml.DataFactory;
@@ -53,7 +55,8 @@ namespace Ixvatro.Biml.AdfEmitter
             AstRootNode root = (AstRootNode)ir.RootItem;
             var context = new Context(ir.CompilerSettings["TargetPath"].ToString(), RunnableContext, root);
 
-            foreach (AstAdfDataFactoryNode dataFactory in root.DataFactories)
+            // Factories read from included files are not written.
+            foreach (AstAdfDataFactoryNode dataFactory in root.DataFactories.Where(item => item.BimlFile == null || item.BimlFile.EmitType != XmlIRDocumentType.Include))
             {
                 EmitDataFactory(context, dataFactory);
             }
