@@ -17,6 +17,7 @@ using Ixvatro.Biml.SsisEmitter.Translator.Containers;
 using Ixvatro.Flow.FlowFramework;
 using Ixvatro.Flow.FlowFramework.Engine.IR;
 using Ixvatro.Flow.FlowFramework.Engine.Kernel;
+using Ixvatro.Flow.FlowFramework.Files;
 using Ixvatro.Flow.FlowFramework.Markup;
 using Ixvatro.Flow.FlowFramework.Model;
 using Ixvatro.Flow.FlowFramework.Validation;
@@ -168,7 +169,8 @@ namespace Ixvatro.Biml.SsisEmitter
 
                 //We add all of the witness projects before processing nodes. 
                 //Plugins will see this registration so that we can properly RefID objects in other projects.
-                foreach (var astProject in root.Projects.OfType<AstPackageProjectNode>().ToList())
+                //Projects read from included files are not written, as their packages are not.
+                foreach (var astProject in root.Projects.OfType<AstPackageProjectNode>().Where(item => item.BimlFile == null || item.BimlFile.EmitType != XmlIRDocumentType.Include).ToList())
                 {
                     projectManager.AddProject(astProject);
                 }
