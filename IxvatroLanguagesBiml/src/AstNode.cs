@@ -862,7 +862,14 @@ namespace Ixvatro.Languages.Biml
             }
 
             var node = (AstNode)frameworkItem;
-            MergeCollection(Annotations, node.Annotations, this is IRootItem ? node.BimlFile : null, unboundReferences, mergeBoundXObjects);
+            if (this is IRootItem)
+            {
+                MergeCollection(Annotations, node.Annotations, node.BimlFile, false, unboundReferences, mergeBoundXObjects);
+            }
+            else
+            {
+                MergeCollection(Annotations, node.Annotations, unboundReferences, mergeBoundXObjects);
+            }
         }
 
         /// <summary>
@@ -887,44 +894,66 @@ namespace Ixvatro.Languages.Biml
 
         protected void MergeCollection<T>(VulcanCollection<T> target, VulcanCollection<T> source, UnboundReferences unboundReferences, bool mergeBoundXObjects) where T : AstNode
         {
-            MergeCollection(target, source, null, unboundReferences, mergeBoundXObjects);
+            // A node that merges another file's node of its name (as a RootMerge template's output
+            // does) keeps its own items and takes only that file's.
+            var sourceNode = source.ParentItem as AstNode;
+            bool isOtherFile = sourceNode != null && sourceNode.BimlFile != null && BimlFile != null && sourceNode.BimlFile != BimlFile;
+            MergeCollection(target, source, isOtherFile ? sourceNode.BimlFile : null, isOtherFile, unboundReferences, mergeBoundXObjects);
         }
 
         /// <summary>
         /// Brings a collection in line with the source's, in order: each source item merges into
-        /// the item in its place (a new one when the type differs). While the source has more items,
-        /// one is inserted where the names differ; while it has fewer, items are removed there,
-        /// and what is left over goes at the end. With a file, only that file's items take part and
-        /// the others keep their places: a root collection holds the items of every file.
+        /// the item of its name (unnamed items in their order), which moves into its place; a name
+        /// the collection does not have is inserted there, and the items no source item names are
+        /// removed, their references from other files left to bind again by name. With a file,
+        /// only that file's items take part and the others keep their places: a root collection
+        /// holds the items of every file. With pairOtherFiles, a source item whose name that file
+        /// does not have merges into another file's item of the name.
         /// </summary>
-        protected void MergeCollection<T>(VulcanCollection<T> target, VulcanCollection<T> source, Ixvatro.Flow.FlowFramework.Files.BimlFile bimlFile, UnboundReferences unboundReferences, bool mergeBoundXObjects) where T : AstNode
+        protected void MergeCollection<T>(VulcanCollection<T> target, VulcanCollection<T> source, Ixvatro.Flow.FlowFramework.Files.BimlFile bimlFile, bool pairOtherFiles, UnboundReferences unboundReferences, bool mergeBoundXObjects) where T : AstNode
         {
+            Func<int, bool> isFileItem = index => bimlFile == null || target[index].BimlFile == bimlFile;
             Func<int, int> skipOtherFiles = index =>
             {
-                while (bimlFile != null && index < target.Count && target[index].BimlFile != bimlFile)
+                while (index < target.Count && !isFileItem(index))
                 {
                     index++;
                 }
 
                 return index;
             };
-            Func<int, T, bool> isOtherItem = (index, sourceItem) => index >= target.Count || !String.Equals(NameOf(target[index]), NameOf(sourceItem), StringComparison.Ordinal);
 
-            int surplus = source.Count - target.Count(item => bimlFile == null || item.BimlFile == bimlFile);
             int targetIndex = skipOtherFiles(0);
             foreach (T sourceItem in source)
             {
-                if (surplus > 0 && isOtherItem(targetIndex, sourceItem))
+                string name = NameOf(sourceItem);
+                int match = targetIndex;
+                while (match < target.Count && !(isFileItem(match) && String.Equals(NameOf(target[match]), name, StringComparison.Ordinal)))
+                {
+                    match++;
+                }
+
+                T otherFileItem = match == target.Count && pairOtherFiles && name != null ? target.FirstOrDefault(item => item.BimlFile != bimlFile && String.Equals(NameOf(item), name, StringComparison.Ordinal)) : null;
+                if (otherFileItem != null)
+                {
+                    T merged = MergeChild(otherFileItem, sourceItem, unboundReferences, mergeBoundXObjects);
+                    if (merged != otherFileItem)
+                    {
+                        target[target.IndexOf(otherFileItem)] = merged;
+                    }
+
+                    continue;
+                }
+
+                if (match == target.Count)
                 {
                     target.Insert(targetIndex, MergeChild(null, sourceItem, unboundReferences, mergeBoundXObjects));
-                    surplus--;
                 }
                 else
                 {
-                    for (; surplus < 0 && isOtherItem(targetIndex, sourceItem); surplus++)
+                    if (match != targetIndex)
                     {
-                        target.RemoveAt(targetIndex);
-                        targetIndex = skipOtherFiles(targetIndex);
+                        target.Move(match, targetIndex);
                     }
 
                     T item = MergeChild(target[targetIndex], sourceItem, unboundReferences, mergeBoundXObjects);
@@ -937,11 +966,36 @@ namespace Ixvatro.Languages.Biml
                 targetIndex = skipOtherFiles(targetIndex + 1);
             }
 
-            for (; surplus < 0; surplus++)
+            while (targetIndex < target.Count)
             {
+                foreach (BindingItem bindingItem in Transformer.RebindIncomingReferences(target[targetIndex]).Where(item => item.ParentItem.BimlFile != target[targetIndex].BimlFile && IsInTree(item.ParentItem)))
+                {
+                    bindingItem.BimlFile = bindingItem.ParentItem.BimlFile;
+                    unboundReferences.Add(bindingItem);
+                }
+
                 target.RemoveAt(targetIndex);
                 targetIndex = skipOtherFiles(targetIndex);
             }
+        }
+
+        /// <summary>
+        /// Whether each node from the item up holds its place in its parent, up to a root: a node
+        /// a merge removed still refers to what it referred to.
+        /// </summary>
+        private static bool IsInTree(IFrameworkItem item)
+        {
+            for (; item.ParentItem != null; item = item.ParentItem)
+            {
+                object value = item.ParentItem.GetPropertyValue(item.XmlMapping.PropertyName);
+                var list = value as System.Collections.IList;
+                if (list == null ? value != item : !list.Contains(item))
+                {
+                    return false;
+                }
+            }
+
+            return item is IRootItem;
         }
 
         private static string NameOf(AstNode node)

@@ -48,6 +48,7 @@ namespace Ixvatro.Languages.Biml
         private VulcanCollection<AstPrincipalNode> _principals;
         private VulcanCollection<AstAdfDataFactoryNode> _dataFactories;
         private VulcanCollection<AstTabularModelNode> _tabularModels;
+        private bool _isRootMerging;
 
         public AstRootNode(IFrameworkItem parentItem)
             : base(parentItem)
@@ -536,26 +537,42 @@ namespace Ixvatro.Languages.Biml
             DuplicateCollection(TabularModels, result.TabularModels, duplicateMapping);
         }
 
+        /// <summary>
+        /// A RootMerge template's output is merged between this call and TransformerNotifyLocalMerged:
+        /// its root items then merge into items of their names from any file.
+        /// </summary>
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void TransformerNotifyLocalMerging(bool addToHeadOfCollections, bool automaticallyCreatePaths)
+        {
+            _isRootMerging = true;
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public override void TransformerNotifyLocalMerged(string transformerPath, bool addToHeadOfCollections, bool automaticallyCreatePaths)
+        {
+            _isRootMerging = false;
+        }
+
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
         {
             base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
             var node = (AstRootNode)frameworkItem;
-            MergeCollection(Connections, node.Connections, node.BimlFile, unboundReferences, mergeBoundXObjects);
-            MergeCollection(Databases, node.Databases, node.BimlFile, unboundReferences, mergeBoundXObjects);
-            MergeCollection(Schemas, node.Schemas, node.BimlFile, unboundReferences, mergeBoundXObjects);
-            MergeCollection(Tables, node.Tables, node.BimlFile, unboundReferences, mergeBoundXObjects);
-            MergeCollection(FileFormats, node.FileFormats, node.BimlFile, unboundReferences, mergeBoundXObjects);
-            MergeCollection(Packages, node.Packages, node.BimlFile, unboundReferences, mergeBoundXObjects);
-            MergeCollection(Projects, node.Projects, node.BimlFile, unboundReferences, mergeBoundXObjects);
-            MergeCollection(ScriptProjects, node.ScriptProjects, node.BimlFile, unboundReferences, mergeBoundXObjects);
-            MergeCollection(Cubes, node.Cubes, node.BimlFile, unboundReferences, mergeBoundXObjects);
-            MergeCollection(Dimensions, node.Dimensions, node.BimlFile, unboundReferences, mergeBoundXObjects);
-            MergeCollection(Facts, node.Facts, node.BimlFile, unboundReferences, mergeBoundXObjects);
-            MergeCollection(MetadataModels, node.MetadataModels, node.BimlFile, unboundReferences, mergeBoundXObjects);
-            MergeCollection(Principals, node.Principals, node.BimlFile, unboundReferences, mergeBoundXObjects);
-            MergeCollection(DataFactories, node.DataFactories, node.BimlFile, unboundReferences, mergeBoundXObjects);
-            MergeCollection(TabularModels, node.TabularModels, node.BimlFile, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Connections, node.Connections, node.BimlFile, _isRootMerging, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Databases, node.Databases, node.BimlFile, _isRootMerging, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Schemas, node.Schemas, node.BimlFile, _isRootMerging, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Tables, node.Tables, node.BimlFile, _isRootMerging, unboundReferences, mergeBoundXObjects);
+            MergeCollection(FileFormats, node.FileFormats, node.BimlFile, _isRootMerging, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Packages, node.Packages, node.BimlFile, _isRootMerging, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Projects, node.Projects, node.BimlFile, _isRootMerging, unboundReferences, mergeBoundXObjects);
+            MergeCollection(ScriptProjects, node.ScriptProjects, node.BimlFile, _isRootMerging, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Cubes, node.Cubes, node.BimlFile, _isRootMerging, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Dimensions, node.Dimensions, node.BimlFile, _isRootMerging, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Facts, node.Facts, node.BimlFile, _isRootMerging, unboundReferences, mergeBoundXObjects);
+            MergeCollection(MetadataModels, node.MetadataModels, node.BimlFile, _isRootMerging, unboundReferences, mergeBoundXObjects);
+            MergeCollection(Principals, node.Principals, node.BimlFile, _isRootMerging, unboundReferences, mergeBoundXObjects);
+            MergeCollection(DataFactories, node.DataFactories, node.BimlFile, _isRootMerging, unboundReferences, mergeBoundXObjects);
+            MergeCollection(TabularModels, node.TabularModels, node.BimlFile, _isRootMerging, unboundReferences, mergeBoundXObjects);
         }
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]

@@ -2103,7 +2103,11 @@ namespace Ixvatro.Flow.FlowFramework.Engine
 
             VulcanNotifyPropertyChanged.OverrideReadOnlyFrameworkItems = origVal;
 
+            // The root is told it is merged into, so items of the same name from other files take
+            // the merge rather than being added beside them.
+            oldRootItem.TransformerNotifyLocalMerging(false, false);
             oldRootItem.MergeFrom(newRootItem, newUnboundReferences, true);
+            oldRootItem.TransformerNotifyLocalMerged(null, false, false);
             BimlFileManager.MergeBindings(null, oldRootItem.SymbolTable, newUnboundReferences, targetUnboundReferences, true);
         }
 

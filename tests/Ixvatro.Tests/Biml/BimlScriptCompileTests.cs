@@ -142,5 +142,24 @@ namespace Ixvatro.Tests.Biml
             Assert.Same(merged.Connections.Single(), ((AstExecuteSqlTaskNode)tasks[1]).Connection);
             Assert.Same(tasks[0].OutputPath, tasks[1].PrecedenceConstraints.Inputs.Single().OutputPath);
         }
+
+        /// <summary>
+        /// A RootMerge template's package of a name another file's package has merges into that
+        /// package, which keeps its own task and gains the template's.
+        /// </summary>
+        [Fact]
+        public void RootMergeTemplateMergesIntoAnotherFilesPackageOfItsName()
+        {
+            const string Markup = @"{0}<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd"">
+  <Packages><Package Name=""Load""><Tasks><ExecuteSQL Name=""{1}"" ConnectionName=""Src""><DirectInput>SELECT 1</DirectInput></ExecuteSQL></Tasks></Package></Packages>
+</Biml>";
+            var reporter = new ValidationReporter();
+            var root = Parse(reporter, Environment, string.Format(Markup, string.Empty, "T1"), string.Format(Markup, @"<#@ template tier=""2"" mergemode=""RootMerge"" #>", "T2"));
+
+            Assert.Empty(reporter.Errors.Select(e => e.Message));
+            var package = Assert.Single(root.Packages);
+            Assert.Equal(new[] { "T1", "T2" }, package.Tasks.Select(task => task.Name));
+            Assert.All(package.Tasks, task => Assert.Same(root.Connections.Single(), ((AstExecuteSqlTaskNode)task).Connection));
+        }
     }
 }

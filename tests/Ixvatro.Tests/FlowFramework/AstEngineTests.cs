@@ -85,6 +85,11 @@ namespace Ixvatro.Tests.FlowFramework
             }
         }
 
+        private static string ConnectionsFile(string connectionName)
+        {
+            return "<Biml xmlns=\"" + BimlNamespace + "\"><Connections><OleDbConnection Name=\"" + connectionName + "\" ConnectionString=\"Provider=SQLNCLI11;Server=.;\" /></Connections></Biml>";
+        }
+
         private static string PackagesFile(string packageName, string connectionName)
         {
             return "<Biml xmlns=\"" + BimlNamespace + "\"><Packages><Package Name=\"" + packageName + "\"><Tasks>" +
@@ -94,7 +99,8 @@ namespace Ixvatro.Tests.FlowFramework
         /// <summary>
         /// The engine on two Biml files (the connection in one, the package that uses it in the
         /// other) with 003's validator, as the editor runs them: the files' nodes are merged into
-        /// its root, an edit is followed, and a property set on a node is written into its element.
+        /// its root, an edit is followed, a connection renamed in its file leaves the reference to
+        /// its old name unbound, and a property set on a node is written into its element.
         /// </summary>
         [Fact]
         public void EngineMergesTwoBimlFilesAndFollowsAnEditToOne()
@@ -103,7 +109,7 @@ namespace Ixvatro.Tests.FlowFramework
             Directory.CreateDirectory(folder);
             string connections = Path.Combine(folder, "connections.biml");
             string packages = Path.Combine(folder, "packages.biml");
-            File.WriteAllText(connections, "<Biml xmlns=\"" + BimlNamespace + "\"><Connections><OleDbConnection Name=\"Src\" ConnectionString=\"Provider=SQLNCLI11;Server=.;\" /></Connections></Biml>");
+            File.WriteAllText(connections, ConnectionsFile("Src"));
             File.WriteAllText(packages, PackagesFile("Load", "Src"));
 
             var validator = new BimlValidator();
@@ -126,13 +132,15 @@ namespace Ixvatro.Tests.FlowFramework
                 Assert.Same(Assert.Single(root.Connections), task.Connection);
                 Assert.Empty(validator.ValidationItems);
 
-                // The package is renamed and the task points at a connection no file defines.
+                // The package is renamed (a new node of the new name takes its place) and the task
+                // points at a connection no file defines.
                 var packagesFile = manager.BimlFiles.Single(file => file.FilePath == packages);
                 packagesFile.Text = PackagesFile("Stage", "Missing");
                 manager.ProcessParserQueue();
                 validator.ValidateAll();
 
-                Assert.Same(package, Assert.Single(root.Packages));
+                package = Assert.Single(root.Packages);
+                task = (AstExecuteSqlTaskNode)Assert.Single(package.Tasks);
                 Assert.Equal("Stage", package.Name);
                 Assert.Null(task.Connection);
                 Assert.Contains(validator.ValidationItems, item => item.InvalidItem == task && item.ValidationCode == ValidationCode.ErrorCouldNotResolveReference);
@@ -148,9 +156,36 @@ namespace Ixvatro.Tests.FlowFramework
                 packagesFile.Text = PackagesFile("Load", "Src");
                 manager.ProcessParserQueue();
                 validator.ValidateAll();
+                package = Assert.Single(root.Packages);
+                task = (AstExecuteSqlTaskNode)Assert.Single(package.Tasks);
                 Assert.Equal("Load", package.Name);
                 Assert.Same(root.Connections[0], task.Connection);
                 Assert.Empty(validator.ValidationItems);
+
+                // A connection renamed in its file is a new node: the task that still names the old
+                // one is reported unbound, as the compiler reports it, and binds once the name is back.
+                var connectionsFile = manager.BimlFiles.Single(file => file.FilePath == connections);
+                connectionsFile.Text = ConnectionsFile("Stage");
+                manager.ProcessParserQueue();
+                validator.ValidateAll();
+                Assert.Equal("Stage", Assert.Single(root.Connections).Name);
+                Assert.Null(task.Connection);
+                Assert.Equal(1, manager.UnboundReferences.Count);
+                Assert.Contains(validator.ValidationItems, item => item.InvalidItem == task && item.ValidationCode == ValidationCode.ErrorCouldNotResolveReference && item.Message.Contains("'Src'"));
+
+                connectionsFile.Text = ConnectionsFile("Src");
+                manager.ProcessParserQueue();
+                validator.ValidateAll();
+                Assert.Same(Assert.Single(root.Connections), task.Connection);
+                Assert.Empty(validator.ValidationItems);
+
+                // A rename through the node itself keeps it bound and rewrites the reference.
+                root.Connections[0].Name = "Renamed";
+                manager.ProcessParserQueue();
+                validator.ValidateAll();
+                Assert.Same(root.Connections[0], task.Connection);
+                Assert.Empty(validator.ValidationItems);
+                Assert.Equal("Renamed", packagesFile.XDocument.Descendants(XName.Get("ExecuteSQL", BimlNamespace)).Single().Attribute("ConnectionName").Value);
 
                 // The editor's change to a node is written back into the element it came from.
                 task.Disabled = true;

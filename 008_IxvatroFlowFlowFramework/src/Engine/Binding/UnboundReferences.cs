@@ -98,7 +98,8 @@ namespace Ixvatro.Flow.FlowFramework.Engine.Binding
                     items.Clear();
                     foreach (BindingItem item in newItems)
                     {
-                        items.Add(item);
+                        // A reference of another file (one a merge unbound there) stays that file's.
+                        (item.BimlFile != null && item.BimlFile != bimlFile ? GetFileSet(item.BimlFile, true) : items).Add(item);
                     }
                 }
             }
