@@ -668,6 +668,7 @@ namespace Ixvatro.Flow.FlowFramework.Files {
                         }
                         string oldValue = _text;
                         _text = value;
+                        _sha1Hash = null;
                         // Assigning null stores it and still marks the file dirty outside
                         // load-for-edit. It skips template detection and raises no Text events.
                         if (_text != null) {

@@ -12,7 +12,7 @@ namespace Ixvatro.Flow.FlowFramework.Files
     {
         private string _filePath;
         private string _name;
-        private byte[] _sha1Hash;
+        protected byte[] _sha1Hash;
         private FileSystemWatcher _fileSystemWatcher;
 
         protected FileBase()
@@ -65,7 +65,7 @@ namespace Ixvatro.Flow.FlowFramework.Files
         }
 
         /// <summary>
-        /// The SHA-1 hash of the content, computed on first use and again after Reload.
+        /// The SHA-1 hash of the content, computed on first use and again after Reload or a change of the path or the text.
         /// </summary>
         public byte[] Sha1Hash
         {

@@ -123,5 +123,65 @@ namespace Ixvatro.Tests.FlowFramework
                 Directory.Delete(folder, true);
             }
         }
+
+        /// <summary>
+        /// A template the engine has run from the package and that is then edited and saved is
+        /// hashed again, so the next refresh compiles the edited text instead of the package.
+        /// </summary>
+        [Fact]
+        public void EngineCompilesAnEditedTemplateInsteadOfThePackage()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            string workflow = Path.Combine(folder, "workflow.xml");
+            File.WriteAllText(workflow,
+                "<PhaseWorkflowConfiguration xmlns=\"http://schemas.ixvatro.com/FlowModel.xsd\" DefaultPhaseWorkflowName=\"Precompile\"><PhaseWorkflows>" +
+                "<PhaseWorkflow Name=\"Precompile\"><Phases><Phase Name=\"BimlScriptPrecompiledAssemblyPackageGeneratorPhase\" WorkflowUniqueName=\"Generate\"><Parameters>" +
+                "<PhaseParameter Name=\"defaultXmlNamespace\">http://schemas.ixvatro.com/biml.xsd</PhaseParameter>" +
+                "<PhaseParameter Name=\"languageAssemblyName\">Ixvatro.Languages.Biml.dll</PhaseParameter>" +
+                "<PhaseParameter Name=\"baseItemTypeName\">Ixvatro.Languages.Biml.AstNode</PhaseParameter>" +
+                "<PhaseParameter Name=\"rootItemTypeName\">Ixvatro.Languages.Biml.AstRootNode</PhaseParameter>" +
+                "<PhaseParameter Name=\"standardAssemblyReferences\">System;System.Core;System.Xml;System.Xml.Linq;Ixvatro.Biml.Extensions.dll</PhaseParameter>" +
+                "<PhaseParameter Name=\"standardImports\">null</PhaseParameter>" +
+                "</Parameters></Phase></Phases></PhaseWorkflow></PhaseWorkflows></PhaseWorkflowConfiguration>");
+            string source = Path.Combine(folder, "Packages.biml");
+            File.WriteAllText(source, @"<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd""><Packages>
+<# for (int i = 1; i <= 2; i++) { #><Package Name=""Load<#= i #>"" /><# } #>
+</Packages></Biml>");
+            string bspcapPath = Path.Combine(folder, "Scripts.bspcap");
+            var settings = new Dictionary<string, object> { { "TargetBimlScriptPrecompiledAssemblyPackagePath", bspcapPath } };
+            new Runner(string.Empty, workflow, "Precompile").Run(new RunnableContext(new ValidationReporter()), new[] { source }, null, null, settings);
+
+            var validator = new BimlValidator();
+            var engine = new AstEngine();
+            validator.AstEngine = engine;
+            AstEngine.AstValidator = validator;
+            try
+            {
+                engine.Initialize(null, AstNode.BimlXmlNamespace, null, typeof(AstNode), typeof(AstRootNode));
+                var file = new BimlFile(XmlIRDocumentType.Source, source);
+                engine.CreateNewBimlFileManager(Thread.CurrentThread, null, new[] { new BimlScriptPrecompiledAssemblyPackageFile(bspcapPath) }, new BimlFile[0],
+                    new[] { file }, null, null, new[] { "System", "System.Core", "System.Xml", "System.Xml.Linq", "Ixvatro.Biml.Extensions.dll" }, null);
+                var manager = engine.BimlFileManager;
+                manager.Suspend = true;
+                manager.RefreshAll();
+                manager.ProcessParserQueue();
+                Assert.Equal(new[] { "Load1", "Load2" }, ((AstRootNode)engine.RootItem).Packages.Select(p => p.Name));
+
+                file.Text = file.Text.Replace("</Packages>", "<Package Name=\"Returns\" /></Packages>");
+                file.Save();
+                manager.RefreshAll();
+                manager.ProcessParserQueue();
+
+                Assert.Equal(new[] { "Load1", "Load2", "Returns" }, ((AstRootNode)engine.RootItem).Packages.Select(p => p.Name));
+            }
+            finally
+            {
+                engine.Shutdown();
+                engine.RemoveValidatorAndEventHandlers();
+                AstEngine.AstValidator = null;
+                Directory.Delete(folder, true);
+            }
+        }
     }
 }
