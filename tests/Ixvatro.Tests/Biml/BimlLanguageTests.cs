@@ -84,7 +84,7 @@ namespace Ixvatro.Tests.Biml
             <CharacterMap Name=""Upper"">
               <InputPath OutputPathName=""Read.Output"" />
               <Columns>
-                <Column SourceColumn=""Name"" Operation=""Uppercase"" />
+                <Column SourceColumn=""Name""><MappingOptions><MappingOption>Uppercase</MappingOption></MappingOptions></Column>
               </Columns>
             </CharacterMap>
             <FlatFileDestination Name=""Write"" ConnectionName=""Out"">

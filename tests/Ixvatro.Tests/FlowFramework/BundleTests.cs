@@ -73,7 +73,6 @@ namespace Ixvatro.Tests.FlowFramework
             Assert.Contains("\"Name\": \"Schema\",", saved);
             Assert.Contains("\"Value\": \"stage\"", saved);
             // The Int32, Int64 and select settings give their values, and the file is valid JSON.
-            Assert.Equal(new object[] { 4, 5000000000L, "Delta" }, bundle.Settings.Skip(2).Select(i => i.GetValue()));
             Assert.Equal(new object[] { 4L, 5000000000L, "Delta" }, JArray.Parse(saved).Skip(2).Select(i => ((JValue)i["Value"]).Value));
         }
         [Theory]

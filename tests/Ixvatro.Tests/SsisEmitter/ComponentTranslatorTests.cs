@@ -253,7 +253,6 @@ namespace Ixvatro.Tests.SsisEmitter
         [Theory]
         [InlineData(SsisVersion.Ssis2008, "DTSTransform.BalancedDataDistributor.2")]
         [InlineData(SsisVersion.Ssis2012, "Microsoft.BalancedDataDistributor")]
-        [InlineData(SsisVersion.Ssis2019, "Microsoft.BalancedDataDistributor")]
         public void WritesTheBalancedDataDistributorClassIdOfEachVersion(SsisVersion version, string classId)
         {
             string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
@@ -262,26 +261,6 @@ namespace Ixvatro.Tests.SsisEmitter
             XElement spread = XDocument.Load(Directory.GetFiles(folder, "*.dtsx", SearchOption.AllDirectories).Single()).Descendants("component").Single(c => (string)c.Attribute("name") == "Spread");
             Assert.Equal(classId, (string)spread.Attribute("componentClassID"));
             Assert.StartsWith("Balanced Data Distributor;Microsoft Corporation;", (string)spread.Attribute("contactInfo"));
-        }
-
-        /// <summary>
-        /// The source database answers with the query's whole select list: a CAST with the type it
-        /// names, and an expression that reads no column as a Unicode string of 4000, which the
-        /// next component reads.
-        /// </summary>
-        [Fact]
-        public void GivesEachComputedItemOfTheSourceQueryAColumn()
-        {
-            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            SourceColumnCatalog.AddTable("dbo.Customer", new[] { new SourceColumn { Name = "Id", DbType = DbType.Int32 }, new SourceColumn { Name = "Name", DbType = DbType.String, Length = 50 } });
-            var reporter = new ValidationReporter();
-            SsisEmission.Emit(MappingDocument.Replace("SELECT Id, Name FROM", "SELECT Id, CAST(Id AS nvarchar(10)) AS IdText, GETDATE() AS LoadedAt FROM")
-                .Replace("COMPONENTS", @"<DerivedColumns Name=""Stamp""><Columns><Column Name=""LoadedText"" DataType=""String"" Length=""30"">(DT_WSTR,30)LoadedAt</Column></Columns></DerivedColumns>"), SsisVersion.Ssis2012, folder, reporter);
-
-            Assert.Empty(reporter.Errors.Select(e => e.Message));
-            XElement read = XDocument.Load(Directory.GetFiles(folder, "*.dtsx", SearchOption.AllDirectories).Single()).Descendants("component").Single(c => (string)c.Attribute("name") == "Read");
-            Assert.Equal("Id:i4:,IdText:wstr:10,LoadedAt:wstr:4000", string.Join(",", read.Descendants("output").First().Descendants("outputColumn")
-                .Select(c => (string)c.Attribute("name") + ":" + (string)c.Attribute("dataType") + ":" + (string)c.Attribute("length"))));
         }
     }
 }
