@@ -169,8 +169,8 @@ namespace Ixvatro.Biml.SsisEmitter
 
                 //We add all of the witness projects before processing nodes. 
                 //Plugins will see this registration so that we can properly RefID objects in other projects.
-                //Projects read from included files are not written, as their packages are not.
-                foreach (var astProject in root.Projects.OfType<AstPackageProjectNode>().Where(item => item.BimlFile == null || item.BimlFile.EmitType != XmlIRDocumentType.Include).ToList())
+                //Projects read from included files are written only when they list an emitted package.
+                foreach (var astProject in root.Projects.OfType<AstPackageProjectNode>().Where(item => item.BimlFile == null || item.BimlFile.EmitType != XmlIRDocumentType.Include || item.Packages.Any(p => packages.Contains(p.Package))).ToList())
                 {
                     projectManager.AddProject(astProject);
                 }

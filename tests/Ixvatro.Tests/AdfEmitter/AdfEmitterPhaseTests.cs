@@ -55,18 +55,12 @@ namespace Ixvatro.Tests.AdfEmitter
 
         /// <summary>
         /// Parses and binds the document, then runs the emitter phase the way the compiler does,
-        /// into a fresh folder, with the included document read before it when one is given.
-        /// Returns the folder of the factory.
+        /// into a fresh folder. Returns the folder of the factory.
         /// </summary>
-        private static string Emit(string biml, ValidationReporter validationReporter, string includedBiml = null)
+        private static string Emit(string biml, ValidationReporter validationReporter)
         {
             var rootNode = new AstRootNode(null);
             var unboundReferences = new UnboundReferences();
-            if (includedBiml != null)
-            {
-                AstParser.ParseDocument(new BimlFile(XmlIRDocumentType.Include) { StaticText = includedBiml, FilePath = "INCLUDED" }, rootNode, unboundReferences, new LanguageSettings(AstNode.BimlXmlNamespace, typeof(AstRootNode)));
-            }
-
             var bimlFile = new BimlFile(XmlIRDocumentType.Source) { StaticText = biml };
             bimlFile.FilePath = "PLACEHOLDER";
             AstParser.ParseDocument(bimlFile, rootNode, unboundReferences, new LanguageSettings(AstNode.BimlXmlNamespace, typeof(AstRootNode)));
@@ -130,19 +124,6 @@ namespace Ixvatro.Tests.AdfEmitter
             var scriptLines = dataflow["properties"]["typeProperties"]["scriptLines"].Select(line => (string)line).ToList();
             Assert.Equal("source(output(", scriptLines.First());
             Assert.Equal(") ~> src", scriptLines.Last());
-        }
-
-        /// <summary>
-        /// A data factory read from an included file is not written; the source file's is.
-        /// </summary>
-        [Fact]
-        public void WritesNoDataFactoryOfAnIncludedFile()
-        {
-            var validationReporter = new ValidationReporter();
-            string factoryPath = Emit(Document, validationReporter, Document.Replace(@"DataFactory Name=""Factory""", @"DataFactory Name=""Included"""));
-
-            Assert.Empty(validationReporter.Errors);
-            Assert.Equal(new[] { "Factory" }, Directory.GetDirectories(Path.GetDirectoryName(factoryPath)).Select(Path.GetFileName));
         }
 
         [Fact]

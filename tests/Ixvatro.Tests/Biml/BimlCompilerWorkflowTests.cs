@@ -76,6 +76,33 @@ namespace Ixvatro.Tests.Biml
             Assert.True(File.Exists(Path.Combine(_folder, "out", "Load_Customer.dtproj")));
         }
 
+        /// <summary>
+        /// An included project that lists a source package is written under its own name; an included
+        /// project that lists only included packages, and an included data factory, are not.
+        /// </summary>
+        [Fact]
+        public void IncludedProjectIsWrittenOnlyForTheSourcePackagesItLists()
+        {
+            string include = Write("include.biml", @"<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd"">
+  <Projects>
+    <PackageProject Name=""Nightly""><Packages><Package PackageName=""Alpha"" /></Packages></PackageProject>
+    <PackageProject Name=""IncProject""><Packages><Package PackageName=""IncPackage"" /></Packages></PackageProject>
+  </Projects>
+  <Packages><Package Name=""IncPackage"" /></Packages>
+  <DataFactories><DataFactory Name=""Included""><LinkedServices><Magneto Name=""IncShop"" AccessToken=""token"" /></LinkedServices></DataFactory></DataFactories>
+</Biml>");
+            string source = Write("source.biml", @"<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd"">
+  <Packages><Package Name=""Alpha"" /></Packages>
+  <DataFactories><DataFactory Name=""Factory""><LinkedServices><Magneto Name=""Shop"" AccessToken=""token"" /></LinkedServices></DataFactory></DataFactories>
+</Biml>");
+
+            ValidationReporter reporter = Compile(new[] { source }, new[] { include });
+
+            Assert.Empty(reporter.Errors.Select(e => e.Message));
+            Assert.Equal(new[] { "Factory", "Nightly" }, Directory.GetDirectories(Path.Combine(_folder, "out")).Select(Path.GetFileName).OrderBy(name => name));
+            Assert.True(File.Exists(Path.Combine(_folder, "out", "Nightly", "Nightly.dtproj")));
+        }
+
         [Fact]
         public void MisspellingsAreErrorsWithTheirLines()
         {

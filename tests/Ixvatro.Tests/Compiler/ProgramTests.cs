@@ -25,16 +25,32 @@ namespace Ixvatro.Tests.Compiler
         {
             Directory.CreateDirectory(_folder);
             // The program's own workflow with one phase renamed; without its default workflow name; with a
-            // second workflow whose MessagePhase parameter is misspelt; with a second MessagePhase at the
-            // start, the vectors naming the two by their WorkflowUniqueName and the others by type.
+            // second workflow whose MessagePhase parameter is misspelt; with a MessagePhase parameter that is
+            // not an Int32; with MessagePhases named by their WorkflowUniqueName in vectors that name the
+            // others by type: Start and Banner before the parser and Summary before Done, Report beside
+            // Done, Ping and Pong in a cycle; with the last vector given twice.
             string workflow = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Workflows", "BimlCompiler.xml"));
             File.WriteAllText(Path.Combine(_folder, "unknownphase.xml"), workflow.Replace("AdfEmitterPhase", "NoSuchPhase"));
             File.WriteAllText(Path.Combine(_folder, "nodefault.xml"), workflow.Replace(" DefaultPhaseWorkflowName=\"Compile\"", string.Empty));
             File.WriteAllText(Path.Combine(_folder, "twoworkflows.xml"), workflow.Replace("</PhaseWorkflows>",
                 "<PhaseWorkflow Name=\"Messages\"><Phases><Phase Name=\"MessagePhase\"><Parameters><PhaseParameter Name=\"mesage\">Hello.</PhaseParameter></Parameters></Phase></Phases></PhaseWorkflow></PhaseWorkflows>"));
-            File.WriteAllText(Path.Combine(_folder, "twomessages.xml"), workflow
-                .Replace("<Phase Name=\"XmlToAstParserPhase\"", "<Phase Name=\"MessagePhase\" WorkflowUniqueName=\"Start\"><Parameters><PhaseParameter Name=\"message\">Compilation starting.</PhaseParameter></Parameters></Phase><Phase Name=\"XmlToAstParserPhase\"")
-                .Replace("TargetPhaseName=\"MessagePhase\"", "TargetPhaseName=\"Done\" /><IRFlowVector SourcePhaseName=\"Start\" TargetPhaseName=\"XmlToAstParserPhase\""));
+            File.WriteAllText(Path.Combine(_folder, "intparameter.xml"), workflow.Replace("finished.</PhaseParameter>", "finished.</PhaseParameter><PhaseParameter Name=\"count\" TypeName=\"System.Int32\">abc</PhaseParameter>"));
+            string parser = "<Phase Name=\"XmlToAstParserPhase\"", last = "<IRFlowVector SourcePhaseName=\"AdfEmitterPhase\" TargetPhaseName=\"MessagePhase\" />";
+            File.WriteAllText(Path.Combine(_folder, "chain.xml"), workflow.Replace(parser, Message("Start") + Message("Banner") + Message("Summary") + parser)
+                .Replace(last, Vector("Start", "Banner") + Vector("Banner", "XmlToAstParserPhase") + Vector("AdfEmitterPhase", "Summary") + Vector("Summary", "Done")));
+            File.WriteAllText(Path.Combine(_folder, "fanout.xml"), workflow.Replace(parser, Message("Report") + parser).Replace(last, Vector("AdfEmitterPhase", "Report") + Vector("AdfEmitterPhase", "Done")));
+            File.WriteAllText(Path.Combine(_folder, "cycle.xml"), workflow.Replace(parser, Message("Ping") + Message("Pong") + parser).Replace(last, Vector("AdfEmitterPhase", "Done") + Vector("Ping", "Pong") + Vector("Pong", "Ping")));
+            File.WriteAllText(Path.Combine(_folder, "twice.xml"), workflow.Replace(last, last + last));
+        }
+
+        private static string Message(string name)
+        {
+            return "<Phase Name=\"MessagePhase\" WorkflowUniqueName=\"" + name + "\"><Parameters><PhaseParameter Name=\"message\">" + name + ".</PhaseParameter></Parameters></Phase>";
+        }
+
+        private static string Vector(string source, string target)
+        {
+            return "<IRFlowVector SourcePhaseName=\"" + source + "\" TargetPhaseName=\"" + target + "\" />";
         }
 
         public void Dispose()
@@ -83,7 +99,8 @@ namespace Ixvatro.Tests.Compiler
 
         // Each setting is taken in the type the phases read it as, a value not of it or an unknown
         // member is reported with the setting; an unknown workflow, a workflow file without a default
-        // workflow name and a missing workflow file are reported.
+        // workflow name and a missing workflow file are reported; a phase parameter not of its type is
+        // reported with the type.
         [Theory]
         [InlineData("-s SsisEncryptionPassword=1234 -s CleanOutputFolder=true -s SsisDeploymentModel=project", 0, "Message:ErrorGeneric : : Compilation finished.")]
         [InlineData("-s CleanOutputFolder=yes", 1, "Error:ErrorGeneric : : Compiler setting CleanOutputFolder cannot be yes; it is read as Boolean.")]
@@ -93,6 +110,7 @@ namespace Ixvatro.Tests.Compiler
         [InlineData("-w {0}/missing.xml", 1, "Error:ErrorGeneric : : Could not find the specified file: {0}/missing.xml.")]
         [InlineData("-x {0}/missing.xsd", 1, "Error:ErrorGeneric : : Could not find the specified file: {0}/missing.xsd.")]
         [InlineData("-w {0}/twoworkflows.xml", 0, "Message:ErrorGeneric : : Compilation finished.")]
+        [InlineData("-w {0}/intparameter.xml", 1, "Error:ErrorGeneric : : Invalid phase parameter specified. The phase MessagePhase has an invalid System.Int32 value of abc,")]
         public void SettingsAndWorkflowNamesAUserGetsWrongAreReported(string arguments, int exitCode, string lastLine)
         {
             var result = Run(EmptyPackage, arguments);
@@ -101,17 +119,20 @@ namespace Ixvatro.Tests.Compiler
             Assert.StartsWith(string.Format(lastLine, _folder), result.Item2.Last());
         }
 
-        // Two phases of one type, joined by vectors that name them by their WorkflowUniqueName, run
-        // first and last around the emitted package.
-        [Fact]
-        public void VectorsJoinTwoPhasesOfOneTypeByTheirWorkflowUniqueNames()
+        // Phases of one type, joined by vectors that name them by their WorkflowUniqueName, report in
+        // vector order, in a chain and in a fan-out; a cycle among them and a vector given twice are
+        // reported.
+        [Theory]
+        [InlineData("chain", 0, "Start.|Banner.|1/1 Emitting Project Empty.dtproj|1/1 Emitting Package Empty|Summary.|Compilation finished.")]
+        [InlineData("fanout", 0, "1/1 Emitting Project Empty.dtproj|1/1 Emitting Package Empty|Report.|Compilation finished.")]
+        [InlineData("cycle", 1, "Cycle detected during topological sorting. The items in the cycle are as follows")]
+        [InlineData("twice", 1, "Attempted to add duplicate IR flow vector Adf -> Done. Each flow vector must be unique for the workflow IR.")]
+        public void VectorsJoinPhasesOfOneTypeByTheirWorkflowUniqueNames(string workflow, int exitCode, string messages)
         {
-            var result = Run(EmptyPackage, "-w {0}/twomessages.xml");
+            var result = Run(EmptyPackage, "-w {0}/" + workflow + ".xml");
 
-            Assert.Equal(0, result.Item1);
-            Assert.Equal("Message:ErrorGeneric : : Compilation starting.", result.Item2.First().TrimEnd());
-            Assert.Contains(result.Item2, line => line.Contains("1/1 Emitting Package Empty"));
-            Assert.Equal("Message:ErrorGeneric : : Compilation finished.", result.Item2.Last().TrimEnd());
+            Assert.Equal(exitCode, result.Item1);
+            Assert.Equal(messages.Split('|'), result.Item2.Where(line => line.Contains("ErrorGeneric : : ")).Select(line => line.Substring(line.IndexOf(": : ") + 4).Trim()));
         }
 
         // A property expression whose operands the operator does not take is reported on its element

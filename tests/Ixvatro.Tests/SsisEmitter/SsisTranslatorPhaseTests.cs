@@ -2,15 +2,8 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
-using Ixvatro.Biml.SsisEmitter;
 using Ixvatro.Flow.FlowFramework;
-using Ixvatro.Flow.FlowFramework.Engine;
-using Ixvatro.Flow.FlowFramework.Engine.Binding;
-using Ixvatro.Flow.FlowFramework.Engine.IR;
-using Ixvatro.Flow.FlowFramework.Engine.Kernel;
-using Ixvatro.Flow.FlowFramework.Files;
 using Ixvatro.Flow.FlowFramework.Validation;
-using Ixvatro.Languages.Biml;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Stubs.SourceMetadata;
 using Xunit;
@@ -178,33 +171,6 @@ namespace Ixvatro.Tests.SsisEmitter
             XDocument package = XDocument.Load(Directory.GetFiles(folder, "*.dtsx", SearchOption.AllDirectories).Single());
             Assert.Equal("\"Package \" + @[System::PackageName]", (string)package.Descendants(Dts + "Variable").Single().Attribute(Dts + "Expression"));
             Assert.Equal("\"SELECT '\" + @[User::Label] + \"'\"", package.Descendants(Dts + "PropertyExpression").Single(e => (string)e.Attribute(Dts + "Name") == "SqlStatementSource").Value);
-        }
-
-        /// <summary>
-        /// A package project read from an included file is not written, as the included file's
-        /// packages are not; the source file's package is.
-        /// </summary>
-        [Fact]
-        public void WritesNothingOfAnIncludedFileItsProjectIncluded()
-        {
-            string folder = NewFolder();
-            var reporter = new ValidationReporter();
-            var runnableContext = new RunnableContext(reporter);
-            var root = new AstRootNode(null);
-            var unboundReferences = new UnboundReferences();
-            AstParser.ParseDocument(new BimlFile(XmlIRDocumentType.Include) { StaticText = @"<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd""><Projects><PackageProject Name=""IncProject"" /></Projects><Packages><Package Name=""IncPackage"" /></Packages></Biml>", FilePath = "include.biml" },
-                root, unboundReferences, new LanguageSettings(AstNode.BimlXmlNamespace, typeof(AstRootNode)));
-            AstParser.ParseDocument(new BimlFile(XmlIRDocumentType.Source) { StaticText = @"<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd""><Packages><Package Name=""Main"" /></Packages></Biml>", FilePath = "source.biml" },
-                root, unboundReferences, new LanguageSettings(AstNode.BimlXmlNamespace, typeof(AstRootNode)));
-            unboundReferences.ResolveAll(root.SymbolTable);
-            var ir = new AstIR(new XmlIR(runnableContext, null), typeof(AstNode), typeof(AstRootNode), runnableContext, null, null) { RootItem = root };
-            ir.CompilerSettings["TargetPath"] = folder;
-            ir.CompilerSettings["SsisVersion"] = SsisVersion.Ssis2012;
-            ir.CompilerSettings["SsisDeploymentModel"] = SsisDeploymentModel.Project;
-            new SsisTranslatorPhase("Ssis", runnableContext).Execute(ir);
-
-            Assert.False(reporter.HasErrors);
-            Assert.Equal(new[] { "Main.dtproj", "Main.dtsx" }, new[] { "*.dtproj", "*.dtsx" }.SelectMany(pattern => Directory.GetFiles(folder, pattern, SearchOption.AllDirectories)).Select(Path.GetFileName));
         }
 
         /// <summary>

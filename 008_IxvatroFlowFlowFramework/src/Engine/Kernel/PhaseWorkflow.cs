@@ -63,7 +63,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine.Kernel
                     continue;
                 }
 
-                string vectorName = vector.SourcePhase.Name + " -> " + vector.TargetPhase.Name;
+                string vectorName = (vector.SourcePhase.WorkflowUniqueName ?? vector.SourcePhase.Name) + " -> " + (vector.TargetPhase.WorkflowUniqueName ?? vector.TargetPhase.Name);
                 if (vector.SourcePhase == vector.TargetPhase)
                 {
                     Report(Resources.ErrorAttemptedWorkflowSelfLoop, vector.TargetPhase.Name, vector.SourcePhase.Name);
@@ -187,7 +187,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine.Kernel
                 }
                 catch (Exception)
                 {
-                    Report(Resources.ErrorInvalidPhaseParameterType, phase.Name, parameter.Value);
+                    Report(parameterType == typeof(bool) ? Resources.ErrorInvalidPhaseParameterType : "Invalid phase parameter specified. The phase {0} has an invalid {2} value of {1}, which must be parseable into a {2}.", phase.Name, parameter.Value, parameterType);
                 }
             }
         }
