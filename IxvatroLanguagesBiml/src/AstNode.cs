@@ -908,7 +908,8 @@ namespace Ixvatro.Languages.Biml
         /// removed, their references from other files left to bind again by name. With a file,
         /// only that file's items take part and the others keep their places: a root collection
         /// holds the items of every file. With pairOtherFiles, a source item whose name that file
-        /// does not have merges into another file's item of the name.
+        /// does not have merges into another file's item of its scoped name (unnamed items into
+        /// that file's unnamed ones in their order).
         /// </summary>
         protected void MergeCollection<T>(VulcanCollection<T> target, VulcanCollection<T> source, Ixvatro.Flow.FlowFramework.Files.BimlFile bimlFile, bool pairOtherFiles, UnboundReferences unboundReferences, bool mergeBoundXObjects) where T : AstNode
         {
@@ -924,6 +925,7 @@ namespace Ixvatro.Languages.Biml
             };
 
             int targetIndex = skipOtherFiles(0);
+            var paired = new HashSet<T>();
             foreach (T sourceItem in source)
             {
                 string name = NameOf(sourceItem);
@@ -933,7 +935,7 @@ namespace Ixvatro.Languages.Biml
                     match++;
                 }
 
-                T otherFileItem = match == target.Count && pairOtherFiles && name != null ? target.FirstOrDefault(item => item.BimlFile != bimlFile && String.Equals(NameOf(item), name, StringComparison.Ordinal)) : null;
+                T otherFileItem = match == target.Count && pairOtherFiles ? target.FirstOrDefault(item => item.BimlFile != bimlFile && !paired.Contains(item) && IsSameScopedName(item, sourceItem, unboundReferences)) : null;
                 if (otherFileItem != null)
                 {
                     T merged = MergeChild(otherFileItem, sourceItem, unboundReferences, mergeBoundXObjects);
@@ -942,6 +944,7 @@ namespace Ixvatro.Languages.Biml
                         target[target.IndexOf(otherFileItem)] = merged;
                     }
 
+                    paired.Add(merged);
                     continue;
                 }
 
@@ -996,6 +999,26 @@ namespace Ixvatro.Languages.Biml
             }
 
             return item is IRootItem;
+        }
+
+        /// <summary>
+        /// Whether a reference to the source item would find the item: both unnamed, or the same
+        /// name under the same prefix (a table's schema, a schema's database), which the source
+        /// takes from the text of its reference while that is still unbound.
+        /// </summary>
+        private static bool IsSameScopedName(AstNode item, AstNode sourceItem, UnboundReferences unboundReferences)
+        {
+            var namedItem = item as AstNamedNode;
+            var namedSource = sourceItem as AstNamedNode;
+            if (namedItem == null || namedSource == null || !String.Equals(namedItem.Name, namedSource.Name, StringComparison.Ordinal))
+            {
+                return namedItem == null && namedSource == null;
+            }
+
+            string prefix = namedSource.ScopedNamePrefix ?? unboundReferences[sourceItem]
+                .Where(bindingItem => item.GetPropertyValue(bindingItem.PropertyName) is IReferenceableItem reference && reference.ScopedName == namedItem.ScopedNamePrefix)
+                .Select(bindingItem => bindingItem.XValue).FirstOrDefault();
+            return String.Equals(prefix, namedItem.ScopedNamePrefix, StringComparison.Ordinal);
         }
 
         private static string NameOf(AstNode node)

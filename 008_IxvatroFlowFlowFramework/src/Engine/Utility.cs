@@ -148,7 +148,8 @@ namespace Ixvatro.Flow.FlowFramework.Engine
 
         /// <summary>
         /// Points the target at the markup the source was read from, so later incremental emission
-        /// writes into the source's XML.
+        /// writes into the source's XML. A source whose markup is not found (a template's output)
+        /// gives the target its mapping, so the target is reported at the source's file and line.
         /// </summary>
         public static void MergeBoundXObjects(IFrameworkItem source, IFrameworkItem target)
         {
@@ -161,6 +162,10 @@ namespace Ixvatro.Flow.FlowFramework.Engine
             if (xObject != null)
             {
                 target.XmlMapping = new XmlMapping(xObject, source.XmlMapping.PropertyName, source.XmlMapping.FlowFile);
+            }
+            else
+            {
+                target.XmlMapping = source.XmlMapping;
             }
         }
 

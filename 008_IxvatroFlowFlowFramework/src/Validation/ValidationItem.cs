@@ -120,11 +120,13 @@ namespace Ixvatro.Flow.FlowFramework.Validation
             Recommendation = recommendation;
 
             // This applies even when the item has no XmlMapping, which the InvalidItem setter
-            // requires.
-            if (invalidItem != null && invalidItem.BimlFile != null)
+            // requires. The file is the one the item's mapping reads from (the template's, for a
+            // node that took a template's node), else the item's own.
+            var bimlFile = invalidItem == null ? null : (invalidItem.XmlMapping == null ? null : invalidItem.XmlMapping.EffectiveFlowFile as Files.BimlFile) ?? invalidItem.BimlFile;
+            if (bimlFile != null)
             {
-                FileName = invalidItem.BimlFile.Name;
-                FilePath = invalidItem.BimlFile.FilePath;
+                FileName = bimlFile.Name;
+                FilePath = bimlFile.FilePath;
             }
 
             if (invalidItem != null && invalidItem.XmlMapping != null)
@@ -151,9 +153,9 @@ namespace Ixvatro.Flow.FlowFramework.Validation
 
                 // Whichever position was chosen above is finally translated through the file's
                 // SourceToTransformedMappings.
-                if (invalidItem.BimlFile != null && invalidItem.BimlFile.SourceToTransformedMappings != null)
+                if (bimlFile != null && bimlFile.SourceToTransformedMappings != null)
                 {
-                    TextPosition textPosition = invalidItem.BimlFile.SourceToTransformedMappings.GetTextPosition(Line, Offset);
+                    TextPosition textPosition = bimlFile.SourceToTransformedMappings.GetTextPosition(Line, Offset);
                     Line = textPosition.Line;
                     Offset = textPosition.Offset;
                 }

@@ -161,5 +161,66 @@ namespace Ixvatro.Tests.Biml
             Assert.Equal(new[] { "T1", "T2" }, package.Tasks.Select(task => task.Name));
             Assert.All(package.Tasks, task => Assert.Same(root.Connections.Single(), ((AstExecuteSqlTaskNode)task).Connection));
         }
+
+        /// <summary>
+        /// A RootMerge template's schema and table merge only into another file's node of their
+        /// scoped name: Archive.dbo.Customer is kept beside Sales.dbo.Customer, which takes the
+        /// template's restatement of it.
+        /// </summary>
+        [Fact]
+        public void RootMergeTemplateMergesIntoAnotherFilesNodeOfItsScopedName()
+        {
+            var reporter = new ValidationReporter();
+            var root = Parse(reporter, Environment, @"<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd""><Databases><Database Name=""Archive"" ConnectionName=""Src"" /></Databases></Biml>", @"<#@ template tier=""2"" mergemode=""RootMerge"" #>
+<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd"">
+  <Schemas><Schema Name=""dbo"" DatabaseName=""Archive"" /></Schemas>
+  <Tables>
+    <Table Name=""Customer"" SchemaName=""Archive.dbo""><Columns><Column Name=""ArchivedAt"" DataType=""DateTime"" /></Columns></Table>
+    <Table Name=""Customer"" SchemaName=""Sales.dbo""><Columns><Column Name=""Name"" DataType=""String"" Length=""50"" /></Columns></Table>
+  </Tables>
+</Biml>");
+
+            Assert.Empty(reporter.Errors.Select(e => e.Message));
+            Assert.Equal(new[] { "Sales.dbo", "Archive.dbo" }, root.Schemas.Select(schema => schema.ScopedName));
+            Assert.Equal(new[] { "Sales.dbo.Customer: Id Name", "Archive.dbo.Customer: ArchivedAt" }, root.Tables.Select(table => table.ScopedName + ":" + string.Concat(table.Columns.Select(column => " " + column.Name))));
+        }
+
+        /// <summary>
+        /// The unnamed items of a node a RootMerge template merges into another file's node pair
+        /// with that node's unnamed items in their order: B keeps one input.
+        /// </summary>
+        [Fact]
+        public void RootMergeTemplatePairsUnnamedItemsWithAnotherFilesInTheirOrder()
+        {
+            const string Markup = @"{0}<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd"">
+  <Packages><Package Name=""Flow"" ConstraintMode=""Parallel""><Tasks>{1}
+    <ExecuteSQL Name=""B"" ConnectionName=""Src""><DirectInput>SELECT 2</DirectInput>
+      <PrecedenceConstraints><Inputs><Input OutputPathName=""Flow.A.Output"" /></Inputs></PrecedenceConstraints></ExecuteSQL>
+  </Tasks></Package></Packages>
+</Biml>";
+            var reporter = new ValidationReporter();
+            var root = Parse(reporter, Environment, string.Format(Markup, string.Empty, @"<ExecuteSQL Name=""A"" ConnectionName=""Src""><DirectInput>SELECT 1</DirectInput></ExecuteSQL>"), string.Format(Markup, @"<#@ template tier=""2"" mergemode=""RootMerge"" #>", string.Empty));
+
+            Assert.Empty(reporter.Errors.Select(e => e.Message));
+            var tasks = Assert.Single(root.Packages).Tasks;
+            Assert.Same(tasks[0].OutputPath, Assert.Single(tasks[1].PrecedenceConstraints.Inputs).OutputPath);
+        }
+
+        /// <summary>
+        /// An error in a node a RootMerge template merged into another file's node names the
+        /// template and its line.
+        /// </summary>
+        [Fact]
+        public void ErrorInANodeARootMergeTemplateMergedNamesTheTemplateAndItsLine()
+        {
+            const string Markup = @"{0}<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd"">
+  <Packages><Package Name=""Load""><Tasks><ExecuteSQL Name=""T1"" ConnectionName=""{1}""><DirectInput>SELECT 1</DirectInput></ExecuteSQL></Tasks></Package></Packages>
+</Biml>";
+            var reporter = new ValidationReporter();
+            Parse(reporter, Environment, string.Format(Markup, string.Empty, "Src"), string.Format(Markup, "<#@ template tier=\"2\" mergemode=\"RootMerge\" #>\n", "Nope"));
+
+            var error = Assert.Single(reporter.Errors);
+            Assert.Equal("file2.biml:3", Path.GetFileName(error.FilePath) + ":" + error.Line);
+        }
     }
 }
