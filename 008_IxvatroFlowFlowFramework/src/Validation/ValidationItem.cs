@@ -122,7 +122,7 @@ namespace Ixvatro.Flow.FlowFramework.Validation
             // This applies even when the item has no XmlMapping, which the InvalidItem setter
             // requires. The file is the one the item's mapping reads from (the template's, for a
             // node that took a template's node), else the item's own.
-            var bimlFile = invalidItem == null ? null : (invalidItem.XmlMapping == null ? null : invalidItem.XmlMapping.EffectiveFlowFile as Files.BimlFile) ?? invalidItem.BimlFile;
+            var bimlFile = invalidItem?.XmlMapping?.EffectiveFlowFile as Files.BimlFile ?? invalidItem?.BimlFile;
             if (bimlFile != null)
             {
                 FileName = bimlFile.Name;

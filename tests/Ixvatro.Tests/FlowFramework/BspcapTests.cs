@@ -66,18 +66,6 @@ namespace Ixvatro.Tests.FlowFramework
         {
             string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(folder);
-            string parameters =
-                "<PhaseParameter Name=\"defaultXmlNamespace\">http://schemas.ixvatro.com/biml.xsd</PhaseParameter>" +
-                "<PhaseParameter Name=\"languageAssemblyName\">Ixvatro.Languages.Biml.dll</PhaseParameter>" +
-                "<PhaseParameter Name=\"baseItemTypeName\">Ixvatro.Languages.Biml.AstNode</PhaseParameter>" +
-                "<PhaseParameter Name=\"rootItemTypeName\">Ixvatro.Languages.Biml.AstRootNode</PhaseParameter>" +
-                "<PhaseParameter Name=\"standardAssemblyReferences\">System;System.Core;System.Xml;System.Xml.Linq;Ixvatro.Biml.Extensions.dll</PhaseParameter>" +
-                "<PhaseParameter Name=\"standardImports\">null</PhaseParameter>";
-            string workflow = Path.Combine(folder, "workflow.xml");
-            File.WriteAllText(workflow,
-                "<PhaseWorkflowConfiguration xmlns=\"http://schemas.ixvatro.com/FlowModel.xsd\" DefaultPhaseWorkflowName=\"Precompile\"><PhaseWorkflows>" +
-                "<PhaseWorkflow Name=\"Precompile\"><Phases><Phase Name=\"BimlScriptPrecompiledAssemblyPackageGeneratorPhase\" WorkflowUniqueName=\"Generate\"><Parameters>" + parameters + "</Parameters></Phase></Phases></PhaseWorkflow>" +
-                "</PhaseWorkflows></PhaseWorkflowConfiguration>");
             File.WriteAllText(Path.Combine(folder, "Helper.cs"), "public static class Helper { public static string PackageName(int index) { return \"Load\" + index; } }");
             var sources = new[] { Path.Combine(folder, "A.biml"), Path.Combine(folder, "B.biml") };
             File.WriteAllText(sources[0], @"<#@ code file=""Helper.cs"" #>
@@ -89,39 +77,19 @@ namespace Ixvatro.Tests.FlowFramework
 <Biml xmlns=""http://schemas.ixvatro.com/biml.xsd""><Packages>
 <# foreach (var package in RootNode.Packages.ToList()) { #><Package Name=""<#= package.Name #>Copy"" /><# } #>
 </Packages></Biml>");
-            string bspcapPath = Path.Combine(folder, "Scripts.bspcap");
 
             var reporter = new ValidationReporter();
-            var settings = new Dictionary<string, object> { { "TargetBimlScriptPrecompiledAssemblyPackagePath", bspcapPath } };
-            new Runner(string.Empty, workflow, "Precompile").Run(new RunnableContext(reporter), sources, null, null, settings);
+            string bspcapPath = GeneratePackage(folder, sources, reporter);
             File.Delete(Path.Combine(folder, "Helper.cs"));
 
-            var validator = new BimlValidator();
-            var engine = new AstEngine();
-            validator.AstEngine = engine;
-            AstEngine.AstValidator = validator;
-            try
+            RunInEngine(folder, bspcapPath, sources.Select(source => new BimlFile(XmlIRDocumentType.Source, source)), (engine, validator) =>
             {
-                engine.Initialize(null, AstNode.BimlXmlNamespace, null, typeof(AstNode), typeof(AstRootNode));
-                engine.CreateNewBimlFileManager(Thread.CurrentThread, null, new[] { new BimlScriptPrecompiledAssemblyPackageFile(bspcapPath) }, new BimlFile[0],
-                    sources.Select(source => new BimlFile(XmlIRDocumentType.Source, source)), null, null, new[] { "System", "System.Core", "System.Xml", "System.Xml.Linq", "Ixvatro.Biml.Extensions.dll" }, null);
-                var manager = engine.BimlFileManager;
-                manager.Suspend = true;
-                manager.RefreshAll();
-                manager.ProcessParserQueue();
                 validator.ValidateAll();
 
                 Assert.Empty(reporter.Errors.Select(e => e.Message));
                 Assert.Empty(validator.ValidationItems.Select(item => item.Message));
                 Assert.Equal(new[] { "Load1", "Load2", "Load1Copy", "Load2Copy" }, ((AstRootNode)engine.RootItem).Packages.Select(p => p.Name));
-            }
-            finally
-            {
-                engine.Shutdown();
-                engine.RemoveValidatorAndEventHandlers();
-                AstEngine.AstValidator = null;
-                Directory.Delete(folder, true);
-            }
+            });
         }
 
         /// <summary>
@@ -133,6 +101,31 @@ namespace Ixvatro.Tests.FlowFramework
         {
             string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(folder);
+            string source = Path.Combine(folder, "Packages.biml");
+            File.WriteAllText(source, @"<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd""><Packages>
+<# for (int i = 1; i <= 2; i++) { #><Package Name=""Load<#= i #>"" /><# } #>
+</Packages></Biml>");
+            string bspcapPath = GeneratePackage(folder, new[] { source }, new ValidationReporter());
+
+            var file = new BimlFile(XmlIRDocumentType.Source, source);
+            RunInEngine(folder, bspcapPath, new[] { file }, (engine, validator) =>
+            {
+                Assert.Equal(new[] { "Load1", "Load2" }, ((AstRootNode)engine.RootItem).Packages.Select(p => p.Name));
+
+                file.Text = file.Text.Replace("</Packages>", "<Package Name=\"Returns\" /></Packages>");
+                file.Save();
+                engine.BimlFileManager.RefreshAll();
+                engine.BimlFileManager.ProcessParserQueue();
+
+                Assert.Equal(new[] { "Load1", "Load2", "Returns" }, ((AstRootNode)engine.RootItem).Packages.Select(p => p.Name));
+            });
+        }
+
+        /// <summary>
+        /// Writes the package of the sources' templates through the generator phase's workflow.
+        /// </summary>
+        private static string GeneratePackage(string folder, string[] sources, ValidationReporter reporter)
+        {
             string workflow = Path.Combine(folder, "workflow.xml");
             File.WriteAllText(workflow,
                 "<PhaseWorkflowConfiguration xmlns=\"http://schemas.ixvatro.com/FlowModel.xsd\" DefaultPhaseWorkflowName=\"Precompile\"><PhaseWorkflows>" +
@@ -144,14 +137,18 @@ namespace Ixvatro.Tests.FlowFramework
                 "<PhaseParameter Name=\"standardAssemblyReferences\">System;System.Core;System.Xml;System.Xml.Linq;Ixvatro.Biml.Extensions.dll</PhaseParameter>" +
                 "<PhaseParameter Name=\"standardImports\">null</PhaseParameter>" +
                 "</Parameters></Phase></Phases></PhaseWorkflow></PhaseWorkflows></PhaseWorkflowConfiguration>");
-            string source = Path.Combine(folder, "Packages.biml");
-            File.WriteAllText(source, @"<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd""><Packages>
-<# for (int i = 1; i <= 2; i++) { #><Package Name=""Load<#= i #>"" /><# } #>
-</Packages></Biml>");
             string bspcapPath = Path.Combine(folder, "Scripts.bspcap");
             var settings = new Dictionary<string, object> { { "TargetBimlScriptPrecompiledAssemblyPackagePath", bspcapPath } };
-            new Runner(string.Empty, workflow, "Precompile").Run(new RunnableContext(new ValidationReporter()), new[] { source }, null, null, settings);
+            new Runner(string.Empty, workflow, "Precompile").Run(new RunnableContext(reporter), sources, null, null, settings);
+            return bspcapPath;
+        }
 
+        /// <summary>
+        /// Opens an engine on the package and the files, as a project that opens them does, parses
+        /// them, runs the test, then shuts the engine down and deletes the folder.
+        /// </summary>
+        private static void RunInEngine(string folder, string bspcapPath, IEnumerable<BimlFile> files, System.Action<AstEngine, BimlValidator> test)
+        {
             var validator = new BimlValidator();
             var engine = new AstEngine();
             validator.AstEngine = engine;
@@ -159,21 +156,12 @@ namespace Ixvatro.Tests.FlowFramework
             try
             {
                 engine.Initialize(null, AstNode.BimlXmlNamespace, null, typeof(AstNode), typeof(AstRootNode));
-                var file = new BimlFile(XmlIRDocumentType.Source, source);
                 engine.CreateNewBimlFileManager(Thread.CurrentThread, null, new[] { new BimlScriptPrecompiledAssemblyPackageFile(bspcapPath) }, new BimlFile[0],
-                    new[] { file }, null, null, new[] { "System", "System.Core", "System.Xml", "System.Xml.Linq", "Ixvatro.Biml.Extensions.dll" }, null);
-                var manager = engine.BimlFileManager;
-                manager.Suspend = true;
-                manager.RefreshAll();
-                manager.ProcessParserQueue();
-                Assert.Equal(new[] { "Load1", "Load2" }, ((AstRootNode)engine.RootItem).Packages.Select(p => p.Name));
-
-                file.Text = file.Text.Replace("</Packages>", "<Package Name=\"Returns\" /></Packages>");
-                file.Save();
-                manager.RefreshAll();
-                manager.ProcessParserQueue();
-
-                Assert.Equal(new[] { "Load1", "Load2", "Returns" }, ((AstRootNode)engine.RootItem).Packages.Select(p => p.Name));
+                    files, null, null, new[] { "System", "System.Core", "System.Xml", "System.Xml.Linq", "Ixvatro.Biml.Extensions.dll" }, null);
+                engine.BimlFileManager.Suspend = true;
+                engine.BimlFileManager.RefreshAll();
+                engine.BimlFileManager.ProcessParserQueue();
+                test(engine, validator);
             }
             finally
             {
