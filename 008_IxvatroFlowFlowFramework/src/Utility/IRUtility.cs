@@ -21,14 +21,14 @@ namespace Ixvatro.Flow.FlowFramework.Utility
         {
             if (list.Count == 0)
             {
-                runnableContext.ValidationReporter.Report(Severity.Error, callerPhaseName,
+                runnableContext.ValidationReporter.Report(callerPhaseName, Severity.Error,
                                                           Resources.ErrorPhaseInputIRListEmpty, callerPhaseName);
                 return null;
             }
 
             if (list.Count > 1)
             {
-                runnableContext.ValidationReporter.Report(Severity.Error, callerPhaseName,
+                runnableContext.ValidationReporter.Report(callerPhaseName, Severity.Error,
                                                           Resources.ErrorIRMergingNotYetSupported, callerPhaseName);
                 return null;
             }

@@ -28,7 +28,7 @@ namespace Ixvatro.Tests.Compiler
             // second workflow whose MessagePhase parameter is misspelt; with a MessagePhase parameter that is
             // not an Int32; with MessagePhases named by their WorkflowUniqueName in vectors that name the
             // others by type: Start and Banner before the parser and Summary before Done, Report beside
-            // Done, Ping and Pong in a cycle; with the last vector given twice.
+            // Done, Left and Right both before Done, Ping and Pong in a cycle; with the last vector given twice.
             string workflow = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Workflows", "BimlCompiler.xml"));
             File.WriteAllText(Path.Combine(_folder, "unknownphase.xml"), workflow.Replace("AdfEmitterPhase", "NoSuchPhase"));
             File.WriteAllText(Path.Combine(_folder, "nodefault.xml"), workflow.Replace(" DefaultPhaseWorkflowName=\"Compile\"", string.Empty));
@@ -39,6 +39,8 @@ namespace Ixvatro.Tests.Compiler
             File.WriteAllText(Path.Combine(_folder, "chain.xml"), workflow.Replace(parser, Message("Start") + Message("Banner") + Message("Summary") + parser)
                 .Replace(last, Vector("Start", "Banner") + Vector("Banner", "XmlToAstParserPhase") + Vector("AdfEmitterPhase", "Summary") + Vector("Summary", "Done")));
             File.WriteAllText(Path.Combine(_folder, "fanout.xml"), workflow.Replace(parser, Message("Report") + parser).Replace(last, Vector("AdfEmitterPhase", "Report") + Vector("AdfEmitterPhase", "Done")));
+            File.WriteAllText(Path.Combine(_folder, "fanin.xml"), workflow.Replace(parser, Message("Left") + Message("Right") + parser)
+                .Replace(last, Vector("AdfEmitterPhase", "Left") + Vector("AdfEmitterPhase", "Right") + Vector("Left", "Done") + Vector("Right", "Done")));
             File.WriteAllText(Path.Combine(_folder, "cycle.xml"), workflow.Replace(parser, Message("Ping") + Message("Pong") + parser).Replace(last, Vector("AdfEmitterPhase", "Done") + Vector("Ping", "Pong") + Vector("Pong", "Ping")));
             File.WriteAllText(Path.Combine(_folder, "twice.xml"), workflow.Replace(last, last + last));
         }
@@ -120,11 +122,12 @@ namespace Ixvatro.Tests.Compiler
         }
 
         // Phases of one type, joined by vectors that name them by their WorkflowUniqueName, report in
-        // vector order, in a chain and in a fan-out; a cycle among them and a vector given twice are
-        // reported.
+        // vector order, in a chain and in a fan-out; a phase that two vectors lead to, a cycle among them
+        // and a vector given twice are reported.
         [Theory]
         [InlineData("chain", 0, "Start.|Banner.|1/1 Emitting Project Empty.dtproj|1/1 Emitting Package Empty|Summary.|Compilation finished.")]
         [InlineData("fanout", 0, "1/1 Emitting Project Empty.dtproj|1/1 Emitting Package Empty|Report.|Compilation finished.")]
+        [InlineData("fanin", 1, "1/1 Emitting Project Empty.dtproj|1/1 Emitting Package Empty|Left.|Right.|IR merging is not yet supported.|Object reference not set to an instance of an object")]
         [InlineData("cycle", 1, "Cycle detected during topological sorting. The items in the cycle are as follows")]
         [InlineData("twice", 1, "Attempted to add duplicate IR flow vector Adf -> Done. Each flow vector must be unique for the workflow IR.")]
         public void VectorsJoinPhasesOfOneTypeByTheirWorkflowUniqueNames(string workflow, int exitCode, string messages)
