@@ -1041,7 +1041,7 @@ namespace BimlFlexExcel.TaskPanes
                                     // stored CustomerUid text. A "Names" label is the name
                                     // followed by the GUID in D format in parentheses, e.g.
                                     // Sales(xxxxxxxx-xxxx-xxxx-xxxx-xxxxxxxxxxxx).
-                                    if (secureCustomerVisibility == "Guids")
+                                    if (secureCustomerVisibility != "Names")
                                     {
                                         customer.CustomerGuid = id;
                                         customer.CustomerLabel = id.ToString();
@@ -1173,6 +1173,7 @@ namespace BimlFlexExcel.TaskPanes
             if (String.IsNullOrWhiteSpace(Customer))
             {
                 Version = null;
+                IsUpdatingVersionsOnServer = false;
                 return;
             }
 
