@@ -35,7 +35,7 @@ namespace Ixvatro.Biml.CoreLowerer.SchemaManagement {
                 columnSpecifications = DatabaseProviderSelector.GetDatabaseProvider(connectionNode).GetSchema(selectSql, null);
 
             }
-            catch (DbException) { }
+            catch (DbException) { throw; }
 
             foreach (IColumnTypeSpecification cs in columnSpecifications) {
 
