@@ -382,6 +382,7 @@ namespace Ixvatro.Utility.Database.Providers
                 retrieveConstraintsSql += "\t, COALESCE(col.COLSEQ, -1) AS ORDINAL_POSITION ";retrieveConstraintsSql += "FROM ";
                 retrieveConstraintsSql += "\tSYSIBM.SYSRELS con ";
                 retrieveConstraintsSql += "    LEFT JOIN SYSIBM.SYSFOREIGNKEYS col ON (con.RELNAME = col.RELNAME AND con.TBNAME = col.TBNAME AND con.CREATOR = col.CREATOR) ";
+                retrieveConstraintsSql += "WHERE  1 = 1";
                 retrieveConstraintsSql += GetWhereClause(includedSchemas, includedTables, "con.CREATOR", "con.TBNAME", true);
                 // This UNION merges foreign keys from SYSRELS with primary and unique keys from
                 // SYSTABCONST. Both SELECT lists must keep the same column count and order.
@@ -473,7 +474,7 @@ namespace Ixvatro.Utility.Database.Providers
                 sql += "    , i.TABSCHEMA AS SCHEMA_NAME ";
                 sql += "    , CASE WHEN (c.COLORDER = 'A') THEN 1 ELSE 0 END AS COLUMN_IS_ASC ";
                 sql += "    FROM SYSCAT.INDEXCOLUSE c ";
-                sql += "    JOIN SYSCAT.INDEXES i ON c.INDSCHEMA = i.TABSCHEMA AND c.INDNAME = i.INDNAME";
+                sql += "    JOIN SYSCAT.INDEXES i ON c.INDSCHEMA = i.INDSCHEMA AND c.INDNAME = i.INDNAME";
                 // Single quotes are doubled so the name stays one SQL literal. For example,
                 // O'Brien becomes 'O''Brien'. A null name formats as an empty string and produces
                 // ''.
@@ -508,9 +509,10 @@ namespace Ixvatro.Utility.Database.Providers
 
         protected override string RetrieveViewSql(IEnumerable<string> includedSchemas, IEnumerable<string> includedTables)
         {
-            // The same SYSIBM.SYSVIEWS query is returned whatever the filters and catalog choice,
-            // and the fixed metadata flags are always 0.
-            return "SELECT CREATOR AS TABLE_SCHEMA, NAME AS TABLE_NAME, 0 AS OPAQUE_METADATA, 0 AS CHECK_OPTION, 0 AS SCHEMA_BOUND, TEXT as DEFINITION FROM SYSIBM.SYSVIEWS";
+            // The SYSIBM.SYSVIEWS query is used whatever the catalog choice, and the fixed
+            // metadata flags are always 0.
+            return "SELECT CREATOR AS TABLE_SCHEMA, NAME AS TABLE_NAME, 0 AS OPAQUE_METADATA, 0 AS CHECK_OPTION, 0 AS SCHEMA_BOUND, TEXT as DEFINITION FROM SYSIBM.SYSVIEWS" +
+                GetWhereClause(includedSchemas, includedTables, "CREATOR", "NAME");
         }
 
         public override DbType? GetColumnDbType(IColumnTypeSpecification columnTypeSpecification)
@@ -600,12 +602,12 @@ namespace Ixvatro.Utility.Database.Providers
                 case "CHARACTER":
                     precision = -1;
                     scale = -1;
-                    dbType = DbType.AnsiString;
+                    dbType = unicode ? DbType.String : DbType.AnsiString;
                     break;
                 case "VARCHAR":
                     precision = -1;
                     scale = -1;
-                    dbType = DbType.AnsiString;
+                    dbType = unicode ? DbType.String : DbType.AnsiString;
                     break;
                 // LOB types get length -1, whereas bounded character types keep their catalog
                 // length.
@@ -613,7 +615,7 @@ namespace Ixvatro.Utility.Database.Providers
                     precision = -1;
                     scale = -1;
                     length = -1;
-                    dbType = DbType.AnsiString;
+                    dbType = unicode ? DbType.String : DbType.AnsiString;
                     break;
                 case "NCHAR":
                 case "NCHARACTER":
