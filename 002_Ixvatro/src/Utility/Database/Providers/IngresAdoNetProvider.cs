@@ -179,7 +179,9 @@ namespace Ixvatro.Utility.Database.Providers
             }
 
             retrieveViewSql.Append("max(case when TEXT_SEQUENCE = 99 then TEXT_SEGMENT else '' end)");
-            retrieveViewSql.Append(") as DEFINITION FROM iiviews group by TABLE_OWNER, TABLE_NAME");
+            retrieveViewSql.Append(") as DEFINITION FROM iiviews");
+            retrieveViewSql.Append(GetWhereClause(includedSchemas, includedTables, "TABLE_OWNER", "TABLE_NAME"));
+            retrieveViewSql.Append(" group by TABLE_OWNER, TABLE_NAME");
 
             return retrieveViewSql.ToString();
         }
