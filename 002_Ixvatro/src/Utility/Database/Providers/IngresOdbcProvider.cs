@@ -54,8 +54,8 @@ namespace Ixvatro.Utility.Database.Providers
         }
 
         /// <summary>
-        /// Any TABLE_TYPE other than 'T' reports IS_VIEW = 1. Without excludeViews no type filter
-        /// applies, so every IITABLES row is listed. The filter has to be appended before ORDER BY.
+        /// Any TABLE_TYPE other than 'T' reports IS_VIEW = 1. Without excludeViews only tables
+        /// and views are listed. The filter has to be appended before ORDER BY.
         /// </summary>
         protected override string GetDatabaseSummarySql(bool excludeViews)
         {
@@ -64,6 +64,10 @@ namespace Ixvatro.Utility.Database.Providers
             if (excludeViews)
             {
                 fullColumnItemsSql += " WHERE TABLE_TYPE = 'T'";
+            }
+            else
+            {
+                fullColumnItemsSql += " WHERE (TABLE_TYPE = 'T' OR TABLE_TYPE = 'V')";
             }
 
             fullColumnItemsSql += " ORDER BY TABLE_OWNER, TABLE_NAME";
@@ -175,7 +179,9 @@ namespace Ixvatro.Utility.Database.Providers
             }
 
             retrieveViewSql.Append("max(case when TEXT_SEQUENCE = 99 then TEXT_SEGMENT else '' end)");
-            retrieveViewSql.Append(") as DEFINITION FROM iiviews group by TABLE_OWNER, TABLE_NAME");
+            retrieveViewSql.Append(") as DEFINITION FROM iiviews");
+            retrieveViewSql.Append(GetWhereClause(includedSchemas, includedTables, "TABLE_OWNER", "TABLE_NAME"));
+            retrieveViewSql.Append(" group by TABLE_OWNER, TABLE_NAME");
 
             return retrieveViewSql.ToString();
         }
@@ -202,10 +208,12 @@ namespace Ixvatro.Utility.Database.Providers
             switch (columnTypeSpecification.RawDataTypeId)
             {
                 case -6:
+                case 6:
                     length = 0;
                     dbType = DbType.Time;
                     break;
                 case -9:
+                case 9:
                     length = 0;
                     dbType = DbType.DateTime2;
                     break;
@@ -218,18 +226,22 @@ namespace Ixvatro.Utility.Database.Providers
                     dbType = DbType.Int64;
                     break;
                 case -31:
+                case 31:
                     length = 0;
                     dbType = DbType.Double;
                     break;
                 case -4:
+                case 4:
                     length = 0;
                     dbType = DbType.Date;
                     break;
                 case -3:
+                case 3:
                     length = 0;
                     dbType = DbType.Date;
                     break;
                 case -23:
+                case 23:
                     dbType = DbType.Binary;
                     break;
                 case -24:
@@ -238,17 +250,20 @@ namespace Ixvatro.Utility.Database.Providers
                     break;
                 // Unlike -23 and -24, this id forces the length to -1.
                 case -25:
+                case 25:
                     length = -1;
                     dbType = DbType.Binary;
                     break;
 
                 case -38:
+                case 38:
                     length = 0;
                     precision = -1;
                     scale = -1;
                     dbType = DbType.Boolean;
                     break;
                 case -5:
+                case 5:
                     dbType = DbType.Currency;
                     break;
                 case -20:
@@ -260,6 +275,7 @@ namespace Ixvatro.Utility.Database.Providers
                     dbType = DbType.AnsiString;
                     break;
                 case -22:
+                case 22:
                     length = -1;
                     dbType = DbType.AnsiString;
                     break;
@@ -268,10 +284,12 @@ namespace Ixvatro.Utility.Database.Providers
                     dbType = DbType.String;
                     break;
                 case -28:
+                case 28:
                     length = -1;
                     dbType = DbType.String;
                     break;
                 case -10:
+                case 10:
                     length = 0;
                     dbType = DbType.Decimal;
                     break;
