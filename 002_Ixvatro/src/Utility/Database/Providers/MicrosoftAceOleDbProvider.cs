@@ -385,11 +385,11 @@ namespace Ixvatro.Utility.Database.Providers
 
         public override SsisDataType ConvertToSsisDataType(IColumnTypeSpecification column, bool useRawDataTypeModifiers)
         {
-            // An OleDb Date column is mapped to DT_IMAGE rather than a date type; every other type
+            // An OleDb Date column is mapped to DT_DATE; every other type
             // follows the base mapping.
             if (column.ProviderType == (int)OleDbType.Date)
             {
-                return SsisDataType.DT_IMAGE;
+                return SsisDataType.DT_DATE;
             }
 
             return base.ConvertToSsisDataType(column, useRawDataTypeModifiers);
