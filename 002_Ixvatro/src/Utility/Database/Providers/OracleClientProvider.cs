@@ -144,7 +144,7 @@ namespace Ixvatro.Utility.Database.Providers
 					return SsisDataType.DT_STR;
 				case (int)OracleDbType.NClob:
 					column.Length = 0;
-					return SsisDataType.DT_TEXT;
+					return SsisDataType.DT_NTEXT;
 				case (int)OracleDbType.NChar:
 					return SsisDataType.DT_WSTR;
 				case (int)OracleDbType.NVarchar2:
