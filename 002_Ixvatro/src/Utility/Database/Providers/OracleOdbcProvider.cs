@@ -99,7 +99,7 @@ namespace Ixvatro.Utility.Database.Providers
         /// <param name="indexName">Name of the index to retrieve the columns for.</param>
         protected override string RetrieveIndexColumnsSql(string schemaName, string tableName, string indexName)
         {
-            // COLUMN_IS_ASC is 1 only when DESCEND is 'N'. COLUMN_POSITION keeps the key columns
+            // COLUMN_IS_ASC is 1 only when DESCEND is 'ASC'. COLUMN_POSITION keeps the key columns
             // in index order.
             return
                 "select " +
@@ -108,7 +108,7 @@ namespace Ixvatro.Utility.Database.Providers
                 "    , COLUMN_NAME " +
                 "    , TABLE_NAME " +
                 "    , TABLE_OWNER AS SCHEMA_NAME " +
-                "    , CASE WHEN (DESCEND = 'N') THEN 1 ELSE 0 END AS COLUMN_IS_ASC " +
+                "    , CASE WHEN (DESCEND = 'ASC') THEN 1 ELSE 0 END AS COLUMN_IS_ASC " +
                 "    FROM SYS.ALL_IND_COLUMNS " +
                 string.Format(CultureInfo.InvariantCulture, " WHERE INDEX_NAME = '{0}'", EscapeSqlLiteral(indexName)) +
                 string.Format(CultureInfo.InvariantCulture, " AND TABLE_NAME = '{0}'", EscapeSqlLiteral(tableName)) +
@@ -252,7 +252,7 @@ namespace Ixvatro.Utility.Database.Providers
                 {
                     sb.AppendFormat(
                         CultureInfo.InvariantCulture
-                        , "'[' + {0} + '].[' + {1} + ']' IN (UNISTR('{2}'))"
+                        , "'[' || {0} || '].[' || {1} || ']' IN (UNISTR('{2}'))"
                         , schemaNameField
                         , tableNameField
                         , string.Join("'),UNISTR('", includedTables.Select(t => EscapeSqlLiteral(t)).ToArray()));
