@@ -144,7 +144,7 @@ namespace Ixvatro.Utility.Database.Providers
                 case 204:   //DbDataType.Long
                     return DbType.Object;
                 case 205:   //DbDataType.LongRaw
-                    return DbType.Byte;
+                    return DbType.Binary;
                 case 202:   //OraDataType.NVarchar2
                     return DbType.String;
                 case 131:   //OraDataType.Decimal
@@ -205,7 +205,7 @@ namespace Ixvatro.Utility.Database.Providers
                     column.Scale = 0;
                     return SsisDataType.DT_R4;
                 case 129:   //OraDataType.Char
-                    column.Length = 18;
+                    column.Length = column.RawLength;
                     return SsisDataType.DT_STR;
                 case 203:   //OraDataType.Clob
                     return SsisDataType.DT_NTEXT;
