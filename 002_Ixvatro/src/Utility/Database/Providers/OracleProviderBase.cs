@@ -47,8 +47,7 @@ namespace Ixvatro.Utility.Database.Providers
 						|| string.Equals(this._databaseCharSet, "UTF8", StringComparison.OrdinalIgnoreCase)
 						|| string.Equals(this._databaseCharSet, "UTFE", StringComparison.OrdinalIgnoreCase)
 						|| string.Equals(this._databaseCharSet, "AL32UTF8", StringComparison.OrdinalIgnoreCase)
-						|| string.Equals(this._databaseCharSet, "AL16UTF16", StringComparison.OrdinalIgnoreCase)
-						|| string.Equals(this._databaseCharSet, "WE8ISO8859P15", StringComparison.OrdinalIgnoreCase);
+						|| string.Equals(this._databaseCharSet, "AL16UTF16", StringComparison.OrdinalIgnoreCase);
 				}
 
 				// An explicit override skips the database query entirely.
@@ -184,7 +183,7 @@ namespace Ixvatro.Utility.Database.Providers
 				+ "    , COLUMN_NAME "
 				+ "    , TABLE_NAME "
 				+ "    , TABLE_OWNER AS SCHEMA_NAME "
-				+ "    , CASE WHEN (DESCEND = 'N') THEN 1 ELSE 0 END AS COLUMN_IS_ASC "
+				+ "    , CASE WHEN (DESCEND = 'ASC') THEN 1 ELSE 0 END AS COLUMN_IS_ASC "
 				+ "    FROM SYS.ALL_IND_COLUMNS "
 				+ string.Format(CultureInfo.InvariantCulture, " WHERE INDEX_NAME = '{0}'", EscapeSqlLiteral(indexName))
 				+ string.Format(CultureInfo.InvariantCulture, " AND TABLE_NAME = '{0}'", EscapeSqlLiteral(tableName))
@@ -440,7 +439,7 @@ namespace Ixvatro.Utility.Database.Providers
 				}
 			}
 
-			sql += " ORDER BY OWNER, TABLE_NAME";
+			sql += " ORDER BY SCHEMA_NAME, TABLE_NAME";
 
 			return sql;
 		}
