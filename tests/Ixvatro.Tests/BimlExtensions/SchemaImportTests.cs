@@ -93,6 +93,28 @@ namespace Ixvatro.Tests.BimlExtensions
         }
 
         [Fact]
+        public void LeavesPostgreSqlViewsOutWhenViewsAreExcluded()
+        {
+            // A database of its own: dropping it WITH (FORCE) would end the pooled connections
+            // of the other PostgreSQL test.
+            string host = Setting("IXVATRO_PG_HOST", "localhost"), user = Setting("IXVATRO_PG_USER", "postgres"), password = Setting("IXVATRO_PG_PASSWORD", "postgres");
+            string server = string.Format("Host={0};Username={1};Password={2}", host, user, password), database = Database + "_views";
+            Run(new NpgsqlConnection(server + ";Database=postgres"), "DROP DATABASE IF EXISTS " + database + " WITH (FORCE)", "CREATE DATABASE " + database);
+            Run(new NpgsqlConnection(server + ";Database=" + database), CreateCustomer, "CREATE VIEW customer_name AS SELECT id, name FROM customer");
+
+            var connection = new AstOleDbConnectionNode(null)
+            {
+                Name = "Pg",
+                ConnectionString = string.Format("Provider=PGNP.1;Data Source={0};User ID={1};Password={2};Initial Catalog={3}", host, user, password, database),
+            };
+
+            ImportResults results = connection.GetDatabaseSchema(new[] { "public" }, null, ImportOptions.ExcludeViews);
+
+            Assert.Empty(results.ImportErrors);
+            Assert.Equal("customer", Assert.Single(results.TableNodes).Name);
+        }
+
+        [Fact]
         public void ImportsAMariaDbDatabaseIntoTableNodes()
         {
             string host = Setting("IXVATRO_MARIADB_HOST", "localhost"), user = Setting("IXVATRO_MARIADB_USER", "ixvatro"), password = Setting("IXVATRO_MARIADB_PASSWORD", "ixvatro");

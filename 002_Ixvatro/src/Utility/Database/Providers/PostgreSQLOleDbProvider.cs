@@ -29,8 +29,8 @@ namespace Ixvatro.Utility.Database.Providers
         }
         protected override string QuoteIdentifier(string identifier)
         {
-            // A closing bracket inside the name is doubled, so a]b becomes [a]]b].
-            return string.Format(CultureInfo.InvariantCulture, "[{0}]", identifier.Replace("]", "]]"));
+            // A double quote inside the name is doubled, so a"b becomes "a""b".
+            return string.Format(CultureInfo.InvariantCulture, "\"{0}\"", identifier.Replace("\"", "\"\""));
         }
         protected override string RetrieveConstraintSql(IEnumerable<string> includedSchemas, IEnumerable<string> includedTables)
         {
@@ -166,6 +166,8 @@ namespace Ixvatro.Utility.Database.Providers
             ret.AppendLine("ELSE 0");
             ret.AppendLine("END AS IsAutoIncrement");
             ret.AppendLine("FROM information_schema.columns c");
+            if (excludeViews)
+                ret.AppendLine("JOIN information_schema.tables t ON t.TABLE_SCHEMA = c.TABLE_SCHEMA AND t.TABLE_NAME = c.TABLE_NAME AND t.TABLE_TYPE = 'BASE TABLE'");
             ret.Append(GetWhereClause(includedSchemas, includedTables, "c.TABLE_SCHEMA", "c.TABLE_NAME"));
             // GetTableColumns starts a new table whenever the schema or table name changes, so
             // each table's rows must come together, in column order.
