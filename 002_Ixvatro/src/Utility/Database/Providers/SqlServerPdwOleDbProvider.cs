@@ -88,7 +88,7 @@ namespace Ixvatro.Utility.Database.Providers
             {
                 // The CLR type is attached under the key "SqlDbType" before the exception is
                 // rethrown.
-                ex.Data.Add("SqlDbType", column.DotNetType);
+                ex.Data["SqlDbType"] = column.DotNetType;
                 throw ex;
             }
             return dataType;
