@@ -313,32 +313,39 @@ namespace Ixvatro.Utility.Database.Providers
                                         if (fourPartName.Item2 != null)
                                             baseCsb.InitialCatalog = fourPartName.Item2;
 
-                                        // The new provider is opened without being closed or
-                                        // disposed here.
+                                        // The new provider's connection is closed once the base
+                                        // table has been read.
                                         var newConn = new SqlServerAdoNetProvider(baseCsb.ConnectionString, null, ConsumerType.SSIS);
                                         newConn.Mode = ConsumerType.SSIS;
                                         
-                                        newConn.Open();
-
-                                        // Without a schema part every schema is searched; only the
-                                        // first table of the chosen schema is taken.
-                                        var parentSchema = newConn.GetTableColumns(fourPartName.Item3 == null ? null : new[] { fourPartName.Item3 },
-                                            new[] { fourPartName.Item4 }, false, timeOut).Schemas.FirstOrDefault(i =>
-                                                fourPartName.Item3 == null || i.Name == fourPartName.Item3
-                                            );
-
-                                        if (parentSchema != null)
+                                        try
                                         {
-                                            var parentTable = parentSchema.Tables.FirstOrDefault();
+                                            newConn.Open();
 
-                                            if (parentTable != null)
+                                            // Without a schema part every schema is searched; only the
+                                            // first table of the chosen schema is taken.
+                                            var parentSchema = newConn.GetTableColumns(fourPartName.Item3 == null ? null : new[] { fourPartName.Item3 },
+                                                new[] { fourPartName.Item4 }, false, timeOut).Schemas.FirstOrDefault(i =>
+                                                    fourPartName.Item3 == null || i.Name == fourPartName.Item3
+                                                );
+
+                                            if (parentSchema != null)
                                             {
-                                                // The base table read over the second connection is
-                                                // renamed to the synonym and added under the
-                                                // synonym's schema.
-                                                parentTable.Name = tableName;
-                                                existingSchema.Tables.Add(parentTable);
+                                                var parentTable = parentSchema.Tables.FirstOrDefault();
+
+                                                if (parentTable != null)
+                                                {
+                                                    // The base table read over the second connection is
+                                                    // renamed to the synonym and added under the
+                                                    // synonym's schema.
+                                                    parentTable.Name = tableName;
+                                                    existingSchema.Tables.Add(parentTable);
+                                                }
                                             }
+                                        }
+                                        finally
+                                        {
+                                            newConn.Connection.Close();
                                         }
                                     }
                                 }
@@ -429,14 +436,14 @@ namespace Ixvatro.Utility.Database.Providers
         }
 
         /// <summary>
-        /// The default join matches on column id only, not object id, so a default can be paired
-        /// with a same-numbered column of another table.
+        /// The default join matches on both object id and column id, so a default is paired only
+        /// with its own column.
         /// </summary>
         protected override string PopulateAllColumnsDefaultSql(IEnumerable<string> includedSchemas, IEnumerable<string> includedTables)
         {
             var sql = new System.Text.StringBuilder();
 
-            sql.Append("SELECT d.definition AS COLUMN_DEFAULT, s.name AS SCHEMA_NAME, t.name AS TABLE_NAME, c.name AS COLUMN_NAME FROM sys.default_constraints d JOIN sys.columns c ON d.parent_column_id = c.column_id JOIN sys.tables t ON c.object_id = t.object_id JOIN sys.schemas s ON t.schema_id = s.schema_id ");
+            sql.Append("SELECT d.definition AS COLUMN_DEFAULT, s.name AS SCHEMA_NAME, t.name AS TABLE_NAME, c.name AS COLUMN_NAME FROM sys.default_constraints d JOIN sys.columns c ON d.parent_object_id = c.object_id AND d.parent_column_id = c.column_id JOIN sys.tables t ON c.object_id = t.object_id JOIN sys.schemas s ON t.schema_id = s.schema_id ");
 
             sql.Append(GetWhereClause(includedSchemas, includedTables, "s.name", "t.name"));
 
