@@ -539,6 +539,10 @@ namespace Ixvatro.Utility.Database.Providers
                     // gives an ANSI string.
                     if (column.KeyValuePairs.ContainsKey("TeradataCharType") && (int)column.KeyValuePairs["TeradataCharType"] == 2 /* UNICODE */)
                     {
+                        if (column.Length > 4000)
+                        {
+                            column.Length = 4000;
+                        }
                         return SsisDataType.UnicodeString;
                     }
                     return SsisDataType.AnsiString;
