@@ -254,14 +254,14 @@ namespace Ixvatro.Biml.Validator.Validators.Cube
 									string message = String.Format(CultureInfo.CurrentCulture, "Measure {0} in measure group {1} has the same name as a measure in measure group {2}.", measure.Name, otherMeasureGroup.Name, measureGroup.Name);
 									validationReporter.Report(measureGroup, "Measures", Ixvatro.Flow.FlowFramework.Severity.Warning, ValidationCode.ValidationIssueDetected, message, "Change the name to a unique value.");
 								}
+							}
 
-								foreach (var mdxScript in cube.MdxScripts)
+							foreach (var mdxScript in cube.MdxScripts)
+							{
+								if (mdxScript.MdxScriptItems.OfType<AstCalculatedMemberNode>().Any(item => item != null && item.Name == measure.Name))
 								{
-									if (mdxScript.MdxScriptItems.OfType<AstCalculatedMemberNode>().Any(item => item != null && item.Name == currentMeasure.Name))
-									{
-										string message = String.Format(CultureInfo.CurrentCulture, "Calculated member {0} in script {1} has the same name as a measure in measure group {2}.", measure.Name, mdxScript.Name, measureGroup.Name);
-										validationReporter.Report(measureGroup, "Measures", Ixvatro.Flow.FlowFramework.Severity.Warning, ValidationCode.ValidationIssueDetected, message, "Change the name to a unique value.");
-									}
+									string message = String.Format(CultureInfo.CurrentCulture, "Calculated member {0} in script {1} has the same name as a measure in measure group {2}.", measure.Name, mdxScript.Name, measureGroup.Name);
+									validationReporter.Report(measureGroup, "Measures", Ixvatro.Flow.FlowFramework.Severity.Warning, ValidationCode.ValidationIssueDetected, message, "Change the name to a unique value.");
 								}
 							}
 						}
