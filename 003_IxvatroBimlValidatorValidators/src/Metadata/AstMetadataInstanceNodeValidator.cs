@@ -104,6 +104,7 @@ namespace Ixvatro.Biml.Validator.Validators.Metadata
                 {
                     // determine which assembly to use
                     Assembly validatorAssembly = null;
+                    string typeNamePrefix = String.Empty;
 
                     // A precompiled package, when given, takes priority, and its first loaded
                     // assembly is used.
@@ -116,14 +117,15 @@ namespace Ixvatro.Biml.Validator.Validators.Metadata
                     if (validatorAssembly == null)
                     {
                         validatorAssembly = ValidatorAssembly;
+                        typeNamePrefix = _temporaryNamespace + ".";
                     }
 
                     if (validatorAssembly != null)
                     {
 
-                        // The class is looked up under the temporary namespace plus the model's
-                        // class full name. If there is no match, nothing runs.
-                        var classType = validatorAssembly.GetType(_temporaryNamespace + "." +
+                        // The class is looked up by the model's class full name, prefixed with the
+                        // temporary namespace for a runtime-compiled assembly. If there is no match, nothing runs.
+                        var classType = validatorAssembly.GetType(typeNamePrefix +
                             astMetadataModelNode.EffectiveDynamicObjectClassFullName);
 
                         if (classType != null)
