@@ -418,8 +418,8 @@ namespace Ixvatro.Biml.Validator.Validators.Table
         /// <summary>
         /// Returns true without checking for values containing '(' or '@', for NULL on a nullable
         /// column, for DEFAULT, and for types with no case below. Parse failures raised as
-        /// FormatException or SqlTypeException become false. columnValue must not be null, because
-        /// Contains is called on it.
+        /// FormatException, SqlTypeException or OverflowException become false. columnValue must
+        /// not be null, because Contains is called on it.
         /// </summary>
         public static bool ValidateColumnValue(string columnValue, DbType columnType, bool nullable, out bool invalidLeadingWhiteSpace)
         {
@@ -523,7 +523,8 @@ namespace Ixvatro.Biml.Validator.Validators.Table
                                     break;
                                 case DbType.Int64:
                                     // Bad input here raises an exception instead of returning
-                                    // false. The catch below turns FormatException into false.
+                                    // false. The catches below turn FormatException and
+                                    // OverflowException into false.
                                     SqlInt64.Parse(columnValue);
                                     break;
                                 case DbType.AnsiStringFixedLength:
@@ -582,6 +583,10 @@ namespace Ixvatro.Biml.Validator.Validators.Table
                 result = false;
             }
             catch (SqlTypeException)
+            {
+                result = false;
+            }
+            catch (OverflowException)
             {
                 result = false;
             }

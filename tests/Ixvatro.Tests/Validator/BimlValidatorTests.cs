@@ -114,6 +114,16 @@ namespace Ixvatro.Tests.Validator
         }
 
         [Fact]
+        public void ReportsAnInt64DefaultBeyondItsRange()
+        {
+            var reporter = Validate(Tables.Replace(@"<Column Name=""Id"" />", @"<Column Name=""Id"" DataType=""Int64"" Default=""99999999999999999999"" />"));
+
+            ValidationItem error = Assert.Single(reporter.Errors);
+            Assert.Equal(ValidationCode.ColumnValueTypeMismatch, error.ValidationCode);
+            Assert.Equal("Specified Default value does not match type at column Id", error.Message);
+        }
+
+        [Fact]
         public void RunsTheTransformCheckOfTheComponentType()
         {
             var reporter = Validate(Tables.Replace(@" TargetColumn=""UpperName""", string.Empty));
