@@ -60,12 +60,14 @@ namespace DataflowDiagramSurface.Behaviors
             {
                 listBoxItem.PreviewMouseDown += OnPreviewMouseDown;
                 listBoxItem.MouseMove += OnMouseMove;
+                listBoxItem.MouseLeave += OnMouseLeave;
             }
             else
             {
                 // Handlers are static, so removal matches the added delegates; removing twice or
                 // without adding is harmless.
                 listBoxItem.MouseMove -= OnMouseMove;
+                listBoxItem.MouseLeave -= OnMouseLeave;
                 listBoxItem.PreviewMouseDown -= OnPreviewMouseDown;
             }
         }
@@ -168,6 +170,15 @@ namespace DataflowDiagramSurface.Behaviors
                     ListBoxItemAttachedProperties.SetMoveStartPoint(listBoxItem, position);
                 }
             }
+        }
+
+        /// <summary>
+        /// Clears the global size-all cursor set while hovering a movable item once the mouse leaves it.
+        /// </summary>
+        private static void OnMouseLeave(object sender, MouseEventArgs e)
+        {
+            if (Mouse.OverrideCursor == Cursors.SizeAll)
+                Mouse.OverrideCursor = null;
         }
 
         /// <summary>
