@@ -57,15 +57,18 @@ namespace DataflowDiagramSurface.Behaviors
 
             if ((bool)e.NewValue)
             {
-                // The ancestor is looked up only when the value changes. If the surface is not yet
-                // in a visual tree, no ScrollViewer is found and nothing subscribes.
+                // The ancestor is looked up when the value changes. If the surface is not yet
+                // in a visual tree, the lookup is repeated once the surface has loaded.
                 var scrollViewer = dataflowSurface.GetVisualTreeAncestor<ScrollViewer>();
 
                 if (scrollViewer != null)
                     scrollViewer.SizeChanged += OnSizeChanged;
+                else
+                    dataflowSurface.Loaded += OnSurfaceLoaded;
             }
             else
             {
+                dataflowSurface.Loaded -= OnSurfaceLoaded;
                 // Unsubscribing finds the ancestor again, so it only works if the surface is still
                 // under the same ScrollViewer.
                 var scrollViewer = dataflowSurface.GetVisualTreeAncestor<ScrollViewer>();
@@ -73,6 +76,22 @@ namespace DataflowDiagramSurface.Behaviors
                 if (scrollViewer != null)
                     scrollViewer.SizeChanged -= OnSizeChanged;
             }
+        }
+
+        private static void OnSurfaceLoaded(object sender, RoutedEventArgs e)
+        {
+            var dataflowSurface = sender as DataflowSurface;
+            if (dataflowSurface == null)
+                return;
+
+            dataflowSurface.Loaded -= OnSurfaceLoaded;
+
+            if (!GetIsEnabled(dataflowSurface))
+                return;
+
+            var scrollViewer = dataflowSurface.GetVisualTreeAncestor<ScrollViewer>();
+            if (scrollViewer != null)
+                scrollViewer.SizeChanged += OnSizeChanged;
         }
 
         private static void OnSizeChanged(object sender, SizeChangedEventArgs sizeChangedEventArgs)
