@@ -25,9 +25,9 @@ namespace DataflowDiagramSurface.ViewModels
         {
             get
             {
-                // The check is on the sink view model, but the source view model is read next. An
-                // edge without a source anchor view model would throw.
-                if (this.GraphEdgeViewModel == null || this.GraphEdgeViewModel.SinkAnchorViewModel == null)
+                // The check covers both the sink and the source view models, since the source
+                // view model is read next.
+                if (this.GraphEdgeViewModel == null || this.GraphEdgeViewModel.SinkAnchorViewModel == null || this.GraphEdgeViewModel.SourceAnchorViewModel == null)
                 {
                     return AnchorOrientation.Disconnected;
                 }
