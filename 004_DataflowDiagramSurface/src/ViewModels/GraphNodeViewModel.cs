@@ -661,7 +661,7 @@ namespace DataflowDiagramSurface.ViewModels
 
             this.Delete(false);
 
-            if(FrameworkItem != null)
+            if(duplicateItem == null && FrameworkItem != null)
                 duplicateItem = FrameworkItem;
 
             T duplicateNodeItem = duplicateItem as T;
