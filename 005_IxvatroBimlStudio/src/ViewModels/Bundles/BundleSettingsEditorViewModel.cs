@@ -217,8 +217,12 @@ namespace Ixvatro.BimlStudio.ViewModels.Bundles
                 }
                 else
                 {
-                    // A null property value makes the next GetType call throw.
+                    // A null property value ends the walk and null is returned.
                     element = property.GetValue(element);
+                    if (element == null)
+                    {
+                        break;
+                    }
                 }
             }
 
