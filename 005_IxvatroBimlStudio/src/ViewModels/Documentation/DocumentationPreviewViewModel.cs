@@ -133,7 +133,9 @@ namespace Ixvatro.BimlStudio.ViewModels.Documentation
         {
             if (!e.IsLoading)
             {
+#if DEBUG
                 _browserHost.ShowDevTools();
+#endif
 
                 // Script to pass the current documentation project settings
                 string documentationSettings = GetSettingsData();
@@ -197,8 +199,8 @@ namespace Ixvatro.BimlStudio.ViewModels.Documentation
         {
             string templateData = GetTemplateData();
             // The template is placed inside a single-quoted JavaScript string after Regex.Escape,
-            // which escapes regex metacharacters and whitespace.
-            _browserHost.ExecuteScriptAsync("GlobalEnvironment.setDocumentationTemplate ('" + System.Text.RegularExpressions.Regex.Escape(templateData) + "');");
+            // which escapes regex metacharacters and whitespace; single quotes are escaped as well.
+            _browserHost.ExecuteScriptAsync("GlobalEnvironment.setDocumentationTemplate ('" + System.Text.RegularExpressions.Regex.Escape(templateData).Replace("'", "\\'") + "');");
         }
 
         public void NewDataAvailable(string bimlJson)
