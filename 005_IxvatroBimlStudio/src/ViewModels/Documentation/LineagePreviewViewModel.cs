@@ -99,7 +99,9 @@ namespace Ixvatro.BimlStudio.ViewModels.Documentation
             // Runs only on the transition to loaded, not while loading is still in progress.
             if (!e.IsLoading)
             {
+#if DEBUG
                 this._browserHost.ShowDevTools();
+#endif
 
                 string centralTableScopedName = "";
                 var table = AstEngineViewModel.GetInstance().AstRootNode.Tables.FirstOrDefault();
@@ -107,9 +109,6 @@ namespace Ixvatro.BimlStudio.ViewModels.Documentation
                 {
                     centralTableScopedName = table.Schema.Name + "." + table.Name;
                 }
-
-                // This replaces whatever value was computed from the first table.
-                centralTableScopedName = "LT1.Address";
 
                 if (!string.IsNullOrEmpty(centralTableScopedName))
                 {
