@@ -82,7 +82,9 @@ namespace Ixvatro.BimlStudio.ViewModels.Documentation
         {
             if (!e.IsLoading)
             {
+#if DEBUG
                 this._browserHost.ShowDevTools();
+#endif
                 string schemaJson = string.Empty;
 
                 try
