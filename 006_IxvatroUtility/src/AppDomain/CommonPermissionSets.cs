@@ -27,9 +27,9 @@ namespace Ixvatro.Utility.AppDomain
             // Execution is needed for code to run at all.
             permSet.AddPermission(new SecurityPermission(SecurityPermissionFlag.Execution));
             permSet.AddPermission((new FileIOPermission(FileIOPermissionAccess.Read | FileIOPermissionAccess.PathDiscovery,
-                @"C:\ixvatro\Web\BimlOnline.com\Projects\BimlOnline\bin")));
+                System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, System.AppDomain.CurrentDomain.RelativeSearchPath ?? string.Empty))));
             permSet.AddPermission((new FileIOPermission(FileIOPermissionAccess.Read | FileIOPermissionAccess.PathDiscovery,
-                @"C:\Users\devuser\AppData\Local\Temp\Temporary ASP.NET Files\root\d6533bdd\4b90f1b2")));
+                System.AppDomain.CurrentDomain.DynamicDirectory ?? System.AppDomain.CurrentDomain.BaseDirectory)));
             // Full access is given only under tempDirPath, while the folders above are read-only.
             // A new set is built on each call.
             permSet.AddPermission((new FileIOPermission(FileIOPermissionAccess.AllAccess, tempDirPath)));
