@@ -121,7 +121,7 @@ namespace Ixvatro.Utility.AppDomain
                     // domain isn't handed out.
                     if (_instance == null || IsInstanceOwnerAppDomainUnloaded)
                     {
-                        _instanceOwnerAppDomain = GetDefaultAppDomain();
+                        _instanceOwnerAppDomain = GetDefaultAppDomain() ?? System.AppDomain.CurrentDomain;
                         if (_instanceOwnerAppDomain == System.AppDomain.CurrentDomain)
                         {
                             T instance = new T();
