@@ -120,20 +120,20 @@ namespace Ixvatro.Utility.Collections
                 {
                     xmlMapping.XmlMapping.PropertyName = this.PropertyName;
                     xmlMapping.XmlMapping.Index = index;
+                }
 
-                    // Items at index and after move down one slot, so their stored Index grows by
-                    // one. For example, inserting at 1 into three items changes the Index of the
-                    // items at 1 and 2 to 2 and 3. This runs before base.InsertItem, while those
-                    // items still sit in their old slots.
-                    if (index < this.Count)
+                // Items at index and after move down one slot, so their stored Index grows by
+                // one. For example, inserting at 1 into three items changes the Index of the
+                // items at 1 and 2 to 2 and 3. This runs before base.InsertItem, while those
+                // items still sit in their old slots.
+                if (index < this.Count)
+                {
+                    for (var i = index; i < this.Count; i++)
                     {
-                        for (var i = index; i < this.Count; i++)
+                        var existingItem = this[i] as IXObjectMappingProvider;
+                        if (existingItem != null && existingItem.XmlMapping != null)
                         {
-                            var existingItem = this[i] as IXObjectMappingProvider;
-                            if (existingItem != null && existingItem.XmlMapping != null)
-                            {
-                                existingItem.XmlMapping.Index = existingItem.XmlMapping.Index + 1;
-                            }
+                            existingItem.XmlMapping.Index = existingItem.XmlMapping.Index + 1;
                         }
                     }
                 }
@@ -146,6 +146,16 @@ namespace Ixvatro.Utility.Collections
 		{
             if (this.IsEditPermitted)
             {
+                var step = oldIndex < newIndex ? -1 : 1;
+                for (var i = Math.Min(oldIndex, newIndex); i <= Math.Max(oldIndex, newIndex); i++)
+                {
+                    var existingItem = this[i] as IXObjectMappingProvider;
+                    if (existingItem != null && existingItem.XmlMapping != null)
+                    {
+                        existingItem.XmlMapping.Index = existingItem.XmlMapping.Index + (i == oldIndex ? newIndex - oldIndex : step);
+                    }
+                }
+
                 base.MoveItem(oldIndex, newIndex);
             }
 		}
