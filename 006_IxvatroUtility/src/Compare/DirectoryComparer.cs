@@ -50,7 +50,7 @@ namespace Ixvatro.Utility.Compare
 
                 // Children are paired by position, so differing names are reported rather than
                 // realigned.
-                for (int childIndex = 0; childIndex < childInfos1.Length; childIndex++)
+                for (int childIndex = 0; childIndex < Math.Min(childInfos1.Length, childInfos2.Length); childIndex++)
                 {
                     FileSystemInfo child1 = childInfos1[childIndex];
                     FileSystemInfo child2 = childInfos2[childIndex];
@@ -76,7 +76,10 @@ namespace Ixvatro.Utility.Compare
                             ComparisonSummary.Report(child1.Name, child2.Name, null, child1.Name, child2.Name, child1.Name, child2.Name, "File names do not match: '{0}' and '{1}'", child1.Name, child2.Name);
                         }
 
-                        CompareSsasContent(File.ReadAllText(fileInfo1.FullName), File.ReadAllText(fileInfo2.FullName));
+                        if (fileInfo2 != null)
+                        {
+                            CompareSsasContent(File.ReadAllText(fileInfo1.FullName), File.ReadAllText(fileInfo2.FullName));
+                        }
                     }
                 }
 
@@ -91,7 +94,15 @@ namespace Ixvatro.Utility.Compare
             // again.
             foreach (DirectoryInfo directory1 in directoryInfo1.GetDirectories())
             {
-                DirectoryInfo directory2 = directoryInfo2.GetDirectories(directory1.Name)[0];
+                DirectoryInfo[] matchingDirectories2 = directoryInfo2.GetDirectories(directory1.Name);
+
+                if (matchingDirectories2.Length == 0)
+                {
+                    ComparisonSummary.Report(directory1.FullName, directoryInfo2.FullName, null, directory1.Name, string.Empty, directory1.Name, string.Empty, "Directory '{0}' was not found in '{1}'", directory1.Name, directoryInfo2.FullName);
+                    continue;
+                }
+
+                DirectoryInfo directory2 = matchingDirectories2[0];
 
                 CompareDirectories(directory1, directory2, fileExtensions);
             }
