@@ -31,6 +31,8 @@ namespace Ixvatro.Utility.EventManager
         #endregion
 
         #region Private Methods
+        private int _activeSourceCount;
+
         /// <summary>
         /// DeliverEvent hands the event to the listeners registered for sender.
         /// </summary>
@@ -44,14 +46,16 @@ namespace Ixvatro.Utility.EventManager
         protected override void StartListening(object source)
         {
             // Attach to the static event
-            VulcanNotifyPropertyChanged.AnyAllPropertyChanged += OnHandler;
+            if (_activeSourceCount++ == 0)
+                VulcanNotifyPropertyChanged.AnyAllPropertyChanged += OnHandler;
         }
 
         // 6. Implement this give-back method.
         protected override void StopListening(object source)
         {
             // Detach from the static event
-            VulcanNotifyPropertyChanged.AnyAllPropertyChanged -= OnHandler;
+            if (_activeSourceCount > 0 && --_activeSourceCount == 0)
+                VulcanNotifyPropertyChanged.AnyAllPropertyChanged -= OnHandler;
         }
 
         // 7. Add this property to get the manager instance.
