@@ -40,18 +40,22 @@ namespace Ixvatro.Utility.EventManager
         }
 
         #region WeakEventManager implementation
+        private int _listeningSourceCount;
+
         // 5. Implement this give-back method.
         protected override void StartListening(object source)
         {
             // Attach to the static event
-            VulcanNotifyPropertyChanged.AnyCollectionPropertyChanged += OnHandler;
+            if (_listeningSourceCount++ == 0)
+                VulcanNotifyPropertyChanged.AnyCollectionPropertyChanged += OnHandler;
         }
 
         // 6. Implement this give-back method.
         protected override void StopListening(object source)
         {
             // Detach from the static event
-            VulcanNotifyPropertyChanged.AnyCollectionPropertyChanged -= OnHandler;
+            if (_listeningSourceCount > 0 && --_listeningSourceCount == 0)
+                VulcanNotifyPropertyChanged.AnyCollectionPropertyChanged -= OnHandler;
         }
 
         // 7. Add this property to get the manager instance.
