@@ -29,6 +29,8 @@ namespace Ixvatro.Utility.EventManager
         #endregion
 
         #region Private Methods
+        private int _listeningSourceCount;
+
         private void OnHandler(object sender, VulcanPropertyChangedEventArgs args)
         {
             DeliverEvent(sender, args);
@@ -41,13 +43,15 @@ namespace Ixvatro.Utility.EventManager
         protected override void StartListening(object source)
         {
             // Attach to the static event
-            VulcanNotifyPropertyChanged.AnySingletonPropertyChanged += OnHandler;
+            if (_listeningSourceCount++ == 0)
+                VulcanNotifyPropertyChanged.AnySingletonPropertyChanged += OnHandler;
         }
 
         protected override void StopListening(object source)
         {
             // Detach from the static event
-            VulcanNotifyPropertyChanged.AnySingletonPropertyChanged -= OnHandler;
+            if (_listeningSourceCount > 0 && --_listeningSourceCount == 0)
+                VulcanNotifyPropertyChanged.AnySingletonPropertyChanged -= OnHandler;
         }
 
         // Get the manager instance; if one isn't found, create a new one.
