@@ -224,6 +224,9 @@ namespace Ixvatro.Utility.Files
                         return embeddedFile.Text;
                 }
 
+                if (IsBundleFilePath(path))
+                    return null;
+
                 return File.ReadAllText(path);
             }
 
