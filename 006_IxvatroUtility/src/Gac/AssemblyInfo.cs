@@ -86,7 +86,7 @@ namespace Ixvatro.Utility.Gac
                 	int versionLowPart;
                 	int versionHighPart;
                     _assemblyName.GetVersion(out versionHighPart, out versionLowPart);
-                    _version = versionHighPart.ToString() + "." + versionLowPart.ToString();
+                    _version = ((versionHighPart >> 16) & 0xFFFF).ToString() + "." + (versionHighPart & 0xFFFF).ToString();
                 }
 
                 return _version;
