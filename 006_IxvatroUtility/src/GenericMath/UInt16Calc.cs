@@ -171,7 +171,7 @@ namespace Ixvatro.Utility.GenericMath
 		public int Sign(UInt16 value)
 		{
 			// Zero for zero and positive otherwise. Never negative, since the type is unsigned.
-			return value.CompareTo(0);
+			return value > 0 ? 1 : 0;
 		}
 	}
 }
