@@ -17,7 +17,7 @@ namespace Ixvatro.Utility.Graph.DefaultManagement
                 node.Graph.RemoveNode(node);
                 if (targetGraph != null)
                 {
-                    targetGraph.AddNode(node.Item);
+                    return targetGraph.AddNode(node.Item);
                 }
             }
 
