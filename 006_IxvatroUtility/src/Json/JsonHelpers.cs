@@ -16,14 +16,17 @@ namespace Ixvatro.Utility.Json
         {
             try
             {
-                var parsedSourceJson = JToken.Parse(json);
+                var sourceReader = new JsonTextReader(new StringReader(json)) { DateParseHandling = DateParseHandling.None };
+                var parsedSourceJson = JToken.ReadFrom(sourceReader);
+                // As in JToken.Parse, text after the value other than a comment throws.
+                while (sourceReader.Read()) { }
                 var parsedTargetJson = NormalizeToken(parsedSourceJson);
                 var sourceJson = JsonConvert.SerializeObject(parsedTargetJson);
 
                 using (var stringReader = new StringReader(sourceJson))
                 using (var stringWriter = new StringWriter())
                 {
-                    var jsonReader = new JsonTextReader(stringReader);
+                    var jsonReader = new JsonTextReader(stringReader) { DateParseHandling = DateParseHandling.None };
                     var jsonWriter = new JsonTextWriter(stringWriter) { Formatting = Formatting.Indented };
                     jsonWriter.WriteToken(jsonReader);
                     return stringWriter.ToString();

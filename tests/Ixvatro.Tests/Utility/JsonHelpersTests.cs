@@ -14,6 +14,14 @@ namespace Ixvatro.Tests.Utility
         }
 
         [Fact]
+        public void NormalizeJsonKeepsADateLikeStringAsWritten()
+        {
+            string normalized = JsonHelpers.NormalizeJson("{\"at\":\"2020-01-01T10:00:00+02:00\"}");
+
+            Assert.Equal("{\n  \"at\": \"2020-01-01T10:00:00+02:00\"\n}", normalized.Replace("\r\n", "\n"));
+        }
+
+        [Fact]
         public void NormalizeJsonReturnsAnErrorTextForInvalidJson()
         {
             Assert.StartsWith("error: ", JsonHelpers.NormalizeJson("{\"a\":"));
