@@ -292,7 +292,10 @@ namespace Ixvatro.Utility.Logging
                 Log(LogEvent.CreateEndEvent(startEvent));
                 // Once removed, a later call with the same key closes the next older match, if
                 // there is one.
-                _cachedStartLogEvents.Remove(startEvent);
+                lock (_loggingLock)
+                {
+                    _cachedStartLogEvents.Remove(startEvent);
+                }
             }
         }
 
@@ -356,7 +359,7 @@ namespace Ixvatro.Utility.Logging
                     {
                         // The folder is created only when the file is missing. File errors are
                         // swallowed, so a write failure never stops the other outputs.
-                        if (!File.Exists(LogFilePath))
+                        if (!File.Exists(LogFilePath) && !string.IsNullOrEmpty(Path.GetDirectoryName(LogFilePath)))
                             Directory.CreateDirectory(Path.GetDirectoryName(LogFilePath));
 
                         File.AppendAllText(LogFilePath, logEvent?.ToString() + Environment.NewLine);

@@ -1,5 +1,6 @@
 using System.Data;
 using System.Data.SqlClient;
+using System.IO;
 using System.Linq;
 using Ixvatro.Utility.Logging;
 using Xunit;
@@ -33,6 +34,23 @@ namespace Ixvatro.Tests.Utility
             Assert.Equal("Query Schema", start.Category);
             Assert.DoesNotContain("secret", start.Messages[0]);
             Assert.Equal("SELECT 1", start.Messages[1]);
+        }
+
+        [Fact]
+        public void LogToFileWritesAFileNamedWithoutAFolder()
+        {
+            string fileName = Path.GetRandomFileName() + ".log";
+            var loggingManager = new LoggingManager(LoggingMode.File) { IsEnabled = true, LogFilePath = fileName };
+            try
+            {
+                loggingManager.Log("Build", "compiling");
+
+                Assert.Contains("compiling", File.ReadAllText(fileName));
+            }
+            finally
+            {
+                File.Delete(fileName);
+            }
         }
 
         [Fact]
