@@ -23,6 +23,7 @@ namespace Ixvatro.Utility.Ssis
     {
         private readonly XmlSchemaSet _schemaSet;
         private readonly List<ElementTableTuple> _tables;
+        private readonly HashSet<XmlSchemaComplexType> _activeComplexTypes = new HashSet<XmlSchemaComplexType>();
 
         /// <summary>
         /// Initializes a new instance of the <see cref="XmlSourceOutputProvider" /> class.
@@ -110,7 +111,7 @@ namespace Ixvatro.Utility.Ssis
                     string finalName = name;
                     int appendIndex = 1;
 
-                    while (usedNames.Contains(tuple.Table.TableName))
+                    while (usedNames.Contains(finalName))
                     {
                         var sbName = new StringBuilder(name);
                         sbName.AppendFormat(CultureInfo.InvariantCulture, "__{0}", appendIndex);
@@ -118,6 +119,7 @@ namespace Ixvatro.Utility.Ssis
                         appendIndex++;
                     }
 
+                    usedNames.Add(finalName);
                     tuple.Table.TableName = finalName;
                 }
             }
@@ -142,9 +144,9 @@ namespace Ixvatro.Utility.Ssis
             var dataTable = new DataTable { TableName = xmlQualifiedName.Name, Locale = CultureInfo.InvariantCulture };
             var tuple = new ElementTableTuple(xmlQualifiedName, dataTable, parentTable, particle);
 
-            // A tuple without a parent, or one whose name is already taken, is returned to the
-            // caller but never registered. It therefore never reaches the DataSet.
-            if (parentTable == null || _tables.Any(i => i.Table.TableName == xmlQualifiedName.Name))
+            // A tuple without a parent is returned to the caller but never registered. It
+            // therefore never reaches the DataSet.
+            if (parentTable == null)
             {
                 return tuple;
             }
@@ -292,23 +294,35 @@ namespace Ixvatro.Utility.Ssis
                 SafeAddColumn(tuple.Table, "text", complexType.BaseXmlSchemaType.Datatype.TypeCode, complexType.BaseXmlSchemaType.Datatype.Variety, complexType.BaseXmlSchemaType.Datatype.TokenizedType, ProcessMaxLength(complexType.BaseXmlSchemaType));
             }
 
-            if (sequence != null)
+            if (!_activeComplexTypes.Add(complexType))
             {
-                // Top level complex types can't have maxoccurs > 1
-                ProcessSequence(sequence, tuple, 1.0m);
                 return;
             }
 
-            if (choice != null)
+            try
             {
-                ProcessChoice(choice, tuple, 1.0m);
-                return;
-            }
+                if (sequence != null)
+                {
+                    // Top level complex types can't have maxoccurs > 1
+                    ProcessSequence(sequence, tuple, 1.0m);
+                    return;
+                }
 
-            if (all != null)
+                if (choice != null)
+                {
+                    ProcessChoice(choice, tuple, 1.0m);
+                    return;
+                }
+
+                if (all != null)
+                {
+                    ProcessAll(all, tuple);
+                    return;
+                }
+            }
+            finally
             {
-                ProcessAll(all, tuple);
-                return;
+                _activeComplexTypes.Remove(complexType);
             }
         }
 

@@ -55,6 +55,27 @@ namespace Ixvatro.Tests.Utility
         }
 
         [Fact]
+        public void AnElementNameUnderTwoParentsGivesATableForEachNamedByItsPath()
+        {
+            const string line = @"<xs:sequence><xs:element name=""Line"" maxOccurs=""unbounded""><xs:complexType><xs:attribute name=""Sku"" type=""xs:string"" /></xs:complexType></xs:element></xs:sequence>";
+            string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".xsd");
+            File.WriteAllText(path, @"<xs:schema xmlns:xs=""http://www.w3.org/2001/XMLSchema""><xs:element name=""Orders""><xs:complexType><xs:sequence>
+  <xs:element name=""Order"" maxOccurs=""unbounded""><xs:complexType>" + line + @"</xs:complexType></xs:element>
+  <xs:element name=""Return"" maxOccurs=""unbounded""><xs:complexType>" + line + @"</xs:complexType></xs:element>
+</xs:sequence></xs:complexType></xs:element></xs:schema>");
+            try
+            {
+                var dataSet = new XmlSourceOutputProvider(path).DataSet;
+
+                Assert.Equal(new[] { "Order", "Orders__Order__Line", "Orders__Return__Line", "Return" }, dataSet.Tables.Cast<System.Data.DataTable>().Select(table => table.TableName).OrderBy(name => name));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
         public void AMissingFileGivesNoDataSet()
         {
             Assert.Null(new XmlSourceOutputProvider(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".xsd")).DataSet);
