@@ -69,7 +69,7 @@ public class CodeDirectiveProcessor : DirectiveProcessor
 	}
 
 	/// <summary>
-	/// Both checks always run, so one directive can log a validation error and an unresolved-file
+	/// Both checks run whenever the file argument is present, so one directive can log a validation error and an unresolved-file
 	/// error together.
 	/// </summary>
 	bool ValidateAttributes(IDictionary<string, string> arguments)
@@ -81,7 +81,11 @@ public class CodeDirectiveProcessor : DirectiveProcessor
 			hasErrors = true;
 		}
 
-		string fileName = arguments[ FileNameArgumentName ];
+		string fileName;
+		if (!arguments.TryGetValue( FileNameArgumentName, out fileName ))
+		{
+			return false;
+		}
 
 		if (string.IsNullOrEmpty( GetFilePath( fileName ) ))
 		{
