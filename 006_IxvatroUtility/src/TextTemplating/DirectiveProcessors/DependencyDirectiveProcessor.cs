@@ -69,8 +69,8 @@ public class DependencyDirectiveProcessor : DirectiveProcessor
 	}
 
 	/// <summary>
-	/// Both checks always run, so one directive can log a validation error and an unresolved-file
-	/// error together.
+	/// Both checks run when the file argument is present, so one directive can log a validation
+	/// error and an unresolved-file error together.
 	/// </summary>
 	bool ValidateAttributes(IDictionary<string, string> arguments)
 	{
@@ -81,7 +81,11 @@ public class DependencyDirectiveProcessor : DirectiveProcessor
 			hasErrors = true;
 		}
 
-		string fileName = arguments[ FileNameArgumentName ];
+		string fileName;
+		if (!arguments.TryGetValue( FileNameArgumentName, out fileName ))
+		{
+			return false;
+		}
 
 		if (string.IsNullOrEmpty( GetFilePath( fileName ) ))
 		{
