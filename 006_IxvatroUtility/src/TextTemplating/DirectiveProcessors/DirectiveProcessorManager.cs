@@ -86,7 +86,10 @@ namespace Ixvatro.Utility.TextTemplating.DirectiveProcessors
                 // directive. A null list is passed for template directives, so a global include
                 // must not resolve to TemplateDirectiveProcessor.
                 success = success && InitializeDirective(directive, lightMode, null, deferredTemplateDirectives);
-                ProcessDirective(directive);
+                if (success)
+                {
+                    ProcessDirective(directive);
+                }
             }
 
             // Initialize everything
@@ -107,7 +110,10 @@ namespace Ixvatro.Utility.TextTemplating.DirectiveProcessors
             foreach (Parsed.Directive directive in Host.GlobalIncludesBottom)
             {
                 success = success && InitializeDirective(directive, lightMode, null, deferredTemplateDirectives);
-                ProcessDirective(directive);
+                if (success)
+                {
+                    ProcessDirective(directive);
+                }
             }
 
             // On failure the processors are returned without any settings merge and without
