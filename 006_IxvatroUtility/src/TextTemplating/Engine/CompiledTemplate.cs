@@ -72,19 +72,24 @@ namespace Ixvatro.Utility.TextTemplating.Engine
                         UserCount = 1
                     };
 
-                    var textTransformation = noTrustUntrustedCodeAppDomain.CreateInstanceFromAndUnwrap<TextTransformation>(this.Assembly.GetType(this.TypeName));
-                    // The host must be assigned before Run, because the template uses it while
-                    // running.
-                    textTransformation.Host = this.Host;
+                    try
+                    {
+                        var textTransformation = noTrustUntrustedCodeAppDomain.CreateInstanceFromAndUnwrap<TextTransformation>(this.Assembly.GetType(this.TypeName));
+                        // The host must be assigned before Run, because the template uses it while
+                        // running.
+                        textTransformation.Host = this.Host;
 
-                    resultValue = this.Host.Run(textTransformation);
+                        resultValue = this.Host.Run(textTransformation);
 
-                    // Outputs are read before Unload, since objects in an unloaded domain can no
-                    // longer be reached.
-                    customOutput = textTransformation.CustomOutput;
-                    sourceToTransformedMappings = textTransformation.SourceToTransformedMappings;
-
-                    noTrustUntrustedCodeAppDomain.Unload();
+                        // Outputs are read before Unload, since objects in an unloaded domain can no
+                        // longer be reached.
+                        customOutput = textTransformation.CustomOutput;
+                        sourceToTransformedMappings = textTransformation.SourceToTransformedMappings;
+                    }
+                    finally
+                    {
+                        noTrustUntrustedCodeAppDomain.Unload();
+                    }
                 }
                 else
                 {
