@@ -439,11 +439,11 @@ namespace Ixvatro.Utility.TextTemplating.Hosts
 			CodeCompileUnit compileUnit = GenerateCompileUnit();
 			string content = ScriptBuilder.GenerateCSharpCode(TemplateSettings, compileUnit);
 			// Code files already referenced by a calling template are left out. The match is on
-			// file name suffix, so "C:\a\Util.cs" is excluded when "D:\b\Util.cs" is already
+			// file name only, so "C:\a\Util.cs" is excluded when "D:\b\Util.cs" is already
 			// referenced.
 			List<string> list = (
 				from i in this._referencedDotNetCodeFileNames
-				where !this._alreadyReferencedDotNetCodeFileNames.Any(j => j != null && i.EndsWith(Path.GetFileName(j)))
+				where !this._alreadyReferencedDotNetCodeFileNames.Any(j => j != null && String.Equals(Path.GetFileName(i), Path.GetFileName(j)))
 				select i).ToList();
 			Assembly assembly = ScriptBuilder.GenerateAssembly(TemplateFile, ParentBundleFile, TemplateSettings, TemplatingResults, compileUnit, list, DynamicLanguageObjectCodeFiles);
 			TemplatingResults.CompiledTemplate = new CompiledTemplate(this, assembly, content, TemplateSettings.TypeName);
