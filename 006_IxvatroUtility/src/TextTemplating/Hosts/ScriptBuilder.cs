@@ -311,7 +311,7 @@ namespace Ixvatro.Utility.TextTemplating.Hosts
                 paths = new HashSet<string>();
                 foreach (var filePath in filePaths)
                 {
-                    paths.Add(filePath);
+                    paths.Add(Path.GetDirectoryName(filePath));
                 }
             }
 
