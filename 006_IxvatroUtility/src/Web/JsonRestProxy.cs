@@ -96,10 +96,12 @@ namespace Ixvatro.Utility.Web
 
                         if (clientRequest != null)
                         {
-                            var clientResponse = clientRequest.EndGetResponse(ar);
-                            var stream = clientResponse.GetResponseStream();
-                            var serializer = new System.Runtime.Serialization.Json.DataContractJsonSerializer(typeof(T));
-                            result.Value = serializer.ReadObject(stream) as T;
+                            using (var clientResponse = clientRequest.EndGetResponse(ar))
+                            using (var stream = clientResponse.GetResponseStream())
+                            {
+                                var serializer = new System.Runtime.Serialization.Json.DataContractJsonSerializer(typeof(T));
+                                result.Value = serializer.ReadObject(stream) as T;
+                            }
                             requestWrapper.ClientCallback.Invoke(result);
                         }
                     }
