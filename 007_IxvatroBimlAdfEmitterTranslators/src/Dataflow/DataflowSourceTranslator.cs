@@ -21,13 +21,11 @@ namespace Ixvatro.Biml.AdfEmitter.Translators.Dataflow
             sb.AppendLine("source(output(");
             sb.AddInputOutputDatasetColumns(sourceNode.Columns);
             sb.AppendLine("),");
-            // allowSchemaDrift is written once here and again after the isolation level, so the
-            // script carries the key twice.
+            // allowSchemaDrift is written once here, so the script carries the key a single time.
             sb.AppendLine($"allowSchemaDrift: {sourceNode.AllowSchemaDrift},");
 
             var isolationLevel = GetIsolationLevel(sourceNode.IsolationLevel);
 
-            sb.AppendLine($"allowSchemaDrift: {sourceNode.AllowSchemaDrift},");
             sb.AppendLine($"validateSchema: {sourceNode.ValidateSchema},");
 
             // limit is written only when it differs from the default, so a default row limit
@@ -49,11 +47,11 @@ namespace Ixvatro.Biml.AdfEmitter.Translators.Dataflow
                 // Single quotes are escaped as \' because the query sits inside a single-quoted
                 // script literal; backslashes already in the query are left as they are.
                 sb.AppendLine("query: '" + sourceNode.Query.Replace("'", "\\'") + "',");
-                sb.AppendLine("format: 'query',");
+                sb.Append("format: 'query'");
             }
             else
             {
-                // There is no trailing comma here, unlike the query branch, so whatever
+                // There is no trailing comma here, as in the query branch, so whatever
                 // AddPartitionSettings writes next follows directly.
                 sb.AppendLine("format: 'table'");
             }

@@ -123,6 +123,7 @@ namespace Ixvatro.Tests.AdfEmitter
             Assert.Equal("Orders", (string)dataflow["properties"]["typeProperties"]["sources"][0]["dataset"]["referenceName"]);
             var scriptLines = dataflow["properties"]["typeProperties"]["scriptLines"].Select(line => (string)line).ToList();
             Assert.Equal("source(output(", scriptLines.First());
+            Assert.Single(scriptLines, line => line.StartsWith("allowSchemaDrift:"));
             Assert.Equal(") ~> src", scriptLines.Last());
         }
 
@@ -173,6 +174,15 @@ namespace Ixvatro.Tests.AdfEmitter
 
             var scriptLines = Read(factoryPath, "dataflow", "Flow")["properties"]["typeProperties"]["scriptLines"].Select(line => (string)line).ToList();
             Assert.Equal("partitionBy('single')) ~> src", scriptLines[scriptLines.IndexOf("format: 'query',") + 1]);
+        }
+
+        [Fact]
+        public void EndsTheScriptOfAQuerySourceWithoutPartitioningAtItsFormat()
+        {
+            string factoryPath = Emit(Document.Replace(@"DatasetName=""Orders"" />", @"DatasetName=""Orders"" Query=""select 1"" />"), new ValidationReporter());
+
+            var scriptLines = Read(factoryPath, "dataflow", "Flow")["properties"]["typeProperties"]["scriptLines"].Select(line => (string)line).ToList();
+            Assert.Equal("format: 'query') ~> src", scriptLines.Last());
         }
     }
 }
