@@ -89,6 +89,7 @@ namespace Ixvatro.Flow.FlowFramework.BimlScriptPrecompiledAssemblyPackages {
             parentAssembly = new BspcapAssembly(this);
             parentAssembly.Name = assembly.GetName().Name;
             parentAssembly.Value = base64String;
+            parentAssembly.EncryptionKeyIndex = encryptionKeyIndex;
             this.Assemblies.Add(parentAssembly);
         }
 
