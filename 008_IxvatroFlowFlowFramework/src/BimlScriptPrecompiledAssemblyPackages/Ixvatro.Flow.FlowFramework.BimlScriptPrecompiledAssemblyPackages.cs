@@ -748,7 +748,7 @@ namespace Ixvatro.Flow.FlowFramework.BimlScriptPrecompiledAssemblyPackages
         public void NotifyScopeBoundaryItemLabelChanged(string oldItemLabel, string newItemLabel)
         {
             string suffix = "." + this.Name;
-            this.OnScopedNameChanged((oldItemLabel + suffix), (newItemLabel + suffix));
+            this.OnItemLabelChanged((oldItemLabel + suffix), (newItemLabel + suffix));
         }
         #endregion // Event Raisers
         #endregion // INamedItem
@@ -853,7 +853,7 @@ namespace Ixvatro.Flow.FlowFramework.BimlScriptPrecompiledAssemblyPackages
                     if (((idx.ReferencingItem == frameworkItem) 
                                 && (idx.ReferencedItem == this)))
                     {
-                        result = (result || this.References.Remove(idx));
+                        result = (this.References.Remove(idx) || result);
                     }
                 }
                 this.ReferenceCount = this.References.Count;
