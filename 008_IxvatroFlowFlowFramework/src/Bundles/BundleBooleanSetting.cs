@@ -39,14 +39,14 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
 		#region OnChanged
 
 		/// <summary>
-		/// Triggers match by ordinal string equality against bool.ToString(), which gives "True" or
-		/// "False". A trigger value of "true" never matches.
+		/// Triggers match by case-insensitive ordinal comparison against bool.ToString(), which gives
+		/// "True" or "False". A trigger value of "true" also matches.
 		/// </summary>
 		void UserOnValueChanged(bool oldValue, bool value)
 		{
 			foreach (BundleSettingTrigger t in Triggers)
 			{
-				if (t.Value == value.ToString())
+				if (string.Equals(t.Value, value.ToString(), StringComparison.OrdinalIgnoreCase))
 					t.Apply();
 			}
 
