@@ -365,10 +365,12 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
                         if (countDifference > 0)
                         {
                             // The target is shorter and the names differ, so a new item of the
-                            // source's runtime type is inserted here. The continue skips the merge
-                            // and the index increment for this pass.
+                            // source's runtime type is inserted here, merged, and the index
+                            // advanced before moving to the next source item.
                             this.Categories.Insert(index, (BundleSettingCategory)BundleItem.InstantiateForMerge(sourceItem.GetType(), this, null, ForceDisableIncrementalChangeTracking));
                             countDifference--;
+                            this.Categories[index].MergeFrom(sourceItem, unboundReferences, mergeBoundXObjects);
+                            index++;
 				            continue;
                         }
                     }
@@ -429,6 +431,8 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
                         {
                             this.Settings.Insert(index, (BundleSettingBase)BundleItem.InstantiateForMerge(((BundleSettingBase)sourceItem).GetType(), this, null, ForceDisableIncrementalChangeTracking));
                             countDifference--;
+                            this.Settings[index].MergeFrom(sourceItem, unboundReferences, mergeBoundXObjects);
+                            index++;
 				            continue;
                         }
                     }
