@@ -1194,7 +1194,7 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
                 {
                     if (fir.ReferencingItem == frameworkItem && fir.ReferencedItem == this)
                     {
-                        result = result || References.Remove(fir);
+                        result = References.Remove(fir) || result;
                     }
                 }
                 ReferenceCount = References.Count;
@@ -1319,7 +1319,7 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
         public void NotifyScopeBoundaryItemLabelChanged(string oldItemLabel, string newItemLabel)
         {
             string esLastScopedNamePart = "." + Name;
-            OnScopedNameChanged(oldItemLabel + esLastScopedNamePart, newItemLabel + esLastScopedNamePart);
+            OnItemLabelChanged(oldItemLabel + esLastScopedNamePart, newItemLabel + esLastScopedNamePart);
         }
 
         /// <summary>
