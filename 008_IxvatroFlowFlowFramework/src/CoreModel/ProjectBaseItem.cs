@@ -46,7 +46,7 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel
 
         private Dictionary<string, object> _objectTag;
 
-        private object _errorDictionaryLockObject;
+        private readonly object _errorDictionaryLockObject = new object();
         
         protected ProjectBaseItem(IFrameworkItem parentItem)
         {
@@ -559,11 +559,6 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel
                 return;
             }
 
-            if (_errorDictionaryLockObject == null)
-            {
-                _errorDictionaryLockObject = new object();
-            }
-
             lock (_errorDictionaryLockObject)
             {
                 if (_errorDictionary == null)
@@ -618,10 +613,6 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         public void DecrementValidationSeverityCount(string propertyName, Severity severity)
         {
-            if (_errorDictionaryLockObject == null)
-            {
-                _errorDictionaryLockObject = new object();
-            }
             lock (_errorDictionaryLockObject)
             {
                 // Decrementing a property or severity that was never incremented does nothing. The
