@@ -300,7 +300,7 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel.Workflow {
             }
             if (!(InputIRType == null) || includeNullValues)
             {
-                builder.AppendFormat("{0}\"{1}\": {2}", (includeLeadingComma ? "," : string.Empty), (camelCaseNames ? "inputIRType" : "InputIRType"), InputIRType == null ? "null" : InputIRType.ToString());
+                builder.AppendFormat("{0}\"{1}\": {2}", (includeLeadingComma ? "," : string.Empty), (camelCaseNames ? "inputIRType" : "InputIRType"), InputIRType == null ? "null" : "\"" + InputIRType.ToString().JsonEscape() + "\"");
                 includeLeadingComma = true;
             }
         }
