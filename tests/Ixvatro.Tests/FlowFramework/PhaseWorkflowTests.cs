@@ -87,5 +87,19 @@ namespace Ixvatro.Tests.FlowFramework
             Assert.Equal("message", parameter.Name);
             Assert.Equal("Workflow done.", parameter.Value);
         }
+
+        [Fact]
+        public void EscapedParameterTextIsReadAndWrittenAsItsCharacters()
+        {
+            var configuration = (PhaseWorkflowConfiguration)AstParser.Parse(
+                "<PhaseWorkflowConfiguration xmlns=\"http://schemas.ixvatro.com/FlowModel.xsd\"><PhaseWorkflows><PhaseWorkflow Name=\"Build\"><Phases>" +
+                "<Phase Name=\"MessagePhase\"><Parameters><PhaseParameter Name=\"message\">Load &amp; check &lt;all&gt;</PhaseParameter></Parameters></Phase>" +
+                "</Phases></PhaseWorkflow></PhaseWorkflows></PhaseWorkflowConfiguration>",
+                "http://schemas.ixvatro.com/FlowModel.xsd", typeof(PhaseWorkflowConfiguration), true);
+            var reparsed = (PhaseWorkflowConfiguration)AstParser.Parse(configuration.EmitAllXml(), string.Empty, typeof(PhaseWorkflowConfiguration), true);
+
+            Assert.Equal("Load & check <all>", configuration.PhaseWorkflows.Single().Phases.Single().Parameters.Single().Value);
+            Assert.Equal("Load & check <all>", reparsed.PhaseWorkflows.Single().Phases.Single().Parameters.Single().Value);
+        }
     }
 }

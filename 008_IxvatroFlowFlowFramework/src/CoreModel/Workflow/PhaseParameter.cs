@@ -306,7 +306,7 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel.Workflow {
         {
             // Joins the markup text of every child node, so nested elements and comments are kept
             // as markup inside Value rather than only their text being read.
-            string value = string.Join(string.Empty, selfElement.Nodes().Select(i => i.ToString()).ToArray());
+            string value = string.Join(string.Empty, selfElement.Nodes().Select(i => i is XText ? ((XText)i).Value : i.ToString()).ToArray());
             Value = value;
             selfElement.AddAnnotation(this);
             selfElement.AddAnnotation("Value");
