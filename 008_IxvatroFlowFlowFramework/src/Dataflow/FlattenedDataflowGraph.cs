@@ -200,7 +200,7 @@ namespace Ixvatro.Flow.FlowFramework.Dataflow
         /// </summary>
         private void OnAddRootNode(DataflowGraph dataflowGraph, GraphNode<IDataflowItem> rootNode)
         {
-            if (dataflowGraph.RootContainer != null)
+            if (dataflowGraph.RootContainer != null && this._containerToPair.ContainsKey(dataflowGraph.RootContainer))
             {
                 GraphNodePair graphNodePair = this._containerToPair[dataflowGraph.RootContainer];
                 GraphNodePair childNodePair = this._sourceNodeToPair[rootNode];
@@ -210,7 +210,7 @@ namespace Ixvatro.Flow.FlowFramework.Dataflow
 
         private void OnRemoveRootNode(DataflowGraph dataflowGraph, GraphNode<IDataflowItem> rootNode)
         {
-            if (dataflowGraph.RootContainer != null)
+            if (dataflowGraph.RootContainer != null && this._containerToPair.ContainsKey(dataflowGraph.RootContainer))
             {
                 GraphNodePair graphNodePair = this._containerToPair[dataflowGraph.RootContainer];
                 GraphNodePair childNodePair = this._sourceNodeToPair[rootNode];
@@ -223,7 +223,7 @@ namespace Ixvatro.Flow.FlowFramework.Dataflow
         /// </summary>
         private void OnAddLeafNode(DataflowGraph dataflowGraph, GraphNode<IDataflowItem> leafNode)
         {
-            if (dataflowGraph.RootContainer != null)
+            if (dataflowGraph.RootContainer != null && this._containerToPair.ContainsKey(dataflowGraph.RootContainer))
             {
                 GraphNodePair graphNodePair = this._containerToPair[dataflowGraph.RootContainer];
                 GraphNodePair childNodePair = this._sourceNodeToPair[leafNode];
@@ -233,7 +233,7 @@ namespace Ixvatro.Flow.FlowFramework.Dataflow
 
         private void OnRemoveLeafNode(DataflowGraph dataflowGraph, GraphNode<IDataflowItem> leafNode)
         {
-            if (dataflowGraph.RootContainer != null)
+            if (dataflowGraph.RootContainer != null && this._containerToPair.ContainsKey(dataflowGraph.RootContainer))
             {
                 GraphNodePair graphNodePair = this._containerToPair[dataflowGraph.RootContainer];
                 GraphNodePair childNodePair = this._sourceNodeToPair[leafNode];

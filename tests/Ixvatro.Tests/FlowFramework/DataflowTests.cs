@@ -69,5 +69,25 @@ namespace Ixvatro.Tests.FlowFramework
             Assert.Equal(2, slice.Nodes.Count);
             Assert.Same(source, slice.Edges.Single().Source.Item);
         }
+
+        private class ContainerGraph : DataflowGraph
+        {
+            public ContainerGraph(IDataflowItem rootContainer) : base(new DefaultGraphManager<IDataflowItem>())
+            {
+                RootContainer = rootContainer;
+            }
+        }
+
+        [Fact]
+        public void FlattenedGraphOfAContainerFollowsItsNewNodes()
+        {
+            var graph = new ContainerGraph(new Step());
+            var flattened = new FlattenedDataflowGraph(graph);
+
+            var step = new Step { Output = "x" };
+            graph.AddNode(step);
+
+            Assert.Same(step, flattened.Nodes.Single().Item);
+        }
     }
 }
