@@ -194,10 +194,10 @@ namespace Ixvatro.Flow.FlowFramework.Dataflow.TupleProviders
         /// </summary>
         public Definition FindDominanceFrontierOfIdentifierDefinition(TupleDataflowGraphNode startNode, Identifier identifier)
         {
-            // Walks up the immediate-dominator chain from startNode, stopping at the root or the
-            // first node outside DominanceFrontierOf. The first node holding a last definition for
+            // Walks up the immediate-dominator chain from startNode, stopping at the root.
+            // The first node holding a last definition for
             // the identifier wins; null if none does.
-            for (TupleDataflowGraphNode node = startNode; node != null && TupleDataflowGraphNode.DominanceFrontierOf.Contains(node); node = node.ImmediatelyDominatedBy as TupleDataflowGraphNode)
+            for (TupleDataflowGraphNode node = startNode; node != null; node = node.ImmediatelyDominatedBy as TupleDataflowGraphNode)
             {
                 if (node.LastIdentifierDefinition.ContainsKey(identifier))
                 {
