@@ -89,5 +89,30 @@ namespace Ixvatro.Tests.FlowFramework
 
             Assert.Same(step, flattened.Nodes.Single().Item);
         }
+
+        [Fact]
+        public void UsesBindToTheDefinitionBeforeThemAndKeepTheLastDefinition()
+        {
+            var sequence = new TupleSequence();
+            var first = new Tuple(Opcode.AssignNew);
+            first.LeftHandSide.Add(new Definition(new Identifier("x")));
+            var last = new Tuple(Opcode.AssignNew);
+            last.LeftHandSide.Add(new Definition(new Identifier("x")));
+            sequence.Add(first);
+            sequence.Add(last);
+
+            // A tuple inserted ahead of both definitions reads no x from this sequence.
+            var head = new Tuple(Opcode.AssignNew);
+            head.RightHandSide.Add(new Use(new Identifier("x")));
+            sequence.Insert(0, head);
+            Assert.Null(head.RightHandSide.Single().Definition);
+
+            // A use added between them reads the first x, and the last x stays the last definition.
+            var middle = new Tuple(Opcode.AssignNew);
+            sequence.Insert(2, middle);
+            middle.RightHandSide.Add(new Use(new Identifier("x")));
+            Assert.Same(first.LeftHandSide.Single(), middle.RightHandSide.Single().Definition);
+            Assert.Same(last.LeftHandSide.Single(), sequence.LastIdentifierDefinition[new Identifier("x")]);
+        }
     }
 }

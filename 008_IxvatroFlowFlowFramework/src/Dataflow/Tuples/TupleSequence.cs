@@ -116,19 +116,17 @@ namespace Ixvatro.Flow.FlowFramework.Dataflow.Tuples
 
         protected void OnAddTuple(Tuple tuple)
         {
-            // The new tuple is taken to be the last one, so its uses resolve against every tuple
-            // before it.
+            // The tuple's uses resolve against every tuple before its position in the sequence.
             foreach (Use use in tuple.RightHandSide)
             {
-                OnAddTupleUse(tuple, use, this.Count - 1);
+                OnAddTupleUse(tuple, use, IndexOf(tuple));
             }
 
             tuple.RightHandSide.CollectionChanged += TupleRightHandSideCollectionChanged;
 
 
-            // Definitions come after uses: resolving a use can set LastIdentifierDefinition to an
-            // earlier definition, and registering afterwards leaves this tuple's own definition as
-            // the last one.
+            // Definitions come after uses, so registering them leaves this tuple's own definition
+            // as the last one.
             foreach (Definition definition in tuple.LeftHandSide)
             {
                 OnAddTupleDefinition(tuple, definition);
@@ -208,6 +206,10 @@ namespace Ixvatro.Flow.FlowFramework.Dataflow.Tuples
                     DefinedIdentifiers.Remove(definition.Identifier);
 
                     OnRemoveExternalDefinition(definition);
+                }
+                else
+                {
+                    GetReplacementDefinition(definition.Identifier, Count);
                 }
 
                 // Uses bound to the removed definition go to the one before indexOfTuple, else a
@@ -300,8 +302,9 @@ namespace Ixvatro.Flow.FlowFramework.Dataflow.Tuples
         #endregion
 
         /// <summary>
-        /// Scans backwards from just before indexOfTuple; the first defining tuple wins and is also
-        /// recorded in LastIdentifierDefinition. Example: with x defined at positions 1 and 3,
+        /// Scans backwards from just before indexOfTuple; the first defining tuple wins and is
+        /// recorded in LastIdentifierDefinition when the scan starts at the end of the sequence.
+        /// Example: with x defined at positions 1 and 3,
         /// index 5 yields position 3 and index 2 yields position 1.
         /// </summary>
         private Definition GetReplacementDefinition(Identifier identifier, int indexOfTuple)
@@ -315,7 +318,10 @@ namespace Ixvatro.Flow.FlowFramework.Dataflow.Tuples
                     {
                         definition = temp;
 
-                        LastIdentifierDefinition[identifier] = temp;
+                        if (indexOfTuple >= Count)
+                        {
+                            LastIdentifierDefinition[identifier] = temp;
+                        }
 
                         break;
                     }
