@@ -24,8 +24,8 @@ namespace Ixvatro.Flow.FlowFramework.Documentation
             @"<header><div>{0}</div><div class=""doctype""><h1> </h1></div></header>";
 
         /// <summary>
-        /// Placeholders used: {0} is the title and {2} the home link; {3} is also referenced, yet
-        /// EmitDocumentHeader passes only two arguments.
+        /// Placeholders used: {0} and {3} are the title and {2} the home link; {1} is not
+        /// referenced.
         /// </summary>
         private const string OfflineHeader =
             @"<div class=""offlineHeader""><div class=""localGlobalHeader""><div class=""localPrefix""><h2><a id=""headerLink"" class=""header"" href=""{2}""/></h2></div><div class=""globalPrefix""><h2 class=""header"">{0}</h2></div></div><div class=""doctype""><h1>{3}</h1></div></div><div id=""stickyTitle""><h2 class=""header""><a id=""stickyHeaderLink"" class=""stickyHeader"" href=""{2}""></a></h2><div class=""stickyTitle"" id=""stickyTitle""><span class=""modelName""><span class=""name"">{3}</span></span></div></div>";
@@ -125,7 +125,7 @@ namespace Ixvatro.Flow.FlowFramework.Documentation
         {
             if (isOffline)
             {
-                return String.Format(CultureInfo.InvariantCulture, PreHeader + OfflineHeader + "<div class=\"innerPage\">", title ?? string.Empty, "index.html");
+                return String.Format(CultureInfo.InvariantCulture, PreHeader + OfflineHeader + "<div class=\"innerPage\">", title ?? string.Empty, string.Empty, "index.html", title ?? string.Empty);
             }
             return String.Format(CultureInfo.InvariantCulture, PreHeader + Header, title ?? string.Empty);
         }
