@@ -53,6 +53,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine
         private int _lastValidationPassTickCount;
         private int _lastPropertyChangedEventTickCount;
         private ManualResetEvent _stopValidationEvent;
+        private readonly object _validationPassLock = new object();
 
         public bool IsAstMergeLocked
         {
@@ -492,13 +493,15 @@ namespace Ixvatro.Flow.FlowFramework.Engine
         {
             try
             {
-                // Polls once per second. The loop ends when the stop event is set, and any
-                // exception thrown inside it ends the worker thread.
-                while (!_stopValidationEvent.WaitOne(1000, false))
+                // Polls once per second. The loop ends when the stop event is set or a newer
+                // worker has replaced this one, and any exception thrown inside it ends the
+                // worker thread. Passes of different workers never overlap.
+                while (!_stopValidationEvent.WaitOne(1000, false) && _validationThread == Thread.CurrentThread)
                 {
                     // A pass runs only when a property change is newer than the last pass. The
                     // pass time is stamped before ValidateAll, so a change made during the pass
                     // still triggers another pass on a later poll.
+                    lock (_validationPassLock)
                     if (!AstValidator.IsSuspended && _lastValidationPassTickCount < _lastPropertyChangedEventTickCount)
                     {
                         _lastValidationPassTickCount = Environment.TickCount;
