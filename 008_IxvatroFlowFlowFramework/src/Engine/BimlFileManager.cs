@@ -126,6 +126,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine
           {
             if (this._tieredParseQueue.Count > 0)
             {
+              this._isBackgroundProcessingSuspended = false;
               throw new InvalidOperationException("Cannot suspend live BimlScript background processing ");
             }
           }
@@ -1712,16 +1713,19 @@ namespace Ixvatro.Flow.FlowFramework.Engine
           }
 
           isFirstInRun = false;
+          bool old = VulcanNotifyPropertyChanged.OverrideReadOnlyFrameworkItems;
           try
           {
-            bool old = VulcanNotifyPropertyChanged.OverrideReadOnlyFrameworkItems;
             VulcanNotifyPropertyChanged.OverrideReadOnlyFrameworkItems = true;
             this.ParseBimlFile((Thread)mainThread, bimlFile, mainThread != null);
-            VulcanNotifyPropertyChanged.OverrideReadOnlyFrameworkItems = old;
           }
           catch (Exception)
           {
             this.RegisterBimlFileEvent(BimlFileEventType.FatalError, bimlFile);
+          }
+          finally
+          {
+            VulcanNotifyPropertyChanged.OverrideReadOnlyFrameworkItems = old;
           }
         }
 
@@ -1973,6 +1977,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine
               }
               finally
               {
+                SideEffectManager.SideEffectMode = AstSideEffectMode.ConsistencySideEffects;
                 this.RegisterBimlFileEvent(BimlFileEventType.EndCompile, bimlFile);
                 this.ThreadSafeRemoveBrokenLiveBimlScriptFile(mainThread, bimlFile);
               }
@@ -2053,7 +2058,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine
             {
               if (annotation.Attributes.ContainsKey("text"))
               {
-                if ("documentation".Equals(annotation.Attributes["annotationtype"], StringComparison.OrdinalIgnoreCase))
+                if (annotation.Attributes.ContainsKey("annotationtype") && "documentation".Equals(annotation.Attributes["annotationtype"], StringComparison.OrdinalIgnoreCase))
                 {
                   documentation.AppendLine(annotation.Attributes["text"]);
                 }
@@ -2329,7 +2334,12 @@ namespace Ixvatro.Flow.FlowFramework.Engine
     {
       if (disposing && this._stopParserEvent != null)
       {
-        this._stopParserEvent.Close();
+        this._stopParserEvent.Set();
+        if (!this._parserThread.IsAlive)
+        {
+          this._stopParserEvent.Close();
+          this._stopParserEvent = null;
+        }
       }
     }
 
