@@ -96,7 +96,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine
             // The write time is read before compiling. An edit made during compilation then leaves
             // a newer time on disk than in the cache, which forces a recompile on the next call.
             var lastWriteTimeUtc = File.GetLastWriteTimeUtc(resolvedScriptFilePath);
-            TemplatingResults templatingResults;
+            TemplatingResults templatingResults = null;
 
             try
             {
@@ -115,12 +115,12 @@ namespace Ixvatro.Flow.FlowFramework.Engine
                             // and the recompiled entry replaces this one.
                             if (loweringTemplateHost.RootItemType == rootItem.GetType() && loweringTemplateHost.TargetItemType == targetItem.GetType())
                             {
-                                return RunTemplatingResults(validationReporter, resolvedScriptFilePath, rootItem, targetItem, properties, results.Item2, out customOutput, out sourceToTransformedMappings);
+                                templatingResults = results.Item2;
                             }
                         }
                         else
                         {
-                            return RunTemplatingResults(validationReporter, resolvedScriptFilePath, rootItem, targetItem, properties, results.Item2, out customOutput, out sourceToTransformedMappings);
+                            templatingResults = results.Item2;
                         }
                     }
                 }
@@ -128,6 +128,11 @@ namespace Ixvatro.Flow.FlowFramework.Engine
             catch (Exception)
             {
                 // Unexpected, but we have a secondary detection mechanism, this is just an optimization
+            }
+
+            if (templatingResults != null)
+            {
+                return RunTemplatingResults(validationReporter, resolvedScriptFilePath, rootItem, targetItem, properties, templatingResults, out customOutput, out sourceToTransformedMappings);
             }
 
             try
@@ -158,12 +163,17 @@ namespace Ixvatro.Flow.FlowFramework.Engine
                     // Caching the package result under the file path lets the next call skip the
                     // package lookup entirely.
                     _cachedBimlScriptFiles[resolvedScriptFilePath] = new Tuple<DateTime, TemplatingResults>(lastWriteTimeUtc, bspcappedTemplatingResults);
-                    return RunTemplatingResults(validationReporter, resolvedScriptFilePath, rootItem, targetItem, properties, bspcappedTemplatingResults, out customOutput, out sourceToTransformedMappings);
+                    templatingResults = bspcappedTemplatingResults;
                 }
             }
             catch (Exception)
             {
                 // Unexpected, but we have a secondary detection mechanism, this is just an optimization
+            }
+
+            if (templatingResults != null)
+            {
+                return RunTemplatingResults(validationReporter, resolvedScriptFilePath, rootItem, targetItem, properties, templatingResults, out customOutput, out sourceToTransformedMappings);
             }
 
             // Fallback compile from disk. It runs when nothing was cached, the cache was stale, or
@@ -1760,7 +1770,7 @@ namespace Ixvatro.Flow.FlowFramework.Engine
 
             // Second pass, run only after every file has compiled. It reads both settings lookups,
             // which hold an entry for each file precompiled above. A file whose precompile threw
-            // has no entry, and the lookup then throws.
+            // has no entry and is left out of the package.
             foreach (var bimlFile in bimlFilesList)
             {
                 // We don't want to run templates for IRDocumentType.SubTemplate docs, they are included as part of the regular prep in the StartupManager
@@ -1768,6 +1778,11 @@ namespace Ixvatro.Flow.FlowFramework.Engine
                 {
                     if (!onlyPrecompileLiveBimlScriptFiles || bimlFile.EmitType == XmlIRDocumentType.Include || bimlFile.EmitType == XmlIRDocumentType.Source)
                     {
+                        if (!templateSettingsUnfilteredLookup.ContainsKey(bimlFile) || !templateSettingsFilteredLookup.ContainsKey(bimlFile))
+                        {
+                            continue;
+                        }
+
                         // Add to the BSPCAP - This must happen last since the classnames must be consistent
                         var bimlScriptFileEntry = new BspcapTemplateFileEntry(bspcapRoot) 
                             { 
