@@ -777,7 +777,9 @@ namespace Ixvatro.Flow.FlowFramework.Files {
         /// </summary>
         public void EnableTextSyncFromXDocument() {
             _textChanging = false;
-            OnMasterXDocumentChanged(null, null);
+            if (XDocument != null) {
+                OnMasterXDocumentChanged(null, null);
+            }
         }
 
         /// <summary>
