@@ -47,15 +47,18 @@ namespace Ixvatro.Flow.FlowFramework.Files {
         public BundleFile(string path) : this(path, DefaultManifestFileName, null) {}
         public BundleFile(string path, ValidationReporter validationReporter) : this(path, DefaultManifestFileName, validationReporter) {}
 
-        public BundleFile(string path, bool isDebug) : this(path, (isDebug) ? DebugManifestFileName : DefaultManifestFileName, null) {
+        public BundleFile(string path, bool isDebug) : this(path, (isDebug) ? DebugManifestFileName : DefaultManifestFileName, null, isDebug) {
             _isDebug = isDebug;
         }
 
-        public BundleFile(string path, bool isDebug, ValidationReporter validationReporter) : this(path, (isDebug) ? DebugManifestFileName : DefaultManifestFileName, validationReporter) {
+        public BundleFile(string path, bool isDebug, ValidationReporter validationReporter) : this(path, (isDebug) ? DebugManifestFileName : DefaultManifestFileName, validationReporter, isDebug) {
             _isDebug = isDebug;
         }
 
-        public BundleFile(string path, string manifestFileName, ValidationReporter validationReporter) : base(path) {
+        public BundleFile(string path, string manifestFileName, ValidationReporter validationReporter) : this(path, manifestFileName, validationReporter, false) {}
+
+        private BundleFile(string path, string manifestFileName, ValidationReporter validationReporter, bool isDebug) : base(path) {
+            _isDebug = isDebug;
             _validationReporter = validationReporter;
             ManifestFileName = manifestFileName;
 
@@ -258,6 +261,11 @@ namespace Ixvatro.Flow.FlowFramework.Files {
                         BundleRoot.BundleFile = this;
 
                         ReloadFiles(zipFile, BundleRoot);
+
+                        // Cleared first because LoadExpandableScripts appends.
+                        ExpandableScripts.Clear();
+                        ToggleScripts.Clear();
+                        LoadExpandableScripts(BundleRoot);
                         
                         // Cleared first because LoadExtensionPoints appends.
                         BundleExtensionPoints.Clear();
