@@ -232,6 +232,7 @@ namespace Ixvatro.Flow.FlowFramework.Files
 				// Cleared first so that a property absent from the text reads back as empty.
 				PreBuildEventCommandLine = string.Empty;
 				PostBuildEventCommandLine = string.Empty;
+				BimlFrameworkFilePath = string.Empty;
 
 				// Removing one item at a time raises a remove notification per item, where Clear
 				// would raise a single reset.
