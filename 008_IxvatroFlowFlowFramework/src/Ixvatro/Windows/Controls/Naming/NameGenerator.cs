@@ -196,8 +196,8 @@ namespace Ixvatro.Windows.Controls.Naming
         {
             int x = 1;
             string name = baseName;
-            // ToDictionary throws if two items share a key.
-            var dict = collection.ToDictionary(keySelector);
+            // Keys are made distinct first, since two items may share a key.
+            var dict = collection.Select(keySelector).Distinct().ToDictionary(k => k);
 
             while (dict.ContainsKey(name) && x < int.MaxValue)
             {
