@@ -233,7 +233,7 @@ namespace Ixvatro.Flow.FlowFramework.Lowering
                                 // Matches the same logical folder or any whose name starts with
                                 // it.
                                 return bimlFile.LogicalDisplayFolder == includedFile.LogicalDisplayFolder ||
-                                    (includedFile.LogicalDisplayFolder != null && includedFile.LogicalDisplayFolder.StartsWith(bimlFile.LogicalDisplayFolder, StringComparison.Ordinal));
+                                    (includedFile.LogicalDisplayFolder != null && bimlFile.LogicalDisplayFolder != null && includedFile.LogicalDisplayFolder.StartsWith(bimlFile.LogicalDisplayFolder, StringComparison.Ordinal));
                             }
 
                         case GlobalIncludeScope.Everywhere:
