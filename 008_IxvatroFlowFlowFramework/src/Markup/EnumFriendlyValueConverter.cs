@@ -60,9 +60,9 @@ namespace Ixvatro.Flow.FlowFramework.Markup
                     }
                 }
 
-                // Text with no mapped entry, a plain member name included, yields null rather than
-                // reaching the base converter.
-                return null;
+                // Text with no mapped entry, a plain member name included, goes to the base
+                // converter.
+                return base.ConvertFrom(context, culture, value);
             }
 
             return base.ConvertFrom(context, culture, value);
