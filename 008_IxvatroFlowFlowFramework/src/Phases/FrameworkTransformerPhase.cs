@@ -292,8 +292,10 @@ namespace Ixvatro.Flow.FlowFramework.Phases
                 // message is raised here.
                 throw new Exception("Framework Transformer experienced a fatal error.");
             }
-
-            VulcanNotifyPropertyChanged.OverrideReadOnlyFrameworkItems = wasItemsOverridden;
+            finally
+            {
+                VulcanNotifyPropertyChanged.OverrideReadOnlyFrameworkItems = wasItemsOverridden;
+            }
         }
     }
 }
