@@ -66,7 +66,10 @@ namespace Ixvatro.Flow.FlowFramework.Utility
                             Resources.ErrorDuplicatePhaseFriendlyNameFound, 
                             phaseFriendlyName);
                     }
-                    PluginTypesByAttribute.Add(attribute, type);
+                    else
+                    {
+                        PluginTypesByAttribute.Add(attribute, type);
+                    }
                     if (PluginTypesByAttributeString.ContainsKey(phaseFriendlyName))
                     {
                         runnableContext.ValidationReporter.Report(
@@ -74,7 +77,10 @@ namespace Ixvatro.Flow.FlowFramework.Utility
                             Resources.ErrorDuplicatePhaseFriendlyNameFound,
                             phaseFriendlyName);
                     }
-                    PluginTypesByAttributeString.Add(phaseFriendlyName, type);
+                    else
+                    {
+                        PluginTypesByAttributeString.Add(phaseFriendlyName, type);
+                    }
                 }
             }
         }
