@@ -73,9 +73,9 @@ namespace Ixvatro.Languages.SsisGrammar
         private static EvaluationResult CastCy(EvaluationResult expression)
         {
             decimal value = expression.ToDecimal();
-            // Drops digits beyond the 19th decimal place (1/10^19 = 1e-19) by subtracting the
-            // remainder, and records scale 19.
-            return new EvaluationResult(value - decimal.Remainder(value, 1.0m / Convert.ToDecimal(Math.Pow(10, 19))), SsisDataType.DT_CY, 0, 0, 19, 0);
+            // Drops digits beyond the 4th decimal place (1/10^4 = 1e-4) by subtracting the
+            // remainder, and records scale 4.
+            return new EvaluationResult(value - decimal.Remainder(value, 1.0m / Convert.ToDecimal(Math.Pow(10, 4))), SsisDataType.DT_CY, 0, 0, 4, 0);
         }
 
         private static EvaluationResult CastDbTime(EvaluationResult expression)
@@ -183,7 +183,7 @@ namespace Ixvatro.Languages.SsisGrammar
             scale = scale > 28 ? 28 : scale;
             // Counts digits of the integer part. For 123.456 the integer is 123, log10 gives 2.09,
             // and floor plus 1 gives 3.
-            var numDigits = Convert.ToInt32(Math.Floor(Math.Log10(Convert.ToInt32(value))+1));
+            var numDigits = Convert.ToInt32(Math.Floor(Math.Log10(Math.Max(1.0, (double)Math.Abs(decimal.Truncate(value))))+1));
             // Scale 4 with 3 integer digits gives newScale 2, so 123.456 becomes 123.45. Precision
             // is only recorded, not applied here.
             int newScale = scale - numDigits + 1;

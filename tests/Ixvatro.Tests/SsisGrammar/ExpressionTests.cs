@@ -20,6 +20,7 @@ namespace Ixvatro.Tests.SsisGrammar
 
         [Theory]
         [InlineData("(DT_WSTR, 10) 42", "42", SsisDataType.DT_WSTR)]
+        [InlineData("(DT_NUMERIC, 10, 2) 0", "0", SsisDataType.DT_NUMERIC)]
         [InlineData("LEN(\"abc\")", "3", SsisDataType.DT_I4)]
         [InlineData("UPPER(\"abc\")", "ABC", SsisDataType.DT_WSTR)]
         [InlineData("SUBSTRING(\"abcdef\", 2, 3)", "bcd", SsisDataType.DT_WSTR)]
