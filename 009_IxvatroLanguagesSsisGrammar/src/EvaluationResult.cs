@@ -330,7 +330,8 @@ namespace Ixvatro.Languages.SsisGrammar
 
             // Reads the same pattern that ToString writes for DateTimeOffset, so a result
             // round-trips through its text.
-            var success = DateTimeOffset.TryParseExact(ToString(), "yyyy-MM-dd H:mm:ss.FFFFFFF zzz",
+            var text = SsisDataType == SsisDataType.DateTimeOffset ? Convert.ToString(Value, CultureInfo.InvariantCulture) : ToString();
+            var success = DateTimeOffset.TryParseExact(text, "yyyy-MM-dd H:mm:ss.FFFFFFF zzz",
                 CultureInfo.InvariantCulture,
                 DateTimeStyles.AllowLeadingWhite | DateTimeStyles.AllowTrailingWhite | DateTimeStyles.AllowInnerWhite | DateTimeStyles.AssumeUniversal,
                 out dateTimeOffset);
