@@ -231,14 +231,15 @@ namespace Ixvatro.Languages.SsisGrammar
         private EvaluationResult Findstring(EvaluationContext context)
         {
             var args = CheckArguments2(context, StringHashSet, StringHashSet, IntegerHashSet);
-            var str = args.Item2[0].Value.ToString();
-            var toFind = args.Item2[1].Value.ToString();
-            var occurrence = args.Item2[2].ToInt32();
 
             if (args.Item1)
             {
                 return new EvaluationResult(null, SsisDataType.Int32);
             }
+
+            var str = args.Item2[0].ToString();
+            var toFind = args.Item2[1].ToString();
+            var occurrence = args.Item2[2].ToInt32();
 
             // The null check comes first, so a null argument returns a typed null even when
             // occurrence is 0 or negative.
