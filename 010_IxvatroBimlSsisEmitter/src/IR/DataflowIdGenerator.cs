@@ -153,7 +153,7 @@ namespace Ixvatro.Biml.SsisEmitter.IR
                 }
 
                 // "0" stops the walk, because there is no synchronous input to follow.
-                if (output.SynchronousInputId == "0")
+                if (output.SynchronousInputId == null || output.SynchronousInputId == "0")
                 {
                     nextInput = null;
                 }
