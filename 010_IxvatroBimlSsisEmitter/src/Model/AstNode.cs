@@ -279,8 +279,8 @@ namespace Ixvatro.Biml.SsisEmitter.Model
 
                     if (newItem is IEmittableAstNode emittableItem)
                     {
-                        // Only Model, Diagram and Xaml are accepted here. Any other EmitType
-                        // throws, even though the node has already been constructed.
+                        // Only Model, Diagram, Xaml and Configuration are accepted here. Any other
+                        // EmitType throws, even though the node has already been constructed.
                         switch (bimlFile.EmitType)
                         {
                             case XmlIRDocumentType.Model:
@@ -290,6 +290,7 @@ namespace Ixvatro.Biml.SsisEmitter.Model
                                 emittableItem.Emit = false;
                                 break;
                             case XmlIRDocumentType.Xaml:
+                            case XmlIRDocumentType.Configuration:
                                 emittableItem.Emit = false;
                                 break;
                             default:
