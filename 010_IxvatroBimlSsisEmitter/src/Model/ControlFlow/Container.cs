@@ -713,7 +713,7 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
             // Two null enumerators are equal; a null here against a non-null there is not.
             if (ForEachEnumerator != value.ForEachEnumerator)
             {
-                if ((ForEachEnumerator == null || ForEachEnumerator.StructureEquals(value.ForEachEnumerator)) == false)
+                if (ForEachEnumerator == null || ForEachEnumerator.StructureEquals(value.ForEachEnumerator) == false)
                 {
                     return false;
                 }
