@@ -121,9 +121,7 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
         {
             base.Validate(validationReporter);
 
-            // Checks how many times the setter ran, not the value. Assigning null counts as
-            // supplied, and so does the assignment made by DuplicateInto.
-            if (_countSetObjectData < 1) validationReporter.Report(this, "ObjectData", Severity.Error, ValidationCode.RequiredPropertyMissing, "Required property '"+"ObjectData"+"' was not supplied for '"+ ItemLabel + "'.", "Supply a value for '"+"ObjectData"+"'.");
+            // ObjectData is optional, so no required-property check is made for it.
 
         }
 
@@ -264,9 +262,9 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
             switch (child.Name.ToString())
             {
                 case "{www.microsoft.com/SqlServer/Dts}ObjectData":
-                    // XElement.ToString() serializes the whole element, including its own start
-                    // and end tags, with indentation.
-                    this.ObjectData = new Ixvatro.Utility.Xml.UnencodedXml(child.ToString());
+                    // Only the element's content is stored; emission supplies the enclosing
+                    // start and end tags.
+                    this.ObjectData = new Ixvatro.Utility.Xml.UnencodedXml(string.Concat(child.Nodes()));
                     // The annotations tie the source element to this node and the "ObjectData"
                     // property.
                     child.AddAnnotation(this);
