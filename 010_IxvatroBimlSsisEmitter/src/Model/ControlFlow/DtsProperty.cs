@@ -381,8 +381,8 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
         
         /// <summary>
         /// This picks the element name from the owner type and from the collection the entry sits
-        /// in. Under a DtsProperty or a PropertyProvider the name is "DTS:Property"; under the
-        /// listed 2012 types and PackageParameter it is "DTS:". It only works if
+        /// in. Under a DtsProperty, a PropertyProvider, the listed 2012 types and PackageParameter
+        /// the name is "DTS:Property". It only works if
         /// XmlMapping.PropertyName is "Properties", which ParseChild and
         /// _properties_CollectionChanged both set.
         /// </summary>
@@ -398,43 +398,43 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
             }
             if (ParentItem is Executable2012 && XmlMapping.PropertyName == "Properties")
             {
-                return "DTS:";
+                return "DTS:Property";
             }
             if (ParentItem is Configuration2012 && XmlMapping.PropertyName == "Properties")
             {
-                return "DTS:";
+                return "DTS:Property";
             }
             if (ParentItem is LogProvider2012 && XmlMapping.PropertyName == "Properties")
             {
-                return "DTS:";
+                return "DTS:Property";
             }
             if (ParentItem is ConnectionManager2012 && XmlMapping.PropertyName == "Properties")
             {
-                return "DTS:";
+                return "DTS:Property";
             }
             if (ParentItem is LoggingOptions2012 && XmlMapping.PropertyName == "Properties")
             {
-                return "DTS:";
+                return "DTS:Property";
             }
             if (ParentItem is PrecedenceConstraint2012 && XmlMapping.PropertyName == "Properties")
             {
-                return "DTS:";
+                return "DTS:Property";
             }
             if (ParentItem is Variable2012 && XmlMapping.PropertyName == "Properties")
             {
-                return "DTS:";
+                return "DTS:Property";
             }
             if (ParentItem is ForEachVariableMapping2012 && XmlMapping.PropertyName == "Properties")
             {
-                return "DTS:";
+                return "DTS:Property";
             }
             if (ParentItem is PackageVariable2012 && XmlMapping.PropertyName == "Properties")
             {
-                return "DTS:";
+                return "DTS:Property";
             }
             if (ParentItem is PackageParameter && XmlMapping.PropertyName == "Properties")
             {
-                return "DTS:";
+                return "DTS:Property";
             }
             return base.GetSchemaLocalName();
         }
@@ -701,11 +701,11 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
         
         protected override void ParseSelf(XElement selfElement, ParserContext context)
         {
-            // This joins the markup of every child node, including elements and with characters
-            // kept in their escaped form, so Value holds raw markup text. An element with no nodes
+            // This joins the unescaped text of the direct text nodes only; nested elements are
+            // parsed as child entries, so Value holds plain text. An element with no nodes
             // gives an empty string, not null, and HasAnyBimlChildNodes then still treats the
             // entry as having content.
-            string value = String.Join(String.Empty, selfElement.Nodes().Select(i => i.ToString()).ToArray());
+            string value = String.Join(String.Empty, selfElement.Nodes().OfType<XText>().Select(i => i.Value).ToArray());
             Value = value;
             selfElement.AddAnnotation(this);
             selfElement.AddAnnotation("Value");
