@@ -1058,10 +1058,10 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow {
             }
             else if (child.Name == XName.Get("{www.microsoft.com/SqlServer/Dts}ObjectData"))
             {
-                // Stores the whole element's markup as unparsed text, including its own outer
-                // ObjectData tag, because XElement.ToString() serializes the element itself. A
+                // Stores the element's inner markup as unparsed text, without its own outer
+                // ObjectData tag, since emission writes that tag around it. A
                 // later ObjectData child replaces an earlier one.
-                this.ObjectData = new UnencodedXml(child.ToString());
+                this.ObjectData = new UnencodedXml(string.Concat(child.Nodes()));
                 child.AddAnnotation(this);
                 child.AddAnnotation("ObjectData");
             }
