@@ -30,7 +30,7 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
             // The three collections are created here and must exist before any other step, because
             // the overridden getters return null until this has run.
             InitializeAstNode();
-            PopulateDefaultValues(SsisVersion.Ssis2008);
+            PopulateDefaultValues(SsisVersion.Ssis2012);
             PopulateOverrideProperties();
         }
 
