@@ -143,7 +143,8 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
 		/// </summary>
 		public static T GetDefaultValue<T>(string propertyName)
 		{
-			return (T)LoggingOptions2008.GetDefaultValue(propertyName);
+			object value = LoggingOptions2008.GetDefaultValue(propertyName);
+			return value == null ? default(T) : (T)value;
 		}
 		[EditorBrowsable(EditorBrowsableState.Advanced)]
 		public override void GetBimlFragment(CulturedStringBuilder builder, int indentCount, bool includeDefaultNamespace)
