@@ -141,7 +141,7 @@ namespace Ixvatro.Tests.SsisEmitter
 
         private const string Destination = @"<OleDbDestination Name=""Write"" ConnectionName=""Src""><UnmanagedTableResource Table=""dbo.Customer"" /></OleDbDestination>";
 
-        private static ValidationReporter EmitMapping(string components, string folder)
+        private static ValidationReporter EmitMapping(string components, string folder, string connectionAttributes = "")
         {
             SourceColumnCatalog.AddTable("dbo.Customer", new[]
             {
@@ -149,7 +149,7 @@ namespace Ixvatro.Tests.SsisEmitter
                 new SourceColumn { Name = "Name", DbType = DbType.String, Length = 50 },
             });
             var reporter = new ValidationReporter();
-            SsisEmission.Emit(MappingDocument.Replace("COMPONENTS", components), SsisVersion.Ssis2012, folder, reporter);
+            SsisEmission.Emit(MappingDocument.Replace("COMPONENTS", components).Replace(@"<OleDbConnection Name=""Src""", @"<OleDbConnection Name=""Src""" + connectionAttributes), SsisVersion.Ssis2012, folder, reporter);
             return reporter;
         }
 
@@ -165,6 +165,23 @@ namespace Ixvatro.Tests.SsisEmitter
 
             XElement write = XDocument.Load(Directory.GetFiles(folder, "*.dtsx", SearchOption.AllDirectories).Single()).Descendants("component").Single(c => (string)c.Attribute("name") == "Write");
             Assert.Equal((string)write.Descendants("input").Single().Attribute("refId"), (string)write.Descendants("output").Single().Attribute("synchronousInputId"));
+        }
+
+        /// <summary>
+        /// A component refers to a package connection by its ref id, and to a project connection by
+        /// its DTSID marked external.
+        /// </summary>
+        [Theory]
+        [InlineData("", "Package.ConnectionManagers[Src]", "Package.ConnectionManagers[Src]")]
+        [InlineData(@" CreateInProject=""true""", "}:external", "Project.ConnectionManagers[Src]")]
+        public void RefersToPackageAndProjectConnectionsTheWaySsisDoes(string connectionAttributes, string connectionManagerId, string connectionManagerRefId)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Assert.False(EmitMapping(string.Empty, folder, connectionAttributes).HasErrors);
+
+            XElement connection = XDocument.Load(Directory.GetFiles(folder, "*.dtsx", SearchOption.AllDirectories).Single()).Descendants("connection").Single();
+            Assert.EndsWith(connectionManagerId, (string)connection.Attribute("connectionManagerID"));
+            Assert.Equal(connectionManagerRefId, (string)connection.Attribute("connectionManagerRefId"));
         }
 
         /// <summary>

@@ -110,10 +110,10 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components
             if (context.SsisVersion >= ModelIteration.Denali)
             {
                 toReturn.EmitRefId = toReturn.RefId;
-                // For package deployment on Denali and later, the id gets an ":external" suffix,
-                // so id X becomes "X:external". Project deployment uses the connection manager's
+                // For a project connection on Denali and later, the id gets an ":external" suffix,
+                // so id X becomes "X:external". A package connection uses the connection manager's
                 // ref id instead. ConnectionManagerRefId holds the ref id in both cases.
-                if (context.SsisDeploymentModel == SsisDeploymentModel.Package)
+                if (context.SsisDeploymentModel != SsisDeploymentModel.Package && !package.ConnectionManagers.Any(cm => cm.Name == connectionNode.Name))
                 {
                     toReturn.ConnectionManagerId = package.GetConnectionManagerId(context, connectionNode.Name) + ":external";
                 }
