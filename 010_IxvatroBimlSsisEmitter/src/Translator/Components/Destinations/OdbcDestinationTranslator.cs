@@ -145,11 +145,11 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Destinations
 
                     if (SupportsCodePage(processedMapping.ExternalMetadataColumn.SsisDataType))
                     {
-                        // A code page of 0 or less is replaced with the node's raw
-                        // DefaultCodePage, not the fallback computed for the component. For
+                        // A code page of 0 or less is replaced with the node's DefaultCodePage,
+                        // or the machine's ANSI code page when that is unset, as for the component. For
                         // example, 0 with a node value of 1252 becomes 1252, and 936 stays 936.
                         currentDefaultCodePage = processedMapping.ExternalMetadataColumn.CodePage <= 0
-                            ? node.DefaultCodePage
+                            ? (node.DefaultCodePage == 0 ? Encoding.Default.CodePage : node.DefaultCodePage)
                             : processedMapping.ExternalMetadataColumn.CodePage;
 
                         processedMapping.ExternalMetadataColumn.CodePage = currentDefaultCodePage;
