@@ -162,5 +162,16 @@ namespace Ixvatro.Tests.SsisEmitter
             Assert.Contains(reporter.ValidationItems, item => item.Severity == Severity.Error && item.Message.Contains("Missing") && item.FileName.StartsWith("In Script Project 'TaskProject'", StringComparison.Ordinal));
             Assert.Empty(Directory.GetFiles(folder, "*.dtsx", SearchOption.AllDirectories));
         }
+
+        [Fact]
+        public void ReportsACompileErrorInAScriptComponentAndWritesNoPackage()
+        {
+            var reporter = new ValidationReporter();
+            string folder = NewFolder();
+            Assert.Throws<AlreadyReportedValidationException>(() => SsisEmission.Emit(Document.Replace("EXPRESSION", "> 0 ? 0 : 1").Replace("Output0Buffer.Id = 21;", "Output0Buffer.Id = Missing;"), SsisVersion.Ssis2012, folder, reporter));
+
+            Assert.Contains(reporter.ValidationItems, item => item.Severity == Severity.Error && item.Message.Contains("Missing"));
+            Assert.Empty(Directory.GetFiles(folder, "*.dtsx", SearchOption.AllDirectories));
+        }
     }
 }

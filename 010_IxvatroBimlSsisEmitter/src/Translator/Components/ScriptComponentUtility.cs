@@ -514,14 +514,16 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components
 					Directory.CreateDirectory(tempDir);
 					var assemblyPath = Path.Combine(tempDir, scriptProject.ProjectFullName(projectCoreName) + ".dll");
 					var result = scriptProject.BuildScriptProject(projectCoreName, tempDir, assemblyPath, context.SsisVersion, node is AstScriptComponentSourceNode);
-					// Compiler errors are reported to the validation reporter, not thrown.
-					// Execution still goes on to read the assembly path.
+					// Compiler errors are reported to the validation reporter, and translation then
+					// stops without reading the assembly path.
 					if (result.Errors.HasErrors)
 					{
 						foreach (CompilerError error in result.Errors)
 						{
 							context.RunnableContext.ValidationReporter.Report(new ValidationItem(error));
 						}
+
+						throw new AlreadyReportedValidationException();
 					}
 
 					binaryCodeData.Add(GetArrayElement(context.SsisVersion, scriptProject.ProjectFullName(projectCoreName) + ".dll"));
