@@ -220,7 +220,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Sources
             {
                 var sortOrder = processedMapping.Mapping?.SortKeyPosition ?? 0;
                 // Bug 9915 - Don't reset MetadataCodePage if AlwaysUseDefaultCodePage is false
-                var metaDataCodePage = node.AlwaysUseDefaultCodePage && processedMapping.ExternalMetadataColumn.CodePage > 0 ? node.DefaultCodePage : processedMapping.ExternalMetadataColumn.CodePage;
+                var metaDataCodePage = node.AlwaysUseDefaultCodePage && processedMapping.ExternalMetadataColumn.CodePage > 0 ? (node.DefaultCodePage == 0 ? System.Text.Encoding.Default.CodePage : node.DefaultCodePage) : processedMapping.ExternalMetadataColumn.CodePage;
                 
                 processedMapping.ExternalMetadataColumn.CodePage = metaDataCodePage; // It need to match between ToExternalSource and ToOutput
 
