@@ -191,9 +191,9 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Sources
                 if (SupportsCodePage(outputMapping.ExternalMetadataColumn.SsisDataType))
                 {
                     // A string column whose reported code page is zero or negative takes
-                    // node.DefaultCodePage as set on the node.
+                    // node.DefaultCodePage, or the machine's ANSI code page when that is 0.
                     codePage = outputMapping.ExternalMetadataColumn.CodePage <= 0 ?
-                        node.DefaultCodePage : outputMapping.ExternalMetadataColumn.CodePage;
+                        (node.DefaultCodePage == 0 ? Encoding.Default.CodePage : node.DefaultCodePage) : outputMapping.ExternalMetadataColumn.CodePage;
 
                     // The resolved code page is written back to the external column, so the
                     // external metadata and the output columns carry the same value.
