@@ -179,7 +179,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Sources
                 }
 
                 // TimeSpan columns are carried as 8-byte integers (DT_I8).
-                if (type.IsAssignableFrom(typeof(System.TimeSpan)))
+                if (typeof(System.TimeSpan).IsAssignableFrom(type))
                 {
                     ssisDataType = SsisDataType.DT_I8;
                 }
