@@ -312,7 +312,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Transforms
                     // connection. Other knowledge bases load theirs later through GetDomainId.
                     if (knowledgeBaseId != -1)
                     {
-                        LoadDomains(sqlConnection, knowledgeBaseId);
+                        LoadDomains(connectionString, sqlConnection, knowledgeBaseId);
                         return knowledgeBaseId;
                     }
                 }
@@ -361,20 +361,20 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Transforms
         {
             using SqlConnection sqlConnection = new(connectionString);
             sqlConnection.Open();
-            LoadDomains(sqlConnection, knowledgeBaseId);
+            LoadDomains(connectionString, sqlConnection, knowledgeBaseId);
         }
 
-        private static void LoadDomains(SqlConnection sqlConnection, long knowledgeBaseId)
+        private static void LoadDomains(string connectionString, SqlConnection sqlConnection, long knowledgeBaseId)
         {
             if (_knowledgeBaseDomains is null)
             {
                 _knowledgeBaseDomains = [];
             }
 
-            if (!_knowledgeBaseDomains.TryGetValue(sqlConnection.ConnectionString, out var knowledgeBase))
+            if (!_knowledgeBaseDomains.TryGetValue(connectionString, out var knowledgeBase))
             {
                 knowledgeBase = [];
-                _knowledgeBaseDomains.Add(sqlConnection.ConnectionString, knowledgeBase);
+                _knowledgeBaseDomains.Add(connectionString, knowledgeBase);
             }
 
             if (!knowledgeBase.ContainsKey(knowledgeBaseId))
