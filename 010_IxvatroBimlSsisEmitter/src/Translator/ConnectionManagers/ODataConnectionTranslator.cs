@@ -55,9 +55,9 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.ConnectionManagers
                     { "AuthType", AuthTypeMapping(node.Authentication) }
                 };
 
-                // MicrosoftOnlineServicesAuth is "True" only for WindowsAuthentication. Every
+                // MicrosoftOnlineServicesAuth is "True" only for MicrosoftOnlineService. Every
                 // other authentication type gives "False".
-                if (node.Authentication == ODataAuthentication.WindowsAuthentication) {
+                if (node.Authentication == ODataAuthentication.MicrosoftOnlineService) {
                     connectionParameters["MicrosoftOnlineServicesAuth"] = "True";
                 }
                 else{
