@@ -118,7 +118,9 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.ConnectionManagers
 					DatabaseHelpers.DbConnectionStringBuilderSafeSearch<string>(new string[] { "Server", "Data Source" }, node.ConnectionString, out serverName);
 					string userName;
 					DatabaseHelpers.DbConnectionStringBuilderSafeSearch<string>(new string[] { "Uid", "User ID" }, node.ConnectionString, out userName);
-					ConnectionManagerTranslator.WriteConnectionParameter<string>(xmlWriter, connectionManager, "ConnectionString", node.ConnectionString, false, false);
+					string connectionString = node.ConnectionString;
+					Utility.GetAndClearConnectionStringValue(new string[] { "Password", "Pwd" }, ref connectionString);
+					ConnectionManagerTranslator.WriteConnectionParameter<string>(xmlWriter, connectionManager, "ConnectionString", connectionString, false, false);
 					ConnectionManagerTranslator.WriteConnectionParameter<string>(xmlWriter, connectionManager, "InitialCatalog", initialCatalog, false, false);
 					ConnectionManagerTranslator.WriteConnectionParameter<string>(xmlWriter, connectionManager, "Password", password, true, false);
 					// This is the node's flag alone, not OR-ed with the reference's
