@@ -67,13 +67,17 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.ConnectionManagers
 				DatabaseHelpers.DbConnectionStringBuilderSafeSearch<string>(new string[] { "ORACLEHOME64" }, dbConnectionStringBuilder, out oracleHome64);
 				string winAuth;
 				DatabaseHelpers.DbConnectionStringBuilderSafeSearch<string>(new string[] { "WINAUTH" }, dbConnectionStringBuilder, out winAuth);
+				// The password is kept out of OraConnectionString and written only as OraPassword,
+				// through ProcessSensitiveData.
+				string connectionString = node.ConnectionString;
+				Utility.GetAndClearConnectionStringValue(new string[] { "PASSWORD" }, ref connectionString);
 				// Every missing value becomes an empty string, so each Ora element is always
 				// written. OraRetain is fixed at "False", and OraInitialCatalog is always empty.
 				Dictionary<string, object> dictionary = new Dictionary<string, object>(10)
 				{
 					{
 						"OraConnectionString",
-						node.ConnectionString
+						connectionString
 					},
 					{
 						"OraRetain",
@@ -106,10 +110,6 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.ConnectionManagers
 					{
 						"OraEnableDetailedTracing",
 						"False"
-					},
-					{
-						"OraPassword",
-						password ?? string.Empty
 					}
 				};
 				AstConnectionReferenceNode astConnectionReferenceNode = connectionReferenceBaseNode as AstConnectionReferenceNode;
