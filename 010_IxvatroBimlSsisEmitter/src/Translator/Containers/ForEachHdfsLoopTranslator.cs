@@ -40,9 +40,9 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Containers
                     throw new UnlicensedFeatureAccessException("ForEachHdfsLoop", "Use CustomComponent syntax or acquire an upgraded license key.");
                 }
 
-                if (context.SsisVersion < SsisVersion.Ssis2012)
+                if (context.SsisVersion < SsisVersion.Ssis2016)
                 {
-                    throw new IncompatibleSsisVersionException(context.SsisVersion, SsisVersion.Ssis2012);
+                    throw new IncompatibleSsisVersionException(context.SsisVersion, SsisVersion.Ssis2016);
                 }
 
                 // The base translator creates the enumerator, so its ObjectData can only be set
