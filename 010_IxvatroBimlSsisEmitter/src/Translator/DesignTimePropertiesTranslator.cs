@@ -194,7 +194,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator
             // Add the namespace bindings if they are needed...
             if (ssisAnnotations.Any(HasFontInfo))
             {
-                builder.AppendLine("        Capacity=\"" + capacity.ToString() + "\" xmlns=\"clr-namespace:Microsoft.SqlServer.IntegrationServices.Designer.Model.Serialization;assembly=Microsoft.SqlServer.IntegrationServices.Graph\" xmlns:mssge=\"clr-namespace:Microsoft.SqlServer.Graph.Extended;assembly=Microsoft.SqlServer.IntegrationServices.Graph\" xmlns:av=\"http://schemas.microsoft.com/winfx/2006/xaml/presentation\">");
+                builder.AppendLine("        Capacity=\"" + capacity.ToString() + "\" xmlns=\"clr-namespace:Microsoft.SqlServer.IntegrationServices.Designer.Model.Serialization;assembly=Microsoft.SqlServer.IntegrationServices.Graph\" xmlns:mssge=\"clr-namespace:Microsoft.SqlServer.Graph.Extended;assembly=Microsoft.SqlServer.IntegrationServices.Graph\" xmlns:av=\"http://schemas.microsoft.com/winfx/2006/xaml/presentation\" xmlns:x=\"http://schemas.microsoft.com/winfx/2006/xaml\">");
             }
             else
             {
@@ -236,7 +236,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator
             }
 
             builder.AppendLine("        <AnnotationLayout");
-            builder.AppendLine("          Text=\"" + ssisAnnotation.Text + "\"");
+            builder.AppendLine("          Text=\"" + System.Security.SecurityElement.Escape(ssisAnnotation.Text) + "\"");
             builder.AppendLine("          ParentId=\"" + taskNode.RefId + "\"");
 
             // A note with no font settings gets an explicit null FontInfo instead of a child
