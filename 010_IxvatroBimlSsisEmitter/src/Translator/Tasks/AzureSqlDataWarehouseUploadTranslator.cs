@@ -227,9 +227,11 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Tasks
                 ") AS");
             }
             sql.Append("\nSELECT\n  ");
+            var selectSeparator = "";
             foreach (var column in node.ColumnMappings)
             {
-                sql.Append("&quot;" + column.SourceColumn + "&quot;\n   ");
+                sql.Append(selectSeparator + "&quot;" + column.SourceColumn + "&quot;\n   ");
+                selectSeparator = ",";
             }
             sql.Append("FROM &quot;&lt;external_table_name&gt;&quot;;\n" +
                 "DROP EXTERNAL TABLE &quot;&lt;external_table_name&gt;&quot;;\n" +
