@@ -238,7 +238,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Tasks
                     backupIsIncremental = false;
                     break;
                 case BackupDatabaseTaskBackupAction.DatabaseDifferential:
-                    backupAction = 1;
+                    backupAction = 0;
                     backupIsIncremental = true;
                     break;
                 case BackupDatabaseTaskBackupAction.Transaction:
