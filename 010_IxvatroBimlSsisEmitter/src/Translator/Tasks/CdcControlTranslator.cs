@@ -51,8 +51,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Tasks
 
                 var connectionId = Utility.LookupConnection(context, parentItem, node.Connection.Name);
 
-                // Holds the resolved connection id, not the connection name. It is reused as the
-                // state connection fallback below.
+                // Holds the resolved connection id, not the connection name.
                 sb.AppendFormat(CultureInfo.InvariantCulture, "  Connection=\"{0}\"", connectionId);
 
                 // ControlOperation is written by its enum member name.
@@ -82,9 +81,9 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Tasks
 
                 if (node.AutomaticStatePersistence)
                 {
-                    // With no StateConnection, the resolved id of the task's own connection is
-                    // passed to the lookup instead of a name.
-                    StateConnection = Utility.LookupConnection(context, parentItem, node.StateConnection == null ? connectionId : node.StateConnection.Name);
+                    // With no StateConnection, the task's own connection name is passed to the
+                    // lookup.
+                    StateConnection = Utility.LookupConnection(context, parentItem, node.StateConnection == null ? node.Connection.Name : node.StateConnection.Name);
                     // Falls back to the state variable's Name. StateVariable above uses
                     // QualifiedName instead.
                     StateName = node.StateName != null ? node.StateName : node.StateVariable.Name;
