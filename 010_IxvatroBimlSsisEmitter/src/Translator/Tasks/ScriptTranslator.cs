@@ -88,7 +88,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Tasks
 
 			// The key uses the resolved variable lists, so two tasks sharing a project but
 			// differing in variables get separate object data and separate compiles.
-			var key = new Tuple<AstTaskScriptProjectNode, string, string, string>(scriptProject, projectCoreName, readOnlyVariables, readWriteVariables);
+			var key = new Tuple<AstTaskScriptProjectNode, string, string, string>(scriptProject, projectCoreName + "|" + context.SsisVersion.ToString(), readOnlyVariables, readWriteVariables);
 			if (!ScriptTranslator.ObjectDataCache.TryGetValue(key, out XElement objectData))
 			{
 				objectData = CreateObjectData(context, scriptProject, projectCoreName, readOnlyVariables, readWriteVariables);
