@@ -401,8 +401,14 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Tasks
             {
                 foreach (AstDataflowInputPathNode inputPath in trans.DataflowInputs)
                 {
-                    // The implicit input sentinel and inputs with no OutputPath produce no path.
+                    // The implicit input sentinel, inputs with no OutputPath and inputs whose end
+                    // components were left out of the pipeline produce no path.
                     if (inputPath == AstTransformationNode.ImplicitInputPath || inputPath.OutputPath == null)
+                    {
+                        continue;
+                    }
+
+                    if (pipeline.GetComponent(inputPath.OutputPath.Transformation.SsisSafeName) == null || pipeline.GetComponent(inputPath.Transformation.SsisSafeName) == null)
                     {
                         continue;
                     }
