@@ -38,6 +38,7 @@ namespace Ixvatro.Tests.SsisEmitter
         </BulkInsertTask>
         <MessageQueueTask Name=""Send"" MsmqConnectionName=""Mq""><SendMessage><DirectInput>hello</DirectInput></SendMessage></MessageQueueTask>
         <XmlTask Name=""Diff"" OperationType=""Diff""><Source><FileInput FileConnectionName=""Data"" /></Source></XmlTask>
+        <XmlTask Name=""Merge"" OperationType=""Merge""><Source><FileInput FileConnectionName=""Data"" /></Source></XmlTask>
         <ExecuteSqlServerAgentJobTask Name=""Agent"" ConnectionName=""Ado"" AgentJob=""Nightly"" />
         <TransferSqlServerObjectsTask Name=""Objects"" SourceConnectionName=""Smo"" DestinationConnectionName=""Smo"" SourceDatabaseName=""Sales"" DestinationDatabaseName=""Copy"" />
         <TransferDatabaseTask Name=""Db"" SourceConnectionName=""Smo"" DestinationConnectionName=""Smo"" SourceDatabaseName=""Sales"" DestinationDatabaseName=""Copy"" />
@@ -67,6 +68,7 @@ namespace Ixvatro.Tests.SsisEmitter
             Assert.Contains("hello", values("StringMessage"));
             Assert.Empty(values("StringCompareType"));
             Assert.Contains("Diff", values("OperationType"));
+            Assert.Contains("Merge", values("OperationType"));
             Assert.Contains("Nightly", values("AgentJobID"));
             Assert.Contains("Sales", values("SourceDatabase"));
             Assert.Contains("Skip", values("IfObjectExists"));

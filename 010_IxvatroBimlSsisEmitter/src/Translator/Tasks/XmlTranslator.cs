@@ -61,7 +61,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Tasks
                 // written. From Ssis2012 on it is written only when it differs from the value
                 // treated here as default. Changing one of these defaults changes which attributes
                 // 2012+ packages carry.
-                if (context.SsisVersion < SsisVersion.Ssis2012 || node.OperationType != XmlTaskOperationType.Merge)
+                if (context.SsisVersion < SsisVersion.Ssis2012 || node.OperationType != XmlTaskOperationType.ValidateXml)
                 {
                     xmlTaskData.Add(new XAttribute("OperationType", xmlTaskOperationTypeConverter.ConvertToString(node.OperationType) ?? string.Empty));
                 }
