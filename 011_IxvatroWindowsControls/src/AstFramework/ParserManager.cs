@@ -379,7 +379,8 @@ namespace Ixvatro.Windows.Controls.AstFramework
         {
             // Polls every 250 ms until the stop event is set. The inner loop reparses immediately
             // while edits keep arriving and returns to the poll only once no change is pending.
-            while (!_stopParserEvent.WaitOne(250))
+            ManualResetEvent stopParserEvent = _stopParserEvent;
+            while (!stopParserEvent.WaitOne(250))
                 while (HasPendingInputChanges)
                 {
                     InParse = true;
@@ -542,7 +543,13 @@ namespace Ixvatro.Windows.Controls.AstFramework
                 if (disposing)
                 {
                     if (_stopParserEvent != null)
-                        _stopParserEvent.Dispose();
+                    {
+                        // The worker keeps its own reference and exits at its next wait. While it
+                        // is still running, the handle is left to its finalizer.
+                        _stopParserEvent.Set();
+                        if (!_parserThread.IsAlive)
+                            _stopParserEvent.Dispose();
+                    }
                 }
 
                 _stopParserEvent = null;
