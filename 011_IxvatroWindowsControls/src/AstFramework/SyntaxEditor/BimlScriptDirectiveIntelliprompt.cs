@@ -1102,7 +1102,7 @@ namespace Ixvatro.Windows.Controls.AstFramework.SyntaxEditor
 
 			foreach (var culture in cultures)
 			{
-				items.Add(new CompletionItem(culture.DisplayName, PublicPropertyImageSourceProvider, new HtmlContentProvider(QuickInfoLookup["template/culture"])));
+				items.Add(new CompletionItem(culture.Name, PublicPropertyImageSourceProvider, new HtmlContentProvider(QuickInfoLookup["template/culture"])));
 			}
 
 			return items;
