@@ -59,9 +59,6 @@ public class BimlScriptIndentProvider : IIndentProvider, IEditorDocumentTextChan
     /// <returns></returns>
     private static int GetCSharpIndent(TextSnapshotOffset snapshotOffset, ITextSnapshotReader reader, int tabSize)
     {
-        // Store the offset, in case we don't end up finding anything on our search.
-        var originalOffset = reader.Offset;
-
         // Only go to the token / indent enhancement if the reader offset is not already on a C# token
         if (!reader.IsAtTokenStart)
         {
@@ -88,12 +85,13 @@ public class BimlScriptIndentProvider : IIndentProvider, IEditorDocumentTextChan
                     // Example: with a line indent of 4, tab size 4 and no start delimiter before
                     // it on the line, the result is 8 when a level is added and 4 otherwise.
                     int indentAmount = reader.SnapshotLine.IndentAmount;
+                    var braceOffset = reader.Offset;
                     // This could be the beginning of a new indent level. Record the whitespace and directive chars length before the open delimiter so
                     // it works with using blocks, statements that have preprocessor directives (#if, etc. etc).
                     var whitespaceDirectiveLength = GetDirectiveAndWhitespaceLengthOnCurrentLine(snapshotOffset, reader);
 
                     // Reset where the offset should now be after performing the above calculation
-                    reader.Offset = originalOffset;
+                    reader.Offset = braceOffset;
 
                     // Add the initial indent and whitespace / directive chars length
                     indentAmount += whitespaceDirectiveLength;
