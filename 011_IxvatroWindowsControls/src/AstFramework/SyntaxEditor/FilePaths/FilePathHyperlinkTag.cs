@@ -43,6 +43,9 @@ namespace Ixvatro.Windows.Controls.AstFramework.SyntaxEditor.FilePaths
             // The reader is taken on the document's current snapshot at the given position.
             var reader = ((ITextDocument)view.SyntaxEditor.Document).CurrentSnapshot.GetReader(position);
 
+            if (reader.Token == null)
+                return null;
+
             return FilePathHyperlinkTag.GetQuickInfo(aggregator, reader);
         }
 
