@@ -35,7 +35,17 @@ namespace Ixvatro.Windows.Controls.AstFramework.ViewModels
         /// </summary>
         public int GetHashCode(ValidationItemViewModel obj)
         {
-            return obj.GetHashCode();
+            unchecked
+            {
+                int hash = 17;
+                hash = hash * 31 + (obj.Message == null ? 0 : obj.Message.GetHashCode());
+                hash = hash * 31 + (obj.Recommendation == null ? 0 : obj.Recommendation.GetHashCode());
+                hash = hash * 31 + obj.Severity.GetHashCode();
+                hash = hash * 31 + (obj.FileName == null ? 0 : obj.FileName.GetHashCode());
+                hash = hash * 31 + obj.Line.GetHashCode();
+                hash = hash * 31 + obj.Offset.GetHashCode();
+                return hash;
+            }
         }
     }
 
