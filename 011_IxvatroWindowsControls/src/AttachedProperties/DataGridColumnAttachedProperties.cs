@@ -11,7 +11,7 @@ namespace Ixvatro.Windows.Controls.AttachedProperties
     {
         public static readonly DependencyProperty IsDraggableProperty =
             DependencyProperty.RegisterAttached("IsDraggable", typeof(bool),
-                typeof(DataGridColumnAttachedProperties), new PropertyMetadata(null));
+                typeof(DataGridColumnAttachedProperties), new PropertyMetadata(false));
 
         public static void SetIsDraggable(DataGridColumn element, bool value)
         {
