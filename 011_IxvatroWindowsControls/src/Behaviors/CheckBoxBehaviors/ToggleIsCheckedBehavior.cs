@@ -50,6 +50,7 @@ namespace Ixvatro.Windows.Controls.Behaviors.CheckBoxBehaviors
                 // This overrides whatever the built-in toggle produced. The result is always true
                 // or false.
                 checkBox.IsChecked = !CheckBoxAttachedProperties.GetPreviousIsChecked(checkBox);
+                CheckBoxAttachedProperties.SetPreviousIsChecked(checkBox, checkBox.IsChecked == true);
             }
         }
 
