@@ -37,20 +37,38 @@ namespace Ixvatro.Windows.Controls.Behaviors.FrameworkElementBehaviors
                 return;
 
             // The value-changed registration lasts until RemoveValueChanged is called with the
-            // same element and handler, so it ends only when IsEnabled is set back to false.
+            // same element and handler, so it ends when the element is unloaded or IsEnabled is
+            // set back to false, and is made again when the element is loaded.
             var descriptor = DependencyPropertyDescriptor.FromProperty(FrameworkElementAttachedProperties.ZoomLevelProperty, typeof(FrameworkElement));
 
             if ((bool)e.NewValue)
             {
                 frameworkElement.PreviewMouseWheel += OnPreviewMouseWheel;
                 frameworkElement.PreviewMouseDown += OnPreviewMouseDown;
+                frameworkElement.Loaded += OnLoaded;
+                frameworkElement.Unloaded += OnUnloaded;
                 descriptor.AddValueChanged(frameworkElement, OnZoomLevelChanged);
                 return;
             }
 
             frameworkElement.PreviewMouseWheel -= OnPreviewMouseWheel;
             frameworkElement.PreviewMouseDown -= OnPreviewMouseDown;
+            frameworkElement.Loaded -= OnLoaded;
+            frameworkElement.Unloaded -= OnUnloaded;
             descriptor.RemoveValueChanged(frameworkElement, OnZoomLevelChanged);
+        }
+
+        private static void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            var descriptor = DependencyPropertyDescriptor.FromProperty(FrameworkElementAttachedProperties.ZoomLevelProperty, typeof(FrameworkElement));
+            descriptor.RemoveValueChanged(sender, OnZoomLevelChanged);
+            descriptor.AddValueChanged(sender, OnZoomLevelChanged);
+        }
+
+        private static void OnUnloaded(object sender, RoutedEventArgs e)
+        {
+            var descriptor = DependencyPropertyDescriptor.FromProperty(FrameworkElementAttachedProperties.ZoomLevelProperty, typeof(FrameworkElement));
+            descriptor.RemoveValueChanged(sender, OnZoomLevelChanged);
         }
 
         private static void OnZoomLevelChanged(object sender, EventArgs e)
