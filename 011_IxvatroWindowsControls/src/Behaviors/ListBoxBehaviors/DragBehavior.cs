@@ -71,7 +71,7 @@ namespace Ixvatro.Windows.Controls.Behaviors.ListBoxBehaviors
             bool isDragging = false;
             ListBox listBox = sender as ListBox;
 
-            if (listBox != null && WindowAttachedProperties.IsMouseLeftButtonDownForDrag)
+            if (listBox != null && WindowAttachedProperties.IsMouseLeftButtonDownForDrag && e.LeftButton == MouseButtonState.Pressed)
             {
                 Point position = e.GetPosition(null);
                 Point dragStartPoint = UiElementAttachedProperties.GetDragStartPoint(listBox);
