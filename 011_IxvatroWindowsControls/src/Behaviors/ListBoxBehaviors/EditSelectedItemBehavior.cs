@@ -123,7 +123,7 @@ namespace Ixvatro.Windows.Controls.Behaviors.ListBoxBehaviors
         /// </summary>
         private static void SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (sender is ListBox listbox)
+            if (sender is ListBox listbox && ReferenceEquals(e.OriginalSource, listbox))
                 EditEnding(listbox, false);
         }
 
