@@ -315,7 +315,7 @@ namespace Ixvatro.Windows.Controls.Behaviors.TreeViewBehaviors
                     selectedTreeViewItem);
             }
 
-            if (!isShift)
+            if (!isShift || selectedTreeViewItems.Count == 0)
             {
                 // Already selected: the lists stay as they are, and the button release or a drop
                 // decides.
