@@ -51,7 +51,7 @@ namespace Ixvatro.Windows.Controls.FileSystemBrowsing {
         /// <param name="o">A <see cref="DependencyObject"/> whose property has changed.</param>
         /// <param name="e">Information about the dependency property change.</param>
         private static void OnPathChanged(DependencyObject o, DependencyPropertyChangedEventArgs e) {
-            // Lists the new path. If access is denied, the user is told and the previous path is
+            // Lists the new path. If listing fails, the user is told and the previous path is
             // put back.
             DirectoryBrowserDetailsControl curObject = o as DirectoryBrowserDetailsControl;
             // The previous value is kept so it can be restored when the new path cannot be listed.
@@ -64,7 +64,7 @@ namespace Ixvatro.Windows.Controls.FileSystemBrowsing {
                     // holds the old list.
                     curObject.RecomputeChildren();
                 } catch (UnauthorizedAccessException exception) {
-                    // Only access denial is reported to the user and undone.
+                    // Access denial is reported to the user and undone.
                     ModernConfirmationDialog.Show(
                         exception.Message,
                         "Unauthorized Access",
@@ -76,8 +76,14 @@ namespace Ixvatro.Windows.Controls.FileSystemBrowsing {
                     // by default, so the restored value also flows back to a bound source.
                     curObject.Path = oldValue;
                 } catch (Exception exception) {
-                    // Any other failure is ignored and Path keeps the new value.
-                    exception.ToString();
+                    // Any other failure is also reported to the user and undone.
+                    ModernConfirmationDialog.Show(
+                        exception.Message,
+                        "Error",
+                        ConfirmationDialogType.Ok
+                    );
+
+                    curObject.Path = oldValue;
                 }
             }
         }
