@@ -57,8 +57,7 @@ namespace Ixvatro.Windows.Controls.LocalBehaviors
                         command.Execute(source.CommandParameter, source.CommandTarget);
                     }
                 }
-
-                if (source.Command != null && source.Command.CanExecute(source.CommandParameter))
+                else if (source.Command != null && source.Command.CanExecute(source.CommandParameter))
                 {
                     source.Command.Execute(source.CommandParameter);
                 }
