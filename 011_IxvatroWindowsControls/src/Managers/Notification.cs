@@ -13,12 +13,18 @@ namespace Ixvatro.Windows.Controls.Managers
 
     /// <summary>
     /// Only [DataMember] properties are serialized. DataContractSerializer creates instances
-    /// without running the constructor, so Dismiss is set only on instances made with new.
+    /// without running the constructor, so Dismiss is also set once deserialization completes.
     /// </summary>
     [DataContract]
     public class Notification : INotifyPropertyChanged
     {
         public Notification()
+        {
+            this.Dismiss = new DelegateCommand(this.OnDismiss);
+        }
+
+        [OnDeserialized]
+        private void OnDeserialized(StreamingContext context)
         {
             this.Dismiss = new DelegateCommand(this.OnDismiss);
         }

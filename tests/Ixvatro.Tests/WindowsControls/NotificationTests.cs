@@ -68,6 +68,7 @@ namespace Ixvatro.Tests.WindowsControls
             Assert.Equal(new DateTime(2027, 1, 31, 0, 0, 0, DateTimeKind.Utc), loaded.ExpirationDateTime.Value.ToUniversalTime());
             Assert.True(loaded.IsDismissed);
             Assert.Equal("x", loaded.CommandParameter);
+            Assert.NotNull(loaded.Dismiss);
         }
 
         [Fact]
