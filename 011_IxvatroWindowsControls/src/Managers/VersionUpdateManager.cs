@@ -52,7 +52,7 @@ namespace Ixvatro.Windows.Controls.Managers
 
         public void CheckForUpdate(string productName, string productIconResourceName, VersionUpdateManagerAction versionUpdateManagerAction, bool notifyOnUpdates)
         {
-            CheckForUpdate(productName, Assembly.GetExecutingAssembly().GetName().Version, productIconResourceName, versionUpdateManagerAction, notifyOnUpdates);
+            CheckForUpdate(productName, _callingAssembly.GetName().Version, productIconResourceName, versionUpdateManagerAction, notifyOnUpdates);
         }
 
         public void CheckForUpdate(string productName, Version currentLocalVersion, string productIconResourceName, VersionUpdateManagerAction versionUpdateManagerAction, bool notifyOnUpdates)
@@ -63,7 +63,7 @@ namespace Ixvatro.Windows.Controls.Managers
 
         public void CheckForUpdate(string productName, Stream productIconResourceStream, VersionUpdateManagerAction versionUpdateManagerAction, bool notifyOnUpdates)
         {
-            CheckForUpdate(productName, Assembly.GetExecutingAssembly().GetName().Version, productIconResourceStream, versionUpdateManagerAction, notifyOnUpdates);
+            CheckForUpdate(productName, _callingAssembly.GetName().Version, productIconResourceStream, versionUpdateManagerAction, notifyOnUpdates);
         }
 
         public void CheckForUpdate(string productName, Version currentLocalVersion, Stream productIconResourceStream, VersionUpdateManagerAction versionUpdateManagerAction, bool notifyOnUpdates)
