@@ -242,9 +242,10 @@ namespace Ixvatro.Windows.Controls.PathGrouper
                 foreach (object oldItem in e.OldItems)
                 {
                     PathGroupViewModel pathGroupViewModel = oldItem as PathGroupViewModel;
-                    if (pathGroupViewModel != null && pathGroupViewModel.Name != null)
+                    string oldKey;
+                    if (pathGroupViewModel != null && this.viewModelToLastKnownPathFragmentMap.TryGetValue(pathGroupViewModel, out oldKey))
                     {
-                        this.PathFragmentToPathGroupMap.Remove(pathGroupViewModel.Name);
+                        this.PathFragmentToPathGroupMap.Remove(oldKey);
                         this.viewModelToLastKnownPathFragmentMap.Remove(pathGroupViewModel);
                     }
                 }
@@ -287,15 +288,12 @@ namespace Ixvatro.Windows.Controls.PathGrouper
                     if (this.PathFragmentToPathGroupMap.TryGetValue(pathGroupViewModel.Name, out existingSibling))
                     {
                         // if a matching sibling already exists move all of my children to it and remove myself.
-                        foreach (ViewModelBase child in this.FilterCollection)
+                        foreach (ViewModelBase child in pathGroupViewModel.FilterCollection)
                         {
                             existingSibling.AddChildWithSorting(child);
                         }
 
-                        if (this.TreeParent is PathGroupViewModel)
-                        {
-                            ((PathGroupViewModel)this.TreeParent).FilterCollection.Remove(this);
-                        }
+                        this.FilterCollection.Remove(pathGroupViewModel);
                     }
                     else
                     {
