@@ -236,7 +236,14 @@ namespace Ixvatro.Windows.Controls.PathGrouper
         private void FilterCollection_CollectionChanged( object sender, NotifyCollectionChangedEventArgs e)
         {
             // Removals run before additions, so a Replace with a group of the same name does not
-            // collide. Unnamed groups are never mapped.
+            // collide. Unnamed groups are never mapped. A Reset carries no old items, so both maps
+            // are emptied.
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                this.PathFragmentToPathGroupMap.Clear();
+                this.viewModelToLastKnownPathFragmentMap.Clear();
+            }
+
             if (e.OldItems != null)
             {
                 foreach (object oldItem in e.OldItems)

@@ -104,6 +104,23 @@ namespace Ixvatro.Windows.Controls.PathGrouper
         {
             // Removals run first, so a Replace or Move re-places the same provider instead of
             // adding it twice.
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                // Reset carries no items, so rebuild from whatever the source now holds.
+                this.RootPathGroupViewModel.FilterCollection.Clear();
+
+                IEnumerable resetSource = sender as IEnumerable;
+                if (resetSource != null)
+                {
+                    foreach (IPathProvider pathProvider in resetSource)
+                    {
+                        this.OnAddPath(pathProvider);
+                    }
+                }
+
+                return;
+            }
+
             if (e.OldItems != null)
             {
                 foreach (IPathProvider pathProvider in e.OldItems)

@@ -87,6 +87,21 @@ namespace Ixvatro.Tests.WindowsControls
         }
 
         [Fact]
+        public void ClearingTheSourceEmptiesTheTreeBeforeNewPathsArrive()
+        {
+            var grouper = new SimplePathGrouper();
+            var source = new ObservableCollection<IPathProvider> { new FileItem("top.biml"), new FileItem(Path.Combine("lib", "x", "c.biml")) };
+            DependencyPropertyHelper.SetValue(grouper, PathGrouperBase.PathsSourceProperty, source);
+
+            source.Clear();
+            source.Add(new FileItem(Path.Combine("lib", "d.biml")));
+
+            var root = grouper.RootPathGroupViewModel;
+            Assert.Equal(new[] { "lib" }, Names(root));
+            Assert.Equal(new[] { "d.biml" }, Names(root.PathFragmentToPathGroupMap["lib"]));
+        }
+
+        [Fact]
         public void AFileWhosePathChangesMovesToItsNewFolder()
         {
             var grouper = new SimplePathGrouper();
