@@ -196,7 +196,7 @@ namespace Ixvatro.Windows.Controls.ViewModel
 
         /// <summary>
         /// Keeps CollectionCount equal to the child count and adjusts VisibleCount incrementally.
-        /// Only Add and Remove change VisibleCount; other actions refresh CollectionCount alone.
+        /// Add and Remove change VisibleCount step by step; other actions recount the visible children.
         /// </summary>
         private void FilterCollection_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
@@ -231,6 +231,14 @@ namespace Ixvatro.Windows.Controls.ViewModel
                         this.VisibleCount--;
                     }
                 }
+            }
+            else
+            {
+                this.VisibleCount = this.FilterCollection.Count(vm =>
+                {
+                    IReferenceableViewModel refViewModel = vm as IReferenceableViewModel;
+                    return refViewModel == null || !refViewModel.IsFiltered;
+                });
             }
         }
 
