@@ -70,7 +70,7 @@ namespace Ixvatro.Windows.Controls.ViewModel
         {
             // The flag is cleared before refreshing, so a refresh is never done twice. Nothing
             // happens when no refresh was deferred.
-            if (newValue && _hasPendingItemsRefresh)
+            if (!newValue && _hasPendingItemsRefresh)
             {
                 _hasPendingItemsRefresh = false;
                 Items.Refresh();
@@ -382,6 +382,7 @@ namespace Ixvatro.Windows.Controls.ViewModel
             {
                 sourceGroup.FilterCollection.Remove(group);
                 sourceGroup.Groups.Remove(group);
+                group.ParentGroup = targetGroup;
                 targetGroup.AddGroup(group);
             }
             foreach (var viewModel in sourceGroup.ViewModels.ToList())
@@ -545,11 +546,12 @@ namespace Ixvatro.Windows.Controls.ViewModel
                 
                 // find group with common root based on first character of display folder
                 LogicalDisplayFolderGroupViewModel foundGroup = null;
-                // Only the first character is compared here. MaxMatch then decides how much of the
-                // path really matches.
+                // The first character is compared, and the first segment must match as well. MaxMatch
+                // then decides how much of the path really matches.
                 foreach (LogicalDisplayFolderGroupViewModel candidateGroup in rootGroup.Groups)
                 {
-                    if (!string.IsNullOrWhiteSpace(candidateGroup.Name) && candidateGroup.Name.Length > 0 && logicalDisplayFolder.Length > 0 && candidateGroup.Name[0] == logicalDisplayFolder[0])
+                    if (!string.IsNullOrWhiteSpace(candidateGroup.Name) && candidateGroup.Name.Length > 0 && logicalDisplayFolder.Length > 0 && candidateGroup.Name[0] == logicalDisplayFolder[0]
+                        && MaxMatch(candidateGroup.Name, logicalDisplayFolder.Split(new[] { '/', '\\' }, StringSplitOptions.RemoveEmptyEntries)).Item1 > -1)
                     {
                         foundGroup = candidateGroup;
                         break;
