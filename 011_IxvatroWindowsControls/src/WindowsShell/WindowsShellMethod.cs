@@ -28,7 +28,7 @@ namespace Ixvatro.Windows.Controls.WindowsShell
         /// Pass Marshal.SizeOf of SHFILEINFO as cbSizeFileInfo. When SHGFI_ICON is requested, the
         /// returned hIcon must be freed with DestroyIcon.
         /// </summary>
-        [DllImport("shell32.dll")]
+        [DllImport("shell32.dll", CharSet = CharSet.Unicode)]
         public static extern IntPtr SHGetFileInfo(string pszPath, uint dwFileAttributes, ref SHFILEINFO psfi, uint cbSizeFileInfo, uint uFlags);
 
         [DllImport("User32.dll")]
@@ -37,6 +37,7 @@ namespace Ixvatro.Windows.Controls.WindowsShell
     /// <summary>
     /// Field order and the fixed string sizes must match the native layout.
     /// </summary>
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
     internal struct SHFILEINFO
     {
         public IntPtr hIcon;
