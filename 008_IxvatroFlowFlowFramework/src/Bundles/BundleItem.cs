@@ -49,7 +49,7 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
         private List<WeakEventListener<IFlowFileChanged, EventArgs>> _fromTemplateChangedListeners;
         private Dictionary<string, object> _objectTag;
         protected bool IsScopeImported;
-        private object _errorDictionaryLockObject;
+        private readonly object _errorDictionaryLockObject = new object();
 
         /// <summary>
         /// InitializeAstNode runs first so that UserDefinedItems and Guid exist before any property
@@ -1091,11 +1091,6 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
                 return;
             }
 
-            if (_errorDictionaryLockObject == null)
-            {
-                _errorDictionaryLockObject = new object();
-            }
-
             lock (_errorDictionaryLockObject)
             {
                 if (_errorDictionary == null)
@@ -1158,11 +1153,6 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         public void DecrementValidationSeverityCount(string propertyName, Severity severity)
         {
-            if (_errorDictionaryLockObject == null)
-            {
-                _errorDictionaryLockObject = new object();
-            }
-
             lock (_errorDictionaryLockObject)
             {
                 if (_errorDictionary != null &&
@@ -1315,8 +1305,7 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
         public string this[string propertyName]
         {
             // Error takes precedence over Warning. Message counts never flag a field. When
-            // tracking is disabled, or nothing was ever counted (so the lock object is still
-            // null), every property reads as valid.
+            // tracking is disabled, or nothing was ever counted, every property reads as valid.
             get
             {
                 if (!ForceDisableIncrementalChangeTracking &&
