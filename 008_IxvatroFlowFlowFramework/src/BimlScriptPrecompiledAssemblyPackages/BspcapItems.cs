@@ -1405,7 +1405,7 @@ namespace Ixvatro.Flow.FlowFramework.BimlScriptPrecompiledAssemblyPackages
 
 		#region Data bound validation hooks
 
-		private object _errorDictionaryLockObject;
+		private readonly object _errorDictionaryLockObject = new object();
 
 		/// <summary>
 		/// This method increments a severity count on the specific property change.
@@ -1434,9 +1434,6 @@ namespace Ixvatro.Flow.FlowFramework.BimlScriptPrecompiledAssemblyPackages
 			// A null or empty property name is ignored, so it never creates a dictionary entry.
 			if (String.IsNullOrEmpty(propertyName))
 				return;
-
-			if (_errorDictionaryLockObject == null)
-				_errorDictionaryLockObject = new object();
 
 			lock (_errorDictionaryLockObject)
 			{
@@ -1507,9 +1504,6 @@ namespace Ixvatro.Flow.FlowFramework.BimlScriptPrecompiledAssemblyPackages
 		[EditorBrowsable(EditorBrowsableState.Advanced)]
 		public void DecrementValidationSeverityCount(string propertyName, Severity severity)
 		{
-			if (_errorDictionaryLockObject == null)
-				_errorDictionaryLockObject = new object();
-
 			lock (_errorDictionaryLockObject)
 			{
 				// Determines if we already know about this propertyName from an error perspective.
