@@ -45,7 +45,7 @@ namespace Ixvatro.Flow.FlowFramework.Settings
         /// When true, a new ParentItem no longer recomputes ScopeBoundary.
         /// </summary>
         protected bool IsScopeImported = false;
-        private object _errorDictionaryLockObject;
+        private readonly object _errorDictionaryLockObject = new object();
 
         /// <summary>
         /// Order matters: the Guid and UserDefinedItems exist and XmlMapping is set before
@@ -860,11 +860,6 @@ namespace Ixvatro.Flow.FlowFramework.Settings
                 return;
             }
 
-            if (_errorDictionaryLockObject == null)
-            {
-                _errorDictionaryLockObject = new Object();
-            }
-
             // The property-changed notification fires only on the 0 to 1 transition, so a bound
             // indicator refreshes once per property rather than on every further increment. Old
             // and new values are the same object because only the property's validation state
@@ -922,11 +917,6 @@ namespace Ixvatro.Flow.FlowFramework.Settings
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         public void DecrementValidationSeverityCount(string propertyName, Severity severity)
         {
-            if (_errorDictionaryLockObject == null)
-            {
-                _errorDictionaryLockObject = new Object();
-            }
-
             lock (_errorDictionaryLockObject)
             {
                 // Unknown property names, severities never seeded, and calls before any increment
@@ -1065,8 +1055,7 @@ namespace Ixvatro.Flow.FlowFramework.Settings
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         public string this[string propertyName]
         {
-            // A node with no recorded diagnostics never created the lock object, which is why null
-            // here means nothing to report. The result is "Error" if any error is counted,
+            // The result is "Error" if any error is counted,
             // otherwise "Warning" if any warning is. Messages alone, disabled change tracking or
             // an empty name give an empty string.
             get
