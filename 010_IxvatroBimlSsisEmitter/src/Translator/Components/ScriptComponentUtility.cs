@@ -303,9 +303,9 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components
 		{
 			XElement sourceCodeData;
 
-			// The key is only the project node and core name. A later call with the same pair gets
-			// the cached element back, whatever node or version it passes.
-			var cacheKey = new Tuple<AstComponentScriptProjectNode, string>(scriptProject, projectCoreName);
+			// The key is the project node, core name and version. A later call with the same three
+			// gets the cached element back, whatever node it passes.
+			var cacheKey = new Tuple<AstComponentScriptProjectNode, string>(scriptProject, projectCoreName + "|" + ssisVersion.ToString());
 			if (!SourceCodeCache.TryGetValue(cacheKey, out sourceCodeData))
 			{
 				var projectFullName = scriptProject.ProjectFullName(projectCoreName);
@@ -504,7 +504,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components
 			{
 				XElement binaryCodeData;
 
-				var cacheKey = new Tuple<AstComponentScriptProjectNode, string>(scriptProject, projectCoreName);
+				var cacheKey = new Tuple<AstComponentScriptProjectNode, string>(scriptProject, projectCoreName + "|" + context.SsisVersion.ToString());
 				if (!BinaryCodeCache.TryGetValue(cacheKey, out binaryCodeData))
 				{
 					binaryCodeData = new XElement("arrayElements");
