@@ -118,7 +118,9 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.ConnectionManagers
                 string userId;
                 DatabaseHelpers.DbConnectionStringBuilderSafeSearch(@"User ID", node.ConnectionString, out userId);
 
-                ConnectionManagerTranslator.WriteConnectionParameter(writer, connectionManager, @"ConnectionString", node.ConnectionString);
+                string connectionString = node.ConnectionString;
+                Utility.GetAndClearConnectionStringValue(new[] { @"Password", @"Pwd" }, ref connectionString);
+                ConnectionManagerTranslator.WriteConnectionParameter(writer, connectionManager, @"ConnectionString", connectionString);
                 ConnectionManagerTranslator.WriteConnectionParameter(writer, connectionManager, @"InitialCatalog", initialCatalog);
                 // Only the password parameter passes the trailing true.
                 ConnectionManagerTranslator.WriteConnectionParameter(writer, connectionManager, @"Password", password, true);
