@@ -165,7 +165,9 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.ConnectionManagers
 					DatabaseHelpers.DbConnectionStringBuilderSafeSearch<string>(new string[] { "User ID", "Uid" }, node.ConnectionString, out userName);
 					bool winAuth;
 					DatabaseHelpers.DbConnectionStringBuilderSafeSearch<bool>(new string[] { "Integrated Security", "Trusted_Connection" }, node.ConnectionString, out winAuth);
-					ConnectionManagerTranslator.WriteConnectionParameter<string>(xmlWriter, connectionManager, "ConnectionString", node.ConnectionString, false, false);
+					string connectionString = node.ConnectionString;
+					Utility.GetAndClearConnectionStringValue(new string[] { "Password", "Pwd" }, ref connectionString);
+					ConnectionManagerTranslator.WriteConnectionParameter<string>(xmlWriter, connectionManager, "ConnectionString", connectionString, false, false);
 					ConnectionManagerTranslator.WriteConnectionParameter<bool>(xmlWriter, connectionManager, "EnableDetailedTracing", false, false, false);
 					ConnectionManagerTranslator.WriteConnectionParameter<string>(xmlWriter, connectionManager, "InitialCatalog", initialCatalog, false, false);
 					ConnectionManagerTranslator.WriteConnectionParameter<string>(xmlWriter, connectionManager, "OracleHome", string.Empty, false, false);
