@@ -152,7 +152,9 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.ConnectionManagers
 							text2 = server.Substring(num + 1);
 						}
 					}
-					ConnectionManagerTranslator.WriteConnectionParameter<string>(xmlWriter, connectionManager, "ConnectionString", node.ConnectionString, false, false);
+					string connectionString = node.ConnectionString;
+					Utility.GetAndClearConnectionStringValue(new string[] { "Password", "Pwd" }, ref connectionString);
+					ConnectionManagerTranslator.WriteConnectionParameter<string>(xmlWriter, connectionManager, "ConnectionString", connectionString, false, false);
 					ConnectionManagerTranslator.WriteConnectionParameter<bool>(xmlWriter, connectionManager, "EncryptData", node.EncryptData, false, false);
 					ConnectionManagerTranslator.WriteConnectionParameter<string>(xmlWriter, connectionManager, "FinalDatabase", databaseName, false, false);
 					ConnectionManagerTranslator.WriteConnectionParameter<string>(xmlWriter, connectionManager, "HostNameInCertificate", node.HostNameInCertificate, false, false);
