@@ -149,7 +149,9 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.ConnectionManagers
                 // AuthenticationParam and Password are the only parameters written with the extra
                 // true argument.
                 ConnectionManagerTranslator.WriteConnectionParameter(writer, connectionManager, "AuthenticationParam", authParam, true);
-                ConnectionManagerTranslator.WriteConnectionParameter(writer, connectionManager, "ConnectionString", node.ConnectionString);
+                string connectionString = node.ConnectionString;
+                Utility.GetAndClearConnectionStringValue(new string[] { "PWD", "Password" }, ref connectionString);
+                ConnectionManagerTranslator.WriteConnectionParameter(writer, connectionManager, "ConnectionString", connectionString);
                 ConnectionManagerTranslator.WriteConnectionParameter(writer, connectionManager, "Database", database);
                 ConnectionManagerTranslator.WriteConnectionParameter(writer, connectionManager, "InitialCatalog", initialCatalog);
                 ConnectionManagerTranslator.WriteConnectionParameter(writer, connectionManager, "Password", password, true);
