@@ -170,7 +170,7 @@ namespace Ixvatro.Utility.GenericMath
 		public int Sign(Byte value)
 		{
 			// Zero for zero and positive otherwise. Never negative.
-			return value.CompareTo(0);
+			return value > 0 ? 1 : 0;
 		}
 	}
 }
