@@ -67,8 +67,8 @@ namespace Ixvatro.Utility.Database.Providers
         }
 
         /// <summary>
-        /// IS_VIEW is 1 for any type other than 'T', and only excludeViews filters by type; the
-        /// filter must stay ahead of ORDER BY.
+        /// IS_VIEW is 1 for any type other than 'T'. Without excludeViews only tables and views are
+        /// listed; the filter must stay ahead of ORDER BY.
         /// </summary>
         protected override string GetDatabaseSummarySql(bool excludeViews)
         {
@@ -77,6 +77,10 @@ namespace Ixvatro.Utility.Database.Providers
             if (excludeViews)
             {
                 fullColumnItemsSql += " WHERE TABLE_TYPE = 'T'";
+            }
+            else
+            {
+                fullColumnItemsSql += " WHERE (TABLE_TYPE = 'T' OR TABLE_TYPE = 'V')";
             }
             fullColumnItemsSql += " ORDER BY TABLE_OWNER, TABLE_NAME";
             return fullColumnItemsSql;
