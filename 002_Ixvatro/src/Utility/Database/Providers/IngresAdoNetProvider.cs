@@ -277,10 +277,12 @@ namespace Ixvatro.Utility.Database.Providers
             switch (columnTypeSpecification.RawDataTypeId)
             {
                 case -6:
+                case 6:
                     length = 0;
                     dbType = DbType.Time;
                     break;
                 case -9:
+                case 9:
                     length = 0;
                     dbType = DbType.DateTime2;
                     break;
@@ -292,18 +294,22 @@ namespace Ixvatro.Utility.Database.Providers
                     dbType = DbType.Int64;
                     break;
                 case -31:
+                case 31:
                     length = 0;
                     dbType = DbType.Double;
                     break;
                 case -4:
+                case 4:
                     length = 0;
                     dbType = DbType.Date;
                     break;
                 case -3:
+                case 3:
                     length = 0;
                     dbType = DbType.Date;
                     break;
                 case -23:
+                case 23:
                     dbType = DbType.Binary;
                     break;
                 case -24:
@@ -311,17 +317,20 @@ namespace Ixvatro.Utility.Database.Providers
                     dbType = DbType.Binary;
                     break;
                 case -25:
+                case 25:
                     length = -1;
                     dbType = DbType.Binary;
                     break;
 
                 case -38:
+                case 38:
                     length = 0;
                     precision = -1;
                     scale = -1;
                     dbType = DbType.Boolean;
                     break;
                 case -5:
+                case 5:
                     dbType = DbType.Currency;
                     break;
                 case -20:
@@ -333,6 +342,7 @@ namespace Ixvatro.Utility.Database.Providers
                     dbType = DbType.AnsiString;
                     break;
                 case -22:
+                case 22:
                     length = -1;
                     dbType = DbType.AnsiString;
                     break;
@@ -341,10 +351,12 @@ namespace Ixvatro.Utility.Database.Providers
                     dbType = DbType.String;
                     break;
                 case -28:
+                case 28:
                     length = -1;
                     dbType = DbType.String;
                     break;
                 case -10:
+                case 10:
                     length = 0;
                     dbType = DbType.Decimal;
                     break;
