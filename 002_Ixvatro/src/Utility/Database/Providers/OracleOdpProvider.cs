@@ -99,7 +99,8 @@ namespace Ixvatro.Utility.Database.Providers
                     column.DoNotEmitOutputColumn = true;
                     return SsisDataType.DT_I8;
                 case OracleDbType.LongRaw:
-                    return SsisDataType.DT_I8;
+                    column.Length = 0;
+                    return SsisDataType.DT_IMAGE;
                 case OracleDbType.Int16:
                     // A NUMBER with a precision and no positive scale is re-typed as Decimal, and
                     // the break hands it to the sizing below. For example, NUMBER(4) with scale 0
