@@ -168,7 +168,9 @@ namespace Ixvatro.BimlStudio.Managers
             {
                 WpfBrowserHost browser = (WpfBrowserHost) sender;
 
+#if DEBUG
                 browser.ShowDevTools();
+#endif
 
                 var editor = _editors.FirstOrDefault(x => x.Host == browser);
 

@@ -49,7 +49,9 @@ namespace Ixvatro.BimlStudio.ViewModels.Bundles
         {
             if (!e.IsLoading)
             {
+#if DEBUG
                 _webBrowser.ShowDevTools();
+#endif
                 _webBrowser.ExecuteScriptAsync("GlobalEnvironment.name = 'BimlStudio';");
                 _webBrowser.ExecuteScriptAsync("GlobalEnvironment.component = 'FlexSettings';");
                 _webBrowser.ExecuteScriptAsync("GlobalEnvironment.onHostInitialization();");
