@@ -83,6 +83,7 @@ namespace Ixvatro.Windows.Controls.Behaviors.DataGridBehaviors
 
             if (dataGrid != null && 
                 WindowAttachedProperties.IsMouseLeftButtonDownForDrag &&
+                e.LeftButton == MouseButtonState.Pressed &&
                 DataGridAttachedProperties.GetCanInitiateDrag(dataGrid))
             {
                 Point position = e.GetPosition(null);

@@ -92,7 +92,7 @@ namespace Ixvatro.Windows.Controls.Behaviors.TreeViewBehaviors
             bool isDragging = false;
             if (sender is TreeView treeView)
             {
-                if (WindowAttachedProperties.IsMouseLeftButtonDownForDrag)
+                if (WindowAttachedProperties.IsMouseLeftButtonDownForDrag && e.LeftButton == MouseButtonState.Pressed)
                 {
                     Point mousePosition = e.GetPosition(null);
                     Point lastPosition = UiElementAttachedProperties.GetDragStartPoint(treeView);
