@@ -975,7 +975,7 @@ namespace Ixvatro.Biml.SsisEmitter.Model
             }
         }
 
-        private object _errorDictionaryLockObject;
+        private readonly object _errorDictionaryLockObject = new object();
 
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         public void IncrementValidationSeverityCount(string propertyName, Severity severity)
@@ -983,8 +983,6 @@ namespace Ixvatro.Biml.SsisEmitter.Model
             // A null or empty property name is ignored, so these issues are never counted against
             // the node.
             if (string.IsNullOrEmpty(propertyName)) return;
-
-            if (_errorDictionaryLockObject == null) _errorDictionaryLockObject = new object();
 
             lock (_errorDictionaryLockObject)
             {
@@ -1038,8 +1036,6 @@ namespace Ixvatro.Biml.SsisEmitter.Model
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         public void DecrementValidationSeverityCount(string propertyName, Severity severity)
         {
-            if (_errorDictionaryLockObject == null) _errorDictionaryLockObject = new object();
-
             lock (_errorDictionaryLockObject)
             {
                 if (_errorDictionary != null && !string.IsNullOrEmpty(propertyName))
