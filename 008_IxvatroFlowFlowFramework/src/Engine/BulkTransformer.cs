@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Remoting.Lifetime;
@@ -162,9 +163,9 @@ namespace Ixvatro.Flow.FlowFramework.Engine
                 // Collecting references
                 foreach (var referencedDotNetCodeFile in host.ReferencedDotNetCodeFileNames)
                 {
-                    // A file whose name ends a path the host has already referenced is skipped;
+                    // A file whose name matches that of a file the host has already referenced is skipped;
                     // the HashSet also removes duplicates across scripts.
-                    if (!host.AlreadyReferencedDotNetCodeFileNames.Any(i => i.EndsWith(referencedDotNetCodeFile))) referencedDotNetCodeFileNames.Add(referencedDotNetCodeFile);
+                    if (!host.AlreadyReferencedDotNetCodeFileNames.Any(i => String.Equals(Path.GetFileName(i), Path.GetFileName(referencedDotNetCodeFile)))) referencedDotNetCodeFileNames.Add(referencedDotNetCodeFile);
                 }
 
                 // Collecting all required templating configurations
