@@ -201,7 +201,7 @@ namespace Ixvatro.Languages.SsisGrammar
         private EvaluationResult Codepoint(EvaluationContext context)
         {
             var args = CheckArguments2(context, StringHashSet);
-            var response = args.Item2[0].ToString();
+            var response = args.Item1 ? null : args.Item2[0].ToString();
 
             // An empty string has no first character, so it also yields a typed null.
             if (!args.Item1 && !string.IsNullOrEmpty(response))
@@ -351,13 +351,14 @@ namespace Ixvatro.Languages.SsisGrammar
         private EvaluationResult Left(EvaluationContext context)
         {
             var args = CheckArguments2(context, StringHashSet, IntegerHashSet);
-            var str = args.Item2[0].ToString();
-            var length = args.Item2[1].ToInt32();
 
             if (args.Item1)
             {
                 return new EvaluationResult(null, SsisDataType.Unicodestring);
             }
+
+            var str = args.Item2[0].ToString();
+            var length = args.Item2[1].ToInt32();
 
             // A length greater than the string returns the whole string unchanged.
             if (length <= str.Length)
@@ -507,12 +508,11 @@ namespace Ixvatro.Languages.SsisGrammar
         {
             var args = CheckArguments2(context, StringHashSet, StringHashSet, StringHashSet);
 
-            var text = args.Item2[0].ToString();
-            var searchString = args.Item2[1].ToString();
-            var replacementString = args.Item2[2].ToString();
-
             if (!args.Item1)
             {
+                var text = args.Item2[0].ToString();
+                var searchString = args.Item2[1].ToString();
+                var replacementString = args.Item2[2].ToString();
                 // string.Replace throws ArgumentException when the search string is empty.
                 return new EvaluationResult(text.Replace(searchString, replacementString));
             }
@@ -524,14 +524,14 @@ namespace Ixvatro.Languages.SsisGrammar
         {
             var args = CheckArguments2(context, StringHashSet, IntegerHashSet);
 
-            var text = args.Item2[0].ToString();
-            // The count is read as unsigned, and 0 yields an empty string.
-            var repeatCount = args.Item2[1].ToUInt32();
-
             if (args.Item1)
             {
                 return new EvaluationResult(null, SsisDataType.Unicodestring);
             }
+
+            var text = args.Item2[0].ToString();
+            // The count is read as unsigned, and 0 yields an empty string.
+            var repeatCount = args.Item2[1].ToUInt32();
 
             StringBuilder result = new StringBuilder();
             for (int i = 0; i < repeatCount; i++)
@@ -561,13 +561,14 @@ namespace Ixvatro.Languages.SsisGrammar
         private EvaluationResult Right(EvaluationContext context)
         {
             var args = CheckArguments2(context, StringHashSet, IntegerHashSet);
-            var str = args.Item2[0].ToString();
-            var length = args.Item2[1].ToInt32();
 
             if (args.Item1)
             {
                 return new EvaluationResult(null, SsisDataType.Unicodestring);
             }
+
+            var str = args.Item2[0].ToString();
+            var length = args.Item2[1].ToInt32();
 
             // Takes the last length characters. For example, RIGHT("abcdef", 2) starts at index 4
             // and gives "ef".
@@ -656,15 +657,15 @@ namespace Ixvatro.Languages.SsisGrammar
         {
             var args = CheckArguments2(context, StringHashSet, IntegerHashSet, IntegerHashSet);
 
-            var text = args.Item2[0].ToString();
-            // Converts the 1-based start to a zero-based index.
-            var start = args.Item2[1].ToInt32() - 1;
-            var length = args.Item2[2].ToInt32();
-
             if (args.Item1)
             {
                 return new EvaluationResult(null, SsisDataType.Unicodestring);
             }
+
+            var text = args.Item2[0].ToString();
+            // Converts the 1-based start to a zero-based index.
+            var start = args.Item2[1].ToInt32() - 1;
+            var length = args.Item2[2].ToInt32();
 
             // A start past the end gives an empty string rather than an error.
             if (start > text.Length)
@@ -683,14 +684,14 @@ namespace Ixvatro.Languages.SsisGrammar
         {
             var args = CheckArguments2(context, StringHashSet, StringHashSet, IntegerHashSet);
 
-            var text = args.Item2[0].ToString();
-            var delimiter = args.Item2[1].ToString();
-            var occurrence = args.Item2[2].ToInt32();
-
             if (args.Item1)
             {
                 return new EvaluationResult(null, SsisDataType.Unicodestring);
             }
+
+            var text = args.Item2[0].ToString();
+            var delimiter = args.Item2[1].ToString();
+            var occurrence = args.Item2[2].ToInt32();
 
             var delimiterChars = delimiter.ToCharArray();
             // Each character of the delimiter string is a separate delimiter. Leading delimiters
@@ -713,14 +714,14 @@ namespace Ixvatro.Languages.SsisGrammar
         {
             var args = CheckArguments2(context, StringHashSet, StringHashSet);
 
-            var text = args.Item2[0].ToString();
-            var delimiter = args.Item2[1].ToString();
-
             if (args.Item1)
             {
                 // The typed null here is a string type, while a non-null result is an integer.
                 return new EvaluationResult(null, SsisDataType.Unicodestring);
             }
+
+            var text = args.Item2[0].ToString();
+            var delimiter = args.Item2[1].ToString();
 
             var delimiterChars = delimiter.ToCharArray();
             // Splits exactly as TOKEN does, so the count agrees with the positions TOKEN accepts.

@@ -37,6 +37,18 @@ namespace Ixvatro.Tests.SsisGrammar
         }
 
         [Theory]
+        [InlineData("FINDSTRING(NULL(DT_WSTR, 5), \"a\", 1)", SsisDataType.DT_I4)]
+        [InlineData("LEFT(NULL(DT_WSTR, 5), 1)", SsisDataType.DT_WSTR)]
+        [InlineData("REPLACE(\"abc\", NULL(DT_WSTR, 5), \"x\")", SsisDataType.DT_WSTR)]
+        public void StringFunctionsGiveATypedNullForANullArgument(string text, SsisDataType expectedType)
+        {
+            var result = new Expression(text).Evaluate();
+
+            Assert.Null(result.Value);
+            Assert.Equal(expectedType, result.SsisDataType);
+        }
+
+        [Theory]
         [InlineData("1 + 1.5", "2.5", SsisDataType.DT_NUMERIC)]
         [InlineData("2 * 3L", "6", SsisDataType.DT_I8)]
         [InlineData("(DT_UI1)200 + 100", "300", SsisDataType.DT_I4)]
