@@ -671,7 +671,7 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
             {
                 if (Executables[i] != value.Executables[i])
                 {
-                    if ((Executables[i] == null || Executables[i].StructureEquals(value.Executables[i])) == false)
+                    if (Executables[i] == null || Executables[i].StructureEquals(value.Executables[i]) == false)
                     {
                         return false;
                     }
@@ -687,7 +687,7 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
             {
                 if (PrecedenceConstraints[i] != value.PrecedenceConstraints[i])
                 {
-                    if ((PrecedenceConstraints[i] == null || PrecedenceConstraints[i].StructureEquals(value.PrecedenceConstraints[i])) == false)
+                    if (PrecedenceConstraints[i] == null || PrecedenceConstraints[i].StructureEquals(value.PrecedenceConstraints[i]) == false)
                     {
                         return false;
                     }
@@ -703,7 +703,7 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
             {
                 if (ForEachVariableMappings[i] != value.ForEachVariableMappings[i])
                 {
-                    if ((ForEachVariableMappings[i] == null || ForEachVariableMappings[i].StructureEquals(value.ForEachVariableMappings[i])) == false)
+                    if (ForEachVariableMappings[i] == null || ForEachVariableMappings[i].StructureEquals(value.ForEachVariableMappings[i]) == false)
                     {
                         return false;
                     }
