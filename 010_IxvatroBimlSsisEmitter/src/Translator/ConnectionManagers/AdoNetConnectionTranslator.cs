@@ -153,7 +153,9 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.ConnectionManagers
                 DatabaseHelpers.DbConnectionStringBuilderSafeSearch<string>(new string[] { "Server", "Data Source" }, node.ConnectionString, out string serverName);
                 DatabaseHelpers.DbConnectionStringBuilderSafeSearch<string>(new string[] { "Uid", "User ID" }, node.ConnectionString, out string userName);
 
-                ConnectionManagerTranslator.WriteConnectionParameter(writer, connectionManager, "ConnectionString", node.ConnectionString, false, false);
+                string connectionString = node.ConnectionString;
+                Utility.GetAndClearConnectionStringValue(new string[] { "Pwd", "Password" }, ref connectionString);
+                ConnectionManagerTranslator.WriteConnectionParameter(writer, connectionManager, "ConnectionString", connectionString, false, false);
                 ConnectionManagerTranslator.WriteConnectionParameter(writer, connectionManager, "InitialCatalog", initialCatalog, false, false);
                 ConnectionManagerTranslator.WriteConnectionParameter(writer, connectionManager, "Password", password, true, false);
                 ConnectionManagerTranslator.WriteConnectionParameter(writer, connectionManager, "RetainSameConnection", node.RetainSameConnection, false, false);

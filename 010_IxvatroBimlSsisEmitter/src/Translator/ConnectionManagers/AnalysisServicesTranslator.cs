@@ -101,7 +101,9 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.ConnectionManagers
                 DatabaseHelpers.DbConnectionStringBuilderSafeSearch<string>("Data Source", node.ConnectionString, out string serverName);
                 DatabaseHelpers.DbConnectionStringBuilderSafeSearch<string>("User ID", node.ConnectionString, out string userName);
 
-                ConnectionManagerTranslator.WriteConnectionParameter(writer, connectionManager, "ConnectionString", node.RenderedConnectionString, false, false);
+                string connectionString = node.RenderedConnectionString;
+                Utility.GetAndClearConnectionStringValue(new string[] { "Password" }, ref connectionString);
+                ConnectionManagerTranslator.WriteConnectionParameter(writer, connectionManager, "ConnectionString", connectionString, false, false);
                 ConnectionManagerTranslator.WriteConnectionParameter(writer, connectionManager, "InitialCatalog", initialCatalog, false, false);
                 ConnectionManagerTranslator.WriteConnectionParameter(writer, connectionManager, "Password", password, true, false);
                 ConnectionManagerTranslator.WriteConnectionParameter(writer, connectionManager, "RetainSameConnection", node.RetainSameConnection, false, false);

@@ -124,7 +124,9 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.ConnectionManagers
                 // gives true, while "Excel 12.0;HDR=Yes" gives false.
                 bool firstRowHasColumnName = excelExtendedProperties != null && String.Compare(excelExtendedProperties, "HDR=Yes", StringComparison.OrdinalIgnoreCase) == 0;
 
-                ConnectionManagerTranslator.WriteConnectionParameter(writer, connectionManager, @"ConnectionString", node.ConnectionString);
+                string connectionString = node.ConnectionString;
+                Utility.GetAndClearConnectionStringValue(new[] { @"Password", @"Pwd" }, ref connectionString);
+                ConnectionManagerTranslator.WriteConnectionParameter(writer, connectionManager, @"ConnectionString", connectionString);
                 // The same Data Source or Server value supplies both ExcelFilePath and ServerName.
                 ConnectionManagerTranslator.WriteConnectionParameter(writer, connectionManager, @"ExcelFilePath", dataSourceOrServer);
                 ConnectionManagerTranslator.WriteConnectionParameter(writer, connectionManager, @"FirstRowHasColumnName", firstRowHasColumnName);
