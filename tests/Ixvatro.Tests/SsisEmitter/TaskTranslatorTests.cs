@@ -117,7 +117,8 @@ namespace Ixvatro.Tests.SsisEmitter
 
         /// <summary>
         /// Connections given by their own attributes (HDInsight, DQS) render the connection string
-        /// their translators write and read.
+        /// their translators write and read; a password in a connection string is left out of its
+        /// ConnectionString parameter.
         /// </summary>
         [Fact]
         public void RendersTheConnectionStringOfConnectionsGivenByAttributes()
@@ -127,8 +128,9 @@ namespace Ixvatro.Tests.SsisEmitter
   <Connections>
     <HDInsightConnection Name=""Hdi"" Cluster=""c.azurehdinsight.net"" Username=""admin"" />
     <SqlServerDqsConnection Name=""Dqs"" Server=""dqs01"" />
+    <OdbcConnection Name=""Odbc"" ConnectionString=""Driver={SQL Server};Server=s;Uid=u;Pwd=secret;"" />
   </Connections>
-  <Packages><Package Name=""P""><Connections><Connection ConnectionName=""Hdi"" /><Connection ConnectionName=""Dqs"" /></Connections></Package></Packages>
+  <Packages><Package Name=""P""><Connections><Connection ConnectionName=""Hdi"" /><Connection ConnectionName=""Dqs"" /><Connection ConnectionName=""Odbc"" /></Connections></Package></Packages>
 </Biml>", SsisVersion.Ssis2012, folder, new ValidationReporter());
 
             XNamespace ssis = "www.microsoft.com/SqlServer/SSIS";
@@ -137,6 +139,7 @@ namespace Ixvatro.Tests.SsisEmitter
                 .Descendants(ssis + "Property").Single(p => (string)p.Attribute(ssis + "Name") == "Value").Value;
             Assert.Equal("ClusterDnsName=c.azurehdinsight.net;Username=admin;", parameter("CM.Hdi.ConnectionString"));
             Assert.Equal("Data Source=dqs01;Initial Catalog=DQS_MAIN;Integrated Security=True;", parameter("CM.Dqs.ConnectionString"));
+            Assert.DoesNotContain("secret", parameter("CM.Odbc.ConnectionString"));
         }
 
         private const string ExecuteSqlDocument = @"<Biml xmlns=""http://schemas.ixvatro.com/biml.xsd"">
