@@ -89,15 +89,15 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
 				// Moves ownership of an existing Type attribute to this item before taking the
 				// merged value, so the markup maps back to the merge target and not the source
 				// item.
-				XElement xELEMENT = base.XmlMapping.GetXObject() as XElement;
-				XName xATTRIBUTE_TYPE_ = XName.Get("Type");
-				if (xELEMENT != null)
+				XElement xElement = base.XmlMapping.GetXObject() as XElement;
+				XName typeXName = XName.Get("Type");
+				if (xElement != null)
 				{
-					XAttribute eleValue3 = xELEMENT.Attribute(xATTRIBUTE_TYPE_);
-					if (eleValue3 != null)
+					XAttribute typeAttribute = xElement.Attribute(typeXName);
+					if (typeAttribute != null)
 					{
-						eleValue3.RemoveAnnotations(typeof(IFrameworkItem));
-						eleValue3.AddAnnotation(this);
+						typeAttribute.RemoveAnnotations(typeof(IFrameworkItem));
+						typeAttribute.AddAnnotation(this);
 					}
 				}
 				this.Type = ast.Type;
@@ -133,8 +133,8 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
 		}
 		private void Type_EmitSingletonXml()
 		{
-			XElement xELEMENT = base.XmlMapping.GetXObject() as XElement;
-			if (xELEMENT == null)
+			XElement xElement = base.XmlMapping.GetXObject() as XElement;
+			if (xElement == null)
 			{
 				return;
 			}
@@ -142,17 +142,17 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
 			// writes it.
 			if (this.Type == null)
 			{
-				XAttribute eleValue = xELEMENT.Attribute(XName.Get("Type"));
-				if (eleValue != null)
+				XAttribute typeAttribute = xElement.Attribute(XName.Get("Type"));
+				if (typeAttribute != null)
 				{
-					eleValue.Remove();
+					typeAttribute.Remove();
 					return;
 				}
 			}
 			else
 			{
-				XName xATTRIBUTE_TYPE_ = XName.Get("Type");
-				xELEMENT.SetAttributeValue(xATTRIBUTE_TYPE_, this.Type == null ? string.Empty : this.Type.ToString());
+				XName typeXName = XName.Get("Type");
+				xElement.SetAttributeValue(typeXName, this.Type == null ? string.Empty : this.Type.ToString());
 				return;
 			}
 		}
