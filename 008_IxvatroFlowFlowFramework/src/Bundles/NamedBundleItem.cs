@@ -394,11 +394,11 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
                     "http://schemas.ixvatro.com/Settings.xsd");
                 if (xElement != null)
                 {
-                    var xElementd = xElement.Element(xName);
-                    if (xElementd != null)
+                    var descriptionElement = xElement.Element(xName);
+                    if (descriptionElement != null)
                     {
-                        xElementd.RemoveAnnotations<IFrameworkItem>();
-                        xElementd.AddAnnotation(this);
+                        descriptionElement.RemoveAnnotations<IFrameworkItem>();
+                        descriptionElement.AddAnnotation(this);
                     }
                 }
                 Description = typedFrameworkItem.Description;
@@ -1273,8 +1273,8 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
         {
             // The item's own name is appended to the boundary's names. For a boundary "Pkg"
             // renamed to "Pkg2", an item named "Task" reports "Pkg.Task" changing to "Pkg2.Task".
-            string esLastScopedNamePart = "." + Name;
-            OnScopedNameChanged(oldScopedName + esLastScopedNamePart, newScopedName + esLastScopedNamePart);
+            string lastScopedNamePart = "." + Name;
+            OnScopedNameChanged(oldScopedName + lastScopedNamePart, newScopedName + lastScopedNamePart);
         }
 
         /// <summary>
@@ -1318,8 +1318,8 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         public void NotifyScopeBoundaryItemLabelChanged(string oldItemLabel, string newItemLabel)
         {
-            string esLastScopedNamePart = "." + Name;
-            OnItemLabelChanged(oldItemLabel + esLastScopedNamePart, newItemLabel + esLastScopedNamePart);
+            string lastScopedNamePart = "." + Name;
+            OnItemLabelChanged(oldItemLabel + lastScopedNamePart, newItemLabel + lastScopedNamePart);
         }
 
         /// <summary>
