@@ -154,11 +154,11 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
 			// setter, so read-only rules, notifications and triggers all apply.
 			base.CopyFrom(frameworkItem, unboundReferences);
 
-			IFrameworkItem fiBundleBooleanSetting = frameworkItem as BundleBooleanSetting;
-			if (fiBundleBooleanSetting != null)
+			BundleBooleanSetting sourceSetting = frameworkItem as BundleBooleanSetting;
+			if (sourceSetting != null)
 			{
 
-				Value = ((BundleBooleanSetting) fiBundleBooleanSetting).Value;
+				Value = sourceSetting.Value;
 			}
 		}
 
@@ -167,11 +167,11 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
 		{
 			base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
 
-			IFrameworkItem fiBundleBooleanSetting = frameworkItem as BundleBooleanSetting;
-			if (fiBundleBooleanSetting != null)
+			BundleBooleanSetting sourceSetting = frameworkItem as BundleBooleanSetting;
+			if (sourceSetting != null)
 			{
 
-				Value = ((BundleBooleanSetting) fiBundleBooleanSetting).Value;
+				Value = sourceSetting.Value;
 			}
 		}
 

@@ -154,11 +154,11 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
 
 			// Only a source of the same type supplies Value. The assignment goes through the
 			// setter, so read-only rules, notifications and triggers apply.
-			IFrameworkItem fiBundleInt32Setting = frameworkItem as BundleInt32Setting;
-			if (fiBundleInt32Setting != null)
+			BundleInt32Setting sourceSetting = frameworkItem as BundleInt32Setting;
+			if (sourceSetting != null)
 			{
 
-				Value = ((BundleInt32Setting) fiBundleInt32Setting).Value;
+				Value = sourceSetting.Value;
 			}
 		}
 
@@ -167,11 +167,11 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
 		{
 			base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
 
-			IFrameworkItem fiBundleInt32Setting = frameworkItem as BundleInt32Setting;
-			if (fiBundleInt32Setting != null)
+			BundleInt32Setting sourceSetting = frameworkItem as BundleInt32Setting;
+			if (sourceSetting != null)
 			{
 
-				Value = ((BundleInt32Setting) fiBundleInt32Setting).Value;
+				Value = sourceSetting.Value;
 			}
 		}
 
