@@ -1103,10 +1103,10 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel
         public string GetExternalJson()
         {
             var builder = new StringBuilder();
-            var isIncompatible = false;
+            var includeLeadingComma = false;
 
             // Needs to exclude bimlObjectType, identifier, and linkage for External Json.
-            GetJson(builder, null, ref isIncompatible, false, false, true, false, false, false, false);
+            GetJson(builder, null, ref includeLeadingComma, false, false, true, false, false, false, false);
             return builder.ToString();
         }
 
@@ -1114,9 +1114,9 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel
             bool includeNullValues, bool includeEmptyCollections)
         {
             var builder = new StringBuilder();
-            var isIncompatible = false;
+            var includeLeadingComma = false;
 
-            GetJson(builder, ref isIncompatible, camelCaseNames, includeObjectType, 
+            GetJson(builder, ref includeLeadingComma, camelCaseNames, includeObjectType, 
                 includeDefaultValues, includeNullValues, includeEmptyCollections);
             return builder.ToString();
         }
