@@ -314,8 +314,8 @@ namespace Ixvatro.Flow.FlowFramework.Settings
         }
 
         /// <summary>
-        /// External form: no Guid, scoped name included, Pascal-case names, and no type, defaults,
-        /// nulls or empty collections.
+        /// External form: camel-case names, and no Guid, scoped name, type, defaults, nulls or empty
+        /// collections.
         /// </summary>
         public string GetExternalJson()
         {
