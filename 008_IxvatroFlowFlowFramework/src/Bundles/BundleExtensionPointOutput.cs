@@ -73,18 +73,18 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
 		public override void  CopyFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences)
 		{
 			base.CopyFrom(frameworkItem, unboundReferences);
-			BundleExtensionPointOutput typedNamedBundleItem = frameworkItem as BundleExtensionPointOutput;
-			if (typedNamedBundleItem != null)
+			BundleExtensionPointOutput sourceOutput = frameworkItem as BundleExtensionPointOutput;
+			if (sourceOutput != null)
 			{
-				Type = typedNamedBundleItem.Type;
+				Type = sourceOutput.Type;
 			}
 		}
 		[EditorBrowsable(EditorBrowsableState.Advanced)]
 		public override void  MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
 		{
 			base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
-			BundleExtensionPointOutput typedNamedBundleItem = frameworkItem as BundleExtensionPointOutput;
-			if (typedNamedBundleItem != null)
+			BundleExtensionPointOutput sourceOutput = frameworkItem as BundleExtensionPointOutput;
+			if (sourceOutput != null)
 			{
                 // The existing Type attribute is re-annotated to point at this item before the
                 // value is taken. That way, later XML emission and lookups resolve the attribute
@@ -100,7 +100,7 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
                         syntaxItem.AddAnnotation(this);
                     }
                 }
-				Type = typedNamedBundleItem.Type;
+				Type = sourceOutput.Type;
 			}
 		}
 		[EditorBrowsable(EditorBrowsableState.Advanced)]

@@ -162,13 +162,13 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
         public override void CopyFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences)
         {
             base.CopyFrom(frameworkItem, unboundReferences);
-            var witem = frameworkItem as BundleInt64Setting;
-            if (witem != null)
+            var sourceSetting = frameworkItem as BundleInt64Setting;
+            if (sourceSetting != null)
             {
                 // Assigning through the setter subjects the copy to the read-only check, and it
                 // fires events and triggers when the value differs. A source of another type
                 // copies only base state and leaves Value as it was.
-                Value = witem.Value;
+                Value = sourceSetting.Value;
             }
         }
 
@@ -184,12 +184,12 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
         public override void MergeFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences, bool mergeBoundXObjects)
         {
             base.MergeFrom(frameworkItem, unboundReferences, mergeBoundXObjects);
-            var witem = frameworkItem as BundleInt64Setting;
-            if (witem != null)
+            var sourceSetting = frameworkItem as BundleInt64Setting;
+            if (sourceSetting != null)
             {
                 // The source value always wins, a source value of 0 included, and it also goes
                 // through the setter with its events and triggers.
-                Value = witem.Value;
+                Value = sourceSetting.Value;
             }
         }
 
