@@ -47,48 +47,48 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.ConnectionManagers
 				connectionManager.Properties.Add(Utility.CreateProperty(context, connectionManager, "CreationName", "ODBC"));
 				// The password is stripped from a local copy only. The node keeps the full string
 				// for the parameter search below.
-				string text = node.ConnectionString;
-				object andClearConnectionStringValue = Utility.GetAndClearConnectionStringValue(new string[]
+				string connectionString = node.ConnectionString;
+				object password = Utility.GetAndClearConnectionStringValue(new string[]
 				{
 					"Password",
 					"Pwd"
-				}, ref text);
-				Dictionary<string, object> dictionary = new Dictionary<string, object>(2)
+				}, ref connectionString);
+				Dictionary<string, object> namedValues = new Dictionary<string, object>(2)
 				{
 					{
 						"ConnectionString",
-						text
+						connectionString
 					}
 				};
 				AstConnectionReferenceNode astConnectionReferenceNode = connectionReferenceBaseNode as AstConnectionReferenceNode;
 				if (astConnectionReferenceNode != null)
 				{
-					bool flag = astConnectionReferenceNode.RetainSameConnection;
+					bool retainSameConnection = astConnectionReferenceNode.RetainSameConnection;
 					if (node != null)
 					{
-						flag = (flag || node.RetainSameConnection);
+						retainSameConnection = (retainSameConnection || node.RetainSameConnection);
 					}
 					// Below SsisVersion 4, Retain is always written. From 4 on it is written only
 					// when either flag is true.
-					if ((int)context.SsisVersion < 4 || flag)
+					if ((int)context.SsisVersion < 4 || retainSameConnection)
 					{
-						dictionary.Add("Retain", flag);
+						namedValues.Add("Retain", retainSameConnection);
 					}
 				}
-				XElement xelement = XElement.Parse(ConnectionManagerTranslator.CreateGenericObjectData("ConnectionManager", dictionary, context.SsisVersion));
+				XElement xmlValue = XElement.Parse(ConnectionManagerTranslator.CreateGenericObjectData("ConnectionManager", namedValues, context.SsisVersion));
 				// Unlike the PDW translator, no Password element is written when the connection
 				// string holds neither Password nor Pwd.
-				if (andClearConnectionStringValue != null)
+				if (password != null)
 				{
 					// Both the element and its Name attribute are in the Dts namespace.
-					XElement xelement2 = new XElement("{www.microsoft.com/SqlServer/Dts}Password", new object[]
+					XElement xmlPassword = new XElement("{www.microsoft.com/SqlServer/Dts}Password", new object[]
 					{
 						new XAttribute("{www.microsoft.com/SqlServer/Dts}Name", "Password"),
-						andClearConnectionStringValue ?? string.Empty
+						password ?? string.Empty
 					});
-					xelement.Add(Utility.ProcessSensitiveData(context, connectionReferenceBaseNode, xelement2));
+					xmlValue.Add(Utility.ProcessSensitiveData(context, connectionReferenceBaseNode, xmlPassword));
 				}
-				connectionManager.ObjectData = new UnencodedXml(xelement);
+				connectionManager.ObjectData = new UnencodedXml(xmlValue);
 				OdbcConnectionTranslator.GenerateConnectionParameters(context, node, connectionManager);
 				return connectionManager;
 			}

@@ -73,7 +73,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.ConnectionManagers
 				Utility.GetAndClearConnectionStringValue(new string[] { "PASSWORD" }, ref connectionString);
 				// Every missing value becomes an empty string, so each Ora element is always
 				// written. OraRetain is fixed at "False", and OraInitialCatalog is always empty.
-				Dictionary<string, object> dictionary = new Dictionary<string, object>(10)
+				Dictionary<string, object> namedValues = new Dictionary<string, object>(10)
 				{
 					{
 						"OraConnectionString",
@@ -115,23 +115,23 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.ConnectionManagers
 				AstConnectionReferenceNode astConnectionReferenceNode = connectionReferenceBaseNode as AstConnectionReferenceNode;
 				if (astConnectionReferenceNode != null)
 				{
-					bool flag = astConnectionReferenceNode.RetainSameConnection;
+					bool retainSameConnection = astConnectionReferenceNode.RetainSameConnection;
 					if (node != null)
 					{
-						flag = (flag || node.RetainSameConnection);
+						retainSameConnection = (retainSameConnection || node.RetainSameConnection);
 					}
 					// This follows the same Retain rule as the other translators: always written
 					// below SsisVersion 4, otherwise only when true.
-					if ((int)context.SsisVersion < 4 || flag)
+					if ((int)context.SsisVersion < 4 || retainSameConnection)
 					{
-						dictionary.Add("Retain", flag);
+						namedValues.Add("Retain", retainSameConnection);
 					}
 				}
-				XElement xelement = XElement.Parse(ConnectionManagerTranslator.CreateFlatElementContainer("OracleXMLPackage", dictionary));
+				XElement xmlValue = XElement.Parse(ConnectionManagerTranslator.CreateFlatElementContainer("OracleXMLPackage", namedValues));
 				// The password element goes through ProcessSensitiveData and is empty when no
 				// PASSWORD key was found.
-				xelement.Add(Utility.ProcessSensitiveData(context, connectionReferenceBaseNode, new XElement("OraPassword", password ?? string.Empty)));
-				connectionManager.ObjectData = new UnencodedXml(xelement);
+				xmlValue.Add(Utility.ProcessSensitiveData(context, connectionReferenceBaseNode, new XElement("OraPassword", password ?? string.Empty)));
+				connectionManager.ObjectData = new UnencodedXml(xmlValue);
 				OracleConnectionTranslator.GenerateConnectionParameters(context, node, connectionManager);
 				return connectionManager;
 			}

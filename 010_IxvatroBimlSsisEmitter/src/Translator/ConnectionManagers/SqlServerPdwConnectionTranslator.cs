@@ -64,18 +64,18 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.ConnectionManagers
 				}
 				// The password is stripped from a local copy through ref. node.ConnectionString
 				// keeps it, because GenerateConnectionParameters parses the full string later.
-				string text = node.ConnectionString;
+				string connectionString = node.ConnectionString;
 				// Either key is accepted. The result is null when neither is present.
-				object andClearConnectionStringValue = Utility.GetAndClearConnectionStringValue(new string[]
+				object password = Utility.GetAndClearConnectionStringValue(new string[]
 				{
 					"Password",
 					"Pwd"
-				}, ref text);
-				Dictionary<string, object> dictionary = new Dictionary<string, object>(1)
+				}, ref connectionString);
+				Dictionary<string, object> namedValues = new Dictionary<string, object>(1)
 				{
 					{
 						"ConnectionString",
-						text
+						connectionString
 					},
 					{
 						"StagingDatabase",
@@ -89,24 +89,24 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.ConnectionManagers
 				AstConnectionReferenceNode astConnectionReferenceNode = connectionReferenceBaseNode as AstConnectionReferenceNode;
 				if (astConnectionReferenceNode != null)
 				{
-					bool flag = astConnectionReferenceNode.RetainSameConnection;
+					bool retainSameConnection = astConnectionReferenceNode.RetainSameConnection;
 					if (node != null)
 					{
-						flag = (flag || node.RetainSameConnection);
+						retainSameConnection = (retainSameConnection || node.RetainSameConnection);
 					}
 					// Retain is the OR of the reference flag and the connection flag. Below
 					// SsisVersion 4 it is always written, even when false. From 4 on it is written
 					// only when true.
-					if ((int)context.SsisVersion < 4 || flag)
+					if ((int)context.SsisVersion < 4 || retainSameConnection)
 					{
-						dictionary.Add("Retain", flag);
+						namedValues.Add("Retain", retainSameConnection);
 					}
 				}
-				XElement xelement = XElement.Parse(ConnectionManagerTranslator.CreateGenericObjectData("SQLPDWConnectionManager", dictionary, string.Empty, null, context.SsisVersion, false));
+				XElement xmlValue = XElement.Parse(ConnectionManagerTranslator.CreateGenericObjectData("SQLPDWConnectionManager", namedValues, string.Empty, null, context.SsisVersion, false));
 				// An absent password still produces an empty PassWord element rather than no
 				// element.
-				xelement.Add(Utility.ProcessSensitiveData(context, connectionReferenceBaseNode, new XElement("PassWord", andClearConnectionStringValue ?? string.Empty)));
-				connectionManager.ObjectData = new UnencodedXml(xelement);
+				xmlValue.Add(Utility.ProcessSensitiveData(context, connectionReferenceBaseNode, new XElement("PassWord", password ?? string.Empty)));
+				connectionManager.ObjectData = new UnencodedXml(xmlValue);
 				SqlServerPdwConnectionTranslator.GenerateConnectionParameters(context, node, connectionManager);
 				return connectionManager;
 			}
@@ -139,17 +139,17 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.ConnectionManagers
 					DatabaseHelpers.DbConnectionStringBuilderSafeSearch<string>(new string[] { "User ID", "Uid" }, node.ConnectionString, out serverUsername);
 					bool serverWindowsAuth;
 					DatabaseHelpers.DbConnectionStringBuilderSafeSearch<bool>(new string[] { "Integrated Security", "Trusted_Connection" }, node.ConnectionString, out serverWindowsAuth);
-					string text = null;
-					string text2 = null;
+					string serverName = null;
+					string metadataPort = null;
 					if (server != null)
 					{
 						// The server is split at its last comma. "pdw01,17001" gives Server
 						// "pdw01" and MetadataPort "17001". Without a comma both stay null.
-						int num = server.LastIndexOf(",", StringComparison.OrdinalIgnoreCase);
-						if (num > -1)
+						int commaIndex = server.LastIndexOf(",", StringComparison.OrdinalIgnoreCase);
+						if (commaIndex > -1)
 						{
-							text = server.Substring(0, num);
-							text2 = server.Substring(num + 1);
+							serverName = server.Substring(0, commaIndex);
+							metadataPort = server.Substring(commaIndex + 1);
 						}
 					}
 					string connectionString = node.ConnectionString;
@@ -160,9 +160,9 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.ConnectionManagers
 					ConnectionManagerTranslator.WriteConnectionParameter<string>(xmlWriter, connectionManager, "HostNameInCertificate", node.HostNameInCertificate, false, false);
 					// Invariant culture keeps the port text the same on every machine culture.
 					ConnectionManagerTranslator.WriteConnectionParameter<string>(xmlWriter, connectionManager, "LoaderPort", node.LoaderPort.ToString(CultureInfo.InvariantCulture), false, false);
-					ConnectionManagerTranslator.WriteConnectionParameter<string>(xmlWriter, connectionManager, "MetadataPort", text2, false, false);
+					ConnectionManagerTranslator.WriteConnectionParameter<string>(xmlWriter, connectionManager, "MetadataPort", metadataPort, false, false);
 					ConnectionManagerTranslator.WriteConnectionParameter<string>(xmlWriter, connectionManager, "Password", password, true, false);
-					ConnectionManagerTranslator.WriteConnectionParameter<string>(xmlWriter, connectionManager, "Server", text, false, false);
+					ConnectionManagerTranslator.WriteConnectionParameter<string>(xmlWriter, connectionManager, "Server", serverName, false, false);
 					ConnectionManagerTranslator.WriteConnectionParameter<string>(xmlWriter, connectionManager, "StagingDatabase", node.StagingDatabase, false, false);
 					ConnectionManagerTranslator.WriteConnectionParameter<string>(xmlWriter, connectionManager, "UserName", serverUsername, false, false);
 					ConnectionManagerTranslator.WriteConnectionParameter<bool>(xmlWriter, connectionManager, "UseSystemCertificateStore", node.UseSystemCertificateStore, false, false);
