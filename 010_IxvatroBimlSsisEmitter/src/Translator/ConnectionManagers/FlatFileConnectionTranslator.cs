@@ -72,7 +72,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.ConnectionManagers
                     { "ColumnNamesInFirstDataRow", node.FileFormat.ColumnNamesInFirstDataRow ? SsisBoolean.True : SsisBoolean.False },
                     { "RowDelimiter", Utility.ConvertDelimiterToHexString(node.FileFormat.RowDelimiter, context.SsisVersion < SsisVersion.Sql2012) },
                     { "CodePage", node.FileFormat.CodePage == 0 ? Encoding.Default.CodePage : node.FileFormat.CodePage },
-                    { "ConnectionString", node.RenderedConnectionString } //VSTS #939 Emit ConnectionString on FlatFileConnectionManager
+                    { "ConnectionString", node.RenderedConnectionString }
                 };
 
                 // 2012 and later treat missing properties as defaults, so Unicode and the two skip

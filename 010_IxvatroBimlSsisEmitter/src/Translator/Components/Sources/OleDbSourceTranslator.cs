@@ -219,7 +219,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Sources
             foreach (var processedMapping in mapping.ProcessMappedColumns(mapping.ExternalMetadataColumns.Values))
             {
                 var sortOrder = processedMapping.Mapping?.SortKeyPosition ?? 0;
-                // Bug 9915 - Don't reset MetadataCodePage if AlwaysUseDefaultCodePage is false
+                // Don't reset MetadataCodePage if AlwaysUseDefaultCodePage is false
                 var metaDataCodePage = node.AlwaysUseDefaultCodePage && processedMapping.ExternalMetadataColumn.CodePage > 0 ? (node.DefaultCodePage == 0 ? System.Text.Encoding.Default.CodePage : node.DefaultCodePage) : processedMapping.ExternalMetadataColumn.CodePage;
                 
                 processedMapping.ExternalMetadataColumn.CodePage = metaDataCodePage; // It need to match between ToExternalSource and ToOutput
