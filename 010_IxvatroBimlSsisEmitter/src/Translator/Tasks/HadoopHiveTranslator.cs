@@ -53,8 +53,8 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Tasks
 				});
 				IExecutable executable = ExecutableTranslator.TranslateTaskNode(node, "HadoopHiveTask", "Hadoop Hive Task; (C) Microsoft Corporation; All Rights Reserved", parentItem, context);
 				executable.ExecutableType = "HadoopHiveTask";
-				XElement xelement = new XElement("HadoopHiveTask");
-				xelement.Add(new XAttribute("HadoopConnectionId", Utility.LookupConnection(context, parentItem, node.Connection.Name)));
+				XElement objectData = new XElement("HadoopHiveTask");
+				objectData.Add(new XAttribute("HadoopConnectionId", Utility.LookupConnection(context, parentItem, node.Connection.Name)));
 
 				// A source of neither type emits no SourceType, script or path attributes; only
 				// the connection and timeout are written.
@@ -63,20 +63,20 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Tasks
 
 				if (scriptResourceNode != null)
 				{
-					xelement.Add(new XAttribute("SourceType", "DirectInput"));
-					xelement.Add(new XAttribute("InlineScript", scriptResourceNode.Body));
+					objectData.Add(new XAttribute("SourceType", "DirectInput"));
+					objectData.Add(new XAttribute("InlineScript", scriptResourceNode.Body));
 				}
 
 				if (scriptFileNode != null)
 				{
-					xelement.Add(new XAttribute("SourceType", "ScriptFile"));
-					xelement.Add(new XAttribute("ScriptFilePath", scriptFileNode.FilePath));
+					objectData.Add(new XAttribute("SourceType", "ScriptFile"));
+					objectData.Add(new XAttribute("ScriptFilePath", scriptFileNode.FilePath));
 				}
 
 				// The timeout is written in minutes as given, with no range check.
-				xelement.Add(new XAttribute("TimeoutInMinutes", node.TimeoutInMinutes));
+				objectData.Add(new XAttribute("TimeoutInMinutes", node.TimeoutInMinutes));
 
-				executable.ObjectData = new UnencodedXml(xelement);
+				executable.ObjectData = new UnencodedXml(objectData);
 				return executable;
 			}
 			finally
