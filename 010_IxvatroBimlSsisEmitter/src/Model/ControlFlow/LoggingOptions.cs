@@ -44,9 +44,9 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow {
 			Context local = context as Context;
 			if (!(context is Context))
 				throw new System.ArgumentException(string.Format("{0} is an invalid context. Expected {1}", (object) (context != null ? context.GetType().FullName : "Null"), (object) typeof (Context).FullName), "context");
-			// SsisVersion values below 4 get LoggingOptions2008; every other value gets
+			// SsisVersion values below Ssis2012 get LoggingOptions2008; every other value gets
 			// LoggingOptions2012.
-			if ((int) local.SsisVersion < 4)
+			if (local.SsisVersion < SsisVersion.Ssis2012)
 				return (LoggingOptions) new LoggingOptions2008(parentItem);
 			return (LoggingOptions) new LoggingOptions2012(parentItem);
 		}
