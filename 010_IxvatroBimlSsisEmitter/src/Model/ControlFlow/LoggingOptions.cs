@@ -43,12 +43,12 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow {
 			// "Null".
 			Context local = context as Context;
 			if (!(context is Context))
-				throw new System.ArgumentException(string.Format("{0} is an invalid context. Expected {1}", (object) (context != null ? context.GetType().FullName : "Null"), (object) typeof (Context).FullName), "context");
+				throw new System.ArgumentException(string.Format("{0} is an invalid context. Expected {1}", context != null ? context.GetType().FullName : "Null", typeof (Context).FullName), "context");
 			// SsisVersion values below Ssis2012 get LoggingOptions2008; every other value gets
 			// LoggingOptions2012.
 			if (local.SsisVersion < SsisVersion.Ssis2012)
-				return (LoggingOptions) new LoggingOptions2008(parentItem);
-			return (LoggingOptions) new LoggingOptions2012(parentItem);
+				return new LoggingOptions2008(parentItem);
+			return new LoggingOptions2012(parentItem);
 		}
 		/// <summary>
 		/// Initializes a new instance of <see cref="LoggingOptions" /> using the specified parent node.
@@ -64,7 +64,7 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow {
 		/// </summary>
 		public override string RefId {
 			get {
-				return (string) null;
+				return null;
 			}
 		}
 		/// <summary>
@@ -90,7 +90,7 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow {
 		public override object GetPropertyValue(string propertyName) {
 			switch (propertyName) {
 				case "SelectedLogProviders":
-					return (object) this.SelectedLogProviders;
+					return this.SelectedLogProviders;
 				default:
 					return base.GetPropertyValue(propertyName);
 			}
@@ -108,13 +108,13 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow {
 			// Added or replacing items are re-tagged with this property name so their XML mapping
 			// points at this collection. Remove and Reset events leave items untouched.
 			if (e.Action == NotifyCollectionChangedAction.Add || e.Action == NotifyCollectionChangedAction.Replace) {
-				foreach (IFrameworkItem frameworkItem in (IEnumerable) e.NewItems)
+				foreach (IFrameworkItem frameworkItem in e.NewItems)
 					frameworkItem.XmlMapping.PropertyName = "SelectedLogProviders";
 			}
 			// Forwarding to the notification target happens only when one is set.
 			this.VulcanOnCollectionPropertyChanged("SelectedLogProviders", e);
 			if (this.PropertyChangeNotificationTarget != null)
-				this.PropertyChangeNotificationTarget.NotifyCollectionPropertyChanged((object) this, "SelectedLogProviders", e);
+				this.PropertyChangeNotificationTarget.NotifyCollectionPropertyChanged(this, "SelectedLogProviders", e);
 		}
 		[EditorBrowsable(EditorBrowsableState.Advanced)]
 		public override void CopyFrom(IFrameworkItem frameworkItem, UnboundReferences unboundReferences) {
@@ -137,18 +137,18 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow {
 			// The property name must stay "SelectedLogProviders" to match the name checked in
 			// NotifyCollectionPropertyChanged and set in ParseChild.
 			this._selectedLogProviders = new VulcanCollection<SelectedLogProvider>() {
-				ParentItem = (IVulcanCollectionParent) this,
+				ParentItem = this,
 				PropertyName = "SelectedLogProviders"
 			};
 		}
 		public override VulcanCollection<IFrameworkItem> DefinedAstNodes() {
 			VulcanCollection<IFrameworkItem> vulcanCollection = new VulcanCollection<IFrameworkItem>();
 			// Base nodes come first, followed by the providers in collection order.
-			vulcanCollection.AddRange((IEnumerable<IFrameworkItem>) base.DefinedAstNodes());
+			vulcanCollection.AddRange(base.DefinedAstNodes());
 			// The field is null until InitializeAstNode has run, so calls before that return only
 			// the base nodes.
 			if (this._selectedLogProviders != null) {
-				foreach (IFrameworkItem frameworkItem in (Collection<SelectedLogProvider>) this._selectedLogProviders)
+				foreach (IFrameworkItem frameworkItem in this._selectedLogProviders)
 					vulcanCollection.Add(frameworkItem);
 			}
 			return vulcanCollection;
@@ -161,7 +161,7 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow {
 			return base.GetSchemaLocalName();
 		}
 		public override IEnumerable<IScopeBoundary> BindingScopeBoundaries() {
-			return (IEnumerable<IScopeBoundary>) new List<IScopeBoundary>() {
+			return new List<IScopeBoundary>() {
 				this.ScopeBoundary
 			};
 		}
@@ -185,14 +185,14 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow {
 		public override void DuplicateInto(IFrameworkItem targetItem, Dictionary<IFrameworkItem, IFrameworkItem> duplicateMapping) {
 			base.DuplicateInto(targetItem, duplicateMapping);
 			// Any subclass of LoggingOptions is accepted as a target.
-			if (targetItem == null || !typeof(LoggingOptions).IsAssignableFrom((Type) targetItem.GetType()))
+			if (targetItem == null || !typeof(LoggingOptions).IsAssignableFrom(targetItem.GetType()))
 				throw new ArgumentException("Provided target node is not of the correct type.");
 			LoggingOptions local = (LoggingOptions) targetItem;
-			foreach (IFrameworkItem frameworkItem1 in (Collection<SelectedLogProvider>) this.SelectedLogProviders) {
+			foreach (IFrameworkItem frameworkItem1 in this.SelectedLogProviders) {
 				// duplicateMapping must already hold an entry for every provider, or the lookup
 				// throws KeyNotFoundException.
 				IFrameworkItem frameworkItem2 = duplicateMapping[frameworkItem1];
-				((Collection<SelectedLogProvider>) local.SelectedLogProviders).Add((SelectedLogProvider) frameworkItem2);
+				local.SelectedLogProviders.Add((SelectedLogProvider) frameworkItem2);
 				frameworkItem1.DuplicateInto(frameworkItem2, duplicateMapping);
 			}
 		}
@@ -205,14 +205,13 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow {
 			// Only the exact single-segment path "SelectedLogProviders" resolves here. Paths
 			// containing "/" and all other names go to the base.
 			if (input.IndexOf("/", StringComparison.Ordinal) < 0 && input == "SelectedLogProviders") {
-				Type type = typeof (LoggingOptions);
-				return (ICustomAttributeProvider) type.GetProperty("SelectedLogProviders");
+				return typeof (LoggingOptions).GetProperty("SelectedLogProviders");
 			}
 			return PropertyProvider.GetReflectionInfoFromXmlParsePath(input);
 		}
 		[EditorBrowsable(EditorBrowsableState.Advanced)]
 		public static IEnumerable<PropertyInfo> GetPotentialParentProperties() {
-			return (IEnumerable<PropertyInfo>) new List<PropertyInfo>() {
+			return new List<PropertyInfo>() {
 			};
 		}
 		public override bool StructureEquals(object value) {
@@ -250,26 +249,26 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow {
 			list.AddRange(base.GetAllItemsReferencedByDefinedSuccessors());
 			// Base references come first, followed by each provider's references in collection
 			// order.
-			foreach (SelectedLogProvider logProvider in (Collection<SelectedLogProvider>) this.SelectedLogProviders)
+			foreach (SelectedLogProvider logProvider in this.SelectedLogProviders)
 				list.AddRange(logProvider.GetAllItemsReferencedByDefinedSuccessors());
-			return (IEnumerable<Ixvatro.Utility.Tuples.Tuple<IFrameworkItem, string, IReferenceableItem>>) list;
+			return list;
 		}
 		protected override void ParseChild(XElement child, ParserContext context) {
 			// Only SelectedLogProvider children are parsed here; every other child, including
 			// Property, goes to the base parser.
 			if (child.Name == XName.Get("{www.microsoft.com/SqlServer/Dts}SelectedLogProvider")) {
-				SelectedLogProvider minorElement = new SelectedLogProvider((IFrameworkItem) this);
+				SelectedLogProvider minorElement = new SelectedLogProvider(this);
 				minorElement.BimlFile = context.BimlFile;
 				// The file, mapping and tracking setting are assigned before ParseInto so that
 				// parsing sees them.
 				minorElement.XmlMapping.PropertyName = "SelectedLogProviders";
-				minorElement.XmlMapping.FlowFile = (IFlowFile) context.BimlFile;
+				minorElement.XmlMapping.FlowFile = context.BimlFile;
 				minorElement.ForceDisableIncrementalChangeTracking = context.LanguageSettings.ForceDisableIncrementalChangeTracking;
-				ParserContext content = context.CreateSubContext(child, (IFrameworkItem) minorElement);
+				ParserContext content = context.CreateSubContext(child, minorElement);
 				// The provider is added only after it is fully parsed, so the collection-change
 				// handler receives a complete item.
 				minorElement.ParseInto(content);
-				((Collection<SelectedLogProvider>) this.SelectedLogProviders).Add(minorElement);
+				this.SelectedLogProviders.Add(minorElement);
 			}
 			else
 				base.ParseChild(child, context);
@@ -289,7 +288,7 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow {
 		[EditorBrowsable(EditorBrowsableState.Advanced)]
 		public override void GetBimlFragment(CulturedStringBuilder builder, int indentCount, bool includeDefaultNamespace) {
 			string schemaLocalName = this.GetSchemaLocalName();
-			builder.Append(indentCount, "<{0}", (object) schemaLocalName);
+			builder.Append(indentCount, "<{0}", schemaLocalName);
 			this.GetBimlAttributeFragment(builder);
 			// The default namespace attribute is written only when the caller asks for it.
 			if (includeDefaultNamespace)
@@ -301,7 +300,7 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow {
 			else {
 				builder.AppendLine(">");
 				this.GetBimlChildFragment(builder, indentCount + 1);
-				builder.AppendLine(indentCount, "</{0}>", (object) schemaLocalName);
+				builder.AppendLine(indentCount, "</{0}>", schemaLocalName);
 			}
 		}
 		protected override bool GetBimlChildFragment(CulturedStringBuilder builder, int indentCount) {
@@ -313,7 +312,7 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow {
 		protected override bool HasAnyBimlChildNodes() {
 			// Any provider counts as a child. Without providers, the answer comes from the base,
 			// for example its properties.
-			if (((Collection<SelectedLogProvider>) this.SelectedLogProviders).Count <= 0)
+			if (this.SelectedLogProviders.Count <= 0)
 				return base.HasAnyBimlChildNodes();
 			return true;
 		}
