@@ -41,12 +41,12 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow {
 		public static LoggingOptions CreateLoggingOptions(IFrameworkItem parentItem, object context) {
 			// A null or non-Context argument raises ArgumentException, naming the received type or
 			// "Null".
-			Context local = context as Context;
+			Context ssisContext = context as Context;
 			if (!(context is Context))
 				throw new System.ArgumentException(string.Format("{0} is an invalid context. Expected {1}", context != null ? context.GetType().FullName : "Null", typeof (Context).FullName), "context");
 			// SsisVersion values below Ssis2012 get LoggingOptions2008; every other value gets
 			// LoggingOptions2012.
-			if (local.SsisVersion < SsisVersion.Ssis2012)
+			if (ssisContext.SsisVersion < SsisVersion.Ssis2012)
 				return new LoggingOptions2008(parentItem);
 			return new LoggingOptions2012(parentItem);
 		}
@@ -187,13 +187,13 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow {
 			// Any subclass of LoggingOptions is accepted as a target.
 			if (targetItem == null || !typeof(LoggingOptions).IsAssignableFrom(targetItem.GetType()))
 				throw new ArgumentException("Provided target node is not of the correct type.");
-			LoggingOptions local = (LoggingOptions) targetItem;
-			foreach (IFrameworkItem frameworkItem1 in this.SelectedLogProviders) {
+			LoggingOptions targetNode = (LoggingOptions) targetItem;
+			foreach (IFrameworkItem item in this.SelectedLogProviders) {
 				// duplicateMapping must already hold an entry for every provider, or the lookup
 				// throws KeyNotFoundException.
-				IFrameworkItem frameworkItem2 = duplicateMapping[frameworkItem1];
-				local.SelectedLogProviders.Add((SelectedLogProvider) frameworkItem2);
-				frameworkItem1.DuplicateInto(frameworkItem2, duplicateMapping);
+				IFrameworkItem duplicateItem = duplicateMapping[item];
+				targetNode.SelectedLogProviders.Add((SelectedLogProvider) duplicateItem);
+				item.DuplicateInto(duplicateItem, duplicateMapping);
 			}
 		}
 		[EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -257,18 +257,18 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow {
 			// Only SelectedLogProvider children are parsed here; every other child, including
 			// Property, goes to the base parser.
 			if (child.Name == XName.Get("{www.microsoft.com/SqlServer/Dts}SelectedLogProvider")) {
-				SelectedLogProvider minorElement = new SelectedLogProvider(this);
-				minorElement.BimlFile = context.BimlFile;
+				SelectedLogProvider selectedLogProvider = new SelectedLogProvider(this);
+				selectedLogProvider.BimlFile = context.BimlFile;
 				// The file, mapping and tracking setting are assigned before ParseInto so that
 				// parsing sees them.
-				minorElement.XmlMapping.PropertyName = "SelectedLogProviders";
-				minorElement.XmlMapping.FlowFile = context.BimlFile;
-				minorElement.ForceDisableIncrementalChangeTracking = context.LanguageSettings.ForceDisableIncrementalChangeTracking;
-				ParserContext content = context.CreateSubContext(child, minorElement);
+				selectedLogProvider.XmlMapping.PropertyName = "SelectedLogProviders";
+				selectedLogProvider.XmlMapping.FlowFile = context.BimlFile;
+				selectedLogProvider.ForceDisableIncrementalChangeTracking = context.LanguageSettings.ForceDisableIncrementalChangeTracking;
+				ParserContext subContext = context.CreateSubContext(child, selectedLogProvider);
 				// The provider is added only after it is fully parsed, so the collection-change
 				// handler receives a complete item.
-				minorElement.ParseInto(content);
-				this.SelectedLogProviders.Add(minorElement);
+				selectedLogProvider.ParseInto(subContext);
+				this.SelectedLogProviders.Add(selectedLogProvider);
 			}
 			else
 				base.ParseChild(child, context);
