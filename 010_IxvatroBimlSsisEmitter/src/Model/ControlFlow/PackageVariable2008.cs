@@ -213,20 +213,20 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
 		/// <inheritdoc cref="PackageObject.GetBimlChildFragment(StringBuilder, int)"/>
 		protected override bool GetBimlChildFragment(StringBuilder builder, int indentCount)
 		{
-			var astHasChildern = base.GetBimlChildFragment(builder, indentCount);
+			var hasChildren = base.GetBimlChildFragment(builder, indentCount);
 
 			// In this format each property is written as its own child element, passing false so
 			// only the outer element can carry the namespace.
 			if (Properties.Count > 0)
 			{
-				astHasChildern = true;
+				hasChildren = true;
 				foreach (var dtsProperty in Properties) 
 	            {
                     dtsProperty.GetBimlFragment(builder, indentCount, false);
 				}
 			}
 
-			return astHasChildern;
+			return hasChildren;
 		}
 
 	}

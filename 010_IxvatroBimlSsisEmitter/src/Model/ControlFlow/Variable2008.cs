@@ -240,10 +240,10 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
 		{
 			// Returns true if anything was written, either by the base or from Properties. Each
 			// entry is written in full, with no check against default values.
-			var base_flag = base.GetBimlChildFragment(builder, indentCount);
+			var hasChildren = base.GetBimlChildFragment(builder, indentCount);
 			if (this.Properties.Count > 0)
 			{
-				base_flag = true;
+				hasChildren = true;
 
 				foreach (DtsProperty item in this.Properties)
 				{
@@ -251,7 +251,7 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
 				}
 			}
 
-			return base_flag;
+			return hasChildren;
 		}
 
 		#endregion

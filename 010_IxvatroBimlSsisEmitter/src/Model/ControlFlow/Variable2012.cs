@@ -486,7 +486,7 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
 
 		protected override bool GetBimlChildFragment(Ixvatro.Utility.Common.CulturedStringBuilder builder, int indentCount)
 		{
-			var base_flag = base.GetBimlChildFragment(builder, indentCount);
+			var hasChildren = base.GetBimlChildFragment(builder, indentCount);
 			// This is the complement of GetBimlAttributeFragment: only names in
 			// PropertiesToOverride are written here, so each property appears exactly once.
 			foreach (DtsProperty item in this.Properties)
@@ -497,7 +497,7 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow
 				}
 			}
 
-			return base_flag;
+			return hasChildren;
 		}
 
 		#endregion
