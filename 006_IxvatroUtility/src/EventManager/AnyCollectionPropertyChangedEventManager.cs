@@ -42,7 +42,6 @@ namespace Ixvatro.Utility.EventManager
         #region WeakEventManager implementation
         private int _listeningSourceCount;
 
-        // 5. Implement this give-back method.
         protected override void StartListening(object source)
         {
             // Attach to the static event
@@ -50,7 +49,6 @@ namespace Ixvatro.Utility.EventManager
                 VulcanNotifyPropertyChanged.AnyCollectionPropertyChanged += OnHandler;
         }
 
-        // 6. Implement this give-back method.
         protected override void StopListening(object source)
         {
             // Detach from the static event
@@ -58,8 +56,7 @@ namespace Ixvatro.Utility.EventManager
                 VulcanNotifyPropertyChanged.AnyCollectionPropertyChanged -= OnHandler;
         }
 
-        // 7. Add this property to get the manager instance.
-        //    If one isn't found, create a new one.
+        // Gets the manager instance, or creates one if none is found.
         private static AnyCollectionPropertyChangedEventManager CurrentManager
         {
             get

@@ -34,7 +34,6 @@ namespace Ixvatro.Utility.EventManager
         }
 
         #region WeakEventManager implementation
-        // 5. Implement this give-back method.
         protected override void StartListening(object source)
         {
             // Properly cast the source and attach
@@ -43,7 +42,6 @@ namespace Ixvatro.Utility.EventManager
             c.ItemDeleting += OnHandler;
         }
 
-        // 6. Implement this give-back method.
         protected override void StopListening(object source)
         {
             // Properly cast the source and detach
@@ -51,8 +49,7 @@ namespace Ixvatro.Utility.EventManager
             c.ItemDeleting -= OnHandler;
         }
 
-        // 7. Add this property to get the manager instance.
-        //    If one isn't found, create a new one.
+        // Gets the manager instance, or creates one if none is found.
         private static ItemDeletingEventManager CurrentManager
         {
             get
