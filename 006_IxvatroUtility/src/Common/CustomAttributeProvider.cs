@@ -46,22 +46,22 @@ namespace Ixvatro.Utility.Common
                     _cache.Add(memberInfo, new Dictionary<Type, Dictionary<bool, object>>());
                 }
 
-                var dict2 = _cache[memberInfo];
-                if (!dict2.ContainsKey(attributeType))
+                var attributesByType = _cache[memberInfo];
+                if (!attributesByType.ContainsKey(attributeType))
                 {
-                    dict2.Add(attributeType, new Dictionary<bool, object>());
+                    attributesByType.Add(attributeType, new Dictionary<bool, object>());
                 }
-                var dict3 = dict2[attributeType];
+                var attributesByCheckAncestors = attributesByType[attributeType];
 
-                if (!dict3.ContainsKey(checkAncestors))
+                if (!attributesByCheckAncestors.ContainsKey(checkAncestors))
                 {
                     // The lookup runs only once per key. Later calls return the same Collection
                     // instance, so changes a caller makes to it alter the cached result.
                     var attributes = memberInfo.GetCustomAttributes(attributeType, checkAncestors) as TCustomAttribute[];
-                    dict3.Add(checkAncestors, new Collection<TCustomAttribute>(attributes));
+                    attributesByCheckAncestors.Add(checkAncestors, new Collection<TCustomAttribute>(attributes));
                 }
 
-                return dict3[checkAncestors] as Collection<TCustomAttribute>;
+                return attributesByCheckAncestors[checkAncestors] as Collection<TCustomAttribute>;
             }
         }
     }
