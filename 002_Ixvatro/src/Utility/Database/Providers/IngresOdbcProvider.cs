@@ -59,19 +59,19 @@ namespace Ixvatro.Utility.Database.Providers
         /// </summary>
         protected override string GetDatabaseSummarySql(bool excludeViews)
         {
-            var fullColumnItemsSql = "SELECT TABLE_OWNER AS SCHEMA_NAME, TABLE_NAME, (CASE WHEN TABLE_TYPE = 'T' THEN 0 ELSE 1 END) AS IS_VIEW FROM IITABLES";
+            var databaseSummarySql = "SELECT TABLE_OWNER AS SCHEMA_NAME, TABLE_NAME, (CASE WHEN TABLE_TYPE = 'T' THEN 0 ELSE 1 END) AS IS_VIEW FROM IITABLES";
 
             if (excludeViews)
             {
-                fullColumnItemsSql += " WHERE TABLE_TYPE = 'T'";
+                databaseSummarySql += " WHERE TABLE_TYPE = 'T'";
             }
             else
             {
-                fullColumnItemsSql += " WHERE (TABLE_TYPE = 'T' OR TABLE_TYPE = 'V')";
+                databaseSummarySql += " WHERE (TABLE_TYPE = 'T' OR TABLE_TYPE = 'V')";
             }
 
-            fullColumnItemsSql += " ORDER BY TABLE_OWNER, TABLE_NAME";
-            return fullColumnItemsSql;
+            databaseSummarySql += " ORDER BY TABLE_OWNER, TABLE_NAME";
+            return databaseSummarySql;
         }
 
         /// <summary>
