@@ -970,7 +970,7 @@ namespace Ixvatro.Utility.Database.Providers
         protected virtual void PostProcessDatabase(
             IEnumerable<string> includedSchemas,
             IEnumerable<string> includedTables,
-            DatabaseSpecification databaseSpecification1,
+            DatabaseSpecification databaseSpecification,
             int? timeOut)
         {
              // Do nothing by default
