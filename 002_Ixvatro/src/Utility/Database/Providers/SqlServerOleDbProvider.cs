@@ -196,7 +196,7 @@ namespace Ixvatro.Utility.Database.Providers
                     column.Scale = -1;
                     break;
                 case DbType.Object:
-                    // This type is set on columns from linked servers... do nothing (Bug 23711)
+                    // This type is set on columns from linked servers... do nothing
                     break;
                 default:
                     column.Length = 0;
