@@ -24,8 +24,7 @@ namespace Ixvatro.Windows.Controls.WindowsShell
 		        {
 		            try
 		            {
-		                // SHGFI_DISPLAYNAME
-		                SHFILEINFO shfi = GetFileInfo(0x200);
+		                SHFILEINFO shfi = GetFileInfo(NativeMethods.SHGFI_DISPLAYNAME);
 		                _displayName = shfi.szDisplayName;
 		            }
 		            catch (Exception)
@@ -45,8 +44,7 @@ namespace Ixvatro.Windows.Controls.WindowsShell
 		        {
 		            try
 		            {
-		                // SHGFI_TYPENAME
-		                SHFILEINFO shfi = GetFileInfo(0x400);
+		                SHFILEINFO shfi = GetFileInfo(NativeMethods.SHGFI_TYPENAME);
 		                _typeName = shfi.szTypeName;
 		            }
 		            catch (Exception)
@@ -66,8 +64,7 @@ namespace Ixvatro.Windows.Controls.WindowsShell
 		         {
 		             try
 		             {
-		                 // SHGFI_ICON | SHGFI_LARGEICON
-		                 SHFILEINFO shfi = GetFileInfo(0x100);
+		                 SHFILEINFO shfi = GetFileInfo(NativeMethods.SHGFI_ICON | NativeMethods.SHGFI_LARGEICON);
 		                 _largeIcon = Imaging.CreateBitmapSourceFromHIcon(shfi.hIcon, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
 		                 // The image is copied out of the handle, so the handle is released once
 		                 // the copy exists.
@@ -90,8 +87,7 @@ namespace Ixvatro.Windows.Controls.WindowsShell
                 {
                     try
                     {
-                        // SHGFI_ICON | SHGFI_SMALLICON
-                        SHFILEINFO shfi = GetFileInfo(0x101);
+                        SHFILEINFO shfi = GetFileInfo(NativeMethods.SHGFI_ICON | NativeMethods.SHGFI_SMALLICON);
                         _smallIcon = Imaging.CreateBitmapSourceFromHIcon(shfi.hIcon, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
                         NativeMethods.DestroyIcon(shfi.hIcon);
                     }
@@ -117,7 +113,7 @@ namespace Ixvatro.Windows.Controls.WindowsShell
             }
 
             // retry with SHGFI_USEFILEATTRIBUTES
-            if ((int)NativeMethods.SHGetFileInfo(Path, 0, ref shfi, (uint)Marshal.SizeOf(shfi), flags | 0x10) > 0)
+            if ((int)NativeMethods.SHGetFileInfo(Path, 0, ref shfi, (uint)Marshal.SizeOf(shfi), flags | NativeMethods.SHGFI_USEFILEATTRIBUTES) > 0)
             {
                 return shfi;
             }
