@@ -16,14 +16,13 @@ namespace Ixvatro.BimlStudio.ViewModels.DataFactory
 		
 		/// <summary>
 		/// Returns the view model already attached to the node so that each node keeps one view
-		/// model. The cast goes through object and throws InvalidCastException if that target is of
-		/// another type.
+		/// model. The cast throws InvalidCastException if that target is of another type.
 		/// </summary>
 		public static AstAdfSnowflakeLegacyLinkedServiceViewModel CreateViewModel(AstAdfSnowflakeLegacyLinkedServiceNode astAdfSnowflakeLegacyLinkedServiceNode, ViewModelBase logicalParent, ViewModelBase treeParent)
         {
 			if (astAdfSnowflakeLegacyLinkedServiceNode.PropertyChangeNotificationTarget != null)
 			{
-				return (AstAdfSnowflakeLegacyLinkedServiceViewModel)(object)astAdfSnowflakeLegacyLinkedServiceNode.PropertyChangeNotificationTarget;
+				return (AstAdfSnowflakeLegacyLinkedServiceViewModel)astAdfSnowflakeLegacyLinkedServiceNode.PropertyChangeNotificationTarget;
 			}
 			
 			return new AstAdfSnowflakeLegacyLinkedServiceViewModel(astAdfSnowflakeLegacyLinkedServiceNode, logicalParent, treeParent);
