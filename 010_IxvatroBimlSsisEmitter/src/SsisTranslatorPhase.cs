@@ -222,7 +222,7 @@ namespace Ixvatro.Biml.SsisEmitter
 
                     // The second flag is true only for the Project deployment model at Denali or
                     // later.
-                    project.Save(buildOnly, context.SsisDeploymentModel == SsisDeploymentModel.Project && (int)context.SsisVersion >= (int)SsisVersion.Denali);
+                    project.Save(buildOnly, context.SsisDeploymentModel == SsisDeploymentModel.Project && context.SsisVersion >= SsisVersion.Denali);
                 }
 
                 // Runs once after all projects, because configuration lines accumulate across
@@ -287,7 +287,7 @@ namespace Ixvatro.Biml.SsisEmitter
             packageXml = Utility.ApplyXsltToString(packageXml, SortAttributesTransform);
 
             // SSIS 2012 SortOrders use {index}:{lineageId} as their key instead of just {lineageId}
-            if ((int)context.SsisVersion < (int)SsisVersion.Denali)
+            if (context.SsisVersion < SsisVersion.Denali)
                 packageXml = Utility.ApplyXsltToString(packageXml, SortTransform);
             else
                 packageXml = Utility.ApplyXsltToString(packageXml, SortTransform2012);
@@ -296,7 +296,7 @@ namespace Ixvatro.Biml.SsisEmitter
             packageXml = Utility.UnprotectXmlFromEscapeCharacters(packageXml);
 
             // The stream is rewound so the readers below start at its first byte.
-            Stream xmlStream = Utility.PrettyPrintXml(packageXml, (int)context.SsisVersion >= (int)SsisVersion.Denali);
+            Stream xmlStream = Utility.PrettyPrintXml(packageXml, context.SsisVersion >= SsisVersion.Denali);
             xmlStream.Position = 0;
 
             if (package.ProtectionLevel == ProtectionLevel.EncryptAllWithPassword)

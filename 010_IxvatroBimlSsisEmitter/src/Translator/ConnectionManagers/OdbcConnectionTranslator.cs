@@ -6,6 +6,7 @@ using Ixvatro.Biml.SsisEmitter.IR;
 using Ixvatro.Biml.SsisEmitter.Model.Interfaces;
 using Ixvatro.Biml.SsisEmitter.Model.Interfaces.ControlFlow;
 using Ixvatro.Biml.SsisEmitter.Translator.PlugIns;
+using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Utility.Database;
 using Ixvatro.Utility.Logging;
 using Ixvatro.Utility.Xml;
@@ -68,9 +69,9 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.ConnectionManagers
 					{
 						retainSameConnection = (retainSameConnection || node.RetainSameConnection);
 					}
-					// Below SsisVersion 4, Retain is always written. From 4 on it is written only
+					// Below Ssis2012, Retain is always written. From Ssis2012 on it is written only
 					// when either flag is true.
-					if ((int)context.SsisVersion < 4 || retainSameConnection)
+					if (context.SsisVersion < SsisVersion.Ssis2012 || retainSameConnection)
 					{
 						namedValues.Add("Retain", retainSameConnection);
 					}

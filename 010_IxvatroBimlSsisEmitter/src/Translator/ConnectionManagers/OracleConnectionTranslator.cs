@@ -8,6 +8,7 @@ using Ixvatro.Biml.SsisEmitter.IR;
 using Ixvatro.Biml.SsisEmitter.Model.Interfaces;
 using Ixvatro.Biml.SsisEmitter.Model.Interfaces.ControlFlow;
 using Ixvatro.Biml.SsisEmitter.Translator.PlugIns;
+using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Utility.Database;
 using Ixvatro.Utility.Logging;
 using Ixvatro.Utility.Xml;
@@ -121,8 +122,8 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.ConnectionManagers
 						retainSameConnection = (retainSameConnection || node.RetainSameConnection);
 					}
 					// This follows the same Retain rule as the other translators: always written
-					// below SsisVersion 4, otherwise only when true.
-					if ((int)context.SsisVersion < 4 || retainSameConnection)
+					// below Ssis2012, otherwise only when true.
+					if (context.SsisVersion < SsisVersion.Ssis2012 || retainSameConnection)
 					{
 						namedValues.Add("Retain", retainSameConnection);
 					}

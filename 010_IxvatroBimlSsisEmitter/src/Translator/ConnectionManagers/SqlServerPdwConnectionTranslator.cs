@@ -8,6 +8,7 @@ using Ixvatro.Biml.SsisEmitter.IR;
 using Ixvatro.Biml.SsisEmitter.Model.Interfaces;
 using Ixvatro.Biml.SsisEmitter.Model.Interfaces.ControlFlow;
 using Ixvatro.Biml.SsisEmitter.Translator.PlugIns;
+using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Utility.Database;
 using Ixvatro.Utility.Logging;
 using Ixvatro.Utility.Xml;
@@ -95,9 +96,9 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.ConnectionManagers
 						retainSameConnection = (retainSameConnection || node.RetainSameConnection);
 					}
 					// Retain is the OR of the reference flag and the connection flag. Below
-					// SsisVersion 4 it is always written, even when false. From 4 on it is written
+					// Ssis2012 it is always written, even when false. From Ssis2012 on it is written
 					// only when true.
-					if ((int)context.SsisVersion < 4 || retainSameConnection)
+					if (context.SsisVersion < SsisVersion.Ssis2012 || retainSameConnection)
 					{
 						namedValues.Add("Retain", retainSameConnection);
 					}

@@ -3,6 +3,7 @@ using Ixvatro.Biml.SsisEmitter.Model.Interfaces;
 using Ixvatro.Biml.SsisEmitter.Model.Interfaces.ControlFlow;
 using Ixvatro.Biml.SsisEmitter.Translator.PlugIns;
 using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Utility.Logging;
 using Ixvatro.Utility.Xml;
@@ -10,8 +11,8 @@ using Ixvatro.Utility.Xml;
 namespace Ixvatro.Biml.SsisEmitter.Translator.Tasks
 {
     /// <summary>
-    /// Builds the settings element for a transfer-error-messages task. Package formats below 4 get
-    /// every attribute. From format 4 on, values equal to their defaults are left out.
+    /// Builds the settings element for a transfer-error-messages task. Package formats below Ssis2012 get
+    /// every attribute. From Ssis2012 on, values equal to their defaults are left out.
     /// </summary>
     internal static class TransferErrorMessagesTranslator
     {
@@ -37,35 +38,35 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Tasks
 
                 XElement objectData = new XElement("TransferErrorMessagesTaskData");
 
-                // An empty message list means every error message is transferred. From format 4
+                // An empty message list means every error message is transferred. From Ssis2012
                 // the flag is written only in that true case.
                 bool taskAllErrorMessages = node.ErrorMessages.Count == 0;
-                if ((int)context.SsisVersion < 4 || taskAllErrorMessages)
+                if (context.SsisVersion < SsisVersion.Ssis2012 || taskAllErrorMessages)
                 {
-                    // From format 4 the flag is written via bool.ToString as "True"/"False". Older
+                    // From Ssis2012 the flag is written via bool.ToString as "True"/"False". Older
                     // formats pass the bool to XAttribute, which writes lowercase "true"/"false".
-                    objectData.Add(((int)context.SsisVersion >= 4)
+                    objectData.Add((context.SsisVersion >= SsisVersion.Ssis2012)
                         ? new XAttribute("TransferAllErrorMessages", taskAllErrorMessages.ToString())
                         : new XAttribute("TransferAllErrorMessages", taskAllErrorMessages)
                     );
                 }
 
                 string errorMessagesList = Utility.CreateSafeArrayFormat(node.ErrorMessages);
-                // From format 4, a list that formats as "0" is treated as the default and left
+                // From Ssis2012, a list that formats as "0" is treated as the default and left
                 // out.
-                if ((int)context.SsisVersion < 4 || errorMessagesList != "0")
+                if (context.SsisVersion < SsisVersion.Ssis2012 || errorMessagesList != "0")
                 {
                     objectData.Add(new XAttribute("ErrorMessagesList", errorMessagesList));
                 }
 
                 string errorMessageLanguagesList = Utility.CreateSafeArrayFormat(node.ErrorMessageLanguages);
-                if ((int)context.SsisVersion < 4 || errorMessageLanguagesList != "0")
+                if (context.SsisVersion < SsisVersion.Ssis2012 || errorMessageLanguagesList != "0")
                 {
                     objectData.Add(new XAttribute("ErrorMessageLanguagesList", errorMessageLanguagesList));
                 }
 
                 // Fail is the default and is written only for older formats.
-                if ((int)context.SsisVersion < 4 || node.IfObjectExists != TransferTaskObjectExistsOption.Fail)
+                if (context.SsisVersion < SsisVersion.Ssis2012 || node.IfObjectExists != TransferTaskObjectExistsOption.Fail)
                 {
                     objectData.Add(new XAttribute("IfObjectExists", node.IfObjectExists));
                 }

@@ -3,6 +3,7 @@ using Ixvatro.Biml.SsisEmitter.Model.Interfaces;
 using Ixvatro.Biml.SsisEmitter.Model.Interfaces.ControlFlow;
 using Ixvatro.Biml.SsisEmitter.Translator.PlugIns;
 using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Utility.Logging;
 using Ixvatro.Utility.Xml;
@@ -11,7 +12,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Tasks
 {
     /// <summary>
     /// Builds the settings element for a transfer-jobs task. Older formats get every attribute,
-    /// while format 4 and later drop values equal to their defaults.
+    /// while Ssis2012 and later drop values equal to their defaults.
     /// </summary>
     internal static class TransferJobsTranslator
     {
@@ -37,27 +38,27 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Tasks
                 bool transferAllJobs = node.Jobs.Count == 0;
                 XElement objectData = new XElement("TransferJobsTaskData");
 
-                // False is the default, so from format 4 the flag is written only when it is true.
-                if ((int)context.SsisVersion < 4 || transferAllJobs)
+                // False is the default, so from Ssis2012 the flag is written only when it is true.
+                if (context.SsisVersion < SsisVersion.Ssis2012 || transferAllJobs)
                 {
                     objectData.Add(new XAttribute("TransferAllJobs", Utility.BoolString(context, transferAllJobs)));
                 }
 
                 var jobsList = Utility.CreateSafeArrayFormat(node.Jobs);
-                // From format 4, a list that formats as "0" counts as the default and is omitted.
-                if ((int)context.SsisVersion < 4 || jobsList != "0")
+                // From Ssis2012, a list that formats as "0" counts as the default and is omitted.
+                if (context.SsisVersion < SsisVersion.Ssis2012 || jobsList != "0")
                 {
                     objectData.Add(new XAttribute("JobsList", jobsList));
                 }
 
-                if ((int)context.SsisVersion < 4 || node.IfObjectExists != TransferTaskObjectExistsOption.Fail)
+                if (context.SsisVersion < SsisVersion.Ssis2012 || node.IfObjectExists != TransferTaskObjectExistsOption.Fail)
                 {
                     objectData.Add(new XAttribute("IfObjectExists", node.IfObjectExists));
                 }
 
-                // Enabling jobs at the destination is off by default, so format 4 and later write
+                // Enabling jobs at the destination is off by default, so Ssis2012 and later write
                 // it only when it is set.
-                if ((int)context.SsisVersion < 4 || node.EnableJobsAtDestination)
+                if (context.SsisVersion < SsisVersion.Ssis2012 || node.EnableJobsAtDestination)
                 {
                     objectData.Add(new XAttribute("EnableJobsAtDestination", Utility.BoolString(context, node.EnableJobsAtDestination)));
                 }

@@ -3,6 +3,7 @@ using Ixvatro.Biml.SsisEmitter.Model.Interfaces;
 using Ixvatro.Biml.SsisEmitter.Model.Interfaces.ControlFlow;
 using Ixvatro.Biml.SsisEmitter.Translator.PlugIns;
 using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Utility.Logging;
 using Ixvatro.Utility.Xml;
@@ -11,7 +12,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Tasks
 {
     /// <summary>
     /// Builds the settings element for a transfer-logins task. Older formats get every attribute,
-    /// while format 4 and later omit defaults.
+    /// while Ssis2012 and later omit defaults.
     /// </summary>
     internal static class TransferLoginsTranslator
     {
@@ -35,31 +36,31 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Tasks
                 IExecutable exe = ExecutableTranslator.TranslateTaskNode(node, parentItem, context);
                 XElement objectData = new XElement("TransferLoginsTaskData");
 
-                // SelectedLogins is the default mode and is left out from format 4.
-                if ((int)context.SsisVersion < 4 || node.LoginsToTransfer != TransferLoginsTaskLoginsToTransfer.SelectedLogins)
+                // SelectedLogins is the default mode and is left out from Ssis2012.
+                if (context.SsisVersion < SsisVersion.Ssis2012 || node.LoginsToTransfer != TransferLoginsTaskLoginsToTransfer.SelectedLogins)
                 {
                     objectData.Add(new XAttribute("LoginsToTransfer", node.LoginsToTransfer));
                 }
 
-                // CopySids defaults to false. From format 4 it is written as "True" from
+                // CopySids defaults to false. From Ssis2012 it is written as "True" from
                 // bool.ToString. Older formats get lowercase "true"/"false" from XAttribute.
-                if ((int)context.SsisVersion < 4 || node.CopySids)
+                if (context.SsisVersion < SsisVersion.Ssis2012 || node.CopySids)
                 {
-                    objectData.Add(((int)context.SsisVersion >= 4)
+                    objectData.Add((context.SsisVersion >= SsisVersion.Ssis2012)
                         ? new XAttribute("CopySids", node.CopySids.ToString())
                         : new XAttribute("CopySids", node.CopySids)
                     );
                 }
 
                 string loginsList = Utility.CreateSafeArrayFormat(node.Logins);
-                // The list from Logins is written under LoginList. From format 4 it is dropped
+                // The list from Logins is written under LoginList. From Ssis2012 it is dropped
                 // when it formats as "0".
-                if ((int)context.SsisVersion < 4 || loginsList != "0")
+                if (context.SsisVersion < SsisVersion.Ssis2012 || loginsList != "0")
                 {
                     objectData.Add(new XAttribute("LoginList", loginsList));
                 }
 
-                if ((int)context.SsisVersion < 4 || node.IfObjectExists != TransferTaskObjectExistsOption.Fail)
+                if (context.SsisVersion < SsisVersion.Ssis2012 || node.IfObjectExists != TransferTaskObjectExistsOption.Fail)
                 {
                     objectData.Add(new XAttribute("IfObjectExists", node.IfObjectExists));
                 }
@@ -68,10 +69,10 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Tasks
                 objectData.Add(new XAttribute("SourceConnection", node.SourceConnection.Name));
                 objectData.Add(new XAttribute("DestinationConnection", node.DestinationConnection.Name));
 
-                // The databases list follows the same rule and is omitted from format 4 when it
+                // The databases list follows the same rule and is omitted from Ssis2012 when it
                 // formats as "0".
                 string databasesList = Utility.CreateSafeArrayFormat(node.Databases);
-                if ((int)context.SsisVersion < 4 || databasesList != "0")
+                if (context.SsisVersion < SsisVersion.Ssis2012 || databasesList != "0")
                 {
                     objectData.Add(new XAttribute("DatabasesList", databasesList));
                 }

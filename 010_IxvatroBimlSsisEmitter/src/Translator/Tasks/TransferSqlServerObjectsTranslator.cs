@@ -3,6 +3,7 @@ using Ixvatro.Biml.SsisEmitter.Model.Interfaces;
 using Ixvatro.Biml.SsisEmitter.Model.Interfaces.ControlFlow;
 using Ixvatro.Biml.SsisEmitter.Translator.PlugIns;
 using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Utility.Logging;
 using Ixvatro.Utility.Xml;
@@ -11,7 +12,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Tasks
 {
     /// <summary>
     /// Builds the settings element for a transfer-SQL-Server-objects task. Older formats get every
-    /// attribute, while format 4 and later keep only values that differ from their defaults.
+    /// attribute, while Ssis2012 and later keep only values that differ from their defaults.
     /// </summary>
     internal static class TransferSqlServerObjectsTranslator
     {
@@ -45,7 +46,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Tasks
                 objectData.Add(new XAttribute("SourceDatabase", node.SourceDatabase));
                 objectData.Add(new XAttribute("DestinationDatabase", node.DestinationDatabase));
 
-                // Each CopyAll flag defaults to false, so from format 4 it appears only when true.
+                // Each CopyAll flag defaults to false, so from Ssis2012 it appears only when true.
                 AddBoolObjectData(objectData, "CopyAllObjects", node.CopyAllObjects, context);
                 AddBoolObjectData(objectData, "CopyAllRules", node.CopyAllRules, context);
                 AddBoolObjectData(objectData, "CopyAllTables", node.CopyAllTables, context);
@@ -63,99 +64,99 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Tasks
                 AddBoolObjectData(objectData, "CopyAllXmlSchemaCollections", node.CopyAllXmlSchemaCollections, context);
 
                 // Every object list below follows one rule. It is written in full for older
-                // formats, and from format 4 it is omitted when it formats as "0", the default.
+                // formats, and from Ssis2012 it is omitted when it formats as "0", the default.
                 string loginsList = Utility.CreateSafeArrayFormat(node.Logins);
-                if ((int)context.SsisVersion < 4 || loginsList != "0")
+                if (context.SsisVersion < SsisVersion.Ssis2012 || loginsList != "0")
                 {
                     objectData.Add(new XAttribute("LoginsList", loginsList));
                 }
 
                 string usersList = Utility.CreateSafeArrayFormat(node.Users);
-                if ((int)context.SsisVersion < 4 || usersList != "0")
+                if (context.SsisVersion < SsisVersion.Ssis2012 || usersList != "0")
                 {
                     objectData.Add(new XAttribute("UsersList", usersList));
                 }
 
                 string rulesList = Utility.CreateSafeArrayFormat(node.Rules);
-                if ((int)context.SsisVersion < 4 || rulesList != "0")
+                if (context.SsisVersion < SsisVersion.Ssis2012 || rulesList != "0")
                 {
                     objectData.Add(new XAttribute("RulesList", rulesList));
                 }
 
                 string tablesList = Utility.CreateSafeArrayFormat(node.Tables);
-                if ((int)context.SsisVersion < 4 || tablesList != "0")
+                if (context.SsisVersion < SsisVersion.Ssis2012 || tablesList != "0")
                 {
                     objectData.Add(new XAttribute("TablesList", tablesList));
                 }
 
                 string viewsList = Utility.CreateSafeArrayFormat(node.Views);
-                if ((int)context.SsisVersion < 4 || viewsList != "0")
+                if (context.SsisVersion < SsisVersion.Ssis2012 || viewsList != "0")
                 {
                     objectData.Add(new XAttribute("ViewsList", viewsList));
                 }
 
                 string storedProcedureList = Utility.CreateSafeArrayFormat(node.StoredProcedures);
-                if ((int)context.SsisVersion < 4 || storedProcedureList != "0")
+                if (context.SsisVersion < SsisVersion.Ssis2012 || storedProcedureList != "0")
                 {
                     objectData.Add(new XAttribute("StoredProceduresList", storedProcedureList));
                 }
 
                 string userDefinedFunctionsList = Utility.CreateSafeArrayFormat(node.UserDefinedFunctions);
-                if ((int)context.SsisVersion < 4 || userDefinedFunctionsList != "0")
+                if (context.SsisVersion < SsisVersion.Ssis2012 || userDefinedFunctionsList != "0")
                 {
                     objectData.Add(new XAttribute("UserDefinedFunctionsList", userDefinedFunctionsList));
                 }
 
                 string defaultsList = Utility.CreateSafeArrayFormat(node.Defaults);
-                if ((int)context.SsisVersion < 4 || defaultsList != "0")
+                if (context.SsisVersion < SsisVersion.Ssis2012 || defaultsList != "0")
                 {
                     objectData.Add(new XAttribute("DefaultsList", defaultsList));
                 }
 
                 string userDefinedDataTypesList = Utility.CreateSafeArrayFormat(node.UserDefinedDataTypes);
-                if ((int)context.SsisVersion < 4 || userDefinedDataTypesList != "0")
+                if (context.SsisVersion < SsisVersion.Ssis2012 || userDefinedDataTypesList != "0")
                 {
                     objectData.Add(new XAttribute("UserDefinedDataTypesList", userDefinedDataTypesList));
                 }
 
                 string partitionFunctionsList = Utility.CreateSafeArrayFormat(node.PartitionFunctions);
-                if ((int)context.SsisVersion < 4 || partitionFunctionsList != "0")
+                if (context.SsisVersion < SsisVersion.Ssis2012 || partitionFunctionsList != "0")
                 {
                     objectData.Add(new XAttribute("PartitionFunctionsList", partitionFunctionsList));
                 }
 
                 string partitionSchemesList = Utility.CreateSafeArrayFormat(node.PartitionSchemes);
-                if ((int)context.SsisVersion < 4 || partitionSchemesList != "0")
+                if (context.SsisVersion < SsisVersion.Ssis2012 || partitionSchemesList != "0")
                 {
                     objectData.Add(new XAttribute("PartitionSchemesList", partitionSchemesList));
                 }
 
                 string schemasList = Utility.CreateSafeArrayFormat(node.Schemas);
-                if ((int)context.SsisVersion < 4 || schemasList != "0")
+                if (context.SsisVersion < SsisVersion.Ssis2012 || schemasList != "0")
                 {
                     objectData.Add(new XAttribute("SchemasList", schemasList));
                 }
 
                 string sqlAssembliesList = Utility.CreateSafeArrayFormat(node.SqlAssemblies);
-                if ((int)context.SsisVersion < 4 || sqlAssembliesList != "0")
+                if (context.SsisVersion < SsisVersion.Ssis2012 || sqlAssembliesList != "0")
                 {
                     objectData.Add(new XAttribute("SqlAssembliesList", sqlAssembliesList));
                 }
 
                 string userDefinedAggregatesList = Utility.CreateSafeArrayFormat(node.UserDefinedAggregates);
-                if ((int)context.SsisVersion < 4 || userDefinedAggregatesList != "0")
+                if (context.SsisVersion < SsisVersion.Ssis2012 || userDefinedAggregatesList != "0")
                 {
                     objectData.Add(new XAttribute("UserDefinedAggregatesList", userDefinedAggregatesList));
                 }
 
                 string userDefinedTypesList = Utility.CreateSafeArrayFormat(node.UserDefinedTypes);
-                if ((int)context.SsisVersion < 4 || userDefinedTypesList != "0")
+                if (context.SsisVersion < SsisVersion.Ssis2012 || userDefinedTypesList != "0")
                 {
                     objectData.Add(new XAttribute("UserDefinedTypesList", userDefinedTypesList));
                 }
 
                 string xmlSchemaCollectionsList = Utility.CreateSafeArrayFormat(node.XmlSchemaCollections);
-                if ((int)context.SsisVersion < 4 || xmlSchemaCollectionsList != "0")
+                if (context.SsisVersion < SsisVersion.Ssis2012 || xmlSchemaCollectionsList != "0")
                 {
                     objectData.Add(new XAttribute("XmlSchemaCollectionsList", xmlSchemaCollectionsList));
                 }
@@ -166,18 +167,18 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Tasks
                 AddBoolObjectData(objectData, "IncludeExtendedProperties", node.IncludeExtendedProperties, context);
                 AddBoolObjectData(objectData, "CopyData", node.CopyData, context);
 
-                // Replace is the default for existing data and is left out from format 4.
-                if ((int)context.SsisVersion < 4 || node.ExistingData != TransferSqlServerObjectTaskExistingDataOption.Replace)
+                // Replace is the default for existing data and is left out from Ssis2012.
+                if (context.SsisVersion < SsisVersion.Ssis2012 || node.ExistingData != TransferSqlServerObjectTaskExistingDataOption.Replace)
                 {
                     objectData.Add(new XAttribute("ExistingData", node.ExistingData));
                 }
 
-                // CopySchema is the one flag here whose default is true, so format 4 writes it
+                // CopySchema is the one flag here whose default is true, so Ssis2012 writes it
                 // only when false. It cannot go through AddBoolObjectData, which never writes a
-                // false value from format 4.
-                if ((int)context.SsisVersion < 4 || !node.CopySchema)
+                // false value from Ssis2012.
+                if (context.SsisVersion < SsisVersion.Ssis2012 || !node.CopySchema)
                 {
-                    objectData.Add(((int)context.SsisVersion >= 4)
+                    objectData.Add((context.SsisVersion >= SsisVersion.Ssis2012)
                         ? new XAttribute("CopySchema", node.CopySchema.ToString())
                         : new XAttribute("CopySchema", node.CopySchema)
                     );
@@ -213,15 +214,15 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Tasks
 
         /// <summary>
         /// Adds a flag whose default is false. Older formats always get it, as lowercase
-        /// "true"/"false" from XAttribute. From format 4 it is added only when true, as "True" from
-        /// bool.ToString. Example: false under format 4 adds nothing, while true under format 3
+        /// "true"/"false" from XAttribute. From Ssis2012 it is added only when true, as "True" from
+        /// bool.ToString. Example: false under Ssis2012 adds nothing, while true under Ssis2008R2
         /// adds name="true".
         /// </summary>
         private static void AddBoolObjectData(XElement objectData, string name, bool val, IR.Context context)
         {
-            if ((int)context.SsisVersion < 4 || val)
+            if (context.SsisVersion < SsisVersion.Ssis2012 || val)
             {
-                objectData.Add(((int)context.SsisVersion >= 4)
+                objectData.Add((context.SsisVersion >= SsisVersion.Ssis2012)
                     ? new XAttribute(name, val.ToString())
                     : new XAttribute(name, val)
                 );

@@ -3,6 +3,7 @@ using Ixvatro.Biml.SsisEmitter.Model.Interfaces;
 using Ixvatro.Biml.SsisEmitter.Model.Interfaces.ControlFlow;
 using Ixvatro.Biml.SsisEmitter.Translator.PlugIns;
 using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Task;
 using Ixvatro.Utility.Logging;
 using Ixvatro.Utility.Xml;
@@ -10,7 +11,7 @@ using Ixvatro.Utility.Xml;
 namespace Ixvatro.Biml.SsisEmitter.Translator.Tasks
 {
     /// <summary>
-    /// Builds the settings element for transferring master stored procedures. Format 4 and later
+    /// Builds the settings element for transferring master stored procedures. Ssis2012 and later
     /// omit values equal to their defaults.
     /// </summary>
     internal static class TransferStoredProceduresTranslator
@@ -35,24 +36,24 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Tasks
                 IExecutable exe = ExecutableTranslator.TranslateTaskNode(node, parentItem, context);
                 XElement objectData = new XElement("TransferStoredProceduresTaskData");
 
-                // An empty procedure list means all procedures are transferred. From format 4 the
+                // An empty procedure list means all procedures are transferred. From Ssis2012 the
                 // flag appears only when true.
                 bool transferAllObjects = node.StoredProcedures.Count == 0;
-                if ((int)context.SsisVersion < 4 || transferAllObjects)
+                if (context.SsisVersion < SsisVersion.Ssis2012 || transferAllObjects)
                 {
                     objectData.Add(new XAttribute("TransferAllStoredProcedures", Utility.BoolString(context, transferAllObjects)));
                 }
 
                 string storedProceduresList = Utility.CreateSafeArrayFormat(node.StoredProcedures);
-                // From format 4, a list that formats as "0" is treated as the default and left
+                // From Ssis2012, a list that formats as "0" is treated as the default and left
                 // out.
-                if ((int)context.SsisVersion < 4 || storedProceduresList != "0")
+                if (context.SsisVersion < SsisVersion.Ssis2012 || storedProceduresList != "0")
                 {
                     objectData.Add(new XAttribute("StoredProceduresList", storedProceduresList));
                 }
 
                 // Fail is the default and is written only for older formats.
-                if ((int)context.SsisVersion < 4 || node.IfObjectExists != TransferTaskObjectExistsOption.Fail)
+                if (context.SsisVersion < SsisVersion.Ssis2012 || node.IfObjectExists != TransferTaskObjectExistsOption.Fail)
                 {
                     objectData.Add(new XAttribute("IfObjectExists", node.IfObjectExists));
                 }

@@ -8,6 +8,7 @@ using Ixvatro.Biml.SsisEmitter.Model.Dataflow;
 using Ixvatro.Biml.SsisEmitter.Translator.PlugIns;
 using Ixvatro.Flow.FlowFramework.Model;
 using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
 using Ixvatro.Utility;
@@ -162,11 +163,11 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Destinations
                     }
 
                     // Read-only external columns get no input column. The name lookup throws if a
-                    // mapped external column is missing from the dictionary. From SsisVersion 4
+                    // mapped external column is missing from the dictionary. From Ssis2012
                     // on, the column is referenced by RefId; before that, by its numeric ID
                     // formatted with the invariant culture.
                     if (!externalMetadataColumns[processedMapping.ExternalMetadataColumn.Name].ColumnTypeSpecification.IsReadOnly)
-                    input.inputColumns.Add(ComponentTranslator.CreateReadOnlyInputColumn(input, string.Empty, processedMapping.Column.LineageId, (int)context.SsisVersion >= 4 ? processedMapping.ExternalMetadataColumn.RefId:processedMapping.ExternalMetadataColumn.ID.ToString(CultureInfo.InvariantCulture), context));
+                    input.inputColumns.Add(ComponentTranslator.CreateReadOnlyInputColumn(input, string.Empty, processedMapping.Column.LineageId, context.SsisVersion >= SsisVersion.Ssis2012 ? processedMapping.ExternalMetadataColumn.RefId:processedMapping.ExternalMetadataColumn.ID.ToString(CultureInfo.InvariantCulture), context));
                 }
             }
         }

@@ -8,6 +8,7 @@ using Ixvatro.Biml.SsisEmitter.Model.Dataflow;
 using Ixvatro.Biml.SsisEmitter.Translator.PlugIns;
 using Ixvatro.Flow.FlowFramework.Model;
 using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Languages.Biml.Transformation.Destination;
@@ -96,9 +97,9 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Destinations
                 ComponentTranslator.AddPropertyNode(component, "ReplicationOverride", TypeCode.Int32, false, (int)node.ReplicationOverride, "Overrides the normal replication services controls.", "ReplicationOverride", string.Empty, false, SsisCustomPropertyExpressionType.None, context);
                 ComponentTranslator.AddPropertyNode(component, "DetailedTracingLevel", TypeCode.Int32, false, (int)node.DetailedTracingLevel, "Specifies the types of diagnostic messages written by each instance of the driver to an external log file. The diagnostic trace function provides more detailed information (including the version number) in the log file to aid in problem tracking and diagnosis.", "DetailedTracingLevel", string.Empty, false, SsisCustomPropertyExpressionType.None, context);
 
-                // BufferMode and BufferMaxSize are emitted only when SsisVersion is 5 or higher.
+                // BufferMode and BufferMaxSize are emitted only from Ssis2014 on.
                 // Older targets get neither property.
-                if ((int)context.SsisVersion >= 5)
+                if (context.SsisVersion >= SsisVersion.Ssis2014)
                 {
                     // This is true only for TeradataBufferMode.Buffered; every other mode is
                     // written as false.
@@ -200,11 +201,11 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Destinations
 
                     processedMapping.ExternalMetadataColumn.CodePage = currentDefaultCodePage;
 
-                    // Read-only external columns get no input column. From SsisVersion 4 on, the
+                    // Read-only external columns get no input column. From Ssis2012 on, the
                     // column is referenced by RefId; otherwise by the invariant-formatted numeric
                     // ID.
                     if (!externalMetadataColumns[processedMapping.ExternalMetadataColumn.Name].ColumnTypeSpecification.IsReadOnly)
-                    input.inputColumns.Add(ComponentTranslator.CreateReadOnlyInputColumn(input, string.Empty, processedMapping.Column.LineageId, (int)context.SsisVersion >= 4 ? processedMapping.ExternalMetadataColumn.RefId:processedMapping.ExternalMetadataColumn.ID.ToString(CultureInfo.InvariantCulture), context));
+                    input.inputColumns.Add(ComponentTranslator.CreateReadOnlyInputColumn(input, string.Empty, processedMapping.Column.LineageId, context.SsisVersion >= SsisVersion.Ssis2012 ? processedMapping.ExternalMetadataColumn.RefId:processedMapping.ExternalMetadataColumn.ID.ToString(CultureInfo.InvariantCulture), context));
 
                 }
             }

@@ -5,6 +5,7 @@ using Ixvatro.Biml.SsisEmitter.Model.Dataflow;
 using Ixvatro.Biml.SsisEmitter.Translator.PlugIns;
 using Ixvatro.Flow.FlowFramework.Model;
 using Ixvatro.Languages.Biml;
+using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Languages.Biml.Transformation;
 using Ixvatro.Utility.Collections;
 namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Transforms;
@@ -63,7 +64,7 @@ internal static class BalancedDataDistributorTranslator
             var output = ComponentTranslator.TranslateOutput(outputPathNode, component, context);
             // Every output is synchronous with the single input. The version decides whether the
             // input is referenced by RefId or by its numeric ID.
-            output.SynchronousInputId = ((int)context.SsisVersion >= 4) ? inputPath.RefId : inputPath.ID.ToString(CultureInfo.InvariantCulture);
+            output.SynchronousInputId = (context.SsisVersion >= SsisVersion.Ssis2012) ? inputPath.RefId : inputPath.ID.ToString(CultureInfo.InvariantCulture);
             output.DeleteOutputOnPathDetached = true;
             // An output counts as dangling when no input path references it.
             output.Dangling = !outputPathNode.References.Any(item => item.ReferencingItem is AstDataflowInputPathNode);

@@ -47,8 +47,8 @@ internal static class CacheTransformTranslator
 
         var component = ComponentTranslator.CreateComponent(parentItem, node, "CacheTransform", false, context);
 
-        // TreatDuplicateKeysAsError is only emitted when the numeric version value is 4 or above.
-        if ((int)context.SsisVersion >= 4)
+        // TreatDuplicateKeysAsError is only emitted from Ssis2012 on.
+        if (context.SsisVersion >= SsisVersion.Ssis2012)
         {
             ComponentTranslator.AddPropertyNode(component, "TreatDuplicateKeysAsError", System.TypeCode.Boolean, false, node.TreatDuplicateKeysAsError, "Determines whether duplicate keys in the reference data should be treated as errors when full cache mode is used.", string.Empty, string.Empty, false, SsisCustomPropertyExpressionType.None, context);
         }
