@@ -1,5 +1,5 @@
 // Stand-ins for the editor application shell, which is not in this code, written from the callers in
-// 005_IxvatroBimlStudio (WebComponentSyncManager, BundleSettingsEditorViewModel, WebEditor, OdataSourceEditor,
+// Ixvatro.BimlStudio (WebComponentSyncManager, BundleSettingsEditorViewModel, WebEditor, OdataSourceEditor,
 // MSBuildProjectSubsetProcessExitedEventArgs). They hold only the members those callers use.
 using System;
 using System.Collections.Generic;
