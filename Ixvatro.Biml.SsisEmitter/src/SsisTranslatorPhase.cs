@@ -376,7 +376,6 @@ namespace Ixvatro.Biml.SsisEmitter
                 // A configuration with no target is still emitted, to a file named from its Name.
                 if (configuration.Target == null)
                 {
-                    // Fix #31021 All configurations should be emitted
                     fileName = string.Format(CultureInfo.InvariantCulture, "{0}.{1}", configuration.Name, Properties.Resources.ExtensionSssisConfigurationFile);
                 }
                 else if (tableResource != null)
@@ -393,7 +392,7 @@ namespace Ixvatro.Biml.SsisEmitter
                 }
                 else if (fileResource != null)
                 {
-                    // Fix for #30101 - SSIS config file name isn't copied over when using annotation "_CreatedByLowerer"
+                    // The file connection names the config file, unless the lowerer created it (annotation "_CreatedByLowerer")
                     if (fileResource.FileConnection != null && fileResource.FileConnection.Annotations.FirstOrDefault(item => item.Tag == "_CreatedByLowerer") == null)
                         fileName = Path.GetFileName(fileResource.FileConnection.FilePath);
                 }
