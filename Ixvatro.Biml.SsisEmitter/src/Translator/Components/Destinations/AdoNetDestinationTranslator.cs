@@ -101,7 +101,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Destinations
                 }
                 else
                 {
-                   string version = (context.SsisVersion >= SsisVersion.Ssis2010) ? "11.0.0.0" : "10.0.0.0";
+                   string version = (context.SsisVersion >= SsisVersion.Ssis2012) ? "11.0.0.0" : "10.0.0.0";
                    ComponentTranslator.AddPropertyNode(
                         component,
                         "TableOrViewName",
@@ -294,9 +294,9 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Destinations
                     externalMetadataColumn.Length = extColumn.ColumnTypeSpecification.RawLength;
                 }
 
-                if (context.SsisVersion < SsisVersion.Ssis2010)
+                if (context.SsisVersion < SsisVersion.Ssis2012)
                 {
-                    // Before Ssis2010, a zero precision, scale or length is filled in from the
+                    // Before Ssis2012, a zero precision, scale or length is filled in from the
                     // last earlier column that had a non-zero value. Example: a column of length
                     // 50 followed by one of length 0 gives the second column 50. Zeros on the
                     // first column stay zero because the trackers start at 0.
@@ -307,7 +307,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Destinations
 
                 // The trackers are updated after the fill-in above, so a column only inherits from
                 // columns before it. They are updated for every version but only read before
-                // Ssis2010.
+                // Ssis2012.
                 precision = externalMetadataColumn.Precision == 0 ? precision : externalMetadataColumn.Precision;
                 scale = externalMetadataColumn.Scale == 0 ? scale : externalMetadataColumn.Scale;
                 length = externalMetadataColumn.Length == 0 ? length : externalMetadataColumn.Length;
@@ -331,9 +331,9 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Destinations
                     continue;
                 }
 
-                // Ssis2010 and later reference the external column by RefId, earlier versions by
+                // Ssis2012 and later reference the external column by RefId, earlier versions by
                 // its numeric ID in invariant form.
-                input.inputColumns.Add(ComponentTranslator.CreateReadOnlyInputColumn(input, string.Empty, mapping.Column.LineageId, context.SsisVersion >= SsisVersion.Ssis2010 ? mapping.ExternalMetadataColumn.RefId : mapping.ExternalMetadataColumn.ID.ToString(CultureInfo.InvariantCulture), context));
+                input.inputColumns.Add(ComponentTranslator.CreateReadOnlyInputColumn(input, string.Empty, mapping.Column.LineageId, context.SsisVersion >= SsisVersion.Ssis2012 ? mapping.ExternalMetadataColumn.RefId : mapping.ExternalMetadataColumn.ID.ToString(CultureInfo.InvariantCulture), context));
             }
         }
     }

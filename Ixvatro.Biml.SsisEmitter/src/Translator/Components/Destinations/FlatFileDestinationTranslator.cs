@@ -118,9 +118,9 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components.Destinations
                 // Mappings that matched no external column produce no input column.
                 foreach (ProcessedMapping<OutputColumn, AstDataflowColumnMappingNode> mapping in mappedColumnManager.ProcessMappedColumns(outputColumns).Where(mapping => mapping.ExternalMetadataColumn != null))
                 {
-                    // Ssis2010 and later reference the external column by RefId, earlier versions
+                    // Ssis2012 and later reference the external column by RefId, earlier versions
                     // by its numeric ID in invariant form.
-                    InputColumn inputColumn = ComponentTranslator.CreateReadOnlyInputColumn(input, string.Empty, mapping.Column.LineageId, context.SsisVersion >= SsisVersion.Ssis2010 ? mapping.ExternalMetadataColumn.RefId : mapping.ExternalMetadataColumn.ID.ToString(CultureInfo.InvariantCulture), context);
+                    InputColumn inputColumn = ComponentTranslator.CreateReadOnlyInputColumn(input, string.Empty, mapping.Column.LineageId, context.SsisVersion >= SsisVersion.Ssis2012 ? mapping.ExternalMetadataColumn.RefId : mapping.ExternalMetadataColumn.ID.ToString(CultureInfo.InvariantCulture), context);
                     input.inputColumns.Add(inputColumn);
                 }
 
