@@ -48,7 +48,7 @@ namespace Ixvatro.Languages.SsisGrammar
             // Must run before ResultCategory is read below, because ResultCategory switches on
             // this type. With a non-null value and zero length, a type outside its list throws
             // NotSupportedException.
-            this.SsisDataType = ssisDataType == SsisDataType.Unknown ? SsisDataTypeConversion.ConvertToSsisDataType2(value, false, Length, Scale) : ssisDataType;
+            this.SsisDataType = ssisDataType == SsisDataType.Unknown ? SsisDataTypeConversion.ConvertToSsisDataType(value, false, Length, Scale) : ssisDataType;
 
             /* set default value (when initialized with value, length == 0) of string/byte[] to its length */
             if (this.Value != null && length == 0)

@@ -8,14 +8,14 @@ namespace Ixvatro.Utility.DataType.Ssis
     /// </summary>
     public static class SsisDataTypeConversion
     {
-        public static SsisDataType ConvertToSsisDataType2(TypeCode typeCode)
+        public static SsisDataType ConvertToSsisDataType(TypeCode typeCode)
         {
             // Assumes a non-long value of length 0 and scale 0, so strings map to their short
             // forms.
-            return SsisDataTypeConversion.ConvertToSsisDataType2(typeCode, false, 0, 0);
+            return SsisDataTypeConversion.ConvertToSsisDataType(typeCode, false, 0, 0);
         }
 
-        public static SsisDataType ConvertToSsisDataType2(
+        public static SsisDataType ConvertToSsisDataType(
           object value,
           bool isLong,
           int length,
@@ -24,10 +24,10 @@ namespace Ixvatro.Utility.DataType.Ssis
             // A null value maps to DT_NULL, and so does DBNull below.
             if (value == null)
                 return SsisDataType.DT_NULL;
-            return SsisDataTypeConversion.ConvertToSsisDataType2(Type.GetTypeCode(value.GetType()), isLong, length, scale);
+            return SsisDataTypeConversion.ConvertToSsisDataType(Type.GetTypeCode(value.GetType()), isLong, length, scale);
         }
 
-        public static SsisDataType ConvertToSsisDataType2(
+        public static SsisDataType ConvertToSsisDataType(
           TypeCode typeCode,
           bool isLong,
           int length,
@@ -36,10 +36,10 @@ namespace Ixvatro.Utility.DataType.Ssis
             if (typeCode == TypeCode.DBNull)
                 return SsisDataType.DT_NULL;
             // Goes through DbType so that every entry point uses one mapping table.
-            return SsisDataTypeConversion.ConvertToSsisDataType2(DataTypeConversion.ToDbType(typeCode), isLong, length, scale);
+            return SsisDataTypeConversion.ConvertToSsisDataType(DataTypeConversion.ToDbType(typeCode), isLong, length, scale);
         }
 
-        public static SsisDataType ConvertToSsisDataType2(
+        public static SsisDataType ConvertToSsisDataType(
           DbType typeCode,
           bool isLong,
           int length,
