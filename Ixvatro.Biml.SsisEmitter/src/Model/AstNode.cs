@@ -1173,18 +1173,15 @@ namespace Ixvatro.Biml.SsisEmitter.Model
                 if (ForceDisableIncrementalChangeTracking) return String.Empty;
                 if (string.IsNullOrEmpty(propertyName)) return String.Empty;
 
-                if (_errorDictionaryLockObject != null)
+                lock (_errorDictionaryLockObject)
                 {
-                    lock (_errorDictionaryLockObject)
+                    if (_errorDictionary != null && _errorDictionary.ContainsKey(propertyName))
                     {
-                        if (_errorDictionary != null && _errorDictionary.ContainsKey(propertyName))
-                        {
-                            // Error outranks Warning. A property with 1 error and 4 warnings
-                            // reports "Error". Messages are counted but never reported here, so a
-                            // property with only messages reports an empty string.
-                            if (_errorDictionary[propertyName][Severity.Error] > 0) return  Enum.GetName(typeof(Severity), Severity.Error);
-                            if (_errorDictionary[propertyName][Severity.Warning] > 0) return Enum.GetName(typeof(Severity), Severity.Warning);
-                        }
+                        // Error outranks Warning. A property with 1 error and 4 warnings
+                        // reports "Error". Messages are counted but never reported here, so a
+                        // property with only messages reports an empty string.
+                        if (_errorDictionary[propertyName][Severity.Error] > 0) return  Enum.GetName(typeof(Severity), Severity.Error);
+                        if (_errorDictionary[propertyName][Severity.Warning] > 0) return Enum.GetName(typeof(Severity), Severity.Warning);
                     }
                 }
                 return string.Empty;

@@ -1655,7 +1655,7 @@ namespace Ixvatro.Flow.FlowFramework.BimlScriptPrecompiledAssemblyPackages
 				// Error takes precedence over Warning. A property with only Message counts yields
 				// an empty string, as does any lookup while change tracking is disabled or before
 				// any count has been recorded on this node.
-				if(!ForceDisableIncrementalChangeTracking && string.IsNullOrEmpty(propertyName) == false && this._errorDictionaryLockObject != null)
+				if(!ForceDisableIncrementalChangeTracking && string.IsNullOrEmpty(propertyName) == false)
 				{
 					lock (_errorDictionaryLockObject)
 					{

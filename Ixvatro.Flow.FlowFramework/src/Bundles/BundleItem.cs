@@ -1309,8 +1309,7 @@ namespace Ixvatro.Flow.FlowFramework.Bundles
             get
             {
                 if (!ForceDisableIncrementalChangeTracking &&
-                        !String.IsNullOrEmpty(propertyName) &&
-                        _errorDictionaryLockObject != null)
+                        !String.IsNullOrEmpty(propertyName))
                 {
                     lock (_errorDictionaryLockObject)
                     {

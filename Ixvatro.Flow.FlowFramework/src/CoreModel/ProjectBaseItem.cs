@@ -736,7 +736,7 @@ namespace Ixvatro.Flow.FlowFramework.CoreModel
                 // This is the IDataErrorInfo indexer. It returns the severity name for the worst
                 // issue: "Error" if any error is recorded, otherwise "Warning". Messages alone, a
                 // disabled tracking flag, or no recorded entries give an empty string.
-                if (!ForceDisableIncrementalChangeTracking && !string.IsNullOrEmpty(propertyName) && _errorDictionaryLockObject != null)
+                if (!ForceDisableIncrementalChangeTracking && !string.IsNullOrEmpty(propertyName))
                 {
                     lock (_errorDictionaryLockObject)
                     {

@@ -1061,8 +1061,7 @@ namespace Ixvatro.Flow.FlowFramework.Settings
             get
             {
                 if (!ForceDisableIncrementalChangeTracking
-                    && !String.IsNullOrEmpty(propertyName)
-                    && _errorDictionaryLockObject != null)
+                    && !String.IsNullOrEmpty(propertyName))
                 {
                     lock (_errorDictionaryLockObject)
                     {
