@@ -305,7 +305,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components
 
 			// The key is the project node, core name and version. A later call with the same three
 			// gets the cached element back, whatever node it passes.
-			var cacheKey = new Tuple<AstComponentScriptProjectNode, string>(scriptProject, projectCoreName + "|" + ssisVersion.ToString());
+			var cacheKey = new Tuple<AstComponentScriptProjectNode, string, SsisVersion>(scriptProject, projectCoreName, ssisVersion);
 			if (!SourceCodeCache.TryGetValue(cacheKey, out sourceCodeData))
 			{
 				var projectFullName = scriptProject.ProjectFullName(projectCoreName);
@@ -504,7 +504,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components
 			{
 				XElement binaryCodeData;
 
-				var cacheKey = new Tuple<AstComponentScriptProjectNode, string>(scriptProject, projectCoreName + "|" + context.SsisVersion.ToString());
+				var cacheKey = new Tuple<AstComponentScriptProjectNode, string, SsisVersion>(scriptProject, projectCoreName, context.SsisVersion);
 				if (!BinaryCodeCache.TryGetValue(cacheKey, out binaryCodeData))
 				{
 					binaryCodeData = new XElement("arrayElements");
@@ -646,8 +646,8 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Components
 		/// Both caches are static and nothing here clears them, so entries last for the life of the
 		/// process.
 		/// </summary>
-		private static readonly Dictionary<Tuple<AstComponentScriptProjectNode, string>, XElement> BinaryCodeCache = new Dictionary<Tuple<AstComponentScriptProjectNode, string>, XElement>();
+		private static readonly Dictionary<Tuple<AstComponentScriptProjectNode, string, SsisVersion>, XElement> BinaryCodeCache = new Dictionary<Tuple<AstComponentScriptProjectNode, string, SsisVersion>, XElement>();
 
-		private static readonly Dictionary<Tuple<AstComponentScriptProjectNode, string>, XElement> SourceCodeCache = new Dictionary<Tuple<AstComponentScriptProjectNode, string>, XElement>();
+		private static readonly Dictionary<Tuple<AstComponentScriptProjectNode, string, SsisVersion>, XElement> SourceCodeCache = new Dictionary<Tuple<AstComponentScriptProjectNode, string, SsisVersion>, XElement>();
 	}
 }
