@@ -204,7 +204,7 @@ namespace Ixvatro.Languages.SsisGrammar
             var response = args.Item1 ? null : args.Item2[0].ToString();
 
             // An empty string has no first character, so it also yields a typed null.
-            if (!args.Item1 && !string.IsNullOrEmpty(response))
+            if (!string.IsNullOrEmpty(response))
             {
                 // Converting a char gives its UTF-16 code unit, so a character outside the BMP
                 // yields only its high surrogate.
