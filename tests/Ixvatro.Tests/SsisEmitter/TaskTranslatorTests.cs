@@ -44,6 +44,7 @@ namespace Ixvatro.Tests.SsisEmitter
         <TransferDatabaseTask Name=""Db"" SourceConnectionName=""Smo"" DestinationConnectionName=""Smo"" SourceDatabaseName=""Sales"" DestinationDatabaseName=""Copy"" />
         <TransferErrorMessagesTask Name=""Messages"" SourceConnectionName=""Smo"" DestinationConnectionName=""Smo"" IfObjectExists=""Skip"" />
         <CdcControlTask Name=""Cdc"" ConnectionName=""Ado"" ControlOperation=""GetProcessingRange"" StateVariableName=""Tasks.State"" />
+        <CdcControlTask Name=""CdcStart"" ConnectionName=""Ado"" ControlOperation=""MarkCdcStart"" CdcStartLsn=""0x2A"" StateVariableName=""Tasks.State"" />
         <ForEachNodeListLoop Name=""Nodes""><Source><FileInput FileConnectionName=""Data"" /></Source></ForEachNodeListLoop>
       </Tasks>
     </Package>
@@ -73,6 +74,7 @@ namespace Ixvatro.Tests.SsisEmitter
             Assert.Contains("Sales", values("SourceDatabase"));
             Assert.Contains("Skip", values("IfObjectExists"));
             Assert.Contains("GetProcessingRange", values("TaskOperation"));
+            Assert.Contains("0x2A", values("OperationParameter"));
             Assert.Contains("Navigator", values("EnumerationType"));
             Assert.Empty(values("CopySchema"));
             Assert.Empty(values("Method"));

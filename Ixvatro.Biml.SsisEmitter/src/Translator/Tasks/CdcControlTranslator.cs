@@ -58,7 +58,7 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Tasks
                 sb.AppendFormat(CultureInfo.InvariantCulture, "  TaskOperation=\"{0}\"", node.ControlOperation);
 
                 //If a CDC Start LSN has been specified, then set it on task
-                if (node.ControlOperation == CdcControlOperation.MarkInitialLoadStart && !node.CdcStartLsn.IsNullOrWhiteSpace())
+                if (node.ControlOperation == CdcControlOperation.MarkCdcStart && !node.CdcStartLsn.IsNullOrWhiteSpace())
                 {
                     sb.AppendFormat(CultureInfo.InvariantCulture, "  OperationParameter=\"{0}\"", node.CdcStartLsn);
                 }
