@@ -39,6 +39,7 @@ namespace Ixvatro.Tests.SsisEmitter
         <MessageQueueTask Name=""Send"" MsmqConnectionName=""Mq""><SendMessage><DirectInput>hello</DirectInput></SendMessage></MessageQueueTask>
         <XmlTask Name=""Diff"" OperationType=""Diff""><Source><FileInput FileConnectionName=""Data"" /></Source></XmlTask>
         <XmlTask Name=""Merge"" OperationType=""Merge""><Source><FileInput FileConnectionName=""Data"" /></Source></XmlTask>
+        <CheckDatabaseIntegrityTask Name=""Check"" ConnectionName=""Ado"" />
         <ExecuteSqlServerAgentJobTask Name=""Agent"" ConnectionName=""Ado"" AgentJob=""Nightly"" />
         <TransferSqlServerObjectsTask Name=""Objects"" SourceConnectionName=""Smo"" DestinationConnectionName=""Smo"" SourceDatabaseName=""Sales"" DestinationDatabaseName=""Copy"" />
         <TransferDatabaseTask Name=""Db"" SourceConnectionName=""Smo"" DestinationConnectionName=""Smo"" SourceDatabaseName=""Sales"" DestinationDatabaseName=""Copy"" />
@@ -71,6 +72,8 @@ namespace Ixvatro.Tests.SsisEmitter
             Assert.Contains("Diff", values("OperationType"));
             Assert.Contains("Merge", values("OperationType"));
             Assert.Contains("Nightly", values("AgentJobID"));
+            XNamespace sqlTask = "www.microsoft.com/sqlserver/dts/tasks/sqltask";
+            Assert.Null(package.Descendants(sqlTask + "SqlTaskData").Single(e => (string)e.Attribute(sqlTask + "TaskName") == "Check").Attribute(sqlTask + "TimeOut"));
             Assert.Contains("Sales", values("SourceDatabase"));
             Assert.Contains("Skip", values("IfObjectExists"));
             Assert.Contains("GetProcessingRange", values("TaskOperation"));

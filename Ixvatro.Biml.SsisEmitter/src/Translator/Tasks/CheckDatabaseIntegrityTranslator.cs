@@ -54,9 +54,9 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.Tasks
 
                 task.Add(new XAttribute(sqlTaskNamespace + "Connection", Utility.LookupConnection(context, parentItem, (node.Connection).Name)));
 
-                // Before SSIS 2016 the task data also carries the Execute SQL task settings: a
+                // Before SSIS 2012 the task data also carries the Execute SQL task settings: a
                 // zero timeout, an empty direct-input statement and no result set.
-                if (context.SsisVersion < BimlVersion.Ssis2016)
+                if (context.SsisVersion < Utility.TargetSqlServer.Sql2012)
                 {
                     task.Add(new XAttribute(sqlTaskNamespace + "TimeOut", 0));
                     task.Add(new XAttribute(sqlTaskNamespace + "IsStoredProc", Utility.BoolString(context, false)));
