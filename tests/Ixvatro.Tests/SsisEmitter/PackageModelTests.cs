@@ -6,6 +6,7 @@ using Ixvatro.Biml.SsisEmitter.Model;
 using Ixvatro.Biml.SsisEmitter.Model.ControlFlow;
 using Ixvatro.Biml.SsisEmitter.Model.Interfaces;
 using Ixvatro.Biml.SsisEmitter.Model.Interfaces.ControlFlow;
+using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Languages.Biml;
 using Ixvatro.Languages.Biml.Platform;
 using Ixvatro.Utility.Xml;
@@ -57,6 +58,15 @@ namespace Ixvatro.Tests.SsisEmitter
             var task = document.Descendants(Dts + "Executable").Single(item => (string)item.Attribute(Dts + "ExecutableType") == "ExpressionTask");
             Assert.Null(task.Attribute(Dts + "ObjectName"));
             Assert.Equal("Set A", task.Elements(Dts + "Property").Single(item => (string)item.Attribute(Dts + "Name") == "ObjectName").Value);
+        }
+
+        [Fact]
+        public void PropertyExpressionReadsItsEscapedTextAsTheExpression()
+        {
+            var expression = new PropertyExpression(null);
+            expression.ParseInto(new ParserContext(XElement.Parse(@"<DTS:PropertyExpression xmlns:DTS=""www.microsoft.com/SqlServer/Dts"" DTS:Name=""Description"">@[User::A] &lt; 1 &amp;&amp; ""a"" != ""b""</DTS:PropertyExpression>"), expression, null, null, null, false, null));
+
+            Assert.Equal(@"@[User::A] < 1 && ""a"" != ""b""", expression.Value);
         }
     }
 }

@@ -301,10 +301,10 @@ namespace Ixvatro.Biml.SsisEmitter.Model.ControlFlow {
             base.ParseAttribute(attribute, context);
         }
         protected override void ParseSelf(System.Xml.Linq.XElement selfElement, Ixvatro.Flow.FlowFramework.Engine.ParserContext context) {
-            // Value is the joined ToString() output of the child nodes, so child elements and
-            // comments are kept as XML markup. An empty element gives an empty string, not null,
-            // and that still counts as an explicit set.
-            string selfValue = string.Join(string.Empty, selfElement.Nodes().Select(i => i.ToString()).ToArray());
+            // Value joins the unescaped text of text nodes and the ToString() output of other
+            // child nodes, so child elements and comments are kept as XML markup. An empty
+            // element gives an empty string, not null, and that still counts as an explicit set.
+            string selfValue = string.Join(string.Empty, selfElement.Nodes().Select(i => i is System.Xml.Linq.XText ? ((System.Xml.Linq.XText)i).Value : i.ToString()).ToArray());
             this.Value = selfValue;
             selfElement.AddAnnotation(this);
             selfElement.AddAnnotation("Value");
