@@ -142,8 +142,8 @@ namespace Ixvatro.Biml.SsisEmitter.Translator.ConnectionManagers
                 // a null password.
                 ConnectionManagerTranslator.WriteConnectionParameter(xmlWriter, connectionManager, "WebHCatAuthType", node.WebHCat != null ? node.WebHCat.Authentication : HadoopAuthentication.Unspecified);
                 ConnectionManagerTranslator.WriteConnectionParameter(xmlWriter, connectionManager, "WebHdfsAuthType", node.WebHDFS != null ? node.WebHDFS.Authentication : HadoopAuthentication.Unspecified);
-                ConnectionManagerTranslator.WriteConnectionParameter(xmlWriter, connectionManager, "WebHdfsPassword", node.WebHDFS != null ? node.WebHDFS.Password : null);
-                ConnectionManagerTranslator.WriteConnectionParameter(xmlWriter, connectionManager, "WebHCatPassword", node.WebHCat != null ? node.WebHCat.Password : null);
+                ConnectionManagerTranslator.WriteConnectionParameter(xmlWriter, connectionManager, "WebHdfsPassword", node.WebHDFS != null ? node.WebHDFS.Password : null, true);
+                ConnectionManagerTranslator.WriteConnectionParameter(xmlWriter, connectionManager, "WebHCatPassword", node.WebHCat != null ? node.WebHCat.Password : null, true);
 
                 // The indexer assignment replaces any earlier parameter text stored for the same
                 // connection manager.
