@@ -150,7 +150,9 @@ namespace Ixvatro.Flow.FlowFramework.Dataflow
             Tuple definitionTuple = definition.Tuple;
             if (this._tupleDefinitionMappings.ContainsKey(definitionTuple))
             {
-                if (this._tupleDefinitionMappings[definitionTuple].Remove(definition))
+                // The origin node and the inputs serve every definition of the tuple, so they
+                // leave only with the last one.
+                if (this._tupleDefinitionMappings[definitionTuple].Remove(definition) && this._tupleDefinitionMappings[definitionTuple].Count == 0)
                 {
                     IDataflowItem definitionItem = definitionTuple.OriginAstNode as IDataflowItem;
                     if (definitionItem != null)

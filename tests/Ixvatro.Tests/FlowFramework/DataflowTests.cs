@@ -22,7 +22,8 @@ namespace Ixvatro.Tests.FlowFramework
         }
 
         /// <summary>
-        /// One tuple per step: Output = AssignNew(Input). The output is visible outside the dataflow.
+        /// One tuple per step: Output = AssignNew(Input), where Output may name several
+        /// identifiers, comma-separated. The outputs are visible outside the dataflow.
         /// </summary>
         [TupleProviderMapping(typeof(Step))]
         public class StepTupleProvider : TupleProvider
@@ -34,7 +35,10 @@ namespace Ixvatro.Tests.FlowFramework
                 {
                     tuple.RightHandSide.Add(new Use(new Identifier(step.Input)));
                 }
-                tuple.LeftHandSide.Add(new Definition(new Identifier(step.Output)) { IsExternal = true });
+                foreach (string output in step.Output.Split(','))
+                {
+                    tuple.LeftHandSide.Add(new Definition(new Identifier(output)) { IsExternal = true });
+                }
                 InlineTupleSequence.Add(tuple);
             }
 
@@ -68,6 +72,45 @@ namespace Ixvatro.Tests.FlowFramework
             slice.TargetIdentifierNames.Add("y");
             Assert.Equal(2, slice.Nodes.Count);
             Assert.Same(source, slice.Edges.Single().Source.Item);
+        }
+
+        /// <summary>
+        /// Slice of a graph whose consecutive steps are joined by edges; a null breaks the chain.
+        /// </summary>
+        private static DataflowSlice Slice(params Step[] chain)
+        {
+            var graph = new StepGraph();
+            foreach (var step in chain.Where(s => s != null).Distinct())
+            {
+                graph.AddNode(step);
+            }
+            for (int i = 1; i < chain.Length; i++)
+            {
+                if (chain[i - 1] != null && chain[i] != null)
+                {
+                    graph.AddEdge(chain[i - 1], chain[i]);
+                }
+            }
+            return new DataflowSlice(new TupleDataflowGraph(new FlattenedDataflowGraph(graph), new TupleProviderManager()));
+        }
+
+        private static string[] Edges(DataflowSlice slice, params Step[] steps)
+        {
+            return slice.Edges.Select(e => Array.IndexOf(steps, e.Source.Item) + ">" + Array.IndexOf(steps, e.Sink.Item)).OrderBy(e => e).ToArray();
+        }
+
+        [Fact]
+        public void StepWithTwoSlicedOutputsStaysWhileOneOfThemIsNeeded()
+        {
+            var source = new Step { Output = "s" };
+            var split = new Step { Input = "s", Output = "x,w" };
+            var slice = Slice(source, split);
+            slice.TargetIdentifierNames.Add("x");
+            slice.TargetIdentifierNames.Add("w");
+
+            slice.TargetIdentifierNames.Remove("w");
+            Assert.Equal(new[] { "0>1" }, Edges(slice, source, split));
+            Assert.Equal(2, slice.Nodes.Count);
         }
 
         private class ContainerGraph : DataflowGraph
