@@ -23,8 +23,8 @@ namespace Ixvatro.Flow.FlowFramework.Dataflow
         /// </summary>
         private readonly Dictionary<Tuple, HashSet<Definition>> _tupleDefinitionMappings;
         /// <summary>
-        /// Uses that produced an edge to each definition. When a set empties, the definition leaves
-        /// the slice.
+        /// Uses that produced an edge to each definition, or that read it when it has no dataflow
+        /// item. When a set empties, the definition leaves the slice.
         /// </summary>
         private readonly Dictionary<Definition, HashSet<Use>> _definitionUseMappings;
         /// <summary>
@@ -200,9 +200,8 @@ namespace Ixvatro.Flow.FlowFramework.Dataflow
                 }
 
                 // Count is read before CreateNewEdge. The first use pulls the definition, and
-                // through it its own inputs, into the slice. An item-less definition never gains
-                // mapped uses, so every use reaches OnAddDefinition, where the Add check makes
-                // repeats no-ops.
+                // through it its own inputs, into the slice. An item-less definition maps every
+                // use, so only its first use reaches OnAddDefinition here.
                 bool newDefinition = this._definitionUseMappings[definition].Count == 0;
                 this.CreateNewEdge(definition, use);
                 if (newDefinition)
@@ -255,20 +254,28 @@ namespace Ixvatro.Flow.FlowFramework.Dataflow
             IDataflowItem definitionDataflowItem = definition.Tuple.OriginAstNode as IDataflowItem;
             IDataflowItem useDataflowItem = use.Tuple.OriginAstNode as IDataflowItem;
 
-            // An item-less definition cannot be an edge end, so the use is parked until the
-            // definition is added.
-            if (definitionDataflowItem == null)
+            // An item-less definition cannot be an edge end. Each of its uses is mapped to it all
+            // the same, so it stays while one remains. Its first use is parked until the
+            // definition is added; a later one is wired at once to the definitions behind it.
+            if (definitionDataflowItem == null && this._definitionUseMappings[definition].Add(use))
             {
-                if (!this._unmappedPhiDefinitionUsers.ContainsKey(definition))
+                if (this._definitionUseMappings[definition].Count > 1)
                 {
-                    this._unmappedPhiDefinitionUsers.Add(definition, new HashSet<Use>());
+                    foreach (Use inputUse in definition.Tuple.RightHandSide) { this.OnAddUse(use, inputUse.Definition); }
                 }
-                this._unmappedPhiDefinitionUsers[definition].Add(use);
+                else
+                {
+                    if (!this._unmappedPhiDefinitionUsers.ContainsKey(definition))
+                    {
+                        this._unmappedPhiDefinitionUsers.Add(definition, new HashSet<Use>());
+                    }
+                    this._unmappedPhiDefinitionUsers[definition].Add(use);
+                }
             }
 
-            // The use is mapped only when an edge is drawn. Both ends need dataflow items, and two
-            // tuples sharing one item get no self-loop. The && short-circuit leaves the mapping
-            // unchanged otherwise.
+            // A use of a definition with a dataflow item is mapped only when an edge is drawn.
+            // Both ends need dataflow items, and two tuples sharing one item get no self-loop. The
+            // && short-circuit leaves the mapping unchanged otherwise.
             if (definitionDataflowItem != null
                 && useDataflowItem != null
                 && definitionDataflowItem != useDataflowItem                

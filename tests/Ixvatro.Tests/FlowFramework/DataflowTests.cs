@@ -113,6 +113,24 @@ namespace Ixvatro.Tests.FlowFramework
             Assert.Equal(2, slice.Nodes.Count);
         }
 
+        [Fact]
+        public void SliceReachesThroughAMergeFromEveryReaderAndLetsGoOfIt()
+        {
+            // a and b both give x; m and then n read the merged x.
+            var a = new Step { Output = "x" };
+            var b = new Step { Output = "x" };
+            var m = new Step { Input = "x", Output = "y" };
+            var n = new Step { Input = "x", Output = "z" };
+            var slice = Slice(a, m, n, null, b, m);
+
+            slice.TargetIdentifierNames.Add("y");
+            slice.TargetIdentifierNames.Add("z");
+            Assert.Equal(new[] { "0>2", "0>3", "1>2", "1>3" }, Edges(slice, a, b, m, n));
+
+            slice.TargetIdentifierNames.Remove("y");
+            Assert.Equal(new[] { "0>3", "1>3" }, Edges(slice, a, b, m, n));
+        }
+
         private class ContainerGraph : DataflowGraph
         {
             public ContainerGraph(IDataflowItem rootContainer) : base(new DefaultGraphManager<IDataflowItem>())
