@@ -226,6 +226,17 @@ namespace Ixvatro.Flow.FlowFramework.Dataflow
                         this.OnRemoveDefinition(use.Definition);
                     }
 
+                    // A use wired through an item-less definition is also mapped under the
+                    // definitions behind it. It leaves those too, and one left without uses leaves
+                    // the slice.
+                    foreach (Definition inputDefinition in new List<Definition>(this._definitionUseMappings.Keys))
+                    {
+                        if (this._definitionUseMappings[inputDefinition].Remove(use) && this._definitionUseMappings[inputDefinition].Count == 0)
+                        {
+                            this.OnRemoveDefinition(inputDefinition);
+                        }
+                    }
+
                     if (this._useEdgeMappings.ContainsKey(use))
                     {
                         foreach (GraphEdge<IDataflowItem> edge in this._useEdgeMappings[use])

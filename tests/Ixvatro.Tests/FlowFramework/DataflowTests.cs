@@ -129,6 +129,9 @@ namespace Ixvatro.Tests.FlowFramework
 
             slice.TargetIdentifierNames.Remove("y");
             Assert.Equal(new[] { "0>3", "1>3" }, Edges(slice, a, b, m, n));
+
+            slice.TargetIdentifierNames.Remove("z");
+            Assert.Empty(slice.Nodes);
         }
 
         private class ContainerGraph : DataflowGraph
