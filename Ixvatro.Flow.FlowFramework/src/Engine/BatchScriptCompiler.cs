@@ -112,9 +112,10 @@ namespace Ixvatro.Flow.FlowFramework.Engine
             if (_registeredScripts.Count > 0)
             {
                 // No input paths, bundle file or referenced code files apply here; every
-                // registered script compiles into one assembly.
+                // registered script compiles into one assembly, whose errors go to the first
+                // registered script's results.
                 Assembly generatedAssembly = ScriptBuilder.GenerateAssembly(null, null, compiledDefinition,
-                                        results.FirstOrDefault().Value, codeCompileUnits.ToArray(), null);
+                                        results[_registeredScripts[0]], codeCompileUnits.ToArray(), null);
 
                 foreach (var kvp in _registeredScripts)
                 {

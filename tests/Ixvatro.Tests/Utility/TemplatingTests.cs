@@ -2,6 +2,9 @@ using System;
 using System.CodeDom.Compiler;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Text;
+using Ixvatro.Flow.FlowFramework.Engine;
 using Ixvatro.Utility.TextTemplating;
 using Ixvatro.Utility.TextTemplating.Hosts;
 using Xunit;
@@ -83,6 +86,30 @@ namespace Ixvatro.Tests.Utility
             // Literal text after a block on the same line: counted on from where the text starts.
             Assert.Equal(new TextPosition(3, 19), mappings.GetTextPosition(3, 2));
             Assert.Equal(new TextPosition(4, 9), mappings.GetTextPosition(4, 2));
+        }
+
+        /// <summary>
+        /// Serves each resource name as a script: "Broken" does not compile, any other is plain text.
+        /// </summary>
+        private class ScriptAssembly : Assembly
+        {
+            public override Stream GetManifestResourceStream(string name)
+            {
+                return new MemoryStream(Encoding.UTF8.GetBytes(name == "Broken" ? "<# int x = \"text\"; #>" : "text"));
+            }
+        }
+
+        [Fact]
+        public void BatchCompileErrors_GoToTheBatchScript_NotToOneCompiledEarlier()
+        {
+            var assembly = new ScriptAssembly();
+            var compiler = new BatchScriptCompiler(null, null);
+            TemplatingResults earlier = compiler.GetTemplatingResults(assembly, "Plain", true);
+            compiler.RegisterScript(assembly, "Broken");
+            compiler.PreCompile();
+
+            Assert.False(earlier.Errors.HasErrors);
+            Assert.True(compiler.GetTemplatingResults(assembly, "Broken", false).Errors.HasErrors);
         }
     }
 }
