@@ -447,7 +447,7 @@ namespace Ixvatro.Languages.SsisGrammar
                     return ToDateTime().ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
                 case SsisDataType.FileTime:
                     var date = DateTime.FromFileTimeUtc(ToFileTime());
-                    return date.ToString("yyyyy-MM-dd HH:mm:ss.FFF", CultureInfo.InvariantCulture);
+                    return date.ToString("yyyy-MM-dd HH:mm:ss.FFF", CultureInfo.InvariantCulture);
                 case SsisDataType.Time:
                     return ToTimeSpan().ToString();
                 case SsisDataType.TimeOfDay:

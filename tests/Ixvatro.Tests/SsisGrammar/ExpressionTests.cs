@@ -25,6 +25,7 @@ namespace Ixvatro.Tests.SsisGrammar
         [InlineData("UPPER(\"abc\")", "ABC", SsisDataType.DT_WSTR)]
         [InlineData("SUBSTRING(\"abcdef\", 2, 3)", "bcd", SsisDataType.DT_WSTR)]
         [InlineData("DATEADD(\"day\", 1, (DT_DBTIMESTAMP)\"2020-01-31\")", "2020-02-01 00:00:00", SsisDataType.DT_DBTIMESTAMP)]
+        [InlineData("(DT_FILETIME)\"2020-01-31 10:30:00\"", "2020-01-31 10:30:00", SsisDataType.DT_FILETIME)]
         [InlineData("DATEDIFF(\"dd\", (DT_DBTIMESTAMP)\"2020-01-01\", (DT_DBTIMESTAMP)\"2020-03-01\")", "60", SsisDataType.DT_I4)]
         [InlineData("DATEDIFF(\"mm\", (DT_DBTIMESTAMP)\"2020-01-15\", (DT_DBTIMESTAMP)\"2021-03-01\")", "14", SsisDataType.DT_I4)]
         [InlineData("DATEDIFF(\"wk\", (DT_DBTIMESTAMP)\"2019-12-28\", (DT_DBTIMESTAMP)\"2020-01-05\")", "2", SsisDataType.DT_I4)]
