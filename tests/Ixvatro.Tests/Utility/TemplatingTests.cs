@@ -54,6 +54,10 @@ namespace Ixvatro.Tests.Utility
                 "<#= new[] { 3, 1, 2 }.Max() #><#= Shout(\"hi\") #>");
 
             Assert.Equal("3HI", output);
+
+            // A bundle argument beside the file is not read, so it is reported, not skipped.
+            var results = new DefaultTemplateHost().ProcessTemplate("<#@ include file=\"Shout.bimlinc\" bundle=\"Other\" #>x", Path.Combine(TemplateDirectory, "Test.biml"));
+            Assert.Contains(results.Errors.Cast<CompilerError>(), e => e.ErrorText.Contains("'bundle'"));
         }
 
         [Fact]

@@ -158,8 +158,7 @@ namespace Ixvatro.Utility.TextTemplating.DirectiveProcessors
 
         public override void ProcessDirective(Directive directive)
         {
-            // Content stays null when nothing was loaded, including the case of a file together
-            // with a bundle argument. In that case no nested host is created.
+            // Content stays null when nothing was loaded. In that case no nested host is created.
             if (IsDirectiveSupported(directive.Name) && ValidateAndProcessAttributes(directive.Attributes, out var path, out var content) &&
                 content != null)
             {
@@ -241,8 +240,8 @@ namespace Ixvatro.Utility.TextTemplating.DirectiveProcessors
                     return false;
                 }
 
-                // When bundle is also given, path and content stay null, so ProcessDirective loads
-                // nothing.
+                // The file path alone names the file, a bundle file through its bundle path
+                // prefix; a bundle argument beside it is not read, so it is rejected below.
                 if (!arguments.ContainsKey(BundleArgumentName))
                 {
                     var file = arguments[FileNameArgumentName];
@@ -272,6 +271,12 @@ namespace Ixvatro.Utility.TextTemplating.DirectiveProcessors
                         _directiveProcessorValidator.LogError("Could not resolve include file '{0}'.", file);
                         return false;
                     }
+                }
+                else
+                {
+                    _directiveProcessorValidator.LogError(
+                        "Include directive cannot combine the 'file' attribute with the 'bundle' attribute.");
+                    return false;
                 }
             }
             else if (arguments.ContainsKey(AssemblyArgumentName) && arguments.ContainsKey(ResourceArgumentName))
