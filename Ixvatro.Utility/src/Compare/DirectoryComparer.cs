@@ -114,7 +114,7 @@ namespace Ixvatro.Utility.Compare
         {
             XmlComparer xmlComparer = new XmlComparer();
 
-            xmlComparer.Compare(content1, content2);
+            ComparisonSummary.Report(xmlComparer.Compare(content1, content2));
         }
 
         private bool HasComparerOption(SsasComparerOptions ssasComparerOption)
