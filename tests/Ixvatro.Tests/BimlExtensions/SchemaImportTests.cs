@@ -6,6 +6,8 @@ using Ixvatro.Biml.CoreLowerer.SchemaManagement;
 using Ixvatro.Biml.Extensions;
 using Ixvatro.Languages.Biml.Connection;
 using Ixvatro.Languages.Biml.Table;
+using Ixvatro.Utility.Database;
+using Ixvatro.Utility.Database.Providers;
 using MySqlConnector;
 using Npgsql;
 using Xunit;
@@ -132,6 +134,12 @@ namespace Ixvatro.Tests.BimlExtensions
             };
 
             AssertImported(connection.GetDatabaseSchema(new[] { Database }, null, ImportOptions.None), Database);
+        }
+
+        [Fact]
+        public void TheProviderRegistryPicksTheAceProviderForAnAceOleDbConnection()
+        {
+            Assert.IsType<MicrosoftAceOleDbProvider>(SchemaProviderFactory.GetDatabasePlugin("System.Data.OleDb", "Microsoft.ACE.OLEDB.12.0", string.Empty, ProviderType.OleDb, ConsumerType.Source));
         }
 
         [Fact]

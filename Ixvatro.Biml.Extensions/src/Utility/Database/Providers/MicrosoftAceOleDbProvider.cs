@@ -12,13 +12,10 @@ using Ixvatro.Utility.Logging;
 namespace Ixvatro.Utility.Database.Providers
 {
     /// <summary>
-    /// Only reachable through these registrations; every key names the ODBC connection type, yet
-    /// the constructor always builds the connection from the OleDb factory.
+    /// Registered for OLE DB connections whose provider is Microsoft.ACE.OLEDB; the constructor
+    /// builds the connection from the OleDb factory.
     /// </summary>
-    [DbProvider("System.Data.Odbc.OdbcConnection", null, ProviderType.Any)]
-    [DbProvider("System.Data.Odbc.OdbcConnection", null, ProviderType.Odbc)]
-    [DbProvider("System_Data_Odbc", null, ProviderType.Any)]
-    [DbProvider("System_Data_Odbc", "SQLOLEDB", ProviderType.Any)]
+    [DbProvider("System.Data.OleDb", "Microsoft.ACE.OLEDB")]
     public sealed class MicrosoftAceOleDbProvider : DatabaseProvider
     {
         private const string InvariantName = "System.Data.OleDb";
