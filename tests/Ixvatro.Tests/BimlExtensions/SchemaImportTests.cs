@@ -117,6 +117,27 @@ namespace Ixvatro.Tests.BimlExtensions
         }
 
         [Fact]
+        public void APostgreSqlImportLeavesNoConnectionOpen()
+        {
+            // Unpooled, so a closed connection ends its server session; DROP DATABASE without
+            // FORCE fails while a session is still in the database.
+            string host = Setting("IXVATRO_PG_HOST", "localhost"), user = Setting("IXVATRO_PG_USER", "postgres"), password = Setting("IXVATRO_PG_PASSWORD", "postgres");
+            string server = string.Format("Host={0};Username={1};Password={2}", host, user, password), database = Database + "_close";
+            Run(new NpgsqlConnection(server + ";Database=postgres"), "DROP DATABASE IF EXISTS " + database + " WITH (FORCE)", "CREATE DATABASE " + database);
+            Run(new NpgsqlConnection(server + ";Pooling=false;Database=" + database), CreateCustomer);
+            var connection = new AstOleDbConnectionNode(null)
+            {
+                Name = "Pg",
+                ConnectionString = string.Format("Provider=PGNP.1;Data Source={0};User ID={1};Password={2};Initial Catalog={3};Pooling=false", host, user, password, database),
+            };
+
+            Assert.Empty(connection.GetDatabaseSchema(new[] { "public" }, null, ImportOptions.None).ImportErrors);
+            Assert.Equal("customer", connection.GenerateTableNode(null, "public", "customer").Name);
+
+            Run(new NpgsqlConnection(server + ";Database=postgres"), "DROP DATABASE " + database);
+        }
+
+        [Fact]
         public void ImportsAMariaDbDatabaseIntoTableNodes()
         {
             string host = Setting("IXVATRO_MARIADB_HOST", "localhost"), user = Setting("IXVATRO_MARIADB_USER", "ixvatro"), password = Setting("IXVATRO_MARIADB_PASSWORD", "ixvatro");

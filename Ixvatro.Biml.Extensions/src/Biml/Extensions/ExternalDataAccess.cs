@@ -741,7 +741,7 @@ namespace Ixvatro.Biml.Extensions
 			// in either becomes a result object instead of an exception.
 			try
 			{
-				SchemaImporter importer =
+				using SchemaImporter importer =
 					new SchemaImporter(connectionNodeObj, databaseNode, 
 							importOptions, includedSchemas, includedTables, timeOut);
 
@@ -809,7 +809,7 @@ namespace Ixvatro.Biml.Extensions
 			{
 				// Constraint specifications go only to the importer's constructor; the import call
 				// itself has the same signature as the other overload.
-				SchemaImporter importer =
+				using SchemaImporter importer =
 					new SchemaImporter(connectionNodeObj, databaseNode, importOptions, 
 							includedSchemas, includedTables, constraintInfos, timeOut);
 

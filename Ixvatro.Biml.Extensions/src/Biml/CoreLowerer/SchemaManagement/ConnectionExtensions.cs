@@ -38,7 +38,7 @@ namespace Ixvatro.Biml.CoreLowerer.SchemaManagement
         /// </summary>
         public static IEnumerable<AstTableNode> GenerateTableNodes(this AstDbConnectionNode connectionNode, AstDatabaseNode databaseNode, string schemaName, int? timeOut)
         {
-            var schemaImporter = new SchemaImporter(connectionNode, databaseNode, timeOut);
+            using var schemaImporter = new SchemaImporter(connectionNode, databaseNode, timeOut);
 
             // Order matters: the table import below takes no schema argument, so it depends on the
             // schema this call has just set on the importer.
@@ -55,7 +55,7 @@ namespace Ixvatro.Biml.CoreLowerer.SchemaManagement
 
         public static IEnumerable<AstTableNode> GenerateTableNodes(this AstDbConnectionNode connectionNode, AstDatabaseNode databaseNode, string schemaName, IEnumerable<string> tableNames, ImportOptions importOptions, int? timeOut)
         {
-            var schemaImporter = new SchemaImporter(connectionNode, databaseNode, importOptions, timeOut);
+            using var schemaImporter = new SchemaImporter(connectionNode, databaseNode, importOptions, timeOut);
 
             schemaImporter.ImportSchemaNode(schemaName);
             schemaImporter.ImportTableNodes(tableNames);
@@ -93,7 +93,7 @@ namespace Ixvatro.Biml.CoreLowerer.SchemaManagement
 
         public static IEnumerable<AstTableNode> GenerateTableNodes(this AstDbConnectionNode connectionNode, AstDatabaseNode databaseNode, IEnumerable<string> schemaNames, ImportOptions importOptions, int? timeOut)
         {
-            var schemaImporter = new SchemaImporter(connectionNode, databaseNode, importOptions, timeOut);
+            using var schemaImporter = new SchemaImporter(connectionNode, databaseNode, importOptions, timeOut);
 
             schemaImporter.ImportSchemaNodes(schemaNames);
             schemaImporter.ImportTableNodes();
@@ -124,7 +124,7 @@ namespace Ixvatro.Biml.CoreLowerer.SchemaManagement
         {
             try
             {
-                var schemaImporter = new SchemaImporter(connectionNode, databaseNode, timeOut);
+                using var schemaImporter = new SchemaImporter(connectionNode, databaseNode, timeOut);
 
                 schemaImporter.ImportDb(schemaFilter, tableFilter);
 
@@ -152,7 +152,7 @@ namespace Ixvatro.Biml.CoreLowerer.SchemaManagement
         /// </summary>
         public static ImportResults ImportDb(this AstDbConnectionNode connectionNode, AstDatabaseNode databaseNode, string schemaFilter, string tableFilter, ImportOptions importOptions, int? timeOut)
         {
-            var schemaImporter = new SchemaImporter(connectionNode, databaseNode, importOptions, timeOut);
+            using var schemaImporter = new SchemaImporter(connectionNode, databaseNode, importOptions, timeOut);
 
             schemaImporter.ImportDb(schemaFilter, tableFilter);
 
@@ -176,7 +176,7 @@ namespace Ixvatro.Biml.CoreLowerer.SchemaManagement
 
         public static ImportResults ImportTableNodes(this AstDbConnectionNode connectionNode, AstDatabaseNode databaseNode, string schema, string tableFilter, ImportOptions importOptions, int? timeOut)
         {
-            var schemaImporter = new SchemaImporter(connectionNode, databaseNode, importOptions, timeOut);
+            using var schemaImporter = new SchemaImporter(connectionNode, databaseNode, importOptions, timeOut);
 
             // Imports by schema name and table filter directly, without first importing a schema
             // node.
@@ -202,7 +202,7 @@ namespace Ixvatro.Biml.CoreLowerer.SchemaManagement
 
         public static AstTableNode GenerateTableNode(this AstDbConnectionNode connectionNode, AstDatabaseNode databaseNode, string schemaName, string tableName, ImportOptions importOptions, int? timeOut)
         {
-            var schemaImporter = new SchemaImporter(connectionNode, databaseNode, importOptions, timeOut);
+            using var schemaImporter = new SchemaImporter(connectionNode, databaseNode, importOptions, timeOut);
 
             schemaImporter.ImportSchemaNode(schemaName);
             schemaImporter.ImportTableNode(tableName);

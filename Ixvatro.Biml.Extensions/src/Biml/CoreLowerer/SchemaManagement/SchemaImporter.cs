@@ -23,7 +23,7 @@ using Ixvatro.Utility.Extensions;
 
 namespace Ixvatro.Biml.CoreLowerer.SchemaManagement
 {
-    public class SchemaImporter
+    public class SchemaImporter : IDisposable
     {
 
         private readonly IEnumerable<ConstraintSpecification> _constraintInfos;
@@ -123,6 +123,14 @@ namespace Ixvatro.Biml.CoreLowerer.SchemaManagement
             _indexInfos = GetIndexes(includedSchemas, includedTables);
             _viewInfos = GetViews(includedSchemas, includedTables);
             _importOptions = importOptions;
+        }
+
+        /// <summary>
+        /// Closes the provider connection the constructor opened.
+        /// </summary>
+        public void Dispose()
+        {
+            _dbProvider.Dispose();
         }
 
         public ImportResults ImportResults
