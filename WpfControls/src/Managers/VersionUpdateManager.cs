@@ -21,7 +21,7 @@ namespace Ixvatro.Windows.Controls.Managers
         private Stream _productIconResourceStream;
         private VersionUpdateManagerAction _versionUpdateManagerAction;
 
-        private const string CurrentVersionsUrl = "http://www.updates.example/download/CurrentVersions.xml";
+        private const string CurrentVersionsUrl = "https://www.updates.example/download/CurrentVersions.xml";
         private static VersionUpdateManager _cachedVersionUpdateManager;
 
         public event EventHandler UpdateCheckComplete;
@@ -95,7 +95,7 @@ namespace Ixvatro.Windows.Controls.Managers
         private void OnRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             var localVersion = e.Result as Version;
-            if (localVersion != null && CurrentOnlineVersion != null && UpdatePublishDate != DateTime.MinValue && localVersion < CurrentOnlineVersion)
+            if (localVersion != null && CurrentOnlineVersion != null && UpdatePublishDate != DateTime.MinValue && localVersion < CurrentOnlineVersion && DownloadUrl != null)
             {
                 NotifyUserOfUpdate();
             }
@@ -133,7 +133,9 @@ namespace Ixvatro.Windows.Controls.Managers
                 nodes = nav.Select(expr3);
                 while (nodes.MoveNext())
                 {
-                    if (nodes.Current != null)
+                    // Only an https address is taken, as it is opened for the user to download from.
+                    Uri downloadUri;
+                    if (nodes.Current != null && Uri.TryCreate(nodes.Current.Value, UriKind.Absolute, out downloadUri) && downloadUri.Scheme == Uri.UriSchemeHttps)
                     {
                         DownloadUrl = nodes.Current.Value;
                     }

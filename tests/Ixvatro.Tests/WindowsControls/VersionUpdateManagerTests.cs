@@ -15,7 +15,7 @@ namespace Ixvatro.Tests.WindowsControls
     /// </summary>
     public class VersionUpdateManagerTests
     {
-        private const string FeedAddress = "http://www.updates.example/";
+        private const string FeedAddress = "https://www.updates.example/";
 
         private static readonly string FeedPath = Path.Combine(Path.GetTempPath(), "Ixvatro.Tests.CurrentVersions." + Guid.NewGuid().ToString("N") + ".xml");
 
@@ -25,8 +25,9 @@ namespace Ixvatro.Tests.WindowsControls
                 "<Products>" +
                 "<Product Name=\"OtherProduct\"><Version>9.0.0.0</Version><FriendlyVersion>9</FriendlyVersion></Product>" +
                 "<Product Name=\"Studio\"><Version>2.5.0.0</Version><FriendlyVersion>2.5</FriendlyVersion>" +
-                "<URL>http://downloads.test/Studio-2.5.msi</URL><Subtitle>Faster builds</Subtitle><Content>Release notes</Content>" +
+                "<URL>https://downloads.test/Studio-2.5.msi</URL><Subtitle>Faster builds</Subtitle><Content>Release notes</Content>" +
                 "<PublishDate>2026-11-01</PublishDate></Product>" +
+                "<Product Name=\"StudioPlain\"><Version>2.5.0.0</Version><URL>http://downloads.test/StudioPlain-2.5.msi</URL><PublishDate>2026-11-01</PublishDate></Product>" +
                 "</Products>");
             WebRequest.RegisterPrefix(FeedAddress, new LocalFeed());
         }
@@ -42,7 +43,7 @@ namespace Ixvatro.Tests.WindowsControls
             }
         }
 
-        private static bool CheckForUpdate(Version localVersion)
+        private static bool CheckForUpdate(Version localVersion, string productName = "Studio")
         {
             var previousContext = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(null);
@@ -57,7 +58,7 @@ namespace Ixvatro.Tests.WindowsControls
                 manager.UpdateCheckComplete += onComplete;
                 try
                 {
-                    manager.CheckForUpdate("Studio", localVersion, (string)null, VersionUpdateManagerAction.Event, true);
+                    manager.CheckForUpdate(productName, localVersion, (string)null, VersionUpdateManagerAction.Event, true);
                     Assert.True(completed.Wait(TimeSpan.FromSeconds(30)));
                 }
                 finally
@@ -82,7 +83,7 @@ namespace Ixvatro.Tests.WindowsControls
             var manager = VersionUpdateManager.GetInstance();
             Assert.Equal(new Version(2, 5, 0, 0), manager.CurrentOnlineVersion);
             Assert.Equal("2.5", manager.CurrentOnlineFriendlyVersion);
-            Assert.Equal("http://downloads.test/Studio-2.5.msi", manager.DownloadUrl);
+            Assert.Equal("https://downloads.test/Studio-2.5.msi", manager.DownloadUrl);
             Assert.Equal("Faster builds", manager.Subtitle);
             Assert.Equal(new DateTime(2026, 11, 1), manager.UpdatePublishDate);
         }
@@ -91,6 +92,13 @@ namespace Ixvatro.Tests.WindowsControls
         public void AnInstalledVersionThatIsNotOlderIsNotAnnounced()
         {
             Assert.False(CheckForUpdate(new Version(2, 5, 0, 0)));
+        }
+
+        [Fact]
+        public void ADownloadAddressThatIsNotHttpsIsNotTaken()
+        {
+            CheckForUpdate(new Version(2, 0), "StudioPlain");
+            Assert.NotEqual("http://downloads.test/StudioPlain-2.5.msi", VersionUpdateManager.GetInstance().DownloadUrl);
         }
     }
 }
