@@ -12,7 +12,7 @@ namespace Ixvatro.Windows.Controls.AttachedProperties
         /// </summary>
         public static readonly DependencyProperty TreeViewItemsSourceProperty = DependencyProperty.RegisterAttached("TreeViewItemsSource", typeof(IEnumerable), typeof(ComboBoxAttachedProperties));
 
-        public static void SetTreeViewItemsSource(ComboBox comboBox, bool value)
+        public static void SetTreeViewItemsSource(ComboBox comboBox, IEnumerable value)
         {
             comboBox.SetValue(TreeViewItemsSourceProperty, value);
         }
