@@ -68,10 +68,6 @@ namespace Ixvatro.Windows.Controls.Behaviors.FrameworkElementBehaviors
             AdornerLayer adornerLayer = AdornerLayer.GetAdornerLayer(frameworkElement);
             if (adornerLayer != null)
             {
-                // The key only acts as a gate. Removal happens only if this exact template
-                // instance is found in the AdornerDataTemplates.xaml merged dictionary.
-                string dataTemplateKey = GetDataTemplateKey(FrameworkElementAttachedProperties.GetDataTemplate(frameworkElement));
-
                 var adorners = adornerLayer.GetAdorners(frameworkElement);
                 if (adorners != null)
                 {
@@ -79,11 +75,8 @@ namespace Ixvatro.Windows.Controls.Behaviors.FrameworkElementBehaviors
                     // this behaviour added.
                     for (int i = adorners.Length - 1; i >= 0; i--)
                     {
-                        if (!string.IsNullOrWhiteSpace(dataTemplateKey))
-                        {
-                            if (adorners[i] is HiddenVisibilityAdorner)
-                                adornerLayer.Remove(adorners[i]);
-                        }
+                        if (adorners[i] is HiddenVisibilityAdorner)
+                            adornerLayer.Remove(adorners[i]);
                     }
                 }
             }
