@@ -630,9 +630,9 @@ namespace Ixvatro.BimlStudio.Managers
                                                                                  {
                                                                                      Assembly assembly = typeof(AstNode).Assembly;
                                                                                      changeEvent.Type = changeEvent.Type;
-                                                                                     var newViewModel = GetTargetNode(assembly, changeEvent).PropertyChangeNotificationTarget as AstNodeViewModel;
+                                                                                     var newViewModel = GetTargetNode(assembly, changeEvent)?.PropertyChangeNotificationTarget as AstNodeViewModel;
                                                                                      DocumentWindow docWindow = mainWindow.DockSite.ContainerFromDocumentItem(oldViewModel);
-                                                                                     if (docWindow != null)
+                                                                                     if (docWindow != null && newViewModel != null)
                                                                                      {
                                                                                          DockingWindowAttachedProperties.GetEditor(docWindow).SelectedViewModels = new ReadOnlyCollection<AstNodeViewModel>(new[] { newViewModel }.ToList());
                                                                                      }
