@@ -181,10 +181,10 @@ namespace Ixvatro.Flow.FlowFramework.Engine
             if (_registeredTransformerBimlScripts.Count > 0)
             {
                 // All compile units go into a single assembly, so a compile error in one script
-                // fails the whole batch; the first script's results are the ones handed to the
-                // builder.
+                // fails the whole batch; the first registered script's results are the ones handed
+                // to the builder.
                 Assembly generatedAssembly = ScriptBuilder.GenerateAssembly(inputFilePaths, (BundleFile) bundleFile, compiledDefinition,
-                                        _results.FirstOrDefault().Value, codeCompileUnits.ToArray(), referencedDotNetCodeFileNames);
+                                        _results[_registeredTransformerBimlScripts[0].TransformerBimlScript], codeCompileUnits.ToArray(), referencedDotNetCodeFileNames);
 
 
                 foreach(var unit in this._registeredTransformerBimlScripts)
