@@ -81,20 +81,5 @@ namespace Ixvatro.Windows.Controls.Behaviors.FrameworkElementBehaviors
                 }
             }
         }
-
-        private static string GetDataTemplateKey(DataTemplate dataTemplate)
-        {
-            // The first merged dictionary whose source path ends with that file name wins. A key
-            // that is not a string yields null, and no match yields an empty string.
-            ResourceDictionary dictionary = Application.Current.Resources.MergedDictionaries.FirstOrDefault(item => item.Source != null && item.Source.AbsolutePath.EndsWith("AdornerDataTemplates.xaml", StringComparison.Ordinal));
-
-            if (dictionary != null)
-            {
-                foreach (DictionaryEntry entry in dictionary.OfType<DictionaryEntry>().Where(entry => entry.Value == dataTemplate))
-                    return entry.Key as string;
-            }
-
-            return string.Empty;
-        }
     }
 }
